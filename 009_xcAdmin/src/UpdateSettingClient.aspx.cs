@@ -1,0 +1,23 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using Belvovan.Lib;
+using System.Data.SqlClient;
+using galsaRio.Models;
+
+using Belvovan.Lib.DataAccess;
+using xcAdmin.Logic.CpUI;
+using galsaRio.Logic;
+using xcSPCoreObjects.BusinessObjects;
+
+namespace xcAdmin
+{
+    public partial class UpdateSettingClient : xcPage
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            xcAdmin.Logic.MenuCommon.ProcessLoginResults(this);
+        }
+    }
+}

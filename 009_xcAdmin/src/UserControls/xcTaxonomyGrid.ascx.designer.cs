@@ -1,0 +1,7 @@
+namespace xcAdmin.UserControls
+{
+    public partial class xcTaxonomyGrid
+    {
+        protected Belvovan.Lib.xcGrid xcGrid1;
+    }
+}

@@ -1,0 +1,8 @@
+using Belvovan.CPCommon;
+
+namespace cpLicensing.UtilityClasses
+{
+    public class TotalUsersJob
+    {
+    }
+}

@@ -1,0 +1,4380 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Web;
+using Belvovan;
+using Belvovan.AdSync;
+using Belvovan.CommonCore;
+using Belvovan.CPCommon;
+using Belvovan.Core.Logic;
+using Belvovan.Core.Logic.CommonProcessing;
+using Belvovan.Core.Logic.Operations.Analysis;
+using Belvovan.Core.Logic.Selection;
+using Belvovan.CPObjects;
+using Belvovan.Datalayer;
+using Belvovan.Office;
+using Belvovan.SPAccessCore;
+using galsaRio.Logic;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Taxonomy;
+using Microsoft.SharePoint.WebPartPages;
+using galsaRio.Reports;
+
+namespace Belvovan.Core.Logic.Operations.Analysis
+{
+	/// <summary>
+	/// Builds report datasets for a selection of tree nodes; the selection, scheduler flag, task id
+	/// and current user set in the constructor are passed on to every traversal and operation call
+	/// below.
+	/// </summary>
+	public class ReportManager
+	{
+		/// <summary>
+		/// Set by isReport from the cache entry "UM_" + taskid and passed on to every Traverse
+		/// call, so it stays null until isReport finds a cached entry.
+		/// </summary>
+		private UsrMgrData UMData;
+
+		public List<PTTreeNode> selection = new List<PTTreeNode>();
+
+		public bool isFromScheduler;
+
+		public string sCurrentUser = "";
+
+		public string TaskID = "";
+
+		public ReportManager(List<PTTreeNode> aselection, bool aisFromScheduler, string aTaskID, string asCurrentUser)
+		{
+			selection = aselection;
+			isFromScheduler = aisFromScheduler;
+			TaskID = aTaskID;
+			sCurrentUser = asCurrentUser;
+		}
+
+		/// <summary>
+		/// Compares two permission snapshots: ChangesFrom is always a stored backup id, while
+		/// ChangesTo "0" means a live read of the web instead of a second backup. The returned set
+		/// is built from the "to" side, so rows that exist only in the "from" backup get imported
+		/// into it.
+		/// </summary>
+		public DataSet GetUserRightsChanges(string sUsers, string taskid, string SessionId, string SiteGuid, string WebGuid, string ChangesFrom, string ChangesTo, bool ChangesOnly, bool isUniqueOnly, bool IncludeImplicit, string limitPermission, string CustomPermissionLevels, out bool HasErrors)
+		{
+			GetCaller(SessionId);
+			DataSet dataSet = GetPermissionsBackupById(ChangesFrom);
+			// The AD member table is never built for a change report, whatever the caller asks
+			// for.
+			bool includeADTable = false;
+			NormalizeUserRights(dataSet, sUsers, includeADTable, false);
+			DataSet dataSet2;
+			if (ChangesTo == "0")
+			{
+				dataSet2 = GetPermissionsImpersonatingBackup(SiteGuid, WebGuid);
+			}
+			else
+			{
+				dataSet2 = GetPermissionsBackupById(ChangesTo);
+			}
+			NormalizeUserRights(dataSet2, sUsers, includeADTable, false);
+			// Both tables need the CHANGED column before the compare. ReflectUserRightsChanges
+			// writes it on the "to" rows and on the "from" rows it imports, and ImportRow needs
+			// matching columns.
+			dataSet2.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
+			dataSet.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
+			// ApplyFilters must run after this call, because the ChangesOnly filter reads the
+			// CHANGED flags that this compare sets.
+			ReflectUserRightsChanges(dataSet.Tables["xcUserRights"], dataSet2.Tables["xcUserRights"]);
+			LoggingUtil.WriteTrace(TraceLevel.Verbose, "Apply Filter", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+			ApplyFilters(dataSet2.Tables["xcUserRights"], ChangesOnly, sUsers, limitPermission, CustomPermissionLevels);
+			HasErrors = false;
+			return dataSet2;
+		}
+
+		/// <summary>
+		/// Takes a fresh permission snapshot of one web at list level, the same way a stored
+		/// permission backup is made. If the web node is not found, or the traversal throws, the
+		/// returned DataSet holds a null table.
+		/// </summary>
+		private DataSet GetPermissionsImpersonatingBackup(string siteGuid, string webGuid)
+		{
+			DataTable dataTable = null;
+			PTTreeNode nodeFromObject = SelectionCommon.GetNodeFromObject("WEB", webGuid, siteGuid);
+			if (nodeFromObject != null)
+			{
+				// A throwaway task id, so this live read does not share task state with the report
+				// task.
+				string taskId = Guid.NewGuid().ToString();
+				string userName = SPAccess.GetUserName();
+				SPLevel level = SPLevel.LIST;
+				Traverse traverse = PermissionBackupOperation.GetTraverse(taskId, userName, HttpContext.Current);
+				List<PTTreeNode> list = new List<PTTreeNode>();
+				list.Add(nodeFromObject);
+				traverse.selection = list;
+				try
+				{
+					dataTable = traverse.TraverseFarmbyTypeGuid(level, "BACKUPPERMISSIONS", PermissionBackupOperation.Attributes, PermissionBackupOperation.Axulliary, siteGuid, "SITE");
+					(from r in dataTable.AsEnumerable()
+						where (string)r["USER"] == "(This group has no members)"
+						select r).ToList().ForEach(delegate(DataRow x)
+					{
+						x.Delete();
+					});
+				}
+				catch (Exception e)
+				{
+					LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				}
+				// The traversal is disposed even when an exception was caught above.
+				traverse?.Dispose();
+			}
+			return new DataSet
+			{
+				Tables = 
+				{
+					dataTable
+				}
+			};
+		}
+
+		/// <summary>
+		/// Rebuilds a stored permission backup from its XML and drops the placeholder rows for
+		/// empty groups, so it matches the live snapshot row for row.
+		/// </summary>
+		private DataSet GetPermissionsBackupById(string backupId)
+		{
+			DataTable dataTable = PermissionsCommon.ReconstructPermissionsDtFromXml(ReportsCommon.GetPermissionBackup(backupId));
+			(from r in dataTable.AsEnumerable()
+				where (string)r["USER"] == "(This group has no members)"
+				select r).ToList().ForEach(delegate(DataRow x)
+			{
+				x.Delete();
+			});
+			return new DataSet
+			{
+				Tables = 
+				{
+					dataTable
+				}
+			};
+		}
+
+		/// <summary>
+		/// Filters the result table in place by marking rows Deleted. Deleted rows still count as
+		/// Rows but are skipped by AsEnumerable, so each later filter only sees the rows that are
+		/// left.
+		/// </summary>
+		private void ApplyFilters(DataTable dt, bool ChangesOnly, string sUsers, string limitPermission, string CustomPermissionLevels)
+		{
+			EnumerableRowCollection<DataRow> dtEnum = dt.AsEnumerable();
+			List<string> fieldsToUpdate = new List<string>();
+			fieldsToUpdate.Add("SITEADMIN");
+			fieldsToUpdate.Add("ADMINISTRATOR");
+			fieldsToUpdate.Add("CONTRIBUTOR");
+			fieldsToUpdate.Add("WEBDESIGNER");
+			fieldsToUpdate.Add("READER");
+			fieldsToUpdate.Add("GUEST");
+			fieldsToUpdate.Add("EDITOR");
+			if (ChangesOnly)
+			{
+				(from r in dtEnum
+					where !(bool)r["CHANGED"]
+					select r).ToList().ForEach(delegate(DataRow x)
+				{
+					x.Delete();
+				});
+				(from r in dtEnum
+					select r).ToList().ForEach(delegate(DataRow x)
+				{
+					// The "+" marks for rights that did not change are cleared, so a changes-only
+					// report shows just the Added/Deleted text.
+					fieldsToUpdate.ForEach(delegate(string f)
+					{
+						x[f] = x[f].ToString().Replace("+", string.Empty);
+					});
+				});
+			}
+			// The user list is split on ';' and compared without case. For example "DOM\a;DOM\b"
+			// keeps only rows whose USER is one of those two.
+			if (!string.IsNullOrEmpty(sUsers))
+			{
+				List<string> users = sUsers.ToLower().Split(';').ToList();
+				(from r in dtEnum
+					where !users.Contains(((string)r["USER"]).ToLower())
+					select r).ToList().ForEach(delegate(DataRow x)
+				{
+					x.Delete();
+				});
+			}
+			if (!string.IsNullOrEmpty(limitPermission))
+			{
+				List<string> list = limitPermission.Split(',').ToList();
+				// "ANY" means no permission filter. If it was the only entry, nothing is removed.
+				list.Remove("ANY");
+				if (list.Count > 0)
+				{
+					// A row is kept when it has any one of the listed permissions (OR). A row that
+					// matches twice is just added to the keep list twice, which does no harm.
+					List<DataRow> rowsToKeep = new List<DataRow>();
+					list.ForEach(delegate(string p)
+					{
+						(from r in dtEnum
+							where DoesRowContainPermission(r, p)
+							select r).ToList().ForEach(delegate(DataRow x)
+						{
+							rowsToKeep.Add(x);
+						});
+					});
+					dtEnum.Except(rowsToKeep).ToList().ForEach(delegate(DataRow x)
+					{
+						x.Delete();
+					});
+				}
+			}
+			// Custom levels are matched by substring in OTHER, so "Read" also keeps a row whose
+			// OTHER holds "Read Only". This filter works on what is left after the permission
+			// filter above, so both filters must hold (AND).
+			if (string.IsNullOrEmpty(CustomPermissionLevels))
+			{
+				return;
+			}
+			List<string> list2 = CustomPermissionLevels.Split(',').ToList();
+			List<DataRow> rowsToKeep2 = new List<DataRow>();
+			list2.ForEach(delegate(string p)
+			{
+				(from r in dtEnum
+					where !string.IsNullOrEmpty((string)r["OTHER"]) && ((string)r["OTHER"]).Contains(p)
+					select r).ToList().ForEach(delegate(DataRow x)
+				{
+					rowsToKeep2.Add(x);
+				});
+			});
+			dtEnum.Except(rowsToKeep2).ToList().ForEach(delegate(DataRow x)
+			{
+				x.Delete();
+			});
+		}
+
+		/// <summary>
+		/// A standard level is the name of its own column and is present when that cell is not
+		/// empty. A name that is not a column makes the indexer throw, and the catch then treats it
+		/// as a custom level listed in OTHER.
+		/// </summary>
+		private bool DoesRowContainPermission(DataRow dr, string permission)
+		{
+			bool result = false;
+			try
+			{
+				result = !string.IsNullOrEmpty(dr[permission].ToString());
+			}
+			catch
+			{
+				string obj = (string)dr["OTHER"];
+				if (string.IsNullOrEmpty(obj))
+				{
+					return false;
+				}
+				// The Added/Deleted markers written by CompareCustomPermissions are removed first,
+				// so "X-[Deleted]" still matches X. A deleted custom level therefore still counts
+				// as held.
+				string arg = $"-[{xcAdminResources.PermissionDeleted}]";
+				string arg2 = $"-[{xcAdminResources.PermissionAdded}]";
+				obj = obj.Replace(arg2, string.Empty);
+				obj = obj.Replace(arg, string.Empty);
+				List<string> list = (obj.Contains(",") ? obj.Split(',').ToList() : new List<string>
+				{
+					obj
+				});
+				result = list.Contains(permission);
+				LoggingUtil.WriteTrace(TraceLevel.Verbose, "DoesRowContainPermission. Custom Check. Permission: " + permission + ". Checking against: " + obj + " Result: " + result, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Marks each "to" row against its matching "from" row and writes the Added/Deleted text
+		/// into the right cells. Rows that exist only in "from" are imported as deleted, and rows
+		/// left with no rights are removed from dtTo.
+		/// </summary>
+		private void ReflectUserRightsChanges(DataTable dtFrom, DataTable dtTo)
+		{
+			List<string> fieldsToUpdate = new List<string>();
+			fieldsToUpdate.Add("SITEADMIN");
+			fieldsToUpdate.Add("ADMINISTRATOR");
+			fieldsToUpdate.Add("CONTRIBUTOR");
+			fieldsToUpdate.Add("WEBDESIGNER");
+			fieldsToUpdate.Add("READER");
+			fieldsToUpdate.Add("GUEST");
+			fieldsToUpdate.Add("EDITOR");
+			EnumerableRowCollection<DataRow> rowsTo = dtTo.AsEnumerable();
+			EnumerableRowCollection<DataRow> rowsFrom = dtFrom.AsEnumerable();
+			List<string> rights = (from f in fieldsToUpdate
+				select f).ToList();
+			rights.Add("OTHER");
+			List<DataRow> usedF = new List<DataRow>();
+			// Site admins are taken from the "to" side before the group rows are deleted. At item
+			// level their SITEADMIN right is left out of both the change check and the has-rights
+			// check.
+			List<string> siteAdmins = rowsTo.Where((DataRow r) => r.Field<string>("SITEADMIN") == "+").Select((DataRow r) => r.Field<string>("USER")).Distinct().ToList();
+			(from r in rowsFrom
+				where r["GROUPID"].ToString() == "G"
+				select r).ToList().ForEach(delegate(DataRow x)
+			{
+				x.Delete();
+			});
+			(from r in rowsTo
+				where r["GROUPID"].ToString() == "G"
+				select r).ToList().ForEach(delegate(DataRow x)
+			{
+				x.Delete();
+			});
+			(from t in rowsTo
+				join f in rowsFrom on new
+				{
+					FarmGuid = t.Field<string>("FARMGUID"),
+					SiteGuid = t.Field<string>("SITEGUID"),
+					WebGuid = t.Field<string>("WEBGUID"),
+					ListGuid = t.Field<string>("LISTGUID"),
+					ItemId = t.Field<int?>("ItemId"),
+					User = t.Field<string>("USER"),
+					Group = t.Field<string>("GROUP"),
+					Level = t.Field<string>("LEVEL"),
+					isAdmin = t.Field<short?>("isAdmin"),
+					IsSecurityUnique = t.Field<string>("ISSECURITYUNIQUE")
+				} equals new
+				{
+					FarmGuid = f.Field<string>("FARMGUID"),
+					SiteGuid = f.Field<string>("SITEGUID"),
+					WebGuid = f.Field<string>("WEBGUID"),
+					ListGuid = f.Field<string>("LISTGUID"),
+					ItemId = f.Field<int?>("ItemId"),
+					User = f.Field<string>("USER"),
+					Group = f.Field<string>("GROUP"),
+					Level = f.Field<string>("LEVEL"),
+					isAdmin = f.Field<short?>("isAdmin"),
+					IsSecurityUnique = f.Field<string>("ISSECURITYUNIQUE")
+				} into tempF
+				select new
+				{
+					t,
+					tempF
+				}).SelectMany(a => a.tempF.DefaultIfEmpty(), (a, f) => new DataRow[]
+			{
+				f,
+				a.t
+			}).ToList().ForEach(delegate(DataRow[] ft)
+			{
+				ComparePermissionRows(ft[0], ft[1], fieldsToUpdate, siteAdmins);
+				// A null "from" row is added here too. That does no harm, because Except only uses
+				// it to leave out the matched "from" rows.
+				usedF.Add(ft[0]);
+			});
+			// "From" rows with no partner are marked as deleted and copied into dtTo. ImportRow
+			// copies values, so the CHANGED flag must be set before the copy.
+			rowsFrom.Except(usedF).ToList().ForEach(delegate(DataRow f)
+			{
+				ComparePermissionRows(f, null, fieldsToUpdate, siteAdmins);
+				dtTo.ImportRow(f);
+			});
+			// ToList takes a snapshot first, so rows can be removed while the loop runs.
+			rowsTo.ToList().ForEach(delegate(DataRow r)
+			{
+				if (!RowHasRights(r, rights, siteAdmins))
+				{
+					dtTo.Rows.Remove(r);
+				}
+			});
+		}
+
+		/// <summary>
+		/// A row counts only if at least one right column, OTHER included, is not empty. After the
+		/// compare, "not empty" also covers the Added/Deleted text.
+		/// </summary>
+		private bool RowHasRights(DataRow row, List<string> rights, List<string> siteAdmins)
+		{
+			if (row["LEVEL"].ToString() == "ITEM" && siteAdmins.Contains(row["USER"].ToString()))
+			{
+				return rights.Where((string r) => r != "SITEADMIN" && !string.IsNullOrEmpty(row[r].ToString())).FirstOrDefault() != null;
+			}
+			return rights.Where((string r) => !string.IsNullOrEmpty(row[r].ToString())).FirstOrDefault() != null;
+		}
+
+		/// <summary>
+		/// toRow null marks a "from" row as deleted and always sets CHANGED. fromRow null compares
+		/// a new "to" row against empty. Otherwise the cells are diffed one by one. "changed"
+		/// collects the result across all fields.
+		/// </summary>
+		private void ComparePermissionRows(DataRow fromRow, DataRow toRow, List<string> fieldsToUpdate, List<string> siteAdmins)
+		{
+			bool changed = false;
+			bool fieldChanged = false;
+			if (toRow == null)
+			{
+				fieldsToUpdate.ForEach(delegate(string field)
+				{
+					// The out flag is ignored here, because a row that has gone always counts as
+					// changed.
+					fromRow[field] = ComparePermissions(fromRow.Field<string>(field), string.Empty, out fieldChanged);
+				});
+				fromRow["OTHER"] = CompareCustomPermissions(fromRow.Field<string>("OTHER"), string.Empty, out fieldChanged);
+				fromRow["CHANGED"] = true;
+			}
+			else if (fromRow == null)
+			{
+				if (toRow.Field<string>("LEVEL") == "ITEM" && siteAdmins.Contains(toRow.Field<string>("USER")))
+				{
+					// At item level a site admin's SITEADMIN cell is left as it is, so that right
+					// is not reported as newly added.
+					fieldsToUpdate.Where((string i) => i != "SITEADMIN").ToList().ForEach(delegate(string field)
+					{
+						toRow[field] = ComparePermissions(string.Empty, toRow.Field<string>(field), out fieldChanged);
+						changed |= fieldChanged;
+					});
+				}
+				else
+				{
+					fieldsToUpdate.ForEach(delegate(string field)
+					{
+						toRow[field] = ComparePermissions(string.Empty, toRow.Field<string>(field), out fieldChanged);
+						changed |= fieldChanged;
+					});
+				}
+				toRow["OTHER"] = CompareCustomPermissions(string.Empty, toRow.Field<string>("OTHER"), out fieldChanged);
+				changed |= fieldChanged;
+				toRow["CHANGED"] = changed;
+			}
+			else
+			{
+				fieldsToUpdate.ForEach(delegate(string field)
+				{
+					toRow[field] = ComparePermissions(fromRow.Field<string>(field), toRow.Field<string>(field), out fieldChanged);
+					changed |= fieldChanged;
+				});
+				toRow["OTHER"] = CompareCustomPermissions(fromRow.Field<string>("OTHER"), toRow.Field<string>("OTHER"), out fieldChanged);
+				changed |= fieldChanged;
+				toRow["CHANGED"] = changed;
+			}
+		}
+
+		/// <summary>
+		/// Permission cells hold "+" or nothing. Equal values come back unchanged, "+" to empty
+		/// gives the Deleted text and empty to "+" gives the Added text. Any other pair is blanked
+		/// and not counted as a change.
+		/// </summary>
+		private string ComparePermissions(string from, string to, out bool changed)
+		{
+			if (from == null)
+			{
+				from = string.Empty;
+			}
+			if (to == null)
+			{
+				to = string.Empty;
+			}
+			if (from == to)
+			{
+				changed = false;
+				return to;
+			}
+			if (from == "+")
+			{
+				changed = true;
+				return xcAdminResources.PermissionDeleted;
+			}
+			if (to == "+")
+			{
+				changed = true;
+				return xcAdminResources.PermissionAdded;
+			}
+			changed = false;
+			return string.Empty;
+		}
+
+		/// <summary>
+		/// Compares comma lists of custom levels. For example from "A,B" and to "B,C" gives
+		/// "A-[Deleted],B,C-[Added]". The result is sorted, so the same sets always give the same
+		/// text.
+		/// </summary>
+		private string CompareCustomPermissions(string from, string to, out bool changed)
+		{
+			if (from == null)
+			{
+				from = string.Empty;
+			}
+			if (to == null)
+			{
+				to = string.Empty;
+			}
+			List<string> lstFrom = from.Split(',').ToList();
+			List<string> lstTo = to.Split(',').ToList();
+			// Remove takes out only the first empty entry, which is enough for a value with no
+			// leading, trailing or double commas. An empty input becomes an empty list.
+			lstFrom.Remove(string.Empty);
+			lstTo.Remove(string.Empty);
+			List<string> added = lstTo.Except(lstFrom).ToList();
+			// The count check catches removals, since "added" only finds new entries. For example
+			// "A,B" to "A" has nothing added but the counts differ.
+			changed = added.Count > 0 || lstFrom.Count != lstTo.Count;
+			string deletedMark = $"-[{xcAdminResources.PermissionDeleted}]";
+			string addedMark = $"-[{xcAdminResources.PermissionAdded}]";
+			lstTo = lstTo.ConvertAll(delegate(string p)
+			{
+				p = $"{p}{(added.Contains(p) ? addedMark : string.Empty)}";
+				return p;
+			});
+			// lstTo now carries the Added markers, but a level present on both sides keeps its
+			// plain name, so only levels that really went away get the Deleted marker.
+			lstFrom.Except(lstTo).ToList().ForEach(delegate(string p)
+			{
+				p = $"{p}{deletedMark}";
+				lstTo.Add(p);
+			});
+			lstTo.Sort();
+			return string.Join(",", lstTo.ToArray());
+		}
+
+		public DataSet GetActivityByPost(string RootType, string guid, string webguid, string taskid, string SessionId, out bool HasErrors, string sUsers, string asOfDate, string asOfDateEnd)
+		{
+			HasErrors = false;
+			string[] sAttributes = new string[1]
+			{
+				"ACTIVITYBYPOST"
+			};
+			string[] sAxulliary = new string[3]
+			{
+				sUsers,
+				asOfDate,
+				asOfDateEnd
+			};
+			return Traverse(SPLevel.SITE, "ACTIVITYBYPOST", sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetActivityByProfile(string RootType, string guid, string webguid, string taskid, string SessionId, string asOfDate, string asOfDateEnd, string propertyName, out bool HasErrors)
+		{
+			HasErrors = false;
+			string[] sAttributes = new string[1]
+			{
+				"ACTIVITYBYPROFILE"
+			};
+			string[] sAxulliary = new string[3]
+			{
+				asOfDate,
+				asOfDateEnd,
+				propertyName
+			};
+			return Traverse(SPLevel.SITE, "ACTIVITYBYPROFILE", sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSharedWithItems(string RootType, string guid, string webguid, string taskid, string SessionId, bool Enable, out bool HasErrors)
+		{
+			HasErrors = false;
+			string[] sAttributes = new string[1]
+			{
+				"SHAREDWITHDOCUMENTS"
+			};
+			string[] sAxulliary = new string[1]
+			{
+				Enable.ToString()
+			};
+			return Traverse(SPLevel.SITE, "SHAREDWITHDOCUMENTS", sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSharedWithMeItems(string RootType, string guid, string webguid, string taskid, string SessionId, out bool HasErrors)
+		{
+			HasErrors = false;
+			string[] sAttributes = new string[1]
+			{
+				"SHAREDWITHMEDOCUMENTS"
+			};
+			string[] sAxulliary = null;
+			return Traverse(SPLevel.SITE, "SHAREDWITHMEDOCUMENTS", sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		/// <summary>
+		/// The sAxulliary array is matched by position by the USERRIGHTS traversal. The order of
+		/// its 15 entries must stay exactly as written. When the task has already run, the stored
+		/// TraverseSet result is returned and nothing is traversed.
+		/// </summary>
+		public DataSet GetUserRights(string sUsers, bool isCached, string RootType, string guid, string webguid, string listguid, string taskid, string SessionId, bool isUniqueOnly, bool IncludeImplicit, bool IncludeADTable, string limitPermission, bool AnonymousOnly, bool DirectUsersOnly, bool IncludeListsandItems, string SPGrpNameIncludes, string SPGrpsToConsider, bool IncludeItems, string userProfilePropertyName, string userProfilePropertyValue, string CustomPermissionLevels, string LimitOrphansByType, bool CalculateTotals, out bool HasErrors, bool ShowExternalUsersOnly)
+		{
+			GetCaller(SessionId);
+			// ShowExternalUsersOnly only applies when SPAccessC.isClientOM is true and is forced
+			// to false otherwise.
+			ShowExternalUsersOnly = (SPAccessC.isClientOM ? ShowExternalUsersOnly : false);
+			HasErrors = false;
+			string[] sAttributes = new string[14]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"WEBURL",
+				"SITEURL",
+				"GROUPID",
+				"USER",
+				"SITEGUID",
+				"WEBGUID",
+				"IsSecurityUnique",
+				"RIGHTS",
+				"ADMEMBER",
+				"OTHERSUMMARY",
+				"GroupHasNoPermissions"
+			};
+			string[] sAttributes2 = new string[17]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"GROUPID",
+				"WEBURL",
+				"USER",
+				"SITEGUID",
+				"WEBGUID",
+				"IsSecurityUnique",
+				"RIGHTS",
+				"LIST",
+				"SELECTEDPERMISSIONS",
+				"ISADGROUP",
+				"ADMEMBER",
+				"OTHERSUMMARY",
+				"GroupHasNoPermissions"
+			};
+			// "@GHOST@" is the orphan-user mode. It always traverses live and adds the
+			// AllowOrphanDelete attribute.
+			if (sUsers == "@GHOST@")
+			{
+				isCached = false;
+				List<string> list = new List<string>();
+				list.AddRange(sAttributes);
+				list.Add("AllowOrphanDelete");
+				sAttributes = list.ToArray();
+			}
+			// The display label for all Windows users is mapped to the account name that the
+			// traversal matches on.
+			if (sUsers == "All Users (windows)")
+			{
+				sUsers = "NT Authority\\authenticated users";
+			}
+			if (isReport(taskid, SessionId))
+			{
+				SPLevel level = SPLevel.SITE;
+				if (string.IsNullOrEmpty(webguid))
+				{
+					// "a" is passed when no web is picked, and "@@@@" from the caller is turned
+					// into "a" too. A web scope switches to the longer attribute set and to WEB or
+					// LIST level depending on listguid.
+					webguid = "a";
+				}
+				else
+				{
+					sAttributes = sAttributes2;
+					if (string.IsNullOrEmpty(listguid))
+					{
+						level = SPLevel.WEB;
+					}
+					else
+					{
+						level = SPLevel.LIST;
+					}
+					if (webguid == "@@@@")
+					{
+						webguid = "a";
+					}
+					isCached = false;
+				}
+				// A list of SharePoint groups overrides any web scope. It clears webguid and
+				// always uses the longer attribute set.
+				if (!string.IsNullOrEmpty(SPGrpsToConsider))
+				{
+					webguid = string.Empty;
+					sAttributes = sAttributes2;
+				}
+				else
+				{
+					SPGrpsToConsider = string.Empty;
+				}
+				// Including lists and items forces LIST level and item output. An empty listguid
+				// becomes "@@@@".
+				if (IncludeListsandItems)
+				{
+					level = SPLevel.LIST;
+					IncludeItems = true;
+					if (string.IsNullOrEmpty(listguid))
+					{
+						listguid = "@@@@";
+					}
+				}
+				DataSet dataSet = null;
+				List<string> list2 = new List<string>();
+				if (!string.IsNullOrEmpty(CustomPermissionLevels))
+				{
+					list2.AddRange(CustomPermissionLevels.Split(','));
+				}
+				// When custom levels are given, "any" is dropped and the custom levels alone
+				// become the permission filter, joined onto limitPermission with commas.
+				if (!string.IsNullOrEmpty(limitPermission) && limitPermission.ToLower() == "any" && list2.Count > 0)
+				{
+					limitPermission = string.Empty;
+				}
+				foreach (string item in list2)
+				{
+					limitPermission += ((!string.IsNullOrEmpty(limitPermission)) ? ("," + item) : item);
+				}
+				if (!string.IsNullOrEmpty(LimitOrphansByType) && LimitOrphansByType.ToLower() == "all")
+				{
+					LimitOrphansByType = string.Empty;
+				}
+				string[] sAxulliary = new string[15]
+				{
+					sUsers,
+					webguid,
+					listguid,
+					isUniqueOnly.ToString(),
+					IncludeImplicit.ToString(),
+					limitPermission,
+					DirectUsersOnly.ToString(),
+					SPGrpsToConsider,
+					(sUsers == "@GHOST@") ? LimitOrphansByType : SPGrpNameIncludes,
+					userProfilePropertyName,
+					userProfilePropertyValue,
+					IncludeItems.ToString(),
+					AnonymousOnly.ToString(),
+					CalculateTotals.ToString(),
+					ShowExternalUsersOnly.ToString()
+				};
+				dataSet = Traverse(level, "USERRIGHTS", sAttributes, sAxulliary, guid, RootType, isCached, ref HasErrors);
+				NormalizeUserRights(dataSet, sUsers, IncludeADTable, CalculateTotals);
+				return dataSet;
+			}
+			return GetTaskLogResults(taskid, "TraverseSet", sAttributes);
+		}
+
+		/// <summary>
+		/// Rebuilds table 0 as xcUserRights with an added GroupProcessed column and adds xcADTable
+		/// and PermittedUsersDS after it. Any other tables in ds are lost.
+		/// </summary>
+		private void NormalizeUserRights(DataSet ds, string sUsers, bool IncludeADTable, bool CalculateTotals)
+		{
+			DataTable dataTable = ds.Tables[0].Clone();
+			DataRow[] array = ds.Tables[0].Select("", "");
+			if (!dataTable.Columns.Contains("GroupProcessed"))
+			{
+				DataColumn column = new DataColumn("GroupProcessed", typeof(string));
+				dataTable.Columns.Add(column);
+			}
+			string text = "";
+			string text2 = "";
+			string text3 = "";
+			DataRow[] array2 = array;
+			foreach (DataRow dataRow in array2)
+			{
+				DataRow dataRow2 = dataTable.NewRow();
+				dataRow2.ItemArray = dataRow.ItemArray;
+				text = dataRow2["GROUP"].ToString();
+				text2 = dataRow2["USER"].ToString();
+				// For an empty group the group name is taken from USER, except for the built-in NT
+				// Authority, All Authenticated and BUILTIN principals.
+				if (dataRow2.Table.Columns["ISEMPTYGROUP"] != null && dataRow2["ISEMPTYGROUP"].ToString() == "1" && !text.ToLower().StartsWith("nt authority") && !text.ToLower().StartsWith("all authenticated") && !text.ToLower().StartsWith("builtin"))
+				{
+					text = dataRow2["USER"].ToString();
+				}
+				// GroupProcessed keeps only the part before "->". For example "Owners->DOM\team"
+				// gives "Owners".
+				if (text.Contains("->"))
+				{
+					text3 = text.Substring(0, text.IndexOf("->"));
+				}
+				else
+				{
+					text3 = text;
+				}
+				dataRow2.SetField("GroupProcessed", text3);
+				// In orphan mode the anonymous user row is dropped. Every other row is kept.
+				if (sUsers != "@GHOST@" || !(text2 == xcAdminResources.Anonymous_User))
+				{
+					if (dataRow2.Table.Columns.Contains("USERNAME") && dataRow2["USERNAME"] != null)
+					{
+						string text4 = dataRow2["USERNAME"].ToString();
+						// When USERNAME is still just the login, a display name is looked up
+						// through the row's web application.
+						if (!string.IsNullOrEmpty(text2) && !string.IsNullOrEmpty(text4) && text2.ToLower() == text4.ToLower() && dataRow2.Table.Columns.Contains("WAPGUID") && dataRow2["WAPGUID"] != null)
+						{
+							string text5 = dataRow2["WAPGUID"].ToString();
+							if (!string.IsNullOrEmpty(text5))
+							{
+								text4 = PermissionsCommon.GetDisplayName(new Guid(text5), text2);
+								dataRow2.SetField("USERNAME", text4);
+							}
+						}
+					}
+					dataTable.Rows.Add(dataRow2);
+				}
+			}
+			dataTable.TableName = "xcUserRights";
+			DataTable dataTable2 = new DataTable();
+			dataTable2.TableName = "xcADTable";
+			dataTable2.Columns.Add(new DataColumn
+			{
+				ColumnName = "SERVER",
+				DataType = typeof(string)
+			});
+			dataTable2.Columns.Add(new DataColumn
+			{
+				ColumnName = "GROUP",
+				DataType = typeof(string)
+			});
+			dataTable2.Columns.Add(new DataColumn
+			{
+				ColumnName = "USER",
+				DataType = typeof(string)
+			});
+			if (IncludeADTable)
+			{
+				EnumerableRowCollection<DataRow> enumerableRowCollection = from row in dataTable.AsEnumerable()
+					where (row["ISGROUP"] != DBNull.Value && row["ISGROUP"].ToString().Trim() == "1") || row["ADMEMBER"].ToString() == "1"
+					select row;
+				if (enumerableRowCollection != null && enumerableRowCollection.Count() > 0)
+				{
+					PermissionsCommon.GetAdTableMembers(enumerableRowCollection.CopyToDataTable(), ref dataTable2);
+				}
+			}
+			DataTable dataTable3 = new DataTable();
+			dataTable3.TableName = "PermittedUsersDS";
+			// The totals come from a per-task cache entry. When that entry is missing or empty,
+			// PermittedUsersDS stays with no rows.
+			Dictionary<string, UserName> dictionary = (Dictionary<string, UserName>)xcCache.getStoredCacheObject("CalculatedTotals" + TaskID, true);
+			ReportsCommon.createColumns(new string[3]
+			{
+				"FARMGUID",
+				"FARMNAME",
+				"TPermitted"
+			}, dataTable3);
+			if (dictionary != null && dictionary.Count > 0)
+			{
+				DataRow dataRow3 = dataTable3.NewRow();
+				dataRow3["FARMGUID"] = SPAccessC.GetFarmId().ToString();
+				dataRow3["FARMNAME"] = Common.getFarmObject().sName;
+				DataRow obj = dataRow3;
+				string columnName = "TPermitted";
+				int num = dictionary.Count;
+				obj[columnName] = num.ToString();
+				dataTable3.Rows.Add(dataRow3);
+			}
+			ds.Tables.Clear();
+			ds.Tables.Add(dataTable);
+			ds.Tables.Add(dataTable2);
+			ds.Tables.Add(dataTable3);
+		}
+
+		/// <summary>
+		/// Runs two user-rights traversals: first direct user rows with no group, then all
+		/// SharePoint groups with "ANY". It joins them into a user-to-group table (table 0) and a
+		/// group-rights table (table 1).
+		/// </summary>
+		public DataSet GetUserAndGroupRights(string sUsers, bool isCached, string RootType, string guid, string webguid, string listguid, string taskid, string SessionId, bool isUniqueOnly, bool IncludeImplicit, bool IncludeADTable, string limitPermission, bool AnonymousOnly, bool DirectUsersOnly, bool IncludeListsandItems, string SPGrpNameIncludes, string SPGrpsToConsider, bool IncludeItems, string userProfilePropertyName, string userProfilePropertyValue, string CustomPermissionLevels, bool IncludeSPGroups, bool IncludeADGroups, bool ShowExternalUsersOnly)
+		{
+			bool HasErrors = false;
+			ShowExternalUsersOnly = (SPAccessC.isClientOM ? ShowExternalUsersOnly : false);
+			DataSet userRights = GetUserRights(sUsers, false, RootType, guid, webguid, listguid, taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, limitPermission, AnonymousOnly, true, true, "", "", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
+			DataTable dt = userRights.Tables[0].Copy();
+			dt.TableName = "xcUserRights";
+			// Anonymous access rows are left out. array2 keeps only the AD group rows, which feed
+			// the group-rights build.
+			DataRow[] array = (from row in dt.AsEnumerable()
+				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>"
+				select row).ToArray();
+			DataRow[] array2 = (from row in dt.AsEnumerable()
+				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>" && row["ISGROUP"].ToString() == "1"
+				select row).ToArray();
+			if (array != null && array.Count() > 0)
+			{
+				dt = array.CopyToDataTable();
+			}
+			else
+			{
+				dt.Rows.Clear();
+			}
+			userRights.Tables.Clear();
+			DataSet userRights2 = GetUserRights("", false, RootType, guid, "", "", taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, "ANY", AnonymousOnly, false, true, "", "SPGROUPSALL", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
+			DataTable dataTable = userRights2.Tables[0].Copy();
+			// A group counts only if it holds a standard right or a non-blank custom one.
+			// SITEADMIN and GUEST are not checked here.
+			DataRow[] array3 = (from gr in dataTable.AsEnumerable()
+				where !string.IsNullOrEmpty(gr.Field<string>("GROUP")) && (gr.Field<string>("ADMINISTRATOR") == "+" || gr.Field<string>("CONTRIBUTOR") == "+" || gr.Field<string>("WEBDESIGNER") == "+" || gr.Field<string>("READER") == "+" || gr.Field<string>("EDITOR") == "+" || (!string.IsNullOrEmpty(gr.Field<string>("OTHER")) && gr.Field<string>("OTHER").Trim() != ""))
+				select gr).ToArray();
+			dataTable = PermissionsCommon.BuildGroupRightsDt(dataTable, array3, array2, IncludeSPGroups, IncludeADGroups);
+			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(dt, dataTable);
+			DataTable dataTable2 = PermissionsCommon.BuildUserToGroupPermsDT(dt, userGroupPerms);
+			userRights2.Tables.Clear();
+			userRights2.Tables.Add(dataTable2);
+			userRights2.Tables.Add(dataTable);
+			return userRights2;
+		}
+
+		public DataSet GetProfileProperties(string sessionId, string sCulture)
+		{
+			return ReportsCommon.GetProfileProperties(sessionId, sCulture, selection);
+		}
+
+		public DataSet GetSPGpsLOV(string sessionId, string sCulture)
+		{
+			GetCaller(sessionId);
+			return ReportsCommon.GetDropdownCodes(sCulture, sessionId, "SPGpsLOV", "SPGpsLOV");
+		}
+
+		public DataSet GETSPGrpPermissionsLOV(string culture, string guid, string type, string SessionId)
+		{
+			GetCaller(SessionId);
+			return ReportsCommon.PopulatePermissions(culture, guid, type, SessionId, false, false, selection, false);
+		}
+
+		public DataSet GetUserDocuments(string sUsers, string RootType, string guid, string webguid, string taskid, string SessionId, string userProfilePropertyName, string userProfilePropertyValue)
+		{
+			DataSet dataSet = new DataSet();
+			// With no users and no full profile-property pair, an empty single-table set is
+			// returned and nothing is traversed. The same rule holds in GetUserWorkflowAndTasks
+			// and GetUserGroups.
+			if (!string.IsNullOrEmpty(sUsers) || (!string.IsNullOrEmpty(userProfilePropertyName) && !string.IsNullOrEmpty(userProfilePropertyValue)))
+			{
+				GetCaller(SessionId);
+				string[] sAttributes = new string[13]
+				{
+					"CREATEDDOCNAME",
+					"MODIFIEDDOCNAME",
+					"CHECKEDOUTTODOCNAME",
+					"URL",
+					"WAPINIT",
+					"USER",
+					"SITE",
+					"WEB",
+					"WEBURL",
+					"SITEURL",
+					"LISTNAME",
+					"DOCURL",
+					"ERROR"
+				};
+				// When the task has already run, this returns the empty DataSet made above and not
+				// a stored result.
+				if (isReport(taskid, SessionId))
+				{
+					SPLevel level = SPLevel.SITECOL;
+					if (string.IsNullOrEmpty(webguid))
+					{
+						webguid = "a";
+					}
+					string[] sAxulliary = new string[4]
+					{
+						sUsers,
+						webguid,
+						userProfilePropertyName,
+						userProfilePropertyValue
+					};
+					dataSet = Traverse(level, "COMPREHENSIVEDOCUMENT", sAttributes, sAxulliary, guid, RootType, isCached: false);
+				}
+			}
+			else
+			{
+				DataTable dataTable = new DataTable();
+				dataSet.Tables.Add(dataTable);
+			}
+			return dataSet;
+		}
+
+		public DataSet GetLinkInfo(string guid, string RootType, string SessionId, string upperLevel, string sTitle, string sType, string sURLBase)
+		{
+			string[] sAttributes = new string[9]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"CONTENTDB",
+				"LINKLISTINFO"
+			};
+			string operation_cd = "BROKENLINKS";
+			bool isCached = false;
+			string[] sAxulliary = null;
+			return Traverse(SPLevel.WEB, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+		}
+
+		public DataSet GetSPAlerts(string guid, string RootType, string SessionId, string upperLevel, string sUsers, string sEvent, string sFrequency, string sTitle, string sType, string sURLBase, string userProfilePropertyName, string userProfilePropertyValue)
+		{
+			string[] sAttributes = new string[9]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"CONTENTDB",
+				"SPALERTS"
+			};
+			string operation_cd = "GETSPALERTS";
+			bool isCached = false;
+			string[] sAxulliary = new string[3]
+			{
+				sUsers,
+				userProfilePropertyName,
+				userProfilePropertyValue
+			};
+			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			// Rows with no AlertID are skipped. AlertID becomes the primary key so Rows.Find can
+			// catch duplicate alerts.
+			string filterExpression = "AlertID <> '' ";
+			string sort = "";
+			DataRow[] array = dataSet.Tables[0].Select(filterExpression, sort);
+			DataTable dataTable = dataSet.Tables[0].Clone();
+			dataTable.Columns.Add(new DataColumn("Link", typeof(string)));
+			dataTable.Columns.Add(new DataColumn("altKey", typeof(int)));
+			dataTable.PrimaryKey = new DataColumn[1]
+			{
+				dataTable.Columns["AlertID"]
+			};
+			List<string> list = new List<string>();
+			if (!string.IsNullOrEmpty(sUsers))
+			{
+				string[] array2 = sUsers.Split(';');
+				list.AddRange(array2);
+				// The user list is extended with claims forms of the names before it is matched
+				// against UserForAlert.
+				VersionCompatible.GetClaimsAwareUserList(selection, list);
+			}
+			int num = 0;
+			bool flag = true;
+			DataRow[] array3 = array;
+			foreach (DataRow dataRow in array3)
+			{
+				flag = true;
+				DataRow dataRow2 = dataTable.NewRow();
+				dataRow2.ItemArray = dataRow.ItemArray;
+				// Each filter can only clear the flag, so a row must pass every filter that is
+				// set. The title filter matches a substring without case.
+				if (list != null && list.Count > 0)
+				{
+					flag = false;
+					if (list.Contains(dataRow["UserForAlert"].ToString()))
+					{
+						flag = true;
+					}
+				}
+				string item = CoreCommon.xc2string(dataRow["AlertID"]);
+				if (dataTable.Rows.Find(item) != null)
+				{
+					flag = false;
+				}
+				if (!string.IsNullOrEmpty(sEvent) && sEvent != dataRow["EventType"].ToString())
+				{
+					flag = false;
+				}
+				if (!string.IsNullOrEmpty(sFrequency) && sFrequency != dataRow["AlertFrequency"].ToString())
+				{
+					flag = false;
+				}
+				if (!string.IsNullOrEmpty(sType) && sType != dataRow["AlertType"].ToString())
+				{
+					flag = false;
+				}
+				if (!string.IsNullOrEmpty(sTitle) && !((string)dataRow["TitleOfAlert"]).ToLower().Contains(sTitle.ToLower()))
+				{
+					flag = false;
+				}
+				if (flag)
+				{
+					string value = sURLBase + "xcSPAlertMgr.aspx?TASK=ChangeSPAlerts&SessionId=" + SessionId;
+					dataRow2.SetField("Link", value);
+					// altKey counts only the rows that were kept, so it runs 0..n-1 with no gaps.
+					dataRow2.SetField("altKey", num);
+					dataTable.Rows.Add(dataRow2);
+					num++;
+				}
+			}
+			dataSet.Tables.Clear();
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet GetUserWorkflowAndTasks(string sUsers, string RootType, string guid, string webguid, string taskid, string SessionId, string userProfilePropertyName, string userProfilePropertyValue)
+		{
+			DataSet dataSet = new DataSet();
+			if (!string.IsNullOrEmpty(sUsers) || (!string.IsNullOrEmpty(userProfilePropertyName) && !string.IsNullOrEmpty(userProfilePropertyValue)))
+			{
+				GetCaller(SessionId);
+				string[] sAttributes = new string[26]
+				{
+					"CREATEDWORKFLOW",
+					"TASKPARTICIPANT",
+					"DISPLAYWORKFLOW",
+					"DISPLAYTASK",
+					"WAPINIT",
+					"USER",
+					"SITE",
+					"WEB",
+					"WEBURL",
+					"SITEURL",
+					"WFDESCRIPTION",
+					"LISTNAME",
+					"TASKCREATEDDATE",
+					"TASKTYPE",
+					"TASKDESCRIPTION",
+					"TASKSTATUS",
+					"WORKFLOWNAME",
+					"LISTITEMWITHWORFLOW",
+					"RUNNINGINSTANCE",
+					"MODIFYURL",
+					"LISTID",
+					"ITEMID",
+					"WFLISTSETTINGS",
+					"DOCSWORKFLOWS",
+					"STATUSURL",
+					"ERROR"
+				};
+				if (isReport(taskid, SessionId))
+				{
+					SPLevel level = SPLevel.SITECOL;
+					if (string.IsNullOrEmpty(webguid))
+					{
+						webguid = "a";
+					}
+					string[] sAxulliary = new string[4]
+					{
+						sUsers,
+						webguid,
+						userProfilePropertyName,
+						userProfilePropertyValue
+					};
+					dataSet = Traverse(level, "COMPREHENSIVEWORKFLOW", sAttributes, sAxulliary, guid, RootType, isCached: false);
+				}
+			}
+			else
+			{
+				DataTable dataTable = new DataTable();
+				dataSet.Tables.Add(dataTable);
+			}
+			return dataSet;
+		}
+
+		public DataSet GetUserGroups(string sUsers, string RootType, string guid, string webguid, string taskid, string SessionId, string userProfilePropertyName, string userProfilePropertyValue)
+		{
+			DataSet dataSet = new DataSet();
+			if (!string.IsNullOrEmpty(sUsers) || (!string.IsNullOrEmpty(userProfilePropertyName) && !string.IsNullOrEmpty(userProfilePropertyValue)))
+			{
+				GetCaller(SessionId);
+				string[] sAttributes = new string[14]
+				{
+					"ADGROUP",
+					"SPGROUP",
+					"USER",
+					"DISPLAYNAME",
+					"WAPINIT",
+					"SITE",
+					"SITEGUID",
+					"WEB",
+					"WEBURL",
+					"SITEURL",
+					"ADERROR",
+					"SPERROR",
+					"SHOWAD",
+					"SHOWSP"
+				};
+				if (isReport(taskid, SessionId))
+				{
+					SPLevel level = SPLevel.SITECOL;
+					if (string.IsNullOrEmpty(webguid))
+					{
+						webguid = "a";
+					}
+					string[] sAxulliary = new string[4]
+					{
+						sUsers,
+						webguid,
+						userProfilePropertyName,
+						userProfilePropertyValue
+					};
+					dataSet = Traverse(level, "COMPREHENSIVEUSERGROUPS", sAttributes, sAxulliary, guid, RootType, isCached: false);
+				}
+			}
+			else
+			{
+				DataTable dataTable = new DataTable();
+				dataSet.Tables.Add(dataTable);
+			}
+			return dataSet;
+		}
+
+		/// <summary>
+		/// Returns true when the report must be traversed live: there is no task id, or the cached
+		/// task data says it has not been run. It returns false when the cache entry is missing, so
+		/// callers then fall back to the stored task log. This also sets UMData for later
+		/// traversals.
+		/// </summary>
+		private bool isReport(string taskid, string SessionId)
+		{
+			bool flag = string.IsNullOrEmpty(taskid);
+			if (!flag)
+			{
+				UMData = xcCache.getStoredCacheObject("UM_" + taskid) as UsrMgrData;
+				if (UMData != null)
+				{
+					flag = !UMData.blnRun;
+				}
+				else
+				{
+					flag = false;
+				}
+			}
+			return flag;
+		}
+
+		public DataSet GetTaskTop(string taskID, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sColumns = new string[5]
+			{
+				"Users",
+				"type",
+				"guid",
+				"CopyTo",
+				"Warnings"
+			};
+			return GetTaskLogResults(taskID, "TopInfo", sColumns);
+		}
+
+		public DataSet GetTaskDetail(string taskID, string sSearch, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataTable taskDetails = ReportsCommon.GetTaskDetails(taskID, sSearch);
+			return DataSetWrap(taskDetails);
+		}
+
+		public DataSet GetUserPolicies(string sUsers, bool isCached, string RootType, string guid, string webguid, string taskid, string SessionId, string userProfilePropertyName, string userProfilePropertyValue)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[4]
+			{
+				"WAPINIT",
+				"USER",
+				"WAPRIGHTS",
+				"CENTRALURL"
+			};
+			if (isReport(taskid, SessionId))
+			{
+				SPLevel level = SPLevel.WAP;
+				if (string.IsNullOrEmpty(webguid))
+				{
+					webguid = "a";
+				}
+				// The client object model always reads cached data and then empties the table, so
+				// it returns only the schema.
+				if (SPAccessC.isClientOM)
+				{
+					isCached = true;
+				}
+				string[] sAxulliary = new string[4]
+				{
+					sUsers,
+					webguid,
+					userProfilePropertyName,
+					userProfilePropertyValue
+				};
+				DataSet dataSet = Traverse(level, "WAPPOLICIES", sAttributes, sAxulliary, guid, RootType, isCached);
+				if (SPAccessC.isClientOM && dataSet.Tables.Count > 0)
+				{
+					dataSet.Tables[0].Clear();
+				}
+				return dataSet;
+			}
+			return GetTaskLogResults(taskid, "userWAP", sAttributes);
+		}
+
+		/// <summary>
+		/// These overloads wrap a single auxiliary string in an array and drop the error flag when
+		/// the caller does not need it.
+		/// </summary>
+		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string sAxulliary, string guid, string type, bool isCached)
+		{
+			string[] sAxulliary2 = new string[1]
+			{
+				sAxulliary
+			};
+			bool TraversedWithErrors = false;
+			return Traverse(level, sOperationCode, sAttributes, sAxulliary2, guid, type, isCached, ref TraversedWithErrors);
+		}
+
+		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string[] sAxulliary, string guid, string type, bool isCached)
+		{
+			bool TraversedWithErrors = false;
+			return Traverse(level, sOperationCode, sAttributes, sAxulliary, guid, type, isCached, ref TraversedWithErrors);
+		}
+
+		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string sAxulliary, string guid, string type, bool isCached, ref bool TraversedWithErrors)
+		{
+			string[] sAxulliary2 = new string[1]
+			{
+				sAxulliary
+			};
+			return Traverse(level, sOperationCode, sAttributes, sAxulliary2, guid, type, isCached, ref TraversedWithErrors);
+		}
+
+		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string[] sAxulliary, string guid, string type, bool isCached, ref bool TraversedWithErrors)
+		{
+			return ReportsCommon.GetTraverseDS(level, sOperationCode, sAttributes, sAxulliary, guid, type, isCached, isFromScheduler, sCurrentUser, UMData, selection, TaskID, ref TraversedWithErrors);
+		}
+
+		/// <summary>
+		/// The stored table is renamed TraverseSet. When none is stored, an empty table with the
+		/// given columns is returned so the report still binds.
+		/// </summary>
+		private DataSet GetTaskLogResults(string taskId, string tableName, string[] sColumns)
+		{
+			DataTable dataTable = ReportsCommon.GetTaskTable(taskId, tableName);
+			if (dataTable != null)
+			{
+				dataTable.TableName = "TraverseSet";
+			}
+			else
+			{
+				dataTable = new DataTable("TraverseSet");
+				ReportsCommon.createColumns(sColumns, dataTable);
+			}
+			return DataSetWrap(dataTable);
+		}
+
+		public DataSet GetReportHeadings(string sReportName, string sReportHeadings, string sCulture, string sTaskId, string SessionId)
+		{
+			throw new ControlPointException("This function - GetReportHeadings is not implemented in this interface");
+		}
+
+		public DataSet GetVersioningSettings(string sessionId, string sCulture)
+		{
+			GetCaller(sessionId);
+			return ReportsCommon.GetDropdownCodes(sCulture, sessionId, "VersionTypes", "VersionLabels");
+		}
+
+		public DataSet GetLists(string sessionId, string sCulture)
+		{
+			GetCaller(sessionId);
+			return ReportsCommon.GetDropdownCodes(sCulture, sessionId, "ListTypesComplete", "ListTypeLables");
+		}
+
+		public DataSet GetEventType(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			return ReportsCommon.GetEventTypes<SPAuditEventType>(culture);
+		}
+
+		public DataSet GetItemType(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			return ReportsCommon.GetEventTypes<SPAuditItemType>(culture);
+		}
+
+		public DataSet GetEventTypeC(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			return ReportsCommon.GetEventTypes<SPChangeType>(culture);
+		}
+
+		public DataSet GetDatesAvailable(string culture, bool AddStaticValues, string SessionId, bool removeCumulative)
+		{
+			GetCaller(SessionId);
+			return ReportsCommon.GetXcDatesAvailable(culture, AddStaticValues, removeCumulative);
+		}
+
+		public DataSet PopulatePermissions(string culture, string guid, string type, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.PopulatePermissions(culture, guid, type, SessionId, selection, false);
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("PopulatePermissions:", e);
+			}
+		}
+
+		public DataSet GetDBDatesAvailable(string culture, bool blnPages, string SessionId)
+		{
+			GetCaller(SessionId);
+			try
+			{
+				return ReportsCommon.GetDBDatesAvailable(culture, blnPages);
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetDBDatesAvaliable:", e);
+			}
+		}
+
+		public DataSet GetSiteStorage(bool isCached, string guid, string RootType, string asOfDate, string SessionId, string upperLevel)
+		{
+			GetCaller(SessionId);
+			return SiteStorageOperation.GetSiteStorage(guid, RootType, asOfDate, upperLevel, selection, sCurrentUser, isFromScheduler, TaskID);
+		}
+
+		public DataSet GetFileTypeStorage(string guid, string webguid, string RootType, string SessionId, string fileExtensions, string include, string sCulture)
+		{
+			GetCaller(SessionId);
+			try
+			{
+				DataSet dataSet = null;
+				bool includeExtensions = true;
+				if (include == galsaRio.Logic.Traverse.ResourceManager.GetString("EXCLUDE"))
+				{
+					includeExtensions = false;
+				}
+				if (!SPAccessC.isClientOM)
+				{
+					string text = "Get File Type Storage Report";
+					FileTypeStorageOperation fileTypeStorageOperation = new FileTypeStorageOperation();
+					LoggingUtil.WriteTrace(TraceLevel.Info, text + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+					string currentReportUser = GetCurrentRptUser(SessionId);
+					dataSet = fileTypeStorageOperation.GetFileTypeStorageDataSet(guid, webguid, RootType, SessionId, fileExtensions, includeExtensions, sCulture, selection, HttpContext.Current, isFromScheduler, currentReportUser, TaskID);
+					LoggingUtil.WriteTrace(TraceLevel.Info, text + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+					return dataSet;
+				}
+				string[] sAttributes = new string[1]
+				{
+					"FILETYPESTORAGE"
+				};
+				string[] sAxulliary = new string[2]
+				{
+					fileExtensions,
+					includeExtensions.ToString()
+				};
+				return Traverse(SPLevel.LIST, "FILETYPESTORAGE", sAttributes, sAxulliary, guid, RootType, isCached: false);
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetFileTypeStorage Error:", e);
+			}
+		}
+
+		public DataSet GetWorkflowAnalysis(int InactiveDays, int Duration, string Users, string Status, string listName, string listType, bool ShowInstances, string StartedAfter, string EndedBefore, bool NameIncluded, string webguid, string listguid, bool drillThru, string ListURL)
+		{
+			WorkflowAnalysisOperation workflowAnalysisOperation = new WorkflowAnalysisOperation();
+			List<string> list = new List<string>();
+			if (!string.IsNullOrEmpty(listType))
+			{
+				list.AddRange(listType.Split(','));
+			}
+			DataSet result;
+			if (drillThru)
+			{
+				PTTreeNode item = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, false).FactoryMethod();
+				List<PTTreeNode> selection = new List<PTTreeNode>
+				{
+					item
+				};
+				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, list, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, false, TaskID);
+			}
+			else
+			{
+				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, list, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, TaskID);
+			}
+			return result;
+		}
+
+		public DataSet GetListPropertiesReport(string listName, string listType, string versionSettings, bool NameIncluded, string webguid, string listguid, bool drillThru, string ListURL)
+		{
+			ListPropertiesReportOperation listPropertiesReportOperation = new ListPropertiesReportOperation();
+			VersionHistoryType? versionHistoryType = default(VersionHistoryType?);
+			if (versionSettings != "All")
+			{
+				versionHistoryType = (VersionHistoryType)Enum.Parse(typeof(VersionHistoryType), versionSettings);
+			}
+			List<string> list = new List<string>();
+			if (!string.IsNullOrEmpty(listType))
+			{
+				list.AddRange(listType.Split(','));
+			}
+			DataSet result;
+			if (drillThru)
+			{
+				PTTreeNode item = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, new Guid(listguid), false).FactoryMethod();
+				List<PTTreeNode> list2 = new List<PTTreeNode>
+				{
+					item
+				};
+				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, list, versionHistoryType, SelectionCommon.getCommonScope(list2), list2, false, sCurrentUser);
+			}
+			else
+			{
+				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, list, versionHistoryType, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, sCurrentUser);
+			}
+			return result;
+		}
+
+		public DataSet GetContentDBStorage(string guid, string RootType, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[20]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"STORAGE",
+				"CONTENTDB",
+				"NUMSITES",
+				"CDBWARNING",
+				"CDBMAXSITES",
+				"CDBSIZE",
+				"CDBSTATUS",
+				"CDBUSED",
+				"LOGSIZE",
+				"LOGUSED",
+				"SERVERNAME",
+				"AUDITLOG_SIZE",
+				"AUDITLOG_ROWNUM"
+			};
+			string operation_cd = "CDBSTORAGE";
+			string item = "NOW";
+			string[] sAxulliary = new string[1]
+			{
+				item
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
+		}
+
+		public DataTable GetUserToGroupPermissions(string guid, string RootType, string SessionId, string TaskId, string sUsers, bool IncludeSPGroups, bool IncludeADGroups)
+		{
+			// This column set and the 13-slot auxiliary array below follow the same positional
+			// layout as GetUserRights. The USERRIGHTS traversal reads them by position.
+			string[] sAttributes = new string[37]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"USER",
+				"GROUP",
+				"GROUPID",
+				"ISGROUP",
+				"ADMEMBER",
+				"USERNAME",
+				"GROUPPROCESSED",
+				"READER",
+				"ADMINISTRATOR",
+				"SITEADMIN",
+				"GUEST",
+				"CONTRIBUTOR",
+				"NONE",
+				"ISSECURITYUNIQUE",
+				"WEBDESIGNER",
+				"EDITOR",
+				"OTHER",
+				"GROUPADHIERARCHY",
+				"ISADMIN",
+				"TITLE",
+				"ITEMS",
+				"UNIQUE",
+				"ACCESSITEMS",
+				"UNIQUEITEMS",
+				"LISTGUID",
+				"LISTNAME",
+				"LEVEL",
+				"ITEMID",
+				"GROUPHASNOPERMISSIONS",
+				"IMG"
+			};
+			string[] sAxulliary = new string[13]
+			{
+				sUsers,
+				"@@@@",
+				"@@@@",
+				true.ToString(),
+				false.ToString(),
+				"",
+				true.ToString(),
+				"",
+				"",
+				"",
+				"",
+				true.ToString(),
+				false.ToString()
+			};
+			string operation_cd = "USERRIGHTS";
+			DataTable dataTable = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
+			DataRow[] array = (from row in dataTable.AsEnumerable()
+				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>" && row["ISGROUP"].ToString() == "1"
+				select row).ToArray();
+			DataRow[] array2 = (from row in dataTable.AsEnumerable()
+				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>"
+				select row).ToArray();
+			if (array2 != null && array2.Count() > 0)
+			{
+				dataTable = array2.CopyToDataTable();
+			}
+			else
+			{
+				dataTable.Rows.Clear();
+			}
+			// The second pass reuses the array and changes only the listed slots: all users, web
+			// "a", permission "ANY", direct users off and all SharePoint groups.
+			sAxulliary[0] = "";
+			sAxulliary[1] = "a";
+			sAxulliary[5] = "ANY";
+			sAxulliary[6] = false.ToString();
+			sAxulliary[7] = "SPGROUPSALL";
+			DataTable dataTable2 = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
+			DataRow[] array3 = (from gr in dataTable2.AsEnumerable()
+				where !string.IsNullOrEmpty(gr.Field<string>("GROUP")) && (gr.Field<string>("ADMINISTRATOR") == "+" || gr.Field<string>("CONTRIBUTOR") == "+" || gr.Field<string>("WEBDESIGNER") == "+" || gr.Field<string>("READER") == "+" || gr.Field<string>("EDITOR") == "+" || (!string.IsNullOrEmpty(gr.Field<string>("OTHER")) && gr.Field<string>("OTHER").Trim() != ""))
+				select gr).ToArray();
+			dataTable2 = PermissionsCommon.BuildGroupRightsDt(dataTable2, array3, array, IncludeSPGroups, IncludeADGroups);
+			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(dataTable, dataTable2);
+			return PermissionsCommon.CreateUserToGroupPermsTable(dataTable, userGroupPerms);
+		}
+
+		/// <summary>
+		/// Calls GetUserToGroupPermissions on Invoker by reflection. It passes only the parameters
+		/// whose names appear in the dictionary, in the order the method declares them. A missing
+		/// or renamed parameter shifts the argument list, and Invoke then fails.
+		/// </summary>
+		public static DataTable fillUserToGroupPermsTable(object Invoker, string guid, string RootType, string SessionId, string TaskId, string sUsers, bool IncludeSPGroups, bool IncludeADGroups)
+		{
+			string text = "GetUserToGroupPermissions";
+			PropertyDict propertyDict = new PropertyDict();
+			propertyDict.Add("guid", guid);
+			propertyDict.Add("RootType", RootType);
+			propertyDict.Add("SessionId", SessionId);
+			propertyDict.Add("TaskId", TaskId);
+			propertyDict.Add("sUsers", sUsers);
+			propertyDict.Add("IncludeSPGroups", IncludeSPGroups.ToString());
+			propertyDict.Add("IncludeADGroups", IncludeADGroups.ToString());
+			MethodInfo method = Invoker.GetType().GetMethod(text);
+			List<object> list = new List<object>();
+			ParameterInfo[] parameters = method.GetParameters();
+			foreach (ParameterInfo parameterInfo in parameters)
+			{
+				if (propertyDict.ContainsKey(parameterInfo.Name))
+				{
+					string parName = parameterInfo.Name;
+					list = addEntryToParameterList(parameterInfo, parName, list, propertyDict);
+				}
+			}
+			object[] array = new object[list.Count];
+			for (int j = 0; j < list.Count; j++)
+			{
+				array[j] = list[j];
+			}
+			return (DataTable)method.Invoke(Invoker, array);
+		}
+
+		/// <summary>
+		/// Same reflection pattern for GetAuditLog, with dates sent as long date strings in the
+		/// current culture. deleteReport is always true.
+		/// </summary>
+		public static DataSet FillAnomalousActivityDS(object Invoker, string ScopeType, string ScopeGuid, DateTime dtStart, DateTime dtEnd, List<string> sUsers, List<string> sEventTypes, List<string> sItemTypes, bool UseArchiveFlag, string SessionId, string sTaskID, string sCurrentUser, List<PTTreeNode> aselection)
+		{
+			string users = string.Join(";", sUsers.ToArray());
+			string eventTypes = string.Join(",", sEventTypes.ToArray());
+			string itemTypes = string.Join(",", sItemTypes.ToArray());
+			string asOfDate = dtStart.ToLongDateString();
+			string asOfDateEnd = dtEnd.ToLongDateString();
+			string text = "GetAuditLog";
+			PropertyDict propertyDict = new PropertyDict();
+			propertyDict.Add("readFromArchive", UseArchiveFlag);
+			propertyDict.Add("guid", ScopeGuid);
+			propertyDict.Add("RootType", ScopeType);
+			propertyDict.Add("asOfDate", asOfDate);
+			propertyDict.Add("asOfDateEnd", asOfDateEnd);
+			propertyDict.Add("user", users);
+			propertyDict.Add("eventtype", eventTypes);
+			propertyDict.Add("itemtype", itemTypes);
+			propertyDict.Add("SessionId", SessionId);
+			propertyDict.Add("TaskId", "");
+			propertyDict.Add("webguid", "");
+			propertyDict.Add("listguid", "");
+			propertyDict.Add("search", "");
+			propertyDict.Add("deleteReport", true);
+			MethodInfo method = Invoker.GetType().GetMethod(text);
+			List<object> list = new List<object>();
+			ParameterInfo[] parameters = method.GetParameters();
+			foreach (ParameterInfo parameterInfo in parameters)
+			{
+				if (propertyDict.ContainsKey(parameterInfo.Name))
+				{
+					string parName = parameterInfo.Name;
+					list = addEntryToParameterList(parameterInfo, parName, list, propertyDict);
+				}
+			}
+			object[] array = new object[list.Count];
+			for (int j = 0; j < list.Count; j++)
+			{
+				array[j] = list[j];
+			}
+			return (DataSet)method.Invoke(Invoker, array);
+		}
+
+		public DataSet GetControlPointPolicies(string guid, string RootType, string SessionId, string PolicyOwner, string PolicyLike, string Active, string PolicyRules, DateTime dtStart, DateTime dtEnd)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[8]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"OWNER"
+			};
+			string operation_cd = "GETCONTROLPOINTPOLICIES";
+			string text = dtStart.ToLongDateString();
+			string text2 = dtEnd.ToLongDateString();
+			string[] sAxulliary = new string[6]
+			{
+				PolicyOwner,
+				PolicyLike,
+				Active,
+				PolicyRules,
+				text,
+				text2
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
+		}
+
+		public DataSet GetFarmHierarchy(string RootType, string guid, string webguid, string SessionId, bool isCached, bool IncludeLists, bool DisplayURLs, bool FH_FOLDERSITEMS, bool FH_UNIQUEPERMISSIONS)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[26]
+			{
+				"WAPINIT",
+				"WAPURL",
+				"SITE",
+				"SITEGUID",
+				"SITEURL",
+				"WEB",
+				"WEBGUID",
+				"WEBURL",
+				"Title",
+				"Unique",
+				"Items",
+				"LISTGUID",
+				"LEVEL",
+				"ITEMID",
+				"LISTNAME",
+				"Img",
+				"DEPTH",
+				"NORMALIZEDTITLE",
+				"LISTURL",
+				"DOCURL",
+				"URL",
+				"ITEMNAME",
+				"USER",
+				"SORTITEM",
+				"UNIQUEITEMS",
+				"ISADMIN"
+			};
+			string operation_cd = "FARMHIERARCHY";
+			// Live data is needed when the first selected node is a web with all its children, or
+			// when lists are asked for. Everything else reads the cache.
+			isCached = !((selection != null && selection.Count > 0 && selection[0].type == "WEB" && selection[0].AllChildren) || IncludeLists);
+			string[] sAxulliary = new string[4]
+			{
+				IncludeLists.ToString(),
+				DisplayURLs.ToString(),
+				FH_UNIQUEPERMISSIONS.ToString(),
+				FH_FOLDERSITEMS.ToString()
+			};
+			return Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+		}
+
+		public DataSet GetSiteStorageTrend(string guid, string RootType, string asOfDate, string asOfDateEnd, string graphType, string SessionId)
+		{
+			GetCaller(SessionId);
+			// The caller's graphType is overwritten, so it is always "ST".
+			graphType = "ST";
+			string[] sAttributes = new string[8]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"STORAGE"
+			};
+			string operation_cd = "SITESTORAGETREND";
+			bool isCached = true;
+			string[] sAxulliary = new string[3]
+			{
+				asOfDate,
+				asOfDateEnd,
+				graphType
+			};
+			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			DataTable dataTable = dataSet.Tables[0].Clone();
+			// The rows are sorted newest first. The row count decides the bar interval.
+			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
+			int rows2 = dataSet.Tables[0].Rows.Count;
+			DataColumn column = new DataColumn("TimeInterval", typeof(string));
+			dataTable.Columns.Add(column);
+			DataColumn column2 = new DataColumn("MAXSIZE", typeof(string));
+			dataTable.Columns.Add(column2);
+			DataColumn column3 = new DataColumn("MAXACTIVITY", typeof(string));
+			dataTable.Columns.Add(column3);
+			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
+			dataTable.Columns.Add(column4);
+			char sTimeInterval = GenerateBarInterval(rows2);
+			DataRow[] rows3 = rows;
+			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
+			dataSet.Tables.Clear();
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet GetSiteStorageTrendByGroup(string guid, string RootType, string asOfDate, string asOfDateEnd, string graphType, string SessionId)
+		{
+			GetCaller(SessionId);
+			graphType = "ST";
+			string[] sAttributes = new string[8]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"STORAGE"
+			};
+			string operation_cd = "SITESTORAGETREND";
+			bool isCached = true;
+			string[] sAxulliary = new string[4]
+			{
+				asOfDate,
+				asOfDateEnd,
+				graphType,
+				"GBS"
+			};
+			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			DataTable dataTable = dataSet.Tables[0].Clone();
+			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
+			int rows2 = dataSet.Tables[0].Rows.Count;
+			DataColumn column = new DataColumn("TimeInterval", typeof(string));
+			dataTable.Columns.Add(column);
+			DataColumn column2 = new DataColumn("MAXSIZE", typeof(string));
+			dataTable.Columns.Add(column2);
+			DataColumn column3 = new DataColumn("MAXACTIVITY", typeof(string));
+			dataTable.Columns.Add(column3);
+			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
+			dataTable.Columns.Add(column4);
+			char sTimeInterval = GenerateBarInterval(rows2);
+			DataRow[] rows3 = rows;
+			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
+			dataSet.Tables.Clear();
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		/// <summary>
+		/// Up to 60 rows gives days, up to 365 gives weeks and anything more gives months. For
+		/// example 400 daily rows are grouped by month.
+		/// </summary>
+		private static char GenerateBarInterval(int nRows)
+		{
+			char result;
+			if (nRows <= 60)
+			{
+				result = 'D';
+			}
+			else if (nRows <= 365)
+			{
+				result = 'W';
+			}
+			else
+			{
+				result = 'M';
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Copies the rows and stamps them with the interval and the top values for scaling the
+		/// chart. For D that is the largest single day; for W and M it is the largest sum for one
+		/// week or month.
+		/// </summary>
+		private static void UpdatePendingColumns(char sTimeInterval, DataRow[] rows, ref DataTable dt1)
+		{
+			int num = 0;
+			int hits = 0;
+			decimal num2 = default(decimal);
+			Dictionary<string, List<decimal>> dictionary = new Dictionary<string, List<decimal>>();
+			Dictionary<string, List<int>> dictionary2 = new Dictionary<string, List<int>>();
+			Dictionary<string, List<int>> dictionary3 = new Dictionary<string, List<int>>();
+			switch (sTimeInterval)
+			{
+			case 'D':
+				foreach (DataRow dataRow in rows)
+				{
+					if (Convert.ToDecimal(dataRow["size"]) > num2)
+					{
+						num2 = Convert.ToDecimal(dataRow["size"]);
+					}
+					if (Convert.ToInt32(dataRow["Hits"]) > hits)
+					{
+						hits = Convert.ToInt32(dataRow["Hits"]);
+					}
+					if (Convert.ToInt32(dataRow["SiteCount"]) > num)
+					{
+						num = Convert.ToInt32(dataRow["SiteCount"]);
+					}
+					DataRow dataRow2 = dt1.NewRow();
+					// The ItemArray copy on the next line overwrites this column too, so
+					// TimeInterval ends up null unless the source rows carry that column.
+					dataRow2.SetField("TimeInterval", sTimeInterval);
+					dataRow2.ItemArray = dataRow.ItemArray;
+					dt1.Rows.Add(dataRow2);
+				}
+				break;
+			case 'W':
+				foreach (DataRow dataRow3 in rows)
+				{
+					DateTime dateTime = Convert.ToDateTime(dataRow3["day"]);
+					string weekNumber = GetWeekNumber(dateTime);
+					// The key is year plus week number with no separator. For example week 1 of
+					// 2012 and week 11 of 201 would both give "20121", and so would month 12 of
+					// 201 and month 2 of 2012 in the M case.
+					if (dictionary.ContainsKey(dateTime.Year.ToString() + weekNumber))
+					{
+						dictionary[dateTime.Year.ToString() + weekNumber].Add(Convert.ToDecimal(dataRow3["size"]));
+						dictionary2[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dataRow3["Hits"]));
+						dictionary3[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dataRow3["SiteCount"]));
+					}
+					else
+					{
+						dictionary.Add(dateTime.Year.ToString() + weekNumber, new List<decimal>
+						{
+							Convert.ToDecimal(dataRow3["size"])
+						});
+						dictionary2.Add(dateTime.Year.ToString() + weekNumber, new List<int>
+						{
+							Convert.ToInt32(dataRow3["Hits"])
+						});
+						dictionary3.Add(dateTime.Year.ToString() + weekNumber, new List<int>
+						{
+							Convert.ToInt32(dataRow3["SiteCount"])
+						});
+					}
+					DataRow dataRow4 = dt1.NewRow();
+					dataRow4.SetField("TimeInterval", sTimeInterval);
+					dataRow4.ItemArray = dataRow3.ItemArray;
+					dt1.Rows.Add(dataRow4);
+				}
+				// The zero added before Max means an empty input gives 0 and not an exception.
+				num2 = dictionary.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
+					.Max();
+				hits = dictionary2.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+					.Max();
+				num = dictionary3.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+					.Max();
+				break;
+			case 'M':
+				foreach (DataRow dataRow5 in rows)
+				{
+					DateTime dateTime2 = Convert.ToDateTime(dataRow5["day"]);
+					string text = dateTime2.Month.ToString(CultureInfo.CurrentCulture);
+					if (dictionary.ContainsKey(dateTime2.Year.ToString() + text))
+					{
+						dictionary[dateTime2.Year.ToString() + text].Add(Convert.ToDecimal(dataRow5["size"]));
+						dictionary2[dateTime2.Year.ToString() + text].Add(Convert.ToInt32(dataRow5["Hits"]));
+						dictionary3[dateTime2.Year.ToString() + text].Add(Convert.ToInt32(dataRow5["SiteCount"]));
+					}
+					else
+					{
+						dictionary.Add(dateTime2.Year.ToString() + text, new List<decimal>
+						{
+							Convert.ToDecimal(dataRow5["size"])
+						});
+						dictionary2.Add(dateTime2.Year.ToString() + text, new List<int>
+						{
+							Convert.ToInt32(dataRow5["Hits"])
+						});
+						dictionary3.Add(dateTime2.Year.ToString() + text, new List<int>
+						{
+							Convert.ToInt32(dataRow5["SiteCount"])
+						});
+					}
+					DataRow dataRow6 = dt1.NewRow();
+					dataRow6.SetField("TimeInterval", sTimeInterval);
+					dataRow6.ItemArray = dataRow5.ItemArray;
+					dt1.Rows.Add(dataRow6);
+				}
+				num2 = dictionary.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
+					.Max();
+				hits = dictionary2.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+					.Max();
+				num = dictionary3.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+					.Max();
+				break;
+			}
+			foreach (DataRow row in dt1.Rows)
+			{
+				row.SetField("MAXSIZE", num2);
+				row.SetField("MAXACTIVITY", hits);
+				row.SetField("MAXCOUNT", num);
+			}
+		}
+
+		/// <summary>
+		/// The week number follows the current culture's calendar, week rule and first day of the
+		/// week, so results depend on the thread culture.
+		/// </summary>
+		public static string GetWeekNumber(DateTime dateTime)
+		{
+			DateTimeFormatInfo currentInfo = DateTimeFormatInfo.CurrentInfo;
+			return currentInfo.Calendar.GetWeekOfYear(dateTime, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek).ToString(CultureInfo.CurrentCulture);
+		}
+
+		public DataSet GetContentTypes(string guid, string RootType, string SessionId, string selectedCTs, bool ShowColumnNames, bool CTNotUsed, bool ShowItemUsage, bool ShowItems, bool ExcludeCommon, string LimitSitesByCT)
+		{
+			GetCaller(SessionId);
+			bool isCached = false;
+			string[] sAttributes = new string[26]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"WEBURL",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WAPURL",
+				"CTID",
+				"NAME",
+				"PARENT",
+				"SOURCE",
+				"GROUP",
+				"INUSE",
+				"COLUMNS",
+				"LISTID",
+				"LISTNAME",
+				"INHERITED",
+				"ITEMCOUNT",
+				"LISTGUID",
+				"SOURCEURL",
+				"ITEMTITLE",
+				"KEY",
+				"LISTPARENT",
+				"LISTSOURCE",
+				"ITEMURL"
+			};
+			string operation_cd = "CONTENTTYPES";
+			string[] sAxulliary = new string[7]
+			{
+				selectedCTs,
+				ShowColumnNames.ToString(),
+				CTNotUsed.ToString(),
+				ShowItemUsage.ToString(),
+				ShowItems.ToString(),
+				ExcludeCommon.ToString(),
+				LimitSitesByCT
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+		}
+
+		public DataSet PopulateRules(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "PolicyRules", "PolicyRules_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("PopulateRules: ", e);
+			}
+		}
+
+		public DataSet GetOrphanTypes(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "LimitOrphans", "LimitOrphans_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("LimitOrphans: ", e);
+			}
+		}
+
+		public DataSet GetSiteContentTypeCodes(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "ContentTypes", "ContentTypes_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetSiteContentTypeCodes: ", e);
+			}
+		}
+
+		public DataSet GetSummaryCodes(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Summary", "SiteSummary_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetSummaryCodes: ", e);
+			}
+		}
+
+		public DataSet GetStatusCodes(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Status", "STATUS_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetStatusCodes: ", e);
+			}
+		}
+
+		public DataSet GetTrendCodes(string sCulture, string SessionId)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Trend", "SiteSummary_DS");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetTrendCodes: ", e);
+			}
+		}
+
+		public DataSet GetSiteCollectionAudits(string sCulture, string guid, string RootType, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[18]
+			{
+				"FARM",
+				"FARMGUID",
+				"WAP",
+				"WAPGUID",
+				"WAPURL",
+				"SITE",
+				"SITEURL",
+				"SITEGUID",
+				"AUDITFLAG1",
+				"AUDITFLAG2",
+				"AUDITFLAG3",
+				"AUDITFLAG4",
+				"AUDITFLAG5",
+				"AUDITFLAG6",
+				"AUDITFLAG7",
+				"AUDITFLAG8",
+				"AUDITFLAG9",
+				"AUDITFLAG10"
+			};
+			string operation_cd = "SITECOLLECTIONAUDIT";
+			string[] sAxulliary = new string[1]
+			{
+				sCulture
+			};
+			return Traverse(SPLevel.CONTENTDB, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSiteSummary(string sCulture, string guid, string RootType, string SessionId, bool ShowOnlyAuditOn, bool ShowOnlyActiveFeatures, bool ShowHiddenFeatures, string SelectFeatures, string LimitFeatures, bool ShowOnlyAuditOnWebs, string SiteDefinition)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[51]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"WEBURL",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WAPURL",
+				"SITECOL",
+				"SITECOLURL",
+				"Owners",
+				"CONTENTDB",
+				"AUDITFLAG1",
+				"AUDITFLAG2",
+				"AUDITFLAG3",
+				"AUDITFLAG4",
+				"AUDITFLAG5",
+				"AUDITFLAG6",
+				"AUDITFLAG7",
+				"AUDITFLAG8",
+				"AUDITFLAG9",
+				"AUDITFLAG10",
+				"DisplayName",
+				"Status",
+				"Hidden",
+				"FeatureDescription",
+				"AllowAnonymousAccess",
+				"AuthenticationMode",
+				"ID",
+				"Author",
+				"Description",
+				"DateCreated",
+				"HasUniquePerm",
+				"Language",
+				"LogoURL",
+				"LogoURLDesc",
+				"AllowRssFeeds",
+				"LastModifiedDate",
+				"Name",
+				"PortalMember",
+				"PortalUrl",
+				"Theme",
+				"ListCount",
+				"SiteCount",
+				"Owner",
+				"FileCount",
+				"Size",
+				"IncludeSite",
+				"WEBTemplate",
+				"CustomProperties",
+				"LastAccessed"
+			};
+			string operation_cd = "SITESUMMARY";
+			string[] sAxulliary = new string[8]
+			{
+				sCulture,
+				ShowOnlyAuditOn.ToString(),
+				ShowOnlyActiveFeatures.ToString(),
+				ShowHiddenFeatures.ToString(),
+				LimitFeatures,
+				SelectFeatures,
+				ShowOnlyAuditOnWebs.ToString(),
+				SiteDefinition
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetFarmSolutions(string sCulture, string guid, string RootType, string SessionId, string SolutionName, string SolutionsType)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[21]
+			{
+				"SERVER",
+				"FARM",
+				"FARMGUID",
+				"WAP",
+				"WAPGUID",
+				"ContainsCASPolicy",
+				"ContainsGlobalAssembly",
+				"ContainsWebApplicationResource",
+				"Deployed",
+				"DeploymentState",
+				"DisplayName",
+				"SolutionFileName",
+				"TypeName",
+				"Status",
+				"LastOperationResult",
+				"LastOperationDetails",
+				"LastOperationEndTime",
+				"SolutionID",
+				"LanguagePacks",
+				"Version",
+				"ID"
+			};
+			string operation_cd = "FARMSOLUTIONS";
+			string[] sAxulliary = new string[1]
+			{
+				SolutionName
+			};
+			DataSet dataSet = null;
+			// Asking for sandboxed solutions only returns an empty farm table.
+			// GetSandboxedSolutions does the same for "farmonly".
+			if (SolutionsType.ToLower() == "sandboxedonly")
+			{
+				dataSet = new DataSet("Storage_VirtualServersDS");
+				DataTable dataTable = new DataTable();
+				dataSet.Tables.Add(dataTable);
+				return dataSet;
+			}
+			return Traverse(SPLevel.Farm, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSandboxedSolutions(string sCulture, string guid, string RootType, string SessionId, string SolutionName, string SolutionsType)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[24]
+			{
+				"SERVER",
+				"FARM",
+				"FARMGUID",
+				"WAP",
+				"WAPGUID",
+				"SITEURL",
+				"ContainsCASPolicy",
+				"ContainsGlobalAssembly",
+				"ContainsWebApplicationResource",
+				"Deployed",
+				"DeploymentState",
+				"DisplayName",
+				"SolutionFileName",
+				"TypeName",
+				"Status",
+				"LastOperationResult",
+				"LastOperationDetails",
+				"LastOperationEndTime",
+				"SolutionID",
+				"LanguagePacks",
+				"Version",
+				"ResourceUsage",
+				"Modified",
+				"Web"
+			};
+			string[] sAxulliary = new string[1]
+			{
+				SolutionName
+			};
+			string operation_cd = "SANDBOXEDSOLUTIONS";
+			DataSet dataSet = new DataSet("SandboxedSolutions_DS");
+			if (SolutionsType.ToLower() == "farmonly")
+			{
+				DataTable dataTable = new DataTable();
+				dataSet.Tables.Add(dataTable);
+				return dataSet;
+			}
+			return Traverse(SPLevel.CONTENTDB, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSiteCollectionSummary(string sCulture, string guid, string RootType, string SessionId, bool ShowOnlyAuditOn, bool ShowOnlyActiveFeatures, bool ShowHiddenFeatures, int QuotaMin, string SelectFeatures, string LimitFeatures, string sUsers)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[40]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WAPURL",
+				"Owner",
+				"CONTENTDB",
+				"DisplayName",
+				"Status",
+				"Hidden",
+				"ADMINS",
+				"AUDITFLAG1",
+				"AUDITFLAG2",
+				"AUDITFLAG3",
+				"AUDITFLAG4",
+				"AUDITFLAG5",
+				"AUDITFLAG6",
+				"AUDITFLAG7",
+				"AUDITFLAG8",
+				"AUDITFLAG9",
+				"AUDITFLAG10",
+				"STORAGEMAXLEVEL",
+				"STORAGEWARNINGLEVEL",
+				"FeatureDescription",
+				"STORAGEUSED",
+				"PERCENTAGEQUOTA",
+				"WORKFLOW",
+				"WFSTATUS",
+				"WFASSOCIATIONS",
+				"WFINPROGRESS",
+				"ID",
+				"EnableSPDesigner",
+				"EnableDetachingPages",
+				"EnableCustomizingMasterPages",
+				"EnableManagingSiteURLStructure",
+				"TrimAuditLog",
+				"TrimRetention",
+				"ReportStorageLocation"
+			};
+			string operation_cd = "SITECOLLECTIONSUMMARY";
+			// A negative quota minimum is clamped to 0.
+			if (QuotaMin <= 0)
+			{
+				QuotaMin = 0;
+			}
+			string[] sAxulliary = new string[8]
+			{
+				sCulture,
+				QuotaMin.ToString(),
+				ShowOnlyAuditOn.ToString(),
+				ShowOnlyActiveFeatures.ToString(),
+				ShowHiddenFeatures.ToString(),
+				LimitFeatures,
+				SelectFeatures,
+				sUsers
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetWorkflows(string sCulture, string guid, string RootType, string SiteCol, string SessionId, bool bOnlyAuditOn, string sUsers)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[12]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WAPURL",
+				"Owner",
+				"WORKFLOW",
+				"STATUS",
+				"ASSOCIATIONS",
+				"INPROGRESS"
+			};
+			string operation_cd = "WORKFLOWS";
+			string[] sAxulliary = new string[3]
+			{
+				sCulture,
+				bOnlyAuditOn.ToString(),
+				sUsers
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, SiteCol, "SITE", isCached: false);
+		}
+
+		public DataSet GetFarmFeatures(string sReportName, string sCulture, string guid, string RootType, string SessionId, bool ShowHiddenFeatures)
+		{
+			GetCaller(SessionId);
+			DataSet dataSet = new DataSet("FarmFeatures_DS");
+			DataTable dataTable = new DataTable();
+			CultureInfo culture = new CultureInfo(sCulture);
+			using (Traverse trv = new Traverse(isFromScheduler, sCurrentUser))
+			{
+				dataTable = GetFarmFeaturesInternal(sReportName != "xcrSiteSummary", ShowHiddenFeatures, trv, culture);
+			}
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet PopulateFeatures(string sReportName, string sCulture, string SessionId)
+		{
+			GetCaller(SessionId);
+			bool isSiteScope = true;
+			DataSet dataSet;
+			if (sReportName == "xcrSiteCollectionSummary")
+			{
+				dataSet = new DataSet("SiteCollectionFeatures_DS");
+			}
+			else
+			{
+				dataSet = new DataSet("SiteFeatures_DS");
+				isSiteScope = false;
+			}
+			DataTable dataTable = new DataTable();
+			CultureInfo culture = new CultureInfo(sCulture);
+			using (Traverse trv = new Traverse(isFromScheduler, sCurrentUser))
+			{
+				dataTable = GetFarmFeaturesInternal(isSiteScope, true, trv, culture);
+			}
+			DataTable dataTable2 = dataTable.Clone();
+			DataRow[] array = dataTable.Select("", "DisplayName ASC");
+			foreach (DataRow dataRow in array)
+			{
+				DataRow dataRow2 = dataTable2.NewRow();
+				dataRow2.ItemArray = dataRow.ItemArray;
+				dataTable2.Rows.Add(dataRow2);
+			}
+			dataSet.Tables.Add(dataTable2);
+			return dataSet;
+		}
+
+		/// <summary>
+		/// Totals are only worked out for a live report with CalculateTotals set. Otherwise an
+		/// empty table is returned.
+		/// </summary>
+		public DataSet GetPermittedUsers(string RootType, string guid, string webguid, string listguid, string taskid, string SessionId, bool CalculateTotals)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[6]
+			{
+				"SERVER",
+				"USERNAME",
+				"TPermitted",
+				"DISPLAYNAME",
+				"FARMNAME",
+				"FARMGUID"
+			};
+			GetCaller(SessionId);
+			bool flag = isReport(taskid, SessionId);
+			bool isCached = false;
+			if (flag && CalculateTotals)
+			{
+				bool flag2 = false;
+				foreach (PTTreeNode item in selection)
+				{
+					// A web with children, a library or a list needs the PERMITTEDUSERS traversal.
+					// Wider scopes use today's inactive-users data.
+					if ((item.AllChildren && item.type == "WEB") || item.type == "LIB" || item.type == "LIST")
+					{
+						flag2 = true;
+						break;
+					}
+				}
+				if (flag2)
+				{
+					SPLevel level = SPLevel.SITE;
+					if (string.IsNullOrEmpty(webguid))
+					{
+						webguid = "a";
+					}
+					else if (string.IsNullOrEmpty(listguid))
+					{
+						level = SPLevel.WEB;
+					}
+					else
+					{
+						level = SPLevel.LIST;
+					}
+					string[] sAxulliary = new string[2]
+					{
+						webguid,
+						listguid
+					};
+					return Traverse(level, "PERMITTEDUSERS", sAttributes, sAxulliary, guid, RootType, isCached);
+				}
+				DateTime today = DateTime.Today;
+				string asOfDate = today.ToShortDateString();
+				string asOfDateEnd = asOfDate;
+				string type = "";
+				return GetInactiveUsers(guid, type, webguid, SessionId, asOfDate, asOfDateEnd, "");
+			}
+			DataSet dataSet = new DataSet();
+			DataTable dataTable = new DataTable();
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet GetInactiveUsers(string guid, string type, string webguid, string SessionId, string asOfDate, string asOfDateEnd, string sUsers)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[9]
+			{
+				"SERVER",
+				"USERNAME",
+				"ACTIVE",
+				"TActive",
+				"TInactive",
+				"TPermitted",
+				"DISPLAYNAME",
+				"FARMNAME",
+				"FARMGUID"
+			};
+			string operation_cd = "INACTIVEUSER";
+			// The type of the first selected node replaces the type the caller passed in.
+			if (selection != null && selection.Count > 0)
+			{
+				SelectionCommon.getCommonScope(selection);
+				type = selection[0].type;
+			}
+			if (string.IsNullOrEmpty(webguid))
+			{
+				webguid = "a";
+			}
+			string[] sAxulliary = new string[4]
+			{
+				asOfDate,
+				asOfDateEnd,
+				webguid,
+				sUsers
+			};
+			bool isCached = false;
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, type, isCached);
+		}
+
+		public DataSet GetActivityByUser(string guid, string RootType, string asOfDate, string asOfDateEnd, string FileExtensions, string excludeFileNames, string fileNamePattern, string sUsers, string SessionId, string userProfilePropertyName, string userProfilePropertyValue, string ReportOnType, bool IncludeDetails, string sCulture)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[13]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"ACTIVITYBYUSERDOC",
+				"WAPURL",
+				"DISPLAYNAME",
+				"LOGGINGDB",
+				"ANALYTICSDB",
+				"LISTSCOPE"
+			};
+			string[] sAttributes2 = new string[28]
+			{
+				"WAPINIT",
+				"WEBGUID",
+				"WEBURL",
+				"WEB",
+				"SITEGUID",
+				"SITEURL",
+				"SITE",
+				"LISTNAME",
+				"LISTGUID",
+				"USERNAME",
+				"USERDISPLAYNAME",
+				"DOCNAME",
+				"FULLURL",
+				"RELATIVEDOCURL",
+				"LASTMODIFIED",
+				"USERSCOUNT",
+				"ISDRAFT",
+				"CHECKEDOUTSINCE",
+				"LISTURL",
+				"LOCKEDBYUSER",
+				"LOCKEDDATE",
+				"LOCKEXPIRES",
+				"LOCKTYPE",
+				"REQUIRESCHECKOUT",
+				"TIMECREATED",
+				"DOCNAMEWITHEXT",
+				"DOCSIZE",
+				"DRILLURL"
+			};
+			// Both report kinds return two tables with a fixed schema. The kind that was not run
+			// is added empty so the report layout still binds.
+			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrAllActivity)
+			{
+				bool isCached = false;
+				string[] sAxulliary = new string[8]
+				{
+					asOfDate,
+					asOfDateEnd,
+					sUsers,
+					userProfilePropertyName,
+					userProfilePropertyValue,
+					FileExtensions,
+					excludeFileNames,
+					fileNamePattern
+				};
+				DataSet dataSet = Traverse(SPLevel.SITECOL, "ACTIVITYBYUSER", sAttributes, sAxulliary, guid, RootType, isCached);
+				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
+				ReportsCommon.createColumns(sAttributes2, dataTable);
+				dataSet.Tables.Add(dataTable);
+				return dataSet;
+			}
+			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrCheckedOutDoc)
+			{
+				string[] sAxulliary2 = new string[10]
+				{
+					sUsers,
+					userProfilePropertyName,
+					userProfilePropertyValue,
+					IncludeDetails.ToString(),
+					"",
+					asOfDate,
+					asOfDateEnd,
+					FileExtensions,
+					excludeFileNames,
+					fileNamePattern
+				};
+				DataSet dataSet2 = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary2, guid, RootType, isCached: false);
+				dataSet2.Tables[0].TableName = "CheckedOutDocReportDS";
+				DataTable dataTable2 = dataSet2.Tables[0].Copy();
+				dataSet2.Tables.Clear();
+				DataTable dataTable3 = new DataTable("Activity_VirtualDS");
+				ReportsCommon.createColumns(sAttributes, dataTable3);
+				dataSet2.Tables.Add(dataTable3);
+				dataSet2.Tables.Add(dataTable2);
+				return dataSet2;
+			}
+			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByUser: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+			return new DataSet();
+		}
+
+		public DataSet GetActivityByDoc(string guid, string RootType, string asOfDate, string asOfDateEnd, string FileExtensions, string excludeFileNames, string fileNamePattern, string sUsers, string SessionId, string userProfilePropertyName, string userProfilePropertyValue, string ReportOnType, bool IncludeDetails, string sCulture)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[13]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"ACTIVITYBYUSERDOC",
+				"WAPURL",
+				"DISPLAYNAME",
+				"LOGGINGDB",
+				"ANALYTICSDB",
+				"LISTSCOPE"
+			};
+			string[] sAttributes2 = new string[28]
+			{
+				"WAPINIT",
+				"WEBGUID",
+				"WEBURL",
+				"WEB",
+				"SITEGUID",
+				"SITEURL",
+				"SITE",
+				"LISTNAME",
+				"LISTGUID",
+				"USERNAME",
+				"USERDISPLAYNAME",
+				"DOCNAME",
+				"FULLURL",
+				"RELATIVEDOCURL",
+				"LASTMODIFIED",
+				"USERSCOUNT",
+				"ISDRAFT",
+				"CHECKEDOUTSINCE",
+				"LISTURL",
+				"LOCKEDBYUSER",
+				"LOCKEDDATE",
+				"LOCKEXPIRES",
+				"LOCKTYPE",
+				"REQUIRESCHECKOUT",
+				"TIMECREATED",
+				"DOCNAMEWITHEXT",
+				"DOCSIZE",
+				"DRILLURL"
+			};
+			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrAllActivity)
+			{
+				bool isCached = false;
+				string[] sAxulliary = new string[8]
+				{
+					asOfDate,
+					asOfDateEnd,
+					sUsers,
+					userProfilePropertyName,
+					userProfilePropertyValue,
+					FileExtensions,
+					excludeFileNames,
+					fileNamePattern
+				};
+				DataSet dataSet = Traverse(SPLevel.SITECOL, "ACTIVITYBYDOC", sAttributes, sAxulliary, guid, RootType, isCached);
+				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
+				ReportsCommon.createColumns(sAttributes2, dataTable);
+				dataSet.Tables.Add(dataTable);
+				return dataSet;
+			}
+			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrCheckedOutDoc)
+			{
+				string[] sAxulliary2 = new string[10]
+				{
+					sUsers,
+					userProfilePropertyName,
+					userProfilePropertyValue,
+					IncludeDetails.ToString(),
+					"",
+					asOfDate,
+					asOfDateEnd,
+					FileExtensions,
+					excludeFileNames,
+					fileNamePattern
+				};
+				DataSet dataSet2 = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary2, guid, RootType, isCached: false);
+				dataSet2.Tables[0].TableName = "CheckedOutDocReportDS";
+				DataTable dataTable2 = dataSet2.Tables[0].Copy();
+				dataSet2.Tables.Clear();
+				DataTable dataTable3 = new DataTable("Activity_VirtualDS");
+				ReportsCommon.createColumns(sAttributes, dataTable3);
+				dataSet2.Tables.Add(dataTable3);
+				dataSet2.Tables.Add(dataTable2);
+				return dataSet2;
+			}
+			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByDoc: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+			return new DataSet();
+		}
+
+		public DataSet GetCheckedOutDocs(string guid, string RootType, string asOfDate, string asOfDateEnd, string FileExtensions, string excludeFileNames, string fileNamePattern, string sUsers, string SessionId, string userProfilePropertyName, string userProfilePropertyValue, string ReportOnType, bool IncludeDetails, string sCulture)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[13]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"ACTIVITYBYUSERDOC",
+				"WAPURL",
+				"DISPLAYNAME",
+				"LOGGINGDB",
+				"ANALYTICSDB",
+				"LISTSCOPE"
+			};
+			string[] sAttributes2 = new string[28]
+			{
+				"WAPINIT",
+				"WEBGUID",
+				"WEBURL",
+				"WEB",
+				"SITEGUID",
+				"SITEURL",
+				"SITE",
+				"LISTNAME",
+				"LISTGUID",
+				"USERNAME",
+				"USERDISPLAYNAME",
+				"DOCNAME",
+				"FULLURL",
+				"RELATIVEDOCURL",
+				"LASTMODIFIED",
+				"USERSCOUNT",
+				"ISDRAFT",
+				"CHECKEDOUTSINCE",
+				"LISTURL",
+				"LOCKEDBYUSER",
+				"LOCKEDDATE",
+				"LOCKEXPIRES",
+				"LOCKTYPE",
+				"REQUIRESCHECKOUT",
+				"TIMECREATED",
+				"DOCNAMEWITHEXT",
+				"DOCSIZE",
+				"DRILLURL"
+			};
+			string[] sAxulliary = new string[10]
+			{
+				sUsers,
+				userProfilePropertyName,
+				userProfilePropertyValue,
+				IncludeDetails.ToString(),
+				"",
+				asOfDate,
+				asOfDateEnd,
+				FileExtensions,
+				excludeFileNames,
+				fileNamePattern
+			};
+			DataSet dataSet = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary, guid, RootType, isCached: false);
+			dataSet.Tables[0].TableName = "CheckedOutDocReportDS";
+			DataTable dataTable = dataSet.Tables[0].Copy();
+			dataSet.Tables.Clear();
+			DataTable dataTable2 = new DataTable("Activity_VirtualDS");
+			ReportsCommon.createColumns(sAttributes, dataTable2);
+			dataSet.Tables.Add(dataTable2);
+			dataSet.Tables.Add(dataTable);
+			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByDoc: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+			return dataSet;
+		}
+
+		public DataSet GetListsStorage(string siteguid, string RootType, string webguid, string SessionId, string culture)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[11]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBGUID",
+				"SITEGUID",
+				"WEBURL",
+				"CONTENTDB",
+				"LIST",
+				"VERSIONING",
+				"IsHidden"
+			};
+			string operation_cd = "LISTSTORAGE";
+			if (string.IsNullOrEmpty(webguid))
+			{
+				webguid = "";
+			}
+			string[] sAxulliary = new string[2]
+			{
+				culture,
+				webguid
+			};
+			return Traverse(SPLevel.WEB, operation_cd, sAttributes, sAxulliary, siteguid, RootType, isCached: false);
+		}
+
+		public DataSet GetSiteHits(bool isCached, string guid, string RootType, string asOfDate, string asOfDateEnd, string SessionId, string upperLevel)
+		{
+			GetCaller(SessionId);
+			return SiteActivityOperation.GetSiteHits(guid, RootType, asOfDate, asOfDateEnd, upperLevel, selection, sCurrentUser, isFromScheduler, TaskID);
+		}
+
+		public DataSet GetWebParts(bool isCached, bool UsedOnly, bool ClosedHiddenOnly, string guid, string RootType, string WebPartNames, string WebPartsLike, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[7]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"WEBURL",
+				"SITEGUID",
+				"WEBGUID",
+				"WEBPART"
+			};
+			string operation_cd = "WEBPARTS";
+			if (UsedOnly)
+			{
+				operation_cd = "WEBPARTSUSED";
+			}
+			string[] sAxulliary;
+			if (RootType == "WEB" && selection != null && selection.Count > 0 && selection[0].type == "WEB")
+			{
+				sAxulliary = new string[4]
+				{
+					WebPartNames,
+					WebPartsLike,
+					ClosedHiddenOnly.ToString(),
+					selection[0].guid.ToString()
+				};
+			}
+			else
+			{
+				sAxulliary = new string[3]
+				{
+					WebPartNames,
+					WebPartsLike,
+					ClosedHiddenOnly.ToString()
+				};
+			}
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+		}
+
+		public DataSet GetTopPages(string guid, string asOfDate, string asOfDateEnd, int iTop, string SessionId)
+		{
+			GetCaller(SessionId);
+			DateTime dateFrom = default(DateTime);
+			DateTime dateTo = default(DateTime);
+			ReportsCommon.ParseInputDates(new string[2]
+			{
+				asOfDate,
+				asOfDateEnd
+			}, ref dateFrom, ref dateTo);
+			DataTable dataTable = SiteActivityDtlOperation.GetTopPages(dateFrom.ToString(), dateTo.ToString(), guid, iTop, selection);
+			if (dataTable == null)
+			{
+				dataTable = new DataTable();
+			}
+			return DataSetWrap(dataTable);
+		}
+
+		public DataSet GetTopSites(string RootType, string guid, string asOfDate, string asOfDateEnd, int iTop, decimal Threshold, string Option, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[0];
+			string[] sAxulliary = new string[6]
+			{
+				asOfDate,
+				asOfDateEnd,
+				iTop.ToString(),
+				Threshold.ToString(),
+				Option,
+				string.Empty
+			};
+			bool isCached = true;
+			return Traverse(SPLevel.CONTENTDB, "GETTOPSITES", sAttributes, sAxulliary, guid, RootType, isCached);
+		}
+
+		private string GetCurrentRptUser(string SessionId)
+		{
+			string result = sCurrentUser;
+			if (!string.IsNullOrEmpty(sCurrentUser))
+			{
+				result = sCurrentUser;
+			}
+			return result;
+		}
+
+		public DataSet GetDuplicateFiles(string guid, string SessionId, int minDuplicateNum, string requestedListBaseTypes, string includeFileExtensions, string excludeFileNames, string fileNamePattern, string sortBy, decimal fileSizeDelta, string sCulture)
+		{
+			string text = "Get Duplicate Files Report: ";
+			try
+			{
+				decimal num = fileSizeDelta;
+				// The size delta is a percentage capped at 100 and passed on as a fraction. For
+				// example 5 gives 0.05.
+				if (decimal.Compare(num, 100m) > 0)
+				{
+					num = 100m;
+				}
+				DuplicateFilesOperation duplicateFilesOperation = new DuplicateFilesOperation(num / 100m);
+				LoggingUtil.WriteTrace(TraceLevel.Info, text + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				string currentReportUser = GetCurrentRptUser(SessionId);
+				DataSet result = duplicateFilesOperation.GetDuplicateFilesDataSet(guid, SessionId, minDuplicateNum, requestedListBaseTypes, includeFileExtensions, excludeFileNames, fileNamePattern, sortBy, sCulture, selection, HttpContext.Current, isFromScheduler, currentReportUser);
+				LoggingUtil.WriteTrace(TraceLevel.Info, text + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				return result;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetDuplicateFiles Error:", e);
+			}
+		}
+
+		public DataSet GetListBaseTypes(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Duplicates_ListBaseTypes", "dsListBaseTypes");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetListBaseTypes: ", e);
+			}
+		}
+
+		public DataSet GetFileExtensions(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Duplicates_FileExtensions", "dsFileExtensions");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetFileExtensions: ", e);
+			}
+		}
+
+		public DataSet GetExcludeFileNames(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Duplicates_ExcludeFileNames", "dsExcludeFileNames");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetExcludeFileNames: ", e);
+			}
+		}
+
+		public DataSet GetExcludeFileNamesForActivityReport(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				List<string> list = new List<string>();
+				// Versions above 12 use the newer exclude list.
+				if (VersionCompatible.VersionNumber > 12)
+				{
+					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref list);
+				}
+				else
+				{
+					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2007.xml", false, ref list);
+				}
+				DataSet dataSet = new DataSet("dsExcludeFileNamesForActivityReport");
+				DataTable dataTable = new DataTable();
+				DataRow dataRow = null;
+				dataTable.Columns.Add("sLabel", typeof(string));
+				dataTable.Columns.Add("sValue", typeof(string));
+				foreach (string item in list)
+				{
+					dataRow = dataTable.NewRow();
+					dataRow["sLabel"] = item;
+					dataRow["sValue"] = item;
+					dataTable.Rows.Add(dataRow);
+				}
+				dataRow = dataTable.NewRow();
+				dataRow["sLabel"] = xcAdminResources.Exclude_FileName_AllBuiltIn;
+				dataRow["sValue"] = "All";
+				dataTable.Rows.Add(dataRow);
+				DataRow dataRow2 = dataTable.NewRow();
+				dataRow2["sLabel"] = xcAdminResources.Exclude_FileName_None;
+				dataRow2["sValue"] = "None";
+				dataTable.Rows.Add(dataRow2);
+				// A copy is sorted by label and then written back, so the "All" and "None" entries
+				// are sorted in with the rest.
+				DataTable dataTable2 = dataTable.Copy();
+				dataTable2.DefaultView.Sort = "sLabel ASC";
+				dataTable.Rows.Clear();
+				foreach (DataRowView defaultView in dataTable2.DefaultView)
+				{
+					dataRow = dataTable.NewRow();
+					dataRow["sLabel"] = defaultView["sLabel"];
+					dataRow["sValue"] = defaultView["sValue"];
+					dataTable.Rows.Add(dataRow);
+				}
+				dataTable.AcceptChanges();
+				dataSet.Tables.Add(dataTable);
+				return dataSet;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetExcludeFileNamesForActivity: ", e);
+			}
+		}
+
+		public DataSet GetSortByClause(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Duplicates_SortByClause", "dsSortBy");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetSortByClause: ", e);
+			}
+		}
+
+		public DataSet GetSolutionType(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "SolutionTypes", "dsSolutionType");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetSolutionType: ", e);
+			}
+		}
+
+		private DataSet GetExtremesSiteCollData(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string Option, string SessionId, bool isCached, string UrlFilter, string StartDate, string EndDate)
+		{
+			string text = sCurrentUser;
+			DataSet dataSet = null;
+			string[] sAttributes = new string[0];
+			string text2 = string.IsNullOrEmpty(UrlFilter) ? string.Empty : UrlFilter.Trim();
+			string[] sAxulliary = new string[7]
+			{
+				asOfDate,
+				iTop.ToString(),
+				Threshold.ToString(),
+				Option,
+				text2,
+				StartDate,
+				EndDate
+			};
+			List<PTTreeNode> list = null;
+			if (ExtremeReportsOperation.IsLowerNodeTypeSelected(selection))
+			{
+				list = ExtremeReportsOperation.GetAcceptableSelection(selection);
+			}
+			else
+			{
+				list = selection;
+			}
+			// The cached path reads GETTOPSITES. For most active ("AD") it drops zero-activity
+			// rows. For least active ("AA") with no rows it adds zero-activity sites. Both then
+			// remove duplicate site collections.
+			if (isCached)
+			{
+				dataSet = Traverse(SPLevel.CONTENTDB, "GETTOPSITES", sAttributes, sAxulliary, guid, RootType, isCached: true);
+				if (Option == "AD")
+				{
+					dataSet = ExtremeReportsOperation.FilterOutZeroActivityRowsForCached(dataSet);
+				}
+				if (Option == "AA" && dataSet.Tables[0] != null && dataSet.Tables[0].Rows.Count == 0)
+				{
+					dataSet = ExtremeReportsOperation.AddZeroActivitySiteCollDataForCached(dataSet, iTop, Threshold, UrlFilter, asOfDate, text, list, HttpContext.Current, isFromScheduler, StartDate, EndDate);
+				}
+				if (Option == "AD" || Option == "AA")
+				{
+					dataSet = ExtremeReportsOperation.FilterDuplicateSiteCollectionsForCached(dataSet);
+				}
+			}
+			else
+			{
+				bool showZeroActivity = Option == "AD" || Option == "AA";
+				bool showLargest = Option == "AD" || Option == "SD";
+				dataSet = ExtremeReportsOperation.GetLiveSiteCollUsageData(showZeroActivity, showLargest, guid, asOfDate, iTop, Threshold, UrlFilter, list, HttpContext.Current, isFromScheduler, text, StartDate, EndDate);
+			}
+			ExtremeReportsOperation.AddRankColumn(dataSet);
+			return dataSet;
+		}
+
+		private DataSet GetExtremesSiteCollDataSet(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string SessionId, bool isCached, string RequestedUsageType, string UrlFilter, string rptUsageType, string traceDescr, string methodName, string StartDate, string EndDate)
+		{
+			try
+			{
+				DataSet dataSet = null;
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				string option = string.Empty;
+				// The report code maps to a top mode: SMA to AD, SLA to AA, SLS to SD and SSS to
+				// SA.
+				switch (rptUsageType)
+				{
+				case "SMA":
+					option = "AD";
+					break;
+				case "SLA":
+					option = "AA";
+					break;
+				case "SLS":
+					option = "SD";
+					break;
+				case "SSS":
+					option = "SA";
+					break;
+				}
+				// RequestedUsageType is matched by substring, so "ALL", an empty value or any
+				// value that contains this report code runs the report. Anything else gives a
+				// blank table with the same schema.
+				if (string.IsNullOrEmpty(RequestedUsageType) || RequestedUsageType == "ALL" || RequestedUsageType.IndexOf(rptUsageType) >= 0)
+				{
+					dataSet = GetExtremesSiteCollData(RootType, guid, asOfDate, iTop, Threshold, option, SessionId, isCached, UrlFilter, StartDate, EndDate);
+				}
+				else
+				{
+					dataSet = ExtremeReportsOperation.GetBlankSiteCollUsageData();
+				}
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				UserNameCleaner.CleanLoginNames(dataSet, new List<string>
+				{
+					"Author",
+					"Owner"
+				});
+				return dataSet;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception(methodName + ":", e);
+			}
+		}
+
+		private DataSet GetWebExtremesData(string guid, string StartDate, string EndDate, int iTop, decimal Threshold, string SessionId, string RequestedSiteDefinition, string UrlFilter, string rptUsageType, bool isActivity, bool isTop, bool isCached)
+		{
+			string text = sCurrentUser;
+			DataSet dataSet = null;
+			dataSet = ((!isActivity) ? ExtremeReportsOperation.GetSiteStorageData(isTop, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, text) : ExtremeReportsOperation.GetSiteAnalytics(isTop, isCached, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, text, rptUsageType));
+			ExtremeReportsOperation.AddRankColumn(dataSet);
+			return dataSet;
+		}
+
+		private DataSet GetWebExtremesDataSet(bool isActivity, bool isTop, bool isCached, string guid, string StartDate, string EndDate, int iTop, decimal activityThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string UrlFilter, string rptUsageType, string traceDescr, string methodName)
+		{
+			try
+			{
+				DataSet dataSet = null;
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				decimal threshold = isActivity ? activityThreshold : storageThreshold;
+				dataSet = ((string.IsNullOrEmpty(RequestedUsageType) || RequestedUsageType == "ALL" || RequestedUsageType.IndexOf(rptUsageType) >= 0) ? GetWebExtremesData(guid, StartDate, EndDate, iTop, threshold, SessionId, RequestedSiteDefinition, UrlFilter, rptUsageType, isActivity, isTop, isCached) : ExtremeReportsOperation.GetBlankWebUsageData());
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				UserNameCleaner.CleanLoginNames(dataSet, new List<string>
+				{
+					"Author"
+				});
+				return dataSet;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception(methodName + ":", e);
+			}
+		}
+
+		private DataSet GetListExtremesData(ListReportSelector rptSelector, bool isStorage, bool isTop, string guid, string RootType, int iTop, decimal Threshold, string SessionId, string RequestedSiteDefinition, string RequestedListTemplate, bool showHiddenLists, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string currentReportUser = GetCurrentRptUser(SessionId);
+			DataSet dataSet = ExtremeReportsOperation.GetListDataSet(rptSelector, isStorage, isTop, guid, RootType, iTop, Threshold, RequestedSiteDefinition, RequestedListTemplate, selection, HttpContext.Current, isFromScheduler, showHiddenLists, sCulture, UrlFilter, asOfDate, currentReportUser, UMData, TaskID, StartDate, EndDate);
+			ExtremeReportsOperation.AddRankColumn(dataSet);
+			return dataSet;
+		}
+
+		private DataSet GetListExtremesDataSet(ListReportSelector rptSelector, bool isStorage, bool isTop, string guid, string RootType, int iTop, decimal itemThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string asOfDate, string rptUsageType, string traceDescr, string methodName, string StartDate, string EndDate)
+		{
+			try
+			{
+				DataSet dataSet = null;
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				decimal threshold = isStorage ? storageThreshold : itemThreshold;
+				if (string.IsNullOrEmpty(RequestedUsageType) || RequestedUsageType == "ALL" || RequestedUsageType.IndexOf(rptUsageType) >= 0)
+				{
+					// LILA and PLA always give a blank table, even when they are requested.
+					dataSet = ((rptUsageType == "LILA" || rptUsageType == "PLA") ? ExtremeReportsOperation.GetBlankListUsageData(rptSelector) : GetListExtremesData(rptSelector, isStorage, isTop, guid, RootType, iTop, threshold, SessionId, RequestedSiteDefinition, RequestedListTemplate, !omitHiddenLists, sCulture, UrlFilter, asOfDate, StartDate, EndDate));
+				}
+				else
+				{
+					dataSet = ExtremeReportsOperation.GetBlankListUsageData(rptSelector);
+				}
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceDescr + ": End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				UserNameCleaner.CleanLoginNames(dataSet, new List<string>
+				{
+					"Author",
+					"Owner",
+					"ItemCreatedBy"
+				});
+				return dataSet;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception(methodName + ":", e);
+			}
+		}
+
+		public DataSet GetWebMostActive(string guid, string StartDate, string EndDate, int iTop, decimal activityThreshold, decimal storageThreshold, string SessionId, bool isCached, string RequestedUsageType, string RequestedSiteDefinition, string UrlFilter)
+		{
+			bool isActivity = true;
+			bool isTop = true;
+			return GetWebExtremesDataSet(isActivity, isTop, isCached, guid, StartDate, EndDate, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, UrlFilter, "WMA", "Extremes Report - Most Active Sites", "GetWebMostActive");
+		}
+
+		public DataSet GetWebLeastActive(string guid, string StartDate, string EndDate, int iTop, decimal activityThreshold, decimal storageThreshold, string SessionId, bool isCached, string RequestedUsageType, string RequestedSiteDefinition, string UrlFilter)
+		{
+			bool isActivity = true;
+			bool isTop = false;
+			return GetWebExtremesDataSet(isActivity, isTop, isCached, guid, StartDate, EndDate, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, UrlFilter, "WLA", "Extremes Report - Least Active Sites", "GetWebLeastActive");
+		}
+
+		public DataSet GetWebLargestStorage(string guid, string StartDate, string EndDate, int iTop, decimal activityThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string UrlFilter)
+		{
+			bool isActivity = false;
+			bool isTop = true;
+			bool isCached = false;
+			return GetWebExtremesDataSet(isActivity, isTop, isCached, guid, StartDate, EndDate, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, UrlFilter, "WLS", "Extremes Report - Sites with Largest Storage", "GetWebLargestStorage");
+		}
+
+		public DataSet GetWebSmallestStorage(string guid, string StartDate, string EndDate, int iTop, decimal activityThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string UrlFilter)
+		{
+			bool isActivity = false;
+			bool isTop = false;
+			bool isCached = false;
+			return GetWebExtremesDataSet(isActivity, isTop, isCached, guid, StartDate, EndDate, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, UrlFilter, "WSS", "Extremes Report - Sites with Smallest Storage", "GetWebSmallestStorage");
+		}
+
+		public DataSet GetListLargestStorage(string guid, int iTop, decimal itemThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.Lists;
+			bool isStorage = true;
+			bool isTop = true;
+			string rootType = string.Empty;
+			string asOfDate = null;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LLS", "Extremes Report - Lists with Largest Storage", "GetListLargestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetListSmallestStorage(string guid, int iTop, decimal itemThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.Lists;
+			bool isStorage = true;
+			bool isTop = false;
+			string rootType = string.Empty;
+			string asOfDate = null;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LSS", "Extremes Report - Lists with Smallest Storage", "GetListSmallestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetListLargestItemNum(string guid, int iTop, decimal itemThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.Lists;
+			bool isStorage = false;
+			bool isTop = true;
+			string rootType = string.Empty;
+			string asOfDate = null;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LLIN", "Extremes Report - Lists with Largest Number of Items", "GetListLargestItemNum", StartDate, EndDate);
+		}
+
+		public DataSet GetListSmallestItemNum(string guid, int iTop, decimal itemThreshold, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.Lists;
+			bool isStorage = false;
+			bool isTop = false;
+			string rootType = string.Empty;
+			string asOfDate = null;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LSIN", "Extremes Report - Lists with Smallest Number of Items", "GetListSmallestItemNum", StartDate, EndDate);
+		}
+
+		public DataSet GetSiteCollMostActive(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string SessionId, bool isCached, string RequestedUsageType, string UrlFilter, string StartDate, string EndDate)
+		{
+			return GetExtremesSiteCollDataSet(RootType, guid, asOfDate, iTop, Threshold, SessionId, isCached, RequestedUsageType, UrlFilter, "SMA", "Extremes Report - Most Active Site Collections", "GetSiteCollMostActive", StartDate, EndDate);
+		}
+
+		public DataSet GetSiteCollLeastActive(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string SessionId, bool isCached, string RequestedUsageType, string UrlFilter, string StartDate, string EndDate)
+		{
+			return GetExtremesSiteCollDataSet(RootType, guid, asOfDate, iTop, Threshold, SessionId, isCached, RequestedUsageType, UrlFilter, "SLA", "Extremes Report - Least Active Site Collections", "GetSiteCollLeastActive", StartDate, EndDate);
+		}
+
+		public DataSet GetSiteCollLargestStorage(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string SessionId, bool isCached, string RequestedUsageType, string UrlFilter, string StartDate, string EndDate)
+		{
+			return GetExtremesSiteCollDataSet(RootType, guid, asOfDate, iTop, Threshold, SessionId, isCached, RequestedUsageType, UrlFilter, "SLS", "Extremes Report - Site Collections with Largest Storage", "GetSiteCollLargestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetSiteCollSmallestStorage(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string SessionId, bool isCached, string RequestedUsageType, string UrlFilter, string StartDate, string EndDate)
+		{
+			return GetExtremesSiteCollDataSet(RootType, guid, asOfDate, iTop, Threshold, SessionId, isCached, RequestedUsageType, UrlFilter, "SSS", "Extremes Report - Site Collections with Smallest Storage", "GetSiteCollSmallestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetListItemLargestStorage(string guid, int iTop, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.ListItems;
+			bool isStorage = true;
+			bool isTop = true;
+			string rootType = string.Empty;
+			decimal itemThreshold = -1m;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LILS", "Extremes Report - List Items with Largest Storage", "GetListItemLargestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetListItemSmallestStorage(string guid, int iTop, decimal storageThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			ListReportSelector rptSelector = ListReportSelector.ListItems;
+			bool isStorage = true;
+			bool isTop = false;
+			string rootType = string.Empty;
+			decimal itemThreshold = -1m;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, itemThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, asOfDate, "LISS", "Extremes Report - List Items with Smallest Storage", "GetListItemSmallestStorage", StartDate, EndDate);
+		}
+
+		public DataSet GetMostActiveListItems(string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, true);
+			ListReportSelector rptSelector = ListReportSelector.ListItems;
+			bool isStorage = false;
+			bool isTop = true;
+			string rootType = string.Empty;
+			decimal storageThreshold = -1m;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, substituteDate, "LIMA", "Extremes Report - Most Active List Items", "GetMostActiveListItems", StartDate, EndDate);
+		}
+
+		public DataSet GetLeastActiveListItems(string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string RequestedListTemplate, bool omitHiddenLists, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, true);
+			ListReportSelector rptSelector = ListReportSelector.ListItems;
+			bool isStorage = false;
+			bool isTop = false;
+			string rootType = string.Empty;
+			decimal storageThreshold = -1m;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, RequestedListTemplate, omitHiddenLists, sCulture, UrlFilter, substituteDate, "LILA", "Extremes Report - Least Active List Items", "GetLeastActiveListItems", StartDate, EndDate);
+		}
+
+		public DataSet GetMostActivePages(string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, false);
+			ListReportSelector rptSelector = ListReportSelector.Pages;
+			bool isStorage = false;
+			bool isTop = true;
+			string rootType = string.Empty;
+			decimal storageThreshold = -1m;
+			string selectedListTemplates = null;
+			bool omitHiddenLists = false;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, selectedListTemplates, omitHiddenLists, sCulture, UrlFilter, substituteDate, "PMA", "Extremes Report - Most Active Pages", "GetMostActivePages", StartDate, EndDate);
+		}
+
+		public DataSet GetLeastActivePages(string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, false);
+			ListReportSelector rptSelector = ListReportSelector.Pages;
+			bool isStorage = false;
+			bool isTop = false;
+			string rootType = string.Empty;
+			decimal storageThreshold = -1m;
+			string selectedListTemplates = null;
+			bool omitHiddenLists = false;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, rootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, selectedListTemplates, omitHiddenLists, sCulture, UrlFilter, substituteDate, "PLA", "Extremes Report - Least Active Pages", "GetLeastActivePages", StartDate, EndDate);
+		}
+
+		public DataSet GetMostActiveUsers(string RootType, string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, false);
+			ListReportSelector rptSelector = ListReportSelector.Users;
+			bool isStorage = false;
+			bool isTop = true;
+			decimal storageThreshold = -1m;
+			string selectedListTemplates = null;
+			bool omitHiddenLists = false;
+			DataSet listExtremesDataSet = GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, RootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, selectedListTemplates, omitHiddenLists, sCulture, UrlFilter, substituteDate, "UMA", "Extremes Report - Most Active Users", "GetMostActiveUsers", StartDate, EndDate);
+			// When there are no most-active users, the least-active query runs as a fallback, but
+			// only if UMA or ALL was requested.
+			if (listExtremesDataSet == null || listExtremesDataSet.Tables[0].Rows.Count == 0)
+			{
+				if (RequestedUsageType == "UMA" || RequestedUsageType == "ALL")
+				{
+					listExtremesDataSet = GetListExtremesDataSet(rptSelector, isStorage, false, guid, RootType, iTop, activityThreshold, storageThreshold, SessionId, "ULA", RequestedSiteDefinition, selectedListTemplates, omitHiddenLists, sCulture, UrlFilter, substituteDate, "ULA", "Extremes Report - Most Active Users", "GetLeastActiveUsers", StartDate, EndDate);
+				}
+			}
+			return listExtremesDataSet;
+		}
+
+		public DataSet GetLeastActiveUsers(string RootType, string guid, int iTop, decimal activityThreshold, string SessionId, string RequestedUsageType, string RequestedSiteDefinition, string sCulture, string UrlFilter, string asOfDate, string StartDate, string EndDate)
+		{
+			string substituteDate = ExtremeReportsOperation.GetSubstituteDate(asOfDate, false);
+			ListReportSelector rptSelector = ListReportSelector.Users;
+			bool isStorage = false;
+			bool isTop = false;
+			decimal storageThreshold = -1m;
+			string selectedListTemplates = null;
+			bool omitHiddenLists = false;
+			return GetListExtremesDataSet(rptSelector, isStorage, isTop, guid, RootType, iTop, activityThreshold, storageThreshold, SessionId, RequestedUsageType, RequestedSiteDefinition, selectedListTemplates, omitHiddenLists, sCulture, UrlFilter, substituteDate, "ULA", "Extremes Report - Least Active Users", "GetLeastActiveUsers", StartDate, EndDate);
+		}
+
+		public DataSet GetUsageTypes(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Usage_UsageTypes", "UsageTypes");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetUsageTypes: ", e);
+			}
+		}
+
+		public DataSet GetSiteDefinitions(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				DataTable siteDefinitions = ReportsCommon.GetSiteDefinitions(sCulture);
+				DataSet dataSet = new DataSet("SiteDefinitions");
+				if (siteDefinitions != null)
+				{
+					dataSet.Tables.Add(siteDefinitions);
+				}
+				return dataSet;
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetSiteDefinitions: ", e);
+			}
+		}
+
+		public DataSet GetListTypes(string SessionId, string sCulture)
+		{
+			try
+			{
+				GetCaller(SessionId);
+				return ReportsCommon.GetDropdownCodes(sCulture, SessionId, "Usage_ListBaseTypes", "ListBaseTypes");
+			}
+			catch (Exception e)
+			{
+				LoggingUtil.WriteTrace(TraceLevel.Error, e.ToString(), xcDataManager.DataSwitch);
+				throw new Exception("GetListTypes: ", e);
+			}
+		}
+
+		public DataSet GetPageData(string sFullURL, string guid, string asOfDate, string asOfDateEnd, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataSet dataSet = new DataSet("UserData");
+			DateTime dateFrom = default(DateTime);
+			DateTime dateTo = default(DateTime);
+			ReportsCommon.ParseInputDates(new string[2]
+			{
+				asOfDate,
+				asOfDateEnd
+			}, ref dateFrom, ref dateTo);
+			DataTable pageData = SiteActivityDtlOperation.GetPageData(dateFrom.ToString(), dateTo.ToString(), guid, sFullURL);
+			if (pageData != null)
+			{
+				ReportsCommon.Check42Many(pageData, isFromScheduler);
+				dataSet.Tables.Add(pageData);
+			}
+			return dataSet;
+		}
+
+		public DataSet GetRecBin(string sCulture, string guid, string RootType, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[7]
+			{
+				"WAPINIT",
+				"SITE",
+				"SITEGUID",
+				"WEB",
+				"WEBGUID",
+				"WEBURL",
+				"BIN"
+			};
+			string operation_cd = "RECBIN";
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sCulture, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetAnomalousActivity(string sCulture, string guid, string RootType, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataSet dataSet = new DataSet("UserData");
+			DataTable cachedAnomalousActivity = ReportsCommon.GetCachedAnomalousActivity();
+			if (cachedAnomalousActivity != null)
+			{
+				dataSet.Tables.Add(cachedAnomalousActivity);
+			}
+			return dataSet;
+		}
+
+		public DataSet GetFiles(string siteguid, string webguid, string RootType, string SessionId, string MaxFiles)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[9]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"WEBURL",
+				"VERSION",
+				"CONTENTDB",
+				"FILESINFO",
+				"rowOrder",
+				"VERSIONING"
+			};
+			string operation_cd = "GETFILES";
+			string[] sAxulliary = new string[2]
+			{
+				webguid,
+				MaxFiles
+			};
+			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, siteguid, RootType, isCached: false);
+			DataTable dataTable = dataSet.Tables[0].Clone();
+			// Only files larger than zero are kept, largest first, and rowOrder is set to the rank
+			// counting from 0.
+			DataRow[] array = dataSet.Tables[0].Select("Size > 0", "Size DESC");
+			int num = 0;
+			DataRow[] array2 = array;
+			foreach (DataRow dataRow in array2)
+			{
+				DataRow dataRow2 = dataTable.NewRow();
+				dataRow2.ItemArray = dataRow.ItemArray;
+				dataRow2.SetField("rowOrder", num);
+				dataTable.Rows.Add(dataRow2);
+				num++;
+			}
+			dataSet.Tables.Clear();
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet GetWAPSummary(bool blnGetContentDBs, string asOfDate, string SessionId)
+		{
+			GetCaller(SessionId);
+			return SummaryWapOperation.GetWAPSummary(asOfDate, selection, HttpContext.Current);
+		}
+
+		public DataSet GetServerSummary(string SessionId, bool DisplayWMI)
+		{
+			GetCaller(SessionId);
+			return ServersOperation.GetServerSummary(selection, HttpContext.Current, sCurrentUser, isFromScheduler, DisplayWMI);
+		}
+
+		public DataSet GetWapServiceAppsOnFarm(string SessionId)
+		{
+			GetCaller(SessionId);
+			return VersionCompatible.GetWapServiceAppsOnFarm(selection, HttpContext.Current, sCurrentUser, isFromScheduler);
+		}
+
+		public DataSet GetTaskUsers(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[0];
+			if (!string.IsNullOrEmpty(culture))
+			{
+				// This changes the culture for the rest of the thread, not just for this call.
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+			}
+			return Traverse(SPLevel.Farm, "GETTASKUSERS", sAttributes, "", "", "FARM", true);
+		}
+
+		public DataSet GetFirstTaskDate(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataTable firstTaskDate = ReportsCommon.GetFirstTaskDate(culture);
+			return DataSetWrap(firstTaskDate);
+		}
+
+		public DataSet GetTaskTypes(string culture, string SessionId)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[0];
+			if (!string.IsNullOrEmpty(culture))
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+			}
+			return Traverse(SPLevel.Farm, "GETTASKTYPES", sAttributes, "", "", "FARM", true);
+		}
+
+		public DataSet GetTaskAudit(string culture, string Administrator, string TaskType, string StartDate, string EndDate, string sSearch, string TaskID, string SessionId, string FarmId)
+		{
+			string currentReportUser = GetCurrentRptUser(SessionId);
+			DataTable taskAudit = ReportsCommon.GetTaskAudit(culture, Administrator, TaskType, StartDate, EndDate, sSearch, TaskID, FarmId, isFromScheduler, currentReportUser);
+			return DataSetWrap(taskAudit);
+		}
+
+		public DataSet GetSubmissionResults(string culture, string SubmissionId, string SessionId)
+		{
+			string currentReportUser = GetCurrentRptUser(SessionId);
+			DataTable submissionResults = ReportsCommon.GetSubmissionResults(culture, SubmissionId, currentReportUser);
+			return DataSetWrap(submissionResults);
+		}
+
+		public DataSet GetScanResultsReport(string listName, string listType, string versionSettings, string guid, string RootType, string SessionId, string listguid, string webguid, string taskid, string asOfDateStart, string asOfDateEnd, bool isCached, string FilterBySearchTerm, out bool HasErrors)
+		{
+			HasErrors = false;
+			DataSet dataSet = new DataSet("xcScanResults");
+			// The end date is moved to 23:59:59 of that day, so the whole end day is included.
+			DateTime dateTime = DateTime.Parse(asOfDateEnd).AddDays(1.0).AddSeconds(-1.0);
+			asOfDateEnd = dateTime.ToString();
+			if (TestMode)
+			{
+				dataSet.Tables.Add(FillxcScanResults());
+			}
+			else
+			{
+				string[] sAxulliary = new string[4]
+				{
+					asOfDateStart,
+					asOfDateEnd,
+					isCached.ToString(),
+					FilterBySearchTerm
+				};
+				string[] sAttributes = new string[13]
+				{
+					"FARMGUID",
+					"WAPGUID",
+					"SITEGUID",
+					"WEBGUID",
+					"LISTGUID",
+					"SITEURL",
+					"WEBURL",
+					"LISTURL",
+					"xcScanResults",
+					"ITEMNAME",
+					"DOCSTATUS",
+					"SUBSTATUS",
+					"TERMID"
+				};
+				dataSet = Traverse(SPLevel.WEB, OpNamesC.SCMRESULT, sAttributes, sAxulliary, guid, RootType, isCached, ref HasErrors);
+			}
+			if (!string.IsNullOrEmpty(FilterBySearchTerm))
+			{
+				// Search terms are matched without case and with trimming. With no match, the
+				// table is replaced by an empty one with no columns.
+				if (dataSet.Tables[0].AsEnumerable().Any((DataRow row) => FilterBySearchTerm.Trim().ToUpper() == Convert.ToString(row.Field<string>("TERMNAME")).Trim().ToUpper()))
+				{
+					DataTable table = dataSet.Tables[0].AsEnumerable().Where((DataRow r) => r.Field<string>("TERMNAME").Trim().ToUpper() == FilterBySearchTerm.Trim().ToUpper()).CopyToDataTable();
+					dataSet.Tables.Remove(dataSet.Tables[0]);
+					dataSet.Tables.Add(table);
+				}
+				else
+				{
+					DataTable dataTable = new DataTable();
+					if (dataSet.Tables.Count >= 1)
+					{
+						dataSet.Tables.Remove(dataSet.Tables[0]);
+						dataSet.Tables.Add(dataTable);
+					}
+					return dataSet;
+				}
+			}
+			return dataSet;
+		}
+
+		public bool TestMode => SNames.IsTrue("TESTSCANRESULTSREPORT");
+
+		private DataTable FillxcScanResults()
+		{
+			DataTable dataTable = new DataTable();
+			dataTable.Columns.Add("FARMGUID", typeof(string));
+			dataTable.Columns.Add("WAPGUID", typeof(string));
+			dataTable.Columns.Add("SITEGUID", typeof(string));
+			dataTable.Columns.Add("WEBGUID", typeof(string));
+			dataTable.Columns.Add("LISTGUID", typeof(string));
+			dataTable.Columns.Add("WAPNAME", typeof(string));
+			dataTable.Columns.Add("SITENAME", typeof(string));
+			dataTable.Columns.Add("SITEURL", typeof(string));
+			dataTable.Columns.Add("WEBNAME", typeof(string));
+			dataTable.Columns.Add("WEBURL", typeof(string));
+			dataTable.Columns.Add("LISTNAME", typeof(string));
+			dataTable.Columns.Add("LISTURL", typeof(string));
+			dataTable.Columns.Add("ITEMNO", typeof(string));
+			dataTable.Columns.Add("ITEMNAME", typeof(string));
+			dataTable.Columns.Add("TERMNAME", typeof(string));
+			for (int i = 1; i < 11; i++)
+			{
+				DataRow dataRow = dataTable.NewRow();
+				dataRow["FARMGUID"] = $"Farm GUID {i}";
+				dataRow["WAPGUID"] = $"WAP GUID {i}";
+				dataRow["SITEGUID"] = $"Site GUID {i}";
+				dataRow["WEBGUID"] = $"Web GUID {i}";
+				dataRow["LISTGUID"] = $"List GUID {i}";
+				dataRow["WAPNAME"] = $"WAP Name {i}";
+				dataRow["SITENAME"] = $"Site Name {i}";
+				dataRow["SITEURL"] = $"Site URL {i}";
+				dataRow["WEBNAME"] = $"Web Name {i}";
+				dataRow["WEBURL"] = $"Web URL {i}";
+				dataRow["LISTNAME"] = $"List Name {i}";
+				dataRow["LISTURL"] = $"List URL {i}";
+				dataRow["ITEMNO"] = $"Item NO {i}";
+				dataRow["ITEMNAME"] = $"Item Name {i}";
+				dataRow["TERMNAME"] = $"Term Name {i}";
+				dataTable.Rows.Add(dataRow);
+			}
+			return dataTable;
+		}
+
+		public DataSet GetProjectActivity(string culture, string StartDate, string EndDate, string ProjectUID, string ResourceUID, string TaskStatus, string AssignmentStatus, string TaskNameContains)
+		{
+			string currentReportUser = GetCurrentRptUser("");
+			DataTable projectActivity = ReportsCommon.GetProjectActivity(culture, StartDate, EndDate, ProjectUID, ResourceUID, TaskStatus, AssignmentStatus, TaskNameContains, isFromScheduler, currentReportUser);
+			return DataSetWrap(projectActivity);
+		}
+
+		public DataSet GetProjects()
+		{
+			DataTable projectDropDown = ReportsCommon.GetProjectDropDown("GET_PROJECTS");
+			return DataSetWrap(projectDropDown);
+		}
+
+		public DataSet GetProjectResources()
+		{
+			DataTable projectDropDown = ReportsCommon.GetProjectDropDown("GET_PROJECT_RESOURCES");
+			return DataSetWrap(projectDropDown);
+		}
+
+		public DataSet GetTaskStatusCodes()
+		{
+			DataTable taskStatusCodes = ReportsCommon.GetTaskStatusCodes();
+			return DataSetWrap(taskStatusCodes);
+		}
+
+		public DataSet GetScheduledJobs(string culture, string StartDate, string EndDate, string SessionId, string FarmId, string ScheduleStatus, bool SuppressChildren, string JobName, string JobTypes, string sURLBase, int nUserId, int isAdmin)
+		{
+			Dictionary<string, object> dictionary = new Dictionary<string, object>();
+			string text = "";
+			string text2 = "";
+			if (ScheduleStatus.Contains(xcAdminResources.ALL))
+			{
+				ScheduleStatus = string.Empty;
+			}
+			else
+			{
+				List<string> list = ScheduleStatus.Split(',').ToList();
+				string text3 = "Cancelling";
+				string text4 = "Cancelled";
+				foreach (string item in list)
+				{
+					if (item == xcAdminResources.CancellingJob || item == xcAdminResources.CancelledJob)
+					{
+						string text5 = (item == xcAdminResources.CancellingJob) ? text3 : text4;
+						text = ((!string.IsNullOrEmpty(text)) ? (text + "," + text5) : text5);
+					}
+					else
+					{
+						text2 = ((!string.IsNullOrEmpty(text2)) ? (text2 + "," + item) : item);
+					}
+				}
+			}
+			dictionary.Add("@STARTDATE", StartDate);
+			dictionary.Add("@ENDDATE", EndDate);
+			dictionary.Add("@SCHEDSTATUS", text2);
+			dictionary.Add("@JOBSTATUS", text);
+			// Single quotes are doubled in the job name before it is passed on.
+			dictionary.Add("@JOBNAME", JobName.Trim().Replace("'", "''"));
+			dictionary.Add("@SUPPRESSCHILD", SuppressChildren);
+			dictionary.Add("@JOBTYPES", JobTypes);
+			GetCaller(SessionId);
+			DataTable scheduledJobs = ReportsCommon.GetScheduledJobs(culture, nUserId, isFromScheduler, isAdmin, FarmId, sURLBase, dictionary);
+			DataTable dt = new DataTable();
+			CoreCommon.AddLinkStringColumn(sURLBase, SessionId, ref scheduledJobs, ref dt);
+			scheduledJobs.Clear();
+			return DataSetWrap(dt);
+		}
+
+		public DataSet GetScheduledJobAudit(string culture, string StartDate, string EndDate, int ScheduledJobId, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataTable scheduledJobAudit = ReportsCommon.GetScheduledJobAudit(culture, StartDate, EndDate, ScheduledJobId, isFromScheduler);
+			return DataSetWrap(scheduledJobAudit);
+		}
+
+		public DataSet GetServerWmiData()
+		{
+			return ReportsCommon.GetServerWmiData();
+		}
+
+		public DataSet GetScheduleStatusCodes()
+		{
+			DataTable scheduleStatusCodes = ReportsCommon.GetScheduleStatusCodes();
+			return DataSetWrap(scheduleStatusCodes);
+		}
+
+		public DataSet GetScheduledJobTypes()
+		{
+			DataTable scheduledJobTypes = ReportsCommon.GetScheduledJobTypes();
+			return DataSetWrap(scheduledJobTypes);
+		}
+
+		private DataSet GetBackups(string SiteGuid, string WebGuid, bool addNowRow)
+		{
+			DataTable availablePermissionsBackups = ReportsCommon.GetAvailablePermissionsBackups(SiteGuid, WebGuid);
+			DataTable dataTable = new DataTable();
+			dataTable.Columns.Add("BACKUPNAME", typeof(string));
+			dataTable.Columns.Add("BACKUPVALUE", typeof(string));
+			DataRow dataRow = dataTable.NewRow();
+			dataRow = dataTable.NewRow();
+			dataRow["BACKUPVALUE"] = "-1";
+			dataRow["BACKUPNAME"] = xcAdminResources.Select;
+			dataTable.Rows.Add(dataRow);
+			if (addNowRow)
+			{
+				DataRow dataRow2 = dataTable.NewRow();
+				dataRow2 = dataTable.NewRow();
+				// 0 stands for the live "now" snapshot, which GetUserRightsChanges reads when
+				// ChangesTo is "0". -1 is the empty choice.
+				dataRow2["BACKUPVALUE"] = 0;
+				dataRow2["BACKUPNAME"] = xcAdminResources.Now;
+				dataTable.Rows.Add(dataRow2);
+			}
+			foreach (DataRow row in availablePermissionsBackups.Rows)
+			{
+				dataRow = dataTable.NewRow();
+				dataRow["BACKUPVALUE"] = row["BackupId"];
+				dataRow["BACKUPNAME"] = row["BackupDtTime"].ToString();
+				dataTable.Rows.Add(dataRow);
+			}
+			return DataSetWrap(dataTable);
+		}
+
+		public DataSet GetBackupsFrom(string SiteGuid, string WebGuid)
+		{
+			return GetBackups(SiteGuid, WebGuid, addNowRow: false);
+		}
+
+		public DataSet GetBackupsTo(string SiteGuid, string WebGuid)
+		{
+			return GetBackups(SiteGuid, WebGuid, addNowRow: true);
+		}
+
+		public DataSet GetTopModes()
+		{
+			DataTable dataTable = new DataTable();
+			dataTable.Columns.Add("sLabel", typeof(string));
+			dataTable.Columns.Add("sValue", typeof(string));
+			DataRow dataRow = dataTable.NewRow();
+			dataRow = dataTable.NewRow();
+			dataRow["sLabel"] = xcAdminResources.MostActive;
+			dataRow["sValue"] = "AD";
+			dataTable.Rows.Add(dataRow);
+			dataRow = dataTable.NewRow();
+			dataRow["sLabel"] = xcAdminResources.LeastActive;
+			dataRow["sValue"] = "AA";
+			dataTable.Rows.Add(dataRow);
+			dataRow = dataTable.NewRow();
+			dataRow["sLabel"] = xcAdminResources.LargestStorage;
+			dataRow["sValue"] = "SD";
+			dataTable.Rows.Add(dataRow);
+			dataRow = dataTable.NewRow();
+			dataRow["sLabel"] = xcAdminResources.SmallestStorage;
+			dataRow["sValue"] = "SA";
+			dataTable.Rows.Add(dataRow);
+			return DataSetWrap(dataTable);
+		}
+
+		public DataSet GetReportSelection()
+		{
+			if (selection == null)
+			{
+				selection = new List<PTTreeNode>();
+			}
+			// With no selection, the whole farm is selected with all its children.
+			if (selection.Count == 0)
+			{
+				PTTreeNode farmNode = SPAccess.getFarmNode();
+				farmNode.AllChildren = true;
+				farmNode.image = Common.getImagebyType(farmNode.type, HttpContext.Current);
+				selection.Add(farmNode);
+			}
+			DataTable dt = ReportsCommon.GetReportSelection(selection);
+			return DataSetWrap(dt);
+		}
+
+		public DataSet GetErrorLog(string guid, string RootType, string asOfDate, string asOfDateEnd, string SessionId)
+		{
+			GetCaller(SessionId);
+			DataTable errorLog = ReportsCommon.GetErrorLog(guid, RootType, asOfDate, asOfDateEnd, SessionId);
+			return DataSetWrap(errorLog);
+		}
+
+		public DataSet GetChangeLog(string guid, string RootType, string asOfDate, string asOfDateEnd, string eventtype, string search, string SessionId)
+		{
+			GetCaller(SessionId);
+			string operation_cd = "CHANGELOG";
+			string[] sAttributes = new string[8]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBURL",
+				"SITEGUID",
+				"WEBGUID",
+				operation_cd
+			};
+			string[] sAxulliary = new string[4]
+			{
+				asOfDate,
+				asOfDateEnd,
+				eventtype,
+				search
+			};
+			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetAuditLog(bool readFromArchive, string guid, string RootType, string webguid, string listguid, string asOfDate, string asOfDateEnd, string user, string eventtype, string search, string itemtype, string SessionId, bool deleteReport)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[9]
+			{
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBURL",
+				"SITEGUID",
+				"WEBGUID",
+				"LOGIN",
+				"AUDITLOG"
+			};
+			string[] sAxulliary = new string[8]
+			{
+				asOfDate,
+				asOfDateEnd,
+				webguid,
+				listguid,
+				user,
+				eventtype,
+				itemtype,
+				search
+			};
+			// Only the client object model receives the deleteReport flag, as a ninth auxiliary
+			// entry. readFromArchive goes in the isCached slot.
+			if (SPAccessC.isClientOM)
+			{
+				List<string> list = sAxulliary.ToList();
+				list.Add(deleteReport.ToString());
+				sAxulliary = list.ToArray();
+			}
+			return Traverse(SPLevel.WEB, "AUDITLOG", sAttributes, sAxulliary, guid, RootType, readFromArchive);
+		}
+
+		public DataSet GetMetaData(string RootType, string guid, string sessionId, string metaDataTerm, bool showItemCount, bool showItems, string searchBy)
+		{
+			GetCaller(sessionId);
+			string[] sAttributes = new string[15]
+			{
+				"isAdmin",
+				"WAPINIT",
+				"SITE",
+				"WEB",
+				"SITEURL",
+				"WEBURL",
+				"SITEGUID",
+				"WEBGUID",
+				"LIST",
+				"ITEMUSAGECOUNT",
+				"COLUMNNAME",
+				"TERMSTORE",
+				"TERMGROUP",
+				"TERMSET",
+				"TERM"
+			};
+			string[] sAxulliary = new string[4]
+			{
+				metaDataTerm,
+				showItemCount.ToString(),
+				showItems.ToString(),
+				searchBy
+			};
+			return Traverse(SPLevel.LIST, "GETMETADATA", sAttributes, sAxulliary, guid, RootType, isCached: false);
+		}
+
+		public DataSet GetSocialFeaturesByUser(string guid, string RootType, string SocialFeaturesList, string asOfDate, string asOfDateEnd, string sUsers, bool IncludeDetails, string SessionId, string sCulture, string userProfilePropertyName, string userProfilePropertyValue, bool isbyItem, string reportType)
+		{
+			GetCaller(SessionId);
+			string[] sAttributes = new string[24]
+			{
+				"WAPINIT",
+				"WEBGUID",
+				"WEBURL",
+				"WEB",
+				"SITEGUID",
+				"SITEURL",
+				"SITE",
+				"LISTNAME",
+				"LISTGUID",
+				"USERNAME",
+				"DISPLAYNAME",
+				"DOCNAME",
+				"FULLURL",
+				"RELATIVEDOCURL",
+				"LASTMODIFIED",
+				"FEATURETYPE",
+				"FEATUREVALUE",
+				"ISPRIVATE",
+				"TAGSCOUNT",
+				"RATINGSCOUNT",
+				"COMMENTSCOUNT",
+				"STATUSMESSAGECOUNT",
+				"USERSCOUNT",
+				"LISTURL"
+			};
+			string[] sAxulliary = new string[8]
+			{
+				asOfDate,
+				asOfDateEnd,
+				sUsers,
+				userProfilePropertyName,
+				userProfilePropertyValue,
+				IncludeDetails.ToString(),
+				SocialFeaturesList,
+				isbyItem.ToString()
+			};
+			DataSet dataSet = Traverse(SPLevel.WEB, "SOCIALFEATURESBYUSER", sAttributes, sAxulliary, guid, RootType, isCached: false);
+			DataTable dataTable = new DataTable("SocialActivitySummaryDT");
+			dataTable.Columns.Add("COMMENTSCOUNT", typeof(string));
+			dataTable.Columns.Add("RATINGSCOUNT", typeof(string));
+			dataTable.Columns.Add("STATUSMESSAGECOUNT", typeof(string));
+			dataTable.Columns.Add("TAGSCOUNT", typeof(string));
+			dataTable.Columns.Add("USERSCOUNT", typeof(string));
+			if (dataSet.Tables != null && dataSet.Tables.Count > 0)
+			{
+				DataTable dataTable2 = dataSet.Tables[0];
+				if (dataTable2.Rows.Count > 0)
+				{
+					// The last row holds the totals. It is moved into its own table and marked
+					// Deleted in the detail table.
+					DataRow dataRow = dataTable2.Rows[dataTable2.Rows.Count - 1];
+					DataRow dataRow2 = dataTable.NewRow();
+					dataRow2["COMMENTSCOUNT"] = (dataTable2.Columns.Contains("COMMENTSCOUNT") ? dataRow["COMMENTSCOUNT"].ToString() : string.Empty);
+					dataRow2["RATINGSCOUNT"] = (dataTable2.Columns.Contains("RATINGSCOUNT") ? dataRow["RATINGSCOUNT"].ToString() : string.Empty);
+					dataRow2["STATUSMESSAGECOUNT"] = (dataTable2.Columns.Contains("STATUSMESSAGECOUNT") ? dataRow["STATUSMESSAGECOUNT"].ToString() : string.Empty);
+					dataRow2["TAGSCOUNT"] = (dataTable2.Columns.Contains("TAGSCOUNT") ? dataRow["TAGSCOUNT"].ToString() : string.Empty);
+					dataRow2["USERSCOUNT"] = (dataTable2.Columns.Contains("USERSCOUNT") ? dataRow["USERSCOUNT"].ToString() : string.Empty);
+					dataTable.Rows.Add(dataRow2);
+					dataRow.Delete();
+				}
+			}
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet GetSocialFeaturesByUserChoiceList(string SessionId, string sCulture)
+		{
+			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			dictionary.Add("All", xcAdminResources.ALL);
+			dictionary.Add("RT", xcAdminResources.RATINGS);
+			dictionary.Add("TG", xcAdminResources.TAGS);
+			dictionary.Add("CM", xcAdminResources.COMMENTS);
+			dictionary.Add("SM", xcAdminResources.STATUSMESSAGES);
+			DataSet dataSet = new DataSet("dsSocialFeaturesList");
+			DataTable dataTable = new DataTable();
+			dataTable.Columns.Add("FEATUREVALUE", typeof(string));
+			dataTable.Columns.Add("FEATURELABEL", typeof(string));
+			foreach (string key in dictionary.Keys)
+			{
+				DataRow dataRow = dataTable.NewRow();
+				dataRow["FEATUREVALUE"] = key;
+				dataRow["FEATURELABEL"] = dictionary[key];
+				dataTable.Rows.Add(dataRow);
+			}
+			dataSet.Tables.Add(dataTable);
+			return dataSet;
+		}
+
+		public DataSet DataSetWrap(DataTable dt)
+		{
+			return ReportsCommon.DataSetWrap(dt);
+		}
+
+		private string GetCaller(string SessionId)
+		{
+			return "";
+		}
+
+		private static DataTable GetFarmFeaturesInternal(bool isSiteScope, bool ShowHidden, Traverse trv, CultureInfo culture)
+		{
+			SPFeatureScope sPFeatureScope = isSiteScope ? SPFeatureScope.Site : SPFeatureScope.Web;
+			DataTable dt = new DataTable("Features");
+			ReportsCommon.GetFarmFeatureDefinitions(sPFeatureScope, culture, ShowHidden, ref dt, trv);
+			return dt;
+		}
+
+		/// <summary>
+		/// Converts a stored string to the parameter's type by the type name. When PermissionLevels
+		/// is "Any", limitPermission becomes empty. A null value becomes "".
+		/// </summary>
+		public static List<object> addEntryToParameterList(ParameterInfo par, string htKey, List<object> al, PropertyDict htParmValues)
+		{
+			if (par.ParameterType.ToString() == "System.Boolean")
+			{
+				al.Add(htParmValues[htKey].ToString().GetBool());
+			}
+			else if (par.ParameterType.ToString() == "System.Decimal")
+			{
+				al.Add(Convert.ToDecimal(htParmValues[htKey]));
+			}
+			else if (par.ParameterType.ToString() == "System.Int32")
+			{
+				al.Add(Convert.ToInt32(htParmValues[htKey]));
+			}
+			else if (par.Name == "limitPermission" && htParmValues.ContainsKey("PermissionLevels") && htParmValues["PermissionLevels"] != null && htParmValues["PermissionLevels"].ToString().ToUpper() == xcAdminResources.Any.ToUpper())
+			{
+				al.Add("");
+			}
+			else if (htParmValues[htKey] == null)
+			{
+				al.Add("");
+			}
+			else
+			{
+				al.Add(htParmValues[htKey].ToString());
+			}
+			return al;
+		}
+
+		public static List<object> addQPValueToParameterList(ParameterInfo par, string value, List<object> al)
+		{
+			if (par.ParameterType.ToString() == "System.Boolean")
+			{
+				al.Add(value.ToString().GetBool());
+			}
+			else if (par.ParameterType.ToString() == "System.Decimal")
+			{
+				al.Add(Convert.ToDecimal(value));
+			}
+			else if (par.ParameterType.ToString() == "System.Int32")
+			{
+				al.Add(Convert.ToInt32(value));
+			}
+			else
+			{
+				al.Add(value.ToString());
+			}
+			return al;
+		}
+
+		/// <summary>
+		/// Runs a saved report by its job code. Parameters are read by position, and each count
+		/// must match or the call throws. Codes not listed return null.
+		/// </summary>
+		public DataSet InvokeReportMethod(xcJobDataContract job)
+		{
+			DataSet result = null;
+			switch (job.sJobCode)
+			{
+			case "GetUserRights":
+			{
+				// Slot 23 stands for the out HasErrors parameter and is not read.
+				if (((object[])job.DatasetMethodParams).Length != 25)
+				{
+					throw new Exception("Parameters did not match with report method 'GetUserRights'");
+				}
+				bool HasErrors = false;
+				result = GetUserRights((string)((object[])job.DatasetMethodParams)[0], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[10]), (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[13]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[14]), (string)((object[])job.DatasetMethodParams)[15], (string)((object[])job.DatasetMethodParams)[16], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[17]), (string)((object[])job.DatasetMethodParams)[18], (string)((object[])job.DatasetMethodParams)[19], (string)((object[])job.DatasetMethodParams)[20], (string)((object[])job.DatasetMethodParams)[21], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[22]), out HasErrors, CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[24]));
+				break;
+			}
+			case "GetSPAlerts":
+				if (((object[])job.DatasetMethodParams).Length != 12)
+				{
+					throw new Exception("Parameters did not match with report method 'GetSPAlerts'");
+				}
+				result = GetSPAlerts((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], (string)((object[])job.DatasetMethodParams)[9], (string)((object[])job.DatasetMethodParams)[10], (string)((object[])job.DatasetMethodParams)[11]);
+				break;
+			case "GetWebParts":
+				if (((object[])job.DatasetMethodParams).Length != 8)
+				{
+					throw new Exception("Parameters did not match with report method 'GetWebParts'");
+				}
+				result = GetWebParts(CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[0]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[2]), (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7]);
+				break;
+			case "GetUserAndGroupRights":
+				if (((object[])job.DatasetMethodParams).Length != 22)
+				{
+					throw new Exception("Parameters did not match with report method 'GetUserAndGroupRights'");
+				}
+				// The IncludeSPGroups and IncludeADGroups flags are fixed to false here, and slot
+				// 21 feeds ShowExternalUsersOnly.
+				result = GetUserAndGroupRights((string)((object[])job.DatasetMethodParams)[0], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[10]), (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[13]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[14]), (string)((object[])job.DatasetMethodParams)[15], (string)((object[])job.DatasetMethodParams)[16], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[17]), (string)((object[])job.DatasetMethodParams)[18], (string)((object[])job.DatasetMethodParams)[19], (string)((object[])job.DatasetMethodParams)[20], false, false, CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[21]));
+				break;
+			case "GetListPropertiesReport":
+				if (((object[])job.DatasetMethodParams).Length != 8)
+				{
+					throw new Exception("Parameters did not match with report method 'GetListPropertiesReport'");
+				}
+				result = GetListPropertiesReport((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[3]), (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7]);
+				break;
+			case "GetUserGroups":
+				if (((object[])job.DatasetMethodParams).Length != 8)
+				{
+					throw new Exception("Parameters did not match with report method 'GetUserGroups'");
+				}
+				result = GetUserGroups((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7]);
+				break;
+			case "GetUserToGroupPermissions":
+				if (((object[])job.DatasetMethodParams).Length != 5)
+				{
+					throw new Exception("Parameters did not match with report method 'GetUserToGroupPermissions'");
+				}
+				result = new DataSet();
+				result.Tables.Add(GetUserToGroupPermissions((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], IncludeSPGroups: false, IncludeADGroups: false));
+				break;
+			case "GetWorkflowAnalysis":
+				if (((object[])job.DatasetMethodParams).Length != 14)
+				{
+					throw new Exception("Parameters did not match with report method 'GetWorkflowAnalysis'");
+				}
+				result = GetWorkflowAnalysis(CoreCommon.xc2Int(((object[])job.DatasetMethodParams)[0]), CoreCommon.xc2Int(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), (string)((object[])job.DatasetMethodParams)[10], (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), (string)((object[])job.DatasetMethodParams)[13]);
+				break;
+			case "GetContentTypes":
+				if (((object[])job.DatasetMethodParams).Length != 10)
+				{
+					throw new Exception("Parameters did not match with report method 'GetContentTypes'");
+				}
+				result = GetContentTypes((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[4]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[5]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[7]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), (string)((object[])job.DatasetMethodParams)[9]);
+				break;
+			case "GetSiteSummary":
+				if (((object[])job.DatasetMethodParams).Length != 10)
+				{
+					throw new Exception("Parameters did not match with report method 'GetSiteSummary'");
+				}
+				result = GetSiteSummary((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[4]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[5]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), string.Empty);
+				break;
+			case "GetRecBin":
+				if (((object[])job.DatasetMethodParams).Length != 4)
+				{
+					throw new Exception("Parameters did not match with report method 'GetRecBin'");
+				}
+				result = GetRecBin((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3]);
+				break;
+			}
+			return result;
+		}
+	}
+}

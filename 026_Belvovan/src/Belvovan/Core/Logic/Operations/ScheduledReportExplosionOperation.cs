@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Belvovan.Core.Logic.CommonProcessing;
+using galsaRio.Logic;
+using Belvovan.Core.Logic.Operations.Actions;
+using Belvovan.SPObjects;
+using Microsoft.SharePoint;
+using Belvovan.Core.Logic.Scheduling;
+using Belvovan.CPCommon;
+using Belvovan.Core.Logic.Selection;
+
+namespace Belvovan.Core.Logic.Operations
+{
+    /// <summary>
+    /// Expands a scheduled report into one pending, non-recurring job per site, copying the
+    /// parent's parameters and its first distribution entry.
+    /// </summary>
+    class ScheduledReportExplosionOperation : OperationBase
+    {
+        public ScheduledReportExplosionOperation()
+        {
+            ProcessCommonAux = true;
+            ProcessLists = false;
+        }
+
+        public override bool ProcessSiteCollectionAction(SPSite spSiteColl, bool blnIncludeChanged)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The first auxiliary value is parsed as the id of the parent schedule, so it must be an
+        /// integer string or int.Parse throws.
+        /// </summary>
+        public override void ProcessWebAction(IxcCPWeb tgtWeb, ref bool continueToNext)
+        {
+            xcJobDataContract sched = quaveRex.Logic.CommonProcessing.CommonC.GetJobScheduleById(int.Parse(trv.lstAux[0].ToString()));
+
+            CreateJobforWebNode(sched , tgtWeb);
+        }
+
+        /// <summary>
+        /// Changes the passed job's dates and output file name in place before inserting the child
+        /// row.
+        /// </summary>
+        public void CreateJobforWebNode(xcJobDataContract job, IxcCPWeb tgtWeb)
+        {
+            string strjobScope = "";
+            Dictionary<string, string> d = SelectionCommon.populateAuxRes(tgtWeb);
+            PTTreeNode tvNode = new PTTreeNode(-1,tgtWeb.ID, "WEB", tgtWeb.Title, tgtWeb.Url, -1, d);
+            // The child job's scope is a single WEB node for this site, serialized the same way as
+            // a user selection.
+            strjobScope = SelectionCommon.SerializeSelection(new List<PTTreeNode>() { tvNode });
+            string parms = job.sParmXml;
+            // The child is due now and its window closes one hour later; NextRun equals the start
+            // so it is picked up at once.
+            job.dtSchedStart = DateTime.Now;
+            job.dtSchedEnd = DateTime.Now.AddHours(1);
+            job.dtNextRun = job.dtSchedStart;
+            // A Guid string is 36 characters, so Substring(27) keeps its last 9 characters and
+            // gives each site's output file a distinct suffix.
+            string outputGuid = tgtWeb.ID.ToString().Substring(27);
+            // The suffix is appended to the shared job object, so each later call for the same
+            // object appends again.
+            job.sOutputFileName = job.sOutputFileName + outputGuid;
+            Dictionary<string, object> d1 = new Dictionary<string, object>();
+            d1.Add("@JobScope", strjobScope);
+            d1.Add("@Parms", parms);
+            d1.Add("@JobType", job.sJobType);
+            d1.Add("@JobCode", job.sJobCode);
+            d1.Add("@ReportFormat", job.sReportFormat);
+            d1.Add("@JobName", job.sJobName);
+            d1.Add("@Recurring", (int)0);
+            d1.Add("@Active", (int)1);
+            d1.Add("@TypeInterval", job.sIntervalType);
+            d1.Add("@OutputFileName", job.sOutputFileName);
+            d1.Add("@Interval", job.nInterval);
+            d1.Add("@StartScheduleDt", job.dtSchedStart);
+            d1.Add("@EndScheduleDt", job.dtSchedEnd);
+            d1.Add("@NextRunDt", job.dtNextRun);
+            d1.Add("@ScheduleJobText", job.sScheduleJobText);
+            d1.Add("@ScheduleStatus", "Pending");
+            if (job.distToAdmins)
+                d1.Add("@DistToAdmins", (int)1);
+            else
+                d1.Add("@DistToAdmins", (int)0);
+            if (job.distToSiteAdmins)
+                d1.Add("@DistToSiteCollAdmins", (int)1);
+            else
+                d1.Add("@DistToSiteCollAdmins", (int)0);
+            d1.Add("@RunByHierarchy", (int)0);
+            // Links the child row back to the schedule it was exploded from.
+            d1.Add("@ParentJobId", job.nScheduledJobId);
+            d1.Add("@UserId", job.nUserId);
+            d1.Add("@IncludeDateTimeStamp",(int) 1);
+            d1.Add("@UseListVersioning", (int)0);
+            int jobID = quaveRex.Logic.CommonProcessing.CommonC.InsertScheduleRow(d1);
+            xcJobDistributionData dist = new xcJobDistributionData();
+            // Only the first distribution row of the parent is copied; with no rows, ElementAt(0)
+            // throws.
+            dist = quaveRex.Logic.CommonProcessing.CommonC.GetJobDistributionById(job.nScheduledJobId).ElementAt(0);
+            dist.sDistType = "Both";
+            dist.nSequence = 1;
+
+            quaveRex.Logic.CommonProcessing.CommonC.insertJobDistribution(jobID, dist);
+        }
+    }
+}

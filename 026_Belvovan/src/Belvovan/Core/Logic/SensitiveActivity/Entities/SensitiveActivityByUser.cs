@@ -1,0 +1,11 @@
+namespace Belvovan.Core.Logic.SensitiveActivity.Entities
+{
+	/// <summary>
+	/// How many sensitive documents one user accessed.
+	/// </summary>
+	public class SensitiveActivityByUser
+	{
+		public string UserName { get; set; }
+		public int NumberDocsAccesed { get; set; }
+	}
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Microsoft.SharePoint.Client.Taxonomy;
+using Microsoft.SharePoint.Client;
+using Belvovan.SPObjects;
+
+
+namespace Belvovan.SPAccessCore
+{
+    /// <summary>
+    /// Client object model counterpart of the server-side value wrapper, for use through a
+    /// ClientContext.
+    /// </summary>
+    public class CPTaxonomyFieldValueClient : IxcCPTaxonomyFieldValue
+    {
+        private Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValue spTaxonomyFieldValue;
+        private Microsoft.SharePoint.Client.Taxonomy.TaxonomyField taxonomyField = null;
+        private Microsoft.SharePoint.Client.ClientContext context = null;
+
+        public CPTaxonomyFieldValueClient(Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValue taxonomyFieldValue)
+        {
+            spTaxonomyFieldValue = taxonomyFieldValue;
+        }
+
+        public CPTaxonomyFieldValueClient(IxcCPTaxonomyField field)
+        {
+            spTaxonomyFieldValue = new Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValue();
+
+            // The new value's term GUID is set from the field's own Id, and the argument must be a
+            // client field wrapper for the cast to work.
+            spTaxonomyFieldValue.TermGuid = (field as Belvovan.SPAccessCore.CPObjects.ClientOM.CPTaxonomyFieldClient).Id.ToString(); ;
+            taxonomyField = field.GetTaxonomyField() as Microsoft.SharePoint.Client.Taxonomy.TaxonomyField;
+            // The context is kept for PopulateFromLabelGuidPair, which needs it to build a client
+            // value collection.
+            context = taxonomyField.Context as Microsoft.SharePoint.Client.ClientContext;
+
+        }
+
+        public string Label
+        {
+            get
+            {
+                return spTaxonomyFieldValue.Label;
+            }
+        }
+
+        public string TermGuid
+        {
+            get
+            {
+                return spTaxonomyFieldValue.TermGuid;
+            }
+        }
+
+        public object WrappedObject
+        {
+            get
+            {
+                return this.spTaxonomyFieldValue;
+            }
+        }
+
+        /// <summary>
+        /// Parses into a separate collection that is then discarded, so this value's label and GUID
+        /// stay as they were; any parse error is also ignored.
+        /// </summary>
+        public void PopulateFromLabelGuidPair(string text)
+        {
+            try
+            {
+                var taxonomyFieldValueColl = new Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValueCollection(context, text, taxonomyField);
+
+                taxonomyFieldValueColl.PopulateFromLabelGuidPairs(text);
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        public int WssId
+        {
+            get
+            {
+                return spTaxonomyFieldValue.WssId;
+            }
+            set
+            {
+                spTaxonomyFieldValue.WssId = value;
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// Client counterpart of the value collection wrapper; a null collection counts as empty for
+    /// Count and enumeration only.
+    /// </summary>
+    public class CPTaxonomyFieldValueCollectionClient : IxcCPTaxonomyFieldValueCollection
+    {
+        Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValueCollection tFieldValueCollection;
+        public CPTaxonomyFieldValueCollectionClient(Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValueCollection tFieldValueColl)
+        {
+            tFieldValueCollection = tFieldValueColl;
+        }
+
+        public IEnumerator<IxcCPTaxonomyFieldValue> GetEnumerator()
+        {
+            if (tFieldValueCollection == null)
+                yield break;
+            foreach (TaxonomyFieldValue temp in tFieldValueCollection)
+                yield return new CPTaxonomyFieldValueClient(temp) as IxcCPTaxonomyFieldValue;
+        }
+
+        public int Count
+        {
+            get
+            {
+                if (tFieldValueCollection != null)
+                    return tFieldValueCollection.Count;
+                else
+                    return 0;
+            }
+        }
+
+        public object WrappedObject
+        {
+            get
+            {
+                return tFieldValueCollection;
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return ((IEnumerable<IxcCPTaxonomyFieldValue>)this).GetEnumerator();
+        }
+
+        public IxcCPTaxonomyFieldValue this[int iIndex]
+        {
+            get
+            {
+                TaxonomyFieldValue returnValue = this.tFieldValueCollection[iIndex];
+                if (returnValue != null)
+                    return new CPTaxonomyFieldValueClient(returnValue);
+                else
+                    return null;
+            }
+        }
+
+        public void PopulateFromLabelGuidPairs(string termText)
+        {
+            tFieldValueCollection.PopulateFromLabelGuidPairs(termText);
+        }
+
+        public object GetTaxonomyFieldValueCollection()
+        {
+            return tFieldValueCollection;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Xml.XPath;
+using System.ServiceModel;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Runtime.Serialization.Json;
+using System.Runtime.Serialization.Json;
+using System.Web.Script.Serialization;
+
+namespace Belvovan.SPAccessCore
+{
+    /// <summary>
+    /// Major SharePoint version this code targets; it is a writable static field, so any caller can
+    /// change it.
+    /// </summary>
+    public class SPVersion
+    {
+        public static int Version = 15;
+    }
+}

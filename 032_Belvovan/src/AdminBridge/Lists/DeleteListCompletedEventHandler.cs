@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+using System.ComponentModel;
+using System.Web.Services.Protocols;
+namespace Belvovan.AdminBridge.Lists {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
+    public delegate void DeleteListCompletedEventHandler(object sender, System.ComponentModel.AsyncCompletedEventArgs e);
+}

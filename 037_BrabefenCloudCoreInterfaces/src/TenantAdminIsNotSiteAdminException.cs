@@ -1,0 +1,13 @@
+namespace Brabefen.Cloud.Core.Interfaces
+{
+    /// <summary>
+    /// A conflict subtype; Detail holds any service-supplied explanation text.
+    /// </summary>
+    public class TenantAdminIsNotSiteAdminException : CloudConfictException
+    {
+        /// <summary>
+        /// The detail.
+        /// </summary>
+        public string Detail { get; set; }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Brabefen.Cloud.Core.Server.Storage
+{
+}
