@@ -21,14 +21,14 @@ namespace Brabefen.CloudHelper
         {
             // The same thumbprint argument is passed when getting and when renewing a token.
             AuthenticationServiceClient client = new AuthenticationServiceClient( clientID, new Uri( endpoint ), "59154182760F3B3794D2C2DAB899502DE3DC0C21" );
-            AccessToken token = client.AuthenticateAsync( userName, password ).GetAwaiter().GetResult();
+            IAccessToken token = client.AuthenticateAsync( userName, password ).GetAwaiter().GetResult();
             return token.Token;
         }
 
         public string RenewToken(string clientID, string refreshToken, string endpoint)
         {
             AuthenticationServiceClient client = new AuthenticationServiceClient( clientID, new Uri( endpoint ), "59154182760F3B3794D2C2DAB899502DE3DC0C21" );
-            AccessToken token = client.RefreshAsync( refreshToken ).GetAwaiter().GetResult();
+            IAccessToken token = client.RefreshAsync( refreshToken ).GetAwaiter().GetResult();
             return token.Token;
         }
     }

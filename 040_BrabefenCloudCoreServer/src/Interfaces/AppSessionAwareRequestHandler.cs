@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Brabefen.Cloud.Core.Server.Interfaces.Utilities;
 
@@ -63,7 +64,12 @@ namespace Brabefen.Cloud.Core.Server.Interfaces
         /// <summary>
         /// Same as the overload above, but the retry policy is handed to the inner handler.
         /// </summary>
-        public async Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy) where T : class
+        public Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy) where T : class
+        {
+            return ExecuteAsync<T>(request, retryPolicy, CancellationToken.None);
+        }
+
+        public async Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy, CancellationToken cancellationToken) where T : class
         {
             if (!String.IsNullOrEmpty(request.Authorization)
                 && this._sessionMgr != null
@@ -75,7 +81,7 @@ namespace Brabefen.Cloud.Core.Server.Interfaces
                 request.Authorization = session.AccessToken;
             }
 
-            var resp = await this._innerHandler.ExecuteAsync<T>(request, retryPolicy).ConfigureAwait(false);
+            var resp = await this._innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken).ConfigureAwait(false);
 
             return resp;
         }

@@ -1,4 +1,5 @@
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Brabefen.Cloud.Core.Server.Interfaces
@@ -53,5 +54,10 @@ namespace Brabefen.Cloud.Core.Server.Interfaces
         /// after calling Execute, or create a new Request object each time.
         /// </remarks>
         Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy) where T : class;
+
+        /// <summary>
+        /// Same as the form above, with a token that cancels the request.
+        /// </summary>
+        Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy, CancellationToken cancellationToken) where T : class;
     }
 }

@@ -1,12 +1,11 @@
 namespace Brabefen.Cloud.Client
 {
-	using Interfaces;
+	using Models;
 	using Brabefen.Cloud.Core.Interfaces;
 	using Brabefen.Cloud.Core.Server.Interfaces;
 	using Brabefen.Cloud.Core.Web;
 	using Brabefen.CloudHelper;
     using Brabefen.CloudHelper.AuthenticationService.Models;
-    using Brabefen.CloudHelper.Interfaces;
     using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;
 	using System;

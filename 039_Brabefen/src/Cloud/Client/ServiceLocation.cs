@@ -1,7 +1,6 @@
 namespace Brabefen.Cloud.Client
 {
 	using System;
-	using Interfaces;
 
 	/// <summary>
 	/// One catalogue entry from service discovery, keyed by Name.

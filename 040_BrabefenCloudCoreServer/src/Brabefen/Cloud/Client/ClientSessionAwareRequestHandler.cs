@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Brabefen.Cloud.Core.Interfaces;
 using Brabefen.Cloud.Core.Interfaces.Constants;
@@ -78,7 +79,12 @@ namespace Brabefen.Cloud.Client
         /// Same session and token handling as the overload above; only the inner call differs,
         /// passing the retry policy through.
         /// </summary>
-        public async Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy) where T : class
+        public Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy) where T : class
+        {
+            return ExecuteAsync<T>(request, retryPolicy, CancellationToken.None);
+        }
+
+        public async Task<IResponse<T>> ExecuteAsync<T>(IRequest request, IRetryPolicy retryPolicy, CancellationToken cancellationToken) where T : class
         {
             Guid sessionId = Guid.Empty;
 
@@ -99,7 +105,7 @@ namespace Brabefen.Cloud.Client
                 request.Authorization = tok.Token;
             }
 
-            var response = await _innerHandler.ExecuteAsync<T>(request, retryPolicy);
+            var response = await _innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken);
             return response;
         }
     }
