@@ -1,0 +1,23 @@
+// Stand-in for Microsoft.SharePoint.Administration.SPServer: a server of the farm.
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPServer : SPPersistedObject
+    {
+        internal SPServer(string name, string address, SPFarm farm) : base(name, farm)
+        {
+            Address = address;
+        }
+
+        public string Address { get; private set; }
+
+        public static SPServer Local
+        {
+            get
+            {
+                foreach (SPServer s in SPFarm.Local.Servers)
+                    return s;
+                return null;
+            }
+        }
+    }
+}

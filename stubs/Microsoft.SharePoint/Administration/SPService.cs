@@ -1,0 +1,20 @@
+// Stand-in for Microsoft.SharePoint.Administration.SPService: a farm service with its timer jobs.
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPService : SPPersistedObject
+    {
+        private readonly SPJobDefinitionCollection jobDefinitions;
+
+        protected SPService()
+        {
+            jobDefinitions = new SPJobDefinitionCollection(this);
+        }
+
+        internal SPService(string name, SPFarm farm) : base(name, farm)
+        {
+            jobDefinitions = new SPJobDefinitionCollection(this);
+        }
+
+        public SPJobDefinitionCollection JobDefinitions { get { return jobDefinitions; } }
+    }
+}

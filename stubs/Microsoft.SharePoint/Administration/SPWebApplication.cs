@@ -1,0 +1,64 @@
+// Stand-in for Microsoft.SharePoint.Administration.SPWebApplication: a web application of the farm
+// with its site collections, zone URLs, IIS folders, timer jobs, web.config modifications and
+// features.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPWebApplication : SPPersistedObject
+    {
+        private readonly SPSiteCollection sites;
+        private readonly SPAlternateUrlCollection alternateUrls = new SPAlternateUrlCollection();
+        private readonly SPJobDefinitionCollection jobDefinitions;
+        private readonly Collection<SPWebConfigModification> webConfigModifications = new Collection<SPWebConfigModification>();
+        private readonly Dictionary<SPUrlZone, SPIisSettings> iisSettings = new Dictionary<SPUrlZone, SPIisSettings>();
+        private readonly SPFeatureCollection features;
+
+        internal SPWebApplication(string name, SPWebService service) : base(name, service)
+        {
+            sites = new SPSiteCollection(this);
+            jobDefinitions = new SPJobDefinitionCollection(this);
+            features = new SPFeatureCollection(this, SPFeatureScope.WebApplication);
+            ContentDatabaseId = Guid.NewGuid();
+        }
+
+        public SPSiteCollection Sites { get { return sites; } }
+        public SPAlternateUrlCollection AlternateUrls { get { return alternateUrls; } }
+        public SPJobDefinitionCollection JobDefinitions { get { return jobDefinitions; } }
+        public Collection<SPWebConfigModification> WebConfigModifications { get { return webConfigModifications; } }
+        public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get { return iisSettings; } }
+        public SPFeatureCollection Features { get { return features; } }
+        public SPApplicationPool ApplicationPool { get; internal set; }
+        public SPWebService WebService { get { return (SPWebService)Parent; } }
+
+        internal Guid ContentDatabaseId { get; private set; }
+
+        /// <summary>The URL of the zone, ending with "/".</summary>
+        public Uri GetResponseUri(SPUrlZone zone)
+        {
+            SPAlternateUrl url = alternateUrls.GetResponseUrl(zone);
+            if (url == null) url = alternateUrls.GetResponseUrl(SPUrlZone.Default);
+            return url == null ? null : url.Uri;
+        }
+
+        public Uri GetResponseUri(SPUrlZone zone, string path)
+        {
+            Uri root = GetResponseUri(zone);
+            return root == null ? null : new Uri(root, (path ?? "").TrimStart('/'));
+        }
+
+        /// <summary>The web application one of whose URLs starts requestUri, or null.</summary>
+        public static SPWebApplication Lookup(Uri requestUri)
+        {
+            foreach (SPWebApplication app in SPWebService.ContentService.WebApplications)
+                foreach (SPAlternateUrl url in app.AlternateUrls)
+                    if (string.Equals(url.Uri.Scheme, requestUri.Scheme, StringComparison.OrdinalIgnoreCase)
+                        && string.Equals(url.Uri.Host, requestUri.Host, StringComparison.OrdinalIgnoreCase)
+                        && url.Uri.Port == requestUri.Port)
+                        return app;
+            return null;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Microsoft.SharePoint.SPBaseType: the base kind of a list.
+namespace Microsoft.SharePoint
+{
+    public enum SPBaseType
+    {
+        UnspecifiedBaseType = -1,
+        GenericList = 0,
+        DocumentLibrary = 1,
+        Unused = 2,
+        DiscussionBoard = 3,
+        Survey = 4,
+        Issue = 5
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for Microsoft.SharePoint.SPFeatureDefinition: a feature installed in the farm, read from its
+// Feature.xml: <Feature Id Title Scope ReceiverAssembly ReceiverClass> with optional
+// <ElementManifests><ElementManifest Location/></ElementManifests> and <Properties><Property Key Value/>.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFeatureDefinition
+    {
+        private readonly SPFeaturePropertyCollection properties = new SPFeaturePropertyCollection();
+        private readonly List<string> elementManifests = new List<string>();
+
+        internal SPFeatureDefinition(string manifestPath)
+        {
+            XElement root = XDocument.Load(manifestPath).Root;
+            Id = new Guid((string)root.Attribute("Id"));
+            DisplayName = (string)root.Attribute("Title") ?? "";
+            Description = (string)root.Attribute("Description") ?? "";
+            Scope = (SPFeatureScope)Enum.Parse(typeof(SPFeatureScope), (string)root.Attribute("Scope"), true);
+            ReceiverAssembly = (string)root.Attribute("ReceiverAssembly");
+            ReceiverClass = (string)root.Attribute("ReceiverClass");
+            Hidden = string.Equals((string)root.Attribute("Hidden"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            RootDirectory = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
+            Name = Path.GetFileName(RootDirectory);
+            foreach (XElement e in root.Descendants())
+            {
+                if (e.Name.LocalName == "Property")
+                    properties.Add(new SPFeatureProperty((string)e.Attribute("Key"), (string)e.Attribute("Value")));
+                else if (e.Name.LocalName == "ElementManifest")
+                    elementManifests.Add(Path.Combine(RootDirectory, (string)e.Attribute("Location")));
+            }
+        }
+
+        public Guid Id { get; private set; }
+        public string Name { get; private set; }
+        public string DisplayName { get; private set; }
+        public string Description { get; private set; }
+        public SPFeatureScope Scope { get; private set; }
+        public string ReceiverAssembly { get; private set; }
+        public string ReceiverClass { get; private set; }
+        public bool Hidden { get; private set; }
+        public string RootDirectory { get; private set; }
+        public SPFeaturePropertyCollection Properties { get { return properties; } }
+
+        internal IList<string> ElementManifests { get { return elementManifests; } }
+    }
+}

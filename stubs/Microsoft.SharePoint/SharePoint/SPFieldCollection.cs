@@ -1,0 +1,94 @@
+// Stand-in for Microsoft.SharePoint.SPFieldCollection: a list's columns, by index, by display name or
+// internal name, or by id.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFieldCollection : IEnumerable<SPField>
+    {
+        private readonly List<SPField> fields = new List<SPField>();
+
+        internal SPFieldCollection(SPList list)
+        {
+            List = list;
+        }
+
+        public SPList List { get; private set; }
+        public int Count { get { return fields.Count; } }
+        public SPField this[int index] { get { return fields[index]; } }
+
+        public SPField this[string displayName]
+        {
+            get { return Required(GetFieldOrNull(displayName), displayName); }
+        }
+
+        public SPField this[Guid id]
+        {
+            get { return Required(fields.Find(f => f.Id == id), id.ToString()); }
+        }
+
+        private static SPField Required(SPField field, string name)
+        {
+            if (field == null) throw new ArgumentException("Value does not fall within the expected range. Column '" + name + "' does not exist.");
+            return field;
+        }
+
+        public bool ContainsField(string fieldName)
+        {
+            return GetFieldOrNull(fieldName) != null;
+        }
+
+        public SPField GetField(string strName)
+        {
+            return this[strName];
+        }
+
+        public SPField GetFieldByInternalName(string strName)
+        {
+            return Required(fields.Find(f => string.Equals(f.InternalName, strName, StringComparison.Ordinal)), strName);
+        }
+
+        /// <summary>By display name, then internal name, then the decoded internal name
+        /// ("Parameter_x0020_Name" for "Parameter Name").</summary>
+        internal SPField GetFieldOrNull(string name)
+        {
+            if (name == null) return null;
+            SPField field = fields.Find(f => string.Equals(f.Title, name, StringComparison.OrdinalIgnoreCase))
+                ?? fields.Find(f => string.Equals(f.InternalName, name, StringComparison.OrdinalIgnoreCase));
+            if (field == null)
+            {
+                string decoded = XmlConvert.DecodeName(name);
+                field = fields.Find(f => string.Equals(f.Title, decoded, StringComparison.OrdinalIgnoreCase));
+            }
+            return field;
+        }
+
+        /// <summary>Adds a column; the internal name is the display name with spaces encoded.</summary>
+        public string Add(string strDisplayName, SPFieldType type, bool bRequired)
+        {
+            if (ContainsField(strDisplayName))
+                throw new SPException("A duplicate field name \"" + strDisplayName + "\" was found.");
+            SPField field = Create(XmlConvert.EncodeLocalName(strDisplayName), strDisplayName, type);
+            field.Required = bRequired;
+            return field.InternalName;
+        }
+
+        internal SPField Create(string internalName, string title, SPFieldType type)
+        {
+            SPField field = new SPField(this, internalName, title, type);
+            fields.Add(field);
+            return field;
+        }
+
+        internal void Remove(SPField field)
+        {
+            fields.Remove(field);
+        }
+
+        public IEnumerator<SPField> GetEnumerator() { return fields.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for Microsoft.SharePoint.SPFile: a file in a folder; in a document library it has a list
+// item.
+using System;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFile
+    {
+        private readonly SPFolder folder;
+        private byte[] content;
+
+        internal SPFile(SPFolder folder, string name, byte[] content, bool exists)
+        {
+            this.folder = folder;
+            Name = name;
+            this.content = content ?? new byte[0];
+            Exists = exists;
+            TimeCreated = DateTime.Now;
+            TimeLastModified = TimeCreated;
+        }
+
+        public string Name { get; private set; }
+        public bool Exists { get; private set; }
+        public SPFolder ParentFolder { get { return folder; } }
+        public SPListItem Item { get; internal set; }
+        public DateTime TimeCreated { get; private set; }
+        public DateTime TimeLastModified { get; private set; }
+        public long Length { get { return content.Length; } }
+        public string Url { get { return folder.Url == "" ? Name : folder.Url + "/" + Name; } }
+        public string ServerRelativeUrl { get { return folder.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + Url; } }
+
+        public byte[] OpenBinary()
+        {
+            if (!Exists) throw new System.IO.FileNotFoundException("The file " + ServerRelativeUrl + " does not exist.");
+            return (byte[])content.Clone();
+        }
+
+        public void SaveBinary(byte[] file)
+        {
+            content = (byte[])file.Clone();
+            TimeLastModified = DateTime.Now;
+        }
+
+        public void Delete()
+        {
+            if (Item != null) Item.Delete();
+            else folder.Files.Remove(this);
+        }
+    }
+}

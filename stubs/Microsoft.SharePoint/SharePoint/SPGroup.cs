@@ -1,0 +1,45 @@
+// Stand-in for Microsoft.SharePoint.SPGroup: a SharePoint group of a site collection and its members.
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    public class SPGroup : SPPrincipal
+    {
+        private readonly List<SPUser> members = new List<SPUser>();
+
+        internal SPGroup(SPSite site, int id, string name, SPPrincipal owner, string description)
+            : base(site, id, name, name)
+        {
+            Owner = owner;
+            Description = description ?? "";
+        }
+
+        public SPPrincipal Owner { get; set; }
+        public string Description { get; set; }
+        public bool OnlyAllowMembersViewMembership { get; set; }
+        public bool AllowMembersEditMembership { get; set; }
+        internal List<SPUser> Members { get { return members; } }
+
+        public SPUserCollection Users { get { return new SPUserCollection(Site, members); } }
+
+        public void AddUser(SPUser user)
+        {
+            if (!members.Exists(u => u.ID == user.ID)) members.Add(user);
+        }
+
+        public void AddUser(string loginName, string email, string name, string notes)
+        {
+            SPUserCollection siteUsers = new SPUserCollection(Site, null);
+            AddUser(siteUsers.Find(loginName) ?? siteUsers.AddUser(loginName, email, name, notes));
+        }
+
+        public void RemoveUser(SPUser user)
+        {
+            members.RemoveAll(u => u.ID == user.ID);
+        }
+
+        public void Update()
+        {
+        }
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for Microsoft.SharePoint.SPGroupCollection: the groups of a site collection (or those a
+// user belongs to).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public class SPGroupCollection : IEnumerable<SPGroup>
+    {
+        private readonly SPSite site;
+        private readonly List<SPGroup> subset;
+
+        /// <summary>subset is null for all the site collection's groups.</summary>
+        internal SPGroupCollection(SPSite site, List<SPGroup> subset)
+        {
+            this.site = site.Model;
+            this.subset = subset;
+        }
+
+        private IEnumerable<SPGroup> Items
+        {
+            get { return subset ?? site.Principals.OfType<SPGroup>(); }
+        }
+
+        public int Count { get { return Items.Count(); } }
+        public SPGroup this[int index] { get { return Items.ElementAt(index); } }
+
+        public SPGroup this[string name]
+        {
+            get
+            {
+                SPGroup group = Items.FirstOrDefault(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (group == null) throw new SPException("Group cannot be found.");
+                return group;
+            }
+        }
+
+        public SPGroup GetByID(int id)
+        {
+            SPGroup group = Items.FirstOrDefault(g => g.ID == id);
+            if (group == null) throw new SPException("Group cannot be found.");
+            return group;
+        }
+
+        public void Add(string name, SPMember owner, SPUser defaultUser, string description)
+        {
+            if (site.Principals.OfType<SPGroup>().Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
+                throw new SPException("The specified name is already in use.");
+            SPGroup group = new SPGroup(site, site.NewPrincipalId(), name, owner as SPPrincipal, description);
+            if (defaultUser != null) group.AddUser(defaultUser);
+            site.Principals.Add(group);
+        }
+
+        public void Remove(string name)
+        {
+            site.Principals.Remove(this[name]);
+        }
+
+        public IEnumerator<SPGroup> GetEnumerator() { return Items.ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

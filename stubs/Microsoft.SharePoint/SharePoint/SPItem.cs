@@ -1,0 +1,15 @@
+// Stand-in for Microsoft.SharePoint.SPItem: an item with field values.
+using System;
+
+namespace Microsoft.SharePoint
+{
+    public abstract class SPItem
+    {
+        public abstract int ID { get; }
+        public abstract SPFieldCollection Fields { get; }
+        public abstract object this[string fieldName] { get; set; }
+        public abstract object this[int index] { get; set; }
+        public abstract object this[Guid fieldId] { get; set; }
+        public abstract void Update();
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for Microsoft.SharePoint.SPList: a list of a web with its columns, items and root folder.
+// Items live in the list; GetItems and Items hand out copies, and a copy's Update saves it back (with
+// the item event receivers run).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Internal;
+
+namespace Microsoft.SharePoint
+{
+    public class SPList
+    {
+        private readonly SPWeb web;
+        private readonly SPFieldCollection fields;
+        private readonly SPEventReceiverDefinitionCollection eventReceivers;
+        private readonly List<SPListItem> stored = new List<SPListItem>();
+        private int nextId = 1;
+
+        internal SPList(SPWeb web, string title, string description, string url, SPListTemplateType template)
+        {
+            this.web = web;
+            ID = Guid.NewGuid();
+            Title = title;
+            Description = description ?? "";
+            BaseTemplate = template;
+            Created = DateTime.Now;
+            LastItemModifiedDate = Created;
+            EnableAttachments = !IsLibrary;
+            fields = new SPFieldCollection(this);
+            eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            RootFolder = web.RootFolder.Ensure(url);
+            RootFolder.List = this;
+            fields.Create("Title", "Title", SPFieldType.Text);
+            if (IsLibrary) fields.Create("FileLeafRef", "Name", SPFieldType.File);
+            fields.Create("ID", "ID", SPFieldType.Counter).ReadOnlyField = true;
+            fields.Create("Created", "Created", SPFieldType.DateTime).ReadOnlyField = true;
+            fields.Create("Modified", "Modified", SPFieldType.DateTime).ReadOnlyField = true;
+            fields.Create("Author", "Created By", SPFieldType.User).ReadOnlyField = true;
+            fields.Create("Editor", "Modified By", SPFieldType.User).ReadOnlyField = true;
+            if (!IsLibrary) fields.Create("Attachments", "Attachments", SPFieldType.Attachments);
+        }
+
+        internal bool IsLibrary
+        {
+            get { return BaseTemplate == SPListTemplateType.DocumentLibrary || BaseTemplate == SPListTemplateType.PictureLibrary || BaseTemplate == SPListTemplateType.WebPageLibrary || BaseTemplate == SPListTemplateType.MasterPageCatalog || BaseTemplate == SPListTemplateType.WebPartCatalog || BaseTemplate == SPListTemplateType.ListTemplateCatalog; }
+        }
+
+        public Guid ID { get; private set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public SPListTemplateType BaseTemplate { get; private set; }
+        public SPBaseType BaseType { get { return IsLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; } }
+        public bool Hidden { get; set; }
+        public bool EnableAttachments { get; set; }
+        public DateTime Created { get; private set; }
+        public DateTime LastItemModifiedDate { get; private set; }
+        public SPWeb ParentWeb { get { return web; } }
+        public string ParentWebUrl { get { return web.ServerRelativeUrl; } }
+        public SPFolder RootFolder { get; private set; }
+        public SPFieldCollection Fields { get { return fields; } }
+        public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
+        public int ItemCount { get { return stored.Count; } }
+        public string DefaultViewUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }
+
+        public SPListItemCollection Items
+        {
+            get { return new SPListItemCollection(this, stored.Select(i => i.Copy()).ToList()); }
+        }
+
+        public SPListItemCollection GetItems(SPQuery query)
+        {
+            return new SPListItemCollection(this, Caml.Select(this, stored, query).Select(i => i.Copy()).ToList());
+        }
+
+        public SPListItem GetItemById(int id)
+        {
+            SPListItem item = stored.Find(i => i.ID == id);
+            if (item == null) throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
+            return item.Copy();
+        }
+
+        public SPListItem GetItemByUniqueId(Guid uniqueId)
+        {
+            SPListItem item = stored.Find(i => i.UniqueId == uniqueId);
+            if (item == null) throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
+            return item.Copy();
+        }
+
+        public SPListItem AddItem()
+        {
+            return new SPListItem(this, null);
+        }
+
+        internal int NewItemId() { return nextId++; }
+        internal SPListItem Stored(int id) { return stored.Find(i => i.ID == id); }
+
+        internal void Save(SPListItem item)
+        {
+            SPListItem existing = Stored(item.ID);
+            if (existing == null) stored.Add(item.Copy());
+            else existing.CopyValuesFrom(item);
+            LastItemModifiedDate = DateTime.Now;
+        }
+
+        internal void Forget(int id)
+        {
+            stored.RemoveAll(i => i.ID == id);
+            LastItemModifiedDate = DateTime.Now;
+        }
+
+        public void Update()
+        {
+        }
+
+        /// <summary>Deletes the list after the ListDeleting receivers (on the web and the site
+        /// collection) allow it.</summary>
+        public void Delete()
+        {
+            web.Lists.Delete(ID);
+        }
+    }
+}

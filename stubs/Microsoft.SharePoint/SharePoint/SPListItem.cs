@@ -1,0 +1,182 @@
+// Stand-in for Microsoft.SharePoint.SPListItem: a list item; its values are kept per column internal
+// name. Update saves it to the list (new items get the next ID), running the ItemAdding/ItemUpdating
+// receivers first (their AfterProperties changes are kept; a cancel refuses the save with the
+// receiver's message) and ItemAdded/ItemUpdated after. Delete runs ItemDeleting/ItemDeleted.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Microsoft.SharePoint.Internal;
+
+namespace Microsoft.SharePoint
+{
+    public class SPListItem : SPItem
+    {
+        private readonly SPList list;
+        private Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        private readonly SPAttachmentCollection attachments;
+        private int id;
+
+        internal SPListItem(SPList list, SPFile file)
+        {
+            this.list = list;
+            File = file;
+            UniqueId = Guid.NewGuid();
+            attachments = new SPAttachmentCollection(this);
+            if (file != null) values["FileLeafRef"] = file.Name;
+        }
+
+        internal SPListItem Copy()
+        {
+            SPListItem copy = new SPListItem(list, File);
+            copy.CopyValuesFrom(this);
+            return copy;
+        }
+
+        internal void CopyValuesFrom(SPListItem other)
+        {
+            id = other.id;
+            UniqueId = other.UniqueId;
+            File = other.File;
+            values = new Dictionary<string, object>(other.values, StringComparer.OrdinalIgnoreCase);
+        }
+
+        public override int ID { get { return id; } }
+        public Guid UniqueId { get; private set; }
+        public SPList ParentList { get { return list; } }
+        public SPWeb Web { get { return list.ParentWeb; } }
+        public override SPFieldCollection Fields { get { return list.Fields; } }
+        public SPFile File { get; private set; }
+        public SPFolder Folder { get { return null; } }
+        public SPAttachmentCollection Attachments { get { return attachments; } }
+        public SPFileSystemObjectType FileSystemObjectType { get { return SPFileSystemObjectType.File; } }
+        public string Title { get { return values.ContainsKey("Title") ? values["Title"] as string : null; } }
+        public string Name { get { return File != null ? File.Name : Title; } }
+        public string DisplayName { get { return Name; } }
+
+        /// <summary>The item's URL relative to its web.</summary>
+        public string Url
+        {
+            get { return File != null ? File.Url : list.RootFolder.Url + "/" + id.ToString(CultureInfo.InvariantCulture) + "_.000"; }
+        }
+
+        internal Dictionary<string, object> Values { get { return values; } }
+
+        internal object GetValue(string internalName)
+        {
+            switch (internalName)
+            {
+                case "ID": return id == 0 ? (object)null : id;
+                case "Attachments": return attachments.Count > 0;
+                default:
+                    object value;
+                    return values.TryGetValue(internalName, out value) ? value : null;
+            }
+        }
+
+        private static SPField Field(SPField field, string name)
+        {
+            if (field == null) throw new ArgumentException("Value does not fall within the expected range. Column '" + name + "' does not exist.");
+            return field;
+        }
+
+        public override object this[string fieldName]
+        {
+            get { return GetValue(Field(list.Fields.GetFieldOrNull(fieldName), fieldName).InternalName); }
+            set { Set(Field(list.Fields.GetFieldOrNull(fieldName), fieldName), value); }
+        }
+
+        public override object this[int index]
+        {
+            get { return GetValue(list.Fields[index].InternalName); }
+            set { Set(list.Fields[index], value); }
+        }
+
+        public override object this[Guid fieldId]
+        {
+            get { return GetValue(list.Fields[fieldId].InternalName); }
+            set { Set(list.Fields[fieldId], value); }
+        }
+
+        private void Set(SPField field, object value)
+        {
+            if (field.InternalName == "ID") return;
+            values[field.InternalName] = field.Convert(value);
+        }
+
+        public override void Update()
+        {
+            Save(true);
+        }
+
+        public void SystemUpdate()
+        {
+            Save(false);
+        }
+
+        public void SystemUpdate(bool incrementListItemVersion)
+        {
+            Save(false);
+        }
+
+        private void Save(bool stampEditor)
+        {
+            bool isNew = id == 0 || list.Stored(id) == null;
+            SPItemEventProperties before = new SPItemEventProperties(isNew ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating, list, isNew ? null : list.Stored(id).Copy(), id);
+            foreach (KeyValuePair<string, object> v in values)
+                before.AfterProperties[v.Key] = v.Value;
+            if (!isNew)
+                foreach (KeyValuePair<string, object> v in list.Stored(id).Values)
+                    before.BeforeProperties[v.Key] = v.Value;
+            before.AfterUrl = Url;
+            before.BeforeUrl = isNew ? null : Url;
+            if (!EventHost.Run(before, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers))
+                return;
+            foreach (System.Collections.DictionaryEntry e in before.AfterProperties)
+            {
+                SPField field = list.Fields.GetFieldOrNull((string)e.Key);
+                if (field != null && field.InternalName != "ID") values[field.InternalName] = field.Convert(e.Value);
+            }
+            SPUser user = list.ParentWeb.CurrentUser;
+            string userValue = user == null ? null : user.ID.ToString(CultureInfo.InvariantCulture) + ";#" + user.Name;
+            if (isNew)
+            {
+                id = list.NewItemId();
+                values["Created"] = DateTime.Now;
+                values["Author"] = userValue;
+            }
+            if (stampEditor || isNew)
+            {
+                values["Modified"] = DateTime.Now;
+                values["Editor"] = userValue;
+            }
+            list.Save(this);
+            SPItemEventProperties after = new SPItemEventProperties(isNew ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated, list, this, id);
+            foreach (KeyValuePair<string, object> v in values)
+                after.AfterProperties[v.Key] = v.Value;
+            after.AfterUrl = Url;
+            EventHost.Run(after, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers);
+        }
+
+        /// <summary>Deletes the item after the ItemDeleting receivers allow it.</summary>
+        public void Delete()
+        {
+            SPItemEventProperties deleting = new SPItemEventProperties(SPEventReceiverType.ItemDeleting, list, this, id);
+            foreach (KeyValuePair<string, object> v in values)
+                deleting.BeforeProperties[v.Key] = v.Value;
+            deleting.BeforeUrl = Url;
+            if (!EventHost.Run(deleting, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers))
+                return;
+            list.Forget(id);
+            if (File != null) File.ParentFolder.Files.Remove(File);
+            SPItemEventProperties deleted = new SPItemEventProperties(SPEventReceiverType.ItemDeleted, list, null, id);
+            deleted.BeforeUrl = Url;
+            EventHost.Run(deleted, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers);
+        }
+
+        public Guid Recycle()
+        {
+            Delete();
+            return Guid.NewGuid();
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for Microsoft.SharePoint.SPRoleAssignmentCollection: the role assignments of a web.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public class SPRoleAssignmentCollection : IEnumerable<SPRoleAssignment>
+    {
+        private readonly List<SPRoleAssignment> assignments = new List<SPRoleAssignment>();
+
+        internal SPRoleAssignmentCollection(object parent)
+        {
+            Parent = parent;
+        }
+
+        public object Parent { get; private set; }
+        public int Count { get { return assignments.Count; } }
+        public SPRoleAssignment this[int index] { get { return assignments[index]; } }
+
+        /// <summary>Adds the assignment, or adds its levels to the principal's existing one.</summary>
+        public void Add(SPRoleAssignment roleAssignment)
+        {
+            SPRoleAssignment existing = assignments.Find(a => a.Member.ID == roleAssignment.Member.ID);
+            if (existing == null) assignments.Add(roleAssignment);
+            else foreach (SPRoleDefinition d in roleAssignment.RoleDefinitionBindings) existing.RoleDefinitionBindings.Add(d);
+        }
+
+        public SPRoleAssignment GetAssignmentByPrincipal(SPPrincipal principal)
+        {
+            SPRoleAssignment a = assignments.Find(r => r.Member.ID == principal.ID);
+            if (a == null) throw new ArgumentException("Value does not fall within the expected range.");
+            return a;
+        }
+
+        public void Remove(SPPrincipal principal)
+        {
+            assignments.RemoveAll(a => a.Member.ID == principal.ID);
+        }
+
+        public void Remove(int index)
+        {
+            assignments.RemoveAt(index);
+        }
+
+        public IEnumerator<SPRoleAssignment> GetEnumerator() { return assignments.ToArray().AsEnumerable().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for Microsoft.SharePoint.SPSite: a site collection of the farm. new SPSite(url) finds the
+// web application by the URL's host and port and the site collection with the longest matching path;
+// OpenWeb() then opens the deepest web under that URL. Every SPSite object for a site collection
+// shares the same in-memory site (webs, users, groups, role definitions, features).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public class SPSite : IDisposable
+    {
+        private readonly SPSite m;
+        private readonly string requestPath;
+
+        // The shared state, held by the site's first (model) object.
+        private Guid id;
+        private string serverRelativeUrl;
+        private SPWebApplication webApplication;
+        private SPWeb rootWeb;
+        private List<SPPrincipal> principals;
+        private int nextPrincipalId;
+        private SPRoleDefinitionCollection roleDefinitions;
+        private SPFeatureCollection features;
+        private SPEventReceiverDefinitionCollection eventReceivers;
+
+        internal SPSite(SPWebApplication webApplication, string serverRelativeUrl)
+        {
+            m = this;
+            id = Guid.NewGuid();
+            this.serverRelativeUrl = "/" + serverRelativeUrl.Trim('/');
+            this.webApplication = webApplication;
+            principals = new List<SPPrincipal>();
+            nextPrincipalId = 1;
+            roleDefinitions = new SPRoleDefinitionCollection(this);
+            features = new SPFeatureCollection(this, SPFeatureScope.Site);
+            eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            requestPath = this.serverRelativeUrl;
+        }
+
+        public SPSite(string requestUrl)
+        {
+            Uri uri = new Uri(requestUrl);
+            SPWebApplication app = SPWebApplication.Lookup(uri);
+            if (app == null)
+                throw new FileNotFoundException("The Web application at " + requestUrl + " could not be found.");
+            requestPath = Uri.UnescapeDataString(uri.AbsolutePath);
+            SPSite found = null;
+            foreach (SPSite s in app.Sites)
+                if (IsUnder(requestPath, s.ServerRelativeUrl) && (found == null || s.ServerRelativeUrl.Length > found.ServerRelativeUrl.Length))
+                    found = s;
+            if (found == null)
+                throw new FileNotFoundException("The site " + requestUrl + " could not be found in the Web application.");
+            m = found.m;
+        }
+
+        public SPSite(Guid id)
+        {
+            foreach (SPWebApplication app in SPWebService.ContentService.WebApplications)
+                foreach (SPSite s in app.Sites)
+                    if (s.ID == id) m = s.m;
+            if (m == null)
+                throw new FileNotFoundException("The site with the id " + id + " could not be found.");
+            requestPath = m.serverRelativeUrl;
+        }
+
+        internal static bool IsUnder(string path, string root)
+        {
+            path = "/" + path.Trim('/');
+            root = "/" + root.Trim('/');
+            return root == "/" || string.Equals(path, root, StringComparison.OrdinalIgnoreCase)
+                || path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public Guid ID { get { return m.id; } }
+        public string ServerRelativeUrl { get { return m.serverRelativeUrl; } }
+        public string Url { get { return m.webApplication.GetResponseUri(SPUrlZone.Default).ToString().TrimEnd('/') + (m.serverRelativeUrl == "/" ? "" : m.serverRelativeUrl); } }
+        public SPWebApplication WebApplication { get { return m.webApplication; } }
+        public SPWeb RootWeb { get { return m.rootWeb; } }
+        public SPFeatureCollection Features { get { return m.features; } }
+        public SPEventReceiverDefinitionCollection EventReceivers { get { return m.eventReceivers; } }
+        public SPUser Owner { get; set; }
+
+        public SPWebCollection AllWebs
+        {
+            get
+            {
+                List<SPWeb> all = new List<SPWeb>();
+                Collect(m.rootWeb, all);
+                return new SPWebCollection(this, null, all);
+            }
+        }
+
+        private static void Collect(SPWeb web, List<SPWeb> all)
+        {
+            if (web == null) return;
+            all.Add(web);
+            foreach (SPWeb child in web.ChildWebs) Collect(child, all);
+        }
+
+        internal SPSite Model { get { return m; } }
+        internal List<SPPrincipal> Principals { get { return m.principals; } }
+        internal SPRoleDefinitionCollection RoleDefinitions { get { return m.roleDefinitions; } }
+        internal int NewPrincipalId() { return m.nextPrincipalId++; }
+        internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
+
+        /// <summary>The deepest web under the URL this object was opened with.</summary>
+        public SPWeb OpenWeb()
+        {
+            return Deepest(requestPath);
+        }
+
+        /// <summary>The web at a server-relative URL, or relative to the site collection.</summary>
+        public SPWeb OpenWeb(string strUrl)
+        {
+            string path = strUrl.Contains("://") ? Uri.UnescapeDataString(new Uri(strUrl).AbsolutePath) : strUrl;
+            if (!path.StartsWith("/"))
+                path = m.serverRelativeUrl.TrimEnd('/') + "/" + path;
+            path = "/" + path.Trim('/');
+            foreach (SPWeb w in AllWebs)
+                if (string.Equals(w.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)) return w;
+            throw new FileNotFoundException("There is no Web named \"" + strUrl + "\".");
+        }
+
+        public SPWeb OpenWeb(Guid gWebId)
+        {
+            foreach (SPWeb w in AllWebs)
+                if (w.ID == gWebId) return w;
+            throw new FileNotFoundException("There is no Web with the id " + gWebId + ".");
+        }
+
+        private SPWeb Deepest(string path)
+        {
+            SPWeb found = null;
+            foreach (SPWeb w in AllWebs)
+                if (IsUnder(path, w.ServerRelativeUrl) && (found == null || w.ServerRelativeUrl.Length > found.ServerRelativeUrl.Length))
+                    found = w;
+            return found ?? m.rootWeb;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

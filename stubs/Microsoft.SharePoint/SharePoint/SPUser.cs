@@ -1,0 +1,47 @@
+// Stand-in for Microsoft.SharePoint.SPUser: a user known to a site collection.
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    public class SPUser : SPPrincipal
+    {
+        internal const int SystemAccountId = 1073741823;
+
+        internal SPUser(SPSite site, int id, string loginName, string email, string name, string notes)
+            : base(site, id, name, loginName)
+        {
+            Email = email ?? "";
+            Notes = notes ?? "";
+        }
+
+        internal static SPUser SystemAccount(SPWeb web)
+        {
+            return new SPUser(web.Site.Model, SystemAccountId, "SHAREPOINT\\system", "", "System Account", "");
+        }
+
+        public string Email { get; set; }
+        public string Notes { get; set; }
+        public bool IsSiteAdmin { get; set; }
+        public bool IsDomainGroup { get; set; }
+        public string Sid { get; set; }
+
+        /// <summary>The groups the user is a member of.</summary>
+        public SPGroupCollection Groups
+        {
+            get
+            {
+                List<SPGroup> groups = new List<SPGroup>();
+                foreach (SPPrincipal p in Site.Principals)
+                {
+                    SPGroup g = p as SPGroup;
+                    if (g != null && g.Members.Contains(this)) groups.Add(g);
+                }
+                return new SPGroupCollection(Site, groups);
+            }
+        }
+
+        public void Update()
+        {
+        }
+    }
+}
