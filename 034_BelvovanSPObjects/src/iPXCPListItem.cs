@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Belvovan.CommonCore.ExternalQueryRunner.Logic;
 
 namespace galsaRio.Logic
 {

@@ -14,7 +14,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Xml.Serialization;
 
-using xcSharePoint.dbAttribute;
 
 namespace galsaRio.Logic
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Linq.Mapping;
 using System.Data.SqlClient;
-using Belvovan.CommonCore.Logic;
 
 namespace galsaRio.Logic
 {

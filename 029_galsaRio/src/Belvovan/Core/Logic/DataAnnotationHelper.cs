@@ -1,6 +1,4 @@
 using Belvovan.Core.Logic;
-using Belvovan.Core.Logic.Serialization;
-using Belvovan.Core.Logic.Serialization.ReportDefinitionSerializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +7,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using System.Reflection;
 
-using DataModel;
 
 namespace Belvovan.Core.Logic
 {
