@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Workflow;
 
 namespace Belvovan.SPObjects
 {
