@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using galsaRio.Logic;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>029_galsaRio: a saved user-management job goes out as XML and comes back through the manual reader.</summary>
+    public class CoreFoundationsTests
+    {
+        [Fact]
+        public void UserManagementJobRoundTripsThroughItsSavedXml()
+        {
+            Guid web = Guid.NewGuid(), site = Guid.NewGuid();
+            var data = new UsrMgrData { role = CPRoleType.Administrator, sPermission = "Full Control", TaskName = "AddUser" };
+            data.usersfrom.Add("CONTOSO\\ann");
+            data.groups.Add(site, new List<int> { 3, 5 });
+
+            var doc = new XmlDocument();
+            doc.LoadXml(CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData)));
+            var back = CoreCommon.DeserializeXMLManually<UsrMgrData>(doc);
+
+            Assert.Equal(new[] { "CONTOSO\\ann" }, back.usersfrom);
+            Assert.Equal(CPRoleType.Administrator, back.role);
+            Assert.Equal("Full Control", back.sPermission);
+            Assert.Equal(new List<int> { 3, 5 }, back.GetGroups(web, site, true));
+            Assert.Null(back.GetGroups(web, site, false));
+        }
+    }
+}
