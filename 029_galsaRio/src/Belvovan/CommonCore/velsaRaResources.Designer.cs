@@ -1431,5 +1431,359 @@ namespace Belvovan.CommonCore {
                 return ResourceManager.GetString("ChooseGroupDelPermsAlert1", resourceCulture);
             }
         }
+        
+        public static string CMReports {
+            get {
+                return ResourceManager.GetString("CMReports", resourceCulture);
+            }
+        }
+        
+        public static string CopyMove {
+            get {
+                return ResourceManager.GetString("CopyMove", resourceCulture);
+            }
+        }
+        
+        public static string Farm_users {
+            get {
+                return ResourceManager.GetString("Farm_users", resourceCulture);
+            }
+        }
+        
+        public static string Farms {
+            get {
+                return ResourceManager.GetString("Farms", resourceCulture);
+            }
+        }
+        
+        public static string Last30Only {
+            get {
+                return ResourceManager.GetString("Last30Only", resourceCulture);
+            }
+        }
+        
+        public static string LicenseActivationResponseFileIsInvalidPleaseTryAgain {
+            get {
+                return ResourceManager.GetString("LicenseActivationResponseFileIsInvalidPleaseTryAgain", resourceCulture);
+            }
+        }
+        
+        public static string LicenseKeyHasBeenChangedSuccessfully {
+            get {
+                return ResourceManager.GetString("LicenseKeyHasBeenChangedSuccessfully", resourceCulture);
+            }
+        }
+        
+        public static string LicStatus_Disabled {
+            get {
+                return ResourceManager.GetString("LicStatus_Disabled", resourceCulture);
+            }
+        }
+        
+        public static string LicStatus_Expired {
+            get {
+                return ResourceManager.GetString("LicStatus_Expired", resourceCulture);
+            }
+        }
+        
+        public static string LicStatus_Valid {
+            get {
+                return ResourceManager.GetString("LicStatus_Valid", resourceCulture);
+            }
+        }
+        
+        public static string LicType_Perpetual {
+            get {
+                return ResourceManager.GetString("LicType_Perpetual", resourceCulture);
+            }
+        }
+        
+        public static string LicType_Term {
+            get {
+                return ResourceManager.GetString("LicType_Term", resourceCulture);
+            }
+        }
+        
+        public static string LicType_Trial {
+            get {
+                return ResourceManager.GetString("LicType_Trial", resourceCulture);
+            }
+        }
+        
+        public static string MetaData {
+            get {
+                return ResourceManager.GetString("MetaData", resourceCulture);
+            }
+        }
+        
+        public static string Migration {
+            get {
+                return ResourceManager.GetString("Migration", resourceCulture);
+            }
+        }
+        
+        public static string MustSelect {
+            get {
+                return ResourceManager.GetString("MustSelect", resourceCulture);
+            }
+        }
+        
+        public static string NOTANUMBER {
+            get {
+                return ResourceManager.GetString("NOTANUMBER", resourceCulture);
+            }
+        }
+        
+        public static string NotEndDate {
+            get {
+                return ResourceManager.GetString("NotEndDate", resourceCulture);
+            }
+        }
+        
+        public static string NotStartDate {
+            get {
+                return ResourceManager.GetString("NotStartDate", resourceCulture);
+            }
+        }
+        
+        public static string PleaseEnsureYouHaveEnteredTheKeyCorrectlyAndTryAgain {
+            get {
+                return ResourceManager.GetString("PleaseEnsureYouHaveEnteredTheKeyCorrectlyAndTryAgain", resourceCulture);
+            }
+        }
+        
+        public static string PleaseEnterValidLicenseKeyFirst {
+            get {
+                return ResourceManager.GetString("PleaseEnterValidLicenseKeyFirst", resourceCulture);
+            }
+        }
+        
+        public static string PleaseSelectALicenseActivationResponseFileOrPasteActivationResponseIntoTextbox {
+            get {
+                return ResourceManager.GetString("PleaseSelectALicenseActivationResponseFileOrPasteActivationResponseIntoTextbox", resourceCulture);
+            }
+        }
+        
+        public static string Policies {
+            get {
+                return ResourceManager.GetString("Policies", resourceCulture);
+            }
+        }
+        
+        public static string POSINT {
+            get {
+                return ResourceManager.GetString("POSINT", resourceCulture);
+            }
+        }
+        
+        public static string Provisioning {
+            get {
+                return ResourceManager.GetString("Provisioning", resourceCulture);
+            }
+        }
+        
+        public static string rbLabelActivityforLists {
+            get {
+                return ResourceManager.GetString("rbLabelActivityforLists", resourceCulture);
+            }
+        }
+        
+        public static string rbLabelStorageforLists {
+            get {
+                return ResourceManager.GetString("rbLabelStorageforLists", resourceCulture);
+            }
+        }
+        
+        public static string RequiresDiscovery2 {
+            get {
+                return ResourceManager.GetString("RequiresDiscovery2", resourceCulture);
+            }
+        }
+        
+        public static string Schedule {
+            get {
+                return ResourceManager.GetString("Schedule", resourceCulture);
+            }
+        }
+        
+        public static string Select {
+            get {
+                return ResourceManager.GetString("Select", resourceCulture);
+            }
+        }
+        
+        public static string SensitiveContentManager {
+            get {
+                return ResourceManager.GetString("SensitiveContentManager", resourceCulture);
+            }
+        }
+        
+        public static string StartEndMisMatch {
+            get {
+                return ResourceManager.GetString("StartEndMisMatch", resourceCulture);
+            }
+        }
+        
+        public static string TheKeyEnteredExpired {
+            get {
+                return ResourceManager.GetString("TheKeyEnteredExpired", resourceCulture);
+            }
+        }
+        
+        public static string TheKeyEnteredIsDisabled {
+            get {
+                return ResourceManager.GetString("TheKeyEnteredIsDisabled", resourceCulture);
+            }
+        }
+        
+        public static string TheKeyEnteredIsInvalid {
+            get {
+                return ResourceManager.GetString("TheKeyEnteredIsInvalid", resourceCulture);
+            }
+        }
+        
+        public static string ThereWasSomeProblemCopyingTheDataToTheClipboardPleaseTryAgain {
+            get {
+                return ResourceManager.GetString("ThereWasSomeProblemCopyingTheDataToTheClipboardPleaseTryAgain", resourceCulture);
+            }
+        }
+        
+        public static string TotalActive {
+            get {
+                return ResourceManager.GetString("TotalActive", resourceCulture);
+            }
+        }
+        
+        public static string UNLIMITED {
+            get {
+                return ResourceManager.GetString("UNLIMITED", resourceCulture);
+            }
+        }
+        
+        public static string UsageListItemLargestStorage {
+            get {
+                return ResourceManager.GetString("UsageListItemLargestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageListItemMostActive {
+            get {
+                return ResourceManager.GetString("UsageListItemMostActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageListItemSmallestStorage {
+            get {
+                return ResourceManager.GetString("UsageListItemSmallestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageListLargestItemNo {
+            get {
+                return ResourceManager.GetString("UsageListLargestItemNo", resourceCulture);
+            }
+        }
+        
+        public static string UsageListLargestStorage {
+            get {
+                return ResourceManager.GetString("UsageListLargestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageListSmallestItemNo {
+            get {
+                return ResourceManager.GetString("UsageListSmallestItemNo", resourceCulture);
+            }
+        }
+        
+        public static string UsageListSmallestStorage {
+            get {
+                return ResourceManager.GetString("UsageListSmallestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsagePageMostActive {
+            get {
+                return ResourceManager.GetString("UsagePageMostActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageSiteLargestStorage {
+            get {
+                return ResourceManager.GetString("UsageSiteLargestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageSiteLeastActive {
+            get {
+                return ResourceManager.GetString("UsageSiteLeastActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageSiteMostActive {
+            get {
+                return ResourceManager.GetString("UsageSiteMostActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageSiteSmallestStorage {
+            get {
+                return ResourceManager.GetString("UsageSiteSmallestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageUserLeastActive {
+            get {
+                return ResourceManager.GetString("UsageUserLeastActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageUserMostActive {
+            get {
+                return ResourceManager.GetString("UsageUserMostActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageWebLargestStorage {
+            get {
+                return ResourceManager.GetString("UsageWebLargestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsageWebLeastActive {
+            get {
+                return ResourceManager.GetString("UsageWebLeastActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageWebMostActive {
+            get {
+                return ResourceManager.GetString("UsageWebMostActive", resourceCulture);
+            }
+        }
+        
+        public static string UsageWebSmallestStorage {
+            get {
+                return ResourceManager.GetString("UsageWebSmallestStorage", resourceCulture);
+            }
+        }
+        
+        public static string UsersS {
+            get {
+                return ResourceManager.GetString("UsersS", resourceCulture);
+            }
+        }
+        
+        public static string xcrMostLeastActivity_TITLE {
+            get {
+                return ResourceManager.GetString("xcrMostLeastActivity_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string xcrMostLeastStorage_TITLE {
+            get {
+                return ResourceManager.GetString("xcrMostLeastStorage_TITLE", resourceCulture);
+            }
+        }
     }
 }
