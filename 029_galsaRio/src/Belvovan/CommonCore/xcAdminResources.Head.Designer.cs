@@ -24,48 +24,12 @@ namespace Belvovan.CommonCore {
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     public partial class xcAdminResources {
         
-        private static global::System.Resources.ResourceManager resourceMan;
-        
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal xcAdminResources() {
-        }
-        
-        /// <summary>
-        ///   Returns the cached ResourceManager instance used by this class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Resources.ResourceManager ResourceManager {
-            get {
-                if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Belvovan.CommonCore.xcAdminResources", typeof(xcAdminResources).Assembly);
-                    resourceMan = temp;
-                }
-                return resourceMan;
-            }
-        }
-        
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         /// <summary>
         ///   Looks up a localized string similar to 1 Way Trust.
         /// </summary>
         public static string _1WayTrust {
             get {
-                return ResourceManager.GetString("_1WayTrust", resourceCulture);
+                return ResourceManager.GetString("1WayTrust", resourceCulture);
             }
         }
         
@@ -74,7 +38,7 @@ namespace Belvovan.CommonCore {
         /// </summary>
         public static string _1WayTrustDestMsg {
             get {
-                return ResourceManager.GetString("_1WayTrustDestMsg", resourceCulture);
+                return ResourceManager.GetString("1WayTrustDestMsg", resourceCulture);
             }
         }
         
@@ -83,7 +47,7 @@ namespace Belvovan.CommonCore {
         /// </summary>
         public static string _1WayTrustSrcMsg {
             get {
-                return ResourceManager.GetString("_1WayTrustSrcMsg", resourceCulture);
+                return ResourceManager.GetString("1WayTrustSrcMsg", resourceCulture);
             }
         }
         

@@ -6,9 +6,8 @@ using System.Xml.Serialization;
 namespace galsaRio.Logic
 {
     /// <summary>
-    /// A dictionary that XmlSerializer can write and read. Each entry is an &lt;item&gt; holding a
-    /// &lt;key&gt; and a &lt;value&gt; element, each with the key or value serialised inside, which is
-    /// the form CoreCommon.GetDMValue reads back.
+    /// A dictionary that XmlSerializer can write and read: one "item" element per entry, holding a
+    /// "key" element and then a "value" element (the order CoreCommon's job data reader expects).
     /// </summary>
     [XmlRoot("dictionary")]
     public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
@@ -22,15 +21,17 @@ namespace galsaRio.Logic
         {
             XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
-
-            bool wasEmpty = reader.IsEmptyElement;
+            bool empty = reader.IsEmptyElement;
             reader.Read();
-            if (wasEmpty)
+            if (empty)
                 return;
-
-            reader.MoveToContent();
             while (reader.NodeType != XmlNodeType.EndElement)
             {
+                if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
+                    continue;
+                }
                 reader.ReadStartElement("item");
                 reader.ReadStartElement("key");
                 TKey key = (TKey)keySerializer.Deserialize(reader);
@@ -38,7 +39,7 @@ namespace galsaRio.Logic
                 reader.ReadStartElement("value");
                 TValue value = (TValue)valueSerializer.Deserialize(reader);
                 reader.ReadEndElement();
-                this.Add(key, value);
+                Add(key, value);
                 reader.ReadEndElement();
                 reader.MoveToContent();
             }
@@ -49,7 +50,6 @@ namespace galsaRio.Logic
         {
             XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
-
             foreach (KeyValuePair<TKey, TValue> entry in this)
             {
                 writer.WriteStartElement("item");
