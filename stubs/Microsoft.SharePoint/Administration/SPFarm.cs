@@ -73,7 +73,7 @@ namespace Microsoft.SharePoint.Administration
             if (string.IsNullOrEmpty(path))
                 path = Environment.GetEnvironmentVariable(FarmFileVariable);
             if (string.IsNullOrEmpty(path))
-                path = Path.Combine(Path.GetDirectoryName(typeof(SPFarm).Assembly.Location), "SampleFarm.xml");
+                path = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SPFarm).Assembly.CodeBase).LocalPath), "SampleFarm.xml");
             return path;
         }
 
