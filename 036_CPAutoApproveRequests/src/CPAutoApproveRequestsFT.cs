@@ -4,13 +4,9 @@ namespace CPAutoApproveRequests
     using System.Linq;
     using System.ComponentModel.Design;
     using System.Linq;
-    using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.ComponentModel;
-    using System.Workflow.ComponentModel.Design;
     using System.Workflow.Runtime;
     using System.Workflow.Activities;
-    using System.Workflow.Activities.Rules;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Workflow;

@@ -1,7 +1,8 @@
 // Part of the SharePoint stand-in (no counterpart in the object model): applies the element manifests
-// of a feature being activated.
+// of a feature being activated: <Workflow> elements install a workflow on the site collection.
 using System.IO;
 using System.Xml.Linq;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint.Internal
 {
@@ -19,6 +20,14 @@ namespace Microsoft.SharePoint.Internal
 
         private static void Apply(SPFeatureDefinition definition, XElement element, object parent)
         {
+            switch (element.Name.LocalName)
+            {
+                case "Workflow":
+                    ((SPSite)parent).WorkflowTemplates.Add(new SPWorkflowTemplate(element));
+                    break;
+                default:
+                    throw new SPException("Element " + element.Name.LocalName + " of feature " + definition.Name + " is not supported by this farm.");
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Internal;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -13,6 +14,7 @@ namespace Microsoft.SharePoint
         private readonly SPWeb web;
         private readonly SPFieldCollection fields;
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
+        private readonly SPWorkflowAssociationCollection workflowAssociations;
         private readonly List<SPListItem> stored = new List<SPListItem>();
         private int nextId = 1;
 
@@ -28,6 +30,7 @@ namespace Microsoft.SharePoint
             EnableAttachments = !IsLibrary;
             fields = new SPFieldCollection(this);
             eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            workflowAssociations = new SPWorkflowAssociationCollection(this);
             RootFolder = web.RootFolder.Ensure(url);
             RootFolder.List = this;
             fields.Create("Title", "Title", SPFieldType.Text);
@@ -59,6 +62,7 @@ namespace Microsoft.SharePoint
         public SPFolder RootFolder { get; private set; }
         public SPFieldCollection Fields { get { return fields; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
+        public SPWorkflowAssociationCollection WorkflowAssociations { get { return workflowAssociations; } }
         public int ItemCount { get { return stored.Count; } }
         public string DefaultViewUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }
 

@@ -1,11 +1,13 @@
 // Stand-in for Microsoft.SharePoint.SPListItem: a list item; its values are kept per column internal
 // name. Update saves it to the list (new items get the next ID), running the ItemAdding/ItemUpdating
 // receivers first (their AfterProperties changes are kept; a cancel refuses the save with the
-// receiver's message) and ItemAdded/ItemUpdated after. Delete runs ItemDeleting/ItemDeleted.
+// receiver's message) and ItemAdded/ItemUpdated after, then the list's workflows that start on
+// create or change. Delete runs ItemDeleting/ItemDeleted.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Microsoft.SharePoint.Internal;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -155,6 +157,9 @@ namespace Microsoft.SharePoint
                 after.AfterProperties[v.Key] = v.Value;
             after.AfterUrl = Url;
             EventHost.Run(after, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers);
+            foreach (SPWorkflowAssociation association in list.WorkflowAssociations)
+                if (association.Enabled && (isNew ? association.AutoStartCreate : association.AutoStartChange))
+                    list.ParentWeb.Site.WorkflowManager.StartWorkflow(this, association, "");
         }
 
         /// <summary>Deletes the item after the ItemDeleting receivers allow it.</summary>

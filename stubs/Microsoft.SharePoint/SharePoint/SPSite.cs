@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -24,6 +25,7 @@ namespace Microsoft.SharePoint
         private SPRoleDefinitionCollection roleDefinitions;
         private SPFeatureCollection features;
         private SPEventReceiverDefinitionCollection eventReceivers;
+        private SPWorkflowTemplateCollection workflowTemplates;
 
         internal SPSite(SPWebApplication webApplication, string serverRelativeUrl)
         {
@@ -36,6 +38,7 @@ namespace Microsoft.SharePoint
             roleDefinitions = new SPRoleDefinitionCollection(this);
             features = new SPFeatureCollection(this, SPFeatureScope.Site);
             eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            workflowTemplates = new SPWorkflowTemplateCollection();
             requestPath = this.serverRelativeUrl;
         }
 
@@ -81,6 +84,8 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features { get { return m.features; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return m.eventReceivers; } }
         public SPUser Owner { get; set; }
+        public SPWorkflowManager WorkflowManager { get { return new SPWorkflowManager(m); } }
+        internal SPWorkflowTemplateCollection WorkflowTemplates { get { return m.workflowTemplates; } }
 
         public SPWebCollection AllWebs
         {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.SharePoint.Internal;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -77,6 +78,7 @@ namespace Microsoft.SharePoint
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site, null); } }
         public SPGroupCollection Groups { get { return SiteGroups; } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
+        public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
         public bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
 
