@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows;
 
 using CustomActionsLibrary;
-using CustomActionsLibrary.Common;
+using xcAdmin.Logic;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using CustomActionsLibrary.Logger;
