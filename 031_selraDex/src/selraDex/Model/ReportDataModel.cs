@@ -9,7 +9,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Telerik.Data;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
 using galsaRio.Logic;
 using selraDex.SLClient;
 using selraDex.ViewModel;
