@@ -54,8 +54,6 @@ namespace selraDex.SLClient {
     [System.Runtime.Serialization.DataContractAttribute(Name="DataSetDataContract", Namespace="http://schemas.datacontract.org/2004/07/Belvovan.Core.Logic.DataContract")]
     public partial class DataSetDataContract : object, System.ComponentModel.INotifyPropertyChanged {
         
-        private string NameField;
-        
         private System.Collections.ObjectModel.ObservableCollection<string> ColumnNamesField;
         
         private System.Collections.ObjectModel.ObservableCollection<string> ColumnTypesField;
@@ -65,19 +63,6 @@ namespace selraDex.SLClient {
         private selraDex.SLClient.ReportSettingsDataContract SettingsField;
         
         private System.Collections.ObjectModel.ObservableCollection<string> AvailableNamedSettingsField;
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public string Name {
-            get {
-                return this.NameField;
-            }
-            set {
-                if ((object.ReferenceEquals(this.NameField, value) != true)) {
-                    this.NameField = value;
-                    this.RaisePropertyChanged("Name");
-                }
-            }
-        }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
         public System.Collections.ObjectModel.ObservableCollection<string> ColumnNames {
@@ -240,10 +225,6 @@ namespace selraDex.SLClient {
         
         private string URLField;
         
-        private string toolTipField;
-        
-        private string typeField;
-        
         private string actiontypeField;
         
         private System.Collections.ObjectModel.ObservableCollection<string> exclusionsField;
@@ -283,32 +264,6 @@ namespace selraDex.SLClient {
                 if ((object.ReferenceEquals(this.URLField, value) != true)) {
                     this.URLField = value;
                     this.RaisePropertyChanged("URL");
-                }
-            }
-        }
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public string toolTip {
-            get {
-                return this.toolTipField;
-            }
-            set {
-                if ((object.ReferenceEquals(this.toolTipField, value) != true)) {
-                    this.toolTipField = value;
-                    this.RaisePropertyChanged("toolTip");
-                }
-            }
-        }
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public string type {
-            get {
-                return this.typeField;
-            }
-            set {
-                if ((object.ReferenceEquals(this.typeField, value) != true)) {
-                    this.typeField = value;
-                    this.RaisePropertyChanged("type");
                 }
             }
         }
