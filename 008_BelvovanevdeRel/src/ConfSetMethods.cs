@@ -6,6 +6,7 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Administration;
 using TalvoNex.SharePoint.Diagnostics;
 using System.Xml;
+using DiscoveryService.Framework;
 
 namespace Belvovan.evdeRel
 {

@@ -9,8 +9,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
 using TalvoNex.SharePoint.Diagnostics;
 using Belvovan.CPCommon;
-using Microsoft.SharePoint.WebControls;
-using Belvovan.ControlPoint.SPSettingMgmt;
 
 namespace Belvovan.evdeRel
 {

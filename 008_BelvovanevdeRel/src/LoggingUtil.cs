@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Microsoft.SharePoint;
 
 using TalvoNex.SharePoint.Diagnostics;
+using Belvovan.CPCommon;
 
 namespace Belvovan.evdeRel
 {

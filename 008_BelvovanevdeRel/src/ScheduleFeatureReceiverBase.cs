@@ -4,8 +4,6 @@ using Microsoft.SharePoint.Administration;
 
 using TalvoNex.SharePoint.Diagnostics;
 using Belvovan.CPCommon;
-using Microsoft.SharePoint.WebControls;
-using Belvovan.ControlPoint.SPSettingMgmt;
 
 namespace Belvovan.evdeRel
 {

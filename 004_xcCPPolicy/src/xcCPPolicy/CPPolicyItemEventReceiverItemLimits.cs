@@ -4,7 +4,6 @@ using System.Security.Principal;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 using TalvoNex.SharePoint.Diagnostics;
 
 namespace xcCPPolicy

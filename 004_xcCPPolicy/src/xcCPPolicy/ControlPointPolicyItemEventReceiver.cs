@@ -3,7 +3,6 @@ using System.Security.Permissions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 using TalvoNex.SharePoint.Diagnostics;
 using System.Security.Principal;
 

@@ -15,6 +15,7 @@ namespace Microsoft.SharePoint.Administration
         private readonly Collection<SPWebConfigModification> webConfigModifications = new Collection<SPWebConfigModification>();
         private readonly Dictionary<SPUrlZone, SPIisSettings> iisSettings = new Dictionary<SPUrlZone, SPIisSettings>();
         private readonly SPFeatureCollection features;
+        private readonly SPPrefixCollection prefixes = new SPPrefixCollection();
 
         internal SPWebApplication(string name, SPWebService service) : base(name, service)
         {
@@ -22,6 +23,8 @@ namespace Microsoft.SharePoint.Administration
             jobDefinitions = new SPJobDefinitionCollection(this);
             features = new SPFeatureCollection(this, SPFeatureScope.WebApplication);
             ContentDatabaseId = Guid.NewGuid();
+            prefixes.Add("");
+            prefixes.Add("sites");
         }
 
         public SPSiteCollection Sites { get { return sites; } }
@@ -30,10 +33,21 @@ namespace Microsoft.SharePoint.Administration
         public Collection<SPWebConfigModification> WebConfigModifications { get { return webConfigModifications; } }
         public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get { return iisSettings; } }
         public SPFeatureCollection Features { get { return features; } }
+        /// <summary>The managed paths: "" (root) and "sites", as on every new web application.</summary>
+        public SPPrefixCollection Prefixes { get { return prefixes; } }
+        /// <summary>True for the Central Administration web application.</summary>
+        public bool IsAdministrationWebApplication { get { return Parent is SPWebService && ((SPWebService)Parent) == SPWebService.AdministrationService; } }
         public SPApplicationPool ApplicationPool { get; internal set; }
         public SPWebService WebService { get { return (SPWebService)Parent; } }
 
         internal Guid ContentDatabaseId { get; private set; }
+
+        /// <summary>The IIS settings of the zone, else of the default zone.</summary>
+        public SPIisSettings GetIisSettingsWithFallback(SPUrlZone zone)
+        {
+            SPIisSettings settings;
+            return iisSettings.TryGetValue(zone, out settings) ? settings : iisSettings[SPUrlZone.Default];
+        }
 
         /// <summary>The URL of the zone, ending with "/".</summary>
         public Uri GetResponseUri(SPUrlZone zone)

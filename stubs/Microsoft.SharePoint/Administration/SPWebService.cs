@@ -1,6 +1,10 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPWebService: the content service holding the
 // web applications (and the farm-scoped features), and the administration service.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.XPath;
 
 namespace Microsoft.SharePoint.Administration
 {
@@ -21,5 +25,41 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The farm-scoped features.</summary>
         public SPFeatureCollection Features { get { return features; } }
+
+        /// <summary>Writes the web.config modifications of every web application into the web.config of
+        /// each of its IIS zones, in sequence order: EnsureChildNode adds Value under the Path node unless
+        /// Name (an XPath from there) finds it; EnsureAttribute sets attribute Name of the Path node;
+        /// EnsureSection adds element Name under Path. A Path that finds no node fails, as in SharePoint.</summary>
+        public void ApplyWebConfigModifications()
+        {
+            foreach (SPWebApplication app in webApplications)
+            {
+                if (app.WebConfigModifications.Count == 0) continue;
+                foreach (SPIisSettings zone in app.IisSettings.Values)
+                {
+                    string file = Path.Combine(zone.Path.FullName, "web.config");
+                    XDocument config = XDocument.Load(file);
+                    foreach (SPWebConfigModification mod in app.WebConfigModifications.OrderBy(m => m.Sequence))
+                    {
+                        XElement node = config.XPathSelectElement(mod.Path);
+                        if (node == null)
+                            throw new SPException("Failed to apply a web.config modification to file \"" + file + "\". The specified node \"" + mod.Path + "\" was not found in the web.config file.");
+                        switch (mod.Type)
+                        {
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode:
+                                if (node.XPathSelectElement(mod.Name) == null) node.Add(XElement.Parse(mod.Value));
+                                break;
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureAttribute:
+                                node.SetAttributeValue(mod.Name, mod.Value);
+                                break;
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureSection:
+                                if (node.Element(mod.Name) == null) node.Add(new XElement(mod.Name));
+                                break;
+                        }
+                    }
+                    config.Save(file);
+                }
+            }
+        }
     }
 }

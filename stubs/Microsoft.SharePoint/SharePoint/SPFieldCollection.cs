@@ -78,7 +78,9 @@ namespace Microsoft.SharePoint
 
         internal SPField Create(string internalName, string title, SPFieldType type)
         {
-            SPField field = new SPField(this, internalName, title, type);
+            SPField field = type == SPFieldType.Choice ? new SPFieldChoice(this, internalName, title)
+                : type == SPFieldType.MultiChoice ? new SPFieldMultiChoice(this, internalName, title, type)
+                : new SPField(this, internalName, title, type);
             fields.Add(field);
             return field;
         }

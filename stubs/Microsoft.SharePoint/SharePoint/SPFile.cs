@@ -41,6 +41,11 @@ namespace Microsoft.SharePoint
             TimeLastModified = DateTime.Now;
         }
 
+        public void Update()
+        {
+            if (Item != null) Item.Update();
+        }
+
         public void Delete()
         {
             if (Item != null) Item.Delete();

@@ -1,9 +1,11 @@
 // Stand-in for Microsoft.SharePoint.SPGroupCollection: the groups of a site collection (or those a
-// user belongs to).
+// user belongs to). Add runs the GroupAdding security receivers of the root web and the site
+// collection first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.SharePoint.Internal;
 
 namespace Microsoft.SharePoint
 {
@@ -48,6 +50,8 @@ namespace Microsoft.SharePoint
         {
             if (site.Principals.OfType<SPGroup>().Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("The specified name is already in use.");
+            SPWeb web = site.RootWeb;
+            EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.GroupAdding, web, SPObjectType.Group, web.Url, 0), web.EventReceivers, site.EventReceivers);
             SPGroup group = new SPGroup(site, site.NewPrincipalId(), name, owner as SPPrincipal, description);
             if (defaultUser != null) group.AddUser(defaultUser);
             site.Principals.Add(group);

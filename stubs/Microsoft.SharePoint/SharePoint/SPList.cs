@@ -14,6 +14,7 @@ namespace Microsoft.SharePoint
         private readonly SPFieldCollection fields;
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
         private readonly List<SPListItem> stored = new List<SPListItem>();
+        private readonly SPViewCollection views = new SPViewCollection();
         private int nextId = 1;
 
         internal SPList(SPWeb web, string title, string description, string url, SPListTemplateType template)
@@ -38,6 +39,9 @@ namespace Microsoft.SharePoint
             fields.Create("Author", "Created By", SPFieldType.User).ReadOnlyField = true;
             fields.Create("Editor", "Modified By", SPFieldType.User).ReadOnlyField = true;
             if (!IsLibrary) fields.Create("Attachments", "Attachments", SPFieldType.Attachments);
+            SPView allItems = new SPView(this, "All Items");
+            allItems.ViewFields.Add(IsLibrary ? "LinkFilename" : "LinkTitle");
+            views.AddView(allItems);
         }
 
         internal bool IsLibrary
@@ -52,6 +56,9 @@ namespace Microsoft.SharePoint
         public SPBaseType BaseType { get { return IsLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; } }
         public bool Hidden { get; set; }
         public bool EnableAttachments { get; set; }
+        public bool OnQuickLaunch { get; set; }
+        public SPViewCollection Views { get { return views; } }
+        public SPView DefaultView { get { return views[0]; } }
         public DateTime Created { get; private set; }
         public DateTime LastItemModifiedDate { get; private set; }
         public SPWeb ParentWeb { get { return web; } }

@@ -54,6 +54,23 @@ namespace Microsoft.SharePoint
             return Add(title, description, library ? title : "Lists/" + title, templateType);
         }
 
+        /// <summary>Creates a list from a list definition, with the definition's columns.</summary>
+        public Guid Add(string title, string description, SPListTemplate template)
+        {
+            Guid id = Add(title, description, template.BaseType == SPBaseType.DocumentLibrary ? title : "Lists/" + title, template.Type);
+            if (id == Guid.Empty) return id;
+            SPList list = this[id];
+            foreach (string[] f in template.Fields)
+            {
+                SPField field = list.Fields.FirstOrDefault(x => x.InternalName == f[0]);
+                if (field != null) field.Title = f[1];
+                else field = list.Fields.Create(f[0], f[1], (SPFieldType)Enum.Parse(typeof(SPFieldType), f[2], true));
+                if (!string.IsNullOrEmpty(f[3]))
+                    foreach (string c in f[3].Split(';')) field.Choices.Add(c);
+            }
+            return id;
+        }
+
         internal Guid Add(string title, string description, string url, SPListTemplateType templateType)
         {
             if (TryGetList(title) != null)

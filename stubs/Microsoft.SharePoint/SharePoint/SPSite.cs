@@ -106,6 +106,31 @@ namespace Microsoft.SharePoint
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
 
         /// <summary>The deepest web under the URL this object was opened with.</summary>
+        /// <summary>The site's gallery of a kind (the list template gallery "_catalogs/lt"), made on first
+        /// use.</summary>
+        public SPList GetCatalog(SPListTemplateType typeCatalog)
+        {
+            SPWeb root = m.rootWeb;
+            foreach (SPList list in root.Lists)
+                if (list.BaseTemplate == typeCatalog) return list;
+            string url = typeCatalog == SPListTemplateType.ListTemplateCatalog ? "_catalogs/lt" : typeCatalog == SPListTemplateType.MasterPageCatalog ? "_catalogs/masterpage" : "_catalogs/wp";
+            string title = typeCatalog == SPListTemplateType.ListTemplateCatalog ? "List Template Gallery" : typeCatalog == SPListTemplateType.MasterPageCatalog ? "Master Page Gallery" : "Web Part Gallery";
+            return root.Lists[root.Lists.Add(title, "", url, typeCatalog)];
+        }
+
+        /// <summary>The templates saved in the list template gallery (.stp files), named by file name
+        /// without extension; lists made from them are plain lists.</summary>
+        public SPListTemplateCollection GetCustomListTemplates(SPWeb web)
+        {
+            List<SPListTemplate> templates = new List<SPListTemplate>();
+            foreach (SPFile file in GetCatalog(SPListTemplateType.ListTemplateCatalog).RootFolder.Files)
+            {
+                string name = Path.GetFileNameWithoutExtension(file.Name);
+                templates.Add(new SPListTemplate(name, name, SPListTemplateType.GenericList, SPBaseType.GenericList, ""));
+            }
+            return new SPListTemplateCollection(templates);
+        }
+
         public SPWeb OpenWeb()
         {
             return Deepest(requestPath);

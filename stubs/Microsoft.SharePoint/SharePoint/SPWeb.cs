@@ -1,10 +1,12 @@
 // Stand-in for Microsoft.SharePoint.SPWeb: a web of a site collection with its lists, subwebs,
 // folders, properties, users, groups and role assignments. Creating (SPWebCollection.Add) and deleting
-// a web run the web event receivers registered on the parent web and on the site collection.
+// a web run the web event receivers registered on the parent web and on the site collection;
+// BreakRoleInheritance runs the InheritanceBreaking security receivers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.SharePoint.Internal;
 using Microsoft.SharePoint.Utilities;
 
@@ -22,6 +24,7 @@ namespace Microsoft.SharePoint
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
         private readonly SPFolder rootFolder;
         private SPRoleAssignmentCollection roleAssignments;
+        private readonly List<SPListTemplate> listTemplates = new List<SPListTemplate>();
 
         internal SPWeb(SPSite site, SPWeb parentWeb, string name, string title)
         {
@@ -58,6 +61,25 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features { get { return features; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
         public SPFolder RootFolder { get { return rootFolder; } }
+        /// <summary>The list definitions of the features activated on this web.</summary>
+        /// <summary>The site collection's hidden user information list (made on first use).</summary>
+        public SPList SiteUserInfoList
+        {
+            get
+            {
+                SPWeb root = site.RootWeb;
+                SPList list = root.Lists.FirstOrDefault(l => l.BaseTemplate == SPListTemplateType.UserInformation);
+                if (list == null)
+                {
+                    list = root.Lists[root.Lists.Add("User Information List", "", "_catalogs/users", SPListTemplateType.UserInformation)];
+                    list.Hidden = true;
+                }
+                return list;
+            }
+        }
+
+        public SPListTemplateCollection ListTemplates { get { return new SPListTemplateCollection(listTemplates); } }
+        internal List<SPListTemplate> FeatureListTemplates { get { return listTemplates; } }
         public SPFolderCollection Folders { get { return rootFolder.SubFolders; } }
         internal List<SPWeb> ChildWebs { get { return childWebs; } }
 
@@ -88,6 +110,7 @@ namespace Microsoft.SharePoint
         public void BreakRoleInheritance(bool copyRoleAssignments)
         {
             if (roleAssignments != null) return;
+            EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.InheritanceBreaking, this, SPObjectType.Web, Url, 0), eventReceivers, site.EventReceivers);
             SPRoleAssignmentCollection inherited = parentWeb.RoleAssignments;
             roleAssignments = new SPRoleAssignmentCollection(this);
             if (copyRoleAssignments)
@@ -158,6 +181,38 @@ namespace Microsoft.SharePoint
                 else if (string.Equals(path, root, StringComparison.OrdinalIgnoreCase)) path = "";
             }
             return path.Trim('/');
+        }
+
+        /// <summary>Runs a batch of list commands (&lt;Batch&gt;&lt;Method&gt;&lt;SetList&gt;list id&lt;/SetList&gt;
+        /// &lt;SetVar Name="ID"&gt;..&lt;/SetVar&gt;&lt;SetVar Name="Cmd"&gt;Delete&lt;/SetVar&gt;&lt;/Method&gt;..): Delete removes the item;
+        /// each method's result is returned in a &lt;Results&gt; document.</summary>
+        public string ProcessBatchData(string strBatchData)
+        {
+            System.Text.StringBuilder results = new System.Text.StringBuilder("<Results>");
+            foreach (System.Xml.Linq.XElement method in System.Xml.Linq.XDocument.Parse(strBatchData).Root.Elements("Method"))
+            {
+                string code = "0x00000000";
+                try
+                {
+                    SPList list = lists[new Guid(((string)method.Element("SetList")).Trim())];
+                    string cmd = null, id = null;
+                    foreach (System.Xml.Linq.XElement v in method.Elements("SetVar"))
+                    {
+                        if ((string)v.Attribute("Name") == "Cmd") cmd = v.Value;
+                        if ((string)v.Attribute("Name") == "ID") id = v.Value;
+                    }
+                    if (cmd != "Delete") throw new NotSupportedException("Batch command " + cmd + " is not supported.");
+                    list.GetItemById(int.Parse(id)).Delete();
+                }
+                catch (Exception e)
+                {
+                    code = "0x81020014";
+                    results.Append("<Result ID=\"" + (string)method.Attribute("ID") + "\" Code=\"" + code + "\"><ErrorText>" + System.Security.SecurityElement.Escape(e.Message) + "</ErrorText></Result>");
+                    continue;
+                }
+                results.Append("<Result ID=\"" + (string)method.Attribute("ID") + "\" Code=\"" + code + "\"></Result>");
+            }
+            return results.Append("</Results>").ToString();
         }
 
         public void Update()

@@ -6,7 +6,6 @@ using Microsoft.SharePoint;
 using Microsoft.Win32;
 using System.Security.Principal;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebControls;
 
 namespace Belvovan.CPCommon
 {

@@ -1,0 +1,38 @@
+// Stand-in for Microsoft.SharePoint.SPViewCollection: a list's views, by title; a missing title
+// throws.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    public class SPViewCollection : IEnumerable<SPView>
+    {
+        private readonly List<SPView> views = new List<SPView>();
+
+        internal SPViewCollection()
+        {
+        }
+
+        public int Count { get { return views.Count; } }
+        public SPView this[int index] { get { return views[index]; } }
+
+        public SPView this[string strDisplayName]
+        {
+            get
+            {
+                SPView view = views.Find(v => string.Equals(v.Title, strDisplayName, StringComparison.OrdinalIgnoreCase));
+                if (view == null) throw new ArgumentException("Value does not fall within the expected range. View '" + strDisplayName + "' does not exist.");
+                return view;
+            }
+        }
+
+        internal void AddView(SPView view)
+        {
+            views.Add(view);
+        }
+
+        public IEnumerator<SPView> GetEnumerator() { return views.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
