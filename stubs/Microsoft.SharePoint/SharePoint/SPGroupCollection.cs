@@ -51,7 +51,8 @@ namespace Microsoft.SharePoint
             if (site.Principals.OfType<SPGroup>().Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("The specified name is already in use.");
             SPWeb web = site.RootWeb;
-            EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.GroupAdding, web, SPObjectType.Group, web.Url, 0), web.EventReceivers, site.EventReceivers);
+            if (web != null)
+                EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.GroupAdding, web, SPObjectType.Group, web.Url, 0), web.EventReceivers, site.EventReceivers);
             SPGroup group = new SPGroup(site, site.NewPrincipalId(), name, owner as SPPrincipal, description);
             if (defaultUser != null) group.AddUser(defaultUser);
             site.Principals.Add(group);
