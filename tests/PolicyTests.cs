@@ -175,7 +175,6 @@ namespace Belvovan.Tests
             using (SPSite site = new SPSite(SampleFarm.Url + "sites/team"))
             {
                 SPWeb projects = site.OpenWeb("projects");
-                site.RootWeb.EventReceivers.Add(SPEventReceiverType.InheritanceBreaking, Assembly, "xcCPPolicy.ControlPointPolicySecurityEventReceiver");
                 projects.ResetRoleInheritance();
                 projects.EventReceivers.Add(SPEventReceiverType.InheritanceBreaking, Assembly, "xcCPPolicy.ControlPointPolicySecurityEventReceiver");
                 site.RootWeb.EventReceivers.Add(SPEventReceiverType.GroupAdding, Assembly, "xcCPPolicy.ControlPointPolicySecurityEventReceiver");
