@@ -1,10 +1,10 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPWebService: the content service holding the
 // web applications (and the farm-scoped features), and the administration service.
-// ApplyWebConfigModifications writes each web application's WebConfigModifications, in Sequence
-// order, into the web.config of each of its IIS folders (created as <configuration/> where missing).
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
+using System.Xml.Linq;
+using System.Xml.XPath;
 
 namespace Microsoft.SharePoint.Administration
 {
@@ -26,43 +26,39 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>The farm-scoped features.</summary>
         public SPFeatureCollection Features { get { return features; } }
 
+        /// <summary>Writes the web.config modifications of every web application into the web.config of
+        /// each of its IIS zones, in sequence order: EnsureChildNode adds Value under the Path node unless
+        /// Name (an XPath from there) finds it; EnsureAttribute sets attribute Name of the Path node;
+        /// EnsureSection adds element Name under Path. A Path that finds no node fails, as in SharePoint.</summary>
         public void ApplyWebConfigModifications()
         {
             foreach (SPWebApplication app in webApplications)
-                foreach (SPIisSettings iis in app.IisSettings.Values)
+            {
+                if (app.WebConfigModifications.Count == 0) continue;
+                foreach (SPIisSettings zone in app.IisSettings.Values)
                 {
-                    string file = Path.Combine(iis.Path.FullName, "web.config");
-                    XmlDocument config = new XmlDocument();
-                    if (File.Exists(file)) config.Load(file);
-                    else config.LoadXml("<configuration />");
+                    string file = Path.Combine(zone.Path.FullName, "web.config");
+                    XDocument config = XDocument.Load(file);
                     foreach (SPWebConfigModification mod in app.WebConfigModifications.OrderBy(m => m.Sequence))
-                        Apply(config, mod);
-                    Directory.CreateDirectory(iis.Path.FullName);
+                    {
+                        XElement node = config.XPathSelectElement(mod.Path);
+                        if (node == null)
+                            throw new SPException("Failed to apply a web.config modification to file \"" + file + "\". The specified node \"" + mod.Path + "\" was not found in the web.config file.");
+                        switch (mod.Type)
+                        {
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode:
+                                if (node.XPathSelectElement(mod.Name) == null) node.Add(XElement.Parse(mod.Value));
+                                break;
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureAttribute:
+                                node.SetAttributeValue(mod.Name, mod.Value);
+                                break;
+                            case SPWebConfigModification.SPWebConfigModificationType.EnsureSection:
+                                if (node.Element(mod.Name) == null) node.Add(new XElement(mod.Name));
+                                break;
+                        }
+                    }
                     config.Save(file);
                 }
-        }
-
-        private static void Apply(XmlDocument config, SPWebConfigModification mod)
-        {
-            XmlNode parent = config.SelectSingleNode(mod.Path);
-            if (parent == null)
-                throw new SPException("Failed to apply a web.config modification to " + mod.Path + ": the node does not exist.");
-            switch (mod.Type)
-            {
-                case SPWebConfigModification.SPWebConfigModificationType.EnsureAttribute:
-                    XmlAttribute attribute = config.CreateAttribute(mod.Name);
-                    attribute.Value = mod.Value;
-                    parent.Attributes.SetNamedItem(attribute);
-                    break;
-                default:
-                    if (parent.SelectSingleNode(mod.Name) == null)
-                    {
-                        XmlDocumentFragment fragment = config.CreateDocumentFragment();
-                        fragment.InnerXml = mod.Type == SPWebConfigModification.SPWebConfigModificationType.EnsureSection && string.IsNullOrEmpty(mod.Value)
-                            ? "<" + mod.Name + " />" : mod.Value;
-                        parent.AppendChild(fragment);
-                    }
-                    break;
             }
         }
     }
