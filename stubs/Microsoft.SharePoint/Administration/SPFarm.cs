@@ -7,11 +7,15 @@
 // folder. SPFarm.Load(path) replaces the current farm with a fresh read of a file; hosts and tests use
 // it to start from a known farm. Changes made through the object model stay in memory.
 //
+// The farm installs the features found at <HivePath>/TEMPLATE/FEATURES/*/Feature.xml when it is read;
+// FeatureDefinitions.Add installs one from any other Feature.xml (the parts ship theirs beside their
+// receivers). The ULS log goes to LogLocation (default: SPLogs in the temp folder).
+//
 // File layout (see SampleFarm.xml):
-//   <Farm Name BuildVersion HivePath LogLocation CurrentUser>
+//   <Farm Id Name BuildVersion HivePath LogLocation CurrentUser>   (Id attributes are optional; new ids otherwise)
 //     <Property Key Value/>  <Server Name Address/>
-//     <WebApplication Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/>)
-//       <Site Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
+//     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>)
+//       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Web Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>
 //           <List Title Url Template Description Hidden>  <Field Name DisplayName Type Required Choices/>
 //             <Item Field1=".." Field2=".."><Value Field="..">long text</Value></Item>  <File Name>text</File>
@@ -81,6 +85,30 @@ namespace Microsoft.SharePoint.Administration
         public SPServiceCollection Services { get { return services; } }
         public SPServerCollection Servers { get { return servers; } }
         public SPFeatureDefinitionCollection FeatureDefinitions { get { return featureDefinitions; } }
+
+        /// <summary>The configuration object with that id (the farm, a server, service, web
+        /// application or timer job), or null.</summary>
+        public SPPersistedObject GetObject(Guid id)
+        {
+            if (Id == id) return this;
+            foreach (SPServer server in servers)
+                if (server.Id == id) return server;
+            foreach (SPService service in services)
+            {
+                if (service.Id == id) return service;
+                foreach (SPJobDefinition job in service.JobDefinitions)
+                    if (job.Id == id) return job;
+                SPWebService web = service as SPWebService;
+                if (web == null) continue;
+                foreach (SPWebApplication app in web.WebApplications)
+                {
+                    if (app.Id == id) return app;
+                    foreach (SPJobDefinition job in app.JobDefinitions)
+                        if (job.Id == id) return job;
+                }
+            }
+            return null;
+        }
 
         internal string FilePath { get; set; }
         internal string HivePath { get; set; }

@@ -20,6 +20,7 @@ namespace Microsoft.SharePoint.Internal
             SPFarm farm = new SPFarm();
             farm.FilePath = full;
             farm.Name = Attr(root, "Name", "SharePoint_Config");
+            if (root.Attribute("Id") != null) farm.Id = new Guid((string)root.Attribute("Id"));
             if (root.Attribute("BuildVersion") != null) farm.BuildVersion = new Version((string)root.Attribute("BuildVersion"));
             farm.HivePath = Path.Combine(folder, Attr(root, "HivePath", "hive"));
             string logs = (string)root.Attribute("LogLocation");
@@ -57,6 +58,7 @@ namespace Microsoft.SharePoint.Internal
         private static SPWebApplication ReadWebApplication(XElement e, SPWebService service, string folder)
         {
             SPWebApplication app = new SPWebApplication((string)e.Attribute("Name"), service);
+            if (e.Attribute("Id") != null) app.Id = new Guid((string)e.Attribute("Id"));
             app.ApplicationPool = new SPApplicationPool(Attr(e, "ApplicationPool", app.Name));
             string url = (string)e.Attribute("Url");
             app.AlternateUrls.Add(new SPAlternateUrl(url.EndsWith("/") ? url : url + "/", SPUrlZone.Default));
@@ -74,6 +76,7 @@ namespace Microsoft.SharePoint.Internal
         private static SPSite ReadSite(XElement e, SPWebApplication app)
         {
             SPSite site = new SPSite(app, Attr(e, "Url", "/"));
+            if (e.Attribute("Id") != null) site.SetId(new Guid((string)e.Attribute("Id")));
             SPUserCollection users = new SPUserCollection(site, null);
             foreach (XElement u in e.Elements("User"))
             {

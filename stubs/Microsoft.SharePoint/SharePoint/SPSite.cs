@@ -109,6 +109,7 @@ namespace Microsoft.SharePoint
         internal SPRoleDefinitionCollection RoleDefinitions { get { return m.roleDefinitions; } }
         internal int NewPrincipalId() { return m.nextPrincipalId++; }
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
+        internal void SetId(Guid siteId) { m.id = siteId; }
 
         /// <summary>The deepest web under the URL this object was opened with.</summary>
         public SPWeb OpenWeb()
