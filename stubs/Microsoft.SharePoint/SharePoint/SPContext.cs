@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.SharePoint.SPContext: the site and web of the current web request, found from
-// the request's URL on the farm.
+// the request's URL on the farm (null outside a request, or for a URL no web application of the farm
+// serves).
 using System;
 using System.Web;
 
@@ -22,7 +23,15 @@ namespace Microsoft.SharePoint
             get
             {
                 HttpContext http = HttpContext.Current;
-                return http == null ? null : GetContext(http);
+                if (http == null) return null;
+                try
+                {
+                    return GetContext(http);
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                    return null;
+                }
             }
         }
 
