@@ -129,6 +129,7 @@ namespace Microsoft.SharePoint
             if (!isNew)
                 foreach (KeyValuePair<string, object> v in list.Stored(id).Values)
                     before.BeforeProperties[v.Key] = v.Value;
+            if (File != null) before.AfterProperties["vti_filesize"] = File.Length;
             before.AfterUrl = Url;
             before.BeforeUrl = isNew ? null : Url;
             if (!EventHost.Run(before, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers))
