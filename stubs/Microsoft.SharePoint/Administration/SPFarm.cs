@@ -93,5 +93,40 @@ namespace Microsoft.SharePoint.Administration
         public override void Update()
         {
         }
+
+        /// <summary>The farm object (server, service, web application, timer job) with this id, or null.</summary>
+        public SPPersistedObject GetObject(Guid id)
+        {
+            foreach (SPServer server in Servers)
+                if (server.Id == id) return server;
+            foreach (SPService service in Services)
+            {
+                if (service.Id == id) return service;
+                foreach (SPJobDefinition job in service.JobDefinitions)
+                    if (job.Id == id) return job;
+            }
+            foreach (SPWebService webService in new[] { ContentService, AdministrationService })
+                if (webService != null)
+                    foreach (SPWebApplication app in webService.WebApplications)
+                        if (app.Id == id) return app;
+            return null;
+        }
+
+        /// <summary>
+        /// Inside RunWithElevatedPrivileges (the farm account) yes; otherwise whether the current
+        /// user is in the Farm Administrators group of Central Administration's root web.
+        /// </summary>
+        public bool CurrentUserIsAdministrator(bool allowContentApplicationAccess)
+        {
+            if (Microsoft.SharePoint.SPSecurity.IsElevated) return true;
+            SPWebApplication admin = SPAdministrationWebApplication.Local;
+            if (admin == null || admin.Sites.Count == 0) return false;
+            string login = CurrentUserLogin ?? "";
+            foreach (Microsoft.SharePoint.SPGroup group in admin.Sites[0].RootWeb.SiteGroups)
+                if (group.Name == "Farm Administrators")
+                    foreach (Microsoft.SharePoint.SPUser user in group.Users)
+                        if (string.Equals(user.LoginName, login, StringComparison.OrdinalIgnoreCase)) return true;
+            return false;
+        }
     }
 }

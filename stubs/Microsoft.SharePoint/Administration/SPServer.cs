@@ -19,5 +19,10 @@ namespace Microsoft.SharePoint.Administration
                 return null;
             }
         }
+
+        private readonly System.Collections.Generic.List<SPServiceInstance> serviceInstances = new System.Collections.Generic.List<SPServiceInstance>();
+
+        /// <summary>The services (applications) that run on this server.</summary>
+        public System.Collections.Generic.ICollection<SPServiceInstance> ServiceInstances { get { return serviceInstances; } }
     }
 }

@@ -16,5 +16,13 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public SPJobDefinitionCollection JobDefinitions { get { return jobDefinitions; } }
+
+        private readonly SPServiceApplicationCollection applications = new SPServiceApplicationCollection();
+        public SPServiceApplicationCollection Applications { get { return applications; } }
+
+        private readonly System.Collections.Generic.List<SPServiceInstance> instances = new System.Collections.Generic.List<SPServiceInstance>();
+
+        /// <summary>The servers' instances of this service.</summary>
+        public System.Collections.Generic.ICollection<SPServiceInstance> Instances { get { return instances; } }
     }
 }

@@ -35,6 +35,23 @@ namespace Microsoft.SharePoint.Administration
 
         internal Guid ContentDatabaseId { get; private set; }
 
+        private readonly SPPolicyCollection policies = new SPPolicyCollection();
+        private readonly Dictionary<SPUrlZone, SPPolicyCollection> zonePolicies = new Dictionary<SPUrlZone, SPPolicyCollection>();
+        private readonly SPServiceApplicationProxyGroup proxyGroup = new SPServiceApplicationProxyGroup("");
+
+        /// <summary>The user policies that apply in every zone.</summary>
+        public SPPolicyCollection Policies { get { return policies; } }
+
+        /// <summary>The user policies of one zone.</summary>
+        public SPPolicyCollection ZonePolicies(SPUrlZone zone)
+        {
+            if (!zonePolicies.ContainsKey(zone)) zonePolicies[zone] = new SPPolicyCollection();
+            return zonePolicies[zone];
+        }
+
+        public bool UseClaimsAuthentication { get; set; }
+        public SPServiceApplicationProxyGroup ServiceApplicationProxyGroup { get { return proxyGroup; } }
+
         /// <summary>The URL of the zone, ending with "/".</summary>
         public Uri GetResponseUri(SPUrlZone zone)
         {
@@ -59,6 +76,20 @@ namespace Microsoft.SharePoint.Administration
                         && url.Uri.Port == requestUri.Port)
                         return app;
             return null;
+        }
+
+        private SPContentDatabaseCollection contentDatabases;
+
+        /// <summary>Central Administration's web application answers true.</summary>
+        public bool IsAdministrationWebApplication { get; internal set; }
+
+        public SPContentDatabaseCollection ContentDatabases
+        {
+            get
+            {
+                if (contentDatabases == null) contentDatabases = new SPContentDatabaseCollection(this);
+                return contentDatabases;
+            }
         }
     }
 }

@@ -118,5 +118,11 @@ namespace Microsoft.SharePoint
         {
             web.Lists.Delete(ID);
         }
+
+        /// <summary>Every item of the list (the stand-in keeps all fields, not only those named).</summary>
+        public SPListItemCollection GetItems(params string[] fields)
+        {
+            return Items;
+        }
     }
 }

@@ -142,5 +142,55 @@ namespace Microsoft.SharePoint
         public void Dispose()
         {
         }
+
+        // Lock state, dates, quota and content database of the site collection.
+        private bool writeLocked, readLocked, readOnly;
+        private DateTime lastSecurityModified = DateTime.Now, lastContentModified = DateTime.Now;
+        private SPQuota quota = new SPQuota();
+        private SPContentDatabase contentDatabase;
+
+        public bool WriteLocked { get { return m.writeLocked; } set { m.writeLocked = value; } }
+        public bool ReadLocked { get { return m.readLocked; } set { m.readLocked = value; } }
+        public bool ReadOnly { get { return m.readOnly; } set { m.readOnly = value; } }
+        public bool CatchAccessDeniedException { get; set; }
+        public DateTime LastSecurityModifiedDate { get { return m.lastSecurityModified; } internal set { m.lastSecurityModified = value; } }
+        public DateTime LastContentModifiedDate { get { return m.lastContentModified; } internal set { m.lastContentModified = value; } }
+        public SPQuota Quota { get { return m.quota; } set { m.quota = value; } }
+
+        /// <summary>The web application's content database that holds this site collection.</summary>
+        public SPContentDatabase ContentDatabase
+        {
+            get
+            {
+                if (m.contentDatabase == null)
+                    m.contentDatabase = m.webApplication.ContentDatabases.DatabaseFor(this);
+                return m.contentDatabase;
+            }
+        }
+
+        /// <summary>Storage: the bytes of every file in the site collection's webs.</summary>
+        public UsageInfo Usage
+        {
+            get
+            {
+                UsageInfo usage = new UsageInfo();
+                foreach (SPWeb web in AllWebs)
+                    usage.Storage += FolderBytes(web.RootFolder);
+                return usage;
+            }
+        }
+
+        private static long FolderBytes(SPFolder folder)
+        {
+            long bytes = 0;
+            foreach (SPFile file in folder.Files) bytes += file.Length;
+            foreach (SPFolder sub in folder.SubFolders) bytes += FolderBytes(sub);
+            return bytes;
+        }
+
+        public struct UsageInfo
+        {
+            public long Storage;
+        }
     }
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.SharePoint.Internal;
 using Microsoft.SharePoint.Utilities;
 
@@ -180,6 +181,86 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+
+        // Site collection administrators, permission checks, list batches, look and recycle bin.
+        public SPUserCollection SiteAdministrators
+        {
+            get { return new SPUserCollection(site, site.RootWeb.SiteUsers.Where(u => u.IsSiteAdmin).ToList()); }
+        }
+
+        /// <summary>
+        /// Site collection administrators have every permission; anyone else has those of the
+        /// roles assigned on this web to them or to a group they are in.
+        /// </summary>
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            SPUser user = SiteUsers.Find(login);
+            if (user == null) return false;
+            if (user.IsSiteAdmin) return true;
+            SPBasePermissions granted = SPBasePermissions.EmptyMask;
+            foreach (SPRoleAssignment assignment in RoleAssignments)
+            {
+                SPGroup group = assignment.Member as SPGroup;
+                if (assignment.Member == user || (group != null && group.Members.Contains(user)))
+                    foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
+                        granted |= role.BasePermissions;
+            }
+            return (granted & permissionMask) == permissionMask;
+        }
+
+        /// <summary>
+        /// Runs a list batch: each Method names its list (SetList, by id) and its command (SetVar
+        /// Cmd): Delete removes the item SetVar ID; Save with ID New adds an item whose fields are
+        /// the SetVars named "urn:schemas-microsoft-com:office:office#Field". Gives one Result per
+        /// method.
+        /// </summary>
+        public string ProcessBatchData(string batchXml)
+        {
+            const string fieldPrefix = "urn:schemas-microsoft-com:office:office#";
+            var results = new System.Text.StringBuilder("<Results>");
+            foreach (System.Xml.Linq.XElement method in System.Xml.Linq.XDocument.Parse(batchXml).Root.Elements("Method"))
+            {
+                string code = "0";
+                try
+                {
+                    SPList list = lists[new Guid(method.Element("SetList").Value.Trim())];
+                    var vars = method.Elements("SetVar").ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
+                    if (vars["Cmd"] == "Delete")
+                        list.GetItemById(int.Parse(vars["ID"])).Delete();
+                    else if (vars["Cmd"] == "Save")
+                    {
+                        SPListItem item = vars["ID"] == "New" ? list.AddItem() : list.GetItemById(int.Parse(vars["ID"]));
+                        foreach (var v in vars.Where(v => v.Key.StartsWith(fieldPrefix)))
+                            item[v.Key.Substring(fieldPrefix.Length)] = v.Value;
+                        item.Update();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    code = "0x81020014 " + ex.Message;
+                }
+                results.AppendFormat("<Result ID=\"{0}\" Code=\"{1}\" />", (string)method.Attribute("ID"), System.Security.SecurityElement.Escape(code));
+            }
+            return results.Append("</Results>").ToString();
+        }
+
+        public SPRecycleBinItemCollection RecycleBin { get { return new SPRecycleBinItemCollection(); } }
+        public short Configuration { get; set; }
+        public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
+        public string Theme { get; set; } = "";
+
+        /// <summary>The latest change of a list item or file in the web's lists (the web's creation when none).</summary>
+        public DateTime LastItemModifiedDate
+        {
+            get
+            {
+                DateTime last = Created;
+                foreach (SPList list in lists)
+                    foreach (SPListItem item in list.Items)
+                        if (item["Modified"] is DateTime && (DateTime)item["Modified"] > last) last = (DateTime)item["Modified"];
+                return last;
+            }
         }
     }
 }

@@ -16,5 +16,26 @@ namespace Microsoft.SharePoint.Utilities
         {
             return GetGenericSetupPath(strSubdir);
         }
+
+        /// <summary>The user or domain group of the web application's site collections whose login is input, or null.</summary>
+        public static SPPrincipalInfo ResolveWindowsPrincipal(Microsoft.SharePoint.Administration.SPWebApplication webApp, string input, SPPrincipalType scopes, bool inputIsEmailOnly)
+        {
+            foreach (SPSite site in webApp.Sites)
+                foreach (SPUser user in site.RootWeb.SiteUsers)
+                {
+                    string key = inputIsEmailOnly ? user.Email : user.LoginName;
+                    if (!string.Equals(key, input, System.StringComparison.OrdinalIgnoreCase)) continue;
+                    SPPrincipalType type = user.IsDomainGroup ? SPPrincipalType.SecurityGroup : SPPrincipalType.User;
+                    if ((scopes & type) != 0)
+                        return new SPPrincipalInfo(user.LoginName, user.Name, type);
+                }
+            return null;
+        }
+
+        /// <summary>The date in ISO 8601 form (yyyy-MM-ddTHH:mm:ssZ) that list batches and CAML take.</summary>
+        public static string CreateISO8601DateTimeFromSystemDateTime(System.DateTime dtValue)
+        {
+            return dtValue.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

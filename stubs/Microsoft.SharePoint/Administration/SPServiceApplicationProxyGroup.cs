@@ -1,0 +1,17 @@
+// Stand-in for Microsoft.SharePoint.Administration.SPServiceApplicationProxyGroup: the service
+// application proxies a web application is connected to.
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPServiceApplicationProxyGroup : SPPersistedObject
+    {
+        private readonly List<SPServiceApplicationProxy> proxies = new List<SPServiceApplicationProxy>();
+
+        public SPServiceApplicationProxyGroup(string name) : base(name, null)
+        {
+        }
+
+        public ICollection<SPServiceApplicationProxy> Proxies { get { return proxies; } }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for Microsoft.SharePoint.SPRecycleBinItemCollection: a web's recycle bin. The stand-in
+// deletes items outright, so the bin holds nothing and DeleteAll empties it.
+namespace Microsoft.SharePoint
+{
+    public class SPRecycleBinItemCollection
+    {
+        internal SPRecycleBinItemCollection()
+        {
+        }
+
+        public int Count { get { return 0; } }
+
+        public void DeleteAll()
+        {
+        }
+    }
+}
