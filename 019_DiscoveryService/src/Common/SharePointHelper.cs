@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using System.Xml;
-using BelvovanDB;
 using DiscoveryService.Framework;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;

@@ -225,7 +225,7 @@ namespace DiscoveryService.Logic
                             // Max throws InvalidOperationException when the site has no webs, so
                             // the empty case never reaches the Count check below and the whole
                             // farm walk ends in the outer catch.
-                            DateTime lastUpdate = h.Max<xcTopHierarchy_MIRROR>(r => r.INSERTED);
+                            DateTime lastUpdate = h.Max(r => r.INSERTED);
                             // The site is disposed only after its dates and webs have been read;
                             // everything needed later is already copied into locals or sitenode.
                             site.Dispose();
@@ -334,7 +334,7 @@ namespace DiscoveryService.Logic
                             sitenode.WAId = GetWAId(sitenode.SiteGuid.ToString());
                             bool hasUniquePerms = false;
                             List<xcTopHierarchy_MIRROR> h = ProcessWebSites(site.AllWebs, sitenode, ref hasUniquePerms);
-                            DateTime lastUpdate = h.Max<xcTopHierarchy_MIRROR>(r => r.INSERTED);
+                            DateTime lastUpdate = h.Max(r => r.INSERTED);
 
                             if (h.Count > 0)
                             {
