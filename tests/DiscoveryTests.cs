@@ -13,6 +13,70 @@ using Xunit;
 namespace Belvovan.Tests
 {
     /// <summary>
+    /// 019_DiscoveryService: the service started under mono-service (Mono has no service control
+    /// manager, and its Environment.UserInteractive is always false, so Main hands the service to
+    /// ServiceBase.Run). It runs in its own process from a temp folder, since the worker ends the
+    /// process after a failed run. The farm file has no ControlPoint URL, so the discovery timer job
+    /// check lets the run start.
+    /// </summary>
+    public class DiscoveryServiceTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "DiscoveryServiceTests" + Guid.NewGuid().ToString("N"));
+
+        public DiscoveryServiceTests()
+        {
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "DiscoveryService.exe", "DiscoveryService.exe.config", "xcAdmin.dll", "Microsoft.SharePoint.dll", "System.Management.Automation.dll", "System.Management.Automation.Pipeline.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+            File.WriteAllText(Path.Combine(dir, "farm.xml"), "<Farm Name=\"SharePoint_Config\"><Server Name=\"SPSERVER01\" Address=\"127.0.0.1\" /></Farm>");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void TimerRunReachesTheAdminDatabaseAndEndsTheProcessOnItsError()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiscoveryService.xml"), Path.Combine(dir, "DiscoveryService.xml"));
+            Process service = Start();
+            Assert.True(service.WaitForExit(90000));
+            Assert.Equal(1, service.ExitCode);
+            string log = Log();
+            Assert.Contains("DiscoveryService Started: first check in 3 s, then every 300 s", log);
+            Assert.Contains("------ Starting Discovery Local ------", log);
+            Assert.Contains("GeneralTrace,Error,Restarting Service for error ", log);
+        }
+
+        [Fact]
+        public void WithoutSettingsFileNoRunStartsAndStopIsLogged()
+        {
+            Process service = Start();
+            Assert.False(service.WaitForExit(6000));
+            Process.Start("kill", service.Id.ToString()).WaitForExit();
+            Assert.True(service.WaitForExit(30000));
+            string log = Log();
+            Assert.Contains("DiscoveryService Started", log);
+            Assert.Contains("DiscoveryService Stopped", log);
+            Assert.DoesNotContain("Restarting Service", log);
+        }
+
+        private Process Start()
+        {
+            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "service.lock") + " -d:" + dir + " " + Path.Combine(dir, "DiscoveryService.exe"))
+                { UseShellExecute = false };
+            start.EnvironmentVariables["SPFARM_FILE"] = Path.Combine(dir, "farm.xml");
+            return Process.Start(start);
+        }
+
+        private string Log()
+        {
+            return File.ReadAllText(Directory.GetFiles(dir, "DiscoveryService*.log")[0]);
+        }
+    }
+
+    /// <summary>
     /// 007_DiscoverySetup: the setup form's load and save of DiscoveryService.xml and its
     /// connection checks. The form needs an X display: DISPLAY, or an Xvfb this class starts.
     /// The form finds the file through the service's WMI path, which Mono lacks, so the tests
