@@ -8,7 +8,6 @@ namespace DiscoverySetup
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
             Application.Run(new DiscoverySetupForm1());
         }
     }

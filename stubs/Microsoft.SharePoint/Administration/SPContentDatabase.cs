@@ -1,7 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPContentDatabase: a content database of a web
-// application and the site collections it holds.
-using System.Collections.Generic;
-
+// application.
 namespace Microsoft.SharePoint.Administration
 {
     public class SPContentDatabase : SPDatabase
@@ -12,20 +10,7 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public SPWebApplication WebApplication { get; private set; }
+        /// <summary>Read by the product through reflection (the property is newer than some versions).</summary>
         public bool IsReadOnly { get; set; }
-
-        public IEnumerable<SPSite> Sites
-        {
-            get
-            {
-                foreach (SPSite site in WebApplication.Sites)
-                    if (site.ContentDatabase == this) yield return site;
-            }
-        }
-
-        public int CurrentSiteCount
-        {
-            get { int n = 0; foreach (SPSite s in Sites) n++; return n; }
-        }
     }
 }

@@ -4,8 +4,5 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPDatabaseService : SPService
     {
-        public SPDatabaseService()
-        {
-        }
     }
 }

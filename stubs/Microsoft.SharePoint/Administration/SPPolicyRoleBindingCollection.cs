@@ -9,18 +9,6 @@ namespace Microsoft.SharePoint.Administration
     {
         private readonly List<SPPolicyRole> roles = new List<SPPolicyRole>();
 
-        public int Count { get { return roles.Count; } }
-
-        public void Add(SPPolicyRole role)
-        {
-            if (!roles.Contains(role)) roles.Add(role);
-        }
-
-        public void Remove(SPPolicyRole role)
-        {
-            roles.Remove(role);
-        }
-
         public IEnumerator<SPPolicyRole> GetEnumerator() { return roles.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

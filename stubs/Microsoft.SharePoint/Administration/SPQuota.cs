@@ -1,10 +1,9 @@
-// Stand-in for Microsoft.SharePoint.Administration.SPQuota: the storage limits of a site collection,
+// Stand-in for Microsoft.SharePoint.Administration.SPQuota: the storage limit of a site collection,
 // in bytes (0: no limit).
 namespace Microsoft.SharePoint.Administration
 {
     public class SPQuota
     {
         public long StorageMaximumLevel { get; set; }
-        public long StorageWarningLevel { get; set; }
     }
 }

@@ -11,11 +11,6 @@ namespace Microsoft.SharePoint.Administration
 
         public int Count { get { return applications.Count; } }
 
-        public void Add(SPServiceApplication application)
-        {
-            applications.Add(application);
-        }
-
         public IEnumerator<SPServiceApplication> GetEnumerator() { return applications.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

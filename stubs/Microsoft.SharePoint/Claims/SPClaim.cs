@@ -6,15 +6,11 @@ namespace Microsoft.SharePoint.Administration.Claims
     {
         public SPClaim(string claimType, string value, string valueType, string originalIssuer)
         {
-            ClaimType = claimType;
             Value = value;
-            ValueType = valueType;
             OriginalIssuer = originalIssuer;
         }
 
-        public string ClaimType { get; private set; }
         public string Value { get; private set; }
-        public string ValueType { get; private set; }
         public string OriginalIssuer { get; private set; }
     }
 }

@@ -25,9 +25,8 @@ namespace Microsoft.SharePoint.Administration.Claims
             Match match = Regex.Match(encodedClaim ?? "", @"^[ic]:0(.)(.)(.)\|(.*)$");
             if (!match.Success)
                 throw new System.ArgumentException("Not an encoded claim: " + encodedClaim);
-            string claimType = match.Groups[1].Value == "#" || match.Groups[1].Value == "+" ? SPClaimTypes.UserLogonName : SPClaimTypes.UserLogonName;
             string issuer = match.Groups[3].Value == "w" ? SPOriginalIssuers.Format(SPOriginalIssuerType.Windows) : match.Groups[3].Value;
-            return new SPClaim(claimType, match.Groups[4].Value, System.Security.Claims.ClaimValueTypes.String, issuer);
+            return new SPClaim(SPClaimTypes.UserLogonName, match.Groups[4].Value, System.Security.Claims.ClaimValueTypes.String, issuer);
         }
 
         /// <summary>The encoded login of a claim: "i:0#.w|" and the value for a Windows logon name.</summary>

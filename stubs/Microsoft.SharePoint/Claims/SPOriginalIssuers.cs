@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Administration.Claims.SPOriginalIssuers: the original issuer text
-// of an issuer type ("Windows", "TrustedProvider:name", ...).
+// of an issuer type ("Windows").
 namespace Microsoft.SharePoint.Administration.Claims
 {
     public static class SPOriginalIssuers
@@ -7,11 +7,6 @@ namespace Microsoft.SharePoint.Administration.Claims
         public static string Format(SPOriginalIssuerType issuerType)
         {
             return issuerType.ToString();
-        }
-
-        public static string Format(SPOriginalIssuerType issuerType, string issuerIdentifier)
-        {
-            return string.IsNullOrEmpty(issuerIdentifier) ? issuerType.ToString() : issuerType + ":" + issuerIdentifier;
         }
     }
 }

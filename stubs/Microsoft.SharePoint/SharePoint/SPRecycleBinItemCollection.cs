@@ -8,8 +8,6 @@ namespace Microsoft.SharePoint
         {
         }
 
-        public int Count { get { return 0; } }
-
         public void DeleteAll()
         {
         }
