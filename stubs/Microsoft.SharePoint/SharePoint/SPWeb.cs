@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.SharePoint.Internal;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -78,6 +79,7 @@ namespace Microsoft.SharePoint
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site, null); } }
         public SPGroupCollection Groups { get { return SiteGroups; } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
+        public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
         public bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
 
