@@ -122,24 +122,6 @@ namespace Microsoft.SharePoint.Administration
         {
         }
 
-        /// <summary>The farm object (server, service, web application, timer job) with this id, or null.</summary>
-        public SPPersistedObject GetObject(Guid id)
-        {
-            foreach (SPServer server in Servers)
-                if (server.Id == id) return server;
-            foreach (SPService service in Services)
-            {
-                if (service.Id == id) return service;
-                foreach (SPJobDefinition job in service.JobDefinitions)
-                    if (job.Id == id) return job;
-            }
-            foreach (SPWebService webService in new[] { ContentService, AdministrationService })
-                if (webService != null)
-                    foreach (SPWebApplication app in webService.WebApplications)
-                        if (app.Id == id) return app;
-            return null;
-        }
-
         /// <summary>
         /// Inside RunWithElevatedPrivileges (the farm account) yes; otherwise whether the current
         /// user is in the Farm Administrators group of Central Administration's root web.
