@@ -1,11 +1,11 @@
-// Stand-in for Microsoft.SharePoint.Administration.SPAnonymousPolicy: what anonymous users of a web
-// application zone are denied.
+// Stand-in for Microsoft.SharePoint.Administration.SPAnonymousPolicy: what a web application zone's
+// policy lets anonymous users do.
 namespace Microsoft.SharePoint.Administration
 {
     public enum SPAnonymousPolicy
     {
-        None = 0,
-        DenyWrite = 1,
-        DenyAll = 2
+        None,
+        DenyWrite,
+        DenyAll
     }
 }

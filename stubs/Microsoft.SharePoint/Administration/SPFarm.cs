@@ -121,5 +121,22 @@ namespace Microsoft.SharePoint.Administration
         public override void Update()
         {
         }
+
+        /// <summary>
+        /// Inside RunWithElevatedPrivileges (the farm account) yes; otherwise whether the current
+        /// user is in the Farm Administrators group of Central Administration's root web.
+        /// </summary>
+        public bool CurrentUserIsAdministrator(bool allowContentApplicationAccess)
+        {
+            if (Microsoft.SharePoint.SPSecurity.IsElevated) return true;
+            SPWebApplication admin = SPAdministrationWebApplication.Local;
+            if (admin == null || admin.Sites.Count == 0) return false;
+            string login = CurrentUserLogin ?? "";
+            foreach (Microsoft.SharePoint.SPGroup group in admin.Sites[0].RootWeb.SiteGroups)
+                if (group.Name == "Farm Administrators")
+                    foreach (Microsoft.SharePoint.SPUser user in group.Users)
+                        if (string.Equals(user.LoginName, login, StringComparison.OrdinalIgnoreCase)) return true;
+            return false;
+        }
     }
 }

@@ -1,8 +1,18 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPPolicyCollection: the user policies of a web
-// application or one of its zones.
+// application or of one of its zones, with the zone's anonymous policy.
+using System.Collections;
+using System.Collections.Generic;
+
 namespace Microsoft.SharePoint.Administration
 {
-    public class SPPolicyCollection
+    public class SPPolicyCollection : IEnumerable<SPPolicy>
     {
+        private readonly List<SPPolicy> policies = new List<SPPolicy>();
+
+        public SPAnonymousPolicy AnonymousPolicy { get; set; }
+        public int Count { get { return policies.Count; } }
+
+        public IEnumerator<SPPolicy> GetEnumerator() { return policies.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }

@@ -1,11 +1,13 @@
-// Stand-in for Microsoft.SharePoint.Administration.SPPolicyRoleType: the built-in web application
-// policy levels.
+// Stand-in for Microsoft.SharePoint.Administration.SPPolicyRoleType: the built-in policy levels; None
+// marks a custom policy role.
 namespace Microsoft.SharePoint.Administration
 {
     public enum SPPolicyRoleType
     {
-        None = 0,
-        FullRead = 1,
-        FullControl = 2
+        None,
+        FullRead,
+        FullControl,
+        DenyWrite,
+        DenyAll
     }
 }

@@ -185,38 +185,6 @@ namespace Microsoft.SharePoint
             return path.Trim('/');
         }
 
-        /// <summary>Runs a batch of list commands (&lt;Batch&gt;&lt;Method&gt;&lt;SetList&gt;list id&lt;/SetList&gt;
-        /// &lt;SetVar Name="ID"&gt;..&lt;/SetVar&gt;&lt;SetVar Name="Cmd"&gt;Delete&lt;/SetVar&gt;&lt;/Method&gt;..): Delete removes the item;
-        /// each method's result is returned in a &lt;Results&gt; document.</summary>
-        public string ProcessBatchData(string strBatchData)
-        {
-            System.Text.StringBuilder results = new System.Text.StringBuilder("<Results>");
-            foreach (System.Xml.Linq.XElement method in System.Xml.Linq.XDocument.Parse(strBatchData).Root.Elements("Method"))
-            {
-                string code = "0x00000000";
-                try
-                {
-                    SPList list = lists[new Guid(((string)method.Element("SetList")).Trim())];
-                    string cmd = null, id = null;
-                    foreach (System.Xml.Linq.XElement v in method.Elements("SetVar"))
-                    {
-                        if ((string)v.Attribute("Name") == "Cmd") cmd = v.Value;
-                        if ((string)v.Attribute("Name") == "ID") id = v.Value;
-                    }
-                    if (cmd != "Delete") throw new NotSupportedException("Batch command " + cmd + " is not supported.");
-                    list.GetItemById(int.Parse(id)).Delete();
-                }
-                catch (Exception e)
-                {
-                    code = "0x81020014";
-                    results.Append("<Result ID=\"" + (string)method.Attribute("ID") + "\" Code=\"" + code + "\"><ErrorText>" + System.Security.SecurityElement.Escape(e.Message) + "</ErrorText></Result>");
-                    continue;
-                }
-                results.Append("<Result ID=\"" + (string)method.Attribute("ID") + "\" Code=\"" + code + "\"></Result>");
-            }
-            return results.Append("</Results>").ToString();
-        }
-
         public void Update()
         {
         }
@@ -237,6 +205,86 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+
+        // Site collection administrators, permission checks, list batches, look and recycle bin.
+        public SPUserCollection SiteAdministrators
+        {
+            get { return new SPUserCollection(site, site.RootWeb.SiteUsers.Where(u => u.IsSiteAdmin).ToList()); }
+        }
+
+        /// <summary>
+        /// Site collection administrators have every permission; anyone else has those of the
+        /// roles assigned on this web to them or to a group they are in.
+        /// </summary>
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            SPUser user = SiteUsers.Find(login);
+            if (user == null) return false;
+            if (user.IsSiteAdmin) return true;
+            SPBasePermissions granted = SPBasePermissions.EmptyMask;
+            foreach (SPRoleAssignment assignment in RoleAssignments)
+            {
+                SPGroup group = assignment.Member as SPGroup;
+                if (assignment.Member == user || (group != null && group.Members.Contains(user)))
+                    foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
+                        granted |= role.BasePermissions;
+            }
+            return (granted & permissionMask) == permissionMask;
+        }
+
+        /// <summary>
+        /// Runs a list batch: each Method names its list (SetList, by id) and its command (SetVar
+        /// Cmd): Delete removes the item SetVar ID; Save with ID New adds an item whose fields are
+        /// the SetVars named "urn:schemas-microsoft-com:office:office#Field". Gives one Result per
+        /// method.
+        /// </summary>
+        public string ProcessBatchData(string batchXml)
+        {
+            const string fieldPrefix = "urn:schemas-microsoft-com:office:office#";
+            var results = new System.Text.StringBuilder("<Results>");
+            foreach (System.Xml.Linq.XElement method in System.Xml.Linq.XDocument.Parse(batchXml).Root.Elements("Method"))
+            {
+                string code = "0";
+                try
+                {
+                    SPList list = lists[new Guid(method.Element("SetList").Value.Trim())];
+                    var vars = method.Elements("SetVar").ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
+                    if (vars["Cmd"] == "Delete")
+                        list.GetItemById(int.Parse(vars["ID"])).Delete();
+                    else if (vars["Cmd"] == "Save")
+                    {
+                        SPListItem item = vars["ID"] == "New" ? list.AddItem() : list.GetItemById(int.Parse(vars["ID"]));
+                        foreach (var v in vars.Where(v => v.Key.StartsWith(fieldPrefix)))
+                            item[v.Key.Substring(fieldPrefix.Length)] = v.Value;
+                        item.Update();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    code = "0x81020014 " + ex.Message;
+                }
+                results.AppendFormat("<Result ID=\"{0}\" Code=\"{1}\" />", (string)method.Attribute("ID"), System.Security.SecurityElement.Escape(code));
+            }
+            return results.Append("</Results>").ToString();
+        }
+
+        public SPRecycleBinItemCollection RecycleBin { get { return new SPRecycleBinItemCollection(); } }
+        public short Configuration { get; set; }
+        public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
+        public string Theme { get; set; } = "";
+
+        /// <summary>The latest change of a list item or file in the web's lists (the web's creation when none).</summary>
+        public DateTime LastItemModifiedDate
+        {
+            get
+            {
+                DateTime last = Created;
+                foreach (SPList list in lists)
+                    foreach (SPListItem item in list.Items)
+                        if (item["Modified"] is DateTime && (DateTime)item["Modified"] > last) last = (DateTime)item["Modified"];
+                return last;
+            }
         }
     }
 }

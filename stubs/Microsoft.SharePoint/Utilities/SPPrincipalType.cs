@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.SharePoint.Utilities.SPPrincipalType: the kinds of principal, as flags; All is
-// every kind.
+// Stand-in for Microsoft.SharePoint.Utilities.SPPrincipalType: kinds of principals to resolve.
 using System;
 
 namespace Microsoft.SharePoint.Utilities
@@ -12,6 +11,6 @@ namespace Microsoft.SharePoint.Utilities
         DistributionList = 2,
         SecurityGroup = 4,
         SharePointGroup = 8,
-        All = User | DistributionList | SecurityGroup | SharePointGroup
+        All = 15
     }
 }
