@@ -1,0 +1,21 @@
+// Stand-in for Telerik.Web.UI.RadComboBoxSelectedIndexChangedEventArgs (Telerik UI for ASP.NET AJAX): the old and new choice of a combo box.
+using System;
+
+namespace Telerik.Web.UI
+{
+    public class RadComboBoxSelectedIndexChangedEventArgs : EventArgs
+    {
+        public RadComboBoxSelectedIndexChangedEventArgs(string text, string oldText, string value, string oldValue)
+        {
+            Text = text;
+            OldText = oldText;
+            Value = value;
+            OldValue = oldValue;
+        }
+
+        public string Text { get; private set; }
+        public string OldText { get; private set; }
+        public string Value { get; private set; }
+        public string OldValue { get; private set; }
+    }
+}
