@@ -21,13 +21,11 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using Telerik.Web.UI;
-using Telerik.XmlSerialization;
 using Belvovan.Core.OuterModel.Details;
 using xcAdmin.Logic;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using Belvovan.Core.Logic.Details;
-using Telerik.Web.UI.Skins;
 using Belvovan.Core.OuterModel.CommonProcessing;
 
 namespace xcAdmin

@@ -25,7 +25,6 @@ using Belvovan.Lib;
 using xcAdmin.Logic;
 using Belvovan.SPAccessAdmin;
 using Belvovan.Core.Logic.PathTree;
-using Telerik.Web.UI.Calendar;
 using xcStandardLib;
 using MovingSiteParameters = galsaRio.Logic.SiteActions.MovingSiteParameters;
 

@@ -6,7 +6,6 @@ using Telerik.Web.UI.ExportInfrastructure;
 using System.Drawing;
 using System.Text;
 using Belvovan.CommonCore.Export;
-using Belvovan.AdminUtils.Service;
 using System.Web.UI.WebControls;
 
 namespace Belvovan.Lib

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 
-using Belvovan.AccessConfigCore;
 
 namespace Belvovan.Lib
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Mvc;
-using Telerik.Reporting.Cache;
 using xcAdmin.Areas.UI.Models;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
