@@ -320,7 +320,7 @@ namespace Telerik.Web.UI
                 AddItem(header);
                 foreach (GridColumn column in renderColumns)
                 {
-                    TableHeaderCell cell = new TableHeaderCell();
+                    GridTableHeaderCell cell = new GridTableHeaderCell { Column = column };
                     header.Cells.Add(cell);
                     header.AddNamedCell(column.UniqueName, cell);
                     column.InitializeCell(cell, 0, header);
@@ -335,7 +335,7 @@ namespace Telerik.Web.UI
                 filter.TableSection = TableRowSection.TableHeader;
                 foreach (GridColumn column in renderColumns)
                 {
-                    TableCell cell = new TableCell();
+                    GridTableCell cell = new GridTableCell { Column = column };
                     filter.Cells.Add(cell);
                     filter.AddNamedCell(column.UniqueName, cell);
                     if (column.AllowFiltering || column is GridBoundColumn)
@@ -358,7 +358,7 @@ namespace Telerik.Web.UI
                 }
                 foreach (GridColumn column in renderColumns)
                 {
-                    TableCell cell = new TableCell();
+                    GridTableCell cell = new GridTableCell { Column = column };
                     item.Cells.Add(cell);
                     item.AddNamedCell(column.UniqueName, cell);
                     column.InitializeCell(cell, i, item);
