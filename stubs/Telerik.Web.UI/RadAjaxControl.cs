@@ -64,7 +64,11 @@ namespace Telerik.Web.UI
             }
             if (responseScripts.Count > 0)
             {
-                ScriptManager.RegisterStartupScript(this, GetType(), "ResponseScripts" + ClientID, string.Join("\n", responseScripts), true);
+                string script = string.Join("\n", responseScripts);
+            if (ScriptManager.GetCurrent(Page) != null)
+                ScriptManager.RegisterStartupScript(this, GetType(), "ResponseScripts" + ClientID, script, true);
+            else
+                Page.ClientScript.RegisterStartupScript(GetType(), "ResponseScripts" + ClientID, script, true);
             }
         }
 
