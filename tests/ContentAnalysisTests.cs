@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using ConfigFrameWork;
 using Logger;
 using Xunit;
@@ -44,6 +48,72 @@ namespace Belvovan.Tests
             }
             finally
             {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+
+    /// <summary>030_CASetup: the form shows a service's XML settings and its OK writes the edited ones back
+    /// (needs an X display, e.g. Xvfb). The service paths come from the service control manager, which
+    /// Mono lacks, so the test gives the form the path the load handler would have found.</summary>
+    public class CASetupTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, Any).Invoke(o, args);
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, Any).GetValue(o);
+        }
+
+        static void Set(object o, string name, object value)
+        {
+            o.GetType().GetProperty(name, Any).SetValue(o, value);
+        }
+
+        [Fact]
+        public void LoadsAndSavesTheUploadServiceSettings()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "casetup" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string exe = Path.Combine(dir, "CPCAUploadService.exe");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CPCAUploadService.xml"), Path.Combine(dir, "CPCAUploadService.xml"));
+            var form = new CASetup.frmCASetup();
+            form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "CASetup_Load");
+            try
+            {
+                form.Show();
+                ServiceConfig cfg = ServiceConfiguration.GetXmlConfig(exe);
+                Set(form, "UploadServicePath", exe);
+                Set(form, "uploadServicesCfg", cfg);
+                var grid = Field<DataGridView>(form, "dgvUploadTraceSettings");
+                Call(form, "PopulateTraceSettings", grid, cfg);
+                Call(form, "SetThreadControls", cfg, Field<ComboBox>(form, "cbUploadThread"), Field<TextBox>(form, "txtUploadDelay"), Field<TextBox>(form, "txtUploadInterval"));
+                Assert.Equal("1000", Field<TextBox>(form, "txtUploadInterval").Text);
+                // the change tracker the load handler would have made (DiscoverySetup.FormControlChangeTracker, compiled into CASetup)
+                var tracker = form.GetType().GetField("_dirtyTracker", Any);
+                tracker.SetValue(form, Activator.CreateInstance(tracker.FieldType, form, new List<string>()));
+
+                Field<ComboBox>(form, "cbUploadThread").SelectedValue = "3";
+                Field<TextBox>(form, "txtUploadDelay").Text = "7";
+                ((DataTable)grid.DataSource).Rows.Cast<DataRow>().Single(r => (string)r["SwitchText"] == "GeneralTrace")["SwitchValue"] = 4;
+                Call(form, "btnOk_Click", null, null);
+
+                ServiceConfig saved = ServiceConfiguration.GetXmlConfig(exe);
+                Assert.Equal(3, saved.Settings.NumberOfThreads);
+                Assert.Equal(7, saved.Settings.timersettings.TimeStartDelay);
+                Assert.Equal(1000, saved.Settings.timersettings.TimeCheckCycle);
+                Assert.Equal(4, saved.Switches.GeneralTrace);
+                Assert.Equal(1, saved.Switches.DatabaseTiming);
+                Assert.Single(Directory.GetFiles(dir, "*.xml"));
+            }
+            finally
+            {
+                form.Dispose();
                 Directory.Delete(dir, true);
             }
         }

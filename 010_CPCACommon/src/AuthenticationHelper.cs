@@ -1,6 +1,5 @@
 using Brabefen.Cloud.Client;
 using Brabefen.Cloud.Core.Interfaces;
-using Brabefen.Cloud.Core.Server.Helper;
 using Microsoft.SharePoint.Administration;
 using Newtonsoft.Json;
 using System;

@@ -5,17 +5,14 @@ using System.Linq;
 
 using System.Diagnostics;
 
-using ConfigFrameWork.ServiceConfiguration;
+using static ConfigFrameWork.ServiceConfiguration;
 using ConfigFrameWork;
 
 using System.Runtime.Serialization.Json;
 
-using Brabefen.Cloud.Core.Server.Client;
 using Brabefen.Cloud.Core.Server.Models;
-using Brabefen.Cloud.Core.Entities;
 using AppLogger = Logger.Log;
 using System.IO;
-using Brabefen.Cloud.Core.Client.Helper;
 using System.Web.Script.Serialization;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;

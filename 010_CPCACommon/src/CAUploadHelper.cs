@@ -1,6 +1,5 @@
-using Brabefen.Cloud.Core.Client.Helper;
 using Brabefen.CloudHelper;
-using ConfigFrameWork.ServiceConfiguration;
+using static ConfigFrameWork.ServiceConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Data;

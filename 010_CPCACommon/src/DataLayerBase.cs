@@ -1,4 +1,4 @@
-using ConfigFrameWork.ServiceConfiguration;
+using static ConfigFrameWork.ServiceConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,9 +1,6 @@
 using System;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
 using System.Xml.XPath;
 

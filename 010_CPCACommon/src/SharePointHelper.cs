@@ -4,7 +4,6 @@ using System.Data;
 using System.Reflection;
 using Microsoft.SharePoint;
 using System.Linq;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Administration.Claims;
 using ConfigFrameWork;

@@ -31,6 +31,9 @@ namespace Microsoft.SharePoint.Administration
         public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get { return iisSettings; } }
         public SPFeatureCollection Features { get { return features; } }
         public SPApplicationPool ApplicationPool { get; internal set; }
+        /// <summary>The outbound mail settings; the instance is null while no outbound mail server is set.</summary>
+        public string OutboundMailSenderAddress { get; set; }
+        public SPOutboundMailServiceInstance OutboundMailServiceInstance { get; set; }
         public SPWebService WebService { get { return (SPWebService)Parent; } }
 
         internal Guid ContentDatabaseId { get; private set; }

@@ -27,6 +27,24 @@ namespace Microsoft.SharePoint
         public string Description { get; set; }
         public SPFieldType Type { get; private set; }
         public string TypeAsString { get { return Type.ToString(); } }
+
+        /// <summary>The type of the values the column stores.</summary>
+        public virtual Type FieldValueType
+        {
+            get
+            {
+                switch (Type)
+                {
+                    case SPFieldType.Integer:
+                    case SPFieldType.Counter: return typeof(int);
+                    case SPFieldType.Number:
+                    case SPFieldType.Currency: return typeof(double);
+                    case SPFieldType.Boolean: return typeof(bool);
+                    case SPFieldType.DateTime: return typeof(DateTime);
+                    default: return typeof(string);
+                }
+            }
+        }
         public bool Required { get; set; }
         public bool Hidden { get; set; }
         public bool ReadOnlyField { get; set; }

@@ -76,9 +76,24 @@ namespace Microsoft.SharePoint
             return field.InternalName;
         }
 
+        /// <summary>Adds the column a &lt;Field Type='..' DisplayName='..' Name='..' Required='..'/&gt; element
+        /// describes; gives its internal name.</summary>
+        public string AddFieldAsXml(string strSchemaXml)
+        {
+            XmlElement schema = new XmlDocument() { InnerXml = strSchemaXml }.DocumentElement;
+            string title = schema.GetAttribute("DisplayName");
+            string name = schema.GetAttribute("Name");
+            if (name.Length == 0) name = XmlConvert.EncodeLocalName(title);
+            if (ContainsField(name) || ContainsField(title))
+                throw new SPException("A duplicate field name \"" + name + "\" was found.");
+            SPField field = Create(name, title.Length == 0 ? name : title, (SPFieldType)Enum.Parse(typeof(SPFieldType), schema.GetAttribute("Type"), true));
+            field.Required = string.Equals(schema.GetAttribute("Required"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            return field.InternalName;
+        }
+
         internal SPField Create(string internalName, string title, SPFieldType type)
         {
-            SPField field = new SPField(this, internalName, title, type);
+            SPField field = type == SPFieldType.User ? new SPFieldUser(this, internalName, title) : new SPField(this, internalName, title, type);
             fields.Add(field);
             return field;
         }

@@ -8,6 +8,7 @@ namespace Microsoft.SharePoint
     {
         private readonly SPFolder folder;
         private byte[] content;
+        private readonly System.Collections.Hashtable properties = new System.Collections.Hashtable();
 
         internal SPFile(SPFolder folder, string name, byte[] content, bool exists)
         {
@@ -26,6 +27,19 @@ namespace Microsoft.SharePoint
         public DateTime TimeCreated { get; private set; }
         public DateTime TimeLastModified { get; private set; }
         public long Length { get { return content.Length; } }
+        public System.Collections.Hashtable Properties { get { return properties; } }
+
+        /// <summary>The users in the item's Author and Editor columns, null where the file has no item or
+        /// the column no user.</summary>
+        public SPUser Author { get { return ItemUser("Author"); } }
+        public SPUser ModifiedBy { get { return ItemUser("Editor"); } }
+
+        private SPUser ItemUser(string column)
+        {
+            if (Item == null || !Item.Fields.ContainsField(column)) return null;
+            SPFieldUserValue value = Item.Fields.GetField(column).GetFieldValue(Item[column] as string) as SPFieldUserValue;
+            return value == null ? null : value.User;
+        }
         public string Url { get { return folder.Url == "" ? Name : folder.Url + "/" + Name; } }
         public string ServerRelativeUrl { get { return folder.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + Url; } }
 

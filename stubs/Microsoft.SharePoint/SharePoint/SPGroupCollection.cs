@@ -37,6 +37,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public SPGroup GetByName(string name)
+        {
+            return this[name];
+        }
+
         public SPGroup GetByID(int id)
         {
             SPGroup group = Items.FirstOrDefault(g => g.ID == id);

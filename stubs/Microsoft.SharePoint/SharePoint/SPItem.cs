@@ -3,7 +3,7 @@ using System;
 
 namespace Microsoft.SharePoint
 {
-    public abstract class SPItem
+    public abstract class SPItem : SPSecurableObject
     {
         public abstract int ID { get; }
         public abstract SPFieldCollection Fields { get; }

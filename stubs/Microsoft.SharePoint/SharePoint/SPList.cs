@@ -8,8 +8,9 @@ using Microsoft.SharePoint.Internal;
 
 namespace Microsoft.SharePoint
 {
-    public class SPList
+    public class SPList : SPSecurableObject
     {
+        private SPView defaultView;
         private readonly SPWeb web;
         private readonly SPFieldCollection fields;
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
@@ -55,9 +56,11 @@ namespace Microsoft.SharePoint
         public DateTime Created { get; private set; }
         public DateTime LastItemModifiedDate { get; private set; }
         public SPWeb ParentWeb { get { return web; } }
+        internal override SPSecurableObject RoleParent { get { return web; } }
         public string ParentWebUrl { get { return web.ServerRelativeUrl; } }
         public SPFolder RootFolder { get; private set; }
         public SPFieldCollection Fields { get { return fields; } }
+        public SPView DefaultView { get { return defaultView ?? (defaultView = new SPView(this)); } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
         public int ItemCount { get { return stored.Count; } }
         public string DefaultViewUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }

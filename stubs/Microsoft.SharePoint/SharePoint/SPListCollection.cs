@@ -43,6 +43,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public SPList GetList(Guid uniqueID, bool fetchMetadata)
+        {
+            return this[uniqueID];
+        }
+
         public SPList TryGetList(string listTitle)
         {
             return lists.Find(l => string.Equals(l.Title, listTitle, StringComparison.OrdinalIgnoreCase));

@@ -38,11 +38,14 @@ namespace Microsoft.SharePoint
             UniqueId = other.UniqueId;
             File = other.File;
             values = new Dictionary<string, object>(other.values, StringComparer.OrdinalIgnoreCase);
+            uniqueRoleAssignments = other.uniqueRoleAssignments;
         }
 
         public override int ID { get { return id; } }
         public Guid UniqueId { get; private set; }
         public SPList ParentList { get { return list; } }
+        internal override SPSecurableObject RoleParent { get { return list; } }
+        public SPListItemVersionCollection Versions { get { return new SPListItemVersionCollection(this); } }
         public SPWeb Web { get { return list.ParentWeb; } }
         public override SPFieldCollection Fields { get { return list.Fields; } }
         public SPFile File { get; private set; }

@@ -106,6 +106,13 @@ namespace Microsoft.SharePoint
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
 
         /// <summary>The deepest web under the URL this object was opened with.</summary>
+        /// <summary>The absolute URL of a server-relative one, on this site's web application.</summary>
+        public string MakeFullUrl(string strUrl)
+        {
+            if (Uri.IsWellFormedUriString(strUrl, UriKind.Absolute)) return strUrl;
+            return m.webApplication.GetResponseUri(SPUrlZone.Default).ToString().TrimEnd('/') + "/" + strUrl.TrimStart('/');
+        }
+
         public SPWeb OpenWeb()
         {
             return Deepest(requestPath);

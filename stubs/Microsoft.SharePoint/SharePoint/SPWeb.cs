@@ -10,7 +10,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPWeb : IDisposable
+    public class SPWeb : SPSecurableObject, IDisposable
     {
         private readonly SPSite site;
         private readonly SPWeb parentWeb;
@@ -78,14 +78,14 @@ namespace Microsoft.SharePoint
         public SPGroupCollection Groups { get { return SiteGroups; } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
 
-        public bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
+        public override bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
 
-        public SPRoleAssignmentCollection RoleAssignments
+        public override SPRoleAssignmentCollection RoleAssignments
         {
             get { return roleAssignments ?? parentWeb.RoleAssignments; }
         }
 
-        public void BreakRoleInheritance(bool copyRoleAssignments)
+        public override void BreakRoleInheritance(bool copyRoleAssignments)
         {
             if (roleAssignments != null) return;
             SPRoleAssignmentCollection inherited = parentWeb.RoleAssignments;

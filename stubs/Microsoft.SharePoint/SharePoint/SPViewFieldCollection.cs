@@ -1,0 +1,35 @@
+// Stand-in for Microsoft.SharePoint.SPViewFieldCollection: the internal names of the columns a view
+// shows; only columns of the list can be added.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    public class SPViewFieldCollection : IEnumerable<string>
+    {
+        private readonly SPList list;
+        private readonly List<string> names = new List<string>();
+
+        internal SPViewFieldCollection(SPList list)
+        {
+            this.list = list;
+        }
+
+        public int Count { get { return names.Count; } }
+
+        public bool Exists(string strField)
+        {
+            return names.Contains(strField);
+        }
+
+        public void Add(string strField)
+        {
+            string name = list.Fields.GetField(strField).InternalName;
+            if (!names.Contains(name)) names.Add(name);
+        }
+
+        public IEnumerator<string> GetEnumerator() { return names.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
