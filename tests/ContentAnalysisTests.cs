@@ -7,6 +7,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ConfigFrameWork;
+using CPCACommon;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using Logger;
 using Xunit;
 
@@ -115,6 +118,79 @@ namespace Belvovan.Tests
             {
                 form.Dispose();
                 Directory.Delete(dir, true);
+            }
+        }
+    }
+
+    /// <summary>010_CPCACommon: the upload of a library's documents to the content-analysis service (the
+    /// cloud stand-in), with a token from the service's sign-in, batched by the farm's size setting.</summary>
+    public class CPCACommonTests
+    {
+        const string FarmXml = @"<Farm Name=""CA"" BuildVersion=""15.0.4569.1000"" CurrentUser=""SAMPLE\spadmin"">
+  <Property Key=""ControlPointSiteURL"" Value=""http://127.0.0.1:8090/cpconfig"" />
+  <WebApplication Name=""ControlPoint"" Url=""http://127.0.0.1:8090/"">
+    <Site Url=""/"" Owner=""SAMPLE\spadmin"">
+      <User Login=""SAMPLE\spadmin"" Name=""SP Admin"" IsSiteAdmin=""true"" />
+      <Web Title=""ControlPoint"">
+        <List Title=""Shared Documents"" Template=""DocumentLibrary"">
+          <File Name=""a.txt"">SSN 078-05-1120</File>
+          <File Name=""b.txt"">no data</File>
+          <File Name=""big report.txt"">Card 4111 1111 1111 1111, account 12345678</File>
+        </List>
+        <Web Name=""cpconfig"" Title=""ControlPoint Configuration Site"">
+          <List Title=""ControlPoint Settings"">
+            <Field Name=""Title"" DisplayName=""Parameter Name"" />
+            <Field Name=""Parameter_x0020_Value"" DisplayName=""Parameter Value"" Type=""Text"" />
+            <Item Title=""ComplianceMaxBatchSizeMB"" Parameter_x0020_Value=""0.00003"" />
+          </List>
+        </Web>
+      </Web>
+    </Site>
+  </WebApplication>
+</Farm>";
+
+        [Fact]
+        public void UploadsTheLibraryInBatchesWithinTheSizeLimit()
+        {
+            string farm = Path.Combine(Path.GetTempPath(), "cafarm" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(farm, FarmXml);
+            try
+            {
+                SPFarm.Load(farm);
+                var files = new List<FileParameters>();
+                using (var site = new SPSite("http://127.0.0.1:8090/"))
+                using (SPWeb web = site.OpenWeb())
+                    foreach (SPListItem item in web.Lists["Shared Documents"].Items)
+                        files.Add(new FileParameters { fileBytes = item.File.OpenBinary(), FileName = item.File.Name, FileId = "doc" + item.ID, Workflow = "ContentAnalysis", ProfileId = "p1", JobId = "job1" });
+
+                using (var cloud = new CloudStandIn())
+                {
+                    var helper = new CAUploadHelper(new Uri(cloud.BaseUrl, "/"));
+                    TokenInfo token = new AuthenticationHelper(CloudStandIn.ClientId, cloud.BaseUrl).GetAuthenticationToken(CloudStandIn.User, CloudStandIn.Password);
+                    Assert.Equal("", token.errmsg);
+
+                    List<FileResults> results = helper.SendFilesToContentAnalysis(files, token.Token);
+
+                    Assert.Equal(new[] { "doc1", "doc2", "doc3" }, results.Select(r => r.FileId).OrderBy(id => id));
+                    Assert.All(results, r => Assert.Equal("Sent", r.Status));
+                    // 30 bytes a batch: the 41-byte file goes alone, the two small ones together.
+                    var stored = cloud.Service.Files;
+                    Assert.Equal(3, stored.Count);
+                    var big = stored.Single(f => f.Parameters["FileName"] == "big report.txt");
+                    Assert.Equal("doc3", big.Parameters["FileID"]);
+                    Assert.Equal("job1", big.Parameters["JobID"]);
+                    Assert.Single(stored, f => f.BatchId == big.BatchId);
+                    Assert.Equal(2, stored.Count(f => f.BatchId != big.BatchId && f.BatchId == stored.First(g => g != big).BatchId));
+                    Assert.Equal("SSN 078-05-1120", System.Text.Encoding.UTF8.GetString(stored.Single(f => f.Parameters["FileID"] == "doc1").Content));
+
+                    results = helper.SendFilesToContentAnalysis(files.Take(1).ToList(), "not-a-token");
+                    Assert.Equal("Rejected", results.Single().Status);
+                    Assert.Equal(3, cloud.Service.Files.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(farm);
             }
         }
     }
