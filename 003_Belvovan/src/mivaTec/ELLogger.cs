@@ -114,7 +114,7 @@ namespace mivaTec
         /// </summary>
         public static void WriteTrace(object message, int priority, int eventId, TraceEventType severity, string title)
         {
-            Logger.Write(message, "AxCpGeneral", priority, eventId, severity, title);
+            Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write(message, "AxCpGeneral", priority, eventId, severity, title);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.SharePoint.Administration.Claims.SPClaim: one claim (type, value, value type,
+// Stand-in for Microsoft.SharePoint.Administration.Claims.SPClaim: a claim (type, value, value type,
 // original issuer).
 namespace Microsoft.SharePoint.Administration.Claims
 {

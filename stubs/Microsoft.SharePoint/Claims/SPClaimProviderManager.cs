@@ -15,7 +15,7 @@ namespace Microsoft.SharePoint.Administration.Claims
 
         public static SPClaimProviderManager Local { get { return local; } }
 
-        private const string Issuers = "?wtcfs";
+        private const string Issuers = "?wtcsf";
 
         public string EncodeClaim(SPClaim claim)
         {
@@ -26,10 +26,11 @@ namespace Microsoft.SharePoint.Administration.Claims
             return "i:0#." + Issuers[(int)type] + "|" + (issuer.Length > 1 ? issuer[1] + "|" : "") + claim.Value;
         }
 
+        /// <summary>The claim an encoded login stands for ("i:0#.w|domain\user" gives the Windows logon name domain\user).</summary>
         public SPClaim DecodeClaim(string encodedClaim)
         {
-            Match m = Regex.Match(encodedClaim ?? "", @"^i:0#\.([wtcfs])\|(.*)$");
-            if (!m.Success) throw new System.ArgumentException("Exception of type 'System.ArgumentException' was thrown. Parameter name: encodedValue");
+            Match m = Regex.Match(encodedClaim ?? "", @"^[ic]:0.\.([wtcfs])\|(.*)$");
+            if (!m.Success) throw new System.ArgumentException("Not an encoded claim: " + encodedClaim);
             SPOriginalIssuerType type = (SPOriginalIssuerType)Issuers.IndexOf(m.Groups[1].Value[0]);
             string rest = m.Groups[2].Value, name = null;
             int bar = rest.IndexOf('|');

@@ -7,7 +7,7 @@ namespace Microsoft.SharePoint.Administration.Claims
         Windows,
         TrustedProvider,
         ClaimProvider,
-        Forms,
-        SecurityTokenService
+        SecurityTokenService,
+        Forms
     }
 }

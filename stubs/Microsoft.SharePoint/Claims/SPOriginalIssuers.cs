@@ -1,12 +1,12 @@
-// Stand-in for Microsoft.SharePoint.Administration.Claims.SPOriginalIssuers: the text naming a claim's
-// issuer ("Windows", "TrustedProvider:name").
+// Stand-in for Microsoft.SharePoint.Administration.Claims.SPOriginalIssuers: the original issuer text
+// of an issuer type ("Windows", "TrustedProvider:name", ...).
 namespace Microsoft.SharePoint.Administration.Claims
 {
     public static class SPOriginalIssuers
     {
         public static string Format(SPOriginalIssuerType issuerType)
         {
-            return Format(issuerType, null);
+            return issuerType.ToString();
         }
 
         public static string Format(SPOriginalIssuerType issuerType, string issuerIdentifier)
