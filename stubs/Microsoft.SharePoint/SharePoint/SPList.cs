@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Internal;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -14,6 +15,7 @@ namespace Microsoft.SharePoint
         private readonly SPWeb web;
         private readonly SPFieldCollection fields;
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
+        private readonly SPWorkflowAssociationCollection workflowAssociations;
         private readonly List<SPListItem> stored = new List<SPListItem>();
         private int nextId = 1;
 
@@ -29,6 +31,7 @@ namespace Microsoft.SharePoint
             EnableAttachments = !IsLibrary;
             fields = new SPFieldCollection(this);
             eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            workflowAssociations = new SPWorkflowAssociationCollection(this);
             RootFolder = web.RootFolder.Ensure(url);
             RootFolder.List = this;
             fields.Create("Title", "Title", SPFieldType.Text);
@@ -62,6 +65,7 @@ namespace Microsoft.SharePoint
         public SPFieldCollection Fields { get { return fields; } }
         public SPView DefaultView { get { return defaultView ?? (defaultView = new SPView(this)); } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
+        public SPWorkflowAssociationCollection WorkflowAssociations { get { return workflowAssociations; } }
         public int ItemCount { get { return stored.Count; } }
         public string DefaultViewUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }
 
