@@ -57,11 +57,23 @@ namespace Belvovan.Tests
     }
 
     /// <summary>030_CASetup: the form shows a service's XML settings and its OK writes the edited ones back
-    /// (needs an X display, e.g. Xvfb). The service paths come from the service control manager, which
+    /// (an X display: DISPLAY, or an Xvfb this class starts). The service paths come from the service control manager, which
     /// Mono lacks, so the test gives the form the path the load handler would have found.</summary>
     public class CASetupTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        static Process xvfb;
+
+        public CASetupTests()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+            {
+                // The shell stops Xvfb once this process ends and its stdin closes.
+                xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp & read _; kill $!\"")
+                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
+                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
+            }
+        }
 
         static object Call(object o, string name, params object[] args)
         {
