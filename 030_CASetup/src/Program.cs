@@ -8,7 +8,6 @@ namespace CASetup
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
             Application.Run(new frmCASetup());
         }
     }
