@@ -38,6 +38,9 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>True for the Central Administration web application.</summary>
         public bool IsAdministrationWebApplication { get { return Parent is SPWebService && ((SPWebService)Parent) == SPWebService.AdministrationService; } }
         public SPApplicationPool ApplicationPool { get; internal set; }
+        /// <summary>The outbound mail settings; the instance is null while no outbound mail server is set.</summary>
+        public string OutboundMailSenderAddress { get; set; }
+        public SPOutboundMailServiceInstance OutboundMailServiceInstance { get; set; }
         public SPWebService WebService { get { return (SPWebService)Parent; } }
 
         internal Guid ContentDatabaseId { get; private set; }

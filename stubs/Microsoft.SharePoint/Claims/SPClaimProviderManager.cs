@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.SharePoint.Administration.Claims.SPClaimProviderManager: tells encoded claim
-// logins ("i:0#.w|domain\user", "c:0+.w|sid") from plain account names.
+// logins ("i:0#.w|domain\user", "c:0+.w|sid") from plain account names, and encodes and decodes
+// logon-name claims ("i:0#." + issuer letter + "|" + value).
 using System.Text.RegularExpressions;
 
 namespace Microsoft.SharePoint.Administration.Claims
@@ -14,26 +15,27 @@ namespace Microsoft.SharePoint.Administration.Claims
 
         public static SPClaimProviderManager Local { get { return local; } }
 
-        public static bool IsEncodedClaim(string value)
+        private const string Issuers = "?wtcsf";
+
+        /// <summary>The encoded login of a logon-name claim: "i:0#." + issuer letter + "|" + value.</summary>
+        public string EncodeClaim(SPClaim claim)
         {
-            return value != null && Regex.IsMatch(value, @"^[ic]:0[^|]{3,4}\|");
+            SPOriginalIssuerType type = (SPOriginalIssuerType)System.Enum.Parse(typeof(SPOriginalIssuerType), claim.OriginalIssuer.Split(':')[0]);
+            return "i:0#." + Issuers[(int)type] + "|" + claim.Value;
         }
 
         /// <summary>The claim an encoded login stands for ("i:0#.w|domain\user" gives the Windows logon name domain\user).</summary>
         public SPClaim DecodeClaim(string encodedClaim)
         {
-            Match match = Regex.Match(encodedClaim ?? "", @"^[ic]:0(.)(.)(.)\|(.*)$");
-            if (!match.Success)
-                throw new System.ArgumentException("Not an encoded claim: " + encodedClaim);
-            string issuer = match.Groups[3].Value == "w" ? SPOriginalIssuers.Format(SPOriginalIssuerType.Windows) : match.Groups[3].Value;
-            return new SPClaim(SPClaimTypes.UserLogonName, match.Groups[4].Value, System.Security.Claims.ClaimValueTypes.String, issuer);
+            Match m = Regex.Match(encodedClaim ?? "", @"^[ic]:0.\.([wtcfs])\|(.*)$");
+            if (!m.Success) throw new System.ArgumentException("Not an encoded claim: " + encodedClaim);
+            SPOriginalIssuerType type = (SPOriginalIssuerType)Issuers.IndexOf(m.Groups[1].Value[0]);
+            return new SPClaim(SPClaimTypes.UserLogonName, m.Groups[2].Value, SPClaimValueTypes.String, SPOriginalIssuers.Format(type));
         }
 
-        /// <summary>The encoded login of a claim: "i:0#.w|" and the value for a Windows logon name.</summary>
-        public string EncodeClaim(SPClaim claim)
+        public static bool IsEncodedClaim(string value)
         {
-            string issuer = claim.OriginalIssuer == SPOriginalIssuers.Format(SPOriginalIssuerType.Windows) ? "w" : "t";
-            return "i:0#." + issuer + "|" + claim.Value;
+            return value != null && Regex.IsMatch(value, @"^[ic]:0[^|]{3,4}\|");
         }
     }
 }

@@ -9,7 +9,7 @@ using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
-    public class SPList
+    public class SPList : SPSecurableObject
     {
         private readonly SPWeb web;
         private readonly SPFieldCollection fields;
@@ -65,6 +65,7 @@ namespace Microsoft.SharePoint
         public DateTime Created { get; private set; }
         public DateTime LastItemModifiedDate { get; private set; }
         public SPWeb ParentWeb { get { return web; } }
+        internal override SPSecurableObject RoleParent { get { return web; } }
         public string ParentWebUrl { get { return web.ServerRelativeUrl; } }
         public SPFolder RootFolder { get; private set; }
         public SPFieldCollection Fields { get { return fields; } }

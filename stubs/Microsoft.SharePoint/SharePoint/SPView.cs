@@ -9,7 +9,7 @@ namespace Microsoft.SharePoint
             ParentList = list;
             Title = title;
             Query = "";
-            ViewFields = new SPViewFieldCollection();
+            ViewFields = new SPViewFieldCollection(list);
         }
 
         public SPList ParentList { get; private set; }

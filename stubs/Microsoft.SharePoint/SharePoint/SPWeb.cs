@@ -13,7 +13,7 @@ using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
-    public class SPWeb : IDisposable
+    public class SPWeb : SPSecurableObject, IDisposable
     {
         private readonly SPSite site;
         private readonly SPWeb parentWeb;
@@ -102,14 +102,14 @@ namespace Microsoft.SharePoint
         public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
         public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
-        public bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
+        public override bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
 
-        public SPRoleAssignmentCollection RoleAssignments
+        public override SPRoleAssignmentCollection RoleAssignments
         {
             get { return roleAssignments ?? parentWeb.RoleAssignments; }
         }
 
-        public void BreakRoleInheritance(bool copyRoleAssignments)
+        public override void BreakRoleInheritance(bool copyRoleAssignments)
         {
             if (roleAssignments != null) return;
             EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.InheritanceBreaking, this, SPObjectType.Web, Url, 0), eventReceivers, site.EventReceivers);
