@@ -38,6 +38,9 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>True for the Central Administration web application.</summary>
         public bool IsAdministrationWebApplication { get { return Parent is SPWebService && ((SPWebService)Parent) == SPWebService.AdministrationService; } }
         public SPApplicationPool ApplicationPool { get; internal set; }
+        /// <summary>The outbound mail settings; the instance is null while no outbound mail server is set.</summary>
+        public string OutboundMailSenderAddress { get; set; }
+        public SPOutboundMailServiceInstance OutboundMailServiceInstance { get; set; }
         public SPWebService WebService { get { return (SPWebService)Parent; } }
 
         internal Guid ContentDatabaseId { get; private set; }
@@ -48,6 +51,23 @@ namespace Microsoft.SharePoint.Administration
             SPIisSettings settings;
             return iisSettings.TryGetValue(zone, out settings) ? settings : iisSettings[SPUrlZone.Default];
         }
+
+        private readonly SPPolicyCollection policies = new SPPolicyCollection();
+        private readonly Dictionary<SPUrlZone, SPPolicyCollection> zonePolicies = new Dictionary<SPUrlZone, SPPolicyCollection>();
+        private readonly SPServiceApplicationProxyGroup proxyGroup = new SPServiceApplicationProxyGroup("");
+
+        /// <summary>The user policies that apply in every zone.</summary>
+        public SPPolicyCollection Policies { get { return policies; } }
+
+        /// <summary>The user policies of one zone.</summary>
+        public SPPolicyCollection ZonePolicies(SPUrlZone zone)
+        {
+            if (!zonePolicies.ContainsKey(zone)) zonePolicies[zone] = new SPPolicyCollection();
+            return zonePolicies[zone];
+        }
+
+        public bool UseClaimsAuthentication { get; set; }
+        public SPServiceApplicationProxyGroup ServiceApplicationProxyGroup { get { return proxyGroup; } }
 
         /// <summary>The URL of the zone, ending with "/".</summary>
         public Uri GetResponseUri(SPUrlZone zone)
@@ -73,6 +93,17 @@ namespace Microsoft.SharePoint.Administration
                         && url.Uri.Port == requestUri.Port)
                         return app;
             return null;
+        }
+
+        private SPContentDatabaseCollection contentDatabases;
+
+        public SPContentDatabaseCollection ContentDatabases
+        {
+            get
+            {
+                if (contentDatabases == null) contentDatabases = new SPContentDatabaseCollection(this);
+                return contentDatabases;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.SharePoint.Administration.Claims.SPClaimProviderManager: tells encoded claim
-// logins ("i:0#.w|domain\user", "c:0+.w|sid") from plain account names.
+// logins ("i:0#.w|domain\user", "c:0+.w|sid") from plain account names, and encodes and decodes
+// logon-name claims ("i:0#." + issuer letter + "|" + value).
 using System.Text.RegularExpressions;
 
 namespace Microsoft.SharePoint.Administration.Claims
@@ -13,6 +14,24 @@ namespace Microsoft.SharePoint.Administration.Claims
         }
 
         public static SPClaimProviderManager Local { get { return local; } }
+
+        private const string Issuers = "?wtcsf";
+
+        /// <summary>The encoded login of a logon-name claim: "i:0#." + issuer letter + "|" + value.</summary>
+        public string EncodeClaim(SPClaim claim)
+        {
+            SPOriginalIssuerType type = (SPOriginalIssuerType)System.Enum.Parse(typeof(SPOriginalIssuerType), claim.OriginalIssuer.Split(':')[0]);
+            return "i:0#." + Issuers[(int)type] + "|" + claim.Value;
+        }
+
+        /// <summary>The claim an encoded login stands for ("i:0#.w|domain\user" gives the Windows logon name domain\user).</summary>
+        public SPClaim DecodeClaim(string encodedClaim)
+        {
+            Match m = Regex.Match(encodedClaim ?? "", @"^[ic]:0.\.([wtcfs])\|(.*)$");
+            if (!m.Success) throw new System.ArgumentException("Not an encoded claim: " + encodedClaim);
+            SPOriginalIssuerType type = (SPOriginalIssuerType)Issuers.IndexOf(m.Groups[1].Value[0]);
+            return new SPClaim(SPClaimTypes.UserLogonName, m.Groups[2].Value, SPClaimValueTypes.String, SPOriginalIssuers.Format(type));
+        }
 
         public static bool IsEncodedClaim(string value)
         {

@@ -1,8 +1,10 @@
 // Part of the SharePoint stand-in (no counterpart in the object model): applies the element manifests
-// of a feature being activated.
+// of a feature being activated: <Workflow> elements install a workflow on the site collection,
+// <ListTemplate> elements add a list definition to the web.
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint.Internal
 {
@@ -20,8 +22,17 @@ namespace Microsoft.SharePoint.Internal
 
         private static void Apply(SPFeatureDefinition definition, XElement element, object parent)
         {
-            if (element.Name.LocalName == "ListTemplate")
-                ListTemplate(definition, element, parent);
+            switch (element.Name.LocalName)
+            {
+                case "Workflow":
+                    ((SPSite)parent).WorkflowTemplates.Add(new SPWorkflowTemplate(element));
+                    break;
+                case "ListTemplate":
+                    ListTemplate(definition, element, parent);
+                    break;
+                default:
+                    throw new SPException("Element " + element.Name.LocalName + " of feature " + definition.Name + " is not supported by this farm.");
+            }
         }
 
         /// <summary>A list definition: &lt;ListTemplate Name Type BaseType DisplayName Description/&gt;, its

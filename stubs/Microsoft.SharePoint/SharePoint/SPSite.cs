@@ -109,8 +109,8 @@ namespace Microsoft.SharePoint
         internal SPRoleDefinitionCollection RoleDefinitions { get { return m.roleDefinitions; } }
         internal int NewPrincipalId() { return m.nextPrincipalId++; }
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
+        internal void SetId(Guid siteId) { m.id = siteId; }
 
-        /// <summary>The deepest web under the URL this object was opened with.</summary>
         /// <summary>The site's gallery of a kind (the list template gallery "_catalogs/lt"), made on first
         /// use.</summary>
         public SPList GetCatalog(SPListTemplateType typeCatalog)
@@ -136,6 +136,14 @@ namespace Microsoft.SharePoint
             return new SPListTemplateCollection(templates);
         }
 
+        /// <summary>The absolute URL of a server-relative one, on this site's web application.</summary>
+        public string MakeFullUrl(string strUrl)
+        {
+            if (Uri.IsWellFormedUriString(strUrl, UriKind.Absolute)) return strUrl;
+            return m.webApplication.GetResponseUri(SPUrlZone.Default).ToString().TrimEnd('/') + "/" + strUrl.TrimStart('/');
+        }
+
+        /// <summary>The deepest web under the URL this object was opened with.</summary>
         public SPWeb OpenWeb()
         {
             return Deepest(requestPath);
@@ -171,6 +179,56 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+
+        // Lock state, dates, quota and content database of the site collection.
+        private bool writeLocked, readLocked, readOnly;
+        private DateTime lastSecurityModified = DateTime.Now, lastContentModified = DateTime.Now;
+        private SPQuota quota = new SPQuota();
+        private SPContentDatabase contentDatabase;
+
+        public bool WriteLocked { get { return m.writeLocked; } set { m.writeLocked = value; } }
+        public bool ReadLocked { get { return m.readLocked; } set { m.readLocked = value; } }
+        public bool ReadOnly { get { return m.readOnly; } set { m.readOnly = value; } }
+        public bool CatchAccessDeniedException { get; set; }
+        public DateTime LastSecurityModifiedDate { get { return m.lastSecurityModified; } internal set { m.lastSecurityModified = value; } }
+        public DateTime LastContentModifiedDate { get { return m.lastContentModified; } internal set { m.lastContentModified = value; } }
+        public SPQuota Quota { get { return m.quota; } set { m.quota = value; } }
+
+        /// <summary>The web application's content database that holds this site collection.</summary>
+        public SPContentDatabase ContentDatabase
+        {
+            get
+            {
+                if (m.contentDatabase == null)
+                    m.contentDatabase = m.webApplication.ContentDatabases.DatabaseFor(this);
+                return m.contentDatabase;
+            }
+        }
+
+        /// <summary>Storage: the bytes of every file in the site collection's webs.</summary>
+        public UsageInfo Usage
+        {
+            get
+            {
+                UsageInfo usage = new UsageInfo();
+                foreach (SPWeb web in AllWebs)
+                    usage.Storage += FolderBytes(web.RootFolder);
+                return usage;
+            }
+        }
+
+        private static long FolderBytes(SPFolder folder)
+        {
+            long bytes = 0;
+            foreach (SPFile file in folder.Files) bytes += file.Length;
+            foreach (SPFolder sub in folder.SubFolders) bytes += FolderBytes(sub);
+            return bytes;
+        }
+
+        public struct UsageInfo
+        {
+            public long Storage;
         }
     }
 }

@@ -1,35 +1,40 @@
-// Stand-in for Microsoft.SharePoint.SPViewFieldCollection: the names of the columns a view shows.
+// Stand-in for Microsoft.SharePoint.SPViewFieldCollection: the internal names of the columns a view
+// shows (a column of the list by its internal name; a computed column such as LinkTitle by name).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
 {
-    public class SPViewFieldCollection : IEnumerable
+    public class SPViewFieldCollection : IEnumerable<string>
     {
+        private readonly SPList list;
         private readonly List<string> names = new List<string>();
 
-        internal SPViewFieldCollection()
+        internal SPViewFieldCollection(SPList list)
         {
+            this.list = list;
         }
 
         public int Count { get { return names.Count; } }
 
-        public void Add(string strField)
-        {
-            if (!Exists(strField)) names.Add(strField);
-        }
-
         public bool Exists(string strField)
         {
-            return names.Exists(n => string.Equals(n, strField, StringComparison.OrdinalIgnoreCase));
+            return names.Contains(strField);
+        }
+
+        public void Add(string strField)
+        {
+            string name = list.Fields.ContainsField(strField) ? list.Fields.GetField(strField).InternalName : strField;
+            if (!names.Contains(name)) names.Add(name);
         }
 
         public void Delete(string strField)
         {
-            names.RemoveAll(n => string.Equals(n, strField, StringComparison.OrdinalIgnoreCase));
+            names.Remove(list.Fields.ContainsField(strField) ? list.Fields.GetField(strField).InternalName : strField);
         }
 
-        public IEnumerator GetEnumerator() { return names.GetEnumerator(); }
+        public IEnumerator<string> GetEnumerator() { return names.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }
