@@ -130,7 +130,7 @@ namespace cpLicensing.UtilityClasses
             login = GetNormalizeLoginName(principal.LoginName);
             // Users are looked up in a site, security groups are queued for expansion, and any
             // other principal type counts as unresolved.
-            switch (principal.PrincipalType)
+            switch ((Microsoft.SharePoint.Utilities.SPPrincipalType)principal.PrincipalType)
             {
                 case Microsoft.SharePoint.Utilities.SPPrincipalType.User:
                     AddUserPolicy(wap, login, ref result);

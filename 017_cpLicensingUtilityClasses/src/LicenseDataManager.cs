@@ -62,7 +62,7 @@ namespace cpLicensing.UtilityClasses
                         }
                         else
                         {
-                            userCountInfo = new FarmUserCountInfo(farmGuid, 0);
+                            userCountInfo = new FarmUserCountInfo(farmGuid, 0, DateTime.MinValue);
                             UpdateStampInXcFarm(farmGuid, LicenseHelper.ObjectToByteArray(userCountInfo));
                         }
                         break;
@@ -141,7 +141,7 @@ namespace cpLicensing.UtilityClasses
                         }
                         else
                         {
-                            userCountInfo = new FarmUserCountInfo(farmGuid, 0);
+                            userCountInfo = new FarmUserCountInfo(farmGuid, 0, DateTime.MinValue);
                             UpdateStampInXcFarm(farmGuid, LicenseHelper.ObjectToByteArray(userCountInfo));
                         }
                     }

@@ -20,7 +20,25 @@ namespace galsaRio.Logic
             LicenseLimitUserExceeded,
             GrandPermissionsError,
             ReactivationLimitExceeded,
-            DisabledLicenseException
+            DisabledLicenseException,
+            cpInvalidLicense,
+            cpActivationFailed,
+            cpLicenseExpired,
+            cpUsersExceeded,
+            cpFarmsExceeded,
+            ExpiredFarm,
+            LicDisabled,
+            LimitExided,
+            NoFarmInDB,
+            UserLimitExceeded,
+            ExceededUserCount,
+            VersionMismatch,
+            SaveDate,
+            Synchronize,
+            LICENSE_EXPIRE_WITHIN_7_DAYS,
+            LICENSE_EXPIRE_WITHIN_30_DAYS,
+            LICENSE_EXPIRE_WITHIN_60_DAYS,
+            LICENSE_EXPIRE_WITHIN_90_DAYS
         }
         /// <summary>
         /// When a constructor does not set this, it keeps the enum default, InvalidLicense.

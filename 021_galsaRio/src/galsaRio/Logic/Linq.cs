@@ -5,8 +5,6 @@ using System.Linq;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using quaveRex.Logic.CommonProcessing;
-using xcSPObjects.DataClasses;
-using xcSPAccessCore.DataClasses.Logic;
 
 namespace galsaRio.Logic
 {

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using System.Security.Principal;
 namespace galsaRio.Logic
 {
-    public enum SPLevel { NOTSET, FARM, SERVER, WAP, SITE, WEB, USER, GROUP, LIST, ITEM }
+    public enum SPLevel { NOTSET, FARM, SERVER, WAP, SITE, WEB, USER, GROUP, LIST, ITEM, Administrator }
     [DataContract]
     public enum SPHierarchyLevel { [EnumMember] NONE, [EnumMember] FARM, [EnumMember] WAP, [EnumMember] SITE, [EnumMember] WEB, [EnumMember] LIST, [EnumMember] LIB }
 

@@ -12,18 +12,14 @@ using System.Xml;
 using Belvovan.AdminUtils;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic;
-using Belvovan.Core.Logic.ExtendedPropertyDefinitions;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.CPCommon;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
-using Belvovan.Lib.Logic;
-using Belvovan.Lib.Schema;
 using Belvovan.SPObjects;
-using Belvovan.SPObjects.SharepointObjects;
 using xcStandardLib;
 using Belvovan.SPAccessAdmin;
-using Belvovan.Core.Schemas.Query;
+using galsaRio.Logic;
 
 namespace quaveRex.Logic.CommonProcessing
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using quaveRex.Logic.CommonProcessing;
-using mivaTec.PQLoadInf;
 using galsaRio.Logic;
 using xcStandardLib;
 
