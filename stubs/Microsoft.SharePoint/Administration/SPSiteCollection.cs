@@ -22,6 +22,23 @@ namespace Microsoft.SharePoint.Administration
             sites.Add(site);
         }
 
+        public SPSite Add(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail)
+        {
+            string path = "/" + (siteUrl.Contains("://") ? new Uri(siteUrl).AbsolutePath : siteUrl).Trim('/');
+            if (sites.Exists(s => string.Equals(s.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)))
+                throw new SPException("Another site already exists at " + path + ".");
+            SPSite site = new SPSite(webApplication, path);
+            SPUser owner = new SPUserCollection(site, null).AddUser(ownerLogin, ownerEmail, ownerName, "");
+            owner.IsSiteAdmin = true;
+            site.Owner = owner;
+            SPWeb web = new SPWeb(site, null, "", title);
+            web.Description = description ?? "";
+            if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate;
+            site.SetRootWeb(web);
+            sites.Add(site);
+            return site;
+        }
+
         public int Count { get { return sites.Count; } }
         public SPWebApplication WebApplication { get { return webApplication; } }
         public SPSite this[int index] { get { return sites[index]; } }

@@ -1,0 +1,13 @@
+// Stands in for Microsoft.Online.SharePoint.TenantAdministration.SPOSitePropertiesEnumerable of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.Online.SharePoint.TenantAdministration
+{
+    public class SPOSitePropertiesEnumerable : ClientObjectCollection<SiteProperties>
+    {
+        public string NextStartIndexFromSharePoint { get { return Get<string>(); } }
+    }
+}

@@ -1,0 +1,13 @@
+// Stands in for Microsoft.Online.SharePoint.TenantManagement.SortOrder of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.Online.SharePoint.TenantManagement
+{
+    public enum SortOrder
+    {
+        Ascending = 0, Descending = 1
+    }
+}

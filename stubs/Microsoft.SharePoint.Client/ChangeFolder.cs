@@ -1,0 +1,14 @@
+// Stands in for Microsoft.SharePoint.Client.ChangeFolder of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class ChangeFolder : Change
+    {
+        public Guid UniqueId { get { return Get<Guid>(); } }
+        public Guid WebId { get { return Get<Guid>(); } }
+    }
+}

@@ -1,0 +1,13 @@
+// Stands in for Microsoft.SharePoint.Client.ClientRequestException of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class ClientRequestException : InvalidOperationException
+    {
+        public ClientRequestException(string message) : base(message) { }
+    }
+}

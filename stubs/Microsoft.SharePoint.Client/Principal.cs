@@ -1,0 +1,19 @@
+// Stands in for Microsoft.SharePoint.Client.Principal of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class Principal : ClientObject
+    {
+        [ServerName("ID")]
+        public int Id { get { return Get<int>(); } }
+        [ServerName("Name")]
+        public string Title { get { return Get<string>(); } set { Set(value); } }
+        public string LoginName { get { return Get<string>(); } }
+        public Utilities.PrincipalType PrincipalType { get { return Get<Utilities.PrincipalType>(); } }
+        public bool IsHiddenInUI { get { return Get<bool>(); } }
+    }
+}
