@@ -13,7 +13,6 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using SchedulerDataContract;
 using System.Reflection;
 using System.Data.SqlClient;
 using System.Net;
