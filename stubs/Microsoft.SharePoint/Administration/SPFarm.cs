@@ -14,7 +14,7 @@
 //       <Site Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Web Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>
 //           <List Title Url Template Description Hidden>  <Field Name DisplayName Type Required Choices/>
-//             <Item Field1=".." Field2=".."><Value Field="..">long text</Value></Item>  <File Name>text</File>
+//             <Item Field1=".." Field2=".."><Value Field="..">long text</Value></Item>  <File Name Field1="..">text</File>
 using System;
 using System.Collections;
 using System.Configuration;

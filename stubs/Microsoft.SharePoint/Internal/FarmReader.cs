@@ -160,7 +160,15 @@ namespace Microsoft.SharePoint.Internal
                 item.Update();
             }
             foreach (XElement f in e.Elements("File"))
-                list.RootFolder.Files.Add((string)f.Attribute("Name"), Encoding.UTF8.GetBytes(f.Value), true);
+            {
+                SPFile file = list.RootFolder.Files.Add((string)f.Attribute("Name"), Encoding.UTF8.GetBytes(f.Value), true);
+                if (f.Attributes().Count() > 1)
+                {
+                    foreach (XAttribute a in f.Attributes().Where(a => a.Name.LocalName != "Name"))
+                        file.Item[a.Name.LocalName] = a.Value;
+                    file.Item.Update();
+                }
+            }
         }
     }
 }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using ControlPoint.ThirdPartyWrapper;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Client;
+using OfficeOpenXml;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>014_ControlPointThirdPartyWrapper: search and external users of SharePoint Online (through the
+    /// client object model, on the sample farm) and the audit log workbook read.</summary>
+    public class ThirdPartyWrapperTests
+    {
+        private const string OneDrive = "http://127.0.0.1:8090/personal/alice_sample_test";
+
+        public ThirdPartyWrapperTests()
+        {
+            SPFarm.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"));
+        }
+
+        [Fact]
+        public void SearchFillsOneRowPerDocumentSharedWithTheUser()
+        {
+            DataTable table = new DataTable();
+            foreach (string column in new[] { "USER", "USERNAME", "DOCNAME", "DOCURL", "OWNER" })
+                table.Columns.Add(column);
+            DataRow row = table.NewRow();
+            table.Rows.Add(row);
+            ClientContext context = new ClientContext(OneDrive);
+
+            HelperOnline.ExecuteQuery(ref context, "SharedWithUsersOWSUser:SAMPLE\\bob", new[] { "Title", "Path" },
+                r => { DataRow next = table.NewRow(); table.Rows.Add(next); return next; }, "SAMPLE\\bob", "Bob Baker", ref row);
+
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(new[] { "Plan.docx", "Budget.xlsx" }, new[] { table.Rows[0]["DOCNAME"], table.Rows[1]["DOCNAME"] });
+            Assert.Equal(OneDrive + "/Documents/Plan.docx", table.Rows[0]["DOCURL"]);
+            Assert.Equal("alice", table.Rows[0]["OWNER"]);
+            Assert.Equal("Bob Baker", table.Rows[1]["USERNAME"]);
+        }
+
+        [Fact]
+        public void ExternalUsersOfASiteAreItsGuests()
+        {
+            ClientContext context = new ClientContext(OneDrive);
+            List<string> external = HelperOnline.GetExternalUsersFromSite(ref context, OneDrive);
+
+            Assert.Equal(new[] { "dave@partner.test" }, external);
+            Assert.True(HelperOnline.IsExternal("i:0#.f|membership|dave_partner.test#ext#@sample.onmicrosoft.com", new List<string>()));
+            Assert.True(HelperOnline.IsExternal("Dave dave@partner.test", external));
+            Assert.False(HelperOnline.IsExternal("SAMPLE\\bob", external));
+        }
+
+        [Fact]
+        public void AuditWorkbookRowsComeFromTheSecondSheetFromRowFour()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "audit-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string file = Path.Combine(folder, "audit.xlsx");
+                using (ExcelPackage package = new ExcelPackage(new FileInfo(file)))
+                {
+                    package.Workbook.Worksheets.Add("Summary").Cells[1, 1].Value = "Audit report";
+                    ExcelWorksheet log = package.Workbook.Worksheets.Add("Log");
+                    log.Cells[3, 1].Value = "Date";
+                    for (int col = 1; col <= 12; col++)
+                    {
+                        log.Cells[4, col].Value = "a" + col;
+                        log.Cells[5, col].Value = "b" + col;
+                    }
+                    log.Cells[5, 2].Value = 42;
+                    package.Save();
+                }
+
+                string[][] rows = AuditLogOnline.GetDataFromExcelFile(file, OneDrive, new TraceSwitch("AuditTest", ""));
+
+                Assert.Equal(2, rows.Length);
+                Assert.Null(rows[0][0]);
+                Assert.Equal("a1", rows[0][1]);
+                Assert.Equal("a12", rows[0][12]);
+                Assert.Equal("42", rows[1][2]);
+
+                string single = Path.Combine(folder, "single.xlsx");
+                using (ExcelPackage package = new ExcelPackage(new FileInfo(single)))
+                {
+                    package.Workbook.Worksheets.Add("Only").Cells[5, 1].Value = "x";
+                    package.Save();
+                }
+                Assert.Null(AuditLogOnline.GetDataFromExcelFile(single, OneDrive, new TraceSwitch("AuditTest", "")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
