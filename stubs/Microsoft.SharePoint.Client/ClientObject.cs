@@ -126,15 +126,21 @@ namespace Microsoft.SharePoint.Client
             loaded = true;
         }
 
+        /// <summary>Sets a loaded property that the farm object has no property for.</summary>
+        internal void SetLoaded(string name, object value)
+        {
+            values[name] = value;
+        }
+
         /// <summary>Fills what the plain property copy cannot: collections fill their items here.</summary>
         internal virtual void OnRefresh(object server)
         {
         }
 
-        internal static void LoadRetrieved(object retrieved)
+        internal static void LoadRetrieved(object retrieved, ClientObject parent)
         {
             ClientObject child = retrieved as ClientObject;
-            if (child != null && !child.loaded)
+            if (child != null && child != parent)
                 child.Refresh();
         }
 

@@ -32,7 +32,7 @@ namespace Microsoft.SharePoint.Client
                 T item = Wrap<T>(Context, farmItem);
                 item.Parent = this;
                 foreach (Expression<Func<T, object>> retrieval in ItemRetrievals)
-                    LoadRetrieved(retrieval.Compile()(item));
+                    LoadRetrieved(retrieval.Compile()(item), item);
                 items.Add(item);
             }
         }
@@ -89,10 +89,32 @@ namespace Microsoft.SharePoint.Client
             return GetEnumerator();
         }
 
+        private EnumerableQuery<T> query;
+
+        /// <summary>LINQ over the collection runs on its items as they stand when the query is enumerated.</summary>
+        private EnumerableQuery<T> Query
+        {
+            get
+            {
+                if (query == null)
+                {
+                    query = new EnumerableQuery<T>(Live());
+                    ClientObjectQuery.Register(query, this);
+                }
+                return query;
+            }
+        }
+
+        private IEnumerable<T> Live()
+        {
+            foreach (T item in Items)
+                yield return item;
+        }
+
         Type IQueryable.ElementType { get { return typeof(T); } }
 
-        Expression IQueryable.Expression { get { return Expression.Constant(this, typeof(IQueryable<T>)); } }
+        Expression IQueryable.Expression { get { return ((IQueryable)Query).Expression; } }
 
-        IQueryProvider IQueryable.Provider { get { return new EnumerableQuery<T>(Expression.Constant(this, typeof(IQueryable<T>))); } }
+        IQueryProvider IQueryable.Provider { get { return Query; } }
     }
 }

@@ -39,10 +39,32 @@ namespace Microsoft.SharePoint.Client
                 throw new ArgumentNullException("clientObject");
             Queue(delegate
             {
+                // Retrievals name children to load and, through Include, what to load of each member:
+                // run once before the object loads (Include takes note), then once after it, loading
+                // the child objects they reach.
+                List<Func<T, object>> compiled = retrievals.Select(r => r.Compile()).ToList();
+                foreach (Func<T, object> retrieval in compiled)
+                    Retrieve(retrieval, clientObject);
                 clientObject.Refresh();
-                foreach (Expression<Func<T, object>> retrieval in retrievals)
-                    ClientObject.LoadRetrieved(retrieval.Compile()(clientObject));
+                foreach (Func<T, object> retrieval in compiled)
+                    ClientObject.LoadRetrieved(Retrieve(retrieval, clientObject), clientObject);
             });
+        }
+
+        private static object Retrieve<T>(Func<T, object> retrieval, T clientObject)
+        {
+            try
+            {
+                return retrieval(clientObject);
+            }
+            catch (PropertyOrFieldNotInitializedException)
+            {
+                return null;
+            }
+            catch (CollectionNotInitializedException)
+            {
+                return null;
+            }
         }
 
         public IEnumerable<T> LoadQuery<T>(IQueryable<T> clientObjects) where T : ClientObject

@@ -42,6 +42,11 @@ namespace Microsoft.SharePoint.Client
         public ContentTypeCollection ContentTypes { get { return Child<ContentTypeCollection>("ContentTypes"); } }
         public Folder RootFolder { get { return Child<Folder>("RootFolder"); } }
         public Web ParentWeb { get { return Child<Web>("ParentWeb"); } }
+        internal override void OnRefresh(object server)
+        {
+            if (server != null)
+                SetLoaded("EffectiveBasePermissions", FarmPermissions.OfCurrentUser(server));
+        }
         public void Update() { QueueUpdate(); }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
         public ListItem GetItemById(int id) { return Create<ListItem>(Context, () => ServerValues.Invoke(Server, "GetItemById", id)); }

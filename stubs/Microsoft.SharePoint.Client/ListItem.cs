@@ -50,6 +50,8 @@ namespace Microsoft.SharePoint.Client
         internal override void OnRefresh(object server)
         {
             fieldValues = FarmItems.FieldValues(server);
+            if (server != null)
+                SetLoaded("EffectiveBasePermissions", FarmPermissions.OfCurrentUser(server));
         }
         public void Update()
         {

@@ -15,5 +15,11 @@ namespace Microsoft.SharePoint.Client
         public string LoginName { get { return Get<string>(); } }
         public Utilities.PrincipalType PrincipalType { get { return Get<Utilities.PrincipalType>(); } }
         public bool IsHiddenInUI { get { return Get<bool>(); } }
+        internal override void OnRefresh(object server)
+        {
+            Microsoft.SharePoint.SPUser user = server as Microsoft.SharePoint.SPUser;
+            if (server != null)
+                SetLoaded("PrincipalType", server is Microsoft.SharePoint.SPGroup ? Utilities.PrincipalType.SharePointGroup : user != null && user.IsDomainGroup ? Utilities.PrincipalType.SecurityGroup : Utilities.PrincipalType.User);
+        }
     }
 }

@@ -43,6 +43,11 @@ namespace Microsoft.SharePoint.Client
         public Navigation Navigation { get { return Child<Navigation>("Navigation"); } }
         public Web ParentWeb { get { return Child<Web>("ParentWeb"); } }
         public User CurrentUser { get { return Child<User>("CurrentUser"); } }
+        internal override void OnRefresh(object server)
+        {
+            if (server != null)
+                SetLoaded("EffectiveBasePermissions", FarmPermissions.OfCurrentUser(server));
+        }
         public void Update() { QueueUpdate(); }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
         public User EnsureUser(string logonName) { return Create<User>(Context, () => ServerValues.Invoke(Server, "EnsureUser", logonName)); }
@@ -50,13 +55,13 @@ namespace Microsoft.SharePoint.Client
         public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
         {
             ClientResult<BasePermissions> result = new ClientResult<BasePermissions>();
-            Queue(() => result.Value = (BasePermissions)ServerValues.Convert(ServerValues.Invoke(Server, "GetUserEffectivePermissions", userName), typeof(BasePermissions)));
+            Queue(() => result.Value = FarmPermissions.OfUser(Server, userName));
             return result;
         }
         public ClientResult<bool> DoesUserHavePermissions(BasePermissions permissionMask)
         {
             ClientResult<bool> result = new ClientResult<bool>();
-            Queue(() => result.Value = ((BasePermissions)ServerValues.Convert(ServerValues.Read(Server, "EffectiveBasePermissions"), typeof(BasePermissions))).Includes(permissionMask));
+            Queue(() => result.Value = FarmPermissions.OfCurrentUser(Server).Includes(permissionMask));
             return result;
         }
         public WebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
