@@ -16,8 +16,7 @@ namespace Microsoft.SharePoint.Client
             Field field = Create<Field>(Context, null);
             Queue(delegate
             {
-                string name = (string)ServerValues.Invoke(Server, "AddFieldAsXml", schemaXml);
-                field.Bind(ServerValues.Invoke(Server, "GetFieldByInternalName", name));
+                field.Bind(FarmFields.AddAsXml((Microsoft.SharePoint.SPFieldCollection)Server, schemaXml, options));
             });
             Added(field);
             return field;

@@ -15,14 +15,13 @@ namespace Microsoft.SharePoint.Client
             Group group = Create<Group>(Context, null);
             Queue(delegate
             {
-                object owner = ServerValues.Read(ServerValues.Read(Server, "ParentWeb"), "CurrentUser");
-                ServerValues.Invoke(Server, "Add", parameters.Title, owner, null, parameters.Description ?? string.Empty);
+                ((Microsoft.SharePoint.SPGroupCollection)Server).Add(parameters.Title, Farm.OpenWeb(Context.Url).CurrentUser, null, parameters.Description ?? string.Empty);
                 group.Bind(((System.Collections.IEnumerable)Server).Cast<object>().First(g => string.Equals((string)ServerValues.Read(g, "Name"), parameters.Title, StringComparison.OrdinalIgnoreCase)));
             });
             return group;
         }
         public void Remove(Group group) { Queue(() => ServerValues.Invoke(Server, "Remove", ServerValues.Read(group.Server, "Name"))); }
-        public void RemoveById(int id) { Queue(() => ServerValues.Invoke(Server, "RemoveByID", id)); }
+        public void RemoveById(int id) { Queue(() => ((Microsoft.SharePoint.SPGroupCollection)Server).Remove(((Microsoft.SharePoint.SPGroupCollection)Server).GetByID(id).Name)); }
         public void RemoveByLoginName(string loginName) { Queue(() => ServerValues.Invoke(Server, "Remove", loginName)); }
     }
 }

@@ -15,8 +15,9 @@ namespace Microsoft.SharePoint.Client
             List list = Create<List>(Context, null);
             Queue(delegate
             {
-                Guid id = (Guid)ServerValues.Invoke(Server, "Add", parameters.Title, parameters.Description ?? string.Empty, (int)parameters.TemplateType);
-                list.Bind(ServerValues.Invoke(Server, "get_Item", id));
+                Microsoft.SharePoint.SPListCollection lists = (Microsoft.SharePoint.SPListCollection)Server;
+                Guid id = lists.Add(parameters.Title, parameters.Description ?? string.Empty, (Microsoft.SharePoint.SPListTemplateType)parameters.TemplateType);
+                list.Bind(lists[id]);
             });
             Added(list);
             return list;

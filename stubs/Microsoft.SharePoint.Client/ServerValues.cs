@@ -1,6 +1,7 @@
 // Part of the client object model stand-in: reads and writes farm object properties by name, converting between
 // the value types of the two models (their enums share member names, ids are Guid or int on both sides).
 using System;
+using System.Linq;
 using System.Reflection;
 
 namespace Microsoft.SharePoint.Client
@@ -43,19 +44,37 @@ namespace Microsoft.SharePoint.Client
             property.SetValue(server, Convert(value, property.PropertyType), null);
         }
 
+        /// <summary>Calls a method of the farm object; arguments convert as property values do. A farm object
+        /// without such a method fails the request.</summary>
         public static object Invoke(object server, string method, params object[] args)
         {
-            MethodInfo info = server.GetType().GetMethod(method, Lookup, null, Array.ConvertAll(args, a => a.GetType()), null);
-            if (info == null)
-                return null;
-            try
+            if (server == null)
+                throw new ServerException("The object does not exist on the server.");
+            MethodInfo[] candidates = server.GetType().GetMethods(Lookup)
+                .Where(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Length)
+                .OrderByDescending(m => m.GetParameters().Select((p, i) => args[i] == null || p.ParameterType.IsInstanceOfType(args[i])).Count(exact => exact))
+                .ToArray();
+            foreach (MethodInfo info in candidates)
             {
-                return info.Invoke(server, args);
+                object[] converted;
+                try
+                {
+                    converted = info.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+                }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                {
+                    continue;
+                }
+                try
+                {
+                    return info.Invoke(server, converted);
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw new ServerException(e.InnerException.Message);
+                }
             }
-            catch (TargetInvocationException e)
-            {
-                throw new ServerException(e.InnerException.Message);
-            }
+            throw new ServerException("The operation " + method + " is not supported on " + server.GetType().Name + ".");
         }
 
         public static object Convert(object value, Type target)
@@ -81,11 +100,16 @@ namespace Microsoft.SharePoint.Client
             }
             if (type == typeof(Guid))
                 return new Guid(value.ToString());
+            if (type == typeof(BasePermissions))
+                return BasePermissions.FromMask(System.Convert.ToUInt64(value));
             if (value.GetType().IsEnum)
                 value = System.Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()));
             if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
                 return System.Convert.ChangeType(value, type);
-            return value;
+            ConstructorInfo fromText = type.GetConstructor(new[] { typeof(string) });
+            if (fromText != null)
+                return fromText.Invoke(new object[] { value.ToString() });
+            throw new InvalidCastException("A " + value.GetType().Name + " value cannot be used as " + type.Name + ".");
         }
     }
 }

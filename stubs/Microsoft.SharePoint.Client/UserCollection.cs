@@ -27,7 +27,7 @@ namespace Microsoft.SharePoint.Client
             return user;
         }
         public void Remove(User user) { Queue(() => ServerValues.Invoke(Server, "Remove", ServerValues.Read(user.Server, "LoginName"))); }
-        public void RemoveById(int id) { Queue(() => ServerValues.Invoke(Server, "RemoveByID", id)); }
+        public void RemoveById(int id) { Queue(() => ((Microsoft.SharePoint.SPUserCollection)Server).Remove(((Microsoft.SharePoint.SPUserCollection)Server).GetByID(id).LoginName)); }
         public void RemoveByLoginName(string loginName) { Queue(() => ServerValues.Invoke(Server, "Remove", loginName)); }
     }
 }
