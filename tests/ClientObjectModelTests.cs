@@ -12,7 +12,7 @@ using Xunit;
 namespace Belvovan.Tests
 {
     /// <summary>014_ControlPointThirdPartyWrapper: search and external users of SharePoint Online (through the
-    /// client object model, on the sample farm) and the audit log workbook read.</summary>
+    /// client object model, on the sample farm), the audit log workbook read and the report page's hidden fields.</summary>
     public class ThirdPartyWrapperTests
     {
         private const string OneDrive = "http://127.0.0.1:8090/personal/alice_sample_test";
@@ -52,6 +52,17 @@ namespace Belvovan.Tests
             Assert.True(HelperOnline.IsExternal("i:0#.f|membership|dave_partner.test#ext#@sample.onmicrosoft.com", new List<string>()));
             Assert.True(HelperOnline.IsExternal("Dave dave@partner.test", external));
             Assert.False(HelperOnline.IsExternal("SAMPLE\\bob", external));
+        }
+
+        [Fact]
+        public void ReportPageHiddenFieldsAreRead()
+        {
+            string page = "<html><body><form><input type='hidden' name='__REQUESTDIGEST' value='0x1A,13 Dec 2026' />"
+                + "<input name='__VIEWSTATE' value='dDwtMTA' /><input name='__EVENTVALIDATION' value='ev42' /></form></body></html>";
+            string digest, viewState, validation;
+            AuditLogOnline.GetReportPageAttributes(page, out digest, out viewState, out validation);
+            Assert.Equal(new[] { "0x1A,13 Dec 2026", "dDwtMTA", "ev42" }, new[] { digest, viewState, validation });
+            Assert.Throws<NullReferenceException>(() => AuditLogOnline.GetReportPageAttributes("<p/>", out digest, out viewState, out validation));
         }
 
         [Fact]
