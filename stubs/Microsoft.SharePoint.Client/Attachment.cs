@@ -13,7 +13,7 @@ namespace Microsoft.SharePoint.Client
         internal override void OnRefresh(object server)
         {
             fileName = Convert.ToString(server);
-            serverRelativeUrl = fileName;
+            serverRelativeUrl = Convert.ToString(ServerValues.Read(Parent == null ? null : Parent.Server, "UrlPrefix")) + fileName;
         }
         public string FileName { get { return fileName; } }
         public string ServerRelativeUrl { get { return serverRelativeUrl; } }

@@ -1,6 +1,8 @@
 // Stands in for Microsoft.SharePoint.Client.ClientObject: a client-side proxy of a farm object.
-// The proxy finds its farm object when the batch runs; Load copies the farm object's scalar properties into it,
-// property sets are kept until Update, which writes them back to the farm object.
+// The proxy finds its farm object when the batch runs; Load copies the farm object's scalar properties into it
+// (a property the farm does not model reads as its type's default once loaded), property sets are kept until
+// Update, which writes them back to the farm object. Reading a property before a load, or of an object that
+// does not exist on the farm, throws PropertyOrFieldNotInitializedException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -155,7 +157,7 @@ namespace Microsoft.SharePoint.Client
             object value;
             if (!changed.TryGetValue(name, out value) && !values.TryGetValue(name, out value))
             {
-                if (!loaded)
+                if (!loaded || serverObject == null)
                     throw new PropertyOrFieldNotInitializedException(name);
                 return default(T);
             }

@@ -29,8 +29,9 @@ namespace Microsoft.SharePoint.Client
                 return;
             foreach (object farmItem in farmItems.Cast<object>().ToList())
             {
-                T item = Wrap<T>(Context, farmItem);
+                T item = Create<T>(Context, () => farmItem);
                 item.Parent = this;
+                item.Refresh();
                 foreach (Expression<Func<T, object>> retrieval in ItemRetrievals)
                     LoadRetrieved(retrieval.Compile()(item), item);
                 items.Add(item);

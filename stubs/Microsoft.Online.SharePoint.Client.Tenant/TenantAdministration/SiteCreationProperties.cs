@@ -1,4 +1,4 @@
-// Stands in for Microsoft.Online.SharePoint.TenantAdministration.SiteCreationProperties of the SharePoint client object model.
+// Stands in for Microsoft.Online.SharePoint.TenantAdministration.SiteCreationProperties of the SharePoint Online tenant administration client library.
 using System;
 using System.Collections.Generic;
 using System.Linq;
