@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Internal;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -13,7 +14,9 @@ namespace Microsoft.SharePoint
         private readonly SPWeb web;
         private readonly SPFieldCollection fields;
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
+        private readonly SPWorkflowAssociationCollection workflowAssociations;
         private readonly List<SPListItem> stored = new List<SPListItem>();
+        private readonly SPViewCollection views = new SPViewCollection();
         private int nextId = 1;
 
         internal SPList(SPWeb web, string title, string description, string url, SPListTemplateType template)
@@ -28,6 +31,7 @@ namespace Microsoft.SharePoint
             EnableAttachments = !IsLibrary;
             fields = new SPFieldCollection(this);
             eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            workflowAssociations = new SPWorkflowAssociationCollection(this);
             RootFolder = web.RootFolder.Ensure(url);
             RootFolder.List = this;
             fields.Create("Title", "Title", SPFieldType.Text);
@@ -38,6 +42,9 @@ namespace Microsoft.SharePoint
             fields.Create("Author", "Created By", SPFieldType.User).ReadOnlyField = true;
             fields.Create("Editor", "Modified By", SPFieldType.User).ReadOnlyField = true;
             if (!IsLibrary) fields.Create("Attachments", "Attachments", SPFieldType.Attachments);
+            SPView allItems = new SPView(this, "All Items");
+            allItems.ViewFields.Add(IsLibrary ? "LinkFilename" : "LinkTitle");
+            views.AddView(allItems);
         }
 
         internal bool IsLibrary
@@ -52,6 +59,9 @@ namespace Microsoft.SharePoint
         public SPBaseType BaseType { get { return IsLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; } }
         public bool Hidden { get; set; }
         public bool EnableAttachments { get; set; }
+        public bool OnQuickLaunch { get; set; }
+        public SPViewCollection Views { get { return views; } }
+        public SPView DefaultView { get { return views[0]; } }
         public DateTime Created { get; private set; }
         public DateTime LastItemModifiedDate { get; private set; }
         public SPWeb ParentWeb { get { return web; } }
@@ -59,6 +69,7 @@ namespace Microsoft.SharePoint
         public SPFolder RootFolder { get; private set; }
         public SPFieldCollection Fields { get { return fields; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
+        public SPWorkflowAssociationCollection WorkflowAssociations { get { return workflowAssociations; } }
         public int ItemCount { get { return stored.Count; } }
         public string DefaultViewUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }
 
@@ -117,6 +128,12 @@ namespace Microsoft.SharePoint
         public void Delete()
         {
             web.Lists.Delete(ID);
+        }
+
+        /// <summary>Every item of the list (the stand-in keeps all fields, not only those named).</summary>
+        public SPListItemCollection GetItems(params string[] fields)
+        {
+            return Items;
         }
     }
 }

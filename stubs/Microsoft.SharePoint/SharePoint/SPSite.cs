@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -24,6 +25,7 @@ namespace Microsoft.SharePoint
         private SPRoleDefinitionCollection roleDefinitions;
         private SPFeatureCollection features;
         private SPEventReceiverDefinitionCollection eventReceivers;
+        private SPWorkflowTemplateCollection workflowTemplates;
 
         internal SPSite(SPWebApplication webApplication, string serverRelativeUrl)
         {
@@ -36,6 +38,7 @@ namespace Microsoft.SharePoint
             roleDefinitions = new SPRoleDefinitionCollection(this);
             features = new SPFeatureCollection(this, SPFeatureScope.Site);
             eventReceivers = new SPEventReceiverDefinitionCollection(this);
+            workflowTemplates = new SPWorkflowTemplateCollection();
             requestPath = this.serverRelativeUrl;
         }
 
@@ -81,6 +84,8 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features { get { return m.features; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return m.eventReceivers; } }
         public SPUser Owner { get; set; }
+        public SPWorkflowManager WorkflowManager { get { return new SPWorkflowManager(m); } }
+        internal SPWorkflowTemplateCollection WorkflowTemplates { get { return m.workflowTemplates; } }
 
         public SPWebCollection AllWebs
         {
@@ -104,8 +109,34 @@ namespace Microsoft.SharePoint
         internal SPRoleDefinitionCollection RoleDefinitions { get { return m.roleDefinitions; } }
         internal int NewPrincipalId() { return m.nextPrincipalId++; }
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
+        internal void SetId(Guid siteId) { m.id = siteId; }
 
         /// <summary>The deepest web under the URL this object was opened with.</summary>
+        /// <summary>The site's gallery of a kind (the list template gallery "_catalogs/lt"), made on first
+        /// use.</summary>
+        public SPList GetCatalog(SPListTemplateType typeCatalog)
+        {
+            SPWeb root = m.rootWeb;
+            foreach (SPList list in root.Lists)
+                if (list.BaseTemplate == typeCatalog) return list;
+            string url = typeCatalog == SPListTemplateType.ListTemplateCatalog ? "_catalogs/lt" : typeCatalog == SPListTemplateType.MasterPageCatalog ? "_catalogs/masterpage" : "_catalogs/wp";
+            string title = typeCatalog == SPListTemplateType.ListTemplateCatalog ? "List Template Gallery" : typeCatalog == SPListTemplateType.MasterPageCatalog ? "Master Page Gallery" : "Web Part Gallery";
+            return root.Lists[root.Lists.Add(title, "", url, typeCatalog)];
+        }
+
+        /// <summary>The templates saved in the list template gallery (.stp files), named by file name
+        /// without extension; lists made from them are plain lists.</summary>
+        public SPListTemplateCollection GetCustomListTemplates(SPWeb web)
+        {
+            List<SPListTemplate> templates = new List<SPListTemplate>();
+            foreach (SPFile file in GetCatalog(SPListTemplateType.ListTemplateCatalog).RootFolder.Files)
+            {
+                string name = Path.GetFileNameWithoutExtension(file.Name);
+                templates.Add(new SPListTemplate(name, name, SPListTemplateType.GenericList, SPBaseType.GenericList, ""));
+            }
+            return new SPListTemplateCollection(templates);
+        }
+
         public SPWeb OpenWeb()
         {
             return Deepest(requestPath);
@@ -141,6 +172,56 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+
+        // Lock state, dates, quota and content database of the site collection.
+        private bool writeLocked, readLocked, readOnly;
+        private DateTime lastSecurityModified = DateTime.Now, lastContentModified = DateTime.Now;
+        private SPQuota quota = new SPQuota();
+        private SPContentDatabase contentDatabase;
+
+        public bool WriteLocked { get { return m.writeLocked; } set { m.writeLocked = value; } }
+        public bool ReadLocked { get { return m.readLocked; } set { m.readLocked = value; } }
+        public bool ReadOnly { get { return m.readOnly; } set { m.readOnly = value; } }
+        public bool CatchAccessDeniedException { get; set; }
+        public DateTime LastSecurityModifiedDate { get { return m.lastSecurityModified; } internal set { m.lastSecurityModified = value; } }
+        public DateTime LastContentModifiedDate { get { return m.lastContentModified; } internal set { m.lastContentModified = value; } }
+        public SPQuota Quota { get { return m.quota; } set { m.quota = value; } }
+
+        /// <summary>The web application's content database that holds this site collection.</summary>
+        public SPContentDatabase ContentDatabase
+        {
+            get
+            {
+                if (m.contentDatabase == null)
+                    m.contentDatabase = m.webApplication.ContentDatabases.DatabaseFor(this);
+                return m.contentDatabase;
+            }
+        }
+
+        /// <summary>Storage: the bytes of every file in the site collection's webs.</summary>
+        public UsageInfo Usage
+        {
+            get
+            {
+                UsageInfo usage = new UsageInfo();
+                foreach (SPWeb web in AllWebs)
+                    usage.Storage += FolderBytes(web.RootFolder);
+                return usage;
+            }
+        }
+
+        private static long FolderBytes(SPFolder folder)
+        {
+            long bytes = 0;
+            foreach (SPFile file in folder.Files) bytes += file.Length;
+            foreach (SPFolder sub in folder.SubFolders) bytes += FolderBytes(sub);
+            return bytes;
+        }
+
+        public struct UsageInfo
+        {
+            public long Storage;
         }
     }
 }

@@ -1,12 +1,15 @@
 // Stand-in for Microsoft.SharePoint.SPWeb: a web of a site collection with its lists, subwebs,
 // folders, properties, users, groups and role assignments. Creating (SPWebCollection.Add) and deleting
-// a web run the web event receivers registered on the parent web and on the site collection.
+// a web run the web event receivers registered on the parent web and on the site collection;
+// BreakRoleInheritance runs the InheritanceBreaking security receivers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.SharePoint.Internal;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
@@ -22,6 +25,7 @@ namespace Microsoft.SharePoint
         private readonly SPEventReceiverDefinitionCollection eventReceivers;
         private readonly SPFolder rootFolder;
         private SPRoleAssignmentCollection roleAssignments;
+        private readonly List<SPListTemplate> listTemplates = new List<SPListTemplate>();
 
         internal SPWeb(SPSite site, SPWeb parentWeb, string name, string title)
         {
@@ -58,6 +62,25 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features { get { return features; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
         public SPFolder RootFolder { get { return rootFolder; } }
+        /// <summary>The list definitions of the features activated on this web.</summary>
+        /// <summary>The site collection's hidden user information list (made on first use).</summary>
+        public SPList SiteUserInfoList
+        {
+            get
+            {
+                SPWeb root = site.RootWeb;
+                SPList list = root.Lists.FirstOrDefault(l => l.BaseTemplate == SPListTemplateType.UserInformation);
+                if (list == null)
+                {
+                    list = root.Lists[root.Lists.Add("User Information List", "", "_catalogs/users", SPListTemplateType.UserInformation)];
+                    list.Hidden = true;
+                }
+                return list;
+            }
+        }
+
+        public SPListTemplateCollection ListTemplates { get { return new SPListTemplateCollection(listTemplates); } }
+        internal List<SPListTemplate> FeatureListTemplates { get { return listTemplates; } }
         public SPFolderCollection Folders { get { return rootFolder.SubFolders; } }
         internal List<SPWeb> ChildWebs { get { return childWebs; } }
 
@@ -77,6 +100,7 @@ namespace Microsoft.SharePoint
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site, null); } }
         public SPGroupCollection Groups { get { return SiteGroups; } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
+        public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
         public bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
 
@@ -88,6 +112,7 @@ namespace Microsoft.SharePoint
         public void BreakRoleInheritance(bool copyRoleAssignments)
         {
             if (roleAssignments != null) return;
+            EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.InheritanceBreaking, this, SPObjectType.Web, Url, 0), eventReceivers, site.EventReceivers);
             SPRoleAssignmentCollection inherited = parentWeb.RoleAssignments;
             roleAssignments = new SPRoleAssignmentCollection(this);
             if (copyRoleAssignments)
@@ -180,6 +205,86 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+
+        // Site collection administrators, permission checks, list batches, look and recycle bin.
+        public SPUserCollection SiteAdministrators
+        {
+            get { return new SPUserCollection(site, site.RootWeb.SiteUsers.Where(u => u.IsSiteAdmin).ToList()); }
+        }
+
+        /// <summary>
+        /// Site collection administrators have every permission; anyone else has those of the
+        /// roles assigned on this web to them or to a group they are in.
+        /// </summary>
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            SPUser user = SiteUsers.Find(login);
+            if (user == null) return false;
+            if (user.IsSiteAdmin) return true;
+            SPBasePermissions granted = SPBasePermissions.EmptyMask;
+            foreach (SPRoleAssignment assignment in RoleAssignments)
+            {
+                SPGroup group = assignment.Member as SPGroup;
+                if (assignment.Member == user || (group != null && group.Members.Contains(user)))
+                    foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
+                        granted |= role.BasePermissions;
+            }
+            return (granted & permissionMask) == permissionMask;
+        }
+
+        /// <summary>
+        /// Runs a list batch: each Method names its list (SetList, by id) and its command (SetVar
+        /// Cmd): Delete removes the item SetVar ID; Save with ID New adds an item whose fields are
+        /// the SetVars named "urn:schemas-microsoft-com:office:office#Field". Gives one Result per
+        /// method.
+        /// </summary>
+        public string ProcessBatchData(string batchXml)
+        {
+            const string fieldPrefix = "urn:schemas-microsoft-com:office:office#";
+            var results = new System.Text.StringBuilder("<Results>");
+            foreach (System.Xml.Linq.XElement method in System.Xml.Linq.XDocument.Parse(batchXml).Root.Elements("Method"))
+            {
+                string code = "0";
+                try
+                {
+                    SPList list = lists[new Guid(method.Element("SetList").Value.Trim())];
+                    var vars = method.Elements("SetVar").ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
+                    if (vars["Cmd"] == "Delete")
+                        list.GetItemById(int.Parse(vars["ID"])).Delete();
+                    else if (vars["Cmd"] == "Save")
+                    {
+                        SPListItem item = vars["ID"] == "New" ? list.AddItem() : list.GetItemById(int.Parse(vars["ID"]));
+                        foreach (var v in vars.Where(v => v.Key.StartsWith(fieldPrefix)))
+                            item[v.Key.Substring(fieldPrefix.Length)] = v.Value;
+                        item.Update();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    code = "0x81020014 " + ex.Message;
+                }
+                results.AppendFormat("<Result ID=\"{0}\" Code=\"{1}\" />", (string)method.Attribute("ID"), System.Security.SecurityElement.Escape(code));
+            }
+            return results.Append("</Results>").ToString();
+        }
+
+        public SPRecycleBinItemCollection RecycleBin { get { return new SPRecycleBinItemCollection(); } }
+        public short Configuration { get; set; }
+        public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
+        public string Theme { get; set; } = "";
+
+        /// <summary>The latest change of a list item or file in the web's lists (the web's creation when none).</summary>
+        public DateTime LastItemModifiedDate
+        {
+            get
+            {
+                DateTime last = Created;
+                foreach (SPList list in lists)
+                    foreach (SPListItem item in list.Items)
+                        if (item["Modified"] is DateTime && (DateTime)item["Modified"] > last) last = (DateTime)item["Modified"];
+                return last;
+            }
         }
     }
 }

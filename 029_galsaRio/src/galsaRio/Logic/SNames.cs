@@ -3,24 +3,39 @@ using System;
 namespace galsaRio.Logic
 {
     /// <summary>
-    /// Names of ControlPoint settings and tests of their values; a setting's value comes from
-    /// CoreCommon.getAppSettings.
+    /// Names of on/off settings (switches), and the checks that read them through
+    /// CoreCommon.getAppSettings: the ControlPoint Settings list first, then the config file.
     /// </summary>
     public static class SNames
     {
+        public const string NoDashboard = "NoDashboard";
+        public const string TestLicSvr = "TestLicSvr";
         public const string ReplaceNDash = "ReplaceNDash";
+        public const string ProcessAllADGroupNames = "ProcessAllADGroupNames";
+        public const string TurnOffCSOMThrottling = "TurnOffCSOMThrottling";
+        public const string RunNightlyDiscoveryInSandbox = "RunNightlyDiscoveryInSandbox";
+        public const string PureSP = "PureSP";
+        public const string ParallelProcs = "ParallelProcs";
+        public const string ParallelProcSites = "ParallelProcSites";
+        public const string OrphanDeleteBatchSize = "OrphanDeleteBatchSize";
 
-        /// <summary>True when the setting's value is "true", in any case.</summary>
-        public static bool IsTrue(string settingName)
+        /// <summary>True when the setting holds "true", in any case.</summary>
+        public static bool IsTrue(string name)
         {
-            return IsThisSetting(settingName, "true");
+            return IsThisSetting(name, "true");
         }
 
-        /// <summary>True when the setting's value, trimmed, equals the given value, in any case.</summary>
-        public static bool IsThisSetting(string settingName, string value)
+        /// <summary>The setting read as a boolean; a missing or unreadable value gives the default, false.</summary>
+        public static bool IsTrueOrDefault(string name)
         {
-            string setting = CoreCommon.getAppSettings(settingName);
-            return setting != null && string.Equals(setting.Trim(), value, StringComparison.OrdinalIgnoreCase);
+            bool value;
+            return bool.TryParse((CoreCommon.getAppSettings(name) ?? "").Trim(), out value) && value;
+        }
+
+        /// <summary>True when the setting holds the given value, in any case.</summary>
+        public static bool IsThisSetting(string name, string value)
+        {
+            return string.Equals((CoreCommon.getAppSettings(name) ?? "").Trim(), value, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
