@@ -21,6 +21,10 @@ namespace Microsoft.SharePoint.Client
             Added(field);
             return field;
         }
+        public Field AddFieldAsXml(string schemaXml, bool addToDefaultView, Microsoft.SharePoint.SPAddFieldOptions options)
+        {
+            return AddFieldAsXml(schemaXml, addToDefaultView, (AddFieldOptions)(int)options);
+        }
         public Field Add(Field field)
         {
             Queue(() => ServerValues.Invoke(Server, "Add", field.Server));

@@ -8,7 +8,6 @@ using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Belvovan.CPCommon;
-using Microsoft.SharePoint.Client.WebParts;
 using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations
