@@ -1,0 +1,34 @@
+// Stands in for Microsoft.SharePoint.Client.SecurableObject of the SharePoint client object model.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class SecurableObject : ClientObject
+    {
+        public bool HasUniqueRoleAssignments { get { return Get<bool>(); } }
+        public RoleAssignmentCollection RoleAssignments { get { return Child<RoleAssignmentCollection>("RoleAssignments"); } }
+        public virtual void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
+        {
+            Queue(delegate
+            {
+                Microsoft.SharePoint.SPWeb web = Server as Microsoft.SharePoint.SPWeb;
+                if (web == null)
+                    throw new ServerException("Permissions of a list or item cannot be changed on this farm: they follow the web's.");
+                web.BreakRoleInheritance(copyRoleAssignments);
+            });
+        }
+        public virtual void ResetRoleInheritance()
+        {
+            Queue(delegate
+            {
+                Microsoft.SharePoint.SPWeb web = Server as Microsoft.SharePoint.SPWeb;
+                if (web == null)
+                    throw new ServerException("Permissions of a list or item cannot be changed on this farm: they follow the web's.");
+                web.ResetRoleInheritance();
+            });
+        }
+    }
+}
