@@ -1,20 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Belvovan.SPAccessCore.Utility;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;
-using Belvovan.SPAccess;
-using Belvovan.ActiveDomain;
-using Belvovan.ActiveDomain.Types;
-using Belvovan.SPAccessCore.Types;
-using Belvovan.SPAccessCore.Data;
-using Belvovan.SPAccessCore.Claims;
-using Belvovan.SPAccessCore.Authentication;
-using Belvovan.SPAccessCore.TypeUtility;
-using Belvovan.SPAccessCore.AdminUtility;
-using Belvovan.SPAccessCore.ComponentUtility;
-using Belvovan.SPAccessCore.AccessWorx.External;
 using Microsoft.Online.SharePoint.TenantManagement;
 using Taxonomy = Microsoft.SharePoint.Client.Taxonomy;
 

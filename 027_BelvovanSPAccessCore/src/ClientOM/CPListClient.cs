@@ -12,7 +12,6 @@ using System.Linq.Expressions;
 using tax = Microsoft.SharePoint.Client.Taxonomy;
 using Belvovan.SPObjects;
 using Belvovan.CPCommon;
-using Belvovan.SPAccessCentral;
 using System.Diagnostics;
 using System.Globalization;
 

@@ -9,7 +9,6 @@ using Microsoft.SharePoint.Client;
 using site = Microsoft.SharePoint.Client;
 using web = Microsoft.SharePoint.Client;
 using taxonomy = Microsoft.SharePoint.Client.Taxonomy;
-using xcIOCommon;
 using Belvovan.SPAccessCore.CPObjects.ClientOM;
 using Belvovan.CPCommon;
 using System.Security.Permissions;

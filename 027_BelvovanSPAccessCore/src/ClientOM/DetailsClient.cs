@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 using Belvovan.SPObjects;
-using Belvovan.ADM.AccessManager;
-using Belvovan.xcCommon.Security;
-using Belvovan.xcCommon.Logic;
-using Belvovan.xcCommon.Core;
 
 namespace Belvovan.SPAccessCore.ClientOM
 {

@@ -31,10 +31,10 @@ using System.Data.SqlClient;
 using System.Net.Http;
 using Belvovan.CPCommon;
 using Microsoft.SharePoint.Client.Utilities;
-using CPList = Belvovan.SPObjects.CPList;
-using CPListItem = Belvovan.SPObjects.CPListItem;
-using CPSite = Belvovan.SPObjects.CPSite;
-using CPWeb = Belvovan.SPObjects.CPWeb;
+using CPList = Belvovan.SPAccessCore.CPList;
+using CPListItem = Belvovan.SPAccessCore.CPListItem;
+using CPSite = Belvovan.SPAccessCore.CPSite;
+using CPWeb = Belvovan.SPAccessCore.CPWeb;
 namespace Belvovan.SPAccessCore.ClientOM
 {
     #region Named types
@@ -632,7 +632,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             List<galsaRio.Logic.SiteCollectionDetails> lstTenantSites = new List<galsaRio.Logic.SiteCollectionDetails>();
 
             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
-                "Call GetSiteCollectionsFromTenant from GetAvailableSCs", Common.SPAccessC.SPAccessSwitch);
+                "Call GetSiteCollectionsFromTenant from GetAvailableSCs", SPAccessC.SPAccessSwitch);
             // INCLUDEONEDRIVEHIERARCHY must be exactly "true", in any case, to include personal
             // sites. Every other value leaves them out.
             lstTenantSites = GetSiteCollectionsByRestCall(galsaRio.Logic.CoreCommon.getAppSettings("INCLUDEONEDRIVEHIERARCHY").ToLower() == "true");
@@ -672,7 +672,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             catch (Exception e)
             {
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
-                "Cannot get Tenant info on the site collections:" + e.ToString(), Common.SPAccessC.SPAccessSwitch);
+                "Cannot get Tenant info on the site collections:" + e.ToString(), SPAccessC.SPAccessSwitch);
             }
 
             return oSiteColl;
@@ -774,7 +774,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                         {
                             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info,
                                 "Cannot get serch info on the site collection " + (siteColl.SiteUrl == null ? "N/A" : siteColl.SiteUrl) + System.Environment.NewLine + exc.ToString(),
-                                Common.SPAccessC.SPAccessSwitch);
+                                SPAccessC.SPAccessSwitch);
                         }
                     }
                     //if i'm here it means that at least one site wa found

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SharePoint;
 using Belvovan.CommonCore;
-using Belvovan.SPAccessCore.Logic;
 using Belvovan.SPAccessCore.People;
 using System.Web.Services.Protocols;
 using Belvovan.CPCommon;

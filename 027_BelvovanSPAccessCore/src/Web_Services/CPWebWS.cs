@@ -14,13 +14,10 @@ using System.Linq.Expressions;
 using System.Data;
 using Belvovan.SPAccessCore.Lists;
 using Belvovan.SPAccessCore.SiteData;
-using Belvovan.SPObjects.Reports;
 using Belvovan.SPAccessCore.UserGroup;
 using System.IO;
 using System.Net.Http;
-using System.Net.Http.Formatting;
 using Belvovan.SPAccessCore.Webs;
-using Belvovan.xcCommon;
 
 namespace Belvovan.SPAccessCore.Web_Services
 {

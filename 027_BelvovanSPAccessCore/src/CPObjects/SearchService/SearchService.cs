@@ -1,4 +1,3 @@
-using Belvovan.CommonCore.Logic;
 using Belvovan.Core.Logic;
 using System;
 using System.Collections.Generic;

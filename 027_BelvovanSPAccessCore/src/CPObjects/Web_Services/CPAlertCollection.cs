@@ -1,6 +1,5 @@
 using Belvovan.SPAccessCore.Alerts;
 using Belvovan.Core.Logic;
-using Belvovan.CommonCore.Logic;
 using System.Web.Script.Serialization;
 using Belvovan.SPObjects;
 

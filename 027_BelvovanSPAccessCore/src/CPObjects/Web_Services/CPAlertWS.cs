@@ -1,7 +1,5 @@
 using System;
-using Belvovan.SPObjects.Security;
 using Belvovan.SPObjects;
-using Belvovan.CommonCore.Logic;
 
 namespace Belvovan.SPAccessCore.CPObjects.Web_Services
 {
