@@ -1,13 +1,6 @@
 namespace Belvovan.Core.Logic.Operations
 {
     using System.Data;
-    using Belvovan.Core.DataContracts;
-    using Belvovan.Core.Interfaces;
-    using Belvovan.Core.Parms;
-    using Belvovan.Data.DataLayer;
-    using Belvovan.SPAccess.Common;
-    using Belvovan.Common.Query;
-    using Belvovan.Common;
     using Microsoft.SharePoint;
 
     /// <summary>

@@ -10,7 +10,6 @@ using Belvovan.SPAccessCore;
 using quaveRex.Logic.CommonProcessing;
 using System.Linq;
 using quaveRex.Logic;
-using galsaRio.Logic.PermissionsFramework;
 using Belvovan.Lib;
 using Belvovan.Datalayer;
 using Belvovan.Core.Logic.CommonProcessing;

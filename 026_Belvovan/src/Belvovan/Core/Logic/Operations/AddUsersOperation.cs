@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 
 
-using xcUtils.Utils;
-using xcUtils.Strings;
 using Belvovan.SPObjects;
-using Belvovan.SPAccess;
 
 using Belvovan.SPAccessCore;
 

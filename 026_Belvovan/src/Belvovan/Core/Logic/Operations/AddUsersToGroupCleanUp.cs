@@ -7,17 +7,12 @@ using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Logging;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.Scheduling;
 
 using Belvovan.Datalayer;
-using Belvovan.Datalayer.Caching;
-using Belvovan.Datalayer.Binder;
 
-using galsaRio.Common;
 using galsaRio.Logic;
-using Belvovan.Core.Logic.SDA;
 using Belvovan.Core.Logic.Operations.Actions;
 
 namespace Belvovan.Core.Logic.Operations

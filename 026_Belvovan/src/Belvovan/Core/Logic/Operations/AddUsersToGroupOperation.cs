@@ -7,7 +7,6 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 
 using Belvovan.SPObjects;
-using xcUtils.Strings;
 
 namespace Belvovan.Core.Logic.Operations
 {

@@ -9,11 +9,9 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using Microsoft.SharePoint;
 using galsaRio.Logic;
-using galsaRio.Logic.Base;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.CommonProcessing.AppDomainSvcWCF;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.SPAccessCore;
@@ -21,7 +19,6 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Administration;
 using Belvovan.CPCommon;
-using galsaRio.Logic.WorkflowMigrationServices;
 
 namespace Belvovan.Core.Logic.Operations
 {

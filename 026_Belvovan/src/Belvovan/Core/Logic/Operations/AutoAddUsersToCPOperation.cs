@@ -11,7 +11,6 @@ using Belvovan.Core.Logic.CommonProcessing;
 
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Core.Logic.Operations.Actions;
-using Belvovan.PTCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
 

@@ -2,8 +2,6 @@ using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.galsaRio;
-using Belvovan.galsaRio.Logic;
 using Microsoft.SharePoint;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.CommonProcessing;
 using galsaRio.Reports;
-using Belvovan.galsaRio.Logic;
 using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations

@@ -17,15 +17,8 @@ using System.Collections;
 using Microsoft.SharePoint.Client;
 using System.Data;
 using galsaRio.Logic;
-using SPColl = System.Collections.Generic.IList<Microsoft.SharePoint.Administration.SPSite>;
 using System.Data.SqlClient;
 using Microsoft.SharePoint.Taxonomy;
-using Belvovan.ControlPoint.DataLayer.Query;
-using Belvovan.CommonCore.Model.DataObjects;
-using Belvovan.ControlPoint.Infrastructure.Adapter.SPProxy;
-using Belvovan.CommonCore.Connectivity;
-using Belvovan.ControlPoint.Framework.Query;
-using Belvovan.CommonCore.DataTypes;
 
 namespace Belvovan.Core.Logic.Operations
 {

@@ -9,7 +9,6 @@ using Belvovan.SPObjects;
 using Microsoft.SharePoint.Taxonomy;
 using Belvovan.SPAccessCore;
 using galsaRio.Logic;
-using xcJobDataContract = global::xcJobDataContract;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Scheduling;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Belvovan.Licensing;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Belvovan.CPCommon;

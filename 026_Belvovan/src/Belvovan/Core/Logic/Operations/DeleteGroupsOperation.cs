@@ -4,7 +4,6 @@ using System.Linq;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Belvovan.SPAccessCore;
-using Belvovan.Core.Logic.Utils;
 using Microsoft.SharePoint.Utilities;
 using Belvovan.SPObjects;
 

@@ -5,12 +5,9 @@ using System.Text;
 using System.Xml.Serialization;
 using System.IO;
 
-using Belvovan.Common;
-using Belvovan.Common.Constants;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Deployment;
 using Microsoft.SharePoint.Client;
-using galsaRio.Common;
 using galsaRio.Logic;
 using Belvovan.SPObjects;
 using System.Data;

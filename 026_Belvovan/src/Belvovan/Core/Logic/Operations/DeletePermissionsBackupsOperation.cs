@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Belvovan.Common;
 using Belvovan.SPObjects;
 using galsaRio.Logic;
 

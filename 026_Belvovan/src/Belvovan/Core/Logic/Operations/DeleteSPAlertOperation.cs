@@ -17,7 +17,6 @@ using Belvovan.SPAccessCore;
 
 using Belvovan.Core.Logic.CommonProcessing;
 
-using Belvovan.CPScheduling.DataContract;
 
 using Belvovan.Core.Logic.Scheduling;
 

@@ -1,8 +1,4 @@
-using Belvovan.Core.Logic.ProcessingObjects;
-using Belvovan.Core.Logic.ProcessingObjects.NonSPObjects;
-using Belvovan.Core.Logic.ProcessingObjects.SharepointObjects;
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.Crypto;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Microsoft.Office.DocumentManagement.DocumentSets;
@@ -23,7 +19,6 @@ using galsaRio.Logic;
 using static galsaRio.Logic.SiteActions;
 using xcStandardLib;
 using xcStandardLib.Properties;
-using xcSPObjects;
 using cpCommon = galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Belvovan.Core.Logic.ProcessingObjects;
-using Belvovan.Core.Logic.ProcessingObjects.NonSPObjects;
-using Belvovan.Core.Logic.ProcessingObjects.SharepointObjects;
-using Belvovan.Core.Logic.ProcessingObjects.ReportObjects;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CPCommon;

@@ -17,14 +17,11 @@ using Belvovan.Core;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
-using Belvovan.Licensing;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessSpecific.Components;
 using Belvovan.SPObjects;
 
 using galsaRio.Logic;
-using galsaRio.Logic.TraverseTaskDispatcher;
 
 using mivaTec;
 using quaveRex.Logic.CommonProcessing;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-using Belvovan.Common;
 using Belvovan.CPCommon;
 using Microsoft.SharePoint;
-using galsaRio.Common;
 using galsaRio.Logic;
 using Belvovan.SPObjects;
 using Belvovan.Core.Logic.Scheduling;

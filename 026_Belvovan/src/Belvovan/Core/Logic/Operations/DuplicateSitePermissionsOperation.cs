@@ -5,7 +5,6 @@ using Microsoft.SharePoint;
 using System.Data;
 using Belvovan.Lib;
 using System.Diagnostics;
-using Belvovan.CommonCore.Logic;
 using galsaRio = Belvovan.CommonCore;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;

@@ -8,24 +8,18 @@ namespace Belvovan.Core.Logic.Operations
     using System.Web;
     using Belvovan.CPCommon;
     using Belvovan.Core.Logic.CommonProcessing;
-    using Belvovan.Core.Report;
     using Belvovan.Lib;
     using Belvovan.SPAccessAdmin;
     using Belvovan.SPAccessCore;
-    using Belvovan.Utils.Web;
-    using CsvHelper;
-    using Brabefen.Cloud.Core.Client.Helper;
     using Microsoft.Office.DocumentManagement.DocumentSets;
     using Microsoft.Office.Server.UserProfiles;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Administration.Claims;
     using Microsoft.SharePoint.WebPartPages;
-    using UsagePoco;
     using galsaRio.Logic;
     using galsaRio.Reports;
     using xcStandardLib;
-    using SPAccess = Belvovan.SPAccessCore.SPAccess;
 
     public partial class ExtremeReportsOperation : OperationBase
     {

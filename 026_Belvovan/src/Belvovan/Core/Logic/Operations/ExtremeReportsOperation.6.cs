@@ -11,13 +11,11 @@ using galsaRio.Logic;
 using galsaRio.Reports;
 using Common=galsaRio.Logic.Common;
 
-using cpToolkit;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.Lib;
 using Belvovan.Datalayer;
 
-using Microsoft.SharePoint.Administration.Client;//server dll
 
 namespace Belvovan.Core.Logic.Operations
 {	

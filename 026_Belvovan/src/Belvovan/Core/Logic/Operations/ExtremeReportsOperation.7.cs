@@ -14,13 +14,11 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 
-using xcCommon.Logic;
 using galsaRio.Logic;
 
 using Belvovan.Lib;
 using Belvovan.CPCommon;
 using Belvovan.Datalayer;
-using Belvovan.ControlPoint;
 using Belvovan.SPAccessCore;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;

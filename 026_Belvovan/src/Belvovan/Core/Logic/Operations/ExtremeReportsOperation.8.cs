@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Belvovan.Core.Data;
 using Belvovan.Core.Logic.Details;
 using Belvovan.SPAccessCore;
 using System.Linq;
@@ -619,7 +618,7 @@ namespace Belvovan.Core.Logic.Operations
 
             sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_POLICIES"));
 
-            Logic.Traverse.AddSelectionWhere(sb, guid, type, trv.selection, "Nod", true, true);
+            galsaRio.Logic.Traverse.AddSelectionWhere(sb, guid, type, trv.selection, "Nod", true, true);
 
             if (lstPolicyOwners.Count > 0)
             {

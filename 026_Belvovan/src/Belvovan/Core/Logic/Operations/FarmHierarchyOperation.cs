@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
-using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib; using Belvovan.Utility;
+using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib;
 using Belvovan.CPCommon; using Belvovan.SPAccessCore;
 using Belvovan.SPObjects; 
 using System;

@@ -13,7 +13,7 @@ using galsaRio.Logic;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib; using Belvovan.Utility;
+using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib;
 using Belvovan.CPCommon;
 
 

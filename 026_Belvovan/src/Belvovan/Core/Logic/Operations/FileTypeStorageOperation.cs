@@ -4,7 +4,7 @@ using System.Data;
 
 using Microsoft.SharePoint;
 
-using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib; using Belvovan.Utility;
+using Belvovan.CommonCore; using Belvovan.Datalayer; using Belvovan.Lib;
 using Belvovan.CPCommon;
 using Belvovan.SPObjects;
 

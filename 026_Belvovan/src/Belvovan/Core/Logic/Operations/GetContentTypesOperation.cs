@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-using Belvovan.Common;
 using Microsoft.SharePoint;
-using galsaRio.Common;
 using galsaRio.Logic;
 using Belvovan.SPObjects;
 

@@ -10,7 +10,6 @@ using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 using Microsoft.SharePoint;
 
-using Belvovan.CPScheduling.DataContract;
 
 using PT = galsaRio.Logic.Traverse;
 using Microsoft.SharePoint.Administration;

@@ -17,8 +17,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using galsaRio.Logic;
 using galsaRio.Reports;
-using Belvovan.SPAccess.Common;
-using Belvovan.CPAccessWarehouse.Common;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.SPObjects;
 

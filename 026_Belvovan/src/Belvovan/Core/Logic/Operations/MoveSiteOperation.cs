@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using Belvovan.CPCert;
 using Belvovan.SPAccessAdmin;
 using Microsoft.SharePoint;
 using System.Xml.Serialization;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Belvovan.UFT.DataAccess;
 using Belvovan.Datalayer;
 using Belvovan.Core.Logic.CommonProcessing;
 using galsaRio.Logic;

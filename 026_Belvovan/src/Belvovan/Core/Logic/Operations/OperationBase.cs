@@ -8,7 +8,6 @@ using Microsoft.SharePoint.Client;
 //Used By DataRow
 using System.Data;
 
-using Belvovan.UFT.DataAccess;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;

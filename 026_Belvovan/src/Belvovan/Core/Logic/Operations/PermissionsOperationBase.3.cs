@@ -18,8 +18,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.Core.Logic.CommonProcessing;
 using System.Security.Principal;
 using quaveRex.Logic.CommonProcessing;
-using Belvovan.Core.Service.Logic;
-using Belvovan.Core.Service.Logic.Data;
 using mivaTec;
 
 namespace Belvovan.Core.Logic.Operations

@@ -4,10 +4,8 @@ namespace Belvovan.Core.Logic.Operations
     using Belvovan.CPCommon;
     using Belvovan.Core.Logic.CommonProcessing;
     using Belvovan.Datalayer;
-    using Belvovan.DataModel;
     using Belvovan.SPAccessCore;
     using Belvovan.SPObjects;
-    using Belvovan.xcMessageStack;
     using global::galsaRio.Logic;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;

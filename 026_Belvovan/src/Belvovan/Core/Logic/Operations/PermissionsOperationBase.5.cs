@@ -13,7 +13,6 @@ namespace Belvovan.Core.Logic.Operations
     using System.Diagnostics;
     using System.Linq;
     using galsaRio.Logic;
-    using galsaRio.Logic.Base;
 
     public partial class PermissionsOperationBase : OperationBase
     {

@@ -13,27 +13,11 @@ using Microsoft.SharePoint.Client.Utilities;
 
 
 using galsaRio.Logic;
-using xcDataLayer;
-using xcDataLayer.properties;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.BL2Admin.BusinessLayer.Operations;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.CPCommon.ModuleService;
-using Belvovan.CPCommon.ModuleService.Classes.Common;
-using Belvovan.CPCommon.ModuleService.Classes.Core;
-using Belvovan.SPAccessCore.Copy;
-using Belvovan.SPAccessCore.CSOM;
-using Belvovan.SPAccessCore.CSOM.SPCache;
-using Belvovan.SPAccessCore.ModuleService.Classes.List;
-using Belvovan.SPAccessCore.ModuleService.Classes.ListItem;
-using Belvovan.SPAccessCore.ModuleService.Classes.Roles;
-using Belvovan.SPAccessCore.ModuleService.Classes.Web;
-using ControlPoint.ThirdPartyWrapper.Microsoft.SharePoint;
-using ControlPoint.ThirdPartyWrapper.Microsoft.SharePoint.Administration;
-using Belvovan.SPAccessCore.ProxySvc;
 
 namespace Belvovan.Core.Logic.Operations
 {

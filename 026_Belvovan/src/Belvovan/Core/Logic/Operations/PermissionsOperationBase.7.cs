@@ -25,11 +25,8 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.WebControls;
 using galsaRio.Logic;
-using galsaRio.Logic.RTCPAccess;
-using galsaRio.Resources;
 using SPUtility = Microsoft.SharePoint.Utilities.SPUtility;
 using SPPrincipalType = Microsoft.SharePoint.Utilities.SPPrincipalType;
-using xcUtilities = Belvovan.CPCommon.xcUtilities;
 
 namespace Belvovan.Core.Logic.Operations
 {

@@ -9,26 +9,18 @@ using Microsoft.SharePoint.Client;
 //Used By DataRow
 using System.Data;
 
-using Belvovan.UFT.DataAccess;
 using Belvovan.Datalayer;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
-using Belvovan.Core.Logic.UFTOperations;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.GroupDetectiveForCP;
-using Belvovan.Core.Logic.Permissions;
-using Belvovan.Core.Logic.ItemPermissions;
 using Belvovan.Core.Logic.TaskWriter;
-using Belvovan.Core.Logic.PTOperations;
 using galsaRio.Logic;
 using Microsoft.SharePoint.Utilities;
 using galsaRioLogic = galsaRio.Logic;
-using Belvovan.CommonLicensing;
 using Belvovan.Core.Logic.Scheduling;
 using System.Management;
-using Belvovan.Core.Logic.UserGroupsChanges;
 using galsaRio;
 
 namespace Belvovan.Core.Logic.Operations

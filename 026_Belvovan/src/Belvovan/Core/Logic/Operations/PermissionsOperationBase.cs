@@ -13,13 +13,9 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;
-using galsaRio = xcCommonCore;
-using EM = Belvovan.Common.ErrorMessage;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
-using Belvovan.Core.Logic.SourceData;
 using Belvovan.CPCommon;
-using xcSPObjects;
 using Belvovan.Core.Logic.CommonProcessing;
 
 namespace Belvovan.Core.Logic.Operations

@@ -7,7 +7,6 @@ using System.Linq;
 
 using Microsoft.SharePoint;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Utils;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CPCommon;
 using Belvovan.Datalayer;
@@ -19,8 +18,6 @@ using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using SPRuntime = Belvovan.SPAccessCore.CoreSPCompatible;
 using xcStandardLib;
-using galsaRio.Common.Cloud;
-using Brabefen.Cloud.Core.Client.Helper;
 
 namespace Belvovan.Core.Logic.Operations
 {
@@ -84,7 +81,7 @@ namespace Belvovan.Core.Logic.Operations
             ProcessingWithTemporyLicenseStartCount = PIICommon.GetComplianceUploadedCount();
         }
         public override void ProcessListItemAction(IxcCPListItem iListItem, IxcCPUser iUser,
-            Belvovan.Core.Logic.Traverse trv, List<object> Additions)
+            galsaRio.Logic.Traverse trv, List<object> Additions)
         {
             LoggingUtil.WriteTrace(TraceLevel.Info, "in ProcessListItemAction : Additions " + Additions[0].ToString(), PIICommon.SDASwitch);
             int processedCount =  0;

@@ -6,12 +6,10 @@ using System.Data;
 using System.Diagnostics;
 using Belvovan.SPAccessAdmin;
 
-using Belvovan.CommonCore.Logic;
 using galsaRio = Belvovan.CommonCore;
 
 
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.Logic;
 
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
@@ -20,8 +18,6 @@ using galsaRio.Logic;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
 using quaveRex.Logic.CommonProcessing;
-using CpSDDataMgr;
-using Belvovan.Core.Legacy;
 
 namespace Belvovan.Core.Logic.Operations
 {

@@ -9,17 +9,12 @@ using System.Security.Cryptography;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Belvovan.Datalayer;
-using Belvovan.Datalayer.Caching;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Logging;
 using Belvovan.CPCommon;
-using Belvovan.Core.Common.Exceptions;
 using galsaRio.Logic; 
-using galsaRio.Logic.BaseObjs;
 using quaveRex.Logic.CommonProcessing;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Scheduling;
-using Belvovan.Core.Logic.SDA;
 
 namespace Belvovan.Core.Logic.Operations
 {

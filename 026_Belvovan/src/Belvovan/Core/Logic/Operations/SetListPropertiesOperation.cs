@@ -17,13 +17,9 @@ using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 using galsaRio.Logic;
 using Belvovan.Core.Logic.CommonProcessing;
-using quaveRex.Logic.Operations;
 using quaveRex.Logic.CommonProcessing;
-using quaveRex.Logic.Permissions;
-using ClientProcessing = quaveRex.Logic.CommonProcessing.ClientProcessing;
 using Belvovan.SPObjects;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAssistantLib;
 #endregion
 
 namespace Belvovan.Core.Logic.Operations

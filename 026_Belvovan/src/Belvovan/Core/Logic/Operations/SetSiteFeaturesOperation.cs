@@ -1,9 +1,5 @@
 namespace Belvovan.Core.Logic.Operations
 {
-    using Belvovan.Core.Common;
-    using Belvovan.Core.DataContracts;
-    using Belvovan.Core.Interfaces;
-    using Belvovan.Data.DataLayer;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     /// <summary>

@@ -3,7 +3,6 @@ using System.Data;
 using galsaRio.Logic;
 
 using Belvovan.SPObjects;
-using Belvovan.SPAccess;
 using Belvovan.SPAccessCore;
 
 using Microsoft.SharePoint;

@@ -14,7 +14,6 @@ using Belvovan;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.Datalayer.Dataset;
 using Belvovan.Lib;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.CommonProcessing;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Web;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCore.SPObjects;
 using Belvovan.SPObjects;
 using Microsoft.Office.Server.SocialData;
 using Microsoft.Office.Server.UserProfiles;
@@ -14,7 +13,6 @@ using Microsoft.SharePoint.Taxonomy;
 using Newtonsoft.Json;
 using galsaRio.Logic;
 using Belvovan.Core.Logic.Details;
-using galsaRio.SPObjects;
 using Belvovan.Core.Logic.CommonProcessing;
 
 namespace Belvovan.Core.Logic.Operations

@@ -12,7 +12,6 @@ using galsaRio.Reports;
 using Belvovan;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
-using Belvovan.Datalayer.Dataset;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;

@@ -16,9 +16,6 @@ using Microsoft.SharePoint.WebPartPages;
 using Belvovan.Datalayer;
 
 using Belvovan.SPAccessCore;
-using Belvovan.ADSearch;
-using Belvovan.ESE.BusinessLogic;
-using Belvovan.CPXMLConfig;
 using galsaRio.Logic;
 using galsaRio.Reports;
 

@@ -540,7 +540,7 @@ namespace Belvovan.Core.Logic.Operations
        /// </returns>
        public override bool ProcessSiteCollectionReport(SPSite spSiteColl, ref DataRow workRow, galsaRio.Logic.SPLevel level)
        {
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessSiteCollectionReport: ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessSiteCollectionReport: ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
            wfMgr = spSiteColl.WorkflowManager;
            // This only captures the collection's workflow manager. ProcessItemNames uses it for
            // every item, so it must be set before any list of this collection is processed.
@@ -567,7 +567,7 @@ namespace Belvovan.Core.Logic.Operations
 
            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
                "Enter ProcessWebReports: ",
-               Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               galsaRio.Logic.Traverse.TraverseTimingSwitch);
            // The task list cache is cleared per web so that entries from a previous web are not
            // reused.
            _FilteredTasklists.Clear();
@@ -589,7 +589,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
                 "Enter ProcessListReport: ",
-                Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                galsaRio.Logic.Traverse.TraverseTimingSwitch);
             // Once the row limit is exceeded, the remaining lists are skipped without any further
             // checks.
             if (!trv.TooManyRows && ValidateListBasedOnSearchParameters(list))
@@ -617,11 +617,11 @@ namespace Belvovan.Core.Logic.Operations
        /// </param>
        private void BuildWorkflows(SPWeb spWeb, SPList list)
         {
-            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter BuildWorkflows: ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter BuildWorkflows: ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
             try
             {
-                LoggingUtil.WriteTrace((int)System.Diagnostics.TraceLevel.Verbose, "BuildWorkflows: list '" + Common.GetDisplayName(list, false) + "'; WorkflowAssociations count '" + (list.WorkflowAssociations == null ? "null" : list.WorkflowAssociations.Count.ToString()) + "';", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                LoggingUtil.WriteTrace((int)System.Diagnostics.TraceLevel.Verbose, "BuildWorkflows: list '" + Common.GetDisplayName(list, false) + "'; WorkflowAssociations count '" + (list.WorkflowAssociations == null ? "null" : list.WorkflowAssociations.Count.ToString()) + "';", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                 // This check is repeated before each list so that no more rows are added once the
                 // limit plus one has been reached.
@@ -643,12 +643,12 @@ namespace Belvovan.Core.Logic.Operations
                     // These values are only logged. The summary rows read the association again.
                     if (assoc.BaseTemplate != null)
                     {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "assoc.BaseTemplate.name= '" + assoc.BaseTemplate.Name + "'", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "assoc.BaseTemplate.name= '" + assoc.BaseTemplate.Name + "'", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                         string btname = assoc.BaseTemplate.Name;
                     }
                     if (assoc.StatusUrl != null)
                     {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "assoc.statusurl= '" + assoc.StatusUrl.ToString() + "'", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "assoc.statusurl= '" + assoc.StatusUrl.ToString() + "'", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                         string surl = assoc.StatusUrl.ToString();
 
 
@@ -657,7 +657,7 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 if (_ShowInstances == false)
                 {
-                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Dont show instances ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Dont show instances ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     foreach (SPWorkflowAssociation assoc in list.WorkflowAssociations)
                     {
                         // The check is repeated per association because each summary row can push
@@ -671,13 +671,13 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 else
                 {
-                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Show instances ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Show instances ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     PopulateWorkflowRows(spWeb, list);
                 }
             }
             catch (Exception ex)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "WorkflowAnalysisOperation BuildWorkflows: " + Common.GetDisplayName(list, false) + " Exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 610);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "WorkflowAnalysisOperation BuildWorkflows: " + Common.GetDisplayName(list, false) + " Exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 610);
             }
         }
 
@@ -695,7 +695,7 @@ namespace Belvovan.Core.Logic.Operations
        {
         try
         {
-         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter PopulateSiteSummaryWorkflowRows: ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter PopulateSiteSummaryWorkflowRows: ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
 
          if (_reportTable.Rows.Count >= (trv.ReportLimit + 1))
@@ -757,7 +757,7 @@ namespace Belvovan.Core.Logic.Operations
         }
         catch (Exception ex1)
         {
-         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 611);
+         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, galsaRio.Logic.Traverse.TraverseTimingSwitch, 611);
         }
 
        }
@@ -775,7 +775,7 @@ namespace Belvovan.Core.Logic.Operations
        {
            try
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSummaryWorkflowRows enter", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSummaryWorkflowRows enter", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                Guid siteguid = list.ParentWeb.Site.ID;
                Guid webguid = list.ParentWeb.ID;
@@ -783,7 +783,7 @@ namespace Belvovan.Core.Logic.Operations
 
                PopulateListSPColumns(list.ParentWeb, list, workRow);
                Guid tasklistguid = assoc.TaskListId;
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR tasklistguid!=null", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR tasklistguid!=null", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                SPList tasklist = ListItemsCommon.GetList(siteguid, webguid, tasklistguid);
                if (tasklist != null)
@@ -795,13 +795,13 @@ namespace Belvovan.Core.Logic.Operations
 
                if (assoc.BaseTemplate != null)
                {
-                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR assoc.BaseTemplate!=null", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR assoc.BaseTemplate!=null", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                    SPWorkflowTemplate basetemplate = assoc.BaseTemplate;
                    workRow[TEMPLATEID] = basetemplate != null ? basetemplate.Id.ToString() : "";
                    workRow[ASSOC_STATUSURL] = basetemplate.StatusUrl != null ? basetemplate.StatusUrl.ToString() : "";
                }
 
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR assoc.HistoryListId!=null", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR assoc.HistoryListId!=null", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                Guid historylistguid = assoc.HistoryListId;
                // History columns are filled only when the list actually resolves. Otherwise they
                // stay unset.
@@ -812,13 +812,13 @@ namespace Belvovan.Core.Logic.Operations
                        historyList = ListItemsCommon.GetList(siteguid, webguid, historylistguid);
                    if (historyList != null)
                    {
-                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR historyList !=null", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR historyList !=null", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                        if (VersionCompatible.VersionNumber == 12 && historyList.RootFolder != null && !string.IsNullOrEmpty(historyList.RootFolder.Url))
                            workRow[HISTORYLIST_URL] = historyList.RootFolder.Url;
                        else if (VersionCompatible.VersionNumber != 12 && !string.IsNullOrEmpty(historyList.DefaultViewUrl))
                            workRow[HISTORYLIST_URL] = historyList.DefaultViewUrl;
 
-                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR before assoc.HistoryListTitle", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR before assoc.HistoryListTitle", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                        workRow[HISTORYLIST] = !string.IsNullOrEmpty(assoc.HistoryListTitle) ? assoc.HistoryListTitle : "";
 
                        workRow[HISTORYLISTID] = historylistguid.ToString();
@@ -840,7 +840,7 @@ namespace Belvovan.Core.Logic.Operations
            }
            catch (Exception ex1)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 612);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, galsaRio.Logic.Traverse.TraverseTimingSwitch, 612);
            }
        }
 
@@ -858,7 +858,7 @@ namespace Belvovan.Core.Logic.Operations
            {
                if (_ShowInstances == false)
                {
-                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWorkflowsForWeb: Dont show instances ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWorkflowsForWeb: Dont show instances ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                    SPWorkflowAssociationCollection wfassoc = VersionCompatible.GetSiteWorkflowAssociations(spWeb);
                    foreach (SPWorkflowAssociation assoc in wfassoc)
@@ -868,7 +868,7 @@ namespace Belvovan.Core.Logic.Operations
                }
                else
                {
-                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWorkflowsForWeb: Show instances ", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWorkflowsForWeb: Show instances ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                    PopulateSiteWorkFlows(spWeb);
                }
@@ -892,12 +892,12 @@ namespace Belvovan.Core.Logic.Operations
            SPList tasklist = null;
            Dictionary<Guid?, string> dictWfNames = new Dictionary<Guid?, string>();
            string wfname = string.Empty;
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkFlows:", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkFlows:", galsaRio.Logic.Traverse.TraverseTimingSwitch);
            try
            {
                SPWorkflowCollection wfItems = VersionCompatible.GetSiteWorkflows(spWeb);
                SPWorkflowAssociationCollection assocs = VersionCompatible.GetSiteWorkflowAssociations(spWeb);
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflows count : " + wfItems.Count.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflows count : " + wfItems.Count.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                foreach (SPWorkflow wf in wfItems)
                {
@@ -923,12 +923,12 @@ namespace Belvovan.Core.Logic.Operations
                        if (assoc != null)
                        {
                            wfname = assoc.Name;
-                           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflow association name : " + wfname, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflow association name : " + wfname, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                            workRow[ITEMWFNAME] = wfname;
                        }
                        else
                        {
-                           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflow association name  UNKNOWN.", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateSiteWorkflows: workflow association name  UNKNOWN.", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                            workRow[ITEMWFNAME] = xcAdminResources.UNKNOWN;
                        }
 
@@ -1023,7 +1023,7 @@ namespace Belvovan.Core.Logic.Operations
            }
            catch (Exception ex)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSiteWorkflows: Exception" + ex.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 613);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSiteWorkflows: Exception" + ex.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch, 613);
            }
        }
 
@@ -1269,7 +1269,7 @@ namespace Belvovan.Core.Logic.Operations
                    }
                    catch (Exception ex)
                    {
-                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ValidateRow Tasklist Getitems: " + Common.GetDisplayName(list, false) + " - " + wf.TaskList.Title + " Exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 615);
+                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ValidateRow Tasklist Getitems: " + Common.GetDisplayName(list, false) + " - " + wf.TaskList.Title + " Exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 615);
                    }
 
                    // Reached when no matching task belongs to this instance or the query failed.
@@ -1283,7 +1283,7 @@ namespace Belvovan.Core.Logic.Operations
            }
            catch (Exception ex)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "WorkflowAnalysis ValidateRow exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 616);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "WorkflowAnalysis ValidateRow exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 616);
            }
            // Any exception while filtering ends here and the workflow is accepted. A filter that
            // throws therefore does not hide the row.
@@ -1305,16 +1305,16 @@ namespace Belvovan.Core.Logic.Operations
        private string GetWFName(Dictionary<Guid, string> _dictWFtmps, SPWorkflowAssociation wfassoc, SPWorkflow wf)
        {
            string tempname = string.Empty;
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter GetWFName", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter GetWFName", galsaRio.Logic.Traverse.TraverseTimingSwitch);
            if (wfassoc != null && !string.IsNullOrEmpty(wfassoc.Name))
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWFName: wf" + wfassoc.Name, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWFName: wf" + wfassoc.Name, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                return wfassoc.Name;
 
            }
            else
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWFName: traverse dictionary count=" + _dictListWfTemplates.Count.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetWFName: traverse dictionary count=" + _dictListWfTemplates.Count.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                foreach (var key in _dictListWfTemplates.Keys)
                {
@@ -1329,7 +1329,7 @@ namespace Belvovan.Core.Logic.Operations
 
        private SPWorkflowAssociation GetWorkflowAssocFromCT(SPContentType itemCT, SPWorkflow wf)
        {
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter GetWorkflowAssocFromCT", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter GetWorkflowAssocFromCT", galsaRio.Logic.Traverse.TraverseTimingSwitch);
            foreach (SPWorkflowAssociation assoc in itemCT.WorkflowAssociations)
                if (assoc.Id == wf.AssociationId)
                    return assoc;
@@ -1349,14 +1349,14 @@ namespace Belvovan.Core.Logic.Operations
        {
            try
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateWorkflowRows: call ProcessItemsForWFs on list ' " + Common.GetDisplayName(list, false) + "'", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateWorkflowRows: call ProcessItemsForWFs on list ' " + Common.GetDisplayName(list, false) + "'", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                // Exceptions from one list are logged and do not stop the traversal of other lists.
                ProcessItemsForWFs(list, spWeb);
            }
            catch (Exception ex)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateWorkflowRows: " + Common.GetDisplayName(list, false) + " Exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 621);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateWorkflowRows: " + Common.GetDisplayName(list, false) + " Exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 621);
            }
        }
         public void ProcessItemsForWFs(SPList list, SPWeb spWeb)
@@ -1364,13 +1364,13 @@ namespace Belvovan.Core.Logic.Operations
             try
             {
                 string name = Common.GetDisplayName(list, false);
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessItemsForWFs: " + name, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessItemsForWFs: " + name, galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                 SPAccess.GetFolderItems(list, list.RootFolder, coll => AddListItems(coll, list, spWeb), null);
             }
             catch (Exception ex)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ProcessItemsForWFs: Exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 617);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ProcessItemsForWFs: Exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 617);
             }
         }
 
@@ -1380,7 +1380,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
                     "Enter AddListItems: itemsCol.count= " + itemsCol.Count.ToString(),
-                    Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                    galsaRio.Logic.Traverse.TraverseTimingSwitch);
             foreach (SPListItem item in itemsCol)
             {
                 ProcessItemNames(item, spWeb, list);
@@ -1394,7 +1394,7 @@ namespace Belvovan.Core.Logic.Operations
             }
             catch (Exception ex)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "AddListItems: Exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 618);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "AddListItems: Exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 618);
             }
         }
 
@@ -1417,7 +1417,7 @@ namespace Belvovan.Core.Logic.Operations
        /// </param>
        private void ProcessItemNames(SPListItem item, SPWeb spWeb, SPList list)
        {
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessItemNames: for web '" + Common.GetDisplayName(spWeb, false) + "'; list '" + Common.GetDisplayName(list, false) + "'; item '" + Common.GetDisplayName(item, false) + "';", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Enter ProcessItemNames: for web '" + Common.GetDisplayName(spWeb, false) + "'; list '" + Common.GetDisplayName(list, false) + "'; item '" + Common.GetDisplayName(item, false) + "';", galsaRio.Logic.Traverse.TraverseTimingSwitch);
            SPWorkflowCollection _WFItems;
            Guid siteguid = list.ParentWeb.Site.ID;
            Guid webguid = list.ParentWeb.ID;
@@ -1428,16 +1428,16 @@ namespace Belvovan.Core.Logic.Operations
            SPList tasklist = null;
            Dictionary<Guid?, string> dictWfNames = new Dictionary<Guid?, string>();
            string wfname = string.Empty;
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: item.workflows.count=" + item.Workflows.Count.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: item.workflows.count=" + item.Workflows.Count.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
            try
            {
                if (item.Workflows.Count > 0)
                {
                    _WFItems = wfMgr.GetItemWorkflows(item);
-                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wfItems.count=" + _WFItems.Count.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                   LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wfItems.count=" + _WFItems.Count.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
                    foreach (SPWorkflow wf in _WFItems)
                    {
-                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Processing workflow item", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                       LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Processing workflow item", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                        // Folders get no rows of their own, but AddListItems still descends into
                        // them.
                        if (item.FileSystemObjectType != SPFileSystemObjectType.Folder)
@@ -1452,7 +1452,7 @@ namespace Belvovan.Core.Logic.Operations
                            
                            if ((blnAddedNewRow = ValidateRow(spWeb, list, wf)) == true)
                            {
-                               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wf.AssociationId" + wf.AssociationId.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wf.AssociationId" + wf.AssociationId.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                                // The association is looked up first on the list, then on the
                                // item's content type, and finally through the version-specific
@@ -1472,7 +1472,7 @@ namespace Belvovan.Core.Logic.Operations
                                // there is no association. If both fail, the row shows the UNKNOWN
                                // resource text.
                                wfname = GetWFName(_dictListWfTemplates, wfassoc, wf);
-                               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wfname=" + wfname, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+                               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessItemNames: wfname=" + wfname, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                                workRow[ITEMWFNAME] = (string.IsNullOrEmpty(wfname) ? xcAdminResources.UNKNOWN : wfname);
                                if (wfassoc != null && wfassoc.BaseTemplate != null)
                                {
@@ -1570,7 +1570,7 @@ namespace Belvovan.Core.Logic.Operations
            }
            catch (Exception ex)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ProcessItemNames: Exception" + ex.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 619);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "ProcessItemNames: Exception" + ex.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch, 619);
            }
        }
 
@@ -1588,8 +1588,8 @@ namespace Belvovan.Core.Logic.Operations
          string replacemsg = string.Empty;
          try
          {
-          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateListSPColumns: enter", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
-          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateListSPColumns: website '" + Common.GetDisplayName(spWeb, false) + "'; list '" + (list != null ? Common.GetDisplayName(list.ParentWeb, false) : "null") + "';", Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateListSPColumns: enter", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PopulateListSPColumns: website '" + Common.GetDisplayName(spWeb, false) + "'; list '" + (list != null ? Common.GetDisplayName(list.ParentWeb, false) : "null") + "';", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
 
           // With a multi-farm selection, the web application name is prefixed with the farm name
@@ -1621,7 +1621,7 @@ namespace Belvovan.Core.Logic.Operations
          }
          catch (Exception ex)
          {
-          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateListSPColumns exception: " + ex, Belvovan.Core.Logic.Traverse.TraverseTimingSwitch, 620);
+          LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateListSPColumns exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 620);
          }
         }
         #endregion
@@ -1700,7 +1700,7 @@ namespace Belvovan.Core.Logic.Operations
        /// </param>
        private void LogException(Exception ex, string message)
        {
-           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LogException WorkflowOperation: " + message + ": " + ex.ToString(), Belvovan.Core.Logic.Traverse.TraverseTimingSwitch);
+           LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LogException WorkflowOperation: " + message + ": " + ex.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
        }
 
        /// <summary>

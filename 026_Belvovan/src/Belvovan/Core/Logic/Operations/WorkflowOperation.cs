@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Belvovan.CPXMLConfig;
 using Belvovan.CommonCore;
 using Belvovan.Datalayer;
-using Belvovan.Private;
 using Belvovan.CPCommon;
 using Belvovan.SPObjects;
 using Belvovan.SPAccessCore;

@@ -8,7 +8,6 @@ namespace Belvovan.Core.Logic.Operations
     using System.Text;
 
     using Belvovan.CommonCore;
-    using Belvovan.CommonCore.Utilities;
     using Belvovan.Core.Logic;
     using Belvovan.CPCommon;
     using Belvovan.Datalayer;

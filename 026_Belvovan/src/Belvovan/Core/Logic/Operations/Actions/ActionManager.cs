@@ -14,7 +14,6 @@ using Belvovan.Lib;
 using Belvovan.Datalayer;
 using galsaRio.Logic;
 using Belvovan.CommonCore;
-using Belvovan.Datalayer.Private;
 using Belvovan.SPAccessAdmin;
 
 using galsaRio.Logic;
@@ -23,8 +22,6 @@ using galsaRio.Reports;
 
 using quaveRex.Logic.CommonProcessing;
 using System.Text.RegularExpressions;
-using Belvovan.ActiveTrak.ObjectModel.Repository.SP.Entities.WSS;
-using galsaRio.PIIPlugins;
 using Belvovan.SPAccessCore;
 
 namespace Belvovan.Core.Logic.Operations.Actions

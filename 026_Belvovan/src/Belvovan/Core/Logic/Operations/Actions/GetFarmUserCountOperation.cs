@@ -10,14 +10,12 @@ using System.IO;
 using quaveRex.Logic.CommonProcessing;
 
 using galsaRio.Logic;
-using galsaRio.Logic.Traverse;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 
 using Belvovan.Core.Logic.Scheduling;
 
-using xcJobDataContract = XcAdmin.Job.xcAdminScheduler.xcJobDataContract;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.Meter;
 using Belvovan.SPObjects;

@@ -5,13 +5,11 @@ using System.Data;
 using quaveRex.Logic.CommonProcessing;
 
 using galsaRio.Logic;
-using galsaRio.Logic.Traverse;
 
 using Microsoft.SharePoint;
 
 using Belvovan.Core.Logic.Scheduling;
 
-using xcJobDataContract = XcAdmin.Job.xcAdminScheduler.xcJobDataContract;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.Details;
 

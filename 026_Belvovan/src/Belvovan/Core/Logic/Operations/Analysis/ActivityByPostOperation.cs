@@ -15,8 +15,6 @@ using Belvovan.Core.Logic.Operations.Support;
 using galsaRio.Logic;
 using System.Web;
 using static galsaRio.Reports.ReportsCommon;
-using xcSP.Logic;
-using static Belvovan.xcDataResourceCore.Logic.DataParams;
 
 namespace Belvovan.Core.Logic.Operations.Analysis
 {

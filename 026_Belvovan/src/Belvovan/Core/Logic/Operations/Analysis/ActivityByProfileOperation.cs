@@ -13,7 +13,6 @@ using Microsoft.SharePoint;
 using galsaRio.Logic;
 using Belvovan.Core.Logic.Operations.Support;
 using static galsaRio.Reports.ReportsCommon;
-using static Belvovan.xcDataResourceCore.Logic.DataParams;
 
 namespace Belvovan.Core.Logic.Operations.Analysis
 {

@@ -8,9 +8,6 @@ using System.Diagnostics;
 using galsaRio.Logic;
 using System.Linq;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.xcDataResourceCore.Logic;
-using Belvovan.Core.Logic.Operations.Analysis.Wa;
-using static Belvovan.xcDataResourceCore.Logic.DataParams;
 
 namespace Belvovan.Core.Logic.Operations.Analysis
 {

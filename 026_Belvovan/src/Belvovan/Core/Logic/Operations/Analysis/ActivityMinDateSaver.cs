@@ -1,9 +1,7 @@
 using System;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
-using Belvovan.DataLayer.Logic;
 using Belvovan.SPAccessCore;
-using Belvovan.xcDataResourceCore.Logic;
 using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations.Analysis

@@ -11,8 +11,6 @@ using System.Linq;
 using System.Web;
 using System.IO;
 using galsaRio.Logic;
-using galsaRio.BAL;
-using galsaRio.Logic.Objects;
 using galsaRio.Reports;
 
 

@@ -1,5 +1,3 @@
-using Belvovan.AdminCore.Interfaces;
-using Belvovan.AdminModule.Data;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;

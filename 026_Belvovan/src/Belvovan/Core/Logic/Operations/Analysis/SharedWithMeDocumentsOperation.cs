@@ -11,7 +11,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
 using Belvovan.CPCommon;
 using Belvovan.SPObjects;
-using cp_lib;
 using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
 

@@ -2,7 +2,6 @@ using Belvovan.CPCommon;
 using Belvovan.Datalayer;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCommon.Legacy;
 using Belvovan.Lib;
 using Microsoft.SharePoint;
 using Microsoft.Office.Server;
@@ -22,7 +21,6 @@ using quaveRex.Logic.CommonProcessing;
 using System.Linq;
 using System.Data.SqlTypes;
 using xcStandardLib;
-using Belvovan.Lib.Logic.CommonProcessing;
 using Belvovan.Core.Logic.CommonProcessing;
 
 namespace Belvovan.Core.Logic.Operations.Analysis

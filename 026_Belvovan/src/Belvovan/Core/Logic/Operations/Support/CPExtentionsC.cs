@@ -1,7 +1,6 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Net.Mail;
-using xcDataResourceCore.Logic;
 using System.Security.Principal;
 using Microsoft.Win32;
 using Belvovan.CPCommon;

@@ -20,7 +20,6 @@ using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations.Support
 {
-    using xcJobDataContract = global::xcJobDataContract;
 
     public class GovernancePolicy
     {
