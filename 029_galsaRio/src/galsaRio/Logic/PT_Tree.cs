@@ -689,6 +689,19 @@ namespace galsaRio.Logic
                 return url + " - " + name;
             }
         }
+
+        // Node type names, as the navigation tree writes them into "type".
+        public const string ST_FARM = "FARM";
+        public const string ST_WAP = "WAP";
+        public const string ST_SITE = "SITE";
+        public const string ST_WEB = "WEB";
+        public const string ST_LIST = "LIST";
+        public const string ST_LIB = "LIB";
+        public const string ST_LISTITEM = "LISTITEM";
+        public const string ST_FOLDER = "FOLDER";
+        public const string ST_WEBGROUPFOLDER = "WEBGROUPFOLDER";
+        public const string ST_LISTGROUPFOLDER = "LISTGROUPFOLDER";
+        public const string ST_SITEGROUPFOLDER = "SITEGROUPFOLDER";
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ namespace Belvovan.Core.Logic.Operations
         /// <param name="UrlFilter"></param>
         /// <param name="selection"> Nodes coming from PT </param>
         /// <returns></returns>
-        private static DataTable GetAccessibleZeroActivitySites(string StartDate, string EndDate, string RequestedSiteDefinition, string UrlFilter, List<Logic.PTTreeNode> selection, HttpContext context, Lib.WebDataManager dbMan, string currentRptUser)
+        private static DataTable GetAccessibleZeroActivitySites(string StartDate, string EndDate, string RequestedSiteDefinition, string UrlFilter, List<galsaRio.Logic.PTTreeNode> selection, HttpContext context, Lib.WebDataManager dbMan, string currentRptUser)
         {
             DataTable LocalTable = CreateWebUsageTable();
             DateTime StartDate_asDate = DateTime.Now;
@@ -38,8 +38,8 @@ namespace Belvovan.Core.Logic.Operations
             //
             // Convert dates back to strings yyyy-mm-dd
             //
-            StartDate_asString = Logic.Common.xcDate2String(StartDate_asDate);
-            EndDate_asString = Logic.Common.xcDate2String(EndDate_asDate);
+            StartDate_asString = galsaRio.Logic.Common.xcDate2String(StartDate_asDate);
+            EndDate_asString = galsaRio.Logic.Common.xcDate2String(EndDate_asDate);
             //
             // Now process selection
             //
@@ -81,7 +81,7 @@ namespace Belvovan.Core.Logic.Operations
                             {
                                 using (web)
                                 {
-                                    if (!Logic.SPAccess.IsBadSite(web))
+                                    if (!galsaRio.Logic.SPAccess.IsBadSite(web))
                                     {
                                         ProcessZeroActivityWeb(web,
                                             RequestedSiteDefinition,
@@ -116,7 +116,7 @@ namespace Belvovan.Core.Logic.Operations
                                     {
                                         using (web)
                                         {
-                                            if (!Logic.SPAccess.IsBadSite(web))
+                                            if (!galsaRio.Logic.SPAccess.IsBadSite(web))
                                             {
                                                 ProcessZeroActivityWeb(web,
                                                 RequestedSiteDefinition,
@@ -151,7 +151,7 @@ namespace Belvovan.Core.Logic.Operations
                                     {
                                         using (web)
                                         {
-                                            if (!Logic.SPAccess.IsBadSite(web))
+                                            if (!galsaRio.Logic.SPAccess.IsBadSite(web))
                                             {
                                                 ProcessZeroActivityWeb(web,
                                                 RequestedSiteDefinition,
@@ -358,7 +358,7 @@ namespace Belvovan.Core.Logic.Operations
         /// <param name="asOfDate"></param>
         /// <returns></returns>
         public static DataSet AddZeroActivitySiteCollDataForCached(DataSet ds, int iTop, decimal Threshold, string UrlFilter, string asOfDate, string currentRptUser,
-                                                        List<Logic.PTTreeNode> selection,
+                                                        List<galsaRio.Logic.PTTreeNode> selection,
                                                         HttpContext context,
                                                         bool isFromScheduler,
                                                         string StartDate,
@@ -427,7 +427,7 @@ namespace Belvovan.Core.Logic.Operations
                 //
                 // Check 42Many
                 //
-                Reports.ReportsCommon.Check42Many(dtResult, isFromScheduler);
+                galsaRio.Reports.ReportsCommon.Check42Many(dtResult, isFromScheduler);
                 //
                 // Add processed table
                 //
@@ -548,7 +548,7 @@ namespace Belvovan.Core.Logic.Operations
         /// Mapping of webs that represent the same URL for sites with above duplicates - used to not to lose data when aggregating activity tables.
         /// key - original site guid, value - object including original web and web to be explored ("original site-mapped site" pair).
         /// </summary>
-        public static Dictionary<Guid, Logic.SiteWebGuids> WebsByAggregation = new Dictionary<Guid, Logic.SiteWebGuids>();
+        public static Dictionary<Guid, galsaRio.Logic.SiteWebGuids> WebsByAggregation = new Dictionary<Guid, galsaRio.Logic.SiteWebGuids>();
 
         #endregion
 
@@ -562,7 +562,7 @@ namespace Belvovan.Core.Logic.Operations
         private static bool IsUserSCAdmin(SPWeb web, string currentRptUser)
         {
             bool res = Details1.isUserSCAdmin(web, currentRptUser);
-            bool resO = Logic.RelaxedS.GetCPUserValues(currentRptUser).isReportSecurityOverride;
+            bool resO = galsaRio.Logic.RelaxedS.GetCPUserValues(currentRptUser).isReportSecurityOverride;
             return res | resO;
         }
     }
@@ -583,7 +583,7 @@ namespace Belvovan.Core.Logic.Operations
 
         internal override bool isRowValuable(DataRow workRow)
         {
-            return Logic.Common.xc2string(workRow["Owner"]) != "";
+            return galsaRio.Logic.Common.xc2string(workRow["Owner"]) != "";
         }
 
         public override List<string> ProcessAuxilliary(string[] sAuxilliary)

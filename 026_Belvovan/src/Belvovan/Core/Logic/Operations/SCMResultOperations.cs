@@ -15,6 +15,7 @@ using galsaRio.Logic;
 using quaveRex.Logic.CommonProcessing;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Scheduling;
+using CPCACommon;
 
 namespace Belvovan.Core.Logic.Operations
 {

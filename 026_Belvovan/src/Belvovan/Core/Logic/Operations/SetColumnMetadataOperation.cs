@@ -9,6 +9,7 @@ using Belvovan.CPCommon;
 using System.Diagnostics;
 using Belvovan.SPObjects;
 using Belvovan.SPAccessCore;
+using Belvovan.Core.Logic.Operations.Actions;
 
 namespace Belvovan.Core.Logic.Operations
 {

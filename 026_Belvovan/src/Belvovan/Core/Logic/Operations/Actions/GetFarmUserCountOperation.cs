@@ -10,6 +10,7 @@ using System.IO;
 using quaveRex.Logic.CommonProcessing;
 
 using galsaRio.Logic;
+using static galsaRio.Logic.Traverse;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
