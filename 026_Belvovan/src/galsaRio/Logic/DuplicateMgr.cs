@@ -10,8 +10,6 @@ using Microsoft.SharePoint.WebPartPages;
 using Belvovan.SPAccessCore;
 using xcStandardLib.Logic;
 using System.Xml.Serialization;
-using Belvovan.Lib.SPObjects;
-using Belvovan.Core.Logic.Audit.V4;
 using galsaRio.Logic;
 
 namespace galsaRio.Logic

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Belvovan.SPAccessAPI2;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using Belvovan.SPObjects;

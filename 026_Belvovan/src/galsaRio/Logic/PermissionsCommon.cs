@@ -4,7 +4,6 @@ using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.CPLicense;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;

@@ -13,15 +13,10 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 using Belvovan.CommonCore;
-using Belvovan.Core.Logic.AccessControl;
 using Belvovan.Core.Logic.DataContract;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.Core.Logic.Reporting;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.Core.Logic.Settings;
-using Belvovan.CorpProvision.Activity;
-using SnapIn.xcAlertsMgr.Common;
 
 namespace galsaRio.Logic
 {

@@ -4,13 +4,10 @@ using Microsoft.SharePoint;
 using System.Data;
 using System.Web.Configuration;
 using Belvovan.SPAccessAdmin;
-using Belvovan.SPAccessAdmin.Logic.SPObjectsCommon;
 using Belvovan.CommonCore;
-using Belvovan.CommonCommand;
 using Belvovan.Core.Logic.Selection;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.SPAccessAdmin.Logic.Common;
 using quaveRex.Logic.CommonProcessing;
 
 namespace galsaRio.Logic

@@ -12,11 +12,8 @@ using System.Security.Principal;
 using System.Threading;
 
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.Logic.CommonProcessing;
-using Belvovan.CPCommon.Logic.SharePoint;
 using Belvovan.CommonCore;
 using Belvovan.Datalayer;
-using Belvovan.Base;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessCore.Base;
@@ -27,7 +24,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Deployment;
 using Microsoft.SharePoint.Utilities;
 using quaveRex.Logic.CommonProcessing;
-using xcCommon.Logic.CommonProcessing;
 
 #endregion
 

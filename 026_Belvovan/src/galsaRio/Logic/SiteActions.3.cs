@@ -16,16 +16,9 @@ using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using System.Web.Services;
 using Belvovan.Lib;
-using Belvovan.Lib.Ultilities;
-using galsaRio.Services.Util;
-using galsaRio.SystemUtilityService.Logic;
 using System.Xml.Serialization;
-using Belvovan.SPAccessAdmin.Authorization;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.Reports;
-using Belvovan.Core.UnifiedCore;
-using Belvovan.Core.Logic.Operations.Report;
 
 namespace galsaRio.Logic
 {

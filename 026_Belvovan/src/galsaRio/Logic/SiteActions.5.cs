@@ -17,10 +17,8 @@ using Microsoft.SharePoint.Administration;
 
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Client;
-using xcDatalayer;
 using Belvovan.CommonCore;
 
-using OSS.Caching.Framework;
 using mivaTec;
 using System.Web.Services;
 using Belvovan.SPAccessAdmin;

@@ -4,20 +4,11 @@ namespace galsaRio.Logic
 
 	using Belvovan.CPCommon;
 	using Belvovan.CommonCore;
-	using Belvovan.CrossFarmMigration;
 	using Belvovan.Datalayer;
 	using Belvovan.Lib;
 	using Belvovan.SPAccessAdmin;
 	using Belvovan.SPAccessCore;
-	using Belvovan.Core.Common.CommonProcessing.xcContentDBMapping;
-	using Belvovan.Core.Common.CommonProcessing;
-	using Belvovan.Core.Common.Interfaces;
-    using Belvovan.Core.Logic.Common.CommonProcessing;
 	using Belvovan.Core.Logic.CommonProcessing;
-	using Belvovan.Core.Logic.CommonProcessing.Analysis;
-	using Belvovan.Core.Logic.CommonProcessing.ContentDatabase;
-	using Belvovan.Core.Logic.CommonProcessing.SourceSelection.TreeViewLazyLoading;
-	using Belvovan.Core.Logic.Common.SharePointAccess;
 	using Belvovan.Core.Logic.Operations;
 
 	using Microsoft.Office.RecordsManagement;
@@ -39,8 +30,6 @@ namespace galsaRio.Logic
 	using System.Web;
     using System.Web.UI.WebControls;
 	using System.Xml;
-    using Belvovan.CommonCore.CrossFarmMigration;
-    using Belvovan.Core.Common.DataSourceSelection;
 
 	
 	#endregion

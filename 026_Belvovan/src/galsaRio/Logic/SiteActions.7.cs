@@ -26,13 +26,11 @@ using Microsoft.SharePoint.Security.Win32;
 using Microsoft.SharePoint.Utilities.Xml;
 
 using Belvovan.CommonCore;
-using Belvovan.Common;
 using Belvovan.Datalayer;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.ObjectValidation;
 using Belvovan.Core.Logic;
 
 namespace galsaRio.Logic

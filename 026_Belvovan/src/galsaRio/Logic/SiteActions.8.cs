@@ -5,32 +5,19 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Deployment;
 using System.Data;
 using Belvovan.CommonCore;
-using Belvovan.ControlPoint.DataAccess.DAL;
-using Belvovan.Datalayer.DAL;
-using Belvovan.Sitemover.Wrapper;
 using Belvovan.SPObjects;
-using Belvovan.CommonLib;
-using Belvovan.Sitemover.Logic;
 using System.Data.SqlClient;
 using Microsoft.SharePoint.WebPartPages;
-using Belvovan.CommonLib.Log;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;
 using PubCommon = Belvovan.CommonCore.Common;
 using Microsoft.SharePoint.Utilities;
 using System.Linq;
 using System.Web;
-using res = Belvovan.ControlPoint.UpgradeEvaluation.Logic.AssemblyResources;
 using System.Data.Linq;
-using Belvovan.CommonLib.ProxyInterface;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.Filters;
-using Belvovan.ControlPoint.UpgradeEvaluation.Interface.Model;
-using Belvovan.CommonCore.Struct;
 using Microsoft.Office.DocumentManagement.DocumentSets;
-using Belvovan.Base.Proxy;
-using galsaRio.Logic.IndexCollections;
 namespace galsaRio.Logic
 {
 	public partial class SiteActions : IDisposable

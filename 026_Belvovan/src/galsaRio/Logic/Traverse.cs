@@ -17,11 +17,7 @@ using Belvovan.CPCommon;
 using System.Security;
 using SPTypes2 = Belvovan.SPObjects;
 using xdata = Belvovan.Datalayer;
-using adtypes = Belvovan.ActiveDirectory.Objects;
-using proftypes = Belvovan.ActiveDirectoryProfile.Objects;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.ControlPoint.Common.Constants;
-using cpcommon = Belvovan.ControlPoint.Common;
 
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Belvovan.Lib.SPObjects;
 using Belvovan.SPAccessAdmin;
 using quaveRex.Logic.CommonProcessing;
 using Belvovan.Lib;

@@ -11,7 +11,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using quaveRex.Logic.CommonProcessing;
-using quaveRex.Logic.Operations;
 using galsaRio.Logic;
 using galsaRio.Reports;
 using Belvovan.Core.Logic.Operations;

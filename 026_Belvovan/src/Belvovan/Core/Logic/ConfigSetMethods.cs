@@ -2,7 +2,6 @@ namespace Belvovan.Core.Logic
 {
     using Belvovan.CommonCore;
     using Belvovan.CPCommon;
-    using Belvovan.CPObjects;
     using Belvovan.Lib;
     using Belvovan.SPAccessCore;
     using Microsoft.Security.Application;

@@ -1,6 +1,5 @@
 using System;
 using galsaRio;
-using xcSPAccessCore;
 
 namespace Belvovan.Core.Logic
 {

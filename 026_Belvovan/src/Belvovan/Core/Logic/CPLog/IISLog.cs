@@ -25,28 +25,28 @@ namespace Belvovan.Core.Logic.CPLog
         /// <summary>
         /// A new list is built on each get, so callers may modify it freely.
         /// </summary>
-        public static System.Collections.Generic.List<Belvovan.CPCommon.LogCommon.FilterType> LogFilterRestrictions
+        public static System.Collections.Generic.List<LogCommon.FilterType> LogFilterRestrictions
         {
             get
             {
-                return new System.Collections.Generic.List<Belvovan.CPCommon.LogCommon.FilterType>()
+                return new System.Collections.Generic.List<LogCommon.FilterType>()
                 {
-                    Belvovan.CPCommon.LogCommon.FilterType.Timestamp,
-                    Belvovan.CPCommon.LogCommon.FilterType.SourceIpAddress,
-                    Belvovan.CPCommon.LogCommon.FilterType.Method,
-                    Belvovan.CPCommon.LogCommon.FilterType.UriStem,
-                    Belvovan.CPCommon.LogCommon.FilterType.UriQuery,
-                    Belvovan.CPCommon.LogCommon.FilterType.Port,
-                    Belvovan.CPCommon.LogCommon.FilterType.Username,
-                    Belvovan.CPCommon.LogCommon.FilterType.ClientIpAddress,
-                    Belvovan.CPCommon.LogCommon.FilterType.UserAgent,
-                    Belvovan.CPCommon.LogCommon.FilterType.Referrer,
-                    Belvovan.CPCommon.LogCommon.FilterType.HttpStatus,
-                    Belvovan.CPCommon.LogCommon.FilterType.ProtocolSubstatus,
-                    Belvovan.CPCommon.LogCommon.FilterType.SystemErrorCodes,
-                    Belvovan.CPCommon.LogCommon.FilterType.ServerSentBytes,
-                    Belvovan.CPCommon.LogCommon.FilterType.ServerReceivedBytes,
-                    Belvovan.CPCommon.LogCommon.FilterType.TimeTaken,
+                    LogCommon.FilterType.Timestamp,
+                    LogCommon.FilterType.SourceIpAddress,
+                    LogCommon.FilterType.Method,
+                    LogCommon.FilterType.UriStem,
+                    LogCommon.FilterType.UriQuery,
+                    LogCommon.FilterType.Port,
+                    LogCommon.FilterType.Username,
+                    LogCommon.FilterType.ClientIpAddress,
+                    LogCommon.FilterType.UserAgent,
+                    LogCommon.FilterType.Referrer,
+                    LogCommon.FilterType.HttpStatus,
+                    LogCommon.FilterType.ProtocolSubstatus,
+                    LogCommon.FilterType.SystemErrorCodes,
+                    LogCommon.FilterType.ServerSentBytes,
+                    LogCommon.FilterType.ServerReceivedBytes,
+                    LogCommon.FilterType.TimeTaken,
                 };
             }
         }

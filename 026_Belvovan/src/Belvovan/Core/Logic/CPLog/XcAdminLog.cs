@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LogCommon;
+using static Belvovan.Core.Logic.CPLog.LogCommon;
 using CsvHelper.Configuration;
 using System.IO;
 using System.Text.RegularExpressions;

@@ -16,7 +16,6 @@ using System.Threading;
 using Belvovan.SPObjects;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.AdminCore.ClientOM;
 using System.Collections.Generic;
 
 

@@ -6,11 +6,6 @@ using System.Management;
 using System.Runtime.Serialization.Json;
 using System.Web;
 using System.Xml.Linq;
-using Belvovan.AdminCore.Base.Infrastructure.SearchHelper;
-using Belvovan.AdminCore.Core.Operations;
-using Belvovan.CommonCore.DataContracts.REST.Dashboard;
-using Belvovan.Core.Common;
-using Belvovan.Core.Logic.Common;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.CPCommon;
@@ -64,7 +59,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("Error calling dashboard service: '{0}'. '{1}'", e.Message, e.StackTrace), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("Error calling dashboard service: '{0}'. '{1}'", e.Message, e.StackTrace), Traverse.TraverseDetailsSwitch);
             }
         }
 
@@ -108,7 +103,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard data:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard data:" + e.ToString(), Traverse.TraverseDetailsSwitch);
             }
             finally
             {
@@ -150,7 +145,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 {
                     if (!decimal.TryParse(totalValue.ToString(), out totalStorage))
                     {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "GetStorage - unable to parse Sum(Size) totals", CoreCommon.TraverseDetailsSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "GetStorage - unable to parse Sum(Size) totals", Traverse.TraverseDetailsSwitch);
                     }
                 }
 
@@ -164,7 +159,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, string.Format("Error getting Storage dashboard data: {0} - {1}", e.StackTrace, e.ToString()), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, string.Format("Error getting Storage dashboard data: {0} - {1}", e.StackTrace, e.ToString()), Traverse.TraverseDetailsSwitch);
             }
             if (unit == DataStorageUnit.GB)
                 return totalStorage / 1024;
@@ -191,7 +186,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             d.AddSummaryData(Belvovan.CommonCore.xcAdminResources.Servers, CoreCommon.xc2string(iAllServersCount), "Servers.png");
                         }
                     } catch(Exception e) {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Servers dashboard data:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Servers dashboard data:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                     }
 
                     // Number of web apps, site collections and sites
@@ -217,7 +212,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             }
                         }
                     } catch(Exception e) {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Summary dashboard data:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Summary dashboard data:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                     }
 
                     // Total Storage
@@ -250,7 +245,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             d.AddSummaryData(Belvovan.CommonCore.xcAdminResources.ContentDataBaseSizeGB, CoreCommon.xc2string(iAllTotal), "ContentDatabases.png");
                         }
                     } catch(Exception e) {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Content Databases dashboard data:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting Content Databases dashboard data:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                     }
                 });
         }
@@ -284,7 +279,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 catch(Exception e) {
                     lock (d.SiteCounts) { d.SiteCounts = new List<SiteCount>(); }
-                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard growth data:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard growth data:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                 }
             });
         }
@@ -335,7 +330,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 return true;
             }
             catch(Exception e) {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard growth data for content class:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard growth data for content class:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                 return false;
             }
         }
@@ -405,7 +400,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard sizes data: " + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard sizes data: " + e.ToString(), Traverse.TraverseDetailsSwitch);
                 return false;
             }
         }
@@ -443,7 +438,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard site counts:" + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Error getting dashboard site counts:" + e.ToString(), Traverse.TraverseDetailsSwitch);
                 return 0;
             }
         }
@@ -453,7 +448,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         {
             if (SPAccessC.isClientOM)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("GetSCSizesWithSecurity - size: {0}", d.SCSizes.Count), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("GetSCSizesWithSecurity - size: {0}", d.SCSizes.Count), Traverse.TraverseDetailsSwitch);
                 return d.SCSizes;
             }
 
@@ -474,7 +469,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             }
                             catch (Exception e)
                             {
-                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("User doesn't exist: {0} - {1}", e.Message, e.StackTrace), CoreCommon.TraverseDetailsSwitch);
+                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("User doesn't exist: {0} - {1}", e.Message, e.StackTrace), Traverse.TraverseDetailsSwitch);
                             }
 
                             if (!userHasAccess)
@@ -484,11 +479,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     }
                 });
 
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("GetSCSizesWithSecurity - ListSCSize: {0}", listSCSize.Count), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("GetSCSizesWithSecurity - ListSCSize: {0}", listSCSize.Count), Traverse.TraverseDetailsSwitch);
             }
             catch (Exception e)
             {
-                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("Error getting dashboard size data for user {0}:", sUser) + e.ToString(), CoreCommon.TraverseDetailsSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("Error getting dashboard size data for user {0}:", sUser) + e.ToString(), Traverse.TraverseDetailsSwitch);
             }
             return listSCSize;
         }

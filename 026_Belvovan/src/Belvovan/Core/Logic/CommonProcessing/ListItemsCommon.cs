@@ -17,12 +17,8 @@ using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Selection;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Logic;
-using Belvovan.CommonCore.Logic.Security;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.SPObjects.SPFacade;
-using Belvovan.SPObjects.SPFacade.Service;
 
 using galsaRio.Logic;
 

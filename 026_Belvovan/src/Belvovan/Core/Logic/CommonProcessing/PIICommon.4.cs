@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Security.Cryptography;
 using Belvovan.Datalayer;
-using Belvovan.Core.Logic.Utilities;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
@@ -15,9 +14,7 @@ using System.Diagnostics;
 using Belvovan.CPCommon;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
-using Belvovan.Core.Logic.Operations.OperationBase;
 using Microsoft.SharePoint.Administration;
-using Belvovan.SPAccessAdmin.CommonProcessing;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

@@ -13,7 +13,6 @@ using System.Diagnostics;
 using Belvovan.SPAccessAdmin;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Belvovan.Cloud.Common;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

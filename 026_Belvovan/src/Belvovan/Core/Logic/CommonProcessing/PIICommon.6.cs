@@ -1,16 +1,9 @@
 using Belvovan.CPCommon;
-using Belvovan.CPCompliance;
-using Belvovan.CPSPUtility;
 using Belvovan.Datalayer;
-using Belvovan.JobManager;
 using Belvovan.Lib;
-using Belvovan.Security.ControlManager;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.StandardLib;
-using Belvovan.StandardLib.Security.ControlManager;
-using ControlPoint.Core.Logic;
 using Microsoft.Office.DocumentManagement.DocumentSets;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -34,19 +27,11 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 using quaveRex.Logic.CommonProcessing;
-using Belvovan.Job.Operations;
-using Belvovan.CPCommon.SAC;
-using Belvovan.SPObjects.Common;
 using Microsoft.Office.Policy;
-using ControlPoint.AdminCommon.LicenseManager;
 using Belvovan.Core.Logic.Operations;
 using galsaRio.Logic;
-using ControlPoint.Job.Provider;
 using Microsoft.SharePoint.Taxonomy;
-using ControlPoint.Compliance.Service.Dto;
 using System.Collections;
-using ControlPoint.Core.Utility;
-using Belvovan.Datalayer.GPI;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

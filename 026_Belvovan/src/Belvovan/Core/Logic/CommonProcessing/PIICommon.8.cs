@@ -6,14 +6,11 @@ using System.Xml;
 
 using Belvovan.Datalayer;
 using Belvovan.Lib;
-using Belvovan.Operations;
 using Belvovan.SPAccessAdmin;
-using Belvovan.SPAccessCom;
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessCore.ClientOM;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
-using Belvovan.CPOperations;
 using Belvovan.SPObjects;
 
 using Microsoft.SharePoint;

@@ -49,6 +49,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
         public const int ValidThresholdMax = 2147483647;
         #endregion
 
+        public static System.Diagnostics.TraceSwitch SDASwitch = new System.Diagnostics.TraceSwitch("SDASwitch", "Sensitive Data Analysis switch");
+
         /// <summary>
         /// The configured limit is capped at 20000. Values below that, including zero or negative
         /// ones, are returned as they are.

@@ -14,7 +14,6 @@ using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.Utilities;
 using Microsoft.Office.DocumentManagement;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
@@ -23,9 +22,7 @@ using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Workflow;
-using xcConfig;
 using galsaRio.Logic;
-using xcDatalayer;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

@@ -15,7 +15,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.Core.Logic;
 using System.Dynamic;
 using xcStandardLib;
-using Belvovan.Core.Utilities;
 namespace Belvovan.Core.Logic.Details
 {
     public class CPLicense : AbstractLicense

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.ServiceModel;
 using System.Text;
-using Belvovan.Core.Logic.Common;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;

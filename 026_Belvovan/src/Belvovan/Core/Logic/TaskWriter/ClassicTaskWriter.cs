@@ -3,7 +3,6 @@ using System.Diagnostics;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
-using DbInterfaces.Lib;
 using Microsoft.SharePoint;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;

@@ -1,6 +1,4 @@
-using Belvovan.Core.Logic.Operations.Task;
 using galsaRio.Logic;
-using xcDatalayer;
 
 namespace Belvovan.Core.Logic.TaskWriter
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using LogCommon;
+using static Belvovan.Core.Logic.CPLog.LogCommon;
 
 namespace Belvovan.Core.Logic.CPLog.ODS
 {

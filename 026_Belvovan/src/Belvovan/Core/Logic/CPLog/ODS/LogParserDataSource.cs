@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Caching;
 using System.Web;
-using LogCommon;
+using static Belvovan.Core.Logic.CPLog.LogCommon;
 using Belvovan.SPAccessAdmin;
 
 namespace Belvovan.Core.Logic.CPLog.ODS
