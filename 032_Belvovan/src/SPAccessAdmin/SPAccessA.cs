@@ -12,7 +12,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Administration.Claims;
 
-using Belvovan.SPAccess.DataLayer;
 using Belvovan.SPObjects;
 using Belvovan.CommonCore;
 
@@ -20,15 +19,9 @@ using Belvovan.CommonCore;
 using galsaRio.Logic;
 using Security = galsaRio.Logic.Security;
 using Belvovan.SPAccessCore;
-using Belvovan.Core.ObjectModel.Engine;
-using Belvovan.ControlPoint.Services.Engine.Core;
-using Belvovan.ControlPoint.Services.Engine.AdminCommon.DTO;
 using Belvovan.AdminBridge;
 
-using Belvovan.Core.ObjectModel.Engine.DTO;
-using Belvovan.SPAccess.Common;
 using Microsoft.SharePoint.Client;
-using galsaRio.Logic.DataContract;
 
 namespace Belvovan.SPAccessAdmin
 {

@@ -21,9 +21,7 @@ using System.Diagnostics;
 
 
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.Search.Schema;
 using Belvovan.CommonCore;
-using Belvovan.FileDBServices.DataContracts;
 
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.DataContract;
@@ -32,24 +30,16 @@ using Belvovan.Core.Logic.Navigation;
 
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessCore.People;
-using Belvovan.SPAccessCore.OutputWriters;
-using Belvovan.SPAccessCore.Search;
-using Belvovan.SPAccessCore.Engine;
-using Belvovan.SPAccessCore.Services;
 using Belvovan.SPAccessCore.ClientOM;
-using Belvovan.SPAccessCore.ExtensionModules;
 
 using Belvovan.SPAccessCore.Web_Services;
 
 using Belvovan.SPObjects;
-using Belvovan.SPAccessUI;
 
 using Belvovan.AdminBridge;
 using Belvovan.AdminBridge.Logic;
-using Belvovan.AdminBridge.Logic.Navigation;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.AdminBridge.Controls;
-using Belvovan.AdminBridge.Controls.DataContracts;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -62,9 +52,7 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Utilities;
 
 using galsaRio.Logic;
-using galsaRio.Logic.DataContract;
 
-using xcLiveSearch;
 using Belvovan.AdminBridge.Logic.Bridge;
 
 using System.Reflection.Emit;

@@ -17,7 +17,6 @@ using Belvovan.Core.Logic.DataContract;
 using Microsoft.SharePoint.Client.Services;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Description;
-using Belvovan.UILib;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 

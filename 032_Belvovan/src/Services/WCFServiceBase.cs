@@ -22,7 +22,6 @@ using xcStandardLib;
 using System.Threading;
 using galsaRio.Logic;
 using System.ServiceModel.Activation;
-using xcStd.Logic;
 
 namespace Belvovan.Services
 {

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Belvovan.SPAccessAdmin;
-using xcSec = Belvovan.Core.WSHelper.Security;
 using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
 using galsaRio.Logic;
-using Belvovan.Common.Constants;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.Core.DAO;
 using Belvovan.Core.Logic;
-using Belvovan.Common.Utils;
 using Microsoft.SharePoint.Utilities;
 
 namespace Belvovan.OuterModel.Operations

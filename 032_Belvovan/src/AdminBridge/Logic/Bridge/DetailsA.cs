@@ -12,7 +12,6 @@ using Belvovan.Lib;
 
 using Belvovan.Core.Logic.Details ;
 
-using Belvovan.SPAccessCommon;
 
 using Belvovan.CPCommon;
 
@@ -22,7 +21,6 @@ using Belvovan.SPAccessAdmin;
 
 using Belvovan.SPAccessCore;
 
-using Belvovan.SPAccessFarm;
 
 using Belvovan.SPObjects;
 
@@ -34,18 +32,15 @@ using Microsoft.SharePoint.Client;
 
 using galsaRio.Logic;
 using Microsoft.SharePoint.Taxonomy;
-using Belvovan.CommonCore.Navigation;
 using System.ServiceModel;
 using Microsoft.SharePoint.Administration;
 using Belvovan.Core.Logic.Navigation;
 using Microsoft.SharePoint.Utilities;
 
-using Belvovan.Core.Logic.Session;
 
 
 
 using Microsoft.Win32;
-using Belvovan.CommonCore.SPUtility;
 namespace Belvovan.AdminBridge.Logic.Bridge
 {
     public class DetailsA

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Web;
-using xcUILib.FarmInventory;
 
 using Belvovan.Lib;
 using Belvovan.Core.Logic;
@@ -12,11 +11,9 @@ using System.Runtime.InteropServices;
 
 using galsaRio.Logic;
 
-using Belvovan.CommonCore.Navigation;
 
 using Belvovan.CommonCore;
 using Microsoft.SharePoint.Administration;
-using Belvovan.Core.Logic.Session;
 namespace Belvovan.AdminBridge.Logic.Bridge
 {
     public class MenuCommonA

@@ -20,23 +20,20 @@ using Telerik.Web.UI;
 using Belvovan.Lib;
 using Belvovan.SPObjects;
 using Belvovan.AdminBridge.Logic;
-using Belvovan.AdminBridge.Logic.AdminBridge;
 
 using xcPTObjects = Belvovan.Core.Logic.CPObjects;
-using galsaRio = Belvovan.Core.Logic;
 using xc = Belvovan.SPAccessCore;
 using xcSPObjs = Belvovan.SPObjects;
 using xcTreeViewObjs = Belvovan.Lib;
 using xcBridge = Belvovan.AdminBridge.Logic.AdminBridge;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
-using Belvovan.Core.Logic.CPObjects;
 using Belvovan.Core.Logic;
-using Belvovan.Core.Logic.CPActions;
 using Belvovan.SPAccessAdmin;
 using xcCommonA=Belvovan.SPAccessAdmin;
 
 namespace Belvovan.AdminBridge.Logic.CommonProcessing{
+    using galsaRio = global::galsaRio.Logic;
     public class ListItemsCommonA{
         static object Mutex = new object();
         /// <summary>
@@ -48,7 +45,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
             IxcCPList list = null;
             xcCommonA.xcSecurity.RunWithElevatedPrivileges(delegate()
             {
-                list = galsaRio.CommonProcessing.ListItemsCommon.GetXcList(itemNode.SITEGUID, itemNode.WEBGUID, itemNode.guid);
+                list = Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.GetXcList(itemNode.SITEGUID, itemNode.WEBGUID, itemNode.guid);
             });
             PTTreeNode node4List = itemNode.clone();
             node4List.ListFolders = new List<galsaRio.xcListFolder>();
@@ -329,7 +326,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
         }
         public static PTTreeNode CreateNode4Item(IxcCPList list, int id, List<int> Folders)
         {
-            return galsaRio.CommonProcessing.ListItemsCommon.CreateNode4Item(list, id, Folders);
+            return Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateNode4Item(list, id, Folders);
         }
 
         public static void loadTree(SPWeb web, Guid listGuid, xcTreeView xcTree)
@@ -646,10 +643,10 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                     ws.AllowUnsafeUpdates = true;
 
                     SPListCollection sPlistColl = ws.Lists;
-                    if (!galsaRio.CommonProcessing.ListItemsCommon.DoesListExist(sPlistColl, listName))
+                    if (!Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.DoesListExist(sPlistColl, listName))
                     {
                         if (dtExport.Columns.Count > 0)
-                            galsaRio.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, ws, dtExport.Columns, SPListTemplateType.GenericList,null);
+                            Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, ws, dtExport.Columns, SPListTemplateType.GenericList,null);
                     }
                     SPList resultsList = sPlistColl[listName];
 
@@ -727,10 +724,10 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
 
                             // assume that if an impersonated account is specified in the conf file, it's stored in the conf site
                             SPListCollection sPlistColl = configWebProxy.Lists;
-                            if (!galsaRio.CommonProcessing.ListItemsCommon.DoesListExist(sPlistColl, listName))
+                            if (!Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.DoesListExist(sPlistColl, listName))
                             {
                                 if (dtExport.Columns.Count > 0)
-                                    galsaRio.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, configWebProxy, dtExport.Columns, SPListTemplateType.GenericList, null);
+                                    Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, configWebProxy, dtExport.Columns, SPListTemplateType.GenericList, null);
                             }
                             SPList resultsList = sPlistColl[listName];
 
@@ -816,7 +813,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
 
             if (computersList != null && computersList.ItemCount > 0)
             {
-                SPListItemCollection localComputers = galsaRio.CommonProcessing.ListItemsCommon.GetAllItems(computersList);
+                SPListItemCollection localComputers = Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.GetAllItems(computersList);
                 if (galsaRio.SNames.IsTrue("PureSP"))
                 {
                     foreach (SPListItem localComputer in localComputers)
@@ -940,7 +937,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                 // Find a list name whose columns fit the table. If "Report" exists with another
                 // layout, "Report_0" is tried next, then "Report_1", and so on. The loop stops at
                 // the first matching list or at the first free name.
-                while (galsaRio.CommonProcessing.ListItemsCommon.DoesListExist(ListColl, listName))
+                while (Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.DoesListExist(ListColl, listName))
                 {
                     if (DoesListLayoutMatchTable(ListColl[listName], dataTableExport.Columns))
                     {
@@ -981,7 +978,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                             CPCommon.LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Created backup of SPList with name '{0}'", backupListName), galsaRio.SPAccess.SPAccessSwitch);
                             if (backupList != null)
                             {
-                                galsaRio.CommonProcessing.ListItemsCommon.CopyListItemsToList(new xc.CPList(existingList), new xc.CPList(backupList));
+                                Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CopyListItemsToList(new xc.CPList(existingList), new xc.CPList(backupList));
                             }
                         }
                     }
@@ -993,7 +990,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                     CPCommon.LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Deleted old SPList for report exporting '{0}'", listName), galsaRio.SPAccess.SPAccessSwitch);
                 }
 
-                galsaRio.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, site, dataTableExport.Columns, SPListTemplateType.GenericList,listviews);
+                Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateListAndFields(listName, site, dataTableExport.Columns, SPListTemplateType.GenericList,listviews);
                 CPCommon.LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Created new SPList with name '{0}'", listName), galsaRio.SPAccess.SPAccessSwitch);
 
                 SPList resultsList = ListColl[listName];
@@ -1023,12 +1020,12 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
 
         public static void CreateListItems(SPList list, DataTable dtExport, bool processDifferently = false)
         {
-            galsaRio.CommonProcessing.ListItemsCommon.CreateListItems(list, dtExport, processDifferently);
+            Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateListItems(list, dtExport, processDifferently);
         }
 
         public static bool CreateListItemsImpersonate(SPList list, ref SPListItem item, DataTable dtExport, string user, bool processDifferently = false)
         {
-            return galsaRio.CommonProcessing.ListItemsCommon.CreateListItemsImpersonate(list, ref item, dtExport, user, processDifferently);
+            return Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.CreateListItemsImpersonate(list, ref item, dtExport, user, processDifferently);
         }
 
         /// <summary>
@@ -1039,7 +1036,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
         public static SPList CopyListToList(SPList sourceList, SPWeb targetSite, string targetListName)
         {
             //drope list with same name in taget site
-            if (galsaRio.CommonProcessing.ListItemsCommon.DoesListExist(targetSite.Lists, targetListName))
+            if (Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.DoesListExist(targetSite.Lists, targetListName))
             {
                 targetSite.Lists.Delete(targetSite.Lists[targetListName].ID);
                 targetSite.Update();
@@ -1051,7 +1048,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
 
             foreach (SPField fld in (SPBaseCollection)sourceList.Fields)
             {
-                if (galsaRio.CommonProcessing.ListItemsCommon.FieldShouldBeCopied(new xc.CPField(fld)) && fld.Title.ToUpper() != "TITLE")
+                if (Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.FieldShouldBeCopied(new xc.CPField(fld)) && fld.Title.ToUpper() != "TITLE")
                 {
                     if (!newList.Fields.ContainsField(fld.Title))
                     {
@@ -1085,7 +1082,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
 
             foreach (DataColumn dataColumn in dataColumnCollection)
             {
-                SPFieldType fieldType = galsaRio.CommonProcessing.ListItemsCommon.GetFieldType(dataColumn.DataType);
+                SPFieldType fieldType = Belvovan.Core.Logic.CommonProcessing.ListItemsCommon.GetFieldType(dataColumn.DataType);
                 string columnName = dataColumn.ColumnName;
                 string newColumnName = dataColumn.ColumnName;
 

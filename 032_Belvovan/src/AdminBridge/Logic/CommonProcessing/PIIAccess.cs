@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.Operations.SPRepColContent;
-using Belvovan.Lib.ProcTools;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCore.PII;
 using galsaRio.Logic;
 
 namespace Belvovan.AdminBridge.Logic.CommonProcessing

@@ -1,25 +1,18 @@
 #region Using Directives
 
-using CommonCore;
 using Microsoft.SharePoint;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Web;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.Core.Logic.Options;
 using Belvovan.Core.Logic.Operations.Actions;
-using Belvovan.DataLayer;
 using Belvovan.SPAccessAdmin;
-using Belvovan.SPAccessAdmin.UI;
-using Belvovan.SPAccessAdmin.UI.Actions;
 using Belvovan.SPAccessCore;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Diagnostics;
 using Belvovan.AdminBridge.Logic.Bridge;
 using System.Linq;
 using Microsoft.SharePoint.Administration;
-using Belvovan.AdminCore.Logic.Bridge;
 using System.Security;
 using System.Web.Services.Protocols;
 using System.Data;

@@ -6,7 +6,6 @@ namespace Belvovan.AdminBridge.Logic.Operations
     using System.Globalization;
 
     using Belvovan.Core.Logic.Operations;
-    using Belvovan.Core.Logic.WebData;
     using Belvovan.SPAccessAdmin;
     using Belvovan.SPObjects;
 

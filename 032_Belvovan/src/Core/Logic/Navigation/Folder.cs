@@ -4,7 +4,6 @@ using System.Xml;
 using Microsoft.SharePoint;
 using System.Web;
 using Microsoft.SharePoint.Client;
-using xcSPObjects;
 using System.Security.Principal;
 using System.Security;
 

@@ -17,7 +17,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.AdminBridge.Logic.Data;
-using Belvovan.AdminBridge.Logic.Navigation;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.DataContract;
 using Belvovan.Core.Logic.CommonProcessing;

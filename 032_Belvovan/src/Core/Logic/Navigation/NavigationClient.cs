@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Belvovan.AdminBridge.Logic.Bridge;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
-using Belvovan.AdminBridge.Logic.Navigation;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.DataContract;
 using Belvovan.CPCommon;

@@ -4,12 +4,6 @@ using System.Linq;
 using System.Data;
 using Microsoft.SharePoint;
 using Belvovan.SPAccessAdmin;
-using xcContracts.Entities.Forests;
-using xcContracts.Entities.Tasks;
-using xcContracts.Entities.Tree;
-using xcContracts.Services.Tasks;
-using xcContracts.Services.TaskOperations;
-using galsaRio.Constants;
 using galsaRio.Logic;
 using Belvovan.OuterModel.Operations;
 using Belvovan.SPAccessCore;
@@ -17,14 +11,8 @@ using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.SPObjects;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
-using Belvovan.Core.Logic.Operations.AutoAddUsersToCPOps;
 using PermissionLevel = Microsoft.SharePoint.SPRoleType;
-using xcSelections.Services.SelectionRepositoryOperations;
-using xcSelections.Constants;
-using cpAdminConstants = galsaRio.Constants.Belvovan_Constants;
-using xcSIConstants = galsaRio.Constants.Common_Constants;
 using xcAdminResources=Belvovan.CommonCore.xcAdminResources;
 
 

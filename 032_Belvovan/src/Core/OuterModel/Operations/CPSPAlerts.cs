@@ -5,7 +5,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 
-using galsaRio = Belvovan.CommonCore;
 using Microsoft.SharePoint;
 using Belvovan.Core.Logic.Selection;
 using Belvovan.Core.Logic.CommonProcessing;

@@ -9,7 +9,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Security.Principal;
 
-using galsaRio = Belvovan.CommonCore;
 
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Selection;

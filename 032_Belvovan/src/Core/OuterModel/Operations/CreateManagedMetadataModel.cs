@@ -1,5 +1,4 @@
 using Belvovan.Core.Logic.Operations.Actions;
-using Belvovan.CommonCore.Logic;
 using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Taxonomy;

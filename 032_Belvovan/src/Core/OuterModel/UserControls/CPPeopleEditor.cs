@@ -5,10 +5,8 @@ using Microsoft.SharePoint.Administration;
 using Telerik.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web;
-using xcUILib.Controls;
 using Belvovan.SPObjects;
 using Belvovan.CPCommon;
-using xcSPObjects.Logic;
 using galsaRio.Logic;
 using Belvovan.Core.Logic.Details;
 
