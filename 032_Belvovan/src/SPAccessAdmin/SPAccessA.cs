@@ -17,7 +17,6 @@ using Belvovan.CommonCore;
 
 
 using galsaRio.Logic;
-using Security = galsaRio.Logic.Security;
 using Belvovan.SPAccessCore;
 using Belvovan.AdminBridge;
 

@@ -21,15 +21,14 @@ using Belvovan.Lib;
 using Belvovan.SPObjects;
 using Belvovan.AdminBridge.Logic;
 
-using xcPTObjects = Belvovan.Core.Logic.CPObjects;
 using xc = Belvovan.SPAccessCore;
 using xcSPObjs = Belvovan.SPObjects;
 using xcTreeViewObjs = Belvovan.Lib;
-using xcBridge = Belvovan.AdminBridge.Logic.AdminBridge;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic;
 using Belvovan.SPAccessAdmin;
+using galsaRio.Logic;
 using xcCommonA=Belvovan.SPAccessAdmin;
 
 namespace Belvovan.AdminBridge.Logic.CommonProcessing{

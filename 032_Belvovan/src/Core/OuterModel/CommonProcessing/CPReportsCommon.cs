@@ -19,6 +19,7 @@ using System.Web;
 using System.Web.UI;
 using System.Xml;
 using Belvovan.Core.Logic.DataContract;
+using galsaRio.Logic;
 using System.Linq;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using quaveRex.Logic.CommonProcessing;

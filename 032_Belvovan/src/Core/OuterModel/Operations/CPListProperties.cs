@@ -1,11 +1,8 @@
 using System;
-using CoreCommon = Belvovan.CommonCore.quaveRex;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations;
 using System.Collections.Generic;
 using galsaRio.Logic;
-using ICommon = galsaRio.Logic.galsaRio;
-using IMICommon = galsaRio.Logic.xcIMCore;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Microsoft.SharePoint;
@@ -15,7 +12,6 @@ using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.SPAccessAdmin;
 using Telerik.Web.UI;
 using Belvovan.Lib;
-using ICPCodes = xcStandardLib.Servicecodes;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 
 namespace Belvovan.Core.OuterModel.Operations

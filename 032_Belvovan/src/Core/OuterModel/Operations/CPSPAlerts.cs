@@ -69,7 +69,7 @@ namespace Belvovan.Core.OuterModel.Operations
 
         public static string GetEmailString()
         {
-            return Belvovan.CommonCore.Logic.Common.checkForOutboundEmailSettings(SPAccessC.GetCPConfigurationRootSite().Site);
+            return galsaRio.Logic.Common.checkForOutboundEmailSettings(SPAccessC.GetCPConfigurationRootSite().Site);
         }
 
         /// <summary>
@@ -183,12 +183,12 @@ namespace Belvovan.Core.OuterModel.Operations
 
         public static string UpdateMultipleAlerts(List<galsaRio.Logic.xcSharePointAlert> alrtList, string sTaskId, string sUser, bool isFromScheduler, List<galsaRio.Logic.PTTreeNode> sel)
         {
-            return CommonCore.Logic.SPAlertsCommon.UpdateMultipleAlerts(alrtList, sTaskId, sUser, isFromScheduler, sel);
+            return galsaRio.Logic.SPAlertsCommon.UpdateMultipleAlerts(alrtList, sTaskId, sUser, isFromScheduler, sel);
         }
 
         public static string DeleteMultipleAlerts(List<galsaRio.Logic.xcSharePointAlert> alrtList, string sTaskId, string sUser)
         {
-            return CommonCore.Logic.SPAlertsCommon.DeleteMultipleAlerts(alrtList, sTaskId, sUser);
+            return galsaRio.Logic.SPAlertsCommon.DeleteMultipleAlerts(alrtList, sTaskId, sUser);
         }  
     }
 }

@@ -95,12 +95,12 @@ namespace Belvovan.Core.OuterModel.Operations
 
         public static void GetUserProfileProperties(Guid wapguid, Dictionary<string, galsaRio.Logic.UserProfileProperty> properties, List<string> errors)
         {
-             xcCommon.Logic.UserProfilesCommon.GetUserProfileProperties(wapguid, properties, errors);
+             galsaRio.Logic.UserProfilesCommon.GetUserProfileProperties(wapguid, properties, errors);
         }
 
         public static List<string> GetUserProfilePropertyValues(Guid siteguid, string propertyName, List<string> errors)
         {
-            return xcCommon.Logic.UserProfilesCommon.GetUserProfilePropertyValues(siteguid, propertyName, errors);
+            return galsaRio.Logic.UserProfilesCommon.GetUserProfilePropertyValues(siteguid, propertyName, errors);
         }
         #endregion
     }

@@ -1,5 +1,6 @@
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.SPAccessCore;
+using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Taxonomy;
 using System;
@@ -47,7 +48,7 @@ namespace Belvovan.Core.OuterModel.Operations
         /// <summary>
         /// Starts the Create Managed Metadata action
         /// </summary>
-        public CommonCore.Logic.ActionDataHolder ExecuteActionSync(string taskID, string guid, string type, bool isFromScheduler)
+        public galsaRio.Logic.ActionDataHolder ExecuteActionSync(string taskID, string guid, string type, bool isFromScheduler)
         {
             ActionManager actMplb = new ActionManager();
             actMplb.CreateManagedMetadataAction(taskID, _data, guid, type, isFromScheduler);
@@ -57,7 +58,7 @@ namespace Belvovan.Core.OuterModel.Operations
         /// <summary>
         /// Method used for getting termStore and term set ID
         /// </summary>
-        public static void getTaxanomyInfo(CommonCore.Logic.PTTreeNode list, string columnName, out Guid termStoreId, out Guid termSetId)
+        public static void getTaxanomyInfo(galsaRio.Logic.PTTreeNode list, string columnName, out Guid termStoreId, out Guid termSetId)
         {
             using (SPSite site = new SPSite(list.SITEGUID))
             {
@@ -80,7 +81,7 @@ namespace Belvovan.Core.OuterModel.Operations
         /// <summary>
         /// Method used for getting list types
         /// </summary>
-        public static Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> getListTypes(CommonCore.Logic.PTTreeNode list, string filter)
+        public static Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> getListTypes(galsaRio.Logic.PTTreeNode list, string filter)
         {
             using (SPSite site = new SPSite(list.SITEGUID))
             {
