@@ -84,7 +84,7 @@ namespace xcAdmin
         {
             get
             {
-                LicStamp stamp = CPLicenseActivator.GetStamp(SessionId, galsaRio.Logic.Common.GetCPCurrentVersion(false), true);
+                xcStandardLib.BelvovanValue stamp = CPLicenseActivator.GetStamp(SessionId, galsaRio.Logic.Common.GetCPCurrentVersion(false), true);
                 return stamp.Features.IndexOf(xcStandardLib.BelvovanValue.getFeature("PII")) < 0;
             }
         }

@@ -74,7 +74,7 @@ namespace cpPresenter.Presenter
             try
             {
                 //Retrieve License information
-                CPCurrentInfoLicenseResult lstamp = CPLicenseActivator.GetStamp(String.Empty, Common.GetCPCurrentVersion(false), true);
+                xcStandardLib.BelvovanValue lstamp = CPLicenseActivator.GetStamp(String.Empty, Common.GetCPCurrentVersion(false), true);
             }
             catch (LicenseException le)
             {
