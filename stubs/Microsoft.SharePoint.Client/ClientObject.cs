@@ -206,7 +206,7 @@ namespace Microsoft.SharePoint.Client
                     values[change.Key] = change.Value;
                     changed.Remove(change.Key);
                 }
-                ServerValues.Invoke(server, "Update");
+                ServerValues.Save(server);
             });
         }
     }

@@ -60,7 +60,7 @@ namespace Microsoft.SharePoint.Client
             Queue(delegate
             {
                 FarmItems.SetFieldValues(Server, values);
-                ServerValues.Invoke(Server, "Update");
+                ServerValues.Save(Server);
                 fieldValues = FarmItems.FieldValues(Server);
             });
         }

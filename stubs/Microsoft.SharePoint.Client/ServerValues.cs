@@ -44,6 +44,14 @@ namespace Microsoft.SharePoint.Client
             property.SetValue(server, Convert(value, property.PropertyType), null);
         }
 
+        /// <summary>Saves a farm object that has a save step (Update); objects of the in-memory farm without one
+        /// hold their property values as soon as they are set.</summary>
+        public static void Save(object server)
+        {
+            if (server != null && server.GetType().GetMethod("Update", Type.EmptyTypes) != null)
+                Invoke(server, "Update");
+        }
+
         /// <summary>Calls a method of the farm object; arguments convert as property values do. A farm object
         /// without such a method fails the request.</summary>
         public static object Invoke(object server, string method, params object[] args)

@@ -27,6 +27,12 @@ namespace Microsoft.SharePoint.Client
         public string ViewType { get { return Get<string>(); } }
         public ViewScope Scope { get { return Get<ViewScope>(); } set { Set(value); } }
         public ViewFieldCollection ViewFields { get { return Child<ViewFieldCollection>("ViewFields"); } }
+        internal override void OnRefresh(object server)
+        {
+            Microsoft.SharePoint.SPView view = server as Microsoft.SharePoint.SPView;
+            if (view != null)
+                SetLoaded("DefaultView", view == view.ParentList.DefaultView);
+        }
         public void Update() { QueueUpdate(); }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
     }
