@@ -4,7 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using ControlPoint.ThirdPartyWrapper;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using OfficeOpenXml;
 using Xunit;
@@ -15,11 +14,11 @@ namespace Belvovan.Tests
     /// client object model, on the sample farm), the audit log workbook read and the report page's hidden fields.</summary>
     public class ThirdPartyWrapperTests
     {
-        private const string OneDrive = "http://127.0.0.1:8090/personal/alice_sample_test";
+        private const string OneDrive = SampleFarm.Url + "personal/alice_sample_test";
 
         public ThirdPartyWrapperTests()
         {
-            SPFarm.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"));
+            SampleFarm.Load();
         }
 
         [Fact]
