@@ -90,6 +90,13 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
+        /// <summary>Has the proxy find its farm object with the resolver when the batch runs.</summary>
+        internal void Defer(Func<object> resolve)
+        {
+            resolver = resolve;
+            resolved = false;
+        }
+
         /// <summary>Points the proxy at the farm object it stands for once that object exists (after an Add).</summary>
         internal void Bind(object server)
         {

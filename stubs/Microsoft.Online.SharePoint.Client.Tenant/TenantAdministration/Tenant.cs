@@ -8,7 +8,7 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
 {
     public class Tenant : ClientObject
     {
-        public Tenant(ClientRuntimeContext context) : base(context) { Bind(Farm.OpenSite(context.Url)); }
+        public Tenant(ClientRuntimeContext context) : base(context) { Defer(() => Farm.OpenSite(context.Url)); }
         public Site GetSiteByUrl(string url) { return Create<Site>(Context, () => Farm.OpenSite(url)); }
         public SPOSitePropertiesEnumerable GetSiteProperties(int startIndex, bool includeDetail) { return Create<SPOSitePropertiesEnumerable>(Context, () => Sites.Properties(Context.Url, startIndex)); }
         public SiteProperties GetSitePropertiesByUrl(string url, bool includeDetail) { return Create<SiteProperties>(Context, () => Sites.PropertiesOf(url)); }

@@ -8,7 +8,7 @@ namespace Microsoft.Online.SharePoint.TenantManagement
 {
     public class Office365Tenant : ClientObject
     {
-        public Office365Tenant(ClientRuntimeContext context) : base(context) { Bind(Farm.OpenSite(context.Url)); }
+        public Office365Tenant(ClientRuntimeContext context) : base(context) { Defer(() => Farm.OpenSite(context.Url)); }
         public GetExternalUsersResults GetExternalUsersForSite(string siteUrl, int position, int pageSize, string filter, SortOrder sortOrder)
         {
             return Create<GetExternalUsersResults>(Context, () => ExternalUsers.ForSite(siteUrl, position, pageSize, filter, sortOrder));
