@@ -111,7 +111,6 @@ namespace Microsoft.SharePoint
         internal void SetRootWeb(SPWeb web) { m.rootWeb = web; }
         internal void SetId(Guid siteId) { m.id = siteId; }
 
-        /// <summary>The deepest web under the URL this object was opened with.</summary>
         /// <summary>The site's gallery of a kind (the list template gallery "_catalogs/lt"), made on first
         /// use.</summary>
         public SPList GetCatalog(SPListTemplateType typeCatalog)
@@ -137,6 +136,14 @@ namespace Microsoft.SharePoint
             return new SPListTemplateCollection(templates);
         }
 
+        /// <summary>The absolute URL of a server-relative one, on this site's web application.</summary>
+        public string MakeFullUrl(string strUrl)
+        {
+            if (Uri.IsWellFormedUriString(strUrl, UriKind.Absolute)) return strUrl;
+            return m.webApplication.GetResponseUri(SPUrlZone.Default).ToString().TrimEnd('/') + "/" + strUrl.TrimStart('/');
+        }
+
+        /// <summary>The deepest web under the URL this object was opened with.</summary>
         public SPWeb OpenWeb()
         {
             return Deepest(requestPath);
