@@ -17,6 +17,7 @@ namespace Microsoft.SharePoint.Client
         private Func<object> resolver;
         private object serverObject;
         private bool resolved;
+        private int resolvedInBatch;
         private bool loaded;
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, object> changed = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -76,15 +77,18 @@ namespace Microsoft.SharePoint.Client
             return cast;
         }
 
-        /// <summary>The farm object behind this proxy, found on first use inside the batch.</summary>
+        /// <summary>The farm object behind this proxy, found again on first use inside each batch (what a path
+        /// leads to can change between batches, as a list's role assignments do when it breaks inheritance).</summary>
         internal object Server
         {
             get
             {
-                if (!resolved)
+                int batch = context == null ? 0 : context.Batch;
+                if (!resolved || resolver != null && resolvedInBatch != batch)
                 {
                     serverObject = resolver == null ? null : resolver();
                     resolved = true;
+                    resolvedInBatch = batch;
                 }
                 return serverObject;
             }
@@ -102,6 +106,7 @@ namespace Microsoft.SharePoint.Client
         {
             serverObject = server;
             resolved = true;
+            resolver = null;
         }
 
         internal bool Loaded { get { return loaded; } }

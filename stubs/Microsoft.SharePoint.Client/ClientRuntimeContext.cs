@@ -28,6 +28,9 @@ namespace Microsoft.SharePoint.Client
 
         public event EventHandler<WebRequestEventArgs> ExecutingWebRequest;
 
+        /// <summary>Counts the batches run, so that proxies find their farm objects afresh in each.</summary>
+        internal int Batch { get; private set; }
+
         internal void Queue(Action action)
         {
             pending.Add(action);
@@ -97,6 +100,7 @@ namespace Microsoft.SharePoint.Client
                 handler(this, new WebRequestEventArgs(new WebRequestExecutor(url)));
             List<Action> batch = new List<Action>(pending);
             pending.Clear();
+            Batch++;
             foreach (Action action in batch)
                 action();
         }

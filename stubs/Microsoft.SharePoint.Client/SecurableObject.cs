@@ -12,23 +12,11 @@ namespace Microsoft.SharePoint.Client
         public RoleAssignmentCollection RoleAssignments { get { return Child<RoleAssignmentCollection>("RoleAssignments"); } }
         public virtual void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
         {
-            Queue(delegate
-            {
-                Microsoft.SharePoint.SPWeb web = Server as Microsoft.SharePoint.SPWeb;
-                if (web == null)
-                    throw new ServerException("Permissions of a list or item cannot be changed on this farm: they follow the web's.");
-                web.BreakRoleInheritance(copyRoleAssignments);
-            });
+            Queue(() => ((Microsoft.SharePoint.SPSecurableObject)Server).BreakRoleInheritance(copyRoleAssignments));
         }
         public virtual void ResetRoleInheritance()
         {
-            Queue(delegate
-            {
-                Microsoft.SharePoint.SPWeb web = Server as Microsoft.SharePoint.SPWeb;
-                if (web == null)
-                    throw new ServerException("Permissions of a list or item cannot be changed on this farm: they follow the web's.");
-                web.ResetRoleInheritance();
-            });
+            Queue(() => ((Microsoft.SharePoint.SPSecurableObject)Server).ResetRoleInheritance());
         }
     }
 }

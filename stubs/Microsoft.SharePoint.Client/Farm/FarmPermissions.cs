@@ -1,6 +1,6 @@
 // Part of the client object model stand-in: the permissions a user has on a web, list or item of the farm: the
 // permission levels bound to the user, and to the groups the user is in, by the role assignments that apply there
-// (a list or item takes its web's); a site collection administrator has them all.
+// (its own, or those it inherits); a site collection administrator has them all.
 using System;
 using System.Linq;
 using Microsoft.SharePoint;
@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint.Client
         public static BasePermissions OfCurrentUser(object securable)
         {
             SPWeb web = WebOf(securable);
-            return web == null ? null : For(web, web.CurrentUser);
+            return web == null ? null : For((SPSecurableObject)securable, web.CurrentUser);
         }
 
         public static BasePermissions OfUser(object securable, string loginName)
@@ -21,7 +21,7 @@ namespace Microsoft.SharePoint.Client
             SPUser user = web.SiteUsers.Cast<SPUser>().FirstOrDefault(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
             if (user == null)
                 throw new ServerException("User cannot be found.");
-            return For(web, user);
+            return For((SPSecurableObject)securable, user);
         }
 
         private static SPWeb WebOf(object securable)
@@ -33,14 +33,14 @@ namespace Microsoft.SharePoint.Client
             return list != null ? list.ParentWeb : securable as SPWeb;
         }
 
-        private static BasePermissions For(SPWeb web, SPUser user)
+        private static BasePermissions For(SPSecurableObject securable, SPUser user)
         {
             if (user == null)
                 return BasePermissions.FromMask(0);
             if (user.IsSiteAdmin)
                 return BasePermissions.FromMask((ulong)SPBasePermissions.FullMask);
             ulong mask = 0;
-            foreach (SPRoleAssignment assignment in web.RoleAssignments)
+            foreach (SPRoleAssignment assignment in securable.RoleAssignments)
             {
                 SPGroup group = assignment.Member as SPGroup;
                 bool applies = assignment.Member.ID == user.ID || group != null && group.Users.Cast<SPUser>().Any(u => u.ID == user.ID);

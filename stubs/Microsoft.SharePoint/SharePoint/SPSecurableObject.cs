@@ -25,5 +25,11 @@ namespace Microsoft.SharePoint
             if (copyRoleAssignments)
                 foreach (SPRoleAssignment ra in inherited) uniqueRoleAssignments.Add(ra.Copy());
         }
+
+        /// <summary>Drops the object's own assignments: it inherits its parent's again.</summary>
+        public virtual void ResetRoleInheritance()
+        {
+            uniqueRoleAssignments = null;
+        }
     }
 }

@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint
                 foreach (SPRoleAssignment ra in inherited) roleAssignments.Add(ra.Copy());
         }
 
-        public void ResetRoleInheritance()
+        public override void ResetRoleInheritance()
         {
             if (parentWeb != null) roleAssignments = null;
         }
