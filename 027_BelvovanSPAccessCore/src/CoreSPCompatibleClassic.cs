@@ -15,14 +15,12 @@ namespace Belvovan.SPAccessCore
     using Belvovan.SPAccessCore.CPObjects.Classic;
     using Belvovan.SPAccessCore.Web_Services;
     using Belvovan.SPObjects;
-    using Microsoft.Office.RecordsManagement.Reporting;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Client;
     using Microsoft.SharePoint.Taxonomy;
     using Microsoft.SharePoint.Client.Taxonomy;
     using Microsoft.SharePoint.Utilities;
-    using Microsoft.SharePoint.WebPartPages;
     using Microsoft.SharePoint.Workflow;
     using galsaRio.Logic;
 

@@ -6,7 +6,6 @@ using System.Security.Principal;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Security;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Administration;

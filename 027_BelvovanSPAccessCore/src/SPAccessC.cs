@@ -735,16 +735,6 @@ namespace Belvovan.SPAccessCore
             return ids;
         }
 
-        public static List<int> GetListItemIds(IxcCPList list)
-        {
-            List<int> ids = new List<int>();
-            IxcCPQuery query = GetQuery();
-            query.ViewAttributes = "Scope=\"RecursiveAll\"";
-            foreach (IxcCPListItem item in list.GetItems(query))
-                ids.Add(item.ID);
-            return ids;
-        }
-
         public static string GetFieldValue(SPListItem item, string fieldName)
         {
             object value = item[fieldName];

@@ -18,9 +18,7 @@ using Belvovan.Core.Logic;
 using Belvovan.SPObjects;
 
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Client.Taxonomy;
-using Microsoft.SharePoint.WebPartPages;
 using System.Diagnostics;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Runtime.Serialization.Json;

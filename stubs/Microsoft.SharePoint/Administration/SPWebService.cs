@@ -61,5 +61,8 @@ namespace Microsoft.SharePoint.Administration
                 }
             }
         }
+
+        private readonly SPQuotaTemplateCollection quotaTemplates = new SPQuotaTemplateCollection();
+        public SPQuotaTemplateCollection QuotaTemplates { get { return quotaTemplates; } }
     }
 }

@@ -9,5 +9,13 @@ namespace Microsoft.SharePoint
             Web,
             Site
         }
+
+        private readonly System.Collections.Generic.List<SPChange> changes = new System.Collections.Generic.List<SPChange>();
+
+        public int Count { get { return changes.Count; } }
+
+        public SPChange this[int index] { get { return changes[index]; } }
+
+        public System.Collections.Generic.IEnumerator<SPChange> GetEnumerator() { return changes.GetEnumerator(); }
     }
 }

@@ -136,5 +136,9 @@ namespace Microsoft.SharePoint
         {
             return Items;
         }
+
+        public SPAudit Audit { get { return SPAudit.For("list:" + ID); } }
+
+        public bool MultipleDataList { get; set; }
     }
 }

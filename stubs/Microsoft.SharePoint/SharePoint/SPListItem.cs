@@ -187,5 +187,7 @@ namespace Microsoft.SharePoint
             Delete();
             return Guid.NewGuid();
         }
+
+        public SPAudit Audit { get { return SPAudit.For("item:" + UniqueId); } }
     }
 }

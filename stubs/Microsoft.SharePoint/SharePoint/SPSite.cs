@@ -230,5 +230,17 @@ namespace Microsoft.SharePoint
         {
             public long Storage;
         }
+
+        public SPSite(Guid id, SPUrlZone zone) : this(id)
+        {
+        }
+
+        public SPAudit Audit { get { return SPAudit.For("site:" + ID); } }
+
+        /// <summary>The changes the query asks for. The farm keeps no change log, so there are none.</summary>
+        public SPChangeCollection GetChanges(SPChangeQuery query)
+        {
+            return new SPChangeCollection();
+        }
     }
 }

@@ -286,5 +286,13 @@ namespace Microsoft.SharePoint
                 return last;
             }
         }
+
+        public SPAudit Audit { get { return SPAudit.For("web:" + ID); } }
+
+        /// <summary>The changes the query asks for. The farm keeps no change log, so there are none.</summary>
+        public SPChangeCollection GetChanges(SPChangeQuery query)
+        {
+            return new SPChangeCollection();
+        }
     }
 }
