@@ -5,5 +5,7 @@ namespace Microsoft.SharePoint.Administration
     public class SPQuota
     {
         public long StorageMaximumLevel { get; set; }
+
+        public long StorageWarningLevel { get; set; }
     }
 }

@@ -105,5 +105,13 @@ namespace Microsoft.SharePoint.Administration
                 return contentDatabases;
             }
         }
+
+        public bool AllowDesigner { get; set; } = true;
+        public bool AllowMasterPageEditing { get; set; } = true;
+        public bool AllowRevertFromTemplate { get; set; }
+        public bool ShowURLStructure { get; set; } = true;
+        public bool ChangeLogExpirationEnabled { get; set; } = true;
+        public System.TimeSpan ChangeLogRetentionPeriod { get; set; } = System.TimeSpan.FromDays(60);
+        public SPCompatibilityRange CompatibilityRange { get { return new SPCompatibilityRange(15, 15); } }
     }
 }

@@ -7,5 +7,7 @@ namespace Microsoft.SharePoint
             : base(web, title, description, url, template)
         {
         }
+
+        public string DocumentTemplateUrl { get; set; }
     }
 }

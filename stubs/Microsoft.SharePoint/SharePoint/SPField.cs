@@ -99,5 +99,35 @@ namespace Microsoft.SharePoint
         {
             ParentFields.Remove(this);
         }
+
+        public bool AllowDeletion { get; set; } = true;
+        public bool Sealed { get; set; }
+
+        /// <summary>The column's definition as a Field element.</summary>
+        public string SchemaXml
+        {
+            get
+            {
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                System.Xml.XmlElement e = doc.CreateElement("Field");
+                e.SetAttribute("ID", Id.ToString("B"));
+                e.SetAttribute("Type", TypeAsString);
+                e.SetAttribute("Name", InternalName);
+                e.SetAttribute("StaticName", StaticName);
+                e.SetAttribute("DisplayName", Title);
+                e.SetAttribute("Required", Required ? "TRUE" : "FALSE");
+                if (Hidden) e.SetAttribute("Hidden", "TRUE");
+                if (Sealed) e.SetAttribute("Sealed", "TRUE");
+                return e.OuterXml;
+            }
+            set
+            {
+                System.Xml.XmlElement e = new System.Xml.XmlDocument() { InnerXml = value }.DocumentElement;
+                if (e.HasAttribute("DisplayName")) Title = e.GetAttribute("DisplayName");
+                if (e.HasAttribute("Required")) Required = string.Equals(e.GetAttribute("Required"), "TRUE", StringComparison.OrdinalIgnoreCase);
+                if (e.HasAttribute("Hidden")) Hidden = string.Equals(e.GetAttribute("Hidden"), "TRUE", StringComparison.OrdinalIgnoreCase);
+                if (e.HasAttribute("Sealed")) Sealed = string.Equals(e.GetAttribute("Sealed"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            }
+        }
     }
 }

@@ -108,5 +108,48 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPField> GetEnumerator() { return fields.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        private SPWeb web;
+
+        internal SPFieldCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        /// <summary>The web of the columns: the web's own, or the list's web.</summary>
+        public SPWeb Web { get { return web ?? (List == null ? null : List.ParentWeb); } }
+
+        /// <summary>A collection of columns that belong elsewhere (a content type's view of its list's columns).</summary>
+        internal static SPFieldCollection Detached()
+        {
+            return new SPFieldCollection((SPList)null);
+        }
+
+        internal void AddExisting(SPField field)
+        {
+            fields.Add(field);
+        }
+
+        /// <summary>A column of the type (by name, e.g. "Text") that is not added yet; Add(SPField) adds it.</summary>
+        public SPField CreateNewField(string typeName, string displayName)
+        {
+            SPFieldType type = (SPFieldType)Enum.Parse(typeof(SPFieldType), typeName, true);
+            SPField field = Create(XmlConvert.EncodeLocalName(displayName), displayName, type);
+            fields.Remove(field);
+            return field;
+        }
+
+        public string Add(SPField field)
+        {
+            if (ContainsField(field.InternalName) || ContainsField(field.Title))
+                throw new SPException("A duplicate field name \"" + field.InternalName + "\" was found.");
+            fields.Add(field);
+            return field.InternalName;
+        }
+
+        public void Delete(string strName)
+        {
+            fields.Remove(this[strName]);
+        }
     }
 }

@@ -65,5 +65,13 @@ namespace Microsoft.SharePoint
             if (Item != null) Item.Delete();
             else folder.Files.Remove(this);
         }
+
+        public SPCheckOutStatus CheckOutStatus { get; internal set; }
+        public bool RequiresCheckout { get { return folder.List != null && folder.List.ForceCheckout; } }
+
+        public System.IO.Stream OpenBinaryStream()
+        {
+            return new System.IO.MemoryStream(OpenBinary(), false);
+        }
     }
 }

@@ -71,5 +71,24 @@ namespace Microsoft.SharePoint
         {
             if (parentFolder != null) parentFolder.SubFolders.Remove(this);
         }
+
+        private readonly Guid uniqueId = Guid.NewGuid();
+
+        public Guid UniqueId { get { return uniqueId; } }
+        public Guid ContainingDocumentLibrary { get { return ParentListId; } }
+
+        /// <summary>The list item of the folder (null for folders outside lists and for the root folder).</summary>
+        public SPListItem Item
+        {
+            get
+            {
+                if (List == null || parentFolder == null) return null;
+                string url = ServerRelativeUrl;
+                foreach (SPListItem i in List.Items)
+                    if (string.Equals(Convert.ToString(i.GetValue("FileRef")), url, StringComparison.OrdinalIgnoreCase))
+                        return i;
+                return null;
+            }
+        }
     }
 }

@@ -41,5 +41,19 @@ namespace Microsoft.SharePoint
         public void Update()
         {
         }
+
+        /// <summary>Site collection administrators, the owner and (where allowed) the members may change the membership.</summary>
+        public bool CanCurrentUserEditMembership
+        {
+            get
+            {
+                SPUser user = Site.RootWeb.CurrentUser;
+                if (user == null) return false;
+                if (user.IsSiteAdmin || Owner == user) return true;
+                SPGroup ownerGroup = Owner as SPGroup;
+                if (ownerGroup != null && ownerGroup.Members.Contains(user)) return true;
+                return AllowMembersEditMembership && Members.Contains(user);
+            }
+        }
     }
 }

@@ -70,5 +70,20 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPGroup> GetEnumerator() { return Items.ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public SPGroupCollection GetCollection(int[] ids)
+        {
+            return new SPGroupCollection(site, Items.Where(g => ids.Contains(g.ID)).ToList());
+        }
+
+        public SPGroupCollection GetCollection(string[] names)
+        {
+            return new SPGroupCollection(site, Items.Where(g => names.Any(n => string.Equals(n, g.Name, StringComparison.OrdinalIgnoreCase))).ToList());
+        }
+
+        public void RemoveByID(int id)
+        {
+            site.Principals.Remove(GetByID(id));
+        }
     }
 }

@@ -81,7 +81,15 @@ namespace Microsoft.SharePoint
 
         public SPListItemCollection GetItems(SPQuery query)
         {
-            return new SPListItemCollection(this, Caml.Select(this, stored, query).Select(i => i.Copy()).ToList());
+            IEnumerable<SPListItem> from = stored;
+            if (query.ListItemCollectionPosition != null)
+                from = stored.Where(i => i.ID > query.ListItemCollectionPosition.LastId);
+            List<SPListItem> page = Caml.Select(this, from, query);
+            SPListItemCollection result = new SPListItemCollection(this, page.Select(i => i.Copy()).ToList());
+            // A full page may have more after it: the position of its last item lets the next query go on.
+            if (query.RowLimit > 0 && page.Count == query.RowLimit)
+                result.ListItemCollectionPosition = new SPListItemCollectionPosition("Paged=TRUE&p_ID=" + page[page.Count - 1].ID);
+            return result;
         }
 
         public SPListItem GetItemById(int id)
@@ -140,5 +148,71 @@ namespace Microsoft.SharePoint
         public SPAudit Audit { get { return SPAudit.For("list:" + ID); } }
 
         public bool MultipleDataList { get; set; }
+
+        private SPContentTypeCollection listContentTypes;
+
+        internal override SPWeb SecurableWeb { get { return ParentWeb; } }
+
+        public bool AllowContentTypes { get; set; } = true;
+        public bool ContentTypesEnabled { get; set; }
+        public bool EnableVersioning { get; set; }
+        public bool EnableMinorVersions { get; set; }
+        public bool EnableModeration { get; set; }
+        public bool EnableFolderCreation { get; set; } = true;
+        public bool EnableAssignToEmail { get; set; }
+        public bool ForceCheckout { get; set; }
+        public bool NoCrawl { get; set; }
+        public bool ExcludeFromOfflineClient { get; set; }
+        public bool NavigateForFormsPages { get; set; }
+        public bool DisableGridEditing { get; set; }
+        public int MajorVersionLimit { get; set; }
+        public int MajorWithMinorVersionsLimit { get; set; }
+        public int ReadSecurity { get; set; } = 1;
+        public int WriteSecurity { get; set; } = 1;
+        public DraftVisibilityType DraftVersionVisibility { get; set; }
+        public DefaultItemOpen DefaultItemOpen { get; set; }
+        public string SendToLocationName { get; set; } = "";
+        public string SendToLocationUrl { get; set; } = "";
+        public string ValidationFormula { get; set; } = "";
+        public string ValidationMessage { get; set; } = "";
+        public string ImageUrl { get { return "/_layouts/15/images/" + (IsLibrary ? "itdl.png" : "itgen.png"); } }
+        public string DefaultDisplayFormUrl { get { return RootFolder.ServerRelativeUrl + (IsLibrary ? "/Forms/DispForm.aspx" : "/DispForm.aspx"); } }
+
+        /// <summary>The list's content types (its items' "Item" or "Document" first).</summary>
+        public SPContentTypeCollection ContentTypes
+        {
+            get
+            {
+                if (listContentTypes == null)
+                {
+                    listContentTypes = new SPContentTypeCollection(Fields);
+                    SPContentType basic = new SPContentType(null, listContentTypes, IsLibrary ? "Document" : "Item");
+                    basic.Id = new SPContentTypeId(IsLibrary ? "0x0101" : "0x01");
+                    foreach (SPField f in Fields)
+                        if (!f.Hidden) basic.FieldLinks.Add(new SPFieldLink(f));
+                    listContentTypes.Add(basic);
+                }
+                return listContentTypes;
+            }
+        }
+
+        public SPView GetView(Guid viewGuid)
+        {
+            foreach (SPView v in Views)
+                if (v.ID == viewGuid) return v;
+            throw new ArgumentException("Value does not fall within the expected range.");
+        }
+
+        /// <summary>The folders of the list, at any depth.</summary>
+        public SPListItemCollection Folders
+        {
+            get { return new SPListItemCollection(this, stored.Where(i => i.FileSystemObjectType == SPFileSystemObjectType.Folder).Select(i => i.Copy()).ToList()); }
+        }
+
+        /// <summary>The ids of the items that have permissions of their own.</summary>
+        public List<SPListItemInfo> GetItemsWithUniquePermissions()
+        {
+            return stored.Where(i => i.HasUniqueRoleAssignments).Select(i => new SPListItemInfo(i.ID)).ToList();
+        }
     }
 }

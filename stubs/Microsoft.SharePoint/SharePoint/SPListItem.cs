@@ -189,5 +189,23 @@ namespace Microsoft.SharePoint
         }
 
         public SPAudit Audit { get { return SPAudit.For("item:" + UniqueId); } }
+
+        internal override SPWeb SecurableWeb { get { return Web; } }
+
+        /// <summary>The item's content type: the one its ContentTypeId names, else the list's first.</summary>
+        public SPContentType ContentType
+        {
+            get
+            {
+                object id = GetValue("ContentTypeId");
+                SPContentType t = null;
+                if (id != null && id.ToString().StartsWith("0x"))
+                    t = ParentList.ContentTypes[new SPContentTypeId(id.ToString())];
+                return t ?? ParentList.ContentTypes[0];
+            }
+        }
+
+        /// <summary>The workflows running on the item (the stand-in runs workflows to completion, so none).</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(); } }
     }
 }

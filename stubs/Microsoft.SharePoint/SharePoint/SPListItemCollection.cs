@@ -44,5 +44,25 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPListItem> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        /// <summary>Where the next page starts, when the query was paged and this page was full; else null.</summary>
+        public SPListItemCollectionPosition ListItemCollectionPosition { get; internal set; }
+
+        /// <summary>The items as a table: one column per field of the list, one row per item.</summary>
+        public System.Data.DataTable GetDataTable()
+        {
+            System.Data.DataTable table = new System.Data.DataTable(list.Title);
+            foreach (SPField field in list.Fields)
+                if (!table.Columns.Contains(field.InternalName))
+                    table.Columns.Add(field.InternalName, typeof(object));
+            foreach (SPListItem item in items)
+            {
+                System.Data.DataRow row = table.NewRow();
+                foreach (SPField field in list.Fields)
+                    row[field.InternalName] = item.GetValue(field.InternalName) ?? DBNull.Value;
+                table.Rows.Add(row);
+            }
+            return table;
+        }
     }
 }

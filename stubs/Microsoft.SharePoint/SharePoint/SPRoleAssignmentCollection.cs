@@ -46,5 +46,8 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPRoleAssignment> GetEnumerator() { return assignments.ToArray().AsEnumerable().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        /// <summary>The web, list or item these assignments are on.</summary>
+        public SPSecurableObject ParentSecurableObject { get { return Parent as SPSecurableObject; } }
     }
 }

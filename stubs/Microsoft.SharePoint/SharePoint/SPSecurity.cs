@@ -25,5 +25,8 @@ namespace Microsoft.SharePoint
                 elevation--;
             }
         }
+
+        /// <summary>Whether access-denied errors send the request to the access-denied page (kept, not acted on outside a page).</summary>
+        public static bool CatchAccessDeniedException { get; set; } = true;
     }
 }

@@ -43,5 +43,18 @@ namespace Microsoft.SharePoint
         public void Update()
         {
         }
+
+        /// <summary>The claim identity of a claims login ("i:0#.w|domain\user": "domain\user"); null for a classic login.</summary>
+        public SPUserId UserId
+        {
+            get
+            {
+                string login = LoginName ?? "";
+                int bar = login.IndexOf('|');
+                if (bar < 0 || !login.StartsWith("i:")) return null;
+                string issuer = login.Substring(0, bar).EndsWith(".w") ? "urn:office:idp:activedirectory" : login.Substring(0, bar);
+                return new SPUserId(login.Substring(bar + 1), issuer);
+            }
+        }
     }
 }

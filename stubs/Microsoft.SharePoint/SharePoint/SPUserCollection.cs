@@ -82,5 +82,10 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPUser> GetEnumerator() { return Items.ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public void RemoveByID(int id)
+        {
+            Remove(GetByID(id).LoginName);
+        }
     }
 }

@@ -36,5 +36,12 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<string> GetEnumerator() { return names.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public System.Collections.Specialized.StringCollection ToStringCollection()
+        {
+            System.Collections.Specialized.StringCollection c = new System.Collections.Specialized.StringCollection();
+            c.AddRange(names.ToArray());
+            return c;
+        }
     }
 }

@@ -294,5 +294,89 @@ namespace Microsoft.SharePoint
         {
             return new SPChangeCollection();
         }
+
+        public enum WebAnonymousState
+        {
+            Disabled = 0,
+            Enabled = 1,
+            On = 2
+        }
+
+        private SPAlertCollection alerts;
+        private SPContentTypeCollection contentTypes;
+        private SPFieldCollection webFields;
+        private readonly List<SPGroup> associatedGroups = new List<SPGroup>();
+
+        public WebASPXPageIndexMode ASPXPageIndexMode { get; set; }
+        public SPAlertCollection Alerts { get { return alerts ?? (alerts = new SPAlertCollection(this)); } }
+        public WebAnonymousState AnonymousState { get; set; }
+        public bool AllowAnonymousAccess { get { return AnonymousState != WebAnonymousState.Disabled; } }
+        public bool AllowAutomaticASPXPageIndexing { get; set; }
+        public bool AllowRssFeeds { get; set; } = true;
+        public IList<SPGroup> AssociatedGroups { get { return associatedGroups; } }
+        public bool ExcludeFromOfflineClient { get; set; }
+        public uint Language { get; set; } = 1033;
+        public System.Globalization.CultureInfo Locale { get; set; } = new System.Globalization.CultureInfo(1033);
+        public string MasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
+        public bool NoCrawl { get; set; }
+        public bool QuickLaunchEnabled { get; set; } = true;
+        public string RequestAccessEmail { get; set; } = "";
+        public bool RequestAccessEnabled { get { return !string.IsNullOrEmpty(RequestAccessEmail); } }
+        public string SiteLogoDescription { get; set; } = "";
+        public string SiteLogoUrl { get; set; } = "";
+        public bool SyndicationEnabled { get; set; } = true;
+        public bool TreeViewEnabled { get; set; }
+        public int UIVersion { get; set; } = 15;
+        public bool UIVersionConfigurationEnabled { get; set; }
+
+        /// <summary>The site columns of this web.</summary>
+        public SPFieldCollection Fields { get { return webFields ?? (webFields = new SPFieldCollection(this)); } }
+
+        /// <summary>The site columns of this web and the webs above it.</summary>
+        public SPFieldCollection AvailableFields
+        {
+            get
+            {
+                SPFieldCollection all = SPFieldCollection.Detached();
+                for (SPWeb w = this; w != null; w = w.ParentWeb)
+                    foreach (SPField f in w.Fields)
+                        all.AddExisting(f);
+                return all;
+            }
+        }
+
+        /// <summary>The content types defined on this web.</summary>
+        public SPContentTypeCollection ContentTypes { get { return contentTypes ?? (contentTypes = new SPContentTypeCollection(AvailableFields)); } }
+
+        /// <summary>The content types of this web and the webs above it.</summary>
+        public SPContentTypeCollection AvailableContentTypes
+        {
+            get
+            {
+                SPContentTypeCollection all = new SPContentTypeCollection(AvailableFields);
+                for (SPWeb w = this; w != null; w = w.ParentWeb)
+                    foreach (SPContentType t in w.ContentTypes)
+                        all.Add(t);
+                return all;
+            }
+        }
+
+        /// <summary>The files at the top of the web (its root folder's).</summary>
+        public SPFileCollection Files { get { return RootFolder.Files; } }
+
+        /// <summary>The site templates offered for new sub webs in the language.</summary>
+        public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid)
+        {
+            List<SPWebTemplate> templates = new List<SPWebTemplate>
+            {
+                new SPWebTemplate("STS#0", "Team Site", lcid, 1, 0) { DisplayCategory = "Collaboration" },
+                new SPWebTemplate("STS#1", "Blank Site", lcid, 1, 1) { DisplayCategory = "Collaboration" },
+                new SPWebTemplate("BLOG#0", "Blog", lcid, 9, 0) { DisplayCategory = "Collaboration" },
+                new SPWebTemplate("PROJECTSITE#0", "Project Site", lcid, 6215, 0) { DisplayCategory = "Collaboration" }
+            };
+            return new SPWebTemplateCollection(templates);
+        }
+
+        internal override SPWeb SecurableWeb { get { return this; } }
     }
 }

@@ -37,5 +37,30 @@ namespace Microsoft.SharePoint.Utilities
         {
             return dtValue.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        /// <summary>Asks the browser to sign in when the request is anonymous.</summary>
+        public static bool EnsureAuthentication()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            if (http != null && (http.User == null || !http.User.Identity.IsAuthenticated))
+            {
+                http.Response.StatusCode = 401;
+                return false;
+            }
+            return true;
+        }
+
+        public static bool EnsureAuthentication(SPWeb web)
+        {
+            return EnsureAuthentication();
+        }
+
+        /// <summary>Answers the request with "access denied".</summary>
+        public static void HandleAccessDenied(System.Exception ex)
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            if (http == null) throw new System.UnauthorizedAccessException(ex == null ? "Access denied." : ex.Message, ex);
+            http.Response.StatusCode = 403;
+        }
     }
 }
