@@ -24,5 +24,8 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The services (applications) that run on this server.</summary>
         public System.Collections.Generic.ICollection<SPServiceInstance> ServiceInstances { get { return serviceInstances; } }
+
+        /// <summary>The server's role in the farm; not set by the farm file.</summary>
+        public SPServerRole Role { get; set; }
     }
 }

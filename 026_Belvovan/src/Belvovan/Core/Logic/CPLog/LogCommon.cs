@@ -15,8 +15,6 @@ using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint;
 using System.Data;
 using System.DirectoryServices;
-using galsaRio = Belvovan.SPAccessAdmin;
-using Microsoft.SharePoint.Administration.Health;
 
 namespace Belvovan.Core.Logic.CPLog
 {
@@ -454,7 +452,7 @@ namespace Belvovan.Core.Logic.CPLog
 			var logs = new List<IISSiteLog>();
 			try
 			{
-				galsaRio.xcSecurity.RunWithElevatedPrivileges(() =>
+				xcSecurity.RunWithElevatedPrivileges(() =>
 				{
 					logs = IISLogEntryHelper.getSiteLogFiles(System.Environment.MachineName, sitename);
 				});
