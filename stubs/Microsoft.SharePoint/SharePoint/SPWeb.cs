@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint
                 foreach (SPRoleAssignment ra in inherited) roleAssignments.Add(ra.Copy());
         }
 
-        public void ResetRoleInheritance()
+        public override void ResetRoleInheritance()
         {
             if (parentWeb != null) roleAssignments = null;
         }
@@ -285,6 +285,14 @@ namespace Microsoft.SharePoint
                         if (item["Modified"] is DateTime && (DateTime)item["Modified"] > last) last = (DateTime)item["Modified"];
                 return last;
             }
+        }
+
+        public SPAudit Audit { get { return SPAudit.For("web:" + ID); } }
+
+        /// <summary>The changes the query asks for. The farm keeps no change log, so there are none.</summary>
+        public SPChangeCollection GetChanges(SPChangeQuery query)
+        {
+            return new SPChangeCollection();
         }
     }
 }

@@ -1,25 +1,17 @@
 using System;
-using CoreCommon = Belvovan.CommonCore.quaveRex;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations;
 using System.Collections.Generic;
 using galsaRio.Logic;
-using ICommon = galsaRio.Logic.galsaRio;
-using IMICommon = galsaRio.Logic.xcIMCore;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Microsoft.SharePoint;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CommonCore;
-using ICPCommon = galsaRio.Constants.Belvovan_Constants;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.SPAccessAdmin;
-using xcSelections.Constants;
-using xcSelections.Services.SelectionRepositoryOperations;
 using Telerik.Web.UI;
-using M = xcManagement;
 using Belvovan.Lib;
-using ICPCodes = xcStandardLib.Servicecodes;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 
 namespace Belvovan.Core.OuterModel.Operations
