@@ -25,7 +25,9 @@ namespace galsaRio.Logic
             [EnumMember]
             BreakInheritance,
             [EnumMember]
-            AddToRootSite
+            AddToRootSite,
+            // The names the operation uses for the same choices.
+            DoNotBreak = DoNotBreakInheritance, BreakOnlyCurrent = BreakInheritance, BreakAll = AddToRootSite
         }
         public bool Override { get; set; }
         public LevelBehavior InheritBehavior { get; set; }

@@ -33,7 +33,11 @@ namespace galsaRio.Logic
         [EnumMember]
         Deleted,
         [EnumMember]
-        Disabled
+        Disabled,
+        [EnumMember]
+        Missing,
+        [EnumMember]
+        Both
     }
 
     [DataContract]
@@ -46,7 +50,12 @@ namespace galsaRio.Logic
         [EnumMember]
         MajorAndMinorVersions,
         [EnumMember]
-        AnyVersioning
+        AnyVersioning,
+        // The names the operations use for the same settings.
+        None = NoVersioning, NoVersions = NoVersioning, NO_VERSIONS = NoVersioning,
+        Major = MajorVersions, MAJOR_VERSIONS = MajorVersions,
+        MajorsAndMinors = MajorAndMinorVersions, MAJOR_AND_MINOR_VERSIONS = MajorAndMinorVersions,
+        MajorOrMinorVersions = AnyVersioning, MAJOR_VERSIONS_OR_MAJOR_AND_MINOR_VERSIONS = AnyVersioning
     }
 
     public enum WorkflowHierarchyLevel { List, List_ContentType, Web, Web_ContentType, Web_List, Subsite_Web, Subsite_List }
@@ -100,7 +109,10 @@ namespace galsaRio.Logic
 
     }
 
-    public enum ListReportSelector { List, ListItem, Page, User}
+    public enum ListReportSelector { List, ListItem, Page, User,
+        Lists, ListItems, Pages, Users, Data, Item, Document, AllItems, MostVisitedPages, MostVisitsToPages, MostFrequentVisitors,
+        OutdatedDocuments, INACTIVE_USERS, LIST_USAGE, ESSENTIAL_METADATA_STORAGE, ADVANCED_METADATA_STORAGE,
+        SIZEXLISTSORTER, QTYXLISTSORTER, SIZEXITEMSORTER, SIZEXITEMVERSORTER }
     public interface XMLDeserializable
     {
         void DeserializeFromXML(XmlNode doc);
@@ -116,6 +128,7 @@ namespace galsaRio.Logic
         PermLevelDelete, PermLevelChg, UpdatePerm, GroupAdd, GroupDelete, 
         MemberAdd, MemberDelete, CheckOut, CheckIn, View, ChildDelete,
         Delete, Update, ProfileChange, SchemaChange, Undelete, Workflow, Move, Search,
-        ChildMove, FileFragmentWrite, SecRoleDefBreakInherit, EventsDeleted, Custom, Copy
+        ChildMove, FileFragmentWrite, SecRoleDefBreakInherit, EventsDeleted, Custom, Copy,
+        AddContent, UserPermModifications
     }
 }
