@@ -126,6 +126,11 @@ namespace Belvovan.CPCommon
             catch { }
         }
 
+        public static void WriteTrace(TraceLevel tr, string sMsg)
+        {
+            WriteTrace(tr, sMsg, GeneralTraceSwitch, 0);
+        }
+
         /// <summary>
         /// Error id 0 means the event log entry is written without an event id.
         /// </summary>

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Web;
+using System.Xml.Serialization;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using quaveRex.Logic.CommonProcessing;
@@ -30,7 +32,7 @@ namespace galsaRio.Logic
             return CommonC.UpdateAdminConnectionString(connString, null, LoggingUtil.GeneralTraceSwitch);
         }
 
-        public static string GetDisplayName(object o, bool bAddCount)
+        public static string GetDisplayName(object o, bool bAddCount = false)
         {
             return SPAccessA.GetDisplayName(o, bAddCount, false);
         }
@@ -134,6 +136,29 @@ namespace galsaRio.Logic
                 return false;
             Guid farmId = Belvovan.SPAccessCore.SPAccessC.GetFarmId();
             return selection.Any(nd => nd.FARMGUID != Guid.Empty && nd.FARMGUID != farmId);
+        }
+
+        /// <summary>
+        /// The object of the given type that SerializeObjectToXML wrote.
+        /// </summary>
+        public static object DeserializeXMLToObject(string pXmlizedString, Type type)
+        {
+            XmlSerializer serializer = new XmlSerializer(type);
+            if (NeedsDecoding(pXmlizedString))
+                pXmlizedString = Decode(pXmlizedString);
+            using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(StringToUTF8ByteArray(pXmlizedString)))
+                return serializer.Deserialize(memoryStream);
+        }
+
+        /// <summary>
+        /// The App_Data folder: of the web application in a request, else beside the program.
+        /// </summary>
+        public static string GetAppDataPath()
+        {
+            HttpContext context = HttpContext.Current;
+            string path = context != null ? getMappedPath("App_Data", context)
+                : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data");
+            return path.TrimEnd('\\', '/');
         }
     }
 }

@@ -1017,7 +1017,7 @@ namespace Belvovan.Core.Logic.Details
                             sTaskDetail = string.Format("Have not added rights to web application {0} as there was a NoWebAppPolicyRights exclusion", wap.Name);
                             LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                             if (!string.IsNullOrEmpty(TaskId))
-                                OperationBase.TaskWriter.WriteTaskDetail(TaskId,_wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                         }
                         else
                         {
@@ -1037,7 +1037,7 @@ namespace Belvovan.Core.Logic.Details
                                         sTaskDetail = string.Format("Adding rights to web application {0} - cannot determine if user is  a farm administrator. {1}", wap.DisplayName, exAdmin.ToString());
                                         LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                                         if (!string.IsNullOrEmpty(TaskId))
-                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                                     }
                                 }
                                 else
@@ -1051,7 +1051,7 @@ namespace Belvovan.Core.Logic.Details
 
                                     sTaskDetail = string.Format("Added Policy rights to web application {0}", wap.DisplayName);
                                     if (!string.IsNullOrEmpty(TaskId))
-                                        OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                        OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                                 }
 
                             }
@@ -1060,7 +1060,7 @@ namespace Belvovan.Core.Logic.Details
                                 sTaskDetail = string.Format("Web Application {0} is already configured for ControlPoint", wap.Name);
                                 LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, SPAccess.SPAccessSwitch);
                                 if (!string.IsNullOrEmpty(TaskId))
-                                    OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                    OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
 
                             }
                         }
@@ -1069,7 +1069,7 @@ namespace Belvovan.Core.Logic.Details
                             sTaskDetail = string.Format("Have not added rights to content DBs of WAP {0} as there was a NoContentDBRights exclusion", wap.Name);
                             LoggingUtil.WriteTrace(TraceLevel.Verbose, sTaskDetail, SPAccess.SPAccessSwitch);
                             if (!string.IsNullOrEmpty(TaskId))
-                                OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                         }
                         else
                         {
@@ -1096,14 +1096,14 @@ namespace Belvovan.Core.Logic.Details
                                                      
                                         LoggingUtil.WriteTrace(TraceLevel.Verbose, sTaskDetail, SPAccess.SPAccessSwitch);
                                         if (!string.IsNullOrEmpty(TaskId))
-                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                                     }
                                     catch (Exception e)
                                     {
                                         sTaskDetail = string.Format("{0}: Adding rights to {1} {2}", DateTime.Now.ToString("o"), db.DatabaseConnectionString, e.ToString());
                                         LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                                         if (!string.IsNullOrEmpty(TaskId))
-                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
 
                                         isSuccessfull = false;
                                     }
@@ -1115,7 +1115,7 @@ namespace Belvovan.Core.Logic.Details
                                 sTaskDetail = string.Format("{0} : Adding rights to {1} Failed.", DateTime.Now.ToString("o"), runningDB == null ? "Unknown DB Connection" : runningDB.DatabaseConnectionString);
                                 LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                                 if (!string.IsNullOrEmpty(TaskId))
-                                    OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                                    OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                             }
 
                         }
@@ -1126,7 +1126,7 @@ namespace Belvovan.Core.Logic.Details
                         sTaskDetail = string.Format("Adding rights to web application {0} Failed. {1}", wap.DisplayName, e.ToString());
                         LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                         if (!string.IsNullOrEmpty(TaskId))
-                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, _wdMan: wdbman, _wa: wap, _Detail: sTaskDetail);
+                            OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
                         isSuccessfull = false;
                     }
                 }// end for each web app loop

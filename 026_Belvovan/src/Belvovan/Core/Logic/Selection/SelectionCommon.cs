@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
+using Belvovan.SPAccessCore;
 using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Selection
@@ -14,6 +15,14 @@ namespace Belvovan.Core.Logic.Selection
     /// </summary>
     public class SelectionCommon : SelectionCommonA
     {
+        /// <summary>
+        /// The GUID, NAME and TOOLTIP entries of each level from the farm down to the object.
+        /// </summary>
+        public static Dictionary<string, string> populateAuxRes(object passedObject)
+        {
+            return NavAccess.populateAuxRes(passedObject);
+        }
+
         public static new string SerializeSelection(List<PTTreeNode> nds)
         {
             XmlDocument doc = new XmlDocument();

@@ -1,0 +1,9 @@
+// Stand-in for Microsoft.SharePoint.SPAlertType: what an alert is set on.
+namespace Microsoft.SharePoint
+{
+    public enum SPAlertType
+    {
+        List,
+        Item
+    }
+}
