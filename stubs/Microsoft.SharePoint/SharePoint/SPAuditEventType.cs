@@ -1,5 +1,4 @@
 // Stand-in for Microsoft.SharePoint.SPAuditEventType: the kind of one audited event.
-// Stand-in for Microsoft.SharePoint.SPAuditEventType: the kind of event an audit entry records.
 namespace Microsoft.SharePoint
 {
     public enum SPAuditEventType
@@ -36,17 +35,5 @@ namespace Microsoft.SharePoint
         WebGroupCreated = 101,
         WebGroupMemberAdded = 102,
         WebGroupMemberDeleted = 103
-        View,
-        Delete,
-        Copy,
-        Custom,
-        EventsDeleted,
-        ProfileChange,
-        SecGroupMemberAdd,
-        SecGroupMemberDel,
-        SecRoleDefCreate,
-        WebGroupCreated,
-        WebGroupMemberAdded,
-        WebGroupMemberDeleted
     }
 }

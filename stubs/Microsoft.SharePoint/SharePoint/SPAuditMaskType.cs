@@ -1,5 +1,4 @@
 // Stand-in for Microsoft.SharePoint.SPAuditMaskType: the kinds of events an audit records (flags).
-// Stand-in for Microsoft.SharePoint.SPAuditMaskType: the events an audit setting records, as flags.
 namespace Microsoft.SharePoint
 {
     [System.Flags]
@@ -21,19 +20,5 @@ namespace Microsoft.SharePoint
         Move = 4096,
         Search = 8192,
         All = -1
-        CheckIn = 1,
-        CheckOut = 2,
-        ChildDelete = 4,
-        Copy = 8,
-        Delete = 16,
-        Move = 32,
-        ProfileChange = 64,
-        SchemaChange = 128,
-        Search = 256,
-        SecurityChange = 512,
-        Undelete = 1024,
-        Update = 2048,
-        View = 4096,
-        Workflow = 8192
     }
 }
