@@ -13,7 +13,7 @@ using Microsoft.Office.Server.UserProfiles;
 using System.Linq;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.CommonProcessing;
-using TaskWriter = Belvovan.Core.Logic.Operations.OperationBase.TaskWriter;
+using static Belvovan.Core.Logic.Operations.OperationBase;
 namespace galsaRio.Logic
 {
     public class UserProfilesCommon

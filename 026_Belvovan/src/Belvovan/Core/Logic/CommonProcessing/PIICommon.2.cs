@@ -11,6 +11,7 @@ using System.Text;
 using System.Web.Script.Serialization;
 using quaveRex.Logic.CommonProcessing;
 using xcAdminResources = Belvovan.CommonCore.xcAdminResources;
+using CPCACommon;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

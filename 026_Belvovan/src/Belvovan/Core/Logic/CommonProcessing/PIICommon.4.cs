@@ -15,6 +15,7 @@ using Belvovan.CPCommon;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using Microsoft.SharePoint.Administration;
+using static CPCACommon.DataConversion;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {
@@ -290,7 +291,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     string taskXmlData = "<UserData><TopInfo><operation>Take Compliance Action</operation></TopInfo></UserData>";
                     // The task record is keyed by _parentGuid, the same id passed to ApplyPiiRule
                     // and the emails, so all their entries group under one task.
-                    TaskWriter.WriteTaskInfo(_parentGuid.ToString(), taskXmlData, SPAccessC.GetUserName(), dbMan, "PIITakeAction");
+                    OperationBase.TaskWriter.WriteTaskInfo(_parentGuid.ToString(), taskXmlData, SPAccessC.GetUserName(), dbMan, "PIITakeAction");
 
                     dbMan.CloseAll();
                     // If rdr is null this throws, and the SharePoint connection and the cached
@@ -467,7 +468,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 finally
                 {
                     // The task detail states the rule was deleted even when the delete threw.
-                    TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was deleted.", false);
+                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was deleted.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });
@@ -511,7 +512,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 finally
                 {
-                    TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was updated.", false);
+                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was updated.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });
@@ -563,7 +564,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 finally
                 {
-                    TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was added.", false);
+                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was added.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });

@@ -13,6 +13,7 @@ using System.Diagnostics;
 using Belvovan.SPAccessAdmin;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using SubQuestionResponseDto = CPCACommon.SubQuestionResponseDto;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

@@ -32,6 +32,8 @@ using Belvovan.Core.Logic.Operations;
 using galsaRio.Logic;
 using Microsoft.SharePoint.Taxonomy;
 using System.Collections;
+using PendingSubmissions = CPCACommon.PendingSubmissions;
+using PendingFileSubmissions = CPCACommon.PendingFileSubmissions;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

@@ -23,6 +23,7 @@ using System.Web.Hosting;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Lib;
 using Microsoft.SharePoint.Administration;
+using static CPCACommon.StringExtensions;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

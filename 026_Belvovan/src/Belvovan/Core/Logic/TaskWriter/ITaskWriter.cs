@@ -15,7 +15,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// <param name="dbman">With type of DbManager</param>
         /// <param name="taskMessage">The message.</param>
         /// <param name="isError">if set to <c>true</c> [is error].</param>
-        void WriteTaskDetail(string taskId, object dbman, string taskMessage, bool isError);
+        void WriteTaskDetail(string taskId, object dbman, string taskMessage, bool isError = false);
 
         /// <summary>
         /// Write task details.
@@ -25,7 +25,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// <param name="o">The object.</param>
         /// <param name="taskMessage">The message.</param>
         /// <param name="isError">if set to <c>true</c> [is error].</param>
-        void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError);
+        void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError = false);
 
         /// <summary>
         /// Write task details.
