@@ -6,6 +6,7 @@ using System.Management;
 using System.Runtime.Serialization.Json;
 using System.Web;
 using System.Xml.Linq;
+using Belvovan.CommonCore.DataContracts.REST.Dashboard;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.CPCommon;
