@@ -17,6 +17,7 @@ namespace Microsoft.SharePoint.Client
         private Func<object> resolver;
         private object serverObject;
         private bool resolved;
+        private int resolvedInBatch;
         private bool loaded;
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, object> changed = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -76,18 +77,28 @@ namespace Microsoft.SharePoint.Client
             return cast;
         }
 
-        /// <summary>The farm object behind this proxy, found on first use inside the batch.</summary>
+        /// <summary>The farm object behind this proxy, found again on first use inside each batch (what a path
+        /// leads to can change between batches, as a list's role assignments do when it breaks inheritance).</summary>
         internal object Server
         {
             get
             {
-                if (!resolved)
+                int batch = context == null ? 0 : context.Batch;
+                if (!resolved || resolver != null && resolvedInBatch != batch)
                 {
                     serverObject = resolver == null ? null : resolver();
                     resolved = true;
+                    resolvedInBatch = batch;
                 }
                 return serverObject;
             }
+        }
+
+        /// <summary>Has the proxy find its farm object with the resolver when the batch runs.</summary>
+        internal void Defer(Func<object> resolve)
+        {
+            resolver = resolve;
+            resolved = false;
         }
 
         /// <summary>Points the proxy at the farm object it stands for once that object exists (after an Add).</summary>
@@ -95,6 +106,7 @@ namespace Microsoft.SharePoint.Client
         {
             serverObject = server;
             resolved = true;
+            resolver = null;
         }
 
         internal bool Loaded { get { return loaded; } }
@@ -206,7 +218,7 @@ namespace Microsoft.SharePoint.Client
                     values[change.Key] = change.Value;
                     changed.Remove(change.Key);
                 }
-                ServerValues.Invoke(server, "Update");
+                ServerValues.Save(server);
             });
         }
     }
