@@ -1,0 +1,13 @@
+// Stand-in for Microsoft.SharePoint.WebControls.SPControl: the site and web of a web request.
+using System.Web;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    public class SPControl : System.Web.UI.Control
+    {
+        public static SPWeb GetContextWeb(HttpContext context)
+        {
+            return SPContext.GetContext(context).Web;
+        }
+    }
+}
