@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using System.Web;
-using Microsoft.SharePoint.Taxonomy;
 using Belvovan.CPCommon;
 using Microsoft.SharePoint.Administration;
 
@@ -87,7 +86,7 @@ namespace Belvovan.SPAccessAdmin
                         }
                         else
                         {
-                            var userAccount = Belvovan.SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim(null, newEnt.Key);
+                            var userAccount = Belvovan.SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, newEnt.Key);
                             if (!string.IsNullOrEmpty(userAccount))
                             {
                                 mbox.Add(userAccount);

@@ -86,33 +86,57 @@ namespace Microsoft.SharePoint.WebControls
 
         /// <summary>
         /// Looks the entry up among the users of the site collections of the picker's web application
-        /// (all of the farm's when none is set): a match gives a resolved entry with the user's login.
+        /// (all of the farm's when none is set), by login, name or e-mail: one user gives a resolved
+        /// entry with the user's login; several leave it unresolved with the candidates in
+        /// MultipleMatches.
         /// </summary>
         public PickerEntity ValidateEntity(PickerEntity needsValidation)
         {
             string key = needsValidation.Key ?? needsValidation.DisplayText ?? "";
-            foreach (SPUser user in CandidateUsers())
+            List<KeyValuePair<SPUser, SPWebApplication>> matches = new List<KeyValuePair<SPUser, SPWebApplication>>();
+            foreach (KeyValuePair<SPUser, SPWebApplication> candidate in CandidateUsers())
             {
-                if (string.Equals(user.LoginName, key, StringComparison.OrdinalIgnoreCase) ||
-                    string.Equals(user.Name, key, StringComparison.OrdinalIgnoreCase) ||
-                    (!string.IsNullOrEmpty(user.Email) && string.Equals(user.Email, key, StringComparison.OrdinalIgnoreCase)))
+                SPUser user = candidate.Key;
+                if (matches.Any(m => string.Equals(m.Key.LoginName, user.LoginName, StringComparison.OrdinalIgnoreCase)))
+                    continue;
+                if (string.Equals(user.LoginName, key, StringComparison.OrdinalIgnoreCase))
                 {
-                    PickerEntity resolved = new PickerEntity
-                    {
-                        Key = user.LoginName,
-                        DisplayText = user.Name,
-                        Description = user.LoginName,
-                        EntityType = "User",
-                        IsResolved = true
-                    };
-                    resolved.EntityData["Email"] = user.Email;
-                    resolved.EntityData["DisplayName"] = user.Name;
-                    resolved.EntityData["PrincipalType"] = "User";
-                    return resolved;
+                    matches.Clear();
+                    matches.Add(candidate);
+                    break;
                 }
+                if (string.Equals(user.Name, key, StringComparison.OrdinalIgnoreCase) ||
+                    (!string.IsNullOrEmpty(user.Email) && string.Equals(user.Email, key, StringComparison.OrdinalIgnoreCase)))
+                    matches.Add(candidate);
             }
+            if (matches.Count == 1)
+                return Resolved(matches[0].Key, matches[0].Value);
+
             needsValidation.IsResolved = false;
+            needsValidation.MultipleMatches.Clear();
+            foreach (KeyValuePair<SPUser, SPWebApplication> match in matches)
+                needsValidation.MultipleMatches.Add(Resolved(match.Key, match.Value));
             return needsValidation;
+        }
+
+        private static PickerEntity Resolved(SPUser user, SPWebApplication app)
+        {
+            PickerEntity resolved = new PickerEntity
+            {
+                Key = user.LoginName,
+                DisplayText = user.Name,
+                Description = user.LoginName,
+                EntityType = "User",
+                IsResolved = true
+            };
+            resolved.EntityData["Email"] = user.Email;
+            resolved.EntityData["DisplayName"] = user.Name;
+            resolved.EntityData["PrincipalType"] = "User";
+            if (app.UseClaimsAuthentication)
+                resolved.Claim = new Microsoft.SharePoint.Administration.Claims.SPClaim(
+                    "http://schemas.microsoft.com/sharepoint/2009/08/claims/userlogonname", user.LoginName,
+                    "http://www.w3.org/2001/XMLSchema#string", "Windows");
+            return resolved;
         }
 
         /// <summary>Resolves every entry; valid when all resolve and the count fits.</summary>
@@ -128,16 +152,15 @@ namespace Microsoft.SharePoint.WebControls
                       entities.Cast<PickerEntity>().All(e => e.IsResolved);
         }
 
-        private IEnumerable<SPUser> CandidateUsers()
+        private IEnumerable<KeyValuePair<SPUser, SPWebApplication>> CandidateUsers()
         {
-            List<SPUser> users = new List<SPUser>();
             foreach (SPWebApplication app in SPWebService.ContentService.WebApplications)
             {
                 if (WebApplicationId != Guid.Empty && app.Id != WebApplicationId) continue;
                 foreach (SPSite site in app.Sites)
-                    users.AddRange(site.RootWeb.SiteUsers);
+                    foreach (SPUser user in site.RootWeb.SiteUsers)
+                        yield return new KeyValuePair<SPUser, SPWebApplication>(user, app);
             }
-            return users;
         }
 
         protected override void CreateChildControls()

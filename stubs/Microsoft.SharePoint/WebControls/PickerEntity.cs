@@ -2,6 +2,7 @@
 // resolved against the farm's users.
 using System;
 using System.Collections;
+using Microsoft.SharePoint.Administration.Claims;
 
 namespace Microsoft.SharePoint.WebControls
 {
@@ -9,6 +10,7 @@ namespace Microsoft.SharePoint.WebControls
     public class PickerEntity
     {
         private readonly Hashtable entityData = new Hashtable();
+        private readonly ArrayList multipleMatches = new ArrayList();
 
         public string Key { get; set; }
         public string DisplayText { get; set; }
@@ -16,5 +18,9 @@ namespace Microsoft.SharePoint.WebControls
         public string EntityType { get; set; }
         public bool IsResolved { get; set; }
         public Hashtable EntityData { get { return entityData; } }
+        /// <summary>The candidates when the typed text matched more than one user.</summary>
+        public ArrayList MultipleMatches { get { return multipleMatches; } }
+        /// <summary>The user's claim, when the web application signs in with claims.</summary>
+        public SPClaim Claim { get; set; }
     }
 }

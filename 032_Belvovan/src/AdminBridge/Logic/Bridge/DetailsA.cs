@@ -31,10 +31,10 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 
 using galsaRio.Logic;
-using Microsoft.SharePoint.Taxonomy;
 using System.ServiceModel;
 using Microsoft.SharePoint.Administration;
 using Belvovan.Core.Logic.Navigation;
+using Navigation = Belvovan.Core.Logic.Navigation.Navigation;
 using Microsoft.SharePoint.Utilities;
 
 

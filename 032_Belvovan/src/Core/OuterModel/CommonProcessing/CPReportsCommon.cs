@@ -599,7 +599,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                                     else
                                         if (columnName == "CURRENTUSER")
                                         {
-                                            string adjustedUsername = SPAccessCore.CoreSPCompatible.DeClaimName(null, xT.sCurrentUser);
+                                            string adjustedUsername = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, xT.sCurrentUser);
                                             dataRow[columnName] = adjustedUsername;
                                         }
 
