@@ -1,21 +1,8 @@
-// Stand-in for Microsoft.SharePoint.SPAuditEventType: the kind of event an audit entry records.
 // Stand-in for Microsoft.SharePoint.SPAuditEventType: the kind of one audited event.
 namespace Microsoft.SharePoint
 {
     public enum SPAuditEventType
     {
-        View,
-        Delete,
-        Copy,
-        Custom,
-        EventsDeleted,
-        ProfileChange,
-        SecGroupMemberAdd,
-        SecGroupMemberDel,
-        SecRoleDefCreate,
-        WebGroupCreated,
-        WebGroupMemberAdded,
-        WebGroupMemberDeleted
         CheckOut = 1,
         CheckIn = 2,
         View = 3,
