@@ -294,5 +294,9 @@ namespace Microsoft.SharePoint
         {
             return new SPChangeCollection();
         }
+
+        private SPRegionalSettings regionalSettings;
+        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
+        public uint Language { get; internal set; } = 1033;
     }
 }
