@@ -380,6 +380,5 @@ namespace Microsoft.SharePoint
         internal override SPWeb SecurableWeb { get { return this; } }
         private SPRegionalSettings regionalSettings;
         public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
-        public uint Language { get; internal set; } = 1033;
     }
 }
