@@ -496,6 +496,13 @@ namespace Belvovan.SPAccessCore
         {
             get { return spTaxonomyField.InternalName; }
         }
+
+        public IxcCPTaxonomyFieldValue GetFieldValueAsTaxonomyFieldValue(string termText)
+        {
+            TaxonomyFieldValue value = new TaxonomyFieldValue(spTaxonomyField);
+            value.PopulateFromLabelGuidPair(termText);
+            return new CPTaxonomyFieldValue(value);
+        }
     }
 
 
@@ -641,6 +648,16 @@ namespace Belvovan.SPAccessCore
         public void PopulateFromLabelGuidPairs(string termText)
         {
             tFieldValueCollection.PopulateFromLabelGuidPairs(termText);
+        }
+
+        public void AddTaxonomyFieldValue(IxcCPTaxonomyFieldValue ixcCPTaxonomyFieldValue)
+        {
+            Add(ixcCPTaxonomyFieldValue);
+        }
+
+        object IxcCPTaxonomyFieldValueCollection.GetTaxonomyFieldValueCollection()
+        {
+            return GetTaxonomyFieldValueCollection();
         }
     }
 

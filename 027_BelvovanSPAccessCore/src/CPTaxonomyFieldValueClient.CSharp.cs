@@ -157,5 +157,10 @@ namespace Belvovan.SPAccessCore
         {
             return tFieldValueCollection;
         }
+
+        public void AddTaxonomyFieldValue(IxcCPTaxonomyFieldValue ixcCPTaxonomyFieldValue)
+        {
+            tFieldValueCollection.Add((TaxonomyFieldValue)ixcCPTaxonomyFieldValue.WrappedObject);
+        }
     }
 }

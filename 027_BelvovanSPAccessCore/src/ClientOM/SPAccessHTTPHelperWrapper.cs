@@ -34,6 +34,11 @@ namespace Belvovan.SPAccessCore.ClientOM
             }
         }
 
+        public CookieContainer getCookieContainer()
+        {
+            return CookieContainer;
+        }
+
         /// <summary>Signs in and returns the cookies the server set, or null when it refused.</summary>
         protected abstract CookieContainer SignIn();
 
