@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebPartPages;
 using quaveRex.Logic.CommonProcessing;
 using Microsoft.SharePoint.Administration;
 using System.Web;

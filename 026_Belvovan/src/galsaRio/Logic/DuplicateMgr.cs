@@ -5,10 +5,7 @@ using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Navigation;
-using Microsoft.SharePoint.WebPartPages;
 using Belvovan.SPAccessCore;
-using xcStandardLib.Logic;
 using System.Xml.Serialization;
 using galsaRio.Logic;
 

@@ -4,9 +4,7 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using Belvovan.SPObjects;
 using Belvovan.SPAccessCore;
-using StandardLib = xcStandardLib.Logic.StandardLib;
 using Belvovan.Lib;
-using xcStandardLib.Logic;
 
 namespace galsaRio.Logic
 {

@@ -25,7 +25,6 @@ using System.Xml;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.Administration.Health;
 using Microsoft.SharePoint.Utilities;
 
 namespace galsaRio.Logic

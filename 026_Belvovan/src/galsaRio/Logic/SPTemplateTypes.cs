@@ -1,6 +1,5 @@
 using System.Web;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebPartPages;
 namespace galsaRio.Logic
 {
     /// <summary>

@@ -16,7 +16,6 @@ using Belvovan.CommonCore;
 using Belvovan.Datalayer;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCore.Base;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.CommonProcessing;
 using Microsoft.SharePoint;

@@ -15,7 +15,6 @@ using System.Web.UI;
 using Belvovan;
 using Microsoft.SharePoint.Administration;
 
-using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Client;
 using Belvovan.CommonCore;
 

@@ -11,13 +11,10 @@ namespace galsaRio.Logic
 	using Belvovan.Core.Logic.CommonProcessing;
 	using Belvovan.Core.Logic.Operations;
 
-	using Microsoft.Office.RecordsManagement;
 	using Microsoft.SharePoint;
 	using Microsoft.SharePoint.Administration;
 	using Microsoft.SharePoint.Deployment;
 	using Microsoft.SharePoint.Security;
-	using Microsoft.SharePoint.Taxonomy;
-	using Microsoft.SharePoint.WebPartPages;
 
 
 	using System;

@@ -22,8 +22,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Deployment;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Security;
-using Microsoft.SharePoint.Security.Win32;
-using Microsoft.SharePoint.Utilities.Xml;
 
 using Belvovan.CommonCore;
 using Belvovan.Datalayer;

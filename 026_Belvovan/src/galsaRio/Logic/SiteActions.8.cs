@@ -7,17 +7,14 @@ using System.Data;
 using Belvovan.CommonCore;
 using Belvovan.SPObjects;
 using System.Data.SqlClient;
-using Microsoft.SharePoint.WebPartPages;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;
-using PubCommon = Belvovan.CommonCore.Common;
 using Microsoft.SharePoint.Utilities;
 using System.Linq;
 using System.Web;
 using System.Data.Linq;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;
-using Microsoft.Office.DocumentManagement.DocumentSets;
 namespace galsaRio.Logic
 {
 	public partial class SiteActions : IDisposable

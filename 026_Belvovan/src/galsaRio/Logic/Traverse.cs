@@ -10,7 +10,6 @@ using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Belvovan.Lib;
-using Microsoft.SharePoint.Taxonomy;
 using System.Text;
 using System.Data;
 using Belvovan.CPCommon;

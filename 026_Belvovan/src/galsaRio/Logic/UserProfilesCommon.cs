@@ -7,7 +7,6 @@ using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
 using Belvovan.CommonCore;
 using System.Diagnostics;
-using Microsoft.Office.Server.ActiveDirectory;
 using Microsoft.SharePoint.Administration;
 using Microsoft.Office.Server.UserProfiles;
 using System.Linq;

@@ -15,7 +15,6 @@ using System.Xml;
 using System.Data.SqlClient;
 using System.Xml.Linq;
 using System.Diagnostics;
-using Microsoft.Office.DocumentManagement.DocumentSets;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;

@@ -2,7 +2,6 @@ using System.Web;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Taxonomy;
 
 namespace galsaRio.Validation
 {

@@ -4,7 +4,6 @@ using System.Web;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Taxonomy;
 using System.Collections;
 using Belvovan.CommonCore;
 

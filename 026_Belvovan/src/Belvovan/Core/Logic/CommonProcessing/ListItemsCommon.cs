@@ -8,7 +8,6 @@ using System.Data;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
 
 using Microsoft.SharePoint.Client;

@@ -17,7 +17,6 @@ using System.IO;
 using System.Transactions;
 using quaveRex.Logic.CommonProcessing;
 using System.Linq;
-using Microsoft.Office.DocumentManagement.DocumentSets;
 using System.Web;
 using System.Web.Hosting;
 using Belvovan.Core.Logic.Details;

@@ -14,15 +14,9 @@ using System.Diagnostics;
 using System.DirectoryServices;
 using System.Runtime.InteropServices;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Taxonomy;
-using Microsoft.SharePoint.Utilities.Messaging;
 using Microsoft.SharePoint.Client;
 using System.DirectoryServices.AccountManagement;
-using Microsoft.Office.UnifiedPolicy.Core;
-using Microsoft.Office.UnifiedPolicy.Core.InformationSupply;
 using Microsoft.SharePoint.Administration;
-using Microsoft.Office.DocumentManagement.DocumentSets;
-using Microsoft.Office.Policy.ContentEnumeration;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Client.Taxonomy;
 using Belvovan.CPCommon;
@@ -32,9 +26,7 @@ using galsaRio;
 using quaveRex.Logic.CommonProcessing;
 using System.Security.Cryptography;
 
-using Microsoft.SharePoint.Administration.AccessControl;
 using System.Security.Principal;
-using Microsoft.SharePoint.WebPartPages;
 
 
 namespace Belvovan.Core.Logic.CommonProcessing

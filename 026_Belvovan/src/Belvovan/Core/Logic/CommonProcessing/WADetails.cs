@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Taxonomy;
 using Belvovan.SPAccessAdmin;
 using Belvovan.Lib;
 using Belvovan.CPCommon;

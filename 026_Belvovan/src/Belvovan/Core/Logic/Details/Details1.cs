@@ -33,9 +33,7 @@ using Belvovan.Core.Logic.Operations;
 using System.Web;
 using System.Security.AccessControl;
 using System.DirectoryServices;
-using Belvovan.SPAccessCore.Version;
 using Belvovan.SPAccessCore.ClientOM;
-using Belvovan.SPAccessCore.SharePointOM;
 
 namespace Belvovan.Core.Logic.Details
 {

@@ -22,7 +22,6 @@ namespace Belvovan.Core.Logic.Scheduling
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Client;
-    using Microsoft.SharePoint.Taxonomy;
     #endregion
     public class SchedulingCommon
     {
