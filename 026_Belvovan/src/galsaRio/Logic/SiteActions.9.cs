@@ -58,7 +58,7 @@ namespace galsaRio.Logic
         /// <summary>
         /// This class is to serialize the parameters and store it in the Configuration _ObjectSettings1 Table
         /// </summary>
-        public partial class MovingSiteParameters : Belvovan.Datalayer.DataHolders.ActionDataHolder, Belvovan.Core.Logic.IValidatedModel, ICloneable
+        public partial class MovingSiteParameters : ActionDataHolder, Belvovan.Core.Logic.IValidatedModel, ICloneable
         {
             /// <summary>
             /// Numbers are explicit because the parameters are serialized and stored. Validation

@@ -168,6 +168,14 @@ namespace Belvovan.Core.Logic.Details
         public bool SkipLicenseCheck { get { return _skipLicenseCheck; } set { _skipLicenseCheck = value;} }
 
         /// <summary>
+        /// Part of ILicenseInfo, but a licence read from the licence server carries no licence guid; any read throws.
+        /// </summary>
+        public Guid LicenseGuid
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        /// <summary>
         /// Parse custom fields of SA license and return the value of this field
         /// </summary>
         /// <param name="customFields"></param>
