@@ -21,6 +21,7 @@ using Query = Microsoft.SharePoint.SPQuery;
 using mivaTec;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;
+using Details = Belvovan.Core.Logic.Details;
 using Microsoft.SharePoint.Client.Taxonomy;
 using TermStore = Microsoft.SharePoint.Client.Taxonomy.TermStore;
 using Term = Microsoft.SharePoint.Client.Taxonomy.Term;

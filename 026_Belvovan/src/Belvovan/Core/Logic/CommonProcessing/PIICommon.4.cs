@@ -291,7 +291,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     string taskXmlData = "<UserData><TopInfo><operation>Take Compliance Action</operation></TopInfo></UserData>";
                     // The task record is keyed by _parentGuid, the same id passed to ApplyPiiRule
                     // and the emails, so all their entries group under one task.
-                    OperationBase.TaskWriter.WriteTaskInfo(_parentGuid.ToString(), taskXmlData, SPAccessC.GetUserName(), dbMan, "PIITakeAction");
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskInfo(_parentGuid.ToString(), taskXmlData, SPAccessC.GetUserName(), dbMan, "PIITakeAction");
 
                     dbMan.CloseAll();
                     // If rdr is null this throws, and the SharePoint connection and the cached
@@ -468,7 +468,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 finally
                 {
                     // The task detail states the rule was deleted even when the delete threw.
-                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was deleted.", false);
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was deleted.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });
@@ -512,7 +512,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 finally
                 {
-                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was updated.", false);
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was updated.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });
@@ -564,7 +564,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 finally
                 {
-                    OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was added.", false);
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskDetail(taskId, dbMan, "PII rule " + ruleName + " was added.", false);
                     dbMan.CloseConnection(dbConn);
                 }
             });
