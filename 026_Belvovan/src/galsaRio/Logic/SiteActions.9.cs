@@ -25,9 +25,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Deployment;
-using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Utilities;
 using CsvHelper;
@@ -60,7 +58,7 @@ namespace galsaRio.Logic
         /// <summary>
         /// This class is to serialize the parameters and store it in the Configuration _ObjectSettings1 Table
         /// </summary>
-        public partial class MovingSiteParameters : Belvovan.Datalayer.DataHolders.ActionDataHolder, Belvovan.Core.Logic.IValidatedModel, ICloneable
+        public partial class MovingSiteParameters : ActionDataHolder, Belvovan.Core.Logic.IValidatedModel, ICloneable
         {
             /// <summary>
             /// Numbers are explicit because the parameters are serialized and stored. Validation
