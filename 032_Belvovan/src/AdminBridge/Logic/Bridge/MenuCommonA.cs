@@ -13,6 +13,7 @@ using galsaRio.Logic;
 
 
 using Belvovan.CommonCore;
+using Belvovan.SPAccessAdmin;
 using Microsoft.SharePoint.Administration;
 namespace Belvovan.AdminBridge.Logic.Bridge
 {

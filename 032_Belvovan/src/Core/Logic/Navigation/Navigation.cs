@@ -1939,7 +1939,7 @@ namespace Belvovan.Core.Logic.Navigation
                             PTTreeNode nd = getNodeInfo(childNode);
                             bool hasAttributes = AddAttributesFromParentWeb(node, nd);
                             Core.Logic.Selection.SelectionCommon.AddTopAttribites(nd, spweb, !hasAttributes);
-                            nd.setProp<string>("EditURL", spweb.Url.Replace(" ", "%20") + "/_layouts/ListEdit.aspx?List={" + list.ID.ToString() + "}");
+                            nd.setProp("EditURL", spweb.Url.Replace(" ", "%20") + "/_layouts/ListEdit.aspx?List={" + list.ID.ToString() + "}");
                             childNode.Attributes["aux"].Value = nd.getAux();
                             if (!string.IsNullOrEmpty(list.ImageUrl))
                             {
