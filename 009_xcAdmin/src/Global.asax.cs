@@ -38,7 +38,13 @@ namespace xcAdmin
             #endregion
         }
 
-        protected void Application_Start(object sender, EventArgs e) { }
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            System.Web.Mvc.AreaRegistration.RegisterAllAreas();
+            System.Web.Http.GlobalConfiguration.Configure(WebApiConfig.Register);
+            FilterConfig.RegisterGlobalFilters(System.Web.Mvc.GlobalFilters.Filters);
+            RouteConfig.RegisterRoutes(System.Web.Routing.RouteTable.Routes);
+        }
         protected void Application_End(object sender, EventArgs e) { }
 
         protected void Application_BeginRequest(object source, EventArgs e)

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="xcAdmin.Helper.xcRedirect" %>
+<html>
+<head runat="server"></head>
+<body>
+<form runat="server" id="form1">
+</form>
+</body>
+</html>

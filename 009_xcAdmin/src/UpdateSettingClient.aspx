@@ -1,0 +1,10 @@
+<%@ Page Language="C#" Inherits="xcAdmin.UpdateSettingClient" %>
+<html>
+<head runat="server"></head>
+<body>
+<form runat="server" id="form1">
+<asp:ScriptManager ID="ScriptManager1" runat="server" />
+<asp:Label ID="Label1" runat="server" />
+</form>
+</body>
+</html>

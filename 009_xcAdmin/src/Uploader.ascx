@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="xcAdmin.Uploader" %>

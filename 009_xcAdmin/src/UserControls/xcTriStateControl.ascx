@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="xcAdmin.UserControls.xcTriStateControl" %>
+<asp:Repeater ID="rpt" runat="server" />

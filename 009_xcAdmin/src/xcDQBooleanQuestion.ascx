@@ -1,0 +1,7 @@
+<%@ Control Language="C#" Inherits="xcAdmin.xcDQBooleanQuestion" %>
+<%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
+<asp:UpdatePanel ID="updUC" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<xc:xcLabel ID="dqQuestion" runat="server" />
+<xc:xcRadioButton ID="dqAnswerYes" runat="server" />
+<xc:xcRadioButton ID="dqAnswerNo" runat="server" />
+<xc:xcLabel ID="lblRequired" runat="server" />

@@ -1,0 +1,5 @@
+<%@ Control Language="C#" Inherits="xcAdmin.xcDQCheckBoxQuestion" %>
+<%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
+<asp:UpdatePanel ID="updUC" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<xc:xcCheckBox ID="dqAnswer" runat="server" OnCheckedChanged="dqAnswer_CheckedChanged" />
+<xc:xcLabel ID="lblRequired" runat="server" />
