@@ -41,7 +41,7 @@ namespace xcAdmin
         protected void Application_Start(object sender, EventArgs e)
         {
             System.Web.Mvc.AreaRegistration.RegisterAllAreas();
-            System.Web.Http.GlobalConfiguration.Configure(WebApiConfig.Register);
+            WebApiConfig.Register(System.Web.Http.GlobalConfiguration.Configuration);
             FilterConfig.RegisterGlobalFilters(System.Web.Mvc.GlobalFilters.Filters);
             RouteConfig.RegisterRoutes(System.Web.Routing.RouteTable.Routes);
         }
