@@ -3,6 +3,7 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="Selection1" Src="~/Selection1.ascx" %>
 <%@ Register TagPrefix="uc" TagName="TreeBuilder" Src="~/TreeBuilder.ascx" %>
+<%@ Register TagPrefix="uc" TagName="xcPeoplePickerControl" Src="~/UserControls/xcPeoplePickerControl.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolderWorkArea" runat="server">
 <telerik:RadSplitter ID="RadSplitter1" runat="server" />
 <telerik:RadPane ID="RadPane2" runat="server" />
@@ -82,7 +83,7 @@
 <asp:PlaceHolder ID="phDupFromUser" runat="server" />
 <xc:xcLabel ID="XcLabel1" runat="server" />
 <asp:UpdatePanel ID="updPPL2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<xc:xcPeoplePickerControl ID="ctrlPeopleEditor2" runat="server" />
+<uc:xcPeoplePickerControl ID="ctrlPeopleEditor2" runat="server" />
 <xc:xcLabel ID="lblUserSelectionHeading" runat="server" />
 <xc:xcHyperLink ID="lnkHelpUsers" runat="server" />
 <xc:xcPanel ID="pnlSelectAllUsers" runat="server" />
@@ -91,7 +92,7 @@
 <asp:PlaceHolder ID="phUserByName" runat="server" />
 <xc:xcLabel ID="lblSelectUsers" runat="server" />
 <asp:UpdatePanel ID="updPPL1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<xc:xcPeoplePickerControl ID="ctrlPeopleEditor" runat="server" />
+<uc:xcPeoplePickerControl ID="ctrlPeopleEditor" runat="server" />
 <xc:xcCheckBox ID="chkSelectUsers2" runat="server" />
 <xc:xcPanel ID="pnlUserByProfileProperty" runat="server" />
 <xc:xcLabel ID="lblPropertyName" runat="server" />
