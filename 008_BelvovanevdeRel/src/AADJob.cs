@@ -27,7 +27,7 @@ namespace Belvovan.evdeRel
         public AADJob(string jobName, SPWebApplication webApplication) :
               base(jobName, webApplication, null, SPJobLockType.Job)
         {
-            this.Title = Resources.TitleAAD;
+            this.Title = Belvovan.evdeRel.Properties.Resources.TitleAAD;
         }
 
         public AADJob(string jobName, SPService service, SPServer server, SPJobLockType targetType) :

@@ -34,7 +34,7 @@ namespace Belvovan.evdeRel
         public DiscoveryJob(string jobName, SPWebApplication webApplication)
             : base(jobName, webApplication, null, SPJobLockType.ContentDatabase)
         {
-            this.Title = Resources.Title;
+            this.Title = Belvovan.evdeRel.Properties.Resources.Title;
         }
 
         public override void Execute(Guid contentDbId)
