@@ -23,6 +23,9 @@ namespace Microsoft.SharePoint.Administration
 
         public SPWebApplicationCollection WebApplications { get { return webApplications; } }
 
+        /// <summary>"Central Administration" for the farm's administration service, else "Web Service".</summary>
+        public string TypeName { get { return this == AdministrationService ? "Central Administration" : "Web Service"; } }
+
         /// <summary>The farm-scoped features.</summary>
         public SPFeatureCollection Features { get { return features; } }
 

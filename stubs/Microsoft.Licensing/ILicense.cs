@@ -1,0 +1,16 @@
+// Stand-in for the licensing vendor's SDK: a licence held in the licence storage.
+namespace Microsoft.Licensing
+{
+    public interface ILicense
+    {
+        string ActivationKey { get; }
+
+        ILicenseLimitations Limitations { get; }
+
+        LicenseState State { get; }
+
+        string PackageName { get; }
+
+        string LicenseLevel { get; }
+    }
+}
