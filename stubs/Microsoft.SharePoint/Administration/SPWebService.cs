@@ -64,5 +64,8 @@ namespace Microsoft.SharePoint.Administration
                 }
             }
         }
+
+        private readonly SPQuotaTemplateCollection quotaTemplates = new SPQuotaTemplateCollection();
+        public SPQuotaTemplateCollection QuotaTemplates { get { return quotaTemplates; } }
     }
 }

@@ -5,13 +5,8 @@ using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Navigation;
-using Microsoft.SharePoint.WebPartPages;
 using Belvovan.SPAccessCore;
-using xcStandardLib.Logic;
 using System.Xml.Serialization;
-using Belvovan.Lib.SPObjects;
-using Belvovan.Core.Logic.Audit.V4;
 using galsaRio.Logic;
 
 namespace galsaRio.Logic

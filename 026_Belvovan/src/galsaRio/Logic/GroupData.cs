@@ -1,13 +1,10 @@
 using System;
 using System.Xml.Serialization;
-using Belvovan.SPAccessAPI2;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using Belvovan.SPObjects;
 using Belvovan.SPAccessCore;
-using StandardLib = xcStandardLib.Logic.StandardLib;
 using Belvovan.Lib;
-using xcStandardLib.Logic;
 
 namespace galsaRio.Logic
 {

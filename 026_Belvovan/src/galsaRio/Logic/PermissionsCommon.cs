@@ -4,7 +4,6 @@ using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.CPLicense;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
@@ -26,7 +25,6 @@ using System.Xml;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.Administration.Health;
 using Microsoft.SharePoint.Utilities;
 
 namespace galsaRio.Logic

@@ -15,12 +15,9 @@ using System.Web.UI;
 using Belvovan;
 using Microsoft.SharePoint.Administration;
 
-using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Client;
-using xcDatalayer;
 using Belvovan.CommonCore;
 
-using OSS.Caching.Framework;
 using mivaTec;
 using System.Web.Services;
 using Belvovan.SPAccessAdmin;

@@ -10,18 +10,13 @@ using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Belvovan.Lib;
-using Microsoft.SharePoint.Taxonomy;
 using System.Text;
 using System.Data;
 using Belvovan.CPCommon;
 using System.Security;
 using SPTypes2 = Belvovan.SPObjects;
 using xdata = Belvovan.Datalayer;
-using adtypes = Belvovan.ActiveDirectory.Objects;
-using proftypes = Belvovan.ActiveDirectoryProfile.Objects;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.ControlPoint.Common.Constants;
-using cpcommon = Belvovan.ControlPoint.Common;
 
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;

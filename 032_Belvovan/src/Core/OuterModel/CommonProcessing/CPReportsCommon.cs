@@ -19,6 +19,7 @@ using System.Web;
 using System.Web.UI;
 using System.Xml;
 using Belvovan.Core.Logic.DataContract;
+using galsaRio.Logic;
 using System.Linq;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using quaveRex.Logic.CommonProcessing;
@@ -598,7 +599,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                                     else
                                         if (columnName == "CURRENTUSER")
                                         {
-                                            string adjustedUsername = SPAccessCore.CoreSPCompatible.DeClaimName(null, xT.sCurrentUser);
+                                            string adjustedUsername = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, xT.sCurrentUser);
                                             dataRow[columnName] = adjustedUsername;
                                         }
 

@@ -8,7 +8,6 @@ using System.Data;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
 
 using Microsoft.SharePoint.Client;
@@ -17,12 +16,8 @@ using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Selection;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Logic;
-using Belvovan.CommonCore.Logic.Security;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Belvovan.SPObjects.SPFacade;
-using Belvovan.SPObjects.SPFacade.Service;
 
 using galsaRio.Logic;
 
