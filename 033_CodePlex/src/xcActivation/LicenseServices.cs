@@ -2,7 +2,6 @@ using Microsoft.Licensing;
 using System;
 using System.Configuration;
 using System.Windows.Forms;
-using Belvovan.CPUI;
 using System.Diagnostics;
 using Belvovan.CPCommon;
 using System.Threading;

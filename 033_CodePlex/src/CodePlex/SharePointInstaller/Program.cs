@@ -741,7 +741,7 @@ namespace CodePlex.SharePointInstaller
             SPFarm farm = null;
             try
             {
-                SPWebServiceCollection webServices;
+                SPServiceCollection webServices;
                 // ContentService is null when the local farm is not reachable, so no farm lookup
                 // is tried.
                 SPWebService webService = SPWebService.ContentService;
