@@ -12,5 +12,11 @@ namespace Microsoft.Licensing
         string PackageName { get; }
 
         string LicenseLevel { get; }
+
+        System.DateTime IssueDate { get; }
+
+        ILicenseFeatureCollection Features { get; }
+
+        System.Collections.Generic.IEnumerable<IFeatureRuntimeData> FeaturesRuntimeData { get; }
     }
 }

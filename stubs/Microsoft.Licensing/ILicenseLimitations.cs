@@ -7,6 +7,10 @@ namespace Microsoft.Licensing
     {
         DateTime ExpireDate { get; }
 
+        long TotalUsageLimit { get; }
+
+        long ConcurrentUsageLimit { get; }
+
         bool IsUnlimited(DateTime expireDate);
     }
 }

@@ -346,8 +346,8 @@ namespace xcClient
             if (isUsingEventLog)
             {
                 // update event log security
-                EventLogUtility.EventLogSecurityModifier.AddUserToEventLogCustomSD("ControlPoint", ApplicationServiceAccount, EventLogUtility.EventLogSecurityModifier.AccessType.All);
-                EventLogUtility.EventLogSecurityModifier.CreateSourceOrSubKeys("ControlPoint");
+                Belvovan.Core.Logic.CPLog.EventLogSecurityModifier.AddUserToEventLogCustomSD("ControlPoint", ApplicationServiceAccount, Belvovan.Core.Logic.CPLog.EventLogSecurityModifier.AccessType.All);
+                Belvovan.Core.Logic.CPLog.EventLogSecurityModifier.CreateSourceOrSubKeys("ControlPoint");
             }
         }
 
