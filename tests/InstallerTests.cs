@@ -133,20 +133,18 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void SilentInstallRunsTheWizardAndWritesTheSettingsList()
+        public void SilentInstallWritesTheConnectionStringAndOnlyModifyReplacesIt()
         {
-            ProgramRun run = null;
-            List<string> dialogs = Dialogs(() => run = Run("install+silent", "1.0", "false", "deployhelp", "pwd"));
-            Assert.Null(run.Thrown);
-            Assert.Empty(dialogs);
-            using (SPSite site = new SPSite(SampleFarm.Url))
-            using (SPWeb web = site.OpenWeb("cpconfig"))
+            List<string> dialogs = Dialogs(() =>
             {
-                string settings = "";
-                foreach (SPListItem item in web.Lists["ControlPoint Settings"].Items)
-                    settings += item.Title + "=" + item["Parameter Value"] + "\n";
-                Assert.Contains("xcAdminConnectionString=Data Source=127.0.0.1;Initial Catalog=xcAdmin;", settings);
-            }
+                Assert.Null(Run("install+silent", "1.0", "false", "deployhelp", "pwd").Thrown);
+                Run("config", "ControlPointServiceDBServer", "127.0.0.2");
+                Run("install+silent", "1.0", "false", "deployhelp", "pwd");
+            });
+            Assert.Empty(dialogs);
+            Assert.StartsWith("Data Source=127.0.0.1;Initial Catalog=xcAdmin;", ListSetting("xcAdminConnectionString"));
+            Dialogs(() => Run("modify+silent", "1.0", "false", "deployhelp", "pwd"));
+            Assert.StartsWith("Data Source=127.0.0.2;Initial Catalog=xcAdmin;", ListSetting("xcAdminConnectionString"));
         }
 
         [Fact]
@@ -159,6 +157,16 @@ namespace Belvovan.Tests
         private static ProgramRun Run(params string[] args)
         {
             return ProgramRun.Main(Asm, Type, args);
+        }
+
+        private static string ListSetting(string title)
+        {
+            using (SPSite site = new SPSite(SampleFarm.Url))
+            using (SPWeb web = site.OpenWeb("cpconfig"))
+                foreach (SPListItem item in web.Lists["ControlPoint Settings"].Items)
+                    if (item.Title == title)
+                        return (string)item["Parameter Value"];
+            return null;
         }
 
         private string Setting(string key)
