@@ -160,7 +160,10 @@ namespace Belvovan.SPAccessCore
 
         public void AddTaxonomyFieldValue(IxcCPTaxonomyFieldValue ixcCPTaxonomyFieldValue)
         {
-            tFieldValueCollection.Add((TaxonomyFieldValue)ixcCPTaxonomyFieldValue.WrappedObject);
+            // The client collection is filled from its text form: the values it has, then the added one.
+            string text = tFieldValueCollection.ToString();
+            string added = ((TaxonomyFieldValue)ixcCPTaxonomyFieldValue.WrappedObject).ToString();
+            tFieldValueCollection.PopulateFromLabelGuidPairs(string.IsNullOrEmpty(text) ? added : text + ";#" + added);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Belvovan.SPAccessCore
     using Belvovan.SPAccessCore.CPObjects.Classic;
     using Belvovan.SPAccessCore.Web_Services;
     using Belvovan.SPObjects;
+    using Microsoft.Office.RecordsManagement.Reporting;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Client;

@@ -27,7 +27,7 @@ namespace Microsoft.SharePoint.Client
         public bool CanBeDeleted { get { return Get<bool>(); } }
         public bool FromBaseType { get { return Get<bool>(); } }
         public string DefaultValue { get { return Get<string>(); } set { Set(value); } }
-        public string SchemaXml { get { return Get<string>(); } }
+        public string SchemaXml { get { return Get<string>(); } set { Set(value); } }
         public string Group { get { return Get<string>(); } }
         public void Update() { QueueUpdate(); }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }

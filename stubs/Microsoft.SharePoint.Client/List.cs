@@ -26,11 +26,11 @@ namespace Microsoft.SharePoint.Client
         public bool EnableModeration { get { return Get<bool>(); } set { Set(value); } }
         public bool EnableVersioning { get { return Get<bool>(); } set { Set(value); } }
         public bool ForceCheckout { get { return Get<bool>(); } set { Set(value); } }
-        public bool MultipleDataList { get { return Get<bool>(); } }
+        public bool MultipleDataList { get { return Get<bool>(); } set { Set(value); } }
         public string DefaultDisplayFormUrl { get { return Get<string>(); } }
         public string DefaultViewUrl { get { return Get<string>(); } }
-        public string DocumentTemplateUrl { get { return Get<string>(); } }
-        public string ImageUrl { get { return Get<string>(); } }
+        public string DocumentTemplateUrl { get { return Get<string>(); } set { Set(value); } }
+        public string ImageUrl { get { return Get<string>(); } set { Set(value); } }
         public string ParentWebUrl { get { return Get<string>(); } }
         public DraftVisibilityType DraftVersionVisibility { get { return Get<DraftVisibilityType>(); } set { Set(value); } }
         public string ValidationFormula { get { return Get<string>(); } set { Set(value); } }

@@ -8,13 +8,13 @@ namespace Microsoft.SharePoint.Client.Taxonomy
 {
     public class TaxonomyField : Field
     {
-        public Guid SspId { get { return Get<Guid>(); } }
-        public Guid TermSetId { get { return Get<Guid>(); } }
-        public Guid AnchorId { get { return Get<Guid>(); } }
-        public bool AllowMultipleValues { get { return Get<bool>(); } }
-        public bool Open { get { return Get<bool>(); } }
+        public Guid SspId { get { return Get<Guid>(); } set { Set(value); } }
+        public Guid TermSetId { get { return Get<Guid>(); } set { Set(value); } }
+        public Guid AnchorId { get { return Get<Guid>(); } set { Set(value); } }
+        public bool AllowMultipleValues { get { return Get<bool>(); } set { Set(value); } }
+        public bool Open { get { return Get<bool>(); } set { Set(value); } }
         public Guid TextField { get { return Get<Guid>(); } }
-        public bool UserCreated { get { return Get<bool>(); } }
+        public bool UserCreated { get { return Get<bool>(); } set { Set(value); } }
         public bool IsPathRendered { get { return Get<bool>(); } }
         public ClientResult<TaxonomyFieldValue> GetFieldValueAsTaxonomyFieldValue(string fieldValue)
         {

@@ -27,5 +27,10 @@ namespace Microsoft.SharePoint.Administration
 
         public IEnumerator<SPAlternateUrl> GetEnumerator() { return urls.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        private readonly System.Guid id = System.Guid.NewGuid();
+
+        /// <summary>The id of the web application's alternate access mapping collection.</summary>
+        public System.Guid Id { get { return id; } }
     }
 }

@@ -14,5 +14,13 @@ namespace Microsoft.SharePoint.Administration
 
         public IEnumerator<SPPolicy> GetEnumerator() { return policies.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        /// <summary>A policy for the user (no rights until role bindings are added).</summary>
+        public SPPolicy Add(string userName, string displayName)
+        {
+            SPPolicy policy = new SPPolicy(userName, displayName);
+            policies.Add(policy);
+            return policy;
+        }
     }
 }

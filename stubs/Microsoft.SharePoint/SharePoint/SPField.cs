@@ -100,7 +100,11 @@ namespace Microsoft.SharePoint
             ParentFields.Remove(this);
         }
 
-        public bool AllowDeletion { get; set; } = true;
+        public bool? AllowDeletion { get; set; } = true;
+        public string SourceId { get; set; } = "";
+        public bool? ShowInListSettings { get; set; } = true;
+        public bool Reorderable { get; set; } = true;
+        public string TypeShortDescription { get { return TypeAsString; } }
         public bool Sealed { get; set; }
 
         /// <summary>The column's definition as a Field element.</summary>

@@ -151,5 +151,14 @@ namespace Microsoft.SharePoint
         {
             fields.Remove(this[strName]);
         }
+
+        /// <summary>Adds the column the Field element describes; with addToDefaultView it shows in the list's default view.</summary>
+        public string AddFieldAsXml(string strSchemaXml, bool addToDefaultView, SPAddFieldOptions op)
+        {
+            string name = AddFieldAsXml(strSchemaXml);
+            if (addToDefaultView && List != null)
+                List.DefaultView.ViewFields.Add(name);
+            return name;
+        }
     }
 }

@@ -214,5 +214,11 @@ namespace Microsoft.SharePoint
         {
             return stored.Where(i => i.HasUniqueRoleAssignments).Select(i => new SPListItemInfo(i.ID)).ToList();
         }
+
+        /// <summary>The items the query selects, read through the named view's columns.</summary>
+        public SPListItemCollection GetItems(SPQuery query, string viewId)
+        {
+            return GetItems(query);
+        }
     }
 }

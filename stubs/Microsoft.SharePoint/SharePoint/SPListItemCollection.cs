@@ -64,5 +64,24 @@ namespace Microsoft.SharePoint
             }
             return table;
         }
+
+        public SPListItem this[Guid uniqueId]
+        {
+            get
+            {
+                SPListItem item = items.Find(i => i.UniqueId == uniqueId);
+                if (item == null) throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
+                return item;
+            }
+        }
+
+        /// <summary>A new item (a file or a folder named leafName) in the folder; it is saved by its Update.</summary>
+        public SPListItem Add(string folderUrl, SPFileSystemObjectType underlyingObjectType, string leafName)
+        {
+            SPListItem item = Add();
+            if (list.Fields.ContainsField("FileLeafRef")) item["FileLeafRef"] = leafName;
+            else if (list.Fields.ContainsField("Title")) item["Title"] = leafName;
+            return item;
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace Microsoft.SharePoint
             PagingInfo = pagingInfo;
         }
 
-        public string PagingInfo { get; private set; }
+        public string PagingInfo { get; set; }
 
         /// <summary>The id of the last item returned, read from the paging information.</summary>
         internal int LastId

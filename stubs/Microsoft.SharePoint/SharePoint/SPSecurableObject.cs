@@ -78,5 +78,11 @@ namespace Microsoft.SharePoint
                 }
             return new Microsoft.SharePoint.Utilities.SPPermissionInfo(found, EffectivePermissions(user));
         }
+
+        /// <summary>Gives the object its own assignments; clearSubscopes is taken as given (children keep theirs).</summary>
+        public virtual void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
+        {
+            BreakRoleInheritance(copyRoleAssignments);
+        }
     }
 }

@@ -87,5 +87,10 @@ namespace Microsoft.SharePoint
         {
             Remove(GetByID(id).LoginName);
         }
+
+        public void Remove(int index)
+        {
+            Remove(this[index].LoginName);
+        }
     }
 }

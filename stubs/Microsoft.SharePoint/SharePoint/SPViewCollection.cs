@@ -34,5 +34,15 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPView> GetEnumerator() { return views.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public SPView this[Guid guid]
+        {
+            get
+            {
+                SPView view = views.Find(v => v.ID == guid);
+                if (view == null) throw new ArgumentException("Value does not fall within the expected range.");
+                return view;
+            }
+        }
     }
 }

@@ -43,5 +43,12 @@ namespace Microsoft.SharePoint
             c.AddRange(names.ToArray());
             return c;
         }
+
+        public string this[int index] { get { return names[index]; } }
+
+        public void Add(SPField field)
+        {
+            Add(field.InternalName);
+        }
     }
 }
