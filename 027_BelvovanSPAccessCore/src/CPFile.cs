@@ -126,5 +126,10 @@ namespace Belvovan.SPAccessCore
             get{return this.spFile.CheckOutStatus.ToString();}
         }
 		
+
+        public void SaveBinary(byte[] file)
+        {
+            this.spFile.SaveBinary(file);
+        }
     }
 }

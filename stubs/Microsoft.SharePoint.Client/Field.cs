@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint.Client
         public bool Required { get { return Get<bool>(); } set { Set(value); } }
         public bool Indexed { get { return Get<bool>(); } set { Set(value); } }
         public bool EnforceUniqueValues { get { return Get<bool>(); } set { Set(value); } }
-        public bool Sealed { get { return Get<bool>(); } }
+        public bool Sealed { get { return Get<bool>(); } set { Set(value); } }
         public bool CanBeDeleted { get { return Get<bool>(); } }
         public bool FromBaseType { get { return Get<bool>(); } }
         public string DefaultValue { get { return Get<string>(); } set { Set(value); } }

@@ -65,6 +65,14 @@ namespace Belvovan.SPAccessCore.ClientOM
     {
         private WebTemplateCollection webtempcollection;
         private ClientContext context;
+
+        public CPWebTemplateCollectionClient(WebTemplateCollection templates)
+        {
+            webtempcollection = templates;
+            context = (ClientContext)templates.Context;
+            context.Load(templates);
+            context.ExecuteQuery();
+        }
         public Belvovan.SPObjects.IxcCPWebTemplate this[int iIndex]
         {
             get { return new CPWebTemplateClient(webtempcollection[iIndex]); }

@@ -658,7 +658,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                 }
                 catch (Exception ex)
                 {
-                    LoggingUtil.WriteTrace(TraceLevel.Error,"Could not load setting " + key + ": " + ex.ToString(), LoggingUtil.GeneralTraceSwitch,MsgId:103);
+                    LoggingUtil.WriteTrace(TraceLevel.Error,"Could not load setting " + key + ": " + ex.ToString(), LoggingUtil.GeneralTraceSwitch,errorId:103);
                 }
             }
 
@@ -677,7 +677,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             var rc = new Dictionary<string, SettingData>();
             string paramName, paramValue, paramDescription, paramNote;
 
-            if (File.Exists(filePath))
+            if (System.IO.File.Exists(filePath))
             {
                 XmlDocument setDoc = new XmlDocument();
                 setDoc.Load(filePath);
@@ -835,6 +835,95 @@ namespace Belvovan.SPAccessCore.ClientOM
                 }
             }
             return errors;
+        }
+
+        /// <summary>
+        /// Creates the Trace Switches list (switch name as Title, level as Value) holding the
+        /// switches of web.config, when the site has no such list yet.
+        /// </summary>
+        private static bool CreateTraceSwitchesList(Web oWeb, ClientContext context, string listName)
+        {
+            bool errors = false;
+            var configList = GetCPList(oWeb, context, listName, out errors);
+
+            if (!errors && configList == null)
+            {
+                try
+                {
+                    ListCreationInformation listCreationInformation = new ListCreationInformation();
+                    listCreationInformation.Title = listName;
+                    listCreationInformation.TemplateType = (int)ListTemplateType.GenericList;
+                    configList = oWeb.Lists.Add(listCreationInformation);
+                    configList.Fields.AddFieldAsXml("<Field Type=\"Text\" DisplayName=\"Value\" Name=\"Value\" StaticName=\"Value\" Required=\"FALSE\" />", true, AddFieldOptions.DefaultValue);
+                    context.ExecuteQuery();
+
+                    foreach (KeyValuePair<string, string> traceSwitch in GetSwitchesFromWebConfig())
+                    {
+                        ListItem item = configList.AddItem(new ListItemCreationInformation());
+                        item["Title"] = traceSwitch.Key;
+                        item["Value"] = traceSwitch.Value;
+                        item.Update();
+                    }
+                    context.ExecuteQuery();
+                }
+                catch (Exception ex)
+                {
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "Error occurred when attempting to create ControlPoint list " + listName + " : Message: " + ex.Message + " Trace: " + ex.StackTrace, SPAccessC.SPAccessSwitch);
+                    return true;
+                }
+            }
+            return errors;
+        }
+
+        /// <summary>
+        /// Looks for the menu library of earlier versions (Belvovan Menus). When it exists, the
+        /// menu files users added to it (those not shipped in menuFiles) are copied to
+        /// App_Data\ExistingMenus and named in existingMenusToBeDeleted, and the old library is
+        /// returned so that it can be deleted once they are uploaded again; else null.
+        /// </summary>
+        private static List CheckIfBelvovanMenusListExists(Web oWeb, string siteUrl, string userName, string password, ClientContext context, List<string> menuFiles, out List<string> existingMenusToBeDeleted)
+        {
+            existingMenusToBeDeleted = new List<string>();
+            bool error;
+            List oldList = GetCPList(oWeb, context, "Belvovan Menus", out error);
+            if (error || oldList == null)
+                return null;
+
+            ListItemCollection items = oldList.GetItems(CamlQuery.CreateAllItemsQuery());
+            context.Load(items, c => c.Include(i => i.File));
+            context.ExecuteQuery();
+
+            string folder = appDatapath + @"\ExistingMenus";
+            Directory.CreateDirectory(folder);
+            foreach (ListItem item in items)
+            {
+                Microsoft.SharePoint.Client.File file = item.File;
+                context.Load(file, f => f.Name, f => f.ServerRelativeUrl);
+                context.ExecuteQuery();
+                if (menuFiles.Contains(file.Name))
+                    continue;
+                FileInformation info = Microsoft.SharePoint.Client.File.OpenBinaryDirect(context, file.ServerRelativeUrl);
+                using (Stream target = System.IO.File.Create(folder + @"\" + file.Name))
+                {
+                    info.Stream.CopyTo(target);
+                }
+                existingMenusToBeDeleted.Add(file.Name);
+            }
+            return oldList;
+        }
+
+        /// <summary>
+        /// The items of the settings list; caml gives the query used. The site id is the site the
+        /// settings are read for (all items of the list).
+        /// </summary>
+        private static ListItemCollection GetListItems(List configList, out string caml, Guid SiteId)
+        {
+            CamlQuery query = CamlQuery.CreateAllItemsQuery();
+            caml = query.ViewXml;
+            ListItemCollection items = configList.GetItems(query);
+            configList.Context.Load(items);
+            configList.Context.ExecuteQuery();
+            return items;
         }
 
         /// <summary>
@@ -1060,7 +1149,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     throw; //// rethrow error - otherwise silenced by the catch block where exception is thrown
                 }
 
-                LoggingUtil.WriteTrace(TraceLevel.Error, "Could not upload file " + fullName + ": " + ex.ToString(), SPAccessC.SPAccessSwitch, MsgId: 104);
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Could not upload file " + fullName + ": " + ex.ToString(), SPAccessC.SPAccessSwitch, errorId: 104);
             }
 
             return file;

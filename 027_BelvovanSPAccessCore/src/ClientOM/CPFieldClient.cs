@@ -257,6 +257,33 @@ namespace Belvovan.SPAccessCore.ClientOM
 
                 return this.field.Sealed;
             }
+            set
+            {
+                this.field.Sealed = value;
+            }
+        }
+
+        /// <summary>
+        /// Whether the field may be deleted, as its schema says (no AllowDeletion attribute: null).
+        /// </summary>
+        public bool? AllowDeletion
+        {
+            get
+            {
+                System.Xml.XmlElement schema = new System.Xml.XmlDocument() { InnerXml = SchemaXml }.DocumentElement;
+                if (!schema.HasAttribute("AllowDeletion"))
+                    return null;
+                return string.Equals(schema.GetAttribute("AllowDeletion"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            }
+            set
+            {
+                System.Xml.XmlElement schema = new System.Xml.XmlDocument() { InnerXml = SchemaXml }.DocumentElement;
+                if (value.HasValue)
+                    schema.SetAttribute("AllowDeletion", value.Value ? "TRUE" : "FALSE");
+                else
+                    schema.RemoveAttribute("AllowDeletion");
+                SchemaXml = schema.OuterXml;
+            }
         }
         
         public Field GetField()

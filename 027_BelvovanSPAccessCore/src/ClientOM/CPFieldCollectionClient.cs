@@ -25,6 +25,29 @@ namespace Belvovan.SPAccessCore.ClientOM
                 /// </summary>
                 private List<Field> fieldList;
 
+        public CPFieldCollectionClient(FieldCollection fields)
+        {
+            this.fields = fields;
+            this.context = (ClientContext)fields.Context;
+            context.Load(fields);
+            context.ExecuteQuery();
+            this.fieldList = fields.ToList();
+        }
+
+        /// <summary>
+        /// Deletes the field with this title or internal name; no match does nothing.
+        /// </summary>
+        public void Delete(string strName)
+        {
+            Field field = fieldList.FirstOrDefault(f => f.Title == strName || f.InternalName == strName);
+            if (field != null)
+            {
+                field.DeleteObject();
+                context.ExecuteQuery();
+                fieldList.Remove(field);
+            }
+        }
+
         /// <summary>
         /// to <see cref="CPFieldClient"/>
         /// </summary>

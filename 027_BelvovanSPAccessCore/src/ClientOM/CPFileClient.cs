@@ -16,6 +16,24 @@ namespace Belvovan.SPAccessCore.ClientOM
             this.file = file;
         }
 
+        public System.IO.Stream OpenBinaryStream()
+        {
+            return new System.IO.MemoryStream(OpenBinary(), false);
+        }
+
+        /// <summary>
+        /// Replaces the content of the file.
+        /// </summary>
+        public void SaveBinary(byte[] content)
+        {
+            file.Context.Load(file, f => f.ServerRelativeUrl);
+            file.Context.ExecuteQuery();
+            using (System.IO.MemoryStream stream = new System.IO.MemoryStream(content))
+            {
+                File.SaveBinaryDirect((ClientContext)file.Context, file.ServerRelativeUrl, stream, true);
+            }
+        }
+
         public byte[] OpenBinary()
         {
             // Returns a ClientResult whose stream is only filled after ExecuteQuery.

@@ -294,5 +294,10 @@ namespace Belvovan.SPAccessCore.ClientOM
                 return parent.ID;
             }
         }
+
+        public List<IxcCPFolder> SubFolders
+        {
+            get { return GetSubFolders(); }
+        }
     }
 }

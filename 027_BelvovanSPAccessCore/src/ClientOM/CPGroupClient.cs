@@ -365,6 +365,19 @@ namespace Belvovan.SPAccessCore.ClientOM
 			this.parentWeb = parentWeb;
 		}
 
+		/// <summary>
+		/// The site groups of the web.
+		/// </summary>
+		public CPGroupCollectionClient(Microsoft.SharePoint.Client.ClientContext context, CPWebClient parentWeb)
+		{
+			this.context = context;
+			this.parentWeb = parentWeb;
+			this.clientGroups = parentWeb.GetSharePointObject().SiteGroups;
+			context.Load(clientGroups);
+			context.ExecuteQuery();
+			this.groups = clientGroups.Select(g => new CPGroupClient(g)).ToList();
+		}
+
 		#region IxcCPGroupCollection Members
 
 		public IxcCPGroup this[string name]

@@ -495,6 +495,74 @@ namespace Belvovan.SPAccessCore.ClientOM
             GetFolderItems(folder, string.Empty, callback);
         }
 
+        /// <summary>
+        /// The items the query selects; while ProcessOnlyItemsWithUniquePermissions is set, only
+        /// those with permissions of their own.
+        /// </summary>
+        public IxcCPListItemCollection GetItems(IxcCPQuery query)
+        {
+            ListItemCollection items = list.GetItems(((CPQueryClient)query).GetQuery());
+            context.Load(items, c => c.Include(i => i.Id, i => i.HasUniqueRoleAssignments));
+            context.ExecuteQuery();
+            if (ProcessOnlyItemsWithUniquePermissions)
+            {
+                List<int> unique = items.Where(i => i.HasUniqueRoleAssignments).Select(i => i.Id).ToList();
+                CamlQuery byId = new CamlQuery();
+                byId.ViewXml = "<View Scope=\"RecursiveAll\"><Query><Where>" + (unique.Count == 0
+                    ? "<Eq><FieldRef Name=\"ID\" /><Value Type=\"Counter\">0</Value></Eq>"
+                    : "<In><FieldRef Name=\"ID\" /><Values>" + string.Concat(unique.Select(id => "<Value Type=\"Counter\">" + id + "</Value>")) + "</Values></In>")
+                    + "</Where></Query></View>";
+                items = list.GetItems(byId);
+                context.Load(items);
+                context.ExecuteQuery();
+            }
+            return new CPListItemCollectionClient(context, items, this);
+        }
+
+        /// <summary>
+        /// Hands the items of the folder (those the CAML query string selects, or all) to the
+        /// callback, a page of LISTITEMSPERPAGE (default 100) at a time.
+        /// </summary>
+        public void GetFolderItems(IxcCPFolder folder, string queryString, Action<IxcCPListItemCollection> callback)
+        {
+            uint perPage = 0;
+            uint.TryParse(galsaRio.Logic.CoreCommon.getAppSettings("LISTITEMSPERPAGE"), out perPage);
+            CamlQuery query = new CamlQuery();
+            query.FolderServerRelativeUrl = folder.URL;
+            query.ViewXml = "<View><Query>" + (queryString ?? string.Empty) + "</Query><RowLimit>" + (perPage > 0 ? perPage : 100) + "</RowLimit></View>";
+            do
+            {
+                ListItemCollection items = list.GetItems(query);
+                context.Load(items);
+                context.ExecuteQuery();
+                if (items.Count > 0)
+                    callback(new CPListItemCollectionClient(context, items, this));
+                query.ListItemCollectionPosition = items.ListItemCollectionPosition;
+            } while (query.ListItemCollectionPosition != null);
+        }
+
+        public List<IxcCPView> GetViews()
+        {
+            EnsureProperty("Views", Property.Views);
+            return list.Views.Select(v => (IxcCPView)new CPViewClient(v)).ToList();
+        }
+
+        /// <summary>
+        /// The folders of the list, at any depth.
+        /// </summary>
+        public IxcCPListItemCollection Folders
+        {
+            get
+            {
+                CamlQuery query = new CamlQuery();
+                query.ViewXml = "<View Scope=\"RecursiveAll\"><Query><Where><Eq><FieldRef Name=\"FSObjType\" /><Value Type=\"Integer\">1</Value></Eq></Where></Query></View>";
+                ListItemCollection items = list.GetItems(query);
+                context.Load(items);
+                context.ExecuteQuery();
+                return new CPListItemCollectionClient(context, items, this);
+            }
+        }
+
 
 
         #region All the properties that are not available in CSOM move it to server code in item action

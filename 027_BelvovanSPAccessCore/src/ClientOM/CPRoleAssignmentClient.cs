@@ -29,6 +29,19 @@ namespace Belvovan.SPAccessCore.ClientOM
             
         }
 
+        /// <summary>
+        /// The permission levels the assignment gives.
+        /// </summary>
+        public IxcRoleDefinitionBindingCollection RoleDefinitionBindings
+        {
+            get
+            {
+                context.Load(roleAssignment.RoleDefinitionBindings);
+                context.ExecuteQuery();
+                return new CPRoleDefinitionBindingCollectionClient(context, roleAssignment.RoleDefinitionBindings);
+            }
+        }
+
         public Belvovan.SPObjects.IxcPrincipal Member
         {
             get 

@@ -19,6 +19,20 @@ namespace Belvovan.SPAccessCore.ClientOM
         private CPWebClient parentWeb;
         private clientOM.ClientContext context;
 
+        /// <summary>
+        /// The role assignments of a web, list or item (parent), loaded with their members and
+        /// bindings; parentWeb is the web the members are resolved in.
+        /// </summary>
+        public CPRoleAssignmentCollectionClient(clientOM.RoleAssignmentCollection roleAssignments, IxcSecurableObject parent, CPWebClient parentWeb)
+        {
+            this.roleACollection = roleAssignments;
+            this.parent = parent;
+            this.parentWeb = parentWeb;
+            this.context = (clientOM.ClientContext)roleAssignments.Context;
+            context.Load(roleAssignments);
+            context.ExecuteQuery();
+        }
+
         override public clientOM.RoleAssignmentCollection GetSharePointObject()
         {
             return roleACollection;

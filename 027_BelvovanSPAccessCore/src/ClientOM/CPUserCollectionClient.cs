@@ -25,6 +25,27 @@ namespace Belvovan.SPAccessCore.ClientOM
             iUsers = users;
         }
 
+        /// <summary>
+        /// The users of a user collection (a group's, or a web's site users), each with the web
+        /// as its parent.
+        /// </summary>
+        public CPUserCollectionClient(UserCollection users, CPWebClient parentWeb)
+        {
+            usersCollection = users;
+            context = (ClientContext)users.Context;
+            context.Load(users);
+            context.ExecuteQuery();
+            iUsers = users.Select(u => (IxcCPUser)new CPUserClient(u, parentWeb)).ToList();
+        }
+
+        /// <summary>
+        /// Every user of the site collection the web belongs to.
+        /// </summary>
+        public CPUserCollectionClient(Web web)
+            : this(web.SiteUsers, new CPWebClient((ClientContext)web.Context, web))
+        {
+        }
+
         public void RemoveByID(int id)
         {
             // An ID, login or e-mail with no match returns null from Find, and removal then does

@@ -1277,5 +1277,42 @@ namespace Belvovan.SPAccessCore.ClientOM
 			roleDefs.Add((IxcRoleDefinition)new CPRoleDefinitionClient(r));
 		}
 		#endregion
+
+		/// <summary>
+		/// The lists of the web.
+		/// </summary>
+		public virtual IxcCPListCollection Lists
+		{
+			get
+			{
+				EnsureProperty("Lists", website => website.Lists);
+				return new CPListCollectionClient(context, web.Lists);
+			}
+		}
+
+		/// <summary>
+		/// The permission levels of the web, read once.
+		/// </summary>
+		public virtual List<IxcRoleDefinition> RoleDefinitions
+		{
+			get
+			{
+				if (roleDefs == null)
+				{
+					roleDefs = new List<IxcRoleDefinition>();
+					EnsureProperty("RoleDefinitions", website => website.RoleDefinitions);
+					web.RoleDefinitions.ForEach<RoleDefinition>(fu);
+				}
+				return roleDefs;
+			}
+		}
+
+		/// <summary>
+		/// Loads the sub webs of the web (once).
+		/// </summary>
+		private void LoadWebs()
+		{
+			EnsureProperty("Webs", website => website.Webs);
+		}
 	}
 }

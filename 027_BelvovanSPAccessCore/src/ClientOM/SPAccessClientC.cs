@@ -435,6 +435,18 @@ namespace Belvovan.SPAccessCore.ClientOM
             context.ExecuteQuery();
         }
 
+        /// <summary>
+        /// Every item of the list.
+        /// </summary>
+        private static ListItemCollection GetAllListItems(ClientContext context, List list)
+        {
+            CamlQuery query = CamlQuery.CreateAllItemsQuery();
+            ListItemCollection items = list.GetItems(query);
+            context.Load(items);
+            context.ExecuteQuery();
+            return items;
+        }
+
         private static ListItem GetListItem(ClientContext context, List configList, string key)
         {
             ListItemCollection settingItems = GetAllListItems(context, configList);
