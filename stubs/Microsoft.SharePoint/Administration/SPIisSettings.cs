@@ -13,5 +13,10 @@ namespace Microsoft.SharePoint.Administration
 
         public DirectoryInfo Path { get; set; }
         public string ServerComment { get; set; }
+
+        private readonly System.Collections.Generic.List<SPAuthenticationProvider> claimsProviders = new System.Collections.Generic.List<SPAuthenticationProvider> { new SPWindowsAuthenticationProvider() };
+
+        /// <summary>How users of the zone sign in (Windows unless providers are added).</summary>
+        public System.Collections.Generic.ICollection<SPAuthenticationProvider> ClaimsAuthenticationProviders { get { return claimsProviders; } }
     }
 }

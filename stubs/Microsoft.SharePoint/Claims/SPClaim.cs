@@ -8,9 +8,20 @@ namespace Microsoft.SharePoint.Administration.Claims
         {
             Value = value;
             OriginalIssuer = originalIssuer;
+            ClaimType = claimType;
+            ValueType = valueType;
         }
 
         public string Value { get; private set; }
         public string OriginalIssuer { get; private set; }
+
+        public string ClaimType { get; private set; }
+        public string ValueType { get; private set; }
+
+        /// <summary>The claim as an encoded login ("i:0#.w|domain\user").</summary>
+        public string ToEncodedString()
+        {
+            return SPClaimProviderManager.Local.EncodeClaim(this);
+        }
     }
 }

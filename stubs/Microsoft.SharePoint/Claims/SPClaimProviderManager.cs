@@ -37,5 +37,31 @@ namespace Microsoft.SharePoint.Administration.Claims
         {
             return value != null && Regex.IsMatch(value, @"^[ic]:0[^|]{3,4}\|");
         }
+
+        private readonly System.Collections.Generic.List<SPClaimProviderDefinition> claimProviders = new System.Collections.Generic.List<SPClaimProviderDefinition>
+        {
+            new SPClaimProviderDefinition("AD", "Active Directory"),
+            new SPClaimProviderDefinition("Forms", "Forms Auth")
+        };
+        private readonly System.Collections.Generic.List<SPTrustedClaimProvider> trustedClaimProviders = new System.Collections.Generic.List<SPTrustedClaimProvider>();
+
+        /// <summary>The claim providers of the farm.</summary>
+        public System.Collections.Generic.ICollection<SPClaimProviderDefinition> ClaimProviders { get { return claimProviders; } }
+
+        /// <summary>The trusted identity providers (ADFS ...) the farm knows; none unless added.</summary>
+        public System.Collections.Generic.ICollection<SPTrustedClaimProvider> TrustedClaimProviders { get { return trustedClaimProviders; } }
+
+        /// <summary>The claim of a login (a Windows logon name for the user identifier types).</summary>
+        public SPClaim ConvertIdentifierToClaim(string identifier, SPIdentifierTypes identifierType)
+        {
+            if (IsEncodedClaim(identifier)) return DecodeClaim(identifier);
+            return new SPClaim(SPClaimTypes.UserLogonName, identifier, SPClaimValueTypes.String, SPOriginalIssuers.Format(SPOriginalIssuerType.Windows));
+        }
+
+        /// <summary>The login an encoded claim stands for ("i:0#.w|domain\user": "domain\user").</summary>
+        public string ConvertClaimToIdentifier(string encodedClaim)
+        {
+            return IsEncodedClaim(encodedClaim) ? DecodeClaim(encodedClaim).Value : encodedClaim;
+        }
     }
 }

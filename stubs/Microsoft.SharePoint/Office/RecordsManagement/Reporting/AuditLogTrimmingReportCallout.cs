@@ -8,7 +8,7 @@ namespace Microsoft.Office.RecordsManagement.Reporting
     {
         private const string Key = "_auditlogreportstoragelocation";
 
-        public static string GetAuditReportStorageLocation(SPSite site)
+        public static string GetAuditReportStorageLocationUrl(SPSite site)
         {
             object value = site.RootWeb.AllProperties[Key];
             return value == null ? string.Empty : value.ToString();
