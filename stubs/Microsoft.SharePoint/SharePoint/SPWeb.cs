@@ -393,5 +393,7 @@ namespace Microsoft.SharePoint
         {
             return GetAvailableWebTemplates(lcid);
         }
+        private SPRegionalSettings regionalSettings;
+        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
     }
 }
