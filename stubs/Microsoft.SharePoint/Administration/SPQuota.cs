@@ -5,5 +5,8 @@ namespace Microsoft.SharePoint.Administration
     public class SPQuota
     {
         public long StorageMaximumLevel { get; set; }
+
+        /// <summary>The storage at which the owners are warned, in bytes (0: no warning).</summary>
+        public long StorageWarningLevel { get; set; }
     }
 }

@@ -54,5 +54,20 @@ namespace Microsoft.SharePoint
             public string SourceName;
             public string EventData;
         }
+
+        /// <summary>The entries the query asks for, oldest first.</summary>
+        public SPAuditEntryCollection GetEntries(SPAuditQuery query)
+        {
+            List<SPAuditEntry> found = new List<SPAuditEntry>();
+            foreach (Entry e in entries)
+            {
+                if (query != null && !query.Matches(e.Occurred, e.EventType))
+                    continue;
+                if (query != null && query.RowLimit > 0 && found.Count >= query.RowLimit)
+                    break;
+                found.Add(new SPAuditEntry { Occurred = e.Occurred, Event = e.EventType, SourceName = e.SourceName, EventData = e.EventData, UserId = -1 });
+            }
+            return new SPAuditEntryCollection(found);
+        }
     }
 }

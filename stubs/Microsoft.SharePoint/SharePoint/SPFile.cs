@@ -65,5 +65,9 @@ namespace Microsoft.SharePoint
             if (Item != null) Item.Delete();
             else folder.Files.Remove(this);
         }
+
+        /// <summary>The earlier versions of the file; the stand-in keeps none, SaveBinary replaces the content.</summary>
+        public SPFileVersionCollection Versions { get { return versions ?? (versions = new SPFileVersionCollection()); } }
+        private SPFileVersionCollection versions;
     }
 }

@@ -140,5 +140,9 @@ namespace Microsoft.SharePoint
         public SPAudit Audit { get { return SPAudit.For("list:" + ID); } }
 
         public bool MultipleDataList { get; set; }
+
+        /// <summary>Whether the list keeps versions of its items, and minor (draft) versions too.</summary>
+        public bool EnableVersioning { get; set; }
+        public bool EnableMinorVersions { get; set; }
     }
 }

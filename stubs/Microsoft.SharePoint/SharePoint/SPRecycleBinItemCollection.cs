@@ -11,5 +11,14 @@ namespace Microsoft.SharePoint
         public void DeleteAll()
         {
         }
+
+        private readonly System.Collections.Generic.List<SPRecycleBinItem> items = new System.Collections.Generic.List<SPRecycleBinItem>();
+
+        public int Count { get { return items.Count; } }
+
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
     }
 }

@@ -43,5 +43,15 @@ namespace Microsoft.SharePoint
         public void Update()
         {
         }
+
+        /// <summary>The alerts this user gets.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                SPUser me = this;
+                return new SPAlertCollection(a => a.User != null && a.User.ID == me.ID && string.Equals(a.User.LoginName, me.LoginName, System.StringComparison.OrdinalIgnoreCase), me);
+            }
+        }
     }
 }
