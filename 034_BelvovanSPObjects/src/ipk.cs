@@ -79,9 +79,6 @@ namespace Belvovan.SPObjects
         SecRoleBindInherit = 39,
         SecRoleBindBreakInherit = 40,
         EventsDeleted = 50,
-        // Permission changes made by the product's tasks: inheritance reset and broken.
-        TaskPermissionReset = SecRoleBindInherit,
-        TaskPermissionBreakRole = SecRoleBindBreakInherit,
         /// <summary>
         /// Custom sits well apart at 100, leaving room below it for more built-in kinds.
         /// </summary>

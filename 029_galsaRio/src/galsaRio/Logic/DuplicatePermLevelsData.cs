@@ -25,9 +25,7 @@ namespace galsaRio.Logic
             [EnumMember]
             BreakInheritance,
             [EnumMember]
-            AddToRootSite,
-            // The names the operation uses for the same choices.
-            DoNotBreak = DoNotBreakInheritance, BreakOnlyCurrent = BreakInheritance, BreakAll = AddToRootSite
+            AddToRootSite
         }
         public bool Override { get; set; }
         public LevelBehavior InheritBehavior { get; set; }

@@ -7,7 +7,10 @@ using System.Xml.Serialization;
 using System.Security.Principal;
 namespace galsaRio.Logic
 {
-    public enum SPLevel { NOTSET, FARM, SERVER, WAP, SITE, WEB, USER, GROUP, LIST, ITEM, Administrator }
+    public enum SPLevel { NOTSET, FARM, SERVER, WAP, SITE, WEB, USER, GROUP, LIST, ITEM, Administrator,
+        // Levels of their own, after the ones above so that those keep their values.
+        FOLDER, SPFile, WEBPART, CONTENTDB, JOB, VISITOR, Permission, CONFIGURATION, ALLSITECOLLECTIONS, Alerts,
+        sgpUserLevel, sgpGroupLevel, LISTITEMSITEMS, PropertySite, spLevel_ReadOnly, CLOUD, AdminCenter, SPRoot }
     [DataContract]
     public enum SPHierarchyLevel { [EnumMember] NONE, [EnumMember] FARM, [EnumMember] WAP, [EnumMember] SITE, [EnumMember] WEB, [EnumMember] LIST, [EnumMember] LIB }
 
@@ -50,12 +53,7 @@ namespace galsaRio.Logic
         [EnumMember]
         MajorAndMinorVersions,
         [EnumMember]
-        AnyVersioning,
-        // The names the operations use for the same settings.
-        None = NoVersioning, NoVersions = NoVersioning, NO_VERSIONS = NoVersioning,
-        Major = MajorVersions, MAJOR_VERSIONS = MajorVersions,
-        MajorsAndMinors = MajorAndMinorVersions, MAJOR_AND_MINOR_VERSIONS = MajorAndMinorVersions,
-        MajorOrMinorVersions = AnyVersioning, MAJOR_VERSIONS_OR_MAJOR_AND_MINOR_VERSIONS = AnyVersioning
+        AnyVersioning
     }
 
     public enum WorkflowHierarchyLevel { List, List_ContentType, Web, Web_ContentType, Web_List, Subsite_Web, Subsite_List }

@@ -1070,7 +1070,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     if (renewRow)
                     {
-                        workRow = trv.RenewRowSimple(workRow, SPLevel.file);
+                        workRow = trv.RenewRowSimple(workRow, SPLevel.SPFile);
                     }
                     else
                     {

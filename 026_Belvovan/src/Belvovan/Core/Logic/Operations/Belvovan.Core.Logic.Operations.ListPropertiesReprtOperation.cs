@@ -113,19 +113,19 @@ namespace Belvovan.Core.Logic.Operations
 
                 switch (value.Value)
                 {
-                    case global::galsaRio.Logic.VersionHistoryType.NO_VERSIONS:
+                    case global::galsaRio.Logic.VersionHistoryType.NoVersioning:
                         _enableMajorVersions = false;
                         _enableMinorVersions = false;
                         _enableMajorOrMinorVersions = false;
                         break;
 
-                    case global::galsaRio.Logic.VersionHistoryType.MAJOR_VERSIONS:
+                    case global::galsaRio.Logic.VersionHistoryType.MajorVersions:
                         _enableMajorVersions = true;
                         _enableMinorVersions = false;
                         _enableMajorOrMinorVersions = false;
                         break;
 
-                    case global::galsaRio.Logic.VersionHistoryType.MAJOR_AND_MINOR_VERSIONS:
+                    case global::galsaRio.Logic.VersionHistoryType.MajorAndMinorVersions:
                         _enableMajorVersions = true;
                         _enableMinorVersions = true;
                         _enableMajorOrMinorVersions = false;
@@ -133,7 +133,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     // Only the "either" flag is set here. The major and minor flags keep their
                     // earlier values, but validation ignores them while this flag is true.
-                    case global::galsaRio.Logic.VersionHistoryType.MAJOR_VERSIONS_OR_MAJOR_AND_MINOR_VERSIONS:
+                    case global::galsaRio.Logic.VersionHistoryType.AnyVersioning:
                         _enableMajorOrMinorVersions = true;
                         break;
                 }
@@ -195,7 +195,7 @@ namespace Belvovan.Core.Logic.Operations
 
 
                 trv.TraverseFarmbyTypeGuid(
-                    SPLevel.List, this, "LISTPROPERTIESREPORT", arRTFNO, string.Empty,
+                    SPLevel.LIST, this, "LISTPROPERTIESREPORT", arRTFNO, string.Empty,
                     commonSelection.guid.ToString(), (string)commonSelection.type, false);
 
                 // When Check42Many reports the table as too large, the first row's WEB_URL is set
@@ -313,14 +313,14 @@ namespace Belvovan.Core.Logic.Operations
             // Maps the list's flags to a version type: versioning off gives NO_VERSIONS,
             // versioning without minor versions gives MAJOR, and both gives MAJOR_AND_MINOR. It
             // never yields the "either" value.
-            VersionHistoryType versioningType = global::galsaRio.Logic.VersionHistoryType.NO_VERSIONS;
+            VersionHistoryType versioningType = global::galsaRio.Logic.VersionHistoryType.NoVersioning;
             if (list.EnableVersioning && !list.EnableMinorVersions)
             {
-                versioningType = global::galsaRio.Logic.VersionHistoryType.MAJOR_VERSIONS;
+                versioningType = global::galsaRio.Logic.VersionHistoryType.MajorVersions;
             }
             else if (list.EnableVersioning && list.EnableMinorVersions)
             {
-                versioningType = global::galsaRio.Logic.VersionHistoryType.MAJOR_AND_MINOR_VERSIONS;
+                versioningType = global::galsaRio.Logic.VersionHistoryType.MajorAndMinorVersions;
             }
 
             string templateName = string.Empty;

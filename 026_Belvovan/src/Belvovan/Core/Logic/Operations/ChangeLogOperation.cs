@@ -100,12 +100,12 @@ namespace Belvovan.Core.Logic.Operations
                     IxcCPSite spsite = web.Site;
 
                     bool isSiteScope = getSCdata && web.IsRootWeb;
-                    SPLevel theLevel = SPLevel.SPItem;
+                    SPLevel theLevel = SPLevel.ITEM;
                     if (isSiteScope)
                     {
                         scope = SPChangeCollection.CollectionScope.Site;
                         guid = web.Site.ID;
-                        theLevel = SPLevel.SPWeb;
+                        theLevel = SPLevel.WEB;
                     }
 
                     DateTime useDateStart = trv.asOfDate;

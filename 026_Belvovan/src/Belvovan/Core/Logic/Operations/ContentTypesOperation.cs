@@ -477,7 +477,7 @@ namespace Belvovan.Core.Logic.Operations
         private void writeWorkRow(ref DataRow workRow)
         {
 
-            trv.RenewRow(workRow, SPLevel.Site);
+            trv.RenewRow(workRow, SPLevel.SITE);
             DataRow newRow = workRow.Table.NewRow();
             trv.CloneRow(ref workRow, ref newRow);
             workRow["GROUP"] = "";

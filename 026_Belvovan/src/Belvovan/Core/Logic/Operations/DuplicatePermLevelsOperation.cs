@@ -65,9 +65,9 @@ namespace Belvovan.Core.Logic.Operations
 
         private void setRoleDef(DuplicatePermLevelsData data, SPWeb webTarget)
         {
-            DuplicatePermLevelsData.LevelBehavior DoNotBreak = DuplicatePermLevelsData.LevelBehavior.DoNotBreak;
-            DuplicatePermLevelsData.LevelBehavior BreakOnlyCurrent = DuplicatePermLevelsData.LevelBehavior.BreakOnlyCurrent;
-            DuplicatePermLevelsData.LevelBehavior BreakAll = DuplicatePermLevelsData.LevelBehavior.BreakAll;
+            DuplicatePermLevelsData.LevelBehavior DoNotBreak = DuplicatePermLevelsData.LevelBehavior.DoNotBreakInheritance;
+            DuplicatePermLevelsData.LevelBehavior BreakOnlyCurrent = DuplicatePermLevelsData.LevelBehavior.BreakInheritance;
+            DuplicatePermLevelsData.LevelBehavior BreakAll = DuplicatePermLevelsData.LevelBehavior.AddToRootSite;
             // The caller's AllowUnsafeUpdates value is restored on every exit path.
             bool store = webTarget.AllowUnsafeUpdates;
             webTarget.AllowUnsafeUpdates = true;
@@ -200,7 +200,7 @@ namespace Belvovan.Core.Logic.Operations
         private static string BreakInheritance(DuplicatePermLevelsData data, SPWeb webTarget)
         {
             string result = "";
-            if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.BreakOnlyCurrent && !webTarget.IsRootWeb)
+            if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.BreakInheritance && !webTarget.IsRootWeb)
             {
                 // Copies the inherited role definitions and assignments onto this web before it
                 // stops inheriting.

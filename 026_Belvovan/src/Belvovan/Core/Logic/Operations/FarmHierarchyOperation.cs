@@ -84,9 +84,9 @@ namespace Belvovan.Core.Logic.Operations
                     if (!spListItem.HasUniqueRoleAssignments) return;
                 }
 
-                row1 = trv.RenewRow(row1, SPLevel.SPListItem);
+                row1 = trv.RenewRow(row1, SPLevel.ITEM);
 
-                row1["LEVEL"] = SPLevel.Item.ToString();
+                row1["LEVEL"] = SPLevel.ITEM.ToString();
                 row1["ITEMID"] = spListItem.Id.ToString();
                 
                 // Example: "/Docs/A/file.txt" becomes "Docs/A/file.txt" and then "Docs/A". A URL

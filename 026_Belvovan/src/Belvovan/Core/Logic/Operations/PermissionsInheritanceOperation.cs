@@ -93,7 +93,7 @@ namespace Belvovan.Core.Logic.Operations
                         list.GetFolderItems(list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
                 }
             writeTasklog = true;
-            WriteTaskDetail(strRestore + " for lists and list items", web, CPAuditEventType.TaskPermissionReset);
+            WriteTaskDetail(strRestore + " for lists and list items", web, CPAuditEventType.SecRoleBindInherit);
         }
 
         [Obsolete]
@@ -166,7 +166,7 @@ namespace Belvovan.Core.Logic.Operations
                         list.GetFolderItems(list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
                 }
                 writeTasklog = true;
-                WriteTaskDetail((data.blnRestore ? strRestore : data.blnCopy ? strBrkCopy : strBrkLeave) + " for list" + (listNode.AllChildren ? " and " + itemCounter + " list items" : ""), list, CPAuditEventType.TaskPermissionReset);
+                WriteTaskDetail((data.blnRestore ? strRestore : data.blnCopy ? strBrkCopy : strBrkLeave) + " for list" + (listNode.AllChildren ? " and " + itemCounter + " list items" : ""), list, CPAuditEventType.SecRoleBindInherit);
             }
 
             // itemCounter and listNode are per-list state kept in fields; clearing them stops the
@@ -199,7 +199,7 @@ namespace Belvovan.Core.Logic.Operations
                             host.BreakRoleInheritance(true);
                             host.AllowUnsafeUpdates = true;
                             if (op != null)
-                                op.WriteTaskDetail(strBrkWeb, host, CPAuditEventType.TaskPermissionBreakRole);
+                                op.WriteTaskDetail(strBrkWeb, host, CPAuditEventType.SecRoleBindBreakInherit);
                         }
                     }
                     else if (!host.HasUniqueRoleAssignments)
@@ -215,7 +215,7 @@ namespace Belvovan.Core.Logic.Operations
                     host.ResetRoleInheritance();
 
                     if (op != null)
-                        op.WriteTaskDetail((strRestore) + (host.SPSecurableObject is SPWeb ? " including lists and items" : string.Empty), host, CPAuditEventType.TaskPermissionReset);
+                        op.WriteTaskDetail((strRestore) + (host.SPSecurableObject is SPWeb ? " including lists and items" : string.Empty), host, CPAuditEventType.SecRoleBindInherit);
                 }
                 else if (blnBreak)
                 {
@@ -233,7 +233,7 @@ namespace Belvovan.Core.Logic.Operations
                         host.BreakRoleInheritance(false);
 
                     if (op != null)
-                        op.WriteTaskDetail(blnCopy ? strBrkCopy : strBrkLeave, host, CPAuditEventType.TaskPermissionBreakRole);
+                        op.WriteTaskDetail(blnCopy ? strBrkCopy : strBrkLeave, host, CPAuditEventType.SecRoleBindBreakInherit);
                 }
             }
             catch (Exception ex)
@@ -320,7 +320,7 @@ namespace Belvovan.Core.Logic.Operations
 
             writeTasklog = false;
             data = (trv.ActionData as xcPermissionsInheritanceData);
-            CPAuditEventType auditEvent = data.blnRestore ? CPAuditEventType.TaskPermissionReset : CPAuditEventType.TaskPermissionBreakRole;
+            CPAuditEventType auditEvent = data.blnRestore ? CPAuditEventType.SecRoleBindInherit : CPAuditEventType.SecRoleBindBreakInherit;
             // 39-reset, 40-break
 
             if (!ManagePermissionsIneritance(list, trv))
@@ -455,7 +455,7 @@ namespace Belvovan.Core.Logic.Operations
                             if (webObject != null)
                                 webObject.AllowUnsafeUpdates = true;
                             if (op != null)
-                                op.WriteTaskDetail(strBrkWeb, host, CPAuditEventType.TaskPermissionBreakRole);
+                                op.WriteTaskDetail(strBrkWeb, host, CPAuditEventType.SecRoleBindBreakInherit);
                         }
                     }
                     else if (!host.HasUniqueRoleAssignments)
@@ -470,7 +470,7 @@ namespace Belvovan.Core.Logic.Operations
                     host.ResetRoleInheritance();
 
                     if (op != null)
-                        op.WriteTaskDetail((strRestore) + (host is IxcCPWeb ? " including lists and items" : string.Empty), host, CPAuditEventType.TaskPermissionReset);
+                        op.WriteTaskDetail((strRestore) + (host is IxcCPWeb ? " including lists and items" : string.Empty), host, CPAuditEventType.SecRoleBindInherit);
                 }
                 else if (blnBreak)
                 {
@@ -492,7 +492,7 @@ namespace Belvovan.Core.Logic.Operations
                         host.BreakRoleInheritance(false);
 
                     if (op != null)
-                        op.WriteTaskDetail(blnCopy ? strBrkCopy : strBrkLeave, host, CPAuditEventType.TaskPermissionBreakRole);
+                        op.WriteTaskDetail(blnCopy ? strBrkCopy : strBrkLeave, host, CPAuditEventType.SecRoleBindBreakInherit);
                 }
             }
             catch (Exception ex)
@@ -542,7 +542,7 @@ namespace Belvovan.Core.Logic.Operations
                 }
 
             writeTasklog = true;
-            WriteTaskDetail(strRestore + " for lists and list items", web, CPAuditEventType.TaskPermissionReset);
+            WriteTaskDetail(strRestore + " for lists and list items", web, CPAuditEventType.SecRoleBindInherit);
         }
         #endregion
         #endregion

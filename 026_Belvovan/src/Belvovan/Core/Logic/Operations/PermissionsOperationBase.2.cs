@@ -69,7 +69,7 @@ namespace Belvovan.Core.Logic.Operations
                     lstloggedInUserADGroup = lstloggedInUserADGroup.ConvertAll(d => d.ToLower());
                 }
             }
-            bool isSubWeb = (int)trv.currLevel >= (int)SPLevel.Web;
+            bool isSubWeb = (int)trv.currLevel >= (int)SPLevel.WEB;
 
             LoggingUtil.WriteTrace(TraceLevel.Info, " starting AddUsers ", Traverse.TraverseDetailsSwitch);
 
@@ -170,7 +170,7 @@ namespace Belvovan.Core.Logic.Operations
                 // The incoming row stays separate when the previous row belonged to the no-access
                 // group, or when a comprehensive rights report runs above list level. The flag is
                 // reset so it affects only this call.
-                bool workRowIsByItself = IsLastRowBelongsToNoAccessGrp || ((trv.isComprehensiveRightsReport == true) && galsaRio.Logic.Common.xc2string(workRow["LEVEL"]) != SPLevel.List.ToString());
+                bool workRowIsByItself = IsLastRowBelongsToNoAccessGrp || ((trv.isComprehensiveRightsReport == true) && galsaRio.Logic.Common.xc2string(workRow["LEVEL"]) != SPLevel.LIST.ToString());
                 IsLastRowBelongsToNoAccessGrp = false;
 
 
@@ -262,16 +262,16 @@ namespace Belvovan.Core.Logic.Operations
                         bool FirstPermGroupAssignmentRow = false;
 
                         SPLevel userLevel = SPLevel.Permission;
-                        SPLevel permissionLevel = SPLevel.User;
+                        SPLevel permissionLevel = SPLevel.USER;
 
                         if (isSubWeb)
                         {
-                            userLevel = permissionLevel = SPLevel.Web;
+                            userLevel = permissionLevel = SPLevel.WEB;
                         }
 
-                        if ((int)trv.currLevel > (int)SPLevel.Web)
+                        if ((int)trv.currLevel > (int)SPLevel.WEB)
                         {
-                            userLevel = permissionLevel = SPLevel.List;
+                            userLevel = permissionLevel = SPLevel.LIST;
                         }
 
                         // The first user writes into the incoming row unless that row must stay on
@@ -353,7 +353,7 @@ namespace Belvovan.Core.Logic.Operations
                                 sUserName2 = user1;
                             }
 
-                            Traverse.SetData(workRow, SPLevel.User.ToString(), sUserName);
+                            Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                             Traverse.SetData(workRow, "USERNAME", DisplayNames.ContainsKey(sUserName2) ? DisplayNames[sUserName2] : "");
 
                             // Forms authentication never marks a row as a group.
@@ -405,7 +405,7 @@ namespace Belvovan.Core.Logic.Operations
                                 if (!FirstPermissionRoleAssignmentRow && iUser.IsSiteAdmin && trv.limitPermission.Contains("SITEADMIN"))
                                 {
                                     FirstPermissionRoleAssignmentRow = true;
-                                    Traverse.SetData(workRow, SPLevel.User.ToString(), sUserName);
+                                    Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                                 }
 
                                 // For reports limited to direct users, a user with no direct
@@ -445,7 +445,7 @@ namespace Belvovan.Core.Logic.Operations
                                                     }
                                                     else
                                                     {
-                                                        Traverse.SetData(workRow, SPLevel.User.ToString(), sUserName);
+                                                        Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                                                         Traverse.SetData(workRow, "SYSUSERKEY", sUserKey);
                                                     }
                                                     workRow["GROUP"] = workRow["GROUPADHIERARCHY"] = iGroup.Name;
@@ -561,7 +561,7 @@ namespace Belvovan.Core.Logic.Operations
                             workRow = trv.RenewRowSimple(workRow, level1);
                         else
                             isPermRenewRow = true;
-                        Traverse.SetData(workRow, SPLevel.User.ToString(), sUserName);
+                        Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                         workRow["GROUP"] = workRow["GROUPADHIERARCHY"] = claim;
 
 
@@ -726,7 +726,7 @@ namespace Belvovan.Core.Logic.Operations
                     }
                     if (renewRow4)
                     {
-                        Traverse.SetData(workRow, SPLevel.User.ToString(), sUserName);
+                        Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                     }
                 }
             }

@@ -131,7 +131,7 @@ namespace Belvovan.Core.Logic.Operations
             }
             else
             {
-                SPLevel spLevel = host is IxcCPWeb ? SPLevel.Web : SPLevel.List;
+                SPLevel spLevel = host is IxcCPWeb ? SPLevel.WEB : SPLevel.LIST;
                 IxcCPUser iuser = VersionCompatible.EnsureUserEx(iWeb, user.Login, spLevel);
                 if (iuser == null)
                 {
@@ -352,12 +352,12 @@ namespace Belvovan.Core.Logic.Operations
                     ListItemsCommon.GetItemTitle(item, workRow, "Title");
                     workRow["ItemId"] = item.Id.ToString();
                     workRow["Unique"] = item.HasUniqueRoleAssignments.ToString();
-                    workRow["LEVEL"] = SPLevel.ListItem.ToString();
+                    workRow["LEVEL"] = SPLevel.ITEM.ToString();
                     workRow["LISTNAME"] = item.ParentList.Title;
                     workRow["Title"] = item.DisplayName;
                     workRow["LISTGUID"] = item.ParentList.ID.ToString();
                     AddUsers(item.RoleAssignments, ref workRow, trv.lstAux, item.ParentList.ParentWeb);
-                    workRow = trv.RenewRow(workRow, SPLevel.ListItem);
+                    workRow = trv.RenewRow(workRow, SPLevel.ITEM);
                 }
             }
         }
@@ -434,10 +434,10 @@ namespace Belvovan.Core.Logic.Operations
 
             if (!trv.isUniqueOnly || item.HasUniqueRoleAssignments)
             {
-                workRow = trv.RenewRow(workRow, SPLevel.List);
+                workRow = trv.RenewRow(workRow, SPLevel.LIST);
                 ListItemsCommon.GetItemTitle(item, workRow, "Title");
                 workRow["Unique"] = item.HasUniqueRoleAssignments.ToString();
-                workRow["LEVEL"] = SPLevel.ListItem.ToString();
+                workRow["LEVEL"] = SPLevel.ITEM.ToString();
                 workRow["ItemId"] = item.Id.ToString();
                 AddUsers(item.RoleAssignments, ref workRow, trv.lstAux, item.ParentList.GetParentWeb());
                 if (item.HasUniqueRoleAssignments)

@@ -758,7 +758,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 this.trv.selection = selectionNodes;
                 string[] siteLvlSelections = null;
-                SPLevel pLevel = SPLevel.web;
+                SPLevel pLevel = SPLevel.WEB;
 
                 // Content rules, and selections whose first node is a list, are traversed down to
                 // list level with LIST as a selectable type. Everything else stops at web level.
@@ -773,12 +773,12 @@ namespace Belvovan.Core.Logic.Operations
                     || ((selectionNodes.Count > 0) && selectionNodes.First().isList()))
                 {
                     siteLvlSelections = new string[] { "FARM", "WAP", "SITE", "WEB", "LIST" };
-                    pLevel = SPLevel.list;
+                    pLevel = SPLevel.LIST;
                 }
                 else
                 {
                     siteLvlSelections = new string[] { "FARM", "WAP", "SITE", "WEB" };
-                    pLevel = SPLevel.web;
+                    pLevel = SPLevel.WEB;
                 }
 
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Set Policy Operation is invoked", PolicyActions.PolicyTraceSwitch);

@@ -120,7 +120,7 @@ namespace Belvovan.Core.Logic.Operations
 
 					string taskType = listActionData.IsDuplicate ? "DUPLICATELISTPROPERTIES" : "SETLISTPROPERTIES";
 					string[] customParams = new string[] { "FARMGUID", "SERVER", "WAP", "SITE", "WEB", "SITEURL", "WEBURL", "SITEGUID", "WEBGUID", taskType, "USER", "RAWXML" };
-					trv.TraverseFarmbyTypeGuid(SPLevel.SPLIST, this, taskType, customParams, string.Empty, commonSelection.guid.ToString(), commonSelection.type);
+					trv.TraverseFarmbyTypeGuid(SPLevel.LIST, this, taskType, customParams, string.Empty, commonSelection.guid.ToString(), commonSelection.type);
 
 					LoggingUtil.WriteTrace(TraceLevel.Verbose, "Completed the Set List Properties Operation", SetListPropertiesSwitch);
 				}
@@ -248,8 +248,8 @@ namespace Belvovan.Core.Logic.Operations
 		private bool SetMajorVersionDraftLimit(Belvovan.SPObjects.IxcCPList list)
 		{
 			bool isChanged = false;
-			if (this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.MajorsAndMinors
-				|| this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.Major)
+			if (this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.MajorAndMinorVersions
+				|| this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.MajorVersions)
 			{
 				// The drafts limit is written only when content approval is being turned on or is
 				// already on, and never for picture libraries. A negative MinorVersionLimit means
@@ -745,19 +745,19 @@ namespace Belvovan.Core.Logic.Operations
 				{
 					switch (this.ListPropertySettings.VersionHistoryType.Value)
 					{
-						case VersionHistoryType.None:
+						case VersionHistoryType.NoVersioning:
 							list.EnableVersioning = false;
 							list.EnableMinorVersions = false;
 							this.WriteLogAndTaskAuditRecord(list, "Major Versioning: Disabled");
 							this.WriteLogAndTaskAuditRecord(list, "Minor Versioning: Disabled");
 							break;
-						case VersionHistoryType.Major:
+						case VersionHistoryType.MajorVersions:
 							list.EnableVersioning = true;
 							list.EnableMinorVersions = false;
 							this.WriteLogAndTaskAuditRecord(list, "Major Versioning: Enabled");
 							this.WriteLogAndTaskAuditRecord(list, "Minor Versioning: Disabled");
 							break;
-						case VersionHistoryType.MajorsAndMinors:
+						case VersionHistoryType.MajorAndMinorVersions:
 							list.EnableVersioning = true;
 							this.WriteLogAndTaskAuditRecord(list, "Major Versioning: Enabled");
 							// Minor versions are turned on only in document libraries. Other lists
@@ -790,7 +790,7 @@ namespace Belvovan.Core.Logic.Operations
 							// With major and minor versioning on, a library takes the drafts limit
 							// directly. In every other case SetMajorVersionDraftLimit decides
 							// whether approval allows the limit.
-							if (this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.MajorsAndMinors)
+							if (this.ListPropertySettings.VersionHistoryType.Value == VersionHistoryType.MajorAndMinorVersions)
 							{
 								list.MajorWithMinorVersionsLimit = this.ListPropertySettings.MinorVersionLimit;
 								this.WriteLogAndTaskAuditRecord(list, string.Format("Major Versions With Drafts Limit: {0}", this.ListPropertySettings.MinorVersionLimit));
@@ -1170,15 +1170,15 @@ namespace Belvovan.Core.Logic.Operations
 			// unset in that case.
 			if (!list.EnableVersioning && !list.EnableMinorVersions)
 			{
-				propertySettings.VersionHistoryType = VersionHistoryType.None;
+				propertySettings.VersionHistoryType = VersionHistoryType.NoVersioning;
 			}
 			else if (list.EnableVersioning && !list.EnableMinorVersions)
 			{
-				propertySettings.VersionHistoryType = VersionHistoryType.Major;
+				propertySettings.VersionHistoryType = VersionHistoryType.MajorVersions;
 			}
 			else if (list.EnableVersioning && list.EnableMinorVersions)
 			{
-				propertySettings.VersionHistoryType = VersionHistoryType.MajorsAndMinors;
+				propertySettings.VersionHistoryType = VersionHistoryType.MajorAndMinorVersions;
 			}
 			propertySettings.DraftVisibilityType = CoreCommon.ConvertSPCP<CPDraftVisibilityType, DraftVisibilityType>(list.DraftVersionVisibility);
 			if (!SPAccessC.isClientOM)

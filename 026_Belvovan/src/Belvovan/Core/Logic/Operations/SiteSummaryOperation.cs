@@ -136,7 +136,7 @@ namespace Belvovan.Core.Logic.Operations
 
         public override void ProcessWebReports(ref DataRow workRow, SPWeb spweb, bool include, ref bool blnContinue)
         {
-            GetSiteSummary(ref workRow, spweb, SPLevel.Web);
+            GetSiteSummary(ref workRow, spweb, SPLevel.WEB);
         }
 
         private void LogException(Exception ex, string message)

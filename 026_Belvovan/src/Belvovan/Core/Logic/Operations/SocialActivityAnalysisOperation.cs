@@ -565,7 +565,7 @@ namespace Belvovan.Core.Logic.Operations
                             }
                             catch (Exception) { }
 
-                            DataRow workRowSM = trv.RenewRowSimple(workRow, SPLevel.ListItem);
+                            DataRow workRowSM = trv.RenewRowSimple(workRow, SPLevel.ITEM);
                             Uri userProfileUrl;
                             if (!string.IsNullOrEmpty(spUrl))
                             {
@@ -691,7 +691,7 @@ namespace Belvovan.Core.Logic.Operations
                                 {
                                     // The row is renewed before filling so earlier values are not
                                     // carried into this item.
-                                    dr = trv.RenewRowSimple(dr, SPLevel.ListItem);
+                                    dr = trv.RenewRowSimple(dr, SPLevel.ITEM);
                                     dr["LISTURL"] = !string.IsNullOrEmpty(fullListURL) ? fullListURL : HttpUtility.UrlDecode(fullUrl.AbsoluteUri);
                                     dr["FULLURL"] = HttpUtility.UrlDecode(fullUrl.AbsoluteUri);
                                     dr["RELATIVEDOCURL"] = HttpUtility.UrlDecode(fullUrl.AbsolutePath);

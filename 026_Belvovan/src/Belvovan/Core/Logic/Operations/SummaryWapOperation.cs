@@ -51,7 +51,7 @@ namespace Belvovan.Core.Logic.Operations
         public static DataSet GetWAPSummary(string asOfDate, List<PTTreeNode> selection, System.Web.HttpContext Context)
         {
             string[] rgAux = new string[0];
-            return ReportsCommon.GetTraverseDS(SPLevel.Farm, "SUMMARYWAP", rgAux, asOfDate, "", "FARM", true, false, null, null, selection, "");
+            return ReportsCommon.GetTraverseDS(SPLevel.FARM, "SUMMARYWAP", rgAux, asOfDate, "", "FARM", true, false, null, null, selection, "");
         }
 
         /// <summary>

@@ -177,7 +177,7 @@ namespace Belvovan.Core.Logic.Operations
                {
                    switch (value.Value)
                    {
-                       case galsaRio.Logic.VersionHistoryType.NoVersions:
+                       case galsaRio.Logic.VersionHistoryType.NoVersioning:
                            _enableMajorVersions = false;
                            _enableMinorVersions = false;
                            _enableMajorOrMinorVersions = false;
@@ -195,7 +195,7 @@ namespace Belvovan.Core.Logic.Operations
                        // Only the either-kind flag is set here. The other two keep their earlier
                        // values, but ValidateListBasedOnSearchParameters checks this flag first
                        // and ignores them when it is set.
-                       case galsaRio.Logic.VersionHistoryType.MajorOrMinorVersions:
+                       case galsaRio.Logic.VersionHistoryType.AnyVersioning:
                            _enableMajorOrMinorVersions = true;
                            break;
                    }

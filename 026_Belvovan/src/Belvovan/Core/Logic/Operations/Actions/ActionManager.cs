@@ -91,7 +91,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
                     // The empty string is passed as the parameter argument. The other tasks pass a
                     // string array here, for example ManageUsers.
-                    dt = trv.TraverseFarmbyTypeGuid(SPLevel.WEBAPP, "FARMUSERCOUNT", sNodes, "", guid, type, false);
+                    dt = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "FARMUSERCOUNT", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("TASKLOG");
@@ -592,7 +592,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    trv.TraverseFarmbyTypeGuid(SPLevel.WEBAPP, "SETAUDIT", sNodes, "", guid, type, false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "SETAUDIT", sNodes, "", guid, type, false);
                 });
 
                 DataTable taskInfo = new DataTable("TopInfo");
@@ -620,13 +620,13 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
             string[] sNodes = new String[4] { "FARM", "WAP", "SITE", "WEB" };
             String sOperation = "WebFeatures";
-            SPLevel level = SPLevel.WEBAPP;
+            SPLevel level = SPLevel.WAP;
             bool bCollection = false;
 
             if (data.TaskName == "CollectionFeatures")
             {
                 sOperation = "SiteFeatures";
-                level = SPLevel.SITECOLLECTION;
+                level = SPLevel.SITE;
                 bCollection = true;
             }
 
@@ -690,7 +690,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             string[] sNodes = new String[4] { "FARM", "WAP", "SITE", "WEB" };
             try
             {
-                trv.TraverseFarmbyTypeGuid(SPLevel.WEBAPP, "PERMISSIONSINHERITANCE", sNodes, string.Empty, guid, type, false);
+                trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "PERMISSIONSINHERITANCE", sNodes, string.Empty, guid, type, false);
 
                 DataTable taskInfo = new DataTable("TopInfo");
 
@@ -752,7 +752,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                     // elevated delegate. If the traversal throws, the restore does not run.
                     SPWeb cpConfigSite = SPAccessCore.SPAccessC.GetCPConfigurationRootSite();
                     { blnDigestState = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(cpConfigSite.Site); }
-                    trv.TraverseFarmbyTypeGuid(SPLevel.SITECOLLECTION, "SETCOLLECTION", sNodes, "", guid, type, false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "SETCOLLECTION", sNodes, "", guid, type, false);
                     { Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(cpConfigSite.Site, blnDigestState); }
                 });
 
@@ -872,7 +872,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 DataTable dtRights = null;
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WEBAPP, "AUTOADDUSERSTOCP", sNodes, "", guid, type, false);
+                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "AUTOADDUSERSTOCP", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = CommonC.OpenAdminConnection("TASKLOG");
@@ -899,7 +899,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WEBAPP, "DELETELISTS", sNodes, "", guid, type, false);
+                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "DELETELISTS", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = CommonC.OpenAdminConnection("TASKLOG");

@@ -116,7 +116,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     // fresh row at list-item level.
                     if (renew)
                     {                       
-                        workRow = trv.RenewRowSimple(workRow,SPLevel.ListItem);
+                        workRow = trv.RenewRowSimple(workRow,SPLevel.ITEM);
                     }
                     else
                         renew = true;

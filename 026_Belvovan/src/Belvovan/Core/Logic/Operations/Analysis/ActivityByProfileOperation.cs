@@ -159,7 +159,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             workrow =
                                 trv.RenewRowSimple(
                                     workrow,
-                                    SPLevel.Folder);
+                                    SPLevel.FOLDER);
                         }
                         else
                             renew = true;

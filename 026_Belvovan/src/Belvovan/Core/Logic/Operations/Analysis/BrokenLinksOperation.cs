@@ -181,7 +181,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             workRow["ErrorDescription"] = errText;
 
                             workRow.Table.Rows.Add(workRow);
-                            workRow = trv.RenewRowSimple(workRow, SPLevel.ITEM_LEVEL);
+                            workRow = trv.RenewRowSimple(workRow, SPLevel.ITEM);
 
                             IsThisABrokenLink = false;
                         }

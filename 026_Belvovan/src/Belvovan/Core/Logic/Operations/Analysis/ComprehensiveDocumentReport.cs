@@ -64,7 +64,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                     // Each hit gets a fresh row copied from the web-level row; a
                                     // document can appear in more than one section if it matches
                                     // several fields.
-                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.List);
+                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.LIST);
                                     workRow["CREATEDDOCNAME"] = spItem.DisplayName;
                                     workRow["MODIFIEDDOCNAME"] = string.Empty;
                                     workRow["CHECKEDOUTTODOCNAME"] = string.Empty;
@@ -77,7 +77,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                 #region get ones that were modified
                                 foreach (SPListItem spItem in GetListItems(SPBuiltInFieldId.Modified_x0020_By, list, fieldUserValue))
                                 {
-                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.List);
+                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.LIST);
                                     workRow["MODIFIEDDOCNAME"] = spItem.DisplayName;
                                     workRow["CREATEDDOCNAME"] = string.Empty;
                                     workRow["CHECKEDOUTTODOCNAME"] = string.Empty;
@@ -90,7 +90,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                 #region get ones that are checked out
                                 foreach (SPListItem spItem in GetListItems(SPBuiltInFieldId.CheckoutUser, list, fieldUserValue))
                                 {
-                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.List);
+                                    DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.LIST);
                                     workRow["CHECKEDOUTTODOCNAME"] = spItem.DisplayName;
                                     workRow["MODIFIEDDOCNAME"] = string.Empty;
                                     workRow["CREATEDDOCNAME"] = string.Empty;
@@ -109,7 +109,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                 {
                                     if (file.CheckedOutById == user.ID)
                                     {
-                                        DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.List);
+                                        DataRow workRow = this.trv.RenewRow(workRowOrig, SPLevel.LIST);
                                         workRow["CHECKEDOUTTODOCNAME"] = "### " + file.LeafName;
                                         workRow["MODIFIEDDOCNAME"] = string.Empty;
                                         workRow["CREATEDDOCNAME"] = string.Empty;
@@ -133,7 +133,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             {
                                 // The error is written to a renewed row that is never added to the
                                 // table here.
-                                this.trv.RenewRow(workRowOrig, SPLevel.List)["ERROR"] = ex.ToString();
+                                this.trv.RenewRow(workRowOrig, SPLevel.LIST)["ERROR"] = ex.ToString();
                             }
                         }
                     }

@@ -103,7 +103,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         {
                             uniqueTableRowsIgnoringADGroups.Add(workRowOrig["SITEGUID"].ToString().Trim() + group.ID);
 
-                            DataRow workRow = trv.RenewRow(workRowOrig, SPLevel.List);
+                            DataRow workRow = trv.RenewRow(workRowOrig, SPLevel.LIST);
                             workRow["USER"] = spUser.LoginName;
                             workRow["DISPLAYNAME"] = spUser.Name;
                             workRow["ADGROUP"] = string.Empty;
@@ -173,7 +173,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             // Removes every "CN=" in the remaining text, not only the leading one.
                             grpName = grpName.Replace("CN=", string.Empty);
 
-                            DataRow dr = trv.RenewRow(workRowOrig, SPLevel.List);
+                            DataRow dr = trv.RenewRow(workRowOrig, SPLevel.LIST);
                             dr["DISPLAYNAME"] = spUser.Name;
                             dr["USER"] = spUser.LoginName;
                             dr["ADGROUP"] = grpName.ToString();

@@ -127,7 +127,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         {
                             // Each reported workflow gets a fresh copy of the list-level row, so
                             // the values set here do not overwrite the rows of other items.
-                            DataRow ddWorkRow = trv.RenewRow(workRowOrig, SPLevel.List);
+                            DataRow ddWorkRow = trv.RenewRow(workRowOrig, SPLevel.LIST);
 
                             ddWorkRow["USER"] = spUser.Login;
                             ddWorkRow["DISPLAYWORKFLOW"] = 1;
@@ -247,7 +247,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     // other status text counts as open.
                     if (taskStatus != SPWorkflowStatus.Completed.ToString())
                     {
-                        DataRow ddWorkRow = trv.RenewRow(workRowOrig, SPLevel.List);
+                        DataRow ddWorkRow = trv.RenewRow(workRowOrig, SPLevel.LIST);
 
                         ddWorkRow["USER"] = LoginName;
                         ddWorkRow["DISPLAYTASK"] = 1;

@@ -163,7 +163,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                 FillTermInfo(row, (txonomyField.AnchorId == Guid.Empty) ? txonomyField.TermSetId : txonomyField.AnchorId, string.Empty);
                                 // A new row follows each column, so the next column or item does
                                 // not overwrite this one.
-                                row = trv.RenewRowSimple(row, galsaRio.Logic.SPLevel.ITEM_LEVEL);
+                                row = trv.RenewRowSimple(row, galsaRio.Logic.SPLevel.ITEM);
                             }
                             else
                             {
@@ -320,7 +320,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                 if (!(line == string.Empty))
                                 {
                                     // fill the fields
-                                    workRow = trv.RenewRowSimple(workRow, galsaRio.Logic.SPLevel.ITEM_LEVEL);
+                                    workRow = trv.RenewRowSimple(workRow, galsaRio.Logic.SPLevel.ITEM);
                                     galsaRio.Logic.Traverse.SetData(workRow, "ItemId", iListItem.Id.ToString());
                                     galsaRio.Logic.Traverse.SetData(workRow, "Title", title);
                                     galsaRio.Logic.Traverse.SetData(workRow, "LEVEL", galsaRio.Logic.SPLevel.ITEM.ToString());
@@ -341,7 +341,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                     FillTermInfo(workRow, termId, line);
                                     // A new row follows each written row, so the next column or
                                     // item starts clean.
-                                    workRow = trv.RenewRowSimple(workRow, galsaRio.Logic.SPLevel.ITEM_LEVEL);
+                                    workRow = trv.RenewRowSimple(workRow, galsaRio.Logic.SPLevel.ITEM);
                                 }
                             }
                         }

@@ -958,7 +958,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				// a stored result.
 				if (isReport(taskid, SessionId))
 				{
-					SPLevel level = SPLevel.SITECOL;
+					SPLevel level = SPLevel.SITE;
 					if (string.IsNullOrEmpty(webguid))
 					{
 						webguid = "a";
@@ -1023,7 +1023,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				userProfilePropertyName,
 				userProfilePropertyValue
 			};
-			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 			// Rows with no AlertID are skipped. AlertID becomes the primary key so Rows.Find can
 			// catch duplicate alerts.
 			string filterExpression = "AlertID <> '' ";
@@ -1136,7 +1136,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				};
 				if (isReport(taskid, SessionId))
 				{
-					SPLevel level = SPLevel.SITECOL;
+					SPLevel level = SPLevel.SITE;
 					if (string.IsNullOrEmpty(webguid))
 					{
 						webguid = "a";
@@ -1184,7 +1184,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				};
 				if (isReport(taskid, SessionId))
 				{
-					SPLevel level = SPLevel.SITECOL;
+					SPLevel level = SPLevel.SITE;
 					if (string.IsNullOrEmpty(webguid))
 					{
 						webguid = "a";
@@ -1546,7 +1546,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			{
 				item
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
 		}
 
 		public DataTable GetUserToGroupPermissions(string guid, string RootType, string SessionId, string TaskId, string sUsers, bool IncludeSPGroups, bool IncludeADGroups)
@@ -1748,7 +1748,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				text,
 				text2
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
 		}
 
 		public DataSet GetFarmHierarchy(string RootType, string guid, string webguid, string SessionId, bool isCached, bool IncludeLists, bool DisplayURLs, bool FH_FOLDERSITEMS, bool FH_UNIQUEPERMISSIONS)
@@ -1821,7 +1821,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				asOfDateEnd,
 				graphType
 			};
-			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 			DataTable dataTable = dataSet.Tables[0].Clone();
 			// The rows are sorted newest first. The row count decides the bar interval.
 			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
@@ -1866,7 +1866,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				graphType,
 				"GBS"
 			};
-			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 			DataTable dataTable = dataSet.Tables[0].Clone();
 			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
 			int rows2 = dataSet.Tables[0].Rows.Count;
@@ -2089,7 +2089,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				ExcludeCommon.ToString(),
 				LimitSitesByCT
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 		}
 
 		public DataSet PopulateRules(string sCulture, string SessionId)
@@ -2277,7 +2277,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				ShowOnlyAuditOnWebs.ToString(),
 				SiteDefinition
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
 		}
 
 		public DataSet GetFarmSolutions(string sCulture, string guid, string RootType, string SessionId, string SolutionName, string SolutionsType)
@@ -2322,7 +2322,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				dataSet.Tables.Add(dataTable);
 				return dataSet;
 			}
-			return Traverse(SPLevel.Farm, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+			return Traverse(SPLevel.FARM, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
 		}
 
 		public DataSet GetSandboxedSolutions(string sCulture, string guid, string RootType, string SessionId, string SolutionName, string SolutionsType)
@@ -2433,7 +2433,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				SelectFeatures,
 				sUsers
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
 		}
 
 		public DataSet GetWorkflows(string sCulture, string guid, string RootType, string SiteCol, string SessionId, bool bOnlyAuditOn, string sUsers)
@@ -2461,7 +2461,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				bOnlyAuditOn.ToString(),
 				sUsers
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, SiteCol, "SITE", isCached: false);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, SiteCol, "SITE", isCached: false);
 		}
 
 		public DataSet GetFarmFeatures(string sReportName, string sCulture, string guid, string RootType, string SessionId, bool ShowHiddenFeatures)
@@ -2610,7 +2610,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				sUsers
 			};
 			bool isCached = false;
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, type, isCached);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, type, isCached);
 		}
 
 		public DataSet GetActivityByUser(string guid, string RootType, string asOfDate, string asOfDateEnd, string FileExtensions, string excludeFileNames, string fileNamePattern, string sUsers, string SessionId, string userProfilePropertyName, string userProfilePropertyValue, string ReportOnType, bool IncludeDetails, string sCulture)
@@ -2679,7 +2679,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					excludeFileNames,
 					fileNamePattern
 				};
-				DataSet dataSet = Traverse(SPLevel.SITECOL, "ACTIVITYBYUSER", sAttributes, sAxulliary, guid, RootType, isCached);
+				DataSet dataSet = Traverse(SPLevel.SITE, "ACTIVITYBYUSER", sAttributes, sAxulliary, guid, RootType, isCached);
 				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
 				ReportsCommon.createColumns(sAttributes2, dataTable);
 				dataSet.Tables.Add(dataTable);
@@ -2778,7 +2778,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					excludeFileNames,
 					fileNamePattern
 				};
-				DataSet dataSet = Traverse(SPLevel.SITECOL, "ACTIVITYBYDOC", sAttributes, sAxulliary, guid, RootType, isCached);
+				DataSet dataSet = Traverse(SPLevel.SITE, "ACTIVITYBYDOC", sAttributes, sAxulliary, guid, RootType, isCached);
 				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
 				ReportsCommon.createColumns(sAttributes2, dataTable);
 				dataSet.Tables.Add(dataTable);
@@ -2962,7 +2962,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					ClosedHiddenOnly.ToString()
 				};
 			}
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 		}
 
 		public DataSet GetTopPages(string guid, string asOfDate, string asOfDateEnd, int iTop, string SessionId)
@@ -3613,7 +3613,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"BIN"
 			};
 			string operation_cd = "RECBIN";
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sCulture, guid, RootType, isCached: false);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sCulture, guid, RootType, isCached: false);
 		}
 
 		public DataSet GetAnomalousActivity(string sCulture, string guid, string RootType, string SessionId)
@@ -3649,7 +3649,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				webguid,
 				MaxFiles
 			};
-			DataSet dataSet = Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, siteguid, RootType, isCached: false);
+			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, siteguid, RootType, isCached: false);
 			DataTable dataTable = dataSet.Tables[0].Clone();
 			// Only files larger than zero are kept, largest first, and rowOrder is set to the rank
 			// counting from 0.
@@ -3696,7 +3696,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				// This changes the culture for the rest of the thread, not just for this call.
 				Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
 			}
-			return Traverse(SPLevel.Farm, "GETTASKUSERS", sAttributes, "", "", "FARM", true);
+			return Traverse(SPLevel.FARM, "GETTASKUSERS", sAttributes, "", "", "FARM", true);
 		}
 
 		public DataSet GetFirstTaskDate(string culture, string SessionId)
@@ -3714,7 +3714,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			{
 				Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
 			}
-			return Traverse(SPLevel.Farm, "GETTASKTYPES", sAttributes, "", "", "FARM", true);
+			return Traverse(SPLevel.FARM, "GETTASKTYPES", sAttributes, "", "", "FARM", true);
 		}
 
 		public DataSet GetTaskAudit(string culture, string Administrator, string TaskType, string StartDate, string EndDate, string sSearch, string TaskID, string SessionId, string FarmId)
@@ -4041,7 +4041,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				eventtype,
 				search
 			};
-			return Traverse(SPLevel.SITECOL, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
+			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false);
 		}
 
 		public DataSet GetAuditLog(bool readFromArchive, string guid, string RootType, string webguid, string listguid, string asOfDate, string asOfDateEnd, string user, string eventtype, string search, string itemtype, string SessionId, bool deleteReport)

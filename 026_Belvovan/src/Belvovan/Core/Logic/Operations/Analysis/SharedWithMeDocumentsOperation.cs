@@ -50,7 +50,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
                     // An empty login, when no client owner was found, yields a query of just the
                     // property name with a colon.
-                    HelperOnline.ExecuteQuery(ref ctx, string.Format("SharedWithUsersOWSUser:{0}", loginName), viewFields,w=>trv.RenewRowSimple(w,SPLevel.Site),loginName,userName, ref workrow);
+                    HelperOnline.ExecuteQuery(ref ctx, string.Format("SharedWithUsersOWSUser:{0}", loginName), viewFields,w=>trv.RenewRowSimple(w,SPLevel.SITE),loginName,userName, ref workrow);
 
                   
                 }
