@@ -3,6 +3,8 @@
 // collections then list it.
 using System;
 using Microsoft.SharePoint.Utilities;
+// Stand-in for Microsoft.SharePoint.SPAlert: an alert a user set on a list or item (changes are mailed to the user).
+using System;
 
 namespace Microsoft.SharePoint
 {
@@ -69,5 +71,23 @@ namespace Microsoft.SharePoint
                 throw new SPException("The alert has no list.");
             SPAlertCollection.Store(this);
         }
+        internal SPAlert(SPWeb web, SPUser user, SPList list, SPListItem item, string title)
+        {
+            ID = Guid.NewGuid();
+            ParentWeb = web;
+            User = user;
+            List = list;
+            Item = item;
+            Title = title;
+        }
+
+        public Guid ID { get; private set; }
+        public SPWeb ParentWeb { get; private set; }
+        public SPUser User { get; private set; }
+        public int UserId { get { return User == null ? 0 : User.ID; } }
+        public SPList List { get; private set; }
+        public Guid ListID { get { return List == null ? Guid.Empty : List.ID; } }
+        public SPListItem Item { get; private set; }
+        public string Title { get; set; }
     }
 }

@@ -3,6 +3,7 @@ namespace Microsoft.SharePoint
 {
     public enum SPAuditItemType
     {
+        None = 0,
         Document = 1,
         ListItem = 2,
         List = 3,

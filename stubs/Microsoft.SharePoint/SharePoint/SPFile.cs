@@ -69,5 +69,12 @@ namespace Microsoft.SharePoint
         /// <summary>The earlier versions of the file; the stand-in keeps none, SaveBinary replaces the content.</summary>
         public SPFileVersionCollection Versions { get { return versions ?? (versions = new SPFileVersionCollection()); } }
         private SPFileVersionCollection versions;
+        public SPCheckOutStatus CheckOutStatus { get; internal set; }
+        public bool RequiresCheckout { get { return folder.List != null && folder.List.ForceCheckout; } }
+
+        public System.IO.Stream OpenBinaryStream()
+        {
+            return new System.IO.MemoryStream(OpenBinary(), false);
+        }
     }
 }

@@ -51,6 +51,16 @@ namespace Microsoft.SharePoint
             {
                 SPUser me = this;
                 return new SPAlertCollection(a => a.User != null && a.User.ID == me.ID && string.Equals(a.User.LoginName, me.LoginName, System.StringComparison.OrdinalIgnoreCase), me);
+        /// <summary>The claim identity of a claims login ("i:0#.w|domain\user": "domain\user"); null for a classic login.</summary>
+        public SPUserId UserId
+        {
+            get
+            {
+                string login = LoginName ?? "";
+                int bar = login.IndexOf('|');
+                if (bar < 0 || !login.StartsWith("i:")) return null;
+                string issuer = login.Substring(0, bar).EndsWith(".w") ? "urn:office:idp:activedirectory" : login.Substring(0, bar);
+                return new SPUserId(login.Substring(bar + 1), issuer);
             }
         }
     }

@@ -7,13 +7,12 @@ using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
 using Belvovan.CommonCore;
 using System.Diagnostics;
-using Microsoft.Office.Server.ActiveDirectory;
 using Microsoft.SharePoint.Administration;
 using Microsoft.Office.Server.UserProfiles;
 using System.Linq;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.CommonProcessing;
-using TaskWriter = Belvovan.Core.Logic.Operations.OperationBase.TaskWriter;
+using static Belvovan.Core.Logic.Operations.OperationBase;
 namespace galsaRio.Logic
 {
     public class UserProfilesCommon

@@ -4,11 +4,9 @@ using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Microsoft.Office.DocumentManagement.DocumentSets;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.WebPartPages.Communication;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -27,11 +25,11 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 using quaveRex.Logic.CommonProcessing;
-using Microsoft.Office.Policy;
 using Belvovan.Core.Logic.Operations;
 using galsaRio.Logic;
-using Microsoft.SharePoint.Taxonomy;
 using System.Collections;
+using PendingSubmissions = CPCACommon.PendingSubmissions;
+using PendingFileSubmissions = CPCACommon.PendingFileSubmissions;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

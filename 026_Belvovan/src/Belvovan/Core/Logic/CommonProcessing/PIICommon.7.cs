@@ -17,12 +17,12 @@ using System.IO;
 using System.Transactions;
 using quaveRex.Logic.CommonProcessing;
 using System.Linq;
-using Microsoft.Office.DocumentManagement.DocumentSets;
 using System.Web;
 using System.Web.Hosting;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Lib;
 using Microsoft.SharePoint.Administration;
+using static CPCACommon.StringExtensions;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {
