@@ -3,7 +3,7 @@
 // BreakRoleInheritance gives it its own.
 namespace Microsoft.SharePoint
 {
-    public abstract class SPSecurableObject
+    public abstract class SPSecurableObject : ISecurableObject
     {
         internal SPRoleAssignmentCollection uniqueRoleAssignments;
 

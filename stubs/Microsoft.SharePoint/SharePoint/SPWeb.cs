@@ -378,5 +378,18 @@ namespace Microsoft.SharePoint
         }
 
         internal override SPWeb SecurableWeb { get { return this; } }
+
+        private Microsoft.SharePoint.Navigation.SPNavigation navigation;
+
+        /// <summary>The web's top link bar and quick launch, empty until links are added.</summary>
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get
+            {
+                if (navigation == null)
+                    navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
+                return navigation;
+            }
+        }
     }
 }
