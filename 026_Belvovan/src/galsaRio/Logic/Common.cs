@@ -4,10 +4,12 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Web;
 using System.Xml.Serialization;
 using Belvovan.CPCommon;
-using Belvovan.SPAccessAdmin;
+using Belvovan.SPAccessCore;
+using Belvovan.SPObjects;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using quaveRex.Logic.CommonProcessing;
 
 namespace galsaRio.Logic
@@ -34,7 +36,27 @@ namespace galsaRio.Logic
 
         public static string GetDisplayName(object o, bool bAddCount = false)
         {
-            return SPAccessA.GetDisplayName(o, bAddCount, false);
+            return SPAccessC.GetDisplayName(o, bAddCount);
+        }
+
+        public static string GetSiteCollectionNameAndLock(SPSite site, out CPLock locked, out string sLocked, bool bAddCount)
+        {
+            return SPAccessC.GetSiteCollectionNameAndLock(site, out locked, out sLocked, bAddCount);
+        }
+
+        public static string GetSiteCollectionNameAndLock(IxcCPSite site, out CPLock locked, out string sLocked, bool bAddCount)
+        {
+            return SPAccessC.GetSiteCollectionNameAndLock(site, out locked, out sLocked, bAddCount);
+        }
+
+        public static SPBasePermissions GetCPUserPermission()
+        {
+            return SPAccessC.GetCPUserPermission();
+        }
+
+        public static SPUrlZone getWorkingZone(bool isDiscovery)
+        {
+            return SPAccessC.GetWorkingZone(isDiscovery);
         }
 
         /// <summary>
@@ -132,10 +154,7 @@ namespace galsaRio.Logic
         /// </summary>
         public static bool IsMultiFarmOperation(List<PTTreeNode> selection)
         {
-            if (selection == null)
-                return false;
-            Guid farmId = Belvovan.SPAccessCore.SPAccessC.GetFarmId();
-            return selection.Any(nd => nd.FARMGUID != Guid.Empty && nd.FARMGUID != farmId);
+            return SPAccessC.IsMultiFarmOperation(selection);
         }
 
         /// <summary>
@@ -155,10 +174,7 @@ namespace galsaRio.Logic
         /// </summary>
         public static string GetAppDataPath()
         {
-            HttpContext context = HttpContext.Current;
-            string path = context != null ? getMappedPath("App_Data", context)
-                : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data");
-            return path.TrimEnd('\\', '/');
+            return SPAccessC.GetAppDataPath();
         }
     }
 }

@@ -142,7 +142,7 @@ namespace Belvovan.Core.Logic.Details
         /// </summary>
         public void Load()
         {
-            Logger.Debug.Write("FarmDataStorage >> Load: Entered");
+            Brabefen.Licensing.Logging.Logger.Debug.Write("FarmDataStorage >> Load: Entered");
 
             var v = "";
             // Throws when the key is missing rather than returning empty data.
@@ -176,7 +176,7 @@ namespace Belvovan.Core.Logic.Details
         /// <returns> string </returns>
         public string GetValue()
         {
-            Logger.Debug.Write("FarmDataStorage >> GetValue");
+            Brabefen.Licensing.Logging.Logger.Debug.Write("FarmDataStorage >> GetValue");
 
             return _sds.GetValue();
         }
@@ -189,7 +189,7 @@ namespace Belvovan.Core.Logic.Details
         public string GetValue(string name)
         {
             var val = _sds.GetValue(name);
-            Logger.Debug.WriteFormat("FarmDataStorage >> GetValue: Key={0}", name);
+            Brabefen.Licensing.Logging.Logger.Debug.WriteFormat("FarmDataStorage >> GetValue: Key={0}", name);
             return val;
         }
 
@@ -201,7 +201,7 @@ namespace Belvovan.Core.Logic.Details
         public void SetValue(string name, string value)
         {
             _Changed = true;
-            Logger.Debug.WriteFormat("FarmDataStorage >> SetValue: Key={0}", name);
+            Brabefen.Licensing.Logging.Logger.Debug.WriteFormat("FarmDataStorage >> SetValue: Key={0}", name);
             _sds.SetValue(name, value);
         }
 
@@ -210,7 +210,7 @@ namespace Belvovan.Core.Logic.Details
         /// </summary>
         public void Save()
         {
-            Logger.Debug.Write("FarmDataStorage >> Save: Entered");
+            Brabefen.Licensing.Logging.Logger.Debug.Write("FarmDataStorage >> Save: Entered");
 
             if (_web == null)
             {
@@ -228,7 +228,7 @@ namespace Belvovan.Core.Logic.Details
                 _web.Properties.Update();
                 _web.AllowUnsafeUpdates = false;
             }
-            Logger.Debug.Write("FarmDataStorage >> Save: successfull.");
+            Brabefen.Licensing.Logging.Logger.Debug.Write("FarmDataStorage >> Save: successfull.");
         }
 
         #endregion
