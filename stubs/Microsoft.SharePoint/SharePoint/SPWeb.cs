@@ -403,6 +403,18 @@ namespace Microsoft.SharePoint
         public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
         {
             return GetAvailableWebTemplates(lcid);
+
+        private Microsoft.SharePoint.Navigation.SPNavigation navigation;
+
+        /// <summary>The web's top link bar and quick launch, empty until links are added.</summary>
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get
+            {
+                if (navigation == null)
+                    navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
+                return navigation;
+            }
         }
     }
 }
