@@ -71,23 +71,8 @@ namespace Microsoft.SharePoint
                 throw new SPException("The alert has no list.");
             SPAlertCollection.Store(this);
         }
-        internal SPAlert(SPWeb web, SPUser user, SPList list, SPListItem item, string title)
-        {
-            ID = Guid.NewGuid();
-            ParentWeb = web;
-            User = user;
-            List = list;
-            Item = item;
-            Title = title;
-        }
 
-        public Guid ID { get; private set; }
-        public SPWeb ParentWeb { get; private set; }
-        public SPUser User { get; private set; }
-        public int UserId { get { return User == null ? 0 : User.ID; } }
-        public SPList List { get; private set; }
-        public Guid ListID { get { return List == null ? Guid.Empty : List.ID; } }
-        public SPListItem Item { get; private set; }
-        public string Title { get; set; }
+        /// <summary>The web of the alert's list.</summary>
+        public SPWeb ParentWeb { get { return list == null ? null : list.ParentWeb; } }
     }
 }

@@ -149,9 +149,6 @@ namespace Microsoft.SharePoint
 
         public bool MultipleDataList { get; set; }
 
-        /// <summary>Whether the list keeps versions of its items, and minor (draft) versions too.</summary>
-        public bool EnableVersioning { get; set; }
-        public bool EnableMinorVersions { get; set; }
         private SPContentTypeCollection listContentTypes;
 
         internal override SPWeb SecurableWeb { get { return ParentWeb; } }

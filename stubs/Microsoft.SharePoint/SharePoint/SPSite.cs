@@ -243,21 +243,6 @@ namespace Microsoft.SharePoint
             return new SPChangeCollection();
         }
 
-        /// <summary>The portal the site collection links to (name and address); empty when none.</summary>
-        public string PortalName { get { return m.portalName ?? string.Empty; } set { m.portalName = value; } }
-        public string PortalUrl { get { return m.portalUrl ?? string.Empty; } set { m.portalUrl = value; } }
-        private string portalName;
-        private string portalUrl;
-
-        /// <summary>What SharePoint Designer may do in the site collection.</summary>
-        public bool AllowDesigner { get { return m.allowDesigner; } set { m.allowDesigner = value; } }
-        public bool AllowRevertFromTemplate { get { return m.allowRevertFromTemplate; } set { m.allowRevertFromTemplate = value; } }
-        public bool AllowMasterPageEditing { get { return m.allowMasterPageEditing; } set { m.allowMasterPageEditing = value; } }
-        public bool ShowURLStructure { get { return m.showURLStructure; } set { m.showURLStructure = value; } }
-        private bool allowDesigner = true;
-        private bool allowRevertFromTemplate = true;
-        private bool allowMasterPageEditing = true;
-        private bool showURLStructure = true;
         private Microsoft.SharePoint.Internal.SiteSettings Settings { get { return Microsoft.SharePoint.Internal.SiteSettings.For(ID); } }
 
         public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }

@@ -311,13 +311,11 @@ namespace Microsoft.SharePoint
             On = 2
         }
 
-        private SPAlertCollection alerts;
         private SPContentTypeCollection contentTypes;
         private SPFieldCollection webFields;
         private readonly List<SPGroup> associatedGroups = new List<SPGroup>();
 
         public WebASPXPageIndexMode ASPXPageIndexMode { get; set; }
-        public SPAlertCollection Alerts { get { return alerts ?? (alerts = new SPAlertCollection(this)); } }
         public WebAnonymousState AnonymousState { get; set; }
         public bool AllowAnonymousAccess { get { return AnonymousState != WebAnonymousState.Disabled; } }
         public bool AllowAutomaticASPXPageIndexing { get; set; }
@@ -403,6 +401,7 @@ namespace Microsoft.SharePoint
         public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
         {
             return GetAvailableWebTemplates(lcid);
+        }
 
         private Microsoft.SharePoint.Navigation.SPNavigation navigation;
 
