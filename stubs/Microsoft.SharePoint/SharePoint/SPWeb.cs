@@ -391,5 +391,7 @@ namespace Microsoft.SharePoint
                 return navigation;
             }
         }
+        private SPRegionalSettings regionalSettings;
+        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
     }
 }
