@@ -158,8 +158,6 @@ namespace Microsoft.SharePoint
 
         public bool AllowContentTypes { get; set; } = true;
         public bool ContentTypesEnabled { get; set; }
-        public bool EnableVersioning { get; set; }
-        public bool EnableMinorVersions { get; set; }
         public bool EnableModeration { get; set; }
         public bool EnableFolderCreation { get; set; } = true;
         public bool EnableAssignToEmail { get; set; }

@@ -260,15 +260,9 @@ namespace Microsoft.SharePoint
         private bool showURLStructure = true;
         private Microsoft.SharePoint.Internal.SiteSettings Settings { get { return Microsoft.SharePoint.Internal.SiteSettings.For(ID); } }
 
-        public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }
-        public bool AllowMasterPageEditing { get { return Settings.AllowMasterPageEditing; } set { Settings.AllowMasterPageEditing = value; } }
-        public bool AllowRevertFromTemplate { get { return Settings.AllowRevertFromTemplate; } set { Settings.AllowRevertFromTemplate = value; } }
-        public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
         public bool AllowRssFeeds { get { return Settings.AllowRssFeeds; } set { Settings.AllowRssFeeds = value; } }
         public bool TrimAuditLog { get { return Settings.TrimAuditLog; } set { Settings.TrimAuditLog = value; } }
         public int AuditLogTrimmingRetention { get { return Settings.AuditLogTrimmingRetention; } set { Settings.AuditLogTrimmingRetention = value; } }
-        public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
-        public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
         public bool AllowUnsafeUpdates { get; set; }
         public int CompatibilityLevel { get { return 15; } }
 

@@ -44,13 +44,6 @@ namespace Microsoft.SharePoint
         {
         }
 
-        /// <summary>The alerts this user gets.</summary>
-        public SPAlertCollection Alerts
-        {
-            get
-            {
-                SPUser me = this;
-                return new SPAlertCollection(a => a.User != null && a.User.ID == me.ID && string.Equals(a.User.LoginName, me.LoginName, System.StringComparison.OrdinalIgnoreCase), me);
         /// <summary>The claim identity of a claims login ("i:0#.w|domain\user": "domain\user"); null for a classic login.</summary>
         public SPUserId UserId
         {

@@ -295,15 +295,6 @@ namespace Microsoft.SharePoint
             return new SPChangeCollection();
         }
 
-        /// <summary>The alerts on this web's lists and items.</summary>
-        public SPAlertCollection Alerts
-        {
-            get
-            {
-                Guid webId = ID;
-                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
-            }
-        }
         public enum WebAnonymousState
         {
             Disabled = 0,
