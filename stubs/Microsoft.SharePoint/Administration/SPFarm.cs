@@ -138,5 +138,10 @@ namespace Microsoft.SharePoint.Administration
                         if (string.Equals(user.LoginName, login, StringComparison.OrdinalIgnoreCase)) return true;
             return false;
         }
+
+        public bool CurrentUserIsAdministrator()
+        {
+            return CurrentUserIsAdministrator(false);
+        }
     }
 }

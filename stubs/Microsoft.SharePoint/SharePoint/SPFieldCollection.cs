@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFieldCollection : IEnumerable<SPField>
+    public class SPFieldCollection : SPBaseCollection, IEnumerable<SPField>
     {
         private readonly List<SPField> fields = new List<SPField>();
 

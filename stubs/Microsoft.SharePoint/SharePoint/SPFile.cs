@@ -73,5 +73,14 @@ namespace Microsoft.SharePoint
         {
             return new System.IO.MemoryStream(OpenBinary(), false);
         }
+
+        public void SaveBinary(System.IO.Stream file)
+        {
+            using (System.IO.MemoryStream copy = new System.IO.MemoryStream())
+            {
+                file.CopyTo(copy);
+                SaveBinary(copy.ToArray());
+            }
+        }
     }
 }

@@ -98,5 +98,10 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPFile> GetEnumerator() { return files.ToArray().AsEnumerable().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public SPFile Add(string urlOfFile, Stream file)
+        {
+            return Add(urlOfFile, file, false);
+        }
     }
 }

@@ -207,5 +207,11 @@ namespace Microsoft.SharePoint
 
         /// <summary>The workflows running on the item (the stand-in runs workflows to completion, so none).</summary>
         public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(); } }
+
+        /// <summary>The item's property bag: its column values, by internal name.</summary>
+        public System.Collections.Hashtable Properties
+        {
+            get { return new System.Collections.Hashtable(values, StringComparer.OrdinalIgnoreCase); }
+        }
     }
 }

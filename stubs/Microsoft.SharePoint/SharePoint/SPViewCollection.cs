@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
 {
-    public class SPViewCollection : IEnumerable<SPView>
+    public class SPViewCollection : SPBaseCollection, IEnumerable<SPView>
     {
         private readonly List<SPView> views = new List<SPView>();
 

@@ -10,7 +10,6 @@ using Microsoft.SharePoint.Client.Taxonomy;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Web.UI;
