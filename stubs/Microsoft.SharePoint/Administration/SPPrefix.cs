@@ -10,5 +10,11 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public string Name { get; private set; }
+
+        /// <summary>The root path holds the one root site; the others hold sites under them.</summary>
+        public SPPrefixType PrefixType
+        {
+            get { return Name.Length == 0 ? SPPrefixType.ExplicitInclusion : SPPrefixType.WildcardInclusion; }
+        }
     }
 }

@@ -12,5 +12,18 @@ namespace Microsoft.SharePoint.Administration
         public SPServer Server { get; private set; }
 
         public SPObjectStatus Status { get; set; }
+
+        /// <summary>The farm service this instance runs.</summary>
+        public SPService Service
+        {
+            get
+            {
+                foreach (SPService service in SPFarm.Local.Services)
+                    if (service.Instances.Contains(this)) return service;
+                return null;
+            }
+        }
+
+        public string TypeName { get { return DisplayName; } }
     }
 }

@@ -113,5 +113,8 @@ namespace Microsoft.SharePoint.Administration
         public bool ChangeLogExpirationEnabled { get; set; } = true;
         public System.TimeSpan ChangeLogRetentionPeriod { get; set; } = System.TimeSpan.FromDays(60);
         public SPCompatibilityRange CompatibilityRange { get { return new SPCompatibilityRange(15, 15); } }
+
+        /// <summary>Whether the web application's sites may offer RSS feeds.</summary>
+        public bool SyndicationEnabled { get; set; } = true;
     }
 }

@@ -64,5 +64,8 @@ namespace Microsoft.SharePoint.Administration
 
         private readonly SPQuotaTemplateCollection quotaTemplates = new SPQuotaTemplateCollection();
         public SPQuotaTemplateCollection QuotaTemplates { get { return quotaTemplates; } }
+
+        private SPUsageSettings usageSettings;
+        public SPUsageSettings UsageSettings { get { return usageSettings ?? (usageSettings = new SPUsageSettings()); } }
     }
 }

@@ -23,5 +23,8 @@ namespace Microsoft.SharePoint
         public Guid ListID { get { return List == null ? Guid.Empty : List.ID; } }
         public SPListItem Item { get; private set; }
         public string Title { get; set; }
+
+        /// <summary>The id of the item the alert is on; 0 for an alert on the whole list.</summary>
+        public int ItemID { get { return Item == null ? 0 : Item.ID; } }
     }
 }

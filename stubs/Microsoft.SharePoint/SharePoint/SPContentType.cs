@@ -61,5 +61,12 @@ namespace Microsoft.SharePoint
         {
             Update(false);
         }
+
+        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection workflowAssociations;
+        /// <summary>The workflows attached to the content type.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return workflowAssociations ?? (workflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
+        }
     }
 }

@@ -129,5 +129,11 @@ namespace Microsoft.SharePoint
                 if (e.HasAttribute("Sealed")) Sealed = string.Equals(e.GetAttribute("Sealed"), "TRUE", StringComparison.OrdinalIgnoreCase);
             }
         }
+
+        /// <summary>A value of this column as text.</summary>
+        public virtual string GetFieldValueAsText(object value)
+        {
+            return value == null ? string.Empty : value.ToString();
+        }
     }
 }

@@ -26,6 +26,7 @@ namespace Microsoft.SharePoint
         CustomGrid = 120,
         WorkflowHistory = 140,
         GanttTasks = 150,
-        IssueTracking = 1100
+        IssueTracking = 1100,
+        DataConnectionLibrary = 130
     }
 }

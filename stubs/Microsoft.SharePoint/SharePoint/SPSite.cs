@@ -259,5 +259,25 @@ namespace Microsoft.SharePoint
 
         /// <summary>The zone of the web application the site was opened in.</summary>
         public SPUrlZone Zone { get { return SPUrlZone.Default; } }
+
+        /// <summary>Opens the site as the user of the token.</summary>
+        public SPSite(Guid id, SPUrlZone zone, SPUserToken userToken) : this(id, zone)
+        {
+            UserToken = userToken;
+        }
+
+        public SPUserToken UserToken { get; private set; }
+
+        /// <summary>The site templates of the site collection in the language: its root web's.</summary>
+        public SPWebTemplateCollection GetWebTemplates(uint lcid)
+        {
+            return RootWeb.GetAvailableWebTemplates(lcid);
+        }
+
+        /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
+        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplateCollection(new SPWebTemplate[0]);
+        }
     }
 }

@@ -56,5 +56,7 @@ namespace Microsoft.SharePoint
                 return new SPUserId(login.Substring(bar + 1), issuer);
             }
         }
+
+        public SPUserToken UserToken { get { return new SPUserToken(LoginName); } }
     }
 }
