@@ -1,3 +1,8 @@
+// Stand-in for Microsoft.SharePoint.SPAlert: a user's alert on a list or an item. An alert made
+// with SPAlertCollection.Add joins the farm's alerts when Update is first called; the web and user
+// collections then list it.
+using System;
+using Microsoft.SharePoint.Utilities;
 // Stand-in for Microsoft.SharePoint.SPAlert: an alert a user set on a list or item (changes are mailed to the user).
 using System;
 
@@ -65,28 +70,9 @@ namespace Microsoft.SharePoint
             if (list == null)
                 throw new SPException("The alert has no list.");
             SPAlertCollection.Store(this);
-        internal SPAlert(SPWeb web, SPUser user, SPList list, SPListItem item, string title)
-        {
-            ID = Guid.NewGuid();
-            ParentWeb = web;
-            User = user;
-            List = list;
-            Item = item;
-            Title = title;
         }
 
         /// <summary>The web of the alert's list.</summary>
         public SPWeb ParentWeb { get { return list == null ? null : list.ParentWeb; } }
-        public Guid ID { get; private set; }
-        public SPWeb ParentWeb { get; private set; }
-        public SPUser User { get; private set; }
-        public int UserId { get { return User == null ? 0 : User.ID; } }
-        public SPList List { get; private set; }
-        public Guid ListID { get { return List == null ? Guid.Empty : List.ID; } }
-        public SPListItem Item { get; private set; }
-        public string Title { get; set; }
-
-        /// <summary>The id of the item the alert is on; 0 for an alert on the whole list.</summary>
-        public int ItemID { get { return Item == null ? 0 : Item.ID; } }
     }
 }
