@@ -218,5 +218,8 @@ namespace Microsoft.SharePoint
         {
             return GetItems(query);
         }
+
+        public bool EnableVersioning { get; set; }
+        public bool EnableMinorVersions { get; set; }
     }
 }

@@ -273,5 +273,12 @@ namespace Microsoft.SharePoint
         {
             return new SPWebTemplateCollection(new SPWebTemplate[0]);
         }
+
+        public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }
+        public bool AllowMasterPageEditing { get { return Settings.AllowMasterPageEditing; } set { Settings.AllowMasterPageEditing = value; } }
+        public bool AllowRevertFromTemplate { get { return Settings.AllowRevertFromTemplate; } set { Settings.AllowRevertFromTemplate = value; } }
+        public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
+        public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
+        public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
     }
 }
