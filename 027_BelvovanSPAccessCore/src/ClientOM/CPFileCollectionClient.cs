@@ -19,6 +19,27 @@ namespace Belvovan.SPAccessCore.ClientOM
             this.fileCollection = fileCollection;
         }
 
+        public IxcCPFile Add(string urlOfFile, byte[] file, bool overwrite)
+        {
+            using (System.IO.MemoryStream stream = new System.IO.MemoryStream(file))
+            {
+                return Add(urlOfFile, stream, overwrite);
+            }
+        }
+
+        /// <summary>
+        /// Uploads the file to its URL (absolute or server-relative) and returns it.
+        /// </summary>
+        public IxcCPFile Add(string urlOfFile, System.IO.Stream file, bool overwrite)
+        {
+            ClientContext context = (ClientContext)fileCollection.Context;
+            string serverRelativeUrl = System.Uri.IsWellFormedUriString(urlOfFile, System.UriKind.Absolute)
+                ? System.Uri.UnescapeDataString(new System.Uri(urlOfFile).AbsolutePath)
+                : urlOfFile;
+            File.SaveBinaryDirect(context, serverRelativeUrl, file, overwrite);
+            return new CPFileClient(context.Web.GetFileByServerRelativeUrl(serverRelativeUrl));
+        }
+
         public IEnumerator GetEnumerator()
         {
             return ((IEnumerable<IxcCPFile>)this).GetEnumerator();

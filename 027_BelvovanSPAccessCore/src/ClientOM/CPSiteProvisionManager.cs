@@ -482,6 +482,86 @@ namespace Belvovan.SPAccessCore.ClientOM
             return msg;
         }
 
+        /// <summary>
+        /// Moves the request item into the folder of that name (the list's root for "Incomplete"):
+        /// a folder holding MaxRequestItemsInFolder items (default 2000) is renamed with the time
+        /// and a new one is made. The item is copied into the folder (all but Created, Modified and
+        /// read-only fields) and the original deleted; a failure leaves the item where it was.
+        /// </summary>
+        public static void MoveRequestItemToFolder(Belvovan.SPObjects.IxcCPList sourceList, Belvovan.SPObjects.IxcCPListItem item, string foldername)
+        {
+            const int DEFAULT_MAXREQUEST_ITEMS_IN_FOLDER = 2000;
+            int folderMax;
+            if (!int.TryParse(CoreCommon.getAppSettings("MaxRequestItemsInFolder"), out folderMax))
+            {
+                folderMax = DEFAULT_MAXREQUEST_ITEMS_IN_FOLDER;
+            }
+
+            List list = ((CPListClient)sourceList).GetList();
+            ListItem sourceItem = ((CPListItemClient)item).GetItem();
+            ClientContext context = (ClientContext)list.Context;
+            context.Load(list, l => l.RootFolder.ServerRelativeUrl, l => l.Fields);
+            context.ExecuteQuery();
+
+            string folderUrl = list.RootFolder.ServerRelativeUrl;
+            try
+            {
+                if (foldername != "Incomplete")
+                {
+                    bool create = true;
+                    CamlQuery folderQuery = new CamlQuery();
+                    folderQuery.ViewXml = string.Format("<View><Query><Where><And><Eq><FieldRef Name='ContentType' /><Value Type='Text'>Folder</Value></Eq><Eq><FieldRef Name='Title' /><Value Type='Text'>{0}</Value></Eq></And></Where></Query></View>", SecurityElement.Escape(foldername));
+                    ListItemCollection folders = list.GetItems(folderQuery);
+                    context.Load(folders, c => c.Include(f => f.Folder.ServerRelativeUrl, f => f.Folder.ItemCount));
+                    context.ExecuteQuery();
+                    if (folders.Count > 0)
+                    {
+                        ListItem folderItem = folders[0];
+                        if (folderItem.Folder.ItemCount < folderMax)
+                        {
+                            folderUrl = folderItem.Folder.ServerRelativeUrl;
+                            create = false;
+                        }
+                        else
+                        {
+                            // The full folder is renamed, which frees its name for a new one.
+                            string newTitle = String.Format("{0} {1:yyyy-MM-dd_HH-mm-ss}", foldername, DateTime.Now);
+                            folderItem["FileLeafRef"] = newTitle;
+                            folderItem["Title"] = newTitle;
+                            folderItem.Update();
+                            context.ExecuteQuery();
+                        }
+                    }
+                    if (create)
+                    {
+                        ListItem newFolder = list.AddItem(new ListItemCreationInformation { FolderUrl = list.RootFolder.ServerRelativeUrl, UnderlyingObjectType = FileSystemObjectType.Folder, LeafName = foldername });
+                        newFolder["Title"] = foldername;
+                        newFolder.Update();
+                        context.ExecuteQuery();
+                        folderUrl = list.RootFolder.ServerRelativeUrl.TrimEnd('/') + "/" + foldername;
+                    }
+                }
+
+                context.Load(sourceItem);
+                context.ExecuteQuery();
+                ListItem copy = list.AddItem(new ListItemCreationInformation { FolderUrl = folderUrl });
+                foreach (Field field in list.Fields)
+                {
+                    string title = field.Title.ToUpper();
+                    if (title == "CREATED" || title == "MODIFIED" || field.ReadOnlyField || field.InternalName == "ContentType" || !sourceItem.FieldValues.ContainsKey(field.InternalName))
+                        continue;
+                    copy[field.InternalName] = sourceItem[field.InternalName];
+                }
+                copy.Update();
+                sourceItem.DeleteObject();
+                context.ExecuteQuery();
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Cannot move the request item to " + foldername + ": " + ex.Message, SPAccessC.SPAccessSwitch);
+            }
+        }
+
         public static System.Net.ICredentials GetCredentials(string userName, string password)
         {
             var creds = new SharePointOnlineCredentials(userName, CoreCommon.GetSecureString(password));
