@@ -12,5 +12,26 @@ namespace Microsoft.SharePoint.Administration
         public SPWebApplication WebApplication { get; private set; }
         /// <summary>Read by the product through reflection (the property is newer than some versions).</summary>
         public bool IsReadOnly { get; set; }
+
+        /// <summary>The site collections stored in this database.</summary>
+        public SPSiteCollection Sites
+        {
+            get
+            {
+                SPSiteCollection sites = new SPSiteCollection(WebApplication);
+                foreach (SPSite site in WebApplication.Sites)
+                    if (site.ContentDatabase == this)
+                        sites.Add(site);
+                return sites;
+            }
+        }
+
+        public int CurrentSiteCount { get { return System.Linq.Enumerable.Count(Sites); } }
+
+        /// <summary>The site counts at which a warning is given and no more sites are added.</summary>
+        public int WarningSiteCount { get; set; } = 2000;
+        public int MaximumSiteCount { get; set; } = 5000;
+
+        public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
     }
 }

@@ -13,5 +13,17 @@ namespace Microsoft.SharePoint.Administration
 
         public DirectoryInfo Path { get; set; }
         public string ServerComment { get; set; }
+
+        /// <summary>Whether the zone's IIS site lets anonymous users in.</summary>
+        public bool AllowAnonymous { get; set; }
+
+        /// <summary>The settings of the web application's default zone, found by its name.</summary>
+        public static SPIisSettings CreateFromExistingWebSite(string webSiteName)
+        {
+            foreach (SPWebApplication webApp in SPWebService.ContentService.WebApplications)
+                if (string.Equals(webApp.Name, webSiteName, System.StringComparison.OrdinalIgnoreCase))
+                    return webApp.GetIisSettingsWithFallback(SPUrlZone.Default);
+            throw new System.ArgumentException("There is no web site named " + webSiteName + ".");
+        }
     }
 }

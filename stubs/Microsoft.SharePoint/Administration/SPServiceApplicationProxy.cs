@@ -7,5 +7,7 @@ namespace Microsoft.SharePoint.Administration
         public SPServiceApplicationProxy(string name) : base(name, null)
         {
         }
+
+        public SPObjectStatus Status { get; set; }
     }
 }

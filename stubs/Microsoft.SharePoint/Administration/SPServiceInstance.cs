@@ -12,5 +12,8 @@ namespace Microsoft.SharePoint.Administration
         public SPServer Server { get; private set; }
 
         public SPObjectStatus Status { get; set; }
+
+        /// <summary>The service this instance runs.</summary>
+        public SPService Service { get; set; }
     }
 }

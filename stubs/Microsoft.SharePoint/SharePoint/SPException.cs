@@ -16,5 +16,8 @@ namespace Microsoft.SharePoint
         public SPException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        /// <summary>The error number; 0 unless the farm gave one.</summary>
+        public int ErrorCode { get { return HResult; } }
     }
 }

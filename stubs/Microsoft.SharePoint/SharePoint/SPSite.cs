@@ -259,5 +259,21 @@ namespace Microsoft.SharePoint
 
         /// <summary>The zone of the web application the site was opened in.</summary>
         public SPUrlZone Zone { get { return SPUrlZone.Default; } }
+
+        /// <summary>The second contact of the site collection (after the owner); null when none.</summary>
+        public SPUser SecondaryContact { get { return m.secondaryContact; } set { m.secondaryContact = value; } }
+        private SPUser secondaryContact;
+
+        /// <summary>The site templates of the language that webs of this site collection can be made from.</summary>
+        public SPWebTemplateCollection GetWebTemplates(uint lcid)
+        {
+            return RootWeb.GetAvailableWebTemplates(lcid);
+        }
+
+        /// <summary>The templates saved in the site collection's gallery; the stand-in keeps none.</summary>
+        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplateCollection(new List<SPWebTemplate>());
+        }
     }
 }

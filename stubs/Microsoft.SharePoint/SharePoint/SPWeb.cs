@@ -415,5 +415,23 @@ namespace Microsoft.SharePoint
                 return navigation;
             }
         }
+
+        /// <summary>The list whose root folder or a view page is at the (server-relative or full) URL.</summary>
+        public SPList GetListFromUrl(string pageUrl)
+        {
+            string path = pageUrl.Contains("://") ? Uri.UnescapeDataString(new Uri(pageUrl).AbsolutePath) : pageUrl;
+            path = "/" + path.Trim('/');
+            SPList found = null;
+            foreach (SPList list in Lists)
+            {
+                string root = "/" + list.RootFolder.ServerRelativeUrl.Trim('/');
+                if ((string.Equals(path, root, StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase))
+                    && (found == null || root.Length > found.RootFolder.ServerRelativeUrl.Trim('/').Length + 1))
+                    found = list;
+            }
+            if (found == null)
+                throw new FileNotFoundException("There is no list at " + pageUrl + ".");
+            return found;
+        }
     }
 }

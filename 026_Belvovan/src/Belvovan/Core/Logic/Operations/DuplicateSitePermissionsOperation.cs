@@ -85,7 +85,7 @@ namespace Belvovan.Core.Logic.Operations
         /// </summary>
         public override void ProcessJob(string TaskID, xcJobDataContract job, List<PTTreeNode> selection, PTTreeNode common)
         {
-            DupOrRestorePermParameters dpp = galsaRio.Logic.CoreCommon.DeserializeXMLToObject<DupOrRestorePermParameters>(job.sParmXml);
+            DupOrRestorePermParameters dpp = global::galsaRio.Logic.CoreCommon.DeserializeXMLToObject<DupOrRestorePermParameters>(job.sParmXml);
             dpp.taskId = TaskID;
             dpp.sSrcSiteGuid = selection[0].SITEGUID.ToString();
             dpp.sSrcWebGuid = selection[0].WEBGUID.ToString();

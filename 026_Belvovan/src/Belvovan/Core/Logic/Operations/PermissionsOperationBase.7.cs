@@ -310,7 +310,7 @@ namespace Belvovan.Core.Logic.Operations
                                         PrincipalContext dc = null;
                                         StringBuilder errorsInOp = new StringBuilder();
 
-                                        Principal p = ActDirGroupUser.GetUser(DomainName, passwd, false, ref dc, ref errorsInOp, spuser.IsDomainGroup);
+                                        System.DirectoryServices.AccountManagement.Principal p = ActDirGroupUser.GetUser(DomainName, passwd, false, ref dc, ref errorsInOp, spuser.IsDomainGroup);
                                         sid = p != null ? p.Sid : null;
                                     }
                                 }

@@ -31,7 +31,7 @@ namespace Belvovan.Core.Logic.Operations
         public override void ProcessJob(string TaskID, xcJobDataContract job, List<PTTreeNode> selection, PTTreeNode common)
         {
 
-            DupOrRestorePermParameters dpp = galsaRio.Logic.CoreCommon.DeserializeXMLToObject<DupOrRestorePermParameters>(job.sParmXml);
+            DupOrRestorePermParameters dpp = global::galsaRio.Logic.CoreCommon.DeserializeXMLToObject<DupOrRestorePermParameters>(job.sParmXml);
             dpp.taskId = TaskID;
 
             RestorePermissionsFromBackup(dpp);
@@ -120,7 +120,7 @@ namespace Belvovan.Core.Logic.Operations
                             try
                             {
                                 ProgressMonitor pm = new ProgressMonitor();
-                                pm.SetStatus(parms.taskId, galsaRio.xcAdminResources.Processing1 + " " + theSite.Url);
+                                pm.SetStatus(parms.taskId, Belvovan.CommonCore.xcAdminResources.Processing1 + " " + theSite.Url);
 
                                 using (IxcCPWeb theWeb = theSite.GetWeb(guidWeb))
                                 {

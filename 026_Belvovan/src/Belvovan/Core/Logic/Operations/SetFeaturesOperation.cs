@@ -157,7 +157,7 @@ namespace Belvovan.Core.Logic.Operations
         /// <summary>
         /// This method will be called for processing scheduled jobs
         /// </summary>
-        public override void ProcessJob(string TaskID, global::xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
+        public override void ProcessJob(string TaskID, galsaRio.Logic.xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
         {
             ActionManager am = new ActionManager();
             // Rebuilds the feature data from the job's stored XML, then narrows it to the current

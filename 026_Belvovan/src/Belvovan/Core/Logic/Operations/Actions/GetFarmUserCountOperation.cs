@@ -38,7 +38,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             PreProcessOnSiteCollection = true;
         }
 
-        public override void ProcessJob(string TaskID, global::xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
+        public override void ProcessJob(string TaskID, galsaRio.Logic.xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
         {
             ActionManager am = new ActionManager();
             galsaRio.Logic.ActionDataHolder adh = new galsaRio.Logic.ActionDataHolder();

@@ -46,7 +46,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             return false;
         }
 
-        public override void ProcessJob(string TaskID, global::xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
+        public override void ProcessJob(string TaskID, galsaRio.Logic.xcJobDataContract job, List<galsaRio.Logic.PTTreeNode> selection, galsaRio.Logic.PTTreeNode common)
         {
             ActionManager am = new ActionManager();
             galsaRio.Logic.ActionDataHolder adh = new galsaRio.Logic.ActionDataHolder();
