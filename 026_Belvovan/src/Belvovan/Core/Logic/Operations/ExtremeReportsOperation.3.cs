@@ -11,12 +11,9 @@ namespace Belvovan.Core.Logic.Operations
     using Belvovan.Lib;
     using Belvovan.SPAccessAdmin;
     using Belvovan.SPAccessCore;
-    using Microsoft.Office.DocumentManagement.DocumentSets;
-    using Microsoft.Office.Server.UserProfiles;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.Administration.Claims;
-    using Microsoft.SharePoint.WebPartPages;
     using galsaRio.Logic;
     using galsaRio.Reports;
     using xcStandardLib;

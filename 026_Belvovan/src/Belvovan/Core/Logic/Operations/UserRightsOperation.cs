@@ -15,7 +15,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
 using Belvovan.CPCommon;
-using Microsoft.SharePoint.Portal.UserProfiles;
 using Microsoft.SharePoint.Taxonomy;
 
 namespace Belvovan.Core.Logic.Operations

@@ -1,0 +1,41 @@
+using System.Data;
+
+using Microsoft.SharePoint.Client;
+
+using Belvovan.SPAccessCore.ClientOM;
+using Belvovan.SPObjects;
+
+namespace Belvovan.Core.Logic.Operations.Analysis
+{
+        public partial class SharedWithDocumentsOperation
+        {
+            /// <summary>Documents read per library.</summary>
+            private const int MaxDocumentsPerLibrary = 5000;
+
+            /// <summary>
+            /// Counts the documents of a client-side library and, among them, the ones shared
+            /// (unique permissions that grant Read or Contribute, see IsShared). Other lists add nothing.
+            /// </summary>
+            private void ProcessDocumentLibray(IxcCPList iList, ref DataRow workRow, ref int sharedItemsCount, ref int totalItemsCount)
+            {
+                CPListClient cpList = iList as CPListClient;
+                if (cpList == null)
+                    return;
+
+                ClientContext context = cpList.GetContext();
+                ListItemCollection items = cpList.GetList().GetItems(CamlQueryListItems(MaxDocumentsPerLibrary, 0, "FileLeafRef"));
+                context.Load(items);
+                context.ExecuteQuery();
+
+                foreach (ListItem item in items)
+                {
+                    totalItemsCount++;
+                    context.Load(item, i => i.HasUniqueRoleAssignments);
+                    context.Load(item.RoleAssignments, r => r.Include(a => a.RoleDefinitionBindings));
+                    context.ExecuteQuery();
+                    if (item.HasUniqueRoleAssignments && IsShared(item))
+                        sharedItemsCount++;
+                }
+            }
+        }
+}
