@@ -206,6 +206,6 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>The workflows running on the item (the stand-in runs workflows to completion, so none).</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(); } }
+        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return Web.Site.WorkflowManager.GetItemWorkflows(this); } }
     }
 }

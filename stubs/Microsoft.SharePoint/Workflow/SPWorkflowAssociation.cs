@@ -34,5 +34,37 @@ namespace Microsoft.SharePoint.Workflow
         public bool Enabled { get; set; }
         public string AssociationData { get; set; }
         public SPList ParentList { get; internal set; }
+
+        public string Description { get; set; }
+        /// <summary>When the association was made and last changed.</summary>
+        public DateTime Created { get { return created == DateTime.MinValue ? (created = DateTime.Now) : created; } }
+        public DateTime Modified { get { return Created; } }
+        private DateTime created;
+        /// <summary>The pages that show an instance's status and start an instance.</summary>
+        public string StatusUrl { get { return BaseTemplate.StatusUrl; } }
+        public string InstantiationUrl { get { return BaseTemplate.InstantiationUrl; } }
+
+        /// <summary>The task and history lists, found by title in the web of the list.</summary>
+        public SPList TaskList { get { return ListByTitle(TaskListTitle); } }
+        public SPList HistoryList { get { return ListByTitle(HistoryListTitle); } }
+        public Guid TaskListId { get { SPList l = TaskList; return l == null ? Guid.Empty : l.ID; } }
+        public Guid HistoryListId { get { SPList l = HistoryList; return l == null ? Guid.Empty : l.ID; } }
+
+        private SPList ListByTitle(string title)
+        {
+            if (ParentList == null || string.IsNullOrEmpty(title))
+                return null;
+            return ParentList.ParentWeb.Lists.TryGetList(title);
+        }
+
+        /// <summary>The instances of this association that have not completed.</summary>
+        public int RunningInstances
+        {
+            get
+            {
+                lock (SPWorkflow.Registry)
+                    return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
+            }
+        }
     }
 }

@@ -48,5 +48,46 @@ namespace Microsoft.SharePoint.Workflow
                 return workflow;
             }
         }
+
+        /// <summary>The workflows started on the item.</summary>
+        public SPWorkflowCollection GetItemWorkflows(SPListItem item)
+        {
+            lock (SPWorkflow.Registry)
+                return new SPWorkflowCollection(SPWorkflow.Registry.FindAll(w => w.ListId == item.ParentList.ID && w.ItemId == item.ID));
+        }
+
+        /// <summary>The tasks in the association's task list that the workflow instance made.</summary>
+        public SPListItemCollection GetWorkflowTasks(SPListItem item, Guid workflowInstanceId)
+        {
+            SPWorkflow workflow;
+            lock (SPWorkflow.Registry)
+                workflow = SPWorkflow.Registry.Find(w => w.InstanceId == workflowInstanceId);
+            SPList taskList = workflow == null ? null : workflow.TaskList;
+            System.Collections.Generic.List<SPListItem> tasks = new System.Collections.Generic.List<SPListItem>();
+            if (taskList != null)
+                foreach (SPListItem task in taskList.Items)
+                    if (string.Equals(System.Convert.ToString(task["WorkflowInstanceID"]), workflowInstanceId.ToString(), StringComparison.OrdinalIgnoreCase))
+                        tasks.Add(task);
+            return new SPListItemCollection(taskList, tasks);
+        }
+
+        /// <summary>Running instances of the template in the site collection.</summary>
+        public int CountWorkflows(SPWorkflowTemplate template, SPSite site)
+        {
+            lock (SPWorkflow.Registry)
+                return SPWorkflow.Registry.FindAll(w => !w.IsCompleted && w.ParentAssociation.BaseId == template.Id && w.ParentList.ParentWeb.Site.ID == site.ID).Count;
+        }
+
+        /// <summary>Associations made from the template on the lists of the site collection.</summary>
+        public int CountWorkflowAssociations(SPWorkflowTemplate template, SPSite site)
+        {
+            int count = 0;
+            foreach (SPWeb web in site.AllWebs)
+                foreach (SPList list in web.Lists)
+                    foreach (SPWorkflowAssociation association in list.WorkflowAssociations)
+                        if (association.BaseId == template.Id)
+                            count++;
+            return count;
+        }
     }
 }

@@ -21,5 +21,10 @@ namespace Microsoft.SharePoint.Workflow
         public string Description { get; private set; }
         internal string CodeBesideClass { get; private set; }
         internal string CodeBesideAssembly { get; private set; }
+
+        /// <summary>The status and start pages of the template's instances, and whether lists get a status column.</summary>
+        public string StatusUrl { get; set; } = "_layouts/WrkStat.aspx";
+        public string InstantiationUrl { get; set; } = string.Empty;
+        public bool StatusColumn { get; set; } = true;
     }
 }

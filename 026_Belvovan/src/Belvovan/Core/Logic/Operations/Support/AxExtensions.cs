@@ -13,9 +13,9 @@ public static class AxExtensions
         return collection != null && collection.Cast<TItem>().Any(predicate);
     }
 
-    /// <summary>True for null, empty or blank text.</summary>
+    /// <summary>True for null or empty text.</summary>
     public static bool IsNullOrEmpty(string value)
     {
-        return string.IsNullOrWhiteSpace(value);
+        return string.IsNullOrEmpty(value);
     }
 }
