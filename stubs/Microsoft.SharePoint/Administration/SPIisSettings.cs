@@ -25,5 +25,9 @@ namespace Microsoft.SharePoint.Administration
                     return webApp.GetIisSettingsWithFallback(SPUrlZone.Default);
             throw new System.ArgumentException("There is no web site named " + webSiteName + ".");
         }
+        private readonly System.Collections.Generic.List<SPAuthenticationProvider> claimsProviders = new System.Collections.Generic.List<SPAuthenticationProvider> { new SPWindowsAuthenticationProvider() };
+
+        /// <summary>How users of the zone sign in (Windows unless providers are added).</summary>
+        public System.Collections.Generic.ICollection<SPAuthenticationProvider> ClaimsAuthenticationProviders { get { return claimsProviders; } }
     }
 }

@@ -15,5 +15,17 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The service this instance runs.</summary>
         public SPService Service { get; set; }
+        /// <summary>The farm service this instance runs.</summary>
+        public SPService Service
+        {
+            get
+            {
+                foreach (SPService service in SPFarm.Local.Services)
+                    if (service.Instances.Contains(this)) return service;
+                return null;
+            }
+        }
+
+        public string TypeName { get { return DisplayName; } }
     }
 }
