@@ -39,6 +39,10 @@ namespace Belvovan.CommonCore
         {
             StoreCacheObject(oPassed, sKey, expirein, 0);
         }
+        public static void StoreCacheObject(object oPassed, string sKey)
+        {
+            StoreCacheObject(oPassed, sKey, 0, 0);
+        }
         public static void StoreCacheObject(object oPassed, string sKey, int expirein)
         {
             StoreCacheObject(oPassed, sKey, expirein, 0);

@@ -50,7 +50,7 @@ namespace galsaRio.Logic
             string strReturn = "";
             string[] arScope = { "FARM", "WAP", "SITE", "WEB" };
             string sOperation = "DELETESPALERTS";
-            Belvovan.Core.Logic.SPLevel thisLvl = Belvovan.Core.Logic.SPLevel.WEB;
+            galsaRio.Logic.SPLevel thisLvl = galsaRio.Logic.SPLevel.WEB;
             PTTreeNode thisNode = SelectionCommon.getCommonScope(alrt.selection);
             try
             {
@@ -164,7 +164,7 @@ namespace galsaRio.Logic
             string strReturn = "";
             string[] arScope = { "FARM", "WAP", "SITE", "WEB" };
             string sOperation = "UPDATESPALERTS";
-            Belvovan.Core.Logic.SPLevel thisLvl = Belvovan.Core.Logic.SPLevel.WEB;
+            galsaRio.Logic.SPLevel thisLvl = galsaRio.Logic.SPLevel.WEB;
             PTTreeNode thisNode = SelectionCommon.getCommonScope(alrt.selection);
             try
             {
@@ -193,7 +193,7 @@ namespace galsaRio.Logic
                 trv.ActionData.blnPropagate2Lists = true;
                 string[] arScope = { "FARM", "WAP", "SITE", "WEB" };
                 string sOperation = "SETSPALERTS";
-                Belvovan.Core.Logic.SPLevel thisLvl = Belvovan.Core.Logic.SPLevel.WEB;
+                galsaRio.Logic.SPLevel thisLvl = galsaRio.Logic.SPLevel.WEB;
                 thisNode = SelectionCommon.getCommonScope(xcAlertStuff.selection);
                 xcSecurity.RunWithElevatedPrivileges(() =>
                 {

@@ -422,7 +422,7 @@ namespace galsaRio.Logic
                                     if (!isError)
                                     {
                                         trv1 = trv;
-                                        Belvovan.Core.Logic.ProgressMonitor pm = new Belvovan.Core.Logic.ProgressMonitor();
+                                        galsaRio.Logic.ProgressMonitor pm = new galsaRio.Logic.ProgressMonitor();
                                         pm.SetStatus(param.TaskID.ToString(), td.TaskDetailMsg);
                                     }
 
@@ -506,7 +506,7 @@ namespace galsaRio.Logic
                                     if (!isError)
                                     {
                                         trv1 = trv;
-                                        Belvovan.Core.Logic.ProgressMonitor pm = new Belvovan.Core.Logic.ProgressMonitor();
+                                        galsaRio.Logic.ProgressMonitor pm = new galsaRio.Logic.ProgressMonitor();
                                         pm.SetStatus(param.TaskID.ToString(), td.TaskDetailMsg);
                                     }
 

@@ -19,7 +19,6 @@ using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using galsaRio.Reports;
 using System.ServiceModel.Channels;
-using SPUtility = Belvovan.SPAccessAdmin.SPUtility;
 using Belvovan.CommonCore;
 using System.IO;
 

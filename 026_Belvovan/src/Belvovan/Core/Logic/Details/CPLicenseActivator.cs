@@ -346,9 +346,9 @@ namespace Belvovan.Core.Logic.Details
                     CPLicensingCommon.CPLicenseInfo licInfoUsed = null;
                     if (licInfo != null )
                     {
-                        if (licInfo.GetType() == typeof(Belvovan.Core.Logic.CPLicenseInfo))
+                        if (licInfo.GetType() == typeof(Belvovan.Core.Logic.Details.CPLicenseInfo))
                         {
-                            Belvovan.Core.Logic.CPLicenseInfo qpLicInfo = (Belvovan.Core.Logic.CPLicenseInfo)licInfo;
+                            Belvovan.Core.Logic.Details.CPLicenseInfo qpLicInfo = (Belvovan.Core.Logic.Details.CPLicenseInfo)licInfo;
 
                             licInfoUsed = new CPLicensingCommon.CPLicenseInfo(qpLicInfo.CustomerName, qpLicInfo.ExpirationDate, qpLicInfo.FARMGUID,
                                 qpLicInfo.LastSync, qpLicInfo.LicenseKey, qpLicInfo.LimitedFarms, qpLicInfo.LimitedUsers, qpLicInfo.MaintenanceExpiration, qpLicInfo.MajorVersion,
