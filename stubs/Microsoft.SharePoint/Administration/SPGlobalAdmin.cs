@@ -1,3 +1,5 @@
+// Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: the older entry point to the
+// administration of the local farm.
 // Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: farm-wide administration object;
 // AdminFormDigest is the request digest for posts to Central Administration.
 using System;
@@ -6,6 +8,13 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPGlobalAdmin : IDisposable
     {
+        public SPGlobalAdmin()
+        {
+            Farm = SPFarm.Local;
+        }
+
+        public SPFarm Farm { get; private set; }
+
         public string AdminFormDigest
         {
             get

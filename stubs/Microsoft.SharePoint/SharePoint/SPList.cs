@@ -155,8 +155,6 @@ namespace Microsoft.SharePoint
 
         public bool AllowContentTypes { get; set; } = true;
         public bool ContentTypesEnabled { get; set; }
-        public bool EnableVersioning { get; set; }
-        public bool EnableMinorVersions { get; set; }
         public bool EnableModeration { get; set; }
         public bool EnableFolderCreation { get; set; } = true;
         public bool EnableAssignToEmail { get; set; }
@@ -213,6 +211,12 @@ namespace Microsoft.SharePoint
         public List<SPListItemInfo> GetItemsWithUniquePermissions()
         {
             return stored.Where(i => i.HasUniqueRoleAssignments).Select(i => new SPListItemInfo(i.ID)).ToList();
+        }
+
+        /// <summary>The items the query selects, read through the named view's columns.</summary>
+        public SPListItemCollection GetItems(SPQuery query, string viewId)
+        {
+            return GetItems(query);
         }
     }
 }

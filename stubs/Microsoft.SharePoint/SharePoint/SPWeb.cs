@@ -302,13 +302,11 @@ namespace Microsoft.SharePoint
             On = 2
         }
 
-        private SPAlertCollection alerts;
         private SPContentTypeCollection contentTypes;
         private SPFieldCollection webFields;
         private readonly List<SPGroup> associatedGroups = new List<SPGroup>();
 
         public WebASPXPageIndexMode ASPXPageIndexMode { get; set; }
-        public SPAlertCollection Alerts { get { return alerts ?? (alerts = new SPAlertCollection(this)); } }
         public WebAnonymousState AnonymousState { get; set; }
         public bool AllowAnonymousAccess { get { return AnonymousState != WebAnonymousState.Disabled; } }
         public bool AllowAutomaticASPXPageIndexing { get; set; }
@@ -378,7 +376,45 @@ namespace Microsoft.SharePoint
         }
 
         internal override SPWeb SecurableWeb { get { return this; } }
+
+        /// <summary>The file with the unique id, in any folder of the web.</summary>
+        public SPFile GetFile(Guid uniqueId)
+        {
+            foreach (SPList list in Lists)
+                foreach (SPListItem item in list.Items)
+                    if (item.UniqueId == uniqueId && item.File != null)
+                        return item.File;
+            throw new System.IO.FileNotFoundException("The file with the id " + uniqueId + " was not found.");
+        }
+
+        public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
+        {
+            return GetAvailableWebTemplates(lcid);
+        }
         private SPRegionalSettings regionalSettings;
         public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
+
+        private Microsoft.SharePoint.Navigation.SPNavigation navigation;
+
+        /// <summary>The web's top link bar and quick launch, empty until links are added.</summary>
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get
+            {
+                if (navigation == null)
+                    navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
+                return navigation;
+            }
+        }
+
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
+            }
+        }
     }
 }
