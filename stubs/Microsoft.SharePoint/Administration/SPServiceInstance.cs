@@ -25,5 +25,7 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public string TypeName { get { return DisplayName; } }
+        /// <summary>The service this instance runs.</summary>
+        public SPService Service { get; set; }
     }
 }

@@ -263,6 +263,11 @@ namespace Microsoft.SharePoint
         public SPUserToken UserToken { get; private set; }
 
         /// <summary>The site templates of the site collection in the language: its root web's.</summary>
+        /// <summary>The second contact of the site collection (after the owner); null when none.</summary>
+        public SPUser SecondaryContact { get { return m.secondaryContact; } set { m.secondaryContact = value; } }
+        private SPUser secondaryContact;
+
+        /// <summary>The site templates of the language that webs of this site collection can be made from.</summary>
         public SPWebTemplateCollection GetWebTemplates(uint lcid)
         {
             return RootWeb.GetAvailableWebTemplates(lcid);
@@ -272,6 +277,10 @@ namespace Microsoft.SharePoint
         public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
         {
             return new SPWebTemplateCollection(new SPWebTemplate[0]);
+        /// <summary>The templates saved in the site collection's gallery; the stand-in keeps none.</summary>
+        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplateCollection(new List<SPWebTemplate>());
         }
     }
 }
