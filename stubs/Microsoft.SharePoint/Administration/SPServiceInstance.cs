@@ -13,17 +13,6 @@ namespace Microsoft.SharePoint.Administration
 
         public SPObjectStatus Status { get; set; }
 
-        /// <summary>The farm service this instance runs.</summary>
-        public SPService Service
-        {
-            get
-            {
-                foreach (SPService service in SPFarm.Local.Services)
-                    if (service.Instances.Contains(this)) return service;
-                return null;
-            }
-        }
-
         public string TypeName { get { return DisplayName; } }
         /// <summary>The service this instance runs.</summary>
         public SPService Service { get; set; }

@@ -262,7 +262,6 @@ namespace Microsoft.SharePoint
 
         public SPUserToken UserToken { get; private set; }
 
-        /// <summary>The site templates of the site collection in the language: its root web's.</summary>
         /// <summary>The second contact of the site collection (after the owner); null when none.</summary>
         public SPUser SecondaryContact { get { return m.secondaryContact; } set { m.secondaryContact = value; } }
         private SPUser secondaryContact;
@@ -273,10 +272,6 @@ namespace Microsoft.SharePoint
             return RootWeb.GetAvailableWebTemplates(lcid);
         }
 
-        /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
-        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
-        {
-            return new SPWebTemplateCollection(new SPWebTemplate[0]);
         /// <summary>The templates saved in the site collection's gallery; the stand-in keeps none.</summary>
         public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
         {

@@ -415,6 +415,8 @@ namespace Microsoft.SharePoint
                 Guid webId = ID;
                 return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
             }
+        }
+
         /// <summary>The list whose root folder or a view page is at the (server-relative or full) URL.</summary>
         public SPList GetListFromUrl(string pageUrl)
         {
