@@ -14,6 +14,10 @@ namespace Microsoft.SharePoint.Administration
         public DirectoryInfo Path { get; set; }
         public string ServerComment { get; set; }
 
+        private readonly System.Collections.Generic.List<SPAuthenticationProvider> claimsProviders = new System.Collections.Generic.List<SPAuthenticationProvider> { new SPWindowsAuthenticationProvider() };
+
+        /// <summary>How users of the zone sign in (Windows unless providers are added).</summary>
+        public System.Collections.Generic.ICollection<SPAuthenticationProvider> ClaimsAuthenticationProviders { get { return claimsProviders; } }
         /// <summary>Whether the zone's IIS site lets anonymous users in.</summary>
         public bool AllowAnonymous { get; set; }
 
@@ -25,9 +29,5 @@ namespace Microsoft.SharePoint.Administration
                     return webApp.GetIisSettingsWithFallback(SPUrlZone.Default);
             throw new System.ArgumentException("There is no web site named " + webSiteName + ".");
         }
-        private readonly System.Collections.Generic.List<SPAuthenticationProvider> claimsProviders = new System.Collections.Generic.List<SPAuthenticationProvider> { new SPWindowsAuthenticationProvider() };
-
-        /// <summary>How users of the zone sign in (Windows unless providers are added).</summary>
-        public System.Collections.Generic.ICollection<SPAuthenticationProvider> ClaimsAuthenticationProviders { get { return claimsProviders; } }
     }
 }

@@ -407,6 +407,16 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
+            }
+        }
+
         /// <summary>The list whose root folder or a view page is at the (server-relative or full) URL.</summary>
         public SPList GetListFromUrl(string pageUrl)
         {
@@ -423,14 +433,6 @@ namespace Microsoft.SharePoint
             if (found == null)
                 throw new FileNotFoundException("There is no list at " + pageUrl + ".");
             return found;
-        /// <summary>The alerts on this web's lists and items.</summary>
-        public SPAlertCollection Alerts
-        {
-            get
-            {
-                Guid webId = ID;
-                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
-            }
         }
     }
 }
