@@ -205,9 +205,8 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>The workflows running on the item (the stand-in runs workflows to completion, so none).</summary>
+        /// <summary>The workflows started on the item.</summary>
         public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return Web.Site.WorkflowManager.GetItemWorkflows(this); } }
-        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows { get { return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(); } }
 
         /// <summary>The item's property bag: its column values, by internal name.</summary>
         public System.Collections.Hashtable Properties

@@ -272,11 +272,6 @@ namespace Microsoft.SharePoint
             return RootWeb.GetAvailableWebTemplates(lcid);
         }
 
-        /// <summary>The templates saved in the site collection's gallery; the stand-in keeps none.</summary>
-        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
-        {
-            return new SPWebTemplateCollection(new List<SPWebTemplate>());
-        }
         /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
         public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
         {
