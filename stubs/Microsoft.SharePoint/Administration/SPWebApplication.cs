@@ -116,5 +116,8 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether the web application's sites may offer RSS feeds.</summary>
         public bool SyndicationEnabled { get; set; } = true;
+
+        /// <summary>Whether deleted items go to the recycle bin.</summary>
+        public bool RecycleBinEnabled { get; set; } = true;
     }
 }

@@ -46,5 +46,16 @@ namespace Microsoft.SharePoint
         public SPFeaturePropertyCollection Properties { get { return properties; } }
 
         internal IList<string> ElementManifests { get { return elementManifests; } }
+
+        /// <summary>Title and description of the feature (Feature.xml holds one language).</summary>
+        public string GetTitle(System.Globalization.CultureInfo culture)
+        {
+            return DisplayName;
+        }
+
+        public string GetDescription(System.Globalization.CultureInfo culture)
+        {
+            return Description;
+        }
     }
 }

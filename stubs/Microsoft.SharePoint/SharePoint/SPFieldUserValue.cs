@@ -35,5 +35,9 @@ namespace Microsoft.SharePoint
         {
             return LookupId.ToString(CultureInfo.InvariantCulture) + ";#" + LookupValue;
         }
+
+        public SPFieldUserValue(SPWeb web, int id, string name) : this(web, id + ";#" + name)
+        {
+        }
     }
 }

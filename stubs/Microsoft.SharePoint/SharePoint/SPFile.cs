@@ -85,5 +85,11 @@ namespace Microsoft.SharePoint
                 SaveBinary(copy.ToArray());
             }
         }
+
+        /// <summary>Whether the file belongs to a document library.</summary>
+        public bool InDocumentLibrary { get { return folder.List != null && folder.List.BaseType == SPBaseType.DocumentLibrary; } }
+
+        /// <summary>When the file was checked out (its last change while it is checked out).</summary>
+        public DateTime CheckedOutDate { get { return CheckOutStatus == SPCheckOutStatus.None ? DateTime.MinValue : TimeLastModified; } }
     }
 }

@@ -221,5 +221,25 @@ namespace Microsoft.SharePoint
 
         public bool EnableVersioning { get; set; }
         public bool EnableMinorVersions { get; set; }
+
+        /// <summary>The user who made the list; the web's author unless set.</summary>
+        public SPUser Author { get { return author ?? ParentWeb.Author; } set { author = value; } }
+        private SPUser author;
+
+        /// <summary>Whether the list may be deleted; Recycle refuses a list that may not.</summary>
+        public bool AllowDeletion { get; set; } = true;
+
+        /// <summary>What anonymous users may do in the list (nothing unless granted).</summary>
+        public SPBasePermissions AnonymousPermMask64 { get; set; } = SPBasePermissions.EmptyMask;
+
+        /// <summary>Moves the list to the recycle bin; the stand-in's bin keeps nothing, so the list goes.</summary>
+        public Guid Recycle()
+        {
+            if (!AllowDeletion)
+                throw new SPException("The list " + Title + " may not be deleted.");
+            Guid id = ID;
+            Delete();
+            return id;
+        }
     }
 }

@@ -434,5 +434,34 @@ namespace Microsoft.SharePoint
                 throw new FileNotFoundException("There is no list at " + pageUrl + ".");
             return found;
         }
+
+        /// <summary>The user who made the web; the site collection's owner unless set.</summary>
+        public SPUser Author { get { return author ?? site.Owner; } set { author = value; } }
+        private SPUser author;
+
+        /// <summary>The portal the web links to, and whether it belongs to that portal.</summary>
+        public string PortalUrl { get { return site.PortalUrl; } }
+        public bool PortalMember { get { return !string.IsNullOrEmpty(site.PortalUrl); } }
+
+        /// <summary>The number of the web's template (STS: 1, BLOG: 9, ...); set with the template.</summary>
+        public int WebTemplateId { get; set; } = 1;
+
+        /// <summary>Sets the web's theme by name ("none" clears it).</summary>
+        public void ApplyTheme(string strNewTheme)
+        {
+            Theme = string.Equals(strNewTheme, "none", StringComparison.OrdinalIgnoreCase) ? "" : (strNewTheme ?? "");
+        }
+
+        /// <summary>How users sign in to the web: Windows unless the web application uses forms.</summary>
+        public System.Web.Configuration.AuthenticationMode AuthenticationMode { get; set; } = System.Web.Configuration.AuthenticationMode.Windows;
+
+        /// <summary>The item (or file's item) at the server-relative or full URL.</summary>
+        public SPListItem GetListItem(string strUrl)
+        {
+            SPFile file = GetFile(strUrl);
+            if (file == null || !file.Exists || file.Item == null)
+                throw new FileNotFoundException("There is no item at " + strUrl + ".");
+            return file.Item;
+        }
     }
 }
