@@ -75,5 +75,8 @@ namespace Microsoft.SharePoint.Administration
             SPJobDefinitionCollection owner = Owner;
             if (owner != null) owner.Remove(Id);
         }
+
+        /// <summary>The full name of the job's class.</summary>
+        public string TypeName { get { return GetType().FullName; } }
     }
 }

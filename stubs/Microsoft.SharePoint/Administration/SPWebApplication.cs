@@ -113,5 +113,10 @@ namespace Microsoft.SharePoint.Administration
         public bool ChangeLogExpirationEnabled { get; set; } = true;
         public System.TimeSpan ChangeLogRetentionPeriod { get; set; } = System.TimeSpan.FromDays(60);
         public SPCompatibilityRange CompatibilityRange { get { return new SPCompatibilityRange(15, 15); } }
+
+        private readonly SPFormDigestSettings formDigestSettings = new SPFormDigestSettings();
+
+        /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
+        public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
     }
 }

@@ -221,5 +221,8 @@ namespace Microsoft.SharePoint
         {
             return GetItems(query);
         }
+
+        /// <summary>Whether the list may be deleted.</summary>
+        public bool AllowDeletion { get; set; } = true;
     }
 }

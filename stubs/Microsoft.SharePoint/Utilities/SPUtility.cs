@@ -62,5 +62,16 @@ namespace Microsoft.SharePoint.Utilities
             if (http == null) throw new System.UnauthorizedAccessException(ex == null ? "Access denied." : ex.Message, ex);
             http.Response.StatusCode = 403;
         }
+
+        /// <summary>
+        /// True when the current request is no post, or posts a form digest; a post without one is not valid.
+        /// </summary>
+        public static bool ValidateFormDigest()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            if (http == null || !string.Equals(http.Request.HttpMethod, "POST", System.StringComparison.OrdinalIgnoreCase))
+                return true;
+            return !string.IsNullOrEmpty(http.Request.Form["__REQUESTDIGEST"]);
+        }
     }
 }
