@@ -119,5 +119,9 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether deleted items go to the recycle bin.</summary>
         public bool RecycleBinEnabled { get; set; } = true;
+        private readonly SPFormDigestSettings formDigestSettings = new SPFormDigestSettings();
+
+        /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
+        public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
     }
 }

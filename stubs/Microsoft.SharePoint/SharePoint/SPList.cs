@@ -241,5 +241,7 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
+        /// <summary>Whether the list may be deleted.</summary>
+        public bool AllowDeletion { get; set; } = true;
     }
 }
