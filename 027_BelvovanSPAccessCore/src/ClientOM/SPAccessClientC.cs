@@ -55,6 +55,12 @@ namespace Belvovan.SPAccessCore.ClientOM
 
         public const int MAX_COLUMN_LEN = 255;
 
+        /// <summary>
+        /// The user agent of the product's client requests, by which SharePoint Online tells them
+        /// apart when it throttles.
+        /// </summary>
+        public const string USERAGENT_FOR_THROTTLING = "ISV|Belvovan|ControlPoint";
+
         private const string XML_TAG_NAME = "SETTING";
         private const string XML_PARAMNAME_ATTRIBUTE = "PARAMNAME";
         private const string XML_PARAMVALUE_ATTRIBUTE = "PARAMVALUE";
