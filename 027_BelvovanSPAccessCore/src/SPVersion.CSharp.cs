@@ -17,5 +17,10 @@ namespace Belvovan.SPAccessCore
     public class SPVersion
     {
         public static int Version = 15;
+
+        /// <summary>Major versions: SharePoint 2007, 2010, 2013.</summary>
+        public const int SPV12 = 12;
+        public const int SPV14 = 14;
+        public const int SPV15 = 15;
     }
 }
