@@ -1,4 +1,3 @@
-// Stand-in for Microsoft.SharePoint.WebControls.SPControl: the SharePoint objects of a web request.
 // Stand-in for Microsoft.SharePoint.WebControls.SPControl: the site and web of a web request.
 using System.Web;
 
