@@ -100,7 +100,11 @@ namespace Microsoft.SharePoint
             ParentFields.Remove(this);
         }
 
-        public bool AllowDeletion { get; set; } = true;
+        public bool? AllowDeletion { get; set; } = true;
+        public string SourceId { get; set; } = "";
+        public bool? ShowInListSettings { get; set; } = true;
+        public bool Reorderable { get; set; } = true;
+        public string TypeShortDescription { get { return TypeAsString; } }
         public bool Sealed { get; set; }
 
         /// <summary>The column's definition as a Field element.</summary>
@@ -128,6 +132,12 @@ namespace Microsoft.SharePoint
                 if (e.HasAttribute("Hidden")) Hidden = string.Equals(e.GetAttribute("Hidden"), "TRUE", StringComparison.OrdinalIgnoreCase);
                 if (e.HasAttribute("Sealed")) Sealed = string.Equals(e.GetAttribute("Sealed"), "TRUE", StringComparison.OrdinalIgnoreCase);
             }
+        }
+
+        /// <summary>A value of this column as text.</summary>
+        public virtual string GetFieldValueAsText(object value)
+        {
+            return value == null ? string.Empty : value.ToString();
         }
     }
 }

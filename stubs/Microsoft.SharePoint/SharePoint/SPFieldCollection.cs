@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFieldCollection : IEnumerable<SPField>
+    public class SPFieldCollection : SPBaseCollection, IEnumerable<SPField>
     {
         private readonly List<SPField> fields = new List<SPField>();
 
@@ -150,6 +150,15 @@ namespace Microsoft.SharePoint
         public void Delete(string strName)
         {
             fields.Remove(this[strName]);
+        }
+
+        /// <summary>Adds the column the Field element describes; with addToDefaultView it shows in the list's default view.</summary>
+        public string AddFieldAsXml(string strSchemaXml, bool addToDefaultView, SPAddFieldOptions op)
+        {
+            string name = AddFieldAsXml(strSchemaXml);
+            if (addToDefaultView && List != null)
+                List.DefaultView.ViewFields.Add(name);
+            return name;
         }
     }
 }

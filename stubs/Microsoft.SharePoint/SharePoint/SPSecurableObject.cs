@@ -3,7 +3,7 @@
 // BreakRoleInheritance gives it its own.
 namespace Microsoft.SharePoint
 {
-    public abstract class SPSecurableObject
+    public abstract class SPSecurableObject : ISecurableObject
     {
         internal SPRoleAssignmentCollection uniqueRoleAssignments;
 
@@ -77,6 +77,12 @@ namespace Microsoft.SharePoint
                         found.Add(assignment);
                 }
             return new Microsoft.SharePoint.Utilities.SPPermissionInfo(found, EffectivePermissions(user));
+        }
+
+        /// <summary>Gives the object its own assignments; clearSubscopes is taken as given (children keep theirs).</summary>
+        public virtual void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
+        {
+            BreakRoleInheritance(copyRoleAssignments);
         }
     }
 }

@@ -302,13 +302,11 @@ namespace Microsoft.SharePoint
             On = 2
         }
 
-        private SPAlertCollection alerts;
         private SPContentTypeCollection contentTypes;
         private SPFieldCollection webFields;
         private readonly List<SPGroup> associatedGroups = new List<SPGroup>();
 
         public WebASPXPageIndexMode ASPXPageIndexMode { get; set; }
-        public SPAlertCollection Alerts { get { return alerts ?? (alerts = new SPAlertCollection(this)); } }
         public WebAnonymousState AnonymousState { get; set; }
         public bool AllowAnonymousAccess { get { return AnonymousState != WebAnonymousState.Disabled; } }
         public bool AllowAutomaticASPXPageIndexing { get; set; }
@@ -378,7 +376,92 @@ namespace Microsoft.SharePoint
         }
 
         internal override SPWeb SecurableWeb { get { return this; } }
+
+        /// <summary>The file with the unique id, in any folder of the web.</summary>
+        public SPFile GetFile(Guid uniqueId)
+        {
+            foreach (SPList list in Lists)
+                foreach (SPListItem item in list.Items)
+                    if (item.UniqueId == uniqueId && item.File != null)
+                        return item.File;
+            throw new System.IO.FileNotFoundException("The file with the id " + uniqueId + " was not found.");
+        }
+
+        public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
+        {
+            return GetAvailableWebTemplates(lcid);
+        }
         private SPRegionalSettings regionalSettings;
         public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
+
+        private Microsoft.SharePoint.Navigation.SPNavigation navigation;
+
+        /// <summary>The web's top link bar and quick launch, empty until links are added.</summary>
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get
+            {
+                if (navigation == null)
+                    navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
+                return navigation;
+            }
+        }
+
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
+            }
+        }
+
+        /// <summary>The list whose root folder or a view page is at the (server-relative or full) URL.</summary>
+        public SPList GetListFromUrl(string pageUrl)
+        {
+            string path = pageUrl.Contains("://") ? Uri.UnescapeDataString(new Uri(pageUrl).AbsolutePath) : pageUrl;
+            path = "/" + path.Trim('/');
+            SPList found = null;
+            foreach (SPList list in Lists)
+            {
+                string root = "/" + list.RootFolder.ServerRelativeUrl.Trim('/');
+                if ((string.Equals(path, root, StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase))
+                    && (found == null || root.Length > found.RootFolder.ServerRelativeUrl.Trim('/').Length + 1))
+                    found = list;
+            }
+            if (found == null)
+                throw new FileNotFoundException("There is no list at " + pageUrl + ".");
+            return found;
+        }
+
+        /// <summary>The user who made the web; the site collection's owner unless set.</summary>
+        public SPUser Author { get { return author ?? site.Owner; } set { author = value; } }
+        private SPUser author;
+
+        /// <summary>The portal the web links to, and whether it belongs to that portal.</summary>
+        public string PortalUrl { get { return site.PortalUrl; } }
+        public bool PortalMember { get { return !string.IsNullOrEmpty(site.PortalUrl); } }
+
+        /// <summary>The number of the web's template (STS: 1, BLOG: 9, ...); set with the template.</summary>
+        public int WebTemplateId { get; set; } = 1;
+
+        /// <summary>Sets the web's theme by name ("none" clears it).</summary>
+        public void ApplyTheme(string strNewTheme)
+        {
+            Theme = string.Equals(strNewTheme, "none", StringComparison.OrdinalIgnoreCase) ? "" : (strNewTheme ?? "");
+        }
+
+        /// <summary>How users sign in to the web: Windows unless the web application uses forms.</summary>
+        public System.Web.Configuration.AuthenticationMode AuthenticationMode { get; set; } = System.Web.Configuration.AuthenticationMode.Windows;
+
+        /// <summary>The item (or file's item) at the server-relative or full URL.</summary>
+        public SPListItem GetListItem(string strUrl)
+        {
+            SPFile file = GetFile(strUrl);
+            if (file == null || !file.Exists || file.Item == null)
+                throw new FileNotFoundException("There is no item at " + strUrl + ".");
+            return file.Item;
+        }
     }
 }
