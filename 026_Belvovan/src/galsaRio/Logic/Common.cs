@@ -176,5 +176,36 @@ namespace galsaRio.Logic
         {
             return SPAccessC.GetAppDataPath();
         }
+
+        /// <summary>
+        /// The part of match that the '*' at starIndex of pattern stands for ("dom\\a*" with "dom\\abc" gives "bc").
+        /// </summary>
+        public static string GetReplaceString(string pattern, int starIndex, string match)
+        {
+            if (string.IsNullOrEmpty(pattern) || match == null || starIndex < 0)
+                return string.Empty;
+            int suffixLength = pattern.Length - starIndex - 1;
+            int length = match.Length - starIndex - suffixLength;
+            return length > 0 ? match.Substring(starIndex, length) : string.Empty;
+        }
+
+        /// <summary>
+        /// True when the traversal runs a job that is processed whole in the sandbox.
+        /// </summary>
+        public static bool IsSandboxJob(Traverse trv)
+        {
+            return trv != null && trv.job != null && trv.job.IsSandboxJob;
+        }
+
+        /// <summary>
+        /// The most users one action may take (setting MAXUSERSFORACTIONS); no limit when it is not set.
+        /// </summary>
+        public static int GetMaxUsersForActions()
+        {
+            int max;
+            if (int.TryParse(getAppSettings("MAXUSERSFORACTIONS"), out max) && max > 0)
+                return max;
+            return int.MaxValue;
+        }
     }
 }
