@@ -1,5 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: the older entry point to the
 // administration of the local farm.
+// Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: farm-wide administration object;
+// AdminFormDigest is the request digest for posts to Central Administration.
 using System;
 
 namespace Microsoft.SharePoint.Administration
@@ -12,6 +14,16 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public SPFarm Farm { get; private set; }
+
+        public string AdminFormDigest
+        {
+            get
+            {
+                SPWebApplication admin = SPAdministrationWebApplication.Local;
+                Guid web = admin != null && admin.Sites.Count > 0 ? admin.Sites[0].RootWeb.ID : Guid.Empty;
+                return "0x" + web.ToString("N").ToUpperInvariant() + "," + DateTime.UtcNow.ToString("dd MMM yyyy HH:mm:ss") + " -0000";
+            }
+        }
 
         public void Dispose()
         {

@@ -114,6 +114,11 @@ namespace Microsoft.SharePoint.Administration
         public System.TimeSpan ChangeLogRetentionPeriod { get; set; } = System.TimeSpan.FromDays(60);
         public SPCompatibilityRange CompatibilityRange { get { return new SPCompatibilityRange(15, 15); } }
 
+        /// <summary>Whether the web application's sites may offer RSS feeds.</summary>
+        public bool SyndicationEnabled { get; set; } = true;
+
+        /// <summary>Whether deleted items go to the recycle bin.</summary>
+        public bool RecycleBinEnabled { get; set; } = true;
         private readonly SPFormDigestSettings formDigestSettings = new SPFormDigestSettings();
 
         /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>

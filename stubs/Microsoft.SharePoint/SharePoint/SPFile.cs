@@ -76,5 +76,20 @@ namespace Microsoft.SharePoint
         {
             return new System.IO.MemoryStream(OpenBinary(), false);
         }
+
+        public void SaveBinary(System.IO.Stream file)
+        {
+            using (System.IO.MemoryStream copy = new System.IO.MemoryStream())
+            {
+                file.CopyTo(copy);
+                SaveBinary(copy.ToArray());
+            }
+        }
+
+        /// <summary>Whether the file belongs to a document library.</summary>
+        public bool InDocumentLibrary { get { return folder.List != null && folder.List.BaseType == SPBaseType.DocumentLibrary; } }
+
+        /// <summary>When the file was checked out (its last change while it is checked out).</summary>
+        public DateTime CheckedOutDate { get { return CheckOutStatus == SPCheckOutStatus.None ? DateTime.MinValue : TimeLastModified; } }
     }
 }

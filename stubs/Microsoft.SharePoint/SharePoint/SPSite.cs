@@ -243,21 +243,6 @@ namespace Microsoft.SharePoint
             return new SPChangeCollection();
         }
 
-        /// <summary>The portal the site collection links to (name and address); empty when none.</summary>
-        public string PortalName { get { return m.portalName ?? string.Empty; } set { m.portalName = value; } }
-        public string PortalUrl { get { return m.portalUrl ?? string.Empty; } set { m.portalUrl = value; } }
-        private string portalName;
-        private string portalUrl;
-
-        /// <summary>What SharePoint Designer may do in the site collection.</summary>
-        public bool AllowDesigner { get { return m.allowDesigner; } set { m.allowDesigner = value; } }
-        public bool AllowRevertFromTemplate { get { return m.allowRevertFromTemplate; } set { m.allowRevertFromTemplate = value; } }
-        public bool AllowMasterPageEditing { get { return m.allowMasterPageEditing; } set { m.allowMasterPageEditing = value; } }
-        public bool ShowURLStructure { get { return m.showURLStructure; } set { m.showURLStructure = value; } }
-        private bool allowDesigner = true;
-        private bool allowRevertFromTemplate = true;
-        private bool allowMasterPageEditing = true;
-        private bool showURLStructure = true;
         private Microsoft.SharePoint.Internal.SiteSettings Settings { get { return Microsoft.SharePoint.Internal.SiteSettings.For(ID); } }
 
         public bool AllowRssFeeds { get { return Settings.AllowRssFeeds; } set { Settings.AllowRssFeeds = value; } }
@@ -268,5 +253,36 @@ namespace Microsoft.SharePoint
 
         /// <summary>The zone of the web application the site was opened in.</summary>
         public SPUrlZone Zone { get { return SPUrlZone.Default; } }
+
+        /// <summary>Opens the site as the user of the token.</summary>
+        public SPSite(Guid id, SPUrlZone zone, SPUserToken userToken) : this(id, zone)
+        {
+            UserToken = userToken;
+        }
+
+        public SPUserToken UserToken { get; private set; }
+
+        /// <summary>The second contact of the site collection (after the owner); null when none.</summary>
+        public SPUser SecondaryContact { get { return m.secondaryContact; } set { m.secondaryContact = value; } }
+        private SPUser secondaryContact;
+
+        /// <summary>The site templates of the language that webs of this site collection can be made from.</summary>
+        public SPWebTemplateCollection GetWebTemplates(uint lcid)
+        {
+            return RootWeb.GetAvailableWebTemplates(lcid);
+        }
+
+        /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
+        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplateCollection(new SPWebTemplate[0]);
+        }
+
+        public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }
+        public bool AllowMasterPageEditing { get { return Settings.AllowMasterPageEditing; } set { Settings.AllowMasterPageEditing = value; } }
+        public bool AllowRevertFromTemplate { get { return Settings.AllowRevertFromTemplate; } set { Settings.AllowRevertFromTemplate = value; } }
+        public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
+        public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
+        public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
     }
 }
