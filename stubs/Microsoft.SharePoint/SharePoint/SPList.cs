@@ -241,7 +241,5 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
-        /// <summary>Whether the list may be deleted.</summary>
-        public bool AllowDeletion { get; set; } = true;
     }
 }
