@@ -57,5 +57,10 @@ namespace Microsoft.SharePoint.Administration
 
         public IEnumerator<SPSite> GetEnumerator() { return sites.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        internal void Remove(SPSite site)
+        {
+            sites.RemoveAll(s => s.ID == site.ID);
+        }
     }
 }

@@ -284,5 +284,13 @@ namespace Microsoft.SharePoint
         public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
         public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
         public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
+
+        /// <summary>Deletes the site collection from its web application.</summary>
+        public void Delete(bool deleteADAccounts)
+        {
+            if (m.writeLocked || m.readOnly)
+                throw new SPException("The site collection " + Url + " is locked.");
+            m.webApplication.Sites.Remove(m);
+        }
     }
 }

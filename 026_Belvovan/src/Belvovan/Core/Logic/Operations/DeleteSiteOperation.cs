@@ -1,8 +1,6 @@
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
-using Microsoft.Office.DocumentManagement.DocumentSets;
-using Microsoft.Office.Policy;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Deployment;
 using Microsoft.SharePoint.Navigation;
@@ -301,7 +299,7 @@ namespace Belvovan.Core.Logic.Operations
                 // Security Optins
                 //0 - SPIncludeSecurityType.None
                 //2 - SPIncludeSecurityType.Full
-                if (stDLT.BackupSecurityLvl == SiteDelete.SecurityLevel.Full)
+                if (stDLT.BackupSecurityLvl == SiteDelete.SecurityLevel.All)
                 {
                     settings.IncludeSecurity = SPIncludeSecurity.All;
                 }
