@@ -215,7 +215,7 @@ namespace Belvovan.Core.Logic.Operations
                 settings.ExportMethod = SPExportMethodType.ExportAll;
                 settings.SiteUrl = web.Url;
                 settings.FileCompression = data.IsCompressFile;
-                settings.IncludeVersions = data.IncludeVersion;
+                settings.IncludeVersions = (SPIncludeVersions)data.IncludeVersion;
 
                 SPExportObject expObj = new SPExportObject();
                 expObj.Id = list.ID;
