@@ -292,5 +292,16 @@ namespace Microsoft.SharePoint
                 throw new SPException("The site collection " + Url + " is locked.");
             m.webApplication.Sites.Remove(m);
         }
+
+        /// <summary>The web at the URL; without requireExactUrl the deepest web above it.</summary>
+        public SPWeb OpenWeb(string strUrl, bool requireExactUrl)
+        {
+            if (requireExactUrl)
+                return OpenWeb(strUrl);
+            string path = strUrl.Contains("://") ? Uri.UnescapeDataString(new Uri(strUrl).AbsolutePath) : strUrl;
+            if (!path.StartsWith("/"))
+                path = m.serverRelativeUrl.TrimEnd('/') + "/" + path;
+            return Deepest("/" + path.Trim('/'));
+        }
     }
 }

@@ -16,7 +16,6 @@ using System.Text;
 using galsaRio.Logic;
 using static galsaRio.Logic.SiteActions;
 using xcStandardLib;
-using xcStandardLib.Properties;
 using cpCommon = galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Operations

@@ -417,7 +417,7 @@ namespace Belvovan.Core.Logic.Operations
 
             xcSecurity.RunWithElevatedPrivileges(delegate()
             {
-                ReportsCommon.ParseInputDates(asOfDate, out asOfDateStart, out asOfDateEnd);
+                ReportsCommon.ParseInputDates(asOfDate, ref asOfDateStart, ref asOfDateEnd);
 
                 dtstart = Common.xcDate2String(asOfDateStart);
                 dtend = Common.xcDate2String(asOfDateEnd);
@@ -659,7 +659,7 @@ namespace Belvovan.Core.Logic.Operations
             WebDataManager dbMan = new WebDataManager();
             xcSecurity.RunWithElevatedPrivileges(delegate()
             {
-                ParseInputDates(StartDate, EndDate, out asOfDateStart, out asOfDateEnd);
+                ParseInputDates(StartDate, EndDate, ref asOfDateStart, ref asOfDateEnd);
 
                 dtstart = Common.xcDate2String(asOfDateStart);
                 dtend = Common.xcDate2String(asOfDateEnd);
@@ -776,7 +776,7 @@ namespace Belvovan.Core.Logic.Operations
 
                                             // WebLastAccessedDate stays unset when no access in
                                             // the period is found.
-                                            if (TryGetLastAccessedDate(sSCObj, "WEB", StartDate, EndDate, webguid, siteguid, null, out lastActDate))
+                                            if (TryGetLastAccessedDate(sSCObj, "WEB", StartDate, EndDate, webguid, siteguid, null, ref lastActDate))
                                             {
                                                 drow["WebLastAccessedDate"] = lastActDate;
                                             }

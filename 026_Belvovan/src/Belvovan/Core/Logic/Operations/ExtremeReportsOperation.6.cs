@@ -59,8 +59,8 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             CoreSql = GetSiteCollectionSqlBySelection(false, isTopStorage, DateTime.MinValue, DateTime.MinValue, iTop, storageThreshold,
                                                                       UrlFilter, localSelection, context, dbMan, strConnName,
-                                                                      maxListCount, currentRptUser, false, out listSkipSites,
-                                                                      out isCompleted);
+                                                                      maxListCount, currentRptUser, false, ref listSkipSites,
+                                                                      ref isCompleted);
 
                             CoreSql = GetSiteCollStorageSql(CoreSql, isTopStorage, iTop, dbMan);
                             // Removes the filter on the all-zero farm guid placeholder so the
@@ -136,7 +136,7 @@ namespace Belvovan.Core.Logic.Operations
                             WebAndSiteSql = GetSiteSqlBySelection(false, isTopStorage,
                                   DateTime.MinValue, DateTime.MinValue, iTop, storageThreshold,
                                   RequestedSiteDefinition, UrlFilter, localSelection,
-                                  context, dbMan, maxListCount, currentRptUser, strConnName, true, out listSkipSites, out isCompleted);
+                                  context, dbMan, maxListCount, currentRptUser, strConnName, true, ref listSkipSites, ref isCompleted);
 
                             WebAndSiteSql = GetSiteStorageSql(WebAndSiteSql, isTopStorage, iTop, dbMan);
                             if (!isCompleted)
@@ -250,7 +250,7 @@ namespace Belvovan.Core.Logic.Operations
                                 localSelection, context, dbMan, strConnName, RequestedSiteDefinition, RequestedListTemplate,
                                 UrlFilter, asOfDate,
                                 showHiddenLists, maxListCount,
-                                currentRptUser, out listSkipSites, out isCompleted, StartDate, EndDate);
+                                currentRptUser, ref listSkipSites, ref isCompleted, StartDate, EndDate);
 
                                 if (!isCompleted)
                                 {
@@ -302,7 +302,7 @@ namespace Belvovan.Core.Logic.Operations
                                                                     UrlFilter, asOfDate,
                                                                     showHiddenLists, maxListCount,
                                                                     currentRptUser,
-                                                                    out listSkipSites, out isCompleted, StartDate, EndDate);
+                                                                    ref listSkipSites, ref isCompleted, StartDate, EndDate);
 
                                 if (!isCompleted)
                                 {

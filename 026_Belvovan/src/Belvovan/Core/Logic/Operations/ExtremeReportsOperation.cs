@@ -878,7 +878,7 @@ namespace Belvovan.Core.Logic.Operations
         /// <param name="DirName">urlDirName needed to calculate a list's alternateUrl</param>
         /// <param name="LeafName">urlAlternateName needed to calculate a list's alternateUrl</param>
         /// <returns>Host URL contains UrlFilter</returns>
-        private static bool IsUrlPatternAcceptable(object host, string UrlFilter, string DirName, string LeafName)
+        private static bool IsUrlPatternAcceptable(object host, string UrlFilter, string DirName = null, string LeafName = null)
         {
             bool ret = false;
 
