@@ -218,5 +218,8 @@ namespace Microsoft.SharePoint
         {
             return GetItems(query);
         }
+
+        /// <summary>Whether the list keeps major versions of its items.</summary>
+        public bool EnableVersioning { get; set; }
     }
 }

@@ -9,6 +9,7 @@ namespace Microsoft.SharePoint.Workflow
         {
             InstanceId = instanceId;
             AssociationId = association.Id;
+            ParentAssociation = association;
             ListId = item.ParentList.ID;
             ItemId = item.ID;
             Created = DateTime.Now;
@@ -22,5 +23,6 @@ namespace Microsoft.SharePoint.Workflow
         public DateTime Created { get; private set; }
         public SPWorkflowState InternalState { get; internal set; }
         public bool IsCompleted { get { return (InternalState & SPWorkflowState.Completed) != 0; } }
+        public SPWorkflowAssociation ParentAssociation { get; private set; }
     }
 }

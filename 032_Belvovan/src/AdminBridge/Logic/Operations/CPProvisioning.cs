@@ -329,7 +329,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                         // The placeholders @@REQUESTNAME@@, @@REQUESTKEY@@ and @@REQUESTURL@@ in
                         // the configured message text are replaced with this request's values.
                         objJob.sEmailMessageText = objJob.sEmailMessageText.Replace("@@REQUESTNAME@@", name).Replace("@@REQUESTKEY@@", uniqueKey).Replace("@@REQUESTURL@@", url);
-                        string response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, RequestorEmail, objJob.sEmailSubjectLine, objJob.sEmailMessageText, objJob.smtpName);
+                        string response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, RequestorEmail, objJob.sEmailSubjectLine, objJob.sEmailMessageText, objJob.smtpName, null, null);
                         string sLogString = string.Format("Email sent to {0} successfully for request '{1}' ({2})", RequestorEmail, name, CPUniqueId);
                         if (!string.IsNullOrEmpty(response))
                         {
@@ -508,7 +508,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                                             objJob.sEmailSubjectLine = xcLogic.CoreCommon.getAppSettings("RequestCompletedEmailSubject");
                                             objJob.sEmailMessageText = xcLogic.CoreCommon.getAppSettings("RequestCompletedEmailMessage");
                                             objJob.sEmailMessageText = objJob.sEmailMessageText.Replace("@@REQUESTNAME@@", siteName).Replace("@@REQUESTKEY@@", requestKey).Replace("@@REQUESTURL@@", siteurl);
-                                            string response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, requestoremail, objJob.sEmailSubjectLine, objJob.sEmailMessageText, objJob.smtpName);
+                                            string response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, requestoremail, objJob.sEmailSubjectLine, objJob.sEmailMessageText, objJob.smtpName, null, null);
                                             sLogString = string.Format("Email sent to {0} successfully", requestoremail);
                                             if (!string.IsNullOrEmpty(response))
                                             {
@@ -663,7 +663,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
             string sErrorMessage = Belvovan.Core.OuterModel.Scheduling.CPScheduling.SetMailSettings(objJob);
             if (string.IsNullOrEmpty(sErrorMessage))
             {
-                response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, requestoremail, emailSubject, emailMessage, objJob.smtpName);
+                response = xcLogic.CoreCommon.sendMail(objJob.sEmailFrom, requestoremail, emailSubject, emailMessage, objJob.smtpName, null, null);
             }
         }
 
