@@ -16,6 +16,7 @@ using quaveRex.Logic.CommonProcessing;
 using System.Web;
 using Microsoft.SharePoint;
 using galsaRio.Reports;
+using DiscoveryService.Framework;
 
 namespace galsaRio.Logic
 {
