@@ -295,6 +295,15 @@ namespace Microsoft.SharePoint
             return new SPChangeCollection();
         }
 
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
+            }
+        }
         public enum WebAnonymousState
         {
             Disabled = 0,
@@ -302,13 +311,11 @@ namespace Microsoft.SharePoint
             On = 2
         }
 
-        private SPAlertCollection alerts;
         private SPContentTypeCollection contentTypes;
         private SPFieldCollection webFields;
         private readonly List<SPGroup> associatedGroups = new List<SPGroup>();
 
         public WebASPXPageIndexMode ASPXPageIndexMode { get; set; }
-        public SPAlertCollection Alerts { get { return alerts ?? (alerts = new SPAlertCollection(this)); } }
         public WebAnonymousState AnonymousState { get; set; }
         public bool AllowAnonymousAccess { get { return AnonymousState != WebAnonymousState.Disabled; } }
         public bool AllowAutomaticASPXPageIndexing { get; set; }
@@ -394,6 +401,19 @@ namespace Microsoft.SharePoint
         public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
         {
             return GetAvailableWebTemplates(lcid);
+        }
+
+        private Microsoft.SharePoint.Navigation.SPNavigation navigation;
+
+        /// <summary>The web's top link bar and quick launch, empty until links are added.</summary>
+        public Microsoft.SharePoint.Navigation.SPNavigation Navigation
+        {
+            get
+            {
+                if (navigation == null)
+                    navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
+                return navigation;
+            }
         }
     }
 }
