@@ -18,7 +18,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel.Activation;
 using Belvovan.Services;
 using Belvovan.AdminBridge.Logic.Bridge;
-using CP.Common;
 using galsaRio.Validation;
 using Belvovan.CPCommon;
 using Microsoft.SharePoint.Client.Services;

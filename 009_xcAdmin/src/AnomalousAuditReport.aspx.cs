@@ -14,20 +14,12 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.Services;
 using System.Web.Script.Services;
 
-using Belvovan.Common;
 using Belvovan.CommonCore;
-using Belvovan.SPAccess;
 using Belvovan.Lib;
 using Belvovan.SPObjects;
 
-using cpBridge;
-using cpBridge.Interfaces;
 
-using cpCommon;
-using cpCommon.Interfaces;
 
-using cpBusiness;
-using cpBusiness.Interfaces;
 
 using cpPresenter;
 using cpPresenter.Presenter;
@@ -35,8 +27,6 @@ using cpPresenter.IView;
 
 using Telerik.Web.UI;
 using galsaRio.Logic;
-using galsaRio.Objects;
-using galsaRio.Base;
 
 namespace xcAdmin
 {

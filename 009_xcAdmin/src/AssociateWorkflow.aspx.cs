@@ -8,16 +8,13 @@ using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
-using Belvovan.SPCommon;
 using Belvovan.SPObjects;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using cpBridge = Belvovan.CPBridge;
 using cpCommon = Belvovan.Core;
 using xcAdmin.Logic;
 using galsaRio.Logic;
-using Belvovan.CommonCore.ChangeMgmt;
 
-using Belvovan.EventHandlers.PolicyUtils;
 
 using cpPresenter;
 using cpPresenter.IView;

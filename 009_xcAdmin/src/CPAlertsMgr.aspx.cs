@@ -5,7 +5,6 @@ using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using xcAdmin.Logic;
-using xcAdmin.Resources;
 using galsaRio.Logic;
 using System.Web.UI;
 using System.Web.UI.WebControls;

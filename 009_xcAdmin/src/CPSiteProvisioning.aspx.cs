@@ -11,13 +11,11 @@ using Belvovan.Lib;
 
 using cpPresenter.Presenter;
 using cpPresenter.IView;
-using cpPresenter.Utils;
 
 using Telerik.Web.UI;
 
 using Belvovan.CommonCore;
 using Belvovan.SPAccessCore;
-using galsaRio.Models;
 using galsaRio.Logic;
 
 namespace xcAdmin

@@ -21,7 +21,6 @@ using galsaRio.Logic;
 using System.Data;
 using System.IO;
 using System.Xml;
-using xcStandardLibrary;
 using System.Security.Principal;
 
 

@@ -17,18 +17,13 @@ using Belvovan.SPObjects;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 
-using xcCommonData;
 using xcAdmin.Logic;
 
 using cpPresenter.IView;
-using cpPresenter.Model;
 using cpPresenter.Presenter;
-using cpPresenter.Misc;
 
 
 using galsaRio.Logic;
-using galsaRio.Data;
-using cpAdminBridge;
 using Belvovan.Lib;
 
 using Microsoft.SharePoint;

@@ -10,7 +10,6 @@ using Belvovan.Lib;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
-using Belvovan.Normalization.Core;
 using System.Web.Configuration;
 using Belvovan.SPAccessAdmin;
 

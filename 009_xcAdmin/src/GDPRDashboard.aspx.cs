@@ -8,14 +8,10 @@ using System.Data;
 using System.IO;
 
 using Telerik.Web.UI;
-using xcAdmin.Resources;
 using Belvovan.SPAccessAdmin;
-using Belvovan.DataLayer;
-using cpLicensingCore;
 using cpLicensing;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
-using cpPresenter.Model;
 using System.Web.Services;
 using System.Drawing;
 

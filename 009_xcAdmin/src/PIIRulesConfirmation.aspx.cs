@@ -17,8 +17,6 @@ using System.Xml.XPath;
 using Belvovan.Core;
 using Belvovan.SPAccessAdmin;
 
-using Belvovan.Core.UserControls.Classes;
-using Belvovan.Core.UserControls;
 
 namespace xcAdmin
 {

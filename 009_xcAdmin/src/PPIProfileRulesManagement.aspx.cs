@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
 using Telerik.Web.UI;
-using Belvovan.Common;
 using Belvovan.Lib;
 
 namespace xcAdmin

@@ -8,9 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using Belvovan.Lib;
 using galsaRio.Logic;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Details;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCore.Details;
 using cpPresenter.Presenter;
 
 namespace xcAdmin

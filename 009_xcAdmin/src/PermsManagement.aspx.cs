@@ -11,29 +11,18 @@ using Belvovan.CommonCore;
 using Belvovan.Lib;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
-using Belvovan.xcSP.CoreObjects;
 using Microsoft.SharePoint.Administration;
 using System.Data.SqlClient;
-using galsaRio.Data;
-using xcAdmin.xcDataServices;
-using cpPresenter.Common;
 using cpPresenter.Presenter;
 using cpPresenter;
-using cpPresenter.Factory;
-using cpLicensingCommon;
 using Telerik.Web.UI;
 
 
 using galsaRio.Logic;
-using xcUILib;
-using Belvovan.Lib.OfficeParsers;
 
 using Microsoft.SharePoint.Taxonomy;
-using cpPresenter.Page;
 
 using xcAdmin.Logic;
-using Belvovan.CommonCore.Admin;
-using Belvovan.CommonCore.Security;
 
 
 

@@ -22,7 +22,6 @@ using Telerik.Web.UI;
 using xcAdmin.Logic;
 using Belvovan.SPAccessCore;
 using System.Web.Script.Serialization;
-using Belvovan.SPAccessAdmin.WorkFlow.DataContracts;
 using galsaRio.Logic;
 namespace xcAdmin
 {

@@ -9,7 +9,6 @@ using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Belvovan.CPCommon;
-using Belvovan.xc;
 using xcAdmin.Logic;
 using galsaRio.Logic;
 using galsaRio.Search;

@@ -17,7 +17,6 @@ using System.Web.UI.WebControls;
 using System.Data.SqlClient;
 using System.DirectoryServices;
 using Belvovan.SPAccessAdmin;
-using Belvovan.Core.Constants;
 using System.IO;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;

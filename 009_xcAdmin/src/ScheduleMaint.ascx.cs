@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.AdminBridge.Logic.Operations;
 using Belvovan.CommonCore;
-using Belvovan.Core.Logic.Operations.OuterModel;
 using Belvovan.Core.Logic.Operations.Support;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Core.Logic.Selection;
@@ -17,9 +16,7 @@ using Belvovan.SPObjects;
 using Telerik.Web.UI;
 using xcAdmin.Logic;
 using quaveRex.Logic.CommonProcessing;
-using xcAdminCore.Data.Database;
 using galsaRio.Logic;
-using xcMoveList;
 
 namespace xcAdmin
 {

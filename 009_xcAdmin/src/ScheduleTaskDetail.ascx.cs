@@ -4,8 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using galsaRio.Core.Entities;
-using galsaRio.Core.HelperClasses;
 using xcAdmin.Logic;
 using System.Web.UI.WebControls.WebParts;
 using Belvovan.CommonCore;
@@ -16,7 +14,6 @@ using cpPresenter.IView;
 using galsaRio.Logic;
 using Telerik.Web.UI;
 using System.Data;
-using Belvovan.Core.Logic.Manager;
 
 namespace xcAdmin
 {

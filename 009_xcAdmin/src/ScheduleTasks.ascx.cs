@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using galsaRio.Core.Entities;
-using galsaRio.Core.HelperClasses;
 using xcAdmin.Logic;
 using cpPresenter;
 using cpPresenter.Presenter;

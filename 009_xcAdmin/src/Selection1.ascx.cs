@@ -18,7 +18,6 @@ using Belvovan.CommonCore;
 using cpPresenter.IView;
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;
-using xcSPObjects.Logic;
 
 
 namespace xcAdmin

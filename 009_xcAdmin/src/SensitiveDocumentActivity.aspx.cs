@@ -13,7 +13,6 @@ using Telerik.Web.UI;
 using Telerik.Web.UI.HtmlChart;
 
 using Belvovan.Core.Logic.SensitiveActivity;
-using Belvovan.Core.Logic.SensitiveActivity.BusinessLogic;
 using Belvovan.Core.Logic.SensitiveActivity.Entities;
 using Belvovan.CommonCore.Export;
 using Belvovan.Core.Logic;

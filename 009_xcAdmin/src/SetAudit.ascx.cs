@@ -2,14 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Belvovan.Logger;
 using Belvovan.Lib;
 using Belvovan.CommonCore;
 using Telerik.Web.UI;
 using Belvovan.OuterModel.Operations;
 using galsaRio.Logic;
-using Belvovan.Utilities;
-using Belvovan.Utilities.xcLogger.ExceptionHandling;
 namespace xcAdmin
 {
     /// <summary>

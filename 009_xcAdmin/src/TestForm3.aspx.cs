@@ -12,7 +12,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 
 
-using Belvovan.CommonCore.Logic;
 
 using Telerik.ReportViewer.WebForms;
 using Telerik.Reporting;

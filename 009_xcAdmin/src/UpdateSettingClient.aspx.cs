@@ -4,12 +4,8 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Belvovan.Lib;
 using System.Data.SqlClient;
-using galsaRio.Models;
 
-using Belvovan.Lib.DataAccess;
-using xcAdmin.Logic.CpUI;
 using galsaRio.Logic;
-using xcSPCoreObjects.BusinessObjects;
 
 namespace xcAdmin
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using InfoPath.Lib;
 using cpPresenter.IView;
 using xcAdmin.Logic;
 using Belvovan.Lib;

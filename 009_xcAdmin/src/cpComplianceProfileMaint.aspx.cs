@@ -10,7 +10,6 @@ using Belvovan.Core.Logic.CommonProcessing;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
 using System.Text;
-using Belvovan.Core.Logic.DocClassify;
 using Telerik.Web.UI;
 
 namespace xcAdmin

@@ -1,9 +1,7 @@
 #region Using Directives
 
-using cpAdminBridge.Logic;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
-using ScheduleMaint;
 using System;
 using System.Collections.Generic;
 using System.Data;

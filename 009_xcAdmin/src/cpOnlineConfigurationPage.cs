@@ -14,8 +14,6 @@ using Belvovan.SPAccessCore.ClientOM;
 using Belvovan.CommonCore;
 using System.IO;
 using xcAdmin.Logic;
-using Belvovan.Lib.DataAccess;
-using xcSPCoreObjects.BusinessObjects;
 using galsaRio.Logic;
 using Belvovan.CPCommon;
 using System.Diagnostics;

@@ -10,7 +10,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.CommonProcessing;
-using cpLicensingCommon;
 using cpPresenter.Presenter;
 using Belvovan.Lib;
 using cpPresenter.IView;

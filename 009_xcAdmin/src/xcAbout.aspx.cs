@@ -8,7 +8,6 @@ using Belvovan.CommonCore;
 using System.Web.UI.WebControls;
 using xcAdmin.Logic;
 using Belvovan.SPAccessCore;
-using Belvovan.Core.Logic.TaskProcessor;
 using Belvovan.Core.OuterModel.Services;
 
 namespace xcAdmin

@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.UI;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.Core.Logic.Report.Data;
-using Belvovan.CPResourcesDefaults.Resources;
 using Belvovan.Lib;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
@@ -15,11 +13,9 @@ using Belvovan.SPAccessCore;
 using galsaRio.Logic;
 using AdminBridge = Belvovan.AdminBridge.Logic.Bridge;
 using xcSPAccessAdmin =Belvovan.SPAccessAdmin.xcSecurity;
-using Belvovan.AdminBridge.Logic.Transactional;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.SPAccessAdmin;
 using xcAdmin.Logic;
-using mivaTec.Logic.Operations;
 
 namespace xcAdmin
 {

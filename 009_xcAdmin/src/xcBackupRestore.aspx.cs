@@ -16,7 +16,6 @@ using Microsoft.SharePoint.WebPartPages;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Telerik.Web.UI;
-using xcDataLayer;
 using galsaRio.Logic;
 namespace xcAdmin
 {

@@ -13,9 +13,7 @@ using Belvovan.SPObjects;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
 using xcAdmin.Logic;
-using xcAdminBridge;
 using galsaRio.Logic;
-using galsaRio.Presenter.Presenter;
 
 namespace xcAdmin
 {

@@ -12,15 +12,12 @@ using System.Diagnostics;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
-using Belvovan.SPCommon;
 using Belvovan.Core.Logic.CPLog;
 using Belvovan.Core.Logic.CPLog.ODS;
 using cpBridge = Belvovan.CPBridge;
-using Belvovan.IAMI;
 using cpCommonCore = Belvovan.CommonCore;
 using cpCommon = Belvovan.Core;
 using cpPkgImpact = Belvovan.Core.PackageImpactAnalysis;
-using Belvovan.Messages.Strings;
 using Telerik.Web.UI;
 
 

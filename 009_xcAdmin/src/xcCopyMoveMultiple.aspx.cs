@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Xml;
 using System.Xml.Linq;
 using Belvovan.CPCommon;
-using Belvovan.PresenterBridge.Specification;
 using Belvovan.AdminBridge.Logic.Operations;
 using Telerik.Web.UI;
 using Microsoft.SharePoint;
@@ -24,7 +23,6 @@ using Belvovan.SPAccessCore;
 using Belvovan.Lib;
 using xcAdmin.Logic;
 using Belvovan.SPAccessAdmin;
-using Belvovan.Core.Logic.PathTree;
 using xcStandardLib;
 using MovingSiteParameters = galsaRio.Logic.SiteActions.MovingSiteParameters;
 

@@ -2,16 +2,10 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Belvovan.Compliance.Platform.Data.SPCompliancePolicy;
-using Belvovan.Compliance.UserContext;
-using Belvovan.Compliance.Platform.Lib;
-using Belvovan.Compliance.Lib;
 using System.Web.UI.HtmlControls;
 using cpLicensing;
-using xcSettings;
 using Telerik.Web.UI;
 using xcAdmin;
-using xcAdmin.Utility;
 
 namespace xcAdmin
 {

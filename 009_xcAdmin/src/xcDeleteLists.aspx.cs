@@ -5,9 +5,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.Security;
 using Belvovan.CPCommon;
-using Belvovan.ExcNativeSP.Core.Common;
 using Belvovan.Lib;
 using xcAdmin.Logic;
 using galsaRio.Logic;
@@ -16,7 +14,6 @@ using Telerik.Web.UI;
 using System.Collections.Generic; 
 using cpPresenter.Presenter;
 using cpPresenter.IView;
-using Belvovan.CPCommon.Security;
 using Belvovan.SPAccessCore;
 using Resources;
 

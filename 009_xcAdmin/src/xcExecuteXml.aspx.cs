@@ -5,8 +5,6 @@ namespace xcAdmin
     using System.Linq;
     using xcAdmin.Logic;
     using galsaRio.Logic;
-    using xcAdmin.Logic.Bridge;
-    using xcAdmin.Logic.selection;
     using Belvovan.CommonCore;
     using System.Xml;
     using System.Xml.Linq;

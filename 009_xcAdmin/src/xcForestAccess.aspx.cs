@@ -9,8 +9,6 @@ using Telerik.Web.UI;
 using Belvovan.Core;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.Logic;
-using Belvovan.Core.Utilities;
-using Belvovan.DataLayer;
 using System.Collections;
 using System.DirectoryServices.AccountManagement;
 using Belvovan.CommonCore;

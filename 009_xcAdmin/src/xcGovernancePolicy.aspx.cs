@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
-using Belvovan.DataLayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
@@ -16,7 +15,6 @@ using System.Collections;
 using galsaRio.Logic;
 using SPWeb = Microsoft.SharePoint.Client.Web;
 using Microsoft.SharePoint;
-using galsaRio.Objects;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using System.Collections.Generic;
@@ -25,12 +23,8 @@ using Belvovan.Core.Logic.Operations.Support;
 using System.Security;
 using System.Data.SqlClient;
 using Belvovan.AdminUtils;
-using Belvovan.UILib;
 using System.Text;
-using Belvovan.Core.DataAccess.AdminDB;
-using Belvovan.SPAccessAdmin.Contracts;
 using System.Linq;
-using Belvovan.Core.Logic.Objects;
 using System.Xml.Linq;
 
 namespace xcAdmin

@@ -20,20 +20,13 @@ namespace xcAdmin
     using Belvovan.Lib;
     using Belvovan.Core.Logic;
     using Belvovan.Core.Logic.CommonProcessing;
-    using Belvovan.Core.Logic.Interface;
     using Belvovan.Core.OuterModel.CommonProcessing;
     using Belvovan.SPAccessAdmin;
     using Belvovan.Core.Logic.DataContract;
     using Belvovan.Core.Logic.Navigation;
     using Belvovan.CPCommon;
     using Belvovan.SPAccessCore;
-    using Belvovan.Core.JobEngine;
-    using Belvovan.CommonCore.Cache;
-    using Belvovan.CommonCore.JobEngine.Models;
     using Belvovan.Services;
-    using Belvovan.OPSAction;
-    using Belvovan.TempOPSAction;
-    using Belvovan.CPCommon.StdLibImport;
 
     using cpPresenter;
     using cpPresenter.IView;
@@ -43,13 +36,9 @@ namespace xcAdmin
 
     using xcAdmin.Logic;
     
-    using quaveRex.BL;
     using quaveRex.Logic.CommonProcessing;
     
     using galsaRio.Logic;
-    using galsaRio.Logic.Navigation;
-    using galsaRio.Services;
-    using quaveRex.Logic.ActionProcessing;
 
     public class xcMain : xcPage, IMainView, xcIView
     {

@@ -14,7 +14,6 @@ using Belvovan.SPAccessAdmin;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.OuterModel;
-using Belvovan.Core.OuterModel.Logic;
 using Belvovan.Lib;
 using xcAdmin.Logic;
 using galsaRio.Logic;

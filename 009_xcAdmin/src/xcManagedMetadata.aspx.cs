@@ -14,10 +14,8 @@ using cpPresenter.Presenter;
 using cpPresenter.IView;
 using xcAdmin;
 using Microsoft.SharePoint.Client;
-using mivaTec.Common;
 using Microsoft.SharePoint;
 using xcAdmin.UserControls;
-using Belvovan.SPObjects.Common;
 
 namespace xcAdmin
 {

@@ -7,7 +7,6 @@ using System.ServiceModel;
 using Belvovan;
 using Belvovan.Lib;
 using galsaRio.Logic;
-using xcSPAccess;
 using System.Diagnostics;
 using Belvovan.Core.Logic.Operations;
 using Microsoft.SharePoint;

@@ -7,7 +7,6 @@ using Telerik.Web.UI;
 using Belvovan;
 using Belvovan.Lib;
 using galsaRio.Logic;
-using xcSPAccess;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessCore;
 using Belvovan.SPAccessAdmin;

@@ -8,33 +8,20 @@ using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using Belvovan.Lib;
 using xcAdmin.Logic;
-using cpAdmin.Datalayer;
-using cpAdmin.Datalayer.ReportServices;
-using galsaRio.Datalayer;
 using galsaRio.Logic;
 using Belvovan.SPAccessAdmin;
 using quaveRex.Logic.CommonProcessing;
 using cpPresenter.Presenter;
 using cpPresenter.IView;
-using Belvovan.WebAdminServ.Common;
-using Belvovan.CPLicensingCommon;
-using Belvovan.AdminBridge.ServiceInvoker;
 using System.ServiceModel;
 using System.Diagnostics;
-using Belvovan.CPAdminBridge.Logic.CommonProcessing;
-using Belvovan.CPAdminBridge.Logic.ServiceInvoker;
 using Belvovan.CPCommon;
-using Belvovan.WebAdminServ.Common;
 using Belvovan.CommonCore;
 using Belvovan.Core.OuterModel.Operations;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using System.DirectoryServices.AccountManagement;
-using Belvovan.CPLic.Common;
-using Belvovan.CPCommon.LicensingAdapter;
 using Belvovan.SPAccessCore;
-using Belvovan.CPLic.Common.Core;
-using cpPresenter.Presenter.Common;
 
 namespace xcAdmin
 {

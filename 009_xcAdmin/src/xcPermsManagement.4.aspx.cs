@@ -9,26 +9,16 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Belvovan.CPCommon;
-using Belvovan.ADObjects;
 using Belvovan.SPObjects;
 using Belvovan.Lib;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
 using System.Diagnostics;
-using xcCommonData.DataClasses;
-using Belvovan.SPObjects.Entities;
 using System.Text.RegularExpressions;
 using Belvovan.CommonCore;
-using Belvovan.CPCommon.Events;
-using Belvovan.CPCommon.Diagnostics;
-using Belvovan.ADObjects.Discovery.IO.Serializers;
-using Belvovan.ADObjects.Common.Lists;
 using System.Linq.Expressions;
-using Belvovan.CommonCore.Data.Models;
-using Belvovan.CommonCore.xcSharePointAccess;
 using galsaRio.Logic;
 using Telerik.Web.UI;
-using xcUILib.ResultExport;
 
 
 namespace xcAdmin

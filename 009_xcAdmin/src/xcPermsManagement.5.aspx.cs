@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Data;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
-using Belvovan.AdminBridge.Utils;
 using Telerik.Web.UI;
 using Microsoft.Security.Application;
 using Belvovan.SPObjects;
@@ -15,7 +14,6 @@ using xcAdmin.Logic;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using cpPresenter.Presenter;
 using galsaRio.Logic;
-using Belvovan.AdminCore.Utils.PermissionMgmt;
 
 namespace xcAdmin
 {

@@ -13,12 +13,9 @@ using Belvovan.CommonCore;
 using cpPresenter.IView;
 using Belvovan.SPAccessAdmin;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
-using xcAdmin.BLL.PermsMgr;
 using System.Web.UI.HtmlControls;
 using xcAdmin.Logic;
 using System.Xml.Serialization;
-using cpPresenter.Data;
-using xcAdmin.Utility;
 
 namespace xcAdmin
 {

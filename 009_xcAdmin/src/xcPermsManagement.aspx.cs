@@ -16,16 +16,7 @@ using Telerik.Web.UI;
 using xcAdmin.Logic;
 using galsaRio.Logic;
 using Belvovan.SPObjects;
-using Belvovan.SPObjects.Interface;
-using CP_Gateway;
 using Belvovan.Core.OuterModel.CommonProcessing;
-using Belvovan.Core.Infrastructure.GatewayCore;
-using Belvovan.Core.Common.Services.Logic;
-using Belvovan.Core.Infrastructure.PLogic;
-using Belvovan.CommonUtils;
-using Belvovan.Wsp;
-using Belvovan.RBS.RBSProxy;
-using cpLicensingCommon;
 using cpLicensing;
 
 #endregion

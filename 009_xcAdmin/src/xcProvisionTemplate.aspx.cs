@@ -15,17 +15,11 @@ namespace xcAdmin
     using System.Web.UI.WebControls;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Taxonomy;
-    using galsaRio.Resources.Logic;
     using Belvovan.SPAccessAdmin;
     using Belvovan.SPAccessCore;
-    using Belvovan.CommonCore.wcBridge;
     using Telerik.Web.UI;
     using Belvovan.Lib;
-    using Belvovan.Core.Logic.MessageBroker;
-    using Belvovan.Core.Logic.MessageBroker.Container;
-    using Belvovan.Core.Logic.ExchangeFormat;
     using Belvovan.Core.OuterModel.CommonProcessing;
-    using Belvovan.xcStandardLib.PlatformLayer;
     using Belvovan.OuterModel.Operations;
     using xcAdmin.Logic;
 

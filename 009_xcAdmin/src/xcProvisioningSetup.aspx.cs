@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Linq;
 using System.Data;
 using galsaRio.Logic;
-using Belvovan.CommonLib;
 using Telerik.Web.UI;
 using Belvovan.Lib;
 using Belvovan.CommonCore;

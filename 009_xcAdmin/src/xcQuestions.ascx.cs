@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using xcAdmin.Logic;
-using xcSPAccessCore.Logic;
 using Belvovan.Lib;
 using galsaRio.Logic;
 using System.Security.Principal;

@@ -10,21 +10,15 @@ using galsaRio.Logic;
 
 namespace xcAdmin
 {
-    using Belvovan.SPAccess;
-    using Belvovan.Core.Logic.Aspects;
     using REPORTS = Belvovan.Core.OuterModel.CommonProcessing;
     using Belvovan.Core.OuterModel.CommonProcessing;
     using Belvovan.Core.Logic;
     using Belvovan.Core.Logic.Scheduling;
-    using Belvovan.xcStandardLib.PlatformLayer;
-    using Belvovan.Core.OpsCommon;
     using Telerik.Reporting;
-    using Belvovan.Core.Logic.Orchestration.Support.Operations;
     using Belvovan.OuterModel.Operations;
     using xcAdmin.Logic;
     using Belvovan.SPAccessAdmin;
     using System.Globalization;
-    using galsaRio.Resources.Logic;
 
     /// <summary>
     /// Report setup page: renders the prompts, validates them, and maps a combined report choice to

@@ -1,4 +1,3 @@
-using galsaRio.Entities;
 using galsaRio.Logic;
 using System.Data;
 

@@ -17,10 +17,8 @@ using System.Security.Principal;
 
 using galsaRio.Logic;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
-using Belvovan.CeleriX.Data;
 using Belvovan.SPObjects;
 using Belvovan.CommonCore;
-using Belvovan.Rt.Kernel;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 

@@ -21,7 +21,6 @@ using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.OuterModel.Scheduling;
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.DataLayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Telerik.Web.UI;

@@ -11,15 +11,12 @@ using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using xcAdmin.Logic;
-using galsaRio.Logic.CommonProcessing;
 using Belvovan.Lib;
 using galsaRio.Logic;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.CommonCore;
-using galsaRio.Search.PTSearch;
 using galsaRio.Search;
-using Belvovan.AdminBridge.Logic.BLClasses;
 using Belvovan.SPObjects;
 
 namespace xcAdmin

@@ -7,7 +7,6 @@ using Telerik.Web.UI;
 
 
 using Belvovan.Lib;
-using Belvovan.UIBridge;
 using Belvovan.CommonCore;
 
 using Belvovan.AdminBridge;

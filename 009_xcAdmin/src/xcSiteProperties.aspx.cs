@@ -25,7 +25,6 @@ using Telerik.Web.UI;
 using xcAdmin.Logic;
 using xcAdmin.UserControls;
 using galsaRio.Logic;
-using galsaRio.Logic.CustomPropertyCreation;
 using System.Collections.Generic;
 using System.Diagnostics;
 

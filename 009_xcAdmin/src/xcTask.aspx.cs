@@ -5,13 +5,11 @@ using System.Web.UI.WebControls;
 using Belvovan.Lib;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.AdminBridge.Logic.Operations;
-using Belvovan.AdminBridge.Interface;
 using Belvovan.CommonCore;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using galsaRio.Logic;
 using xcAdmin.Logic;
 using Belvovan.Services;
-using xcAdmin.DataModel;
 
 namespace xcAdmin
 {

@@ -7,11 +7,9 @@ using System.Text;
 using System.Web.Script.Services;
 using System.Data;
 using System.Web.Script.Serialization;
-using Belvovan.QuantumShare;
 using Belvovan.Services;
 using Belvovan.CPCommon;
 using galsaRio.Logic;
-using xcStandardLib.OuterModel.Common;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.AdminBridge.Logic.Operations;
 using Microsoft.SharePoint;
@@ -20,7 +18,6 @@ using Belvovan.SPAccessCore;
 using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
 using Microsoft.Security.Application;
-using Belvovan.QuantumShare.Resources;
 using Encoder = Microsoft.Security.Application.Encoder;
 
 namespace xcAdmin.EndUserProvisioningServices

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using Belvovan.Core.Logic.Operations.Support;
-using Belvovan.QuantumShare.Resources;
 
 using Belvovan.Lib;
 

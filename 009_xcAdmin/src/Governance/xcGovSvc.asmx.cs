@@ -5,9 +5,7 @@ using System.Web.Services;
 using System.Web.UI;
 using Belvovan.Core.Logic.Navigation;
 using Belvovan.Core.Logic.Operations.Support;
-using Belvovan.Core.OuterModel.Common.OContracts;
 using Belvovan.Lib;
-using Belvovan.QuantumShare;
 using Belvovan.Services;
 
 namespace xcAdmin.Governance

@@ -8,16 +8,13 @@ using System.Web.UI.HtmlControls;
 using Belvovan.Lib;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.Logic.Operations.Support;
-using Belvovan.CPCommon.Domain;
 using Belvovan.Core.Logic.Navigation;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.SPAccessCore;
 using xcAdmin.Logic;
 using galsaRio.Logic;
-using xcStandardLib.OuterModel.Common;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
-using Belvovan.QuantumShare.Resources;
 using Belvovan.SPAccessAdmin;
 
 namespace xcAdmin.Helper

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Belvovan.Lib;
-using Belvovan.Core.Resources;
 using galsaRio.Logic;
 using xcAdmin.Logic;
 

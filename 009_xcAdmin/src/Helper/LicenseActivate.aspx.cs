@@ -14,7 +14,6 @@ namespace xcAdmin.Helper
     using Belvovan.Core.Logic.Details;
 
     using Belvovan.Lib;
-    using Belvovan.AdminBridge.Logic.CounterProcessing;
 
     using Microsoft.SharePoint.Administration;
 

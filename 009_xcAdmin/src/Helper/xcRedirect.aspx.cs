@@ -9,11 +9,9 @@ using Belvovan.Lib;
 using Belvovan.Core.Logic.Navigation;
 using Belvovan.CPCommon;
 using System.Data.SqlClient;
-using Belvovan.Core.Resources;
 using galsaRio.Logic;
 using Belvovan.SPAccessCore;
 using System.Collections.Specialized;
-using Belvovan.QuantumShare.Resources;
 using xcAdmin.Logic;
 
 namespace xcAdmin.Helper

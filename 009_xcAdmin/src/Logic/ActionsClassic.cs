@@ -11,21 +11,10 @@ namespace xcAdmin.Logic
     using System.Web.Services.Protocols;
     using System.Xml.Serialization;
     using Belvovan.AdminBridge.Logic.Operations;
-    using Belvovan.AdminBridge.Logic.Proxies;
     using Belvovan.CommonCore;
-    using Belvovan.cpDataAccess;
     using Belvovan.CPCommon;
-    using Belvovan.cpDataAccessCommon;
-    using Belvovan.cpLicensingLib;
-    using Belvovan.cpPresenter;
-    using Belvovan.cpPresenter.WebOM;
     using xcAdmin.xcAdminService;
     using galsaRio.Logic;
-    using galsaRio.Logic.Data;
-    using galsaRio.Logic.Enums;   
-    using xcSPAccess;
-    using xcSPRest;
-    using xcAdmin.Logic_Common;
     using System.Data.Linq.SqlClient;
     /// <summary>
     /// Runs one scheduled admin job against the admin web service, picking the operation from

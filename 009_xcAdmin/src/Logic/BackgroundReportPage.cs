@@ -10,12 +10,10 @@ using System.Xml.Serialization;
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Lib;
-using Belvovan.Utils;
 using Telerik.Reporting;
 using Telerik.Reporting.Processing;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
-using xcDataLayer.Logic;
 
 namespace xcAdmin.Logic
 {

@@ -18,7 +18,6 @@ using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Core.Logic.Selection;
 using Belvovan.Core.Logic.TaskWriter;
-using Belvovan.Core.Logic.Traverse;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.OuterModel.Scheduling;
 using Belvovan.CPCommon;

@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Services;
 using System.Data.SqlClient;
 using System.Data.Linq;
-using Reports;
 using galsaRio.Reports;
 using Microsoft.SharePoint.Client.Taxonomy;
 using Belvovan.Core.OuterModel.CommonProcessing;
@@ -15,7 +14,6 @@ using galsaRio.Search;
 using xcAdmin.Logic;
 
 using galsaRio.Logic;
-using galsaRio.Analysis;
 
 namespace xcAdmin.Reports
 {

@@ -6,7 +6,6 @@ using xcAdmin.Logic;
 using System.Diagnostics;
 using Telerik.Web.UI;
 using Belvovan.Core.Logic.DataContract;
-using xcAdmin.Properties;
 using Belvovan.SPAccessCore;
 using Belvovan.CommonCore;
 using Belvovan.Core.OuterModel.Scheduling;

@@ -21,7 +21,6 @@ using HIDC = Belvovan.Hierarchy.Logic.DataContract;
 using RARDC = Belvovan.RemediationAutomation.Logic.DataContract;
 using C2MDC = Belvovan.Core2Model.Logic.DataContract;
 using xcAdmin.Logic;
-using Belvovan.Core.Logic.SQData;
 
 namespace xcAdmin.Services
 {

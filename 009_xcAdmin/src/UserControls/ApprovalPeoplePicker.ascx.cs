@@ -8,13 +8,10 @@ using System.Web.UI.HtmlControls;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
 using System.Web.UI.WebControls.WebParts;
-using Belvovan.DataLayer;
-using xcCommon;
 using BelvovanBridge = Belvovan.Administration.Logic.BelvovanBridge;
 using galsaRio.Logic;
 using System.Xml;
 using System.Xml.Serialization;
-using Belvovan.UILib.ViewModel;
 using Telerik.Web.UI;
 
 namespace xcAdmin.UserControls

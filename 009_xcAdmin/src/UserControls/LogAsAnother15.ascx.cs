@@ -8,8 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 using Belvovan.SPAccessCore;
 using Belvovan.CommonCore;
-using Belvovan.Lib.exUtil;
-using Belvovan.Administration.Logic;
 using System.ServiceModel;
 using Microsoft.SharePoint.WebControls;
 
@@ -18,17 +16,13 @@ using Belvovan.SPAccessAdmin;
 
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.Logic.HelperClasses;
-using Belvovan.Core.Logic.ManageUser;
 using System.Data.OleDb;
 
 
 using galsaRio.Logic;
-using Belvovan.UILib.ViewModel;
 
 using Microsoft.SharePoint;
 
-using Belvovan.AdminUtilities;
 
 namespace xcAdmin.UserControls
 {

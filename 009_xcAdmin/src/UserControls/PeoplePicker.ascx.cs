@@ -8,8 +8,6 @@ using System.Web.UI.HtmlControls;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
 using System.Web.UI.WebControls.WebParts;
-using Belvovan.DataLayer;
-using xcCommon;
 using BelvovanBridge = Belvovan.Administration.Logic.BelvovanBridge;
 using galsaRio.Logic;
 using Telerik.Web.UI;

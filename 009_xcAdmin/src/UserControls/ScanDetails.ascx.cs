@@ -5,15 +5,10 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Belvovan.CommonCore;
 using galsaRio;
-using galsaRio.BusinessContol;
-using galsaRio.DatabaseAccess;
 using galsaRio.Logic;
 using xcAdmin.Logic;
-using CommonCore;
 using Telerik.Web.UI;
-using Belvovan.Lib.Extensions;
 using Belvovan.Lib;
-using Belvovan.Lib.Data;
 
 namespace xcAdmin.UserControls
 {

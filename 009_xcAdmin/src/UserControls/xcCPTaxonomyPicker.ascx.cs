@@ -6,14 +6,11 @@ using System.Web.UI.WebControls;
 using Belvovan.Lib;
 using cpPresenter.Presenter;
 using galsaRio.Logic;
-using cpMetadataStructuresCore;
 using System.Drawing;
 using System.ComponentModel;
 using Belvovan.CommonCore;
 using cpPresenter.IView;
 using Telerik.Web.UI;
-using cpPresenter.IView.Settings;
-using Belvovan.Lib.Extensions;
 using System.Web.UI.HtmlControls;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using Belvovan.Lib;
-using galsaRio.BusinessContol;
 
 namespace xcAdmin.UserControls
 {

@@ -17,11 +17,8 @@ using Belvovan.Lib;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 
 using Microsoft.SharePoint;
-using Belvovan.SPAccessAdmin.Logic;
 using Telerik.Web.UI;
 
-using cpAdminBridge;
-using cpAdminBridge.Logic;
 using galsaRio.Logic;
 
 namespace xcAdmin.UserControls

@@ -9,21 +9,17 @@ using Belvovan.Lib;
 using System.Drawing;
 using System.Threading;
 using System.Collections.Generic;
-using Belvovan.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint;
 using Telerik.Web.UI;
-using Belvovan.Lib.Logging;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.OuterModel.DataModel;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using Belvovan.CommonCore;
 using Resources;
 using galsaRio.Logic;
-using velsaRa.Logic;
 
 namespace velsaRa
 {

@@ -5,10 +5,8 @@ using Belvovan.Core.OuterModel.Operations;
 using galsaRio.Logic;
 using Belvovan.CommonCore;
 using Belvovan.SPAccessAdmin;
-using Belvovan.Core.OuterModel.CP;
 using cpPresenter.IView;
 using Belvovan.AdminBridge.Logic.Operations;
-using xcAdminCore;
 using System.Data;
 using System.Threading;
 

@@ -7,7 +7,6 @@ using System.Web;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using cpPresenter.IView;
-using cpAdminBridge;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic;
 using Belvovan.SPAccessCore;
@@ -16,13 +15,8 @@ using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.Logic.Selection;
-using Belvovan.Core.Logic.ServerPush;
-using Belvovan.Core.Logic.AdminConfig;
-using Belvovan.Core.Logic.Reports;
-using Belvovan.Core.Logic.Licensing;
 using Belvovan.Core.Logic.Operations.Support;
 using Belvovan.SPAccessAdmin;
-using Belvovan.Core.Logic.Server;
 
 namespace cpPresenter.Presenter
 {

@@ -6,12 +6,10 @@ using System.Security.Principal;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.CommonCore;
 using Belvovan.SPAccessAdmin;
-using Belvovan.AdminBridge.Reports.Classes;
 using galsaRio.Logic;
 using cpPresenter.IView;
 using System.Data;
 using System.Web.UI.WebControls;
-using Belvovan.ActiveDir.Logic;
 using Belvovan.AdminBridge.Logic.Bridge;
 
 namespace cpPresenter.Presenter

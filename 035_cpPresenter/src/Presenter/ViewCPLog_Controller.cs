@@ -1,4 +1,3 @@
-using Belvovan.AdminBridge.Presenter;
 using Belvovan.Core.Logic.CPLog;
 using Belvovan.CPCommon;
 using cpPresenter.IView;

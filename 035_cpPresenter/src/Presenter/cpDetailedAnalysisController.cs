@@ -9,7 +9,6 @@ using Belvovan.CommonCore;
 using cpPresenter.IView;
 using Belvovan.Core.Logic.CommonProcessing;
 using galsaRio.Logic;
-using Belvovan.CommonCore.quaveRex.xcSharePoint;
 using System.Web.UI;
 
 namespace cpPresenter.Presenter

@@ -6,13 +6,7 @@ using Belvovan.Core.OuterModel.Operations;
 using Belvovan.CommonCore;
 using cpPresenter.IView;
 using Belvovan.Core.Logic.CommonProcessing;
-using Belvovan.Core.OuterModel.Report;
-using Belvovan.Core.DataAccess.Report;
-using galsaRio.BusinessModel.ProductResources;
-using Belvovan.CommonCore.quaveRex.xcSharePoint;
 using System.Data;
-using Belvovan.CommonCore.xcAdminBasicCommon;
-using Belvovan.CommonCore.quaveRex;
 using System.Xml.Linq;
 using galsaRio.Logic;
 

@@ -7,20 +7,16 @@ using Belvovan.CommonCore;
 using galsaRio.Logic;
 using Belvovan.SPAccessAdmin;
 using Belvovan.CPCommon;
-using Belvovan.AdminBridge.Presenter;
 using System.Security.Principal;
 using Belvovan.AdminBridge.Logic.Operations;
 using Belvovan.SPAccessCore;
 using cpPresenter.Services;
 using System.Diagnostics;
 using Belvovan.Core.Logic;
-using Belvovan.Core.Logic.Log;
 using System.Data.SqlClient;
 using System.Data;
 using xcAdmin.Services;
-using Belvovan.Core.Logic.SPD;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
-using galsaRio.Logic.ErrorHandling;
 using Belvovan.Core.OuterModel.CommonProcessing;
 
 namespace cpPresenter.Presenter

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.xcAdminBasicCommon;
-using Belvovan.CommonCore.quaveRex.xcSharePoint;
 using Belvovan.SPAccessCore;
 using System.Data;
 using System.Text;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Belvovan.AdminBridge.Logic.Operations;
 using cpPresenter.IView;
-using Belvovan.AdminBridge.Presenter;
 using galsaRio.Logic;
 using Belvovan.SPAccessAdmin;
 using Belvovan.CommonCore;
@@ -13,7 +12,6 @@ using System.Web;
 using Belvovan.Core.Logic;
 using Belvovan.SPAccessCore;
 using System.Runtime.InteropServices;
-using Belvovan.Core.Logic.SPD;
 using Belvovan.Core.OuterModel.CommonProcessing;
 
 namespace cpPresenter.Presenter

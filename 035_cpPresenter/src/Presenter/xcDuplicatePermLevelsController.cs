@@ -7,7 +7,6 @@ using galsaRio.Logic;
 using Belvovan.AdminBridge.Logic.Operations;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.CommonCore;
-using Belvovan.CommonCore.CPSearch;
 
 namespace cpPresenter.Presenter
 {

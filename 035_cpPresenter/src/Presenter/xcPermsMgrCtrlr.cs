@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using Belvovan.AdminBridge.Logic.BridgeUtil;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
@@ -16,10 +15,7 @@ using cpPresenter.IView;
 using galsaRio.Logic;
 using galsaRio.Reports;
 using Belvovan.AdminBridge.Logic.Bridge;
-using Belvovan.SPAccessD.ADAdapter;
 using System.Text.RegularExpressions;
-using galsaRio.DataLayer;
-using Belvovan.SPAccessZG.Licensing.CommonFunctions;
 using CommonProcessing = Belvovan.AdminBridge.Logic.CommonProcessing;
 using Bridge = Belvovan.AdminBridge.Logic.Bridge;
 

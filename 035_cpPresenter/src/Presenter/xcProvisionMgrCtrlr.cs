@@ -17,17 +17,10 @@ using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using cpPresenter.IView;
 using xcAdmin.Services;
-using xcAdmin.Services.DataContracts;
 using quaveRex;
-using xcAdminCore;
-using xcAdminCore.Logic.Operations;
 using mivaTec;
 using galsaRio.Logic;
-using xcDatalayer;
 using xcStandardLib;
-using xcWebPart;
-using Belvovan.Core.OuterModel.CP;
-using Belvovan.CPCommon.Dialog;
 using Belvovan.AdminBridge.Logic.Operations;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Belvovan.AdminBridge.Logic.BridgeUtil;
 using Belvovan.SPAccessAdmin;
 using cpPresenter.IView;
 using Belvovan.Core.Logic.Scheduling.MonitorScheduleTask;

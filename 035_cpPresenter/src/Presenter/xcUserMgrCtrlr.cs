@@ -15,7 +15,6 @@ using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.CommonCore;
 using Belvovan.SPObjects;
 using cpPresenter.IView;
-using galsaRio.Model;
 using Belvovan.CPCommon;
 using Belvovan.Lib;
 

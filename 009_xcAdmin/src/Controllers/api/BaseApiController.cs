@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Web.Http;
 using System;
 using Belvovan.SPAccessAdmin;
-using Belvovan.CommonCore.DataContracts.REST.Discovery;
 using Belvovan.CommonCore.DataContracts.REST;
 using Belvovan.CommonCore.DataContracts;
 using Belvovan.Core.Logic.DataContract;

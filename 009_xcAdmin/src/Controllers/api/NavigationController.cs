@@ -2,7 +2,6 @@ using Belvovan.CommonCore.DataContracts.REST;
 using Belvovan.Core.Logic.DataContract;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
-using cpCore.Logic;
 using cpPresenter;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using xcAdmin.Logic;
 using xcAdmin.Services;
 using Belvovan.CommonCore.DataContracts.REST;
 using xcStandardLib;
-using Belvovan.Query.Core.DataContracts;
 
 namespace xcAdmin.Controllers.api
 {

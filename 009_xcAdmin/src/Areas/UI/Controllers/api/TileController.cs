@@ -6,9 +6,7 @@ using Belvovan.CommonCore.DataContracts.REST.Dashboard;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
-using Belvovan.SPAccessAdmin.CompliancePolicies;
 using Belvovan.SPAccessCore;
-using Belvovan.SPAccessCore.Dashboard;
 using xcAdmin.Logic;
 
 
