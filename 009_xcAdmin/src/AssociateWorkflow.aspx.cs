@@ -10,7 +10,6 @@ using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPObjects;
 using Belvovan.Core.OuterModel.CommonProcessing;
-using cpBridge = Belvovan.CPBridge;
 using cpCommon = Belvovan.Core;
 using xcAdmin.Logic;
 using galsaRio.Logic;

@@ -33,7 +33,6 @@ namespace xcAdmin
 {
     public partial class xcPermsManagement : xcPage, IPermsMgrView, xcIView
     {
-        public xcAdminTabs Master { get { return (xcAdminTabs)base.Master; } }
 
 
 

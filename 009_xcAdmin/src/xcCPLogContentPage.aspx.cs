@@ -14,10 +14,8 @@ using Belvovan.CommonCore;
 using Belvovan.Lib;
 using Belvovan.Core.Logic.CPLog;
 using Belvovan.Core.Logic.CPLog.ODS;
-using cpBridge = Belvovan.CPBridge;
 using cpCommonCore = Belvovan.CommonCore;
 using cpCommon = Belvovan.Core;
-using cpPkgImpact = Belvovan.Core.PackageImpactAnalysis;
 using Telerik.Web.UI;
 
 

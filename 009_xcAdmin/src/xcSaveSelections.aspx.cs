@@ -6,7 +6,6 @@ using System.Text;
 using System.Web.UI;
 using ARX = Belvovan.AdminBridge.Logic;
 using xcAdminResources = Belvovan.CommonCore.xcAdminResources;
-using xdSettings = Belvovan.SPAccessAdmin.xdSettings;
 using xcPresenter = cpPresenter;
 using CL = Belvovan.Lib;
 using SPA = Belvovan.SPAccessAdmin.SPAccessA;

@@ -20,7 +20,6 @@ using Microsoft.SharePoint;
 using ScriptManager = Belvovan.Lib.xcScriptManager;
 using Belvovan.AdminBridge.Logic.Bridge;
 using uBridge = Belvovan.AdminBridge.Logic.Bridge;
-using cpLic = Belvovan.Licensing.LicensingContractCP;
 using cpLicBridge = Belvovan.AdminBridge.Logic.Bridge;
 using System.Data.Linq;
 using xcAdmin.Logic;

@@ -38,6 +38,12 @@ namespace Belvovan.Lib
             OK,
             Warning,
             Error,
+            Information = Info,
+            Success = OK,
+            Warn = Warning,
+            Attention = Warning,
+            Alert = Warning,
+            Simple = None,
         }
 
         public bool isMainPage

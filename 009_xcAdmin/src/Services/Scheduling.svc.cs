@@ -12,14 +12,11 @@ using Belvovan.AdminBridge.Logic;
 
 using Belvovan.CPCommon;
 using Belvovan.Core.Logic.DataContract;
+using galsaRio.Logic;
 using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Scheduling;
 using Belvovan.Core.OuterModel.Scheduling;
 
-using SQDC = Belvovan.SharePointQuotas.Logic.DataContract;
-using HIDC = Belvovan.Hierarchy.Logic.DataContract;
-using RARDC = Belvovan.RemediationAutomation.Logic.DataContract;
-using C2MDC = Belvovan.Core2Model.Logic.DataContract;
 using xcAdmin.Logic;
 
 namespace xcAdmin.Services

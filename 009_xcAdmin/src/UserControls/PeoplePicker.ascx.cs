@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
 using System.Web.UI.WebControls.WebParts;
-using BelvovanBridge = Belvovan.Administration.Logic.BelvovanBridge;
 using galsaRio.Logic;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using Belvovan.Core.Logic.DataContract;
+using galsaRio.Logic;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using xcAdmin.Logic;
