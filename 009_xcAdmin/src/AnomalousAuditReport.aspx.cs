@@ -402,11 +402,11 @@ namespace xcAdmin
         /// The Master property returns the page's master cast to xcAdminAction. That lets SetTitle
         /// and SetHelp be called without a cast at each use.
         /// </summary>
-        public xcAdminCore.Controls.xcAdminAction Master
+        public xcAdminAction Master
         {
             get
             {
-                return (xcAdminCore.Controls.xcAdminAction)this.Page.Master;
+                return (xcAdminAction)this.Page.Master;
             }
         }
 

@@ -29,7 +29,6 @@ using Belvovan.Lib;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;

@@ -505,7 +505,7 @@ namespace xcAdmin
         /// Returns null when nothing is stored, unlike the other ViewState properties here, which
         /// store and return a default.
         /// </summary>
-        protected List<ReturnedParameters> lstReturnedParams
+        protected List<xcMoveList.ReturnedParameters> lstReturnedParams
         {
             get
             {
@@ -513,7 +513,7 @@ namespace xcAdmin
                 {
                     return null;
                 }
-                return (List<ReturnedParameters>) ViewState["lstReturnedParams"];
+                return (List<xcMoveList.ReturnedParameters>) ViewState["lstReturnedParams"];
             }
             set
             {

@@ -27,6 +27,7 @@ using cpPresenter.Events;
 
 using AE= Belvovan.CommonCore;
 using AExport= Belvovan.CommonCore.Export;
+using Entities = Belvovan.Core.Logic.SensitiveActivity.Entities;
 
 namespace xcAdmin
 {

@@ -12,7 +12,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Telerik.Web.UI;

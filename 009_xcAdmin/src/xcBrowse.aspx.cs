@@ -6,7 +6,6 @@ using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -91,7 +91,7 @@ namespace xcAdmin {
         /// <summary>
         /// TreeBuilderMasterUp control.
         /// </summary>
-        protected global::TreeBuilder TreeBuilderMasterUp;
+        protected global::xcAdmin.TreeBuilder TreeBuilderMasterUp;
         
         /// <summary>
         /// btnCreateNewGroup control.
@@ -141,7 +141,7 @@ namespace xcAdmin {
         /// <summary>
         /// TreeBuilderMasterDown control.
         /// </summary>
-        protected global::TreeBuilder TreeBuilderMasterDown;
+        protected global::xcAdmin.TreeBuilder TreeBuilderMasterDown;
         
         /// <summary>
         /// btnApplyDown control.

@@ -483,7 +483,7 @@ namespace xcAdmin
             updResultsFrame.Update();
         }
 
-        protected void ExecuteAction(Belvovan.CPCommon.DataContracts.xcJobDataContract job)
+        protected void ExecuteAction(galsaRio.Logic.xcJobDataContract job)
         {
             if (!String.IsNullOrEmpty(job.sJobType))
             {
@@ -513,7 +513,7 @@ namespace xcAdmin
             }
         }
 
-        protected void ExecuteReport(Belvovan.CPCommon.DataContracts.xcJobDataContract job)
+        protected void ExecuteReport(galsaRio.Logic.xcJobDataContract job)
         {
             string taskID = Master.TaskID;
             // The job is set up as a one-time job, forced to DataSet output and tagged with the

@@ -6,7 +6,6 @@ using System.Data;
 using System.Drawing;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Utilities;
 using galsaRio.Logic;
 using xcAdmin.Logic;

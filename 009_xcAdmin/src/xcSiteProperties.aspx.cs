@@ -20,7 +20,6 @@ using Belvovan.SPAccessAdmin;
 
 using Belvovan.SPObjects;
 
-using Microsoft.SharePoint.Taxonomy;
 using Telerik.Web.UI;
 using xcAdmin.Logic;
 using xcAdmin.UserControls;

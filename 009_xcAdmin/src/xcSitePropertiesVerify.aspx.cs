@@ -15,7 +15,7 @@ using Belvovan.AdminBridge.Logic.Operations;
 using Belvovan.CommonCore;
 using galsaRio.Logic;
 using System.Data;
-using galsaRio.Logic.SiteActions;
+using static galsaRio.Logic.SiteActions;
 using xcStandardLib;
 using Telerik.Web.UI;
 using System.Xml.Serialization;

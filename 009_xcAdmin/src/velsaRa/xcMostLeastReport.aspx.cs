@@ -20,6 +20,7 @@ using Microsoft.SharePoint.WebControls;
 using Belvovan.CommonCore;
 using Resources;
 using galsaRio.Logic;
+using xcAdmin.Logic;
 
 namespace velsaRa
 {
