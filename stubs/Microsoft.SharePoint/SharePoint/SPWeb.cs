@@ -295,15 +295,6 @@ namespace Microsoft.SharePoint
             return new SPChangeCollection();
         }
 
-        /// <summary>The alerts on this web's lists and items.</summary>
-        public SPAlertCollection Alerts
-        {
-            get
-            {
-                Guid webId = ID;
-                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
-            }
-        }
         public enum WebAnonymousState
         {
             Disabled = 0,
@@ -385,8 +376,6 @@ namespace Microsoft.SharePoint
         }
 
         internal override SPWeb SecurableWeb { get { return this; } }
-        private SPRegionalSettings regionalSettings;
-        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
 
         /// <summary>The file with the unique id, in any folder of the web.</summary>
         public SPFile GetFile(Guid uniqueId)
@@ -402,6 +391,8 @@ namespace Microsoft.SharePoint
         {
             return GetAvailableWebTemplates(lcid);
         }
+        private SPRegionalSettings regionalSettings;
+        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
 
         private Microsoft.SharePoint.Navigation.SPNavigation navigation;
 
@@ -413,6 +404,16 @@ namespace Microsoft.SharePoint
                 if (navigation == null)
                     navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
                 return navigation;
+            }
+        }
+
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
             }
         }
     }
