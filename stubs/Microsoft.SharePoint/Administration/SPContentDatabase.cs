@@ -13,22 +13,25 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>Read by the product through reflection (the property is newer than some versions).</summary>
         public bool IsReadOnly { get; set; }
 
-        private SPObjectStatus status = SPObjectStatus.Online;
-        private int maximumSiteCount = 15000;
-
-        public SPObjectStatus Status { get { return status; } set { status = value; } }
-        public int MaximumSiteCount { get { return maximumSiteCount; } set { maximumSiteCount = value; } }
-
-        /// <summary>The site collections of the web application stored in this database.</summary>
-        public System.Collections.Generic.List<Microsoft.SharePoint.SPSite> Sites
+        /// <summary>The site collections stored in this database.</summary>
+        public SPSiteCollection Sites
         {
             get
             {
-                System.Collections.Generic.List<Microsoft.SharePoint.SPSite> sites = new System.Collections.Generic.List<Microsoft.SharePoint.SPSite>();
-                foreach (Microsoft.SharePoint.SPSite site in WebApplication.Sites)
-                    if (site.ContentDatabase == this) sites.Add(site);
+                SPSiteCollection sites = new SPSiteCollection(WebApplication);
+                foreach (SPSite site in WebApplication.Sites)
+                    if (site.ContentDatabase == this)
+                        sites.Add(site);
                 return sites;
             }
         }
+
+        public int CurrentSiteCount { get { return System.Linq.Enumerable.Count(Sites); } }
+
+        /// <summary>The site counts at which a warning is given and no more sites are added.</summary>
+        public int WarningSiteCount { get; set; } = 2000;
+        public int MaximumSiteCount { get; set; } = 5000;
+
+        public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
     }
 }
