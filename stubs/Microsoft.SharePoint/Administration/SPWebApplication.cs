@@ -116,5 +116,9 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether the web application's sites may offer RSS feeds.</summary>
         public bool SyndicationEnabled { get; set; } = true;
+        private readonly SPFormDigestSettings formDigestSettings = new SPFormDigestSettings();
+
+        /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
+        public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
     }
 }

@@ -221,5 +221,7 @@ namespace Microsoft.SharePoint
 
         public bool EnableVersioning { get; set; }
         public bool EnableMinorVersions { get; set; }
+        /// <summary>Whether the list may be deleted.</summary>
+        public bool AllowDeletion { get; set; } = true;
     }
 }
