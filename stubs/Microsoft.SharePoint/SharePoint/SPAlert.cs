@@ -74,20 +74,5 @@ namespace Microsoft.SharePoint
 
         /// <summary>The web of the alert's list.</summary>
         public SPWeb ParentWeb { get { return list == null ? null : list.ParentWeb; } }
-
-        private readonly Microsoft.SharePoint.Utilities.SPPropertyBag properties = new Microsoft.SharePoint.Utilities.SPPropertyBag();
-
-        /// <summary>An alert on an item is an item alert; any other is on its list.</summary>
-        public SPAlertType AlertType { get { return Item == null ? SPAlertType.List : SPAlertType.Item; } }
-
-        public int ItemID { get { return Item == null ? 0 : Item.ID; } }
-
-        /// <summary>The changes the alert is sent for; all of them until it is set.</summary>
-        public SPEventType EventType { get; set; } = SPEventType.All;
-
-        public SPAlertFrequency AlertFrequency { get; set; } = SPAlertFrequency.Immediate;
-
-        /// <summary>The alert's own settings, by name.</summary>
-        public Microsoft.SharePoint.Utilities.SPPropertyBag Properties { get { return properties; } }
     }
 }
