@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using Belvovan.SPAccessCore;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Client.Services;
 
 namespace xcAdmin.Services
 {

@@ -12,7 +12,6 @@ namespace xcAdmin.UserControls
     using System.Web.UI.WebControls.WebParts;
 
     using Microsoft.SharePoint.Taxonomy;
-    using Microsoft.SharePoint.Taxonomy.Generic;
     using Microsoft.SharePoint.WebControls; 
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Utilities;
