@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.CommonProcessing;
 using cpPresenter.IView;
+using CPCACommon;
 
 namespace cpPresenter.Presenter
 {
