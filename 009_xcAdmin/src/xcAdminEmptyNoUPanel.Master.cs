@@ -18,7 +18,7 @@ namespace xcAdmin
         protected void Page_Load(object sender, EventArgs e)
         {
             // Runs on every request, postbacks included.
-            this.Page.GetServerTimeOut();
+            Logic.MenuCommon.GetServerTimeOut(this.Page);
 
             // The cast assumes every content page using this master derives from xcPage; any other
             // page type throws here.

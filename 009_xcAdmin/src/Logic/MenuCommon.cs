@@ -91,7 +91,7 @@ namespace xcAdmin.Logic
 
 
 
-        public static string PageLoad(xcPage page, bool createSession)
+        public static string PageLoad(xcPage page, bool createSession = false)
         {
             // ProcessLoginResults always returns true, so this early return is never taken by the
             // shown code. A redirect inside it ends the response instead.
