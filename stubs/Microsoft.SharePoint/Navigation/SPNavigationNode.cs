@@ -56,5 +56,37 @@ namespace Microsoft.SharePoint.Navigation
             if (children != null)
                 children.Navigation = collection.Navigation;
         }
+
+        /// <summary>The id of the node this one is a child of; 0 for a node at the top of a bar.</summary>
+        public int ParentId
+        {
+            get
+            {
+                SPNavigation navigation = ParentCollection == null ? null : ParentCollection.Navigation;
+                if (navigation == null)
+                    return 0;
+                foreach (SPNavigationNodeCollection top in new[] { navigation.TopNavigationBar, navigation.QuickLaunch, navigation.GlobalNodes })
+                {
+                    SPNavigationNode parent = ParentIn(top);
+                    if (parent != null)
+                        return parent.Id;
+                }
+                return 0;
+            }
+        }
+
+        private SPNavigationNode ParentIn(SPNavigationNodeCollection nodes)
+        {
+            foreach (SPNavigationNode node in nodes)
+            {
+                foreach (SPNavigationNode child in node.Children)
+                    if (child == this)
+                        return node;
+                SPNavigationNode deeper = ParentIn(node.Children);
+                if (deeper != null)
+                    return deeper;
+            }
+            return null;
+        }
     }
 }

@@ -114,5 +114,16 @@ namespace Microsoft.SharePoint
                 return CultureInfo.InvariantCulture;
             }
         }
+
+        /// <summary>The locales a web can use: the specific cultures .NET knows, by name.</summary>
+        public SPLocaleCollection Locales
+        {
+            get
+            {
+                return new SPLocaleCollection(CultureInfo.GetCultures(CultureTypes.SpecificCultures)
+                    .OrderBy(c => c.DisplayName)
+                    .Select(c => new SPLocale((uint)c.LCID, c.DisplayName)));
+            }
+        }
     }
 }

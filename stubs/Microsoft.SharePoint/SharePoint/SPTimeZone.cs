@@ -11,11 +11,11 @@ namespace Microsoft.SharePoint
 
         internal SPTimeZone(int id)
         {
-            ID = id;
+            ID = (ushort)id;
         }
 
         /// <summary>Setting the ID moves the web to that zone of the global list.</summary>
-        public int ID
+        public ushort ID
         {
             get { return id; }
             set

@@ -438,7 +438,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         if (siteData.blnMdfVisibPageContent)
                         {
-                            siteData.VisSiteAspxPageContent = sourceWeb.ASPXPageIndexMode;
+                            siteData.VisSiteAspxPageContent = (SiteData.ASPXPageContent)sourceWeb.ASPXPageIndexMode;
                         }
                         if (VersionCompatible.VersionNumber >= 14)
                         {
@@ -992,7 +992,7 @@ namespace Belvovan.Core.Logic.Operations
                     // case. The log then reads the mode back from the web and writes at most one
                     // entry, one for each of the three enum values.
                     spWeb.AllowAutomaticASPXPageIndexing = true;
-                    spWeb.ASPXPageIndexMode = siteData.VisSiteAspxPageContent;
+                    spWeb.ASPXPageIndexMode = (WebASPXPageIndexMode)siteData.VisSiteAspxPageContent;
                     if (spWeb.ASPXPageIndexMode == WebASPXPageIndexMode.Always)
                         taskDetailString.Append(" // " + xcAdminResources.VisASPX + ":" + xcAdminResources.Always);
                     if (spWeb.ASPXPageIndexMode == WebASPXPageIndexMode.Automatic)
