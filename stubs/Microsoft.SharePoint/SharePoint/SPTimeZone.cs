@@ -17,7 +17,7 @@ namespace Microsoft.SharePoint
         /// <summary>Setting the ID moves the web to that zone of the global list.</summary>
         public ushort ID
         {
-            get { return id; }
+            get { return (ushort)id; }
             set
             {
                 id = value;
