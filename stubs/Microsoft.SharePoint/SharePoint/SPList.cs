@@ -241,7 +241,5 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
-        /// <summary>Whether the list keeps major versions of its items.</summary>
-        public bool EnableVersioning { get; set; }
     }
 }
