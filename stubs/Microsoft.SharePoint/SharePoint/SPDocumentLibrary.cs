@@ -9,5 +9,18 @@ namespace Microsoft.SharePoint
         }
 
         public string DocumentTemplateUrl { get; set; }
+
+        /// <summary>The library's files that are checked out.</summary>
+        public System.Collections.Generic.IList<SPCheckedOutFile> CheckedOutFiles
+        {
+            get
+            {
+                System.Collections.Generic.List<SPCheckedOutFile> files = new System.Collections.Generic.List<SPCheckedOutFile>();
+                foreach (SPListItem item in Items)
+                    if (item.File != null && item.File.CheckOutStatus != SPCheckOutStatus.None)
+                        files.Add(new SPCheckedOutFile(item.File));
+                return files;
+            }
+        }
     }
 }

@@ -463,5 +463,61 @@ namespace Microsoft.SharePoint
                 throw new FileNotFoundException("There is no item at " + strUrl + ".");
             return file.Item;
         }
+
+        /// <summary>
+        /// The items of the webs and lists the query names that match its Where, one row each with the
+        /// view fields (by Name) and ListId, WebId and ID.
+        /// </summary>
+        public System.Data.DataTable GetSiteData(SPSiteDataQuery query)
+        {
+            string webs = query.Webs ?? "";
+            List<SPWeb> scope = new List<SPWeb>();
+            if (webs.IndexOf("SiteCollection", StringComparison.OrdinalIgnoreCase) >= 0)
+                foreach (SPWeb w in site.AllWebs) scope.Add(w);
+            else if (webs.IndexOf("Recursive", StringComparison.OrdinalIgnoreCase) >= 0)
+                AddWithSubWebs(this, scope);
+            else
+                scope.Add(this);
+
+            System.Xml.Linq.XElement lists = string.IsNullOrEmpty(query.Lists) ? null : System.Xml.Linq.XElement.Parse(query.Lists);
+            string baseType = lists == null ? null : (string)lists.Attribute("BaseType");
+            List<string> names = new List<string>();
+            if (!string.IsNullOrEmpty(query.ViewFields))
+                foreach (System.Xml.Linq.XElement f in System.Xml.Linq.XElement.Parse("<V>" + query.ViewFields + "</V>").Elements())
+                    if (f.Attribute("Name") != null) names.Add((string)f.Attribute("Name"));
+
+            System.Data.DataTable table = new System.Data.DataTable();
+            foreach (string name in names.Concat(new[] { "ListId", "WebId", "ID" }).Distinct(StringComparer.OrdinalIgnoreCase))
+                table.Columns.Add(name, typeof(string));
+            foreach (SPWeb w in scope)
+            {
+                foreach (SPList list in w.Lists)
+                {
+                    if (baseType != null && ((int)list.BaseType).ToString() != baseType)
+                        continue;
+                    foreach (SPListItem item in list.GetItems(new SPQuery { Query = query.Query }))
+                    {
+                        if (query.RowLimit > 0 && table.Rows.Count >= query.RowLimit)
+                            return table;
+                        System.Data.DataRow row = table.NewRow();
+                        foreach (string name in names)
+                            if (list.Fields.ContainsField(name))
+                                row[name] = Convert.ToString(item[name]);
+                        row["ListId"] = list.ID.ToString("B").ToUpperInvariant();
+                        row["WebId"] = w.ID.ToString("B").ToUpperInvariant();
+                        row["ID"] = item.ID.ToString();
+                        table.Rows.Add(row);
+                    }
+                }
+            }
+            return table;
+        }
+
+        private static void AddWithSubWebs(SPWeb web, List<SPWeb> scope)
+        {
+            scope.Add(web);
+            foreach (SPWeb sub in web.Webs)
+                AddWithSubWebs(sub, scope);
+        }
     }
 }
