@@ -116,5 +116,12 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether the web application's sites may offer RSS feeds.</summary>
         public bool SyndicationEnabled { get; set; } = true;
+
+        /// <summary>Whether deleted items go to the recycle bin.</summary>
+        public bool RecycleBinEnabled { get; set; } = true;
+        private readonly SPFormDigestSettings formDigestSettings = new SPFormDigestSettings();
+
+        /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
+        public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
     }
 }

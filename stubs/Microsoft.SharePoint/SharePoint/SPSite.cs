@@ -272,10 +272,17 @@ namespace Microsoft.SharePoint
             return RootWeb.GetAvailableWebTemplates(lcid);
         }
 
-        /// <summary>The templates saved in the site collection's gallery; the stand-in keeps none.</summary>
+        /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
         public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
         {
-            return new SPWebTemplateCollection(new List<SPWebTemplate>());
+            return new SPWebTemplateCollection(new SPWebTemplate[0]);
         }
+
+        public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }
+        public bool AllowMasterPageEditing { get { return Settings.AllowMasterPageEditing; } set { Settings.AllowMasterPageEditing = value; } }
+        public bool AllowRevertFromTemplate { get { return Settings.AllowRevertFromTemplate; } set { Settings.AllowRevertFromTemplate = value; } }
+        public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
+        public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
+        public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
     }
 }
