@@ -219,8 +219,6 @@ namespace Microsoft.SharePoint
             return GetItems(query);
         }
 
-        /// <summary>Whether the list keeps major versions of its items.</summary>
-        public bool EnableVersioning { get; set; }
         public bool EnableVersioning { get; set; }
         public bool EnableMinorVersions { get; set; }
 
