@@ -17,24 +17,18 @@ using Belvovan.SPObjects;
 using Belvovan.CPCommon;
 using Belvovan.CommonCore;
 
-using xcCommonData;
 using xcAdmin.Logic;
 
 using cpPresenter.IView;
-using cpPresenter.Model;
 using cpPresenter.Presenter;
-using cpPresenter.Misc;
 
 
 using galsaRio.Logic;
-using galsaRio.Data;
-using cpAdminBridge;
 using Belvovan.Lib;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;

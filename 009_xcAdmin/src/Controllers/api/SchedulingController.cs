@@ -3,13 +3,13 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using Belvovan.Core.Logic.DataContract;
+using galsaRio.Logic;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using xcAdmin.Logic;
 using xcAdmin.Services;
 using Belvovan.CommonCore.DataContracts.REST;
 using xcStandardLib;
-using Belvovan.Query.Core.DataContracts;
 
 namespace xcAdmin.Controllers.api
 {
