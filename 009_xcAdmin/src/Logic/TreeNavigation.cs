@@ -7,6 +7,7 @@ using Belvovan.AdminBridge.Logic.Data;
 using Belvovan.Core.Logic.Navigation;
 using Belvovan.CPCommon;
 using Belvovan.Lib;
+using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
 using galsaRio.Logic;
 using Microsoft.SharePoint.Administration;
@@ -30,7 +31,7 @@ namespace xcAdmin.Logic
         string sNodesKey;
 
         public string sCurrentUser;
-        public SPUrlZone CPZone;
+        public CPURLZone CPZone;
         public CPUserValues oUser;
         public bool allowListsAndSites;
         public bool allowMixedTypes = true;
@@ -61,7 +62,7 @@ namespace xcAdmin.Logic
             nav = new Navigation(System.Web.Hosting.HostingEnvironment.MapPath("~"), SPAccessC.GetUserName());
             nav.SessionId = page == null ? "" : page.SessionId;
             sCurrentUser = nav.sCurrentUser;
-            CPZone = nav.CPZone;
+            CPZone = SPAccessC.GetCPURLZone(nav.CPZone);
             oUser = nav.oUser;
             CPURL = nav.CPURL;
         }
@@ -73,7 +74,7 @@ namespace xcAdmin.Logic
             {
                 mode = value;
                 if (mode != "NAVIGATION" && mode != "CHILD")
-                    CPZone = SPUrlZone.Default;
+                    CPZone = CPURLZone.Default;
             }
         }
 
@@ -96,7 +97,7 @@ namespace xcAdmin.Logic
         void SyncNav()
         {
             nav.Mode = Mode;
-            nav.CPZone = CPZone;
+            nav.CPZone = (SPUrlZone)Enum.Parse(typeof(SPUrlZone), CPZone.ToString());
             nav.sCurrentUser = sCurrentUser;
             nav.allowListsAndSites = allowListsAndSites;
             nav.allowMixedTypes = allowMixedTypes;
@@ -106,6 +107,12 @@ namespace xcAdmin.Logic
             nav.iMenuItemId = iMenuItemId;
             if (!string.IsNullOrEmpty(CPURL))
                 nav.CPURL = CPURL;
+        }
+
+        public bool isActionMode()
+        {
+            SyncNav();
+            return nav.isActionMode();
         }
 
         public void WriteTrace(TraceLevel tr, string sMsg)
@@ -240,7 +247,7 @@ namespace xcAdmin.Logic
         {
             if (!nav.ProcessExclusions(action, false))
                 return false;
-            return nd == null || action.ProceedWithAction(nd, oUser, SPAccessC.GetCPURLZone(CPZone));
+            return nd == null || action.ProceedWithAction(nd, oUser, CPZone);
         }
 
         static string Culture()
