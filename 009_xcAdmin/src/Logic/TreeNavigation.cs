@@ -128,7 +128,6 @@ namespace xcAdmin.Logic
         {
             if (page != null)
                 page.Properties[sNodesKey + name] = 0;
-            FarmNodes.Clear();
         }
 
         int NextId()
@@ -282,26 +281,31 @@ namespace xcAdmin.Logic
             return actions ?? new Dictionary<string, SortedDictionary<string, Dictionary<string, PTAction>>>();
         }
 
-        /// <summary>The XML of a tree: stored in the page under the name, else the menu file of that name.</summary>
+        /// <summary>The name under which the whole farm tree is asked for.</summary>
+        const string FullFarmTree = "FullFarm";
+
+        /// <summary>
+        /// The XML of a tree: the document stored in the page under the name, else the whole farm
+        /// tree (FullFarm), else the menu file of that name (App_Data, with its _custom merge when
+        /// blnCustomize).
+        /// </summary>
         XmlDocument GetTreeDocument(string name, bool blnCustomize)
         {
             XmlDocument doc = page == null ? null : page.Properties[name] as XmlDocument;
-            if (doc == null)
+            if (doc != null)
+                return doc;
+            SyncNav();
+            if (name == FullFarmTree)
+                return nav.BuildXmlTree(true, "FARM", "a", "", "", "", false, sCurrentUser, false);
+            try
             {
-                try
-                {
-                    doc = nav.GetCustomizedTree(name, blnCustomize);
-                }
-                catch (Exception ex)
-                {
-                    WriteTrace(TraceLevel.Warning, "Tree " + name + " could not be loaded: " + ex.Message);
-                }
-                if (doc == null)
-                    doc = new XmlDocument();
-                if (page != null)
-                    page.Properties[name] = doc;
+                doc = nav.GetCustomizedTree(name, blnCustomize);
             }
-            return doc;
+            catch (Exception ex)
+            {
+                WriteTrace(TraceLevel.Warning, "Tree " + name + " could not be loaded: " + ex.Message);
+            }
+            return doc ?? new XmlDocument();
         }
 
         /// <summary>The tree's nodes written back as tree XML (one Item element per node, nested).</summary>
@@ -352,7 +356,7 @@ namespace xcAdmin.Logic
         public XmlDocument populateTreeFromXML(RadTreeView tree, string name, bool blnCustomize, bool blnExpand, bool blnSkipRoot)
         {
             XmlDocument doc = GetTreeDocument(name, blnCustomize);
-            tree.Nodes.Clear();
+            ClearTree(tree);
             if (doc.DocumentElement != null)
             {
                 if (blnSkipRoot)
@@ -375,7 +379,7 @@ namespace xcAdmin.Logic
 
         public void populateTreeFromXML(RadTreeView tree, List<XmlDocument> docs, bool blnExpand, bool blnSkipRoot)
         {
-            tree.Nodes.Clear();
+            ClearTree(tree);
             foreach (XmlDocument doc in docs)
             {
                 if (doc == null || doc.DocumentElement == null)
@@ -392,10 +396,25 @@ namespace xcAdmin.Logic
             }
         }
 
+        /// <summary>Empties the tree and forgets its nodes.</summary>
+        void ClearTree(RadTreeView tree)
+        {
+            foreach (RadTreeNode node in tree.GetAllNodes())
+                FarmNodes.Remove(int.Parse(node.Value));
+            tree.Nodes.Clear();
+        }
+
         void AddTopNode(RadTreeView tree, XmlNode xml, bool blnExpand)
         {
-            if (xml.NodeType != XmlNodeType.Element || xml.Attributes["type"] == null)
+            if (xml.NodeType != XmlNodeType.Element)
                 return;
+            if (xml.Attributes["type"] == null)
+            {
+                // a container element (e.g. the Menus root of a menu file): its items are the top nodes
+                foreach (XmlNode child in xml.ChildNodes)
+                    AddTopNode(tree, child, blnExpand);
+                return;
+            }
             RadTreeNode node = createNodeFromXML(xml, null, -1, true, tree);
             if (node != null)
             {
@@ -414,11 +433,14 @@ namespace xcAdmin.Logic
                 nd.iParentId = int.Parse(parent.Value);
             FarmNodes[iNodeId] = nd;
 
+            if (string.IsNullOrEmpty(nd.image))
+                nd.image = getImagebyType(nd.type);
             RadTreeNode node = new RadTreeNode(nd.name, iNodeId.ToString());
-            node.ImageUrl = string.IsNullOrEmpty(nd.image) ? getImagebyType(nd.type) : nd.image;
+            node.ImageUrl = nd.image;
             node.ToolTip = nd.url;
             node.Category = nd.type;
-            node.Checkable = nd.ShowCheckBox;
+            node.Attributes["RibbonType"] = nd.type;
+            node.Checkable = MenuCommon.isNodeCheckable(nd, this);
             node.Checked = nd.AllChildren;
             node.EnableContextMenu = nd.isContextMenuEnabled();
             if (nd.IsContainer() || nd.type == PTGlobals.NT_FARM || nd.type == "WAP" || nd.type == PTGlobals.NT_SITE || nd.type == PTGlobals.NT_WEB)
@@ -473,15 +495,19 @@ namespace xcAdmin.Logic
                     nd.xmlNode.RemoveChild(nd.xmlNode.FirstChild);
             }
             if (node.Nodes.Count > 0)
-            {
-                node.Expanded = !expanded;
                 return true;
-            }
             SyncNav();
             bool ok = true;
             if (!nd.xmlNode.HasChildNodes)
             {
-                if (nd.type == "WAP")
+                if (nd.type == PTGlobals.NT_FARM)
+                {
+                    XmlDocument doc = nav.BuildXmlTree(true, "FARM", "a", "", "", "", false, sCurrentUser, blnShowGroupsNoPerms);
+                    if (doc.DocumentElement != null)
+                        foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+                            nd.xmlNode.AppendChild(nd.xmlNode.OwnerDocument.ImportNode(child, true));
+                }
+                else if (nd.type == "WAP")
                     nav.PopulateWAPNode(sCurrentUser, nd.xmlNode, nd);
                 else if (nd.type == PTGlobals.NT_SITE)
                     ok = nav.PopulateSiteNode(sCurrentUser, nd.xmlNode, nd, blnShowGroupsNoPerms);
@@ -497,9 +523,7 @@ namespace xcAdmin.Logic
 
         public void cleanTree(RadTreeView tree)
         {
-            foreach (RadTreeNode node in tree.GetAllNodes())
-                FarmNodes.Remove(int.Parse(node.Value));
-            tree.Nodes.Clear();
+            ClearTree(tree);
         }
 
         #endregion
@@ -514,26 +538,49 @@ namespace xcAdmin.Logic
             return getNodesInfo(nodes);
         }
 
-        /// <summary>The nodes chosen in a picker (result) tree: its checked nodes, else all its nodes.</summary>
+        /// <summary>
+        /// The nodes chosen in a picker (result) tree. The parents added only to show a chosen node's
+        /// path are disabled or have the chosen nodes under them; a checked node takes all its children.
+        /// </summary>
         public List<PTTreeNode> GetPickerSelection(RadTreeView tree)
         {
-            List<PTTreeNode> ret = getNodesInfo(tree.CheckedNodes);
-            if (ret.Count == 0)
-                ret = getNodesInfo(tree.GetAllNodes());
+            List<PTTreeNode> ret = new List<PTTreeNode>();
+            foreach (RadTreeNode node in tree.GetAllNodes())
+            {
+                PTTreeNode nd = getNodeInfo(node);
+                if (nd == null || !nd.isEnabled())
+                    continue;
+                if (node.Nodes.Count == 0 || (node.Checkable && node.Checked))
+                {
+                    nd.AllChildren = node.Checkable && node.Checked;
+                    ret.Add(nd);
+                }
+            }
             return ret;
         }
 
-        /// <summary>The web guids of the sites that hold the chosen groups (groups by site guid).</summary>
+        /// <summary>
+        /// The webs of the groups chosen in the picker (result) tree; groups gets the chosen group ids
+        /// of each web (by site guid where the group has no web).
+        /// </summary>
         public List<Guid> GetSelectedSites(Dictionary<Guid, List<int>> groups)
         {
             List<Guid> ret = new List<Guid>();
             foreach (PTTreeNode nd in FarmNodes.Values)
             {
-                if (nd.type != "GROUP")
+                if (nd.type != "GROUP" || (nd.image != null && !nd.isEnabled()))
                     continue;
+                Guid web = nd.WEBGUID != Guid.Empty ? nd.WEBGUID : nd.SITEGUID;
                 List<int> ids;
-                if (groups.TryGetValue(nd.SITEGUID, out ids) && ids.Contains(nd.GroupId) && !ret.Contains(nd.WEBGUID))
-                    ret.Add(nd.WEBGUID);
+                if (!groups.TryGetValue(web, out ids))
+                {
+                    ids = new List<int>();
+                    groups[web] = ids;
+                }
+                if (!ids.Contains(nd.GroupId))
+                    ids.Add(nd.GroupId);
+                if (!ret.Contains(web))
+                    ret.Add(web);
             }
             return ret;
         }
