@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml;
 using Belvovan.AdminBridge.Logic.Data;
+using Belvovan.Core.Logic.DataContract;
 using Belvovan.Core.Logic.Navigation;
 using Belvovan.CPCommon;
 using Belvovan.Lib;
@@ -27,7 +28,6 @@ namespace xcAdmin.Logic
 
         public Navigation nav;
         xcPage page;
-        string sTreeId;
         string sNodesKey;
 
         public string sCurrentUser;
@@ -57,7 +57,7 @@ namespace xcAdmin.Logic
         public TreeNavigation(xcPage apage, string treeId, string nodesKey)
         {
             page = apage;
-            sTreeId = treeId;
+            sMenuControlId = treeId ?? "";
             sNodesKey = nodesKey;
             nav = new Navigation(System.Web.Hosting.HostingEnvironment.MapPath("~"), SPAccessC.GetUserName());
             nav.SessionId = page == null ? "" : page.SessionId;
@@ -478,47 +478,55 @@ namespace xcAdmin.Logic
             return PopulateNodefromXML(tree, node, expanded, blnRefresh, false);
         }
 
-        /// <summary>Loads the children of a node on demand: the engine fills its XML, the new XML children become nodes.</summary>
+        /// <summary>
+        /// Loads the children of a node on demand: the engine's PopulateNode fills the node's XML
+        /// (by its type: web application, site, web, folders, groups, lists; the farm is rebuilt),
+        /// and its XML children become nodes. False when the node came back disabled (no rights).
+        /// </summary>
         public bool PopulateNodefromXML(RadTreeView tree, RadTreeNode node, bool expanded, bool blnRefresh, bool blnShowGroupsNoPerms)
         {
             PTTreeNode nd = getNodeInfo(node);
             if (nd == null || nd.xmlNode == null)
                 return false;
-            if (blnRefresh)
+            foreach (RadTreeNode child in node.Nodes.Cast<RadTreeNode>().ToList())
             {
-                foreach (RadTreeNode child in node.Nodes.Cast<RadTreeNode>().ToList())
-                {
-                    FarmNodes.Remove(int.Parse(child.Value));
-                    child.Remove();
-                }
-                while (nd.xmlNode.HasChildNodes)
-                    nd.xmlNode.RemoveChild(nd.xmlNode.FirstChild);
+                if (!blnRefresh)
+                    return true;
+                foreach (RadTreeNode sub in child.GetAllNodes())
+                    FarmNodes.Remove(int.Parse(sub.Value));
+                FarmNodes.Remove(int.Parse(child.Value));
+                child.Remove();
             }
-            if (node.Nodes.Count > 0)
-                return true;
             SyncNav();
-            bool ok = true;
-            if (!nd.xmlNode.HasChildNodes)
+            NavigationDataContract contract = new NavigationDataContract();
+            contract.Account = sCurrentUser;
+            contract.User = sCurrentUser;
+            contract.SessionId = nav.SessionId;
+            contract.Mode = Mode;
+            contract.AddCount = AddCount;
+            contract.Node = nd.xmlNode.OuterXml;
+            contract.Refresh = blnRefresh;
+            contract.IsShowGroupsWithOutPerms = blnShowGroupsNoPerms;
+            XmlDocument filled = new XmlDocument();
+            filled.LoadXml(nav.PopulateNode(contract));
+
+            XmlNode target = nd.xmlNode;
+            while (target.HasChildNodes)
+                target.RemoveChild(target.FirstChild);
+            foreach (XmlNode child in filled.DocumentElement.ChildNodes)
+                target.AppendChild(target.OwnerDocument.ImportNode(child, true));
+            if (filled.DocumentElement.Attributes["image"] != null && target is XmlElement)
             {
-                if (nd.type == PTGlobals.NT_FARM)
-                {
-                    XmlDocument doc = nav.BuildXmlTree(true, "FARM", "a", "", "", "", false, sCurrentUser, blnShowGroupsNoPerms);
-                    if (doc.DocumentElement != null)
-                        foreach (XmlNode child in doc.DocumentElement.ChildNodes)
-                            nd.xmlNode.AppendChild(nd.xmlNode.OwnerDocument.ImportNode(child, true));
-                }
-                else if (nd.type == "WAP")
-                    nav.PopulateWAPNode(sCurrentUser, nd.xmlNode, nd);
-                else if (nd.type == PTGlobals.NT_SITE)
-                    ok = nav.PopulateSiteNode(sCurrentUser, nd.xmlNode, nd, blnShowGroupsNoPerms);
-                else if (nd.type == PTGlobals.NT_WEB)
-                    nav.PopulateWeb(sCurrentUser, nd.xmlNode, nd);
+                nd.image = filled.DocumentElement.Attributes["image"].Value;
+                ((XmlElement)target).SetAttribute("image", nd.image);
+                node.ImageUrl = nd.image;
             }
-            foreach (XmlNode child in nd.xmlNode.ChildNodes)
+
+            foreach (XmlNode child in target.ChildNodes)
                 createNodeFromXML(child, node, nd.iNodeId, false, tree);
             node.ExpandMode = TreeNodeExpandMode.ClientSide;
             node.Expanded = true;
-            return ok;
+            return nd.isEnabled();
         }
 
         public void cleanTree(RadTreeView tree)
