@@ -30,5 +30,7 @@ namespace Microsoft.SharePoint.Administration
 
         public IEnumerator<SPPrefix> GetEnumerator() { return prefixes.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public SPPrefix this[int index] { get { return prefixes[index]; } }
     }
 }

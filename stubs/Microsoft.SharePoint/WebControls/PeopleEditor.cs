@@ -187,5 +187,21 @@ namespace Microsoft.SharePoint.WebControls
                 if (posted != null) CommaSeparatedAccounts = posted;
             }
         }
+
+        /// <summary>The kinds of principal the picker offers, e.g. "User,SecGroup".</summary>
+        public string SelectionSet { get; set; }
+        public bool ShowCreateButtonInActiveDirectoryAccountCreationMode { get; set; }
+
+        /// <summary>The login of the farm user with the security identifier; empty when none has it.</summary>
+        public static string GetAccountFromSid(byte[] accountSid)
+        {
+            string sid = new System.Security.Principal.SecurityIdentifier(accountSid, 0).Value;
+            foreach (SPWebApplication app in SPWebService.ContentService.WebApplications)
+                foreach (SPSite site in app.Sites)
+                    foreach (SPUser user in site.RootWeb.SiteUsers)
+                        if (string.Equals(user.Sid, sid, StringComparison.OrdinalIgnoreCase))
+                            return user.LoginName;
+            return string.Empty;
+        }
     }
 }
