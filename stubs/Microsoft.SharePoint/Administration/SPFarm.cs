@@ -143,5 +143,9 @@ namespace Microsoft.SharePoint.Administration
         {
             return CurrentUserIsAdministrator(false);
         }
+
+        /// <summary>The solution packages added to the farm.</summary>
+        public SPSolutionCollection Solutions { get { return solutions ?? (solutions = new SPSolutionCollection(this)); } }
+        private SPSolutionCollection solutions;
     }
 }

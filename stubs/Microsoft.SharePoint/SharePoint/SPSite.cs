@@ -303,5 +303,9 @@ namespace Microsoft.SharePoint
                 path = m.serverRelativeUrl.TrimEnd('/') + "/" + path;
             return Deepest("/" + path.Trim('/'));
         }
+
+        /// <summary>The sandboxed solutions of the site collection.</summary>
+        public SPUserSolutionCollection Solutions { get { return m.userSolutions ?? (m.userSolutions = new SPUserSolutionCollection()); } }
+        private SPUserSolutionCollection userSolutions;
     }
 }
