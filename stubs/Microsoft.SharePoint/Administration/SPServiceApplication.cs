@@ -14,5 +14,10 @@ namespace Microsoft.SharePoint.Administration
 
         public SPService Service { get { return (SPService)Parent; } }
         public ICollection<SPServiceInstance> ServiceInstances { get { return instances; } }
+
+        /// <summary>The Central Administration pages that manage the application and its permissions;
+        /// null, as the stand-in farm has no Central Administration site.</summary>
+        public virtual SPAdministrationLink ManageLink { get { return null; } }
+        public virtual SPAdministrationLink PermissionsLink { get { return null; } }
     }
 }

@@ -59,5 +59,8 @@ namespace Microsoft.SharePoint.Taxonomy
         {
             Update();
         }
+
+        /// <summary>The character between a term's label and its id in a field value ("label|id").</summary>
+        public const char TaxonomyGuidLabelDelimiter = '|';
     }
 }
