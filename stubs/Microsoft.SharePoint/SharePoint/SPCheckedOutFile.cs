@@ -19,5 +19,7 @@ namespace Microsoft.SharePoint
         public DateTime TimeLastModified { get; private set; }
         public SPUser CheckedOutBy { get; private set; }
         public long Length { get; private set; }
+
+        public int CheckedOutById { get { return CheckedOutBy == null ? 0 : CheckedOutBy.ID; } }
     }
 }

@@ -11,7 +11,6 @@ using Belvovan.CommonCore;
 using Belvovan.SPAccessCore;
 using Belvovan.CPCommon;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebPartPages;
 using System.IO;
 using System.Collections;
 using Microsoft.SharePoint.Client;
