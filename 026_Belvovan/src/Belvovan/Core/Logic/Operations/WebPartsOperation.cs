@@ -177,7 +177,7 @@ namespace Belvovan.Core.Logic.Operations
                                 alParts.Add(item.Name);
                                 // Each row after the first is renewed so earlier rows are not
                                 // overwritten.
-                                if (addedone) workRow = trv.RenewRowSimple(workRow);
+                                if (addedone) workRow = trv.RenewRowSimple(workRow, SPLevel.WEB);
                                 else addedone = true;
                                 try { workRow["Title"] = item.Title; }
                                 catch { }
@@ -226,7 +226,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (IsPartIncluded(lstWebParts, lstLikeParts, tagname))
                     {
 
-                        if (addedone) workRow = trv.RenewRowSimple(workRow);
+                        if (addedone) workRow = trv.RenewRowSimple(workRow, SPLevel.WEB);
                         else addedone = true;
                         workRow["Name"] = tag;
                         workRow["Size"] = 0d;
