@@ -943,11 +943,11 @@ namespace DiscoverySetup
                 {
                     if (Convert.ToDateTime(dt.Rows[i]["QueueDateTime"]) < DateTime.Now)
                     {
-                        dgvQueue.Rows[i].Cells["ImageStatus"].Value = Resources.PROCESS_READY;
+                        dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_READY;
                     }
                     else
                     {
-                        dgvQueue.Rows[i].Cells["ImageStatus"].Value = Resources.PROCESS_RIGHT;
+                        dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_RIGHT;
                     }
                 }
              }catch(Exception ex)
@@ -1001,7 +1001,7 @@ namespace DiscoverySetup
                          TimeSpan elapsed = DateTime.Now -  str;
                          elapsedTime = string.Format("{0:00}:{1:00}:{2:00}.{3:00}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds / 10);
 
-                         dgvQueue.Rows[i].Cells["ImageStatus"].Value = Resources.PROCESS_PROCESSING;
+                         dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_PROCESSING;
 
                          dgvQueue.InvalidateCell(0, i);
 
@@ -1012,12 +1012,12 @@ namespace DiscoverySetup
                     {
                         if (Convert.ToDateTime(dt.Rows[i]["QueueDateTime"]) < DateTime.Now)
                         {
-                            dgvQueue.Rows[i].Cells["ImageStatus"].Value = Resources.PROCESS_READY;
+                            dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_READY;
                             inprocess = true;
                         }
                         else
                         {
-                            dgvQueue.Rows[i].Cells["ImageStatus"].Value = Resources.PROCESS_RIGHT;
+                            dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_RIGHT;
                         }
                     }
                         
