@@ -13,5 +13,8 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public ICollection<SPServiceApplicationProxy> Proxies { get { return proxies; } }
+
+        /// <summary>The proxies used by default; the group is the web application's only group, so all of them.</summary>
+        public IEnumerable<SPServiceApplicationProxy> DefaultProxies { get { return proxies; } }
     }
 }

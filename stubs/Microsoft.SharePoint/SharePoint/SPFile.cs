@@ -91,5 +91,12 @@ namespace Microsoft.SharePoint
 
         /// <summary>When the file was checked out (its last change while it is checked out).</summary>
         public DateTime CheckedOutDate { get { return CheckOutStatus == SPCheckOutStatus.None ? DateTime.MinValue : TimeLastModified; } }
+
+        /// <summary>The web part manager of this page, over a web of its own that the caller disposes.</summary>
+        public WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            SPWeb web = folder.ParentWeb;
+            return new WebPartPages.SPLimitedWebPartManager(new SPSite(web.Site.ID).OpenWeb(web.ID));
+        }
     }
 }
