@@ -66,6 +66,9 @@ namespace Microsoft.SharePoint
             else folder.Files.Remove(this);
         }
 
+        /// <summary>The earlier versions of the file; the stand-in keeps none, SaveBinary replaces the content.</summary>
+        public SPFileVersionCollection Versions { get { return versions ?? (versions = new SPFileVersionCollection()); } }
+        private SPFileVersionCollection versions;
         public SPCheckOutStatus CheckOutStatus { get; internal set; }
         public bool RequiresCheckout { get { return folder.List != null && folder.List.ForceCheckout; } }
 
