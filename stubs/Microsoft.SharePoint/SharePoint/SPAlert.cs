@@ -1,3 +1,8 @@
+// Stand-in for Microsoft.SharePoint.SPAlert: a user's alert on a list or an item. An alert made
+// with SPAlertCollection.Add joins the farm's alerts when Update is first called; the web and user
+// collections then list it.
+using System;
+using Microsoft.SharePoint.Utilities;
 // Stand-in for Microsoft.SharePoint.SPAlert: an alert a user set on a list or item (changes are mailed to the user).
 using System;
 
@@ -65,14 +70,6 @@ namespace Microsoft.SharePoint
             if (list == null)
                 throw new SPException("The alert has no list.");
             SPAlertCollection.Store(this);
-        internal SPAlert(SPWeb web, SPUser user, SPList list, SPListItem item, string title)
-        {
-            ID = Guid.NewGuid();
-            ParentWeb = web;
-            User = user;
-            List = list;
-            Item = item;
-            Title = title;
         }
 
         /// <summary>The web of the alert's list.</summary>

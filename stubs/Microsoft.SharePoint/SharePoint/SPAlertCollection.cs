@@ -4,9 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-// Stand-in for Microsoft.SharePoint.SPAlertCollection: the alerts set on a web, by position or id.
-using System;
-using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
 {
@@ -59,19 +56,6 @@ namespace Microsoft.SharePoint
             SPAlert alert = this[id];
             lock (alerts) alerts.Remove(alert.ID);
         }
-        private readonly List<SPAlert> alerts = new List<SPAlert>();
-        private readonly SPWeb web;
-
-        internal SPAlertCollection(SPWeb web)
-        {
-            this.web = web;
-        }
-
-        public int Count { get { return alerts.Count; } }
-
-        public SPAlert this[int index] { get { return alerts[index]; } }
-
-        public SPAlert this[Guid id] { get { return alerts.Find(a => a.ID == id); } }
 
         /// <summary>Adds an alert for the user on the list (or on one of its items) and returns its id.</summary>
         public Guid Add(SPUser user, SPList list, SPListItem item, string title)

@@ -406,21 +406,5 @@ namespace Microsoft.SharePoint
                 return navigation;
             }
         }
-        private SPRegionalSettings regionalSettings;
-        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
-        /// <summary>The file with the unique id, in any folder of the web.</summary>
-        public SPFile GetFile(Guid uniqueId)
-        {
-            foreach (SPList list in Lists)
-                foreach (SPListItem item in list.Items)
-                    if (item.UniqueId == uniqueId && item.File != null)
-                        return item.File;
-            throw new System.IO.FileNotFoundException("The file with the id " + uniqueId + " was not found.");
-        }
-
-        public SPWebTemplateCollection GetAvailableWebTemplates(uint lcid, bool doIncludeCrossLanguage)
-        {
-            return GetAvailableWebTemplates(lcid);
-        }
     }
 }
