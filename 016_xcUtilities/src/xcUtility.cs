@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Diagnostics;
 using System.Configuration;
-using Belvovan.Common.Core.Model;
 using System.DirectoryServices;
 using System.Collections.Generic;
 using System.Linq;

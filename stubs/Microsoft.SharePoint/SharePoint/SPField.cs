@@ -133,5 +133,11 @@ namespace Microsoft.SharePoint
                 if (e.HasAttribute("Sealed")) Sealed = string.Equals(e.GetAttribute("Sealed"), "TRUE", StringComparison.OrdinalIgnoreCase);
             }
         }
+
+        /// <summary>The field keeps its changes as they are made, so there is nothing to push to the lists that use it.</summary>
+        public void Update(bool pushChangesToLists)
+        {
+            Update();
+        }
     }
 }

@@ -218,5 +218,11 @@ namespace Microsoft.SharePoint
         {
             return GetItems(query);
         }
+
+        /// <summary>The list keeps its changes as they are made; the flag (a migration's update) changes nothing here.</summary>
+        public void Update(bool bFromMigration)
+        {
+            Update();
+        }
     }
 }

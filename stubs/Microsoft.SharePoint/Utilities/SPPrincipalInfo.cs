@@ -13,5 +13,8 @@ namespace Microsoft.SharePoint.Utilities
         public string LoginName { get; private set; }
         public string DisplayName { get; private set; }
         public SPPrincipalType PrincipalType { get; private set; }
+
+        public string Email { get; internal set; } = "";
+        public string Department { get; internal set; } = "";
     }
 }

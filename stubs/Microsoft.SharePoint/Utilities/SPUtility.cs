@@ -62,5 +62,34 @@ namespace Microsoft.SharePoint.Utilities
             if (http == null) throw new System.UnauthorizedAccessException(ex == null ? "Access denied." : ex.Message, ex);
             http.Response.StatusCode = 403;
         }
+
+        /// <summary>The principal of the web application's site collections whose login (or e-mail) is input: a user or
+        /// domain group of the site users, or a SharePoint group by name; null when none matches the scopes.</summary>
+        public static SPPrincipalInfo ResolvePrincipal(Microsoft.SharePoint.Administration.SPWebApplication webApp, Microsoft.SharePoint.Administration.SPUrlZone zone, string input, SPPrincipalType scopes, SPPrincipalSource sources, bool inputIsEmailOnly)
+        {
+            SPPrincipalInfo found = ResolveWindowsPrincipal(webApp, input, scopes, inputIsEmailOnly);
+            if (found != null || (scopes & SPPrincipalType.SharePointGroup) == 0 || inputIsEmailOnly)
+                return found;
+            foreach (SPSite site in webApp.Sites)
+                foreach (SPGroup group in site.RootWeb.SiteGroups)
+                    if (string.Equals(group.Name, input, System.StringComparison.OrdinalIgnoreCase))
+                        return new SPPrincipalInfo(group.Name, group.Name, SPPrincipalType.SharePointGroup);
+            return null;
+        }
+
+        /// <summary>The members of the web's group named input, at most maxCount of them; reachedMaxCount tells whether
+        /// there were more. A name that is no group of the site collection gives none.</summary>
+        public static SPPrincipalInfo[] GetPrincipalsInGroup(SPWeb web, string input, int maxCount, out bool reachedMaxCount)
+        {
+            var members = new System.Collections.Generic.List<SPPrincipalInfo>();
+            foreach (SPGroup group in web.SiteGroups)
+            {
+                if (!string.Equals(group.Name, input, System.StringComparison.OrdinalIgnoreCase)) continue;
+                foreach (SPUser user in group.Users)
+                    members.Add(new SPPrincipalInfo(user.LoginName, user.Name, user.IsDomainGroup ? SPPrincipalType.SecurityGroup : SPPrincipalType.User) { Email = user.Email });
+            }
+            reachedMaxCount = members.Count > maxCount;
+            return members.GetRange(0, System.Math.Min(maxCount, members.Count)).ToArray();
+        }
     }
 }
