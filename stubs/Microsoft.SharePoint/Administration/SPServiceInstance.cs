@@ -12,5 +12,9 @@ namespace Microsoft.SharePoint.Administration
         public SPServer Server { get; private set; }
 
         public SPObjectStatus Status { get; set; }
+
+        public string TypeName { get { return DisplayName; } }
+        /// <summary>The service this instance runs.</summary>
+        public SPService Service { get; set; }
     }
 }

@@ -253,5 +253,36 @@ namespace Microsoft.SharePoint
 
         /// <summary>The zone of the web application the site was opened in.</summary>
         public SPUrlZone Zone { get { return SPUrlZone.Default; } }
+
+        /// <summary>Opens the site as the user of the token.</summary>
+        public SPSite(Guid id, SPUrlZone zone, SPUserToken userToken) : this(id, zone)
+        {
+            UserToken = userToken;
+        }
+
+        public SPUserToken UserToken { get; private set; }
+
+        /// <summary>The second contact of the site collection (after the owner); null when none.</summary>
+        public SPUser SecondaryContact { get { return m.secondaryContact; } set { m.secondaryContact = value; } }
+        private SPUser secondaryContact;
+
+        /// <summary>The site templates of the language that webs of this site collection can be made from.</summary>
+        public SPWebTemplateCollection GetWebTemplates(uint lcid)
+        {
+            return RootWeb.GetAvailableWebTemplates(lcid);
+        }
+
+        /// <summary>Templates uploaded to the site collection's solution gallery: the farm file holds none.</summary>
+        public SPWebTemplateCollection GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplateCollection(new SPWebTemplate[0]);
+        }
+
+        public bool AllowDesigner { get { return Settings.AllowDesigner; } set { Settings.AllowDesigner = value; } }
+        public bool AllowMasterPageEditing { get { return Settings.AllowMasterPageEditing; } set { Settings.AllowMasterPageEditing = value; } }
+        public bool AllowRevertFromTemplate { get { return Settings.AllowRevertFromTemplate; } set { Settings.AllowRevertFromTemplate = value; } }
+        public bool ShowURLStructure { get { return Settings.ShowURLStructure; } set { Settings.ShowURLStructure = value; } }
+        public string PortalName { get { return Settings.PortalName; } set { Settings.PortalName = value; } }
+        public string PortalUrl { get { return Settings.PortalUrl; } set { Settings.PortalUrl = value; } }
     }
 }

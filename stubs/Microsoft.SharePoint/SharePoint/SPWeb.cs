@@ -376,8 +376,6 @@ namespace Microsoft.SharePoint
         }
 
         internal override SPWeb SecurableWeb { get { return this; } }
-        private SPRegionalSettings regionalSettings;
-        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
 
         /// <summary>The file with the unique id, in any folder of the web.</summary>
         public SPFile GetFile(Guid uniqueId)
@@ -393,6 +391,8 @@ namespace Microsoft.SharePoint
         {
             return GetAvailableWebTemplates(lcid);
         }
+        private SPRegionalSettings regionalSettings;
+        public SPRegionalSettings RegionalSettings { get { return regionalSettings ?? (regionalSettings = new SPRegionalSettings(Language)); } }
 
         private Microsoft.SharePoint.Navigation.SPNavigation navigation;
 
@@ -405,6 +405,63 @@ namespace Microsoft.SharePoint
                     navigation = new Microsoft.SharePoint.Navigation.SPNavigation(this);
                 return navigation;
             }
+        }
+
+        /// <summary>The alerts on this web's lists and items.</summary>
+        public SPAlertCollection Alerts
+        {
+            get
+            {
+                Guid webId = ID;
+                return new SPAlertCollection(a => a.ParentWebId == webId, CurrentUser);
+            }
+        }
+
+        /// <summary>The list whose root folder or a view page is at the (server-relative or full) URL.</summary>
+        public SPList GetListFromUrl(string pageUrl)
+        {
+            string path = pageUrl.Contains("://") ? Uri.UnescapeDataString(new Uri(pageUrl).AbsolutePath) : pageUrl;
+            path = "/" + path.Trim('/');
+            SPList found = null;
+            foreach (SPList list in Lists)
+            {
+                string root = "/" + list.RootFolder.ServerRelativeUrl.Trim('/');
+                if ((string.Equals(path, root, StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase))
+                    && (found == null || root.Length > found.RootFolder.ServerRelativeUrl.Trim('/').Length + 1))
+                    found = list;
+            }
+            if (found == null)
+                throw new FileNotFoundException("There is no list at " + pageUrl + ".");
+            return found;
+        }
+
+        /// <summary>The user who made the web; the site collection's owner unless set.</summary>
+        public SPUser Author { get { return author ?? site.Owner; } set { author = value; } }
+        private SPUser author;
+
+        /// <summary>The portal the web links to, and whether it belongs to that portal.</summary>
+        public string PortalUrl { get { return site.PortalUrl; } }
+        public bool PortalMember { get { return !string.IsNullOrEmpty(site.PortalUrl); } }
+
+        /// <summary>The number of the web's template (STS: 1, BLOG: 9, ...); set with the template.</summary>
+        public int WebTemplateId { get; set; } = 1;
+
+        /// <summary>Sets the web's theme by name ("none" clears it).</summary>
+        public void ApplyTheme(string strNewTheme)
+        {
+            Theme = string.Equals(strNewTheme, "none", StringComparison.OrdinalIgnoreCase) ? "" : (strNewTheme ?? "");
+        }
+
+        /// <summary>How users sign in to the web: Windows unless the web application uses forms.</summary>
+        public System.Web.Configuration.AuthenticationMode AuthenticationMode { get; set; } = System.Web.Configuration.AuthenticationMode.Windows;
+
+        /// <summary>The item (or file's item) at the server-relative or full URL.</summary>
+        public SPListItem GetListItem(string strUrl)
+        {
+            SPFile file = GetFile(strUrl);
+            if (file == null || !file.Exists || file.Item == null)
+                throw new FileNotFoundException("There is no item at " + strUrl + ".");
+            return file.Item;
         }
     }
 }

@@ -90,6 +90,15 @@ namespace Microsoft.SharePoint.Utilities
             }
             reachedMaxCount = members.Count > maxCount;
             return members.GetRange(0, System.Math.Min(maxCount, members.Count)).ToArray();
+        /// <summary>
+        /// True when the current request is no post, or posts a form digest; a post without one is not valid.
+        /// </summary>
+        public static bool ValidateFormDigest()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            if (http == null || !string.Equals(http.Request.HttpMethod, "POST", System.StringComparison.OrdinalIgnoreCase))
+                return true;
+            return !string.IsNullOrEmpty(http.Request.Form["__REQUESTDIGEST"]);
         }
     }
 }
