@@ -245,5 +245,7 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
+        /// <summary>Whether the list keeps major versions of its items.</summary>
+        public bool EnableVersioning { get; set; }
     }
 }
