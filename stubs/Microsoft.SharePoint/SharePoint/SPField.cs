@@ -138,6 +138,8 @@ namespace Microsoft.SharePoint
         public void Update(bool pushChangesToLists)
         {
             Update();
+        }
+
         /// <summary>A value of this column as text.</summary>
         public virtual string GetFieldValueAsText(object value)
         {

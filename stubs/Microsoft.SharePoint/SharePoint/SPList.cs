@@ -223,6 +223,8 @@ namespace Microsoft.SharePoint
         public void Update(bool bFromMigration)
         {
             Update();
+        }
+
         public bool EnableVersioning { get; set; }
         public bool EnableMinorVersions { get; set; }
 
@@ -245,7 +247,5 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
-        /// <summary>Whether the list keeps major versions of its items.</summary>
-        public bool EnableVersioning { get; set; }
     }
 }

@@ -90,6 +90,8 @@ namespace Microsoft.SharePoint.Utilities
             }
             reachedMaxCount = members.Count > maxCount;
             return members.GetRange(0, System.Math.Min(maxCount, members.Count)).ToArray();
+        }
+
         /// <summary>
         /// True when the current request is no post, or posts a form digest; a post without one is not valid.
         /// </summary>

@@ -9,7 +9,6 @@ namespace Microsoft.SharePoint.Workflow
         {
             InstanceId = instanceId;
             AssociationId = association.Id;
-            ParentAssociation = association;
             ListId = item.ParentList.ID;
             ItemId = item.ID;
             Created = DateTime.Now;
@@ -43,6 +42,5 @@ namespace Microsoft.SharePoint.Workflow
         public Guid HistoryListId { get { return parentAssociation.HistoryListId; } }
         public SPList TaskList { get { return parentAssociation.TaskList; } }
         public SPList HistoryList { get { return parentAssociation.HistoryList; } }
-        public SPWorkflowAssociation ParentAssociation { get; private set; }
     }
 }
