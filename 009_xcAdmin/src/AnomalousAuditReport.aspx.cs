@@ -14,20 +14,12 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.Services;
 using System.Web.Script.Services;
 
-using Belvovan.Common;
 using Belvovan.CommonCore;
-using Belvovan.SPAccess;
 using Belvovan.Lib;
 using Belvovan.SPObjects;
 
-using cpBridge;
-using cpBridge.Interfaces;
 
-using cpCommon;
-using cpCommon.Interfaces;
 
-using cpBusiness;
-using cpBusiness.Interfaces;
 
 using cpPresenter;
 using cpPresenter.Presenter;
@@ -35,8 +27,6 @@ using cpPresenter.IView;
 
 using Telerik.Web.UI;
 using galsaRio.Logic;
-using galsaRio.Objects;
-using galsaRio.Base;
 
 namespace xcAdmin
 {
@@ -412,11 +402,11 @@ namespace xcAdmin
         /// The Master property returns the page's master cast to xcAdminAction. That lets SetTitle
         /// and SetHelp be called without a cast at each use.
         /// </summary>
-        public xcAdminCore.Controls.xcAdminAction Master
+        public xcAdminAction Master
         {
             get
             {
-                return (xcAdminCore.Controls.xcAdminAction)this.Page.Master;
+                return (xcAdminAction)this.Page.Master;
             }
         }
 

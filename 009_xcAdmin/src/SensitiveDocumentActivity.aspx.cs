@@ -13,7 +13,6 @@ using Telerik.Web.UI;
 using Telerik.Web.UI.HtmlChart;
 
 using Belvovan.Core.Logic.SensitiveActivity;
-using Belvovan.Core.Logic.SensitiveActivity.BusinessLogic;
 using Belvovan.Core.Logic.SensitiveActivity.Entities;
 using Belvovan.CommonCore.Export;
 using Belvovan.Core.Logic;
@@ -28,6 +27,7 @@ using cpPresenter.Events;
 
 using AE= Belvovan.CommonCore;
 using AExport= Belvovan.CommonCore.Export;
+using Entities = Belvovan.Core.Logic.SensitiveActivity.Entities;
 
 namespace xcAdmin
 {

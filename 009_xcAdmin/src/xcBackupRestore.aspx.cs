@@ -12,11 +12,9 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.WebPartPages;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using Telerik.Web.UI;
-using xcDataLayer;
 using galsaRio.Logic;
 namespace xcAdmin
 {

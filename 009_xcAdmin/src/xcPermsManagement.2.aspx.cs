@@ -4,12 +4,9 @@ using System.Data;
 using System.Linq;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
-using Belvovan.CPCommon.DataContracts;
 using Belvovan.Lib;
-using Belvovan.Lib.E7;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
-using Belvovan.WCF.DataContracts;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
 using cpPresenter.Services;
@@ -486,7 +483,7 @@ namespace xcAdmin
             updResultsFrame.Update();
         }
 
-        protected void ExecuteAction(Belvovan.CPCommon.DataContracts.xcJobDataContract job)
+        protected void ExecuteAction(galsaRio.Logic.xcJobDataContract job)
         {
             if (!String.IsNullOrEmpty(job.sJobType))
             {
@@ -516,7 +513,7 @@ namespace xcAdmin
             }
         }
 
-        protected void ExecuteReport(Belvovan.CPCommon.DataContracts.xcJobDataContract job)
+        protected void ExecuteReport(galsaRio.Logic.xcJobDataContract job)
         {
             string taskID = Master.TaskID;
             // The job is set up as a one-time job, forced to DataSet output and tagged with the

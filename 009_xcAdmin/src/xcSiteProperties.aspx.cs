@@ -20,12 +20,10 @@ using Belvovan.SPAccessAdmin;
 
 using Belvovan.SPObjects;
 
-using Microsoft.SharePoint.Taxonomy;
 using Telerik.Web.UI;
 using xcAdmin.Logic;
 using xcAdmin.UserControls;
 using galsaRio.Logic;
-using galsaRio.Logic.CustomPropertyCreation;
 using System.Collections.Generic;
 using System.Diagnostics;
 
