@@ -134,6 +134,12 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The field keeps its changes as they are made, so there is nothing to push to the lists that use it.</summary>
+        public void Update(bool pushChangesToLists)
+        {
+            Update();
+        }
+
         /// <summary>A value of this column as text.</summary>
         public virtual string GetFieldValueAsText(object value)
         {

@@ -219,6 +219,12 @@ namespace Microsoft.SharePoint
             return GetItems(query);
         }
 
+        /// <summary>The list keeps its changes as they are made; the flag (a migration's update) changes nothing here.</summary>
+        public void Update(bool bFromMigration)
+        {
+            Update();
+        }
+
         public bool EnableVersioning { get; set; }
         public bool EnableMinorVersions { get; set; }
 
