@@ -114,7 +114,7 @@ namespace xcAdmin
                         }
                     });
 
-                    SiteDelete.SecurityLevel securityLevel = deleteSiteProperties.BackupSecurity ? SiteDelete.SecurityLevel.OnlySecurity : SiteDelete.SecurityLevel.None;
+                    SiteDelete.SecurityLevel securityLevel = deleteSiteProperties.BackupSecurity ? SiteDelete.SecurityLevel.WSSOnly : SiteDelete.SecurityLevel.None;
                     SiteDelete sdp = new SiteDeleteFactory(
                         deleteSiteProperties.Compress,
                         deleteSiteProperties.DoBackup,
@@ -160,7 +160,7 @@ namespace xcAdmin
 
                     selectionNodes = deleteSiteProperties.selection;
 
-                    SiteDelete.SecurityLevel securityLevel = deleteSiteProperties.DoBackup ? SiteDelete.SecurityLevel.OnlySecurity : SiteDelete.SecurityLevel.None;
+                    SiteDelete.SecurityLevel securityLevel = deleteSiteProperties.DoBackup ? SiteDelete.SecurityLevel.WSSOnly : SiteDelete.SecurityLevel.None;
                     SiteDelete sdp = new SiteDeleteFactory(
                         deleteSiteProperties.compress,
                         deleteSiteProperties.DoBackup,

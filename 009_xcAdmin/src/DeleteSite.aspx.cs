@@ -215,7 +215,7 @@ namespace xcAdmin
                 cbCompr.Checked = delSiteData.compress;
                 // Item2 maps to "0" (all security) and anything else to "1". This must stay in
                 // step with GetAndValidateParmValues and SetData.
-                if (delSiteData.BackupSecurityLvl == SiteDelete.SecurityLevel.Item2)
+                if (delSiteData.BackupSecurityLvl == SiteDelete.SecurityLevel.All)
                 {
                     ddlIncSec.SelectedValue = "0";
                 }
@@ -275,11 +275,11 @@ namespace xcAdmin
             // "0" becomes Item2, and any other value becomes Item0.
             if (ddlIncSec.SelectedValue == "0")
             {
-                delSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.Item2;
+                delSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.All;
             }
             else
             {
-                delSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.Item0;
+                delSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.None;
             }
             
             
@@ -445,11 +445,11 @@ namespace xcAdmin
             // If the selected index is neither 0 nor 1, BackupSecurityLvl keeps its default.
             if (ddlIncSec.SelectedIndex == 0)
             {
-                objDlSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.Item2;
+                objDlSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.All;
             }
             else if (ddlIncSec.SelectedIndex == 1)
             {
-                objDlSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.Item0;
+                objDlSiteData.BackupSecurityLvl = SiteDelete.SecurityLevel.None;
             }
             objDlSiteData.path = xcTxtPath.Text;
             objDlSiteData.selection = myMaster.getSelection();

@@ -419,15 +419,15 @@ namespace xcAdmin
                 btnCancel.Visible = false;
                 btnRun.Visible = true;
                 chkOverride.Checked = data.Override;
-                if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.ADDTOROOT)
+                if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.AddToRootSite)
                 {
                     rbAddToRootSite.Checked = true;
                 }
-                else if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.BREAK)
+                else if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.BreakInheritance)
                 {
                     rbBreakInheritance.Checked = true;
                 }
-                else if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.SKIP)
+                else if (data.InheritBehavior == DuplicatePermLevelsData.LevelBehavior.DoNotBreakInheritance)
                 {
                     rbSkipIt.Checked = true;
                 }
@@ -489,7 +489,7 @@ namespace xcAdmin
             // The selected level is read by its text, which matches the stored names because the
             // list is bound straight from the string list.
             Data.PermissionLevelName = levelsDropDown.Text;
-            Data.InheritBehavior = rbSkipIt.Checked ? DuplicatePermLevelsData.LevelBehavior.SKIP : rbBreakInheritance.Checked ? DuplicatePermLevelsData.LevelBehavior.BREAK : DuplicatePermLevelsData.LevelBehavior.ADDTOROOT;
+            Data.InheritBehavior = rbSkipIt.Checked ? DuplicatePermLevelsData.LevelBehavior.DoNotBreakInheritance : rbBreakInheritance.Checked ? DuplicatePermLevelsData.LevelBehavior.BreakInheritance : DuplicatePermLevelsData.LevelBehavior.AddToRootSite;
 
         }
 

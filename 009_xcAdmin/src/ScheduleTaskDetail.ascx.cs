@@ -419,7 +419,7 @@ namespace xcAdmin
                 lblScheduleDetails.Text = txtInterval.Text = "1";
 
                 //Add time intervals according to the type
-                ddIntervalType.Items.Add(new RadComboBoxItem(xcAdminResources.Days, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTriggerType.DAILY.ToString()));
+                ddIntervalType.Items.Add(new RadComboBoxItem(xcAdminResources.Days, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTriggerType.Daily.ToString()));
 
                 //Add time intervals according to the type
                 comboRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT5M, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT5M.ToString()));
@@ -428,7 +428,7 @@ namespace xcAdmin
                 comboRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT30M, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT30M.ToString()));
                 comboRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT1H, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT1H.ToString()));
 
-                comboDurarionRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.indefinitely, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.INDEFINITELY.ToString()));
+                comboDurarionRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.indefinitely, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.indefinitely.ToString()));
                 comboDurarionRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT15M, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT15M.ToString()));
                 comboDurarionRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT30M, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT30M.ToString()));
                 comboDurarionRepeat.Items.Add(new RadComboBoxItem(xcAdminResources.PT1H, Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities.CPTimeRepetition.PT1H.ToString()));

@@ -787,12 +787,12 @@ namespace xcAdmin
                     switch (treeRootType)
                     {
                         case SPLevel.FARM:
-                        case SPLevel.WA:
+                        case SPLevel.WAP:
                         case SPLevel.SITE:
                         case SPLevel.LIBRARY:
                         case SPLevel.LIST:
                         case SPLevel.FOLDER:
-                        case SPLevel.LISTITEM:
+                        case SPLevel.ITEM:
                             break;
                         case SPLevel.WEBAPP:
                             selectedNode.WAPGUID = TwinId;

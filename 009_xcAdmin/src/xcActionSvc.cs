@@ -1595,7 +1595,7 @@ namespace xcAdmin
                 param.FileName = SiteActions.CreateFileName(SPDeploymentObjectType.File, param.SourceTitle);
                 Thread.Sleep(1000);
 
-                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.ListItem_Move)
+                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem)
                 {
                     param.BackupFileName = SiteActions.CreateFileName(SPDeploymentObjectType.File, param.SourceTitle, param.BackupDays);
                 }
@@ -1776,7 +1776,7 @@ namespace xcAdmin
                 importObject.sourceTargetListItemPairs.Clear();
 
                 String createSiteParamXMLNew2 = null;
-                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.ListItem_Move && param.BackupBeforeDelete && param.BackupDays == 0)
+                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem && param.BackupBeforeDelete && param.BackupDays == 0)
                 {
                     if (!(processBackupError || processBackupDestError || processImportError))
                     {
@@ -2015,10 +2015,10 @@ namespace xcAdmin
 
             switch ((PolicyRules)ruleId)
             {
-                case PolicyRules.ListAdding:
+                case PolicyRules.InhibitListCreation:
                     LoggingUtil.WriteTrace(TraceLevel.Verbose, "(ValidateCPPolicy) Method Finished: End ValidateCPPolicy Method.", CPCopyMove.SiteActionsSwitch);
                     return PolicyActions.CPPolicyEventReceiverListAdding(policyUser, siteId, webId, Convert.ToInt32(policyRuleValue));
-                case PolicyRules.ListDeleting:
+                case PolicyRules.InhibitListDeletion:
                     return PolicyActions.CPPolicyEventReceiverListDeleting(policyUser, siteId, webId, listId, Convert.ToInt32(policyRuleValue));
                 default:
                     return false;
@@ -2412,7 +2412,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.RoleAssignmentAdding);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InhibitRoleAssignmentAdding);
             });
 
             return rtnValue;
@@ -2425,7 +2425,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.RoleAssignmentDeleting);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InhibitRoleAssignmentDeleting);
             });
 
             return rtnValue;
@@ -2438,7 +2438,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.RoleDefinitionAdding);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitRoleDefinitionAdding);
             });
 
             return rtnValue;
@@ -2451,7 +2451,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.RoleDefinitionDeleting);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitRoleDefinitionDeleting);
             });
 
             return rtnValue;
@@ -2464,7 +2464,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.RoleDefinitionUpdating);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitRoleDefinitionUpdating);
             });
 
             return rtnValue;
@@ -2478,7 +2478,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InheritanceBreaking);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InhibitInheritanceBreaking);
             });
 
             return rtnValue;
@@ -2491,7 +2491,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InheritanceResetting);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, listUrl, PolicyRules.InhibitInheritanceResetting);
             });
 
             return rtnValue;
@@ -2505,7 +2505,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.GroupAdding);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitGroupAdding);
             });
 
             return rtnValue;
@@ -2518,7 +2518,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.GroupDeleting);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitGroupDeleting);
             });
 
             return rtnValue;
@@ -2531,7 +2531,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.GroupUpdating);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitGroupUpdating);
             });
 
             return rtnValue;
@@ -2544,7 +2544,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.GroupUserAdding);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitGroupUserAdding);
             });
 
             return rtnValue;
@@ -2557,7 +2557,7 @@ namespace xcAdmin
 
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
-                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.GroupUserDeleting);
+                rtnValue = PolicyActions.CPPolicySecurityEventReceiver(userloginname, siteId, webid, string.Empty, PolicyRules.InhibitGroupUserDeleting);
             });
 
             return rtnValue;

@@ -1233,7 +1233,7 @@ namespace xcAdmin
                     break;
                 case "VersionHistoryType":
                     listItems = new List<string> { "No Versioning", "Create major versions. Example: 1, 2, 3, 4", "Create major and minor (draft) versions. Example: 1.0, 1.1, 1.2, 2.0" };
-                    valueItems = new List<string> { VersionHistoryType.None.ToString(), VersionHistoryType.MajorVersion.ToString(), VersionHistoryType.MajorAndMinorVersion.ToString() };
+                    valueItems = new List<string> { VersionHistoryType.NoVersioning.ToString(), VersionHistoryType.MajorVersions.ToString(), VersionHistoryType.MajorAndMinorVersions.ToString() };
                     rv = buildListItems(listItems, valueItems);
                     break;
             }

@@ -507,7 +507,7 @@ namespace xcAdmin
                 prms = CoreCommon.DeserializeXMLToObject<List<SiteActions.MovingSiteParameters>>(sParmXML);
 
                 RestoreUI(prms);
-                if (prms[0].Action == SiteActions.MovingSiteParameters.ActionTypes.ContentDB)
+                if (prms[0].Action == SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
                 {
                     try
                     {
@@ -604,7 +604,7 @@ namespace xcAdmin
 
                     List<SiteActions.MovingSiteParameters> prmsConverted = CoreCommon.DeserializeXMLToObject<List<SiteActions.MovingSiteParameters>>(myMaster.jobSchedule.parmXML);
                     SiteActions.MovingSiteParameters param = prmsConverted[0];
-                    param.Action = SiteActions.MovingSiteParameters.ActionTypes.Move;
+                    param.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveSite;
                     param.BackupBeforeDelete = DelayedDeleteUC.Backup;
                     param.BackupFileLocation = DelayedDeleteUC.BackupLocation;
                     prmsConverted[0] = param;
@@ -1469,15 +1469,15 @@ namespace xcAdmin
                 }
                 rtnP.hdDestinationUrl = param.DestionationSiteFullURL;
                 rtnP.hdDestinationSiteURL = param.DestionationSiteURL;
-                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.Move)
+                if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveSite)
                 {
                     phBackup.Visible = true; myMaster.SetTitle(xcAdminResources.MoveSite);
                 }
-                else if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.Copy)
+                else if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.CopySite)
                 {
                     phBackup.Visible = false; myMaster.SetTitle(xcAdminResources.CopySite);
                 }
-                else if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.ContentDB)
+                else if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
                 {
                     phBackup.Visible = true; myMaster.SetTitle(xcAdminResources.MoveSiteColl2AnotherContentDB);
                 }
@@ -1798,7 +1798,7 @@ namespace xcAdmin
                     if (phBackup.Visible && ActionType != xcAdminResources.MoveSitetoNewContentDatabase)
                     {
                         param.BackupBeforeDelete = DelayedDeleteUC.Backup;
-                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.Move;
+                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveSite;
                         if (String.IsNullOrEmpty(DelayedDeleteUC.BackupLocation) && DelayedDeleteUC.Backup)
                         {
                             DelayedDeleteUC.BackupLocationControl.BorderColor = System.Drawing.Color.Red;
@@ -1809,11 +1809,11 @@ namespace xcAdmin
                     }
                     else
                     {
-                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.Copy;
+                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.CopySite;
                     }
                     if (ActionType == xcAdminResources.MoveSitetoNewContentDatabase)
                     {
-                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.ContentDB;
+                        param.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB;
                         param.SourceContentDBName = GetCurrentContentDB();
                         param.BackupFileLocation = DelayedDeleteUC.BackupLocation;
                         param.UseBackupRestore = chkMoveMethod.Checked;

@@ -534,7 +534,7 @@ namespace xcAdmin
                         // destinations, the delete schedule is inserted once, from the first
                         // entry.
                         MovingSiteParameters movingSiteParam = SiteDataList[0] as MovingSiteParameters;
-                        if (movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MovingSite)
+                        if (movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MoveSite)
                         {
                             // BackupDays of 0 or more schedules the delete. A negative value means
                             // no delete is scheduled.
@@ -543,7 +543,7 @@ namespace xcAdmin
                                 CPCopyMove.InsertingDeleteSourceSchedule(movingSiteParam, "DeleteSourceSite", "Delete Source Site", "", Selection);
                             }
                         }
-                        else if (movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MovingList)
+                        else if (movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MoveList)
                         {
                             if (movingSiteParam.BackupDays >= 0)
                             {
@@ -615,7 +615,7 @@ namespace xcAdmin
                     // An empty or null result string means success. Only then, and only for a
                     // MovingListItem with BackupDays of 0 or more, is the source item scheduled
                     // for deletion.
-                    if (string.IsNullOrEmpty(CopyMoveResult) && movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MovingListItem && movingSiteParam.BackupDays >= 0)
+                    if (string.IsNullOrEmpty(CopyMoveResult) && movingSiteParam != null && movingSiteParam.Action == MovingSiteParameters.ActionTypes.MoveListItem && movingSiteParam.BackupDays >= 0)
                     {
                         CPCopyMove.InsertingDeleteSourceSchedule(movingSiteParam, "DeleteSourceListItem", "Delete Source List Item", "", Selection);
                     }

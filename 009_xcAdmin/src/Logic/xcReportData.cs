@@ -2324,11 +2324,11 @@ namespace xcAdmin.Logic
                         string[] aux = new string[] { job.nScheduledJobId.ToString(), "y" };
                         traverse.isAction = true;
                         string sOperation = "EXPLODEREPORTS";
-                        SPLevel level = SPLevel.Site;
+                        SPLevel level = SPLevel.SITE;
                         // WebSite explodes per site and SiteCollection per web application. Any
                         // other value falls back to per site.
-                        if (toScope == "WebSite") { level = SPLevel.Site; }
-                        else if (toScope == "SiteCollection") { level = SPLevel.WebApplication; }
+                        if (toScope == "WebSite") { level = SPLevel.SITE; }
+                        else if (toScope == "SiteCollection") { level = SPLevel.WAP; }
                         PTTreeNode nd = SelectionCommonA.getCommonScope(rptSrvc.selection);
                         xcSecurity.RunWithElevatedPrivileges(() => traverse.TraverseFarmbyTypeGuid(level, sOperation,
                             ss, aux, nd.guid.ToString(), nd.type, false));

@@ -113,8 +113,8 @@ namespace cpPresenter.Presenter
             this.model.Data.EventTypes = view.SelectedEventTypes.Select(i => (xcAlertType)Enum.Parse(typeof(xcAlertType), i)).ToList();
             // The site-added and site-deleted boxes are kept apart from the event list and are
             // added back into it here. LoadViewFromModel splits them out again.
-            if (view.SiteAdded) this.model.Data.EventTypes.Add(xcAlertType.add);
-            if (view.SiteDeleted) this.model.Data.EventTypes.Add(xcAlertType.delete);
+            if (view.SiteAdded) this.model.Data.EventTypes.Add(xcAlertType.SiteAdd);
+            if (view.SiteDeleted) this.model.Data.EventTypes.Add(xcAlertType.SiteDelete);
             this.model.Data.ItemTypes = view.SelectedItemTypes;
             // The audit setting is applied only for a scheduled save and only after validation
             // passes. If it fails, no parameter XML is written.
@@ -183,8 +183,8 @@ namespace cpPresenter.Presenter
                 model.Data = d;
             }
             // With no stored parameters, this relies on model.Data already holding defaults.
-            view.SiteAdded = model.Data.EventTypes.Contains(xcAlertType.add);
-            view.SiteDeleted = model.Data.EventTypes.Contains(xcAlertType.delete);
+            view.SiteAdded = model.Data.EventTypes.Contains(xcAlertType.SiteAdd);
+            view.SiteDeleted = model.Data.EventTypes.Contains(xcAlertType.SiteDelete);
             view.Users = model.Data.Users != null ? model.Data.Users : new List<CPUserEntity>();
             view.Url = model.Data.Url;
             view.SetEventTypes(model.GetEventTypes());

@@ -251,11 +251,11 @@ namespace cpPresenter.Presenter
             if (nd != null)
             {
                 singleList = true;
-                // A column type that is not a TypeField name leaves fieldType at TypeField.all;
+                // A column type that is not a TypeField name leaves fieldType at TypeField.ALL;
                 // Enum.Parse is case sensitive, so the upper-cased text must match the member name
                 // exactly.
                 type = type.ToUpper();                
-                TypeField fieldType = TypeField.all;
+                TypeField fieldType = TypeField.ALL;
                 try
                 {
                     fieldType = (TypeField)Enum.Parse(typeof(TypeField), type);
@@ -263,10 +263,10 @@ namespace cpPresenter.Presenter
                 catch (Exception) { }                
                 // Metadata columns are always requested alongside the chosen type and then split,
                 // so the source list and the target metadata list both come from one lookup.
-                List<TypeField> field = new List<TypeField> { TypeField.TrueMetadata, fieldType };
+                List<TypeField> field = new List<TypeField> { TypeField.METADATA, fieldType };
                 Dictionary<String, ManagedMetadataColumnValues> dict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.GetListColumns(nd, field, false);
-                singleListDict = dict.Where(itemPair => itemPair.Value.TypeField != TypeField.TrueMetadata).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
-                MMDsingleListDict = dict.Where(itemPair => itemPair.Value.TypeField == TypeField.TrueMetadata).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+                singleListDict = dict.Where(itemPair => itemPair.Value.TypeField != TypeField.METADATA).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+                MMDsingleListDict = dict.Where(itemPair => itemPair.Value.TypeField == TypeField.METADATA).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 view.SetColumns(singleListDict.Keys.ToList(), MMDsingleListDict.Keys.ToList());
                 return true;
             }

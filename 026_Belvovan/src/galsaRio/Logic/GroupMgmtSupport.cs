@@ -654,7 +654,7 @@ namespace galsaRio.Logic
 
                                         // SynchronizeObject runs for each web in the selection's
                                         // common scope and fills trv.DependentGroupList.
-                                        trv.TraverseFarmbyTypeGuid(SPLevel.Web, "SYNCHRONIZEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                                        trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "SYNCHRONIZEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
 
                                     }
                                 }
@@ -2511,7 +2511,7 @@ namespace galsaRio.Logic
                 using (Traverse trv = InitializeTraverse(TaskID, data, selection, false))
                 {
                     string[] strArray1 = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
-                    trv.TraverseFarmbyTypeGuid(SPLevel.Group, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
                     InsertTaskInfo("", false, TaskID, Belvovan.SPAccessCore.SPAccessC.GetUserName(), trv);
                 }
 
@@ -2581,7 +2581,7 @@ namespace galsaRio.Logic
                 Traverse trv = InitializeTraverse(TaskID, data, selection, false);
 
                 string[] strArray1 = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
-                trv.TraverseFarmbyTypeGuid(SPLevel.Group, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
                 InsertTaskInfo("", false, TaskID, Belvovan.SPAccessCore.SPAccessC.GetUserName(), trv);
 
                 if (data.sWarnings != "")

@@ -283,9 +283,9 @@ namespace galsaRio.Logic
         public static void PopulateFarmColumnsHosted(DataRow workRow)
         {
             Belvovan.SPObjects.IxcCPFarm farm = SPAccessC.GetCPFarm();
-            SetData(workRow, SPLevel.Farm.ToString(), farm.DisplayName);
+            SetData(workRow, SPLevel.FARM.ToString(), farm.DisplayName);
             SetData(workRow, "FARMGUID", farm.Id.ToString());
-            SetData(workRow, SPLevel.Server.ToString(), farm.DisplayName);
+            SetData(workRow, SPLevel.SERVER.ToString(), farm.DisplayName);
             SetData(workRow, "SERVERGUID", farm.Id.ToString());
         }
 
@@ -316,7 +316,7 @@ namespace galsaRio.Logic
         public static void PopulateWAPColumnsHosted(DataRow workRow)
         {
             Belvovan.SPObjects.IxcCPWap oWAP = CPWapHosted.Instance;
-            SetData(workRow, SPLevel.WebApplication.ToString(), oWAP.DisplayName);
+            SetData(workRow, SPLevel.WAP.ToString(), oWAP.DisplayName);
             SetData(workRow, "WAPGUID", oWAP.Id.ToString());
         }
 

@@ -353,7 +353,7 @@ namespace galsaRio.Logic
 
             sLogExtra = "<UserData><TopInfo><operation>" + op + "</operation></TopInfo></UserData>";
 
-            SPLevel level = SPLevel.Site;
+            SPLevel level = SPLevel.SITE;
             Traverse trAction = new Traverse();
 
             try
@@ -452,7 +452,7 @@ namespace galsaRio.Logic
 
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Before loop to write permissions into webs ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
-                    level = SPLevel.Web;
+                    level = SPLevel.WEB;
 
                     string[] dupFields = new string[] { "FARM", "WAP", "SITE" };
                     string[] dupValues = { "" };
@@ -1359,7 +1359,7 @@ namespace galsaRio.Logic
                                                         // Create the user to duplicate rights to
                                                         try
                                                         {
-                                                            SPLevel level = (iHost is IxcCPWeb) ? SPLevel.Web : SPLevel.List;
+                                                            SPLevel level = (iHost is IxcCPWeb) ? SPLevel.WEB : SPLevel.LIST;
                                                             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "CreatePermissionFromDT: user is: " + sUser, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                                                             oPrincipal = VersionCompatible.EnsureUserEx(iWeb1, sUser, level);
 
@@ -1535,7 +1535,7 @@ namespace galsaRio.Logic
                                     // Create the user to duplicate rights to
                                     try
                                     {
-                                        SPLevel level = (iHost is IxcCPWeb) ? SPLevel.Web : SPLevel.List;
+                                        SPLevel level = (iHost is IxcCPWeb) ? SPLevel.WEB : SPLevel.LIST;
                                         oPrincipal = VersionCompatible.EnsureUserEx(iWeb, sUserFromDT, level);
 
                                         if (oPrincipal == null)
@@ -1719,7 +1719,7 @@ namespace galsaRio.Logic
                         {
                             try
                             {
-                                SPLevel level = (iHost is IxcCPWeb) ? SPLevel.Web : SPLevel.List;
+                                SPLevel level = (iHost is IxcCPWeb) ? SPLevel.WEB : SPLevel.LIST;
                                 user = VersionCompatible.EnsureUserEx(iWeb, sUserFromDT, level);
                             }
                             catch (Exception userErr)
@@ -1782,7 +1782,7 @@ namespace galsaRio.Logic
                             catch { }
                             if (user == null)
                             {
-                                SPLevel level = (iHost is IxcCPWeb) ? SPLevel.Web : SPLevel.List;
+                                SPLevel level = (iHost is IxcCPWeb) ? SPLevel.WEB : SPLevel.LIST;
                                 user = VersionCompatible.EnsureUserEx(iWeb, sUserFromDT, level);
                                 if (user != null)
                                 {
@@ -3113,7 +3113,7 @@ namespace galsaRio.Logic
                 {
                     try
                     {
-                        SPLevel level = SPLevel.Web;
+                        SPLevel level = SPLevel.WEB;
                         user = VersionCompatible.EnsureUserEx(iWeb, sCurrentUser, level);
                     }
                     catch { }

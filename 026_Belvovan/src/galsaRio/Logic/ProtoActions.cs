@@ -176,7 +176,7 @@ namespace galsaRio.Logic
 
 			using (Traverse trv = new Traverse(data))
 			{
-				DataTable dt = trv.TraverseFarmbyTypeGuid(SPLevel.Site, tableName, columns, relationRestricts, spsite.ID.ToString(), "SITE", false);
+				DataTable dt = trv.TraverseFarmbyTypeGuid(SPLevel.SITE, tableName, columns, relationRestricts, spsite.ID.ToString(), "SITE", false);
 
 				if (dt.Rows.Count > 0)
 				{
@@ -212,7 +212,7 @@ namespace galsaRio.Logic
 
 			using (Traverse trv = new Traverse(data))
 			{
-				DataTable dt = trv.TraverseFarmbyTypeGuid(SPLevel.Site, tableName, columns, relationRestricts, spsite.ID.ToString(), "SITE", false);
+				DataTable dt = trv.TraverseFarmbyTypeGuid(SPLevel.SITE, tableName, columns, relationRestricts, spsite.ID.ToString(), "SITE", false);
 
 				if (dt.Rows.Count > 0)
 				{

@@ -50,7 +50,9 @@ namespace galsaRio.Logic
             None,
             Error,
             Warning,
-            Information
+            Information,
+            Success,
+            PartialSuccess
         }
 
         #endregion   
@@ -94,7 +96,10 @@ namespace galsaRio.Logic
                 /// <summary>
                 /// When we are attempting a move site collection to another content database.
                 /// </summary>
-                MoveToAnotherContentDB = 6
+                MoveToAnotherContentDB = 6,
+                Site = 7, Web = 8, List = 9, ListItem = 10,
+                CopyAfter = 11, CopyInPlace = 12, CopyObjects = 13, DeleteObjects = 14,
+                Copy = 15, Move = 16
             }
 
             #region Validations

@@ -1971,7 +1971,7 @@ namespace galsaRio.Logic
                         {
                             // Lists are visited only at list level and below, when content was
                             // selected, or when an action propagates to lists.
-                            if ((int)LevelDown >= (int)SPLevel.LISTS || ProcessSelectedContent ||
+                            if ((int)LevelDown >= (int)SPLevel.LIST || ProcessSelectedContent ||
                                 (ActionData != null && ActionData.blnPropagate2Lists)
                                 )
                             {
@@ -2781,7 +2781,7 @@ namespace galsaRio.Logic
                             // items is always processed.
                             if (
                                 (
-                                    (currLevel == SPLevel.LISTS) ||
+                                    (currLevel == SPLevel.LIST) ||
                                     (iList.ID.ToString() == sListGuid || sListGuid == "@@@@") ||
                                     (lstsWanted == null && Operation.ProcessLists && String.IsNullOrEmpty(sListGuid))
                                 )
@@ -3834,7 +3834,7 @@ namespace galsaRio.Logic
                 // At list level and deeper these columns are copied without a column check, so
                 // tables renewed at that depth must contain Unique, Items, LISTGUID, LISTNAME and
                 // img.
-                if ((int)level >= (int)SPLevel.LISTS)
+                if ((int)level >= (int)SPLevel.LIST)
                 {
                     newRow["Unique"] = workRow["Unique"];
                     newRow["Items"] = workRow["Items"];

@@ -25,12 +25,12 @@ namespace galsaRio.Validation
 			get
 			{
 				return string.Format("ERROR: Type can only have the following values: {0}, {1}, {2}, {3}, {4}, {5}.",
-					galsaRio.Logic.SPHierarchyLevel.Farm,
-					galsaRio.Logic.SPHierarchyLevel.WebApplication,
-					galsaRio.Logic.SPHierarchyLevel.Site,
-					galsaRio.Logic.SPHierarchyLevel.Subsite,
+					galsaRio.Logic.SPHierarchyLevel.FARM,
+					galsaRio.Logic.SPHierarchyLevel.WAP,
+					galsaRio.Logic.SPHierarchyLevel.SITE,
+					galsaRio.Logic.SPHierarchyLevel.WEB,
 					galsaRio.Logic.SPHierarchyLevel.Item,
-					galsaRio.Logic.SPHierarchyLevel.List);
+					galsaRio.Logic.SPHierarchyLevel.LIST);
 			}
 		}
 
@@ -82,12 +82,12 @@ namespace galsaRio.Validation
                 {
                     if (SPWebApplication.Lookup(new Uri(Url)) != null)
                     {
-                        if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.WebApplication)
+                        if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.WAP)
                         {
                             using (SPSite site = new SPSite(Url))
                             {
 								//We need to get the url relative to the site collection that we're currently looking for
-								if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.Site)
+								if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.SITE)
 								{
 									try
 									{
@@ -98,11 +98,11 @@ namespace galsaRio.Validation
 											// The second argument requires an exact web match only
 											// at Subsite level; deeper levels accept the nearest
 											// web containing the path.
-											using (SPWeb web = site.OpenWeb(newRelativeUrl, SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.Subsite))
+											using (SPWeb web = site.OpenWeb(newRelativeUrl, SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.WEB))
 											{
 												// It is a valid SPweb.
 												string temp = web.Url;
-												if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.Subsite)
+												if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.WEB)
 												{
 													if (web.GetList(Url) == null)
 													{
@@ -111,7 +111,7 @@ namespace galsaRio.Validation
 												}
 											}
 										}
-										else if (Url.ToLower() != site.Url.ToLower() && Url.ToLower() != site.Url.ToLower() + "/" || SPHierarchyLevel != galsaRio.Logic.SPHierarchyLevel.Subsite)
+										else if (Url.ToLower() != site.Url.ToLower() && Url.ToLower() != site.Url.ToLower() + "/" || SPHierarchyLevel != galsaRio.Logic.SPHierarchyLevel.WEB)
 										{
 											validated = HandleBadUrl(SPHierarchyLevel, Url);
 										}

@@ -26,19 +26,19 @@ namespace galsaRio.Validation
 
             if (validated)
             {
-                if (!(SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.Farm ||
-                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.WebApplication ||
-                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.Site ||
-                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.Subsite))
+                if (!(SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.FARM ||
+                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.WAP ||
+                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.SITE ||
+                      SPHierarchyLevel == galsaRio.Logic.SPHierarchyLevel.WEB))
                 {
                     validated = false;
                     // Only the first two arguments reach the format string. Farm and
                     // WebApplication are passed but never appear in the message.
                     ErrorMessage = string.Format("You may only use the delete site operation at the following levels in the hierarchy: {0} and {1}", 
-                        galsaRio.Logic.SPHierarchyLevel.Site, 
-                        galsaRio.Logic.SPHierarchyLevel.Subsite, 
-                        galsaRio.Logic.SPHierarchyLevel.Farm, 
-                        galsaRio.Logic.SPHierarchyLevel.WebApplication);
+                        galsaRio.Logic.SPHierarchyLevel.SITE, 
+                        galsaRio.Logic.SPHierarchyLevel.WEB, 
+                        galsaRio.Logic.SPHierarchyLevel.FARM, 
+                        galsaRio.Logic.SPHierarchyLevel.WAP);
                 }
             }
             if (validated)
@@ -58,7 +58,7 @@ namespace galsaRio.Validation
         /// </summary>
         public static string ProcessIncludeChildren(string origIncludeChildren, galsaRio.Logic.SPHierarchyLevel hierType)
         {
-            if (origIncludeChildren == null && hierType == galsaRio.Logic.SPHierarchyLevel.Subsite)
+            if (origIncludeChildren == null && hierType == galsaRio.Logic.SPHierarchyLevel.WEB)
             {
                 return "true";
             }

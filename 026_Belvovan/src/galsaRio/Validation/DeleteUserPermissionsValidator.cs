@@ -28,7 +28,7 @@ namespace galsaRio.Validation
             {
                 // This compares the numeric enum order. A level above Subsite is rejected unless
                 // it is Global, and Global has already failed ValidateScope.
-                if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.Subsite &&
+                if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.WEB &&
                     SPHierarchyLevel != galsaRio.Logic.SPHierarchyLevel.Global)
                 {
                     {
@@ -76,9 +76,9 @@ namespace galsaRio.Validation
         {
             if (origIncludeChildren == null)
             {
-                if (hierType == galsaRio.Logic.SPHierarchyLevel.Farm ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.WebApplication ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.Site)
+                if (hierType == galsaRio.Logic.SPHierarchyLevel.FARM ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.WAP ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.SITE)
                 {
                     return "true";
                 }

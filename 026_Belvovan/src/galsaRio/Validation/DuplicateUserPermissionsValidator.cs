@@ -28,14 +28,14 @@ namespace galsaRio.Validation
             if (validated)
             {
                 // Levels that sort after Subsite in the enum, such as List and Item, are rejected.
-                if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.Subsite)
+                if (SPHierarchyLevel > galsaRio.Logic.SPHierarchyLevel.WEB)
                 {
                     validated = false;
                     ErrorMessage = string.Format("You may only duplicate user permissions at the following levels in the hierarchy: {0}, {1}, {2} and {3}", 
-                        galsaRio.Logic.SPHierarchyLevel.Farm, 
-                        galsaRio.Logic.SPHierarchyLevel.WebApplication, 
-                        galsaRio.Logic.SPHierarchyLevel.Site, 
-                        galsaRio.Logic.SPHierarchyLevel.Subsite);
+                        galsaRio.Logic.SPHierarchyLevel.FARM, 
+                        galsaRio.Logic.SPHierarchyLevel.WAP, 
+                        galsaRio.Logic.SPHierarchyLevel.SITE, 
+                        galsaRio.Logic.SPHierarchyLevel.WEB);
                 }
             }
 
@@ -81,9 +81,9 @@ namespace galsaRio.Validation
         {
             if (origIncludeChildren == null)
             {
-                if (hierType == galsaRio.Logic.SPHierarchyLevel.Farm ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.WebApplication ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.Site)
+                if (hierType == galsaRio.Logic.SPHierarchyLevel.FARM ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.WAP ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.SITE)
                 {
                     return "true";
                 }

@@ -56,9 +56,9 @@ namespace galsaRio.Validation
         {
             if (origIncludeChildren == null)
             {
-                if (hierType == galsaRio.Logic.SPHierarchyLevel.Farm ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.WebApplication ||
-                    hierType == galsaRio.Logic.SPHierarchyLevel.Site)
+                if (hierType == galsaRio.Logic.SPHierarchyLevel.FARM ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.WAP ||
+                    hierType == galsaRio.Logic.SPHierarchyLevel.SITE)
                 {
                     return "true";
                 }

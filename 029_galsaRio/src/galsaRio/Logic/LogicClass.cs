@@ -10,9 +10,9 @@ namespace galsaRio.Logic
     public enum SPLevel { NOTSET, FARM, SERVER, WAP, SITE, WEB, USER, GROUP, LIST, ITEM, Administrator,
         // Levels of their own, after the ones above so that those keep their values.
         FOLDER, SPFile, WEBPART, CONTENTDB, JOB, VISITOR, Permission, CONFIGURATION, ALLSITECOLLECTIONS, Alerts,
-        sgpUserLevel, sgpGroupLevel, LISTITEMSITEMS, PropertySite, spLevel_ReadOnly, CLOUD, AdminCenter, SPRoot }
+        sgpUserLevel, sgpGroupLevel, LISTITEMSITEMS, PropertySite, spLevel_ReadOnly, CLOUD, AdminCenter, SPRoot, LIBRARY, WEBAPP, SITEC }
     [DataContract]
-    public enum SPHierarchyLevel { [EnumMember] NONE, [EnumMember] FARM, [EnumMember] WAP, [EnumMember] SITE, [EnumMember] WEB, [EnumMember] LIST, [EnumMember] LIB }
+    public enum SPHierarchyLevel { [EnumMember] NONE, [EnumMember] FARM, [EnumMember] WAP, [EnumMember] SITE, [EnumMember] WEB, [EnumMember] LIST, [EnumMember] LIB, [EnumMember] Item, [EnumMember] Global }
 
     public enum TypeField { UNKNOWN, METADATA, ALL, TEXT, NUMERIC, SINGLE_LINE_TEXT }
 
@@ -40,7 +40,9 @@ namespace galsaRio.Logic
         [EnumMember]
         Missing,
         [EnumMember]
-        Both
+        Both,
+        [EnumMember]
+        Orphaned
     }
 
     [DataContract]
@@ -81,7 +83,11 @@ namespace galsaRio.Logic
         InhibitRoleDefinitionAdding, InhibitRoleDefinitionDeleting, InhibitRoleDefinitionUpdating,
         InhibitGroupAdding, InhibitGroupDeleting, InhibitGroupUpdating,
         InhibitGroupUserAdding, InhibitGroupUserDeleting,
-        InhibitInheritanceBreaking, InhibitInheritanceResetting, ScanItemSensitiveContentAdded, ScanItemSensitiveContentUpdated, InhibitItemUploadByFileType
+        InhibitInheritanceBreaking, InhibitInheritanceResetting, ScanItemSensitiveContentAdded, ScanItemSensitiveContentUpdated, InhibitItemUploadByFileType,
+        CommentNeeded, DeleteProtection, ModerationNeeded, VersioningNeeded,
+        CheckInRequired, CheckOutRequired, ExternalSharingAllowed,
+        Expire_On_Last_Access, Expire_On_Last_Modify, Expire_After_Last_Access, Expire_After_Last_Modify,
+        Expire_On_Specific_Date, Expire_After_fixed_Days_Of_Upload, Expire_After_fixed_Days_Of_Created, Expire_Migrate_And_Close
     };
     /// <summary>
     /// Each user type carries an explicit number from 1 to 7, so stored values survive reordering
@@ -127,6 +133,10 @@ namespace galsaRio.Logic
         MemberAdd, MemberDelete, CheckOut, CheckIn, View, ChildDelete,
         Delete, Update, ProfileChange, SchemaChange, Undelete, Workflow, Move, Search,
         ChildMove, FileFragmentWrite, SecRoleDefBreakInherit, EventsDeleted, Custom, Copy,
-        AddContent, UserPermModifications
+        AddContent, UserPermModifications,
+        AdminDelete, Auditable, CheckoutDiscard, CheckoutOverride, CheckoutOverrideDiscard, Close,
+        ContentBecameMinor, STSContentBecameMajor, STSVideoPortalPublish, ListUpdatesAlert, TaskAddedAlert,
+        UnknownChangeType, MoveCopy, Ownership, PermissionSP2010, PermissionWSS3, PropertyChange,
+        RoleAssignment, RoleDefinition, WorkflowInstance, WorkflowTask, WorkflowTemplate
     }
 }

@@ -90,7 +90,7 @@ namespace Belvovan.Core.Logic
                 node.AllChildren = true;
                 return node;
             }
-            else if (this._type == SPHierarchyLevel.WEBAPP)
+            else if (this._type == SPHierarchyLevel.WAP)
             {
                 // launch into webapp creation
                 node = new PTTreeNode(-1, wa.Id, this._type.ToString(),
@@ -127,7 +127,7 @@ namespace Belvovan.Core.Logic
                     }
                 }
             }
-            else if (this._type == SPHierarchyLevel.LIST || this._type == SPHierarchyLevel.LIBRARY)
+            else if (this._type == SPHierarchyLevel.LIST || this._type == SPHierarchyLevel.LIB)
             {
                 // Lists are resolved with elevated privileges so the list can be found regardless
                 // of the caller's own rights.
@@ -151,7 +151,7 @@ namespace Belvovan.Core.Logic
                             }
                             // The node type is chosen from the actual list, so a LIBRARY request
                             // for a plain list yields a LIST node and vice versa.
-                            node = new PTTreeNode(-1, list.ID, (list is SPDocumentLibrary) ? SPHierarchyLevel.LIBRARY.ToString() : SPHierarchyLevel.LIST.ToString(),
+                            node = new PTTreeNode(-1, list.ID, (list is SPDocumentLibrary) ? SPHierarchyLevel.LIB.ToString() : SPHierarchyLevel.LIST.ToString(),
                                 String.Empty, String.Empty, -1);
                             node.auxRsc = SelectionCommon.populateAuxRes(oWeb);
                             node.SITEGUID = oSite.ID;

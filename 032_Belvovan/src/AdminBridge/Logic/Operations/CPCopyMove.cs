@@ -150,7 +150,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 return xcAdminResources.CopyListItemsRequest + ":";
             else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem)
                 return xcAdminResources.MoveListItemRequest + ":";
-            else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveSiteToNewContentDatabase)
+            else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
                 return xcAdminResources.MovetoAnotherContentDBRequest + ":";
 
             return "";
@@ -167,7 +167,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
 
             isCopyList = CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.CopyList;
             // initChanges is true for every action except CopySite and CopyList.
-            initChanges = CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveSiteToNewContentDatabase ||
+            initChanges = CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB ||
                             CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.CopyListItem ||
                                 CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveList ||
                                 CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem ||
@@ -180,7 +180,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 return "CopyList";
             else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.CopyListItem || CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem)
                 return "CopyListItem";
-            else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveSiteToNewContentDatabase)
+            else if (CopyMoveSiteDataSingle.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
                 return "Move_Site_to_New_Content_Database";
 
             return "";

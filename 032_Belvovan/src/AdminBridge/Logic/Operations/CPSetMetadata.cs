@@ -46,7 +46,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                             string title = string.Empty;
                             ManagedMetadataColumnValues mmc = null;
                             var tField = curField.GetTaxonomyField();
-                            if (typeFields.Contains(TypeField.Taxonomy) && tField != null)
+                            if (typeFields.Contains(TypeField.METADATA) && tField != null)
                             {
                                 mmc = new ManagedMetadataColumnValues
                                 {
@@ -56,16 +56,16 @@ namespace Belvovan.AdminBridge.Logic.Operations
                                     AllowMulti = tField.AllowMultipleValues,
                                     IsRequired = tField.Required,
                                     AnchorID = tField.AnchorId,
-                                    TypeField = TypeField.Taxonomy
+                                    TypeField = TypeField.METADATA
                                 };
                             }
                             // This check runs after the taxonomy check and is not an else branch.
-                            // When TypeField.All is requested, a taxonomy field is rebuilt here
+                            // When TypeField.ALL is requested, a taxonomy field is rebuilt here
                             // without its term set, so its taxonomy details are lost.
-                            if ((typeFields.Contains(TypeField.Number) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Number) ||
-                                (typeFields.Contains(TypeField.SingleLineText) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
-                                (typeFields.Contains(TypeField.Text) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
-                                typeFields.Contains(TypeField.All))
+                            if ((typeFields.Contains(TypeField.NUMERIC) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Number) ||
+                                (typeFields.Contains(TypeField.SINGLE_LINE_TEXT) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
+                                (typeFields.Contains(TypeField.TEXT) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
+                                typeFields.Contains(TypeField.ALL))
                             {
                                 //we only need the Title so we don't need any translation here.
                                 mmc = new ManagedMetadataColumnValues { TermSetId = Guid.Empty, FieldId = curField.Id };

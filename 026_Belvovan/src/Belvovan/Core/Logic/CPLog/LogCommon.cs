@@ -92,7 +92,11 @@ namespace Belvovan.Core.Logic.CPLog
             [EnumMember]
             XcAdmin,
             [EnumMember]
-            IIS
+            IIS,
+            [EnumMember]
+            LOG,
+            [EnumMember]
+            InvalidLog
         }
 
         /// <summary>

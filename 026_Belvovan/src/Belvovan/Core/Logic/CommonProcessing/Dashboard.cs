@@ -192,7 +192,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     // Number of web apps, site collections and sites
                     try {
                         string[] categoryDisp = { };
-                        ds = galsaRio.Reports.ReportsCommon.GetTraverseDS(SPLevel.Farm, "SUMMARYWAP", categoryDisp, DateTime.Today.ToShortDateString(), "", "FARM", true, false, sUser, null, selection, "");
+                        ds = galsaRio.Reports.ReportsCommon.GetTraverseDS(SPLevel.FARM, "SUMMARYWAP", categoryDisp, DateTime.Today.ToShortDateString(), "", "FARM", true, false, sUser, null, selection, "");
                         int iAllAppCount = 0;
                         int iAllSiteColCount = 0;
                         long iAllSiteCount = 0;

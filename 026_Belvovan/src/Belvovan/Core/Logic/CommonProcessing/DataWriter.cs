@@ -7,7 +7,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
     {
         Standard = 0,
         Private = 1,
-        Public = 2
+        Public = 2,
+        ReadOnly = 3,
+        Global = 4,
+        BuiltIn = 5
     }
 
     /// <summary>

@@ -75,7 +75,7 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask
                     }
                     // Repetition columns are filled only when an interval exists, matching the
                     // DoesRepetition flag read on update.
-                    bool doesRepetition = (CPTimeRepetition.None != trigger.Repetition.Interval);
+                    bool doesRepetition = (CPTimeRepetition.UNKNOW != trigger.Repetition.Interval);
                     row["DoesRepetition"] = doesRepetition;
                     if (doesRepetition)
                     {

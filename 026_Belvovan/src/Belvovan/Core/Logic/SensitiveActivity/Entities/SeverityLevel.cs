@@ -20,6 +20,10 @@ namespace Belvovan.Core.Logic.SensitiveActivity.Entities
 
         Passed=3,
 
-        Undetectable=4
+        Undetectable=4,
+
+        ModerateAndSevere=5,
+
+        MildAndGreater=6
     }
 }

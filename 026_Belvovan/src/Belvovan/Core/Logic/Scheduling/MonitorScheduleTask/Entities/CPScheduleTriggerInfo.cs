@@ -40,8 +40,8 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities
 		protected string GetRepetitionInfo()
 		{
 			// Both Interval and Duration must be set, or the sentence gets no repetition part.
-			if (Repetition.Interval != CPTimeRepetition.none && 
-				Repetition.Duration != CPTimeRepetition.none)
+			if (Repetition.Interval != CPTimeRepetition.UNKNOW && 
+				Repetition.Duration != CPTimeRepetition.UNKNOW)
 			{
 				string interval = ConvertToEquivalentTime(Repetition.Interval);
 				string duration = ConvertToEquivalentTime(Repetition.Duration);

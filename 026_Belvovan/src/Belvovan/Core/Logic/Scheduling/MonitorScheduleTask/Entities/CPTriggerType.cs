@@ -11,6 +11,7 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask.Entities
         Once,
         Daily,
         Weekly,
-        Monthly
+        Monthly,
+        DEFAULT
     }
 }
