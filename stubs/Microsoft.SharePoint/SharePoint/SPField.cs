@@ -16,7 +16,7 @@ namespace Microsoft.SharePoint
             InternalName = internalName;
             Title = title;
             Type = type;
-            Id = Guid.NewGuid();
+            Id = SPBuiltInFieldId.IdOf(internalName);
             Description = "";
         }
 

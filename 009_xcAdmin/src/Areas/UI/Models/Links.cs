@@ -6,6 +6,7 @@ using System.Web;
 using galsaRio.Logic;
 using Belvovan.Core.Logic;
 using Belvovan.SPAccessCore;
+using Belvovan.SPAccessCore.Dashboard;
 using Belvovan.SPAccessAdmin;
 
 namespace xcAdmin.Areas.UI.Models

@@ -7,6 +7,7 @@ using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
+using Belvovan.SPAccessCore.Dashboard;
 using xcAdmin.Logic;
 
 

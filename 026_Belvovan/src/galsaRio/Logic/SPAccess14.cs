@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Workflow;
+
+namespace galsaRio.Logic
+{
+    // The SharePoint 2010 code path that VersionCompatible calls: the members SPAccess already holds.
+    public static class SPAccess14
+    {
+        public static Dictionary<string, string> getAllSSPConnStrings()
+        {
+            return SPAccess.GetAllSSPConnectionStrings();
+        }
+
+        public static void LoadWebWorkflowAssociationDetails(SPWeb web, bool includeListWorkflowAssociations, bool includeSubsitesWorkflowAssociations, out List<WorkflowAssociationMigrationData> OOTB_WorkflowAssociationData, out List<WorkflowAssociationMigrationData> Designer_WorkflowAssociationData, out List<string> reusableWorkflowNames, out List<WebsiteWorkflowAssociationMigrationData> websiteMigrationData)
+        {
+            SPAccess.LoadWebWorkflowAssociationDetails(web, includeListWorkflowAssociations, includeSubsitesWorkflowAssociations, out OOTB_WorkflowAssociationData, out Designer_WorkflowAssociationData, out reusableWorkflowNames, out websiteMigrationData);
+        }
+
+        public static List<WebsiteWorkflowAssociationMigrationData> LoadListAssociationMigrationData(SPWeb web, WorkflowHierarchyLevel level, string subsiteUrl, out List<string> reusableWorkflowNames)
+        {
+            return SPAccess.LoadListAssociationMigrationData(web, level, subsiteUrl, out reusableWorkflowNames);
+        }
+
+        public static SPContentType UpdateContentTypePolicy(SPContentType sourceCT, SPContentType targetCT)
+        {
+            return SPAccess.UpdateContentTypePolicy(sourceCT, targetCT);
+        }
+
+        public static bool CanMigrateThreeStateWorkflow(string associationData, SPList list, string listName, string choiceColumnName)
+        {
+            return SPAccess.CanMigrateThreeStateWorkflow(associationData, list, listName, choiceColumnName);
+        }
+
+        public static string IsWorkflowFeatureActive(SPSite site, string templateId)
+        {
+            return SPAccess.IsWorkflowFeatureActive(site.Url, templateId);
+        }
+
+        public static void UpdateOfflineClientAvailablity(SPWeb web, bool availability)
+        {
+            web.ExcludeFromOfflineClient = !availability;
+            web.Update();
+        }
+
+        public static void UpdateVisualUpdateSettingss(SPWeb web, int UIVersion, bool UIVersionConf)
+        {
+            web.UIVersion = UIVersion;
+            web.UIVersionConfigurationEnabled = UIVersionConf;
+            web.Update();
+        }
+
+        public static bool IsWebLvlEvent(SPEventReceiverType eventType)
+        {
+            switch (eventType)
+            {
+                case SPEventReceiverType.WebAdding:
+                case SPEventReceiverType.WebDeleting:
+                case SPEventReceiverType.WebMoving:
+                case SPEventReceiverType.WebProvisioned:
+                case SPEventReceiverType.WebDeleted:
+                case SPEventReceiverType.WebMoved:
+                    return true;
+            }
+            return false;
+        }
+
+        public static string GetWorkFlowItemName(SPWorkflow wf)
+        {
+            return wf.ParentItem.Name;
+        }
+
+        public static SPWorkflowAssociation GetWFAssociations(SPList list, SPWorkflow wf)
+        {
+            return list.WorkflowAssociations[wf.AssociationId];
+        }
+
+        public static bool Get2010GridPrptySettings(SPList list)
+        {
+            return !list.DisableGridEditing;
+        }
+
+        public static List<int> GetUnqueItems(SPList list, List<int> itemids)
+        {
+            var unique = list.GetItemsWithUniquePermissions().Select(i => i.Id);
+            return itemids.Where(unique.Contains).ToList();
+        }
+    }
+}
