@@ -86,5 +86,97 @@ namespace galsaRio.Logic
             var unique = list.GetItemsWithUniquePermissions().Select(i => i.Id);
             return itemids.Where(unique.Contains).ToList();
         }
+
+        public static void RegsterPolicyEventWebAdding(SPWeb web, string ASSEMBLY_NAME, string CLASS_NAME)
+        {
+            web.AllowUnsafeUpdates = true;
+            web.EventReceivers.Add(SPEventReceiverType.WebAdding, ASSEMBLY_NAME, CLASS_NAME);
+        }
+
+        public static void RegsterPolicyEventWebProvisioned(SPWeb web, string ASSEMBLY_NAME, string CLASS_NAME)
+        {
+            web.AllowUnsafeUpdates = true;
+            web.EventReceivers.Add(SPEventReceiverType.WebProvisioned, ASSEMBLY_NAME, CLASS_NAME);
+        }
+
+        public static void RegsterPolicyEventListAdded(SPWeb web, string ASSEMBLY_NAME, string CLASS_NAME)
+        {
+            web.AllowUnsafeUpdates = true;
+            web.EventReceivers.Add(SPEventReceiverType.ListAdded, ASSEMBLY_NAME, CLASS_NAME);
+        }
+
+        // The event types a policy rule needs its receiver for.
+        public static void RegisterPolicyEventss(List<SPEventReceiverType> eventReceivers, PolicyRules rule)
+        {
+            switch (rule)
+            {
+                case PolicyRules.InhibitCreatingSubsite:
+                case PolicyRules.InhibitCreatingSubsiteForTemplate:
+                case PolicyRules.InhibitCreatingSubsiteForDepth:
+                    eventReceivers.Add(SPEventReceiverType.WebAdding);
+                    break;
+                case PolicyRules.InhibitDeletingSubsites:
+                    eventReceivers.Add(SPEventReceiverType.WebDeleting);
+                    break;
+                case PolicyRules.InhibitDeletingItem:
+                    eventReceivers.Add(SPEventReceiverType.ItemDeleting);
+                    break;
+                case PolicyRules.InhibitSiteQuota:
+                case PolicyRules.InhibitCustomContentInsertion:
+                case PolicyRules.InhibitItemUploadLimit:
+                case PolicyRules.InhibitItemUploadByFileType:
+                    eventReceivers.Add(SPEventReceiverType.ItemAdding);
+                    eventReceivers.Add(SPEventReceiverType.ItemUpdating);
+                    break;
+                case PolicyRules.InhibitListCreation:
+                    eventReceivers.Add(SPEventReceiverType.ListAdding);
+                    break;
+                case PolicyRules.InhibitListDeletion:
+                    eventReceivers.Add(SPEventReceiverType.ListDeleting);
+                    break;
+                case PolicyRules.InhibitRoleAssignmentAdding:
+                    eventReceivers.Add(SPEventReceiverType.RoleAssignmentAdding);
+                    break;
+                case PolicyRules.InhibitRoleAssignmentDeleting:
+                    eventReceivers.Add(SPEventReceiverType.RoleAssignmentDeleting);
+                    break;
+                case PolicyRules.InhibitRoleDefinitionAdding:
+                    eventReceivers.Add(SPEventReceiverType.RoleDefinitionAdding);
+                    break;
+                case PolicyRules.InhibitRoleDefinitionDeleting:
+                    eventReceivers.Add(SPEventReceiverType.RoleDefinitionDeleting);
+                    break;
+                case PolicyRules.InhibitRoleDefinitionUpdating:
+                    eventReceivers.Add(SPEventReceiverType.RoleDefinitionUpdating);
+                    break;
+                case PolicyRules.InhibitGroupAdding:
+                    eventReceivers.Add(SPEventReceiverType.GroupAdding);
+                    break;
+                case PolicyRules.InhibitGroupDeleting:
+                    eventReceivers.Add(SPEventReceiverType.GroupDeleting);
+                    break;
+                case PolicyRules.InhibitGroupUpdating:
+                    eventReceivers.Add(SPEventReceiverType.GroupUpdating);
+                    break;
+                case PolicyRules.InhibitGroupUserAdding:
+                    eventReceivers.Add(SPEventReceiverType.GroupUserAdding);
+                    break;
+                case PolicyRules.InhibitGroupUserDeleting:
+                    eventReceivers.Add(SPEventReceiverType.GroupUserDeleting);
+                    break;
+                case PolicyRules.InhibitInheritanceBreaking:
+                    eventReceivers.Add(SPEventReceiverType.InheritanceBreaking);
+                    break;
+                case PolicyRules.InhibitInheritanceResetting:
+                    eventReceivers.Add(SPEventReceiverType.InheritanceResetting);
+                    break;
+                case PolicyRules.ScanItemSensitiveContentAdded:
+                    eventReceivers.Add(SPEventReceiverType.ItemAdded);
+                    break;
+                case PolicyRules.ScanItemSensitiveContentUpdated:
+                    eventReceivers.Add(SPEventReceiverType.ItemUpdated);
+                    break;
+            }
+        }
     }
 }
