@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using Belvovan.Core.Logic.CommonProcessing;
+using Belvovan.Core.Logic.Operations;
+using Belvovan.SPAccessCore;
+using Belvovan.SPObjects;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 
@@ -177,6 +181,48 @@ namespace galsaRio.Logic
                     eventReceivers.Add(SPEventReceiverType.ItemUpdated);
                     break;
             }
+        }
+
+        public static void Set2010ListPropertySettingss(IxcCPList list, ListPropertySettings ListPropertySettings)
+        {
+            ListPropertySettings.ValidationFormula = list.ValidationFormula;
+            ListPropertySettings.ValidationMessage = list.ValidationMessage;
+            ListPropertySettings.OfflineClientAvailable = !list.ExcludeFromOfflineClient;
+            ListPropertySettings.LaunchFormDialogs = !list.NavigateForFormsPages;
+            ListPropertySettings.EnableGridEditing = VersionCompatible.Get2010GridPropertySettings(list);
+        }
+
+        public static void Set2010FormDialogSettings(IxcCPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            list.NavigateForFormsPages = !ListPropertySettings.LaunchFormDialogs.Value;
+            op.WriteLogAndTaskAuditRecord(list, string.Format("Launch forms in a dialog on {0} list or document library: {1}", list.Title, ListPropertySettings.LaunchFormDialogs.Value));
+        }
+
+        public static void Set2010DataSheetEditSetting(IxcCPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            list.DisableGridEditing = !ListPropertySettings.EnableGridEditing.Value;
+            op.WriteLogAndTaskAuditRecord(list, string.Format("Datasheet editing on {0} list or document library: {1}", list.Title, ListPropertySettings.EnableGridEditing.Value));
+        }
+
+        public static void Set2010OfflineClientSettings(IxcCPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            list.ExcludeFromOfflineClient = !ListPropertySettings.OfflineClientAvailable.Value;
+            op.WriteLogAndTaskAuditRecord(list, string.Format("Offline client availability on {0} list or document library: {1}", list.Title, ListPropertySettings.OfflineClientAvailable.Value));
+        }
+
+        public static void Set2010ValidatnListProperties(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            VersionCompatible.Set2010ValidationListProperties((IxcCPList)new CPList(list), ListPropertySettings, op);
+        }
+
+        public static void Set2010ColumnDefaultLstProperties(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            VersionCompatible.Set2010ColumnDefaultListProperties((IxcCPList)new CPList(list), ListPropertySettings, op);
+        }
+
+        public static void Set2010EnterpriseKeywordSetting(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            VersionCompatible.Set2010EnterpriseKeywordsSetting((IxcCPList)new CPList(list), ListPropertySettings, op);
         }
     }
 }
