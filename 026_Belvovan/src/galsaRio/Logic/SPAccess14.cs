@@ -224,5 +224,28 @@ namespace galsaRio.Logic
         {
             VersionCompatible.Set2010EnterpriseKeywordsSetting((IxcCPList)new CPList(list), ListPropertySettings, op);
         }
+
+        // Gives each list item with permissions of its own back its parent's permissions; returns how many.
+        public static int RestoreInheritanceOfUniqueListItemss(PermissionsInheritanceOperation inheritanceOperation, SPList list)
+        {
+            int count = 0;
+            foreach (SPListItemInfo info in list.GetItemsWithUniquePermissions())
+            {
+                list.GetItemById(info.Id).ResetRoleInheritance();
+                count++;
+            }
+            return count;
+        }
+
+        public static int RestoreInheritanceOfUniqueListItemss(PermissionsInheritanceOperation inheritanceOperation, IxcCPList list)
+        {
+            int count = 0;
+            foreach (IxcCPListItem item in list.GetItemsWithUniquePermissions())
+            {
+                item.ResetRoleInheritance();
+                count++;
+            }
+            return count;
+        }
     }
 }
