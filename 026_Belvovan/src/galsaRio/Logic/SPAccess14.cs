@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
+using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 
@@ -246,6 +248,25 @@ namespace galsaRio.Logic
                 count++;
             }
             return count;
+        }
+
+        public static UserProfileManager GetProfileMgrInstance(SPSite site)
+        {
+            return new UserProfileManager(SPServiceContext.GetContext(site));
+        }
+
+        // Null when the site has no profile service; the reason goes to errors.
+        public static UserProfileManager GetProfileMgrInstance(SPSite site, List<string> errors)
+        {
+            try
+            {
+                return GetProfileMgrInstance(site);
+            }
+            catch (Exception ex)
+            {
+                errors.Add(ex.Message);
+                return null;
+            }
         }
     }
 }
