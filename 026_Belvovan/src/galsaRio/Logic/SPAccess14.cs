@@ -7,6 +7,7 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Workflow;
 
 namespace galsaRio.Logic
@@ -267,6 +268,41 @@ namespace galsaRio.Logic
                 errors.Add(ex.Message);
                 return null;
             }
+        }
+
+        public static bool SitesAreUsingSameTermmStore(string SourceSiteUrl, string TargetSiteUrl)
+        {
+            using (SPSite source = new SPSite(SourceSiteUrl))
+            using (SPSite target = new SPSite(TargetSiteUrl))
+            {
+                return new TaxonomySession(source).DefaultSiteCollectionTermStore.Id == new TaxonomySession(target).DefaultSiteCollectionTermStore.Id;
+            }
+        }
+
+        public static string GetTermLabell(object term)
+        {
+            return ((Term)term).Name;
+        }
+
+        // The term with the id, looked up in the term store of the current site.
+        public static object GetTermm(Guid termGuid)
+        {
+            return new TaxonomySession(SPContext.Current.Site).GetTerm(termGuid);
+        }
+
+        // Adds the ids of every term below the term, at any depth.
+        public static void GetAllChildrn(object term, List<string> children)
+        {
+            foreach (Term child in ((Term)term).Terms)
+            {
+                children.Add(child.Id.ToString());
+                GetAllChildrn(child, children);
+            }
+        }
+
+        public static void GetAllChildrn(Guid termGuid, List<string> children)
+        {
+            GetAllChildrn(GetTermm(termGuid), children);
         }
     }
 }
