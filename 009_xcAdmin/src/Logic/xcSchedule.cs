@@ -21,6 +21,7 @@ using Belvovan.Core.Logic.TaskWriter;
 using Belvovan.Core.OuterModel.CommonProcessing;
 using Belvovan.Core.OuterModel.Scheduling;
 using Belvovan.CPCommon;
+using CPCommon = Belvovan.CPCommon;
 using Belvovan.Datalayer;
 using Belvovan.Lib;
 using Belvovan.SPAccessAdmin;

@@ -207,5 +207,76 @@ namespace galsaRio.Logic
                 return max;
             return int.MaxValue;
         }
+
+        /// <summary>
+        /// The address of a product service (e.g. "NavigationService") on the farm with this id: the farm's
+        /// URL from the farm list, or this farm's inbound URL, then the layouts folder and Services/NAME.svc.
+        /// An empty name gives the Services/ folder.
+        /// </summary>
+        public static string GetWCFUrl(string farmGuid, string service)
+        {
+            xcFarm farm = FindFarm(farmGuid);
+            return GetWCFUrl(farm != null && !string.IsNullOrEmpty(farm.URL) ? farm : new xcFarm { URL = GetHomeFarmUrl() }, service);
+        }
+
+        public static string GetWCFUrl(xcFarm farm, string service)
+        {
+            return TrimSlashAtTheEnd(farm.URL) + FSLayoutsBelvovan() + "Services/" + (service == "" ? "" : service + ".svc");
+        }
+
+        /// <summary>A client of the service on the farm with this id; no timeout given means the navigation timeout.</summary>
+        public static Belvovan.Core.Logic.WCFClient GetWCFClient(string farmId, string service, bool async = false, string sessionId = "", TimeSpan timeout = default(TimeSpan))
+        {
+            return new Belvovan.Core.Logic.WCFClient(GetWCFUrl(farmId, service), async, sessionId, timeout == TimeSpan.Zero ? GetNavigationTimeOut() : timeout, FindFarm(farmId));
+        }
+
+        private static xcFarm FindFarm(string farmGuid)
+        {
+            Guid id;
+            xcFarm farm = null;
+            if (Guid.TryParse(farmGuid, out id))
+                SPAccessC.GetXcFarmList().TryGetValue(id, out farm);
+            return farm;
+        }
+
+        /// <summary>Whether the farm with this id uses claims; null when the farm is not in the farm list.</summary>
+        public static bool? IsFarmClaims(string farmGuid)
+        {
+            xcFarm farm = FindFarm(farmGuid);
+            return farm == null ? (bool?)null : farm.IsClaims;
+        }
+
+        public static Belvovan.Core.Logic.DataContract.FarmDataContract XCFarm2FarmDataContract(xcFarm farm)
+        {
+            return new Belvovan.Core.Logic.DataContract.FarmDataContract { FARMGUID = farm.FARMGUID, FARMNAME = farm.FARMNAME, URL = farm.URL, STAMP = farm.STAMP, CHANGEMANAGERURL = farm.CHANGEMANAGERURL };
+        }
+
+        public static string getWebTemplate(SPWeb web)
+        {
+            return Belvovan.Core.Logic.Operations.Support.CPExtentionsC.getWebTemplate(web);
+        }
+
+        public static string checkForOutboundEmailSettings(SPSite site)
+        {
+            return Belvovan.Core.Logic.Operations.Support.CPExtentionsC.checkForOutboundEmailSettings(site);
+        }
+
+        public static bool isInList(string s, List<string> list)
+        {
+            return list.Contains(s);
+        }
+
+        /// <summary>Whether the recycle bin is on in the web application of the site at this URL.</summary>
+        public static bool IsRecycleBinEnabled(string url)
+        {
+            using (SPSite site = new SPSite(url))
+                return site.WebApplication.RecycleBinEnabled;
+        }
+
+        public static bool IsRecycleBinEnabled(Guid webApplicationId, Guid siteId)
+        {
+            using (SPSite site = new SPSite(siteId))
+                return site.WebApplication.RecycleBinEnabled;
+        }
     }
 }
