@@ -278,5 +278,21 @@ namespace galsaRio.Logic
             using (SPSite site = new SPSite(siteId))
                 return site.WebApplication.RecycleBinEnabled;
         }
+
+        /// <summary>The ShowNoPermSPGroups setting: 0 leaves groups without permissions out; 0 when not set.</summary>
+        public static int GetShowNoPermsSPGroupsSetting()
+        {
+            int setting;
+            return int.TryParse(getAppSettings("ShowNoPermSPGroups"), out setting) ? setting : 0;
+        }
+
+        /// <summary>The user's groups, by upper-case name, each marked true (a member).</summary>
+        public static Dictionary<string, bool> getUsersGroups(string user)
+        {
+            Dictionary<string, bool> groups = new Dictionary<string, bool>();
+            foreach (string group in GetUserGroups(user, LoggingUtil.GeneralTraceSwitch, false))
+                groups[group.ToUpper()] = true;
+            return groups;
+        }
     }
 }
