@@ -294,5 +294,12 @@ namespace galsaRio.Logic
                 groups[group.ToUpper()] = true;
             return groups;
         }
+
+        /// <summary>Whether a claims login is a Windows one: a Windows user ("i:0#.w|") or group ("c:0+.w|") claim.</summary>
+        public static bool IsWindowsAuthenticationModeLoginName(string login)
+        {
+            string l = (login ?? "").ToLower();
+            return l.StartsWith("i:0#.w|") || l.StartsWith("c:0+.w|");
+        }
     }
 }
