@@ -301,5 +301,27 @@ namespace galsaRio.Logic
             string l = (login ?? "").ToLower();
             return l.StartsWith("i:0#.w|") || l.StartsWith("c:0+.w|");
         }
+
+        /// <summary>Renames a farm and sets its URL in the admin database's farm list.</summary>
+        public static void UpdateFarm(string farmGuid, string farmName, string url)
+        {
+            var dm = CommonC.OpenAdminConnection("xcAdmin");
+            try
+            {
+                dm.ExecuteSQLWParams("xcAdmin", "UPDATE xcFarm SET FARMNAME = @FARMNAME, URL = @URL WHERE FARMGUID = @FARMGUID",
+                    new Dictionary<string, object> { { "@FARMGUID", farmGuid }, { "@FARMNAME", farmName }, { "@URL", url } });
+            }
+            finally
+            {
+                dm.CloseConnectionIfExists("xcAdmin");
+            }
+        }
+
+        /// <summary>Whether the export file (BASENAME, or BASENAME.cmp when compressed) is in the folder.</summary>
+        public static bool ChekingFileExistance(string folder, string baseFileName)
+        {
+            string path = System.IO.Path.Combine(folder, baseFileName);
+            return System.IO.File.Exists(path) || System.IO.File.Exists(path + ".cmp");
+        }
     }
 }
