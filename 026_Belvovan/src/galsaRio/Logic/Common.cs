@@ -323,5 +323,29 @@ namespace galsaRio.Logic
             string path = System.IO.Path.Combine(folder, baseFileName);
             return System.IO.File.Exists(path) || System.IO.File.Exists(path + ".cmp");
         }
+
+        /// <summary>When this product's assembly file was created.</summary>
+        public static DateTime GetCPAssemblyDateCreation()
+        {
+            return System.IO.File.GetCreationTime(typeof(Common).Assembly.Location);
+        }
+
+        /// <summary>The nearest web above this one that has its own permissions; its site when none has.</summary>
+        public static object GetFirstUniqueParentWeb(object o)
+        {
+            SPWeb web = o as SPWeb;
+            for (SPWeb parent = web == null ? null : web.ParentWeb; parent != null; parent = parent.ParentWeb)
+                if (parent.HasUniqueRoleAssignments)
+                    return parent;
+            return web == null ? null : web.Site;
+        }
+
+        /// <summary>The directory object with this SID in the default directory; throws when it is not found there.</summary>
+        public static System.DirectoryServices.DirectoryEntry GetDirectoryEntry(string sid)
+        {
+            var de = new System.DirectoryServices.DirectoryEntry("LDAP://<SID=" + sid + ">");
+            de.RefreshCache();
+            return de;
+        }
     }
 }
