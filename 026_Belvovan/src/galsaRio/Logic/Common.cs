@@ -347,5 +347,33 @@ namespace galsaRio.Logic
             de.RefreshCache();
             return de;
         }
+
+        /// <summary>
+        /// The audit events an alert type stands for: the security kinds map to the SecGroup/SecRole events,
+        /// the others to the event of the same name; none for kinds the audit log has no event for.
+        /// </summary>
+        public static List<SPAuditEventType> GetAuditEventTypesFromAlertType(xcAlertType alertType)
+        {
+            List<SPAuditEventType> events = new List<SPAuditEventType>();
+            SPAuditEventType ev;
+            switch (alertType)
+            {
+                case xcAlertType.GroupAdd: events.Add(SPAuditEventType.SecGroupCreate); break;
+                case xcAlertType.GroupDelete: events.Add(SPAuditEventType.SecGroupDelete); break;
+                case xcAlertType.MemberAdd: events.Add(SPAuditEventType.SecGroupMemberAdd); break;
+                case xcAlertType.MemberDelete: events.Add(SPAuditEventType.SecGroupMemberDel); break;
+                case xcAlertType.NewPermLevel: events.Add(SPAuditEventType.SecRoleDefCreate); break;
+                case xcAlertType.PermLevelDelete: events.Add(SPAuditEventType.SecRoleDefDelete); break;
+                case xcAlertType.PermLevelChg: events.Add(SPAuditEventType.SecRoleDefModify); break;
+                case xcAlertType.UpdatePerm: events.Add(SPAuditEventType.SecRoleBindUpdate); break;
+                case xcAlertType.InhBroken: events.Add(SPAuditEventType.SecRoleBindBreakInherit); break;
+                case xcAlertType.InhRestored: events.Add(SPAuditEventType.SecRoleBindInherit); break;
+                default:
+                    if (Enum.TryParse(alertType.ToString(), out ev))
+                        events.Add(ev);
+                    break;
+            }
+            return events;
+        }
     }
 }
