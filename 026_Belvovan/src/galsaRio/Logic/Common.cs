@@ -375,5 +375,16 @@ namespace galsaRio.Logic
             }
             return events;
         }
+
+        /// <summary>The user and then its groups as an SQL list of quoted names: 'user','group1',...</summary>
+        public static string GetADList(string user, Dictionary<string, bool> groups)
+        {
+            return string.Join(",", new[] { user }.Concat(groups.Keys).Select(n => "'" + n.Replace("'", "''") + "'"));
+        }
+
+        public static string GetADList(string user)
+        {
+            return GetADList(user, getUsersGroups(user));
+        }
     }
 }
