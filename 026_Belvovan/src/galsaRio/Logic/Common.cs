@@ -386,5 +386,11 @@ namespace galsaRio.Logic
         {
             return GetADList(user, getUsersGroups(user));
         }
+
+        /// <summary>The user name without the claims/hosted user prefix.</summary>
+        public static string GetNormalizedUserName(string userName)
+        {
+            return GetNormalizedNameFromClaim(userName);
+        }
     }
 }
