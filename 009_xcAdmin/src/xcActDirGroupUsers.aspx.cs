@@ -102,7 +102,7 @@ namespace xcAdmin
 
                     // The claim prefix is stripped from the login so the prefix checks below
                     // compare the bare account name.
-                    string userlogin = CoreSPCompatible.DeClaimName(null, GetUser.Login);
+                    string userlogin = CoreSPCompatible.DeClaimName((Microsoft.SharePoint.SPWeb)null, GetUser.Login);
                     string userlogin_upper = userlogin.ToUpper();
                     //if this group GroupName is not configured for AD group details
                     //     We are using NT Authority and all authenticated users!

@@ -412,7 +412,7 @@ namespace xcAdmin
                 else
                 {
                     string userName = SPAccessC.GetUserName();
-                    userName = CoreSPCompatible.DeClaimName(null, userName);
+                    userName = CoreSPCompatible.DeClaimName((Microsoft.SharePoint.SPWeb)null, userName);
                     this.ddLogAsAnother.Items.Add(new RadComboBoxItem(userName));
 
                 }

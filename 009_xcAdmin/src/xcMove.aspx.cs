@@ -1122,7 +1122,7 @@ namespace xcAdmin
         protected void btnCancel_Click(object sender, EventArgs e)
         {
             string reportUrl = CoreCommon.FSLayoutsBelvovan() + "xcReportVwr.aspx";
-            myMaster.ToggleReport(reportUrl);
+            myMaster.ToggleReport(reportUrl, true);
             // clear variables
             lblDestinationURL.Text = "";
             InitialUI();

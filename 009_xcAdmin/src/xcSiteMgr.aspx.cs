@@ -326,14 +326,14 @@ namespace xcAdmin
                 List<string> unEscaped = new List<string>(sUsersArray.Count());
                 foreach (string user in sUsersArray)
                 {
-                    string unEscapedUser = SPAccess.CoreSPCompatible.DeClaimName(null, user);
+                    string unEscapedUser = SPAccess.CoreSPCompatible.DeClaimName((Microsoft.SharePoint.SPWeb)null, user);
                     unEscaped.Add(unEscapedUser);
                 }
                 sFlattenedUsers = String.Join(";", unEscaped.ToArray());
             }
             else
             {
-                sFlattenedUsers = SPAccess.CoreSPCompatible.DeClaimName(null, sUsers);
+                sFlattenedUsers = SPAccess.CoreSPCompatible.DeClaimName((Microsoft.SharePoint.SPWeb)null, sUsers);
             }
 
             string scriptName = "PeopleEditorScript_" + ctrlPeopleEditor.ID;

@@ -682,7 +682,7 @@ namespace Belvovan.Datalayer
             string sSQL = getSQL(fileName, sqlID, hshParm);
             return GetDataTable(dtName, connName, sSQL, hshParm);
         }
-        public DataTable GetDataTable(string dtName, string connName, string sSQL, Dictionary<string, object> hshParm)
+        public DataTable GetDataTable(string dtName, string connName, string sSQL, Dictionary<string, object> hshParm = null)
         {
             return GetDataTable(dtName, connName, sSQL, hshParm, false);
         }

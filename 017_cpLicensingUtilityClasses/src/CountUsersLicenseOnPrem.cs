@@ -180,7 +180,7 @@ namespace cpLicensing.UtilityClasses
         private string GetNormalizeLoginName(string login)
         {
             // Falls back to the raw login when no name is derived from the claim.
-            string tempName = CoreSPCompatible.GetNormalizedNameFromClaim(null, login);
+            string tempName = CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, login);
             if (tempName == null)
                 tempName = login;
             tempName = tempName.Trim().ToLower();

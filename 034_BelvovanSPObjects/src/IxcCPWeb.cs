@@ -104,7 +104,7 @@ namespace Belvovan.SPObjects
         /// <summary>
         /// Unlike FindUser, this takes a level as well as a login.
         /// </summary>
-        IxcCPUser EnsureUser(string loginName, SPLevel level);
+        IxcCPUser EnsureUser(string loginName, SPLevel level = SPLevel.NOTSET);
         /// <summary>
         /// Filters the templates by locale; the flag picks whether culture-specific templates are
         /// used.

@@ -47,7 +47,7 @@ namespace Belvovan.SPObjects
             /// </summary>
             void AddCPEntities(List<CPUserEntity> entities, bool bypassValidation, bool allowWildCards);
 
-            List<CPUserEntity> GetCPEntities(bool bypassValidation, bool allowWildCards);
+            List<CPUserEntity> GetCPEntities(bool bypassValidation = false, bool allowWildCards = false);
 
             String GetUsers(bool blnValidate);
 

@@ -90,5 +90,10 @@ namespace Telerik.Web.UI
         {
             return this.FirstOrDefault(i => match(i));
         }
+
+        public RadComboBoxItem FindItemByValue(string value, bool ignoreCase)
+        {
+            return this.FirstOrDefault(i => string.Equals(i.Value, value, ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture));
+        }
     }
 }

@@ -287,7 +287,7 @@ namespace xcAdmin.Logic
         /// selected. Other farms are probed only when check is true. Farms that fail the probe are
         /// left out.
         /// </summary>
-        public static List<RadComboBoxItem> GetFarms4DD(bool check)
+        public static List<RadComboBoxItem> GetFarms4DD(bool check = false)
         {
             List<RadComboBoxItem> Radlst = new List<RadComboBoxItem>();
             List<xcFarm> farms = new List<xcFarm>();
@@ -1462,7 +1462,7 @@ namespace xcAdmin.Logic
             
         }
 
-        public static void ShowMessage(Control control, string stitle, string smessage, UpdatePanel upd)
+        public static void ShowMessage(Control control, string stitle, string smessage, UpdatePanel upd = null)
         {
             MenuCommon.ShowMessage(control, stitle, smessage, upd, MsgImageType.Info);
         }

@@ -442,7 +442,7 @@ namespace xcAdmin.Logic
 				{
 					// A scheduled job is marked Running and given an audit row before any work
 					// starts. An exception before this point leaves nJobAuditId at 0.
-					CommonC.updateJobScheduleLimited(job.nScheduledJobId, nJobActive: 1, dtNextRun: job.dtNextRun, sScheduleStatus: "Running");
+					CommonC.updateJobScheduleLimited(job.nScheduledJobId, nActive: 1, dtNext: job.dtNextRun, sScheduleStatus: "Running");
 					nJobAuditId = CommonC.insertJobAudit(job.nScheduledJobId, sAuditJobStatus, job.TaskID, job.sJobScopeXml, job.sParmXml);
 				}
 

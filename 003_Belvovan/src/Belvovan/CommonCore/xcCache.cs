@@ -105,9 +105,9 @@ namespace Belvovan.CommonCore
 
         /// <summary>
         /// Get and Remove are two separate calls, so another thread can read the same item in
-        /// between. A missing key returns null.
+        /// between. A missing key returns null. Without blnRemove the item stays cached.
         /// </summary>
-        public static object getStoredCacheObject(string key, bool blnRemove)
+        public static object getStoredCacheObject(string key, bool blnRemove = false)
         {
             object cacheItem = System.Web.HttpRuntime.Cache.Get(key);
             if (blnRemove)

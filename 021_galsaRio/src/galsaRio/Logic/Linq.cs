@@ -40,7 +40,7 @@ namespace galsaRio.Logic
         /// Finds a farm by GUID, comparing both sides in upper case so the match ignores case.
         /// Returns null when no farm matches.
         /// </summary>
-        public static xcFarm GetFarm(string id, xcAdminDB ctx)
+        public static xcFarm GetFarm(string id, xcAdminDB ctx = null)
         {
             xcFarm myFarm = null;
 

@@ -158,12 +158,12 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// The object of the given type that SerializeObjectToXML wrote.
+        /// The object of the given type that SerializeObjectToXML wrote; skipDecoding leaves the en dash escapes as they are.
         /// </summary>
-        public static object DeserializeXMLToObject(string pXmlizedString, Type type)
+        public static object DeserializeXMLToObject(string pXmlizedString, Type type, bool skipDecoding = false)
         {
             XmlSerializer serializer = new XmlSerializer(type);
-            if (NeedsDecoding(pXmlizedString))
+            if (!skipDecoding && NeedsDecoding(pXmlizedString))
                 pXmlizedString = Decode(pXmlizedString);
             using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(StringToUTF8ByteArray(pXmlizedString)))
                 return serializer.Deserialize(memoryStream);

@@ -386,7 +386,7 @@ namespace galsaRio.Logic
         /// isDestination is set and otherwise against the source object. The connection is opened
         /// under elevated privileges and closed in finally, even when a write throws.
         /// </summary>
-        public static bool SetTaskDetail(string xmlObject, bool isDestination)
+        public static bool SetTaskDetail(string xmlObject, bool isDestination = false)
         {
             bool isError = false;
             using (var trv = new Traverse())

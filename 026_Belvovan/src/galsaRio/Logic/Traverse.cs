@@ -5358,7 +5358,7 @@ namespace galsaRio.Logic
         /// <param name="user">The user.</param>
         public static void AddSecurity2SQL(StringBuilder sb, bool isUserFarmAdmin, WebDataManager dbman, string user, bool isSiteReport)
         {
-            string changeUser = SPAccessCore.CoreSPCompatible.DeClaimName(null, user);
+            string changeUser = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, user);
 
             if (sb.ToString().IndexOf("@xcTopHierarchy") > 0)
             {

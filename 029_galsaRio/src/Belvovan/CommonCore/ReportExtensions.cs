@@ -179,7 +179,7 @@ namespace Belvovan.CommonCore
         /// Case-insensitive: only "true" in any casing gives true, anything else gives false. A
         /// null sValue throws.
         /// </summary>
-        public static bool GetBool(string sValue)
+        public static bool GetBool(this string sValue)
         {
             bool booRet = true;
             

@@ -1582,6 +1582,11 @@ namespace galsaRio.Logic
             return wi;
         }
 
+        public static List<string> GetUserGroups(string sUser, bool checkForError = false)
+        {
+            return GetUserGroups(sUser, NavigationSwitch, checkForError);
+        }
+
         /// <summary>
         /// Never returns null for an empty user: an empty or null name yields an empty list. When
         /// checkForError is set, a lookup failure adds the marker "CheckFoundErrorGettingGroups" so

@@ -50,7 +50,7 @@ namespace xcAdmin.Services
             CPCommonA.StoreConfigurationSettings();
         }
 
-        public static string InitializeAdminService(string strRequestURL, int timeout, string domain, string loginName, string password)
+        public static string InitializeAdminService(string strRequestURL, int timeout = -1, string domain = "", string loginName = "", string password = "")
         {
             return xcActionStd.rAction();
         }

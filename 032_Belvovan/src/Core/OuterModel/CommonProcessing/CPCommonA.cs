@@ -212,7 +212,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 
 
 		/// <summary>Supplies control with user-specific settings</summary>
-		public static void StoreConfigurationSettings(bool useFreshWeb)
+		public static void StoreConfigurationSettings(bool useFreshWeb = false)
 		{
             // Settings are stored only the first time; later calls leave existing settings
             // untouched.

@@ -1071,11 +1071,11 @@ namespace Belvovan.Core.Logic.Details
                         }
                         else
                         {
-                            string alt = SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim(null, BelvovanServiceAcct);
+                            string alt = SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, BelvovanServiceAcct);
                             // The claim is stripped when normalisation gives a non-empty name.
                             // This reassignment carries over to later web applications in the
                             // loop.
-                            BelvovanServiceAcct = string.IsNullOrEmpty(SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim(null, BelvovanServiceAcct)) ? BelvovanServiceAcct : alt;
+                            BelvovanServiceAcct = string.IsNullOrEmpty(SPAccessCore.CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, BelvovanServiceAcct)) ? BelvovanServiceAcct : alt;
 
                             SPContentDatabase runningDB = null;
                             if (BelvovanServiceAcct.Contains("\\"))
@@ -1171,7 +1171,7 @@ namespace Belvovan.Core.Logic.Details
 			{
 				//policyUser contains "i:0#.w" even for Classic. Need to remove that.
 				if (useADOnly)
-					userName = SPAccessCore.CoreSPCompatible.DeClaimName(null, userName);
+					userName = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, userName);
 				else
 				{
 					SPPrincipalInfo p = SPAccessCore.CoreSPCompatible.ResolveClaimsPrincipal(spWA, userName);

@@ -1874,7 +1874,7 @@ namespace Belvovan.Core.Logic.Operations
             if (trv.isDiscovery && calculateCPRights && (bIsUser || bIsGroup))
             {		        
 		        string sReturn = string.Empty;
-				sLogin = CoreSPCompatible.DeClaimName(null, user).ToLower();
+				sLogin = CoreSPCompatible.DeClaimName((SPWeb)null, user).ToLower();
 		        if (fIsUserFromList(CPAdmins.Keys, user))
                 {
                     CPAdmin = CPAdmins[sLogin];

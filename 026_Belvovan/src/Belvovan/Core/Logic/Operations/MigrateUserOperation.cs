@@ -304,8 +304,8 @@ namespace Belvovan.Core.Logic.Operations
             // mapping gets up to two migration attempts, one per name format.
             List<string[]> userlist = new List<string[]> { new string[]{source,target}, new string[]{string.Empty,string.Empty} };
 
-            string migrateSource = userlist[1][0] = CoreSPCompatible.GetNormalizedNameFromClaim(null, source);
-            string migrateTarget = userlist[1][1] = CoreSPCompatible.GetNormalizedNameFromClaim(null, target);
+            string migrateSource = userlist[1][0] = CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, source);
+            string migrateTarget = userlist[1][1] = CoreSPCompatible.GetNormalizedNameFromClaim((SPWeb)null, target);
 
             // An empty normalized name means the source was not already a claim. Its group SID is
             // tried first so that directory groups become group claims; otherwise the plain name

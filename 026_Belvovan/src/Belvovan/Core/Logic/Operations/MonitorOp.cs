@@ -793,7 +793,7 @@ namespace Belvovan.Core.Logic.Operations
         }
 
 
-        public static DataSet GetSiteHits(string guid, string RootType, string asOfDate, string asOfDateEnd, string upperLevel, List<galsaRio.Logic.PTTreeNode> selection, string sUser, bool isFromScheduler, string TaskID)
+        public static DataSet GetSiteHits(string guid, string RootType, string asOfDate, string asOfDateEnd, string upperLevel, List<galsaRio.Logic.PTTreeNode> selection, string sUser, bool isFromScheduler, string TaskID = null)
         {
             string targetTableName = "SITEACTIVITY";
             string isOffset = "false";

@@ -69,7 +69,7 @@ namespace Belvovan.Core.Logic.Operations
         /// <param name="TaskID">taskid</param>
         /// <returns>DataSet</returns>
         public static DataSet GetSiteStorage(string guid, string RootType, string asOfDate, string upperLevel, List<PTTreeNode> selection,
-            string sUser, bool isFromScheduler, string TaskID)
+            string sUser, bool isFromScheduler, string TaskID = null)
         {
             // Specify columns need to be processed {GetDataFromServer/ProcessDataToCache -> AssignColumn}
             string[] temColumns = { "WAPINIT", "SITE", "WEB", "SITEURL", "WEBGUID", "SITEGUID", "WEBURL", 
