@@ -293,7 +293,7 @@ namespace Belvovan.Datalayer
             OpenSQLConnection(name, connectionString);
         }
 
-        public bool GetConnection(string name, bool throwException)
+        public bool GetConnection(string name, bool throwException = false)
         {
             return GetSQLConnection(name, throwException) != null;
         }

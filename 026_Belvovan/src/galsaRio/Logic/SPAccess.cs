@@ -1013,7 +1013,7 @@ namespace galsaRio.Logic
         }
 
 
-        public static PTTreeNode GetSelectionNode(string type, string guid, string siteguid, object o)
+        public static PTTreeNode GetSelectionNode(string type, string guid, string siteguid = null, object o = null)
         {
             return SelectionCommon.GetNodeFromObject(type, guid, siteguid, o);
         }

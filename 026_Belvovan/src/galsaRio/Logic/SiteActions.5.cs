@@ -717,7 +717,7 @@ namespace galsaRio.Logic
             return folderPermsList;
         }
 
-        public static List<ListItemPermissions> GetListItemPermsCollection(string sourceURL, string listName, xcListItems[] listItems)
+        public static List<ListItemPermissions> GetListItemPermsCollection(string sourceURL, string listName, xcListItems[] listItems = null)
         {
             List<ListItemPermissions> listItemPerm = new List<ListItemPermissions>();
 

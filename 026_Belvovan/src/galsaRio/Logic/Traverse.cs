@@ -1692,7 +1692,7 @@ namespace galsaRio.Logic
         /// Reports and actions parse the auxiliary parameters and create the empty result table.
         /// Discovery creates the mirror tables it writes to, with today as the activity date.
         /// </summary>
-        public DataTable InitializeTraverse(string sOperationCode, string[] sAttributes, string[] sAuxilliary, OperationBase opBase)
+        public DataTable InitializeTraverse(string sOperationCode, string[] sAttributes = null, string[] sAuxilliary = null, OperationBase opBase = null)
         {
             DataTable dt = null;
 
@@ -5356,7 +5356,7 @@ namespace galsaRio.Logic
         /// <param name="isUserFarmAdmin">Whether the user is a farm administrator.</param>
         /// <param name="dbman">The dbman.</param>
         /// <param name="user">The user.</param>
-        public static void AddSecurity2SQL(StringBuilder sb, bool isUserFarmAdmin, WebDataManager dbman, string user, bool isSiteReport)
+        public static void AddSecurity2SQL(StringBuilder sb, bool isUserFarmAdmin, WebDataManager dbman, string user, bool isSiteReport = false)
         {
             string changeUser = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, user);
 

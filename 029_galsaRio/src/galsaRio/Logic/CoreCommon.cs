@@ -700,7 +700,7 @@ namespace galsaRio.Logic
         /// <summary>
         /// Sends email report attachment according to global settings
         /// </summary>
-        public static string sendMail(string sFrom, string sTo, string esubj, string etext, string sClient, string sFileName, byte[] bytes)
+        public static string sendMail(string sFrom, string sTo, string esubj, string etext, string sClient, string sFileName = null, byte[] bytes = null)
         {
             string sErrorMessage = "";
             MailMessage mailMessage = new MailMessage();

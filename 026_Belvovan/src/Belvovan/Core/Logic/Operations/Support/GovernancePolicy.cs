@@ -470,7 +470,7 @@ namespace Belvovan.Core.Logic.Operations.Support
             return strXML;
         }
 
-        public static Dictionary<string, string> GetPolicyRules(string user, string policyId, WebDataManager dbMan)
+        public static Dictionary<string, string> GetPolicyRules(string user, string policyId, WebDataManager dbMan = null)
         {
             Dictionary<string, string> policyRules = new Dictionary<string, string>();
             // A caller-supplied connection is used but never closed here; the caller owns it.
