@@ -39,7 +39,7 @@ namespace galsaRio.Logic
             return SPAccessC.GetDisplayName(o, bAddCount);
         }
 
-        public static string GetSiteCollectionNameAndLock(SPSite site, out CPLock locked, out string sLocked, bool bAddCount)
+        public static string GetSiteCollectionNameAndLock(SPSite site, out CPLock locked, out string sLocked, bool bAddCount = false)
         {
             return SPAccessC.GetSiteCollectionNameAndLock(site, out locked, out sLocked, bAddCount);
         }

@@ -649,7 +649,7 @@ namespace galsaRio.Logic
             string[] sAuxilliary,
             string guid, // can be site guid, web guid, etc. Depending on the value of <type>
             string type,
-            bool isCached) 
+            bool isCached = false) 
         {
             DataRow workRow;
             DataTable dt;

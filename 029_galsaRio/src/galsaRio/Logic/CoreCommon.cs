@@ -400,7 +400,7 @@ namespace galsaRio.Logic
             return css.ConnectionString;
         }
 
-        public static string getImagebyType(string sType)
+        public static string getImagebyType(string sType, System.Web.HttpContext context = null)
         {
             object oTreeImages = xcCache.getStoredCacheObject("TreeImages", false);
             if (oTreeImages == null)

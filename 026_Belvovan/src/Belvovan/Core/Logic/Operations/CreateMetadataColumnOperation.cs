@@ -1043,7 +1043,7 @@ namespace Belvovan.Core.Logic.Operations
                 string message = (SimulationMode ? "Simulation Mode: " : "") + "SetTaxonomyFromSourceCol exception: Ignoring listItem '" + str + "', Exception: '" + ex.Message + "'. '" + ex.Source + "'";
                 LoggingUtil.WriteTrace(TraceLevel.Error, message, CoreCommon.MetaDataSwitch, 312);
                 message = (SimulationMode ? "Simulation Mode: " : "") + "Ignoring listItem '" + str + "'. Error occurred trying to set taxonomy field in target. See log for more details.";
-                TaskWriter.WriteTaskDetail(trv.taskID, trv.DBManager, listItem, message, bErr: true);
+                TaskWriter.WriteTaskDetail(trv.taskID, trv.DBManager, listItem, message, isError: true);
             }
             // This is reached only after an exception or a non-text source column, and both of
             // those count as ignored.

@@ -39,7 +39,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// dbman argument is used first and the traverse's DBManager is the fallback, so at least
         /// one must yield a WebDataManager.
         /// </summary>
-        public void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType)
+        public void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType = null)
         {
             CPSecurableObject cpObj = o as CPSecurableObject;
             

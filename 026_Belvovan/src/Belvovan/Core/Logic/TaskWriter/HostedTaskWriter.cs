@@ -42,7 +42,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// dbman, trv and eventType are accepted only to match the interface; no database or audit
         /// entry is written here.
         /// </summary>
-        public void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType)
+        public void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType = null)
         {
             CPSecurableObject cpObj = o as CPSecurableObject;
             

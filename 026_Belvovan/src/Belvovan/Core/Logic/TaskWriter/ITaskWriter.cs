@@ -48,7 +48,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// <param name="isError">if set to <c>true</c> [is error].</param>
         /// <param name="trv">The WebPartTraverse object</param>
         /// <param name="eventType">The event type.</param>
-        void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType);
+        void WriteTaskDetail(string taskId, object dbman, object o, string taskMessage, bool isError, Traverse trv, object eventType = null);
 
         /// <summary>
         /// Write task info.
