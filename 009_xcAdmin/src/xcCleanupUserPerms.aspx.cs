@@ -16,6 +16,7 @@ using Telerik.Web.UI;
 using System.Drawing;
 using Belvovan.Lib;
 using Belvovan.CPCommon;
+using Belvovan.SPAccessCore;
 namespace xcAdmin
 {
     /// <summary>

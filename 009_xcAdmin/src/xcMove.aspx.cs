@@ -335,7 +335,7 @@ namespace xcAdmin
             {
                 if (!flagInitialLoad)
                 {
-                    List<PTTreeNode> nav = MenuCommon.GetSelection(Page);
+                    List<PTTreeNode> nav = MenuCommon.GetSelection(this);
                     if (nav == null)
                     {
                         nav = MenuCommon.GetSelectionFromCache(this, "N");
@@ -419,7 +419,7 @@ namespace xcAdmin
 
         protected void PopulateContentDBs()
         {
-            List<PTTreeNode> nav = MenuCommon.GetSelection(Page);
+            List<PTTreeNode> nav = MenuCommon.GetSelection(this);
             if (nav[0].type == "SITE")
             {
                 using (SPSite ste = new SPSite(nav[0].guid))
@@ -470,7 +470,7 @@ namespace xcAdmin
             Guid webAppGuid = Guid.Empty;
             String webAppDisplayName = "";
             String webAppUrl = "";
-            List<PTTreeNode> nav = MenuCommon.GetSelection(Page);
+            List<PTTreeNode> nav = MenuCommon.GetSelection(this);
             if (nav[0].type == "SITE")
             {
                 using (SPSite ste = new SPSite(nav[0].guid, SPAccessC.GetWorkingZone()))
@@ -690,7 +690,7 @@ namespace xcAdmin
 
         protected string GetCurrentContentDB()
         {
-            List<PTTreeNode> nav = MenuCommon.GetSelection(Page);
+            List<PTTreeNode> nav = MenuCommon.GetSelection(this);
             if (nav == null)
             {
                 nav = MenuCommon.GetSelectionFromCache(this, "N");

@@ -192,7 +192,7 @@ namespace Belvovan.Lib
         // This method to be called in Page Load to set all the Alert Properties
         public void SetAlertProperties(Control submitCtrl, string alertTitle,
             UpdatePanel updatePanel, AlertType alertType,
-             WebControl ctrlSetFocus, int windowWidth, int windowHeight)
+             WebControl ctrlSetFocus = null, int windowWidth = 0, int windowHeight = 0)
         {
             this.submitCtrl = submitCtrl;
             this.alertTitle = alertTitle;

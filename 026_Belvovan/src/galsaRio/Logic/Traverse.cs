@@ -899,7 +899,7 @@ namespace galsaRio.Logic
         /// </summary>
         private void StoreDSInCache()
         {
-            long maxAge = CoreCommon.CacheReportFor();
+            int maxAge = CoreCommon.CacheReportFor();
             if (IsWithinParallelProcess && selection != null && selection.Count > 0)
             {
                 xcCache.StoreCacheObject(dsEncloser.Copy(), "ParallelDataSet" + job.TaskID + selection[0].guid.ToString().ToLower(), maxAge);

@@ -621,7 +621,7 @@ namespace Belvovan.Core.Logic.Operations
 
             try
             {
-                LoggingUtil.WriteTrace((int)System.Diagnostics.TraceLevel.Verbose, "BuildWorkflows: list '" + Common.GetDisplayName(list, false) + "'; WorkflowAssociations count '" + (list.WorkflowAssociations == null ? "null" : list.WorkflowAssociations.Count.ToString()) + "';", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "BuildWorkflows: list '" + Common.GetDisplayName(list, false) + "'; WorkflowAssociations count '" + (list.WorkflowAssociations == null ? "null" : list.WorkflowAssociations.Count.ToString()) + "';", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                 // This check is repeated before each list so that no more rows are added once the
                 // limit plus one has been reached.
