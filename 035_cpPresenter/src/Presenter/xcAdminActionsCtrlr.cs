@@ -146,7 +146,7 @@ namespace cpPresenter.Presenter
                           {
                               // An operation leaves the list when GetTaskStatus reports it as done
                               // or its status is CANCEL.
-                              if (xcScheduleProto.GetTaskStatus(out WCFstatus, operation.FarmId, operation.TaskId, operation.SiteId) || WCFstatus == "CANCEL")
+                              if (xcScheduleProto.GetTaskStatus(ref WCFstatus, operation.FarmId, operation.TaskId, operation.SiteId) || WCFstatus == "CANCEL")
                               {
                                   cancelledOps.Add(operation);
                               }
@@ -195,7 +195,7 @@ namespace cpPresenter.Presenter
       }
       else
       {
-         IsTaskFinished = xcScheduleProto.GetTaskStatus(out WCFstatus, TaskID, monitor, RequestUrl);
+         IsTaskFinished = xcScheduleProto.GetTaskStatus(ref WCFstatus, TaskID, monitor, RequestUrl);
       }
      
       if (WCFstatus == "CANCEL")
@@ -372,13 +372,13 @@ namespace cpPresenter.Presenter
                   // took control over an existing operation.
                   if (RequestUrl != null)
                   {
-                      xcScheduleProto.GetTaskStatus(out WCFstatus, TaskID, monitor, RequestUrl);
+                      xcScheduleProto.GetTaskStatus(ref WCFstatus, TaskID, monitor, RequestUrl);
                   }
                   else
                   {
                       // Without an HTTP request there is no URL, so the status is queried by the
                       // local farm id instead.
-                      xcScheduleProto.GetTaskStatus(out WCFstatus, SPAccessC.GetFarmId().ToString(), TaskID, Guid.Empty);
+                      xcScheduleProto.GetTaskStatus(ref WCFstatus, SPAccessC.GetFarmId().ToString(), TaskID, Guid.Empty);
                   }
 
                   if (WCFstatus != "")

@@ -629,7 +629,7 @@ namespace galsaRio.Logic
             string sAxulliary,
             string guid,
             string type,
-            bool isCached
+            bool isCached = false
             )
         {
             string[] sAuxilliary = new string[] { sAxulliary };
