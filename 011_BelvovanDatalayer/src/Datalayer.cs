@@ -293,7 +293,7 @@ namespace Belvovan.Datalayer
             OpenSQLConnection(name, connectionString);
         }
 
-        public bool GetConnection(string name, bool throwException)
+        public bool GetConnection(string name, bool throwException = false)
         {
             return GetSQLConnection(name, throwException) != null;
         }
@@ -682,7 +682,7 @@ namespace Belvovan.Datalayer
             string sSQL = getSQL(fileName, sqlID, hshParm);
             return GetDataTable(dtName, connName, sSQL, hshParm);
         }
-        public DataTable GetDataTable(string dtName, string connName, string sSQL, Dictionary<string, object> hshParm)
+        public DataTable GetDataTable(string dtName, string connName, string sSQL, Dictionary<string, object> hshParm = null)
         {
             return GetDataTable(dtName, connName, sSQL, hshParm, false);
         }

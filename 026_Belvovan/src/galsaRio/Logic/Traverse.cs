@@ -629,7 +629,7 @@ namespace galsaRio.Logic
             string sAxulliary,
             string guid,
             string type,
-            bool isCached
+            bool isCached = false
             )
         {
             string[] sAuxilliary = new string[] { sAxulliary };
@@ -649,7 +649,7 @@ namespace galsaRio.Logic
             string[] sAuxilliary,
             string guid, // can be site guid, web guid, etc. Depending on the value of <type>
             string type,
-            bool isCached) 
+            bool isCached = false) 
         {
             DataRow workRow;
             DataTable dt;
@@ -899,7 +899,7 @@ namespace galsaRio.Logic
         /// </summary>
         private void StoreDSInCache()
         {
-            long maxAge = CoreCommon.CacheReportFor();
+            int maxAge = CoreCommon.CacheReportFor();
             if (IsWithinParallelProcess && selection != null && selection.Count > 0)
             {
                 xcCache.StoreCacheObject(dsEncloser.Copy(), "ParallelDataSet" + job.TaskID + selection[0].guid.ToString().ToLower(), maxAge);
@@ -1692,7 +1692,7 @@ namespace galsaRio.Logic
         /// Reports and actions parse the auxiliary parameters and create the empty result table.
         /// Discovery creates the mirror tables it writes to, with today as the activity date.
         /// </summary>
-        public DataTable InitializeTraverse(string sOperationCode, string[] sAttributes, string[] sAuxilliary, OperationBase opBase)
+        public DataTable InitializeTraverse(string sOperationCode, string[] sAttributes = null, string[] sAuxilliary = null, OperationBase opBase = null)
         {
             DataTable dt = null;
 
@@ -5356,9 +5356,9 @@ namespace galsaRio.Logic
         /// <param name="isUserFarmAdmin">Whether the user is a farm administrator.</param>
         /// <param name="dbman">The dbman.</param>
         /// <param name="user">The user.</param>
-        public static void AddSecurity2SQL(StringBuilder sb, bool isUserFarmAdmin, WebDataManager dbman, string user, bool isSiteReport)
+        public static void AddSecurity2SQL(StringBuilder sb, bool isUserFarmAdmin, WebDataManager dbman, string user, bool isSiteReport = false)
         {
-            string changeUser = SPAccessCore.CoreSPCompatible.DeClaimName(null, user);
+            string changeUser = SPAccessCore.CoreSPCompatible.DeClaimName((SPWeb)null, user);
 
             if (sb.ToString().IndexOf("@xcTopHierarchy") > 0)
             {

@@ -400,7 +400,7 @@ namespace galsaRio.Logic
             return css.ConnectionString;
         }
 
-        public static string getImagebyType(string sType)
+        public static string getImagebyType(string sType, System.Web.HttpContext context = null)
         {
             object oTreeImages = xcCache.getStoredCacheObject("TreeImages", false);
             if (oTreeImages == null)
@@ -700,7 +700,7 @@ namespace galsaRio.Logic
         /// <summary>
         /// Sends email report attachment according to global settings
         /// </summary>
-        public static string sendMail(string sFrom, string sTo, string esubj, string etext, string sClient, string sFileName, byte[] bytes)
+        public static string sendMail(string sFrom, string sTo, string esubj, string etext, string sClient, string sFileName = null, byte[] bytes = null)
         {
             string sErrorMessage = "";
             MailMessage mailMessage = new MailMessage();
@@ -1580,6 +1580,11 @@ namespace galsaRio.Logic
                 wi = getWindowsIdentity(sUser); 
 
             return wi;
+        }
+
+        public static List<string> GetUserGroups(string sUser, bool checkForError = false)
+        {
+            return GetUserGroups(sUser, NavigationSwitch, checkForError);
         }
 
         /// <summary>
