@@ -1,7 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: the older entry point to the
-// administration of the local farm.
-// Stand-in for Microsoft.SharePoint.Administration.SPGlobalAdmin: farm-wide administration object;
-// AdminFormDigest is the request digest for posts to Central Administration.
+// administration of the local farm; AdminFormDigest is the request digest for posts to Central Administration.
 using System;
 
 namespace Microsoft.SharePoint.Administration

@@ -3,8 +3,6 @@
 // collections then list it.
 using System;
 using Microsoft.SharePoint.Utilities;
-// Stand-in for Microsoft.SharePoint.SPAlert: an alert a user set on a list or item (changes are mailed to the user).
-using System;
 
 namespace Microsoft.SharePoint
 {
