@@ -6,7 +6,9 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
 using Belvovan.CPCommon;
+using Belvovan.SPAccessAdmin;
 using Belvovan.SPAccessCore;
+using Belvovan.Lib;
 using Belvovan.SPObjects;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -47,11 +49,6 @@ namespace galsaRio.Logic
         public static string GetSiteCollectionNameAndLock(IxcCPSite site, out CPLock locked, out string sLocked, bool bAddCount)
         {
             return SPAccessC.GetSiteCollectionNameAndLock(site, out locked, out sLocked, bAddCount);
-        }
-
-        public static SPBasePermissions GetCPUserPermission()
-        {
-            return SPAccessC.GetCPUserPermission();
         }
 
         public static SPUrlZone getWorkingZone(bool isDiscovery)
@@ -131,22 +128,6 @@ namespace galsaRio.Logic
                     LoggingUtil.WriteTrace(TraceLevel.Warning, "Invalid guid '" + part.Trim() + "' in " + description, LoggingUtil.GeneralTraceSwitch);
             }
             return guids;
-        }
-
-        /// <summary>
-        /// The product's version: the assembly version, or its file version when asked.
-        /// </summary>
-        public static Version GetCPCurrentVersion(bool useFileVersion)
-        {
-            Assembly asm = typeof(Common).Assembly;
-            if (useFileVersion)
-            {
-                string fileVersion = FileVersionInfo.GetVersionInfo(asm.Location).FileVersion;
-                Version v;
-                if (!string.IsNullOrEmpty(fileVersion) && Version.TryParse(fileVersion, out v))
-                    return v;
-            }
-            return asm.GetName().Version;
         }
 
         /// <summary>
@@ -391,6 +372,566 @@ namespace galsaRio.Logic
         public static string GetNormalizedUserName(string userName)
         {
             return GetNormalizedNameFromClaim(userName);
+        }
+    
+
+        /// <summary>
+        /// The users a setting excludes from the reports: EXCLUDEDUSERS for activity, ExcludedUsersAudit
+        /// for audit; a comma or semicolon separated list, each name de-claimed, lower case and trimmed.
+        /// </summary>
+        public static List<string> GetExcludedUsers(UsersToExclude which)
+        {
+            string setting = getAppSettings(which == UsersToExclude.Audit ? "ExcludedUsersAudit" : "EXCLUDEDUSERS");
+            List<string> users = new List<string>();
+            if (string.IsNullOrEmpty(setting))
+                return users;
+            foreach (string part in setting.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string user = CoreSPCompatible.DeClaimName(part.Trim()).ToLower().Trim();
+                if (user != "" && !users.Contains(user))
+                    users.Add(user);
+            }
+            return users;
+        }
+
+        /// <summary>
+        /// The group and its incremental copies (NAME_1, NAME_2, ... that are created once a group is full)
+        /// among the site groups of the site at url; empty when the group itself is not there.
+        /// </summary>
+        public static List<string> GetIncrementalSPGroupsByName(string url, string groupName)
+        {
+            List<string> groups = new List<string>();
+            if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(groupName))
+                return groups;
+            string name = groupName.Trim();
+            xcSecurity.RunWithElevatedPrivileges(() =>
+            {
+                using (SPSite site = new SPSite(url))
+                {
+                    List<string> all = new List<string>();
+                    foreach (SPGroup group in site.RootWeb.SiteGroups)
+                        all.Add(group.Name);
+                    if (!all.Any(g => string.Equals(g, name, StringComparison.OrdinalIgnoreCase)))
+                        return;
+                    groups.Add(all.First(g => string.Equals(g, name, StringComparison.OrdinalIgnoreCase)));
+                    groups.AddRange(all.Where(g => IsIncrementalGroupOf(g, name)));
+                }
+            });
+            return groups;
+        }
+
+        private static bool IsIncrementalGroupOf(string group, string baseName)
+        {
+            int n;
+            return group.Length > baseName.Length + 1 && group.StartsWith(baseName + "_", StringComparison.OrdinalIgnoreCase)
+                && int.TryParse(group.Substring(baseName.Length + 1), out n);
+        }
+
+        /// <summary>The names of the site groups of the web at url; removeIncrementalGroups leaves out the NAME_N copies of a group.</summary>
+        public static List<string> GetSPGroups(string url, bool removeIncrementalGroups)
+        {
+            List<string> groups = new List<string>();
+            xcSecurity.RunWithElevatedPrivileges(() =>
+            {
+                using (SPSite site = new SPSite(url))
+                using (SPWeb web = site.OpenWeb())
+                {
+                    foreach (SPGroup group in web.SiteGroups)
+                        groups.Add(group.Name);
+                }
+            });
+            if (removeIncrementalGroups)
+                groups = groups.Where(g => !groups.Any(b => b != g && IsIncrementalGroupOf(g, b))).ToList();
+            return groups;
+        }
+
+        /// <summary>
+        /// The name of the owners group of the site collection at url: the group that holds Full Control
+        /// on its root web; empty when there is none.
+        /// </summary>
+        public static string GetSiteCollectionOwnersGroup(string url)
+        {
+            string owners = "";
+            xcSecurity.RunWithElevatedPrivileges(() =>
+            {
+                using (SPSite site = new SPSite(url))
+                    owners = GetSiteCollectionOwnerGroupByWeb(site.RootWeb);
+            });
+            return owners;
+        }
+
+        /// <summary>The name of the group that holds Full Control on the web; empty when there is none.</summary>
+        public static string GetSiteCollectionOwnerGroupByWeb(SPWeb web)
+        {
+            foreach (SPRoleAssignment assignment in web.RoleAssignments)
+            {
+                SPGroup group = assignment.Member as SPGroup;
+                if (group != null && assignment.RoleDefinitionBindings.Any(rd => rd.Type == SPRoleType.Administrator))
+                    return group.Name;
+            }
+            return "";
+        }
+
+        /// <summary>The group that holds Full Control on the web; null when there is none.</summary>
+        public static IxcCPGroup GetSiteCollectionOwnerGroupByWeb(IxcCPWeb web)
+        {
+            IxcSecurableObject securable = web as IxcSecurableObject;
+            if (securable == null)
+                return null;
+            foreach (IxcRoleAssignment assignment in securable.RoleAssignments)
+            {
+                IxcCPGroup group = assignment.Member as IxcCPGroup;
+                if (group != null && assignment.RoleDefinitionBindings.Any(rd => rd.Type == SPRoleType.Administrator))
+                    return group;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The users the permission level is given to on the web: the users assigned it directly and,
+        /// when expandGroups, the users of the groups assigned it; each user once.
+        /// </summary>
+        public static List<SPUser> GetMembersWithPermissionLevel(SPWeb web, string permissionLevel, bool expandGroups)
+        {
+            List<SPUser> users = new List<SPUser>();
+            foreach (SPRoleAssignment assignment in web.RoleAssignments)
+            {
+                if (!assignment.RoleDefinitionBindings.Any(rd => string.Equals(rd.Name, permissionLevel, StringComparison.OrdinalIgnoreCase)))
+                    continue;
+                SPUser user = assignment.Member as SPUser;
+                SPGroup group = assignment.Member as SPGroup;
+                if (user != null)
+                    users.Add(user);
+                else if (group != null && expandGroups)
+                    foreach (SPUser member in group.Users)
+                        users.Add(member);
+            }
+            return users.GroupBy(u => u.LoginName.ToLower()).Select(g => g.First()).ToList();
+        }
+
+        public static List<IxcCPUser> GetMembersWithPermissionLevel(IxcCPWeb web, string permissionLevel, bool expandGroups)
+        {
+            List<IxcCPUser> users = new List<IxcCPUser>();
+            IxcSecurableObject securable = web as IxcSecurableObject;
+            if (securable == null)
+                return users;
+            foreach (IxcRoleAssignment assignment in securable.RoleAssignments)
+            {
+                if (!assignment.RoleDefinitionBindings.Any(rd => string.Equals(rd.Name, permissionLevel, StringComparison.OrdinalIgnoreCase)))
+                    continue;
+                IxcCPUser user = assignment.Member as IxcCPUser;
+                IxcCPGroup group = assignment.Member as IxcCPGroup;
+                if (user != null)
+                    users.Add(user);
+                else if (group != null && expandGroups)
+                    users.AddRange(group.Users);
+            }
+            return users.GroupBy(u => (u.Login ?? "").ToLower()).Select(g => g.First()).ToList();
+        }
+
+        /// <summary>
+        /// The users given access to the product's configuration site: those assigned a permission level on
+        /// its root web and the users of the groups assigned one; de-claimed and in lower case.
+        /// </summary>
+        public static List<string> GetCPUsersFromConfigSite()
+        {
+            List<string> users = new List<string>();
+            xcSecurity.RunWithElevatedPrivileges(() =>
+            {
+                SPWeb web = SPAccessC.GetCPConfigurationRootSite();
+                foreach (SPRoleAssignment assignment in web.RoleAssignments)
+                {
+                    SPGroup group = assignment.Member as SPGroup;
+                    IEnumerable<SPUser> members = group != null ? group.Users.Cast<SPUser>() : new[] { assignment.Member as SPUser };
+                    foreach (SPUser user in members.Where(u => u != null))
+                    {
+                        string login = CoreSPCompatible.DeClaimName(user.LoginName).ToLower();
+                        if (!users.Contains(login))
+                            users.Add(login);
+                    }
+                }
+            });
+            return users;
+        }
+
+        /// <summary>The groups of the web's site, those without permissions on it too.</summary>
+        public static List<SPGroup> GetGroupsIncludingNoPerms(SPWeb web)
+        {
+            return web.SiteGroups.Cast<SPGroup>().ToList();
+        }
+
+        /// <summary>Whether the user holds the permission (an SPBasePermissions name) on the web at url.</summary>
+        public static bool DoesUserHavePermissionsOnCPSite(string user, string url, string permission)
+        {
+            SPBasePermissions perm = (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), permission, true);
+            bool has = false;
+            xcSecurity.RunWithElevatedPrivileges(() =>
+            {
+                using (SPSite site = new SPSite(url))
+                using (SPWeb web = site.OpenWeb())
+                    has = web.DoesUserHavePermissions(user, perm);
+            });
+            return has;
+        }
+
+        /// <summary>The site collection again, opened in the given zone.</summary>
+        public static IxcCPSite GetSPSite(IxcCPSite site, SPUrlZone zone)
+        {
+            return Belvovan.SPAccessAdmin.SPAccessA.GetSite(site.ID, zone);
+        }
+
+        /// <summary>The membership provider of a forms claims login ("i:0#.f|provider|user"); empty for other logins.</summary>
+        public static string GetFBAProviderName(string login)
+        {
+            string[] parts = (login ?? "").Split('|');
+            if (parts.Length >= 3 && parts[0].EndsWith(".f", StringComparison.OrdinalIgnoreCase))
+                return parts[1];
+            return "";
+        }
+
+        /// <summary>Whether a zone of the site's web application authenticates through the membership provider.</summary>
+        public static bool ValidateFBAProvider(SPSite site, string providerName)
+        {
+            if (string.IsNullOrEmpty(providerName))
+                return false;
+            foreach (SPUrlZone zone in Enum.GetValues(typeof(SPUrlZone)))
+            {
+                Microsoft.SharePoint.Administration.SPIisSettings settings;
+                if (!site.WebApplication.IisSettings.TryGetValue(zone, out settings) || settings == null)
+                    continue;
+                if (settings.ClaimsAuthenticationProviders.OfType<SPFormsAuthenticationProvider>()
+                        .Any(p => string.Equals(p.MembershipProvider, providerName, StringComparison.OrdinalIgnoreCase)))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Whether a selected node lies in a web application that authenticates users by a provider other than Windows.</summary>
+        public static bool DoesSelectionIncludeCustomAuthentication(List<PTTreeNode> selection)
+        {
+            if (selection == null)
+                return false;
+            foreach (Guid wapId in selection.Where(nd => nd.FARMGUID == Guid.Empty || SPAccessC.IsHomeFarm(nd.FARMGUID)).Select(nd => nd.WAPGUID).Distinct())
+            {
+                SPWebApplication wap = SPWebService.ContentService.WebApplications[wapId];
+                if (wap == null)
+                    continue;
+                foreach (Microsoft.SharePoint.Administration.SPIisSettings settings in wap.IisSettings.Values)
+                    if (settings != null && settings.ClaimsAuthenticationProviders.Any(p => !(p is SPWindowsAuthenticationProvider)))
+                        return true;
+            }
+            return false;
+        }
+
+        /// <summary>The custom properties of the web (its own property bag, not SharePoint's vti_ entries) as "key=value; " pairs.</summary>
+        public static string GetCustomPropertiesRow(SPWeb web)
+        {
+            List<string> props = new List<string>();
+            foreach (System.Collections.DictionaryEntry entry in web.AllProperties)
+            {
+                string key = xc2string(entry.Key);
+                if (key.StartsWith("vti_", StringComparison.OrdinalIgnoreCase) || key.StartsWith("_"))
+                    continue;
+                props.Add(key + "=" + xc2string(entry.Value));
+            }
+            props.Sort(StringComparer.OrdinalIgnoreCase);
+            return string.Join("; ", props);
+        }
+
+        /// <summary>
+        /// Whether the users (";" separated) may be worked on in this farm: none of them is of a trusted
+        /// domain the setting ExcludedTrustedDomains leaves out. Each one that is, is written to the task.
+        /// </summary>
+        public static bool AreUsersValidToWorkOnThisFarm(string users, xcJobDataContract job, Belvovan.Core.Logic.TaskWriter.ITaskWriter taskWriter = null)
+        {
+            List<string> excluded = GetExcludedTrustedDomains();
+            bool valid = true;
+            foreach (string user in (users ?? "").Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string login = CoreSPCompatible.DeClaimName(user.Trim());
+                int idx = login.IndexOf('\\');
+                if (idx <= 0 || !IsExcludedTrustedDomain(login.Substring(0, idx).ToUpper(), ref excluded))
+                    continue;
+                valid = false;
+                string msg = string.Format("User {0} is of a domain excluded from this farm (ExcludedTrustedDomains)", login);
+                LoggingUtil.WriteTrace(TraceLevel.Warning, msg, LoggingUtil.GeneralTraceSwitch);
+                if (taskWriter != null && job != null)
+                    taskWriter.WriteTaskDetail(job.TaskID, null, msg, true);
+            }
+            return valid;
+        }
+
+        /// <summary>Removes a farm from the farm list; withData removes what was discovered of it too.</summary>
+        public static void DeleteFarm(string farmGuid, bool withData)
+        {
+            var dm = CommonC.OpenAdminConnection("xcAdmin");
+            try
+            {
+                Dictionary<string, object> parms = new Dictionary<string, object> { { "@FARMGUID", farmGuid } };
+                if (withData)
+                {
+                    foreach (string table in new[] { "xcTopHierarchy", "USERRIGHTS", "WAPRIGHTS", "xcDiscoverySiteWork" })
+                        dm.ExecuteSQLWParams("xcAdmin", "DELETE FROM " + table + " WHERE FARMGUID = @FARMGUID", parms);
+                }
+                dm.ExecuteSQLWParams("xcAdmin", "DELETE FROM xcFarm WHERE FARMGUID = @FARMGUID", parms);
+            }
+            finally
+            {
+                dm.CloseConnectionIfExists("xcAdmin");
+            }
+            Belvovan.CommonCore.xcCache.getStoredCacheObject("FARMLISTCACHEKEY", true);
+        }
+
+        /// <summary>A usage record of a scheduled job.</summary>
+        public static void PhoneHomeInfo(xcJobDataContract job, CPUserValues cpuv)
+        {
+            PhoneHome(job.sJobCode, job.sJobName, cpuv != null && cpuv.isUserBusinessAdministrator, true, null);
+        }
+
+        /// <summary>
+        /// The values of a task detail row (statement INSERT_TASK_DETAIL) for the object the message is
+        /// about: its farm, web application, site and web, its name as the subject, and the message.
+        /// </summary>
+        public static Dictionary<string, object> GetTaskDetailParams(string taskId, object o, string taskMessage, bool isError)
+        {
+            Dictionary<string, object> parms = new Dictionary<string, object>
+            {
+                { "@TaskId", taskId }, { "@FARMGUID", SPAccessC.GetFarmId().ToString() },
+                { "@WAPGUID", Guid.Empty.ToString() }, { "@WAPNAME", "" },
+                { "@SITEGUID", Guid.Empty.ToString() }, { "@SITENAME", "" }, { "@SITEURL", "" },
+                { "@WEBGUID", Guid.Empty.ToString() }, { "@WEBNAME", "" }, { "@WEBURL", "" },
+                { "@Subject", "" }, { "@Operation", LimitDataString(taskMessage ?? "", 4000) }, { "@IsError", isError ? 1 : 0 }
+            };
+            SPWeb web = o as SPWeb;
+            SPSite site = o as SPSite;
+            SPList list = o as SPList;
+            SPListItem item = o as SPListItem;
+            if (item != null)
+                list = item.ParentList;
+            if (list != null)
+                web = list.ParentWeb;
+            if (web != null)
+                site = web.Site;
+            if (site != null)
+            {
+                parms["@WAPGUID"] = site.WebApplication.Id.ToString();
+                parms["@WAPNAME"] = site.WebApplication.Name;
+                parms["@SITEGUID"] = site.ID.ToString();
+                parms["@SITENAME"] = site.RootWeb.Title;
+                parms["@SITEURL"] = site.Url;
+            }
+            if (web != null)
+            {
+                parms["@WEBGUID"] = web.ID.ToString();
+                parms["@WEBNAME"] = web.Title;
+                parms["@WEBURL"] = web.Url;
+            }
+            if (o != null && (site != null || o is SPPrincipal || o is SPWebApplication))
+                parms["@Subject"] = item != null ? xc2string(item.Name) : SPAccessC.GetDisplayName(o, false);
+            return parms;
+        }
+
+        /// <summary>Writes the task's summary row (table xcTaskLog) on a connection of its own.</summary>
+        public static void SetTaskInfo(string taskId, string xmlinfo, string userName, string type)
+        {
+            WebDataManager dm = CommonC.OpenAdminConnection("TASKLOG");
+            try
+            {
+                SetTaskInfo(taskId, xmlinfo, userName, dm, type);
+            }
+            finally
+            {
+                dm.CloseConnectionIfExists("TASKLOG");
+            }
+        }
+
+        /// <summary>Writes the task's summary row (table xcTaskLog) through the data manager's TASKLOG connection.</summary>
+        public static void SetTaskInfo(string taskId, string xmlinfo, string userName, WebDataManager dbman, string type)
+        {
+            if (dbman == null)
+            {
+                SetTaskInfo(taskId, xmlinfo, userName, type);
+                return;
+            }
+            if (!dbman.GetConnection("TASKLOG", false))
+                CommonC.OpenAdminConnection("TASKLOG", dbman);
+            dbman.ExecuteSQLWParams("TASKLOG", "INSERT INTO xcTaskLog (FARMGUID, TaskId, UserId, TaskType, Info) VALUES (@FARMGUID, @TASKID, @USERID, @TYPE, @INFO)",
+                new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId().ToString() }, { "@TASKID", taskId }, { "@USERID", userName }, { "@TYPE", type }, { "@INFO", xmlinfo } }, false);
+        }
+
+        /// <summary>The summary row of a task that ran on a selection only (a partial discovery): its info is the selection.</summary>
+        public static void SetTaskInfoSelectionOnly(Traverse trv, string userName, string type)
+        {
+            string info = "<Selection>" + Belvovan.Core.Logic.Selection.SelectionCommon.SerializeSelection(trv.selection) + "</Selection>";
+            Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskInfo(trv.taskID, info, userName, type, trv);
+        }
+    
+
+        /// <summary>
+        /// The alert kinds with their display names (the audit event's resource name, else the kind's
+        /// own name); withAll gives every kind, not only those an audit event maps to.
+        /// </summary>
+        public static Dictionary<xcAlertType, string> GetFriendlyNamesForAlertTypes(bool withAll)
+        {
+            Dictionary<xcAlertType, string> names = new Dictionary<xcAlertType, string>();
+            foreach (KeyValuePair<string, xcAlertType> entry in AlertTypesToAuditEventTypesMap)
+            {
+                if (!names.ContainsKey(entry.Value))
+                    names[entry.Value] = Belvovan.CommonCore.xcAdminResources.ResourceManager.GetString(entry.Key) ?? entry.Value.ToString();
+            }
+            if (withAll)
+            {
+                foreach (xcAlertType type in Enum.GetValues(typeof(xcAlertType)))
+                    if (!names.ContainsKey(type))
+                        names[type] = Belvovan.CommonCore.xcAdminResources.ResourceManager.GetString(type.ToString()) ?? type.ToString();
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// The audit alert kinds this installation allows, from the AuditAlertRestrictions setting (the
+        /// serialized AuditAlertRestrictions); null when the setting is not there.
+        /// </summary>
+        public static void GetAuditAlertRestrictions(out AuditAlertRestrictions restrictions)
+        {
+            restrictions = null;
+            string xml = getAppSettings("AuditAlertRestrictions");
+            if (!string.IsNullOrEmpty(xml))
+                restrictions = (AuditAlertRestrictions)DeserializeXMLToObject(xml, typeof(AuditAlertRestrictions));
+        }
+
+        /// <summary>
+        /// The login and name of the user with this id in the site's user information table of its
+        /// content database (a deleted user stays there); empty when it cannot be read.
+        /// </summary>
+        public static KeyValuePair<string, string> GetUserInfoFronDB(SPSite site, int userId)
+        {
+            KeyValuePair<string, string> info = new KeyValuePair<string, string>();
+            try
+            {
+                using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(site.ContentDatabase.DatabaseConnectionString))
+                using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT tp_Login, tp_Title FROM UserInfo WHERE tp_SiteID = @SiteId AND tp_ID = @UserId", conn))
+                {
+                    cmd.Parameters.AddWithValue("@SiteId", site.ID);
+                    cmd.Parameters.AddWithValue("@UserId", userId);
+                    conn.Open();
+                    using (System.Data.SqlClient.SqlDataReader dr = cmd.ExecuteReader())
+                        if (dr.Read())
+                            info = new KeyValuePair<string, string>(xc2string(dr["tp_Login"]), xc2string(dr["tp_Title"]));
+                }
+            }
+            catch (Exception e)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Warning, "User " + userId + " not read from the content database: " + e.Message, LoggingUtil.GeneralTraceSwitch);
+            }
+            return info;
+        }
+
+        /// <summary>
+        /// The links of the dashboard: the Link elements (URL, under the product's layouts folder, and
+        /// Description, "_NAME" for a resource) of App_Data/DashboardLinks.xml; none when it is not there.
+        /// </summary>
+        public static List<DashboardData> GetLinks()
+        {
+            List<DashboardData> links = new List<DashboardData>();
+            string path = System.IO.Path.Combine(GetAppDataPath(), "DashboardLinks.xml");
+            if (!System.IO.File.Exists(path))
+                return links;
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(path);
+            foreach (System.Xml.XmlElement link in doc.GetElementsByTagName("Link"))
+                links.Add(new DashboardData { URL = link.GetAttribute("URL"), Description = link.GetAttribute("Description") });
+            return links;
+        }
+
+        /// <summary>
+        /// The documents a compliance scan found sensitive in the node's scope (farm, site, web and list
+        /// when given) and scanned in the period, with their severity.
+        /// </summary>
+        public static List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument> GetSensitiveDocuments(PTTreeNode node, Guid farmGuid, Guid siteGuid, Guid webGuid, Guid listGuid, DateTime startDate, DateTime endDate)
+        {
+            var docs = new List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument>();
+            string sql = "SELECT d.SITEGUID, d.WEBGUID, d.LISTGUID, d.ListItemNo, d.FileName, d.Url, r.SeverityLevel, r.cpPiiRuleId, r.INSERTED "
+                + "FROM cpDocPii d, cpDocPiiReturn r WHERE r.cpDocPiiID = d.cpDocPiiID AND d.FARMGUID = @FARMGUID AND r.INSERTED >= @STARTDATE AND r.INSERTED < @ENDDATE";
+            Dictionary<string, object> parms = new Dictionary<string, object> { { "@FARMGUID", farmGuid }, { "@STARTDATE", startDate }, { "@ENDDATE", endDate } };
+            if (siteGuid != Guid.Empty) { sql += " AND d.SITEGUID = @SITEGUID"; parms["@SITEGUID"] = siteGuid; }
+            if (webGuid != Guid.Empty && node.type != "SITE") { sql += " AND d.WEBGUID = @WEBGUID"; parms["@WEBGUID"] = webGuid; }
+            if (listGuid != Guid.Empty) { sql += " AND d.LISTGUID = @LISTGUID"; parms["@LISTGUID"] = listGuid; }
+            WebDataManager dm = CommonC.OpenAdminConnection("TASKLOG");
+            try
+            {
+                CPSqlDataReaderHolder(dm, sql, parms, dr =>
+                {
+                    Belvovan.Core.Logic.SensitiveActivity.Entities.SeverityLevel level;
+                    Enum.TryParse(xc2string(dr["SeverityLevel"]), true, out level);
+                    docs.Add(new Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument
+                    {
+                        SiteGuid = new Guid(xc2string(dr["SITEGUID"])), WebGuid = new Guid(xc2string(dr["WEBGUID"])), ListGuid = new Guid(xc2string(dr["LISTGUID"])),
+                        DocId = xc2Int(dr["ListItemNo"]), Name = xc2string(dr["FileName"]), URL = xc2string(dr["Url"]),
+                        ListURL = RemoveLastURLPart(xc2string(dr["Url"])), Profile = xc2string(dr["cpPiiRuleId"]),
+                        ScanDate = Convert.ToDateTime(dr["INSERTED"]), SeverityLevel = level
+                    });
+                });
+            }
+            finally
+            {
+                dm.CloseConnectionIfExists("TASKLOG");
+            }
+            return docs;
+        }
+
+        private static void CPSqlDataReaderHolder(WebDataManager dm, string sql, Dictionary<string, object> parms, Action<Belvovan.Datalayer.CPSqlDataReader> row)
+        {
+            Belvovan.Datalayer.CPSqlDataReader dr = dm.GetDatareaderWParms("TASKLOG", sql, parms);
+            try
+            {
+                while (dr.Read())
+                    row(dr);
+            }
+            finally
+            {
+                dr.Close();
+            }
+        }
+
+        /// <summary>
+        /// What was done to the sensitive documents of the node's scope (of the list when given) in the
+        /// period, read from the site's audit log: each entry on a document with its user and severity.
+        /// </summary>
+        public static List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveAuditActivity> GetSensitiveActivities(PTTreeNode node, Guid listGuid, DateTime startDate, DateTime endDate, List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument> documents)
+        {
+            var activities = new List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveAuditActivity>();
+            var docs = (documents ?? new List<Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument>()).Where(d =>
+                (node.SITEGUID == Guid.Empty || d.SiteGuid == node.SITEGUID)
+                && (node.type == "SITE" || node.WEBGUID == Guid.Empty || d.WebGuid == node.WEBGUID)
+                && (listGuid == Guid.Empty || d.ListGuid == listGuid)).ToList();
+            foreach (var bySite in docs.GroupBy(d => d.SiteGuid))
+            {
+                xcSecurity.RunWithElevatedPrivileges(() =>
+                {
+                    using (SPSite site = new SPSite(bySite.Key))
+                    {
+                        SPAuditQuery query = new SPAuditQuery(site);
+                        query.SetRangeStart(startDate);
+                        query.SetRangeEnd(endDate);
+                        foreach (SPAuditEntry entry in site.Audit.GetEntries(query))
+                        {
+                            string location = (entry.DocLocation ?? "").TrimStart('/');
+                            var doc = bySite.FirstOrDefault(d => location != "" && d.URL.TrimEnd('/').EndsWith(location, StringComparison.OrdinalIgnoreCase));
+                            if (doc == null)
+                                continue;
+                            string user = "";
+                            try { user = site.RootWeb.SiteUsers.GetByID(entry.UserId).LoginName; } catch { user = entry.UserId.ToString(); }
+                            activities.Add(new Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveAuditActivity
+                            {
+                                SiteGuid = doc.SiteGuid, WebGuid = doc.WebGuid, ListGuid = doc.ListGuid, ListURL = doc.ListURL, DocName = doc.Name,
+                                DocId = doc.DocId, ActivityType = entry.Event.ToString(), UserName = user, SeverityLevel = doc.SeverityLevel, ActivityDate = entry.Occurred
+                            });
+                        }
+                    }
+                });
+            }
+            return activities;
         }
     }
 }

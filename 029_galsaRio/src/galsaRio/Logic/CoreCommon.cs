@@ -1960,5 +1960,84 @@ namespace galsaRio.Logic
 
             return sPath;
         }
+    
+
+        /// <summary>The base address of the MVC pages (area UI) in the product's layouts folder.</summary>
+        public static string MVCUI
+        {
+            get { return FSLayoutsBelvovan() + "UI"; }
+        }
+
+        /// <summary>
+        /// Shows the message in an alert window of the given size when the page loads; the message is
+        /// escaped for the script unless isEncoded.
+        /// </summary>
+        public static void Alert(System.Web.UI.Page page, string message, bool isEncoded, int width, int height)
+        {
+            string text = isEncoded ? message : HttpUtility.JavaScriptStringEncode(message);
+            string script = "radalert('" + text + "'," + width + "," + height + ",'ControlPoint');";
+            System.Web.UI.ScriptManager.RegisterStartupScript(page, page.GetType(), "CPAlert" + Math.Abs(script.GetHashCode()), script, true);
+        }
+
+        /// <summary>The password as a read-only SecureString.</summary>
+        public static SecureString GetSecureString(string password)
+        {
+            SecureString secure = new SecureString();
+            foreach (char c in password ?? "")
+                secure.AppendChar(c);
+            secure.MakeReadOnly();
+            return secure;
+        }
+
+        /// <summary>The base permission that lets a user see a site under a security override (CPUserValues.permission, else ManageWeb).</summary>
+        public static Microsoft.SharePoint.SPBasePermissions GetCPUserPermission()
+        {
+            Microsoft.SharePoint.SPBasePermissions p;
+            if (Enum.TryParse(CPUserValues.permission, out p))
+                return p;
+            return Microsoft.SharePoint.SPBasePermissions.ManageWeb;
+        }
+
+        /// <summary>
+        /// The product's version: the assembly version, or its file version when asked.
+        /// </summary>
+        public static Version GetCPCurrentVersion(bool useFileVersion)
+        {
+            Assembly asm = typeof(CoreCommon).Assembly;
+            if (useFileVersion)
+            {
+                string fileVersion = FileVersionInfo.GetVersionInfo(asm.Location).FileVersion;
+                Version v;
+                if (!string.IsNullOrEmpty(fileVersion) && Version.TryParse(fileVersion, out v))
+                    return v;
+            }
+            return asm.GetName().Version;
+        }
+
+        /// <summary>The web's template as NAME#configuration with its title (see CPExtentionsC.getWebTemplate).</summary>
+        public static string GetWebTemplate(Microsoft.SharePoint.SPWeb web)
+        {
+            return Belvovan.Core.Logic.Operations.Support.CPExtentionsC.getWebTemplate(web);
+        }
+
+        /// <summary>
+        /// Sends a usage record (feature, what it counts, whether the user is a business administrator,
+        /// extra values) when usage reporting was started; does nothing otherwise.
+        /// </summary>
+        public static void PhoneHomeInfo(string feature, string description, string user, Dictionary<string, string> info = null)
+        {
+            string login = user ?? "";
+            CPUserValues uv = xcCache.getStoredCacheObject("CPUserValues" + login.Substring(login.LastIndexOf('|') + 1), false) as CPUserValues;
+            PhoneHome(feature, description, uv != null && uv.isUserBusinessAdministrator, false, info);
+        }
+
+        protected static void PhoneHome(string feature, string description, bool isBA, bool isScheduled, Dictionary<string, string> info)
+        {
+            if (ControlPoint.ThirdPartyWrapper.TelemetryPreemptive.paClient == null)
+                return;
+            Dictionary<string, string> ext = info == null ? new Dictionary<string, string>() : new Dictionary<string, string>(info);
+            ext["Description"] = description ?? "";
+            ControlPoint.ThirdPartyWrapper.TelemetryPreemptive.FeatureTick(feature, isBA.ToString(), isScheduled.ToString(), true, ext);
+        }
     }
 }

@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
+using Belvovan.AdminBridge.Logic.Data;
 using Belvovan.SPAccessCore;
+using Belvovan.SPObjects;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Selection
@@ -93,6 +97,222 @@ namespace Belvovan.Core.Logic.Selection
             if (types == null || selection == null)
                 return false;
             return selection.Any(nd => types.Contains(nd.type));
+        }
+    
+
+        /// <summary>
+        /// The nodes of the selection the operation may run on: none of a level the operation leaves
+        /// out (levelexclude), only home farm nodes for an operation that is not multi-farm (NOMF), and
+        /// none the operation's exclusions rule out. An unknown operation keeps the whole selection.
+        /// </summary>
+        public static List<PTTreeNode> FilterSelection4Operation(List<PTTreeNode> selection, string jobCode)
+        {
+            if (selection == null)
+                return new List<PTTreeNode>();
+            CPOperation oper = ProtoActions.GetOperation(jobCode);
+            if (oper == null)
+                return new List<PTTreeNode>(selection);
+            return selection.Where(nd => nd != null
+                && !oper.HasLevelExclusion(nd.type)
+                && (!oper.HasExclusion("NOMF") || nd.FARMGUID == Guid.Empty || SPAccessC.IsHomeFarm(nd.FARMGUID))
+                && ProceedWithAction(nd, oper)).ToList();
+        }
+
+        /// <summary>Whether the operation's exclusions let it run on the node for the current user.</summary>
+        public static bool ProceedWithAction(PTTreeNode nd, CPOperation oper)
+        {
+            if (oper == null || oper.Exclusions.Count == 0)
+                return true;
+            PTAction action = new PTAction(oper.Name, oper.Action, oper.Page, "", nd == null ? "" : nd.type, oper.ActionType, oper.Exclusions.ToArray());
+            return action.ProceedWithAction(nd, SPAccessC.GetCPUserValues(SPAccessC.GetUserName()), SPAccessC.GetWorkingCPZone(false));
+        }
+
+        /// <summary>
+        /// The node of the object of that type: FARM, WAP, SITE, WEB by their guid; LIST and LIB in the
+        /// web of that guid, the list being o (the list, its id or its title). Null when it is not found.
+        /// </summary>
+        public static PTTreeNode GetNodeFromObject(string type, string guid, string siteguid = null, object o = null)
+        {
+            try
+            {
+                switch (type)
+                {
+                    case "FARM":
+                        return CreateNodeFromObject(SPFarm.Local, false);
+                    case "WAP":
+                        SPWebApplication wap = o as SPWebApplication ?? SPWebService.ContentService.WebApplications[new Guid(guid)];
+                        return wap == null ? null : CreateNodeFromObject(wap, false);
+                    case "SITE":
+                        if (o is SPSite)
+                            return CreateNodeFromObject(o, false);
+                        using (SPSite site = new SPSite(new Guid(guid)))
+                            return CreateNodeFromObject(site, false);
+                    case "WEB":
+                        if (o is SPWeb)
+                            return CreateNodeFromObject(o, false);
+                        using (SPSite site = new SPSite(new Guid(siteguid)))
+                        using (SPWeb web = site.OpenWeb(new Guid(guid)))
+                            return CreateNodeFromObject(web, false);
+                    case "LIST":
+                    case "LIB":
+                        if (o is SPList)
+                            return CreateNodeFromObject(o, false);
+                        using (SPSite site = new SPSite(new Guid(siteguid)))
+                        using (SPWeb web = site.OpenWeb(new Guid(guid)))
+                        {
+                            SPList list = o is Guid ? web.Lists[(Guid)o] : web.Lists.TryGetList(CoreCommon.xc2string(o));
+                            return list == null ? null : CreateNodeFromObject(list, false);
+                        }
+                }
+            }
+            catch (Exception e)
+            {
+                CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("No {0} node for {1}: {2}", type, guid, e.Message), CPCommon.LoggingUtil.GeneralTraceSwitch);
+            }
+            return null;
+        }
+
+        public static new PTTreeNode GetCPNodeFromObject(string type, string guid, string siteguid, object o)
+        {
+            return GetNodeFromObject(type, guid, siteguid, o);
+        }
+
+        /// <summary>
+        /// The node of a farm, web application, site collection, web or list, with the guids and names of
+        /// the levels above it; allChildren marks the node as standing for everything below it too.
+        /// </summary>
+        public static PTTreeNode CreateNodeFromObject(object o, bool allChildren)
+        {
+            string type;
+            Guid guid;
+            string url;
+            object auxOf = o;
+            SPList list = o as SPList;
+            if (o is SPFarm) { type = "FARM"; guid = ((SPFarm)o).Id; url = ""; }
+            else if (o is SPWebApplication) { type = "WAP"; guid = ((SPWebApplication)o).Id; url = ((SPWebApplication)o).GetResponseUri(SPUrlZone.Default).ToString(); }
+            else if (o is SPSite) { type = "SITE"; guid = ((SPSite)o).ID; url = ((SPSite)o).Url; }
+            else if (o is SPWeb) { type = "WEB"; guid = ((SPWeb)o).ID; url = ((SPWeb)o).Url; }
+            else if (list != null)
+            {
+                type = list.BaseType == SPBaseType.DocumentLibrary ? "LIB" : "LIST";
+                guid = list.ID;
+                url = list.ParentWeb.Site.MakeFullUrl(list.DefaultViewUrl);
+                auxOf = list.ParentWeb;
+            }
+            else if (o is IxcCPSite) { type = "SITE"; guid = ((IxcCPSite)o).ID; url = ((IxcCPSite)o).Url; }
+            else if (o is IxcCPWeb) { type = "WEB"; guid = ((IxcCPWeb)o).ID; url = ((IxcCPWeb)o).Url; }
+            else
+                throw new ArgumentException("No selection node for a " + (o == null ? "null" : o.GetType().Name));
+
+            Dictionary<string, string> aux = NavAccess.populateAuxRes(auxOf);
+            populateFarmNameInAux(aux);
+            PTTreeNode nd = new PTTreeNode(guid, type, SPAccessC.GetDisplayName(o, false), url, aux);
+            nd.AllChildren = allChildren;
+            return nd;
+        }
+
+        /// <summary>The job's scope as a selection of one node, the web (and what is below it when includeChildren).</summary>
+        public static string CreateOneWebSelection(xcJobDataContract job, object web, bool includeChildren)
+        {
+            return SerializeSelection(new List<PTTreeNode> { CreateNodeFromObject(web, includeChildren) });
+        }
+
+        /// <summary>
+        /// Gives the node the farm, web application, site and web guids of the web it lies in, and their
+        /// names and tool tips when addNames; entries the node has of its own stay.
+        /// </summary>
+        public static void AddTopAttribites(PTTreeNode nd, IxcCPWeb web, bool addNames = true)
+        {
+            foreach (KeyValuePair<string, string> entry in ProtoActions.populateAuxRes(web))
+            {
+                if (entry.Key.EndsWith("GUID") || addNames)
+                    nd.auxRsc[entry.Key] = entry.Value;
+            }
+        }
+
+        /// <summary>The farm's name in the aux entries: the name the farm list gives the farm, when it has one.</summary>
+        public static void populateFarmNameInAux(Dictionary<string, string> dict)
+        {
+            string id;
+            Guid farmId;
+            if (dict == null || !dict.TryGetValue("FARMGUID", out id) || !Guid.TryParse(id, out farmId))
+                return;
+            xcFarm farm;
+            if (SPAccessC.GetXcFarmList().TryGetValue(farmId, out farm) && !string.IsNullOrEmpty(farm.FARMNAME))
+                dict["FARMNAME"] = farm.FARMNAME.Replace("@", "&atsign;").Replace(",", "&comma;");
+        }
+
+        /// <summary>
+        /// The smallest container holding both nodes: one of them when it holds the other, else the site,
+        /// web application or farm they share (the first node's farm when they share none).
+        /// </summary>
+        public static PTTreeNode CalculateCommonScope(PTTreeNode nd, PTTreeNode ndSel)
+        {
+            if (ndSel.isNodeAChildOf(nd))
+                return nd;
+            if (nd.isNodeAChildOf(ndSel) && ndSel.IsContainer())
+                return ndSel;
+            string farm = nd.FARMGUID.ToString();
+            if (nd.FARMGUID == ndSel.FARMGUID && nd.WAPGUID == ndSel.WAPGUID && nd.SITEGUID == ndSel.SITEGUID && nd.SITEGUID != Guid.Empty)
+                return GetSelectionNodeMF(farm, "SITE", nd.SITEGUID.ToString(), nd.SITEGUID.ToString(), null) ?? nd;
+            if (nd.FARMGUID == ndSel.FARMGUID && nd.WAPGUID == ndSel.WAPGUID && nd.WAPGUID != Guid.Empty)
+                return GetSelectionNodeMF(farm, "WAP", nd.WAPGUID.ToString(), null, null) ?? nd;
+            return GetSelectionNodeMF(farm, "FARM", farm, null, null) ?? nd;
+        }
+
+        /// <summary>
+        /// The site collections of the selection, each once: the node's own site for a site or anything
+        /// below it, every site of the web application or farm for those.
+        /// </summary>
+        public static new List<PTTreeNode> GetCollectionsFromSelection(List<PTTreeNode> selection, string user, System.Web.HttpContext context, bool isAction)
+        {
+            List<PTTreeNode> collections = new List<PTTreeNode>();
+            if (selection == null)
+                return collections;
+            foreach (PTTreeNode nd in selection)
+            {
+                if (nd.type == "FARM" || nd.type == "WAP")
+                {
+                    foreach (SPWebApplication wap in SPWebService.ContentService.WebApplications)
+                    {
+                        if (nd.type == "WAP" && wap.Id != nd.guid)
+                            continue;
+                        foreach (SPSite site in wap.Sites)
+                            if (!collections.Any(c => c.guid == site.ID))
+                                collections.Add(CreateNodeFromObject(site, true));
+                    }
+                }
+                else if (nd.type == "SITE")
+                {
+                    if (!collections.Any(c => c.guid == nd.guid))
+                        collections.Add(nd);
+                }
+                else if (nd.SITEGUID != Guid.Empty && !collections.Any(c => c.guid == nd.SITEGUID))
+                {
+                    PTTreeNode site = GetNodeFromObject("SITE", nd.SITEGUID.ToString());
+                    if (site != null)
+                        collections.Add(site);
+                }
+            }
+            return collections;
+        }
+    
+
+        /// <summary>
+        /// The index of the node in the selection, -1 when it is not there; withContainers also finds a
+        /// selected node that holds it, withContained a selected node it holds.
+        /// </summary>
+        public static int IsNodeInSelection(List<PTTreeNode> selection, PTTreeNode node, bool withContainers, bool withContained)
+        {
+            if (selection == null || node == null)
+                return -1;
+            for (int i = 0; i < selection.Count; i++)
+            {
+                PTTreeNode nd = selection[i];
+                if (nd.isEqual(node) || (withContainers && node.isNodeAChildOf(nd)) || (withContained && nd.isNodeAChildOf(node)))
+                    return i;
+            }
+            return -1;
         }
     }
 }
