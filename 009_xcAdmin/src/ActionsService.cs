@@ -356,7 +356,7 @@ namespace xcAdmin
             Guid taskId = Guid.NewGuid();
             string sLocalFarmUrl = HttpContext.Current.Request.Url.ToString();
             sLocalFarmUrl = sLocalFarmUrl.Substring(0, sLocalFarmUrl.LastIndexOf('/'));
-            xcActionSvc actionSvc = Actions.InitializeAdminService(sLocalFarmUrl, -1); 
+            xcAdminService.xcActionSvc actionSvc = Actions.InitializeAdminService(sLocalFarmUrl, -1); 
             actionSvc.Timeout = discoveryProperties.Timeout;
             actionSvc.FullDiscovery(taskId.ToString());
             message = (HttpContext.Current != null && HttpContext.Current.Cache["PowerShellMessage"] != null) ? HttpContext.Current.Cache["PowerShellMessage"].ToString() : string.Empty;

@@ -165,7 +165,7 @@ namespace xcAdmin
             get
             {
                 return
-                     Bridge.DetailsA.GetUserValues(SPAccessC.GetUserName()).isUserBusinessAdministrator;
+                     AdminBridge.DetailsA.GetUserValues(SPAccessC.GetUserName()).isUserBusinessAdministrator;
             }
         }
 

@@ -110,7 +110,7 @@ namespace xcAdmin
         public List<PTTreeNode> getSelection() { 
             // The stored value is cast directly; anything other than a node list under this key
             // would throw here.
-            List<PTTreeNode> nodeSelection = (List<PTTreeNode>)((xcPage)Page).Properties[Presenter.SelectionCtrlr.NodeSelection];
+            List<PTTreeNode> nodeSelection = (List<PTTreeNode>)((xcPage)Page).Properties[cpPresenter.Presenter.SelectionCtrlr.NodeSelection];
             if (nodeSelection == null)
                 nodeSelection = new List<PTTreeNode>();
             return nodeSelection;

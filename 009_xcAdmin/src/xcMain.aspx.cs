@@ -825,7 +825,7 @@ namespace xcAdmin
             }
             else if (string.IsNullOrEmpty(sContent))
             {
-                sContent = xcAdmin.Resources.Help.InitScreen;
+                sContent = global::Resources.Help.InitScreen;
             }
             return sContent;
         }

@@ -16,6 +16,7 @@ using galsaRio.Logic;
 using Belvovan.CommonCore;
 using Belvovan.CPCommon;
 using Belvovan.SPAccessAdmin;
+using Bridge = Belvovan.AdminBridge.Logic.Bridge;
 
 namespace xcAdmin.Helper
 {

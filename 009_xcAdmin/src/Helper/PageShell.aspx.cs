@@ -11,6 +11,7 @@ using galsaRio.Logic;
 using xcAdmin;
 using Belvovan.AdminBridge.Logic;
 using Belvovan.SPAccessCore;
+using Bridge = Belvovan.AdminBridge.Logic.Bridge;
 
 namespace xcAdmin.Helper
 {
