@@ -426,9 +426,9 @@ namespace xcAdmin
                     GrpSelection.TreeBuilder.QuickSearch.SetMode("USERMGMNTGROUP");
                     GrpSelection.TreeBuilder.QuickSearch.chkExpand.Visible = false;
 
-                    GrpSelection.TreeBuilder.QuickSearch.TopFarm = MenuCommon.GetFarm(this);
-                    GrpSelection.TreeBuilder.QuickSearch.TopType = MenuCommon.GetRootType(this);
-                    GrpSelection.TreeBuilder.QuickSearch.TopGuid = MenuCommon.GetGuid(this);
+                    GrpSelection.TreeBuilder.QuickSearch.TopFarm = Actions.GetFarm(this);
+                    GrpSelection.TreeBuilder.QuickSearch.TopType = Actions.GetRootType(this);
+                    GrpSelection.TreeBuilder.QuickSearch.TopGuid = Actions.GetGuid(this);
                     GrpSelection.TreeBuilder.QuickSearch.trv.allowMixedTypes = false;
                     GrpSelection.NodeSelectionName = "NODESELECTION15";
                     GrpSelection.CommonScopeName = "COMMONSCOPE15";
@@ -453,7 +453,7 @@ namespace xcAdmin
 
                         if (data.GrpSelectionXml != null)
                         {
-                            GrpSelection.SelectionList = MenuCommon.DeserializeSelection(data.GrpSelectionXml);
+                            GrpSelection.SelectionList = xcSchedule.DeserializeSelection(data.GrpSelectionXml);
                         }
 
                     }
@@ -706,7 +706,7 @@ namespace xcAdmin
 
             string parmsXML = CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData));
             myMaster.jobSchedule.parmXML = parmsXML;
-            myMaster.jobSchedule.selectionXML = MenuCommon.SerializeSelection(myMaster.getSelection());
+            myMaster.jobSchedule.selectionXML = xcSchedule.SerializeSelection(myMaster.getSelection());
             e.isGood = true;
 
 
@@ -1098,9 +1098,9 @@ namespace xcAdmin
             }
 
             //limit QuickSearch to the site URL
-            if (MenuCommon.GetRootType(this) == "SITE")
+            if (Actions.GetRootType(this) == "SITE")
             {
-                string sURL = SPDataAccess.GetNameByGuid(MenuCommon.GetRootType(this), MenuCommon.GetGuid(this), "");
+                string sURL = SPDataAccess.GetNameByGuid(Actions.GetRootType(this), Actions.GetGuid(this), "");
                 int startpos = sURL.LastIndexOf(")");
                 int endpos = sURL.LastIndexOf("(");
                 string URL = "";
@@ -1139,12 +1139,12 @@ namespace xcAdmin
 
         private string GetRootType()
         {
-            return MenuCommon.GetRootType(this);
+            return Actions.GetRootType(this);
         }
 
         private string GetGuid()
         {
-            return MenuCommon.GetGuid(this);
+            return Actions.GetGuid(this);
         }
         #region Public methods: IUserMgrView
 

@@ -1000,6 +1000,11 @@ namespace Belvovan.Datalayer
             LoggingUtil.WriteTrace(TraceLevel.Info, DataSwitch.DisplayName + " :" + sMsg, DataSwitch);
         }
         #endregion
+
+        /// <summary>
+        /// Name of the connection the task log (xcTaskLog, xcTaskDetail) is written through.
+        /// </summary>
+        public const string strConnectionTaskLog = "TASKLOG";
     }
     #endregion
 
