@@ -14,7 +14,7 @@ namespace xcAdmin
         protected void Page_Load(object sender, EventArgs e)
         {
             // Encodes the query title before it is shown. A missing parameter gives a null input.
-            Label1.Text =  Encoder.HtmlEncode(Request.QueryString["title"]) ;
+            Label1.Text =  Microsoft.Security.Application.Encoder.HtmlEncode(Request.QueryString["title"]) ;
         }
     }
 }

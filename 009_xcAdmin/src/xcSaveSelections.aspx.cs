@@ -338,7 +338,7 @@ namespace xcAdmin
                 // attached under its root.
                 foreach (PTTreeNode selection in selectionList)
                 {
-                    List<PTTreeNode> children = CommonProcessing.SelectionCommonA.GetNode4Picker(SaveSelectionTree.trvTB.CPURL, selection);
+                    List<PTTreeNode> children = ARX.CommonProcessing.SelectionCommonA.GetNode4Picker(SaveSelectionTree.trvTB.CPURL, selection);
                     Logic.MenuCommon.AddNode(selection, SaveSelectionTree.trResult, SaveSelectionTree.trvTB, children);
                 }
             }

@@ -28,7 +28,7 @@ namespace Telerik.Web.UI
         public RenderMode RenderMode { get; set; }
         public RadDateInput DateInput { get { return dateInput; } }
         public bool EnableTyping { get; set; } = true;
-        public string FocusedDate { get; set; }
+        public DateTime FocusedDate { get; set; }
 
         public event SelectedDateChangedEventHandler SelectedDateChanged;
 

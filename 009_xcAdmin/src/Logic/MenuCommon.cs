@@ -618,7 +618,7 @@ namespace xcAdmin.Logic
                 }
                 else if (!blnOpenInANewWindow && isSPACTION && node != null && !SPAccessC.IsHomeFarm(node.FARMGUID))
                 {
-                    Core.Logic.DataContract.FarmPropertiesDataContract farmDc = galsaRio.Logic.ProtoActions.GetFarmProperties(node.FARMGUID.ToString());
+                    Belvovan.Core.Logic.DataContract.FarmPropertiesDataContract farmDc = galsaRio.Logic.ProtoActions.GetFarmProperties(node.FARMGUID.ToString());
                     if (farmDc != null)
                     {
                         blnOpenInANewWindow = farmDc.IsOnline;

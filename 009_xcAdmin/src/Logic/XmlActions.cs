@@ -76,7 +76,7 @@ namespace xcAdmin.Logic
                     // Turning off the resolver stops the reader from fetching external entities or
                     // DTDs named in the file.
                     readerx.XmlResolver = null;
-                    xcActionSvc  svc = Actions.InitializeAdminService("", 36000000);
+                    xcAdminService.xcActionSvc  svc = Actions.InitializeAdminService("", 36000000);
                     List<MovingSiteParameters> obj =
                         (List<MovingSiteParameters>) deserializer.Deserialize(readerx);
                     foreach (MovingSiteParameters mp in obj)
@@ -86,7 +86,7 @@ namespace xcAdmin.Logic
                         // this throws.
                         mp.TaskID = new Guid (taskID);
                     }
-                    string resultStr = svc.CopyMove(CoreCommon.SerializeObjectToXML(obj, typeof (List<MovingSiteParameters>) ) );
+                    string resultStr = svc.CopyMove(galsaRio.Logic.CoreCommon.SerializeObjectToXML(obj, typeof (List<MovingSiteParameters>) ) );
                     bool suc = true;
                     StringBuilder errors = new StringBuilder();
                     bool exitLoop = false;
@@ -113,7 +113,7 @@ namespace xcAdmin.Logic
         public static void Serialize<T>(String path, String fileName, T obj)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
-            using (StreamWriter writer = File.CreateText(Path.Combine(path, fileName)))
+            using (StreamWriter writer = System.IO.File.CreateText(Path.Combine(path, fileName)))
             {
                 // Serialization failures are swallowed, so the file can be left empty or partly
                 // written with no error raised.

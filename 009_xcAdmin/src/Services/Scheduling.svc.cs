@@ -194,7 +194,7 @@ namespace xcAdmin.Services
                 xcSecurity.RunWithElevatedPrivileges(delegate ()
                 {
                     galsaRio.Logic.ProgressMonitor PM = new galsaRio.Logic.ProgressMonitor();
-                    status = PM.GetStatus(taskId + (contract.SiteId == Guid.Empty ? "" : contract.SiteId.ToString()), out isFinal);
+                    status = PM.GetStatus(taskId + (contract.SiteId == Guid.Empty ? "" : contract.SiteId.ToString()), ref isFinal);
                     if (status == "CANCEL")
                     {
                         status = xcAdminResources.Cancelled;

@@ -264,6 +264,84 @@ namespace xcAdmin.xcAdminService {
                         taskId});
             return ((bool)(results[0]));
         }
+        
+        private System.Threading.SendOrPostCallback FullDiscoveryOperationCompleted;
+        
+        /// <remarks/>
+        public event FullDiscoveryCompletedEventHandler FullDiscoveryCompleted;
+        
+        /// <remarks/>
+        public void FullDiscoveryAsync(string taskId) {
+            this.FullDiscoveryAsync(taskId, null);
+        }
+        
+        /// <remarks/>
+        public void FullDiscoveryAsync(string taskId, object userState) {
+            if ((this.FullDiscoveryOperationCompleted == null)) {
+                this.FullDiscoveryOperationCompleted = new System.Threading.SendOrPostCallback(this.OnFullDiscoveryOperationCompleted);
+            }
+            this.InvokeAsync("FullDiscovery", new object[] {
+                        taskId}, this.FullDiscoveryOperationCompleted, userState);
+        }
+        
+        private void OnFullDiscoveryOperationCompleted(object arg) {
+            if ((this.FullDiscoveryCompleted != null)) {
+                System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
+                this.FullDiscoveryCompleted(this, new FullDiscoveryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+            }
+        }
+        
+        private System.Threading.SendOrPostCallback FullDiscoveryFormsOperationCompleted;
+        
+        /// <remarks/>
+        public event FullDiscoveryFormsCompletedEventHandler FullDiscoveryFormsCompleted;
+        
+        /// <remarks/>
+        public void FullDiscoveryFormsAsync(string taskId, string User, string Password) {
+            this.FullDiscoveryFormsAsync(taskId, User, Password, null);
+        }
+        
+        /// <remarks/>
+        public void FullDiscoveryFormsAsync(string taskId, string User, string Password, object userState) {
+            if ((this.FullDiscoveryFormsOperationCompleted == null)) {
+                this.FullDiscoveryFormsOperationCompleted = new System.Threading.SendOrPostCallback(this.OnFullDiscoveryFormsOperationCompleted);
+            }
+            this.InvokeAsync("FullDiscoveryForms", new object[] {
+                        taskId, User, Password}, this.FullDiscoveryFormsOperationCompleted, userState);
+        }
+        
+        private void OnFullDiscoveryFormsOperationCompleted(object arg) {
+            if ((this.FullDiscoveryFormsCompleted != null)) {
+                System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
+                this.FullDiscoveryFormsCompleted(this, new FullDiscoveryFormsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+            }
+        }
+        
+        private System.Threading.SendOrPostCallback BackupPermissionOperationCompleted;
+        
+        /// <remarks/>
+        public event BackupPermissionCompletedEventHandler BackupPermissionCompleted;
+        
+        /// <remarks/>
+        public void BackupPermissionAsync(string taskId, string userName) {
+            this.BackupPermissionAsync(taskId, userName, null);
+        }
+        
+        /// <remarks/>
+        public void BackupPermissionAsync(string taskId, string userName, object userState) {
+            if ((this.BackupPermissionOperationCompleted == null)) {
+                this.BackupPermissionOperationCompleted = new System.Threading.SendOrPostCallback(this.OnBackupPermissionOperationCompleted);
+            }
+            this.InvokeAsync("BackupPermission", new object[] {
+                        taskId, userName}, this.BackupPermissionOperationCompleted, userState);
+        }
+        
+        private void OnBackupPermissionOperationCompleted(object arg) {
+            if ((this.BackupPermissionCompleted != null)) {
+                System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
+                this.BackupPermissionCompleted(this, new BackupPermissionCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+            }
+        }
     }
     
     /// <remarks/>
@@ -667,6 +745,84 @@ namespace xcAdmin.xcAdminService {
             }
             set {
                 this.dtLastGoodRunField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    public delegate void FullDiscoveryCompletedEventHandler(object sender, FullDiscoveryCompletedEventArgs e);
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class FullDiscoveryCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal FullDiscoveryCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public bool Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((bool)(this.results[0]));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    public delegate void FullDiscoveryFormsCompletedEventHandler(object sender, FullDiscoveryFormsCompletedEventArgs e);
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class FullDiscoveryFormsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal FullDiscoveryFormsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public bool Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((bool)(this.results[0]));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    public delegate void BackupPermissionCompletedEventHandler(object sender, BackupPermissionCompletedEventArgs e);
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.42000")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class BackupPermissionCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal BackupPermissionCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public bool Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((bool)(this.results[0]));
             }
         }
     }

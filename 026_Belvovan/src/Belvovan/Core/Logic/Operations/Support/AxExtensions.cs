@@ -8,7 +8,7 @@ using System.Linq;
 public static class AxExtensions
 {
     /// <summary>True when an item of the (non-generic) collection matches the predicate.</summary>
-    public static bool Exists<TCollection, TItem>(TCollection collection, Func<TItem, bool> predicate) where TCollection : IEnumerable
+    public static bool Exists<TCollection, TItem>(this TCollection collection, Func<TItem, bool> predicate) where TCollection : IEnumerable
     {
         return collection != null && collection.Cast<TItem>().Any(predicate);
     }
