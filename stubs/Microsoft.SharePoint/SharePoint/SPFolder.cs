@@ -90,5 +90,15 @@ namespace Microsoft.SharePoint
                 return null;
             }
         }
+
+        private readonly System.Collections.Hashtable properties = new System.Collections.Hashtable();
+
+        /// <summary>The property bag of the folder.</summary>
+        public System.Collections.Hashtable Properties { get { return properties; } }
+
+        /// <summary>Saves the folder; its properties are kept in memory with it.</summary>
+        public void Update()
+        {
+        }
     }
 }

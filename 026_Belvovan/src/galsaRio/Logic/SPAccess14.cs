@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Workflow;
 
@@ -303,6 +306,248 @@ namespace galsaRio.Logic
         public static void GetAllChildrn(Guid termGuid, List<string> children)
         {
             GetAllChildrn(GetTermm(termGuid), children);
+        }
+
+        // Each service application of the farm by name, with the address of its manage page
+        // below central administration ("@" where it has none).
+        public static Dictionary<string, string> GetServiceAppNodes(SPFarm farm)
+        {
+            Dictionary<string, string> nodes = new Dictionary<string, string>();
+            foreach (SPService service in farm.Services)
+            {
+                foreach (SPServiceApplication app in service.Applications)
+                {
+                    if (nodes.ContainsKey(app.DisplayName))
+                        continue;
+                    nodes.Add(app.DisplayName, app.ManageLink == null ? "@" : app.ManageLink.Url.TrimStart('/'));
+                }
+            }
+            return nodes;
+        }
+
+        // The service applications with an instance on the server.
+        public static List<SPServiceApplication> GetServiceApplications(SPFarm myFarm, SPServer myServer)
+        {
+            return myFarm.Services.Cast<SPService>()
+                .SelectMany(service => service.Applications.Cast<SPServiceApplication>())
+                .Where(app => app.ServiceInstances.Any(inst => inst.Server == myServer))
+                .ToList();
+        }
+
+        // Calls the Add overload of the site collections found by GetCreatingSiteColParamTypes:
+        // version 15 takes the compatibility level after the locale.
+        public static object CreateNewSCInSelectedDB(MethodInfo mInfo, SPWebApplication DestionationWebApp,
+            SPContentDatabase db, string DestionationSiteFullURL, string SourceTitle,
+            UInt32 SourceSiteLCID, string siteTemp, string ADDestinationUserName, bool HostHeaderIsSiteName, Int32 compatibilityLevel)
+        {
+            List<object> args = new List<object> { db, null, DestionationSiteFullURL, SourceTitle, "", SourceSiteLCID };
+            if (CoreSPCompatible.VersionNumber == 15)
+                args.Add(compatibilityLevel);
+            args.AddRange(new object[] { siteTemp, ADDestinationUserName, ADDestinationUserName, "", null, null, null, null, null, HostHeaderIsSiteName });
+            return mInfo.Invoke(DestionationWebApp.Sites, args.ToArray());
+        }
+
+        // The workflow status page of the instance, under the web of its item.
+        public static string GetWorkflowStatusURL(SPWorkflow wf)
+        {
+            return string.Format("{0}/_layouts/WrkStat.aspx?List={1}&WorkflowInstanceID={2}",
+                wf.ParentItem.Web.Url.TrimEnd('/'), wf.ListId.ToString("B"), wf.InstanceId.ToString("B"));
+        }
+
+        private const string AverageRatingField = "AverageRating";
+        private const string RatingCountField = "RatingCount";
+        private const string KeywordsField = "TaxKeyword";
+        private const string RetentionPolicyProperty = "belvovan_retention_policy";
+        private const string RetentionPolicyDescriptionProperty = "belvovan_retention_policy_description";
+
+        // The settings of the server editions: ratings, enterprise keywords and the retention policy.
+        public static void Set2010LstPropertySettings_NonFoundation(IxcCPList list, ListPropertySettings ListPropertySettings)
+        {
+            CPList cpList = list as CPList;
+            if (cpList == null)
+                return;
+            SPList spList = cpList.GetList();
+            ListPropertySettings.EnableRatings = spList.Fields.ContainsField(AverageRatingField) && spList.Fields.ContainsField(RatingCountField);
+            ListPropertySettings.EnableEnterpriseKeywords = spList.Fields.ContainsField(KeywordsField);
+            ListPropertySettings.SerializedRetentionPolicy = spList.RootFolder.Properties[RetentionPolicyProperty] as string;
+            ListPropertySettings.RetentionPolicyDescription = spList.RootFolder.Properties[RetentionPolicyDescriptionProperty] as string;
+        }
+
+        // Ratings are on when the list has the average rating and rating count columns.
+        public static void Set2010RatingSetting(IxcCPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
+        {
+            CPList cpList = list as CPList;
+            if (cpList == null)
+                return;
+            SPList spList = cpList.GetList();
+            bool enable = ListPropertySettings.EnableRatings.Value;
+            foreach (string field in new[] { AverageRatingField, RatingCountField })
+            {
+                if (enable && !spList.Fields.ContainsField(field))
+                    spList.Fields.Add(field, SPFieldType.Number, false);
+                else if (!enable && spList.Fields.ContainsField(field))
+                    spList.Fields.Delete(field);
+            }
+            spList.Update();
+            op.WriteLogAndTaskAuditRecord(list, string.Format("Ratings on {0} list or document library: {1}", list.Title, enable));
+        }
+
+        public static void SetListRetentionPolcy(SPList list, string serializedRetentionPolicy, string retentionPolicyDescription, SetListPropertiesOperation op)
+        {
+            SetListRetentionPolicy((IxcCPList)new CPList(list), serializedRetentionPolicy, retentionPolicyDescription, null, op);
+        }
+
+        // Keeps the policy of the list on its root folder.
+        public static void SetListRetentionPolicy(IxcCPList spList, string serializedRetentionPolicy, string retentionPolicyDescription,
+            WorkflowMigrationSettings workflowMigrationSettings, SetListPropertiesOperation op)
+        {
+            CPList cpList = spList as CPList;
+            if (cpList == null)
+                return;
+            SPFolder root = cpList.GetList().RootFolder;
+            root.Properties[RetentionPolicyProperty] = serializedRetentionPolicy;
+            root.Properties[RetentionPolicyDescriptionProperty] = retentionPolicyDescription;
+            root.Update();
+            op.WriteLogAndTaskAuditRecord(spList, string.Format("Retention policy on {0} list or document library: {1}", spList.Title, retentionPolicyDescription));
+        }
+
+        // Gives the target web the theme of the source web; returns the theme.
+        public static string SetSiteThemee(SPWeb targetWeb, string sourceSiteGuid, string sourceWebGuid)
+        {
+            using (SPSite sourceSite = new SPSite(new Guid(sourceSiteGuid)))
+            using (SPWeb sourceWeb = sourceSite.OpenWeb(new Guid(sourceWebGuid)))
+            {
+                string theme = sourceWeb.Theme;
+                targetWeb.ApplyTheme(theme);
+                return theme;
+            }
+        }
+
+        public static void AddToQuickLaunchSitess(SPWeb Web, SPNavigationNode siteNode)
+        {
+            SPNavigationNodeCollection quickLaunch = Web.ParentWeb.Navigation.QuickLaunch;
+            SPNavigationNode sites = quickLaunch.Cast<SPNavigationNode>().FirstOrDefault(n => n.Title == "Sites");
+            if (sites == null)
+            {
+                sites = new SPNavigationNode("Sites", "");
+                quickLaunch.AddAsLast(sites);
+            }
+            sites.Children.AddAsLast(siteNode);
+        }
+
+        public static string PeoplePickerEntityTyp(CPUserEntity ent)
+        {
+            return ent.EntityType ?? string.Empty;
+        }
+
+        public static string[] GetSiteContainerParam(SPSiteContainer c)
+        {
+            return new string[] { c.SiteName, c.Site.Url, c.Site.ID.ToString() };
+        }
+
+        // Custom properties: the taxonomy columns of the "Custom Properties" list of the
+        // configuration site; each web has an item there (its id as title) holding its values.
+        private const string CustomPropertiesList = "Custom Properties";
+
+        private static SPList GetCustomPropertiesList()
+        {
+            return SPAccessC.GetCPConfigurationRootSite().Lists.TryGetList(CustomPropertiesList);
+        }
+
+        private static SPListItem GetCustomPropertiesItem(SPList list, Guid webGuid, bool create)
+        {
+            string key = webGuid.ToString();
+            SPListItem item = list.Items.Cast<SPListItem>().FirstOrDefault(i => i.Title == key);
+            if (item == null && create)
+            {
+                item = list.Items.Add();
+                item["Title"] = key;
+            }
+            return item;
+        }
+
+        // Every custom property; with a web, each with the values that web holds.
+        public static List<CustomPropertiesData> GetCustomProps(Guid farmGuid, Guid webGuid, Guid siteGuid)
+        {
+            List<CustomPropertiesData> properties = new List<CustomPropertiesData>();
+            SPList list = GetCustomPropertiesList();
+            if (list == null)
+                return properties;
+            SPListItem item = webGuid == Guid.Empty ? null : GetCustomPropertiesItem(list, webGuid, false);
+            foreach (TaxonomyField field in list.Fields.OfType<TaxonomyField>())
+            {
+                CustomPropertiesData data = new CustomPropertiesData(field.Title, field.InternalName, field.SspId, field.TermSetId);
+                data.SelectedValues = item == null ? new List<Guid>() : ConvrtToLst(item[field.InternalName]);
+                properties.Add(data);
+            }
+            return properties;
+        }
+
+        // Writes the values of the web; returns "property: labels" for each property set.
+        public static List<string> SetCustomProp(Guid farmGuid, Guid webGuid, Guid siteGuid, List<CustomPropertiesData> properties)
+        {
+            List<string> results = new List<string>();
+            SPList list = GetCustomPropertiesList();
+            if (list == null || properties == null)
+                return results;
+            SPListItem item = GetCustomPropertiesItem(list, webGuid, true);
+            TaxonomySession session = new TaxonomySession(list.ParentWeb.Site);
+            foreach (CustomPropertiesData property in properties)
+            {
+                TaxonomyField field = list.Fields.OfType<TaxonomyField>().FirstOrDefault(f => f.InternalName == property.ColumnInternalName);
+                if (field == null)
+                    continue;
+                TaxonomyFieldValueCollection values = new TaxonomyFieldValueCollection(field);
+                foreach (Guid termGuid in property.SelectedValues ?? new List<Guid>())
+                {
+                    Term term = session.GetTerm(termGuid);
+                    if (term == null)
+                        continue;
+                    TaxonomyFieldValue value = new TaxonomyFieldValue(field);
+                    value.PopulateFromLabelGuidPair(term.Name + TaxonomyField.TaxonomyGuidLabelDelimiter + term.Id);
+                    values.Add(value);
+                }
+                field.SetFieldValue(item, values);
+                results.Add(property.PropertyName + ": " + string.Join(", ", values.Select(v => v.Label)));
+            }
+            item.Update();
+            return results;
+        }
+
+        // The property names with the labels of their selected terms.
+        public static Dictionary<string, string> GetCustomPropLabels(List<CustomPropertiesData> properties)
+        {
+            Dictionary<string, string> labels = new Dictionary<string, string>();
+            TaxonomySession session = new TaxonomySession(SPAccessC.GetCPConfigurationRootSite().Site);
+            foreach (CustomPropertiesData property in properties)
+            {
+                if (property.SelectedValues == null || property.SelectedValues.Count == 0 || labels.ContainsKey(property.PropertyName))
+                    continue;
+                labels.Add(property.PropertyName, string.Join(", ", property.SelectedValues
+                    .Select(g => session.GetTerm(g)).Where(t => t != null).Select(t => t.Name)));
+            }
+            return labels;
+        }
+
+        // The term ids of a taxonomy column value (one value, several, or their text form).
+        public static List<Guid> ConvrtToLst(object g)
+        {
+            List<Guid> ids = new List<Guid>();
+            if (g == null)
+                return ids;
+            TaxonomyFieldValueCollection values = g as TaxonomyFieldValueCollection;
+            if (values == null)
+            {
+                TaxonomyFieldValue value = g as TaxonomyFieldValue;
+                values = value != null ? new TaxonomyFieldValueCollection((SPField)null) { value } : new TaxonomyFieldValueCollection(g.ToString());
+            }
+            foreach (TaxonomyFieldValue value in values)
+            {
+                Guid id;
+                if (Guid.TryParse(value.TermGuid, out id))
+                    ids.Add(id);
+            }
+            return ids;
         }
     }
 }
