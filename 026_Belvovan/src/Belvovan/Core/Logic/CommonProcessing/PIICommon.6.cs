@@ -30,6 +30,7 @@ using galsaRio.Logic;
 using System.Collections;
 using PendingSubmissions = CPCACommon.PendingSubmissions;
 using PendingFileSubmissions = CPCACommon.PendingFileSubmissions;
+using SubQuestionResponseDto = CPCACommon.SubQuestionResponseDto;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {
@@ -130,7 +131,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             string resultJson;
             try
             {
-                resultJson = DeleteContent(resultURI,token);
+                resultJson = CleanResult(DeleteContent(resultURI,token), false);
 
                 resultJson = CleanResult(resultJson, true);
             }

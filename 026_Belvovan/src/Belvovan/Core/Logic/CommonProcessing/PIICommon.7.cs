@@ -427,7 +427,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     // granted Administrator.
                     item.Update();
 
-                    PermissionDetails quarantineGroupDetails = GetQuarantineGroup();
+                    IxcCPGroup quarantineGroupDetails = GetQuarantineGroup();
                     foreach (var user in quarantineGroupDetails.Users)
                     {
                         IxcPrincipal principal = web.EnsureUser(user.Login, SPLevel.AdminCenter);
@@ -467,8 +467,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
             {
                 if (SPAccessC.isClientOM)
                 {
-                    itemDetails.createdBy = item.ParentList.ParentWeb.DeClaimName(item.File.AuthorName);
-                    itemDetails.modifiedBy = item.ParentList.ParentWeb.DeClaimName(item.File.ModifiedByName);
+                    itemDetails.createdBy = CoreSPCompatible.DeClaimName(item.ParentList.ParentWeb, item.File.AuthorName);
+                    itemDetails.modifiedBy = CoreSPCompatible.DeClaimName(item.ParentList.ParentWeb, item.File.ModifiedByName);
                     itemDetails.url = itemDetails.fileUrl = itemDetails.url = item.ParentList.ParentWeb.ParentSite.MakeFullUrl(item.Url);
 
                 }
@@ -515,8 +515,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             // so the folder can be joined onto the web's absolute URL.
                             dir = dir.Replace(webDirectory, string.Empty);
                             itemDetails.fileUrl = item.ParentList.ParentWeb.Url + dir + "/" + fileName;
-                            itemDetails.createdBy = item.ParentList.ParentWeb.DeClaimName(file.AuthorName);
-                            itemDetails.modifiedBy = item.ParentList.ParentWeb.DeClaimName(file.ModifiedByName);
+                            itemDetails.createdBy = CoreSPCompatible.DeClaimName(item.ParentList.ParentWeb, file.AuthorName);
+                            itemDetails.modifiedBy = CoreSPCompatible.DeClaimName(item.ParentList.ParentWeb, file.ModifiedByName);
                         }
                         else
                         {

@@ -971,5 +971,608 @@ namespace Belvovan.Core.Logic.CommonProcessing
             return sgid;
         }
 
+        #region Compliance service calls and maintenance
+        /// <summary>
+        /// The paths of the compliance analysis service's API, appended to the ComplianceResultsURL setting.
+        /// </summary>
+        public static Dictionary<string, string> ApiMethodForSCM = new Dictionary<string, string>
+        {
+            {"GetProfiles", "/api/v1.0/Profiles"},
+            {"GetProfileById", "/api/v1.0/Profiles/{0}"},
+            {"CreateProfile", "/api/v1.0/Profiles"},
+            {"UpdateProfile", "/api/v1.0/Profiles/{0}"},
+            {"DeleteProfile", "/api/v1.0/Profiles/{0}"},
+            {"GetSearchTerms", "/api/v1.0/SearchTerms"},
+            {"CreateSearchTerm", "/api/v1.0/SearchTerms"},
+            {"UpdateSearchTerm", "/api/v1.0/SearchTerms/{0}"},
+            {"DeleteSearchTerm", "/api/v1.0/SearchTerms/{0}"},
+            {"GetModelRegex", "/api/v1.0/SearchTerms/{0}/Regex"},
+            {"CreateRegex", "/api/v1.0/Regex"},
+            {"UpdateRegex", "/api/v1.0/Regex/{0}"},
+            {"DeleteRegex", "/api/v1.0/Regex/{0}"},
+            {"DeleteJobs", "api/v1.0/Jobs/{0}"}
+        };
+
+        /// <summary>
+        /// The file extensions the compliance analysis accepts.
+        /// </summary>
+        public static List<string> AllowableExtensions = new List<string> { ".doc", ".docx", ".pdf", ".xls", ".xlsx", ".ppt", ".pptx", ".pps", ".msg", ".eml", ".txt" };
+
+        /// <summary>
+        /// The body of the service's answer; when clean is set, a JSON string answer is unwrapped.
+        /// </summary>
+        public static string CleanResult(System.Net.WebResponse response, bool clean)
+        {
+            string result;
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+            {
+                result = reader.ReadToEnd();
+            }
+            response.Close();
+            return CleanResult(result, clean);
+        }
+
+        /// <summary>
+        /// With clean set, surrounding quotes are removed and escaped quotes and backslashes restored,
+        /// so "\"{\\\"value\\\":5}\"" gives {"value":5}.
+        /// </summary>
+        public static string CleanResult(string result, bool clean)
+        {
+            if (!clean || string.IsNullOrEmpty(result))
+            {
+                return result;
+            }
+            string ret = result.Trim();
+            if (ret.Length >= 2 && ret.StartsWith("\"") && ret.EndsWith("\""))
+            {
+                ret = ret.Substring(1, ret.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\");
+            }
+            return ret;
+        }
+
+        public static PIIBatchItem CreatePIIBatchItem(string subId, string DocSubId, string farmguid, string siteguid, string webguid, string listguid, string filename, int is_attachment, string docurl)
+        {
+            PIIBatchItem pibi = new PIIBatchItem();
+            pibi.SubmissionId = subId;
+            pibi.DocSubmissionId = DocSubId;
+            pibi.farmguid = farmguid;
+            pibi.siteguid = siteguid;
+            pibi.webguid = webguid;
+            pibi.listguid = listguid;
+            pibi.filename = filename;
+            pibi.isAttachment = is_attachment;
+            pibi.URL = docurl;
+            return pibi;
+        }
+
+        /// <summary>
+        /// The scan results of the given files (cpDocPiiSubmissionId). The content types found are
+        /// turned into search term ids through searchPhrases. A blank token is the current user's.
+        /// </summary>
+        public static FileSummaryInfo ProcessFileSubmissionList(List<string> fileIds, List<CPCACommon.SubQuestionResponseDto> searchPhrases, string token)
+        {
+            FileSummaryInfo summary = new FileSummaryInfo() { FilesResults = new List<FileScanResult>() };
+            if (string.IsNullOrEmpty(token))
+            {
+                token = ComplianceInfo.Load().Token;
+            }
+            try
+            {
+                byte[] body = System.Text.Encoding.ASCII.GetBytes(JavaScriptSerializeObject(fileIds));
+                string resultURI = CoreCommon.getAppSettings("ComplianceResultsURL").TrimEnd('/') + "/api/v1.0/FileResults";
+                System.Net.WebRequest request = GetPIIWebRequest(resultURI, token, System.Net.CredentialCache.DefaultCredentials);
+                request.Method = "POST";
+                request.ContentType = "application/json";
+                request.ContentLength = body.Length;
+                using (System.IO.Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(body, 0, body.Length);
+                }
+                string json = CleanResult(request.GetResponse(), true);
+                summary.JsonResult = json;
+                Newtonsoft.Json.Linq.JObject result = Newtonsoft.Json.Linq.JObject.Parse(json);
+                summary.JobID = CoreCommon.xc2string(result["JobID"]);
+                summary.FilesUploaded = result["FilesUploaded"] == null ? 0 : (int)result["FilesUploaded"];
+                summary.FilesProcessed = result["FilesProcessed"] == null ? 0 : (int)result["FilesProcessed"];
+                summary.FilesQueued = result["FilesQueued"] == null ? 0 : (int)result["FilesQueued"];
+                if (result["FileResults"] != null)
+                {
+                    foreach (Newtonsoft.Json.Linq.JObject file in result["FileResults"])
+                    {
+                        FileScanResult fsr = new FileScanResult
+                        {
+                            FileID = CoreCommon.xc2string(file["FileID"]),
+                            FileName = CoreCommon.xc2string(file["FileName"]),
+                            Status = CoreCommon.xc2string(file["Status"]),
+                            SeverityLevel = "Undetectable",
+                            WeightNumber = -1,
+                            SearchTerms = new List<int>(),
+                            SubFiles = new List<SubFileScanResults>()
+                        };
+                        Newtonsoft.Json.Linq.JToken first = (file["Results"] != null && file["Results"].HasValues) ? file["Results"][0] : null;
+                        if (first != null)
+                        {
+                            string severity = CoreCommon.xc2string(first["Result"]);
+                            switch (severity.ToLower())
+                            {
+                                case "":
+                                case "unable to determine":
+                                case "unable to read":
+                                    severity = "Undetectable";
+                                    break;
+                                case "none":
+                                    severity = "Passed";
+                                    break;
+                            }
+                            fsr.SeverityLevel = severity;
+                            if (first["Score"] != null)
+                            {
+                                fsr.WeightNumber = (int)first["Score"];
+                            }
+                            if (first["ContentTypes"] != null)
+                            {
+                                foreach (Newtonsoft.Json.Linq.JObject contentType in first["ContentTypes"])
+                                {
+                                    string type = CoreCommon.xc2string(contentType["Type"]);
+                                    CPCACommon.SubQuestionResponseDto found = searchPhrases.FirstOrDefault(st => st.SubQuestion != null && st.SubQuestion.Title == type);
+                                    if (found != null)
+                                    {
+                                        fsr.SearchTerms.Add(found.SubQuestion.SubQuestionId);
+                                    }
+                                }
+                            }
+                        }
+                        if (fsr.Status.Contains("Queue"))
+                        {
+                            fsr.SeverityLevel = "InQueue";
+                        }
+                        summary.FilesResults.Add(fsr);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                summary.ErrorMessage = ex.Message;
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: ProcessFileSubmissionList: " + ex.ToString(), SDASwitch);
+            }
+            return summary;
+        }
+
+        /// <summary>
+        /// Uploads the items of one list to the compliance analysis as one batch, under the token of
+        /// the user who submitted the scan, and marks each item Submitted or Rejected. Messages for the
+        /// task log are added to taskLogMsgs; the upload results are returned.
+        /// </summary>
+        public static List<string> SubmitComplianceBatchAnalysis(List<PIIBatchItem> files, IxcCPList list, List<string> taskLogMsgs, SubmissionProfile profile)
+        {
+            List<string> messages = new List<string>();
+            List<string> rejectedFileIds = new List<string>();
+            List<string> acceptedFileIds = new List<string>();
+            List<CPCACommon.FileParameters> listItemsForBatch = new List<CPCACommon.FileParameters>();
+            string statusMsg;
+
+            foreach (PIIBatchItem thisFile in files)
+            {
+                try
+                {
+                    byte[] fileBytes = null;
+                    IxcCPListItem listItem = list.GetItemById(thisFile.listItemNo);
+                    if (thisFile.isAttachment == 2)
+                    {
+                        thisFile.txtData = GetTxtData(listItem, thisFile.isAttachment);
+                        fileBytes = System.Text.Encoding.UTF8.GetBytes(thisFile.txtData ?? string.Empty);
+                    }
+                    else
+                    {
+                        IxcCPFile file = (thisFile.isAttachment == 1) ? list.ParentWeb.GetFile(thisFile.URL) : listItem.File;
+                        if (file != null)
+                        {
+                            fileBytes = file.OpenBinary();
+                        }
+                    }
+
+                    if (fileBytes == null || fileBytes.Length == 0)
+                    {
+                        statusMsg = string.Format("File {0}, Doc Id {1} cannot be uploaded because it is Zero Length", thisFile.filename, thisFile.DocSubmissionId);
+                        taskLogMsgs.Add(statusMsg);
+                        rejectedFileIds.Add(thisFile.DocSubmissionId);
+                        thisFile.jobStatus = "StatusContentSkipped";
+                        thisFile.Reason = "Zero Length File";
+                        continue;
+                    }
+                    listItemsForBatch.Add(new CPCACommon.FileParameters
+                    {
+                        fileBytes = fileBytes,
+                        FileName = System.Text.RegularExpressions.Regex.Replace(thisFile.filename, @"[^0-9a-zA-Z ._]+", string.Empty),
+                        FileId = thisFile.DocSubmissionId,
+                        Workflow = "ContentAnalysis",
+                        ProfileId = profile.ProfileId,
+                        JobId = thisFile.SubmissionId
+                    });
+                }
+                catch (Exception ex)
+                {
+                    statusMsg = string.Format("PIIOperation: SubmitComplianceBatchAnalysis: jobID: {0}; fileID: {1}; ex: {2}", thisFile.SubmissionId, thisFile.DocSubmissionId, ex.ToString());
+                    LoggingUtil.WriteTrace(TraceLevel.Error, statusMsg, SDASwitch);
+                    taskLogMsgs.Add(statusMsg);
+                    rejectedFileIds.Add(thisFile.DocSubmissionId);
+                    thisFile.jobStatus = "StatusIncomplete";
+                }
+            }
+
+            if (listItemsForBatch.Count > 0)
+            {
+                try
+                {
+                    CPCACommon.CAUploadHelper helper = new CPCACommon.CAUploadHelper(new Uri(CoreCommon.getAppSettings("ComplianceUploadURL")));
+                    List<CPCACommon.FileResults> fileResults = helper.SendFilesToContentAnalysis(listItemsForBatch, ComplianceInfo.Load(profile.UserId).Token);
+                    rejectedFileIds.AddRange(fileResults.Where(x => x.Status == "Rejected" || x.Status == "Error").Select(x => x.FileId));
+                    acceptedFileIds.AddRange(fileResults.Where(x => x.Status == "Sent").Select(x => x.FileId));
+                    messages.Add(string.Format("Files attempted {0}, Files Submitted {1}, Files Rejected {2}", listItemsForBatch.Count, acceptedFileIds.Count, rejectedFileIds.Count));
+                }
+                catch (Exception ex)
+                {
+                    rejectedFileIds.AddRange(listItemsForBatch.Select(x => x.FileId));
+                    statusMsg = string.Format("SubmitComplianceBatchAnalysis: SendFileBatch, {0} Files rejected - {1}", listItemsForBatch.Count, ex.ToString());
+                    taskLogMsgs.Add(statusMsg);
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: SendFileBatch call: " + ex.ToString(), SDASwitch);
+                }
+            }
+            foreach (string message in messages)
+            {
+                taskLogMsgs.Add(string.Format("Submit for Batch Analysis result: {0}", message));
+            }
+
+            WebDataManager dbMan = CommonC.OpenAdminConnection("PIIBATCH");
+            try
+            {
+                string sql = dbMan.getSQL("SQL", "UPDATE_DOCSUBMISSION_STATUS");
+                foreach (string id in acceptedFileIds)
+                {
+                    dbMan.ExecuteSQLWParams("PIIBATCH", sql, new Dictionary<string, object> { { "@STATUS", "Submitted" }, { "@DOCSUBMISSIONID", id } }, false);
+                }
+                foreach (string id in rejectedFileIds)
+                {
+                    dbMan.ExecuteSQLWParams("PIIBATCH", sql, new Dictionary<string, object> { { "@STATUS", "Rejected" }, { "@DOCSUBMISSIONID", id } }, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: SubmitComplianceBatchAnalysis status update: " + ex.ToString(), SDASwitch);
+            }
+            finally
+            {
+                dbMan.CloseConnection("PIIBATCH");
+            }
+            return messages;
+        }
+
+        /// <summary>
+        /// The users of this farm registered for the compliance service, with their tokens.
+        /// </summary>
+        public static DataTable GetComplianceUsers()
+        {
+            DataTable users = new DataTable("ComplianceUsers");
+            WebDataManager dbMan = CommonC.OpenAdminConnection("PIIUSERS");
+            try
+            {
+                Dictionary<string, object> parms = new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId().ToString() } };
+                users = dbMan.GetDataTable("ComplianceUsers", "PIIUSERS", dbMan.getSQL("SQL", "GET_COMPLIANCE_INFO_ALL"), parms, true);
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: GetComplianceUsers: " + ex.ToString(), SDASwitch);
+            }
+            finally
+            {
+                dbMan.CloseConnection("PIIUSERS");
+            }
+            return users;
+        }
+
+        /// <summary>
+        /// Removes the compliance registration (tokens) of the user on this farm.
+        /// </summary>
+        public static void DeleteComplianceUsers(string userId)
+        {
+            ExecuteComplianceStatement("DELETE_USER_COMPLIANCE", new Dictionary<string, object> { { "@USERID", userId }, { "@FARMGUID", SPAccessC.GetFarmId().ToString() } });
+        }
+
+        /// <summary>
+        /// Archives a compliance scan: its results are deleted from the analysis service and its rows
+        /// from the admin database.
+        /// </summary>
+        public static void DeleteComplianceAnalysis(string submissionId)
+        {
+            DeleteSubmissionResults(submissionId);
+            ExecuteComplianceStatement("DELETE_PII_SUBMISSION", new Dictionary<string, object> { { "@SUBMISSIONID", submissionId } });
+        }
+
+        /// <summary>
+        /// Puts the files of a scan back to 'Send pending', so the next upload run submits them again.
+        /// </summary>
+        public static void ReSubmitAnalysisJob(string submissionId)
+        {
+            ExecuteComplianceStatement("RESUBMIT_PII_SUBMISSION", new Dictionary<string, object> { { "@SUBMISSIONID", submissionId } });
+        }
+
+        private static void ExecuteComplianceStatement(string statementId, Dictionary<string, object> parms)
+        {
+            xcSecurity.RunWithElevatedPrivileges(delegate ()
+            {
+                WebDataManager dbMan = CommonC.OpenAdminConnection("PIIMAINT");
+                try
+                {
+                    dbMan.ExecuteSQLWParams("PIIMAINT", dbMan.getSQL("SQL", statementId), parms, false);
+                }
+                catch (Exception ex)
+                {
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: " + statementId + ": " + ex.ToString(), SDASwitch);
+                }
+                finally
+                {
+                    dbMan.CloseConnection("PIIMAINT");
+                }
+            });
+        }
+
+        /// <summary>
+        /// The latest scan whose scope lies within the selection, or null when there is none.
+        /// </summary>
+        public static Belvovan.Core.Logic.SensitiveActivity.Entities.ScanData GetLastScannedDateByNode(List<PTTreeNode> selection)
+        {
+            Belvovan.Core.Logic.SensitiveActivity.Entities.ScanData scanData = null;
+            WebDataManager dbMan = CommonC.OpenAdminConnection("PIISCAN");
+            try
+            {
+                DataTable scans = dbMan.GetDataTable("Scans", "PIISCAN", dbMan.getSQL("SQL", "GET_SUBMISSIONS_LATEST_FIRST"), null, true);
+                foreach (DataRow row in scans.Rows)
+                {
+                    if (IsJobScopeInHierarchy(CoreCommon.xc2string(row["JobScope"]), selection))
+                    {
+                        scanData = new Belvovan.Core.Logic.SensitiveActivity.Entities.ScanData
+                        {
+                            Name = CoreCommon.xc2string(row["SubmissionName"]),
+                            ScanDate = Convert.ToDateTime(row["Inserted"]),
+                            PIISubmissionId = CoreCommon.xc2string(row["cpPiiSubmissionId"]),
+                            SubmissionType = CoreCommon.xc2string(row["SubmissionType"]),
+                            SubmissionStatus = CoreCommon.xc2string(row["ResultStatus"])
+                        };
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: GetLastScannedDateByNode: " + ex.ToString(), SDASwitch);
+            }
+            finally
+            {
+                dbMan.CloseConnection("PIISCAN");
+            }
+            return scanData;
+        }
+
+        /// <summary>
+        /// Records a reclassification of a scanned document and sets its new severity level.
+        /// </summary>
+        public static void InsertPiiInterventionItem(Guid cpDocPiiReturnId, Guid cpPiiSubmissionId, Guid cpDocPiiSubmissionId, Guid cpDocPiiId, string severityLevel, string priorSeverityLevel, string createdBy)
+        {
+            xcSecurity.RunWithElevatedPrivileges(delegate ()
+            {
+                WebDataManager dbMan = CommonC.OpenAdminConnection("PII");
+                try
+                {
+                    CommonC.InsertPiiInterventionItem(cpDocPiiReturnId, cpPiiSubmissionId, cpDocPiiSubmissionId, cpDocPiiId, severityLevel, priorSeverityLevel, createdBy, dbMan, "PII");
+                }
+                finally
+                {
+                    dbMan.CloseConnection("PII");
+                }
+            });
+        }
+
+        /// <summary>
+        /// The items that can still be reclassified: those whose stored severity level is still the
+        /// one they were shown with. Items changed meanwhile by someone else are left out.
+        /// </summary>
+        public static List<PIIReclassifyDetails> CheckReclassificationState(List<PIIReclassifyDetails> reclassifyItems)
+        {
+            List<PIIReclassifyDetails> items = new List<PIIReclassifyDetails>();
+            xcSecurity.RunWithElevatedPrivileges(delegate ()
+            {
+                WebDataManager dbMan = CommonC.OpenAdminConnection("PIIRECLASS");
+                try
+                {
+                    string sql = dbMan.getSQL("SQL", "GET_DOC_PII_RETURN_SEVERITY");
+                    foreach (PIIReclassifyDetails item in reclassifyItems)
+                    {
+                        DataTable dt = dbMan.GetDataTable("Severity", "PIIRECLASS", sql, new Dictionary<string, object> { { "@cpDocPiiReturnId", item.cpDocPiiReturnId } }, true);
+                        if (dt.Rows.Count > 0 && CoreCommon.xc2string(dt.Rows[0]["SeverityLevel"]) == item.priorSeverityLevel)
+                        {
+                            items.Add(item);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: CheckReclassificationState: " + ex.ToString(), SDASwitch);
+                }
+                finally
+                {
+                    dbMan.CloseConnection("PIIRECLASS");
+                }
+            });
+            return items;
+        }
+
+        /// <summary>
+        /// The title without the characters the compliance service does not take in a title.
+        /// </summary>
+        public static string StripSpecialCharacterForScmTitle(string title)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(title ?? string.Empty, @"[^0-9a-zA-Z ._]+", string.Empty);
+        }
+
+        /// <summary>
+        /// True when another profile (not profileId) already has this title, whatever its case.
+        /// </summary>
+        public static bool CheckProfileExists(string profileName, string profileId)
+        {
+            return GetComplianceProfilesList().Any(p => p.ProfileId != profileId && string.Equals(p.Title.Trim(), profileName.Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static ProfileInfoReturn CreateProfile(ProfileInfo profile, string authToken)
+        {
+            ProfileInfoReturn ret = SendProfileRequest("POST", ApiMethodForSCM["CreateProfile"], profile, authToken);
+            WriteProfileAudit(ret, "Profile \"" + profile.Title + "\" created successfully");
+            return ret;
+        }
+
+        public static ProfileInfoReturn UpdateProfile(ProfileInfo profile, string authToken)
+        {
+            ProfileInfoReturn ret = SendProfileRequest("PUT", string.Format(ApiMethodForSCM["UpdateProfile"], profile.ProfileID), profile, authToken);
+            WriteProfileAudit(ret, "Profile \"" + profile.Title + "\" updated successfully");
+            return ret;
+        }
+
+        public static ProfileInfoReturn DeleteProfile(string profileId, string profileName)
+        {
+            ProfileInfoReturn ret = SendProfileRequest("DELETE", string.Format(ApiMethodForSCM["DeleteProfile"], profileId), null, "");
+            WriteProfileAudit(ret, "Profile \"" + profileName + "\" deleted successfully");
+            return ret;
+        }
+
+        /// <summary>
+        /// Sends a profile (or nothing, for a delete) to the service; a blank token is the current
+        /// user's. The id the service answers with is returned, or the error.
+        /// </summary>
+        private static ProfileInfoReturn SendProfileRequest(string method, string apiMethod, object body, string authToken)
+        {
+            ProfileInfoReturn ret = new ProfileInfoReturn { ProfileId = -1 };
+            string token = string.IsNullOrEmpty(authToken) ? ComplianceInfo.Load().Token : authToken;
+            string sUrl = CoreCommon.getAppSettings("ComplianceResultsURL").TrimEnd('/') + apiMethod;
+            try
+            {
+                xcSecurity.RunWithElevatedPrivileges(delegate ()
+                {
+                    string result;
+                    if (body == null)
+                    {
+                        result = CleanResult(DeleteContent(sUrl, token), true);
+                    }
+                    else
+                    {
+                        result = SendJson(sUrl, method, body, token);
+                    }
+                    int id;
+                    if (int.TryParse(result, out id))
+                    {
+                        ret.ProfileId = id;
+                    }
+                    else if (body is ProfileInfo)
+                    {
+                        ret.ProfileId = ((ProfileInfo)body).ProfileID;
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                ret.ErrorMessage = ex.Message;
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: profile " + method + " " + sUrl + ": " + ex.ToString(), SDASwitch);
+            }
+            return ret;
+        }
+
+        private static string SendJson(string sUrl, string method, object body, string token)
+        {
+            byte[] databytes = System.Text.Encoding.ASCII.GetBytes(JavaScriptSerializeObject(body));
+            System.Net.WebRequest request = GetPIIWebRequest(sUrl, token, System.Net.CredentialCache.DefaultCredentials);
+            request.Method = method;
+            request.ContentType = "application/json";
+            request.ContentLength = databytes.Length;
+            using (System.IO.Stream stream = request.GetRequestStream())
+            {
+                stream.Write(databytes, 0, databytes.Length);
+            }
+            return CleanResult(request.GetResponse(), true);
+        }
+
+        private static void WriteProfileAudit(ProfileInfoReturn ret, string message)
+        {
+            if (!string.IsNullOrEmpty(ret.ErrorMessage))
+            {
+                return;
+            }
+            xcSecurity.RunWithElevatedPrivileges(delegate ()
+            {
+                WebDataManager dbMan = CommonC.OpenAdminConnection("Profile");
+                try
+                {
+                    string optionXml = "<UserData><TopInfo><operation>Profile Maintenance</operation></TopInfo></UserData>";
+                    string taskGuid = Guid.NewGuid().ToString();
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskInfo(taskGuid, optionXml, SPAccessC.GetUserName(), "Profile Maintenance");
+                    Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskDetail(taskGuid, dbMan, message, false);
+                }
+                catch (Exception ex)
+                {
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: profile audit: " + ex.ToString(), SDASwitch);
+                }
+                finally
+                {
+                    dbMan.CloseConnection("Profile");
+                }
+            });
+        }
+
+        /// <summary>
+        /// The matches of the expression in the sample text.
+        /// </summary>
+        public static List<string> TestRegex(string expression, string sampleText)
+        {
+            List<string> matches = new List<string>();
+            try
+            {
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(sampleText, expression))
+                {
+                    matches.Add(match.Value);
+                }
+            }
+            catch (ArgumentException ex)
+            {
+                matches.Add(ex.Message);
+            }
+            return matches;
+        }
+
+        /// <summary>
+        /// Saves an edited search term and its regular expression to the service.
+        /// </summary>
+        public static TermRegExReturn UpdateSearchTermRegEx(CPCACommon.SubQuestionDto term, RegexDto regex)
+        {
+            TermRegExReturn ret = new TermRegExReturn { RegexId = regex.RegexId, SubQuestionId = term.SubQuestionId };
+            string token = GetAuthToken();
+            string baseUrl = CoreCommon.getAppSettings("ComplianceResultsURL").TrimEnd('/');
+            try
+            {
+                xcSecurity.RunWithElevatedPrivileges(delegate ()
+                {
+                    SendJson(baseUrl + string.Format(ApiMethodForSCM["UpdateRegex"], regex.RegexId), "PUT", regex, token);
+                    SendJson(baseUrl + string.Format(ApiMethodForSCM["UpdateSearchTerm"], term.SubQuestionId), "PUT", term, token);
+                });
+            }
+            catch (Exception ex)
+            {
+                ret.ErrorMessage = ex.Message;
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Exception while updating search term '" + term.Title + "'. " + ex.ToString(), SDASwitch);
+            }
+            if (string.IsNullOrEmpty(ret.ErrorMessage))
+            {
+                WriteProfileAudit(new ProfileInfoReturn(), "Search Term \"" + term.Title + "\" updated successfully");
+            }
+            return ret;
+        }
+        #endregion
+
     }
 }
