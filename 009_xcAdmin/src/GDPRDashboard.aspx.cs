@@ -14,6 +14,7 @@ using cpPresenter.IView;
 using cpPresenter.Presenter;
 using System.Web.Services;
 using System.Drawing;
+using Resources;
 
 namespace xcAdmin
 {

@@ -21,6 +21,7 @@ using Belvovan.CommonCore;
 using Resources;
 using galsaRio.Logic;
 using xcAdmin.Logic;
+using xcAdmin;
 
 namespace velsaRa
 {

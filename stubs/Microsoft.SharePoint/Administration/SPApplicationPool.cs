@@ -2,13 +2,12 @@
 // application runs in.
 namespace Microsoft.SharePoint.Administration
 {
-    public class SPApplicationPool : SPPersistedObject
+    public class SPApplicationPool : SPProcessIdentity
     {
         internal SPApplicationPool(string name)
         {
             Name = name;
         }
 
-        public string Username { get; set; }
     }
 }

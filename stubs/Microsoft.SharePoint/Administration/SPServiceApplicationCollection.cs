@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public class SPServiceApplicationCollection : IEnumerable<SPServiceApplication>
+    public class SPServiceApplicationCollection : SPPersistedObjectCollection<SPServiceApplication>, IEnumerable<SPServiceApplication>
     {
         private readonly List<SPServiceApplication> applications = new List<SPServiceApplication>();
 

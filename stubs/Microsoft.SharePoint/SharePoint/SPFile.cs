@@ -98,5 +98,8 @@ namespace Microsoft.SharePoint
             SPWeb web = folder.ParentWeb;
             return new WebPartPages.SPLimitedWebPartManager(new SPSite(web.Site.ID).OpenWeb(web.ID));
         }
+
+        /// <summary>The user the file is checked out to (the item's CheckoutUser column), null when it is not checked out.</summary>
+        public SPUser CheckedOutByUser { get { return CheckOutStatus == SPCheckOutStatus.None ? null : ItemUser("CheckoutUser"); } }
     }
 }

@@ -34,6 +34,7 @@ namespace Microsoft.SharePoint
             workflowAssociations = new SPWorkflowAssociationCollection(this);
             RootFolder = web.RootFolder.Ensure(url);
             RootFolder.List = this;
+            views.ParentList = this;
             fields.Create("Title", "Title", SPFieldType.Text);
             if (IsLibrary) fields.Create("FileLeafRef", "Name", SPFieldType.File);
             fields.Create("ID", "ID", SPFieldType.Counter).ReadOnlyField = true;
@@ -246,6 +247,36 @@ namespace Microsoft.SharePoint
             Guid id = ID;
             Delete();
             return id;
+        }
+
+        /// <summary>A new item in the folder at folderUrl (server-relative, below the root folder); folder items get their folder.</summary>
+        public SPListItem AddItem(string folderUrl, SPFileSystemObjectType underlyingObjectType)
+        {
+            return AddItem(folderUrl, underlyingObjectType, null);
+        }
+
+        public SPListItem AddItem(string folderUrl, SPFileSystemObjectType underlyingObjectType, string leafName)
+        {
+            SPFolder parent = FolderAt(folderUrl);
+            if (parent == null) throw new ArgumentException("The folder " + folderUrl + " is not in the list " + Title + ".");
+            if (underlyingObjectType == SPFileSystemObjectType.Folder)
+            {
+                if (string.IsNullOrEmpty(leafName)) throw new ArgumentException("A folder item needs a name.");
+                parent.Ensure(leafName);
+            }
+            SPListItem item = new SPListItem(this, null);
+            item.SetLocation(parent.ServerRelativeUrl, underlyingObjectType, leafName);
+            return item;
+        }
+
+        /// <summary>The folder of this list at a server-relative url (null or empty: the root folder), or null.</summary>
+        internal SPFolder FolderAt(string folderUrl)
+        {
+            string root = RootFolder.ServerRelativeUrl.TrimEnd('/');
+            if (string.IsNullOrEmpty(folderUrl)) return RootFolder;
+            string url = folderUrl.TrimEnd('/');
+            if (!url.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return null;
+            return RootFolder.Find(url.Substring(root.Length));
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Microsoft.SharePoint
         public SPWeb Web { get { return list.ParentWeb; } }
         public override SPFieldCollection Fields { get { return list.Fields; } }
         public SPFile File { get; private set; }
-        public SPFolder Folder { get { return null; } }
+        public SPFolder Folder { get { return FolderOfItem(); } }
         public SPAttachmentCollection Attachments { get { return attachments; } }
         public SPFileSystemObjectType FileSystemObjectType { get { return SPFileSystemObjectType.File; } }
         public string Title { get { return values.ContainsKey("Title") ? values["Title"] as string : null; } }
@@ -212,6 +212,24 @@ namespace Microsoft.SharePoint
         public System.Collections.Hashtable Properties
         {
             get { return new System.Collections.Hashtable(values, StringComparer.OrdinalIgnoreCase); }
+        }
+
+        /// <summary>Places a new item in a folder of the list (FileDirRef); a folder item also names its folder (FileLeafRef).</summary>
+        internal void SetLocation(string folderUrl, SPFileSystemObjectType type, string leafName)
+        {
+            values["FileDirRef"] = folderUrl;
+            values["FSObjType"] = (int)type;
+            if (leafName != null) values["FileLeafRef"] = leafName;
+        }
+
+        /// <summary>The folder a folder item stands for, or null for other items.</summary>
+        internal SPFolder FolderOfItem()
+        {
+            object type;
+            if (!values.TryGetValue("FSObjType", out type) || !(type is int) || (int)type != (int)SPFileSystemObjectType.Folder) return null;
+            string dir = values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null;
+            SPFolder parent = list.FolderAt(dir);
+            return parent == null ? null : parent.Find(values["FileLeafRef"] as string);
         }
     }
 }

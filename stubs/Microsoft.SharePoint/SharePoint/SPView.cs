@@ -43,5 +43,10 @@ namespace Microsoft.SharePoint
             return "<View Name=\"" + ID.ToString("B").ToUpperInvariant() + "\" DisplayName=\"" + System.Security.SecurityElement.Escape(Title) + "\" Type=\"" + Type + "\"><ViewFields>"
                 + string.Concat(System.Linq.Enumerable.Select(ViewFields, f => "<FieldRef Name=\"" + f + "\" />")) + "</ViewFields><Query>" + Query + "</Query><RowLimit Paged=\"" + (Paged ? "TRUE" : "FALSE") + "\">" + RowLimit + "</RowLimit></View>";
         }
+
+        internal void SetPersonal(bool personal)
+        {
+            PersonalView = personal;
+        }
     }
 }

@@ -44,5 +44,39 @@ namespace Microsoft.SharePoint
                 return view;
             }
         }
+
+        /// <summary>The kinds of view Add can create.</summary>
+        public enum SPViewType
+        {
+            Html,
+            Grid,
+            Calendar,
+            Recurrence,
+            Chart,
+            Gantt
+        }
+
+        internal SPList ParentList { get; set; }
+
+        public void Delete(Guid viewId)
+        {
+            if (views.RemoveAll(v => v.ID == viewId) == 0) throw new ArgumentException("Value does not fall within the expected range.");
+        }
+
+        /// <summary>Adds a view with the given columns, query and paging; a default view goes first.</summary>
+        public SPView Add(string strViewName, System.Collections.Specialized.StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault, SPViewType type, bool bPersonalView)
+        {
+            SPView view = new SPView(ParentList, strViewName);
+            view.Query = strQuery ?? "";
+            view.RowLimit = iRowLimit;
+            view.Paged = bPaged;
+            view.Type = type.ToString().ToUpperInvariant();
+            view.SetPersonal(bPersonalView);
+            if (strCollViewFields != null)
+                foreach (string field in strCollViewFields) view.ViewFields.Add(field);
+            if (bMakeViewDefault) views.Insert(0, view);
+            else views.Add(view);
+            return view;
+        }
     }
 }

@@ -519,5 +519,23 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
+
+        private SPWorkflowAssociationCollection webWorkflowAssociations;
+
+        /// <summary>The workflows associated with the web itself (site workflows).</summary>
+        public SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
+        }
+
+        /// <summary>The running instances of the web's site workflows.</summary>
+        public SPWorkflowCollection Workflows
+        {
+            get
+            {
+                lock (SPWorkflow.Registry)
+                    return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
+            }
+        }
     }
 }

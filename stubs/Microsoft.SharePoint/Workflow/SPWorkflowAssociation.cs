@@ -66,5 +66,20 @@ namespace Microsoft.SharePoint.Workflow
                     return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
             }
         }
+
+        /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
+        public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
+        {
+            return new SPWorkflowAssociation(baseTemplate, name, taskList, historyList);
+        }
+
+        /// <summary>An association of a content type of the web; its task and history lists are named.</summary>
+        public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskList, string historyList)
+        {
+            SPWorkflowAssociation association = new SPWorkflowAssociation(baseTemplate, name, null, null);
+            association.TaskListTitle = taskList;
+            association.HistoryListTitle = historyList;
+            return association;
+        }
     }
 }

@@ -55,5 +55,11 @@ namespace Microsoft.Office.Server.UserProfiles
                 default: return null;
             }
         }
+
+        /// <summary>The page that shows the person, on the root web of the user's site collection (there are no My Sites).</summary>
+        public Uri PublicUrl
+        {
+            get { return new Uri(user.ParentWeb.Url.TrimEnd('/') + "/_layouts/15/userdisp.aspx?ID=" + user.ID); }
+        }
     }
 }

@@ -514,13 +514,73 @@ namespace Belvovan.Core.Logic.CommonProcessing
        
         public static Dictionary<string, int> LastProcessedItems = new Dictionary<string,int>();
 
+        /// <summary>
+        /// The status the hosted side wrote on the task's instruction item; null while it has none.
+        /// </summary>
+        private static string GetCloudTaskStatus(ClientContext context, Web webCloud, string taskId)
+        {
+            ListItemCollection items = webCloud.Lists.GetByTitle("ControlPoint Task Instructions").GetItems(GetQuery4TaskID(taskId));
+            context.Load(items);
+            context.ExecuteQuery();
+            foreach (ListItem item in items)
+            {
+                return item["Status"] as string;
+            }
+            return null;
+        }
 
+        /// <summary>
+        /// Reads the result tables the hosted side attached to the task's repository items into ds.
+        /// Items already read on an earlier poll (LastProcessedItems) are skipped.
+        /// </summary>
+        private static void FetchTaskResultsFromCloud(xcJobDataContract job, ref DataSet ds, string AdditionalTaskId, string taskId, Web webCloud)
+        {
+            ClientContext context = (ClientContext)webCloud.Context;
+            ListItemCollection items = webCloud.Lists.GetByTitle("ControlPoint Repository").GetItems(GetQuery4TaskID(taskId));
+            context.Load(items);
+            context.Load(webCloud, w => w.ServerRelativeUrl);
+            context.ExecuteQuery();
 
-       
-      
+            int lastItemId;
+            LastProcessedItems.TryGetValue(taskId, out lastItemId);
+            bool isDiscovery = job.sJobCode == "Discovery";
+            foreach (ListItem item in items.OrderBy(i => i.Id))
+            {
+                if (item.Id <= lastItemId)
+                    continue;
+                string tableName = item["TableName"] as string;
+                if (tableName != Belvovan.Lib.ConfigSetMethods.TASKDETAILTABLENAME && tableName != Belvovan.Lib.ConfigSetMethods.TASKMASTERTABLENAME)
+                {
+                    string fileURL = webCloud.ServerRelativeUrl.TrimEnd('/') + "/Lists/ControlPoint Repository/Attachments/" + item.Id + "/" + tableName;
+                    if (isDiscovery)
+                    {
+                        using (galsaRio.Logic.Traverse trv4Dsc = new galsaRio.Logic.Traverse(true, false, job.TaskID))
+                        {
+                            FetchReportData(ref ds, AdditionalTaskId, webCloud, true, trv4Dsc, fileURL);
+                        }
+                    }
+                    else
+                    {
+                        FetchReportData(ref ds, AdditionalTaskId, webCloud, false, null, fileURL);
+                    }
+                }
+                LastProcessedItems[taskId] = item.Id;
+            }
+        }
 
-        
-
-
+        /// <summary>
+        /// Deletes the items of the given list that the query finds.
+        /// </summary>
+        private static void DeleteRecordsFromList(CamlQuery query, ClientContext context, Web web, string listTitle)
+        {
+            ListItemCollection items = web.Lists.GetByTitle(listTitle).GetItems(query);
+            context.Load(items);
+            context.ExecuteQuery();
+            foreach (ListItem item in items.ToList())
+            {
+                item.DeleteObject();
+            }
+            context.ExecuteQuery();
+        }
     }
 }

@@ -1572,6 +1572,36 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             return ret;
         }
+        /// <summary>
+        /// Reads the scan results of every pending submission from the compliance service, stores
+        /// them and, once all its files are back, marks the submission received and runs its rule's
+        /// actions.
+        /// </summary>
+        public static void ReviewPiiForResults(String CONNAME, WebDataManager dbman)
+        {
+            foreach (CPCACommon.PendingSubmissions submission in GetPendingSubmissions(CONNAME, dbman))
+            {
+                try
+                {
+                    SCMJobResultInfo jobResult = GetSubmissionResults(submission.SubmissionId, submission.UserId);
+                    Guid hdrGuid = ParsePIIReturnFile(jobResult);
+                    string lastStatus = ParsePiiReturnResult(jobResult, hdrGuid.ToString());
+                    if (lastStatus == "NoResults" || jobResult.FilesProcessed < submission.TotalDocsSubmitted)
+                    {
+                        continue;
+                    }
+                    CommonC.UpdatePiiSubStatus("Received", submission.SubmissionId, dbman, CONNAME);
+                    if (!string.IsNullOrEmpty(submission.RuleId))
+                    {
+                        TakeActionsProcess(submission.SubmissionId, "", submission.RuleId);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: ReviewPiiForResults: submission " + submission.SubmissionId + ": " + ex.ToString(), SDASwitch);
+                }
+            }
+        }
         #endregion
 
     }

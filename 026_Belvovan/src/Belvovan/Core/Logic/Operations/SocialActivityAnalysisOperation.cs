@@ -63,7 +63,7 @@ namespace Belvovan.Core.Logic.Operations
             UserProfileManager upManager = null;
             UserProfile userProfile = null;
             trv.isAction = false;
-            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Processing Site Collection: " + spSiteColl.GetDisplayName(false), SocialSwitch);
+            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Processing Site Collection: " + Common.GetDisplayName(spSiteColl, false), SocialSwitch);
             try
             {
                 SPServiceContext context = SPServiceContext.GetContext(spSiteColl);
@@ -559,8 +559,8 @@ namespace Belvovan.Core.Logic.Operations
                                     farmGuid = site.WebApplication.Farm.Id;
                                     WAPGuid = site.WebApplication.Id;
                                     wapName = site.WebApplication.Name;
-                                    webName = site.RootWeb.GetDisplayName(false);
-                                    siteName = site.GetDisplayName(false);
+                                    webName = Common.GetDisplayName(site.RootWeb, false);
+                                    siteName = Common.GetDisplayName(site, false);
                                 }
                             }
                             catch (Exception) { }
@@ -664,7 +664,7 @@ namespace Belvovan.Core.Logic.Operations
                                 isUrlWithinScope = IsListItemWithinScope(listItem);
                                 listName = listItem.ParentList.Title;
                                 listId = listItem.ParentList.ID.ToString();
-                                fullListURL = listItem.ParentList.GetAlternateUrlForWorkingZone(listItem.ParentList.DefaultViewUrl);
+                                fullListURL = SPAccessC.GetAlternateUrlForWorkingZone(listItem.ParentList, listItem.ParentList.DefaultViewUrl);
                             }
 
                             if (isUrlWithinScope && includeDetails)
@@ -698,10 +698,10 @@ namespace Belvovan.Core.Logic.Operations
                                     dr["FARMGUID"] = site.WebApplication.Farm.Id;
                                     dr["WEBGUID"] = web.ID;
                                     dr["WEBURL"] = web.Url;
-                                    dr["WEB"] = web.GetDisplayName(false);
+                                    dr["WEB"] = Common.GetDisplayName(web, false);
                                     dr["SITEGUID"] = site.ID;
                                     dr["SITEURL"] = site.Url;
-                                    dr["SITE"] = site.GetDisplayName(false);
+                                    dr["SITE"] = Common.GetDisplayName(site, false);
                                     dr["WAPGUID"] = site.WebApplication.Id;
                                     dr["WAP"] = site.WebApplication.Name;
                                     dr["LISTNAME"] = string.IsNullOrEmpty(listName) ? "Others (Failed to find list name)" : listName;
