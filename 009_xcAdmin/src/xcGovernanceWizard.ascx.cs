@@ -2588,9 +2588,9 @@ namespace xcAdmin
                                     }
                                 }
                             }
-                            string xml = xmlDataContract.ToString();
+                            string topicXml = xmlDataContract.ToString();
 
-                            serializedData = SyncDataContract(CurrentTypeInfo.DataContract, xml, sectionNames);
+                            serializedData = SyncDataContract(CurrentTypeInfo.DataContract, topicXml, sectionNames);
                             ValidationErrors = ValidateDataContractForErrors(CurrentTypeInfo.DataContract, serializedData, sectionNames);
                             bSaved = (ValidationErrors.Count>0? false:true);
 

@@ -274,7 +274,7 @@ namespace xcAdmin
         /// </summary>
         protected void cbSelect_CheckedChanged(object sender, EventArgs e)
         {
-            foreach (var item in ((Lib.xcGrid)sender).SelectedItems)
+            foreach (var item in ((Belvovan.Lib.xcGrid)sender).SelectedItems)
             {
                 GridDataItem dataItem = item as GridDataItem;
                 if (dataItem != null)

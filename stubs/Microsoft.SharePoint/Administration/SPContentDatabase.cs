@@ -33,5 +33,10 @@ namespace Microsoft.SharePoint.Administration
         public int MaximumSiteCount { get; set; } = 5000;
 
         public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
+
+        /// <summary>An empty database object, not attached to a server or web application.</summary>
+        public SPContentDatabase() : base(string.Empty, null)
+        {
+        }
     }
 }

@@ -57,5 +57,24 @@ namespace Microsoft.SharePoint
         {
             return Description;
         }
+
+        /// <summary>The elements of the feature's element manifests (the children of each &lt;Elements&gt;).</summary>
+        public List<SPElementDefinition> GetElementDefinitions(System.Globalization.CultureInfo culture)
+        {
+            List<SPElementDefinition> elements = new List<SPElementDefinition>();
+            foreach (string manifest in elementManifests)
+            {
+                if (!File.Exists(manifest))
+                    continue;
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.Load(manifest);
+                foreach (System.Xml.XmlNode node in doc.DocumentElement.ChildNodes)
+                {
+                    if (node.NodeType == System.Xml.XmlNodeType.Element)
+                        elements.Add(new SPElementDefinition(this, node));
+                }
+            }
+            return elements;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Belvovan.Core.Logic.Operations
     /// ControlPoint policies: the trace switch the policy code writes to, and the scope checks the
     /// policy registration makes on the web tree.
     /// </summary>
-    public class PolicyActions
+    public partial class PolicyActions
     {
         public static TraceSwitch PolicyTraceSwitch = new TraceSwitch("PolicySwitch", "ControlPoint policies");
 

@@ -1599,7 +1599,7 @@ namespace Belvovan.Core.Logic.Operations
           // A null list means a web-level row, and every column is then taken from spWeb instead
           // of the list's parent web.
           row[NAME] = list == null ? Common.GetDisplayName(spWeb, false) : Common.GetDisplayName(list, false);
-          row[WEB_APPLICATION_NAME] = list != null ? replacemsg + Common.GetDisplayName(list.ParentWeb.Site.WebApplication.GetCPWap(), false) : replacemsg + Common.GetDisplayName(spWeb.Site.WebApplication.GetCPWap(), false);
+          row[WEB_APPLICATION_NAME] = list != null ? replacemsg + Common.GetDisplayName(SPAccessC.GetCPWap(list.ParentWeb.Site.WebApplication), false) : replacemsg + Common.GetDisplayName(SPAccessC.GetCPWap(spWeb.Site.WebApplication), false);
           row[WEB_APPLICATION_ID] = list != null ? list.ParentWeb.Site.WebApplication.Id : spWeb.Site.WebApplication.Id;
           row[SITE_COLLECTION_NAME] = list != null ? Common.GetDisplayName(list.ParentWeb.Site.RootWeb, false) : Common.GetDisplayName(spWeb.Site.RootWeb, false);
           row[SITE_COLLECTION_ID] = list != null ? list.ParentWeb.Site.ID : spWeb.Site.ID;
@@ -1611,7 +1611,7 @@ namespace Belvovan.Core.Logic.Operations
           // Web-level rows have no list, so the list URL falls back to the web URL and LISTGUID is
           // left empty.
           row[LIST_URL] = list != null ? list.DefaultViewUrl : spWeb.Url;
-          row[WAP_URL] = list != null ? list.ParentWeb.Site.WebApplication.GetWAPUrl() : spWeb.Site.WebApplication.GetWAPUrl();
+          row[WAP_URL] = list != null ? SPAccessC.GetWAPUrl(list.ParentWeb.Site.WebApplication) : SPAccessC.GetWAPUrl(spWeb.Site.WebApplication);
           row[LISTGUID] = list != null ? list.ID.ToString() : "";
           if (list != null)
           {
