@@ -8,6 +8,7 @@ using Belvovan.Datalayer;
 using galsaRio.Logic;
 using xcAdmin.Logic;
 using quaveRex.Logic.CommonProcessing;
+using CommonProcessing = quaveRex.Logic.CommonProcessing;
 using FileInfo = System.IO.FileInfo;
 using DirectoryInfo = System.IO.DirectoryInfo;
 using System.Data;

@@ -519,5 +519,13 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
+
+        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
+
+        /// <summary>The site workflow associations of the web.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
+        }
     }
 }

@@ -66,5 +66,23 @@ namespace Microsoft.SharePoint.Workflow
                     return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
             }
         }
+
+        /// <summary>A site (web) workflow association, not bound to a list.</summary>
+        public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
+        {
+            return new SPWorkflowAssociation(baseTemplate, name, taskList, historyList);
+        }
+
+        /// <summary>An association for a site content type; the lists are named by title.</summary>
+        public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskListTitle, string historyListTitle)
+        {
+            SPWorkflowAssociation association = new SPWorkflowAssociation(baseTemplate, name, null, null);
+            association.TaskListTitle = taskListTitle;
+            association.HistoryListTitle = historyListTitle;
+            return association;
+        }
+
+        public bool AllowAsyncManualStart { get; set; }
+        public Guid ParentAssociationId { get; set; }
     }
 }

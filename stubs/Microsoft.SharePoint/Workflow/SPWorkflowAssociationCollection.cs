@@ -42,5 +42,10 @@ namespace Microsoft.SharePoint.Workflow
 
         public IEnumerator<SPWorkflowAssociation> GetEnumerator() { return associations.ToArray().AsEnumerable().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public void Remove(Guid associationId)
+        {
+            associations.RemoveAll(a => a.Id == associationId);
+        }
     }
 }
