@@ -62,5 +62,26 @@ namespace Microsoft.SharePoint.Administration
         {
             sites.RemoveAll(s => s.ID == site.ID);
         }
-    }
+    
+        public SPSite Add(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail,
+            string secondaryContactLogin, string secondaryContactName, string secondaryContactEmail)
+        {
+            SPSite site = Add(siteUrl, title, description, nLCID, webTemplate, ownerLogin, ownerName, ownerEmail);
+            if (!string.IsNullOrEmpty(secondaryContactLogin))
+            {
+                SPUser secondary = new SPUserCollection(site, null).AddUser(secondaryContactLogin, secondaryContactEmail ?? "", secondaryContactName ?? secondaryContactLogin, "");
+                secondary.IsSiteAdmin = true;
+                site.SecondaryContact = secondary;
+            }
+            return site;
+        }
+
+        public SPSite Add(string siteUrl, string title, string description, uint nLCID, int compatibilityLevel, string webTemplate, string ownerLogin, string ownerName, string ownerEmail,
+            string secondaryContactLogin, string secondaryContactName, string secondaryContactEmail, bool useHostHeaderAsSiteName)
+        {
+            SPSite site = Add(siteUrl, title, description, nLCID, webTemplate, ownerLogin, ownerName, ownerEmail, secondaryContactLogin, secondaryContactName, secondaryContactEmail);
+            site.HostHeaderIsSiteName = useHostHeaderAsSiteName;
+            return site;
+        }
+}
 }

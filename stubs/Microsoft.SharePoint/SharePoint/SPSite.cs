@@ -307,5 +307,22 @@ namespace Microsoft.SharePoint
         /// <summary>The sandboxed solutions of the site collection.</summary>
         public SPUserSolutionCollection Solutions { get { return m.userSolutions ?? (m.userSolutions = new SPUserSolutionCollection()); } }
         private SPUserSolutionCollection userSolutions;
-    }
+    
+        /// <summary>True for a host-named site collection.</summary>
+        public bool HostHeaderIsSiteName { get { return m.hostHeaderIsSiteName; } internal set { m.hostHeaderIsSiteName = value; } }
+        private bool hostHeaderIsSiteName;
+
+        /// <summary>True when a site collection answers exactly at the URL.</summary>
+        public static bool Exists(Uri uri)
+        {
+            SPWebApplication app = SPWebApplication.Lookup(uri);
+            if (app == null)
+                return false;
+            string path = "/" + Uri.UnescapeDataString(uri.AbsolutePath).Trim('/');
+            foreach (SPSite s in app.Sites)
+                if (string.Equals("/" + s.ServerRelativeUrl.Trim('/'), path, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            return false;
+        }
+}
 }

@@ -519,5 +519,19 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
-    }
+    
+        /// <summary>False once the web has been deleted from its site collection.</summary>
+        public bool Exists
+        {
+            get
+            {
+                if (ParentWeb == null)
+                    return Site.RootWeb != null && Site.RootWeb.ID == ID;
+                foreach (SPWeb sub in ParentWeb.Webs)
+                    if (sub.ID == ID)
+                        return true;
+                return false;
+            }
+        }
+}
 }
