@@ -147,5 +147,19 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>The solution packages added to the farm.</summary>
         public SPSolutionCollection Solutions { get { return solutions ?? (solutions = new SPSolutionCollection(this)); } }
         private SPSolutionCollection solutions;
-    }
+    
+        /// <summary>Renames the login of a user in every site collection of the farm's web
+        /// applications (site users and group members are the same objects).</summary>
+        public void MigrateUserAccount(string oldLogin, string newLogin, bool enforceSidHistory)
+        {
+            if (string.IsNullOrEmpty(oldLogin) || string.IsNullOrEmpty(newLogin))
+                throw new ArgumentException("Both the old and the new login name are required.");
+            foreach (SPWebApplication app in SPWebService.ContentService.WebApplications)
+                foreach (Microsoft.SharePoint.SPSite site in app.Sites)
+                {
+                    Microsoft.SharePoint.SPUser user = new Microsoft.SharePoint.SPUserCollection(site, null).Find(oldLogin);
+                    if (user != null) user.LoginName = newLogin;
+                }
+        }
+}
 }

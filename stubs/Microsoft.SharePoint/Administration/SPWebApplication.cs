@@ -123,5 +123,17 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
         public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
-    }
+    
+        private readonly SPPolicyRoleCollection policyRoles = new SPPolicyRoleCollection();
+
+        /// <summary>The permission policy levels of the web application (Full Control, Full Read, Deny
+        /// Write, Deny All on a new one).</summary>
+        public SPPolicyRoleCollection PolicyRoles { get { return policyRoles; } }
+
+        /// <summary>Saves the changes; ensure also saves when the object is not yet in the configuration.</summary>
+        public void Update(bool ensure)
+        {
+            Update();
+        }
+}
 }

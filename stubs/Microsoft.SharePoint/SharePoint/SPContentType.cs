@@ -68,5 +68,27 @@ namespace Microsoft.SharePoint
         {
             get { return workflowAssociations ?? (workflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
-    }
+    
+        /// <summary>The web the content type is defined on: the web of its list, else the web whose
+        /// own content types hold it.</summary>
+        public SPWeb ParentWeb
+        {
+            get
+            {
+                SPFieldCollection source = Collection == null ? null : Collection.FieldSource;
+                if (source != null && source.List != null) return source.List.ParentWeb;
+                foreach (Microsoft.SharePoint.Administration.SPWebApplication app in Microsoft.SharePoint.Administration.SPWebService.ContentService.WebApplications)
+                    foreach (SPSite site in app.Sites)
+                        foreach (SPWeb web in site.AllWebs)
+                        {
+                            foreach (SPContentType t in web.ContentTypes)
+                                if (t == this) return web;
+                            foreach (SPList list in web.Lists)
+                                foreach (SPContentType t in list.ContentTypes)
+                                    if (t == this) return web;
+                        }
+                return null;
+            }
+        }
+}
 }

@@ -55,5 +55,19 @@ namespace Microsoft.SharePoint
                 return AllowMembersEditMembership && Members.Contains(user);
             }
         }
-    }
+    
+        /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
+        public SPRoleCollection Roles
+        {
+            get
+            {
+                List<SPRole> roles = new List<SPRole>();
+                SPRoleAssignment assignment = ParentWeb == null ? null : ParentWeb.RoleAssignments.GetAssignmentByPrincipal(this);
+                if (assignment != null)
+                    foreach (SPRoleDefinition definition in assignment.RoleDefinitionBindings)
+                        roles.Add(new SPRole(definition));
+                return new SPRoleCollection(roles);
+            }
+        }
+}
 }

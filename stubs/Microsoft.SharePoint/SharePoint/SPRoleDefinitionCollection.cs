@@ -72,5 +72,33 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
+    
+        /// <summary>The levels a web that inherits them sees: the same list as its parent's.</summary>
+        internal SPRoleDefinitionCollection(List<SPRoleDefinition> inherited, SPWeb web)
+        {
+            definitions = inherited;
+            Web = web;
+            foreach (SPRoleDefinition d in inherited)
+                if (d.Id > nextId) nextId = d.Id;
+        }
+
+        internal SPWeb Web { get; private set; }
+        internal List<SPRoleDefinition> Definitions { get { return definitions; } }
+
+        /// <summary>Gives the web its own permission levels: copies of the inherited ones with
+        /// copyRoleDefinitions, else none. A web that inherits its role assignments stops doing so,
+        /// keeping copies of them with keepRoleAssignments.</summary>
+        public void BreakInheritance(bool copyRoleDefinitions, bool keepRoleAssignments)
+        {
+            if (Web == null || Web.HasUniqueRoleDefinitions)
+                return;
+            if (!Web.HasUniqueRoleAssignments)
+                Web.BreakRoleInheritance(keepRoleAssignments);
+            List<SPRoleDefinition> own = new List<SPRoleDefinition>();
+            if (copyRoleDefinitions)
+                foreach (SPRoleDefinition d in definitions)
+                    own.Add(new SPRoleDefinition(d.Id, d.Name, d.Type, d.BasePermissions, d.Description) { Hidden = d.Hidden, Order = d.Order });
+            Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
+        }
+}
 }

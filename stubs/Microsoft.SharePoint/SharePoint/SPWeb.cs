@@ -99,7 +99,7 @@ namespace Microsoft.SharePoint
         public SPUserCollection Users { get { return SiteUsers; } }
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site, null); } }
         public SPGroupCollection Groups { get { return SiteGroups; } }
-        public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
+        public SPRoleDefinitionCollection RoleDefinitions { get { return IsRootWeb ? site.RoleDefinitions : (ownRoleDefinitions ?? new SPRoleDefinitionCollection(parentWeb.RoleDefinitions.Definitions, this)); } }
         public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
         public override bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
@@ -519,5 +519,12 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
-    }
+    
+        private SPRoleDefinitionCollection ownRoleDefinitions;
+
+        /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
+        public bool HasUniqueRoleDefinitions { get { return IsRootWeb || ownRoleDefinitions != null; } }
+
+        internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
+}
 }

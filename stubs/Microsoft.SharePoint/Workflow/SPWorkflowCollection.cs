@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Workflow
 {
-    public class SPWorkflowCollection : IEnumerable<SPWorkflow>
+    public class SPWorkflowCollection : SPBaseCollection, IEnumerable<SPWorkflow>
     {
         private readonly List<SPWorkflow> workflows;
 

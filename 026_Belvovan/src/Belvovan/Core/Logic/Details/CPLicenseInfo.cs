@@ -5,6 +5,7 @@ using System.Text;
 using Brabefen.Licensing.LicenseServer.Service;
 using xcStandardLib;
 using Belvovan.CPCommon;
+using CPLicensingCommon;
 
 
 namespace Belvovan.Core.Logic.Details

@@ -1457,7 +1457,7 @@ namespace Belvovan.Core.Logic.Details
             {
                 // A null licence counts as failure. Exceptions are reported in the message text
                 // instead of being thrown.
-                CPXCLicense actLicense = CPLicenseActivator.ActivateOnline(strLicenseKey);
+                CPLicense actLicense = CPLicenseActivator.ActivateOnline(strLicenseKey);
 
                 if (actLicense == null)
                 {

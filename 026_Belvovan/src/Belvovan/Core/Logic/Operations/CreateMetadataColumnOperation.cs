@@ -520,6 +520,39 @@ namespace Belvovan.Core.Logic.Operations
             }
         }
 
+        /// <summary>
+        /// Indexes the term under its name and under each of its labels in the language of the
+        /// site collection's root web, lower-cased. A label already taken by an earlier term keeps
+        /// that term.
+        /// </summary>
+        private void AddTermLabels(IxcCPTerm term)
+        {
+            List<string> labels = new List<string>();
+            labels.Add(term.Name);
+            System.Collections.IEnumerable allLabels = term.GetAllLabels((int)currentSiteCol.RootWeb.Language) as System.Collections.IEnumerable;
+            if (allLabels != null)
+            {
+                foreach (object label in allLabels)
+                {
+                    if (label is Microsoft.SharePoint.Taxonomy.Label)
+                        labels.Add(((Microsoft.SharePoint.Taxonomy.Label)label).Value);
+                    else if (label is Microsoft.SharePoint.Client.Taxonomy.Label)
+                        labels.Add(((Microsoft.SharePoint.Client.Taxonomy.Label)label).Value);
+                }
+            }
+            foreach (string label in labels)
+            {
+                if (string.IsNullOrEmpty(label))
+                    continue;
+                string key = label.ToLower();
+                if (!this.childLabels.ContainsKey(key))
+                {
+                    this.childLabels.Add(key, term.Name);
+                    this.childTerms.Add(key, term);
+                }
+            }
+        }
+
         private void WriteToLog(string msg, object o, bool bErr, TraceLevel level)
         {
             string message = this.SimulationMode ? "Simulation Mode: " + msg : msg;

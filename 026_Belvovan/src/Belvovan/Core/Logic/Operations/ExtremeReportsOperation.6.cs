@@ -533,7 +533,7 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             // For webs the reader row holds a partition id in "CID" instead of a
                             // site guid, so it is mapped to the site id here.
-                            siteGuid = SPAccessC.GetSiteIdFromPartitionId(reader["CID"].ToString());
+                            siteGuid = SPAccessC.GetSiteIdFromPartitionId(reader["CID"].ToString()).ToString();
                             strWebGuid = reader["WebGuid"].ToString();
                         }
                         else

@@ -90,7 +90,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (VersionCompatible.VersionNumber >= 14 && !SPAccessC.isHosted)
                         VersionCompatible.RestoreInheritanceOfUniqueListItems(this, list);
                     else
-                        list.GetFolderItems(list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
+                        SPAccess.GetFolderItems(list, list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
                 }
             writeTasklog = true;
             WriteTaskDetail(strRestore + " for lists and list items", web, CPAuditEventType.SecRoleBindInherit);
@@ -163,7 +163,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (data.blnRestore && VersionCompatible.VersionNumber >= 14 && !SPAccessC.isHosted)
                         itemCounter = VersionCompatible.RestoreInheritanceOfUniqueListItems(this, list);
                     else
-                        list.GetFolderItems(list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
+                        SPAccess.GetFolderItems(list, list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
                 }
                 writeTasklog = true;
                 WriteTaskDetail((data.blnRestore ? strRestore : data.blnCopy ? strBrkCopy : strBrkLeave) + " for list" + (listNode.AllChildren ? " and " + itemCounter + " list items" : ""), list, CPAuditEventType.SecRoleBindInherit);

@@ -202,7 +202,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         else
                         {
-                            list1.GetFolderItems(list1.RootFolder, (t) => { this.ProcessListItem(t, user, trv, listAccessible); });
+                            list1.GetFolderItems(list1.RootFolder, (t) => { this.ProcessListItems(t, user, listAccessible); });
                         }
                     }
                     workRow["AccessItems"] = trv.AccessibleItems.ToString();

@@ -39,7 +39,7 @@ namespace Belvovan.Core.Logic.Operations
                             IxcRoleAssignment xcCPRA = null;
                             IxcRoleDefinition xcCPRD = null;
 
-                            IxcCPWeb iWeb = host.GetObjectsWeb();
+                            IxcCPWeb iWeb = SPAccess.GetObjectsWeb(host);
 
                             userAlt = thisuser;
                             // On version 14 or later, outside online mode, the login is resolved
@@ -67,7 +67,7 @@ namespace Belvovan.Core.Logic.Operations
                                 if (trv.sGOperationCode == "ADDUSER")
                                 {
                                     // Get the Role Definition for the role type required
-                                    xcCPRD = iWeb.PermissionExists(uMData.role.ConvertSPCP<SPRoleType, CPRoleType>(), uMData.sPermission, trv, host);
+                                    xcCPRD = SPAccess.PermissionExists(iWeb, CoreCommon.ConvertSPCP<SPRoleType, CPRoleType>(uMData.role), uMData.sPermission, trv, host);
 
                                     if (xcCPRD == null)
                                     {

@@ -228,7 +228,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 {
                     // ParseUsers may rewrite users through ref. Each parsed login is appended to
                     // data.usersto so the traversal sees it as a target.
-                    string[] usersArray = PermissionsCommon.ParseUsers(ref users, trv, SPFarm.Local);
+                    string[] usersArray = PermissionsCommon.ParseUsers(ref users, trv, SPFarm.Local).ToArray();
 
                     foreach (string u in usersArray)
                     {

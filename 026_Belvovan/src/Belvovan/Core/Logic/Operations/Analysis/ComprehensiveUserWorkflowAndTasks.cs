@@ -110,7 +110,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             SPWeb spWeb = (SPWeb)Additions[2];
 
             String LoginName = spUser.Login;
-            IxcCPWorkflowCollection listItemWorkflows = item.Workflows;
+            SPWorkflowCollection listItemWorkflows = item.Workflows;
             foreach (SPWorkflow ItemWf in (SPBaseCollection)listItemWorkflows)
             {
                 SPWorkflowAssociation assoc = ItemWf.ParentAssociation;
