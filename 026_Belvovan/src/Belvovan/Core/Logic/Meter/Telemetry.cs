@@ -1,13 +1,13 @@
 using System;
-using galsaRio.Logic;
 using ControlPoint.ThirdPartyWrapper;
+using galsaRio.Logic;
 
 namespace Belvovan.Core.Logic.Meter
 {
     /// <summary>
-    /// The usage telemetry switch. The setting "Telemetry" holds the administrator's choice:
-    /// "true" opts in, "false" opts out, no value means nobody has chosen yet. Nothing is sent
-    /// unless the farm has opted in.
+    /// Opt-in usage telemetry. The "Telemetry" setting holds the administrator's choice: "true" opts in,
+    /// any other value opts out, and no value means nobody has chosen yet. Nothing is sent unless the
+    /// farm opted in.
     /// </summary>
     public static class Telemetry
     {
@@ -18,16 +18,20 @@ namespace Belvovan.Core.Logic.Meter
             Disabled
         }
 
+        public const string SettingName = "Telemetry";
+        private const int QueueSize = 100;
+        private const int HighWater = 50;
         private static bool started;
 
         public static TripleState GetTelemetryState()
         {
-            string value = (CoreCommon.getAppSettings("Telemetry") ?? "").Trim();
-            if (value.Length == 0)
+            string value = CoreCommon.getAppSettings(SettingName);
+            if (string.IsNullOrEmpty(value) || value.Trim().Length == 0)
                 return TripleState.Uninitialized;
-            return string.Equals(value, "true", StringComparison.OrdinalIgnoreCase) ? TripleState.Enabled : TripleState.Disabled;
+            return SNames.IsTrue(SettingName) ? TripleState.Enabled : TripleState.Disabled;
         }
 
+        /// <summary>True only when the farm opted in.</summary>
         public static bool OptIn
         {
             get { return GetTelemetryState() == TripleState.Enabled; }
@@ -37,7 +41,9 @@ namespace Belvovan.Core.Logic.Meter
         {
             if (started || !OptIn)
                 return;
-            TelemetryPreemptive.ApplicationStart(typeof(Telemetry).Assembly.GetName().Version.ToString(), Environment.MachineName, 100, 80);
+            // The product's version is the version of this assembly.
+            TelemetryPreemptive.CPVersion = typeof(Telemetry).Assembly.GetName().Version.ToString();
+            TelemetryPreemptive.ApplicationStart(TelemetryPreemptive.CPVersion, Environment.MachineName, QueueSize, HighWater);
             started = true;
         }
 
@@ -45,8 +51,8 @@ namespace Belvovan.Core.Logic.Meter
         {
             if (!started)
                 return;
-            TelemetryPreemptive.ApplicationStop();
             started = false;
+            TelemetryPreemptive.ApplicationStop();
         }
     }
 }
