@@ -526,33 +526,25 @@ namespace Microsoft.SharePoint
         public bool HasUniqueRoleDefinitions { get { return IsRootWeb || ownRoleDefinitions != null; } }
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
-}
 
         private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
 
-        /// <summary>The site workflow associations of the web.</summary>
+        /// <summary>The workflows associated with the web itself (site workflows).</summary>
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
         {
             get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
         }
 
         /// <summary>The running instances of the web's site workflows.</summary>
-        public SPWorkflowCollection Workflows
+        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows
         {
             get
             {
-                lock (SPWorkflow.Registry)
-                    return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
+                lock (Microsoft.SharePoint.Workflow.SPWorkflow.Registry)
+                    return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(Microsoft.SharePoint.Workflow.SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
             }
         }
-    }
-    
+
         /// <summary>False once the web has been deleted from its site collection.</summary>
         public bool Exists
         {
@@ -566,5 +558,5 @@ namespace Microsoft.SharePoint
                 return false;
             }
         }
-}
+    }
 }

@@ -85,13 +85,5 @@ namespace Microsoft.SharePoint.Workflow
 
         public bool AllowAsyncManualStart { get; set; }
         public Guid ParentAssociationId { get; set; }
-        /// <summary>An association of a content type of the web; its task and history lists are named.</summary>
-        public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskList, string historyList)
-        {
-            SPWorkflowAssociation association = new SPWorkflowAssociation(baseTemplate, name, null, null);
-            association.TaskListTitle = taskList;
-            association.HistoryListTitle = historyList;
-            return association;
-        }
     }
 }
