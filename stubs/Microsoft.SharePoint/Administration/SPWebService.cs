@@ -70,5 +70,14 @@ namespace Microsoft.SharePoint.Administration
 
         private SPUsageSettings usageSettings;
         public SPUsageSettings UsageSettings { get { return usageSettings ?? (usageSettings = new SPUsageSettings()); } }
+    
+
+        private SPDatabaseServiceInstance defaultDatabaseInstance;
+
+        /// <summary>The database server new content databases go to: the farm's database server.</summary>
+        public SPDatabaseServiceInstance DefaultDatabaseInstance
+        {
+            get { return defaultDatabaseInstance ?? (defaultDatabaseInstance = new SPDatabaseServiceInstance(SPDatabase.FarmDatabaseServer(Farm))); }
+        }
     }
 }
