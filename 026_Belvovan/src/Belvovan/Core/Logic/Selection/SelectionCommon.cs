@@ -314,5 +314,57 @@ namespace Belvovan.Core.Logic.Selection
             }
             return -1;
         }
+    
+
+        /// <summary>
+        /// Adds the nodes to the selection, newest first. A node below the leaf rank is replaced by the
+        /// node of its site (leaf rank 3) or web (4) it lies in; a farm node above the minimum rank by the
+        /// web applications of the home farm. A node a selected node already holds is not added; the
+        /// selected nodes the new node holds go (a list's items go when deleteListIfItemsChosen is false,
+        /// else a chosen item removes its list). Returns true when a node could not be taken.
+        /// </summary>
+        public static bool AddToSelection(List<PTTreeNode> selection, List<PTTreeNode> list, int minimumRank, int leafRank, bool deleteListIfItemsChosen, System.Web.UI.Page page = null)
+        {
+            bool irrelevant = false;
+            foreach (PTTreeNode node in list ?? new List<PTTreeNode>())
+            {
+                List<PTTreeNode> toAdd = new List<PTTreeNode>();
+                int rank = node.Rank();
+                if (rank == -1)
+                    irrelevant = true;
+                else if (rank > leafRank && (leafRank == 3 || leafRank == 4))
+                {
+                    string farm = node.FARMGUID.ToString();
+                    PTTreeNode top = leafRank == 3
+                        ? GetSelectionNodeMF(farm, "SITE", node.SITEGUID.ToString(), node.SITEGUID.ToString(), null)
+                        : GetSelectionNodeMF(farm, "WEB", node.WEBGUID.ToString(), node.SITEGUID.ToString(), node.WEBGUID.ToString());
+                    if (top == null)
+                        irrelevant = true;
+                    else
+                        toAdd.Add(top);
+                }
+                else if (rank < minimumRank && node.type == "FARM" && (node.FARMGUID == Guid.Empty || SPAccessC.IsHomeFarm(node.FARMGUID)))
+                {
+                    foreach (SPWebApplication wap in SPWebService.ContentService.WebApplications)
+                        toAdd.Add(CreateNodeFromObject(wap, node.AllChildren));
+                }
+                else if (rank < minimumRank)
+                    irrelevant = true;
+                else
+                    toAdd.Add(node);
+
+                foreach (PTTreeNode nd in toAdd)
+                {
+                    if (nd.type == "LISTITEM" && deleteListIfItemsChosen)
+                        selection.RemoveAll(s => s.isList() && s.guid == nd.guid && s.WEBGUID == nd.WEBGUID && s.SITEGUID == nd.SITEGUID);
+                    if (IsNodeInSelection(selection, nd, true, false) != -1)
+                        continue;
+                    selection.RemoveAll(s => !s.isEqual(nd) && s.isNodeAChildOf(nd));
+                    DeleteNodeChildren(selection, nd);
+                    selection.Insert(0, nd);
+                }
+            }
+            return irrelevant;
+        }
     }
 }
