@@ -354,7 +354,7 @@ namespace xcAdmin
             if (!myMaster.GenericallyValidated)
                 return;
 
-            float fScriptVer = galsaRio.Logic.Common.GetCPCurrentVersion(false);
+            Version fScriptVer = galsaRio.Logic.Common.GetCPCurrentVersion(false);
             string sVerResult;
             Belvovan.Core.Logic.Meter.Telemetry.TripleState tState = Belvovan.Core.Logic.Meter.Telemetry.GetTelemetryState();
             // On a version mismatch the handler alerts and returns without running the task. The

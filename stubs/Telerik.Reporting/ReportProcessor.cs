@@ -54,6 +54,15 @@ namespace Telerik.Reporting
             {
                 Add(tables, item.Name, ((DataItem)item).DataSource);
             }
+            foreach (ReportItemBase item in report.Items.Find(typeof(SubReport), true))
+            {
+                SubReport subReport = (SubReport)item;
+                Report inner = subReport.ReportSource == null ? null : subReport.ReportSource.GetReport();
+                if (inner == null) continue;
+                Processing.Report innerProcessing = new Processing.Report(inner);
+                subReport.RaiseNeedDataSource(new Processing.SubReport(subReport, processing, innerProcessing));
+                tables.AddRange(ReportTables(inner, innerProcessing));
+            }
             return tables;
         }
 

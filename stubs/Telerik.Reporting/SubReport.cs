@@ -5,5 +5,13 @@ namespace Telerik.Reporting
     public class SubReport : ReportItem
     {
         public ReportSource ReportSource { get; set; }
+
+        /// <summary>Raised while the report is rendered, before the sub-report's rows are read.</summary>
+        public event System.EventHandler NeedDataSource;
+
+        internal void RaiseNeedDataSource(Processing.SubReport processing)
+        {
+            if (NeedDataSource != null) NeedDataSource(processing, System.EventArgs.Empty);
+        }
     }
 }

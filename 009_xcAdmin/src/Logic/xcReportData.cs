@@ -1539,6 +1539,67 @@ namespace xcAdmin.Logic
             }
 
         }
+
+        /// <summary>
+        /// The Telerik report at reportPath, ready to render with the data sets filled so far: the
+        /// xcHeadings set feeds the report, every other set the crosstab whose data source bears its
+        /// name; sub-reports fill their own data when they ask for it (SubReport_NeedDataSource).
+        /// A scheduled run renders every row; only the viewer pages the large tables.
+        /// </summary>
+        public InstanceReportSource CreateReportInstanceSource(string reportPath, List<ReportParameter> parameters, bool isScheduled)
+        {
+            if (isScheduled)
+            {
+                reportPaging = false;
+            }
+            Telerik.Reporting.Report report = GetDeserializeTelerikReport(reportPath);
+
+            Dictionary<string, DataTable> reportTables = new Dictionary<string, DataTable>();
+            DataSet dsReport = new DataSet("ReportHeadings");
+            foreach (KeyValuePair<string, DataTable> table in GetDataTablesFromDataSets())
+            {
+                DataTable dt = FilterDataTable(table.Value).Copy();
+                reportTables.Add(table.Key, dt);
+                dsReport.Tables.Add(dt);
+            }
+            if (reportTables.ContainsKey("xcHeadings"))
+            {
+                ObjectDataSource objDataSource = new ObjectDataSource();
+                objDataSource.DataSource = dsReport;
+                objDataSource.DataMember = "xcHeadings";
+                report.DataSource = objDataSource;
+            }
+            foreach (DataItem dataItem in report.Items.Find(typeof(Crosstab), true))
+            {
+                ObjectDataSource ods = dataItem.DataSource as ObjectDataSource;
+                if (ods != null && reportTables.ContainsKey(ods.Name))
+                {
+                    dataItem.DataSource = reportTables[ods.Name];
+                }
+            }
+
+            TelerikSubReports.Clear();
+            foreach (Telerik.Reporting.SubReport subReport in report.Items.Find(typeof(Telerik.Reporting.SubReport), true))
+            {
+                xcReportData subData = new xcReportData();
+                subData.PreProcessTelerikSubReport(subReport.Name);
+                subData.reportName = subReport.Name;
+                subData.rptSrvc.selection = rptSrvc.selection;
+                TelerikSubReports.Add(subData);
+                subReport.NeedDataSource += SubReport_NeedDataSource;
+            }
+
+            report.ExternalStyleSheets.Clear();
+            report.ExternalStyleSheets.Add(new Telerik.Reporting.Drawing.ExternalStyleSheet(GetReportStyleSheet(reportPath)));
+
+            InstanceReportSource reportSource = new InstanceReportSource();
+            reportSource.ReportDocument = report;
+            foreach (ReportParameter parameter in parameters)
+            {
+                reportSource.Parameters.Add(parameter.Name, parameter.Value);
+            }
+            return reportSource;
+        }
         /// <summary>
         /// deserialize telerik trdx report
         /// </summary>

@@ -33,6 +33,7 @@ using xcAdmin.xcAdminService;
 using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using PC = cpPresenter.Services.xcScheduleProto;
+using SPAccessAdmin = Belvovan.SPAccessAdmin;
 
 namespace xcAdmin.Logic
 {
@@ -1728,7 +1729,7 @@ namespace xcAdmin.Logic
 				iParentId = -1,
 				AllChildren = true,
 				actionId = "nonsense",
-				url = farm.CAUrls[CPURLZone.DEFAULT],
+				url = farm.CAUrls[CPURLZone.Default],
 				image = "images/Farm.png",
 				auxRsc = new Dictionary<string, string>
                           {

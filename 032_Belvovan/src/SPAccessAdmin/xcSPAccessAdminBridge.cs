@@ -640,6 +640,12 @@ namespace Belvovan.SPAccessAdmin
 
         #endregion
 
+
+        /// <summary>
+        /// Version of the server-side scripts this build ships: they are built and deployed with
+        /// this assembly, so they carry its version.
+        /// </summary>
+        public static readonly string SERVER_SIDE_SCRIPT_VERSION = typeof(SPACompatible).Assembly.GetName().Version.ToString();
     }
 
     #endregion
