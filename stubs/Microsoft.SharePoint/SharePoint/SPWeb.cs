@@ -552,4 +552,18 @@ namespace Microsoft.SharePoint
             }
         }
     }
+        /// <summary>False once the web has been deleted from its site collection.</summary>
+        public bool Exists
+        {
+            get
+            {
+                if (ParentWeb == null)
+                    return Site.RootWeb != null && Site.RootWeb.ID == ID;
+                foreach (SPWeb sub in ParentWeb.Webs)
+                    if (sub.ID == ID)
+                        return true;
+                return false;
+            }
+        }
+}
 }
