@@ -1419,7 +1419,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         /// </summary>
         public static bool CheckProfileExists(string profileName, string profileId)
         {
-            return GetComplianceProfilesList().Any(p => p.ProfileId != profileId && string.Equals(p.Title.Trim(), profileName.Trim(), StringComparison.OrdinalIgnoreCase));
+            return GetComplianceProfilesList().Any(p => p.ProfileId != profileId && string.Equals((p.Title ?? "").Trim(), (profileName ?? "").Trim(), StringComparison.OrdinalIgnoreCase));
         }
 
         public static ProfileInfoReturn CreateProfile(ProfileInfo profile, string authToken)
