@@ -520,12 +520,6 @@ namespace Microsoft.SharePoint
                 AddWithSubWebs(sub, scope);
         }
 
-        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The site workflow associations of the web.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         private SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>

@@ -67,24 +67,15 @@ namespace Microsoft.SharePoint.Workflow
             }
         }
 
-        /// <summary>A site (web) workflow association, not bound to a list.</summary>
         /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
         public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
         {
             return new SPWorkflowAssociation(baseTemplate, name, taskList, historyList);
         }
 
-        /// <summary>An association for a site content type; the lists are named by title.</summary>
-        public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskListTitle, string historyListTitle)
-        {
-            SPWorkflowAssociation association = new SPWorkflowAssociation(baseTemplate, name, null, null);
-            association.TaskListTitle = taskListTitle;
-            association.HistoryListTitle = historyListTitle;
-            return association;
-        }
-
         public bool AllowAsyncManualStart { get; set; }
         public Guid ParentAssociationId { get; set; }
+
         /// <summary>An association of a content type of the web; its task and history lists are named.</summary>
         public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskList, string historyList)
         {
