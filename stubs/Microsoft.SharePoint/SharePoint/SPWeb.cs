@@ -558,12 +558,6 @@ namespace Microsoft.SharePoint
                 return false;
 }
 
-        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The site workflow associations of the web.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         private SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
