@@ -556,38 +556,7 @@ namespace Microsoft.SharePoint
                     if (sub.ID == ID)
                         return true;
                 return false;
-}
-
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
-        }
-
-        /// <summary>The running instances of the web's site workflows.</summary>
-        public SPWorkflowCollection Workflows
-        {
-            get
-            {
-                lock (SPWorkflow.Registry)
-                    return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
             }
         }
     }
-        /// <summary>False once the web has been deleted from its site collection.</summary>
-        public bool Exists
-        {
-            get
-            {
-                if (ParentWeb == null)
-                    return Site.RootWeb != null && Site.RootWeb.ID == ID;
-                foreach (SPWeb sub in ParentWeb.Webs)
-                    if (sub.ID == ID)
-                        return true;
-                return false;
-            }
-        }
-}
 }
