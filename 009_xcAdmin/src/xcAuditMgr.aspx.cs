@@ -166,7 +166,7 @@ namespace xcAdmin
             String theXML = CoreCommon.SerializeObjectToXML(data, typeof(CollectionData));
 
             Master.jobSchedule.parmXML = theXML;
-            Master.jobSchedule.selectionXML = xcSchedule.SerializeSelection((List<PTTreeNode>)Properties[Presenter.SelectionCtrlr.NodeSelection]);
+            Master.jobSchedule.selectionXML = xcSchedule.SerializeSelection((List<PTTreeNode>)Properties[cpPresenter.Presenter.SelectionCtrlr.NodeSelection]);
 
             e.isGood = true;
         }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using Belvovan.CPCommon;
+using CPLicensingCommon;
 using Belvovan.CommonCore;
 using Belvovan.Lib;
 using Belvovan.Core.Logic.CPLog;
@@ -160,9 +161,9 @@ namespace xcAdmin
             if (ods == null)
                 return;
 
-            // Each FilterType name except NOSORT is also a column name. A column is shown only
+            // Each FilterType name except All is also a column name. A column is shown only
             // when that filter applies to the current log type.
-            foreach (string s in Enum.GetNames(typeof(LogCommon.FilterType)).Where(s => s != LogCommon.FilterType.NOSORT.ToString()))
+            foreach (string s in Enum.GetNames(typeof(LogCommon.FilterType)).Where(s => s != LogCommon.FilterType.All.ToString()))
             {
                 radGrid.MasterTableView.GetColumn(s).Visible = LogCommon.GetLogFilters(ods.LogTypeAndFile.LogType).Contains(s);
             }

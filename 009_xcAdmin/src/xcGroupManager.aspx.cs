@@ -406,7 +406,7 @@ namespace xcAdmin
                 PTTreeNode curr = SelectionList[j];
                 if (curr.FARMGUID == nd.FARMGUID && curr.SITEGUID == nd.SITEGUID && curr.WEBGUID != nd.WEBGUID)  // Sanity check, don't run this until we have paid dues to the SharePoint Gods
                 {
-                    List<PTTreeNode> parents = Bridge.MenuCommonA.getParentsList(curr);
+                    List<PTTreeNode> parents = Belvovan.AdminBridge.Logic.Bridge.MenuCommonA.getParentsList(curr);
                     bool found = false;
                     foreach (PTTreeNode parent in parents)
                     {

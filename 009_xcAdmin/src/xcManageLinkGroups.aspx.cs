@@ -410,8 +410,8 @@ namespace xcAdmin
                             if (hasPerms)
                             {
                                 gd.AssocName = gd.GroupName;
-                                LinkedMasterMemberGroups lmembers = new LinkedMasterMemberGroups(gd.GroupId, "-1", gd, memberSelection);
-                                MasterMemberGroups.Add(lmembers);
+                                LinkedMasterMemberGroups webMembers = new LinkedMasterMemberGroups(gd.GroupId, "-1", gd, memberSelection);
+                                MasterMemberGroups.Add(webMembers);
                             }
                         }
                         break;

@@ -446,7 +446,7 @@ namespace xcAdmin
    Master.Selection.TreeBuilder.QuickSearch.SetMode("LIST");
    Master.Selection.TreeBuilder.trvTB.Mode = "LIST";
    Master.Selection.TreeBuilder.QuickSearch.trv.UseSecurityTrimming = false;
-   Master.HelpLink = xcAdmin.Resources.Help.CreateManagedMetadata;
+   Master.HelpLink = Resources.Help.CreateManagedMetadata;
    Master.runTimer = true;
    Master.runGeneric = Master.canRunAsync;
    Master.canCancel = Master.canRunAsync;

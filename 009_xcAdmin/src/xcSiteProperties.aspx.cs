@@ -1106,15 +1106,15 @@ namespace xcAdmin
             data.blnMdfVisibPageContent = cbModifyAPXPageCont.Checked;
             if (rbAlwaysIndxASPX.Checked)
             {
-                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.ALWAYS_INDEX;
+                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.AlwaysIndex;
             }
             else if (rbNotIndxASPX.Checked)
             {
-                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.DONT_INDEX;
+                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.DoNotIndex;
             }
             else
             {
-                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.NEVER_INDEX;
+                data.VisSiteAspxPageContent = SiteData.ASPXPageContent.NeverIndex;
             }
 
             // The offline client setting exists only on version 14 and later. If the box is
@@ -1436,13 +1436,13 @@ namespace xcAdmin
             }
 
             cbModifyAPXPageCont.Checked = data.blnMdfVisibPageContent;
-            if (data.VisSiteAspxPageContent == SiteData.ASPXPageContent.ALWAYS_INDEX)
+            if (data.VisSiteAspxPageContent == SiteData.ASPXPageContent.AlwaysIndex)
             {
                 rbAlwaysIndxASPX.Checked = true;
                 rbNotIndxASPX.Checked = false;
                 rbNeverIndxASPX.Checked = false;
             }
-            else if (data.VisSiteAspxPageContent == SiteData.ASPXPageContent.DONT_INDEX)
+            else if (data.VisSiteAspxPageContent == SiteData.ASPXPageContent.DoNotIndex)
             {
                 rbAlwaysIndxASPX.Checked = false;
                 rbNotIndxASPX.Checked = true;

@@ -28,6 +28,7 @@ namespace cpLicensing.UtilityClasses
         void SyncServerLicenseInfo();
         void ActivateLicenseOnline(string licenseKey);
         void ActivateLicenseOffline(string activationData);
+        ILicenseInfo ActivateOffline(System.IO.Stream fileStream);
         bool IsModuleLicensed(string moduleKey);
         bool IsFeatureSupported(CPFeatures featureKey);
         void SaveCounterUserResult(Guid farmGuid, int countUsers);

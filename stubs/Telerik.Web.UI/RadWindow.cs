@@ -30,8 +30,8 @@ namespace Telerik.Web.UI
         public string OnClientShow { get; set; }
         public string OnClientPageLoad { get; set; }
         public string OnClientBeforeClose { get; set; }
-        public int Left { get; set; }
-        public int Top { get; set; }
+        public System.Web.UI.WebControls.Unit Left { get; set; }
+        public System.Web.UI.WebControls.Unit Top { get; set; }
         public WindowBehaviors Behaviors { get; set; } = WindowBehaviors.Default;
         public WindowBehaviors InitialBehaviors { get; set; }
         public RenderMode RenderMode { get; set; }

@@ -1,5 +1,6 @@
 using Belvovan.Core.Logic.CPLog;
 using Belvovan.CPCommon;
+using CPLicensingCommon;
 using cpPresenter.IView;
 using System;
 using System.Collections.Generic;

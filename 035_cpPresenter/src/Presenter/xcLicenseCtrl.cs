@@ -8,6 +8,7 @@ using Belvovan.CPCommon;
 using galsaRio.Logic;
 using cpPresenter.IView;
 using Belvovan.Core.Logic.Details;
+using ILicenseInfo = CPLicensingCommon.ILicenseInfo;
 
 namespace cpPresenter.Presenter
 {

@@ -35,5 +35,18 @@ namespace Microsoft.SharePoint.Administration
         {
             get { return Path.Combine(LogLocation, Environment.MachineName + "-" + DateTime.Now.ToString("yyyyMMdd") + ".log"); }
         }
+
+        /// <summary>The diagnostics settings of the farm, as the farm's local service holds them.</summary>
+        public SPDiagnosticsService(string name, SPFarm farm) : base(string.IsNullOrEmpty(name) ? "SPDiagnosticsService" : name, farm)
+        {
+            LogLocation = Local.LogLocation;
+            LogsToKeep = Local.LogsToKeep;
+            DaysToKeepLogs = Local.DaysToKeepLogs;
+        }
+
+        private int daysToKeepLogs = 14;
+
+        /// <summary>How many days of trace logs are kept.</summary>
+        public int DaysToKeepLogs { get { return daysToKeepLogs; } set { daysToKeepLogs = value; } }
     }
 }

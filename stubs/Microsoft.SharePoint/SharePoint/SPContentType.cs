@@ -68,5 +68,11 @@ namespace Microsoft.SharePoint
         {
             get { return workflowAssociations ?? (workflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
     }
 }

@@ -57,5 +57,18 @@ namespace Microsoft.SharePoint
         {
             return Description;
         }
+
+        /// <summary>The AutoActivateInCentralAdmin attribute of the feature's Feature.xml.</summary>
+        public bool AutoActivateInCentralAdmin
+        {
+            get
+            {
+                string manifest = Path.Combine(RootDirectory, "Feature.xml");
+                return File.Exists(manifest) && string.Equals((string)XDocument.Load(manifest).Root.Attribute("AutoActivateInCentralAdmin"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        /// <summary>An installed definition is online.</summary>
+        public Microsoft.SharePoint.Administration.SPObjectStatus Status { get { return Microsoft.SharePoint.Administration.SPObjectStatus.Online; } }
     }
 }

@@ -96,6 +96,7 @@ namespace Microsoft.SharePoint
             SPField field = type == SPFieldType.Choice ? new SPFieldChoice(this, internalName, title)
                 : type == SPFieldType.MultiChoice ? new SPFieldMultiChoice(this, internalName, title, type)
                 : type == SPFieldType.User ? new SPFieldUser(this, internalName, title)
+                : type == SPFieldType.Note ? new SPFieldMultiLineText(this, internalName, title)
                 : new SPField(this, internalName, title, type);
             fields.Add(field);
             return field;

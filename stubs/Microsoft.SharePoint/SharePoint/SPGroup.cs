@@ -55,5 +55,10 @@ namespace Microsoft.SharePoint
                 return AllowMembersEditMembership && Members.Contains(user);
             }
         }
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
     }
 }

@@ -247,5 +247,11 @@ namespace Microsoft.SharePoint
             Delete();
             return id;
         }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
     }
 }

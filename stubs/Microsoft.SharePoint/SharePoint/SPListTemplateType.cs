@@ -27,6 +27,7 @@ namespace Microsoft.SharePoint
         WorkflowHistory = 140,
         GanttTasks = 150,
         IssueTracking = 1100,
-        DataConnectionLibrary = 130
+        DataConnectionLibrary = 130,
+        TasksWithTimelineAndHierarchy = 171
     }
 }

@@ -23,5 +23,8 @@ namespace Microsoft.SharePoint
         public void Update()
         {
         }
+
+        /// <summary>The web, list or item the assignment is on (set when it is added there).</summary>
+        public SPSecurableObject Parent { get; internal set; }
     }
 }

@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint
         public void Add(SPRoleAssignment roleAssignment)
         {
             SPRoleAssignment existing = assignments.Find(a => a.Member.ID == roleAssignment.Member.ID);
-            if (existing == null) assignments.Add(roleAssignment);
+            if (existing == null) { roleAssignment.Parent = ParentSecurableObject; assignments.Add(roleAssignment); }
             else foreach (SPRoleDefinition d in roleAssignment.RoleDefinitionBindings) existing.RoleDefinitionBindings.Add(d);
         }
 

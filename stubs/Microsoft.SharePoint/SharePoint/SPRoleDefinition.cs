@@ -28,5 +28,16 @@ namespace Microsoft.SharePoint
         public void Update()
         {
         }
+
+        /// <summary>A new permission level with the name, description, type and rights of another.</summary>
+        public SPRoleDefinition(SPRoleDefinition roleDefinition)
+        {
+            Name = roleDefinition.Name;
+            Description = roleDefinition.Description;
+            Type = roleDefinition.Type;
+            BasePermissions = roleDefinition.BasePermissions;
+            Hidden = roleDefinition.Hidden;
+            Order = roleDefinition.Order;
+        }
     }
 }

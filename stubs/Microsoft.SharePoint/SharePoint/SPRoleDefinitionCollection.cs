@@ -72,5 +72,13 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        /// <summary>
+        /// Gives the web levels of its own. The stand-in keeps one set of levels per site collection,
+        /// which every web already holds as its own, so there is nothing to copy.
+        /// </summary>
+        public void BreakInheritance(bool copyRoleDefinitions, bool keepRoleAssignments)
+        {
+        }
     }
 }

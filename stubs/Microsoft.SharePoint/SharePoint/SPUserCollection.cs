@@ -92,5 +92,13 @@ namespace Microsoft.SharePoint
         {
             Remove(this[index].LoginName);
         }
+
+        /// <summary>True when a user of the collection matches.</summary>
+        public bool Exists(Predicate<SPUser> match)
+        {
+            foreach (SPUser user in this)
+                if (match(user)) return true;
+            return false;
+        }
     }
 }

@@ -519,5 +519,8 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
+
+        /// <summary>The root web owns the permission levels of the site collection.</summary>
+        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
     }
 }

@@ -102,5 +102,14 @@ namespace Microsoft.SharePoint.Utilities
                 return true;
             return !string.IsNullOrEmpty(http.Request.Form["__REQUESTDIGEST"]);
         }
+
+        /// <summary>True when a user or domain group of a site collection of the farm has the login.</summary>
+        public static bool IsLoginValid(Microsoft.SharePoint.Administration.SPGlobalAdmin globalAdmin, string loginName)
+        {
+            foreach (Microsoft.SharePoint.Administration.SPWebApplication webApp in Microsoft.SharePoint.Administration.SPWebService.ContentService.WebApplications)
+                if (ResolveWindowsPrincipal(webApp, loginName, SPPrincipalType.User | SPPrincipalType.SecurityGroup, false) != null)
+                    return true;
+            return false;
+        }
     }
 }
