@@ -341,7 +341,7 @@ namespace galsaRio.Logic
         /// </summary>
         public static void DesignateTraceSwitchLevels()
         {
-            List<KeyValuePair<string, string>> lSwitches = Belvovan.Lib.ConfigSetMethods.GetTraceSwitches();
+            Dictionary<string, string> lSwitches = Belvovan.Lib.ConfigSetMethods.GetTraceSwitches();
             foreach (KeyValuePair<string, string> oSwitch in lSwitches)
             {
                 if (oSwitch.Key == TraverseTimingSwitch.DisplayName)

@@ -2866,7 +2866,7 @@ namespace galsaRio.Logic
                     if (subWeb.Lists != null && subWeb.Lists.Count > 0)
                     {
                         //check whether there are any list workflow associations and collect data
-                        workflowMigrationData = LoadListAssociationMigrationData(subWeb, WorkflowHierarchyLevel.SubSite, subWeb.Url.Substring(web.Url.Length), out tempReusableWorkflowName);
+                        workflowMigrationData = LoadListAssociationMigrationData(subWeb, WorkflowHierarchyLevel.Subsite_List, subWeb.Url.Substring(web.Url.Length), out tempReusableWorkflowName);
                         migrationData.AddRange(workflowMigrationData);
 
                         reusableWorkflowNames.AddRange(tempReusableWorkflowName);

@@ -816,7 +816,7 @@ namespace galsaRio.Logic
 
         public static DataSet GetServerSummaryDS()
         {
-            return ServersOperation.GetServerSummary(GetNodes(), HttpContext.Current);
+            return ServersOperation.GetServerSummary(GetNodes(), HttpContext.Current, SPAccessC.GetUserName(), false, false);
         }
 
         public static DataSet GetSiteHitsDS(string asOfDate)

@@ -556,5 +556,54 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 }
             }
         }
+
+        /// <summary>
+        /// The content types of the content type publishing hubs, merged with those under each
+        /// selected farm, web application, site collection, web or list.
+        /// </summary>
+        public static Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> GetTypes(List<PTTreeNode> selection, string filterText)
+        {
+            var types = GetCommonTypes(filterText);
+            foreach (PTTreeNode node in selection)
+            {
+                switch (node.type)
+                {
+                    case "FARM":
+                        MergeTypeDicts(GetTypesFARM(filterText), ref types);
+                        break;
+                    case "WAP":
+                        MergeTypeDicts(GetTypesWap(node.guid, filterText), ref types);
+                        break;
+                    case "SITE":
+                    case "WEB":
+                        var found = new Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>>();
+                        xcSecurity.RunWithElevatedPrivileges(delegate
+                        {
+                            using (var site = SPAccessC.GetSite(node.SITEGUID))
+                            {
+                                if (node.type == "SITE")
+                                {
+                                    found = GetContentTypesSite(site, filterText);
+                                }
+                                else
+                                {
+                                    using (var web = site.GetAllWebs().FirstOrDefault(w => w.ID == node.guid))
+                                    {
+                                        MergeTypeDicts(populateTypeDict(filterText, web.ContentTypes), ref found);
+                                        foreach (var list in web.Lists)
+                                            MergeTypeDicts(populateTypeDict(filterText, list.ContentTypes), ref found);
+                                    }
+                                }
+                            }
+                        });
+                        MergeTypeDicts(found, ref types);
+                        break;
+                    case "LIST":
+                        MergeTypeDicts(getListTypes(node, filterText), ref types);
+                        break;
+                }
+            }
+            return types;
+        }
     }
 }
