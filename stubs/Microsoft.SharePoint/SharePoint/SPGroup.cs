@@ -61,4 +61,19 @@ namespace Microsoft.SharePoint
         public bool AllowRequestToJoinLeave { get; set; }
         public bool AutoAcceptRequestToJoinLeave { get; set; }
     }
+    
+        /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
+        public SPRoleCollection Roles
+        {
+            get
+            {
+                List<SPRole> roles = new List<SPRole>();
+                SPRoleAssignment assignment = ParentWeb == null ? null : ParentWeb.RoleAssignments.GetAssignmentByPrincipal(this);
+                if (assignment != null)
+                    foreach (SPRoleDefinition definition in assignment.RoleDefinitionBindings)
+                        roles.Add(new SPRole(definition));
+                return new SPRoleCollection(roles);
+            }
+        }
+}
 }
