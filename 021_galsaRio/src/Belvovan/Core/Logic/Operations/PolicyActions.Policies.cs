@@ -238,7 +238,7 @@ namespace Belvovan.Core.Logic.Operations
 
             // The operation stores one scope row for each web and list it registers the policy on.
             if (policy.Active)
-                RunPolicyOperation(policy, taskId, selection, true, true);
+                RunPolicyOperation(policy, taskId, selection, true, true, common);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Belvovan.Core.Logic.Operations
             }
         }
 
-        private static void RunPolicyOperation(PolicyData policy, string taskId, List<PTTreeNode> selection, bool activate, bool insertScope)
+        private static void RunPolicyOperation(PolicyData policy, string taskId, List<PTTreeNode> selection, bool activate, bool insertScope, PTTreeNode common = null)
         {
             if (selection.Count == 0)
                 return;
@@ -306,7 +306,8 @@ namespace Belvovan.Core.Logic.Operations
                 Activate = activate,
                 InsertNodeToXcNodesTbl = insertScope
             };
-            PTTreeNode common = selection.First();
+            if (common == null)
+                common = Belvovan.Core.Logic.Selection.SelectionCommon.getCommonScope(selection);
             operation.SetPolicyOperation(taskId, selection, common.guid.ToString(), common.type);
         }
 
@@ -329,9 +330,9 @@ namespace Belvovan.Core.Logic.Operations
                 Url = node.url,
                 AllChildren = node.AllChildren,
                 FarmGuid = node.FARMGUID,
-                WapGuid = node.WAPGUID,
-                SiteGuid = node.SITEGUID,
-                WebGuid = node.WEBGUID,
+                WapGuid = node.type == PTTreeNode.ST_WAP && node.WAPGUID == Guid.Empty ? node.guid : node.WAPGUID,
+                SiteGuid = node.type == PTTreeNode.ST_SITE && node.SITEGUID == Guid.Empty ? node.guid : node.SITEGUID,
+                WebGuid = node.type == PTTreeNode.ST_WEB && node.WEBGUID == Guid.Empty ? node.guid : node.WEBGUID,
                 ListGuid = node.getGuid("LISTGUID")
             };
         }
