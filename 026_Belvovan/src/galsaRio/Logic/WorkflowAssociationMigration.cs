@@ -93,7 +93,7 @@ namespace galsaRio.Logic
             List<string> errors = new List<string>();
             try
             {
-                using (SPSite site = new SPSite(param.DestinationSiteColId))
+                using (SPSite site = param.DestinationSiteColId == Guid.Empty ? new SPSite(param.DestionationSiteFullURL) : new SPSite(param.DestinationSiteColId))
                 using (SPWeb web = param.IsDestinationRootWeb || param.DestinationSiteGuidListItems == Guid.Empty ? site.OpenWeb() : site.OpenWeb(param.DestinationSiteGuidListItems))
                 {
                     bool oldAllowUnsafeUpdates = web.AllowUnsafeUpdates;
