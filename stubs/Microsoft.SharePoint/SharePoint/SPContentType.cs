@@ -91,4 +91,11 @@ namespace Microsoft.SharePoint
             }
         }
 }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
+    }
 }

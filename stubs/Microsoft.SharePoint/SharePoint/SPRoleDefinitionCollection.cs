@@ -101,4 +101,13 @@ namespace Microsoft.SharePoint
             Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
         }
 }
+
+        /// <summary>
+        /// Gives the web levels of its own. The stand-in keeps one set of levels per site collection,
+        /// which every web already holds as its own, so there is nothing to copy.
+        /// </summary>
+        public void BreakInheritance(bool copyRoleDefinitions, bool keepRoleAssignments)
+        {
+        }
+    }
 }

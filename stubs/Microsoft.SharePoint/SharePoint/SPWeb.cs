@@ -596,4 +596,8 @@ namespace Microsoft.SharePoint
             }
         }
 }
+
+        /// <summary>The root web owns the permission levels of the site collection.</summary>
+        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
+    }
 }
