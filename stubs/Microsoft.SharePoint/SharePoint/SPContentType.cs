@@ -90,7 +90,6 @@ namespace Microsoft.SharePoint
                 return null;
             }
         }
-}
 
         /// <summary>Adds the workflow association to the associations here.</summary>
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)

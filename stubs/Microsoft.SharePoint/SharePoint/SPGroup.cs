@@ -69,7 +69,6 @@ namespace Microsoft.SharePoint
                 return new SPRoleCollection(roles);
             }
         }
-}
 
         /// <summary>The e-mail address requests to join or leave the group go to.</summary>
         public string RequestToJoinLeaveEmailSetting { get; set; }

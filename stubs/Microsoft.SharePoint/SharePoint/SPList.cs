@@ -277,6 +277,8 @@ namespace Microsoft.SharePoint
             string url = folderUrl.TrimEnd('/');
             if (!url.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return null;
             return RootFolder.Find(url.Substring(root.Length));
+        }
+
         /// <summary>Adds the workflow association to the associations here.</summary>
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
         {

@@ -519,7 +519,7 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
-    
+
         private SPRoleDefinitionCollection ownRoleDefinitions;
 
         /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
@@ -527,12 +527,6 @@ namespace Microsoft.SharePoint
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
 
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
         private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
@@ -562,42 +556,7 @@ namespace Microsoft.SharePoint
                     if (sub.ID == ID)
                         return true;
                 return false;
-}
-
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
-        }
-
-        /// <summary>The running instances of the web's site workflows.</summary>
-        public SPWorkflowCollection Workflows
-        {
-            get
-            {
-                lock (SPWorkflow.Registry)
-                    return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
             }
         }
-    }
-        /// <summary>False once the web has been deleted from its site collection.</summary>
-        public bool Exists
-        {
-            get
-            {
-                if (ParentWeb == null)
-                    return Site.RootWeb != null && Site.RootWeb.ID == ID;
-                foreach (SPWeb sub in ParentWeb.Webs)
-                    if (sub.ID == ID)
-                        return true;
-                return false;
-            }
-        }
-}
-
-        /// <summary>The root web owns the permission levels of the site collection.</summary>
-        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
     }
 }
