@@ -282,5 +282,11 @@ namespace Microsoft.SharePoint
             if (!url.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return null;
             return RootFolder.Find(url.Substring(root.Length));
         }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
     }
 }

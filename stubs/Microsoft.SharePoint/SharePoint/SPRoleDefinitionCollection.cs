@@ -110,4 +110,5 @@ namespace Microsoft.SharePoint
             Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
         }
 }
+    }
 }
