@@ -526,14 +526,7 @@ namespace Microsoft.SharePoint
         public bool HasUniqueRoleDefinitions { get { return IsRootWeb || ownRoleDefinitions != null; } }
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
-}
 
-        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The site workflow associations of the web.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         private SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
@@ -551,7 +544,7 @@ namespace Microsoft.SharePoint
                     return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
             }
         }
-    }
+
         /// <summary>False once the web has been deleted from its site collection.</summary>
         public bool Exists
         {
@@ -565,5 +558,5 @@ namespace Microsoft.SharePoint
                 return false;
             }
         }
-}
+    }
 }

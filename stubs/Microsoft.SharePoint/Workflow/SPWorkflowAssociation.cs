@@ -67,7 +67,6 @@ namespace Microsoft.SharePoint.Workflow
             }
         }
 
-        /// <summary>A site (web) workflow association, not bound to a list.</summary>
         /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
         public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
         {
@@ -85,13 +84,5 @@ namespace Microsoft.SharePoint.Workflow
 
         public bool AllowAsyncManualStart { get; set; }
         public Guid ParentAssociationId { get; set; }
-        /// <summary>An association of a content type of the web; its task and history lists are named.</summary>
-        public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskList, string historyList)
-        {
-            SPWorkflowAssociation association = new SPWorkflowAssociation(baseTemplate, name, null, null);
-            association.TaskListTitle = taskList;
-            association.HistoryListTitle = historyList;
-            return association;
-        }
     }
 }

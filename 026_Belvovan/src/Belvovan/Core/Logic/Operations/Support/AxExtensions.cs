@@ -13,6 +13,12 @@ public static class AxExtensions
         return collection != null && collection.Cast<TItem>().Any(predicate);
     }
 
+    /// <summary>True when an item of the typed collection matches the predicate.</summary>
+    public static bool Exists<TItem>(this System.Collections.Generic.IEnumerable<TItem> collection, Func<TItem, bool> predicate)
+    {
+        return collection != null && collection.Any(predicate);
+    }
+
     /// <summary>True for null or empty text.</summary>
     public static bool IsNullOrEmpty(string value)
     {
