@@ -72,6 +72,15 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        /// <summary>
+        /// Gives the web levels of its own. The stand-in keeps one set of levels per site collection,
+        /// which every web already holds as its own, so there is nothing to copy.
+        /// </summary>
+        public void BreakInheritance(bool copyRoleDefinitions, bool keepRoleAssignments)
+        {
+        }
+    }
     
         /// <summary>The levels a web that inherits them sees: the same list as its parent's.</summary>
         internal SPRoleDefinitionCollection(List<SPRoleDefinition> inherited, SPWeb web)
@@ -101,4 +110,5 @@ namespace Microsoft.SharePoint
             Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
         }
 }
+    }
 }
