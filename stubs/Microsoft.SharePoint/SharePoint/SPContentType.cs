@@ -68,6 +68,13 @@ namespace Microsoft.SharePoint
         {
             get { return workflowAssociations ?? (workflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
+    }
     
         /// <summary>The web the content type is defined on: the web of its list, else the web whose
         /// own content types hold it.</summary>
@@ -91,4 +98,11 @@ namespace Microsoft.SharePoint
             }
         }
 }
+
+        /// <summary>Adds the workflow association to the associations here.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
+        {
+            return WorkflowAssociations.Add(workflowAssociation);
+        }
+    }
 }

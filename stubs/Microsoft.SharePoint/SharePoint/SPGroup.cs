@@ -55,6 +55,12 @@ namespace Microsoft.SharePoint
                 return AllowMembersEditMembership && Members.Contains(user);
             }
         }
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+    }
     
         /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
         public SPRoleCollection Roles
@@ -70,4 +76,10 @@ namespace Microsoft.SharePoint
             }
         }
 }
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+    }
 }
