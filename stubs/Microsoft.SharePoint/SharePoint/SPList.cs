@@ -253,6 +253,8 @@ namespace Microsoft.SharePoint
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
         {
             return WorkflowAssociations.Add(workflowAssociation);
+        }
+
         /// <summary>A new item in the folder at folderUrl (server-relative, below the root folder); folder items get their folder.</summary>
         public SPListItem AddItem(string folderUrl, SPFileSystemObjectType underlyingObjectType)
         {
@@ -281,12 +283,6 @@ namespace Microsoft.SharePoint
             string url = folderUrl.TrimEnd('/');
             if (!url.StartsWith(root, StringComparison.OrdinalIgnoreCase)) return null;
             return RootFolder.Find(url.Substring(root.Length));
-        }
-
-        /// <summary>Adds the workflow association to the associations here.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
-        {
-            return WorkflowAssociations.Add(workflowAssociation);
         }
     }
 }
