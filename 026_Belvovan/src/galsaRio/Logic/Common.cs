@@ -36,9 +36,20 @@ namespace galsaRio.Logic
             return CommonC.UpdateAdminConnectionString(connString, null, LoggingUtil.GeneralTraceSwitch);
         }
 
-        public static string GetDisplayName(object o, bool bAddCount = false)
+        /// <summary>The object's display name; exceptionErr (for messages of an error path) gives the object's text when the name cannot be read.</summary>
+        public static string GetDisplayName(object o, bool bAddCount = false, bool exceptionErr = false)
         {
-            return SPAccessC.GetDisplayName(o, bAddCount);
+            if (!exceptionErr)
+                return SPAccessC.GetDisplayName(o, bAddCount);
+            try
+            {
+                return SPAccessC.GetDisplayName(o, bAddCount);
+            }
+            catch (Exception e)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Verbose, "No display name: " + e.Message, LoggingUtil.GeneralTraceSwitch);
+                return o == null ? "" : o.ToString();
+            }
         }
 
         public static string GetSiteCollectionNameAndLock(SPSite site, out CPLock locked, out string sLocked, bool bAddCount = false)
@@ -86,6 +97,13 @@ namespace galsaRio.Logic
         /// <summary>
         /// The URL without its last segment (and without a trailing slash).
         /// </summary>
+        public static string RemoveLastURLPart(string url, bool removeQuery)
+        {
+            if (removeQuery && !string.IsNullOrEmpty(url) && url.IndexOf('?') >= 0)
+                url = url.Substring(0, url.IndexOf('?'));
+            return RemoveLastURLPart(url);
+        }
+
         public static string RemoveLastURLPart(string url)
         {
             if (string.IsNullOrEmpty(url))

@@ -2021,6 +2021,29 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
+        /// The web's template as NAME#configuration followed by the title of that template among those
+        /// available in the web's language; the key alone when it is not among them.
+        /// </summary>
+        public static string GetWebTemplate(Belvovan.SPObjects.IxcCPWeb web)
+        {
+            if (web == null)
+                return string.Empty;
+            string webTemplateStr = web.WebTemplate + "#" + web.Configuration;
+            try
+            {
+                foreach (Belvovan.SPObjects.IxcCPWebTemplate template in web.GetAvailableWebTemplates(web.Language, true))
+                {
+                    if (string.Equals(template.Name, webTemplateStr, StringComparison.OrdinalIgnoreCase))
+                        return webTemplateStr + " (" + template.Title + ")";
+                }
+            }
+            catch
+            {
+            }
+            return webTemplateStr;
+        }
+
+        /// <summary>
         /// Sends a usage record (feature, what it counts, whether the user is a business administrator,
         /// extra values) when usage reporting was started; does nothing otherwise.
         /// </summary>
