@@ -368,7 +368,7 @@ namespace xcAdmin
                 if (tState == Belvovan.Core.Logic.Meter.Telemetry.TripleState.Enabled ||
                     tState == Belvovan.Core.Logic.Meter.Telemetry.TripleState.Uninitialized)
                 {
-                    sVerResult = CoreCommon.CheckScriptMismatch();
+                    sVerResult = Common.CheckScriptMismatch();
                     if (sVerResult != "")
                     {
                         CoreCommon.Alert(Page, sVerResult, false, 520, 200);

@@ -951,5 +951,47 @@ namespace galsaRio.Logic
             }
             return activities;
         }
+    
+
+        /// <summary>
+        /// A message when the admin database was made by other scripts than this version expects
+        /// (BUILD's DBMajor.DBMinor against CommonC.DBMajorVersion.DBMinorVersion); empty when they match
+        /// or the version cannot be read.
+        /// </summary>
+        public static string CheckScriptMismatch()
+        {
+            string message = "";
+            WebDataManager dm = null;
+            try
+            {
+                dm = CommonC.OpenAdminConnection("xcAdmin");
+                Belvovan.Datalayer.CPSqlDataReader dr = dm.GetDatareaderWParms("xcAdmin", dm.getSQL("SQL", "GET_LATEST_BUILD_INFO"), new Dictionary<string, object>());
+                try
+                {
+                    if (dr.Read())
+                    {
+                        int major = xc2Int(dr["DBMajor"]);
+                        int minor = xc2Int(dr["DBMinor"]);
+                        if (major != CommonC.DBMajorVersion || minor != CommonC.DBMinorVersion)
+                            message = string.Format("The ControlPoint database scripts are version {0}.{1}; this version of ControlPoint needs {2}.{3}.",
+                                major, minor, CommonC.DBMajorVersion, CommonC.DBMinorVersion);
+                    }
+                }
+                finally
+                {
+                    dr.Close();
+                }
+            }
+            catch (Exception e)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Warning, "Database script version not read: " + e.Message, LoggingUtil.GeneralTraceSwitch);
+            }
+            finally
+            {
+                if (dm != null)
+                    dm.CloseConnectionIfExists("xcAdmin");
+            }
+            return message;
+        }
     }
 }
