@@ -33,5 +33,26 @@ namespace Microsoft.SharePoint.Administration
         public int MaximumSiteCount { get; set; } = 5000;
 
         public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
-    }
+    
+        /// <summary>A content database not attached to a web application.</summary>
+        public SPContentDatabase() : base(null, null)
+        {
+        }
+
+        /// <summary>Moves the sites into the destination database of the same web application; a site
+        /// that cannot move is returned in failedSites with the reason.</summary>
+        public void Move(SPContentDatabase destinationDatabase, System.Collections.Generic.List<SPSite> sites, out System.Collections.Generic.Dictionary<SPSite, string> failedSites)
+        {
+            failedSites = new System.Collections.Generic.Dictionary<SPSite, string>();
+            foreach (SPSite site in sites)
+            {
+                if (destinationDatabase == null || destinationDatabase.WebApplication != site.WebApplication)
+                    failedSites.Add(site, "The destination database does not belong to the web application of the site.");
+                else if (destinationDatabase.IsReadOnly)
+                    failedSites.Add(site, "The destination database is read-only.");
+                else
+                    site.MoveToDatabase(destinationDatabase);
+            }
+        }
+}
 }

@@ -83,5 +83,61 @@ namespace Microsoft.SharePoint.Administration
             site.HostHeaderIsSiteName = useHostHeaderAsSiteName;
             return site;
         }
+
+        /// <summary>Writes the site collection (its webs, lists and items) to the backup file, as an
+        /// uncompressed SPExport package.</summary>
+        public void Backup(string strSiteUrl, string strFilename, bool bOverwrite)
+        {
+            if (File.Exists(strFilename) && !bOverwrite)
+                throw new SPException("The backup file " + strFilename + " exists.");
+            SPSite site = this[strSiteUrl];
+            string folder = Path.Combine(Path.GetTempPath(), "spbackup_" + Guid.NewGuid().ToString("N"));
+            Microsoft.SharePoint.Deployment.SPExportSettings settings = new Microsoft.SharePoint.Deployment.SPExportSettings();
+            settings.SiteUrl = site.Url;
+            settings.FileLocation = folder;
+            settings.BaseFileName = "backup";
+            settings.OverwriteExistingDataFile = true;
+            Microsoft.SharePoint.Deployment.SPExportObject root = new Microsoft.SharePoint.Deployment.SPExportObject();
+            root.Id = site.ID;
+            root.Type = Microsoft.SharePoint.Deployment.SPDeploymentObjectType.Site;
+            root.IncludeDescendants = Microsoft.SharePoint.Deployment.SPIncludeDescendants.All;
+            settings.ExportObjects.Add(root);
+            using (Microsoft.SharePoint.Deployment.SPExport export = new Microsoft.SharePoint.Deployment.SPExport(settings))
+                export.Run();
+            File.Copy(Path.Combine(folder, "backup.xml"), strFilename, true);
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>Creates the site collection at the URL from a backup file (replacing an existing one
+        /// only when bOverwrite is set) and imports its content.</summary>
+        public void Restore(string strSiteUrl, string strFilename, bool bOverwrite)
+        {
+            System.Xml.XmlDocument package = new System.Xml.XmlDocument();
+            package.Load(strFilename);
+            System.Xml.XmlElement rootWeb = package.DocumentElement["Web"];
+            if (rootWeb == null)
+                throw new SPException("The file " + strFilename + " is not a site collection backup.");
+
+            string path = "/" + (strSiteUrl.Contains("://") ? new Uri(strSiteUrl).AbsolutePath : strSiteUrl).Trim('/');
+            SPSite existing = sites.Find(s => string.Equals(s.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+            {
+                if (!bOverwrite)
+                    throw new SPException("Another site already exists at " + path + ".");
+                Remove(existing);
+            }
+            SPSite site = Add(strSiteUrl, rootWeb.GetAttribute("Title"), "", 1033, rootWeb.GetAttribute("Template"), "SHAREPOINT\\system", "System Account", "");
+
+            string folder = Path.Combine(Path.GetTempPath(), "sprestore_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(strFilename, Path.Combine(folder, "restore.xml"));
+            Microsoft.SharePoint.Deployment.SPImportSettings settings = new Microsoft.SharePoint.Deployment.SPImportSettings();
+            settings.SiteUrl = site.Url;
+            settings.FileLocation = folder;
+            settings.BaseFileName = "restore";
+            using (Microsoft.SharePoint.Deployment.SPImport import = new Microsoft.SharePoint.Deployment.SPImport(settings))
+                import.Run();
+            Directory.Delete(folder, true);
+        }
 }
 }

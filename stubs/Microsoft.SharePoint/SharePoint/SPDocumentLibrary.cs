@@ -17,7 +17,7 @@ namespace Microsoft.SharePoint
             {
                 System.Collections.Generic.List<SPCheckedOutFile> files = new System.Collections.Generic.List<SPCheckedOutFile>();
                 foreach (SPListItem item in Items)
-                    if (item.File != null && item.File.CheckOutStatus != SPCheckOutStatus.None)
+                    if (item.File != null && item.File.CheckOutStatus != SPFile.SPCheckOutStatus.None)
                         files.Add(new SPCheckedOutFile(item.File));
                 return files;
             }

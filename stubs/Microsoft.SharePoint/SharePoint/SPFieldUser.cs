@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.SharePoint.SPFieldUser: a person column; its values are "id;#name" texts.
 namespace Microsoft.SharePoint
 {
-    public class SPFieldUser : SPField
+    public class SPFieldUser : SPFieldLookup
     {
         internal SPFieldUser(SPFieldCollection fields, string internalName, string title)
             : base(fields, internalName, title, SPFieldType.User)

@@ -98,5 +98,32 @@ namespace Microsoft.SharePoint
             SPWeb web = folder.ParentWeb;
             return new WebPartPages.SPLimitedWebPartManager(new SPSite(web.Site.ID).OpenWeb(web.ID));
         }
-    }
+    
+        /// <summary>How a file is checked out (the file's own enumeration in SharePoint).</summary>
+        public enum SPCheckOutStatus
+        {
+            None,
+            Online,
+            Offline,
+            LongTerm,
+            ShortTerm
+        }
+
+        public void CheckOut()
+        {
+            if (CheckOutStatus != SPCheckOutStatus.None)
+                throw new SPException("The file " + Name + " is already checked out.");
+            CheckOutStatus = SPCheckOutStatus.ShortTerm;
+        }
+
+        public void CheckIn(string comment, SPCheckinType checkinType)
+        {
+            CheckOutStatus = SPCheckOutStatus.None;
+            if (Item != null) Item.Update();
+        }
+
+        /// <summary>The id of the file: its list item's, or one of its own outside a list.</summary>
+        public Guid UniqueId { get { return Item != null ? Item.UniqueId : (uniqueId == Guid.Empty ? (uniqueId = Guid.NewGuid()) : uniqueId); } }
+        private Guid uniqueId;
+}
 }

@@ -213,5 +213,14 @@ namespace Microsoft.SharePoint
         {
             get { return new System.Collections.Hashtable(values, StringComparer.OrdinalIgnoreCase); }
         }
-    }
+    
+        /// <summary>Saves the item without adding a version.</summary>
+        public void UpdateOverwriteVersion()
+        {
+            SystemUpdate(false);
+        }
+
+        /// <summary>Whether a published (major) version of the item exists; the stand-in keeps one version per saved item.</summary>
+        public bool HasPublishedVersion { get { return Versions.Count > 0; } }
+}
 }

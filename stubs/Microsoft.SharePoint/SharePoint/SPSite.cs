@@ -324,5 +324,7 @@ namespace Microsoft.SharePoint
                     return true;
             return false;
         }
+
+        internal void MoveToDatabase(SPContentDatabase database) { m.contentDatabase = database; }
 }
 }

@@ -533,5 +533,33 @@ namespace Microsoft.SharePoint
                 return false;
             }
         }
+
+        /// <summary>Whether the web has permissions of its own rather than inherited ones.</summary>
+        public bool HasUniquePerm { get { return HasUniqueRoleAssignments; } }
+
+        /// <summary>The folder with that id in the web's lists, or a folder that does not exist.</summary>
+        public SPFolder GetFolder(Guid uniqueId)
+        {
+            foreach (SPList list in Lists)
+            {
+                SPFolder found = FindFolder(list.RootFolder, uniqueId);
+                if (found != null)
+                    return found;
+            }
+            return GetFolder(uniqueId.ToString("B"));
+        }
+
+        private static SPFolder FindFolder(SPFolder folder, Guid uniqueId)
+        {
+            if (folder.UniqueId == uniqueId)
+                return folder;
+            foreach (SPFolder sub in folder.SubFolders)
+            {
+                SPFolder found = FindFolder(sub, uniqueId);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
 }
 }

@@ -66,5 +66,9 @@ namespace Microsoft.SharePoint.Workflow
                     return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
             }
         }
-    }
+    
+        public bool AllowAsyncManualStart { get; set; }
+        /// <summary>The site association a list association was made from, or empty.</summary>
+        public Guid ParentAssociationId { get; set; }
+}
 }

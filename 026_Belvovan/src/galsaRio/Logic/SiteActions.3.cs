@@ -35,7 +35,7 @@ namespace galsaRio.Logic
             // summary has been written.
             using (var tempTrv = new Traverse(false, true, string.Empty))
             {
-                var bRet = OpFactory.InitializeTraverseOperation(param.Action.ToString(), tempTrv);
+                OpFactory.InitializeTraverseOperation(param.Action.ToString(), tempTrv);
 
                 if (param.Action == MovingSiteParameters.ActionTypes.CopySite || param.Action == MovingSiteParameters.ActionTypes.MoveSite ||
                     param.Action == MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
@@ -393,7 +393,7 @@ namespace galsaRio.Logic
             {
                 Belvovan.SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    MovingSiteParameters param = (MovingSiteParameters)Belvovan.SPAccessAdmin.Common.DeserializeXMLToObject(xmlObject, typeof(MovingSiteParameters));
+                    MovingSiteParameters param = (MovingSiteParameters)Common.DeserializeXMLToObject(xmlObject, typeof(MovingSiteParameters));
 
                     SPAuditEventType? eventType = default(SPAuditEventType?);
                     // With no details, no connection is opened and the method returns false.
@@ -403,7 +403,7 @@ namespace galsaRio.Logic
                         try
                         {
                             objMgr.OpenConnection("TASKLOG", Common.GetConnectionString(Common.xcAdminConn));
-                            var bRet = OpFactory.InitializeTraverseOperation(param.Action.ToString(), trv);
+                            OpFactory.InitializeTraverseOperation(param.Action.ToString(), trv);
 
                             trv.InitializeTraverse(param.Action.ToString());
                             trv.sCurrentUser = param.SPUserName;
@@ -652,7 +652,75 @@ namespace galsaRio.Logic
         public MovingSiteParameters ExportObject(MovingSiteParameters param, string fileName, string fileLocation)
         {
             return ExportObject(param, fileName, fileLocation, true);
-        }               
+        }
+
+        /// <summary>
+        /// Exports the source object of param (the site collection, site or list, or the list items
+        /// named in ListItems) to fileName in fileLocation (empty ones fall back to the values in
+        /// param). The returned parameters name the package for the import; export errors come
+        /// back as error task details.
+        /// </summary>
+        public MovingSiteParameters ExportObject(MovingSiteParameters param, string fileName, string fileLocation, bool OverwriteDestination)
+        {
+            exportErrors.Clear();
+            List<TaskDetailMessages> messages = new List<TaskDetailMessages>();
+
+            SPExportSettings settings = new SPExportSettings();
+            settings.SiteUrl = (param.SourceObjectType == SPDeploymentObjectType.List && !string.IsNullOrEmpty(param.SourceWebURL) && param.SourceWebURL.Contains("://"))
+                ? param.SourceWebURL : param.SourceSiteURL;
+            if ((param.SourceObjectType == SPDeploymentObjectType.ListItem || param.SourceObjectType == SPDeploymentObjectType.File) && param.ListItems != null)
+            {
+                foreach (xcListItems item in param.ListItems)
+                {
+                    SPExportObject itemObject = new SPExportObject();
+                    itemObject.Id = item.ItemId;
+                    itemObject.Type = item.ListItemType == SPDeploymentObjectType.Folder ? SPDeploymentObjectType.Folder : SPDeploymentObjectType.ListItem;
+                    itemObject.IncludeDescendants = param.IncludeDescendants;
+                    settings.ExportObjects.Add(itemObject);
+                }
+            }
+            else
+            {
+                SPExportObject exportObject = new SPExportObject();
+                exportObject.Id = param.SourceObjectGuid;
+                exportObject.Type = param.SourceObjectType;
+                exportObject.IncludeDescendants = param.IncludeDescendants;
+                settings.ExportObjects.Add(exportObject);
+            }
+            settings.FileLocation = string.IsNullOrEmpty(fileLocation) ? param.FileLocation : fileLocation;
+            settings.BaseFileName = string.IsNullOrEmpty(fileName) ? param.FileName : fileName;
+            settings.OverwriteExistingDataFile = OverwriteDestination;
+            settings.FileCompression = param.Compress;
+            settings.IncludeSecurity = param.IncludeSecurity;
+            settings.IncludeVersions = param.ExportVersion;
+            settings.ExportMethod = SPExportMethodType.ExportAll;
+            settings.CommandLineVerbose = false;
+            settings.LogFilePath = settings.FileLocation.TrimEnd(new char[] { '/', '\\' }) + @"\" + settings.BaseFileName + ".export.log";
+
+            SPExport export = new SPExport(settings);
+            export.Error += delegate (object sender, SPDeploymentErrorEventArgs e) { exportErrors.Add(e.ErrorMessage); };
+            try
+            {
+                export.Run();
+            }
+            catch (Exception ex)
+            {
+                exportErrors.Add(ex.Message);
+                LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), SiteActions.SiteActionsSwitch, 702);
+            }
+            finally
+            {
+                export.Dispose();
+            }
+
+            foreach (string err in exportErrors)
+                messages.Add(new TaskDetailMessages(err, param.SourceObjectType.ToString(), SPAuditEventType.Copy.ToString(), true));
+
+            param.FileLocation = settings.FileLocation;
+            param.FileName = settings.BaseFileName;
+            param.TaskDetails = messages.ToArray();
+            return param;
+        }
     }
 
 }

@@ -46,7 +46,7 @@ namespace galsaRio.Logic
             // has no metadata defaults.
             if (!VersionCompatible.SitesAreUsingSameTermStore(param.SourceSiteURL, param.DestionationSiteFullURL)) { return; }
 
-            Dictionary<string, string> sourceDefaults = GetSiteMetadataDefaults(param.SourceSiteURL);
+            List<xcMetadataDefaults> sourceDefaults = GetSiteMetadataDefaults(param.SourceSiteURL);
             if (sourceDefaults.Count == 0) { return; }
             using (SPSite destSite = new SPSite(param.DestionationSiteFullURL))
             {

@@ -333,8 +333,8 @@ namespace galsaRio.Logic
                     // attempted.
                     try
                     {
-                        IsBelvovanWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication);
-                        IsWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication);
+                        IsBelvovanWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication, true);
+                        IsWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication, true);
                     }
                     catch (Exception)
                     {
@@ -409,6 +409,91 @@ namespace galsaRio.Logic
             }
         }
 
+
+        /// <summary>
+        /// Imports the package param names (FileLocation, FileName) into the destination: a site
+        /// or web into DestionationSiteFullURL, a list or items into the destination web (items into
+        /// the list and folder chosen, through OnImportListStartedForSingleItem). Import errors are
+        /// returned as error task details.
+        /// </summary>
+        private MovingSiteParameters ImportSite(MovingSiteParameters param)
+        {
+            importErrors.Clear();
+            List<TaskDetailMessages> messages = new List<TaskDetailMessages>();
+            bool intoList = param.SourceObjectType == SPDeploymentObjectType.List || param.SourceObjectType == SPDeploymentObjectType.File
+                || param.SourceObjectType == SPDeploymentObjectType.ListItem || param.SourceObjectType == SPDeploymentObjectType.Folder;
+
+            SPImportSettings importSettings = new SPImportSettings();
+            importSettings.UserInfoDateTime = CoreCommon.getAppSettings("COPYMETADATA").ToLower() == "false" ? SPImportUserInfoDateTimeOption.ImportAll : SPImportUserInfoDateTimeOption.ReplaceAll;
+            importSettings.SuppressAfterEvents = (CoreCommon.getAppSettings("SUPPRESSAFTEREVENTS").ToLower() == "true");
+            if (intoList)
+            {
+                importSettings.SiteUrl = param.DestionationSiteURL.TrimEnd('/', '\\') + "/" + param.DestinationRelativeURL.TrimStart('/', '\\');
+                importSettings.WebUrl = param.DestinationRelativeURL;
+                this.CpyLstItmListId = param.CopyListItemDestListId;
+                this.CpyLstItmFolderId = param.CopyListItemDestFolderId;
+            }
+            else
+            {
+                importSettings.SiteUrl = param.DestionationSiteFullURL;
+            }
+            importSettings.FileLocation = param.FileLocation;
+            importSettings.BaseFileName = param.FileName;
+            importSettings.FileCompression = param.Compress;
+            importSettings.RetainObjectIdentity = param.RetainObjectIds && param.IsRetainObjectIdsAvaliable;
+            importSettings.CommandLineVerbose = false;
+            importSettings.UpdateVersions = param.ImportVersion;
+            importSettings.IncludeSecurity = param.IncludeSecurity;
+            importSettings.LogFilePath = param.FileLocation.TrimEnd('/', '\\') + "\\" + param.FileName + ".import.log";
+
+            SPImport import = new SPImport(importSettings);
+            if (intoList)
+                import.Started += new EventHandler<SPDeploymentEventArgs>(OnImportListStartedForSingleItem);
+            import.Error += delegate (object sender, SPDeploymentErrorEventArgs e) { importErrors.Add(e.ErrorMessage); };
+            try
+            {
+                import.Run();
+            }
+            catch (Exception ex)
+            {
+                importErrors.Add(ex.Message);
+                LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 694);
+            }
+            finally
+            {
+                import.Dispose();
+            }
+
+            foreach (string err in importErrors)
+                messages.Add(new TaskDetailMessages(err, param.DestionationObjectType, SPAuditEventType.Copy.ToString(), true));
+            if (importErrors.Count == 0)
+                messages.Add(new TaskDetailMessages(xcAdminResources.Source + " \"" + param.SourceTitle + "\" " + xcAdminResources.iscopiedtodestination + " (" + param.DestionationSiteFullURL + ")", param.DestionationObjectType, SPAuditEventType.Copy.ToString(), false));
+
+            param.TaskDetails = messages.ToArray();
+            return param;
+        }
+
+        /// <summary>
+        /// Places the imported list content under the destination list, or the folder chosen in
+        /// it.
+        /// </summary>
+        private void OnImportListStartedForSingleItem(object sender, SPDeploymentEventArgs e)
+        {
+            if (this.CpyLstItmListId == Guid.Empty)
+                return;
+            SPImportSettings settings = ((SPImport)sender).Settings;
+            using (SPSite site = new SPSite(settings.SiteUrl))
+            using (SPWeb web = site.OpenWeb())
+            {
+                SPList list = web.Lists[this.CpyLstItmListId];
+                string target = list.RootFolder.ServerRelativeUrl;
+                if (this.CpyLstItmFolderId != Guid.Empty && this.CpyLstItmFolderId != list.RootFolder.UniqueId)
+                    target = web.GetFolder(this.CpyLstItmFolderId).ServerRelativeUrl;
+                foreach (SPImportObject root in e.RootObjects)
+                    root.TargetParentUrl = target;
+            }
+        }
+
         #endregion
         #region Backup
 
@@ -460,8 +545,8 @@ namespace galsaRio.Logic
                         // below uses the same condition.
                         if (updateDigest)
                         {
-                            IsBelvovanWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication);
-                            IsWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication);
+                            IsBelvovanWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication, true);
+                            IsWapDigestEnabled = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication, true);
                         }
                     }
                     catch (Exception ex)
@@ -725,6 +810,58 @@ namespace galsaRio.Logic
             }
 
             return db;
+        }
+        /// <summary>
+        /// Creates the destination of a copy or move: a site collection when the destination is a
+        /// web application (or a site collection to overwrite), otherwise a site at
+        /// DestionationSiteFullURL, from the source template (or the blank one) with unique
+        /// permissions. The result is reported in the task details.
+        /// </summary>
+        public static MovingSiteParameters CreateSite(MovingSiteParameters param)
+        {
+            if (param.DestionationObjectType == "WAP" || (param.DestionationObjectType == "SITE" && param.DestinationOverwrite))
+                return CreateSiteCollection(param);
+
+            List<TaskDetailMessages> tsk = new List<TaskDetailMessages>();
+            string fullUrl = param.DestionationSiteFullURL.TrimEnd('/');
+            string leaf = fullUrl.Substring(fullUrl.LastIndexOf('/') + 1);
+            string template = param.UseBlankSiteTemplate || string.IsNullOrEmpty(param.SourceWebTemplate) ? "STS#1" : param.SourceWebTemplate;
+            string title = string.IsNullOrEmpty(param.DestinationSiteTitle) ? param.SourceTitle : param.DestinationSiteTitle;
+            try
+            {
+                using (SPSite site = new SPSite(param.DestionationSiteURL))
+                using (SPWeb parent = site.OpenWeb(GetDestRelativeUrl(param.DestionationSiteURL, site.ServerRelativeUrl)))
+                {
+                    parent.AllowUnsafeUpdates = true;
+                    using (SPWeb web = parent.Webs.Add(leaf, title, "", param.SourceSiteLCID == 0 ? (uint)parent.Language : param.SourceSiteLCID, template, true, false))
+                    {
+                        param.DestionationObjectGuid = web.ID;
+                    }
+                    parent.AllowUnsafeUpdates = false;
+                }
+                tsk.Add(new TaskDetailMessages(xcAdminResources.Site + " \"" + title + "\" (" + param.DestionationSiteFullURL + ")", param.DestionationObjectType, SPAuditEventType.Copy.ToString(), false));
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 696);
+                tsk.Add(new TaskDetailMessages(ex.Message, param.DestionationObjectType, SPAuditEventType.Copy.ToString(), true));
+            }
+            param.TaskDetails = tsk.ToArray();
+            return param;
+        }
+
+        /// <summary>
+        /// The login names of the site collection administrators of the web's site collection.
+        /// </summary>
+        public static List<string> GetSiteCollectionAdmins(SPWeb web)
+        {
+            List<string> admins = new List<string>();
+            foreach (SPUser user in web.SiteUsers)
+            {
+                if (user.IsSiteAdmin)
+                    admins.Add(user.LoginName);
+            }
+            return admins;
         }
         #endregion
     }
