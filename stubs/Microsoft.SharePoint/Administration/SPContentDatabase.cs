@@ -55,4 +55,10 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 }
+
+        /// <summary>An empty database object, not attached to a server or web application.</summary>
+        public SPContentDatabase() : base(string.Empty, null)
+        {
+        }
+    }
 }

@@ -74,4 +74,13 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>Whether the farm creates Active Directory accounts for new users (account creation mode).</summary>
         public bool CreateActiveDirectoryAccounts { get; set; }
 }
+
+        private SPDatabaseServiceInstance defaultDatabaseInstance;
+
+        /// <summary>The database server new content databases go to: the farm's database server.</summary>
+        public SPDatabaseServiceInstance DefaultDatabaseInstance
+        {
+            get { return defaultDatabaseInstance ?? (defaultDatabaseInstance = new SPDatabaseServiceInstance(SPDatabase.FarmDatabaseServer(Farm))); }
+        }
+    }
 }

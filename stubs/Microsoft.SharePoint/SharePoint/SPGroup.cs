@@ -55,5 +55,31 @@ namespace Microsoft.SharePoint
                 return AllowMembersEditMembership && Members.Contains(user);
             }
         }
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+    }
+    
+        /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
+        public SPRoleCollection Roles
+        {
+            get
+            {
+                List<SPRole> roles = new List<SPRole>();
+                SPRoleAssignment assignment = ParentWeb == null ? null : ParentWeb.RoleAssignments.GetAssignmentByPrincipal(this);
+                if (assignment != null)
+                    foreach (SPRoleDefinition definition in assignment.RoleDefinitionBindings)
+                        roles.Add(new SPRole(definition));
+                return new SPRoleCollection(roles);
+            }
+        }
+}
+
+        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
     }
 }

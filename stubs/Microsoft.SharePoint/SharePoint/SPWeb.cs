@@ -99,7 +99,7 @@ namespace Microsoft.SharePoint
         public SPUserCollection Users { get { return SiteUsers; } }
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(site, null); } }
         public SPGroupCollection Groups { get { return SiteGroups; } }
-        public SPRoleDefinitionCollection RoleDefinitions { get { return site.RoleDefinitions; } }
+        public SPRoleDefinitionCollection RoleDefinitions { get { return IsRootWeb ? site.RoleDefinitions : (ownRoleDefinitions ?? new SPRoleDefinitionCollection(parentWeb.RoleDefinitions.Definitions, this)); } }
         public SPWorkflowTemplateCollection WorkflowTemplates { get { return site.WorkflowTemplates; } }
 
         public override bool HasUniqueRoleAssignments { get { return roleAssignments != null; } }
@@ -519,7 +519,41 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
+
+        /// <summary>The root web owns the permission levels of the site collection.</summary>
+        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
     
+        private SPRoleDefinitionCollection ownRoleDefinitions;
+
+        /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
+        public bool HasUniqueRoleDefinitions { get { return IsRootWeb || ownRoleDefinitions != null; } }
+
+        internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
+
+        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
+
+        /// <summary>The workflows associated with the web itself (site workflows).</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
+        private SPWorkflowAssociationCollection webWorkflowAssociations;
+
+        /// <summary>The workflows associated with the web itself (site workflows).</summary>
+        public SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
+        }
+
+        /// <summary>The running instances of the web's site workflows.</summary>
+        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows
+        {
+            get
+            {
+                lock (Microsoft.SharePoint.Workflow.SPWorkflow.Registry)
+                    return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(Microsoft.SharePoint.Workflow.SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
+            }
+        }
+
         /// <summary>False once the web has been deleted from its site collection.</summary>
         public bool Exists
         {
@@ -562,4 +596,5 @@ namespace Microsoft.SharePoint
             return null;
         }
 }
+    }
 }

@@ -8,9 +8,15 @@ using System.Linq;
 public static class AxExtensions
 {
     /// <summary>True when an item of the (non-generic) collection matches the predicate.</summary>
-    public static bool Exists<TCollection, TItem>(TCollection collection, Func<TItem, bool> predicate) where TCollection : IEnumerable
+    public static bool Exists<TCollection, TItem>(this TCollection collection, Func<TItem, bool> predicate) where TCollection : IEnumerable
     {
         return collection != null && collection.Cast<TItem>().Any(predicate);
+    }
+
+    /// <summary>True when an item of the typed collection matches the predicate.</summary>
+    public static bool Exists<TItem>(this System.Collections.Generic.IEnumerable<TItem> collection, Func<TItem, bool> predicate)
+    {
+        return collection != null && collection.Any(predicate);
     }
 
     /// <summary>True for null or empty text.</summary>
