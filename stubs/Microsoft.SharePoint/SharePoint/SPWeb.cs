@@ -519,9 +519,6 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
-
-        /// <summary>The root web owns the permission levels of the site collection.</summary>
-        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
     
         private SPRoleDefinitionCollection ownRoleDefinitions;
 
@@ -536,12 +533,6 @@ namespace Microsoft.SharePoint
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
         {
             get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
         }
 
         /// <summary>The running instances of the web's site workflows.</summary>
@@ -595,6 +586,5 @@ namespace Microsoft.SharePoint
             }
             return null;
         }
-}
     }
 }
