@@ -73,6 +73,7 @@ namespace Microsoft.SharePoint
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
+    
         /// <summary>The levels a web that inherits them sees: the same list as its parent's.</summary>
         internal SPRoleDefinitionCollection(List<SPRoleDefinition> inherited, SPWeb web)
         {
