@@ -1205,5 +1205,20 @@ namespace Belvovan.SPAccessCore
         }
 
         #endregion
+
+        /// <summary>The ids of every item of the list, in its folders too, for any object model.</summary>
+        public static List<int> GetListItemIds(IxcCPList list)
+        {
+            CPList cpList = list as CPList;
+            if (cpList != null)
+                return GetListItemIds(cpList.GetList());
+            List<int> ids = new List<int>();
+            IxcCPQuery query = GetQuery();
+            query.ViewAttributes = "Scope=\"RecursiveAll\"";
+            query.ViewFields = "<FieldRef Name=\"ID\" />";
+            foreach (IxcCPListItem item in list.GetItems(query))
+                ids.Add(item.Id);
+            return ids;
+        }
     }
 }

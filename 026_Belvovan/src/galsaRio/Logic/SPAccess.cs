@@ -1282,7 +1282,7 @@ namespace galsaRio.Logic
             if (iWebLen > 0)
             {
                 iWebLen = sDocPath.IndexOf("/", iWebLen + 2);
-                sDocPath = Common.RemoveLastURLPart(sDocPath, true);
+                sDocPath = Common.RemoveLastURLPart(sDocPath);
                 if (iWebLen > 0)
                 {
                     while (sDocPath.Length > iWebLen && !isFound)
@@ -3106,5 +3106,26 @@ namespace galsaRio.Logic
         /// SPAccessSwitch
         /// </summary> 
         public static TraceSwitch SPAccessSwitch = new TraceSwitch("SPAccessSwitch", "SP Access Switch");
+
+        /// <summary>
+        /// Fills the row by the kind of the change, with the handler of that kind; a change of
+        /// another kind keeps the "not available" description.
+        /// </summary>
+        public static void PopulateChanges(this IxcCPChange change, DataRow workRow, IxcCPSite site, IxcCPWeb web)
+        {
+            if (change is IxcCPChangeItem) ((IxcCPChangeItem)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeAlert) ((IxcCPChangeAlert)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeFile) ((IxcCPChangeFile)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeContentType) ((IxcCPChangeContentType)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeField) ((IxcCPChangeField)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeList) ((IxcCPChangeList)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeGroup) ((IxcCPChangeGroup)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeUser) ((IxcCPChangeUser)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeFolder) ((IxcCPChangeFolder)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeWeb) ((IxcCPChangeWeb)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeSite) ((IxcCPChangeSite)change).PopulateChanges(workRow, site, web);
+            else if (change is IxcCPChangeView) ((IxcCPChangeView)change).PopulateChanges(workRow, site, web);
+            else workRow["Description"] = xcAdminResources.NLA;
+        }
     }
 }
