@@ -76,7 +76,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 }
                 else
                     sUserName = ((SPProcessIdentity)Microsoft.SharePoint.SPContext.Current.Web.Site.WebApplication.ApplicationPool).Username;
-                ProtoActions.GetCPUserValues(sUserName, true);
+                RelaxedS.GetCPUserValues(sUserName, true);
                 container = DashboardContainer.GetContainer(sUserName);
 
                 // Don't repeat if data is available
