@@ -658,7 +658,7 @@ namespace Belvovan.Core.Logic.Operations
         }
 
         /// <summary>
-        /// A new list on a web with content policies gets the item receivers of those policies.
+        /// A new list on a web with content or list policies gets the list receivers of those policies.
         /// </summary>
         public static void CPPolicyEventReceiverListAdded(string user, Guid siteId, Guid webId, Guid listId)
         {
@@ -671,13 +671,16 @@ namespace Belvovan.Core.Logic.Operations
                     web.AllowUnsafeUpdates = true;
                     foreach (int ruleId in GetPolicies(webId).Values.Distinct())
                     {
-                        string className = ruleId == 10 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_UPLOAD_LIMIT :
-                            ruleId == 25 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_EXTENSION_LIMIT :
-                            (ruleId == 6 || ruleId == 7) ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER : null;
-                        if (className == null)
-                            continue;
                         foreach (SPEventReceiverType type in GetPolicyEvents(ruleId))
-                            list.EventReceivers.Add(type, PolicyOperation.ASSEMBLY_NAME, className);
+                        {
+                            // The receiver classes the policy operation registers on the lists of its scope.
+                            string className = ruleId == 10 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_UPLOAD_LIMIT :
+                                ruleId == 25 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_EXTENSION_LIMIT :
+                                type.ToString().StartsWith("Item") ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER :
+                                type == SPEventReceiverType.ListDeleting ? PolicyOperation.CLASS_NAME_LIST_RECEIVER_LIST_DELETION : null;
+                            if (className != null)
+                                list.EventReceivers.Add(type, PolicyOperation.ASSEMBLY_NAME, className);
+                        }
                     }
                     web.AllowUnsafeUpdates = false;
                 }
@@ -695,8 +698,8 @@ namespace Belvovan.Core.Logic.Operations
         }
 
         /// <summary>
-        /// fileAttribute is the size in bytes (upload limit rule, limit in MB) or the file extension
-        /// (file type rule), as the receiver sends it.
+        /// fileAttribute is the size in bytes (upload limit and site quota rules, limits in MB) or the
+        /// file extension (file type rule), as the receiver sends it.
         /// </summary>
         public static bool CPPolicyEventReceiverItemAdding(string user, Guid siteId, Guid webId, Guid listId, string fileAttribute)
         {
@@ -707,13 +710,16 @@ namespace Belvovan.Core.Logic.Operations
                     case PolicyRules.InhibitItemUploadLimit:
                         decimal size;
                         return decimal.TryParse(fileAttribute, out size) && size > CoreCommon.xc2Int(policy.RuleValue) * 1024m * 1024m;
+                    case PolicyRules.InhibitSiteQuota:
+                        decimal added;
+                        return decimal.TryParse(fileAttribute, out added) && web.Site.Usage.Storage + added > CoreCommon.xc2Int(policy.RuleValue) * 1024m * 1024m;
                     case PolicyRules.InhibitItemUploadByFileType:
                         decimal notExtension;
                         return !decimal.TryParse(fileAttribute, out notExtension) && !string.IsNullOrEmpty(policy.RuleValue) && ValueListContains(policy.RuleValue, fileAttribute);
                     default:
                         return true;
                 }
-            }, PolicyRules.InhibitCustomContentInsertion, PolicyRules.InhibitItemUploadLimit, PolicyRules.InhibitItemUploadByFileType);
+            }, PolicyRules.InhibitSiteQuota, PolicyRules.InhibitCustomContentInsertion, PolicyRules.InhibitItemUploadLimit, PolicyRules.InhibitItemUploadByFileType);
         }
 
         /// <summary>
