@@ -54,5 +54,6 @@ namespace Microsoft.SharePoint.Client
         public ListItemCollection GetItems(CamlQuery query) { return ListItemCollection.Query(this, query); }
         public View GetView(Guid viewGuid) { return Create<View>(Context, () => ServerValues.Invoke(ServerValues.Read(Server, "Views"), "get_Item", viewGuid)); }
         public ListItem AddItem(ListItemCreationInformation parameters) { return ListItem.Add(this, parameters); }
+        public Microsoft.SharePoint.Client.Workflow.WorkflowAssociationCollection WorkflowAssociations { get { return Child<Microsoft.SharePoint.Client.Workflow.WorkflowAssociationCollection>("WorkflowAssociations"); } }
     }
 }

@@ -71,5 +71,6 @@ namespace Microsoft.SharePoint.Client
         public ChangeCollection GetChanges(ChangeQuery query) { return ChangeCollection.For(this, query); }
         public File GetFileByServerRelativeUrl(string serverRelativeUrl) { return Create<File>(Context, () => ServerValues.Invoke(Server, "GetFile", serverRelativeUrl)); }
         public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl) { return Create<Folder>(Context, () => ServerValues.Invoke(Server, "GetFolder", serverRelativeUrl)); }
+        public Microsoft.SharePoint.Client.Workflow.WorkflowTemplateCollection WorkflowTemplates { get { return Child<Microsoft.SharePoint.Client.Workflow.WorkflowTemplateCollection>("WorkflowTemplates"); } }
     }
 }

@@ -255,13 +255,63 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// Associates the approval workflow with a list through the client object model and starts
-        /// it on the item (the client-side path of the PII approval).
+        /// Associates the approval workflow with the item's list through the client object model (the
+        /// client-side path of the PII quarantine approval), with the task and history lists it names.
         /// </summary>
         public static string AssociateClientApprovalWorkflow(ClientOM.Site site, ClientOM.Web web, ClientOM.List list, ClientOM.ListItem item, WorkflowAssociationMigrationData data)
         {
-            return "Approval workflow " + data.AssociationName + " cannot be associated through the client object model: the site " +
-                web.Url + " offers no workflow services to this client.";
+            try
+            {
+                ClientOM.ClientRuntimeContext context = web.Context;
+                context.Load(web.WorkflowTemplates);
+                context.Load(web.Lists);
+                context.ExecuteQuery();
+
+                ClientOM.Workflow.WorkflowTemplate template = web.WorkflowTemplates.FirstOrDefault(t => t.Id == data.BaseId);
+                if (template == null)
+                    return "Approval workflow template was not available at the site " + web.Url;
+
+                ClientOM.List taskList = GetOrCreateClientList(web, data.TaskListTitle, ClientOM.ListTemplateType.Tasks);
+                ClientOM.List historyList = GetOrCreateClientList(web, data.HistoryListTitle, ClientOM.ListTemplateType.WorkflowHistory);
+                ClientOM.Workflow.WorkflowAssociation association = list.WorkflowAssociations.Add(new ClientOM.Workflow.WorkflowAssociationCreationInformation()
+                {
+                    Template = template,
+                    Name = data.AssociationName,
+                    TaskList = taskList,
+                    HistoryList = historyList
+                });
+                association.AllowManual = data.AllowManual;
+                association.AutoStartChange = data.AutoStartChange;
+                association.AutoStartCreate = data.AutoStartCreate;
+                association.Enabled = data.Enabled;
+                association.AssociationData = data.AssociationData;
+                association.Update();
+                context.Load(association);
+                context.ExecuteQuery();
+
+                // As for a list association on the server: the name of the association to the id of the new one.
+                Belvovan.CommonCore.xcCache.StoreCacheObject(association.Id.ToString(), data.AssociationName, CoreCommon.GetUIChacheExpiration());
+                return string.Empty;
+            }
+            catch (Exception ex)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), SiteActions.SiteActionsSwitch);
+                return "Approval workflow " + data.AssociationName + " was not associated: " + ex.Message;
+            }
+        }
+
+        /// <summary>The list of the title at the web (its lists loaded), created when missing.</summary>
+        private static ClientOM.List GetOrCreateClientList(ClientOM.Web web, string title, ClientOM.ListTemplateType type)
+        {
+            if (string.IsNullOrEmpty(title))
+                return null;
+            ClientOM.List list = web.Lists.FirstOrDefault(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase));
+            if (list == null)
+            {
+                list = web.Lists.Add(new ClientOM.ListCreationInformation() { Title = title, TemplateType = (int)type });
+                web.Context.ExecuteQuery();
+            }
+            return list;
         }
 
         private static void CopyDesignerFilesReplace(ref string text, WorkflowAssociationMigrationData data, SPWeb web)
