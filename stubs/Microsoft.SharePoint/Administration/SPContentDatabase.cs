@@ -33,11 +33,6 @@ namespace Microsoft.SharePoint.Administration
         public int MaximumSiteCount { get; set; } = 5000;
 
         public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
-    
-        /// <summary>A content database not attached to a web application.</summary>
-        public SPContentDatabase() : base(null, null)
-        {
-        }
 
         /// <summary>Moves the sites into the destination database of the same web application; a site
         /// that cannot move is returned in failedSites with the reason.</summary>
@@ -54,7 +49,6 @@ namespace Microsoft.SharePoint.Administration
                     site.MoveToDatabase(destinationDatabase);
             }
         }
-}
 
         /// <summary>An empty database object, not attached to a server or web application.</summary>
         public SPContentDatabase() : base(string.Empty, null)

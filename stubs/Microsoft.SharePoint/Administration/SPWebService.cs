@@ -70,10 +70,9 @@ namespace Microsoft.SharePoint.Administration
 
         private SPUsageSettings usageSettings;
         public SPUsageSettings UsageSettings { get { return usageSettings ?? (usageSettings = new SPUsageSettings()); } }
-    
+
         /// <summary>Whether the farm creates Active Directory accounts for new users (account creation mode).</summary>
         public bool CreateActiveDirectoryAccounts { get; set; }
-}
 
         private SPDatabaseServiceInstance defaultDatabaseInstance;
 

@@ -249,10 +249,6 @@ namespace Microsoft.SharePoint
             return id;
         }
 
-        /// <summary>Adds the workflow association to the associations here.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
-        {
-            return WorkflowAssociations.Add(workflowAssociation);
         /// <summary>A new item in the folder at folderUrl (server-relative, below the root folder); folder items get their folder.</summary>
         public SPListItem AddItem(string folderUrl, SPFileSystemObjectType underlyingObjectType)
         {

@@ -73,15 +73,6 @@ namespace Microsoft.SharePoint
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-        /// <summary>
-        /// Gives the web levels of its own. The stand-in keeps one set of levels per site collection,
-        /// which every web already holds as its own, so there is nothing to copy.
-        /// </summary>
-        public void BreakInheritance(bool copyRoleDefinitions, bool keepRoleAssignments)
-        {
-        }
-    }
-    
         /// <summary>The levels a web that inherits them sees: the same list as its parent's.</summary>
         internal SPRoleDefinitionCollection(List<SPRoleDefinition> inherited, SPWeb web)
         {
@@ -109,6 +100,5 @@ namespace Microsoft.SharePoint
                     own.Add(new SPRoleDefinition(d.Id, d.Name, d.Type, d.BasePermissions, d.Description) { Hidden = d.Hidden, Order = d.Order });
             Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
         }
-}
     }
 }

@@ -520,9 +520,6 @@ namespace Microsoft.SharePoint
                 AddWithSubWebs(sub, scope);
         }
 
-        /// <summary>The root web owns the permission levels of the site collection.</summary>
-        public bool HasUniqueRoleDefinitions { get { return IsRootWeb; } }
-    
         private SPRoleDefinitionCollection ownRoleDefinitions;
 
         /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
@@ -530,12 +527,6 @@ namespace Microsoft.SharePoint
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
 
-        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         private SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
@@ -595,6 +586,5 @@ namespace Microsoft.SharePoint
             }
             return null;
         }
-}
     }
 }

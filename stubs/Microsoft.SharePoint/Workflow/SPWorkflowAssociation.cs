@@ -67,10 +67,6 @@ namespace Microsoft.SharePoint.Workflow
             }
         }
     
-        public bool AllowAsyncManualStart { get; set; }
-        /// <summary>The site association a list association was made from, or empty.</summary>
-        public Guid ParentAssociationId { get; set; }
-}
 
         /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
         public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
