@@ -147,7 +147,7 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>The solution packages added to the farm.</summary>
         public SPSolutionCollection Solutions { get { return solutions ?? (solutions = new SPSolutionCollection(this)); } }
         private SPSolutionCollection solutions;
-    
+
         /// <summary>Renames the login of a user in every site collection of the farm's web
         /// applications (site users and group members are the same objects).</summary>
         public void MigrateUserAccount(string oldLogin, string newLogin, bool enforceSidHistory)
@@ -161,5 +161,5 @@ namespace Microsoft.SharePoint.Administration
                     if (user != null) user.LoginName = newLogin;
                 }
         }
-}
+    }
 }

@@ -11,11 +11,11 @@ namespace Microsoft.SharePoint.Administration
 
         public IEnumerator<SPPolicyRole> GetEnumerator() { return roles.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    
+
         /// <summary>Binds the policy role (once).</summary>
         public void Add(SPPolicyRole role)
         {
             if (!roles.Contains(role)) roles.Add(role);
         }
-}
+    }
 }

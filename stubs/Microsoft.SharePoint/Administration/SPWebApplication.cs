@@ -123,7 +123,7 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>Whether pages of the web application check the form digest of posted requests.</summary>
         public SPFormDigestSettings FormDigestSettings { get { return formDigestSettings; } }
-    
+
         private readonly SPPolicyRoleCollection policyRoles = new SPPolicyRoleCollection();
 
         /// <summary>The permission policy levels of the web application (Full Control, Full Read, Deny
@@ -135,5 +135,5 @@ namespace Microsoft.SharePoint.Administration
         {
             Update();
         }
-}
+    }
 }

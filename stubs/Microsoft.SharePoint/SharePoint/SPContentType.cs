@@ -68,7 +68,7 @@ namespace Microsoft.SharePoint
         {
             get { return workflowAssociations ?? (workflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
-    
+
         /// <summary>The web the content type is defined on: the web of its list, else the web whose
         /// own content types hold it.</summary>
         public SPWeb ParentWeb
@@ -90,5 +90,5 @@ namespace Microsoft.SharePoint
                 return null;
             }
         }
-}
+    }
 }

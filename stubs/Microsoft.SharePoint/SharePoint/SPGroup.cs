@@ -55,7 +55,7 @@ namespace Microsoft.SharePoint
                 return AllowMembersEditMembership && Members.Contains(user);
             }
         }
-    
+
         /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
         public SPRoleCollection Roles
         {
@@ -69,5 +69,5 @@ namespace Microsoft.SharePoint
                 return new SPRoleCollection(roles);
             }
         }
-}
+    }
 }

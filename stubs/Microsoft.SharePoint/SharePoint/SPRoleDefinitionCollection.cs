@@ -61,7 +61,7 @@ namespace Microsoft.SharePoint
         {
             if (definitions.Exists(r => string.Equals(r.Name, role.Name, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("The permission level \"" + role.Name + "\" already exists.");
-            role.Id = ++nextId;
+            role.Id = nextId = HighestId() + 1;
             definitions.Add(role);
         }
 
@@ -72,7 +72,7 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPRoleDefinition> GetEnumerator() { return definitions.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    
+
         /// <summary>The levels a web that inherits them sees: the same list as its parent's.</summary>
         internal SPRoleDefinitionCollection(List<SPRoleDefinition> inherited, SPWeb web)
         {
@@ -100,5 +100,14 @@ namespace Microsoft.SharePoint
                     own.Add(new SPRoleDefinition(d.Id, d.Name, d.Type, d.BasePermissions, d.Description) { Hidden = d.Hidden, Order = d.Order });
             Web.OwnRoleDefinitions = new SPRoleDefinitionCollection(own, Web);
         }
-}
+
+        /// <summary>The highest id given so far, also by a web sharing the same levels.</summary>
+        private int HighestId()
+        {
+            int highest = nextId;
+            foreach (SPRoleDefinition d in definitions)
+                if (d.Id > highest) highest = d.Id;
+            return highest;
+        }
+    }
 }

@@ -519,7 +519,7 @@ namespace Microsoft.SharePoint
             foreach (SPWeb sub in web.Webs)
                 AddWithSubWebs(sub, scope);
         }
-    
+
         private SPRoleDefinitionCollection ownRoleDefinitions;
 
         /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
