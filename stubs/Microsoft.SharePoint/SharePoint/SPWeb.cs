@@ -527,21 +527,21 @@ namespace Microsoft.SharePoint
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
 
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
+        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
         {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
 
         /// <summary>The running instances of the web's site workflows.</summary>
-        public SPWorkflowCollection Workflows
+        public Microsoft.SharePoint.Workflow.SPWorkflowCollection Workflows
         {
             get
             {
-                lock (SPWorkflow.Registry)
-                    return new SPWorkflowCollection(SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
+                lock (Microsoft.SharePoint.Workflow.SPWorkflow.Registry)
+                    return new Microsoft.SharePoint.Workflow.SPWorkflowCollection(Microsoft.SharePoint.Workflow.SPWorkflow.Registry.Where(w => !w.IsCompleted && WorkflowAssociations[w.AssociationId] != null).ToList());
             }
         }
 
