@@ -66,6 +66,11 @@ namespace Microsoft.SharePoint.Workflow
                     return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
             }
         }
+    
+        public bool AllowAsyncManualStart { get; set; }
+        /// <summary>The site association a list association was made from, or empty.</summary>
+        public Guid ParentAssociationId { get; set; }
+}
 
         /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
         public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
