@@ -97,11 +97,5 @@ namespace Microsoft.SharePoint
                 return null;
             }
         }
-
-        /// <summary>Adds the workflow association to the associations here.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
-        {
-            return WorkflowAssociations.Add(workflowAssociation);
-        }
     }
 }

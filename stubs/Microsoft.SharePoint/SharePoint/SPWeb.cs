@@ -534,12 +534,6 @@ namespace Microsoft.SharePoint
         public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
         {
             get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
-
-        /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
-        {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
         }
 
         /// <summary>The running instances of the web's site workflows.</summary>
