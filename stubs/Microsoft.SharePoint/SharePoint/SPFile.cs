@@ -98,7 +98,7 @@ namespace Microsoft.SharePoint
             SPWeb web = folder.ParentWeb;
             return new WebPartPages.SPLimitedWebPartManager(new SPSite(web.Site.ID).OpenWeb(web.ID));
         }
-    
+
         /// <summary>How a file is checked out (the file's own enumeration in SharePoint).</summary>
         public enum SPCheckOutStatus
         {
