@@ -1748,8 +1748,8 @@ namespace xcAdmin
                             }
                             else
                             {
-                                xcActionSvc fCall = new xcActionSvc();
-                                xcSoapHeader xchdr = new xcSoapHeader();
+                                xcAdminService.xcActionSvc fCall = new xcAdminService.xcActionSvc();
+                                xcAdminService.xcSoapHeader xchdr = new xcAdminService.xcSoapHeader();
                                 xchdr.xcHdrKy = xcActionStd.rAction();
                                 fCall.xcSoapHeaderValue = xchdr;
                                 fCall.Url = hdDestinationBelvovanURL.Value + "xcActionSvc.asmx";
