@@ -541,5 +541,46 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
             return GlobalAdminSiteIndex > -1;
 
         }
+    
+
+        /// <summary>
+        /// Passes a cancel on to the hosted side: each task this server runs there (cached as
+        /// "siteId*taskId") whose task was cancelled gets the cancel status on its instruction item,
+        /// which also ends the polling of its run; it no longer counts as running.
+        /// </summary>
+        public static void UpdateCancelStatus()
+        {
+            List<string> running = new List<string>();
+            foreach (System.Collections.DictionaryEntry entry in System.Web.HttpRuntime.Cache)
+            {
+                string key = entry.Key as string;
+                if (key != null && key.Contains("*") && entry.Value as string == NamesVault.OnlineRunningTask)
+                    running.Add(key);
+            }
+            foreach (string key in running)
+            {
+                string taskId = key.Substring(key.IndexOf('*') + 1);
+                int idx = taskId.IndexOf('$');
+                if (xcCache.GetStatus(idx > -1 ? taskId.Substring(0, idx) : taskId) as string != "@@@@CANCEL")
+                    continue;
+                Guid siteId;
+                if (!Guid.TryParse(key.Substring(0, key.IndexOf('*')), out siteId))
+                    continue;
+                using (ClientContext context = SPAccessClientC.GetClientContext(siteId))
+                {
+                    ListItemCollection items = SPAccessClientC.GetCPConfigSite(context).Lists
+                        .GetByTitle(ConfigSetMethods.CPTASKINSTRUCTIONS_LISTNAME).GetItems(GetQuery4TaskID(taskId));
+                    context.Load(items);
+                    context.ExecuteQuery();
+                    foreach (ListItem item in items)
+                    {
+                        item["Status"] = "@@@@CANCEL";
+                        item.Update();
+                    }
+                    context.ExecuteQuery();
+                }
+                xcCache.getStoredCacheObject(key, true);
+            }
+        }
     }
 }
