@@ -573,15 +573,15 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// The request type kept in the list for a template type code: SC gives "Site Collection",
-        /// SS or S "Site", anything else "List".
+        /// The request type kept in the list for a template type code (SC gives "Site Collection",
+        /// SS or S "Site") or for a type already in that form; anything else is "List".
         /// </summary>
         private static string RequestTypeName(string templateType)
         {
-            string code = (templateType ?? "").ToUpper();
-            if (code.StartsWith("SC"))
+            string code = (templateType ?? "").Trim().ToUpper();
+            if (code == "SITE COLLECTION" || code.StartsWith("SC"))
                 return "Site Collection";
-            if (code.StartsWith("S"))
+            if (code == "SITE" || code == "S" || code.StartsWith("SS"))
                 return "Site";
             return "List";
         }
@@ -749,7 +749,8 @@ namespace galsaRio.Logic
                 item.SetFieldValue(CPSiteProvisionManager.REQUEST_PrimaryUser, PrimaryUser);
                 item.SetFieldValue(CPSiteProvisionManager.REQUEST_PrimaryUserEmail, PrimaryUserEmail);
                 item.SetFieldValue(CPSiteProvisionManager.REQUEST_SecondaryUser, SecondaryUser);
-                item.SetFieldValue(CPSiteProvisionManager.REQUEST_RequestType, RequestTypeName(RequestType) == "List" ? RequestType : RequestTypeName(RequestType));
+                string typeName = RequestTypeName(RequestType);
+                item.SetFieldValue(CPSiteProvisionManager.REQUEST_RequestType, typeName == "List" ? RequestType : typeName);
                 item.SetFieldValue(CPSiteProvisionManager.REQUEST_STATUS, RequestStatus);
                 item.SetFieldValue(CPSiteProvisionManager.REQUEST_RequestorEmail, RequestorEmail);
                 item.Update();
@@ -1091,22 +1092,18 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// Completed when every job of the request has finished, Failed when one failed, else
-        /// still Instantiation.
+        /// Completed when every job scheduled for the request has run (the scheduler retires a
+        /// one-time job after its run), else still Instantiation.
         /// </summary>
         public static ProvisionStatus CheckStatusOfProvisionedJobs(string uniqueId)
         {
             DataTable jobs = ReadTable("xcScheduledJob", "GET_PROVISION_REQUEST_JOBS", Parms("@ProvisionRequestKey", uniqueId));
-            bool allDone = true;
             foreach (DataRow job in jobs.Rows)
             {
-                string status = CoreCommon.xc2string(job["ScheduleStatus"]);
-                if (status.IndexOf("Fail", StringComparison.OrdinalIgnoreCase) >= 0 || status.IndexOf("Error", StringComparison.OrdinalIgnoreCase) >= 0)
-                    return ProvisionStatus.Failed;
-                if (!status.Equals("Completed", StringComparison.OrdinalIgnoreCase) && !status.Equals("Complete", StringComparison.OrdinalIgnoreCase))
-                    allDone = false;
+                if (!string.Equals(CoreCommon.xc2string(job["ScheduleStatus"]), "Retired", StringComparison.OrdinalIgnoreCase))
+                    return ProvisionStatus.Instantiation;
             }
-            return allDone ? ProvisionStatus.Completed : ProvisionStatus.Instantiation;
+            return ProvisionStatus.Completed;
         }
 
         #endregion
