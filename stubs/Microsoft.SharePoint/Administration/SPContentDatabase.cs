@@ -33,6 +33,7 @@ namespace Microsoft.SharePoint.Administration
         public int MaximumSiteCount { get; set; } = 5000;
 
         public SPObjectStatus Status { get { return IsReadOnly ? SPObjectStatus.Disabled : SPObjectStatus.Online; } }
+    
 
         /// <summary>Moves the sites into the destination database of the same web application; a site
         /// that cannot move is returned in failedSites with the reason.</summary>

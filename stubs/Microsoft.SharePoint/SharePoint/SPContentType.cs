@@ -75,6 +75,7 @@ namespace Microsoft.SharePoint
             return WorkflowAssociations.Add(workflowAssociation);
         }
 
+    
         /// <summary>The web the content type is defined on: the web of its list, else the web whose
         /// own content types hold it.</summary>
         public SPWeb ParentWeb

@@ -9,15 +9,17 @@ namespace Microsoft.SharePoint
         {
         }
 
+        /// <summary>The id of the list looked up, as a braced GUID text; empty when not set.</summary>
+        public string LookupList { get; set; }
+
+        /// <summary>The internal name of the column shown from the list looked up.</summary>
+        public string LookupField { get; set; }
+
         internal SPFieldLookup(SPFieldCollection fields, string internalName, string title)
             : base(fields, internalName, title, SPFieldType.Lookup)
         {
         }
 
-        /// <summary>The id (as text) of the list the values point at.</summary>
-        public string LookupList { get; set; }
-        /// <summary>The internal name of the column of that list that is shown.</summary>
-        public string LookupField { get; set; }
         public bool AllowMultipleValues { get; set; }
     }
 }

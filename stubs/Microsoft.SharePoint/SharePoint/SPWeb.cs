@@ -520,6 +520,7 @@ namespace Microsoft.SharePoint
                 AddWithSubWebs(sub, scope);
         }
 
+    
         private SPRoleDefinitionCollection ownRoleDefinitions;
 
         /// <summary>True for the root web and for a web that stopped inheriting its permission levels.</summary>
@@ -527,12 +528,12 @@ namespace Microsoft.SharePoint
 
         internal SPRoleDefinitionCollection OwnRoleDefinitions { get { return ownRoleDefinitions; } set { ownRoleDefinitions = value; } }
 
-        private SPWorkflowAssociationCollection webWorkflowAssociations;
+        private Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection webWorkflowAssociations;
 
         /// <summary>The workflows associated with the web itself (site workflows).</summary>
-        public SPWorkflowAssociationCollection WorkflowAssociations
+        public Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection WorkflowAssociations
         {
-            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new SPWorkflowAssociationCollection(null)); }
+            get { return webWorkflowAssociations ?? (webWorkflowAssociations = new Microsoft.SharePoint.Workflow.SPWorkflowAssociationCollection(null)); }
         }
 
         /// <summary>The running instances of the web's site workflows.</summary>
