@@ -327,6 +327,22 @@ namespace Belvovan.CPCommon
                 }
             }
         }
+
+        /// <summary>Where an error goes besides the trace.</summary>
+        public enum ERROR_LOGGING_OPTION
+        {
+            DatabaseAlso_SpecialCase,
+            DatabaseAlso_SpecialCaseTraverse
+        }
+
+        /// <summary>
+        /// Writes the trace as the other overloads do. The product ships no statement for its error
+        /// log table, so the database options write the trace only.
+        /// </summary>
+        public static void WriteTrace(TraceLevel tr, string sMsg, TraceSwitch switcht, ERROR_LOGGING_OPTION option)
+        {
+            WriteTrace(tr, sMsg, switcht, 0);
+        }
     }
 
     /// <summary>
