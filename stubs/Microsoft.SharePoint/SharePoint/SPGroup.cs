@@ -60,6 +60,8 @@ namespace Microsoft.SharePoint
         public string RequestToJoinLeaveEmailSetting { get; set; }
         public bool AllowRequestToJoinLeave { get; set; }
         public bool AutoAcceptRequestToJoinLeave { get; set; }
+
+    
         /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
         public SPRoleCollection Roles
         {
@@ -73,5 +75,6 @@ namespace Microsoft.SharePoint
                 return new SPRoleCollection(roles);
             }
         }
+
     }
 }
