@@ -54,11 +54,5 @@ namespace Microsoft.SharePoint.Administration
                     site.MoveToDatabase(destinationDatabase);
             }
         }
-}
-
-        /// <summary>An empty database object, not attached to a server or web application.</summary>
-        public SPContentDatabase() : base(string.Empty, null)
-        {
-        }
     }
 }

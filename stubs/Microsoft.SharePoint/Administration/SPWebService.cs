@@ -73,7 +73,6 @@ namespace Microsoft.SharePoint.Administration
     
         /// <summary>Whether the farm creates Active Directory accounts for new users (account creation mode).</summary>
         public bool CreateActiveDirectoryAccounts { get; set; }
-}
 
         private SPDatabaseServiceInstance defaultDatabaseInstance;
 

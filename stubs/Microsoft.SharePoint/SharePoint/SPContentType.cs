@@ -75,7 +75,6 @@ namespace Microsoft.SharePoint
             return WorkflowAssociations.Add(workflowAssociation);
         }
 
-    
         /// <summary>The web the content type is defined on: the web of its list, else the web whose
         /// own content types hold it.</summary>
         public SPWeb ParentWeb
@@ -96,12 +95,6 @@ namespace Microsoft.SharePoint
                         }
                 return null;
             }
-        }
-
-        /// <summary>Adds the workflow association to the associations here.</summary>
-        public Microsoft.SharePoint.Workflow.SPWorkflowAssociation AddWorkflowAssociation(Microsoft.SharePoint.Workflow.SPWorkflowAssociation workflowAssociation)
-        {
-            return WorkflowAssociations.Add(workflowAssociation);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.SPFieldLookup: a column whose values point at items of another
 // list (person columns are lookups into the user information list).
-// list.
 namespace Microsoft.SharePoint
 {
     public class SPFieldLookup : SPField
@@ -15,15 +14,5 @@ namespace Microsoft.SharePoint
 
         /// <summary>The internal name of the column shown from the list looked up.</summary>
         public string LookupField { get; set; }
-        internal SPFieldLookup(SPFieldCollection fields, string internalName, string title)
-            : base(fields, internalName, title, SPFieldType.Lookup)
-        {
-        }
-
-        /// <summary>The id (as text) of the list the values point at.</summary>
-        public string LookupList { get; set; }
-        /// <summary>The internal name of the column of that list that is shown.</summary>
-        public string LookupField { get; set; }
-        public bool AllowMultipleValues { get; set; }
     }
 }

@@ -125,7 +125,6 @@ namespace Microsoft.SharePoint
         /// <summary>The id of the file: its list item's, or one of its own outside a list.</summary>
         public Guid UniqueId { get { return Item != null ? Item.UniqueId : (uniqueId == Guid.Empty ? (uniqueId = Guid.NewGuid()) : uniqueId); } }
         private Guid uniqueId;
-}
 
         /// <summary>The user the file is checked out to (the item's CheckoutUser column), null when it is not checked out.</summary>
         public SPUser CheckedOutByUser { get { return CheckOutStatus == SPCheckOutStatus.None ? null : ItemUser("CheckoutUser"); } }

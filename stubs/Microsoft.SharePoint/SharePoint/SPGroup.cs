@@ -61,7 +61,6 @@ namespace Microsoft.SharePoint
         public bool AllowRequestToJoinLeave { get; set; }
         public bool AutoAcceptRequestToJoinLeave { get; set; }
 
-    
         /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
         public SPRoleCollection Roles
         {
@@ -75,10 +74,5 @@ namespace Microsoft.SharePoint
                 return new SPRoleCollection(roles);
             }
         }
-
-        /// <summary>The e-mail address requests to join or leave the group go to.</summary>
-        public string RequestToJoinLeaveEmailSetting { get; set; }
-        public bool AllowRequestToJoinLeave { get; set; }
-        public bool AutoAcceptRequestToJoinLeave { get; set; }
     }
 }

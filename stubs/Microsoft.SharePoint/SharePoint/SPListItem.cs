@@ -222,7 +222,6 @@ namespace Microsoft.SharePoint
 
         /// <summary>Whether a published (major) version of the item exists; the stand-in keeps one version per saved item.</summary>
         public bool HasPublishedVersion { get { return Versions.Count > 0; } }
-}
 
         /// <summary>Places a new item in a folder of the list (FileDirRef); a folder item also names its folder (FileLeafRef).</summary>
         internal void SetLocation(string folderUrl, SPFileSystemObjectType type, string leafName)

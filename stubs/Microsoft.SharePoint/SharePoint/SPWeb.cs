@@ -586,6 +586,5 @@ namespace Microsoft.SharePoint
             }
             return null;
         }
-}
     }
 }

@@ -66,20 +66,16 @@ namespace Microsoft.SharePoint.Workflow
                     return System.Linq.Enumerable.Count(SPWorkflow.Registry, w => w.AssociationId == Id && !w.IsCompleted);
             }
         }
-    
+
         public bool AllowAsyncManualStart { get; set; }
         /// <summary>The site association a list association was made from, or empty.</summary>
         public Guid ParentAssociationId { get; set; }
-}
 
         /// <summary>An association of a site workflow (one that runs on the web, not on an item).</summary>
         public static SPWorkflowAssociation CreateWebAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
         {
             return new SPWorkflowAssociation(baseTemplate, name, taskList, historyList);
         }
-
-        public bool AllowAsyncManualStart { get; set; }
-        public Guid ParentAssociationId { get; set; }
 
         /// <summary>An association of a content type of the web; its task and history lists are named.</summary>
         public static SPWorkflowAssociation CreateWebContentTypeAssociation(SPWorkflowTemplate baseTemplate, string name, string taskList, string historyList)
