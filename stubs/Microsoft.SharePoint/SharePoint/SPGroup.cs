@@ -61,7 +61,6 @@ namespace Microsoft.SharePoint
         public bool AllowRequestToJoinLeave { get; set; }
         public bool AutoAcceptRequestToJoinLeave { get; set; }
 
-    
         /// <summary>The permission levels the group holds on the root web of its site collection.</summary>
         public SPRoleCollection Roles
         {
