@@ -541,5 +541,35 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
             return GlobalAdminSiteIndex > -1;
 
         }
+
+        /// <summary>
+        /// Passes a cancel of the running hosted task (NamesVault.OnlineRunningTask, kept as
+        /// "siteId*taskId") on to its instruction item: its Status becomes the final cancel marker,
+        /// which stops the hosted side and ends the polling of RunJob.
+        /// </summary>
+        public static void UpdateCancelStatus()
+        {
+            string running = xcCache.getStoredCacheObject(NamesVault.OnlineRunningTask) as string;
+            int separator = string.IsNullOrEmpty(running) ? -1 : running.IndexOf('*');
+            if (separator < 0)
+            {
+                return;
+            }
+            Guid siteId = new Guid(running.Substring(0, separator));
+            string taskId = running.Substring(separator + 1);
+            using (ClientContext context = SPAccessClientC.GetClientContext(siteId))
+            {
+                Web cpConfigSite = SPAccessClientC.GetCPConfigSite(context);
+                ListItemCollection items = cpConfigSite.Lists.GetByTitle("ControlPoint Task Instructions").GetItems(GetQuery4TaskID(taskId));
+                context.Load(items);
+                context.ExecuteQuery();
+                foreach (ListItem item in items)
+                {
+                    item["Status"] = "@@@@CANCEL";
+                    item.Update();
+                }
+                context.ExecuteQuery();
+            }
+        }
     }
 }
