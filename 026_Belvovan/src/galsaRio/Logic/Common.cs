@@ -744,7 +744,24 @@ namespace galsaRio.Logic
                 parms["@WEBNAME"] = web.Title;
                 parms["@WEBURL"] = web.Url;
             }
-            if (o != null && (site != null || o is SPPrincipal || o is SPWebApplication))
+            IxcCPWeb cpWeb = o as IxcCPWeb;
+            IxcCPSite cpSite = cpWeb != null ? cpWeb.ParentSite : o as IxcCPSite;
+            if (cpSite != null)
+            {
+                IxcCPWap wap = cpSite.GetWap();
+                parms["@WAPGUID"] = wap.Id.ToString();
+                parms["@WAPNAME"] = wap.DisplayName;
+                parms["@SITEGUID"] = cpSite.ID.ToString();
+                parms["@SITENAME"] = cpSite.RootWeb.Title;
+                parms["@SITEURL"] = cpSite.Url;
+            }
+            if (cpWeb != null)
+            {
+                parms["@WEBGUID"] = cpWeb.ID.ToString();
+                parms["@WEBNAME"] = cpWeb.Title;
+                parms["@WEBURL"] = cpWeb.Url;
+            }
+            if (o != null && (site != null || cpSite != null || o is SPPrincipal || o is SPWebApplication))
                 parms["@Subject"] = item != null ? xc2string(item.Name) : SPAccessC.GetDisplayName(o, false);
             return parms;
         }
