@@ -94,9 +94,7 @@ namespace galsaRio.Logic
             return !string.IsNullOrEmpty(s) && Guid.TryParse(s, out g);
         }
 
-        /// <summary>
-        /// The URL without its last segment (and without a trailing slash).
-        /// </summary>
+        /// <summary>The URL without its last segment; removeQuery drops a query string first.</summary>
         public static string RemoveLastURLPart(string url, bool removeQuery)
         {
             if (removeQuery && !string.IsNullOrEmpty(url) && url.IndexOf('?') >= 0)
@@ -104,6 +102,9 @@ namespace galsaRio.Logic
             return RemoveLastURLPart(url);
         }
 
+        /// <summary>
+        /// The URL without its last segment (and without a trailing slash).
+        /// </summary>
         public static string RemoveLastURLPart(string url)
         {
             if (string.IsNullOrEmpty(url))
@@ -901,7 +902,7 @@ namespace galsaRio.Logic
                     Enum.TryParse(xc2string(dr["SeverityLevel"]), true, out level);
                     docs.Add(new Belvovan.Core.Logic.SensitiveActivity.Entities.SensitiveDocument
                     {
-                        SiteGuid = new Guid(xc2string(dr["SITEGUID"])), WebGuid = new Guid(xc2string(dr["WEBGUID"])), ListGuid = new Guid(xc2string(dr["LISTGUID"])),
+                        SiteGuid = ToGuid(dr["SITEGUID"]), WebGuid = ToGuid(dr["WEBGUID"]), ListGuid = ToGuid(dr["LISTGUID"]),
                         DocId = xc2Int(dr["ListItemNo"]), Name = xc2string(dr["FileName"]), URL = xc2string(dr["Url"]),
                         ListURL = RemoveLastURLPart(xc2string(dr["Url"])), Profile = xc2string(dr["cpPiiRuleId"]),
                         ScanDate = Convert.ToDateTime(dr["INSERTED"]), SeverityLevel = level
@@ -913,6 +914,12 @@ namespace galsaRio.Logic
                 dm.CloseConnectionIfExists("TASKLOG");
             }
             return docs;
+        }
+
+        private static Guid ToGuid(object o)
+        {
+            Guid g;
+            return Guid.TryParse(xc2string(o), out g) ? g : Guid.Empty;
         }
 
         private static void CPSqlDataReaderHolder(WebDataManager dm, string sql, Dictionary<string, object> parms, Action<Belvovan.Datalayer.CPSqlDataReader> row)
