@@ -543,24 +543,29 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
         }
 
         /// <summary>
-        /// Passes a cancel of the running hosted task (NamesVault.OnlineRunningTask, kept as
-        /// "siteId*taskId") on to its instruction item: its Status becomes the final cancel marker,
-        /// which stops the hosted side and ends the polling of RunJob.
+        /// Passes a cancel on to the hosted side: the task this server runs there (kept under
+        /// NamesVault.OnlineRunningTask as "siteId*taskId"), when its task was cancelled, gets the
+        /// cancel status on its instruction item, which also ends the polling of its run.
         /// </summary>
         public static void UpdateCancelStatus()
         {
             string running = xcCache.getStoredCacheObject(NamesVault.OnlineRunningTask) as string;
             int separator = string.IsNullOrEmpty(running) ? -1 : running.IndexOf('*');
-            if (separator < 0)
+            Guid siteId;
+            if (separator < 0 || !Guid.TryParse(running.Substring(0, separator), out siteId))
             {
                 return;
             }
-            Guid siteId = new Guid(running.Substring(0, separator));
             string taskId = running.Substring(separator + 1);
+            int idx = taskId.IndexOf('$');
+            if (xcCache.GetStatus(idx > -1 ? taskId.Substring(0, idx) : taskId) as string != "@@@@CANCEL")
+            {
+                return;
+            }
             using (ClientContext context = SPAccessClientC.GetClientContext(siteId))
             {
-                Web cpConfigSite = SPAccessClientC.GetCPConfigSite(context);
-                ListItemCollection items = cpConfigSite.Lists.GetByTitle("ControlPoint Task Instructions").GetItems(GetQuery4TaskID(taskId));
+                ListItemCollection items = SPAccessClientC.GetCPConfigSite(context).Lists
+                    .GetByTitle(ConfigSetMethods.CPTASKINSTRUCTIONS_LISTNAME).GetItems(GetQuery4TaskID(taskId));
                 context.Load(items);
                 context.ExecuteQuery();
                 foreach (ListItem item in items)
