@@ -12,8 +12,9 @@
 // receivers). The ULS log goes to LogLocation (default: SPLogs in the temp folder).
 //
 // File layout (see SampleFarm.xml):
-//   <Farm Id Name BuildVersion HivePath LogLocation CurrentUser>   (Id attributes are optional; new ids otherwise)
-//     <Property Key Value/>  <Server Name Address/>
+//   <Farm Id Name BuildVersion HivePath LogLocation CurrentUser>   (Id attributes are optional; new ids otherwise;
+//     CurrentUser is also the account the application pools run under)
+//     <Property Key Value/>  <Server Name Address/> (each server runs the content web service)
 //     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>)
 //       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Web Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>

@@ -39,6 +39,8 @@ namespace Microsoft.SharePoint.Internal
             farm.Services.Add(admin);
             farm.ContentService = content;
             farm.AdministrationService = admin;
+            foreach (SPServer server in farm.Servers)
+                new SPWebServiceInstance(content, server);
             foreach (XElement w in root.Elements("WebApplication"))
                 content.WebApplications.Add(ReadWebApplication(w, content, folder));
 
@@ -59,7 +61,7 @@ namespace Microsoft.SharePoint.Internal
         {
             SPWebApplication app = new SPWebApplication((string)e.Attribute("Name"), service);
             if (e.Attribute("Id") != null) app.Id = new Guid((string)e.Attribute("Id"));
-            app.ApplicationPool = new SPApplicationPool(Attr(e, "ApplicationPool", app.Name));
+            app.ApplicationPool = new SPApplicationPool(Attr(e, "ApplicationPool", app.Name)) { Username = service.Farm.CurrentUserLogin };
             string url = (string)e.Attribute("Url");
             app.AlternateUrls.Add(new SPAlternateUrl(url.EndsWith("/") ? url : url + "/", SPUrlZone.Default));
             foreach (XElement a in e.Elements("AlternateUrl"))
