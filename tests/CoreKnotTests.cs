@@ -1,35 +1,97 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Belvovan.Core.Logic.Operations.Analysis;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Web;
 using Belvovan.Core.Logic.Details;
-using Belvovan.Core.Logic;
+using Belvovan.Core.Logic.Operations.Actions;
+using Belvovan.Core.Logic.Operations.Analysis;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 using Xunit;
 
 namespace Belvovan.Tests
 {
-    /// <summary>The core jobs: settings, licence gate, a report and an action on the sample farm.</summary>
+    /// <summary>The core jobs on the sample farm: a report, an action, the settings lookup and the licence gate.
+    /// No SQL Server here: jobs that need a database end in the program's own error path.</summary>
     public class CoreKnotTests
     {
-        [Fact]
-        public void Scratch()
+        private const string NoAdminDb = "No xcAdminConnectionString connection string";
+
+        private static SPSite Team()
         {
-            SPFarm farm = SampleFarm.Load(); Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
-            
+            SampleFarm.Load();
+            Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
+            return new SPSite(SampleFarm.Url + "sites/team");
+        }
+
+        [Fact]
+        public void SiteStorageReportWalksTheFarmsWebsUpToTheContentDatabase()
+        {
+            Team();
+            ReportManager reports = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin");
+            Exception e = Assert.ThrowsAny<Exception>(() => reports.GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", ""));
+            Assert.IsType<SqlException>(e.GetBaseException());
+        }
+
+        [Fact]
+        public void SiteScopedReportChecksTheUserAgainstTheApplicationPoolAccount()
+        {
+            SPSite team = Team();
+            bool hasErrors;
+            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "", "", "", "",
+                false, false, false, "ANY", false, false, false, "", "", false, "", "", "", "", false, out hasErrors, false);
+            Assert.False(hasErrors);
+            Assert.Equal(new[] { "xcUserRights", "xcADTable", "PermittedUsersDS" }, rights.Tables.Cast<DataTable>().Select(t => t.TableName));
+        }
+
+        [Fact]
+        public void AddingAUserToAGroupAsATaskNeedsTheTaskLog()
+        {
+            SPSite team = Team();
+            SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+            PTTreeNode node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
             {
-                try { SNames.IsTrue("X"); Console.WriteLine("settings DISCOVERYTHREADS=" + SNames.IsThisSetting("DISCOVERYTHREADS", "4")); } catch (Exception e) { Console.WriteLine("SETTINGS " + e); }
-                try { var s = CPLicenseActivator.GetStamp("", CoreCommon.GetCPCurrentVersion(false), true); Console.WriteLine("STAMP " + s); } catch (Exception e) { Console.WriteLine("STAMP " + e); }
-                try
+                SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
+            };
+            UsrMgrData data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol" };
+            data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+            data.webguids.Add(team.RootWeb.ID);
+
+            Exception e = Assert.ThrowsAny<Exception>(() => new ActionManager().ManageUsers("AddUser2Group", "T-1", "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data));
+            Assert.Equal(NoAdminDb, e.Message);
+            Assert.Equal(new[] { "SAMPLE\\alice" }, owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+        }
+
+        [Fact]
+        public void SettingsComeFromTheCachedSettingsListOnlyDuringARequest()
+        {
+            Team();
+            Assert.False(SNames.IsTrue("RestrictContent"));
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "RESTRICTCONTENT", "True " }, { "DISCOVERYTHREADS", "4" } });
+            try
+            {
+                using (SampleFarm.Request(SampleFarm.Url + "default.aspx"))
                 {
-                    ReportManager rm = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\admin");
-                    DataSet ds = rm.GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", "");
-                    foreach (DataTable t in ds.Tables) { Console.WriteLine("TABLE " + t.TableName + " " + t.Rows.Count); foreach (DataRow r in t.Rows) Console.WriteLine(string.Join("|", r.ItemArray)); }
+                    Assert.True(SNames.IsTrue("RestrictContent"));
+                    Assert.True(SNames.IsThisSetting("DiscoveryThreads", "4"));
+                    Assert.False(SNames.IsTrueOrDefault("DiscoveryThreads"));
                 }
-                catch (Exception e) { Console.WriteLine("REPORT " + e); }
+                Assert.False(SNames.IsTrue("RestrictContent"));
             }
+            finally
+            {
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+            }
+        }
+
+        [Fact]
+        public void LicenceStampIsRefusedWithoutTheAdminDatabase()
+        {
+            Team();
+            Exception e = Assert.ThrowsAny<Exception>(() => CPLicenseActivator.GetStamp("", CoreCommon.GetCPCurrentVersion(false), true));
+            Assert.Equal(NoAdminDb, e.Message);
         }
     }
 }
