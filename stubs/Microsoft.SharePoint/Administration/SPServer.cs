@@ -27,5 +27,10 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The server's role in the farm; not set by the farm file.</summary>
         public SPServerRole Role { get; set; }
+
+        /// <summary>A server of the farm known by its machine name, which is also its address.</summary>
+        public SPServer(string address, SPFarm farm) : this(address, address, farm)
+        {
+        }
     }
 }

@@ -18,9 +18,10 @@ namespace galsaRio.Logic
     // The SharePoint 2010 code path that VersionCompatible calls: the members SPAccess already holds.
     public static class SPAccess14
     {
+        /// <summary>From version 14 the service connections are looked up per web application.</summary>
         public static Dictionary<string, string> getAllSSPConnStrings()
         {
-            return SPAccess.GetAllSSPConnectionStrings();
+            return SPAccess.GetAllSSPConnectionStrings(false);
         }
 
         public static void LoadWebWorkflowAssociationDetails(SPWeb web, bool includeListWorkflowAssociations, bool includeSubsitesWorkflowAssociations, out List<WorkflowAssociationMigrationData> OOTB_WorkflowAssociationData, out List<WorkflowAssociationMigrationData> Designer_WorkflowAssociationData, out List<string> reusableWorkflowNames, out List<WebsiteWorkflowAssociationMigrationData> websiteMigrationData)
