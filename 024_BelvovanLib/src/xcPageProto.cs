@@ -296,6 +296,8 @@ namespace Belvovan.Lib
 
             if (isReport == "")
                 isReport = "20";
+            // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
+            Cache.Remove(sId);
             Cache.Insert(
                    sId,
                    Properties,
@@ -315,6 +317,7 @@ namespace Belvovan.Lib
         // This will insert an object in cache with no absolute cache timeout and no sliding expiration
         public void InsertCacheNoExp(string sId, object stuff)
         {
+            Cache.Remove(sId);
             Cache.Insert(sId, stuff, null, 
                 System.Web.Caching.Cache.NoAbsoluteExpiration, 
                 System.Web.Caching.Cache.NoSlidingExpiration,

@@ -439,19 +439,32 @@ namespace Belvovan.SPAccessCore
             SPWeb web = null;
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                web = new SPSite(url).RootWeb;
+                web = ConfigurationWeb(new SPSite(url));
             });
             return web;
         }
 
-        /// <summary>The root web of the current request's site collection.</summary>
+        /// <summary>The configuration web of the current request's site collection.</summary>
         public static SPWeb GetCPConfigurationRootSiteOld()
         {
             if (SPContext.Current == null)
                 CreateSPContextIfNull();
             if (SPContext.Current == null)
                 return null;
-            return SPContext.Current.Site.RootWeb;
+            return ConfigurationWeb(SPContext.Current.Site);
+        }
+
+        /// <summary>The site collection's web named "cpconfig" or titled "ControlPoint Configuration Site"
+        /// (as ConfigSetMethods.GetConfigList finds it), else its root web.</summary>
+        private static SPWeb ConfigurationWeb(SPSite site)
+        {
+            foreach (SPWeb w in site.AllWebs)
+            {
+                if (string.Equals(w.Name, Belvovan.Lib.ConfigSetMethods.CPCONFIGSITENAME, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(w.Title, Belvovan.Lib.ConfigSetMethods.CPCONFIGSITETITLE, StringComparison.OrdinalIgnoreCase))
+                    return w;
+            }
+            return site.RootWeb;
         }
 
         /// <summary>A web of the configuration site opened for the caller (who disposes it).</summary>

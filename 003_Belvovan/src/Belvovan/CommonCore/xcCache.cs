@@ -71,6 +71,8 @@ namespace Belvovan.CommonCore
             }
 
             // Insert replaces any item already stored under sKey.
+            // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
+            System.Web.HttpRuntime.Cache.Remove(sKey);
             System.Web.HttpRuntime.Cache.Insert(sKey, oPassed, null, System.Web.Caching.Cache.NoAbsoluteExpiration,
                slidingTime, System.Web.Caching.CacheItemPriority.NotRemovable, null);
         }
@@ -168,6 +170,7 @@ namespace Belvovan.CommonCore
             // The absolute expiry is Now plus minToKeep minutes, so a minToKeep of 0 expires the
             // entry immediately rather than keeping it. This call needs a current HttpContext, and
             // throws a NullReferenceException outside a request.
+            HttpContext.Current.Cache.Remove("TASK_" + taskID.ToString());
             HttpContext.Current.Cache.Insert("TASK_" + taskID.ToString(), message, null,
                     DateTime.Now.AddMinutes(minToKeep), System.Web.Caching.Cache.NoSlidingExpiration,
                     System.Web.Caching.CacheItemPriority.NotRemovable, null);

@@ -214,6 +214,8 @@ namespace galsaRio.Logic
                 tsOffset = System.Web.Caching.Cache.NoSlidingExpiration;
             }
 
+            // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
+            HttpRuntime.Cache.Remove(sKey);
             HttpRuntime.Cache.Insert(sKey, oPassed, null,
                 System.Web.Caching.Cache.NoAbsoluteExpiration, tsOffset,
                 System.Web.Caching.CacheItemPriority.NotRemovable, null);

@@ -378,6 +378,8 @@ namespace Belvovan.Core.Logic
         public static void CacheWCFObject(object oPassed, string sKey)
         {
             System.Web.Caching.CacheDependency dependency1 = null;
+            // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
+            System.Web.HttpRuntime.Cache.Remove(sKey);
             System.Web.HttpRuntime.Cache.Insert(sKey, oPassed, dependency1,
                 System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(4320), System.Web.Caching.CacheItemPriority.NotRemovable,
                 WCFCacheRemoved);
