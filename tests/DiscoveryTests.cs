@@ -62,6 +62,22 @@ namespace Belvovan.Tests
             Assert.DoesNotContain("Restarting Service", log);
         }
 
+        [Fact]
+        public void MonthlyByDayRunFallsOnTheChosenWeekday()
+        {
+            // Second week (GetWeeks index 1) on Tuesday at 08 PM. December 2026's weeks start on
+            // Sundays 6, 13, 20 and 27; January 2027's on 3, 10, 17 and 24.
+            var drs = new DiscoveryRunSettings { runmode = "M" };
+            drs.Monthly.byDateOrDay = 1;
+            drs.Monthly.byDayWeekNum = "1";
+            drs.Monthly.byDayDayNum = "2";
+            drs.Monthly.ByDayTime = new runbytime { runbyHour = "08 PM", runbyMin = "00" };
+            MethodInfo next = typeof(SharePointLocalService).GetMethod("GetNextDiscoveryDateTime", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<DateTime, object> from = last => next.Invoke(new SharePointLocalService(), new object[] { last, drs });
+            Assert.Equal(new DateTime(2026, 12, 15, 20, 0, 0), from(new DateTime(2026, 12, 2, 10, 0, 0)));
+            Assert.Equal(new DateTime(2027, 1, 12, 20, 0, 0), from(new DateTime(2026, 12, 15, 20, 0, 0)));
+        }
+
         private Process Start()
         {
             var start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "service.lock") + " -d:" + dir + " " + Path.Combine(dir, "DiscoveryService.exe"))

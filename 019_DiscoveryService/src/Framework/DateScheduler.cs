@@ -9,6 +9,11 @@ namespace DiscoveryService.Framework
     /// </summary>
     public static class DateScheduler
     {
+        // GetWeeks' last answer and the date it was given: the "by day" callers pass one of these
+        // Sundays as lastTime, and only the given date tells whether that month's run has passed.
+        [ThreadStatic] private static List<DateTime> askedWeeks;
+        [ThreadStatic] private static DateTime askedDate;
+
         /// <summary>
         /// Hourly: the next hh:mm after lastTime, offset being the minutes.
         /// Daily: the day after lastTime at the offset's time (callers step lastTime back a day
@@ -16,7 +21,10 @@ namespace DiscoveryService.Framework
         /// Weekly: the offset's days counted from the Sunday that starts lastTime's week (Monday
         /// 1 .. Sunday 7), plus its time; a week later if that is not after lastTime.
         /// DayOfMonth: the offset's days counted from the day before the first of lastTime's
-        /// month, plus its time; a month later if that is not after lastTime.
+        /// month, plus its time; a month later if that is not after lastTime. When lastTime is one
+        /// of the Sundays GetWeeks just gave (the monthly "by day" run), the offset's days count
+        /// from that Sunday instead (Monday 1 .. Sunday 7); if that is not after the date GetWeeks
+        /// was given, the same week of the next month.
         /// Any other mode: lastTime plus the offset.
         /// </summary>
         public static DateTime CalculateNextTriggerTime(DateTime lastTime, TimeSpan offset, ScheduleMode mode)
@@ -38,6 +46,18 @@ namespace DiscoveryService.Framework
                         next = next.AddDays(7);
                     break;
                 case ScheduleMode.DayOfMonth:
+                    int week = askedWeeks == null ? -1 : askedWeeks.IndexOf(lastTime);
+                    askedWeeks = null;
+                    if (week >= 0)
+                    {
+                        next = lastTime.Add(offset);
+                        if (next <= askedDate)
+                        {
+                            List<DateTime> following = Weeks(new DateTime(askedDate.Year, askedDate.Month, 1).AddMonths(1));
+                            next = following[Math.Min(week, following.Count - 1)].Add(offset);
+                        }
+                        break;
+                    }
                     next = MonthDay(lastTime, offset);
                     if (next <= lastTime)
                         next = MonthDay(new DateTime(lastTime.Year, lastTime.Month, 1).AddMonths(1), offset);
@@ -60,6 +80,13 @@ namespace DiscoveryService.Framework
         /// of the n-th week.
         /// </summary>
         public static List<DateTime> GetWeeks(DateTime date)
+        {
+            askedDate = date;
+            askedWeeks = Weeks(date);
+            return new List<DateTime>(askedWeeks);
+        }
+
+        private static List<DateTime> Weeks(DateTime date)
         {
             List<DateTime> weeks = new List<DateTime>();
             DateTime first = new DateTime(date.Year, date.Month, 1);
