@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security;
 using galsaRio.Logic;
+using SiteCollectionDetails = CPCACommon.SiteCollectionDetails;
 using System.Data;
 using System.Threading;
 

@@ -642,10 +642,10 @@ namespace Belvovan.SPAccessCore.ClientOM
 
         #region Client OM
 
-        public static List<galsaRio.Logic.SiteCollectionDetails> GetAvailableSCs()
+        public static List<CPCACommon.SiteCollectionDetails> GetAvailableSCs()
         {
-            List<galsaRio.Logic.SiteCollectionDetails> oSiteColl = new List<galsaRio.Logic.SiteCollectionDetails>();
-            List<galsaRio.Logic.SiteCollectionDetails> lstTenantSites = new List<galsaRio.Logic.SiteCollectionDetails>();
+            List<CPCACommon.SiteCollectionDetails> oSiteColl = new List<CPCACommon.SiteCollectionDetails>();
+            List<CPCACommon.SiteCollectionDetails> lstTenantSites = new List<CPCACommon.SiteCollectionDetails>();
 
             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
                 "Call GetSiteCollectionsFromTenant from GetAvailableSCs", SPAccessC.SPAccessSwitch);
@@ -674,7 +674,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                             oSiteColl[nIndex].SiteGuid = scd.SiteGuid;
                     }
                     //add the OneDrive sites 
-                    foreach (galsaRio.Logic.SiteCollectionDetails scd in lstExtraOneDriveSites)
+                    foreach (CPCACommon.SiteCollectionDetails scd in lstExtraOneDriveSites)
                     {
                         if (scd.IsOneDriveSite)
                             oSiteColl.Add(scd);
@@ -720,11 +720,11 @@ namespace Belvovan.SPAccessCore.ClientOM
         /// Read all the site collections for the tennant by performing calls to the REST interface
         /// </summary>
         /// <param name="includeOneDrives">true to search among the OneDrive sites as well</param>
-        public static List<galsaRio.Logic.SiteCollectionDetails> GetSiteCollectionsByRestCall(bool includeOneDrives)
+        public static List<CPCACommon.SiteCollectionDetails> GetSiteCollectionsByRestCall(bool includeOneDrives)
         {
-            List<galsaRio.Logic.SiteCollectionDetails> lstSiteCollections = new List<galsaRio.Logic.SiteCollectionDetails>();
+            List<CPCACommon.SiteCollectionDetails> lstSiteCollections = new List<CPCACommon.SiteCollectionDetails>();
 
-            galsaRio.Logic.SiteCollectionDetails siteColl = new galsaRio.Logic.SiteCollectionDetails();
+            CPCACommon.SiteCollectionDetails siteColl = new CPCACommon.SiteCollectionDetails();
 
             //Set this value to the max number of OneDrive sites to return
             int oneDriveHierarchyLimit = GetOneDriveLimit();
@@ -769,7 +769,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     {
                         try
                         {
-                            siteColl = new galsaRio.Logic.SiteCollectionDetails();
+                            siteColl = new CPCACommon.SiteCollectionDetails();
                             XElement siteLocation = (XElement)listSPWebPath[i].NextNode;
                             siteColl.SiteUrl = siteLocation.Value.ToLower();
                             //first we exclude according to the web.config key-value

@@ -4,6 +4,7 @@ using System.Linq;
 using Belvovan.Core.Logic;
 using Belvovan.CommonCore;
 using System.Xml;
+using PIIBatchItem = CPCACommon.PIIBatchItem;
 
 
 namespace galsaRio.Logic

@@ -1300,7 +1300,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
 
             try
             {
-                List<galsaRio.Logic.SiteCollectionDetails> availableSCs = SPAccessClientC.GetAvailableSCs();
+                List<CPCACommon.SiteCollectionDetails> availableSCs = SPAccessClientC.GetAvailableSCs();
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, String.Format("Available Site collections found {0}", availableSCs.Count), galsaRio.Logic.CoreCommon.NavigationSwitch);
 
                 // The primary URL is lower-cased, has its trailing slashes trimmed, and then has
@@ -1312,7 +1312,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
 
                 if (availableSCs != null && availableSCs.Count > 0)
                 {
-                    foreach (galsaRio.Logic.SiteCollectionDetails tempSC in availableSCs)
+                    foreach (CPCACommon.SiteCollectionDetails tempSC in availableSCs)
                     {
                         // HostedSiteCollections is shared static state, so additions here are made
                         // under its lock.

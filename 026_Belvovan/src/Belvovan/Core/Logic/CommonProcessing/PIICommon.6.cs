@@ -31,6 +31,7 @@ using System.Collections;
 using PendingSubmissions = CPCACommon.PendingSubmissions;
 using PendingFileSubmissions = CPCACommon.PendingFileSubmissions;
 using SubQuestionResponseDto = CPCACommon.SubQuestionResponseDto;
+using PIIBatchItem = CPCACommon.PIIBatchItem;
 
 namespace Belvovan.Core.Logic.CommonProcessing
 {

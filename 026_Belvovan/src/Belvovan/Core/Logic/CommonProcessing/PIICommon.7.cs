@@ -54,7 +54,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 {
                     IxcCPListItem item = list.GetItemById(itemNo);
                     LoggingUtil.WriteTrace(TraceLevel.Verbose, DateTime.Now.ToString() + ": item number " + itemNo + " list " + list.Title, SDASwitch);
-                    galsaRio.Logic.PIIItemDetails itemDetails = GetItemDetails(item, fileName, attachmentType);
+                    CPCACommon.PIIItemDetails itemDetails = GetItemDetails(item, fileName, attachmentType);
                     itmName = itemDetails.name;
                     switch (severityLevel.ToLower())
                     {
@@ -376,7 +376,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     string itemPermissions = GetItemPermissions(item);
                     int versions = item.VersionCount;
                     string title = string.Empty;
-                    galsaRio.Logic.PIIItemDetails itemDetails = GetItemDetails(item, fileName, attachmentType);
+                    CPCACommon.PIIItemDetails itemDetails = GetItemDetails(item, fileName, attachmentType);
 
 
                     // Only list items (type 2) get a title; files and attachments are recorded
@@ -458,9 +458,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
         /// attachment, type 2 an item) or an attachment. Returns null for any other type. For an
         /// attachment whose name matches nothing, the result holds only itemUrl.
         /// </summary>
-        public static galsaRio.Logic.PIIItemDetails GetItemDetails(IxcCPListItem item, String fileName, int attachmentType)
+        public static CPCACommon.PIIItemDetails GetItemDetails(IxcCPListItem item, String fileName, int attachmentType)
         {
-            galsaRio.Logic.PIIItemDetails itemDetails = new PIIItemDetails();
+            CPCACommon.PIIItemDetails itemDetails = new CPCACommon.PIIItemDetails();
             itemDetails.itemUrl = item.ParentList.ParentWeb.ParentSite.MakeFullUrl(item.Url);
 
             if (attachmentType == 0) //File

@@ -27,6 +27,7 @@ using quaveRex.Logic.CommonProcessing;
 using System.Security.Cryptography;
 
 using System.Security.Principal;
+using PIIBatchItem = CPCACommon.PIIBatchItem;
 
 
 namespace Belvovan.Core.Logic.CommonProcessing

@@ -18,6 +18,7 @@ using quaveRex.Logic.CommonProcessing;
 using galsaRio.Logic;
 using SPRuntime = Belvovan.SPAccessCore.CoreSPCompatible;
 using xcStandardLib;
+using PIIBatchItem = CPCACommon.PIIBatchItem;
 
 namespace Belvovan.Core.Logic.Operations
 {
