@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Web;
+using System.Web.UI;
+using Belvovan.CommonCore;
+using Belvovan.Lib;
+using Belvovan.Services;
+using cpPresenter.IView;
+using cpPresenter.Presenter;
+using galsaRio.Logic;
+using Microsoft.SharePoint;
+using xcAdmin;
+using xcAdmin.Logic;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>The web app's rules run in-process: a presenter on the sample farm, the page licence gate,
+    /// the SOAP header check and a grid page.</summary>
+    public class WebAppCodeTests
+    {
+        private sealed class PermLevelsPage : IDuplicatePermLevelsView, IAdminActionsView
+        {
+            public List<string> Calls = new List<string>();
+            public List<string> Levels;
+            public PropertyDict Properties { get; } = new PropertyDict();
+            public string SessionId { get { return "S1"; } }
+            public List<string> AlertMsgs { get; } = new List<string>();
+            public bool ShowSelectionOnError { get; set; }
+            public List<PTTreeNode> SelectionList { get; } = new List<PTTreeNode>();
+            public void InitControls() { Calls.Add("InitControls"); }
+            public void ResetControls() { }
+            public void SetControls(DuplicatePermLevelsData data) { }
+            public void SetPermLevels(List<string> list) { Levels = list; }
+            public void SetSourceLabel() { Calls.Add("SetSourceLabel"); }
+            public void SetStatus(string status) { }
+            public void SetStatus(string status, TimeSpan timeelapsed) { }
+            public void FinalizeTask(bool showrunResults, string status) { }
+        }
+
+        private static SPSite Team()
+        {
+            SampleFarm.Load();
+            // Mono: web.config cannot be read under a hand-made request, so the trace settings are read before one.
+            RuntimeHelpers.RunClassConstructor(typeof(Belvovan.CPCommon.LoggingUtil).TypeHandle);
+            Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
+            return new SPSite(SampleFarm.Url + "sites/team");
+        }
+
+        [Fact]
+        public void PermissionLevelsPresenterFillsItsViewFromTheSelectedSite()
+        {
+            SPSite team = Team();
+            PermLevelsPage page = new PermLevelsPage();
+            page.SelectionList.Add(new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { SITEGUID = team.ID });
+            xcDuplicatePermLevelsController ctrlr = new xcDuplicatePermLevelsController(page, new xcAdminActionsCtrlr(page));
+
+            ctrlr.InitView(false);
+            ctrlr.SetPermissionLevels();
+
+            Assert.Equal(new[] { "InitControls", "SetSourceLabel" }, page.Calls);
+            List<string> expected = team.RootWeb.RoleDefinitions.Cast<SPRoleDefinition>().Select(r => r.Name)
+                .Where(n => n != "Full Control" && n != "Limited Access").OrderBy(n => n, StringComparer.Ordinal).ToList();
+            Assert.NotEmpty(expected);
+            Assert.Equal(expected, page.Levels);
+        }
+
+        [Fact]
+        public void PageLoadRefusesThePageWithoutALicence()
+        {
+            Team();
+            xcPage page = new xcPage { culture = CultureInfo.InvariantCulture, uiculture = CultureInfo.InvariantCulture };
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "AUTHHOSTED", "" }, { "HOSTEDCONFIGURL", "" },
+                { "xcAdminConnectionString", "Data Source=127.0.0.1;Initial Catalog=xcAdmin;User ID=cp;Password=cp;Connect Timeout=1" } });
+            try
+            {
+                using (SampleFarm.Request(SampleFarm.Url + "_layouts/Belvovan/xcSiteMgr.aspx"))
+                {
+                    // What Page.ProcessRequest does first: the page takes the request's context.
+                    typeof(Page).GetMethod("SetContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { HttpContext.Current });
+                    Exception e = Assert.ThrowsAny<Exception>(() => MenuCommon.PageLoad(page));
+                    // The licence stamp is read from the admin database, which is not here: the page goes no further.
+                    Assert.IsType<SqlException>(e.GetBaseException());
+                    Assert.Contains("CPLicenseActivator.GetStamp", e.StackTrace);
+                }
+            }
+            finally
+            {
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+            }
+        }
+
+        [Fact]
+        public void ActionServiceRefusesCallsWithoutTheHeaderKey()
+        {
+            Team();
+            xcActionSvc svc = new xcActionSvc();
+            using (SampleFarm.Request(SampleFarm.Url + "_layouts/Belvovan/xcActionSvc.asmx"))
+            {
+                Assert.IsType<NullReferenceException>(Record.Exception(() => svc.IsAvailable()));
+                svc.xcSoapHead = new xcSoapHeader { xcHdrKy = "not-the-key" };
+                Assert.Equal(WCFServiceBase.AUTHERROR, Assert.ThrowsAny<Exception>(() => svc.IsAvailable()).Message);
+            }
+        }
+
+        [Fact]
+        public void GridRendersOnlyTheBoundPage()
+        {
+            DataTable rows = new DataTable();
+            rows.Columns.Add("Site");
+            for (int i = 1; i <= 5; i++)
+                rows.Rows.Add("site" + i);
+            xcGrid grid = new xcGrid { AllowPaging = true, PageSize = 2, CurrentPageIndex = 1, DataSource = rows };
+            grid.DataBind();
+
+            StringWriter html = new StringWriter();
+            grid.RenderControl(new HtmlTextWriter(html));
+
+            Assert.Contains("site3", html.ToString());
+            Assert.Contains("site4", html.ToString());
+            Assert.DoesNotContain("site2", html.ToString());
+            Assert.DoesNotContain("site5", html.ToString());
+        }
+    }
+}
