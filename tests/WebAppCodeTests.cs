@@ -26,7 +26,7 @@ namespace Belvovan.Tests
     /// the SOAP header check and a grid page.</summary>
     public class WebAppCodeTests
     {
-        private sealed class PermLevelsPage : IDuplicatePermLevelsView, IAdminActionsView
+        private sealed class PermLevelsPage : IDuplicatePermLevelsView, IAdminActionsView, ISelectionView
         {
             public List<string> Calls = new List<string>();
             public List<string> Levels;
@@ -70,6 +70,24 @@ namespace Belvovan.Tests
                 .Where(n => n != "Full Control" && n != "Limited Access").OrderBy(n => n, StringComparer.Ordinal).ToList();
             Assert.NotEmpty(expected);
             Assert.Equal(expected, page.Levels);
+        }
+
+        [Fact]
+        public void OnlyTheMainPageSelectionIsPassedOnThroughTheCache()
+        {
+            SPSite team = Team();
+            List<PTTreeNode> picked = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) };
+            string mainSession = Guid.NewGuid().ToString(), popupSession = Guid.NewGuid().ToString();
+            SelectionCtrlr main = new SelectionCtrlr(new PermLevelsPage(), "A");
+            main.InitController(mainSession);
+            main.SelectionList = picked;
+            SelectionCtrlr popup = new SelectionCtrlr(new PermLevelsPage(), "B") { isMainPageSelection = false };
+            popup.InitController(popupSession);
+            popup.SelectionList = picked;
+
+            Assert.Same(picked, SelectionCtrlr.GetSelectionFromCache(mainSession, "N"));
+            Assert.Null(SelectionCtrlr.GetSelectionFromCache(popupSession, "N"));
+            Assert.Same(picked, popup.SelectionList);
         }
 
         [Fact]
