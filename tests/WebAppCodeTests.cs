@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.UI;
-using Belvovan.CommonCore;
 using Belvovan.Lib;
 using Belvovan.Services;
 using cpPresenter.IView;
@@ -22,7 +21,7 @@ using Xunit;
 
 namespace Belvovan.Tests
 {
-    /// <summary>The web app's rules run in-process: a presenter on the sample farm, the page licence gate,
+    /// <summary>The web app's rules run in-process: presenters on the sample farm, the page licence gate,
     /// the SOAP header check and a grid page.</summary>
     public class WebAppCodeTests
     {
