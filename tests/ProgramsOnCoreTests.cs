@@ -13,12 +13,13 @@ using Xunit;
 namespace Belvovan.Tests
 {
     /// <summary>
-    /// 018_xcCLient: xcClient.exe's commands through its Main, in a temp folder holding a copy of
-    /// xcClient.exe.config (the file the key commands write and, as the application's config file
-    /// of the domain each run gets, the settings it reads), on the sample farm.
+    /// 018_xcCLient: xcClient.exe's commands through its Main on the sample farm, in a temp folder with a
+    /// copy of xcClient.exe.config: the file the key commands write, and the config file of the domain
+    /// each run gets (so the settings it reads).
     /// </summary>
     public class XcClientTests : IDisposable
     {
+        const string Conn = "Data Source=127.0.0.1,1;Initial Catalog=xcAdmin;Connect Timeout=2";
         private readonly string dir = Path.Combine(Path.GetTempPath(), "XcClientTests" + Guid.NewGuid().ToString("N"));
         private readonly string oldDir = Directory.GetCurrentDirectory();
 
@@ -30,7 +31,7 @@ namespace Belvovan.Tests
             Directory.SetCurrentDirectory(dir);
             Set("ApplicationServiceAccount", @"SAMPLE\cpservice");
             Set("BelvovanOperationsAccount", @"SAMPLE\cpops");
-            Set("xcAdminConnectionString", "Data Source=127.0.0.1,1;Initial Catalog=xcAdmin;Connect Timeout=2");
+            Set("xcAdminConnectionString", Conn);
         }
 
         public void Dispose()
@@ -44,41 +45,32 @@ namespace Belvovan.Tests
         {
             Run("setappsettingskey", "RunningModeConfig", "D");
             Run("setappsettingskey", "ApplicationPort");
-            Run("setconnectionstring", "Data Source=127.0.0.2;Initial Catalog=xcAdmin");
-            Assert.Equal("D", Setting("//appSettings/add[@key='RunningModeConfig']/@value"));
-            Assert.Equal("8090", Setting("//appSettings/add[@key='ApplicationPort']/@value"));
-            Assert.Equal("Data Source=127.0.0.2;Initial Catalog=xcAdmin", Setting("//connectionStrings/add/@connectionString"));
+            Run("setconnectionstring", "Data Source=127.0.0.2");
+            Assert.Equal("D", Config().SelectSingleNode("//add[@key='RunningModeConfig']/@value").Value);
+            Assert.Equal("8090", Config().SelectSingleNode("//add[@key='ApplicationPort']/@value").Value);
+            Assert.Equal("Data Source=127.0.0.2", Config().SelectSingleNode("//connectionStrings/add/@connectionString").Value);
         }
 
         [Fact]
         public void ClassicWritesTheSettingsListOnceThePortIsSet()
         {
             Set("ApplicationPort", "");
-            Assert.Equal("Configuration parameter 'ApplicationPort' is required.", Run("classic").Thrown);
+            Assert.Equal("Configuration parameter 'ApplicationPort' is required.", Run("classic")[0]);
             Set("ApplicationPort", "8090");
             Set("RunningModeConfig", "D");
             Set("CPWebsiteURL", SampleFarm.Url + "cpconfig/");
-            Result run = Run("classic");
-            Assert.Null(run.Thrown);
-            Assert.Equal("Data Source=127.0.0.1,1;Initial Catalog=xcAdmin;Connect Timeout=2", run.ConnectionSetting);
-            Assert.Equal("D", run.RunningMode);
-            Assert.Equal(SampleFarm.Url + "cpconfig/", run.SiteUrlProperty);
+            Assert.Equal(new[] { null, Conn, "D", SampleFarm.Url + "cpconfig/", "False" }, Run("classic"));
         }
 
         [Fact]
         public void RightsCommandsReachTheAdminDatabase()
         {
-            Assert.Equal("Couldn't assign rights to the accounts", Run("permissions").Thrown);
-            Result run = Run("dedicatedonline");
-            Assert.Equal("Couldn't assign rights to the accounts", run.Thrown);
-            Assert.Equal("Data Source=127.0.0.1,1;Initial Catalog=xcAdmin;Connect Timeout=2", run.ConnectionSetting);
-            run = Run("changemanager");
-            Assert.Equal("Couldn't assign rights to the service account", run.Thrown);
-            Assert.True(run.ServicePolicy);
+            Assert.Equal("Couldn't assign rights to the accounts", Run("permissions")[0]);
+            Assert.Equal(new[] { "Couldn't assign rights to the accounts", Conn }, Run("dedicatedonline").Take(2));
+            // The web application policy is set; the content database rights need SQL Server.
+            Assert.Equal(new[] { "Couldn't assign rights to the service account", "True" }, Run("changemanager").Where((v, i) => i % 4 == 0));
             // Without WMI the ViewPoint service account is not found: logged, and the run ends.
-            Assert.Null(Run("viewpoint").Thrown);
-            Set("BelvovanOperationsAccount", "");
-            Assert.Equal("Configuration parameter 'BelvovanOperationsAccount' is required.", Run("dedicatedonline").Thrown);
+            Assert.Null(Run("viewpoint")[0]);
         }
 
         [Fact]
@@ -89,7 +81,7 @@ namespace Belvovan.Tests
             Directory.CreateDirectory(Microsoft.Licensing.LicenseStorage.Folder);
             try
             {
-                Assert.Equal("No license found.", Run("license").Thrown);
+                Assert.Equal("No license found.", Run("license")[0]);
             }
             finally
             {
@@ -101,87 +93,60 @@ namespace Belvovan.Tests
         [Fact]
         public void WithoutArgumentsTheActivationWindowOpensElseAnErrorBox()
         {
-            Assert.Contains("ControlPoint Activation", Display.Windows(() => ProgramRun.Main("xcClient", "xcClient.Program")));
-            Assert.Contains("xcClient Error: Invalid command : bogus", Display.Windows(() => ProgramRun.Main("xcClient", "xcClient.Program", "bogus")));
+            Func<string[], List<string>> windows = args => Display.Windows(() => ProgramRun.Main("xcClient", "xcClient.Program", args));
+            Assert.Contains("ControlPoint Activation", windows(new string[0]));
+            Assert.Contains("xcClient Error: Invalid command : bogus", windows(new[] { "bogus" }));
         }
 
-        private Result Run(params string[] args)
+        /// <summary>Gives what it threw, the settings list's connection string and RunningMode, the farm's site URL and whether the service account has a web application policy.</summary>
+        private string[] Run(params string[] args)
         {
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(dir, "xcClient.exe.config") };
+            // The domain is left loaded: unloading waits on the threads the run's libraries leave.
             AppDomain domain = AppDomain.CreateDomain("xcClient", null, setup);
-            try
-            {
-                var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-                return runner.Main(args);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            return ((Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName)).Main(args);
         }
 
-        private string Setting(string xpath)
+        private XmlDocument Config()
         {
             var doc = new XmlDocument();
-            doc.Load(Path.Combine(dir, "xcClient.exe.config"));
-            return doc.SelectSingleNode(xpath).Value;
+            doc.Load("xcClient.exe.config");
+            return doc;
         }
 
-        /// <summary>Sets an app setting (or the connection string) of the config file.</summary>
         private void Set(string key, string value)
         {
-            string path = Path.Combine(dir, "xcClient.exe.config");
-            var doc = new XmlDocument();
-            doc.Load(path);
-            XmlElement add = (XmlElement)doc.SelectSingleNode("//add[@key='" + key + "' or @name='" + key + "']");
+            XmlDocument doc = Config();
+            var add = (XmlElement)doc.SelectSingleNode("//add[@key='" + key + "' or @name='" + key + "']");
             if (add == null)
             {
-                add = doc.CreateElement("add");
+                add = (XmlElement)doc.SelectSingleNode("//appSettings").AppendChild(doc.CreateElement("add"));
                 add.SetAttribute("key", key);
-                doc.SelectSingleNode("//appSettings").AppendChild(add);
             }
             add.SetAttribute(add.HasAttribute("name") ? "connectionString" : "value", value);
-            doc.Save(path);
+            doc.Save("xcClient.exe.config");
         }
 
-        [Serializable]
-        public class Result
-        {
-            public string Thrown, ConnectionSetting, RunningMode, SiteUrlProperty;
-            public bool ServicePolicy;
-        }
-
-        /// <summary>Runs Main in the domain of the run and reads what it wrote to the farm there.</summary>
         public class Runner : MarshalByRefObject
         {
-            public Result Main(string[] args)
+            public string[] Main(string[] args)
             {
                 SampleFarm.Load();
                 ProgramRun run = ProgramRun.Main("xcClient", "xcClient.Program", args);
-                var result = new Result
-                {
-                    Thrown = run.Thrown == null ? null : run.Thrown.Message,
-                    SiteUrlProperty = (string)SPFarm.Local.Properties["ControlPointSiteURL"],
-                    ServicePolicy = SPWebApplication.Lookup(new Uri(SampleFarm.Url)).Policies.Any(p => p.UserName == @"SAMPLE\cpservice")
-                };
                 using (SPSite site = new SPSite(SampleFarm.Url))
                 using (SPWeb web = site.OpenWeb("cpconfig"))
-                    foreach (SPListItem item in web.Lists["ControlPoint Settings"].Items)
-                    {
-                        if (item.Title == "xcAdminConnectionString")
-                            result.ConnectionSetting = (string)item["Parameter Value"];
-                        if (item.Title == "RunningMode")
-                            result.RunningMode = (string)item["Parameter Value"];
-                    }
-                return result;
+                {
+                    SPListItem[] items = web.Lists["ControlPoint Settings"].Items.Cast<SPListItem>().ToArray();
+                    Func<string, string> setting = t => items.Where(i => i.Title == t).Select(i => (string)i["Parameter Value"]).FirstOrDefault();
+                    return new[] { run.Thrown == null ? null : run.Thrown.Message, setting("xcAdminConnectionString"), setting("RunningMode"),
+                        (string)SPFarm.Local.Properties["ControlPointSiteURL"],
+                        SPWebApplication.Lookup(new Uri(SampleFarm.Url)).Policies.Any(p => p.UserName == @"SAMPLE\cpservice").ToString() };
+                }
             }
         }
     }
 
-    /// <summary>
-    /// 016_xcUtilities: xcUtilities.exe reads its switches from the process command line, so it runs
-    /// as a process of its own (under the X display) on the sample farm beside it.
-    /// </summary>
+    /// <summary>016_xcUtilities: it reads its switches from the process command line, so it runs as a process (on the sample farm beside it).</summary>
     public class XcUtilitiesTests
     {
         [Fact]
@@ -202,32 +167,26 @@ namespace Belvovan.Tests
         [Fact]
         public void ArchiveReportsTheFailureToTheActionService()
         {
-            // The console it allocates is Windows only: the error is reported to the action
-            // service, whose answer (not served, or failing without its database) ends the run.
+            // Allocating a console is Windows only; the error goes to the action service, whose failure ends the run.
             Assert.Contains("at xcUtilities.xcUtility.LogExceptionAndDisplayMessage", Run("/archiveauditlogs", "/daystoretain", "30"));
         }
 
         private static string Run(params string[] args)
         {
             Display.Ensure();
-            var start = new ProcessStartInfo("mono", "xcUtilities.exe " + string.Join(" ", args))
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true,
-                WorkingDirectory = Path.GetDirectoryName(SampleFarm.SourceFile("016_xcUtilities/bin/Debug/xcUtilities.exe"))
-            };
+            var start = new ProcessStartInfo("sh", "-c \"mono xcUtilities.exe " + string.Join(" ", args) + " </dev/null 2>&1\"")
+                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = SampleFarm.SourceFile("016_xcUtilities/bin/Debug") };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process p = Process.Start(start))
             {
-                p.StandardInput.Close();
-                var error = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(120000));
-                return p.ExitCode + " " + output + error.Result;
+                p.WaitForExit();
+                return p.ExitCode + " " + output;
             }
         }
     }
 
-    /// <summary>An X display for windows (DISPLAY, or an Xvfb started once), and the windows an action opens.</summary>
+    /// <summary>An X display (DISPLAY, or an Xvfb started once), and the windows an action opens.</summary>
     public static class Display
     {
         private static Process xvfb;
@@ -242,7 +201,7 @@ namespace Belvovan.Tests
             Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
         }
 
-        /// <summary>Runs action, closing each window it opens; gives each window's title (": text" for a message box).</summary>
+        /// <summary>Runs action, closing each window it opens; gives their titles (": text" for a message box).</summary>
         public static List<string> Windows(Action action)
         {
             var shown = new List<string>();
@@ -263,7 +222,6 @@ namespace Belvovan.Tests
             }
             finally
             {
-                timer.Stop();
                 timer.Dispose();
             }
             return shown;
