@@ -8,7 +8,9 @@ APP="$HERE/src"
 SITE="${TMPDIR:-/tmp}/belvovan-site"
 PORT="${PORT:-8090}"
 FCGI_PORT="${FCGI_PORT:-9090}"
-VPATH=/_layouts/Belvovan
+# The product builds its links as /_layouts/belvovan/ (lower case, under any web's path, as SharePoint
+# serves _layouts): the app runs there and nginx sends every such path to it, in any case.
+VPATH=/_layouts/belvovan
 
 stop() {
 	[ -f "$SITE/nginx.pid" ] && kill "$(cat "$SITE/nginx.pid")" 2>/dev/null || true
@@ -21,7 +23,7 @@ stop
 dotnet build "$HERE/xcAdmin.csproj" -nologo -v q -o "$SITE/build"
 mkdir -p "$APP/bin" "$SITE/_layouts" "$SITE/logs"
 cp -r "$SITE/build/." "$APP/bin/"
-ln -sfn "$APP" "$SITE/_layouts/Belvovan"
+ln -sfn "$APP" "$SITE/_layouts/belvovan"
 
 cat > "$SITE/nginx.conf" <<EOF
 pid $SITE/nginx.pid;
@@ -32,10 +34,12 @@ http {
 	server {
 		listen 127.0.0.1:$PORT;
 		root $SITE;
+		rewrite "(?i)^.*/_layouts/belvovan/(.*)$" $VPATH/\$1 break;
 		location / {
 			fastcgi_pass 127.0.0.1:$FCGI_PORT;
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";
+			fastcgi_param REQUEST_URI \$uri\$is_args\$args;
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
 		}
 	}
@@ -47,4 +51,4 @@ MONO_IOMAP=all nohup fastcgi-mono-server4 "/applications=$VPATH:$APP/" "/socket=
 	> "$SITE/logs/fastcgi.log" 2>&1 &
 echo $! > "$SITE/fastcgi.pid"
 nginx -c "$SITE/nginx.conf" -p "$SITE"
-echo "http://127.0.0.1:$PORT$VPATH/"
+echo "http://127.0.0.1:$PORT/_layouts/Belvovan/"

@@ -66,7 +66,7 @@ namespace Belvovan.Tests
             // No SQL Server here: the session is made in the admin database, so Application_Error sends to Error.aspx.
             Answer main = Get("xcMain.aspx");
             Assert.Equal(302, main.Status);
-            Assert.EndsWith("/_layouts/Belvovan/Error.aspx", main.Location);
+            Assert.EndsWith("/_layouts/belvovan/Error.aspx", main.Location);
             Answer error = Get("Error.aspx");
             Assert.Equal(200, error.Status);
             Assert.Contains("txtError", error.Body);

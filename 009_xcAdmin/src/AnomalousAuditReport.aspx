@@ -5,7 +5,7 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadTileList ID="RadTileList1" runat="server" OnTileClick="RadTileList1_TileClick" />
 <asp:Literal ID="lblTotalEventsTitle" runat="server" />
 <div runat="server" id="lblTotalEvents"></div>
@@ -14,7 +14,7 @@
 <asp:Literal ID="lblNumberOfUsersTitle" runat="server" />
 <div runat="server" id="lblNumberOfUsers"></div>
 <asp:Literal ID="lblRiskScoreTitle" runat="server" />
-<asp:UpdatePanel ID="updRiskScore" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updRiskScore" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <div runat="server" id="lblRiskScore"></div>
 <xc:xcLabel ID="lblUserFilter" runat="server" />
 <uc:PeopleEditorControl ID="ctrlPeopleEditor" runat="server" />
@@ -23,7 +23,7 @@
 <xc:xcLabel ID="lblEndDate" runat="server" />
 <xc:xcDatePicker ID="dtEndDate" runat="server" />
 <xc:xcButton ID="btnRefresh" runat="server" />
-<asp:UpdatePanel ID="updgrd" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updgrd" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcGrid ID="grdActivityList" runat="server" OnNeedDataSource="grdActivityList_NeedDataSource" OnSortCommand="grdActivityList_SortCommand" OnPageSizeChanged="grdActivityList_PageSizeChanged" OnPageIndexChanged="grdActivityList_PageIndexChanged" OnItemDataBound="grdActivityList_ItemDataBound" OnItemCommand="grdActivityList_ItemCommand" />
 <xc:xcLabel ID="lblNoResultDisplay" runat="server" />
 </asp:Content>

@@ -3,7 +3,7 @@
 <%@ Register TagPrefix="uc" TagName="PeopleEditorControl" Src="~/UserControls/PeopleEditorControl.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <asp:HiddenField ID="CallerHiddenField" runat="server" />
-<asp:UpdatePanel ID="updbtns" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updbtns" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="ErrorLabel" runat="server" />
 <uc:PeopleEditorControl ID="UsersGroupsPeoplePicker" runat="server" />
 <xc:xcLabel ID="ActionLabel" runat="server" />

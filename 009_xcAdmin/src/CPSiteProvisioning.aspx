@@ -3,8 +3,8 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
-<asp:UpdatePanel ID="updTemplateMgr" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updTemplateMgr" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <xc:xcMultiView ID="mvProvisionRequest" runat="server">
 <xc:xcView ID="vwProvisionTemplates" runat="server" />
 <xc:xcView ID="vwProvisionEntry" runat="server" />
@@ -14,7 +14,7 @@
 <telerik:RadTileList ID="rtlSubSites" runat="server" OnTileClick="rtlSubSites_TileClick" />
 <xc:xcLabel ID="CollectionsProfilesLabel" runat="server" />
 <telerik:RadTileList ID="rtlSiteCollections" runat="server" OnTileClick="rtlSiteCollections_TileClick" />
-<asp:UpdatePanel ID="updEdit" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updEdit" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="ProvLevelLabel" runat="server" />
 <xc:xcLabel ID="RequestLabel" runat="server" />
 <xc:xcLabel ID="lblConfirmation" runat="server" />

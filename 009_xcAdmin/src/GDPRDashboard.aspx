@@ -16,6 +16,6 @@
 <asp:Label ID="lblDonutHole" runat="server" />
 <xc:xcLabel ID="lblManageGovPolicyTitle" runat="server" />
 <xc:xcHyperLink ID="lnkHelp" runat="server" />
-<asp:UpdatePanel ID="updWizardPolicy" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updWizardPolicy" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcGrid ID="grdGovPolicy" runat="server" OnNeedDataSource="grdGovPolicy_NeedDataSource" OnSortCommand="grdGovPolicy_SortCommand" />
 </asp:Content>

@@ -4,7 +4,7 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcButton ID="RemoveButton" runat="server" OnClick="RemoveButton_Click" />
 <xc:xcButton ID="DeleteButton" runat="server" OnClick="DeleteButton_Click" />
 <xc:xcLabel ID="ErrorLabel" runat="server" />

@@ -6,7 +6,7 @@
 <body>
 <form runat="server">
 <asp:ScriptManager runat="server" />
-<asp:UpdatePanel ID="updbtns" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updbtns" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="ErrorLabel" runat="server" />
 <uc:PeopleEditorControl ID="UsersGroupsPeoplePicker" runat="server" />
 <xc:xcButton ID="AddButton" runat="server" OnClick="AddButton_Click" />

@@ -1,7 +1,7 @@
 <%@ Control Language="C#" Inherits="xcAdmin.QuickSearch" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
-<asp:UpdatePanel ID="updSearch" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSearch" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlSearch" runat="server" />
 <xc:xcLabel ID="lblTitle" runat="server" />
 <xc:xcLabel ID="lblGroup" runat="server" />

@@ -6,7 +6,7 @@
 <body>
 <form runat="server" id="form1">
 <asp:ScriptManager ID="ScriptManager" runat="server" />
-<asp:UpdatePanel ID="updRibbon" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updRibbon" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadAjaxLoadingPanel ID="RadAjaxLoadingPanel1" runat="server" />
 <telerik:RadAjaxPanel ID="RadAjaxPanel1" runat="server" />
 <telerik:RadRibbonBar ID="TopRibbon" runat="server" />

@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="PeopleEditorControl" Src="~/UserControls/PeopleEditorControl.ascx" %>
-<asp:UpdatePanel ID="UpdPnlRBs" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdPnlRBs" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcDateTimePicker ID="dtAlert" runat="server" />
 <xc:xcDropDownList ID="ddFrequency" runat="server" />
 <xc:xcDropDownList ID="ddDay" runat="server" />
@@ -18,13 +18,13 @@
 <xc:xcRadioButton ID="rbAlerts7" runat="server" />
 <xc:xcRadioButton ID="rbAlerts8" runat="server" />
 <xc:xcRadioButton ID="rbAlertsView" runat="server" />
-<asp:UpdatePanel ID="updAlert" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updAlert" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcDropDownList ID="ddEventTypes" runat="server" />
 <xc:xcDropDownList ID="ddAlertType" runat="server" />
 <xc:xcTextBox ID="txtAlertTitle" runat="server" />
 <uc:PeopleEditorControl ID="pckUsers" runat="server" />
 <xc:xcLabel ID="lblEventType" runat="server" />
-<asp:UpdatePanel ID="updRow2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updRow2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadTimePicker ID="rtpTime" runat="server" />
 <xc:xcPanel ID="pnlAll" runat="server" />
 <xc:xcLabel ID="lblAlertTitle" runat="server" />

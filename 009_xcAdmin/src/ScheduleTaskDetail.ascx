@@ -1,6 +1,6 @@
 <%@ Control Language="C#" Inherits="xcAdmin.ScheduleTaskDetail" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
-<asp:UpdatePanel ID="updSchedOnly" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSchedOnly" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="SchedStuff" runat="server" />
 <xc:xcLabel ID="lblScheduleDetails" runat="server" />
 <xc:xcLabel ID="lblStart" runat="server" />
@@ -16,5 +16,5 @@
 <xc:xcDropDownList ID="comboRepeat" runat="server" />
 <xc:xcLabel ID="lblDurarionRepeat" runat="server" />
 <xc:xcDropDownList ID="comboDurarionRepeat" runat="server" />
-<asp:UpdatePanel ID="updButtons" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updButtons" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcButton ID="btnUpdate" runat="server" OnClick="btnUpdate_Click" />

@@ -1,12 +1,13 @@
 <%@ Control Language="C#" Inherits="xcAdmin.Selection1" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
+<%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="TreeBuilder" Src="~/TreeBuilder.ascx" %>
 <%@ Register TagPrefix="uc" TagName="Uploader" Src="~/Uploader.ascx" %>
-<asp:UpdatePanel ID="updSelection" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updButtons1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="upTreeBuilder" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSelection" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updButtons1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upTreeBuilder" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlSelection" runat="server" />
-<xc:xcGrid ID="xcGrid1" runat="server" OnItemCommand="xcGrid1_ItemCommand" OnItemDataBound="xcGrid1_ItemDataBound" OnDetailTableDataBind="xcGrid1_DetailTableDataBind" OnDeleteCommand="xcGrid1_DeleteCommand" />
+<xc:xcGrid ID="xcGrid1" runat="server" OnItemCommand="xcGrid1_ItemCommand" OnItemDataBound="xcGrid1_ItemDataBound" OnDetailTableDataBind="xcGrid1_DetailTableDataBind" OnDeleteCommand="xcGrid1_DeleteCommand"><MasterTableView><DetailTables><telerik:GridTableView runat="server" /></DetailTables></MasterTableView></xc:xcGrid>
 <xc:xcPanel ID="pnlButtons" runat="server" />
 <asp:ImageButton ID="btnPicker" runat="server" OnClick="btnPicker_Click" />
 <xc:xcButton ID="btnShowPicker" runat="server" />

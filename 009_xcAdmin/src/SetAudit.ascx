@@ -1,8 +1,8 @@
 <%@ Control Language="C#" Inherits="xcAdmin.SetAudit" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="uc" TagName="ChckSelectDeselect" Src="~/ChckSelectDeselect.ascx" %>
-<asp:UpdatePanel ID="updAuditOptions" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updAudit" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updAuditOptions" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updAudit" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcRadioButton ID="rbNoAuditSet" runat="server" />
 <xc:xcRadioButton ID="rbDisableAudit" runat="server" OnCheckedChanged="rbDisableAudit_CheckedChanged" />
 <xc:xcRadioButton ID="rbEnableAudit" runat="server" OnCheckedChanged="rbEnableAudit_CheckedChanged" />

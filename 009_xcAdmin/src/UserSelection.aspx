@@ -7,7 +7,7 @@
 <form runat="server" id="form1">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
 <telerik:RadCodeBlock ID="RadCodeBlock1" runat="server" />
-<asp:UpdatePanel ID="updStatus" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updStatus" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblProp" runat="server" />
 <xc:xcDropDownList ID="ddlProfileProperty" runat="server" OnSelectedIndexChanged="ddlProfileProperty_SelectedIndexChanged" />
 <xc:xcLabel ID="lblPropVal" runat="server" />

@@ -10,13 +10,13 @@
 <telerik:RadButton ID="btnReclassify" runat="server" />
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblScanName" runat="server" />
 <xc:xcLabel ID="lblScanDate" runat="server" />
 <xc:xcLabel ID="lblSearch" runat="server" />
 <asp:ImageButton ID="btnSearch" runat="server" OnClick="btnSearch_Click" />
 <xc:xcButton ID="btnClear" runat="server" OnClick="btnClear_Click" />
-<asp:UpdatePanel ID="updTabs" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updTabs" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadTabStrip ID="SeverityTabStrip" runat="server" OnTabClick="SeverityTabStrip_TabClick" />
-<asp:UpdatePanel ID="updgrd" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updgrd" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 </asp:Content>

@@ -1,7 +1,7 @@
 <%@ Page Language="C#" Inherits="xcAdmin.cpRegistrationPII" MasterPageFile="~/xcAdminAction.Master" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="updStatus" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updStatus" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblDescription" runat="server" />
 <xc:xcLabel ID="lblDescription2" runat="server" />
 <xc:xcLabel ID="lblDescription3" runat="server" />

@@ -10,16 +10,16 @@
 <xc:xcCheckBox ID="chckAttachments" runat="server" />
 <xc:xcLabel ID="lblScanContent" runat="server" />
 <xc:xcLabel ID="lblsubmissionName" runat="server" />
-<asp:UpdatePanel ID="UpdatePanelA" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanelA" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblScanDescription" runat="server" />
 <xc:xcLabel ID="lblSelectProfile" runat="server" />
 <xc:xcDropDownList ID="drpProfileValue" runat="server" />
 <xc:xcPanel ID="pnlTempLicense" runat="server" />
 <xc:xcLabel ID="lblTempLicense" runat="server" />
 <xc:xcLabel ID="lblCPPolicy" runat="server" />
-<asp:UpdatePanel ID="UpdatePanelPolicy" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanelPolicy" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblFileFormat" runat="server" />
-<asp:UpdatePanel ID="updGridPanel" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updGridPanel" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblNextScan" runat="server" />
 <xc:xcLabel ID="lblNextScanDate" runat="server" />
 </asp:Content>

@@ -6,7 +6,7 @@
 <body>
 <form runat="server" id="form1">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<asp:UpdatePanel ID="GetlanguageList" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="GetlanguageList" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <xc:xcLabel ID="lblMinorTitle" runat="server" />

@@ -3,12 +3,12 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <xc:xcLabel ID="lblMenuBusinessHours" runat="server" />
 <xc:xcLabel ID="lblMenuActivityLimits" runat="server" />
 <xc:xcLabel ID="lblMenuActivityRules" runat="server" />
-<asp:UpdatePanel ID="updHours" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updHours" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblPnlBusinessHours" runat="server" />
 <xc:xcLabel ID="lblMonday" runat="server" />
 <telerik:RadTimePicker ID="rtpDay1From" runat="server" />

@@ -1,14 +1,14 @@
 <%@ Page Language="C#" Inherits="xcAdmin.xcAssociateWorkflow" MasterPageFile="~/xcAdminActions.Master" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblSource" runat="server" />
 <xc:xcDropDownList ID="workflowDropDown" runat="server" />
 <xc:xcHyperLink ID="lnkWorkflows" runat="server" />
-<asp:UpdatePanel ID="UpdatePanelReusable" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanelReusable" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:PlaceHolder ID="phWorkflowAction" runat="server" />
 <xc:xcCheckBox ID="chkDeleteTemplate" runat="server" />
-<asp:UpdatePanel ID="updFilters" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updFilters" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:PlaceHolder ID="phMatchBy" runat="server" />
 <xc:xcLabel ID="lblMatchby" runat="server" />
 <asp:PlaceHolder ID="phRemoveFilters" runat="server" />

@@ -9,8 +9,8 @@
 <body>
 <form runat="server" id="form1">
 <asp:ScriptManager ID="ScriptManager2" runat="server" />
-<asp:UpdatePanel ID="updatepanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updatepanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadWindowManager ID="RadWindowManager2" runat="server" />

@@ -1,7 +1,7 @@
 <%@ Page Language="C#" Inherits="xcAdmin.xcDuplicatePermLevels" MasterPageFile="~/xcAdminActions.Master" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblModel" runat="server" />
 <xc:xcLabel ID="lblSource" runat="server" />
 <xc:xcLabel ID="XcLabel1" runat="server" />

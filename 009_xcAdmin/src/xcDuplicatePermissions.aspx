@@ -3,12 +3,12 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="Selection1" Src="~/Selection1.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcRadioButton ID="rbInheritNextLevel" runat="server" />
 <xc:xcRadioButton ID="rbInheritAll" runat="server" />
 <xc:xcRadioButton ID="rbUniqueDupLists" runat="server" />
 <xc:xcRadioButton ID="rbLeaveUnique" runat="server" />
-<asp:UpdatePanel ID="UpdDupFarm" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdDupFarm" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
 <xc:xcLabel ID="lblTarget" runat="server" />

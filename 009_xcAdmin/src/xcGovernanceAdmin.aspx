@@ -7,7 +7,7 @@
 <form runat="server">
 <asp:ScriptManager runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
-<asp:UpdatePanel ID="updHeader" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updHeader" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:ImageButton ID="ImageButton1" runat="server" />
 <xc:xcLabel ID="lblAdminTitle" runat="server" />
 <telerik:RadTabStrip ID="RadTabStrip1" runat="server" OnTabClick="RadTabStrip1_TabClick" />
@@ -19,7 +19,7 @@
 <telerik:RadPageView ID="RadPageView5" runat="server" />
 </telerik:RadMultiPage>
 <xc:xcGrid ID="grdQuestions" runat="server" OnNeedDataSource="grdQuestions_NeedDataSource" OnItemCommand="grdQuestions_ItemCommand" OnItemDataBound="grdQuestions_ItemDataBound" OnDeleteCommand="grdQuestions_DeleteCommand" OnUpdateCommand="grdQuestions_UpdateCommand" OnInsertCommand="grdQuestions_InsertCommand" />
-<asp:UpdatePanel ID="updShowControl" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updShowControl" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlControl" runat="server" />
 <asp:Literal ID="ucName" runat="server" />
 <asp:PlaceHolder ID="ucPreview" runat="server" />

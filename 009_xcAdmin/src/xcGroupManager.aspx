@@ -3,11 +3,11 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="TreeBuilder" Src="~/TreeBuilder.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updUp" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="upTreeBuilderUp" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updDown" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="upTreeBuilderDown" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updUp" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upTreeBuilderUp" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updDown" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upTreeBuilderDown" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
 <xc:xcPanel ID="pnlBase" runat="server" />

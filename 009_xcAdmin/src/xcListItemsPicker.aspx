@@ -6,11 +6,11 @@
 <body>
 <form runat="server">
 <asp:ScriptManager runat="server" />
-<asp:UpdatePanel ID="updUpper" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updTree" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updGrid" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updButtons" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updTotal" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updUpper" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updTree" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updGrid" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updButtons" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updTotal" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <xc:xcCheckBox ID="chckShowAllSelected" runat="server" OnCheckedChanged="chckShowAllSelected_CheckedChanged" />

@@ -3,12 +3,12 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="QuickSearch" Src="~/QuickSearch.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolderWorkArea" runat="server">
-<asp:UpdatePanel ID="updHidden" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
-<asp:UpdatePanel ID="upMenu" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="upTools" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdatePanel ID="updFavorites" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updHidden" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
+<asp:UpdatePanel ID="upMenu" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upTools" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updFavorites" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadSplitter ID="RadSplitter2" runat="server" />
 <telerik:RadPane ID="rpHeader" runat="server" />
 <xc:xcLabel ID="XcLabel1" runat="server" />
@@ -16,20 +16,20 @@
 <telerik:RadPane ID="rpCPNavLayout" runat="server" />
 <telerik:RadSplitter ID="RadSplitter3" runat="server" />
 <telerik:RadPane ID="rpCPNavMenus" runat="server" />
-<asp:UpdatePanel ID="updWhatToDo" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updWhatToDo" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblDashboardTab" runat="server" />
 <xc:xcLabel ID="lblHierarchyTab" runat="server" />
 <xc:xcLabel ID="lblManageTab" runat="server" />
 <xc:xcLabel ID="lblFavoritesTab" runat="server" />
 <xc:xcLabel ID="lblSearchTab" runat="server" />
 <telerik:RadPane ID="rpSiteAdmin" runat="server" />
-<asp:UpdatePanel ID="updMenu" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMenu" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadMenu ID="SelectionMenu" runat="server" />
 <telerik:RadPane ID="RadFooterPane" runat="server" />
 <table><tr runat="server" id="hideAvailableFarmsLabelForInvalidLicense"></tr></table>
 <xc:xcLabel ID="lblFarms" runat="server" />
 <table><tr runat="server" id="hideAvailableFarmsDopdownForInvalidLicense"></tr></table>
-<asp:UpdatePanel ID="updFarms" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updFarms" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcDropDownList ID="drpFarms" runat="server" />
 <table><tr runat="server" id="licenseLinktr"></tr></table>
 <telerik:RadButton ID="lnkLicensePage" runat="server" />
@@ -38,7 +38,7 @@
 <table><tr runat="server" id="hideAboutTabForInvalidLicense"><td runat="server" id="tdSearch"></td></tr></table>
 <telerik:RadButton ID="lnkAboutPage" runat="server" />
 <xc:xcLabel ID="XcLabel3" runat="server" />
-<asp:UpdatePanel ID="updDashboard" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updDashboard" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlDashboard" runat="server" />
 <xc:xcTreeView ID="tvDashboard" runat="server" />
 <telerik:RadTreeViewContextMenu ID="RadTreeViewContextMenu1" runat="server" />
@@ -87,7 +87,7 @@
 <telerik:RadPane ID="rpTopPane" runat="server" />
 <asp:PlaceHolder ID="LogAsAnotherPlaceHolder" runat="server" />
 <xc:xcDropDownList ID="ddLogAsAnother" runat="server" />
-<asp:UpdatePanel ID="updWarning" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updWarning" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblWarning" runat="server" />
 <xc:xcPanel ID="pnlMinimize" runat="server" />
 <xc:xcHyperLink ID="lnkOpen" runat="server" />

@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="uc" TagName="PeopleEditorControl" Src="~/UserControls/PeopleEditorControl.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblUsersToMigrate" runat="server" />
 <uc:PeopleEditorControl ID="ctrlUsersToMigrate" runat="server" />
 <xc:xcLabel ID="lblMigrateTo" runat="server" />

@@ -4,7 +4,7 @@
 <%@ Register TagPrefix="uc" TagName="UserCredential" Src="~/UserCredential.ascx" %>
 <%@ Register TagPrefix="uc" TagName="xcDelayedDelete" Src="~/xcDelayedDelete.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
 <asp:HiddenField ID="hdType" runat="server" />
 <asp:HiddenField ID="hdGuid" runat="server" />

@@ -10,14 +10,14 @@
 <xc:xcLabel ID="XcLabel6" runat="server" />
 <xc:xcLabel ID="XcLabel7" runat="server" />
 <telerik:RadPane ID="RadMenuPane" runat="server" />
-<asp:UpdatePanel ID="updWhatToDo" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updWhatToDo" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadMenu ID="rmWhatToDo" runat="server" OnItemClick="rmWhatToDo_ItemClick" />
 <telerik:RadPane ID="RadFooterPane" runat="server" />
 <telerik:RadButton ID="lnkHelp" runat="server" />
 <telerik:RadButton ID="lnkAboutPage" runat="server" />
 <telerik:RadWindowManager ID="RadWindowManager2" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
-<asp:UpdatePanel ID="updTabStrip" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updTabStrip" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadSplitter ID="rsContainer" runat="server" />
 <telerik:RadPane ID="rpRadPane1" runat="server" />
 <telerik:RadSplitter ID="RadSplitter3" runat="server" />
@@ -50,11 +50,11 @@
 <xc:xcLabel ID="lblManageSitePerms" runat="server" />
 <xc:xcLabel ID="rbCreateReusableSelection" runat="server" />
 <xc:xcLabel ID="lblCreateWorkSpace" runat="server" />
-<asp:UpdatePanel ID="updSelection" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSelection" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblSelection" runat="server" />
 <xc:xcHyperLink ID="lnkHelpSelection" runat="server" />
 <uc:Selection1 ID="Selection" runat="server" />
-<asp:UpdatePanel ID="updSelectScope" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSelectScope" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcRadioButton ID="rbSelectScope1" runat="server" />
 <xc:xcPanel ID="pnlChangeSelection" runat="server" />
 <xc:xcLabel ID="XcLabel9" runat="server" />
@@ -79,10 +79,10 @@
 <xc:xcRadioButton ID="rbPrivate" runat="server" />
 <xc:xcButton ID="btnSaveSelection2" runat="server" />
 <xc:xcButton ID="btnCancelSaveSelection2" runat="server" />
-<asp:UpdatePanel ID="updUserSelectCb" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updUserSelectCb" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:PlaceHolder ID="phDupFromUser" runat="server" />
 <xc:xcLabel ID="XcLabel1" runat="server" />
-<asp:UpdatePanel ID="updPPL2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updPPL2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <uc:xcPeoplePickerControl ID="ctrlPeopleEditor2" runat="server" />
 <xc:xcLabel ID="lblUserSelectionHeading" runat="server" />
 <xc:xcHyperLink ID="lnkHelpUsers" runat="server" />
@@ -91,7 +91,7 @@
 <xc:xcCheckBox ID="chkSelectUsers1" runat="server" />
 <asp:PlaceHolder ID="phUserByName" runat="server" />
 <xc:xcLabel ID="lblSelectUsers" runat="server" />
-<asp:UpdatePanel ID="updPPL1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updPPL1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <uc:xcPeoplePickerControl ID="ctrlPeopleEditor" runat="server" />
 <xc:xcCheckBox ID="chkSelectUsers2" runat="server" />
 <xc:xcPanel ID="pnlUserByProfileProperty" runat="server" />
@@ -103,7 +103,7 @@
 <xc:xcPanel ID="pnlUserByWildCard" runat="server" />
 <xc:xcLabel ID="lblSelectUserWildCard" runat="server" />
 <xc:xcTextBox ID="txtUserwc" runat="server" />
-<asp:UpdatePanel ID="updHowTo" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updHowTo" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:PlaceHolder ID="phHelpOptions" runat="server" />
 <xc:xcHyperLink ID="lnkHelpOptions" runat="server" />
 <asp:PlaceHolder ID="phDupUserPerms" runat="server" />
@@ -115,7 +115,7 @@
 <xc:xcDropDownList ID="ddlDirectPerms" runat="server" />
 <xc:xcPanel ID="pnlPropagate" runat="server" />
 <xc:xcCheckBox ID="chkLists" runat="server" OnCheckedChanged="chkLists_CheckedChanged" />
-<asp:UpdatePanel ID="updLists" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updLists" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcCheckBox ID="chkItems" runat="server" />
 <asp:PlaceHolder ID="phDeleteUserPerms" runat="server" />
 <xc:xcLabel ID="XcLabel11" runat="server" />
@@ -125,7 +125,7 @@
 <xc:xcCheckBox ID="chkBackup" runat="server" />
 <asp:PlaceHolder ID="phAddUsersToSpGroup" runat="server" />
 <xc:xcLabel ID="lblGrpSelection" runat="server" />
-<asp:UpdatePanel ID="updGrpPicker" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updGrpPicker" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlGrpPicker" runat="server" />
 <uc:TreeBuilder ID="GrpSelection" runat="server" />
 <xc:xcPanel ID="pnlReusableSelection" runat="server" />
@@ -159,7 +159,7 @@
 <xc:xcRadioButton ID="rbInheritAll" runat="server" />
 <xc:xcRadioButton ID="rbUniqueDupLists" runat="server" />
 <xc:xcRadioButton ID="rbLeaveUnique" runat="server" />
-<asp:UpdatePanel ID="updParameters" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updParameters" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlReportParams" runat="server" />
 <xc:xcHyperLink ID="lnkHelpParams" runat="server" />
 <asp:PlaceHolder ID="phSPGroupAnal" runat="server" />
@@ -203,36 +203,36 @@
 <xc:xcCheckBox ID="chkIncludeADGroupMembers" runat="server" />
 <xc:xcCheckBox ID="chkIncludeDirectPermsOnly" runat="server" />
 <xc:xcCheckBox ID="chkAnonymousOnly" runat="server" />
-<asp:UpdatePanel ID="updmastergroups" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updmastergroups" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcHyperLink ID="lnkHelpMasterGroups" runat="server" />
 <xc:xcGrid ID="xcGridAssociations" runat="server" OnNeedDataSource="xcGridAssociations_NeedDataSource" OnItemCommand="xcGridAssociations_ItemCommand" OnSelectedIndexChanged="xcGridAssociations_SelectedIndexChanged" OnItemDataBound="xcGridAssociations_ItemDataBound" OnUpdateCommand="xcGridAssociations_UpdateCommand" OnSortCommand="xcGridAssociations_SortCommand" OnPageSizeChanged="xcGridAssociations_PageSizeChanged" OnPageIndexChanged="xcGridAssociations_PageIndexChanged" />
-<asp:UpdatePanel ID="updAssocButtons" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updAssocButtons" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcButton ID="btnNewLinkGroup" runat="server" />
 <xc:xcButton ID="btnSyncNow" runat="server" />
 <xc:xcButton ID="btnSyncSchedule" runat="server" />
 <xc:xcButton ID="btnUnLinkGroups" runat="server" />
-<asp:UpdatePanel ID="updmembers" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updmembers" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblLinkedNameTitle" runat="server" />
 <xc:xcLabel ID="lblMasterNameTitle" runat="server" />
 <xc:xcLabel ID="lblMasterUrlTitle" runat="server" />
 <xc:xcHyperLink ID="lnkHelpMemberGroups" runat="server" />
 <xc:xcGrid ID="xcGridMembers" runat="server" OnItemCommand="xcGridMembers_ItemCommand" OnSelectedIndexChanged="xcGridMembers_SelectedIndexChanged" OnItemDataBound="xcGridMembers_ItemDataBound" OnSortCommand="xcGridMembers_SortCommand" OnNeedDataSource="xcGridMembers_NeedDataSource" />
-<asp:UpdatePanel ID="updMemberButtons" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMemberButtons" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcButton ID="btnNewLinkMember" runat="server" />
 <xc:xcButton ID="btnSyncNowMember" runat="server" />
 <xc:xcButton ID="btnSyncScheduleMember" runat="server" />
 <xc:xcButton ID="btnUnLinkMembers" runat="server" />
-<asp:UpdatePanel ID="updSelectedGroups" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSelectedGroups" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlGroups" runat="server" />
 <xc:xcLabel ID="lblSelectedGroup" runat="server" />
 <xc:xcHyperLink ID="lnkHelpGroups" runat="server" />
 <xc:xcPanel ID="pnlDelGrpPicker" runat="server" />
 <uc:TreeBuilder ID="DeleteGrpSelection" runat="server" />
-<asp:UpdatePanel ID="updSummary" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSummary" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblReview" runat="server" />
 <xc:xcHyperLink ID="lnkHelpSummary" runat="server" />
 <asp:PlaceHolder ID="phPreview" runat="server" />
-<asp:UpdatePanel ID="updResultsFrame" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updResultsFrame" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlReport" runat="server" />
 <asp:HiddenField ID="hfReportUrl" runat="server" />
 <telerik:RadSplitBar ID="rsbTabPane" runat="server" />
@@ -240,7 +240,7 @@
 <telerik:RadSplitter ID="RadSplitter2" runat="server" />
 <telerik:RadPane ID="rpTabsMenu" runat="server" />
 <telerik:RadMenu ID="rmTabs" runat="server" OnItemClick="rmTabs_ItemClick" />
-<asp:UpdatePanel ID="updNavButtons" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updNavButtons" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <telerik:RadButton ID="btnSchedule1" runat="server" />
 <telerik:RadButton ID="btnReset1" runat="server" />
 <telerik:RadButton ID="btnRunNow1" runat="server" />

@@ -3,17 +3,17 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
-<asp:UpdatePanel ID="updTemplateMgr" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updTemplateMgr" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <xc:xcMultiView ID="mvProvisionTemplates" runat="server">
 <xc:xcView ID="vwTemplateGrid" runat="server" />
 <xc:xcView ID="vwTemplateEdit" runat="server" />
 </xc:xcMultiView>
 <xc:xcPanel ID="pnlTemplates" runat="server" />
 <xc:xcLabel ID="lblProfileManagerDescrption" runat="server" />
-<asp:UpdatePanel ID="updgrd" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updgrd" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcGrid ID="grdProvTemp" runat="server" OnNeedDataSource="grdProvTemp_NeedDataSource" OnSortCommand="grdProvTemp_SortCommand" OnPageSizeChanged="grdProvTemp_PageSizeChanged" OnPageIndexChanged="grdProvTemp_PageIndexChanged" OnItemCommand="grdProvTemp_ItemCommand" />
-<asp:UpdatePanel ID="updEdit" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updEdit" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblTemplateAction" runat="server" />
 <xc:xcButton ID="btnOK" runat="server" OnClick="btnOK_Click" />
 <xc:xcButton ID="btnCancel" runat="server" OnClick="btnCancel_Click" />
@@ -27,7 +27,7 @@
 <xc:xcDropDownList ID="drpTemplateType" runat="server" OnSelectedIndexChanged="drpTemplateType_SelectedIndexChanged" />
 <xc:xcLabel ID="lblBaseTemplate" runat="server" />
 <telerik:RadioButtonList ID="radListNavigation" runat="server" OnSelectedIndexChanged="radListNavigation_SelectedIndexChanged" />
-<asp:UpdatePanel ID="updLists" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updLists" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcListBox ID="lstSPTemplates" runat="server" />
 <xc:xcLabel ID="lblcusttempinfo" runat="server" />
 <telerik:RadButton ID="btnAddCustTemplate" runat="server" />

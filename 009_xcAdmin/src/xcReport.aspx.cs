@@ -37,7 +37,7 @@ namespace xcAdmin
            
             // The base page setup runs before menu setup and common postback handling, which rely
             // on the state it builds.
-            this.Page_Load(sender);
+            this.ReportPage_Load(sender);
             xcAdmin.Logic.MenuCommon.PageLoad(this, false);
             this.PostBackCommon();
         }

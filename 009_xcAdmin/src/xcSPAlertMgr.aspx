@@ -3,7 +3,7 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="SPAlertMaint" Src="~/SPAlertMaint.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="updSPMgr" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSPMgr" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <uc:SPAlertMaint ID="ctlAlertSearch" runat="server" />
 <xc:xcMultiView ID="mvAlrtSrch" runat="server">
 <xc:xcView ID="View1" runat="server" />
@@ -14,7 +14,7 @@
 </xc:xcMultiView>
 <xc:xcPlusButton ID="XcPlusAlrtUpdt" runat="server" />
 <xc:xcButton ID="btnSelectAll" runat="server" />
-<asp:UpdatePanel ID="pnlGrid" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="pnlGrid" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcGrid ID="grdSPAlerts" runat="server" />
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />

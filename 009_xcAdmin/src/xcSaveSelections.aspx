@@ -4,17 +4,17 @@
 <%@ Register TagPrefix="uc" TagName="TreeBuilder" Src="~/TreeBuilder.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" OnAjaxRequest="RadAjaxManager1_AjaxRequest" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <xc:xcMultiView ID="mvSelections" runat="server">
 <xc:xcView ID="vwSelectionGrid" runat="server" />
 <xc:xcView ID="vwSelectionEdit" runat="server" />
 </xc:xcMultiView>
 <xc:xcPanel ID="pnlSelections" runat="server" />
 <xc:xcLabel ID="lblSavedSelectionDescrption" runat="server" />
-<asp:UpdatePanel ID="updSelectScope" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSelectScope" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcGrid ID="grdReusableSelections" runat="server" OnNeedDataSource="grdReusableSelections_NeedDataSource" OnSortCommand="grdReusableSelections_SortCommand" OnItemCommand="grdReusableSelections_ItemCommand" OnPageSizeChanged="grdReusableSelections_PageSizeChanged" OnPageIndexChanged="grdReusableSelections_PageIndexChanged" OnSelectedIndexChanged="grdReusableSelections_SelectedIndexChanged" OnDeleteCommand="grdReusableSelections_DeleteCommand" />
-<asp:UpdatePanel ID="updEdit" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updEdit" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcButton ID="btnSaveSelection" runat="server" OnClick="btnSaveSelection_Click" />
 <xc:xcButton ID="btnCancelSaveSelection" runat="server" />
 <xc:xcLabel ID="lblSelectName" runat="server" />

@@ -4,7 +4,7 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
-<asp:UpdatePanel ID="updMain" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updMain" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlSwitchCtrl" runat="server" />
 <xc:xcRadioButton ID="rbtnControlPointJobs" runat="server" OnCheckedChanged="rbtnControlPointJobs_CheckedChanged" />
 <xc:xcRadioButton ID="rbtnExternaltJobs" runat="server" OnCheckedChanged="rbtnExternaltJobs_CheckedChanged" />

@@ -14,10 +14,10 @@
 <xc:xcTextBox ID="valueText" runat="server" />
 <uc:xcCPTaxonomyPicker ID="taxonomyControl" runat="server" />
 <asp:PlaceHolder ID="taxPickerPlaceHolder" runat="server" />
-<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcTitleBox ID="tbType" runat="server" />
-<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcTitleBox ID="tbSelectColumn" runat="server" />
-<asp:UpdatePanel ID="UpdatePanel3" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel3" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcTitleBox ID="tbValue" runat="server" />
 </asp:Content>

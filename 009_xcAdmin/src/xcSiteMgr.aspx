@@ -5,12 +5,12 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <asp:HiddenField ID="UserName" runat="server" />
 <asp:HiddenField ID="PanelId" runat="server" />
-<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblAdmins" runat="server" />
 <xc:xcLabel ID="lblUser" runat="server" />
 <xc:xcPanel ID="pnlPicker" runat="server" />
 <uc:PeopleEditorControl ID="ctrlPeopleEditor" runat="server" />
-<asp:UpdatePanel ID="updChoices" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updChoices" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblQuotaHeader" runat="server" />
 <xc:xcCheckBox ID="chckQuota" runat="server" OnCheckedChanged="chckQuota_CheckedChanged" />
 <xc:xcDropDownList ID="drpQuotaTemplates" runat="server" OnSelectedIndexChanged="drpQuotaTemplates_SelectedIndexChanged" />
@@ -21,7 +21,7 @@
 <xc:xcCheckBox ID="chckWarning" runat="server" OnCheckedChanged="chckWarning_CheckedChanged" />
 <xc:xcNumericTextBox ID="numWarning" runat="server" />
 <xc:xcLabel ID="lblMB2" runat="server" />
-<asp:UpdatePanel ID="updPortal" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updPortal" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="lblPortalHeader" runat="server" />
 <xc:xcRadioButton ID="rbPortalNoProc" runat="server" OnCheckedChanged="rbPortalNoProc_CheckedChanged" />
 <xc:xcRadioButton ID="rbNoPortal" runat="server" OnCheckedChanged="rbNoPortal_CheckedChanged" />
@@ -45,9 +45,9 @@
 <xc:xcDropDownList ID="ddlSearchScopes" runat="server" OnSelectedIndexChanged="ddlSearchScopes_SelectedIndexChanged" />
 <xc:xcLabel ID="XcLabel4" runat="server" />
 <xc:xcTextBox ID="txtSearchResultPage" runat="server" />
-<asp:UpdatePanel ID="updSPDesignerSettings" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSPDesignerSettings" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcTitleBox ID="titleBoxSharePointDesignerSettings" runat="server" />
-<asp:UpdatePanel ID="updSPAuditTrimming" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSPAuditTrimming" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcTitleBox ID="titleBoxSPAuditLogTrimming" runat="server" />
 <asp:Timer ID="Timer1" runat="server" OnTick="Timer1_Tick" />
 </asp:Content>

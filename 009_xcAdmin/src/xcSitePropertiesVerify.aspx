@@ -6,8 +6,8 @@
 <body>
 <form runat="server" id="form1">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
-<asp:UpdatePanel ID="updStatus" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:UpdateProgress ID="UpdateProgress1" runat="server" />
+<asp:UpdatePanel ID="updStatus" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdateProgress ID="UpdateProgress1" runat="server"><ProgressTemplate></ProgressTemplate></asp:UpdateProgress>
 <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
 <xc:xcLabel ID="lblStatus" runat="server" />
 <xc:xcLabel ID="lblVerifychanges" runat="server" />

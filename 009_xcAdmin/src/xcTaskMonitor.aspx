@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="uc" TagName="ScheduleTaskDetail" Src="~/ScheduleTaskDetail.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="UpdatePanel2" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlScheduleTasks" runat="server" />
 <uc:ScheduleTaskDetail ID="ctrlScheduleTasks" runat="server" />
 </asp:Content>

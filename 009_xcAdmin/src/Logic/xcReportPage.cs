@@ -467,7 +467,7 @@ namespace xcAdmin.Logic
         /// Runs on every page Load event
         /// </summary>
         /// <param name="sender">The object on which the Load was called on.</param>
-        protected void Page_Load(object sender)
+        protected void ReportPage_Load(object sender)
         {
             // The button's name is read from the raw posted form because the dynamically built
             // checkbox does not exist yet at load time. Its presence means it was checked.

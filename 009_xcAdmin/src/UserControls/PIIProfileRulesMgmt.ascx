@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="uc" TagName="ApprovalPeoplePicker" Src="~/UserControls/ApprovalPeoplePicker.ascx" %>
 <%@ Register TagPrefix="uc" TagName="PeoplePickerUserControl" Src="~/UserControls/PeoplePicker.ascx" %>
-<asp:UpdatePanel ID="MyId" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="MyId" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcLabel ID="PageLabel" runat="server" />
 <xc:xcHyperLink ID="lnkHelp" runat="server" />
 <xc:xcLabel ID="UserWarningLabel" runat="server" />

@@ -32,7 +32,7 @@
 <xc:xcButton ID="btnDetailReport" runat="server" />
 <xc:xcButton ID="btnComplianceActions" runat="server" />
 <xc:xcDropDownList ID="RulesNamesDropDown" runat="server" />
-<asp:UpdatePanel ID="upd1" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upd1" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="XcPanel2" runat="server" />
 <xc:xcPanel ID="XcPanel1" runat="server" />
 <xc:xcLabel ID="XcLabel17" runat="server" />

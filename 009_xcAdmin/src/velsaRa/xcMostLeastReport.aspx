@@ -3,12 +3,12 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="uc" TagName="PeopleEditorControl" Src="~/UserControls/PeopleEditorControl.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-<asp:UpdatePanel ID="pnlPrompts" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="pnlPrompts" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <asp:Table ID="tblPrompts" runat="server" />
 <xc:xcLabel ID="lblAdvancedSettings1" runat="server" />
 <asp:Table ID="tblAdvPrompts" runat="server" />
 <uc:PeopleEditorControl ID="Users" runat="server" />
-<asp:UpdatePanel ID="upCriteria" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upCriteria" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlReportParam" runat="server" />
 <xc:xcRadioButton ID="rbSiteReportType" runat="server" />
 <xc:xcRadioButton ID="rbListReportType" runat="server" />

@@ -8,6 +8,10 @@ namespace Microsoft.SharePoint.Client.Services
 {
     public class MultipleBaseAddressBasicHttpBindingServiceHostFactory : System.ServiceModel.Activation.ServiceHostFactory
     {
-
+        /// <summary>Hosts the service the .svc file names on every base address the request came with.</summary>
+        public override System.ServiceModel.ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            return new MultipleBaseAddressBasicHttpBindingServiceHost(System.Web.Compilation.BuildManager.GetType(constructorString, true), baseAddresses);
+        }
     }
 }
