@@ -101,6 +101,14 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ActionsWcfServicePublishesItsContract()
+        {
+            Answer wsdl = Get("ActionsService.svc?wsdl");
+            Assert.Equal(200, wsdl.Status);
+            Assert.Contains("IActionsService", wsdl.Body);
+        }
+
+        [Fact]
         public void ApiRouteRefusesACallWithoutTheApiHeader()
         {
             Answer answer = Get("api/Scheduling/GetTaskStatus", "POST", "{}");

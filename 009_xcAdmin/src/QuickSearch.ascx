@@ -6,6 +6,7 @@
 <xc:xcLabel ID="lblTitle" runat="server" />
 <xc:xcLabel ID="lblGroup" runat="server" />
 <xc:xcTextBox ID="txtGroupName" runat="server" />
+<xc:xcCheckBox ID="chkExpand" runat="server" OnCheckedChanged="chkExpand_CheckedChanged" />
 <xc:xcCheckBox ID="chkShowNoPermsGroups" runat="server" OnCheckedChanged="chkShowNoPermsGroups_CheckedChanged" />
 <xc:xcLabel ID="lblName" runat="server" />
 <xc:xcTextBox ID="txtName" runat="server" />

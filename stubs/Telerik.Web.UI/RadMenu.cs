@@ -18,6 +18,7 @@ namespace Telerik.Web.UI
         public RadMenu()
             : base(HtmlTextWriterTag.Div)
         {
+            items = new RadMenuItemCollection(this);
         }
 
         [PersistenceMode(PersistenceMode.InnerDefaultProperty)]
