@@ -1,11 +1,12 @@
 <%@ Control Language="C#" Inherits="xcAdmin.QuickSearch" %>
 <%@ Register TagPrefix="xc" Namespace="Belvovan.Lib" Assembly="xcAdmin" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
-<asp:UpdatePanel ID="updSearch" runat="server"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="updSearch" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <xc:xcPanel ID="pnlSearch" runat="server" />
 <xc:xcLabel ID="lblTitle" runat="server" />
 <xc:xcLabel ID="lblGroup" runat="server" />
 <xc:xcTextBox ID="txtGroupName" runat="server" />
+<xc:xcCheckBox ID="chkExpand" runat="server" OnCheckedChanged="chkExpand_CheckedChanged" />
 <xc:xcCheckBox ID="chkShowNoPermsGroups" runat="server" OnCheckedChanged="chkShowNoPermsGroups_CheckedChanged" />
 <xc:xcLabel ID="lblName" runat="server" />
 <xc:xcTextBox ID="txtName" runat="server" />
