@@ -115,5 +115,39 @@ namespace Belvovan.Tests
             Assert.Equal(401, answer.Status);
             Assert.Contains("Authorization has been denied", answer.Body);
         }
+        /// <summary>One page of each functional area: it runs its code-behind up to the admin database and
+        /// the product's error handling sends it to Error.aspx, or it answers itself.</summary>
+        [Theory]
+        [InlineData("xcSelection.aspx")]
+        [InlineData("PeopleEditior.aspx")]
+        [InlineData("xcPermsManagement.aspx")]
+        [InlineData("xcGroupManager.aspx")]
+        [InlineData("xcUserMgr.aspx")]
+        [InlineData("xcBackupRestore.aspx")]
+        [InlineData("xcSiteMgr.aspx")]
+        [InlineData("xcMove.aspx")]
+        [InlineData("xcExecuteXml.aspx")]
+        [InlineData("xcManagedMetadata.aspx")]
+        [InlineData("xcSPAlertMgr.aspx")]
+        [InlineData("xcAuditMgr.aspx")]
+        [InlineData("xcStorageMaintenance.aspx")]
+        [InlineData("xcScheduleMonitor.aspx")]
+        [InlineData("xcReport.aspx")]
+        [InlineData("selraDex/Web/CallSL.aspx")]
+        [InlineData("xcGovernanceAdmin.aspx")]
+        [InlineData("xcPolicyMgr.aspx")]
+        [InlineData("ProvisioningManager.aspx")]
+        [InlineData("cpSubmitPIIAnalysis.aspx")]
+        [InlineData("GDPRDashboard.aspx")]
+        [InlineData("xcAnomalousActivitySetup.aspx")]
+        [InlineData("xcFarmEdit.aspx")]
+        [InlineData("ViewCPLog.aspx")]
+        [InlineData("UploaderPage.aspx")]
+        [InlineData("Form1.aspx")]
+        public void AreaPageRunsItsCodeBehind(string page)
+        {
+            Answer answer = Get(page);
+            Assert.True(answer.Status == 200 || (answer.Status == 302 && answer.Location.EndsWith("/Error.aspx")), page + ": " + answer.Status);
+        }
     }
 }
