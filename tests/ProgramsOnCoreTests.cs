@@ -177,6 +177,8 @@ namespace Belvovan.Tests
             var start = new ProcessStartInfo("sh", "-c \"mono xcUtilities.exe " + string.Join(" ", args) + " </dev/null 2>&1\"")
                 { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = SampleFarm.SourceFile("016_xcUtilities/bin/Debug") };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // The C locale is on every machine; another may make X and Gtk print warnings into the output.
+            start.EnvironmentVariables["LC_ALL"] = "C";
             using (Process p = Process.Start(start))
             {
                 string output = p.StandardOutput.ReadToEnd();
