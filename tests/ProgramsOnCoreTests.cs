@@ -152,33 +152,32 @@ namespace Belvovan.Tests
         [Fact]
         public void PolicySwitchWalksTheFarm()
         {
-            Assert.Equal("0 Processing...\nProcess is completed.\n", Run("/policy"));
+            Assert.Equal("0 Processing...\nProcess is completed.\n", Run(false, "/policy"));
         }
 
         [Fact]
         public void ActionServiceSwitchesEndOnTheirOwn()
         {
             // A failed call to the action service goes to the trace log only.
-            Assert.Equal("0 ", Run("/scheduler"));
-            Assert.Equal("0 ", Run("/anomalousactivity"));
-            Assert.Equal("0 ", Run("/unknown"));
+            Assert.Equal("0 ", Run(false, "/scheduler"));
+            Assert.Equal("0 ", Run(false, "/anomalousactivity"));
+            Assert.Equal("0 ", Run(false, "/unknown"));
         }
 
         [Fact]
         public void ArchiveReportsTheFailureToTheActionService()
         {
             // Allocating a console is Windows only; the error goes to the action service, whose failure ends the run.
-            Assert.Contains("at xcUtilities.xcUtility.LogExceptionAndDisplayMessage", Run("/archiveauditlogs", "/daystoretain", "30"));
+            Assert.Contains("at xcUtilities.xcUtility.LogExceptionAndDisplayMessage", Run(true, "/archiveauditlogs", "/daystoretain", "30"));
         }
 
-        private static string Run(params string[] args)
+        /// <summary>Exit code and output; the error output too only when asked, since X may print warnings there.</summary>
+        private static string Run(bool withErrors, params string[] args)
         {
             Display.Ensure();
-            var start = new ProcessStartInfo("sh", "-c \"mono xcUtilities.exe " + string.Join(" ", args) + " </dev/null 2>&1\"")
+            var start = new ProcessStartInfo("sh", "-c \"mono xcUtilities.exe " + string.Join(" ", args) + " </dev/null " + (withErrors ? "2>&1" : "2>/dev/null") + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = SampleFarm.SourceFile("016_xcUtilities/bin/Debug") };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            // The C locale is on every machine; another may make X and Gtk print warnings into the output.
-            start.EnvironmentVariables["LC_ALL"] = "C";
             using (Process p = Process.Start(start))
             {
                 string output = p.StandardOutput.ReadToEnd();
