@@ -44,6 +44,22 @@ namespace Belvovan.Tests
             public void FinalizeTask(bool showrunResults, string status) { }
         }
 
+        private sealed class TasksPage : IScheduleTasksView, IScheduleTaskEditView
+        {
+            public int TablesSet;
+            public event EventHandler LoadScheduledTasks, LoadScheduleTask, UpdateScheduledTask;
+            public DataTable ScheduledTasks { set { TablesSet++; } }
+            public DataTable TaskEdit { set { TablesSet++; } }
+            public DataTable TaskUpdate { get; set; }
+            public string TaskPath { get { return "\\Brabefen\\ControlPoint Online\\Job1"; } }
+            public PropertyDict Properties { get; } = new PropertyDict();
+            public string SessionId { get { return "S1"; } }
+            public List<string> AlertMsgs { get; } = new List<string>();
+            public bool ShowSelectionOnError { get; set; }
+            public void LoadList() { LoadScheduledTasks(this, EventArgs.Empty); }
+            public void LoadTask() { LoadScheduleTask(this, EventArgs.Empty); }
+        }
+
         private static SPSite Team()
         {
             SampleFarm.Load();
@@ -144,6 +160,20 @@ namespace Belvovan.Tests
             Assert.Contains("site4", html.ToString());
             Assert.DoesNotContain("site2", html.ToString());
             Assert.DoesNotContain("site5", html.ToString());
+        }
+
+        [Fact]
+        public void ScheduledTaskPresentersWithoutTheWindowsScheduler()
+        {
+            TasksPage page = new TasksPage();
+            new xcScheduleTasksCtrl(page, "L");
+            new xcScheduleTaskUpdateCtrl(page, "D");
+
+            // Mono has no COM: creating the scheduler object fails. The task list logs it and leaves the
+            // list unset; the task detail passes the failure on to its page.
+            page.LoadList();
+            Assert.IsType<DllNotFoundException>(Record.Exception(() => page.LoadTask()));
+            Assert.Equal(0, page.TablesSet);
         }
     }
 }
