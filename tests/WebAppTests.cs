@@ -144,6 +144,7 @@ namespace Belvovan.Tests
         [InlineData("ViewCPLog.aspx")]
         [InlineData("UploaderPage.aspx")]
         [InlineData("Form1.aspx")]
+        [InlineData("UI/Dashboard")]
         public void AreaPageRunsItsCodeBehind(string page)
         {
             Answer answer = Get(page);
