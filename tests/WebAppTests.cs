@@ -144,11 +144,17 @@ namespace Belvovan.Tests
         [InlineData("ViewCPLog.aspx")]
         [InlineData("UploaderPage.aspx")]
         [InlineData("Form1.aspx")]
-        [InlineData("UI/Dashboard")]
         public void AreaPageRunsItsCodeBehind(string page)
         {
             Answer answer = Get(page);
             Assert.True(answer.Status == 200 || (answer.Status == 302 && answer.Location.EndsWith("/Error.aspx")), page + ": " + answer.Status);
+        }
+
+        [Fact]
+        public void DashboardLinksCarryTheSession()
+        {
+            Answer answer = Get("UI/Dashboard/Index/s1");
+            Assert.Contains("CPSiteProvisioning.aspx?SessionId=s1\" target=\"_blank\"", answer.Body);
         }
     }
 }
