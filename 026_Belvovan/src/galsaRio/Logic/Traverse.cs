@@ -1870,11 +1870,11 @@ namespace galsaRio.Logic
                             
                             if (blnIs2Add && isWebIncluded)
                             {
-                                // Permission operations run at SPLevel values 6 and 7, or always
+                                // Permission operations run from the SITE level down to GROUP, or always
                                 // in comprehensive rights reports. Permission backup also needs
                                 // the site reports, which run after the permissions here instead
                                 // of before.
-                                if (Operation is PermissionsOperationBase && ((int)LevelDown > 5 && (int)LevelDown < 8 || isComprehensiveRightsReport))
+                                if (Operation is PermissionsOperationBase && ((int)LevelDown > (int)SPLevel.WAP && (int)LevelDown < (int)SPLevel.LIST || isComprehensiveRightsReport))
                                 {
                                     ParseStart = System.DateTime.Now;
                                     ((PermissionsOperationBase)Operation).ProcessPermissionsOps(ref workRow, iWeb, ref partialUsersHolder);
