@@ -36,7 +36,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void SiteScopedReportChecksTheUserAgainstTheApplicationPoolAccount()
+        public void SiteScopedUserRightsReportGivesTheUsersGroupAndItsRole()
         {
             SPSite team = Team();
             bool hasErrors;
@@ -44,6 +44,9 @@ namespace Belvovan.Tests
                 false, false, false, "ANY", false, false, false, "", "", false, "", "", "", "", false, out hasErrors, false);
             Assert.False(hasErrors);
             Assert.Equal(new[] { "xcUserRights", "xcADTable", "PermittedUsersDS" }, rights.Tables.Cast<DataTable>().Select(t => t.TableName));
+            DataRow row = Assert.Single(rights.Tables["xcUserRights"].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "sample\\carol", "Team Site Members", team.RootWeb.SiteGroups["Team Site Members"].ID.ToString(), "+", DBNull.Value },
+                new[] { row["USER"], row["GROUP"], row["GROUPID"], row["CONTRIBUTOR"], row["ADMINISTRATOR"] });
         }
 
         [Fact]
