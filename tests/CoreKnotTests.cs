@@ -50,7 +50,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void AddingAUserToAGroupAsATaskNeedsTheTaskLog()
+        public void AddingAUserToAGroupChangesItOnlyWithoutATaskIdAndEndsOnTheTaskLog()
         {
             SPSite team = Team();
             SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
@@ -58,13 +58,20 @@ namespace Belvovan.Tests
             {
                 SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
             };
-            UsrMgrData data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol" };
+            UsrMgrData data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
             data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
             data.webguids.Add(team.RootWeb.ID);
+            data.usersfrom.Add("SAMPLE\\carol");
+            data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
 
             Exception e = Assert.ThrowsAny<Exception>(() => new ActionManager().ManageUsers("AddUser2Group", "T-1", "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data));
             Assert.Equal(NoAdminDb, e.Message);
             Assert.Equal(new[] { "SAMPLE\\alice" }, owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+
+            // Without a task id the traversal runs: carol joins the group, then writing the task detail aborts the action.
+            e = Assert.ThrowsAny<Exception>(() => new ActionManager().ManageUsers("AddUser2Group", "", "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data));
+            Assert.Equal(NoAdminDb, e.GetBaseException().Message);
+            Assert.Equal(new[] { "SAMPLE\\alice", "SAMPLE\\carol" }, owners.Users.Cast<SPUser>().Select(u => u.LoginName));
         }
 
         [Fact]
