@@ -1870,11 +1870,13 @@ namespace galsaRio.Logic
                             
                             if (blnIs2Add && isWebIncluded)
                             {
-                                // Permission operations run from the SITE level down to GROUP, or always
-                                // in comprehensive rights reports. Permission backup also needs
+                                // Permission operations run at the SPLevel values before LIST (FARM for
+                                // discovery, SITE and WEB for rights reports and user actions, GROUP
+                                // for group deletion); from LIST on only in comprehensive rights
+                                // reports, which include the web rows. Permission backup also needs
                                 // the site reports, which run after the permissions here instead
                                 // of before.
-                                if (Operation is PermissionsOperationBase && ((int)LevelDown > (int)SPLevel.WAP && (int)LevelDown < (int)SPLevel.LIST || isComprehensiveRightsReport))
+                                if (Operation is PermissionsOperationBase && ((int)LevelDown < (int)SPLevel.LIST || isComprehensiveRightsReport))
                                 {
                                     ParseStart = System.DateTime.Now;
                                     ((PermissionsOperationBase)Operation).ProcessPermissionsOps(ref workRow, iWeb, ref partialUsersHolder);
