@@ -50,6 +50,19 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ComprehensiveUserRightsReportGivesTheUsersRightsOnEachList()
+        {
+            SPSite team = Team();
+            bool hasErrors;
+            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "@@@@", "", "", "",
+                false, false, false, "ANY", false, false, true, "", "", false, "", "", "", "", false, out hasErrors, false);
+            Assert.False(hasErrors);
+            // Team site lists through the members group (Contribute), the Projects web's list through carol's own Full Control.
+            Assert.Equal(new[] { "Documents|Team Site Members|+|", "Announcements|Team Site Members|+|", "Tasks|Team Site Members|+|", "Project Issues|||+" },
+                rights.Tables["xcUserRights"].Select("LEVEL = 'LIST'").Select(r => r["LISTNAME"] + "|" + r["GROUP"] + "|" + r["CONTRIBUTOR"] + "|" + r["ADMINISTRATOR"]));
+        }
+
+        [Fact]
         public void AddingAUserToAGroupChangesItOnlyWithoutATaskIdAndEndsOnTheTaskLog()
         {
             SPSite team = Team();
