@@ -36,6 +36,16 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ListStorageReportGivesEachListOfTheSite()
+        {
+            SPSite team = Team();
+            DataSet lists = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetListsStorage(team.ID.ToString(), "SITE", "", "", "en-US");
+            // One row a list, under its own web (the subweb's list included), with its item count.
+            Assert.Equal(new[] { "Team Site(/sites/team) Documents 2", "Team Site(/sites/team) Announcements 1", "Team Site(/sites/team) Tasks 2", "....Projects Project Issues 1" },
+                lists.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEB"] + " " + r["LIST"] + " " + r["ItemCount"]));
+        }
+
+        [Fact]
         public void SiteScopedUserRightsReportGivesTheUsersGroupAndItsRole()
         {
             SPSite team = Team();

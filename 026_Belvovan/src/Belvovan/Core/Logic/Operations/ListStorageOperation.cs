@@ -15,7 +15,7 @@ namespace Belvovan.Core.Logic.Operations
     /// LISTSTORAGE: one row per list of each web in the selection with the list's storage (the
     /// bytes of its files and their versions), item count, versioning and hidden flags. The
     /// auxiliary values are { culture, web guid }: with a web guid only that web's lists are listed.
-    /// The traverse hands each web to AddListsForSite.
+    /// The report traverses at web level: each web's report goes to AddListsForSite.
     /// </summary>
     public class ListStorageOperation : OperationBase
     {
@@ -24,8 +24,8 @@ namespace Belvovan.Core.Logic.Operations
         public ListStorageOperation()
             : base()
         {
-            ProcessStorage = true;
             ProcessLists = true;
+            RenewRowInAddChildSites = true;
         }
 
         internal override bool isRowValuable(DataRow workRow)
@@ -37,6 +37,12 @@ namespace Belvovan.Core.Logic.Operations
         {
             webGuid = sAuxilliary != null && sAuxilliary.Length > 1 ? CoreCommon.xc2string(sAuxilliary[1]).Trim() : string.Empty;
             return null;
+        }
+
+        public override void ProcessWebReports(ref DataRow workRow, SPWeb spweb, bool include, ref bool blnContinue)
+        {
+            SPUser user = null;
+            AddListsForSite(spweb, ref workRow, ref user);
         }
 
         public void AddListsForSite(SPWeb web, ref DataRow workRow, ref SPUser user)
