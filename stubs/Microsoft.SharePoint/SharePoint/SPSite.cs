@@ -26,6 +26,7 @@ namespace Microsoft.SharePoint
         private SPFeatureCollection features;
         private SPEventReceiverDefinitionCollection eventReceivers;
         private SPWorkflowTemplateCollection workflowTemplates;
+        private SPUser owner;
 
         internal SPSite(SPWebApplication webApplication, string serverRelativeUrl)
         {
@@ -83,7 +84,7 @@ namespace Microsoft.SharePoint
         public SPWeb RootWeb { get { return m.rootWeb; } }
         public SPFeatureCollection Features { get { return m.features; } }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return m.eventReceivers; } }
-        public SPUser Owner { get; set; }
+        public SPUser Owner { get { return m.owner; } set { m.owner = value; } }
         public SPWorkflowManager WorkflowManager { get { return new SPWorkflowManager(m); } }
         internal SPWorkflowTemplateCollection WorkflowTemplates { get { return m.workflowTemplates; } }
 
