@@ -73,6 +73,49 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void UserAndGroupRightsReportSetsTheUsersOwnRightsBesideTheGroupsRights()
+        {
+            SPSite team = Team();
+            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserAndGroupRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), team.RootWeb.ID.ToString(), "", "", "",
+                false, false, false, "ANY", false, false, false, "", "", false, "", "", "", true, true, false);
+            // Carol's own Full Control on the Projects web and its list; her group rights stand in the groups' table.
+            Assert.Equal(new[] { "....Projects|WEB||+", "....Projects|LIST|Project Issues|+" },
+                rights.Tables["xcUserRights"].Rows.Cast<DataRow>().Select(r => r["WEB"] + "|" + r["LEVEL"] + "|" + r["LISTNAME"] + "|" + r["ADMINISTRATOR"]));
+            Assert.Equal(new[] { "Team Site Members", "Team Site Owners" }, rights.Tables["xcGroupRights"].Rows.Cast<DataRow>().Select(r => (string)r["GROUP"]).Distinct().OrderBy(n => n));
+        }
+
+        [Fact]
+        public void SiteCollectionSummaryNamesTheOwnerAsPrimaryAdministrator()
+        {
+            SPSite team = Team();
+            DataSet summary = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteCollectionSummary("en-US", team.ID.ToString(), "SITE", "", false, false, false, 0, "", "", "");
+            DataRow row = Assert.Single(summary.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.Url, "SAMPLE\\alice", Belvovan.CommonCore.xcAdminResources.AdminPrimary + " SAMPLE\\alice" }, new[] { row["SITEURL"], row["OWNER"], row["ADMINS"] });
+        }
+
+        [Fact]
+        public void ActivityAlertAndWebPartReportsGiveTheirColumnsAndReachTheContentDatabaseForChangesAndFiles()
+        {
+            SPSite team = Team();
+            string site = team.ID.ToString(), from = DateTime.Today.AddDays(-30).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            Func<ReportManager> reports = () => new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin");
+            bool hasErrors;
+            // No blog, analytics, alert or web part on the sample farm: empty tables with the columns the reports filter on.
+            foreach (var r in new[] { Tuple.Create(reports().GetActivityByPost("SITE", site, "", "", "", out hasErrors, "", from, to), "POSTURL"),
+                Tuple.Create(reports().GetActivityByProfile("SITE", site, "", "", "", from, to, "Department", out hasErrors), "PROPERTYNAME"),
+                Tuple.Create(reports().GetSPAlerts(site, "SITE", "", "", "", "", "", "", "", "", "", ""), "AlertID"),
+                Tuple.Create(reports().GetWebParts(false, false, false, site, "SITE", "", "", ""), "Name") })
+            {
+                Assert.Empty(r.Item1.Tables[0].Rows);
+                Assert.True(r.Item1.Tables[0].Columns.Contains(r.Item2), r.Item2);
+            }
+            DataRow hits = Assert.Single(reports().GetSiteHits(false, site, "SITE", from, to, "", "").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.Url, 0m }, new[] { hits["WEBURL"], hits["Hits"] });
+            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => reports().GetChangeLog(site, "SITE", from, to, "", "", "")).GetBaseException());
+            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => reports().GetFiles(site, team.RootWeb.ID.ToString(), "SITE", "", "100")).GetBaseException());
+        }
+
+        [Fact]
         public void AddingAUserToAGroupChangesItOnlyWithoutATaskIdAndEndsOnTheTaskLog()
         {
             SPSite team = Team();
