@@ -36,6 +36,16 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void UserToGroupPermissionsFindNoGroupForTheUsersOwnFullControl()
+        {
+            SPSite team = Team();
+            DataTable t = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserToGroupPermissions(team.ID.ToString(), "SITE", "", "", "SAMPLE\\carol", true, false);
+            // Carol's one direct permission (Full Control on Projects) matches no group's.
+            DataRow row = Assert.Single(t.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "sample\\carol", "No Matching Groups Found", "1" }, new[] { row["USER"], row["GROUP"], row["USERPERMSNOMATCH"].ToString() });
+        }
+
+        [Fact]
         public void ListStorageReportGivesEachListOfTheSite()
         {
             SPSite team = Team();
