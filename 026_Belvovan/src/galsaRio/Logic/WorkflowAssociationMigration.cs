@@ -160,12 +160,7 @@ namespace galsaRio.Logic
                         continue;
                     }
 
-                    SPList taskList = GetOrCreateList(web, data.TaskListTitle, SPListTemplateType.Tasks, messages);
-                    SPList historyList = GetOrCreateList(web, data.HistoryListTitle, SPListTemplateType.WorkflowHistory, messages);
-                    SPWorkflowAssociation association = list != null
-                        ? SPWorkflowAssociation.CreateListAssociation(template, data.AssociationName, taskList, historyList)
-                        : VersionCompatible.CreateWebWorkflowAssociation(web, template.Id, data.AssociationName, taskList, historyList);
-                    ApplySettings(association, data);
+                    SPWorkflowAssociation association = CreateAssociation(web, list, template, data, messages);
 
                     if (list == null)
                         VersionCompatible.AddWorkflowAssociationToWeb(web, association);
@@ -232,12 +227,7 @@ namespace galsaRio.Logic
                             "; it is associated once SharePoint Designer publishes it there.");
                         continue;
                     }
-                    SPList taskList = GetOrCreateList(web, data.TaskListTitle, SPListTemplateType.Tasks, messages);
-                    SPList historyList = GetOrCreateList(web, data.HistoryListTitle, SPListTemplateType.WorkflowHistory, messages);
-                    SPWorkflowAssociation association = list != null
-                        ? SPWorkflowAssociation.CreateListAssociation(template, data.AssociationName, taskList, historyList)
-                        : VersionCompatible.CreateWebWorkflowAssociation(web, template.Id, data.AssociationName, taskList, historyList);
-                    ApplySettings(association, data);
+                    SPWorkflowAssociation association = CreateAssociation(web, list, template, data, messages);
                     if (list == null)
                         VersionCompatible.AddWorkflowAssociationToWeb(web, association);
                     else if (!string.IsNullOrEmpty(data.ContentTypeName) && list.ContentTypes[data.ContentTypeName] != null)
@@ -361,14 +351,24 @@ namespace galsaRio.Logic
             return message;
         }
 
-        private static void ApplySettings(SPWorkflowAssociation association, WorkflowAssociationMigrationData data)
+        /// <summary>
+        /// The association of the template with the list (the web when list is null), with its task and
+        /// history lists (created when missing) and the settings of data.
+        /// </summary>
+        private static SPWorkflowAssociation CreateAssociation(SPWeb web, SPList list, SPWorkflowTemplate template, WorkflowAssociationMigrationData data, StringBuilder messages)
         {
+            SPList taskList = GetOrCreateList(web, data.TaskListTitle, SPListTemplateType.Tasks, messages);
+            SPList historyList = GetOrCreateList(web, data.HistoryListTitle, SPListTemplateType.WorkflowHistory, messages);
+            SPWorkflowAssociation association = list != null
+                ? SPWorkflowAssociation.CreateListAssociation(template, data.AssociationName, taskList, historyList)
+                : VersionCompatible.CreateWebWorkflowAssociation(web, template.Id, data.AssociationName, taskList, historyList);
             association.AllowManual = data.AllowManual;
             association.AutoStartChange = data.AutoStartChange;
             association.AutoStartCreate = data.AutoStartCreate;
             association.AssociationData = data.AssociationData;
             association.Description = data.Description;
             association.Enabled = data.Enabled;
+            return association;
         }
 
         /// <summary>The list of the title at the web, created when missing (with a warning).</summary>
