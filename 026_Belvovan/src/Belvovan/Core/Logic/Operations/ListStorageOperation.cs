@@ -24,7 +24,6 @@ namespace Belvovan.Core.Logic.Operations
         public ListStorageOperation()
             : base()
         {
-            ProcessLists = true;
             RenewRowInAddChildSites = true;
         }
 
