@@ -26,12 +26,17 @@ namespace Belvovan.Tests
             return new SPSite(SampleFarm.Url + "sites/team");
         }
 
+        /// <summary>The report manager as the pages make it, for the farm administrator with nothing selected.</summary>
+        private static ReportManager Reports()
+        {
+            return new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin");
+        }
+
         [Fact]
         public void SiteStorageReportWalksTheFarmsWebsUpToTheContentDatabase()
         {
             Team();
-            ReportManager reports = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin");
-            Exception e = Assert.ThrowsAny<Exception>(() => reports.GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", ""));
+            Exception e = Assert.ThrowsAny<Exception>(() => Reports().GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", ""));
             Assert.IsType<SqlException>(e.GetBaseException());
         }
 
@@ -39,7 +44,7 @@ namespace Belvovan.Tests
         public void UserToGroupPermissionsFindNoGroupForTheUsersOwnFullControl()
         {
             SPSite team = Team();
-            DataTable t = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserToGroupPermissions(team.ID.ToString(), "SITE", "", "", "SAMPLE\\carol", true, false);
+            DataTable t = Reports().GetUserToGroupPermissions(team.ID.ToString(), "SITE", "", "", "SAMPLE\\carol", true, false);
             // Carol's one direct permission (Full Control on Projects) matches no group's.
             DataRow row = Assert.Single(t.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "sample\\carol", "No Matching Groups Found", "1" }, new[] { row["USER"], row["GROUP"], row["USERPERMSNOMATCH"].ToString() });
@@ -49,7 +54,7 @@ namespace Belvovan.Tests
         public void ListStorageReportGivesEachListOfTheSite()
         {
             SPSite team = Team();
-            DataSet lists = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetListsStorage(team.ID.ToString(), "SITE", "", "", "en-US");
+            DataSet lists = Reports().GetListsStorage(team.ID.ToString(), "SITE", "", "", "en-US");
             // One row a list, under its own web (the subweb's list included), with its item count.
             Assert.Equal(new[] { "Team Site(/sites/team) Documents 2", "Team Site(/sites/team) Announcements 1", "Team Site(/sites/team) Tasks 2", "....Projects Project Issues 1" },
                 lists.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEB"] + " " + r["LIST"] + " " + r["ItemCount"]));
@@ -60,7 +65,7 @@ namespace Belvovan.Tests
         {
             SPSite team = Team();
             bool hasErrors;
-            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "", "", "", "",
+            DataSet rights = Reports().GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "", "", "", "",
                 false, false, false, "ANY", false, false, false, "", "", false, "", "", "", "", false, out hasErrors, false);
             Assert.False(hasErrors);
             Assert.Equal(new[] { "xcUserRights", "xcADTable", "PermittedUsersDS" }, rights.Tables.Cast<DataTable>().Select(t => t.TableName));
@@ -74,7 +79,7 @@ namespace Belvovan.Tests
         {
             SPSite team = Team();
             bool hasErrors;
-            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "@@@@", "", "", "",
+            DataSet rights = Reports().GetUserRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), "@@@@", "", "", "",
                 false, false, false, "ANY", false, false, true, "", "", false, "", "", "", "", false, out hasErrors, false);
             Assert.False(hasErrors);
             // Team site lists through the members group (Contribute), the Projects web's list through carol's own Full Control.
@@ -86,7 +91,7 @@ namespace Belvovan.Tests
         public void UserAndGroupRightsReportSetsTheUsersOwnRightsBesideTheGroupsRights()
         {
             SPSite team = Team();
-            DataSet rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserAndGroupRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), team.RootWeb.ID.ToString(), "", "", "",
+            DataSet rights = Reports().GetUserAndGroupRights("SAMPLE\\carol", false, "SITE", team.ID.ToString(), team.RootWeb.ID.ToString(), "", "", "",
                 false, false, false, "ANY", false, false, false, "", "", false, "", "", "", true, true, false);
             // Carol's own Full Control on the Projects web and its list; her group rights stand in the groups' table.
             Assert.Equal(new[] { "....Projects|WEB||+", "....Projects|LIST|Project Issues|+" },
@@ -98,7 +103,7 @@ namespace Belvovan.Tests
         public void SiteCollectionSummaryNamesTheOwnerAsPrimaryAdministrator()
         {
             SPSite team = Team();
-            DataSet summary = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteCollectionSummary("en-US", team.ID.ToString(), "SITE", "", false, false, false, 0, "", "", "");
+            DataSet summary = Reports().GetSiteCollectionSummary("en-US", team.ID.ToString(), "SITE", "", false, false, false, 0, "", "", "");
             DataRow row = Assert.Single(summary.Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { team.Url, "SAMPLE\\alice", Belvovan.CommonCore.xcAdminResources.AdminPrimary + " SAMPLE\\alice" }, new[] { row["SITEURL"], row["OWNER"], row["ADMINS"] });
         }
@@ -108,21 +113,20 @@ namespace Belvovan.Tests
         {
             SPSite team = Team();
             string site = team.ID.ToString(), from = DateTime.Today.AddDays(-30).ToShortDateString(), to = DateTime.Today.ToShortDateString();
-            Func<ReportManager> reports = () => new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin");
             bool hasErrors;
             // No blog, analytics, alert or web part on the sample farm: empty tables with the columns the reports filter on.
-            foreach (var r in new[] { Tuple.Create(reports().GetActivityByPost("SITE", site, "", "", "", out hasErrors, "", from, to), "POSTURL"),
-                Tuple.Create(reports().GetActivityByProfile("SITE", site, "", "", "", from, to, "Department", out hasErrors), "PROPERTYNAME"),
-                Tuple.Create(reports().GetSPAlerts(site, "SITE", "", "", "", "", "", "", "", "", "", ""), "AlertID"),
-                Tuple.Create(reports().GetWebParts(false, false, false, site, "SITE", "", "", ""), "Name") })
+            foreach (var r in new[] { Tuple.Create(Reports().GetActivityByPost("SITE", site, "", "", "", out hasErrors, "", from, to), "POSTURL"),
+                Tuple.Create(Reports().GetActivityByProfile("SITE", site, "", "", "", from, to, "Department", out hasErrors), "PROPERTYNAME"),
+                Tuple.Create(Reports().GetSPAlerts(site, "SITE", "", "", "", "", "", "", "", "", "", ""), "AlertID"),
+                Tuple.Create(Reports().GetWebParts(false, false, false, site, "SITE", "", "", ""), "Name") })
             {
                 Assert.Empty(r.Item1.Tables[0].Rows);
                 Assert.True(r.Item1.Tables[0].Columns.Contains(r.Item2), r.Item2);
             }
-            DataRow hits = Assert.Single(reports().GetSiteHits(false, site, "SITE", from, to, "", "").Tables[0].Rows.Cast<DataRow>());
+            DataRow hits = Assert.Single(Reports().GetSiteHits(false, site, "SITE", from, to, "", "").Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { team.Url, 0m }, new[] { hits["WEBURL"], hits["Hits"] });
-            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => reports().GetChangeLog(site, "SITE", from, to, "", "", "")).GetBaseException());
-            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => reports().GetFiles(site, team.RootWeb.ID.ToString(), "SITE", "", "100")).GetBaseException());
+            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetChangeLog(site, "SITE", from, to, "", "", "")).GetBaseException());
+            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetFiles(site, team.RootWeb.ID.ToString(), "SITE", "", "100")).GetBaseException());
         }
 
         [Fact]
