@@ -57,8 +57,8 @@ namespace Belvovan.Tests
     }
 
     /// <summary>030_CASetup: the form shows a service's XML settings and its OK writes the edited ones back
-    /// (an X display: DISPLAY, or an Xvfb this class starts). The service paths come from the service control manager, which
-    /// Mono lacks, so the test gives the form the path the load handler would have found.</summary>
+    /// (an X display: DISPLAY, or an Xvfb this class starts). The service paths come from the service control manager; the
+    /// test gives the form the path the load handler would have found.</summary>
     public class CASetupTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;

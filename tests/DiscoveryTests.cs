@@ -95,8 +95,8 @@ namespace Belvovan.Tests
     /// <summary>
     /// 007_DiscoverySetup: the setup form's load and save of DiscoveryService.xml and its
     /// connection checks. The form needs an X display: DISPLAY, or an Xvfb this class starts.
-    /// The form finds the file through the service's WMI path, which Mono lacks, so the tests
-    /// give the form the path and run the steps of its Load that follow.
+    /// The form finds the file through the service's WMI path; these tests give the form the path
+    /// and run the steps of its Load that follow.
     /// </summary>
     public class DiscoverySetupTests : IDisposable
     {

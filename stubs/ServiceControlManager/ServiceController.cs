@@ -1,10 +1,12 @@
 // Stand-in for System.ServiceProcess.ServiceController on Windows, where it reaches the service control manager
 // (Mono's has none). The services are those of the ServiceDatabase; each runs under mono-service, with its lock
-// file beside the program (PROGRAM.lock), which holds the service's process id while it runs. Start runs it under
-// mono-service; stop, pause and continue send the signals mono-service takes (TERM, USR1, USR2); a paused service
-// is marked by PROGRAM.paused. Errors are those of the control manager, with its error codes.
+// file beside the program (PROGRAM.lock), which holds the service's process id while it runs; mono-service takes
+// signals once the service's OnStart has returned, and the service counts as running from then on. Start runs it
+// under mono-service; stop, pause and continue send the signals mono-service takes (TERM, USR1, USR2); a paused
+// service is marked by PROGRAM.paused. Errors are those of the control manager, with its error codes.
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -15,6 +17,7 @@ namespace System.ServiceProcess
     public enum ServiceControllerStatus
     {
         Stopped = 1,
+        StartPending = 2,
         Running = 4,
         Paused = 7
     }
@@ -55,7 +58,9 @@ namespace System.ServiceProcess
 
         public void Refresh()
         {
-            Status = ProcessId() == 0 ? ServiceControllerStatus.Stopped
+            int pid = ProcessId();
+            Status = pid == 0 ? ServiceControllerStatus.Stopped
+                : !TakesSignals(pid) ? ServiceControllerStatus.StartPending
                 : File.Exists(program + ".paused") ? ServiceControllerStatus.Paused : ServiceControllerStatus.Running;
         }
 
@@ -116,16 +121,21 @@ namespace System.ServiceProcess
         private int ProcessId()
         {
             int pid;
-            if (!File.Exists(program + ".lock") || !int.TryParse(File.ReadAllText(program + ".lock").Trim(), out pid))
-                return 0;
+            string lockFile = program + ".lock";
+            return File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out pid) && Directory.Exists("/proc/" + pid) ? pid : 0;
+        }
+
+        /// <summary>Whether the process catches TERM (signal 15), as its /proc status's SigCgt mask shows.</summary>
+        private static bool TakesSignals(int pid)
+        {
             try
             {
-                using (Process.GetProcessById(pid))
-                    return pid;
+                string caught = File.ReadLines("/proc/" + pid + "/status").FirstOrDefault(line => line.StartsWith("SigCgt:"));
+                return caught != null && (ulong.Parse(caught.Substring(7).Trim(), NumberStyles.HexNumber) & (1UL << 14)) != 0;
             }
-            catch (ArgumentException)
+            catch (IOException)
             {
-                return 0;
+                return false;
             }
         }
     }
