@@ -101,19 +101,25 @@ namespace Belvovan.Tests
         [Fact]
         public void NoLicenceIsFoundAndActivationIsRefused()
         {
-            bool made = !Directory.Exists(Microsoft.Licensing.LicenseStorage.Folder);
-            Directory.CreateDirectory(Microsoft.Licensing.LicenseStorage.Folder);
+            // From the installer's folder, as a user runs them. Without the licence storage (XDG_DATA_HOME's
+            // here) checklicense starts the runtime configuration tool beside the installer, which creates
+            // none under Mono.
+            Directory.SetCurrentDirectory(SampleFarm.SourceFile("033_CodePlex/bin/Debug"));
+            string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
             try
             {
-                Assert.Equal(-1, Run("checklicense").ExitCode);
                 int exitCode = 0;
+                List<string> dialogs = Dialogs(() => exitCode = Run("checklicense").ExitCode);
+                Assert.Equal(-1, exitCode);
+                Assert.Equal(": The licence storage is not installed: " + Microsoft.Licensing.LicenseStorage.Folder, Assert.Single(dialogs));
+                Directory.CreateDirectory(Microsoft.Licensing.LicenseStorage.Folder);
                 Dialogs(() => exitCode = Run("activatelicense").ExitCode);
                 Assert.Equal(-1, exitCode);
             }
             finally
             {
-                if (made)
-                    Directory.Delete(Microsoft.Licensing.LicenseStorage.Folder, true);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
             }
         }
 
