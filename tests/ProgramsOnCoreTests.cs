@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -93,9 +92,23 @@ namespace Belvovan.Tests
         [Fact]
         public void WithoutArgumentsTheActivationWindowOpensElseAnErrorBox()
         {
-            Func<string[], List<string>> windows = args => Display.Windows(() => ProgramRun.Main("xcClient", "xcClient.Program", args));
-            Assert.Contains("ControlPoint Activation", windows(new string[0]));
-            Assert.Contains("xcClient Error: Invalid command : bogus", windows(new[] { "bogus" }));
+            // From xcClient's folder, as a user runs it. Without the licence storage (XDG_DATA_HOME's here) the
+            // licence checks start the runtime configuration tool beside xcClient, which creates none under Mono.
+            Directory.SetCurrentDirectory(SampleFarm.SourceFile("018_xcCLient/bin/Debug"));
+            string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            Func<string[], List<string>> windows = args => Display.Windows(() => ProgramRun.Main("xcClient", "xcClient.Program", args), "ABCD-1234", "Activate...", "Activate");
+            try
+            {
+                Assert.Equal(new[] { ": The licence storage is not installed: " + Microsoft.Licensing.LicenseStorage.Folder,
+                    "Belvovan ControlPoint ALL Activation: The licence server refused the activation of key 'ABCD-1234'.",
+                    "Belvovan ControlPoint ALL Activation", "ControlPoint Activation" }, windows(new string[0]).Distinct());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
+            }
+            Assert.Equal("xcClient Error: Invalid command : bogus", Assert.Single(windows(new[] { "bogus" })));
         }
 
         /// <summary>Gives what it threw, the settings list's connection string and RunningMode, the farm's site URL and whether the service account has a web application policy.</summary>
@@ -202,19 +215,33 @@ namespace Belvovan.Tests
             Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
         }
 
-        /// <summary>Runs action, closing each window it opens; gives their titles (": text" for a message box).</summary>
-        public static List<string> Windows(Action action)
+        /// <summary>
+        /// Runs action, answering the newest window it opens at each tick: text goes into its text boxes and the
+        /// next of clicks is pressed where the window has that button; else it is closed. Gives the titles of
+        /// those closed (": text" for a message box).
+        /// </summary>
+        public static List<string> Windows(Action action, string text = null, params string[] clicks)
         {
             var shown = new List<string>();
+            var next = new Queue<string>(clicks);
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form form in new ArrayList(Application.OpenForms))
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault();
+                if (form == null)
+                    return;
+                Button button = form.Controls.OfType<Button>().FirstOrDefault(b => next.Count > 0 && b.Text == next.Peek());
+                if (button != null)
                 {
-                    var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                    shown.Add(form.Text + (text == null ? "" : ": " + text.GetValue(form)));
-                    form.Close();
+                    next.Dequeue();
+                    foreach (TextBox box in form.Controls.OfType<TextBox>())
+                        box.Text = text;
+                    form.BeginInvoke((Action)button.PerformClick);
+                    return;
                 }
+                var message = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                shown.Add(form.Text + (message == null ? "" : ": " + message.GetValue(form)));
+                form.Close();
             };
             timer.Start();
             try
