@@ -1,7 +1,8 @@
 // Part of the SharePoint stand-in (no counterpart in the object model): evaluates the CAML of an
 // SPQuery on a list's items. Where: And, Or, Eq, Neq, Gt, Geq, Lt, Leq, Contains, BeginsWith, IsNull,
 // IsNotNull, In; Value types Text, Number, Integer, Counter, DateTime (with <Today/>), Boolean, Lookup
-// and User (name part, or id with LookupId="TRUE"). OrderBy on FieldRef Ascending; RowLimit.
+// and User (name part, or id with LookupId="TRUE"). OrderBy on FieldRef Ascending; RowLimit. A FieldRef's
+// Name is the column's internal name, display name or id.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,7 +49,10 @@ namespace Microsoft.SharePoint.Internal
         {
             string name = (string)fieldRef.Attribute("Name");
             SPField field = null;
-            if (name != null)
+            Guid id;
+            if (name != null && Guid.TryParse(name, out id))
+                field = list.Fields.FirstOrDefault(f => f.Id == id);
+            else if (name != null)
                 field = list.Fields.FirstOrDefault(f => string.Equals(f.InternalName, name, StringComparison.OrdinalIgnoreCase)) ?? list.Fields.GetFieldOrNull(name);
             else if (fieldRef.Attribute("ID") != null)
                 field = list.Fields.FirstOrDefault(f => f.Id == new Guid((string)fieldRef.Attribute("ID")));

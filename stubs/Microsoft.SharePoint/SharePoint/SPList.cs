@@ -42,6 +42,13 @@ namespace Microsoft.SharePoint
             fields.Create("Modified", "Modified", SPFieldType.DateTime).ReadOnlyField = true;
             fields.Create("Author", "Created By", SPFieldType.User).ReadOnlyField = true;
             fields.Create("Editor", "Modified By", SPFieldType.User).ReadOnlyField = true;
+            if (IsLibrary)
+            {
+                // A library's documents also carry their creator's and last modifier's login as text, and the user they are checked out to.
+                fields.Create("Created_x0020_By", "Document Created By", SPFieldType.Text).ReadOnlyField = true;
+                fields.Create("Modified_x0020_By", "Document Modified By", SPFieldType.Text).ReadOnlyField = true;
+                fields.Create("CheckoutUser", "Checked Out To", SPFieldType.User).ReadOnlyField = true;
+            }
             if (!IsLibrary) fields.Create("Attachments", "Attachments", SPFieldType.Attachments);
             SPView allItems = new SPView(this, "All Items");
             allItems.ViewFields.Add(IsLibrary ? "LinkFilename" : "LinkTitle");
@@ -55,6 +62,13 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get; private set; }
         public string Title { get; set; }
+
+        /// <summary>The list's title.</summary>
+        public override string ToString()
+        {
+            return Title;
+        }
+
         public string Description { get; set; }
         public SPListTemplateType BaseTemplate { get; private set; }
         public SPBaseType BaseType { get { return IsLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; } }

@@ -149,11 +149,13 @@ namespace Microsoft.SharePoint
                 id = list.NewItemId();
                 values["Created"] = DateTime.Now;
                 values["Author"] = userValue;
+                if (list.IsLibrary) values["Created_x0020_By"] = user == null ? null : user.LoginName;
             }
             if (stampEditor || isNew)
             {
                 values["Modified"] = DateTime.Now;
                 values["Editor"] = userValue;
+                if (list.IsLibrary) values["Modified_x0020_By"] = user == null ? null : user.LoginName;
             }
             list.Save(this);
             SPItemEventProperties after = new SPItemEventProperties(isNew ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated, list, this, id);
