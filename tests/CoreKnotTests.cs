@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Security.Principal;
+using System.Text;
 using System.Web;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations.Actions;
@@ -127,6 +129,43 @@ namespace Belvovan.Tests
             Assert.Equal(new object[] { team.Url, 0m }, new[] { hits["WEBURL"], hits["Hits"] });
             Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetChangeLog(site, "SITE", from, to, "", "", "")).GetBaseException());
             Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetFiles(site, team.RootWeb.ID.ToString(), "SITE", "", "100")).GetBaseException());
+        }
+
+        [Fact]
+        public void UserDocumentsReportGivesTheDocumentsTheUserCreatedOrChanged()
+        {
+            SPSite team = Team();
+            using (SampleFarm.Request(team.Url))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\carol"), new string[0]);
+                SPList docs = team.RootWeb.Lists["Documents"];
+                docs.RootFolder.Files.Add("Minutes.txt", Encoding.UTF8.GetBytes("Minutes."), true);
+                SPListItem welcome = docs.Items.Cast<SPListItem>().First(i => i.Name == "Welcome.txt");
+                welcome["Title"] = "Welcome";
+                welcome.Update();
+            }
+            DataSet docsOfCarol = Reports().GetUserDocuments("SAMPLE\\carol", "SITE", team.ID.ToString(), "", "", "", "", "");
+            // The created section first, then the changed one; the farm's own files were created by the farm account.
+            Assert.Equal(new[] { "Minutes.txt||Documents", "|Welcome.txt|Documents", "|Minutes.txt|Documents" },
+                docsOfCarol.Tables[0].Rows.Cast<DataRow>().Select(r => r["CREATEDDOCNAME"] + "|" + r["MODIFIEDDOCNAME"] + "|" + r["LISTNAME"]));
+        }
+
+        [Fact]
+        public void UserGroupsReportGivesTheUsersSharePointGroups()
+        {
+            SPSite team = Team();
+            DataRow row = Assert.Single(Reports().GetUserGroups("SAMPLE\\carol", "SITE", team.ID.ToString(), "", "", "", "", "").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "SAMPLE\\carol", "Team Site Members", "1" }, new[] { row["USER"], row["SPGROUP"], row["SHOWSP"] });
+        }
+
+        [Fact]
+        public void UserWorkflowReportGivesItsColumnsWithoutWorkflowsOrTasksOfTheUser()
+        {
+            SPSite team = Team();
+            DataTable t = Reports().GetUserWorkflowAndTasks("SAMPLE\\carol", "SITE", team.ID.ToString(), "", "", "", "", "").Tables[0];
+            // No workflow runs on the team site and no task is assigned to carol.
+            Assert.Empty(t.Rows);
+            Assert.True(new[] { "CREATEDWORKFLOW", "TASKSTATUS", "LISTNAME", "LISTGUID" }.All(t.Columns.Contains));
         }
 
         [Fact]
