@@ -366,7 +366,7 @@ namespace SqlServer
             foreach (var c in columns)
             {
                 w.Write(0);
-                w.Write((ushort)((c.Nullable ? 1 : 0) | (string.IsNullOrEmpty(c.BaseTable) || c.IsIdentity ? 0 : 0x04) | (c.IsIdentity ? 0x10 : 0)));
+                w.Write((ushort)((c.Nullable ? 1 : 0) | (string.IsNullOrEmpty(c.BaseTable) || c.IsIdentity ? 0 : 0x08) | (c.IsIdentity ? 0x10 : 0)));
                 w.TypeInfo(c.TypeName, c.Length, c.Precision, c.Scale, c.BaseTable);
                 w.BVarChar(c.Name);
             }
