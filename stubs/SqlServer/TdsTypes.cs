@@ -87,6 +87,7 @@ namespace SqlServer
                     Write(0);
                 }
                 else if (data == null) Write((ushort)0xFFFF);
+                else if (data.Length >= 0xFFFF) throw new SqlServerError(8152, "String or binary data would be truncated.");
                 else { Write((ushort)data.Length); Write(data); }
                 return;
             }

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using Belvovan.Datalayer;
+using SqlServer;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>The SQL Server stand-in on a free port with its own data folder, used through the product's data layer.</summary>
+    public class SqlServerTests
+    {
+        [Fact]
+        public void DataLayerStoresReadsBackRollsBackAndReportsDuplicateKeys()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sqlserver-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }),
+                new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("admin", "Data Source=127.0.0.1," + server.Port + ";User ID=sa;Password=pw");
+                db.ExecuteSQL("admin", "CREATE TABLE xcTest (ID uniqueidentifier PRIMARY KEY, Created datetime, Active bit, Note nvarchar(50), Body ntext)");
+                string insert = "INSERT INTO xcTest (ID, Created, Active, Note, Body) VALUES (@ID, @Created, @Active, @Note, @Body)";
+                Guid id = Guid.NewGuid();
+                var created = new DateTime(2024, 5, 6, 7, 8, 9);
+                Func<Guid, Dictionary<string, object>> row = g => new Dictionary<string, object>
+                    { { "@ID", g }, { "@Created", created }, { "@Active", true }, { "@Note", null }, { "@Body", new string('x', 10000) } };
+                Assert.Equal(1, db.ExecuteSQLWParams("admin", insert, row(id)));
+
+                db.BeginTransaction("admin");
+                db.ExecuteSQLWParams("admin", insert, row(Guid.NewGuid()));
+                db.RollbackTransaction("admin");
+
+                using (var r = db.GetDatareader("admin", "SELECT ID, Created, Active, Note, Body FROM xcTest"))
+                {
+                    Assert.True(r.Read());
+                    Assert.Equal(id, r.GetGuid(0));
+                    Assert.Equal(created, r.GetDateTime(1));
+                    Assert.True(r.GetBoolean(2));
+                    Assert.True(r.IsDBNull(3));
+                    Assert.Equal(new string('x', 10000), r.GetString(4));
+                    Assert.False(r.Read());
+                }
+                Assert.Equal(2627, Assert.Throws<SqlException>(() => db.ExecuteSQLWParams("admin", insert, row(id))).Number);
+            }
+            finally
+            {
+                db.CloseAll();
+                server.Stop();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
