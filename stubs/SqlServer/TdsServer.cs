@@ -332,7 +332,8 @@ namespace SqlServer
         /// <summary>COLMETADATA, browse-mode TABNAME/COLINFO when asked, and the rows.</summary>
         static void WriteResultSet(TdsWriter w, ResultSet rs, bool browse)
         {
-            WriteColumns(w, rs.Columns);
+            bool[] nullable = rs.Columns.Select((c, i) => c.Nullable || rs.Rows.Any(row => row[i] == null)).ToArray();
+            WriteColumns(w, rs.Columns, nullable);
             if (browse)
             {
                 var tables = rs.Columns.Where(c => !string.IsNullOrEmpty(c.BaseTable)).Select(c => c.BaseTable).Distinct().ToList();
@@ -355,18 +356,19 @@ namespace SqlServer
             {
                 w.Write((byte)0xD1);
                 for (int i = 0; i < rs.Columns.Count; i++)
-                    w.Value(rs.Columns[i].TypeName, rs.Columns[i].Length, rs.Columns[i].Scale, row[i]);
+                    w.Value(rs.Columns[i].TypeName, rs.Columns[i].Length, rs.Columns[i].Scale, row[i], nullable[i]);
             }
         }
 
-        static void WriteColumns(TdsWriter w, List<ColumnInfo> columns)
+        static void WriteColumns(TdsWriter w, List<ColumnInfo> columns, bool[] nullable)
         {
             w.Write((byte)0x81);
             w.Write((ushort)columns.Count);
-            foreach (var c in columns)
+            for (int i = 0; i < columns.Count; i++)
             {
+                var c = columns[i];
                 w.Write(0);
-                w.Write((ushort)((c.Nullable ? 1 : 0) | (string.IsNullOrEmpty(c.BaseTable) || c.IsIdentity ? 0 : 0x08) | (c.IsIdentity ? 0x10 : 0)));
+                w.Write((ushort)((nullable[i] ? 1 : 0) | (string.IsNullOrEmpty(c.BaseTable) || c.IsIdentity ? 0 : 0x08) | (c.IsIdentity ? 0x10 : 0)));
                 w.TypeInfo(c.TypeName, c.Length, c.Precision, c.Scale, c.BaseTable);
                 w.BVarChar(c.Name);
             }
@@ -387,7 +389,7 @@ namespace SqlServer
                     r.BaseStream.Position--;
                     string pname = r.BVarChar();
                     byte status = r.ReadByte();
-                    ColumnInfo type = r.TypeInfo(false);
+                    ColumnInfo type = r.TypeInfo(false, out _);
                     parameters.Add(new Parameter
                     {
                         Name = pname, TypeName = type.TypeName, Length = type.Length, Precision = type.Precision, Scale = type.Scale,
@@ -451,7 +453,7 @@ namespace SqlServer
                 trancount.Rows.Add(new object[] { session.InTransaction ? 1 : 0 });
                 WriteResultSet(w, trancount, false);
                 Done(w, 0xFD, DoneMore | DoneCount, CmdSelect, 1);
-                WriteColumns(w, columns);
+                WriteColumns(w, columns, columns.Select(c => c.Nullable).ToArray());
                 Done(w, 0xFD, DoneMore, CmdSelect, 0);
                 var collations = new ResultSet();
                 foreach (var n in new[] { "colid", "name", "tds_collation", "collation_name" })
@@ -470,6 +472,7 @@ namespace SqlServer
         void Bulk(TdsReader r, TdsWriter w)
         {
             var columns = new List<ColumnInfo>();
+            var fixedSizes = new List<int>();
             var rows = new List<object[]>();
             try
             {
@@ -479,13 +482,14 @@ namespace SqlServer
                 {
                     r.ReadInt32();
                     ushort flags = r.ReadUInt16();
-                    ColumnInfo c = r.TypeInfo(true);
+                    ColumnInfo c = r.TypeInfo(true, out int fixedSize);
                     c.Nullable = (flags & 1) != 0;
                     c.Name = r.BVarChar();
                     columns.Add(c);
+                    fixedSizes.Add(fixedSize);
                 }
                 while (r.ReadByte() == 0xD1)
-                    rows.Add(columns.Select(c => r.Value(c, true)).ToArray());
+                    rows.Add(columns.Select((c, i) => r.Value(c, true, fixedSizes[i])).ToArray());
                 int n = session.BulkInsert(bulkTable, columns, rows);
                 Done(w, 0xFD, DoneCount, CmdInsert, n);
             }

@@ -70,8 +70,9 @@ namespace SqlServer
             }
         }
 
-        /// <summary>A value in the form its TYPE_INFO announced (ROW and RETURNVALUE).</summary>
-        public void Value(string typeName, int length, byte scale, object v)
+        /// <summary>A value in the form its TYPE_INFO announced (ROW and RETURNVALUE). The client reads the fixed-length
+        /// types of a column not marked nullable without a length byte.</summary>
+        public void Value(string typeName, int length, byte scale, object v, bool nullable = true)
         {
             bool isNull = v == null || v is DBNull;
             string t = Norm(typeName);
@@ -100,13 +101,14 @@ namespace SqlServer
             }
             if (isNull) { Write((byte)0); return; }
             var ic = System.Globalization.CultureInfo.InvariantCulture;
+            void Len(byte n) { if (nullable) Write(n); }
             switch (t)
             {
-                case "int": Write((byte)4); Write(Convert.ToInt32(v, ic)); break;
-                case "bigint": Write((byte)8); Write(Convert.ToInt64(v, ic)); break;
-                case "smallint": Write((byte)2); Write(Convert.ToInt16(v, ic)); break;
-                case "tinyint": Write((byte)1); Write(Convert.ToByte(v, ic)); break;
-                case "bit": Write((byte)1); Write((byte)(Convert.ToBoolean(v is string s0 && s0.Length == 1 ? (object)(s0 != "0") : v, ic) ? 1 : 0)); break;
+                case "int": Len(4); Write(Convert.ToInt32(v, ic)); break;
+                case "bigint": Len(8); Write(Convert.ToInt64(v, ic)); break;
+                case "smallint": Len(2); Write(Convert.ToInt16(v, ic)); break;
+                case "tinyint": Len(1); Write(Convert.ToByte(v, ic)); break;
+                case "bit": Len(1); Write((byte)(Convert.ToBoolean(v is string s0 && s0.Length == 1 ? (object)(s0 != "0") : v, ic) ? 1 : 0)); break;
                 case "uniqueidentifier":
                     Write((byte)16);
                     Write((v is Guid g ? g : v is byte[] gb ? new Guid(gb) : new Guid(Convert.ToString(v))).ToByteArray()); break;
@@ -115,12 +117,12 @@ namespace SqlServer
                     int days = (dt.Date - new DateTime(1900, 1, 1)).Days;
                     long ticks = (long)Math.Round(dt.TimeOfDay.Ticks * 300m / TimeSpan.TicksPerSecond);
                     if (ticks >= 300L * 86400) { days++; ticks = 0; }
-                    Write((byte)8); Write(days); Write((uint)ticks); break;
-                case "float": Write((byte)8); Write(Convert.ToDouble(v, ic)); break;
-                case "real": Write((byte)4); Write(Convert.ToSingle(v, ic)); break;
+                    Len(8); Write(days); Write((uint)ticks); break;
+                case "float": Len(8); Write(Convert.ToDouble(v, ic)); break;
+                case "real": Len(4); Write(Convert.ToSingle(v, ic)); break;
                 case "money":
                     long m = (long)decimal.Round(Convert.ToDecimal(v, ic) * 10000m);
-                    Write((byte)8); Write((int)(m >> 32)); Write((uint)m); break;
+                    Len(8); Write((int)(m >> 32)); Write((uint)m); break;
                 case "decimal":
                 case "numeric":
                     decimal dec = decimal.Round(Convert.ToDecimal(v, ic), scale);
@@ -155,13 +157,24 @@ namespace SqlServer
         public string UsVarChar() => Encoding.Unicode.GetString(ReadBytes(ReadUInt16() * 2));
 
         /// <summary>Reads TYPE_INFO into a column description; Length is in characters for the character types.
-        /// bulk: text/ntext/image carry a one-part table name (bulk load) instead of none (RPC).</summary>
-        public ColumnInfo TypeInfo(bool bulk)
+        /// bulk: text/ntext/image carry a one-part table name (bulk load) instead of none (RPC); fixedSize is the size of
+        /// a fixed-length type (bulk load of a column not null), whose values have no length byte.</summary>
+        public ColumnInfo TypeInfo(bool bulk, out int fixedSize)
         {
             var c = new ColumnInfo();
             byte type = ReadByte();
+            fixedSize = 0;
             switch (type)
             {
+                case 0x30: fixedSize = 1; c.TypeName = "tinyint"; break;
+                case 0x34: fixedSize = 2; c.TypeName = "smallint"; break;
+                case 0x38: fixedSize = 4; c.TypeName = "int"; break;
+                case 0x7F: fixedSize = 8; c.TypeName = "bigint"; break;
+                case 0x32: fixedSize = 1; c.TypeName = "bit"; break;
+                case 0x3E: fixedSize = 8; c.TypeName = "float"; break;
+                case 0x3B: fixedSize = 4; c.TypeName = "real"; break;
+                case 0x3D: fixedSize = 8; c.TypeName = "datetime"; break;
+                case 0x3C: fixedSize = 8; c.TypeName = "money"; break;
                 case 0x26:
                     c.Length = ReadByte();
                     c.TypeName = c.Length == 1 ? "tinyint" : c.Length == 2 ? "smallint" : c.Length == 8 ? "bigint" : "int"; break;
@@ -198,7 +211,7 @@ namespace SqlServer
 
         /// <summary>Reads a value of a type read by TypeInfo. bulk: text/ntext/image come with a text pointer (ROW form)
         /// instead of a four-byte length (RPC form).</summary>
-        public object Value(ColumnInfo c, bool bulk)
+        public object Value(ColumnInfo c, bool bulk, int fixedSize = 0)
         {
             switch (c.TypeName)
             {
@@ -223,7 +236,7 @@ namespace SqlServer
                         return Decode(c.TypeName, ReadBytes(len));
                     }
             }
-            int size = ReadByte();
+            int size = fixedSize > 0 ? fixedSize : ReadByte();
             if (size == 0) return null;
             byte[] b = ReadBytes(size);
             switch (c.TypeName)
@@ -263,7 +276,8 @@ namespace SqlServer
         {
             if (data == null) return null;
             if (typeName == "varbinary" || typeName == "binary" || typeName == "image") return data;
-            return (typeName[0] == 'n' || typeName == "xml" ? Encoding.Unicode : TdsWriter.Ansi).GetString(data);
+            if (typeName == "xml") return Encoding.Unicode.GetString(data).TrimStart('\uFEFF'); // the client sends XML with a byte-order mark
+            return (typeName[0] == 'n' ? Encoding.Unicode : TdsWriter.Ansi).GetString(data);
         }
     }
 }
