@@ -1,0 +1,1106 @@
+// SQL Server stand-in: one login's connection. Runs T-SQL batches and procedures statement by statement on the
+// SQLite file of its current database (master attached for sysdatabases and the logins).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Mono.Data.Sqlite;
+
+namespace SqlServer
+{
+    public partial class Session : IDisposable
+    {
+        internal const string Version = "Microsoft SQL Server 2012 - 11.0.2100.60 (SQLite stand-in)";
+        static int lastId = 50;
+
+        class Variable
+        {
+            public string Type;
+            public object Value;
+        }
+
+        class BatchAbort : Exception
+        {
+        }
+
+        enum Flow { Next, Break, Continue, Return }
+
+        readonly Engine engine;
+        internal readonly string LoginName;
+        internal readonly int Id = System.Threading.Interlocked.Increment(ref lastId);
+        SqliteConnection connection;
+        string database;
+        Dictionary<string, Variable> variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+        HashSet<string> tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        BatchResult result;
+        int? returnStatus;
+        bool noCount;
+        volatile bool cancelled;
+
+        internal object Identity;
+        internal long RowCount;
+        internal int LastError;
+        internal int TranCount;
+
+        internal Session(Engine engine, string login)
+        {
+            this.engine = engine;
+            LoginName = login;
+        }
+
+        public string Database
+        {
+            get { return database; }
+        }
+
+        public bool FmtOnly { get; private set; }
+
+        public bool NoBrowseTable { get; private set; }
+
+        public bool InTransaction
+        {
+            get { return TranCount > 0; }
+        }
+
+        internal string UserName
+        {
+            get { return IsSysAdmin ? "dbo" : (string)Scalar("SELECT name FROM sqlsrv_users WHERE login = @p0", LoginName) ?? "guest"; }
+        }
+
+        /// <summary>Runs a batch; parameters (sp_executesql's) are its variables, output ones come back in Value.</summary>
+        public BatchResult Execute(string sql, IList<Parameter> parameters)
+        {
+            BatchResult batch = result = new BatchResult();
+            cancelled = false;
+            Dictionary<string, Variable> saved = variables;
+            HashSet<string> savedTables = tableVariables;
+            variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+            tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            try
+            {
+                foreach (Parameter parameter in parameters ?? new Parameter[0])
+                {
+                    variables[parameter.Name] = new Variable { Type = TypeOf(parameter), Value = ToStorage(parameter.Value) };
+                }
+                RunList(new Parser(Lexer.Tokenize(sql)).ParseBatch());
+            }
+            catch (SqlServerError e)
+            {
+                Fail(e);
+            }
+            catch (BatchAbort)
+            {
+            }
+            finally
+            {
+                foreach (Parameter parameter in parameters ?? new Parameter[0])
+                {
+                    if (parameter.IsOutput)
+                    {
+                        parameter.Value = FromStorage(variables[parameter.Name].Type, variables[parameter.Name].Value);
+                    }
+                }
+                DropTableVariables();
+                variables = saved;
+                tableVariables = savedTables;
+            }
+            return batch;
+        }
+
+        /// <summary>Runs a stored procedure or a system one; outputs come back in Value, the status in ReturnStatus.</summary>
+        public BatchResult ExecuteProcedure(string name, IList<Parameter> parameters)
+        {
+            BatchResult batch = result = new BatchResult();
+            cancelled = false;
+            try
+            {
+                batch.ReturnStatus = CallProcedure(name, parameters ?? new List<Parameter>());
+            }
+            catch (SqlServerError e)
+            {
+                Fail(e);
+            }
+            catch (BatchAbort)
+            {
+            }
+            return batch;
+        }
+
+        public void BeginTransaction()
+        {
+            if (TranCount == 0)
+            {
+                Engine.Run(connection, "BEGIN");
+            }
+            TranCount++;
+        }
+
+        public void Commit()
+        {
+            if (TranCount == 0)
+            {
+                throw new SqlServerError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+            }
+            if (--TranCount == 0)
+            {
+                Engine.Run(connection, "COMMIT");
+            }
+        }
+
+        public void Rollback()
+        {
+            if (TranCount == 0)
+            {
+                throw new SqlServerError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+            }
+            TranCount = 0;
+            Engine.Run(connection, "ROLLBACK");
+        }
+
+        public void Cancel()
+        {
+            cancelled = true;
+        }
+
+        public void Dispose()
+        {
+            if (connection != null)
+            {
+                connection.Dispose();
+                connection = null;
+            }
+        }
+
+        /// <summary>The columns of a table as SQL Server describes them (SqlBulkCopy's metadata).</summary>
+        public List<ColumnInfo> DescribeTable(string table)
+        {
+            List<Token> tokens = Lexer.Tokenize(table);
+            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + name + " LIMIT 0", new object[0]))
+            {
+                return Read(command, null, true).Columns;
+            }
+        }
+
+        /// <summary>Inserts the rows (values in the columns' order) into the table, all or none.</summary>
+        public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
+        {
+            List<Token> tokens = Lexer.Tokenize(table);
+            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
+                + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
+            bool own = TranCount == 0;
+            if (own) Engine.Run(connection, "BEGIN");
+            try
+            {
+                foreach (object[] row in rows)
+                {
+                    Engine.Run(connection, sql, row.Select(ToStorage).ToArray());
+                }
+                if (own) Engine.Run(connection, "COMMIT");
+            }
+            catch (SqliteException e)
+            {
+                if (own) Engine.Run(connection, "ROLLBACK");
+                throw Map(e);
+            }
+            return rows.Count;
+        }
+
+        // ---- databases -------------------------------------------------------------------------------------
+
+        internal void Use(string name, bool login)
+        {
+            string found = engine.DatabaseName(name);
+            if (found == null)
+            {
+                throw new SqlServerError(911, "Database '" + name + "' does not exist. Make sure that the name is entered correctly.");
+            }
+            if (TranCount > 0)
+            {
+                throw new SqlServerError(3902, "USE of another database is not possible inside a transaction here.");
+            }
+            SqliteConnection opened = Engine.Open(engine.FileOf(found));
+            try
+            {
+                if (!found.Equals("master", StringComparison.OrdinalIgnoreCase))
+                {
+                    Engine.Run(opened, "ATTACH DATABASE @p0 AS master", engine.FileOf("master"));
+                }
+                Engine.Run(opened, @"CREATE TABLE IF NOT EXISTS sqlsrv_procs (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, text ntext);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE, isrole bit);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
+                    CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, state char(1), PRIMARY KEY (permission, object, grantee));
+                    CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
+                    CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
+                        FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
+                        UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
+                    CREATE TEMP VIEW ""sys.objects"" AS SELECT name, id AS object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, 1 AS schema_id FROM sysobjects;
+                    CREATE TEMP VIEW ""sys.tables"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'U';
+                    CREATE TEMP VIEW ""sys.procedures"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'P';
+                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.TABLES"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME,
+                        CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sysobjects WHERE type IN ('U', 'V');
+                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, c.name AS COLUMN_NAME,
+                        c.cid + 1 AS ORDINAL_POSITION, CASE WHEN c.""notnull"" = 1 OR c.type LIKE '% identity%' THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
+                        rtrim(substr(c.type, 1, CASE WHEN instr(c.type, '(') > 0 THEN instr(c.type, '(') - 1 WHEN instr(c.type, ' ') > 0 THEN instr(c.type, ' ') - 1 ELSE length(c.type) END)) AS DATA_TYPE
+                        FROM sysobjects o, pragma_table_info(o.name) c WHERE o.type IN ('U', 'V');".Replace("@p1", Translator.Quote(found)));
+            }
+            catch
+            {
+                opened.Dispose();
+                throw;
+            }
+            if (!login && connection != null)
+            {
+                connection.Dispose();
+            }
+            connection = opened;
+            database = found;
+        }
+
+        internal object Scalar(string sql, params object[] values)
+        {
+            return Engine.Scalar(connection, sql, values);
+        }
+
+        string MasterTable(string table)
+        {
+            return database.Equals("master", StringComparison.OrdinalIgnoreCase) ? table : "master." + table;
+        }
+
+        static readonly HashSet<string> MasterObjects = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "sysdatabases", "syslogins", "sys.databases", "sys.server_principals", "sqlsrv_server_role_members"
+        };
+
+        /// <summary>The SQLite name of a table or view, with the schema of database db when that is not the current one.</summary>
+        internal string Qualify(string name, string db = null)
+        {
+            if (MasterObjects.Contains(name) && (db == null || db.Equals("master", StringComparison.OrdinalIgnoreCase)))
+            {
+                return MasterTable(Translator.QuoteName(name));
+            }
+            if (db == null || db.Equals(database, StringComparison.OrdinalIgnoreCase) || db.Equals("tempdb", StringComparison.OrdinalIgnoreCase))
+            {
+                return Translator.QuoteName(name);
+            }
+            string found = engine.DatabaseName(db);
+            if (found == null)
+            {
+                throw new SqlServerError(208, "Invalid object name '" + db + ".dbo." + name + "'.");
+            }
+            string schema = "db_" + found.ToLowerInvariant();
+            if (Scalar("SELECT 1 FROM pragma_database_list WHERE name = @p0", schema) == null)
+            {
+                if (TranCount > 0)
+                {
+                    throw new SqlServerError(3902, "Database '" + found + "' can't be reached inside a transaction here.");
+                }
+                Engine.Run(connection, "ATTACH DATABASE @p0 AS " + schema, engine.FileOf(found));
+            }
+            return schema + "." + Translator.QuoteName(name);
+        }
+
+        internal string DatabaseNameOf(object id)
+        {
+            return (string)engine.MasterScalar("SELECT name FROM sysdatabases WHERE dbid = @p0", id);
+        }
+
+        internal object DatabaseId(string name)
+        {
+            return engine.MasterScalar("SELECT dbid FROM sysdatabases WHERE name = @p0", name);
+        }
+
+        internal object ObjectId(string name)
+        {
+            List<Token> tokens = Lexer.Tokenize(name);
+            string table = tokens.Last().Text;
+            string schema = table.StartsWith("#") ? "temp" : "main";
+            if (tokens.Count > 2 && tokens[0].IsName && tokens[1].IsSymbol(".") && (tokens.Count > 3 && tokens[2].IsSymbol(".")) && !tokens[0].Text.Equals("tempdb", StringComparison.OrdinalIgnoreCase)
+                && !tokens[0].Text.Equals(database, StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+            return Scalar("SELECT rowid FROM " + schema + ".sqlite_master WHERE name = @p0 AND type IN ('table', 'view') UNION ALL SELECT rowid + 1000000 FROM sqlsrv_procs WHERE name = @p0", table);
+        }
+
+        internal object IsServerRoleMember(string role, string login)
+        {
+            if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase) || engine.MasterScalar("SELECT 1 FROM syslogins WHERE name = @p0", login) == null)
+            {
+                return null;
+            }
+            return role.Equals("public", StringComparison.OrdinalIgnoreCase)
+                || engine.MasterScalar("SELECT 1 FROM sqlsrv_server_role_members WHERE role = @p0 AND member = @p1", role, login) != null ? 1L : 0L;
+        }
+
+        internal object IsMember(string role)
+        {
+            if (IsSysAdmin)
+            {
+                return 1L;
+            }
+            string user = UserName;
+            return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null ? 1L : 0L;
+        }
+
+        bool IsSysAdmin
+        {
+            get { return 1L.Equals(IsServerRoleMember("sysadmin", LoginName)); }
+        }
+
+        internal object IdentCurrent(string table)
+        {
+            return Scalar("SELECT last FROM main.sqlsrv_identity WHERE tbl = @p0", table.Split('.').Last().Trim('[', ']'));
+        }
+
+        // ---- variables ---------------------------------------------------------------------------------------
+
+        internal bool IsTableVariable(string name)
+        {
+            return tableVariables.Contains(name);
+        }
+
+        internal object GetVariable(string name)
+        {
+            Variable variable;
+            if (!variables.TryGetValue(name, out variable))
+            {
+                throw new SqlServerError(137, "Must declare the scalar variable \"" + name + "\".", 15);
+            }
+            return variable.Value;
+        }
+
+        internal string VariableType(string name)
+        {
+            Variable variable;
+            return variables.TryGetValue(name, out variable) ? variable.Type : null;
+        }
+
+        void SetVariable(string name, object value)
+        {
+            Variable variable;
+            if (!variables.TryGetValue(name, out variable))
+            {
+                throw new SqlServerError(137, "Must declare the scalar variable \"" + name + "\".", 15);
+            }
+            variable.Value = variable.Type == null || value == null ? value : SqlFunctions.Convert_(variable.Type, value, null);
+        }
+
+        static string TypeOf(Parameter parameter)
+        {
+            string type = (parameter.TypeName ?? "").ToLowerInvariant();
+            if (type == "decimal" || type == "numeric")
+            {
+                return type + "(" + parameter.Precision + "," + parameter.Scale + ")";
+            }
+            return type.Length == 0 ? null : type;
+        }
+
+        /// <summary>A value as SQLite keeps it: guids as upper-case text, datetimes as sortable text, bits as 0/1.</summary>
+        internal static object ToStorage(object value)
+        {
+            if (value == null || value is DBNull) return null;
+            if (value is Guid) return value.ToString().ToUpperInvariant();
+            if (value is DateTime) return SqlFunctions.Format((DateTime)value);
+            if (value is bool) return (bool)value ? 1L : 0L;
+            if (value is int || value is short || value is byte || value is long) return Convert.ToInt64(value);
+            if (value is decimal) return decimal.Truncate((decimal)value) == (decimal)value && Math.Abs((decimal)value) < long.MaxValue ? (object)(long)(decimal)value : (double)(decimal)value;
+            if (value is float) return (double)(float)value;
+            return value;
+        }
+
+        /// <summary>A stored value as the T-SQL type's CLR value.</summary>
+        internal static object FromStorage(string type, object value)
+        {
+            if (value == null || value is DBNull) return null;
+            string name = (type ?? "").Split('(', ' ')[0].ToLowerInvariant();
+            try
+            {
+                switch (name)
+                {
+                    case "int": return Convert.ToInt32(value is string ? SqlFunctions.Convert_("int", value, null) : value);
+                    case "bigint": return Convert.ToInt64(value is string ? SqlFunctions.Convert_("bigint", value, null) : value);
+                    case "smallint": return Convert.ToInt16(value);
+                    case "tinyint": return Convert.ToByte(value);
+                    case "bit": return value is bool ? value : value is string ? ((string)value == "1" || ((string)value).Equals("true", StringComparison.OrdinalIgnoreCase)) : (object)(Convert.ToInt64(value) != 0);
+                    case "float": return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                    case "real": return Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    case "decimal": case "numeric": case "money": case "smallmoney": return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                    case "uniqueidentifier": return value is Guid ? value : value is byte[] ? new Guid((byte[])value) : (object)new Guid(Convert.ToString(value));
+                    case "datetime": case "smalldatetime": case "date": case "datetime2":
+                        {
+                            DateTime? date = SqlFunctions.ToDate(value);
+                            if (date == null) throw new SqlServerError(241, "Conversion failed when converting date and/or time from character string.");
+                            return date.Value;
+                        }
+                    case "varbinary": case "binary": case "image": case "timestamp":
+                        return value is byte[] ? value : System.Text.Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
+                    default:
+                        if (value is DateTime) return SqlFunctions.Format((DateTime)value);
+                        if (value is Guid) return value.ToString().ToUpperInvariant();
+                        if (value is double) return ((double)value).ToString("R", CultureInfo.InvariantCulture);
+                        return value is byte[] ? (object)System.Text.Encoding.Unicode.GetString((byte[])value) : Convert.ToString(value, CultureInfo.InvariantCulture);
+                }
+            }
+            catch (FormatException)
+            {
+                throw new SqlServerError(245, "Conversion failed when converting the value '" + value + "' to data type " + name + ".");
+            }
+        }
+
+        void DropTableVariables()
+        {
+            foreach (string table in tableVariables)
+            {
+                Engine.Run(connection, "DROP TABLE IF EXISTS temp." + Translator.QuoteName(table));
+            }
+        }
+
+        // ---- running statements ------------------------------------------------------------------------------
+
+        void Fail(SqlServerError error)
+        {
+            LastError = error.Number;
+            result.Statements.Add(new StatementResult { Error = error });
+        }
+
+        Flow RunList(List<Statement> statements)
+        {
+            foreach (Statement statement in statements)
+            {
+                Flow flow = Run(statement);
+                if (flow != Flow.Next)
+                {
+                    return flow;
+                }
+            }
+            return Flow.Next;
+        }
+
+        Flow Run(Statement statement)
+        {
+            if (cancelled)
+            {
+                throw new BatchAbort();
+            }
+            switch (statement.Kind)
+            {
+                case "BLOCK":
+                    return RunList(statement.Body);
+                case "IF":
+                    if (Condition(statement.Tokens))
+                    {
+                        return Run(statement.Then);
+                    }
+                    return statement.Else != null ? Run(statement.Else) : Flow.Next;
+                case "WHILE":
+                    while (Condition(statement.Tokens))
+                    {
+                        Flow flow = Run(statement.Then);
+                        if (flow == Flow.Break) break;
+                        if (flow == Flow.Return) return flow;
+                        if (cancelled) throw new BatchAbort();
+                    }
+                    return Flow.Next;
+            }
+            try
+            {
+                LastError = 0;
+                return RunSimple(statement.Tokens);
+            }
+            catch (SqliteException e)
+            {
+                return Failed(Map(e));
+            }
+            catch (SqlServerError e)
+            {
+                return Failed(e);
+            }
+        }
+
+        Flow Failed(SqlServerError error)
+        {
+            Fail(error);
+            switch (error.Number)
+            {
+                case 102: case 156: case 137: case 207: case 208: case 195: case 174: case 155: case 243: case 245: case 241: case 8169: case 2812: case 8114:
+                    throw new BatchAbort();
+            }
+            return Flow.Next;
+        }
+
+        bool Condition(List<Token> tokens)
+        {
+            Translator translator = new Translator(this, tokens);
+            object value = Evaluate("SELECT CASE WHEN " + translator.Range(0, tokens.Count) + " THEN 1 ELSE 0 END", translator.Values);
+            return Convert.ToInt64(value) == 1;
+        }
+
+        object Evaluate(string sql, Dictionary<string, object> values)
+        {
+            using (SqliteCommand command = Prepare(sql, values))
+            {
+                object value = command.ExecuteScalar();
+                CheckFunctions();
+                return value is DBNull ? null : value;
+            }
+        }
+
+        /// <summary>The value of the expression tokens[from, to).</summary>
+        object Evaluate(List<Token> tokens, int from, int to)
+        {
+            Translator translator = new Translator(this, tokens);
+            return Evaluate("SELECT " + translator.Range(from, to), translator.Values);
+        }
+
+        SqliteCommand Prepare(string sql, Dictionary<string, object> values)
+        {
+            SqliteCommand command = connection.CreateCommand();
+            command.CommandText = sql;
+            foreach (KeyValuePair<string, object> value in values)
+            {
+                command.Parameters.AddWithValue(value.Key, ToStorage(value.Value) ?? DBNull.Value);
+            }
+            SqlFunctions.PendingError = null;
+            return command;
+        }
+
+        static void CheckFunctions()
+        {
+            SqlServerError error = SqlFunctions.PendingError;
+            SqlFunctions.PendingError = null;
+            if (error != null)
+            {
+                throw error;
+            }
+        }
+
+        /// <summary>SQLite's error as the SQL Server error a caller expects.</summary>
+        SqlServerError Map(SqliteException e)
+        {
+            if (SqlFunctions.PendingError != null)
+            {
+                SqlServerError pending = SqlFunctions.PendingError;
+                SqlFunctions.PendingError = null;
+                return pending;
+            }
+            string message = e.Message;
+            Func<string, string> after = marker => message.Substring(message.IndexOf(marker) + marker.Length).Split('\r', '\n')[0].Trim();
+            if (message.Contains("no such table: "))
+            {
+                return new SqlServerError(208, "Invalid object name '" + after("no such table: ").Replace("main.", "").Replace("temp.", "") + "'.");
+            }
+            if (message.Contains("no such column: "))
+            {
+                return new SqlServerError(207, "Invalid column name '" + after("no such column: ").Split('.').Last() + "'.");
+            }
+            if (message.Contains("UNIQUE constraint failed: "))
+            {
+                string[] columns = after("UNIQUE constraint failed: ").Split(',');
+                string table = columns[0].Trim().Split('.')[0];
+                return new SqlServerError(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint on (" + string.Join(", ", columns.Select(c => c.Trim().Split('.').Last()))
+                    + "). Cannot insert duplicate key in object 'dbo." + table + "'.", 14);
+            }
+            if (message.Contains("NOT NULL constraint failed: "))
+            {
+                string[] column = after("NOT NULL constraint failed: ").Split('.');
+                return new SqlServerError(515, "Cannot insert the value NULL into column '" + column.Last() + "', table '" + database + ".dbo." + column[0]
+                    + "'; column does not allow nulls. INSERT fails.");
+            }
+            if (message.Contains("already exists"))
+            {
+                string name = message.Contains("\"") ? message.Split('"')[1] : after("table ").Split(' ')[0];
+                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "") + "' in the database.");
+            }
+            if (message.Contains("no such function: "))
+            {
+                return new SqlServerError(195, "'" + after("no such function: ") + "' is not a recognized built-in function name.", 15);
+            }
+            if (message.Contains("syntax error"))
+            {
+                return new SqlServerError(102, "Incorrect syntax: " + message.Replace("\r\n", " ").Replace("\n", " "), 15);
+            }
+            if (message.Contains("locked") || message.Contains("busy"))
+            {
+                return new SqlServerError(1222, "Lock request time out period exceeded. " + message);
+            }
+            if (message.Contains("FOREIGN KEY"))
+            {
+                return new SqlServerError(547, "The statement conflicted with a FOREIGN KEY constraint.");
+            }
+            if (message.Contains("CHECK constraint failed"))
+            {
+                return new SqlServerError(547, "The statement conflicted with the CHECK constraint.");
+            }
+            return new SqlServerError(50000, message.Replace("\r\n", " ").Replace("\n", " "));
+        }
+
+        void Add(StatementResult statement)
+        {
+            result.Statements.Add(statement);
+        }
+
+        void Count(long rows)
+        {
+            RowCount = rows;
+            if (!noCount)
+            {
+                Add(new StatementResult { RowCount = (int)rows });
+            }
+        }
+
+        Flow RunSimple(List<Token> tokens)
+        {
+            Token head = tokens[0];
+            switch (head.Text.ToUpperInvariant())
+            {
+                case "SELECT": Select(tokens); return Flow.Next;
+                case "INSERT": case "UPDATE": case "DELETE": case "TRUNCATE": Change(tokens); return Flow.Next;
+                case "DECLARE": Declare(tokens); return Flow.Next;
+                case "SET": Set(tokens); return Flow.Next;
+                case "EXEC": case "EXECUTE": Exec(tokens); return Flow.Next;
+                case "CREATE": Create(tokens); return Flow.Next;
+                case "DROP": Drop(tokens); return Flow.Next;
+                case "ALTER": Alter(tokens); return Flow.Next;
+                case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
+                case "USE":
+                    Use(tokens.Count == 2 ? tokens[1].Text : null, false);
+                    Add(new StatementResult { NewDatabase = database });
+                    return Flow.Next;
+                case "PRINT":
+                    Add(new StatementResult { Message = Convert.ToString(FromStorage("nvarchar", Evaluate(tokens, 1, tokens.Count))) });
+                    return Flow.Next;
+                case "RETURN":
+                    returnStatus = tokens.Count > 1 ? Convert.ToInt32(Evaluate(tokens, 1, tokens.Count)) : 0;
+                    return Flow.Return;
+                case "BREAK": return Flow.Break;
+                case "CONTINUE": return Flow.Continue;
+                case "BEGIN": BeginTransaction(); return Flow.Next;
+                case "COMMIT": Commit(); return Flow.Next;
+                case "ROLLBACK": Rollback(); return Flow.Next;
+                case "RAISERROR":
+                    {
+                        Translator translator = new Translator(this, tokens);
+                        int close = tokens[1].IsSymbol("(") ? translator.Match(1) : tokens.Count;
+                        List<int[]> args = translator.Split(2, close);
+                        object message = Evaluate(tokens, args[0][0], args[0][1]);
+                        int severity = args.Count > 1 ? Convert.ToInt32(Evaluate(tokens, args[1][0], args[1][1])) : 16;
+                        SqlServerError error = new SqlServerError(50000, Convert.ToString(message, CultureInfo.InvariantCulture), (byte)severity);
+                        if (severity <= 10)
+                        {
+                            Add(new StatementResult { Message = error.Message });
+                            return Flow.Next;
+                        }
+                        throw error;
+                    }
+            }
+            throw Parser.Syntax(head);
+        }
+
+        // ---- SELECT and DML ----------------------------------------------------------------------------------
+
+        /// <summary>The SQLite name of the table named at [from, to).</summary>
+        string Table(Translator translator, int from, int to)
+        {
+            return translator.Range(from, to);
+        }
+
+        void Select(List<Token> tokens)
+        {
+            Translator translator = new Translator(this, tokens);
+            int n = tokens.Count;
+            int first = 1;
+            if (first < n && (tokens[first].Is("DISTINCT") || tokens[first].Is("ALL"))) first++;
+            if (first < n && tokens[first].Is("TOP")) first += tokens[first + 1].IsSymbol("(") ? translator.Match(first + 1) - first + 1 : 2;
+            if (first + 1 < n && tokens[first].Kind == TokenKind.Variable && !tokens[first].Text.StartsWith("@@") && tokens[first + 1].IsSymbol("="))
+            {
+                AssignSelect(translator, tokens, first);
+                return;
+            }
+            int into = translator.Find(1, n, "INTO", "FROM");
+            if (into < n && tokens[into].Is("INTO"))
+            {
+                throw new SqlServerError(102, "Incorrect syntax near 'INTO': SELECT ... INTO is not served here.", 15);
+            }
+            string sql = translator.Range(0, n);
+            List<string[]> items = translator.SelectItems(0, n, ColumnTypes(tokens));
+            using (SqliteCommand command = Prepare(sql, translator.Values))
+            {
+                ResultSet rows = Read(command, items, FmtOnly);
+                RowCount = rows.Rows.Count;
+                Add(new StatementResult { Rows = rows });
+                if (!noCount && !FmtOnly)
+                {
+                    Add(new StatementResult { RowCount = rows.Rows.Count });
+                }
+            }
+        }
+
+        /// <summary>SELECT @a = expr, @b = expr [FROM ...]: each row assigns, the last one stays.</summary>
+        void AssignSelect(Translator translator, List<Token> tokens, int first)
+        {
+            int n = tokens.Count;
+            int end = translator.Find(first, n, "FROM", "WHERE", "GROUP", "ORDER", "UNION", "HAVING");
+            List<string> targets = new List<string>();
+            List<string> expressions = new List<string>();
+            foreach (int[] item in translator.Split(first, end))
+            {
+                if (tokens[item[0]].Kind != TokenKind.Variable || item[1] - item[0] < 3 || !tokens[item[0] + 1].IsSymbol("="))
+                {
+                    throw new SqlServerError(141, "A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.", 15);
+                }
+                GetVariable(tokens[item[0]].Text);
+                targets.Add(tokens[item[0]].Text);
+                expressions.Add(translator.Range(item[0] + 2, item[1]));
+            }
+            string sql = "SELECT " + (first > 1 ? translator.Range(1, first).Substring(7) + " " : "") + string.Join(", ", expressions) + " " + translator.Range(end, n);
+            if (first > 1)
+            {
+                sql = translator.Range(0, first) + " " + string.Join(", ", expressions) + " " + translator.Range(end, n);
+            }
+            long rows = 0;
+            using (SqliteCommand command = Prepare(sql, translator.Values))
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    rows++;
+                    for (int i = 0; i < targets.Count; i++)
+                    {
+                        SetVariable(targets[i], Raw(reader, i));
+                    }
+                }
+            }
+            CheckFunctions();
+            RowCount = rows;
+        }
+
+        /// <summary>A value as SQLite stored it (the reader would turn declared types into CLR values).</summary>
+        static object Raw(SqliteDataReader reader, int i)
+        {
+            object value;
+            try
+            {
+                value = reader.GetValue(i);
+            }
+            catch (FormatException)
+            {
+                throw new SqlServerError(245, "Conversion failed for the column '" + reader.GetName(i) + "'.");
+            }
+            return ToStorage(value);
+        }
+
+        /// <summary>Looks a column name up in the tables the statement names, for its declared type.</summary>
+        Func<string, string> ColumnTypes(List<Token> tokens)
+        {
+            Dictionary<string, string> types = null;
+            return column =>
+            {
+                if (types == null)
+                {
+                    types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    for (int i = 1; i < tokens.Count; i++)
+                    {
+                        if (!(tokens[i - 1].Is("FROM") || tokens[i - 1].Is("JOIN") || tokens[i - 1].IsSymbol(",")) || !(tokens[i].IsName || tokens[i].Kind == TokenKind.Variable))
+                        {
+                            continue;
+                        }
+                        int end = i;
+                        while (end + 2 < tokens.Count && tokens[end + 1].IsSymbol(".")) end += tokens[end + 2].IsSymbol(".") ? 1 : 2;
+                        try
+                        {
+                            Translator translator = new Translator(this, tokens);
+                            string table = translator.Range(i, end + 1);
+                            foreach (ColumnInfo info in TableColumns(table))
+                            {
+                                if (!types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                }
+                string type;
+                return types.TryGetValue(column, out type) ? type : null;
+            };
+        }
+
+        List<ColumnInfo> TableColumns(string table)
+        {
+            if (table.Contains("("))
+            {
+                return new List<ColumnInfo>();
+            }
+            using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + table + " LIMIT 0", new object[0]))
+            {
+                return Read(command, null, true).Columns;
+            }
+        }
+
+        static bool HasLength(string type)
+        {
+            return type.EndsWith("char") || type.EndsWith("binary");
+        }
+
+        /// <summary>Sets a column's type from its declared text ("nvarchar(50)", "int identity", "decimal(10,2)").</summary>
+        static void SetType(ColumnInfo column, string declared)
+        {
+            string text = declared.ToLowerInvariant().Trim();
+            if (text.Contains(" identity"))
+            {
+                column.IsIdentity = true;
+                column.Nullable = false;
+                text = text.Replace(" identity", "");
+            }
+            string[] parts = text.Split('(', ',', ')');
+            column.TypeName = parts[0].Trim();
+            int length = 0;
+            if (parts.Length > 1)
+            {
+                string first = parts[1].Trim();
+                length = first == "max" ? -1 : int.Parse(first, CultureInfo.InvariantCulture);
+            }
+            switch (column.TypeName)
+            {
+                case "char": case "varchar": case "nchar": case "nvarchar": case "binary": case "varbinary":
+                    column.Length = parts.Length > 1 ? length : column.TypeName == "char" || column.TypeName == "nchar" || column.TypeName == "binary" ? 1 : 30;
+                    break;
+                case "sysname":
+                    column.TypeName = "nvarchar";
+                    column.Length = 128;
+                    break;
+                case "decimal": case "numeric":
+                    column.Precision = (byte)(parts.Length > 1 ? length : 18);
+                    column.Scale = (byte)(parts.Length > 2 ? int.Parse(parts[2].Trim(), CultureInfo.InvariantCulture) : 0);
+                    break;
+                case "date": case "datetime2": case "smalldatetime":
+                    column.TypeName = "datetime";
+                    break;
+                case "integer":
+                    column.TypeName = "int";
+                    break;
+                case "ntext": case "text": case "image": case "xml":
+                    column.Length = -1;
+                    break;
+            }
+        }
+
+        /// <summary>Reads a result set: declared columns typed as declared, expressions by the select list's hints
+        /// or else by their values; values made the CLR values of their T-SQL types.</summary>
+        ResultSet Read(SqliteCommand command, List<string[]> items, bool schemaOnly)
+        {
+            ResultSet set = new ResultSet();
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                DataTable schema = reader.GetSchemaTable();
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    ColumnInfo column = new ColumnInfo { Name = reader.GetName(i) };
+                    string declared = reader.GetDataTypeName(i);
+                    DataRow info = schema.Rows[i];
+                    if (!string.IsNullOrEmpty(declared) && !(info["BaseColumnName"] is DBNull) && !string.IsNullOrEmpty(info["BaseColumnName"] as string))
+                    {
+                        SetType(column, declared);
+                        column.BaseTable = info["BaseTableName"] as string;
+                        column.BaseColumn = info["BaseColumnName"] as string;
+                        column.IsKey = info["IsKey"] is bool && (bool)info["IsKey"];
+                        if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
+                    }
+                    else if (items != null && i < items.Count && items[i][1] != null)
+                    {
+                        SetType(column, items[i][1]);
+                    }
+                    if (items != null && i < items.Count)
+                    {
+                        column.Name = items[i][0];
+                    }
+                    set.Columns.Add(column);
+                }
+                if (!schemaOnly)
+                {
+                    while (reader.Read())
+                    {
+                        object[] row = new object[reader.FieldCount];
+                        for (int i = 0; i < row.Length; i++)
+                        {
+                            row[i] = Raw(reader, i);
+                        }
+                        set.Rows.Add(row);
+                    }
+                }
+            }
+            CheckFunctions();
+            for (int i = 0; i < set.Columns.Count; i++)
+            {
+                ColumnInfo column = set.Columns[i];
+                if (column.TypeName == null)
+                {
+                    SetType(column, Infer(set.Rows.Select(r => r[i])));
+                }
+                if (column.TypeName == "nvarchar" && set.Rows.Any(r => r[i] is string && ((string)r[i]).Length > 4000))
+                {
+                    column.Length = -1;
+                }
+                foreach (object[] row in set.Rows)
+                {
+                    row[i] = FromStorage(column.TypeName, row[i]);
+                }
+            }
+            return set;
+        }
+
+        static string Infer(IEnumerable<object> values)
+        {
+            string type = null;
+            foreach (object value in values)
+            {
+                if (value is long) type = type == "float" ? type : (long)value > int.MaxValue || (long)value < int.MinValue || type == "bigint" ? "bigint" : "int";
+                else if (value is double) type = "float";
+                else if (value is string) return "nvarchar(4000)";
+                else if (value is byte[]) return "varbinary(max)";
+            }
+            return type ?? "int";
+        }
+
+        void Change(List<Token> tokens)
+        {
+            Translator translator = new Translator(this, tokens);
+            int n = tokens.Count;
+            string sql;
+            string table = null;
+            if (tokens[0].Is("INSERT"))
+            {
+                int start = tokens[1].Is("INTO") ? 2 : 1;
+                int end = start + 1;
+                while (end + 1 < n && tokens[end].IsSymbol(".")) end += 2;
+                while (end < n && tokens[end].IsSymbol(".")) end++;
+                end = start;
+                while (end + 1 < n && (tokens[end + 1].IsSymbol(".") || (tokens[end].IsSymbol(".") && (tokens[end + 1].IsName || tokens[end + 1].IsSymbol("."))))) end++;
+                table = translator.Range(start, end + 1);
+                if (translator.Find(end + 1, n, "EXEC", "EXECUTE") < n)
+                {
+                    throw new SqlServerError(102, "Incorrect syntax near 'EXEC': INSERT ... EXEC is not served here.", 15);
+                }
+                sql = "INSERT INTO " + table + " " + translator.Range(end + 1, n);
+            }
+            else if (tokens[0].Is("DELETE"))
+            {
+                int start = tokens[1].Is("FROM") ? 2 : 1;
+                if (translator.Find(start + 1, n, "FROM") < n)
+                {
+                    throw new SqlServerError(102, "Incorrect syntax near 'FROM': DELETE ... FROM ... joins are not served here.", 15);
+                }
+                sql = "DELETE FROM " + translator.Range(start, n);
+            }
+            else if (tokens[0].Is("TRUNCATE"))
+            {
+                if (!tokens[1].Is("TABLE")) throw Parser.Syntax(tokens[1]);
+                sql = "DELETE FROM " + translator.Range(2, n);
+            }
+            else
+            {
+                sql = translator.Range(0, n);
+            }
+            if (FmtOnly)
+            {
+                return;
+            }
+            long rows;
+            using (SqliteCommand command = Prepare(sql, translator.Values))
+            {
+                rows = command.ExecuteNonQuery();
+            }
+            CheckFunctions();
+            if (table != null && rows > 0)
+            {
+                string identity = TableColumns(table).Where(c => c.IsIdentity).Select(c => c.Name).FirstOrDefault();
+                if (identity != null)
+                {
+                    Identity = Scalar("SELECT " + Translator.QuoteName(identity) + " FROM " + table + " WHERE rowid = last_insert_rowid()");
+                }
+            }
+            Count(rows);
+        }
+
+        // ---- variables and options ---------------------------------------------------------------------------
+
+        void Declare(List<Token> tokens)
+        {
+            Translator translator = new Translator(this, tokens);
+            foreach (int[] item in translator.Split(1, tokens.Count))
+            {
+                int i = item[0];
+                Token name = tokens[i++];
+                if (name.Kind != TokenKind.Variable) throw Parser.Syntax(name);
+                if (tokens[i].Is("AS")) i++;
+                if (tokens[i].Is("TABLE"))
+                {
+                    int close = translator.Match(i + 1);
+                    CreateTable(translator, "temp." + Translator.QuoteName(name.Text), name.Text, i + 1, close, true);
+                    tableVariables.Add(name.Text);
+                    continue;
+                }
+                int equals = i;
+                while (equals < item[1] && !tokens[equals].IsSymbol("=")) equals++;
+                Variable variable = new Variable { Type = translator.TypeText(i, equals) };
+                variables[name.Text] = variable;
+                if (equals < item[1])
+                {
+                    SetVariable(name.Text, Evaluate(tokens, equals + 1, item[1]));
+                }
+            }
+        }
+
+        static readonly HashSet<string> Options = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "ANSI_WARNINGS", "ANSI_NULLS", "ANSI_PADDING", "ANSI_NULL_DFLT_ON", "QUOTED_IDENTIFIER", "ARITHABORT", "CONCAT_NULL_YIELDS_NULL",
+            "NUMERIC_ROUNDABORT", "XACT_ABORT", "IMPLICIT_TRANSACTIONS", "CURSOR_CLOSE_ON_COMMIT", "ANSI_DEFAULTS", "TEXTSIZE", "LOCK_TIMEOUT",
+            "DEADLOCK_PRIORITY", "DATEFIRST", "LANGUAGE", "TRANSACTION", "STATISTICS"
+        };
+
+        void Set(List<Token> tokens)
+        {
+            Token target = tokens[1];
+            if (target.Kind == TokenKind.Variable)
+            {
+                if (tokens.Count < 4 || tokens[2].Kind != TokenKind.Symbol || !tokens[2].Text.EndsWith("="))
+                {
+                    throw Parser.Syntax(tokens.Count > 2 ? tokens[2] : target);
+                }
+                object value = Evaluate(tokens, 3, tokens.Count);
+                if (tokens[2].Text.Length == 2)
+                {
+                    value = SqlFunctions.Add(GetVariable(target.Text), value, tokens[2].Text == "-=" ? -1 : 1);
+                }
+                SetVariable(target.Text, value);
+                return;
+            }
+            bool on = tokens.Last().Is("ON");
+            if (target.Is("NOCOUNT"))
+            {
+                noCount = on;
+            }
+            else if (target.Is("FMTONLY"))
+            {
+                FmtOnly = on;
+            }
+            else if (target.Is("NO_BROWSETABLE"))
+            {
+                NoBrowseTable = on;
+            }
+            else if (target.Is("IDENTITY_INSERT"))
+            {
+                // Explicit values go into identity columns whether or not this is on (see CreateTable's trigger).
+            }
+            else if (!Options.Contains(target.Text))
+            {
+                throw Parser.Syntax(target);
+            }
+        }
+    }
+}
