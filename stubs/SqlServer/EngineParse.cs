@@ -192,7 +192,7 @@ namespace SqlServer
                     continue;
                 }
                 Token previous = tokens[i - 1];
-                if (previous.Is("ON"))
+                if (previous.Is("ON") || (previous.Is("WITH") && token.Is("ROLLBACK")))
                 {
                     continue;
                 }

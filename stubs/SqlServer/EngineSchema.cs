@@ -632,6 +632,31 @@ namespace SqlServer
                         result.Statements.AddRange(inner.Statements);
                         return 0;
                     }
+                case "sp_grantlogin":
+                    {
+                        string login = Argument(arguments, 0, "@loginame");
+                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) != null)
+                        {
+                            throw new SqlServerError(15025, "The server principal '" + login + "' already exists.");
+                        }
+                        Engine.Run(connection, "INSERT INTO " + MasterTable("syslogins") + " VALUES (@p0, NULL, 1, 'master', tsql_getdate())", login);
+                        return 0;
+                    }
+                case "sp_grantdbaccess":
+                    {
+                        string login = Argument(arguments, 0, "@loginame");
+                        string user = Argument(arguments, 1, "@name_in_db") ?? login;
+                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
+                        {
+                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
+                        }
+                        if (Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 OR login = @p1", user, login) != null)
+                        {
+                            throw new SqlServerError(15023, "User, group, or role '" + user + "' already exists in the current database.");
+                        }
+                        Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1, 0)", user, login);
+                        return 0;
+                    }
                 case "sp_addrolemember": case "sp_droprolemember":
                     AddRoleMember(Argument(arguments, 0, "@rolename"), Argument(arguments, 1, "@membername"), name.ToLowerInvariant() == "sp_addrolemember");
                     return 0;

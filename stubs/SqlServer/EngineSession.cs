@@ -238,6 +238,8 @@ namespace SqlServer
                     CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
                         FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
                         UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
+                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, CASE WHEN login IS NULL THEN 0 ELSE 1 END AS islogin, isrole AS issqlrole FROM main.sqlsrv_users
+                        UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
                     CREATE TEMP VIEW ""sys.objects"" AS SELECT name, id AS object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, 1 AS schema_id FROM sysobjects;
                     CREATE TEMP VIEW ""sys.tables"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'U';
                     CREATE TEMP VIEW ""sys.procedures"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'P';
