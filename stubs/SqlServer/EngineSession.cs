@@ -339,13 +339,19 @@ namespace SqlServer
                 || engine.MasterScalar("SELECT 1 FROM sqlsrv_server_role_members WHERE role = @p0 AND member = @p1", role, login) != null ? 1L : 0L;
         }
 
-        internal object IsMember(string role)
+        /// <summary>IS_MEMBER / IS_ROLEMEMBER: whether the user (the session's own when null; a database user or
+        /// the login of one) is in the database role; sysadmins are in every role; null for no such role.</summary>
+        internal object IsMember(string role, string principal)
         {
-            if (IsSysAdmin)
+            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 AND isrole = 1", role) == null)
+            {
+                return null;
+            }
+            if (principal == null && IsSysAdmin)
             {
                 return 1L;
             }
-            string user = UserName;
+            string user = principal == null ? UserName : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
             return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null ? 1L : 0L;
         }
 
@@ -819,7 +825,7 @@ namespace SqlServer
                             string table = translator.Range(i, end + 1);
                             foreach (ColumnInfo info in TableColumns(table))
                             {
-                                if (!types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
+                                if (info.BaseColumn != null && !types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
                             }
                         }
                         catch (Exception)
@@ -899,18 +905,30 @@ namespace SqlServer
             ResultSet set = new ResultSet();
             using (SqliteDataReader reader = command.ExecuteReader())
             {
-                DataTable schema = reader.GetSchemaTable();
+                DataTable schema;
+                try
+                {
+                    schema = reader.GetSchemaTable();
+                }
+                catch (SqliteException)
+                {
+                    schema = null;
+                }
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
                     ColumnInfo column = new ColumnInfo { Name = reader.GetName(i) };
                     string declared = reader.GetDataTypeName(i);
-                    DataRow info = schema.Rows[i];
-                    if (!string.IsNullOrEmpty(declared) && !(info["BaseColumnName"] is DBNull) && !string.IsNullOrEmpty(info["BaseColumnName"] as string))
+                    DataRow info = schema == null ? null : schema.Rows[i];
+                    string baseTable = info == null ? null : info["BaseTableName"] as string;
+                    if (!string.IsNullOrEmpty(declared) && !string.IsNullOrEmpty(baseTable))
                     {
                         SetType(column, declared);
-                        column.BaseTable = info["BaseTableName"] as string;
-                        column.BaseColumn = info["BaseColumnName"] as string;
-                        column.IsKey = info["IsKey"] is bool && (bool)info["IsKey"];
+                        if (!baseTable.StartsWith("sqlsrv_") && !baseTable.StartsWith("sqlite_"))
+                        {
+                            column.BaseTable = baseTable;
+                            column.BaseColumn = info["BaseColumnName"] as string;
+                            column.IsKey = info["IsKey"] is bool && (bool)info["IsKey"];
+                        }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
                     else if (items != null && i < items.Count && items[i][1] != null)
@@ -993,11 +1011,28 @@ namespace SqlServer
             else if (tokens[0].Is("DELETE"))
             {
                 int start = tokens[1].Is("FROM") ? 2 : 1;
-                if (translator.Find(start + 1, n, "FROM") < n)
+                int end = NameEnd(tokens, start);
+                int from = translator.Find(end, n, "FROM");
+                if (from < n)
                 {
-                    throw new SqlServerError(102, "Incorrect syntax near 'FROM': DELETE ... FROM ... joins are not served here.", 15);
+                    // DELETE target FROM table [alias] JOIN ...: the target's rows that the joined FROM finds.
+                    string target = tokens[end - 1].Text;
+                    string source = target;
+                    for (int i = from + 1; i < n; i++)
+                    {
+                        if (tokens[i].IsName && tokens[i].Text.Equals(target, StringComparison.OrdinalIgnoreCase) && (i + 1 >= n || !tokens[i + 1].IsSymbol(".")))
+                        {
+                            int alias = i + 1 < n && tokens[i + 1].Is("AS") ? i + 2 : i + 1;
+                            if (alias < n && tokens[alias].IsName && !Translator.IsKeyword(tokens[alias])) source = tokens[alias].Text;
+                            break;
+                        }
+                    }
+                    sql = "DELETE FROM " + translator.Range(start, end) + " WHERE rowid IN (SELECT " + Translator.QuoteName(source) + ".rowid FROM " + translator.Range(from + 1, n) + ")";
                 }
-                sql = "DELETE FROM " + translator.Range(start, n);
+                else
+                {
+                    sql = "DELETE FROM " + translator.Range(start, n);
+                }
             }
             else if (tokens[0].Is("TRUNCATE"))
             {

@@ -93,6 +93,11 @@ namespace SqlServer
             return to;
         }
 
+        public static bool IsKeyword(Token token)
+        {
+            return token.Kind == TokenKind.Word && (Keywords.Contains(token.Text) || token.Is("WITH"));
+        }
+
         public static string Quote(string text)
         {
             return "'" + text.Replace("'", "''") + "'";
@@ -219,7 +224,7 @@ namespace SqlServer
                 {
                     text = Quote(session.LoginName);
                 }
-                else if (k.Kind == TokenKind.Word && i + 1 < to && t[i + 1].IsSymbol("("))
+                else if (k.Kind == TokenKind.Word && i + 1 < to && t[i + 1].IsSymbol("(") && !IsHint(i + 1, Match(i + 1)))
                 {
                     int close = Match(i + 1);
                     text = Function(k.Text, i + 2, close);
@@ -435,7 +440,10 @@ namespace SqlServer
                 case "IS_SRVROLEMEMBER":
                     return Parameter("@__srvrole" + from, session.IsServerRoleMember(Convert.ToString(Constant(args[0][0], args[0][1])),
                         args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : session.LoginName));
-                case "IS_MEMBER": return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1]))));
+                case "IS_MEMBER": return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1])), null));
+                case "IS_ROLEMEMBER":
+                    return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1])),
+                        args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : null));
                 case "SUSER_SNAME": case "SUSER_NAME": return Quote(session.LoginName);
                 case "USER_NAME": return Quote(session.UserName);
                 case "COUNT_BIG": return "count(" + Range(from, to) + ")";
@@ -577,7 +585,7 @@ namespace SqlServer
             switch (k.Text.ToUpperInvariant())
             {
                 case "COUNT": case "LEN": case "DATEDIFF": case "DATEPART": case "CHARINDEX": case "YEAR": case "MONTH": case "DAY":
-                case "IS_SRVROLEMEMBER": case "IS_MEMBER": case "OBJECT_ID": case "DB_ID":
+                case "IS_SRVROLEMEMBER": case "IS_MEMBER": case "IS_ROLEMEMBER": case "OBJECT_ID": case "DB_ID":
                     return "int";
                 case "COUNT_BIG": return "bigint";
                 case "GETDATE": case "GETUTCDATE": case "SYSDATETIME": case "DATEADD": return "datetime";
