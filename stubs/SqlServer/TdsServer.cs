@@ -242,7 +242,7 @@ namespace SqlServer
             w.Token(token, t =>
             {
                 t.Write(number); t.Write(state); t.Write(severity);
-                t.UsVarChar(text); t.BVarChar("BELVOVAN"); t.BVarChar(""); t.Write(1);
+                t.UsVarChar(text); t.BVarChar(Environment.MachineName); t.BVarChar(""); t.Write(1);
             });
 
         void Batch(TdsReader r, TdsWriter w)
