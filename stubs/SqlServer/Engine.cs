@@ -60,7 +60,7 @@ namespace SqlServer
             Session session = new Session(this, logins.ContainsKey(login) ? login : (string)MasterScalar("SELECT name FROM syslogins WHERE name = @p0", login));
             try
             {
-                session.Use(string.IsNullOrEmpty(database) ? "master" : database, true);
+                session.Use(string.IsNullOrEmpty(database) ? "master" : database);
             }
             catch (SqlServerError)
             {

@@ -500,6 +500,52 @@ namespace SqlServer
             }
         }
 
+        static readonly string[] DatabasePermissions =
+        {
+            "CONNECT", "SELECT", "INSERT", "UPDATE", "DELETE", "EXECUTE", "REFERENCES", "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE",
+            "CREATE FUNCTION", "CREATE SCHEMA", "CREATE ROLE", "ALTER", "ALTER ANY USER", "ALTER ANY ROLE", "ALTER ANY SCHEMA", "BACKUP DATABASE",
+            "CHECKPOINT", "SHOWPLAN", "VIEW DEFINITION", "VIEW DATABASE STATE", "TAKE OWNERSHIP", "CONTROL"
+        };
+
+        /// <summary>fn_my_permissions: the session user's permissions on a database (kind DATABASE, securable null
+        /// or the object's name) or on the server (kind SERVER), from the roles and GRANT / DENY recorded.</summary>
+        internal List<string> MyPermissions(string securable, string kind)
+        {
+            List<string> permissions = new List<string>();
+            if (string.Equals(kind, "SERVER", StringComparison.OrdinalIgnoreCase))
+            {
+                permissions.Add("CONNECT SQL");
+                if (IsSysAdmin) permissions.AddRange(new[] { "CREATE ANY DATABASE", "ALTER ANY LOGIN", "VIEW SERVER STATE", "CONTROL SERVER" });
+                return permissions;
+            }
+            string user = UserName;
+            if (IsSysAdmin || 1L.Equals(IsMember("db_owner", null)))
+            {
+                return DatabasePermissions.ToList();
+            }
+            if (Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0", user) == null)
+            {
+                return permissions;
+            }
+            permissions.Add("CONNECT");
+            if (1L.Equals(IsMember("db_datareader", null))) permissions.Add("SELECT");
+            if (1L.Equals(IsMember("db_datawriter", null))) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
+            if (1L.Equals(IsMember("db_ddladmin", null))) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
+            using (SqliteCommand command = Engine.Command(connection, "SELECT permission, state FROM sqlsrv_permissions WHERE object = @p0 AND grantee IN (@p1, 'public')"
+                + " UNION ALL SELECT p.permission, p.state FROM sqlsrv_permissions p, sqlsrv_role_members m WHERE p.object = @p0 AND p.grantee = m.role AND m.member = @p1",
+                new object[] { securable ?? "", user }))
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                List<string> denied = new List<string>();
+                while (reader.Read())
+                {
+                    (reader.GetString(1) == "D" ? denied : permissions).Add(reader.GetString(0));
+                }
+                permissions.RemoveAll(p => denied.Contains(p));
+            }
+            return permissions.Distinct().ToList();
+        }
+
         static readonly string[] FixedRoles = { "db_owner", "db_datareader", "db_datawriter", "db_ddladmin", "db_securityadmin", "db_accessadmin", "db_backupoperator", "db_denydatareader", "db_denydatawriter" };
 
         void AddRoleMember(string role, string member, bool add)

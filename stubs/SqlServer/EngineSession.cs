@@ -211,7 +211,7 @@ namespace SqlServer
 
         // ---- databases -------------------------------------------------------------------------------------
 
-        internal void Use(string name, bool login)
+        internal void Use(string name)
         {
             string found = engine.DatabaseName(name);
             if (found == null)
@@ -255,12 +255,21 @@ namespace SqlServer
                 opened.Dispose();
                 throw;
             }
-            if (!login && connection != null)
-            {
-                connection.Dispose();
-            }
+            SqliteConnection previous = connection;
+            string previousDatabase = database;
             connection = opened;
             database = found;
+            if (!found.Equals("master", StringComparison.OrdinalIgnoreCase) && !IsSysAdmin && Scalar("SELECT 1 FROM sqlsrv_users WHERE login = @p0", LoginName) == null)
+            {
+                connection = previous;
+                database = previousDatabase;
+                opened.Dispose();
+                throw new SqlServerError(916, "The server principal \"" + LoginName + "\" is not able to access the database \"" + found + "\" under the current security context.", 14);
+            }
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
         }
 
         internal object Scalar(string sql, params object[] values)
@@ -676,7 +685,7 @@ namespace SqlServer
                 case "ALTER": Alter(tokens); return Flow.Next;
                 case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
                 case "USE":
-                    Use(tokens.Count == 2 ? tokens[1].Text : null, false);
+                    Use(tokens.Count == 2 ? tokens[1].Text : null);
                     Add(new StatementResult { NewDatabase = database });
                     return Flow.Next;
                 case "PRINT":

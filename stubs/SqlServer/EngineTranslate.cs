@@ -447,6 +447,14 @@ namespace SqlServer
                 case "SUSER_SNAME": case "SUSER_NAME": return Quote(session.LoginName);
                 case "USER_NAME": return Quote(session.UserName);
                 case "COUNT_BIG": return "count(" + Range(from, to) + ")";
+                case "FN_MY_PERMISSIONS":
+                    {
+                        string securable = Convert.ToString(Constant(args[0][0], args[0][1]));
+                        string kind = Convert.ToString(Constant(args[1][0], args[1][1]));
+                        List<string> rows = session.MyPermissions(securable, kind).ConvertAll(p =>
+                            "SELECT " + Quote(securable ?? "database") + " AS entity_name, '' AS subentity_name, " + Quote(p) + " AS permission_name");
+                        return "(" + (rows.Count == 0 ? "SELECT NULL AS entity_name, NULL AS subentity_name, NULL AS permission_name WHERE 0" : string.Join(" UNION ALL ", rows)) + ")";
+                    }
             }
             return name + "(" + Range(from, to) + ")";
         }
