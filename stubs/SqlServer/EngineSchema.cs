@@ -673,7 +673,9 @@ namespace SqlServer
                             }
                         }
                         BatchResult outer = result;
+                        bool savedNoCount = noCount;
                         BatchResult inner = Execute(sql, rest.Where(p => !string.IsNullOrEmpty(p.Name)).ToList());
+                        noCount = savedNoCount;
                         result = outer;
                         result.Statements.AddRange(inner.Statements);
                         return 0;
@@ -765,6 +767,7 @@ namespace SqlServer
             variables = scope;
             tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             returnStatus = 0;
+            bool savedNoCount = noCount;
             try
             {
                 RunList(new Parser(tokens.GetRange(asAt + 1, tokens.Count - asAt - 1)).ParseBatch());
@@ -779,6 +782,7 @@ namespace SqlServer
                 DropTableVariables();
                 variables = saved;
                 tableVariables = savedTables;
+                noCount = savedNoCount;
             }
         }
     }

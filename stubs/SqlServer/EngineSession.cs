@@ -76,6 +76,7 @@ namespace SqlServer
             cancelled = false;
             Dictionary<string, Variable> saved = variables;
             HashSet<string> savedTables = tableVariables;
+            bool savedNoCount = noCount;
             variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
             tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             try
@@ -95,6 +96,10 @@ namespace SqlServer
             }
             finally
             {
+                if (parameters != null && parameters.Count > 0)
+                {
+                    noCount = savedNoCount;
+                }
                 foreach (Parameter parameter in parameters ?? new Parameter[0])
                 {
                     if (parameter.IsOutput)
@@ -631,7 +636,7 @@ namespace SqlServer
             if (message.Contains("already exists"))
             {
                 string name = message.Contains("\"") ? message.Split('"')[1] : after("table ").Split(' ')[0];
-                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "") + "' in the database.");
+                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "").Trim('`') + "' in the database.");
             }
             if (message.Contains("no such function: "))
             {

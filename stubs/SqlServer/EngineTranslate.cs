@@ -103,9 +103,11 @@ namespace SqlServer
             return "'" + text.Replace("'", "''") + "'";
         }
 
+        /// <summary>A name quoted for SQLite with backticks: a name that isn't found is an error there, where a
+        /// "double-quoted" one would silently become a string.</summary>
         public static string QuoteName(string name)
         {
-            return "\"" + name.Replace("\"", "\"\"") + "\"";
+            return "`" + name.Replace("`", "``") + "`";
         }
 
         bool IsHint(int open, int close)
