@@ -192,7 +192,7 @@ namespace SqlServer
                     continue;
                 }
                 Token previous = tokens[i - 1];
-                if (previous.Is("ON") || (previous.Is("WITH") && token.Is("ROLLBACK")))
+                if ((previous.Is("ON") && (token.Is("DELETE") || token.Is("UPDATE"))) || (previous.Is("WITH") && token.Is("ROLLBACK")))
                 {
                     continue;
                 }

@@ -749,7 +749,7 @@ namespace SqlServer
                 throw new SqlServerError(102, "Incorrect syntax near 'INTO': SELECT ... INTO is not served here.", 15);
             }
             string sql = translator.Range(0, n);
-            List<string[]> items = translator.SelectItems(0, n, ColumnTypes(tokens));
+            List<Translator.SelectItem> items = translator.SelectItems(0, n, ColumnTypes(tokens));
             using (SqliteCommand command = Prepare(sql, translator.Values))
             {
                 ResultSet rows = Read(command, items, FmtOnly);
@@ -914,7 +914,7 @@ namespace SqlServer
 
         /// <summary>Reads a result set: declared columns typed as declared, expressions by the select list's hints
         /// or else by their values; values made the CLR values of their T-SQL types.</summary>
-        ResultSet Read(SqliteCommand command, List<string[]> items, bool schemaOnly)
+        ResultSet Read(SqliteCommand command, List<Translator.SelectItem> items, bool schemaOnly)
         {
             ResultSet set = new ResultSet();
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -945,13 +945,13 @@ namespace SqlServer
                         }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
-                    else if (items != null && i < items.Count && items[i][1] != null)
+                    else if (items != null && i < items.Count && items[i].Type() != null)
                     {
-                        SetType(column, items[i][1]);
+                        SetType(column, items[i].Type());
                     }
                     if (items != null && i < items.Count)
                     {
-                        column.Name = items[i][0];
+                        column.Name = items[i].Name;
                     }
                     set.Columns.Add(column);
                 }

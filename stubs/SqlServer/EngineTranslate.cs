@@ -35,6 +35,13 @@ namespace SqlServer
             t = tokens;
         }
 
+        /// <summary>An item of a select list: its column name, and the T-SQL type its form tells (worked out when asked).</summary>
+        public class SelectItem
+        {
+            public string Name;
+            public Func<string> Type;
+        }
+
         class Piece
         {
             public string Text;
@@ -461,6 +468,12 @@ namespace SqlServer
             return name + "(" + Range(from, to) + ")";
         }
 
+        /// <summary>CONVERT and CAST to a character type without a length make it 30 long.</summary>
+        static string DefaultLength(string type)
+        {
+            return type.EndsWith("char") ? type + "(30)" : type;
+        }
+
         string DatePart(int[] range)
         {
             try
@@ -512,13 +525,13 @@ namespace SqlServer
         /// <summary>For each item of the select list that starts at the SELECT at select: its column name (alias,
         /// or the column's name; "" for an expression) and the T-SQL type its expression has, when the tokens
         /// tell it (null when only the values can). Null when the list has a *.</summary>
-        public List<string[]> SelectItems(int select, int to, Func<string, string> columnType)
+        public List<SelectItem> SelectItems(int select, int to, Func<string, string> columnType)
         {
             int from = select + 1;
             if (from < to && (t[from].Is("DISTINCT") || t[from].Is("ALL"))) from++;
             if (from < to && t[from].Is("TOP")) from += t[from + 1].IsSymbol("(") ? Match(from + 1) - from + 1 : 2;
             int end = Find(from, to, "FROM", "INTO", "WHERE", "GROUP", "ORDER", "UNION", "HAVING", "EXCEPT", "INTERSECT");
-            List<string[]> items = new List<string[]>();
+            List<SelectItem> items = new List<SelectItem>();
             foreach (int[] item in Split(from, end))
             {
                 int a = item[0], b = item[1];
@@ -544,7 +557,8 @@ namespace SqlServer
                     a += 2;
                 }
                 bool column = t[b - 1].IsName && (b - a == 1 || (b - a >= 3 && t[b - 2].IsSymbol("."))) && !t[b - 1].Is("NULL");
-                items.Add(new[] { alias ?? (column ? t[b - 1].Text : ""), TypeOf(a, b, columnType) });
+                int first = a, last = b;
+                items.Add(new SelectItem { Name = alias ?? (column ? t[b - 1].Text : ""), Type = () => TypeOf(first, last, columnType) });
             }
             return items;
         }
@@ -572,10 +586,22 @@ namespace SqlServer
                 int select = from + 1;
                 if (t[select].Is("SELECT"))
                 {
-                    List<string[]> inner = SelectItems(select, to - 1, columnType);
-                    return inner != null && inner.Count == 1 ? inner[0][1] : null;
+                    List<SelectItem> inner = SelectItems(select, to - 1, columnType);
+                    return inner != null && inner.Count == 1 ? inner[0].Type() : null;
                 }
                 return TypeOf(from + 1, to - 1, columnType);
+            }
+            int depth = 0;
+            for (int i = from; i < to; i++)
+            {
+                if (t[i].IsSymbol("(")) depth++;
+                else if (t[i].IsSymbol(")")) depth--;
+                else if (depth == 0 && i > from && (t[i].IsSymbol("+") || t[i].IsSymbol("-")) && !t[i - 1].IsSymbol("(") && t[i - 1].Kind != TokenKind.Symbol | t[i - 1].IsSymbol(")"))
+                {
+                    // datetime plus or minus days stays a datetime; text joined to text stays text
+                    string first = TypeOf(from, i, columnType);
+                    return first == "datetime" || (first != null && first.Contains("char")) ? (first == "datetime" ? first : "nvarchar(4000)") : null;
+                }
             }
             if (k.IsName && to - from == 3 && t[from + 1].IsSymbol("."))
             {
@@ -602,8 +628,8 @@ namespace SqlServer
                 case "NEWID": return "uniqueidentifier";
                 case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "numeric(38,0)";
                 case "DB_NAME": case "SUSER_SNAME": case "SUSER_NAME": case "USER_NAME": return "nvarchar(128)";
-                case "CONVERT": return TypeText(args[0][0], args[0][1]);
-                case "CAST": return TypeText(Find(from + 2, to - 1, "AS") + 1, to - 1);
+                case "CONVERT": return DefaultLength(TypeText(args[0][0], args[0][1]));
+                case "CAST": return DefaultLength(TypeText(Find(from + 2, to - 1, "AS") + 1, to - 1));
                 case "ISNULL": case "COALESCE": case "MAX": case "MIN": case "SUM": case "AVG": case "ABS": case "ROUND": case "FLOOR": case "CEILING":
                     {
                         string type = TypeOf(args[0][0], args[0][1], columnType);
