@@ -768,7 +768,7 @@ namespace SqlServer
             int n = tokens.Count;
             int end = translator.Find(first, n, "FROM", "WHERE", "GROUP", "ORDER", "UNION", "HAVING");
             List<string> targets = new List<string>();
-            List<string> expressions = new List<string>();
+            List<Token> query = tokens.GetRange(0, first);
             foreach (int[] item in translator.Split(first, end))
             {
                 if (tokens[item[0]].Kind != TokenKind.Variable || item[1] - item[0] < 3 || !tokens[item[0] + 1].IsSymbol("="))
@@ -777,13 +777,12 @@ namespace SqlServer
                 }
                 GetVariable(tokens[item[0]].Text);
                 targets.Add(tokens[item[0]].Text);
-                expressions.Add(translator.Range(item[0] + 2, item[1]));
+                if (query.Count > first) query.Add(new Token { Kind = TokenKind.Symbol, Text = "," });
+                query.AddRange(tokens.GetRange(item[0] + 2, item[1] - item[0] - 2));
             }
-            string sql = "SELECT " + (first > 1 ? translator.Range(1, first).Substring(7) + " " : "") + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            if (first > 1)
-            {
-                sql = translator.Range(0, first) + " " + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            }
+            query.AddRange(tokens.GetRange(end, n - end));
+            translator = new Translator(this, query);
+            string sql = translator.Range(0, query.Count);
             long rows = 0;
             using (SqliteCommand command = Prepare(sql, translator.Values))
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -1010,17 +1009,13 @@ namespace SqlServer
             if (tokens[0].Is("INSERT"))
             {
                 int start = tokens[1].Is("INTO") ? 2 : 1;
-                int end = start + 1;
-                while (end + 1 < n && tokens[end].IsSymbol(".")) end += 2;
-                while (end < n && tokens[end].IsSymbol(".")) end++;
-                end = start;
-                while (end + 1 < n && (tokens[end + 1].IsSymbol(".") || (tokens[end].IsSymbol(".") && (tokens[end + 1].IsName || tokens[end + 1].IsSymbol("."))))) end++;
-                table = translator.Range(start, end + 1);
-                if (translator.Find(end + 1, n, "EXEC", "EXECUTE") < n)
+                int end = NameEnd(tokens, start);
+                table = translator.Range(start, end);
+                if (translator.Find(end, n, "EXEC", "EXECUTE") < n)
                 {
                     throw new SqlServerError(102, "Incorrect syntax near 'EXEC': INSERT ... EXEC is not served here.", 15);
                 }
-                sql = "INSERT INTO " + table + " " + translator.Range(end + 1, n);
+                sql = "INSERT INTO " + table + " " + translator.Range(end, n);
             }
             else if (tokens[0].Is("DELETE"))
             {
