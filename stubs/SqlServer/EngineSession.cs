@@ -94,6 +94,10 @@ namespace SqlServer
             catch (BatchAbort)
             {
             }
+            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            {
+                Fail(new SqlServerError(102, "Incorrect syntax near the end of the batch.", 15));
+            }
             finally
             {
                 if (parameters != null && parameters.Count > 0)
@@ -541,6 +545,11 @@ namespace SqlServer
             catch (SqlServerError e)
             {
                 return Failed(e);
+            }
+            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException || e is InvalidCastException)
+            {
+                // the statement ended where its form needs more: T-SQL's syntax error, naming the statement
+                return Failed(new SqlServerError(102, "Incorrect syntax in the statement that starts '" + string.Join(" ", statement.Tokens.Take(6)) + "'.", 15));
             }
         }
 
