@@ -135,8 +135,6 @@ namespace SqlServer
                         Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1, @p2)", name, login, what.Is("ROLE") ? 1L : 0L);
                         return;
                     }
-                case "SCHEMA":
-                    return;
             }
             throw Parser.Syntax(what);
         }

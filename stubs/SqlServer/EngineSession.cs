@@ -37,6 +37,7 @@ namespace SqlServer
         BatchResult result;
         int? returnStatus;
         bool noCount;
+        long rowLimit;
         volatile bool cancelled;
 
         internal object Identity;
@@ -319,9 +320,9 @@ namespace SqlServer
                 {
                     throw new SqlServerError(3902, "Database '" + found + "' can't be reached inside a transaction here.");
                 }
-                Engine.Run(connection, "ATTACH DATABASE @p0 AS " + schema, engine.FileOf(found));
+                Engine.Run(connection, "ATTACH DATABASE @p0 AS " + Translator.QuoteName(schema), engine.FileOf(found));
             }
-            return schema + "." + Translator.QuoteName(name);
+            return Translator.QuoteName(schema) + "." + Translator.QuoteName(name);
         }
 
         internal string DatabaseNameOf(object id)
@@ -965,7 +966,7 @@ namespace SqlServer
                 }
                 if (!schemaOnly)
                 {
-                    while (reader.Read())
+                    while ((rowLimit == 0 || set.Rows.Count < rowLimit) && reader.Read())
                     {
                         object[] row = new object[reader.FieldCount];
                         for (int i = 0; i < row.Length; i++)
@@ -1115,7 +1116,7 @@ namespace SqlServer
         {
             "ANSI_WARNINGS", "ANSI_NULLS", "ANSI_PADDING", "ANSI_NULL_DFLT_ON", "QUOTED_IDENTIFIER", "ARITHABORT", "CONCAT_NULL_YIELDS_NULL",
             "NUMERIC_ROUNDABORT", "XACT_ABORT", "IMPLICIT_TRANSACTIONS", "CURSOR_CLOSE_ON_COMMIT", "ANSI_DEFAULTS", "TEXTSIZE", "LOCK_TIMEOUT",
-            "DEADLOCK_PRIORITY", "DATEFIRST", "LANGUAGE", "TRANSACTION", "STATISTICS"
+            "DEADLOCK_PRIORITY", "LANGUAGE", "TRANSACTION"
         };
 
         void Set(List<Token> tokens)
@@ -1147,6 +1148,10 @@ namespace SqlServer
             else if (target.Is("NO_BROWSETABLE"))
             {
                 NoBrowseTable = on;
+            }
+            else if (target.Is("ROWCOUNT"))
+            {
+                rowLimit = Convert.ToInt64(Evaluate(tokens, 2, tokens.Count));
             }
             else if (target.Is("IDENTITY_INSERT"))
             {
