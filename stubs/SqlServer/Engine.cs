@@ -374,6 +374,10 @@ namespace SqlServer
                     }
                 case "int": case "bigint": case "smallint": case "tinyint": case "bit":
                     {
+                        if (name == "bit" && value is string && (((string)value).Equals("true", StringComparison.OrdinalIgnoreCase) || ((string)value).Equals("false", StringComparison.OrdinalIgnoreCase)))
+                        {
+                            return ((string)value).Length == 4 ? 1L : 0L;
+                        }
                         object number = IsDateText(value) ? (long)(ToDate(value).Value - Zero).TotalDays : Number(value);
                         if (number == null)
                         {

@@ -28,12 +28,6 @@ namespace SqlServer
             return i;
         }
 
-        /// <summary>The last part of a dotted name ([dbo].[x] → x).</summary>
-        static string LastName(List<Token> tokens, int from, int end)
-        {
-            return tokens[end - 1].Text;
-        }
-
         void Create(List<Token> tokens)
         {
             Translator translator = new Translator(this, tokens);
@@ -50,7 +44,7 @@ namespace SqlServer
                 case "TABLE":
                     {
                         int end = NameEnd(tokens, i + 1);
-                        string name = LastName(tokens, i + 1, end);
+                        string name = tokens[end - 1].Text;
                         if (!tokens[end].IsSymbol("(")) throw Parser.Syntax(tokens[end]);
                         bool temp = name.StartsWith("#");
                         string qualified = temp ? "temp." + Translator.QuoteName(name) : translator.Range(i + 1, end);
@@ -63,7 +57,7 @@ namespace SqlServer
                         int on = i + 2;
                         if (!tokens[on].Is("ON")) throw Parser.Syntax(tokens[on]);
                         int end = NameEnd(tokens, on + 1);
-                        string table = LastName(tokens, on + 1, end);
+                        string table = tokens[end - 1].Text;
                         int close = translator.Match(end);
                         List<string> columns = translator.Split(end + 1, close).Select(c => Translator.QuoteName(tokens[c[0]].Text)).ToList();
                         Engine.Run(connection, "CREATE " + (unique ? "UNIQUE " : "") + "INDEX " + Translator.QuoteName(table + "$" + index) + " ON "
@@ -74,13 +68,13 @@ namespace SqlServer
                     {
                         int end = NameEnd(tokens, i + 1);
                         int asAt = translator.Find(end, tokens.Count, "AS");
-                        Engine.Run(connection, "CREATE VIEW " + Translator.QuoteName(LastName(tokens, i + 1, end)) + " AS " + translator.Range(asAt + 1, tokens.Count));
+                        Engine.Run(connection, "CREATE VIEW " + Translator.QuoteName(tokens[end - 1].Text) + " AS " + translator.Range(asAt + 1, tokens.Count));
                         return;
                     }
                 case "PROCEDURE": case "PROC":
                     {
                         int end = NameEnd(tokens, i + 1);
-                        string name = LastName(tokens, i + 1, end);
+                        string name = tokens[end - 1].Text;
                         if (Scalar("SELECT 1 FROM sqlsrv_procs WHERE name = @p0", name) != null)
                         {
                             throw new SqlServerError(2714, "There is already an object named '" + name + "' in the database.");
@@ -290,7 +284,7 @@ namespace SqlServer
             if (ifExists) i = 4;
             foreach (int[] item in translator.Split(i, tokens.Count))
             {
-                string name = LastName(tokens, item[0], item[1]);
+                string name = tokens[item[1] - 1].Text;
                 switch (what.Text.ToUpperInvariant())
                 {
                     case "TABLE": case "VIEW":
@@ -313,9 +307,8 @@ namespace SqlServer
                         break;
                     case "INDEX":
                         {
-                            string index = item[1] - item[0] >= 3 && tokens[item[0] + 1].IsSymbol(".") ? tokens[item[0]].Text + "$" + name
-                                : tokens[item[1] - 1].Text + "$" + tokens[item[0]].Text;
-                            if (tokens[item[0] + 1].Is("ON")) index = tokens[item[1] - 1].Text + "$" + tokens[item[0]].Text;
+                            // DROP INDEX table.index or DROP INDEX index ON table; CREATE INDEX named it table$index
+                            string index = tokens[item[0] + 1].Is("ON") ? name + "$" + tokens[item[0]].Text : tokens[item[1] - 3].Text + "$" + name;
                             Engine.Run(connection, "DROP INDEX " + (ifExists ? "IF EXISTS " : "") + Translator.QuoteName(index));
                             break;
                         }
@@ -381,7 +374,7 @@ namespace SqlServer
                             int open = a;
                             while (!tokens[open].IsSymbol("(")) open++;
                             int close = translator.Match(open);
-                            Engine.Run(connection, "CREATE UNIQUE INDEX " + Translator.QuoteName(LastName(tokens, 2, end) + "$" + (a > part[0] ? tokens[part[0] + 1].Text : "key"))
+                            Engine.Run(connection, "CREATE UNIQUE INDEX " + Translator.QuoteName(tokens[end - 1].Text + "#" + (a > part[0] ? tokens[part[0] + 1].Text : "key"))
                                 + " ON " + table + " (" + string.Join(", ", translator.Split(open + 1, close).Select(c => Translator.QuoteName(tokens[c[0]].Text))) + ")");
                             continue;
                         }
@@ -425,7 +418,7 @@ namespace SqlServer
             if (what.Is("PROCEDURE") || what.Is("PROC"))
             {
                 int end = NameEnd(tokens, 2);
-                string name = LastName(tokens, 2, end);
+                string name = tokens[end - 1].Text;
                 if (Engine.Run(connection, "UPDATE sqlsrv_procs SET text = @p1 WHERE name = @p0", name, Source(tokens, end)) == 0)
                 {
                     throw new SqlServerError(208, "Invalid object name '" + name + "'.");
@@ -597,7 +590,7 @@ namespace SqlServer
                 i += 2;
             }
             int end = NameEnd(tokens, i);
-            string name = LastName(tokens, i, end);
+            string name = tokens[end - 1].Text;
             List<Parameter> arguments = new List<Parameter>();
             Dictionary<Parameter, string> outputs = new Dictionary<Parameter, string>();
             foreach (int[] item in translator.Split(end, tokens.Count))

@@ -187,7 +187,7 @@ namespace SqlServer
         public List<ColumnInfo> DescribeTable(string table)
         {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            string name = new Translator(this, tokens).Range(0, tokens.Count);
             using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + name + " LIMIT 0", new object[0]))
             {
                 return Read(command, null, true).Columns;
@@ -198,7 +198,7 @@ namespace SqlServer
         public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
         {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            string name = new Translator(this, tokens).Range(0, tokens.Count);
             string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
             bool own = TranCount == 0;
@@ -634,6 +634,14 @@ namespace SqlServer
             {
                 string[] columns = after("UNIQUE constraint failed: ").Split(',');
                 string table = columns[0].Trim().Split('.')[0];
+                // a unique index made by CREATE UNIQUE INDEX (named table$index) is 2601, a key constraint 2627
+                string keyColumns = string.Join(",", columns.Select(c => c.Trim().Split('.').Last()));
+                object index = Scalar("SELECT i.name FROM pragma_index_list(@p0) i WHERE i.[unique] = 1 AND i.name LIKE @p1 ESCAPE '!'"
+                    + " AND (SELECT group_concat(name, ',') FROM (SELECT name FROM pragma_index_info(i.name) ORDER BY seqno)) = @p2", table, table.Replace("_", "!_") + "$%", keyColumns);
+                if (index != null)
+                {
+                    return new SqlServerError(2601, "Cannot insert duplicate key row in object 'dbo." + table + "' with unique index '" + ((string)index).Substring(table.Length + 1) + "'.", 14);
+                }
                 return new SqlServerError(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint on (" + string.Join(", ", columns.Select(c => c.Trim().Split('.').Last()))
                     + "). Cannot insert duplicate key in object 'dbo." + table + "'.", 14);
             }
@@ -734,12 +742,6 @@ namespace SqlServer
         }
 
         // ---- SELECT and DML ----------------------------------------------------------------------------------
-
-        /// <summary>The SQLite name of the table named at [from, to).</summary>
-        string Table(Translator translator, int from, int to)
-        {
-            return translator.Range(from, to);
-        }
 
         void Select(List<Token> tokens)
         {
