@@ -135,6 +135,10 @@ namespace SqlServer
             catch (BatchAbort)
             {
             }
+            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            {
+                Fail(new SqlServerError(102, "Incorrect syntax in the procedure '" + name + "'.", 15));
+            }
             return batch;
         }
 
@@ -423,6 +427,10 @@ namespace SqlServer
             if (type == "decimal" || type == "numeric")
             {
                 return type + "(" + parameter.Precision + "," + parameter.Scale + ")";
+            }
+            if (type.EndsWith("char") || type.EndsWith("binary"))
+            {
+                return type + (parameter.Length > 0 ? "(" + parameter.Length + ")" : "(max)");
             }
             return type.Length == 0 ? null : type;
         }
