@@ -29,7 +29,6 @@ namespace SqlServer
                 Run(master, @"CREATE TABLE IF NOT EXISTS sysdatabases (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, dbid int, crdate datetime, filename nvarchar(260));
                     CREATE VIEW IF NOT EXISTS ""sys.databases"" AS SELECT name, dbid AS database_id, crdate AS create_date FROM sysdatabases;
                     CREATE TABLE IF NOT EXISTS syslogins (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, password nvarchar(128), isntname bit, dbname nvarchar(128), createdate datetime);
-                    CREATE VIEW IF NOT EXISTS ""sys.server_principals"" AS SELECT name, CASE isntname WHEN 1 THEN 'U' ELSE 'S' END AS type, dbname AS default_database_name FROM syslogins;
                     CREATE TABLE IF NOT EXISTS sqlsrv_server_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
                     INSERT OR IGNORE INTO sysdatabases VALUES ('master', 1, tsql_getdate(), 'master.sqlite');");
                 foreach (string login in this.logins.Keys)
@@ -504,12 +503,6 @@ namespace SqlServer
                 return n >= text.Length ? text : text.Substring(text.Length - n);
             }
         }
-
-        [SqliteFunction(Name = "tsql_floor", Arguments = 1, FuncType = FunctionType.Scalar)]
-        class Floor : Function { protected override object Call(object[] a) { return IsNull(a[0]) ? null : a[0] is long ? a[0] : (object)Math.Floor(Convert.ToDouble(Number(a[0]))); } }
-
-        [SqliteFunction(Name = "tsql_ceiling", Arguments = 1, FuncType = FunctionType.Scalar)]
-        class Ceiling : Function { protected override object Call(object[] a) { return IsNull(a[0]) ? null : a[0] is long ? a[0] : (object)Math.Ceiling(Convert.ToDouble(Number(a[0]))); } }
 
         [SqliteFunction(Name = "tsql_convert", Arguments = -1, FuncType = FunctionType.Scalar)]
         class ConvertFunction : Function

@@ -139,7 +139,7 @@ namespace SqlServer
             {
                 return tokens.Count;
             }
-            if (head.Is("GRANT") || head.Is("DENY") || head.Is("REVOKE"))
+            if (head.Is("GRANT"))
             {
                 return GrantEnd(start);
             }
@@ -210,20 +210,16 @@ namespace SqlServer
                     setTaken = true;
                     continue;
                 }
-                if (token.Is("ALTER") && head.Is("ALTER") && At(i + 1) != null && At(i + 1).Is("COLUMN"))
-                {
-                    continue;
-                }
                 return i;
             }
             return tokens.Count;
         }
 
-        /// <summary>GRANT / DENY / REVOKE: rights [ON object] TO|FROM principal [, principal] [WITH GRANT OPTION].</summary>
+        /// <summary>GRANT rights [ON object] TO principal [, principal] [WITH GRANT OPTION].</summary>
         int GrantEnd(int start)
         {
             int i = start + 1;
-            while (i < tokens.Count && !tokens[i].Is("TO") && !tokens[i].Is("FROM")) i++;
+            while (i < tokens.Count && !tokens[i].Is("TO")) i++;
             if (i >= tokens.Count)
             {
                 throw Syntax(null);

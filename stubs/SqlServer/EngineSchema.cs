@@ -1,5 +1,5 @@
-// SQL Server stand-in: CREATE / ALTER / DROP of databases, tables, indexes, views and procedures; logins, users,
-// roles and GRANT, kept in master (logins, server roles) and in each database (users, roles, rights); EXEC.
+// SQL Server stand-in: CREATE / DROP of databases, tables and procedures, ALTER DATABASE; logins, users, roles
+// and GRANT, kept in master (logins, server roles) and in each database (users, role members, rights); EXEC.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,12 +32,6 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int i = 1;
-            bool unique = false;
-            while (i < tokens.Count && (tokens[i].Is("UNIQUE") || tokens[i].Is("CLUSTERED") || tokens[i].Is("NONCLUSTERED")))
-            {
-                unique |= tokens[i].Is("UNIQUE");
-                i++;
-            }
             Token what = tokens[i];
             switch (what.Text.ToUpperInvariant())
             {
@@ -49,26 +43,6 @@ namespace SqlServer
                         bool temp = name.StartsWith("#");
                         string qualified = temp ? "temp." + Translator.QuoteName(name) : translator.Range(i + 1, end);
                         CreateTable(translator, qualified, name, end, translator.Match(end), temp);
-                        return;
-                    }
-                case "INDEX":
-                    {
-                        string index = tokens[i + 1].Text;
-                        int on = i + 2;
-                        if (!tokens[on].Is("ON")) throw Parser.Syntax(tokens[on]);
-                        int end = NameEnd(tokens, on + 1);
-                        string table = tokens[end - 1].Text;
-                        int close = translator.Match(end);
-                        List<string> columns = translator.Split(end + 1, close).Select(c => Translator.QuoteName(tokens[c[0]].Text)).ToList();
-                        Engine.Run(connection, "CREATE " + (unique ? "UNIQUE " : "") + "INDEX " + Translator.QuoteName(table + "$" + index) + " ON "
-                            + translator.Range(on + 1, end) + " (" + string.Join(", ", columns) + ")");
-                        return;
-                    }
-                case "VIEW":
-                    {
-                        int end = NameEnd(tokens, i + 1);
-                        int asAt = translator.Find(end, tokens.Count, "AS");
-                        Engine.Run(connection, "CREATE VIEW " + Translator.QuoteName(tokens[end - 1].Text) + " AS " + translator.Range(asAt + 1, tokens.Count));
                         return;
                     }
                 case "PROCEDURE": case "PROC":
@@ -109,24 +83,20 @@ namespace SqlServer
                         Engine.Run(connection, "INSERT INTO " + MasterTable("syslogins") + " VALUES (@p0, @p1, @p2, @p3, tsql_getdate())", name, password, windows ? 1L : 0L, defaultDatabase);
                         return;
                     }
-                case "USER": case "ROLE":
+                case "USER":
                     {
                         string name = tokens[i + 1].Text;
                         if (Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0", name) != null)
                         {
                             throw new SqlServerError(15023, "User, group, or role '" + name + "' already exists in the current database.");
                         }
-                        string login = null;
-                        if (what.Is("USER"))
+                        int forAt = translator.Find(i + 2, tokens.Count, "LOGIN");
+                        string login = forAt + 1 < tokens.Count ? tokens[forAt + 1].Text : name;
+                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
                         {
-                            int forAt = translator.Find(i + 2, tokens.Count, "LOGIN");
-                            login = forAt + 1 < tokens.Count ? tokens[forAt + 1].Text : tokens.Skip(i + 2).Any(t => t.Is("WITHOUT")) ? null : name;
-                            if (login != null && Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-                            {
-                                throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-                            }
+                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
                         }
-                        Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1, @p2)", name, login, what.Is("ROLE") ? 1L : 0L);
+                        Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1)", name, login);
                         return;
                     }
             }
@@ -287,16 +257,16 @@ namespace SqlServer
                 string name = tokens[item[1] - 1].Text;
                 switch (what.Text.ToUpperInvariant())
                 {
-                    case "TABLE": case "VIEW":
+                    case "TABLE":
                         {
-                            string qualified = name.StartsWith("#") ? "temp." + Translator.QuoteName(name) : translator.Range(item[0], item[1]);
-                            if (ifExists && ObjectId(name) == null) continue;
-                            if (ObjectId(name) == null)
+                            string schema = name.StartsWith("#") ? "temp." : "main.";
+                            if (Scalar("SELECT 1 FROM " + schema + "sqlite_master WHERE type = 'table' AND name = @p0", name) == null)
                             {
-                                throw new SqlServerError(3701, "Cannot drop the " + what.Text.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
+                                if (ifExists) continue;
+                                throw new SqlServerError(3701, "Cannot drop the table '" + name + "', because it does not exist or you do not have permission.");
                             }
-                            Engine.Run(connection, "DROP " + what.Text.ToUpperInvariant() + " " + qualified);
-                            Engine.Run(connection, "DELETE FROM " + (name.StartsWith("#") ? "temp." : "main.") + "sqlsrv_identity WHERE tbl = @p0", name);
+                            Engine.Run(connection, "DROP TABLE " + schema + Translator.QuoteName(name));
+                            Engine.Run(connection, "DELETE FROM " + schema + "sqlsrv_identity WHERE tbl = @p0", name);
                             break;
                         }
                     case "PROCEDURE": case "PROC":
@@ -305,13 +275,6 @@ namespace SqlServer
                             throw new SqlServerError(3701, "Cannot drop the procedure '" + name + "', because it does not exist or you do not have permission.");
                         }
                         break;
-                    case "INDEX":
-                        {
-                            // DROP INDEX table.index or DROP INDEX index ON table; CREATE INDEX named it table$index
-                            string index = tokens[item[0] + 1].Is("ON") ? name + "$" + tokens[item[0]].Text : tokens[item[1] - 3].Text + "$" + name;
-                            Engine.Run(connection, "DROP INDEX " + (ifExists ? "IF EXISTS " : "") + Translator.QuoteName(index));
-                            break;
-                        }
                     case "DATABASE":
                         {
                             string found = engine.DatabaseName(tokens[item[0]].Text);
@@ -328,138 +291,30 @@ namespace SqlServer
                             foreach (string suffix in new[] { "", "-wal", "-shm" }) File.Delete(engine.FileOf(found) + suffix);
                             break;
                         }
-                    case "LOGIN":
-                        if (Engine.Run(connection, "DELETE FROM " + MasterTable("syslogins") + " WHERE name = @p0", name) == 0)
-                        {
-                            throw new SqlServerError(15151, "Cannot drop the login '" + name + "', because it does not exist or you do not have permission.");
-                        }
-                        Engine.Run(connection, "DELETE FROM " + MasterTable("sqlsrv_server_role_members") + " WHERE member = @p0", name);
-                        break;
-                    case "USER": case "ROLE":
-                        if (Engine.Run(connection, "DELETE FROM sqlsrv_users WHERE name = @p0", name) == 0)
-                        {
-                            throw new SqlServerError(15151, "Cannot drop the " + what.Text.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
-                        }
-                        Engine.Run(connection, "DELETE FROM sqlsrv_role_members WHERE member = @p0 OR role = @p0; DELETE FROM sqlsrv_permissions WHERE grantee = @p0", name);
-                        break;
                     default:
                         throw Parser.Syntax(what);
                 }
             }
         }
 
+        /// <summary>ALTER DATABASE name SET ...: its options change nothing here.</summary>
         void Alter(List<Token> tokens)
         {
-            Translator translator = new Translator(this, tokens);
-            Token what = tokens[1];
-            if (what.Is("TABLE"))
+            if (!tokens[1].Is("DATABASE") || tokens.Count < 4 || !tokens[3].Is("SET"))
             {
-                int end = NameEnd(tokens, 2);
-                string table = translator.Range(2, end);
-                int i = end;
-                if (tokens[i].Is("WITH")) i += 2;
-                if (tokens[i].Is("CHECK") || tokens[i].Is("NOCHECK"))
-                {
-                    if (i + 1 < tokens.Count && tokens[i + 1].Is("CONSTRAINT")) return;
-                }
-                if (tokens[i].Is("ADD"))
-                {
-                    foreach (int[] part in translator.Split(i + 1, tokens.Count))
-                    {
-                        int a = part[0];
-                        if (tokens[a].Is("CONSTRAINT")) a += 2;
-                        if (tokens[a].Is("FOREIGN")) continue;
-                        if (tokens[a].Is("PRIMARY") || tokens[a].Is("UNIQUE"))
-                        {
-                            int open = a;
-                            while (!tokens[open].IsSymbol("(")) open++;
-                            int close = translator.Match(open);
-                            Engine.Run(connection, "CREATE UNIQUE INDEX " + Translator.QuoteName(tokens[end - 1].Text + "#" + (a > part[0] ? tokens[part[0] + 1].Text : "key"))
-                                + " ON " + table + " (" + string.Join(", ", translator.Split(open + 1, close).Select(c => Translator.QuoteName(tokens[c[0]].Text))) + ")");
-                            continue;
-                        }
-                        if (tokens[a].Is("DEFAULT") || tokens[a].Is("CHECK"))
-                        {
-                            throw new SqlServerError(102, "Incorrect syntax near '" + tokens[a].Text + "': ALTER TABLE ... ADD " + tokens[a].Text.ToUpperInvariant()
-                                + " is not served here; declare it in CREATE TABLE.", 15);
-                        }
-                        List<Token> definition = new List<Token> { new Token { Kind = TokenKind.Symbol, Text = "(" } };
-                        definition.AddRange(tokens.GetRange(part[0], part[1] - part[0]));
-                        definition.Add(new Token { Kind = TokenKind.Symbol, Text = ")" });
-                        Translator column = new Translator(this, definition);
-                        string sql = ColumnDefinition(column, definition.Count - 1);
-                        Engine.Run(connection, "ALTER TABLE " + table + " ADD COLUMN " + sql);
-                    }
-                    return;
-                }
-                if (tokens[i].Is("DROP") && tokens[i + 1].Is("COLUMN"))
-                {
-                    foreach (int[] part in translator.Split(i + 2, tokens.Count))
-                    {
-                        Engine.Run(connection, "ALTER TABLE " + table + " DROP COLUMN " + Translator.QuoteName(tokens[part[0]].Text));
-                    }
-                    return;
-                }
-                throw Parser.Syntax(tokens[i]);
+                throw Parser.Syntax(tokens.Count > 3 ? tokens[3] : tokens[1]);
             }
-            if (what.Is("DATABASE"))
+            if (engine.DatabaseName(tokens[2].Text) == null)
             {
-                string found = engine.DatabaseName(tokens[2].Text);
-                if (found == null)
-                {
-                    throw new SqlServerError(5011, "User does not have permission to alter database '" + tokens[2].Text + "', the database does not exist, or the database is not in a state that allows access checks.", 14);
-                }
-                if (tokens[3].Is("SET") || tokens[3].Is("COLLATE"))
-                {
-                    return;
-                }
-                throw Parser.Syntax(tokens[3]);
+                throw new SqlServerError(5011, "User does not have permission to alter database '" + tokens[2].Text + "', the database does not exist, or the database is not in a state that allows access checks.", 14);
             }
-            if (what.Is("PROCEDURE") || what.Is("PROC"))
-            {
-                int end = NameEnd(tokens, 2);
-                string name = tokens[end - 1].Text;
-                if (Engine.Run(connection, "UPDATE sqlsrv_procs SET text = @p1 WHERE name = @p0", name, Source(tokens, end)) == 0)
-                {
-                    throw new SqlServerError(208, "Invalid object name '" + name + "'.");
-                }
-                return;
-            }
-            if (what.Is("LOGIN"))
-            {
-                object password = Option(translator, 3, "PASSWORD");
-                if (password == null || Engine.Run(connection, "UPDATE " + MasterTable("syslogins") + " SET password = @p1 WHERE name = @p0", tokens[2].Text, password) == 0)
-                {
-                    throw new SqlServerError(15151, "Cannot alter the login '" + tokens[2].Text + "', because it does not exist or you do not have permission.");
-                }
-                return;
-            }
-            if ((what.Is("ROLE") || (what.Is("SERVER") && tokens[2].Is("ROLE"))) && tokens.Count >= 6)
-            {
-                int r = what.Is("ROLE") ? 2 : 3;
-                bool add = tokens[r + 1].Is("ADD");
-                if (what.Is("ROLE")) AddRoleMember(tokens[r].Text, tokens[r + 3].Text, add);
-                else AddServerRoleMember(tokens[r + 3].Text, tokens[r].Text, add);
-                return;
-            }
-            throw Parser.Syntax(what);
         }
 
-        /// <summary>One column definition of an ALTER TABLE ADD, made through CreateTable's rules.</summary>
-        string ColumnDefinition(Translator translator, int close)
-        {
-            string temp = "sqlsrv_column_" + Id;
-            CreateTable(translator, "temp." + Translator.QuoteName(temp), temp, 0, close, true);
-            string sql = (string)Scalar("SELECT sql FROM temp.sqlite_master WHERE name = @p0", temp);
-            Engine.Run(connection, "DROP TABLE temp." + Translator.QuoteName(temp));
-            int open = sql.IndexOf('(');
-            return sql.Substring(open + 1, sql.Length - open - 2);
-        }
-
+        /// <summary>GRANT rights [ON object] TO principal, ...: recorded for fn_my_permissions.</summary>
         void Grant(List<Token> tokens)
         {
             Translator translator = new Translator(this, tokens);
-            int to = translator.Find(1, tokens.Count, "TO", "FROM");
+            int to = translator.Find(1, tokens.Count, "TO");
             int on = translator.Find(1, to, "ON");
             string target = "";
             if (on < to)
@@ -469,8 +324,7 @@ namespace SqlServer
                 target = string.Join(".", tokens.Skip(start).Take(to - start).Where(t => t.IsName).Select(t => t.Text));
             }
             List<string> rights = translator.Split(1, on).Select(r => string.Join(" ", tokens.Skip(r[0]).Take(r[1] - r[0]).Select(t => t.Text.ToUpperInvariant()))).ToList();
-            int end = translator.Find(to + 1, tokens.Count, "WITH", "AS", "CASCADE");
-            foreach (int[] principal in translator.Split(to + 1, end))
+            foreach (int[] principal in translator.Split(to + 1, translator.Find(to + 1, tokens.Count, "WITH", "AS")))
             {
                 string name = tokens[principal[0]].Text;
                 if (!name.Equals("public", StringComparison.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0", name) == null)
@@ -479,14 +333,7 @@ namespace SqlServer
                 }
                 foreach (string right in rights)
                 {
-                    if (tokens[0].Is("REVOKE"))
-                    {
-                        Engine.Run(connection, "DELETE FROM sqlsrv_permissions WHERE permission = @p0 AND object = @p1 AND grantee = @p2", right, target, name);
-                    }
-                    else
-                    {
-                        Engine.Run(connection, "INSERT OR REPLACE INTO sqlsrv_permissions VALUES (@p0, @p1, @p2, @p3)", right, target, name, tokens[0].Is("GRANT") ? "G" : "D");
-                    }
+                    Engine.Run(connection, "INSERT OR IGNORE INTO sqlsrv_permissions VALUES (@p0, @p1, @p2)", right, target, name);
                 }
             }
         }
@@ -499,7 +346,7 @@ namespace SqlServer
         };
 
         /// <summary>fn_my_permissions: the session user's permissions on a database (kind DATABASE, securable null
-        /// or the object's name) or on the server (kind SERVER), from the roles and GRANT / DENY recorded.</summary>
+        /// or the object's name) or on the server (kind SERVER), from the roles and GRANTs recorded.</summary>
         internal List<string> MyPermissions(string securable, string kind)
         {
             List<string> permissions = new List<string>();
@@ -522,26 +369,24 @@ namespace SqlServer
             if (1L.Equals(IsMember("db_datareader", null))) permissions.Add("SELECT");
             if (1L.Equals(IsMember("db_datawriter", null))) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
             if (1L.Equals(IsMember("db_ddladmin", null))) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
-            using (SqliteCommand command = Engine.Command(connection, "SELECT permission, state FROM sqlsrv_permissions WHERE object = @p0 AND grantee IN (@p1, 'public')"
-                + " UNION ALL SELECT p.permission, p.state FROM sqlsrv_permissions p, sqlsrv_role_members m WHERE p.object = @p0 AND p.grantee = m.role AND m.member = @p1",
+            using (SqliteCommand command = Engine.Command(connection, "SELECT permission FROM sqlsrv_permissions WHERE object = @p0 AND grantee IN (@p1, 'public')"
+                + " UNION ALL SELECT p.permission FROM sqlsrv_permissions p, sqlsrv_role_members m WHERE p.object = @p0 AND p.grantee = m.role AND m.member = @p1",
                 new object[] { securable ?? "", user }))
             using (SqliteDataReader reader = command.ExecuteReader())
             {
-                List<string> denied = new List<string>();
                 while (reader.Read())
                 {
-                    (reader.GetString(1) == "D" ? denied : permissions).Add(reader.GetString(0));
+                    permissions.Add(reader.GetString(0));
                 }
-                permissions.RemoveAll(p => denied.Contains(p));
             }
             return permissions.Distinct().ToList();
         }
 
         static readonly string[] FixedRoles = { "db_owner", "db_datareader", "db_datawriter", "db_ddladmin", "db_securityadmin", "db_accessadmin", "db_backupoperator", "db_denydatareader", "db_denydatawriter" };
 
-        void AddRoleMember(string role, string member, bool add)
+        void AddRoleMember(string role, string member)
         {
-            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 AND isrole = 1", role) == null)
+            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
                 throw new SqlServerError(15151, "Cannot alter the role '" + role + "', because it does not exist or you do not have permission.");
             }
@@ -549,10 +394,10 @@ namespace SqlServer
             {
                 throw new SqlServerError(15410, "User or role '" + member + "' does not exist in this database.", 11);
             }
-            Engine.Run(connection, add ? "INSERT OR IGNORE INTO sqlsrv_role_members VALUES (@p0, @p1)" : "DELETE FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, member);
+            Engine.Run(connection, "INSERT OR IGNORE INTO sqlsrv_role_members VALUES (@p0, @p1)", role, member);
         }
 
-        void AddServerRoleMember(string login, string role, bool add)
+        void AddServerRoleMember(string login, string role)
         {
             if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
@@ -562,8 +407,7 @@ namespace SqlServer
             {
                 throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
             }
-            Engine.Run(connection, (add ? "INSERT OR IGNORE INTO " : "DELETE FROM ") + MasterTable("sqlsrv_server_role_members")
-                + (add ? " VALUES (@p0, @p1)" : " WHERE role = @p0 AND member = @p1"), role.ToLowerInvariant(), login);
+            Engine.Run(connection, "INSERT OR IGNORE INTO " + MasterTable("sqlsrv_server_role_members") + " VALUES (@p0, @p1)", role.ToLowerInvariant(), login);
         }
 
         // ---- EXEC and procedures ----------------------------------------------------------------------------
@@ -573,16 +417,6 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int i = 1;
-            if (tokens[i].IsSymbol("("))
-            {
-                int close = translator.Match(i);
-                string sql = Convert.ToString(Evaluate(tokens, i, close + 1));
-                BatchResult outer = result;
-                BatchResult inner = Execute(sql, null);
-                result = outer;
-                result.Statements.AddRange(inner.Statements);
-                return;
-            }
             string status = null;
             if (tokens[i].Kind == TokenKind.Variable && tokens[i + 1].IsSymbol("="))
             {
@@ -637,40 +471,6 @@ namespace SqlServer
         {
             switch (name.ToLowerInvariant())
             {
-                case "sp_executesql":
-                    {
-                        string sql = Argument(arguments, 0, "@stmt");
-                        List<Parameter> rest = arguments.Skip(2).ToList();
-                        string declarations = Argument(arguments, 1, "@params");
-                        if (declarations != null)
-                        {
-                            List<Token> tokens = Lexer.Tokenize(declarations);
-                            Translator translator = new Translator(this, tokens);
-                            int position = 0;
-                            foreach (int[] item in translator.Split(0, tokens.Count))
-                            {
-                                int typeEnd = item[1];
-                                bool output = tokens[typeEnd - 1].Is("OUTPUT") || tokens[typeEnd - 1].Is("OUT");
-                                if (output) typeEnd--;
-                                Parameter parameter = rest.FirstOrDefault(p => string.Equals(p.Name, tokens[item[0]].Text, StringComparison.OrdinalIgnoreCase))
-                                    ?? (position < rest.Count && string.IsNullOrEmpty(rest[position].Name) ? rest[position] : null);
-                                if (parameter != null)
-                                {
-                                    parameter.Name = tokens[item[0]].Text;
-                                    parameter.TypeName = translator.TypeText(item[0] + 1, typeEnd);
-                                    parameter.IsOutput |= output;
-                                }
-                                position++;
-                            }
-                        }
-                        BatchResult outer = result;
-                        bool savedNoCount = noCount;
-                        BatchResult inner = Execute(sql, rest.Where(p => !string.IsNullOrEmpty(p.Name)).ToList());
-                        noCount = savedNoCount;
-                        result = outer;
-                        result.Statements.AddRange(inner.Statements);
-                        return 0;
-                    }
                 case "sp_grantlogin":
                     {
                         string login = Argument(arguments, 0, "@loginame");
@@ -693,14 +493,14 @@ namespace SqlServer
                         {
                             throw new SqlServerError(15023, "User, group, or role '" + user + "' already exists in the current database.");
                         }
-                        Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1, 0)", user, login);
+                        Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1)", user, login);
                         return 0;
                     }
-                case "sp_addrolemember": case "sp_droprolemember":
-                    AddRoleMember(Argument(arguments, 0, "@rolename"), Argument(arguments, 1, "@membername"), name.ToLowerInvariant() == "sp_addrolemember");
+                case "sp_addrolemember":
+                    AddRoleMember(Argument(arguments, 0, "@rolename"), Argument(arguments, 1, "@membername"));
                     return 0;
-                case "sp_addsrvrolemember": case "sp_dropsrvrolemember":
-                    AddServerRoleMember(Argument(arguments, 0, "@loginame"), Argument(arguments, 1, "@rolename"), name.ToLowerInvariant() == "sp_addsrvrolemember");
+                case "sp_addsrvrolemember":
+                    AddServerRoleMember(Argument(arguments, 0, "@loginame"), Argument(arguments, 1, "@rolename"));
                     return 0;
             }
             string text = (string)Scalar("SELECT text FROM sqlsrv_procs WHERE name = @p0", name);

@@ -12,8 +12,6 @@ namespace SqlServer
 {
     public partial class Session : IDisposable
     {
-        internal const string Version = "Microsoft SQL Server 2012 - 11.0.2100.60 (SQLite stand-in)";
-        static int lastId = 50;
 
         class Variable
         {
@@ -29,7 +27,6 @@ namespace SqlServer
 
         readonly Engine engine;
         internal readonly string LoginName;
-        internal readonly int Id = System.Threading.Interlocked.Increment(ref lastId);
         SqliteConnection connection;
         string database;
         Dictionary<string, Variable> variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
@@ -245,24 +242,16 @@ namespace SqlServer
                 }
                 Engine.Run(opened, @"CREATE TABLE IF NOT EXISTS sqlsrv_procs (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, text ntext);
                     CREATE TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
-                    CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE, isrole bit);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE);
                     CREATE TABLE IF NOT EXISTS sqlsrv_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
-                    CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, state char(1), PRIMARY KEY (permission, object, grantee));
+                    CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, PRIMARY KEY (permission, object, grantee));
                     CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
-                    CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
-                        FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
-                        UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
-                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, CASE WHEN login IS NULL THEN 0 ELSE 1 END AS islogin, isrole AS issqlrole FROM main.sqlsrv_users
+                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, 1 AS islogin, 0 AS issqlrole FROM main.sqlsrv_users
                         UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
-                    CREATE TEMP VIEW ""sys.objects"" AS SELECT name, id AS object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, 1 AS schema_id FROM sysobjects;
-                    CREATE TEMP VIEW ""sys.tables"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'U';
-                    CREATE TEMP VIEW ""sys.procedures"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'P';
-                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.TABLES"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME,
-                        CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sysobjects WHERE type IN ('U', 'V');
                     CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, c.name AS COLUMN_NAME,
                         c.cid + 1 AS ORDINAL_POSITION, CASE WHEN c.""notnull"" = 1 OR c.type LIKE '% identity%' THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
                         rtrim(substr(c.type, 1, CASE WHEN instr(c.type, '(') > 0 THEN instr(c.type, '(') - 1 WHEN instr(c.type, ' ') > 0 THEN instr(c.type, ' ') - 1 ELSE length(c.type) END)) AS DATA_TYPE
-                        FROM sysobjects o, pragma_table_info(o.name) c WHERE o.type IN ('U', 'V');".Replace("@p1", Translator.Quote(found)));
+                        FROM main.sqlite_master o, pragma_table_info(o.name) c WHERE o.type = 'table' AND o.name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND o.name NOT LIKE 'sqlite!_%' ESCAPE '!';".Replace("@p1", Translator.Quote(found)));
             }
             catch
             {
@@ -298,7 +287,7 @@ namespace SqlServer
 
         static readonly HashSet<string> MasterObjects = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "sysdatabases", "syslogins", "sys.databases", "sys.server_principals", "sqlsrv_server_role_members"
+            "sysdatabases", "syslogins", "sys.databases", "sqlsrv_server_role_members"
         };
 
         /// <summary>The SQLite name of a table or view, with the schema of database db when that is not the current one.</summary>
@@ -329,29 +318,7 @@ namespace SqlServer
             return Translator.QuoteName(schema) + "." + Translator.QuoteName(name);
         }
 
-        internal string DatabaseNameOf(object id)
-        {
-            return (string)engine.MasterScalar("SELECT name FROM sysdatabases WHERE dbid = @p0", id);
-        }
-
-        internal object DatabaseId(string name)
-        {
-            return engine.MasterScalar("SELECT dbid FROM sysdatabases WHERE name = @p0", name);
-        }
-
-        internal object ObjectId(string name)
-        {
-            List<Token> tokens = Lexer.Tokenize(name);
-            string table = tokens.Last().Text;
-            string schema = table.StartsWith("#") ? "temp" : "main";
-            if (tokens.Count > 2 && tokens[0].IsName && tokens[1].IsSymbol(".") && (tokens.Count > 3 && tokens[2].IsSymbol(".")) && !tokens[0].Text.Equals("tempdb", StringComparison.OrdinalIgnoreCase)
-                && !tokens[0].Text.Equals(database, StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            return Scalar("SELECT rowid FROM " + schema + ".sqlite_master WHERE name = @p0 AND type IN ('table', 'view') UNION ALL SELECT rowid + 1000000 FROM sqlsrv_procs WHERE name = @p0", table);
-        }
-
+        /// <summary>IS_SRVROLEMEMBER: whether the login is in the server role; null for no such role or login.</summary>
         internal object IsServerRoleMember(string role, string login)
         {
             if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase) || engine.MasterScalar("SELECT 1 FROM syslogins WHERE name = @p0", login) == null)
@@ -362,11 +329,11 @@ namespace SqlServer
                 || engine.MasterScalar("SELECT 1 FROM sqlsrv_server_role_members WHERE role = @p0 AND member = @p1", role, login) != null ? 1L : 0L;
         }
 
-        /// <summary>IS_MEMBER / IS_ROLEMEMBER: whether the user (the session's own when null; a database user or
-        /// the login of one) is in the database role; sysadmins are in every role; null for no such role.</summary>
+        /// <summary>IS_ROLEMEMBER: whether the user (the session's own when null; a database user or the login of
+        /// one) is in the fixed database role; sysadmins are in every role; null for no such role.</summary>
         internal object IsMember(string role, string principal)
         {
-            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 AND isrole = 1", role) == null)
+            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
                 return null;
             }
@@ -381,11 +348,6 @@ namespace SqlServer
         bool IsSysAdmin
         {
             get { return 1L.Equals(IsServerRoleMember("sysadmin", LoginName)); }
-        }
-
-        internal object IdentCurrent(string table)
-        {
-            return Scalar("SELECT last FROM main.sqlsrv_identity WHERE tbl = @p0", table.Split('.').Last().Trim('[', ']'));
         }
 
         // ---- variables ---------------------------------------------------------------------------------------
@@ -522,28 +484,28 @@ namespace SqlServer
             {
                 throw new BatchAbort();
             }
-            switch (statement.Kind)
-            {
-                case "BLOCK":
-                    return RunList(statement.Body);
-                case "IF":
-                    if (Condition(statement.Tokens))
-                    {
-                        return Run(statement.Then);
-                    }
-                    return statement.Else != null ? Run(statement.Else) : Flow.Next;
-                case "WHILE":
-                    while (Condition(statement.Tokens))
-                    {
-                        Flow flow = Run(statement.Then);
-                        if (flow == Flow.Break) break;
-                        if (flow == Flow.Return) return flow;
-                        if (cancelled) throw new BatchAbort();
-                    }
-                    return Flow.Next;
-            }
             try
             {
+                switch (statement.Kind)
+                {
+                    case "BLOCK":
+                        return RunList(statement.Body);
+                    case "IF":
+                        if (Condition(statement.Tokens))
+                        {
+                            return Run(statement.Then);
+                        }
+                        return statement.Else != null ? Run(statement.Else) : Flow.Next;
+                    case "WHILE":
+                        while (Condition(statement.Tokens))
+                        {
+                            Flow flow = Run(statement.Then);
+                            if (flow == Flow.Break) break;
+                            if (flow == Flow.Return) return flow;
+                            if (cancelled) throw new BatchAbort();
+                        }
+                        return Flow.Next;
+                }
                 LastError = 0;
                 return RunSimple(statement.Tokens);
             }
@@ -558,7 +520,7 @@ namespace SqlServer
             catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException || e is InvalidCastException)
             {
                 // the statement ended where its form needs more: T-SQL's syntax error, naming the statement
-                return Failed(new SqlServerError(102, "Incorrect syntax in the statement that starts '" + string.Join(" ", statement.Tokens.Take(6)) + "'.", 15));
+                return Failed(new SqlServerError(102, "Incorrect syntax in the statement that starts '" + string.Join(" ", (statement.Tokens ?? new List<Token>()).Take(6)) + "'.", 15));
             }
         }
 
@@ -714,7 +676,7 @@ namespace SqlServer
                 case "CREATE": Create(tokens); return Flow.Next;
                 case "DROP": Drop(tokens); return Flow.Next;
                 case "ALTER": Alter(tokens); return Flow.Next;
-                case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
+                case "GRANT": Grant(tokens); return Flow.Next;
                 case "USE":
                     Use(tokens.Count == 2 ? tokens[1].Text : null);
                     Add(new StatementResult { NewDatabase = database });
@@ -730,21 +692,6 @@ namespace SqlServer
                 case "BEGIN": BeginTransaction(); return Flow.Next;
                 case "COMMIT": Commit(); return Flow.Next;
                 case "ROLLBACK": Rollback(); return Flow.Next;
-                case "RAISERROR":
-                    {
-                        Translator translator = new Translator(this, tokens);
-                        int close = tokens[1].IsSymbol("(") ? translator.Match(1) : tokens.Count;
-                        List<int[]> args = translator.Split(2, close);
-                        object message = Evaluate(tokens, args[0][0], args[0][1]);
-                        int severity = args.Count > 1 ? Convert.ToInt32(Evaluate(tokens, args[1][0], args[1][1])) : 16;
-                        SqlServerError error = new SqlServerError(50000, Convert.ToString(message, CultureInfo.InvariantCulture), (byte)severity);
-                        if (severity <= 10)
-                        {
-                            Add(new StatementResult { Message = error.Message });
-                            return Flow.Next;
-                        }
-                        throw error;
-                    }
             }
             throw Parser.Syntax(head);
         }

@@ -225,14 +225,6 @@ namespace SqlServer
                 {
                     text = "NULL";
                 }
-                else if (k.Is("CURRENT_TIMESTAMP"))
-                {
-                    text = "tsql_getdate()";
-                }
-                else if (k.Is("SYSTEM_USER") || k.Is("CURRENT_USER") || k.Is("SESSION_USER"))
-                {
-                    text = Quote(session.LoginName);
-                }
                 else if (k.Kind == TokenKind.Word && i + 1 < to && t[i + 1].IsSymbol("(") && !IsHint(i + 1, Match(i + 1)))
                 {
                     int close = Match(i + 1);
@@ -368,11 +360,6 @@ namespace SqlServer
                 {
                     case "@@IDENTITY": return Parameter("@__identity", session.Identity);
                     case "@@ROWCOUNT": return Parameter("@__rowcount", session.RowCount);
-                    case "@@ERROR": return Parameter("@__error", (long)session.LastError);
-                    case "@@TRANCOUNT": return Parameter("@__trancount", (long)session.TranCount);
-                    case "@@SPID": return Parameter("@__spid", (long)session.Id);
-                    case "@@VERSION": return Quote(Session.Version);
-                    case "@@SERVERNAME": case "@@SERVICENAME": return Quote(Environment.MachineName);
                 }
                 throw Parser.Syntax(new Token { Text = name });
             }
@@ -418,8 +405,8 @@ namespace SqlServer
             };
             switch (name.ToUpperInvariant())
             {
-                case "GETDATE": case "SYSDATETIME": return "tsql_getdate()";
-                case "GETUTCDATE": case "SYSUTCDATETIME": return "tsql_getutcdate()";
+                case "GETDATE": return "tsql_getdate()";
+                case "GETUTCDATE": return "tsql_getutcdate()";
                 case "NEWID": return "tsql_newid()";
                 case "ISNULL": return "coalesce(" + arg(0) + ", " + arg(1) + ")";
                 case "LEN": return "tsql_len(" + arg(0) + ")";
@@ -427,8 +414,6 @@ namespace SqlServer
                 case "LEFT": return "substr(" + arg(0) + ", 1, " + arg(1) + ")";
                 case "RIGHT": return "tsql_right(" + arg(0) + ", " + arg(1) + ")";
                 case "SUBSTRING": return "substr(" + Range(from, to) + ")";
-                case "FLOOR": return "tsql_floor(" + arg(0) + ")";
-                case "CEILING": return "tsql_ceiling(" + arg(0) + ")";
                 case "DATEADD": return "tsql_dateadd(" + Quote(DatePart(args[0])) + ", " + arg(1) + ", " + arg(2) + ")";
                 case "DATEDIFF": return "tsql_datediff(" + Quote(DatePart(args[0])) + ", " + arg(1) + ", " + arg(2) + ")";
                 case "DATEPART": return "tsql_datepart(" + Quote(DatePart(args[0])) + ", " + arg(1) + ")";
@@ -442,20 +427,13 @@ namespace SqlServer
                         return "tsql_convert(" + Quote(TypeText(asAt + 1, to)) + ", " + Range(from, asAt) + ")";
                     }
                 case "SCOPE_IDENTITY": return Parameter("@__identity", session.Identity);
-                case "IDENT_CURRENT": return Parameter("@__identcurrent", session.IdentCurrent(Convert.ToString(Constant(args[0][0], args[0][1]))));
-                case "DB_NAME": return Quote(args.Count == 0 ? session.Database : session.DatabaseNameOf(Constant(args[0][0], args[0][1])));
-                case "DB_ID": return Parameter("@__dbid", session.DatabaseId(args.Count == 0 ? session.Database : Convert.ToString(Constant(args[0][0], args[0][1]))));
-                case "OBJECT_ID": return Parameter("@__objectid" + from, session.ObjectId(Convert.ToString(Constant(args[0][0], args[0][1]))));
+                case "DB_NAME": return Quote(session.Database);
                 case "IS_SRVROLEMEMBER":
                     return Parameter("@__srvrole" + from, session.IsServerRoleMember(Convert.ToString(Constant(args[0][0], args[0][1])),
                         args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : session.LoginName));
-                case "IS_MEMBER": return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1])), null));
                 case "IS_ROLEMEMBER":
                     return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1])),
                         args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : null));
-                case "SUSER_SNAME": case "SUSER_NAME": return Quote(session.LoginName);
-                case "USER_NAME": return Quote(session.UserName);
-                case "COUNT_BIG": return "count(" + Range(from, to) + ")";
                 case "FN_MY_PERMISSIONS":
                     {
                         string securable = Convert.ToString(Constant(args[0][0], args[0][1]));
@@ -575,7 +553,7 @@ namespace SqlServer
                     case TokenKind.String: return k.Unicode ? "nvarchar(" + Math.Max(1, k.Text.Length) + ")" : "varchar(" + Math.Max(1, k.Text.Length) + ")";
                     case TokenKind.Variable:
                         if (k.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)) return "numeric(38,0)";
-                        if (k.Text.StartsWith("@@")) return k.Text.Equals("@@VERSION", StringComparison.OrdinalIgnoreCase) || k.Text.Equals("@@SERVERNAME", StringComparison.OrdinalIgnoreCase) ? "nvarchar(128)" : "int";
+                        if (k.Text.StartsWith("@@")) return "int";
                         return session.VariableType(k.Text);
                     case TokenKind.Word: case TokenKind.Quoted: return k.Is("NULL") ? "int" : columnType(k.Text);
                 }
@@ -621,16 +599,15 @@ namespace SqlServer
             switch (k.Text.ToUpperInvariant())
             {
                 case "COUNT": case "LEN": case "DATEDIFF": case "DATEPART": case "CHARINDEX": case "YEAR": case "MONTH": case "DAY":
-                case "IS_SRVROLEMEMBER": case "IS_MEMBER": case "IS_ROLEMEMBER": case "OBJECT_ID": case "DB_ID":
+                case "IS_SRVROLEMEMBER": case "IS_ROLEMEMBER":
                     return "int";
-                case "COUNT_BIG": return "bigint";
-                case "GETDATE": case "GETUTCDATE": case "SYSDATETIME": case "DATEADD": return "datetime";
+                case "GETDATE": case "GETUTCDATE": case "DATEADD": return "datetime";
                 case "NEWID": return "uniqueidentifier";
-                case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "numeric(38,0)";
-                case "DB_NAME": case "SUSER_SNAME": case "SUSER_NAME": case "USER_NAME": return "nvarchar(128)";
+                case "SCOPE_IDENTITY": return "numeric(38,0)";
+                case "DB_NAME": return "nvarchar(128)";
                 case "CONVERT": return DefaultLength(TypeText(args[0][0], args[0][1]));
                 case "CAST": return DefaultLength(TypeText(Find(from + 2, to - 1, "AS") + 1, to - 1));
-                case "ISNULL": case "COALESCE": case "MAX": case "MIN": case "SUM": case "AVG": case "ABS": case "ROUND": case "FLOOR": case "CEILING":
+                case "ISNULL": case "COALESCE": case "MAX": case "MIN": case "SUM": case "AVG": case "ABS": case "ROUND":
                     {
                         string type = TypeOf(args[0][0], args[0][1], columnType);
                         return type == null && args.Count > 1 ? TypeOf(args[1][0], args[1][1], columnType) : type;
