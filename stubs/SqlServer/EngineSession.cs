@@ -248,6 +248,14 @@ namespace SqlServer
                     CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
                     CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, 1 AS islogin, 0 AS issqlrole FROM main.sqlsrv_users
                         UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
+                    CREATE TEMP VIEW ""sys.tables"" AS SELECT name, rowid AS object_id FROM main.sqlite_master
+                        WHERE type = 'table' AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!';
+                    CREATE TEMP VIEW ""sys.partitions"" AS SELECT t.object_id AS partition_id, t.object_id, 1 AS index_id,
+                        (SELECT ifnull(sum(d.ncell), 0) FROM dbstat('main') d WHERE d.name = t.name AND d.pagetype = 'leaf') AS rows FROM ""sys.tables"" t;
+                    CREATE TEMP VIEW ""sys.allocation_units"" AS SELECT t.object_id AS container_id,
+                        (SELECT (ifnull(sum(d.pgsize), 0) + 8191) / 8192 FROM dbstat('main') d, main.sqlite_master i WHERE d.name = i.name AND i.tbl_name = t.name) AS used_pages FROM ""sys.tables"" t;
+                    CREATE TEMP VIEW ""sys.database_files"" AS SELECT 1 AS file_id, @p1 AS name, 0 AS type, (p.page_count * s.page_size + 8191) / 8192 AS size
+                        FROM pragma_page_count() p, pragma_page_size() s;
                     CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, c.name AS COLUMN_NAME,
                         c.cid + 1 AS ORDINAL_POSITION, CASE WHEN c.""notnull"" = 1 OR c.type LIKE '% identity%' THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
                         rtrim(substr(c.type, 1, CASE WHEN instr(c.type, '(') > 0 THEN instr(c.type, '(') - 1 WHEN instr(c.type, ' ') > 0 THEN instr(c.type, ' ') - 1 ELSE length(c.type) END)) AS DATA_TYPE

@@ -434,6 +434,10 @@ namespace SqlServer
                 case "IS_ROLEMEMBER":
                     return Parameter("@__member" + from, session.IsMember(Convert.ToString(Constant(args[0][0], args[0][1])),
                         args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : null));
+                case "FILEPROPERTY":
+                    // 'SpaceUsed' of the database's one file, in 8 KB pages
+                    if (!"SpaceUsed".Equals(Constant(args[1][0], args[1][1]) as string, StringComparison.OrdinalIgnoreCase)) throw Parser.Syntax(t[args[1][0]]);
+                    return "(SELECT ((p.page_count - f.freelist_count) * s.page_size + 8191) / 8192 FROM pragma_page_count() p, pragma_freelist_count() f, pragma_page_size() s)";
                 case "FN_MY_PERMISSIONS":
                     {
                         string securable = Convert.ToString(Constant(args[0][0], args[0][1]));
@@ -589,7 +593,8 @@ namespace SqlServer
             {
                 int then = Find(from + 1, to, "THEN");
                 int stop = Find(then + 1, to, "WHEN", "ELSE", "END");
-                return then < to ? TypeOf(then + 1, stop, columnType) : null;
+                string type = then < to ? TypeOf(then + 1, stop, columnType) : null;
+                return type != null && type.Contains("char") ? null : type;
             }
             if (k.Kind != TokenKind.Word || from + 1 >= to || !t[from + 1].IsSymbol("(") || Match(from + 1) != to - 1)
             {
