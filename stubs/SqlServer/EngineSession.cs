@@ -92,9 +92,9 @@ namespace SqlServer
             catch (BatchAbort)
             {
             }
-            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            catch (Exception e) when (Unexpected(e, null) != null)
             {
-                Fail(new SqlServerError(102, "Incorrect syntax near the end of the batch.", 15));
+                Fail(Unexpected(e, null));
             }
             finally
             {
@@ -132,9 +132,9 @@ namespace SqlServer
             catch (BatchAbort)
             {
             }
-            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            catch (Exception e) when (Unexpected(e, null) != null)
             {
-                Fail(new SqlServerError(102, "Incorrect syntax in the procedure '" + name + "'.", 15));
+                Fail(Unexpected(e, null));
             }
             return batch;
         }
@@ -525,11 +525,26 @@ namespace SqlServer
             {
                 return Failed(e);
             }
-            catch (Exception e) when (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException || e is InvalidCastException)
+            catch (Exception e) when (Unexpected(e, statement.Tokens) != null)
             {
-                // the statement ended where its form needs more: T-SQL's syntax error, naming the statement
-                return Failed(new SqlServerError(102, "Incorrect syntax in the statement that starts '" + string.Join(" ", (statement.Tokens ?? new List<Token>()).Take(6)) + "'.", 15));
+                return Failed(Unexpected(e, statement.Tokens));
             }
+        }
+
+        /// <summary>The SQL Server error for a statement whose form or values the engine could not take: a statement
+        /// cut short is a syntax error naming it, a value of the wrong form a conversion error; null for others.</summary>
+        static SqlServerError Unexpected(Exception e, List<Token> tokens)
+        {
+            if (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return new SqlServerError(245, "Conversion failed: " + e.Message);
+            }
+            if (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            {
+                return new SqlServerError(102, tokens == null ? "Incorrect syntax near the end of the batch."
+                    : "Incorrect syntax in the statement that starts '" + string.Join(" ", tokens.Take(6)) + "'.", 15);
+            }
+            return null;
         }
 
         Flow Failed(SqlServerError error)
