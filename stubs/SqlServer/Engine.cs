@@ -39,27 +39,20 @@ namespace SqlServer
         }
 
         /// <summary>Checks a SQL login against the command line's logins and those made by CREATE LOGIN, and opens
-        /// the database (master when none is named).</summary>
+        /// the database (the login's default one when none is named).</summary>
         public Session Login(string login, string password, string database)
         {
             string known;
-            bool ok = logins.TryGetValue(login ?? "", out known) ? known == password : false;
-            if (!ok && !logins.ContainsKey(login ?? ""))
-            {
-                using (SqliteConnection master = Open(FileOf("master")))
-                {
-                    object stored = Scalar(master, "SELECT password FROM syslogins WHERE name = @p0 AND isntname = 0", login);
-                    ok = stored is string && (string)stored == password;
-                }
-            }
+            bool ok = logins.TryGetValue(login ?? "", out known) ? known == password
+                : password != null && password.Equals(MasterScalar("SELECT password FROM syslogins WHERE name = @p0 AND isntname = 0", login));
             if (!ok)
             {
                 throw new SqlServerError(18456, "Login failed for user '" + login + "'.", 14);
             }
-            Session session = new Session(this, logins.ContainsKey(login) ? login : (string)MasterScalar("SELECT name FROM syslogins WHERE name = @p0", login));
+            Session session = new Session(this, (string)MasterScalar("SELECT name FROM syslogins WHERE name = @p0", login));
             try
             {
-                session.Use(string.IsNullOrEmpty(database) ? "master" : database);
+                session.Use(string.IsNullOrEmpty(database) ? (string)MasterScalar("SELECT dbname FROM syslogins WHERE name = @p0", login) ?? "master" : database);
             }
             catch (SqlServerError)
             {
