@@ -1,4 +1,4 @@
-// SQL Server stand-in: splits T-SQL text into tokens for the engine's parser (EngineSession.cs) and translator.
+// SQL Server stand-in: splits T-SQL text into tokens for the engine's parser (EngineParse.cs) and translator.
 using System;
 using System.Collections.Generic;
 using System.Text;

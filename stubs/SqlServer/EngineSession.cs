@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
 
@@ -39,7 +38,6 @@ namespace SqlServer
 
         internal object Identity;
         internal long RowCount;
-        internal int LastError;
         internal int TranCount;
 
         internal Session(Engine engine, string login)
@@ -469,7 +467,6 @@ namespace SqlServer
 
         void Fail(SqlServerError error)
         {
-            LastError = error.Number;
             result.Statements.Add(new StatementResult { Error = error });
         }
 
@@ -514,7 +511,6 @@ namespace SqlServer
                         }
                         return Flow.Next;
                 }
-                LastError = 0;
                 return RunSimple(statement.Tokens);
             }
             catch (SqliteException e)

@@ -2,7 +2,6 @@
 // SQLite parameters; T-SQL's functions, TOP, + on text, table hints, [names], dbo. and db.dbo. names are rewritten.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Text;
 
 namespace SqlServer
