@@ -961,9 +961,12 @@ namespace SqlServer
                 {
                     SetType(column, Infer(set.Rows.Select(r => r[i])));
                 }
-                if (column.TypeName == "nvarchar" && set.Rows.Any(r => r[i] is string && ((string)r[i]).Length > 4000))
+                // SQLite keeps text longer than the declared length (nothing here cuts it): such a column is sent as
+                // long as its longest value, or as max past what the type's fixed lengths hold
+                int longest = set.Rows.Max(r => (int?)(r[i] is string ? ((string)r[i]).Length : r[i] is byte[] ? ((byte[])r[i]).Length : 0)) ?? 0;
+                if (column.Length > 0 && longest > column.Length && HasLength(column.TypeName))
                 {
-                    column.Length = -1;
+                    column.Length = longest > (column.TypeName.StartsWith("n") ? 4000 : 8000) ? -1 : longest;
                 }
                 foreach (object[] row in set.Rows)
                 {
