@@ -516,6 +516,7 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int asAt = translator.Find(0, tokens.Count, "AS");
+            while (asAt > 0 && asAt < tokens.Count && tokens[asAt - 1].Kind == TokenKind.Variable) asAt = translator.Find(asAt + 1, tokens.Count, "AS");
             int from = 0, to = asAt;
             if (to > from && tokens[from].IsSymbol("(")) { from++; to = translator.Match(0); }
             int with = translator.Find(from, to, "WITH");
