@@ -33,6 +33,10 @@ CREATE TABLE [dbo].[xcFarm] (
     [IsClaims] bit NOT NULL CONSTRAINT [DF_xcFarm_IsClaims] DEFAULT (0),
     [IsHistorical] bit NOT NULL CONSTRAINT [DF_xcFarm_IsHistorical] DEFAULT (0),
     [ComplianceLimit] nvarchar(50) NULL,
+    [LicenseId] uniqueidentifier NULL,
+    [CountUsers] nvarchar(max) NULL,
+    [CountUsersDate] nvarchar(max) NULL,
+    [Active] nvarchar(max) NULL,
     CONSTRAINT [PK_xcFarm] PRIMARY KEY ([FARMGUID])
 )
 GO
@@ -47,7 +51,8 @@ CREATE TABLE [dbo].[xcTaskLog] (
     [FARMGUID] uniqueidentifier NULL,
     [UserId] int NULL,
     [TaskType] nvarchar(100) NULL,
-    [Info] nvarchar(max) NULL
+    [Info] xml NULL,
+    [INSERTED] datetime NOT NULL CONSTRAINT [DF_xcTaskLog_INSERTED] DEFAULT (GETDATE())
 )
 GO
 CREATE TABLE [dbo].[xcTaskDetail] (
@@ -67,7 +72,52 @@ CREATE TABLE [dbo].[xcTaskDetail] (
 )
 GO
 CREATE TABLE [dbo].[xcErrorLog] (
-    [FARMGUID] uniqueidentifier NULL
+    [ErrorId] int IDENTITY(1,1) NOT NULL,
+    [SessionGuid] nvarchar(50) NULL,
+    [Source] nvarchar(255) NULL,
+    [ErrorMsg] nvarchar(max) NULL,
+    [ErrorStack] nvarchar(max) NULL,
+    [UserName] nvarchar(255) NULL,
+    [FARMGUID] uniqueidentifier NULL,
+    [INSERTED] datetime NOT NULL CONSTRAINT [DF_xcErrorLog_INSERTED] DEFAULT (GETDATE()),
+    CONSTRAINT [PK_xcErrorLog] PRIMARY KEY ([ErrorId])
+)
+GO
+CREATE TABLE [dbo].[xcSession] (
+    [SessionId] int IDENTITY(1,1) NOT NULL,
+    [SessionGuid] nvarchar(50) NOT NULL,
+    [UserId] int NOT NULL,
+    [IPAddress] nvarchar(50) NULL,
+    [LoginTime] datetime NOT NULL CONSTRAINT [DF_xcSession_LoginTime] DEFAULT (GETDATE()),
+    [LogoutTime] datetime NULL,
+    CONSTRAINT [PK_xcSession] PRIMARY KEY ([SessionId])
+)
+GO
+-- UserId NULL holds the entries shared by every user.
+CREATE TABLE [dbo].[xcPersonalInfo] (
+    [PersonalInfoId] int IDENTITY(1,1) NOT NULL,
+    [UserId] int NULL,
+    [InfoKey] nvarchar(255) NOT NULL,
+    [Info] nvarchar(max) NULL,
+    CONSTRAINT [PK_xcPersonalInfo] PRIMARY KEY ([PersonalInfoId])
+)
+GO
+-- Licence bookkeeping; every value but the id is kept encrypted as text.
+CREATE TABLE [dbo].[xcLicense] (
+    [LicenseId] uniqueidentifier NOT NULL,
+    [LicenseKey] nvarchar(max) NULL,
+    [LimitedFarms] nvarchar(max) NULL,
+    [LimitedUsers] nvarchar(max) NULL,
+    [Expire] nvarchar(max) NULL,
+    [MaintenanceExpiration] nvarchar(max) NULL,
+    [UsedFarms] nvarchar(max) NULL,
+    [UsedUsers] nvarchar(max) NULL,
+    [LastSync] nvarchar(max) NULL,
+    [CompanyName] nvarchar(max) NULL,
+    [SupportedFeatures] nvarchar(max) NULL,
+    [Type] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    CONSTRAINT [PK_xcLicense] PRIMARY KEY ([LicenseId])
 )
 GO
 
@@ -339,7 +389,7 @@ CREATE TABLE [dbo].[xcAdminAccess] (
     [IsSiteAdmin] int NOT NULL CONSTRAINT [DF_xcAdminAccess_IsSiteAdmin] DEFAULT (0),
     [IsReader] int NOT NULL CONSTRAINT [DF_xcAdminAccess_IsReader] DEFAULT (0),
     [INSERTED] datetime NULL CONSTRAINT [DF_xcAdminAccess_INSERTED] DEFAULT (GETDATE()),
-    CONSTRAINT [PK_xcAdminAccess] PRIMARY KEY ([UserId], [WEBGUID])
+    CONSTRAINT [PK_xcAdminAccess] PRIMARY KEY ([UserId], [FARMGUID], [SITEGUID], [WEBGUID])
 )
 GO
 -- Column order is that of the bulk load (DiscoveryService's xcAdminAccessMirrorData rows, by ordinal).
@@ -364,27 +414,82 @@ GO
 
 -- Permission backups, group management, schedules
 CREATE TABLE [dbo].[xcPermissionBackup] (
+    [BackupId] int IDENTITY(1,1) NOT NULL,
+    [FARMGUID] uniqueidentifier NOT NULL,
+    [SITEGUID] uniqueidentifier NOT NULL,
     [WEBGUID] uniqueidentifier NOT NULL,
-    [BackupDtTime] datetime NOT NULL
+    [PermissionList] nvarchar(max) NULL,
+    [BackupDtTime] datetime NOT NULL,
+    [TaskId] nvarchar(50) NULL,
+    [UserName] nvarchar(255) NULL,
+    CONSTRAINT [PK_xcPermissionBackup] PRIMARY KEY ([BackupId])
 )
 GO
+-- Managed groups and their model/member associations.
 CREATE TABLE [dbo].[xcGroupMgmtInfo] (
-    [FARMGUID] uniqueidentifier NULL,
-    [SITEGUID] uniqueidentifier NULL,
-    [WEBGUID] uniqueidentifier NULL
+    [GROUPMGMTID] int IDENTITY(1,1) NOT NULL,
+    [FARMGUID] uniqueidentifier NOT NULL,
+    [SITEGUID] uniqueidentifier NOT NULL,
+    [WEBGUID] uniqueidentifier NOT NULL,
+    [GROUPID] int NOT NULL,
+    [MODELGROUPMGMTID] int NULL,
+    [GROUPNAME] nvarchar(255) NULL,
+    [GROUPDESCRIPTION] nvarchar(512) NULL,
+    [ASSOCNAME] nvarchar(255) NULL,
+    [WEBNAME] nvarchar(255) NULL,
+    [WEBURL] nvarchar(4000) NULL,
+    [PERMISSIONINFO] nvarchar(4000) NULL,
+    [USERNUM] int NULL,
+    [SYNCPERMISSIONS] bit NOT NULL CONSTRAINT [DF_xcGroupMgmtInfo_SYNCPERMISSIONS] DEFAULT (0),
+    [SYNCMEMBERSHIPS] bit NOT NULL CONSTRAINT [DF_xcGroupMgmtInfo_SYNCMEMBERSHIPS] DEFAULT (0),
+    [ADOPTIONDATE] datetime NULL,
+    CONSTRAINT [PK_xcGroupMgmtInfo] PRIMARY KEY ([GROUPMGMTID])
 )
 GO
 CREATE TABLE [dbo].[xcScheduledJob] (
     [ScheduledJobId] int IDENTITY(1,1) NOT NULL,
     [FARMGUID] uniqueidentifier NULL,
-    [JobCode] nvarchar(100) NULL,
-    [JobType] nvarchar(100) NULL,
-    [JobScope] nvarchar(max) NULL,
+    [JobCode] nvarchar(255) NULL,
+    [JobName] nvarchar(255) NOT NULL CONSTRAINT [DF_xcScheduledJob_JobName] DEFAULT (''),
+    [JobType] nvarchar(50) NOT NULL CONSTRAINT [DF_xcScheduledJob_JobType] DEFAULT (''),
+    [JobScope] nvarchar(max) NOT NULL CONSTRAINT [DF_xcScheduledJob_JobScope] DEFAULT (''),
     [ParameterList] nvarchar(max) NULL,
+    [ReportFormat] nvarchar(50) NULL,
+    [OutputFileName] nvarchar(1000) NULL,
+    [ScheduleJobText] nvarchar(max) NULL,
+    [Recurring] bit NOT NULL CONSTRAINT [DF_xcScheduledJob_Recurring] DEFAULT (0),
     [Active] bit NOT NULL CONSTRAINT [DF_xcScheduledJob_Active] DEFAULT (1),
-    [ScheduleStatus] nvarchar(50) NULL,
+    [IntervalType] nvarchar(50) NULL,
+    [Interval] int NULL,
+    [SchedStartDtTime] datetime NOT NULL,
+    [SchedEndDtTime] datetime NULL,
+    [NextRunDtTime] datetime NULL,
+    [ScheduleStatus] nvarchar(255) NULL,
+    [DistToAdmins] bit NOT NULL CONSTRAINT [DF_xcScheduledJob_DistToAdmins] DEFAULT (0),
+    [DistToSiteCollAdmins] bit NOT NULL CONSTRAINT [DF_xcScheduledJob_DistToSiteCollAdmins] DEFAULT (0),
+    [RunByHierarchy] bit NOT NULL CONSTRAINT [DF_xcScheduledJob_RunByHierarchy] DEFAULT (0),
+    [ParentJobId] int NOT NULL CONSTRAINT [DF_xcScheduledJob_ParentJobId] DEFAULT (0),
+    [UserId] int NOT NULL,
+    [IncludeDateTimeStamp] int NOT NULL CONSTRAINT [DF_xcScheduledJob_IncludeDateTimeStamp] DEFAULT (0),
+    [UseListVersioning] int NOT NULL CONSTRAINT [DF_xcScheduledJob_UseListVersioning] DEFAULT (0),
+    [xcGovPolicyInstanceId] int NULL,
     [ProvisionRequestKey] nvarchar(255) NULL,
+    [xcDynamicDataContractId] int NULL,
     CONSTRAINT [PK_xcScheduledJob] PRIMARY KEY ([ScheduledJobId])
+)
+GO
+-- One row a run of a scheduled job.
+CREATE TABLE [dbo].[xcJobAudit] (
+    [AuditId] int IDENTITY(1,1) NOT NULL,
+    [ScheduledJobId] int NOT NULL,
+    [JobStatus] nvarchar(255) NULL,
+    [Parms] nvarchar(max) NULL,
+    [JobScope] nvarchar(max) NULL,
+    [TaskId] nvarchar(50) NULL,
+    [StartJobDt] datetime NULL,
+    [EndJobDt] datetime NULL,
+    [ErrorMessage] nvarchar(2000) NULL,
+    CONSTRAINT [PK_xcJobAudit] PRIMARY KEY ([AuditId])
 )
 GO
 CREATE TABLE [dbo].[xcJobDistribution] (
