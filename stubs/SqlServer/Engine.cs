@@ -29,7 +29,6 @@ namespace SqlServer
                 Run(master, @"CREATE TABLE IF NOT EXISTS sysdatabases (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, dbid int, crdate datetime, filename nvarchar(260));
                     CREATE VIEW IF NOT EXISTS ""sys.databases"" AS SELECT name, dbid AS database_id, crdate AS create_date FROM sysdatabases;
                     CREATE TABLE IF NOT EXISTS syslogins (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, password nvarchar(128), isntname bit, dbname nvarchar(128), createdate datetime);
-                    CREATE VIEW IF NOT EXISTS ""sys.server_principals"" AS SELECT name, CASE isntname WHEN 1 THEN 'U' ELSE 'S' END AS type, dbname AS default_database_name FROM syslogins;
                     CREATE TABLE IF NOT EXISTS sqlsrv_server_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
                     INSERT OR IGNORE INTO sysdatabases VALUES ('master', 1, tsql_getdate(), 'master.sqlite');");
                 foreach (string login in this.logins.Keys)
@@ -40,27 +39,20 @@ namespace SqlServer
         }
 
         /// <summary>Checks a SQL login against the command line's logins and those made by CREATE LOGIN, and opens
-        /// the database (master when none is named).</summary>
+        /// the database (the login's default one when none is named).</summary>
         public Session Login(string login, string password, string database)
         {
             string known;
-            bool ok = logins.TryGetValue(login ?? "", out known) ? known == password : false;
-            if (!ok && !logins.ContainsKey(login ?? ""))
-            {
-                using (SqliteConnection master = Open(FileOf("master")))
-                {
-                    object stored = Scalar(master, "SELECT password FROM syslogins WHERE name = @p0 AND isntname = 0", login);
-                    ok = stored is string && (string)stored == password;
-                }
-            }
+            bool ok = logins.TryGetValue(login ?? "", out known) ? known == password
+                : password != null && password.Equals(MasterScalar("SELECT password FROM syslogins WHERE name = @p0 AND isntname = 0", login));
             if (!ok)
             {
                 throw new SqlServerError(18456, "Login failed for user '" + login + "'.", 14);
             }
-            Session session = new Session(this, logins.ContainsKey(login) ? login : (string)MasterScalar("SELECT name FROM syslogins WHERE name = @p0", login));
+            Session session = new Session(this, (string)MasterScalar("SELECT name FROM syslogins WHERE name = @p0", login));
             try
             {
-                session.Use(string.IsNullOrEmpty(database) ? "master" : database);
+                session.Use(string.IsNullOrEmpty(database) ? (string)MasterScalar("SELECT dbname FROM syslogins WHERE name = @p0", login) ?? "master" : database);
             }
             catch (SqlServerError)
             {
@@ -374,6 +366,10 @@ namespace SqlServer
                     }
                 case "int": case "bigint": case "smallint": case "tinyint": case "bit":
                     {
+                        if (name == "bit" && value is string && (((string)value).Equals("true", StringComparison.OrdinalIgnoreCase) || ((string)value).Equals("false", StringComparison.OrdinalIgnoreCase)))
+                        {
+                            return ((string)value).Length == 4 ? 1L : 0L;
+                        }
                         object number = IsDateText(value) ? (long)(ToDate(value).Value - Zero).TotalDays : Number(value);
                         if (number == null)
                         {
@@ -500,12 +496,6 @@ namespace SqlServer
                 return n >= text.Length ? text : text.Substring(text.Length - n);
             }
         }
-
-        [SqliteFunction(Name = "tsql_floor", Arguments = 1, FuncType = FunctionType.Scalar)]
-        class Floor : Function { protected override object Call(object[] a) { return IsNull(a[0]) ? null : a[0] is long ? a[0] : (object)Math.Floor(Convert.ToDouble(Number(a[0]))); } }
-
-        [SqliteFunction(Name = "tsql_ceiling", Arguments = 1, FuncType = FunctionType.Scalar)]
-        class Ceiling : Function { protected override object Call(object[] a) { return IsNull(a[0]) ? null : a[0] is long ? a[0] : (object)Math.Ceiling(Convert.ToDouble(Number(a[0]))); } }
 
         [SqliteFunction(Name = "tsql_convert", Arguments = -1, FuncType = FunctionType.Scalar)]
         class ConvertFunction : Function
