@@ -727,8 +727,45 @@ CREATE TABLE [dbo].[cpPiiDocSearchTermXref] (
 )
 GO
 CREATE TABLE [dbo].[cpPiiActionsTaken] (
+    [cpPiiActionsTakenId] uniqueidentifier NULL,
     [cpPiiSubmissionId] uniqueidentifier NULL,
     [cpDocPiiSubmissionId] uniqueidentifier NULL,
-    [cpDocPiiId] uniqueidentifier NULL
+    [cpDocPiiId] uniqueidentifier NULL,
+    [SeverityLevel] nvarchar(50) NULL,
+    [ActionTaken] nvarchar(50) NULL,
+    [cpPiiRuleId] uniqueidentifier NULL,
+    [ActionStatus] nvarchar(max) NULL,
+    [INSERTED] datetime NULL CONSTRAINT [DF_cpPiiActionsTaken_INSERTED] DEFAULT (GETDATE())
+)
+GO
+
+-- Compliance and PII scans
+CREATE TABLE [dbo].[cpPiiQuarantineDocument] (
+    [cpPiiQuarantineDocumentId] uniqueidentifier NOT NULL,
+    [cpDocPiiSubmissionId] uniqueidentifier NULL,
+    [cpPiiSubmissionId] uniqueidentifier NULL,
+    [cpDocPiiID] uniqueidentifier NULL,
+    [FileName] nvarchar(512) NULL,
+    [VersionCount] int NULL,
+    [DocumentLocation] nvarchar(2048) NULL,
+    [DocumentUrl] nvarchar(2048) NULL,
+    [CreatedBy] nvarchar(255) NULL,
+    [LastModifiedBy] nvarchar(255) NULL,
+    [PermissionList] nvarchar(max) NULL,
+    [INSERTED] datetime NULL CONSTRAINT [DF_cpPiiQuarantineDocument_INSERTED] DEFAULT (GETDATE()),
+    CONSTRAINT [PK_cpPiiQuarantineDocument] PRIMARY KEY ([cpPiiQuarantineDocumentId])
+)
+GO
+CREATE TABLE [dbo].[cpPiiItemIntervention] (
+    [cpItemInterventionId] uniqueidentifier NOT NULL,
+    [cpPiiSubmissionId] uniqueidentifier NULL,
+    [cpDocPiiReturnId] uniqueidentifier NULL,
+    [cpDocPiiId] uniqueidentifier NULL,
+    [cpDocPiiSubmissionId] uniqueidentifier NULL,
+    [SeverityLevel] nvarchar(50) NULL,
+    [PriorSeverityLevel] nvarchar(50) NULL,
+    [CreatedBy] nvarchar(255) NULL,
+    [INSERTED] datetime NULL CONSTRAINT [DF_cpPiiItemIntervention_INSERTED] DEFAULT (GETDATE()),
+    CONSTRAINT [PK_cpPiiItemIntervention] PRIMARY KEY ([cpItemInterventionId])
 )
 GO
