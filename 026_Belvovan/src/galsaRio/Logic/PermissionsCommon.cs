@@ -2627,7 +2627,7 @@ namespace galsaRio.Logic
             dicWhereArgu.Add("@EXCLUDEUSERS", excludeUsers);
             dicWhereArgu.Add("@FARMGUID", farm.Id);
 
-            var dr = trv.DBManager.GetDatareader("MAIN", "SQL_ACTIONS", "GET_MATCHED_USERS_AND_GROUPS", dicWhereArgu);
+            var dr = trv.DBManager.GetDatareader("MAIN", "SQL_Actions", "GET_MATCHED_USERS_AND_GROUPS", dicWhereArgu);
 
             return dr;
         }

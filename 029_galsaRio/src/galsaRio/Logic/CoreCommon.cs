@@ -899,7 +899,7 @@ namespace galsaRio.Logic
             {
                 fileName = fileName.Substring(0, p);
             }
-            p = fileName.LastIndexOf("\\");
+            p = fileName.LastIndexOfAny(new[] { '\\', '/' });
             if (p > -1)
             {
                 fileName = fileName.Substring(p + 1);
