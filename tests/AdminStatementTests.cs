@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Web;
+using System.Web.Hosting;
+using Belvovan.Core.Logic.Operations.Actions;
+using Belvovan.Datalayer;
+using CodePlex.SharePointInstaller;
+using galsaRio.Logic;
+using Microsoft.SharePoint;
+using Xunit;
+using Engine = SqlServer.Engine;
+using TdsServer = SqlServer.TdsServer;
+
+namespace Belvovan.Tests
+{
+    /// <summary>The admin database's named statements (SQL.xml) on the SQL Server stand-in, in the database that the
+    /// installer's SQL step makes from the shipped creation script, used by the web app's code on the sample farm.</summary>
+    public class AdminStatementTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "adminstatements-" + Guid.NewGuid().ToString("N"));
+        private readonly TdsServer server;
+        private readonly string admin;
+
+        public AdminStatementTests()
+        {
+            Directory.CreateDirectory(folder);
+            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            var db = new xcDataManager();
+            try
+            {
+                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
+                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            SampleFarm.Load();
+            Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
+            // The web app as its host runs it: its folder and path, a request to it, its settings naming the admin database.
+            AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
+            HttpContext.Current = new HttpContext(new AppRequest("xcMain.aspx"));
+        }
+
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+            HttpRuntime.Cache.Remove("ControlPointSettings");
+            AppDomain.CurrentDomain.SetData(".appPath", null);
+            AppDomain.CurrentDomain.SetData(".appVPath", null);
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
+        private sealed class AppRequest : SimpleWorkerRequest
+        {
+            public const string VirtualDir = "/_layouts/Belvovan";
+            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
+
+            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+            {
+            }
+
+            public override string MapPath(string path)
+            {
+                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
+            }
+        }
+
+        private object Scalar(string sql, Guid task)
+        {
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("test", admin);
+                using (var r = db.GetDatareaderWParms("test", sql, new Dictionary<string, object> { { "@TaskId", task } }))
+                    return r.Read() ? r[0] : null;
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+        }
+
+        [Fact]
+        public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+            var node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
+            {
+                SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
+            };
+            var data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
+            data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+            data.webguids.Add(team.RootWeb.ID);
+            data.usersfrom.Add("SAMPLE\\carol");
+            data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
+            Guid task = Guid.NewGuid();
+
+            new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
+
+            Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+            Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
+            Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+        }
+    }
+}
