@@ -76,6 +76,7 @@ namespace SqlServer
             cancelled = false;
             Dictionary<string, Variable> saved = variables;
             HashSet<string> savedTables = tableVariables;
+            bool savedNoCount = noCount;
             variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
             tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             try
@@ -95,6 +96,10 @@ namespace SqlServer
             }
             finally
             {
+                if (parameters != null && parameters.Count > 0)
+                {
+                    noCount = savedNoCount;
+                }
                 foreach (Parameter parameter in parameters ?? new Parameter[0])
                 {
                     if (parameter.IsOutput)
@@ -211,7 +216,7 @@ namespace SqlServer
 
         // ---- databases -------------------------------------------------------------------------------------
 
-        internal void Use(string name, bool login)
+        internal void Use(string name)
         {
             string found = engine.DatabaseName(name);
             if (found == null)
@@ -238,6 +243,8 @@ namespace SqlServer
                     CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
                         FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
                         UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
+                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, CASE WHEN login IS NULL THEN 0 ELSE 1 END AS islogin, isrole AS issqlrole FROM main.sqlsrv_users
+                        UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
                     CREATE TEMP VIEW ""sys.objects"" AS SELECT name, id AS object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, 1 AS schema_id FROM sysobjects;
                     CREATE TEMP VIEW ""sys.tables"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'U';
                     CREATE TEMP VIEW ""sys.procedures"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'P';
@@ -253,12 +260,21 @@ namespace SqlServer
                 opened.Dispose();
                 throw;
             }
-            if (!login && connection != null)
-            {
-                connection.Dispose();
-            }
+            SqliteConnection previous = connection;
+            string previousDatabase = database;
             connection = opened;
             database = found;
+            if (!found.Equals("master", StringComparison.OrdinalIgnoreCase) && !IsSysAdmin && Scalar("SELECT 1 FROM sqlsrv_users WHERE login = @p0", LoginName) == null)
+            {
+                connection = previous;
+                database = previousDatabase;
+                opened.Dispose();
+                throw new SqlServerError(916, "The server principal \"" + LoginName + "\" is not able to access the database \"" + found + "\" under the current security context.", 14);
+            }
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
         }
 
         internal object Scalar(string sql, params object[] values)
@@ -337,13 +353,19 @@ namespace SqlServer
                 || engine.MasterScalar("SELECT 1 FROM sqlsrv_server_role_members WHERE role = @p0 AND member = @p1", role, login) != null ? 1L : 0L;
         }
 
-        internal object IsMember(string role)
+        /// <summary>IS_MEMBER / IS_ROLEMEMBER: whether the user (the session's own when null; a database user or
+        /// the login of one) is in the database role; sysadmins are in every role; null for no such role.</summary>
+        internal object IsMember(string role, string principal)
         {
-            if (IsSysAdmin)
+            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 AND isrole = 1", role) == null)
+            {
+                return null;
+            }
+            if (principal == null && IsSysAdmin)
             {
                 return 1L;
             }
-            string user = UserName;
+            string user = principal == null ? UserName : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
             return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null ? 1L : 0L;
         }
 
@@ -614,7 +636,7 @@ namespace SqlServer
             if (message.Contains("already exists"))
             {
                 string name = message.Contains("\"") ? message.Split('"')[1] : after("table ").Split(' ')[0];
-                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "") + "' in the database.");
+                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "").Trim('`') + "' in the database.");
             }
             if (message.Contains("no such function: "))
             {
@@ -668,7 +690,7 @@ namespace SqlServer
                 case "ALTER": Alter(tokens); return Flow.Next;
                 case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
                 case "USE":
-                    Use(tokens.Count == 2 ? tokens[1].Text : null, false);
+                    Use(tokens.Count == 2 ? tokens[1].Text : null);
                     Add(new StatementResult { NewDatabase = database });
                     return Flow.Next;
                 case "PRINT":
@@ -727,7 +749,7 @@ namespace SqlServer
                 throw new SqlServerError(102, "Incorrect syntax near 'INTO': SELECT ... INTO is not served here.", 15);
             }
             string sql = translator.Range(0, n);
-            List<string[]> items = translator.SelectItems(0, n, ColumnTypes(tokens));
+            List<Translator.SelectItem> items = translator.SelectItems(0, n, ColumnTypes(tokens));
             using (SqliteCommand command = Prepare(sql, translator.Values))
             {
                 ResultSet rows = Read(command, items, FmtOnly);
@@ -746,7 +768,7 @@ namespace SqlServer
             int n = tokens.Count;
             int end = translator.Find(first, n, "FROM", "WHERE", "GROUP", "ORDER", "UNION", "HAVING");
             List<string> targets = new List<string>();
-            List<string> expressions = new List<string>();
+            List<Token> query = tokens.GetRange(0, first);
             foreach (int[] item in translator.Split(first, end))
             {
                 if (tokens[item[0]].Kind != TokenKind.Variable || item[1] - item[0] < 3 || !tokens[item[0] + 1].IsSymbol("="))
@@ -755,13 +777,12 @@ namespace SqlServer
                 }
                 GetVariable(tokens[item[0]].Text);
                 targets.Add(tokens[item[0]].Text);
-                expressions.Add(translator.Range(item[0] + 2, item[1]));
+                if (query.Count > first) query.Add(new Token { Kind = TokenKind.Symbol, Text = "," });
+                query.AddRange(tokens.GetRange(item[0] + 2, item[1] - item[0] - 2));
             }
-            string sql = "SELECT " + (first > 1 ? translator.Range(1, first).Substring(7) + " " : "") + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            if (first > 1)
-            {
-                sql = translator.Range(0, first) + " " + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            }
+            query.AddRange(tokens.GetRange(end, n - end));
+            translator = new Translator(this, query);
+            string sql = translator.Range(0, query.Count);
             long rows = 0;
             using (SqliteCommand command = Prepare(sql, translator.Values))
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -817,7 +838,7 @@ namespace SqlServer
                             string table = translator.Range(i, end + 1);
                             foreach (ColumnInfo info in TableColumns(table))
                             {
-                                if (!types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
+                                if (info.BaseColumn != null && !types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
                             }
                         }
                         catch (Exception)
@@ -892,32 +913,44 @@ namespace SqlServer
 
         /// <summary>Reads a result set: declared columns typed as declared, expressions by the select list's hints
         /// or else by their values; values made the CLR values of their T-SQL types.</summary>
-        ResultSet Read(SqliteCommand command, List<string[]> items, bool schemaOnly)
+        ResultSet Read(SqliteCommand command, List<Translator.SelectItem> items, bool schemaOnly)
         {
             ResultSet set = new ResultSet();
             using (SqliteDataReader reader = command.ExecuteReader())
             {
-                DataTable schema = reader.GetSchemaTable();
+                DataTable schema;
+                try
+                {
+                    schema = reader.GetSchemaTable();
+                }
+                catch (SqliteException)
+                {
+                    schema = null;
+                }
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
                     ColumnInfo column = new ColumnInfo { Name = reader.GetName(i) };
                     string declared = reader.GetDataTypeName(i);
-                    DataRow info = schema.Rows[i];
-                    if (!string.IsNullOrEmpty(declared) && !(info["BaseColumnName"] is DBNull) && !string.IsNullOrEmpty(info["BaseColumnName"] as string))
+                    DataRow info = schema == null ? null : schema.Rows[i];
+                    string baseTable = info == null ? null : info["BaseTableName"] as string;
+                    if (!string.IsNullOrEmpty(declared) && !string.IsNullOrEmpty(baseTable))
                     {
                         SetType(column, declared);
-                        column.BaseTable = info["BaseTableName"] as string;
-                        column.BaseColumn = info["BaseColumnName"] as string;
-                        column.IsKey = info["IsKey"] is bool && (bool)info["IsKey"];
+                        if (!baseTable.StartsWith("sqlsrv_") && !baseTable.StartsWith("sqlite_"))
+                        {
+                            column.BaseTable = baseTable;
+                            column.BaseColumn = info["BaseColumnName"] as string;
+                            column.IsKey = info["IsKey"] is bool && (bool)info["IsKey"];
+                        }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
-                    else if (items != null && i < items.Count && items[i][1] != null)
+                    else if (items != null && i < items.Count && items[i].Type() != null)
                     {
-                        SetType(column, items[i][1]);
+                        SetType(column, items[i].Type());
                     }
                     if (items != null && i < items.Count)
                     {
-                        column.Name = items[i][0];
+                        column.Name = items[i].Name;
                     }
                     set.Columns.Add(column);
                 }
@@ -976,26 +1009,39 @@ namespace SqlServer
             if (tokens[0].Is("INSERT"))
             {
                 int start = tokens[1].Is("INTO") ? 2 : 1;
-                int end = start + 1;
-                while (end + 1 < n && tokens[end].IsSymbol(".")) end += 2;
-                while (end < n && tokens[end].IsSymbol(".")) end++;
-                end = start;
-                while (end + 1 < n && (tokens[end + 1].IsSymbol(".") || (tokens[end].IsSymbol(".") && (tokens[end + 1].IsName || tokens[end + 1].IsSymbol("."))))) end++;
-                table = translator.Range(start, end + 1);
-                if (translator.Find(end + 1, n, "EXEC", "EXECUTE") < n)
+                int end = NameEnd(tokens, start);
+                table = translator.Range(start, end);
+                if (translator.Find(end, n, "EXEC", "EXECUTE") < n)
                 {
                     throw new SqlServerError(102, "Incorrect syntax near 'EXEC': INSERT ... EXEC is not served here.", 15);
                 }
-                sql = "INSERT INTO " + table + " " + translator.Range(end + 1, n);
+                sql = "INSERT INTO " + table + " " + translator.Range(end, n);
             }
             else if (tokens[0].Is("DELETE"))
             {
                 int start = tokens[1].Is("FROM") ? 2 : 1;
-                if (translator.Find(start + 1, n, "FROM") < n)
+                int end = NameEnd(tokens, start);
+                int from = translator.Find(end, n, "FROM");
+                if (from < n)
                 {
-                    throw new SqlServerError(102, "Incorrect syntax near 'FROM': DELETE ... FROM ... joins are not served here.", 15);
+                    // DELETE target FROM table [alias] JOIN ...: the target's rows that the joined FROM finds.
+                    string target = tokens[end - 1].Text;
+                    string source = target;
+                    for (int i = from + 1; i < n; i++)
+                    {
+                        if (tokens[i].IsName && tokens[i].Text.Equals(target, StringComparison.OrdinalIgnoreCase) && (i + 1 >= n || !tokens[i + 1].IsSymbol(".")))
+                        {
+                            int alias = i + 1 < n && tokens[i + 1].Is("AS") ? i + 2 : i + 1;
+                            if (alias < n && tokens[alias].IsName && !Translator.IsKeyword(tokens[alias])) source = tokens[alias].Text;
+                            break;
+                        }
+                    }
+                    sql = "DELETE FROM " + translator.Range(start, end) + " WHERE rowid IN (SELECT " + Translator.QuoteName(source) + ".rowid FROM " + translator.Range(from + 1, n) + ")";
                 }
-                sql = "DELETE FROM " + translator.Range(start, n);
+                else
+                {
+                    sql = "DELETE FROM " + translator.Range(start, n);
+                }
             }
             else if (tokens[0].Is("TRUNCATE"))
             {
