@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
 
@@ -12,8 +11,6 @@ namespace SqlServer
 {
     public partial class Session : IDisposable
     {
-        internal const string Version = "Microsoft SQL Server 2012 - 11.0.2100.60 (SQLite stand-in)";
-        static int lastId = 50;
 
         class Variable
         {
@@ -29,7 +26,6 @@ namespace SqlServer
 
         readonly Engine engine;
         internal readonly string LoginName;
-        internal readonly int Id = System.Threading.Interlocked.Increment(ref lastId);
         SqliteConnection connection;
         string database;
         Dictionary<string, Variable> variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
@@ -37,11 +33,11 @@ namespace SqlServer
         BatchResult result;
         int? returnStatus;
         bool noCount;
+        long rowLimit;
         volatile bool cancelled;
 
         internal object Identity;
         internal long RowCount;
-        internal int LastError;
         internal int TranCount;
 
         internal Session(Engine engine, string login)
@@ -94,6 +90,10 @@ namespace SqlServer
             catch (BatchAbort)
             {
             }
+            catch (Exception e) when (Unexpected(e, null) != null)
+            {
+                Fail(Unexpected(e, null));
+            }
             finally
             {
                 if (parameters != null && parameters.Count > 0)
@@ -129,6 +129,10 @@ namespace SqlServer
             }
             catch (BatchAbort)
             {
+            }
+            catch (Exception e) when (Unexpected(e, null) != null)
+            {
+                Fail(Unexpected(e, null));
             }
             return batch;
         }
@@ -182,7 +186,7 @@ namespace SqlServer
         public List<ColumnInfo> DescribeTable(string table)
         {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            string name = new Translator(this, tokens).Range(0, tokens.Count);
             using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + name + " LIMIT 0", new object[0]))
             {
                 return Read(command, null, true).Columns;
@@ -193,7 +197,7 @@ namespace SqlServer
         public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
         {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = Table(new Translator(this, tokens), 0, tokens.Count);
+            string name = new Translator(this, tokens).Range(0, tokens.Count);
             string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
             bool own = TranCount == 0;
@@ -236,24 +240,24 @@ namespace SqlServer
                 }
                 Engine.Run(opened, @"CREATE TABLE IF NOT EXISTS sqlsrv_procs (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, text ntext);
                     CREATE TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
-                    CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE, isrole bit);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE);
                     CREATE TABLE IF NOT EXISTS sqlsrv_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
-                    CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, state char(1), PRIMARY KEY (permission, object, grantee));
+                    CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, PRIMARY KEY (permission, object, grantee));
                     CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
-                    CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
-                        FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
-                        UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
-                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, CASE WHEN login IS NULL THEN 0 ELSE 1 END AS islogin, isrole AS issqlrole FROM main.sqlsrv_users
+                    CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, 1 AS islogin, 0 AS issqlrole FROM main.sqlsrv_users
                         UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
-                    CREATE TEMP VIEW ""sys.objects"" AS SELECT name, id AS object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, 1 AS schema_id FROM sysobjects;
-                    CREATE TEMP VIEW ""sys.tables"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'U';
-                    CREATE TEMP VIEW ""sys.procedures"" AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE type = 'P';
-                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.TABLES"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME,
-                        CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sysobjects WHERE type IN ('U', 'V');
+                    CREATE TEMP VIEW ""sys.tables"" AS SELECT name, rowid AS object_id FROM main.sqlite_master
+                        WHERE type = 'table' AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!';
+                    CREATE TEMP VIEW ""sys.partitions"" AS SELECT t.object_id AS partition_id, t.object_id, 1 AS index_id,
+                        (SELECT ifnull(sum(d.ncell), 0) FROM dbstat('main') d WHERE d.name = t.name AND d.pagetype = 'leaf') AS rows FROM ""sys.tables"" t;
+                    CREATE TEMP VIEW ""sys.allocation_units"" AS SELECT t.object_id AS container_id,
+                        (SELECT (ifnull(sum(d.pgsize), 0) + 8191) / 8192 FROM dbstat('main') d, main.sqlite_master i WHERE d.name = i.name AND i.tbl_name = t.name) AS used_pages FROM ""sys.tables"" t;
+                    CREATE TEMP VIEW ""sys.database_files"" AS SELECT 1 AS file_id, @p1 AS name, 0 AS type, (p.page_count * s.page_size + 8191) / 8192 AS size
+                        FROM pragma_page_count() p, pragma_page_size() s;
                     CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, c.name AS COLUMN_NAME,
                         c.cid + 1 AS ORDINAL_POSITION, CASE WHEN c.""notnull"" = 1 OR c.type LIKE '% identity%' THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
                         rtrim(substr(c.type, 1, CASE WHEN instr(c.type, '(') > 0 THEN instr(c.type, '(') - 1 WHEN instr(c.type, ' ') > 0 THEN instr(c.type, ' ') - 1 ELSE length(c.type) END)) AS DATA_TYPE
-                        FROM sysobjects o, pragma_table_info(o.name) c WHERE o.type IN ('U', 'V');".Replace("@p1", Translator.Quote(found)));
+                        FROM main.sqlite_master o, pragma_table_info(o.name) c WHERE o.type = 'table' AND o.name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND o.name NOT LIKE 'sqlite!_%' ESCAPE '!';".Replace("@p1", Translator.Quote(found)));
             }
             catch
             {
@@ -289,7 +293,7 @@ namespace SqlServer
 
         static readonly HashSet<string> MasterObjects = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "sysdatabases", "syslogins", "sys.databases", "sys.server_principals", "sqlsrv_server_role_members"
+            "sysdatabases", "syslogins", "sys.databases", "sqlsrv_server_role_members"
         };
 
         /// <summary>The SQLite name of a table or view, with the schema of database db when that is not the current one.</summary>
@@ -315,34 +319,12 @@ namespace SqlServer
                 {
                     throw new SqlServerError(3902, "Database '" + found + "' can't be reached inside a transaction here.");
                 }
-                Engine.Run(connection, "ATTACH DATABASE @p0 AS " + schema, engine.FileOf(found));
+                Engine.Run(connection, "ATTACH DATABASE @p0 AS " + Translator.QuoteName(schema), engine.FileOf(found));
             }
-            return schema + "." + Translator.QuoteName(name);
+            return Translator.QuoteName(schema) + "." + Translator.QuoteName(name);
         }
 
-        internal string DatabaseNameOf(object id)
-        {
-            return (string)engine.MasterScalar("SELECT name FROM sysdatabases WHERE dbid = @p0", id);
-        }
-
-        internal object DatabaseId(string name)
-        {
-            return engine.MasterScalar("SELECT dbid FROM sysdatabases WHERE name = @p0", name);
-        }
-
-        internal object ObjectId(string name)
-        {
-            List<Token> tokens = Lexer.Tokenize(name);
-            string table = tokens.Last().Text;
-            string schema = table.StartsWith("#") ? "temp" : "main";
-            if (tokens.Count > 2 && tokens[0].IsName && tokens[1].IsSymbol(".") && (tokens.Count > 3 && tokens[2].IsSymbol(".")) && !tokens[0].Text.Equals("tempdb", StringComparison.OrdinalIgnoreCase)
-                && !tokens[0].Text.Equals(database, StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            return Scalar("SELECT rowid FROM " + schema + ".sqlite_master WHERE name = @p0 AND type IN ('table', 'view') UNION ALL SELECT rowid + 1000000 FROM sqlsrv_procs WHERE name = @p0", table);
-        }
-
+        /// <summary>IS_SRVROLEMEMBER: whether the login is in the server role; null for no such role or login.</summary>
         internal object IsServerRoleMember(string role, string login)
         {
             if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase) || engine.MasterScalar("SELECT 1 FROM syslogins WHERE name = @p0", login) == null)
@@ -353,11 +335,11 @@ namespace SqlServer
                 || engine.MasterScalar("SELECT 1 FROM sqlsrv_server_role_members WHERE role = @p0 AND member = @p1", role, login) != null ? 1L : 0L;
         }
 
-        /// <summary>IS_MEMBER / IS_ROLEMEMBER: whether the user (the session's own when null; a database user or
-        /// the login of one) is in the database role; sysadmins are in every role; null for no such role.</summary>
+        /// <summary>IS_ROLEMEMBER: whether the user (the session's own when null; a database user or the login of
+        /// one) is in the fixed database role; sysadmins are in every role; null for no such role.</summary>
         internal object IsMember(string role, string principal)
         {
-            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase) && Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 AND isrole = 1", role) == null)
+            if (!FixedRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
                 return null;
             }
@@ -372,11 +354,6 @@ namespace SqlServer
         bool IsSysAdmin
         {
             get { return 1L.Equals(IsServerRoleMember("sysadmin", LoginName)); }
-        }
-
-        internal object IdentCurrent(string table)
-        {
-            return Scalar("SELECT last FROM main.sqlsrv_identity WHERE tbl = @p0", table.Split('.').Last().Trim('[', ']'));
         }
 
         // ---- variables ---------------------------------------------------------------------------------------
@@ -418,6 +395,10 @@ namespace SqlServer
             if (type == "decimal" || type == "numeric")
             {
                 return type + "(" + parameter.Precision + "," + parameter.Scale + ")";
+            }
+            if (type.EndsWith("char") || type.EndsWith("binary"))
+            {
+                return type + (parameter.Length > 0 ? "(" + parameter.Length + ")" : "(max)");
             }
             return type.Length == 0 ? null : type;
         }
@@ -486,7 +467,6 @@ namespace SqlServer
 
         void Fail(SqlServerError error)
         {
-            LastError = error.Number;
             result.Statements.Add(new StatementResult { Error = error });
         }
 
@@ -509,29 +489,28 @@ namespace SqlServer
             {
                 throw new BatchAbort();
             }
-            switch (statement.Kind)
-            {
-                case "BLOCK":
-                    return RunList(statement.Body);
-                case "IF":
-                    if (Condition(statement.Tokens))
-                    {
-                        return Run(statement.Then);
-                    }
-                    return statement.Else != null ? Run(statement.Else) : Flow.Next;
-                case "WHILE":
-                    while (Condition(statement.Tokens))
-                    {
-                        Flow flow = Run(statement.Then);
-                        if (flow == Flow.Break) break;
-                        if (flow == Flow.Return) return flow;
-                        if (cancelled) throw new BatchAbort();
-                    }
-                    return Flow.Next;
-            }
             try
             {
-                LastError = 0;
+                switch (statement.Kind)
+                {
+                    case "BLOCK":
+                        return RunList(statement.Body);
+                    case "IF":
+                        if (Condition(statement.Tokens))
+                        {
+                            return Run(statement.Then);
+                        }
+                        return statement.Else != null ? Run(statement.Else) : Flow.Next;
+                    case "WHILE":
+                        while (Condition(statement.Tokens))
+                        {
+                            Flow flow = Run(statement.Then);
+                            if (flow == Flow.Break) break;
+                            if (flow == Flow.Return) return flow;
+                            if (cancelled) throw new BatchAbort();
+                        }
+                        return Flow.Next;
+                }
                 return RunSimple(statement.Tokens);
             }
             catch (SqliteException e)
@@ -542,6 +521,26 @@ namespace SqlServer
             {
                 return Failed(e);
             }
+            catch (Exception e) when (Unexpected(e, statement.Tokens) != null)
+            {
+                return Failed(Unexpected(e, statement.Tokens));
+            }
+        }
+
+        /// <summary>The SQL Server error for a statement whose form or values the engine could not take: a statement
+        /// cut short is a syntax error naming it, a value of the wrong form a conversion error; null for others.</summary>
+        static SqlServerError Unexpected(Exception e, List<Token> tokens)
+        {
+            if (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return new SqlServerError(245, "Conversion failed: " + e.Message);
+            }
+            if (e is ArgumentOutOfRangeException || e is IndexOutOfRangeException || e is NullReferenceException)
+            {
+                return new SqlServerError(102, tokens == null ? "Incorrect syntax near the end of the batch."
+                    : "Incorrect syntax in the statement that starts '" + string.Join(" ", tokens.Take(6)) + "'.", 15);
+            }
+            return null;
         }
 
         Flow Failed(SqlServerError error)
@@ -624,6 +623,14 @@ namespace SqlServer
             {
                 string[] columns = after("UNIQUE constraint failed: ").Split(',');
                 string table = columns[0].Trim().Split('.')[0];
+                // a unique index made by CREATE UNIQUE INDEX (named table$index) is 2601, a key constraint 2627
+                string keyColumns = string.Join(",", columns.Select(c => c.Trim().Split('.').Last()));
+                object index = Scalar("SELECT i.name FROM pragma_index_list(@p0) i WHERE i.[unique] = 1 AND i.name LIKE @p1 ESCAPE '!'"
+                    + " AND (SELECT group_concat(name, ',') FROM (SELECT name FROM pragma_index_info(i.name) ORDER BY seqno)) = @p2", table, table.Replace("_", "!_") + "$%", keyColumns);
+                if (index != null)
+                {
+                    return new SqlServerError(2601, "Cannot insert duplicate key row in object 'dbo." + table + "' with unique index '" + ((string)index).Substring(table.Length + 1) + "'.", 14);
+                }
                 return new SqlServerError(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint on (" + string.Join(", ", columns.Select(c => c.Trim().Split('.').Last()))
                     + "). Cannot insert duplicate key in object 'dbo." + table + "'.", 14);
             }
@@ -688,7 +695,7 @@ namespace SqlServer
                 case "CREATE": Create(tokens); return Flow.Next;
                 case "DROP": Drop(tokens); return Flow.Next;
                 case "ALTER": Alter(tokens); return Flow.Next;
-                case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
+                case "GRANT": Grant(tokens); return Flow.Next;
                 case "USE":
                     Use(tokens.Count == 2 ? tokens[1].Text : null);
                     Add(new StatementResult { NewDatabase = database });
@@ -704,32 +711,11 @@ namespace SqlServer
                 case "BEGIN": BeginTransaction(); return Flow.Next;
                 case "COMMIT": Commit(); return Flow.Next;
                 case "ROLLBACK": Rollback(); return Flow.Next;
-                case "RAISERROR":
-                    {
-                        Translator translator = new Translator(this, tokens);
-                        int close = tokens[1].IsSymbol("(") ? translator.Match(1) : tokens.Count;
-                        List<int[]> args = translator.Split(2, close);
-                        object message = Evaluate(tokens, args[0][0], args[0][1]);
-                        int severity = args.Count > 1 ? Convert.ToInt32(Evaluate(tokens, args[1][0], args[1][1])) : 16;
-                        SqlServerError error = new SqlServerError(50000, Convert.ToString(message, CultureInfo.InvariantCulture), (byte)severity);
-                        if (severity <= 10)
-                        {
-                            Add(new StatementResult { Message = error.Message });
-                            return Flow.Next;
-                        }
-                        throw error;
-                    }
             }
             throw Parser.Syntax(head);
         }
 
         // ---- SELECT and DML ----------------------------------------------------------------------------------
-
-        /// <summary>The SQLite name of the table named at [from, to).</summary>
-        string Table(Translator translator, int from, int to)
-        {
-            return translator.Range(from, to);
-        }
 
         void Select(List<Token> tokens)
         {
@@ -956,7 +942,7 @@ namespace SqlServer
                 }
                 if (!schemaOnly)
                 {
-                    while (reader.Read())
+                    while ((rowLimit == 0 || set.Rows.Count < rowLimit) && reader.Read())
                     {
                         object[] row = new object[reader.FieldCount];
                         for (int i = 0; i < row.Length; i++)
@@ -975,9 +961,12 @@ namespace SqlServer
                 {
                     SetType(column, Infer(set.Rows.Select(r => r[i])));
                 }
-                if (column.TypeName == "nvarchar" && set.Rows.Any(r => r[i] is string && ((string)r[i]).Length > 4000))
+                // SQLite keeps text longer than the declared length (nothing here cuts it): such a column is sent as
+                // long as its longest value, or as max past what the type's fixed lengths hold
+                int longest = set.Rows.Max(r => (int?)(r[i] is string ? ((string)r[i]).Length : r[i] is byte[] ? ((byte[])r[i]).Length : 0)) ?? 0;
+                if (column.Length > 0 && longest > column.Length && HasLength(column.TypeName))
                 {
-                    column.Length = -1;
+                    column.Length = longest > (column.TypeName.StartsWith("n") ? 4000 : 8000) ? -1 : longest;
                 }
                 foreach (object[] row in set.Rows)
                 {
@@ -1106,7 +1095,7 @@ namespace SqlServer
         {
             "ANSI_WARNINGS", "ANSI_NULLS", "ANSI_PADDING", "ANSI_NULL_DFLT_ON", "QUOTED_IDENTIFIER", "ARITHABORT", "CONCAT_NULL_YIELDS_NULL",
             "NUMERIC_ROUNDABORT", "XACT_ABORT", "IMPLICIT_TRANSACTIONS", "CURSOR_CLOSE_ON_COMMIT", "ANSI_DEFAULTS", "TEXTSIZE", "LOCK_TIMEOUT",
-            "DEADLOCK_PRIORITY", "DATEFIRST", "LANGUAGE", "TRANSACTION", "STATISTICS"
+            "DEADLOCK_PRIORITY", "LANGUAGE", "TRANSACTION"
         };
 
         void Set(List<Token> tokens)
@@ -1138,6 +1127,10 @@ namespace SqlServer
             else if (target.Is("NO_BROWSETABLE"))
             {
                 NoBrowseTable = on;
+            }
+            else if (target.Is("ROWCOUNT"))
+            {
+                rowLimit = Convert.ToInt64(Evaluate(tokens, 2, tokens.Count));
             }
             else if (target.Is("IDENTITY_INSERT"))
             {
