@@ -91,6 +91,16 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void SessionRowIsWrittenForTheUserAndReadBack()
+        {
+            string session = Guid.NewGuid().ToString();
+            Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
+            // User names are kept in lower case; an unknown session has no user.
+            Assert.Equal("sample\\carol", Session.GetUser(session));
+            Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
+        }
+
+        [Fact]
         public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
         {
             SPSite team = new SPSite(SampleFarm.Url + "sites/team");
