@@ -75,7 +75,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 hshParm.Add("@SubGuid", piiGuid);
                 try
                 {
-                   rdr = dbMan.GetDatareader(READER, "SQL", "GET_RETURN_ITEMS_FOR_ACTION_REVIEW", hshParm);
+                   rdr = dbManSP.GetDatareader(READER, "SQL", "GET_RETURN_ITEMS_FOR_ACTION_REVIEW", hshParm);
                 }
                 catch (Exception ex)
                 {
