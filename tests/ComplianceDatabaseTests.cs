@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Web;
+using System.Web.Hosting;
+using Belvovan.CommonCore;
+using Belvovan.Core.Logic.CommonProcessing;
+using Belvovan.Core.Logic.Operations;
+using Belvovan.Datalayer;
+using CodePlex.SharePointInstaller;
+using cpPresenter.IView;
+using cpPresenter.Presenter;
+using galsaRio;
+using galsaRio.Logic;
+using Microsoft.SharePoint;
+using quaveRex.Logic.CommonProcessing;
+using Xunit;
+using Engine = SqlServer.Engine;
+using TdsServer = SqlServer.TdsServer;
+
+namespace Belvovan.Tests
+{
+    /// <summary>Compliance scans on the admin database (the SQL Server stand-in, made by the installer's creation
+    /// script) and the cloud stand-in: the statements of SQL.xml through the product's operation, timer jobs, pages'
+    /// calls and presenter, on the sample farm's team site.</summary>
+    public class ComplianceDatabaseTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "compliance-" + Guid.NewGuid().ToString("N"));
+        private readonly TdsServer server;
+        private readonly CloudStandIn cloud = new CloudStandIn();
+        private readonly string admin;
+
+        public ComplianceDatabaseTests()
+        {
+            Directory.CreateDirectory(folder);
+            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            var db = new xcDataManager();
+            try
+            {
+                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
+                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            SampleFarm.Load();
+            string cloudUrl = cloud.BaseUrl.ToString().TrimEnd('/');
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string>
+            {
+                { "xcAdminConnectionString", admin }, { "ComplianceAuthUrl", cloudUrl }, { "ComplianceClientId", CloudStandIn.ClientId },
+                { "ComplianceUploadURL", cloudUrl }, { "ComplianceResultsURL", cloudUrl }, { "PiiResultsTestMode", "TRUE" }, { "PIIResultsTestOverride", "Severe" }
+            });
+            // the web app as its host runs it: its folder and path, a request to it
+            Environment.CurrentDirectory = AppRequest.Dir;
+            AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+            HttpContext.Current = new HttpContext(new AppRequest("xcMain.aspx"));
+        }
+
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+            HttpRuntime.Cache.Remove("ControlPointSettings");
+            AppDomain.CurrentDomain.SetData(".appPath", null);
+            AppDomain.CurrentDomain.SetData(".appVPath", null);
+            cloud.Dispose();
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
+        private sealed class AppRequest : SimpleWorkerRequest
+        {
+            public const string VirtualDir = "/_layouts/Belvovan";
+            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
+
+            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+            {
+            }
+
+            public override string MapPath(string path)
+            {
+                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
+            }
+        }
+
+        private DataTable Rows(string sql, Guid submission)
+        {
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("test", admin);
+                return db.GetDataTable("rows", "test", sql, new Dictionary<string, object> { { "@Id", submission } }, true);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+        }
+
+        private sealed class DetailsView : IDetailedAnalysisView
+        {
+            public PropertyDict Properties { get; } = new PropertyDict();
+            public string SessionId { get { return ""; } }
+            public List<string> AlertMsgs { get; } = new List<string>();
+            public bool ShowSelectionOnError { get; set; }
+            public void ResetControls() { }
+            public void InitControls(bool isPostBack) { }
+            public void SetControls(PIIDetailedData data) { }
+        }
+
+        [Fact]
+        public void ScanOfTheTeamSiteIsStoredUploadedReviewedShownAndItsDocumentQuarantined()
+        {
+            // cpRegistrationPII: the ControlPoint account's token from the cloud sign-in; cpComplianceProfileMaint: a rule
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, "SAMPLE\\spadmin"));
+            string rule = PIICommon.AddNewComplianceProfileRule("Quarantine severe", "", "", "<Action><Type>Quarantine</Type></Action>", Guid.NewGuid().ToString());
+            Assert.Equal("Quarantine severe", PIICommon.GetSelectedProfileRules("Quarantine severe").RuleName);
+
+            // cpSubmitPIIAnalysis's job on the team site's library. The operation's constructor checks the licence (its
+            // stamp's features), which refuses here; behind it the operation runs in the temporary licence's mode, with the
+            // farm's upload count, on the traverse that ActionManager.SubmitPIIAction makes, which marks the scan pending.
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            SPList library = team.RootWeb.Lists["Documents"];
+            var node = new PTTreeNode(1, team.ID, "SITE", "Team Site", team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id, FARMGUID = team.WebApplication.Farm.Id };
+            var data = new PIIAnalysisData
+            {
+                ScanName = "Team scan", SelectedFileFormats = new List<string> { xcAdminResources.All1 }, SelectedFileFormatsText = new List<string> { xcAdminResources.All1 },
+                ProfileId = "p1", UserId = Rows("SELECT UserId FROM xcUser WHERE UserName = 'sample\\spadmin'", Guid.Empty).Rows[0][0].ToString(),
+                selection = new List<PTTreeNode> { node }, sScheduledCurrentUser = "SAMPLE\\spadmin"
+            };
+            Guid task = Guid.NewGuid();
+            Assert.Throws<Brabefen.Licensing.LicenseDoesntExistException>(() => new PersonallyIdentifiableInfoOperation());
+            var scan = (PersonallyIdentifiableInfoOperation)FormatterServices.GetUninitializedObject(typeof(PersonallyIdentifiableInfoOperation));
+            typeof(OperationBase).GetConstructor(Type.EmptyTypes).Invoke(scan, null);
+            PersonallyIdentifiableInfoOperation.ProcessingWithTemporyLicense = true;
+            PersonallyIdentifiableInfoOperation.ProcessingWithTemporyLicenseLimit = PIICommon.GetComplianceUploadLimit();
+            PersonallyIdentifiableInfoOperation.ProcessingWithTemporyLicenseStartCount = PIICommon.GetComplianceUploadedCount();
+            scan.trv = ProtoActions.InitializeTraverse(data, task.ToString(), true);
+            scan.ProcessListAction(ListItemsCommon.GetXcList(team.ID, team.RootWeb.ID, library.ID));
+            CommonC.UpdatePiiSubStatus("Pending", task.ToString(), CommonC.OpenAdminConnection("TASKLOG"), "TASKLOG");
+
+            Assert.Equal("Team scan", Rows("SELECT SubmissionName FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
+            var docs = Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", task);
+            Assert.Equal(new[] { "Budget.csv:Unsupported", "Welcome.txt:Send pending" }, docs.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+
+            Assert.Equal(1, PIICommon.GetComplianceUploadedCount());
+
+            // the compliance timer jobs: upload, then results
+            xcAdmin.Logic.xcSchedule.ProcessCompliancePending();
+            Assert.Equal("Welcome to the team site.", System.Text.Encoding.UTF8.GetString(cloud.Service.Files.Single(f => f.Parameters["FileName"] == "Welcome.txt").Content));
+            xcAdmin.Logic.xcSchedule.ProcessComplianceResults();
+            Assert.Equal("Severe", Rows("SELECT r.SeverityLevel FROM cpDocPiiReturn r INNER JOIN cpDocPiiSubmission ds ON ds.cpDocPiiSubmissionId = r.cpDocPiiSubmissionID WHERE ds.cpPiiSubmissionId = @Id", task).Rows[0][0]);
+
+            // cpDetailedClassificationAnalysis's presenter
+            var details = new cpDetailedAnalysisController(new DetailsView(), null) { SubmissionID = task.ToString() };
+            details.InitView(false);
+            Assert.Equal("Welcome.txt", details.TheScanProgress.Rows.Cast<DataRow>().Single()["FileName"]);
+            Assert.Equal(1, details.GetSeverityCountbyFilter("Severe"));
+
+            // ScanDetails' rule actions quarantine it; ManagePIIQuarantineDocuments restores it
+            PIICommon.TakeActionsProcess(task.ToString(), "Quarantine severe", rule);
+            List<PIIQuarantineDocument> quarantined = PIICommon.GetAllQuarantineDocuments(task.ToString());
+            Assert.Equal("Welcome.txt", quarantined.Single().FileName);
+            PIICommon.DeQuarantineDocuments(quarantined, Guid.NewGuid().ToString());
+            Assert.Empty(PIICommon.GetAllQuarantineDocuments(task.ToString()));
+        }
+    }
+}
