@@ -1,7 +1,8 @@
 // Stand-in for the maker's cloud services that the cloud client libraries call: the OAuth token
 // endpoint (password and refresh grants), service discovery, the API-key check, users, single file
-// upload and zipped batch upload. It listens on 127.0.0.1 with HttpListener, signs in the accounts
-// it was given, checks the bearer tokens it issued and keeps the files it receives.
+// upload, zipped batch upload and the content analysis's file results. It listens on 127.0.0.1 with
+// HttpListener, signs in the accounts it was given, checks the bearer tokens it issued, keeps the
+// files it receives and reports the sensitive content it finds in them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
@@ -159,6 +161,8 @@ namespace BrabefenCloudService
                 return UploadFile(request, body, session);
             if (path == "api/v1.1/batchfileupload" && request.HttpMethod == "POST")
                 return UploadBatch(request, body, session);
+            if (path == "api/v1.0/fileresults" && request.HttpMethod == "POST")
+                return FileResults(JsonConvert.DeserializeObject<List<string>>(Encoding.UTF8.GetString(body)), session);
 
             status = 404;
             return new { Message = "No HTTP resource was found that matches the request URI." };
@@ -258,6 +262,41 @@ namespace BrabefenCloudService
             var stored = new StoredFile { Id = Guid.NewGuid(), BatchId = batchId, CorrelationId = request.Headers["x-mcs-correlation"], UserName = session.Account.UserName, Parameters = parameters, Content = content };
             lock (_lock) Files.Add(stored);
             return stored;
+        }
+
+        // The kinds of sensitive content the analysis looks for, with the weight a finding adds to a file's score.
+        private static readonly Tuple<string, Regex, int>[] ContentTypes =
+        {
+            Tuple.Create("Social Security Number", new Regex(@"\b\d{3}-\d{2}-\d{4}\b"), 50),
+            Tuple.Create("Credit Card Number", new Regex(@"\b\d{4}[ -]?\d{4}[ -]?\d{4}[ -]?\d{4}\b"), 50),
+            Tuple.Create("Email Address", new Regex(@"\b[\w.+-]+@[\w-]+\.[\w.-]+\b"), 10),
+        };
+
+        /// <summary>The analysis of the caller's files with the given FileIDs (their upload parameter): each file's
+        /// content types found, its score and severity (Severe from 50, Moderate from 20, Mild above 0, else None).</summary>
+        private object FileResults(List<string> fileIds, CloudSession session)
+        {
+            List<StoredFile> files;
+            lock (_lock)
+                files = Files.Where(f => f.UserName == session.Account.UserName && f.Parameters.ContainsKey("FileID")
+                    && fileIds.Contains(f.Parameters["FileID"], StringComparer.OrdinalIgnoreCase)).ToList();
+            var results = files.Select(f =>
+            {
+                string text = Encoding.UTF8.GetString(f.Content);
+                var found = ContentTypes.Where(t => t.Item2.IsMatch(text)).ToList();
+                int score = found.Sum(t => t.Item3);
+                string result = score >= 50 ? "Severe" : score >= 20 ? "Moderate" : score > 0 ? "Mild" : "None";
+                return new
+                {
+                    FileID = f.Parameters["FileID"], FileName = f.Parameters.ContainsKey("FileName") ? f.Parameters["FileName"] : "", Status = "Processed",
+                    Results = new[] { new { Result = result, Score = score, ContentTypes = found.Select(t => new { Type = t.Item1 }).ToList() } }
+                };
+            }).ToList();
+            return new
+            {
+                JobID = files.Select(f => f.Parameters.ContainsKey("JobID") ? f.Parameters["JobID"] : "").FirstOrDefault() ?? "",
+                FilesUploaded = files.Count, FilesProcessed = results.Count, FilesQueued = 0, FileResults = results
+            };
         }
 
         private static Dictionary<string, string> ParseParameters(string text)
