@@ -55,7 +55,7 @@ namespace Belvovan.Tests
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string>
             {
                 { "xcAdminConnectionString", admin }, { "ComplianceAuthUrl", cloudUrl }, { "ComplianceClientId", CloudStandIn.ClientId },
-                { "ComplianceUploadURL", cloudUrl }, { "ComplianceResultsURL", cloudUrl }, { "PiiResultsTestMode", "TRUE" }, { "PIIResultsTestOverride", "Severe" }
+                { "ComplianceUploadURL", cloudUrl }, { "ComplianceResultsURL", cloudUrl }
             });
             // the web app as its host runs it: its folder and path, a request to it
             Environment.CurrentDirectory = AppRequest.Dir;
@@ -119,8 +119,9 @@ namespace Belvovan.Tests
         [Fact]
         public void ScanOfTheTeamSiteIsStoredUploadedReviewedShownAndItsDocumentQuarantined()
         {
-            // cpRegistrationPII: the ControlPoint account's token from the cloud sign-in; cpComplianceProfileMaint: a rule
-            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, "SAMPLE\\spadmin"));
+            // cpRegistrationPII: the current user's token from the cloud sign-in; cpComplianceProfileMaint: a rule
+            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
             string rule = PIICommon.AddNewComplianceProfileRule("Quarantine severe", "", "", "<Action><Type>Quarantine</Type></Action>", Guid.NewGuid().ToString());
             Assert.Equal("Quarantine severe", PIICommon.GetSelectedProfileRules("Quarantine severe").RuleName);
 
@@ -129,11 +130,12 @@ namespace Belvovan.Tests
             // farm's upload count, on the traverse that ActionManager.SubmitPIIAction makes, which marks the scan pending.
             SPSite team = new SPSite(SampleFarm.Url + "sites/team");
             SPList library = team.RootWeb.Lists["Documents"];
+            library.RootFolder.Files.Add("Payroll.txt", System.Text.Encoding.UTF8.GetBytes("Bob: SSN 078-05-1120"));
             var node = new PTTreeNode(1, team.ID, "SITE", "Team Site", team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id, FARMGUID = team.WebApplication.Farm.Id };
             var data = new PIIAnalysisData
             {
                 ScanName = "Team scan", SelectedFileFormats = new List<string> { xcAdminResources.All1 }, SelectedFileFormatsText = new List<string> { xcAdminResources.All1 },
-                ProfileId = "p1", UserId = Rows("SELECT UserId FROM xcUser WHERE UserName = 'sample\\spadmin'", Guid.Empty).Rows[0][0].ToString(),
+                ProfileId = "p1", UserId = CommonC.GetUserId(me).ToString(),
                 selection = new List<PTTreeNode> { node }, sScheduledCurrentUser = "SAMPLE\\spadmin"
             };
             Guid task = Guid.NewGuid();
@@ -149,26 +151,25 @@ namespace Belvovan.Tests
 
             Assert.Equal("Team scan", Rows("SELECT SubmissionName FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
             var docs = Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", task);
-            Assert.Equal(new[] { "Budget.csv:Unsupported", "Welcome.txt:Send pending" }, docs.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(new[] { "Budget.csv:Unsupported", "Payroll.txt:Send pending", "Welcome.txt:Send pending" }, docs.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(2, PIICommon.GetComplianceUploadedCount());
 
-            Assert.Equal(1, PIICommon.GetComplianceUploadedCount());
-
-            // the compliance timer jobs: upload, then results
+            // the compliance timer jobs: upload, then the cloud's results
             xcAdmin.Logic.xcSchedule.ProcessCompliancePending();
             Assert.Equal("Welcome to the team site.", System.Text.Encoding.UTF8.GetString(cloud.Service.Files.Single(f => f.Parameters["FileName"] == "Welcome.txt").Content));
             xcAdmin.Logic.xcSchedule.ProcessComplianceResults();
-            Assert.Equal("Severe", Rows("SELECT r.SeverityLevel FROM cpDocPiiReturn r INNER JOIN cpDocPiiSubmission ds ON ds.cpDocPiiSubmissionId = r.cpDocPiiSubmissionID WHERE ds.cpPiiSubmissionId = @Id", task).Rows[0][0]);
+            Assert.Equal("Received", Rows("SELECT ResultStatus FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
 
             // cpDetailedClassificationAnalysis's presenter
             var details = new cpDetailedAnalysisController(new DetailsView(), null) { SubmissionID = task.ToString() };
             details.InitView(false);
-            Assert.Equal("Welcome.txt", details.TheScanProgress.Rows.Cast<DataRow>().Single()["FileName"]);
-            Assert.Equal(1, details.GetSeverityCountbyFilter("Severe"));
+            Assert.Equal(new[] { "Payroll.txt:Severe", "Welcome.txt:Passed" }, details.TheScanProgress.Rows.Cast<DataRow>().Select(r => r["FileName"] + ":" + r["SeverityLevel"]));
+            Assert.Equal("Welcome.txt", details.TheScanTabView.Rows.Cast<DataRow>().Single()["FileName"]);
 
-            // ScanDetails' rule actions quarantine it; ManagePIIQuarantineDocuments restores it
+            // ScanDetails' rule actions quarantine the severe document; ManagePIIQuarantineDocuments restores it
             PIICommon.TakeActionsProcess(task.ToString(), "Quarantine severe", rule);
             List<PIIQuarantineDocument> quarantined = PIICommon.GetAllQuarantineDocuments(task.ToString());
-            Assert.Equal("Welcome.txt", quarantined.Single().FileName);
+            Assert.Equal("Payroll.txt", quarantined.Single().FileName);
             PIICommon.DeQuarantineDocuments(quarantined, Guid.NewGuid().ToString());
             Assert.Empty(PIICommon.GetAllQuarantineDocuments(task.ToString()));
         }
