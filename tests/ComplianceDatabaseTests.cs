@@ -116,27 +116,17 @@ namespace Belvovan.Tests
             public void SetControls(PIIDetailedData data) { }
         }
 
-        [Fact]
-        public void ScanOfTheTeamSiteIsStoredUploadedReviewedShownAndItsDocumentQuarantined()
+        /// <summary>cpSubmitPIIAnalysis's job on the team site's library. The operation's constructor checks the licence (its
+        /// stamp's features), which refuses here; behind it the operation runs in the temporary licence's mode, with the
+        /// farm's upload count, on the traverse that ActionManager.SubmitPIIAction makes, which marks the scan pending.</summary>
+        private static Guid ScanTeamLibrary(string name, string userId, bool resubmit)
         {
-            // cpRegistrationPII: the current user's token from the cloud sign-in; cpComplianceProfileMaint: a rule
-            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
-            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
-            string rule = PIICommon.AddNewComplianceProfileRule("Quarantine severe", "", "", "<Action><Type>Quarantine</Type></Action>", Guid.NewGuid().ToString());
-            Assert.Equal("Quarantine severe", PIICommon.GetSelectedProfileRules("Quarantine severe").RuleName);
-
-            // cpSubmitPIIAnalysis's job on the team site's library. The operation's constructor checks the licence (its
-            // stamp's features), which refuses here; behind it the operation runs in the temporary licence's mode, with the
-            // farm's upload count, on the traverse that ActionManager.SubmitPIIAction makes, which marks the scan pending.
             SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-            SPList library = team.RootWeb.Lists["Documents"];
-            library.RootFolder.Files.Add("Payroll.txt", System.Text.Encoding.UTF8.GetBytes("Bob: SSN 078-05-1120"));
             var node = new PTTreeNode(1, team.ID, "SITE", "Team Site", team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id, FARMGUID = team.WebApplication.Farm.Id };
             var data = new PIIAnalysisData
             {
-                ScanName = "Team scan", SelectedFileFormats = new List<string> { xcAdminResources.All1 }, SelectedFileFormatsText = new List<string> { xcAdminResources.All1 },
-                ProfileId = "p1", UserId = CommonC.GetUserId(me).ToString(),
-                selection = new List<PTTreeNode> { node }, sScheduledCurrentUser = "SAMPLE\\spadmin"
+                ScanName = name, SelectedFileFormats = new List<string> { xcAdminResources.All1 }, SelectedFileFormatsText = new List<string> { xcAdminResources.All1 },
+                ProfileId = "p1", UserId = userId, bAllowResubmitFiles = resubmit, selection = new List<PTTreeNode> { node }, sScheduledCurrentUser = "SAMPLE\\spadmin"
             };
             Guid task = Guid.NewGuid();
             Assert.Throws<Brabefen.Licensing.LicenseDoesntExistException>(() => new PersonallyIdentifiableInfoOperation());
@@ -146,8 +136,23 @@ namespace Belvovan.Tests
             PersonallyIdentifiableInfoOperation.ProcessingWithTemporyLicenseLimit = PIICommon.GetComplianceUploadLimit();
             PersonallyIdentifiableInfoOperation.ProcessingWithTemporyLicenseStartCount = PIICommon.GetComplianceUploadedCount();
             scan.trv = ProtoActions.InitializeTraverse(data, task.ToString(), true);
-            scan.ProcessListAction(ListItemsCommon.GetXcList(team.ID, team.RootWeb.ID, library.ID));
+            scan.ProcessListAction(ListItemsCommon.GetXcList(team.ID, team.RootWeb.ID, team.RootWeb.Lists["Documents"].ID));
             CommonC.UpdatePiiSubStatus("Pending", task.ToString(), CommonC.OpenAdminConnection("TASKLOG"), "TASKLOG");
+            return task;
+        }
+
+        [Fact]
+        public void ScanOfTheTeamSiteIsStoredUploadedReviewedShownAndItsDocumentQuarantined()
+        {
+            // cpRegistrationPII: the current user's token from the cloud sign-in; cpComplianceProfileMaint: a rule
+            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
+            string rule = PIICommon.AddNewComplianceProfileRule("Quarantine severe", "", "", "<Action><Type>Quarantine</Type></Action>", Guid.NewGuid().ToString());
+            Assert.Equal("Quarantine severe", PIICommon.GetSelectedProfileRules("Quarantine severe").RuleName);
+
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            team.RootWeb.Lists["Documents"].RootFolder.Files.Add("Payroll.txt", System.Text.Encoding.UTF8.GetBytes("Bob: SSN 078-05-1120"));
+            Guid task = ScanTeamLibrary("Team scan", CommonC.GetUserId(me).ToString(), false);
 
             Assert.Equal("Team scan", Rows("SELECT SubmissionName FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
             var docs = Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", task);
@@ -172,6 +177,16 @@ namespace Belvovan.Tests
             Assert.Equal("Payroll.txt", quarantined.Single().FileName);
             PIICommon.DeQuarantineDocuments(quarantined, Guid.NewGuid().ToString());
             Assert.Empty(PIICommon.GetAllQuarantineDocuments(task.ToString()));
+        }
+
+        [Fact]
+        public void AFileUnchangedSinceItsLastScanIsInterceptedUnlessResubmissionIsAllowed()
+        {
+            var scans = new[] { ScanTeamLibrary("First", "1", false), ScanTeamLibrary("Second", "1", false), ScanTeamLibrary("Third", "1", true) };
+
+            var welcome = scans.Select(task => Rows("SELECT ds.Status, ds.SubmissionItemNo, ds.cpDocPiiID FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id AND d.FileName = 'Welcome.txt'", task).Rows.Cast<DataRow>().Single()).ToList();
+            Assert.Equal(new[] { "Send pending:1", "Intercepted:2", "Send pending:3" }, welcome.Select(r => r[0] + ":" + r[1]));
+            Assert.Single(welcome.Select(r => r[2]).Distinct());
         }
     }
 }
