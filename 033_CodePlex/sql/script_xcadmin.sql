@@ -492,11 +492,22 @@ CREATE TABLE [dbo].[xcJobAudit] (
     CONSTRAINT [PK_xcJobAudit] PRIMARY KEY ([AuditId])
 )
 GO
+-- Where a scheduled job's (or a policy's) results go.
 CREATE TABLE [dbo].[xcJobDistribution] (
-    [ScheduledJobId] int NOT NULL,
+    [JobDistributionId] int IDENTITY(1,1) NOT NULL,
+    [ScheduledJobId] int NULL,
+    [PolicyId] int NULL,
+    [Sequence] int NULL,
+    [DistType] nvarchar(50) NULL,
+    [EmailAddress] nvarchar(max) NULL,
+    [EmailSubjectLine] nvarchar(1024) NULL,
+    [EmailMessageText] nvarchar(max) NULL,
+    [FARMURL] nvarchar(1024) NULL,
     [SITEGUID] uniqueidentifier NULL,
     [WEBGUID] uniqueidentifier NULL,
-    [FOLDERURL] nvarchar(1024) NULL
+    [LISTGUID] uniqueidentifier NULL,
+    [FOLDERURL] nvarchar(1024) NULL,
+    CONSTRAINT [PK_xcJobDistribution] PRIMARY KEY ([JobDistributionId])
 )
 GO
 
