@@ -175,6 +175,8 @@ namespace Belvovan.Tests
             PIICommon.TakeActionsProcess(task.ToString(), "Quarantine severe", rule);
             List<PIIQuarantineDocument> quarantined = PIICommon.GetAllQuarantineDocuments(task.ToString());
             Assert.Equal("Payroll.txt", quarantined.Single().FileName);
+            DataRow actions = PIICommon.GetPiiActionsTakenBySubmissionId(task.ToString()).Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { 1, 1, 1, "2 of 3" }, new[] { actions["Quarantine"], actions["Severe"], actions["Passed"], actions["Reviewed"] });
             PIICommon.DeQuarantineDocuments(quarantined, Guid.NewGuid().ToString());
             Assert.Empty(PIICommon.GetAllQuarantineDocuments(task.ToString()));
         }
