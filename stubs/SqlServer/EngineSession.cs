@@ -76,6 +76,7 @@ namespace SqlServer
             cancelled = false;
             Dictionary<string, Variable> saved = variables;
             HashSet<string> savedTables = tableVariables;
+            bool savedNoCount = noCount;
             variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
             tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             try
@@ -95,6 +96,10 @@ namespace SqlServer
             }
             finally
             {
+                if (parameters != null && parameters.Count > 0)
+                {
+                    noCount = savedNoCount;
+                }
                 foreach (Parameter parameter in parameters ?? new Parameter[0])
                 {
                     if (parameter.IsOutput)
@@ -211,7 +216,7 @@ namespace SqlServer
 
         // ---- databases -------------------------------------------------------------------------------------
 
-        internal void Use(string name, bool login)
+        internal void Use(string name)
         {
             string found = engine.DatabaseName(name);
             if (found == null)
@@ -255,12 +260,21 @@ namespace SqlServer
                 opened.Dispose();
                 throw;
             }
-            if (!login && connection != null)
-            {
-                connection.Dispose();
-            }
+            SqliteConnection previous = connection;
+            string previousDatabase = database;
             connection = opened;
             database = found;
+            if (!found.Equals("master", StringComparison.OrdinalIgnoreCase) && !IsSysAdmin && Scalar("SELECT 1 FROM sqlsrv_users WHERE login = @p0", LoginName) == null)
+            {
+                connection = previous;
+                database = previousDatabase;
+                opened.Dispose();
+                throw new SqlServerError(916, "The server principal \"" + LoginName + "\" is not able to access the database \"" + found + "\" under the current security context.", 14);
+            }
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
         }
 
         internal object Scalar(string sql, params object[] values)
@@ -622,7 +636,7 @@ namespace SqlServer
             if (message.Contains("already exists"))
             {
                 string name = message.Contains("\"") ? message.Split('"')[1] : after("table ").Split(' ')[0];
-                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "") + "' in the database.");
+                return new SqlServerError(2714, "There is already an object named '" + name.Replace("main.", "").Trim('`') + "' in the database.");
             }
             if (message.Contains("no such function: "))
             {
@@ -676,7 +690,7 @@ namespace SqlServer
                 case "ALTER": Alter(tokens); return Flow.Next;
                 case "GRANT": case "DENY": case "REVOKE": Grant(tokens); return Flow.Next;
                 case "USE":
-                    Use(tokens.Count == 2 ? tokens[1].Text : null, false);
+                    Use(tokens.Count == 2 ? tokens[1].Text : null);
                     Add(new StatementResult { NewDatabase = database });
                     return Flow.Next;
                 case "PRINT":
@@ -735,7 +749,7 @@ namespace SqlServer
                 throw new SqlServerError(102, "Incorrect syntax near 'INTO': SELECT ... INTO is not served here.", 15);
             }
             string sql = translator.Range(0, n);
-            List<string[]> items = translator.SelectItems(0, n, ColumnTypes(tokens));
+            List<Translator.SelectItem> items = translator.SelectItems(0, n, ColumnTypes(tokens));
             using (SqliteCommand command = Prepare(sql, translator.Values))
             {
                 ResultSet rows = Read(command, items, FmtOnly);
@@ -754,7 +768,7 @@ namespace SqlServer
             int n = tokens.Count;
             int end = translator.Find(first, n, "FROM", "WHERE", "GROUP", "ORDER", "UNION", "HAVING");
             List<string> targets = new List<string>();
-            List<string> expressions = new List<string>();
+            List<Token> query = tokens.GetRange(0, first);
             foreach (int[] item in translator.Split(first, end))
             {
                 if (tokens[item[0]].Kind != TokenKind.Variable || item[1] - item[0] < 3 || !tokens[item[0] + 1].IsSymbol("="))
@@ -763,13 +777,12 @@ namespace SqlServer
                 }
                 GetVariable(tokens[item[0]].Text);
                 targets.Add(tokens[item[0]].Text);
-                expressions.Add(translator.Range(item[0] + 2, item[1]));
+                if (query.Count > first) query.Add(new Token { Kind = TokenKind.Symbol, Text = "," });
+                query.AddRange(tokens.GetRange(item[0] + 2, item[1] - item[0] - 2));
             }
-            string sql = "SELECT " + (first > 1 ? translator.Range(1, first).Substring(7) + " " : "") + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            if (first > 1)
-            {
-                sql = translator.Range(0, first) + " " + string.Join(", ", expressions) + " " + translator.Range(end, n);
-            }
+            query.AddRange(tokens.GetRange(end, n - end));
+            translator = new Translator(this, query);
+            string sql = translator.Range(0, query.Count);
             long rows = 0;
             using (SqliteCommand command = Prepare(sql, translator.Values))
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -900,7 +913,7 @@ namespace SqlServer
 
         /// <summary>Reads a result set: declared columns typed as declared, expressions by the select list's hints
         /// or else by their values; values made the CLR values of their T-SQL types.</summary>
-        ResultSet Read(SqliteCommand command, List<string[]> items, bool schemaOnly)
+        ResultSet Read(SqliteCommand command, List<Translator.SelectItem> items, bool schemaOnly)
         {
             ResultSet set = new ResultSet();
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -931,13 +944,13 @@ namespace SqlServer
                         }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
-                    else if (items != null && i < items.Count && items[i][1] != null)
+                    else if (items != null && i < items.Count && items[i].Type() != null)
                     {
-                        SetType(column, items[i][1]);
+                        SetType(column, items[i].Type());
                     }
                     if (items != null && i < items.Count)
                     {
-                        column.Name = items[i][0];
+                        column.Name = items[i].Name;
                     }
                     set.Columns.Add(column);
                 }
@@ -996,17 +1009,13 @@ namespace SqlServer
             if (tokens[0].Is("INSERT"))
             {
                 int start = tokens[1].Is("INTO") ? 2 : 1;
-                int end = start + 1;
-                while (end + 1 < n && tokens[end].IsSymbol(".")) end += 2;
-                while (end < n && tokens[end].IsSymbol(".")) end++;
-                end = start;
-                while (end + 1 < n && (tokens[end + 1].IsSymbol(".") || (tokens[end].IsSymbol(".") && (tokens[end + 1].IsName || tokens[end + 1].IsSymbol("."))))) end++;
-                table = translator.Range(start, end + 1);
-                if (translator.Find(end + 1, n, "EXEC", "EXECUTE") < n)
+                int end = NameEnd(tokens, start);
+                table = translator.Range(start, end);
+                if (translator.Find(end, n, "EXEC", "EXECUTE") < n)
                 {
                     throw new SqlServerError(102, "Incorrect syntax near 'EXEC': INSERT ... EXEC is not served here.", 15);
                 }
-                sql = "INSERT INTO " + table + " " + translator.Range(end + 1, n);
+                sql = "INSERT INTO " + table + " " + translator.Range(end, n);
             }
             else if (tokens[0].Is("DELETE"))
             {
