@@ -732,3 +732,109 @@ CREATE TABLE [dbo].[cpPiiActionsTaken] (
     [cpDocPiiId] uniqueidentifier NULL
 )
 GO
+
+-- Governance wizard, anomalous activity and audit logs
+ALTER TABLE [dbo].[xcGovernancePolicy] ADD
+    [xcGovernanceTypeID] uniqueidentifier NULL,
+    [FarmGUID] uniqueidentifier NULL,
+    [Description] nvarchar(max) NULL,
+    [Status] nvarchar(50) NULL,
+    [CreatedBy] int NULL,
+    [CreatedDate] datetime NULL,
+    [ChangedBy] int NULL,
+    [ChangedDate] datetime NULL
+GO
+-- The wizard's answer to one dynamic question of a policy; only the column of the question's type is set.
+CREATE TABLE [dbo].[xcDynamicAnswer] (
+    [xcGovernancePolicyId] int NOT NULL,
+    [xcDynamicQuestionID] uniqueidentifier NOT NULL,
+    [StringAnswer] nvarchar(max) NULL,
+    [IntegerAnswer] int NULL,
+    [DoubleAnswer] float NULL,
+    [DateAnswer] datetime NULL,
+    [CurrencyAnswer] money NULL,
+    [BooleanAnswer] bit NULL,
+    [UserText] nvarchar(max) NULL,
+    CONSTRAINT [PK_xcDynamicAnswer] PRIMARY KEY ([xcGovernancePolicyId], [xcDynamicQuestionID])
+)
+GO
+CREATE PROCEDURE [dbo].[xcAddDynamicAnswer]
+    @xcGovernancePolicyId int,
+    @xcDynamicQuestionID uniqueidentifier,
+    @StringAnswer nvarchar(max),
+    @IntegerAnswer int,
+    @DoubleAnswer float,
+    @DateAnswer datetime,
+    @CurrencyAnswer money,
+    @BooleanAnswer bit,
+    @UserText nvarchar(max)
+AS
+IF EXISTS (SELECT 1 FROM xcDynamicAnswer WHERE xcGovernancePolicyId = @xcGovernancePolicyId AND xcDynamicQuestionID = @xcDynamicQuestionID)
+    UPDATE xcDynamicAnswer SET StringAnswer = @StringAnswer, IntegerAnswer = @IntegerAnswer, DoubleAnswer = @DoubleAnswer,
+        DateAnswer = @DateAnswer, CurrencyAnswer = @CurrencyAnswer, BooleanAnswer = @BooleanAnswer, UserText = @UserText
+    WHERE xcGovernancePolicyId = @xcGovernancePolicyId AND xcDynamicQuestionID = @xcDynamicQuestionID
+ELSE
+    INSERT INTO xcDynamicAnswer (xcGovernancePolicyId, xcDynamicQuestionID, StringAnswer, IntegerAnswer, DoubleAnswer, DateAnswer,
+        CurrencyAnswer, BooleanAnswer, UserText)
+    VALUES (@xcGovernancePolicyId, @xcDynamicQuestionID, @StringAnswer, @IntegerAnswer, @DoubleAnswer, @DateAnswer,
+        @CurrencyAnswer, @BooleanAnswer, @UserText)
+GO
+-- Anomalous activity detection: each user's baseline a weekday, the thresholds and actions, the watched hours,
+-- the alerts raised and the last run of each farm.
+CREATE TABLE [dbo].[xcAnomalousActivity] (
+    [AADGUID] uniqueidentifier NOT NULL,
+    [UserName] nvarchar(255) NOT NULL,
+    [DisplayName] nvarchar(255) NULL,
+    [DayId] int NOT NULL,
+    [ActionsTaken] int NOT NULL,
+    [Observations] int NOT NULL,
+    [ActionsTakenPending] int NOT NULL,
+    [ObservationsPending] int NOT NULL,
+    [SquareSum] int NOT NULL,
+    [Mean] decimal(18,6) NOT NULL,
+    [StdDev] decimal(18,6) NOT NULL,
+    [StartDate] datetime NOT NULL,
+    [EndDate] datetime NOT NULL,
+    CONSTRAINT [PK_xcAnomalousActivity] PRIMARY KEY ([AADGUID])
+)
+GO
+CREATE TABLE [dbo].[xcAnomalousActivitySetup] (
+    [SetupId] uniqueidentifier NOT NULL,
+    [SetupType] int NOT NULL,
+    [SetupSubType] int NOT NULL,
+    [ActionRequired] int NOT NULL,
+    [AlertEmail] nvarchar(max) NULL,
+    [Segma] int NOT NULL,
+    CONSTRAINT [PK_xcAnomalousActivitySetup] PRIMARY KEY ([SetupId])
+)
+GO
+-- StartTime and EndTime are times of day in ticks.
+CREATE TABLE [dbo].[xcAnomalousActivityHours] (
+    [DayId] int NOT NULL,
+    [Active] tinyint NOT NULL,
+    [StartTime] bigint NOT NULL,
+    [EndTime] bigint NOT NULL,
+    CONSTRAINT [PK_xcAnomalousActivityHours] PRIMARY KEY ([DayId])
+)
+GO
+CREATE TABLE [dbo].[xcAnomalousActivityAudit] (
+    [AuditId] int IDENTITY(1,1) NOT NULL,
+    [EventTime] datetime NOT NULL,
+    [UserName] nvarchar(255) NOT NULL,
+    [DisplayName] nvarchar(255) NULL,
+    [EventSeverity] int NOT NULL,
+    [TriggerLevel] int NOT NULL,
+    [ExpectedLevel] int NOT NULL,
+    [DeltaLevel] int NOT NULL,
+    [FARMGUID] uniqueidentifier NULL,
+    CONSTRAINT [PK_xcAnomalousActivityAudit] PRIMARY KEY ([AuditId])
+)
+GO
+CREATE TABLE [dbo].[xcAnomalousActivityLog] (
+    [FARMGUID] nvarchar(50) NOT NULL,
+    [StartTime] datetime NULL,
+    [EndTime] datetime NULL,
+    [UserPerformed] nvarchar(255) NULL,
+    [Scope] nvarchar(max) NULL
+)
+GO
