@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Web;
+using System.Web.UI;
+using Belvovan.Core.Logic.Operations.Support;
+using Belvovan.Datalayer;
+using CodePlex.SharePointInstaller;
+using galsaRio.Logic;
+using Engine = SqlServer.Engine;
+using TdsServer = SqlServer.TdsServer;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>The governance wizard's and anomalous activity's statements (SQL_Wizard.xml, SQL_Actions.xml) on the SQL
+    /// Server stand-in, with xcAdmin made by the installer's SQL step from the shipped script, on the sample farm.</summary>
+    public class GovernanceDatabaseTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "governancedb-" + Guid.NewGuid().ToString("N"));
+        private readonly string previousDirectory = Environment.CurrentDirectory;
+        private readonly TdsServer server;
+        private readonly string admin;
+
+        public GovernanceDatabaseTests()
+        {
+            Directory.CreateDirectory(folder);
+            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            var db = new xcDataManager();
+            try
+            {
+                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
+                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            SetConnectionString("xcAdminConnectionString", admin);
+            SampleFarm.Load();
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = previousDirectory;
+            SetConnectionString("xcAdminConnectionString", null);
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>A connection string where the programs read it (Mono keeps the collection read-only once loaded).</summary>
+        private static void SetConnectionString(string name, string value)
+        {
+            GC.KeepAlive(HttpRuntime.Cache);
+            ConnectionStringSettingsCollection strings = ConfigurationManager.ConnectionStrings;
+            typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(strings, false);
+            strings.Remove(name);
+            if (value != null)
+                strings.Add(new ConnectionStringSettings(name, value));
+        }
+
+        private DataTable Query(string sql)
+        {
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("test", admin);
+                return db.GetDataTable("t", "test", sql);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+        }
+
+        [Fact]
+        public void WizardSavesAPolicyWithItsAnswerThatThePolicyListAndAnInstanceRead()
+        {
+            // The governance types are the wizard's metadata beside the statements (App_Data).
+            Guid type = Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
+            File.WriteAllText(Path.Combine(folder, "App_Data", "xcGovernanceType.xml"), "<xcGovernanceTypes><xcGovernanceType><xcGovernanceTypeID>" + type
+                + "</xcGovernanceTypeID><Name>Site lifecycle</Name><MinRank>1</MinRank><MaxRank>3</MaxRank></xcGovernanceType></xcGovernanceTypes>");
+            Environment.CurrentDirectory = folder;
+
+            // The wizard's resource manager needs ASP.NET's compiled App_GlobalResources, which only a served page has; the
+            // control is made without its field initializers (the save path reads no resource of it).
+            var wizard = (xcAdmin.xcGovernanceWizard)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(xcAdmin.xcGovernanceWizard));
+            typeof(UserControl).GetConstructor(Type.EmptyTypes).Invoke(wizard, null);
+            var state = (StateBag)typeof(Control).GetProperty("ViewState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+            Guid question = Guid.NewGuid();
+            state["ConnectionString"] = "xcAdmin";
+            state["CurrentTypeId"] = type.ToString();
+            state["CurrentPolicyName"] = "Finance sites";
+            state["TopicQuestionGuids"] = new List<Guid> { question };
+            state["TopicChildHierarchy"] = new Dictionary<Guid, List<Guid>> { { question, new List<Guid>() } };
+            state["QuestionAndAnswers"] = new Dictionary<Guid, xcAdmin.QuestionAnswer>
+                { { question, new xcAdmin.QuestionAnswer { QuestionId = question, DataType = xcAdmin.xcDQDataTypes.String, AnswerValue = "Finance", AnswerText = "Finance" } } };
+
+            wizard.UpdateData();
+
+            int policyId = wizard.CurrentPolicyId;
+            Assert.True(policyId > 0);
+            DataRow answer = Query("SELECT xcDynamicQuestionID, StringAnswer, UserText FROM xcDynamicAnswer WHERE xcGovernancePolicyId = " + policyId).Rows.Cast<DataRow>().Single();
+            Assert.Equal(question, answer["xcDynamicQuestionID"]);
+            Assert.Equal("Finance", answer["StringAnswer"]);
+            DataRow listed = GovernancePolicy.LoadGovernancePolicies().Rows.Cast<DataRow>().Single();
+            Assert.Equal("Finance sites", listed["PolicyName"]);
+            Assert.Equal("Incomplete", listed["Status"]);
+
+            string msg = "";
+            Assert.True(GovernancePolicy.CreatePolicyScope(policyId, "Finance", "<Items />", "SAMPLE\\spadmin", ref msg));
+            int instance = GovernancePolicy.GetInstanceId(policyId, "Finance");
+            Assert.Equal("Finance", GovernancePolicy.GetPolicyInstance(instance).InstanceName);
+            Assert.Equal(instance, GovernancePolicy.LoadPolicyInstances().Rows.Cast<DataRow>().Single()["xcGovPolicyInstanceId"]);
+        }
+
+        [Fact]
+        public void AnomalousActivityRunWritesSetupHoursAndLogThatTheAuditReportReads()
+        {
+            string farm = Microsoft.SharePoint.Administration.SPFarm.Local.Id.ToString();
+            Assert.True(AnomalousActivityActions.UpdateAADSetupToDataBase(AnomalousActivityActions.GetAnomalousActivitySetup()));
+            Assert.True(AnomalousActivityActions.UpdateAADHoursToDataBase(AnomalousActivityActions.GetAnomalousActivityHours()));
+            Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
+            Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
+
+            AnomalousActivityActions.ProcessAnomalousActivity("FARM", farm, new List<PTTreeNode>());
+            Assert.True(AnomalousActivityActions.GetLastAADTime(farm) > DateTime.Today.AddDays(-1));
+
+            var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm };
+            Assert.True(AnomalousActivityActions.InsertAnomalousActivityAudit(audit));
+            DataRow read = AnomalousActivityActions.GetAnomalousActivityAudits().Rows.Cast<DataRow>().Single();
+            Assert.Equal("SAMPLE\\carol", read["UserName"]);
+            Assert.Equal("Exceeds highly anomalous activity personal limit", read["SeverityName"]);
+        }
+    }
+}
