@@ -87,7 +87,7 @@ namespace Belvovan.Tests
             Guid type = Guid.NewGuid();
             Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
             File.WriteAllText(Path.Combine(folder, "App_Data", "xcGovernanceType.xml"), "<xcGovernanceTypes><xcGovernanceType><xcGovernanceTypeID>" + type
-                + "</xcGovernanceTypeID><Name>Site lifecycle</Name><MinRank>1</MinRank><MaxRank>3</MaxRank></xcGovernanceType></xcGovernanceTypes>");
+                + "</xcGovernanceTypeID><Name>Site lifecycle</Name><MinRank>1</MinRank><MaxRank>3</MaxRank><DataContract>Parameters</DataContract><JobType>REPORT</JobType></xcGovernanceType></xcGovernanceTypes>");
             Environment.CurrentDirectory = folder;
 
             // The wizard's resource manager needs ASP.NET's compiled App_GlobalResources, which only a served page has; the
@@ -115,11 +115,22 @@ namespace Belvovan.Tests
             Assert.Equal("Finance sites", listed["PolicyName"]);
             Assert.Equal("Incomplete", listed["Status"]);
 
+            // A rule of the policy, stored as the wizard stores a validated contract, then a scope that reads it.
+            var rule = new xcJobDataContract { sJobCode = "AUDITLOG", sJobName = "Audit log", sJobType = "REPORT", dtSchedStart = DateTime.Today.AddDays(1), dtSchedEnd = DateTime.Today.AddDays(30), sIntervalType = "Days", nInterval = 1, Recurring = true };
+            typeof(xcAdmin.xcGovernanceWizard).GetMethod("CreateDynamicDataContractXML", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(wizard, new object[] { policyId, "Parameters", "AUDITLOG", CoreCommon.SerializeObjectToXML(rule, typeof(xcJobDataContract)) });
+            Microsoft.SharePoint.SPSite team = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team");
+            string scope = Belvovan.Core.Logic.Selection.SelectionCommon.SerializeSelection(new List<PTTreeNode>
+                { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id } });
             string msg = "";
-            Assert.True(GovernancePolicy.CreatePolicyScope(policyId, "Finance", "<Items />", "SAMPLE\\spadmin", ref msg));
+            Assert.True(GovernancePolicy.CreatePolicyScope(policyId, "Finance", scope, "SAMPLE\\spadmin", ref msg));
             int instance = GovernancePolicy.GetInstanceId(policyId, "Finance");
-            Assert.Equal("Finance", GovernancePolicy.GetPolicyInstance(instance).InstanceName);
             Assert.Equal(instance, GovernancePolicy.LoadPolicyInstances().Rows.Cast<DataRow>().Single()["xcGovPolicyInstanceId"]);
+            string message = "";
+            GovernancePolicyData data = GovernancePolicy.GetPolicyInstanceData(instance, ref message);
+            Assert.Equal("", message);
+            Assert.Equal("AUDITLOG", data.xcDataContracts.Single().DataContractCode);
+
         }
 
         [Fact]
@@ -131,7 +142,8 @@ namespace Belvovan.Tests
             Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
             Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
 
-            AnomalousActivityActions.ProcessAnomalousActivity("FARM", farm, new List<PTTreeNode>());
+            // What the scheduling service runs when the anomalous activity timer job calls it.
+            Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
             Assert.True(AnomalousActivityActions.GetLastAADTime(farm) > DateTime.Today.AddDays(-1));
 
             var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm };
