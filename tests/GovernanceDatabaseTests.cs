@@ -152,5 +152,27 @@ namespace Belvovan.Tests
             Assert.Equal("SAMPLE\\carol", read["UserName"]);
             Assert.Equal("Exceeds highly anomalous activity personal limit", read["SeverityName"]);
         }
+
+        [Fact]
+        public void ArchivingTheAuditLogCreatesTheArchiveTableOnTheArchiveDatabase()
+        {
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("master", "Data Source=127.0.0.1," + server.Port + ";User ID=sa;Password=pw");
+                db.ExecuteSQL("master", "CREATE DATABASE xcArchive");
+            }
+            finally
+            {
+                db.CloseAll();
+            }
+            string archive = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
+            var transfer = new Belvovan.Core.Logic.AuditTransfer(new List<PTTreeNode>(), 30, 5, archive, Guid.NewGuid().ToString());
+
+            // The archive's check before any slice is moved (the transfer itself needs the action service's web request).
+            Assert.True((bool)typeof(Belvovan.Core.Logic.AuditTransfer).GetMethod("AuditLogTableExists", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(transfer, null));
+            // The archive now holds the table with every column the archived report reads.
+            Assert.True(Belvovan.Core.Logic.Operations.AuditLogOperation.IsArchiveSchemaUptodate());
+        }
     }
 }
