@@ -136,21 +136,29 @@ namespace Belvovan.Tests
         [Fact]
         public void AnomalousActivityRunWritesSetupHoursAndLogThatTheAuditReportReads()
         {
-            string farm = Microsoft.SharePoint.Administration.SPFarm.Local.Id.ToString();
-            Assert.True(AnomalousActivityActions.UpdateAADSetupToDataBase(AnomalousActivityActions.GetAnomalousActivitySetup()));
-            Assert.True(AnomalousActivityActions.UpdateAADHoursToDataBase(AnomalousActivityActions.GetAnomalousActivityHours()));
-            Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
-            Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
+            using (var farm = new PolicyFarm())
+            {
+                // The feature's timer job asks the action service to run the detection.
+                farm.Activate("ControlPointAAD", null);
+                farm.WebApp.JobDefinitions.GetValue<Microsoft.SharePoint.Administration.SPJobDefinition>("ControlPointAnomalousActivityJob").RunNow();
+                Assert.Contains("AnomalousActivityDetectionJob", farm.Service.Last);
 
-            // What the scheduling service runs when the anomalous activity timer job calls it.
-            Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
-            Assert.True(AnomalousActivityActions.GetLastAADTime(farm) > DateTime.Today.AddDays(-1));
+                Assert.True(AnomalousActivityActions.UpdateAADSetupToDataBase(AnomalousActivityActions.GetAnomalousActivitySetup()));
+                Assert.True(AnomalousActivityActions.UpdateAADHoursToDataBase(AnomalousActivityActions.GetAnomalousActivityHours()));
+                Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
+                Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
 
-            var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm };
-            Assert.True(AnomalousActivityActions.InsertAnomalousActivityAudit(audit));
-            DataRow read = AnomalousActivityActions.GetAnomalousActivityAudits().Rows.Cast<DataRow>().Single();
-            Assert.Equal("SAMPLE\\carol", read["UserName"]);
-            Assert.Equal("Exceeds highly anomalous activity personal limit", read["SeverityName"]);
+                // What the scheduling service runs for it.
+                Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
+                Assert.True(AnomalousActivityActions.GetLastAADTime(farm.Farm.Id.ToString()) > DateTime.Today.AddDays(-1));
+
+                // The sample farm's audit log holds no activity to raise an alert, so the alert is the one detection writes.
+                var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm.Farm.Id.ToString() };
+                Assert.True(AnomalousActivityActions.InsertAnomalousActivityAudit(audit));
+                DataRow read = AnomalousActivityActions.GetAnomalousActivityAudits().Rows.Cast<DataRow>().Single();
+                Assert.Equal("SAMPLE\\carol", read["UserName"]);
+                Assert.Equal("Exceeds highly anomalous activity personal limit", read["SeverityName"]);
+            }
         }
 
         [Fact]
