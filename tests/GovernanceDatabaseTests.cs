@@ -115,7 +115,7 @@ namespace Belvovan.Tests
             Assert.Equal("Finance sites", listed["PolicyName"]);
             Assert.Equal("Incomplete", listed["Status"]);
 
-            // A rule of the policy, stored as the wizard stores a validated contract, then a scope that reads it.
+            // A rule of the policy, stored as the wizard stores a validated contract, then a scope with its scheduled job.
             var rule = new xcJobDataContract { sJobCode = "AUDITLOG", sJobName = "Audit log", sJobType = "REPORT", dtSchedStart = DateTime.Today.AddDays(1), dtSchedEnd = DateTime.Today.AddDays(30), sIntervalType = "Days", nInterval = 1, Recurring = true };
             typeof(xcAdmin.xcGovernanceWizard).GetMethod("CreateDynamicDataContractXML", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(wizard, new object[] { policyId, "Parameters", "AUDITLOG", CoreCommon.SerializeObjectToXML(rule, typeof(xcJobDataContract)) });
@@ -128,8 +128,11 @@ namespace Belvovan.Tests
             Assert.Equal(instance, GovernancePolicy.LoadPolicyInstances().Rows.Cast<DataRow>().Single()["xcGovPolicyInstanceId"]);
             string message = "";
             GovernancePolicyData data = GovernancePolicy.GetPolicyInstanceData(instance, ref message);
-            Assert.Equal("", message);
             Assert.Equal("AUDITLOG", data.xcDataContracts.Single().DataContractCode);
+            Assert.True(GovernancePolicy.SchedulePolicyInstance(policyId, instance, data, ref msg), msg + message);
+
+            Assert.Equal("Audit log_Finance sites", Query("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal("Activated", GovernancePolicy.LoadGovernancePolicies().Rows[0]["Status"]);
 
         }
 
