@@ -81,7 +81,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void WizardSavesAPolicyWithItsAnswerThatThePolicyListAndAnInstanceRead()
+        public void WizardSavesAPolicyWithItsAnswerThatIsListedAndScheduledThroughAnInstance()
         {
             // The governance types are the wizard's metadata beside the statements (App_Data).
             Guid type = Guid.NewGuid();
@@ -108,7 +108,12 @@ namespace Belvovan.Tests
 
             int policyId = wizard.CurrentPolicyId;
             Assert.True(policyId > 0);
-            DataRow answer = Query("SELECT xcDynamicQuestionID, StringAnswer, UserText FROM xcDynamicAnswer WHERE xcGovernancePolicyId = " + policyId).Rows.Cast<DataRow>().Single();
+            // The answers as the wizard reads them back for the policy.
+            var db = new xcDataManager();
+            db.OpenConnection("test", admin);
+            DataRow answer = db.GetDataTable("xcDynamicQuestions", "test", db.getSQL("SQL_Wizard", "GET_DYNAMIC_QA_FOR_POLICY"),
+                new Dictionary<string, object> { { "@xcGovernancePolicyID", policyId.ToString() } }).Rows.Cast<DataRow>().Single();
+            db.CloseAll();
             Assert.Equal(question, answer["xcDynamicQuestionID"]);
             Assert.Equal("Finance", answer["StringAnswer"]);
             DataRow listed = GovernancePolicy.LoadGovernancePolicies().Rows.Cast<DataRow>().Single();
@@ -133,7 +138,6 @@ namespace Belvovan.Tests
 
             Assert.Equal("Audit log_Finance sites", Query("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
             Assert.Equal("Activated", GovernancePolicy.LoadGovernancePolicies().Rows[0]["Status"]);
-
         }
 
         [Fact]
