@@ -254,7 +254,7 @@ namespace SqlServer
                         (SELECT (ifnull(sum(d.pgsize), 0) + 8191) / 8192 FROM dbstat('main') d, main.sqlite_master i WHERE d.name = i.name AND i.tbl_name = t.name) AS used_pages FROM ""sys.tables"" t;
                     CREATE TEMP VIEW ""sys.database_files"" AS SELECT 1 AS file_id, @p1 AS name, 0 AS type, (p.page_count * s.page_size + 8191) / 8192 AS size
                         FROM pragma_page_count() p, pragma_page_size() s;
-                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, c.name AS COLUMN_NAME,
+                    CREATE TEMP VIEW ""INFORMATION_SCHEMA.COLUMNS"" AS SELECT @p1 AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name COLLATE NOCASE AS TABLE_NAME, c.name COLLATE NOCASE AS COLUMN_NAME,
                         c.cid + 1 AS ORDINAL_POSITION, CASE WHEN c.""notnull"" = 1 OR c.type LIKE '% identity%' THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
                         rtrim(substr(c.type, 1, CASE WHEN instr(c.type, '(') > 0 THEN instr(c.type, '(') - 1 WHEN instr(c.type, ' ') > 0 THEN instr(c.type, ' ') - 1 ELSE length(c.type) END)) AS DATA_TYPE
                         FROM main.sqlite_master o, pragma_table_info(o.name) c WHERE o.type = 'table' AND o.name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND o.name NOT LIKE 'sqlite!_%' ESCAPE '!';".Replace("@p1", Translator.Quote(found)));
