@@ -83,12 +83,15 @@ namespace Belvovan.Tests
         [Fact]
         public void WizardSavesAPolicyWithItsAnswerThatIsListedAndScheduledThroughAnInstance()
         {
-            // The governance types are the wizard's metadata beside the statements (App_Data).
-            Guid type = Guid.NewGuid();
-            Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
-            File.WriteAllText(Path.Combine(folder, "App_Data", "xcGovernanceType.xml"), "<xcGovernanceTypes><xcGovernanceType><xcGovernanceTypeID>" + type
-                + "</xcGovernanceTypeID><Name>Site lifecycle</Name><MinRank>1</MinRank><MaxRank>3</MaxRank><DataContract>Parameters</DataContract><JobType>REPORT</JobType></xcGovernanceType></xcGovernanceTypes>");
+            // The wizard's metadata as shipped (App_Data), with a governance type added by the admin side's file writer.
+            string appData = Path.Combine(folder, "App_Data");
+            Directory.CreateDirectory(appData);
+            foreach (string f in Directory.GetFiles(SampleFarm.SourceFile("009_xcAdmin/src/App_Data"), "xc*.xml"))
+                File.Copy(f, Path.Combine(appData, Path.GetFileName(f)));
+            xcAdmin.DataAccessWizardXml.AddxcGovernanceType(Path.Combine(appData, "xcGovernanceType.xml"), new xcAdmin.xcGovernanceType
+                { Name = "Site lifecycle", Description = "", MinRank = "1", MaxRank = "3", DataContract = "Parameters", JobType = "REPORT" });
             Environment.CurrentDirectory = folder;
+            Guid type = new Guid(WizardXmlHelpers.GetWizardMetaData("xcGovernanceType").Rows.Cast<DataRow>().Single()["xcGovernanceTypeID"].ToString());
 
             // The wizard's resource manager needs ASP.NET's compiled App_GlobalResources, which only a served page has; the
             // control is made without its field initializers (the save path reads no resource of it).
