@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web;
 using System.Web.Hosting;
+using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
@@ -98,6 +100,19 @@ namespace Belvovan.Tests
             // User names are kept in lower case; an unknown session has no user.
             Assert.Equal("sample\\carol", Session.GetUser(session));
             Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
+        }
+
+        [Fact]
+        public void PermissionsBackupIsReadBackForTheSelectedSite()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
+
+            PermissionBackupOperation.BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", HttpContext.Current, site);
+
+            // One backup a web of the site; discovery has not run, so each web is looked up on the farm.
+            var backups = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>();
+            Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.Url).OrderBy(u => u), backups.Select(b => (string)b["WebUrl"]).OrderBy(u => u));
         }
 
         [Fact]
