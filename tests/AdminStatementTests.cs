@@ -103,7 +103,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void PermissionsBackupIsReadBackForTheSelectedSite()
+        public void PermissionsBackupIsReadBackForTheSelectedSiteAndRestoredFrom()
         {
             SPSite team = new SPSite(SampleFarm.Url + "sites/team");
             var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
@@ -111,8 +111,18 @@ namespace Belvovan.Tests
             PermissionBackupOperation.BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", HttpContext.Current, site);
 
             // One backup a web of the site; discovery has not run, so each web is looked up on the farm.
-            var backups = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>();
+            var backups = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().ToList();
             Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.Url).OrderBy(u => u), backups.Select(b => (string)b["WebUrl"]).OrderBy(u => u));
+
+            // Restoring the team site's backup reads it back for its web and the time it was taken.
+            string root = backups.Single(b => (string)b["WebUrl"] == team.Url)["BackupId"].ToString();
+            Guid restore = Guid.NewGuid();
+            RestorePermissionsOperation.RestorePermissionsFromBackup(new DupOrRestorePermParameters
+            {
+                IDInfo = new List<BackupLocation> { new BackupLocation { id = root } }, sUser = "SAMPLE\\alice", taskId = restore.ToString(), bRestoreUsrToGrps = true
+            });
+            Assert.StartsWith("RestorePermissions for Team Site backed up: " + DateTime.UtcNow.ToLongDateString(),
+                (string)Scalar("SELECT Operation FROM xcTaskDetail WHERE TaskId = @TaskId AND Operation LIKE 'RestorePermissions%'", restore));
         }
 
         [Fact]
