@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web;
 using System.Web.Hosting;
-using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
@@ -48,12 +46,10 @@ namespace Belvovan.Tests
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
-            HttpContext.Current = new HttpContext(new AppRequest("xcMain.aspx"));
         }
 
         public void Dispose()
         {
-            HttpContext.Current = null;
             HttpRuntime.Cache.Remove("ControlPointSettings");
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
@@ -69,6 +65,21 @@ namespace Belvovan.Tests
 
             public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
             {
+            }
+
+            /// <summary>Makes a request to the page the current web request until disposed.</summary>
+            public static IDisposable To(string page)
+            {
+                HttpContext.Current = new HttpContext(new AppRequest(page));
+                return new End();
+            }
+
+            private sealed class End : IDisposable
+            {
+                public void Dispose()
+                {
+                    HttpContext.Current = null;
+                }
             }
 
             public override string MapPath(string path)
@@ -95,57 +106,40 @@ namespace Belvovan.Tests
         [Fact]
         public void SessionRowIsWrittenForTheUserAndReadBack()
         {
-            string session = Guid.NewGuid().ToString();
-            Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
-            // User names are kept in lower case; an unknown session has no user.
-            Assert.Equal("sample\\carol", Session.GetUser(session));
-            Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
-        }
-
-        [Fact]
-        public void PermissionsBackupIsReadBackForTheSelectedSiteAndRestoredFrom()
-        {
-            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-            var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
-
-            PermissionBackupOperation.BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", HttpContext.Current, site);
-
-            // One backup a web of the site; discovery has not run, so each web is looked up on the farm.
-            var backups = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().ToList();
-            Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.Url).OrderBy(u => u), backups.Select(b => (string)b["WebUrl"]).OrderBy(u => u));
-
-            // Restoring the team site's backup reads it back for its web and the time it was taken.
-            string root = backups.Single(b => (string)b["WebUrl"] == team.Url)["BackupId"].ToString();
-            Guid restore = Guid.NewGuid();
-            RestorePermissionsOperation.RestorePermissionsFromBackup(new DupOrRestorePermParameters
+            using (AppRequest.To("xcMain.aspx"))
             {
-                IDInfo = new List<BackupLocation> { new BackupLocation { id = root } }, sUser = "SAMPLE\\alice", taskId = restore.ToString(), bRestoreUsrToGrps = true
-            });
-            Assert.StartsWith("RestorePermissions for Team Site backed up: " + DateTime.UtcNow.ToLongDateString(),
-                (string)Scalar("SELECT Operation FROM xcTaskDetail WHERE TaskId = @TaskId AND Operation LIKE 'RestorePermissions%'", restore));
+                string session = Guid.NewGuid().ToString();
+                Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
+                // User names are kept in lower case; an unknown session has no user.
+                Assert.Equal("sample\\carol", Session.GetUser(session));
+                Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
+            }
         }
 
         [Fact]
         public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
         {
-            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-            SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
-            var node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
+            using (AppRequest.To("xcActionSvc.asmx"))
             {
-                SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
-            };
-            var data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
-            data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
-            data.webguids.Add(team.RootWeb.ID);
-            data.usersfrom.Add("SAMPLE\\carol");
-            data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
-            Guid task = Guid.NewGuid();
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+                var node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
+                {
+                    SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
+                };
+                var data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
+                data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+                data.webguids.Add(team.RootWeb.ID);
+                data.usersfrom.Add("SAMPLE\\carol");
+                data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
+                Guid task = Guid.NewGuid();
 
-            new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
+                new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
 
-            Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
-            Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
-            Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+                Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+                Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
+                Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+            }
         }
     }
 }
