@@ -42,7 +42,7 @@ namespace Belvovan.Tests
             admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
             SampleFarm.Load();
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
-            // The web app as its host runs it: its folder and path, a request to it, its settings naming the admin database.
+            // The web app as its host runs it: its folder and virtual path, and its settings naming the admin database.
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
