@@ -42,16 +42,14 @@ namespace Belvovan.Tests
             admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
             SampleFarm.Load();
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
-            // The web app as its host runs it: its folder and path, a request to it, its settings naming the admin database.
+            // The web app as its host runs it: its folder and virtual path, and its settings naming the admin database.
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
-            HttpContext.Current = new HttpContext(new AppRequest("xcMain.aspx"));
         }
 
         public void Dispose()
         {
-            HttpContext.Current = null;
             HttpRuntime.Cache.Remove("ControlPointSettings");
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
@@ -67,6 +65,21 @@ namespace Belvovan.Tests
 
             public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
             {
+            }
+
+            /// <summary>Makes a request to the page the current web request until disposed.</summary>
+            public static IDisposable To(string page)
+            {
+                HttpContext.Current = new HttpContext(new AppRequest(page));
+                return new End();
+            }
+
+            private sealed class End : IDisposable
+            {
+                public void Dispose()
+                {
+                    HttpContext.Current = null;
+                }
             }
 
             public override string MapPath(string path)
@@ -93,34 +106,40 @@ namespace Belvovan.Tests
         [Fact]
         public void SessionRowIsWrittenForTheUserAndReadBack()
         {
-            string session = Guid.NewGuid().ToString();
-            Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
-            // User names are kept in lower case; an unknown session has no user.
-            Assert.Equal("sample\\carol", Session.GetUser(session));
-            Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
+            using (AppRequest.To("xcMain.aspx"))
+            {
+                string session = Guid.NewGuid().ToString();
+                Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
+                // User names are kept in lower case; an unknown session has no user.
+                Assert.Equal("sample\\carol", Session.GetUser(session));
+                Assert.Equal("", Session.GetUser(Guid.NewGuid().ToString()));
+            }
         }
 
         [Fact]
         public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
         {
-            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-            SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
-            var node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
+            using (AppRequest.To("xcActionSvc.asmx"))
             {
-                SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
-            };
-            var data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
-            data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
-            data.webguids.Add(team.RootWeb.ID);
-            data.usersfrom.Add("SAMPLE\\carol");
-            data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
-            Guid task = Guid.NewGuid();
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+                var node = new PTTreeNode(1, team.RootWeb.ID, "GROUP", owners.Name, team.Url, 0)
+                {
+                    SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, WAPGUID = team.WebApplication.Id, GroupId = owners.ID
+                };
+                var data = new UsrMgrData { selection = new List<PTTreeNode> { node }, TaskName = "AddUser2Group", InWildcardSource = "SAMPLE\\carol", sScheduledCurrentUser = "SAMPLE\\spadmin" };
+                data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+                data.webguids.Add(team.RootWeb.ID);
+                data.usersfrom.Add("SAMPLE\\carol");
+                data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
+                Guid task = Guid.NewGuid();
 
-            new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
+                new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
 
-            Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
-            Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
-            Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+                Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+                Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
+                Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+            }
         }
     }
 }
