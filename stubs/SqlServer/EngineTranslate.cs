@@ -427,6 +427,13 @@ namespace SqlServer
                     }
                 case "SCOPE_IDENTITY": return Parameter("@__identity", session.Identity);
                 case "DB_NAME": return Quote(session.Database);
+                case "OBJECT_ID":
+                    {
+                        // a table of the current database, named by one part
+                        string table = Convert.ToString(Constant(args[0][0], args[0][1]));
+                        if (args.Count > 1 || table.IndexOfAny(new[] { '.', '[', '#' }) >= 0) throw Parser.Syntax(t[args[0][0]]);
+                        return Parameter("@__objectid" + from, session.Scalar("SELECT object_id FROM \"sys.tables\" WHERE name = @p0 COLLATE NOCASE", table));
+                    }
                 case "IS_SRVROLEMEMBER":
                     return Parameter("@__srvrole" + from, session.IsServerRoleMember(Convert.ToString(Constant(args[0][0], args[0][1])),
                         args.Count > 1 ? Convert.ToString(Constant(args[1][0], args[1][1])) : session.LoginName));
@@ -603,7 +610,7 @@ namespace SqlServer
             switch (k.Text.ToUpperInvariant())
             {
                 case "COUNT": case "LEN": case "DATEDIFF": case "DATEPART": case "CHARINDEX": case "YEAR": case "MONTH": case "DAY":
-                case "IS_SRVROLEMEMBER": case "IS_ROLEMEMBER":
+                case "IS_SRVROLEMEMBER": case "IS_ROLEMEMBER": case "OBJECT_ID":
                     return "int";
                 case "GETDATE": case "GETUTCDATE": case "DATEADD": return "datetime";
                 case "NEWID": return "uniqueidentifier";
