@@ -155,9 +155,9 @@ namespace Belvovan.Tests
                 Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
                 Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
 
-                // What the scheduling service runs for it.
+                // What the scheduling service runs for it, on the farm the product knows for this process.
                 Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
-                Assert.True(AnomalousActivityActions.GetLastAADTime(farm.Farm.Id.ToString()) > DateTime.Today.AddDays(-1));
+                Assert.True(AnomalousActivityActions.GetLastAADTime(Belvovan.SPAccessCore.SPAccessC.GetFarmId().ToString()) > DateTime.Today.AddDays(-1));
 
                 // The sample farm's audit log holds no activity to raise an alert, so the alert is the one detection writes.
                 var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm.Farm.Id.ToString() };

@@ -68,10 +68,11 @@ namespace Belvovan.Tests
             get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw"; }
         }
 
-        /// <summary>What a discovery run writes for the team site and its subweb, with the reporting user's admin access.</summary>
+        /// <summary>What a discovery run writes for the team site and its subweb, with the reporting user's admin access.
+        /// The farm is the one the product knows for this process (its first farm; later tests load the sample afresh).</summary>
         private void Discover()
         {
-            Guid farm = SPFarm.Local.Id, task = Guid.NewGuid();
+            Guid farm = SPAccessC.GetFarmId(), task = Guid.NewGuid();
             using (var dao = new DataAccessObject(Conn))
             {
                 dao.ExecuteSql(SqlStatements.INSERT_DAY);
@@ -115,7 +116,7 @@ namespace Belvovan.Tests
             string today = DateTime.Today.ToShortDateString();
             UseAdminDatabase();
             DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me)
-                .GetSiteCollLargestStorage("FARM", SPFarm.Local.Id.ToString(), today, 10, 0, "", true, "ALL", "", today, today);
+                .GetSiteCollLargestStorage("FARM", SPAccessC.GetFarmId().ToString(), today, 10, 0, "", true, "ALL", "", today, today);
             DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { team.ID, team.ServerRelativeUrl, 12.5m, 7 },
                 new[] { new Guid((string)row["SITEGUID"]), row["SITEURL"], row["Size"], row["Hits"] });
