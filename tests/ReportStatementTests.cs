@@ -52,6 +52,7 @@ namespace Belvovan.Tests
 
         public void Dispose()
         {
+            UseAdminDatabase(null);
             server.Stop();
             Directory.SetCurrentDirectory(oldDir);
             Directory.Delete(dir, true);
@@ -100,21 +101,26 @@ namespace Belvovan.Tests
 
         /// <summary>The admin connection as the report code reads it: from the settings table while a request context
         /// is up (the traverse makes one on the configuration site), else the config's xcAdminConnectionString. The
-        /// cache comes first: touching it sets up System.Web's configuration, which the connection string must go into.</summary>
-        private void UseAdminDatabase()
+        /// cache comes first: touching it sets up System.Web's configuration, which the connection string must go into.
+        /// With null both go again.</summary>
+        private static void UseAdminDatabase(string conn)
         {
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", Conn } });
+            if (conn == null)
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+            else
+                HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", conn } });
             ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
             typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
             settings.Remove("xcAdminConnectionString");
-            settings.Add(new ConnectionStringSettings("xcAdminConnectionString", Conn));
+            if (conn != null)
+                settings.Add(new ConnectionStringSettings("xcAdminConnectionString", conn));
         }
 
         [Fact]
         public void LargestSiteCollectionsReportGivesTheDiscoveredSiteWithItsSizeAndHits()
         {
             string today = DateTime.Today.ToShortDateString();
-            UseAdminDatabase();
+            UseAdminDatabase(Conn);
             DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me)
                 .GetSiteCollLargestStorage("FARM", SPAccessC.GetFarmId().ToString(), today, 10, 0, "", true, "ALL", "", today, today);
             DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
@@ -126,7 +132,7 @@ namespace Belvovan.Tests
         public void SearchByNameGivesTheMatchingDiscoveredWebOnly()
         {
             SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
-            UseAdminDatabase();
+            UseAdminDatabase(Conn);
             DataTable dt = SearchCommon.Search(sub.Title, Guid.Empty.ToString(), "FARM", new List<PTTreeNode>());
             DataRow row = Assert.Single(dt.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { sub.ID, sub.ServerRelativeUrl, (byte)0 }, new[] { new Guid((string)row["WEBGUID"]), row["WEBURL"], row["IsSite"] });
