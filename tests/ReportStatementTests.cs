@@ -52,6 +52,7 @@ namespace Belvovan.Tests
 
         public void Dispose()
         {
+            UseAdminDatabase(null);
             server.Stop();
             Directory.SetCurrentDirectory(oldDir);
             Directory.Delete(dir, true);
@@ -68,10 +69,11 @@ namespace Belvovan.Tests
             get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw"; }
         }
 
-        /// <summary>What a discovery run writes for the team site and its subweb, with the reporting user's admin access.</summary>
+        /// <summary>What a discovery run writes for the team site and its subweb, with the reporting user's admin access.
+        /// The farm is the one the product knows for this process (its first farm; later tests load the sample afresh).</summary>
         private void Discover()
         {
-            Guid farm = SPFarm.Local.Id, task = Guid.NewGuid();
+            Guid farm = SPAccessC.GetFarmId(), task = Guid.NewGuid();
             using (var dao = new DataAccessObject(Conn))
             {
                 dao.ExecuteSql(SqlStatements.INSERT_DAY);
@@ -99,23 +101,28 @@ namespace Belvovan.Tests
 
         /// <summary>The admin connection as the report code reads it: from the settings table while a request context
         /// is up (the traverse makes one on the configuration site), else the config's xcAdminConnectionString. The
-        /// cache comes first: touching it sets up System.Web's configuration, which the connection string must go into.</summary>
-        private void UseAdminDatabase()
+        /// cache comes first: touching it sets up System.Web's configuration, which the connection string must go into.
+        /// With null both go again.</summary>
+        private static void UseAdminDatabase(string conn)
         {
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", Conn } });
+            if (conn == null)
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+            else
+                HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", conn } });
             ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
             typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
             settings.Remove("xcAdminConnectionString");
-            settings.Add(new ConnectionStringSettings("xcAdminConnectionString", Conn));
+            if (conn != null)
+                settings.Add(new ConnectionStringSettings("xcAdminConnectionString", conn));
         }
 
         [Fact]
         public void LargestSiteCollectionsReportGivesTheDiscoveredSiteWithItsSizeAndHits()
         {
             string today = DateTime.Today.ToShortDateString();
-            UseAdminDatabase();
+            UseAdminDatabase(Conn);
             DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me)
-                .GetSiteCollLargestStorage("FARM", SPFarm.Local.Id.ToString(), today, 10, 0, "", true, "ALL", "", today, today);
+                .GetSiteCollLargestStorage("FARM", SPAccessC.GetFarmId().ToString(), today, 10, 0, "", true, "ALL", "", today, today);
             DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { team.ID, team.ServerRelativeUrl, 12.5m, 7 },
                 new[] { new Guid((string)row["SITEGUID"]), row["SITEURL"], row["Size"], row["Hits"] });
@@ -125,7 +132,7 @@ namespace Belvovan.Tests
         public void SearchByNameGivesTheMatchingDiscoveredWebOnly()
         {
             SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
-            UseAdminDatabase();
+            UseAdminDatabase(Conn);
             DataTable dt = SearchCommon.Search(sub.Title, Guid.Empty.ToString(), "FARM", new List<PTTreeNode>());
             DataRow row = Assert.Single(dt.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { sub.ID, sub.ServerRelativeUrl, (byte)0 }, new[] { new Guid((string)row["WEBGUID"]), row["WEBURL"], row["IsSite"] });
