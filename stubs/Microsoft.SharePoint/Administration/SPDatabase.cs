@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.SharePoint.Administration.Database.SPDatabase (the code names it in the
 // Administration namespace): a SQL Server database of the farm; its connection string names the
-// farm's database server (127.0.0.1 in the stand-in farm).
+// farm's database server and login (Internal/FarmDatabases.cs: the SQL Server stand-in).
 namespace Microsoft.SharePoint.Administration
 {
     public class SPDatabase : SPPersistedObject
@@ -21,7 +21,7 @@ namespace Microsoft.SharePoint.Administration
 
         public string DatabaseConnectionString
         {
-            get { return "Data Source=" + Server.Address + ";Initial Catalog=" + Name + ";Integrated Security=True;Enlist=False;Connect Timeout=15"; }
+            get { return Microsoft.SharePoint.Internal.FarmDatabases.ConnectionString(Server == null ? SPFarm.Local : Server.Farm, Name); }
         }
     }
 }

@@ -12,11 +12,14 @@
 // receivers). The ULS log goes to LogLocation (default: SPLogs in the temp folder).
 //
 // File layout (see SampleFarm.xml):
-//   <Farm Id Name BuildVersion HivePath LogLocation CurrentUser>   (Id attributes are optional; new ids otherwise;
-//     CurrentUser is also the account the application pools run under)
+//   <Farm Id Name BuildVersion HivePath LogLocation CurrentUser DatabaseServer DatabaseUser DatabasePassword>
+//     (Id attributes are optional; new ids otherwise; CurrentUser is also the account the application pools
+//     run under; DatabaseServer ("127.0.0.1,1433") and the login are where the farm's databases are kept,
+//     see Internal/FarmDatabases.cs)
 //     <Property Key Value/>  <Server Name Address/> (each server runs the content web service)
 //     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>)
 //       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
+//         <Hits DaysAgo Hits Users/>  (the site's traffic that day, for the usage database)
 //         <Web Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>
 //           <List Title Url Template Description Hidden>  <Field Name DisplayName Type Required Choices/>
 //             <Item Field1=".." Field2=".."><Value Field="..">long text</Value></Item>  <File Name Field1="..">text</File>
@@ -115,6 +118,21 @@ namespace Microsoft.SharePoint.Administration
         internal string HivePath { get; set; }
         internal string LogLocation { get; set; }
         internal string CurrentUserLogin { get; set; }
+
+        /// <summary>Where the farm's databases are kept, and whether they were reached when the farm was read.</summary>
+        internal string DatabaseServer { get; set; }
+        internal string DatabaseUser { get; set; }
+        internal string DatabasePassword { get; set; }
+        internal bool DatabasesOnline { get; set; }
+
+        /// <summary>The traffic of each site (by site id) that the farm file gives.</summary>
+        internal System.Collections.Generic.Dictionary<Guid, System.Collections.Generic.List<SiteHits>> Hits { get; } = new System.Collections.Generic.Dictionary<Guid, System.Collections.Generic.List<SiteHits>>();
+
+        internal struct SiteHits
+        {
+            public DateTime Date;
+            public int Hits, Users;
+        }
 
         internal SPWebService ContentService { get; set; }
         internal SPWebService AdministrationService { get; set; }

@@ -6,8 +6,10 @@ namespace Microsoft.SharePoint.Administration
     {
         private SPUsageApplication(SPServer server) : base("Usage and Health data collection", null)
         {
-            UsageDatabase = new SPDatabase("WSS_Logging", server);
+            UsageDatabase = new SPDatabase(UsageDatabaseName, server);
         }
+
+        internal const string UsageDatabaseName = "WSS_Logging";
 
         public SPDatabase UsageDatabase { get; private set; }
 

@@ -26,6 +26,9 @@ namespace Microsoft.SharePoint.Internal
             string logs = (string)root.Attribute("LogLocation");
             farm.LogLocation = string.IsNullOrEmpty(logs) ? null : Path.Combine(folder, logs);
             farm.CurrentUserLogin = (string)root.Attribute("CurrentUser");
+            farm.DatabaseServer = (string)root.Attribute("DatabaseServer");
+            farm.DatabaseUser = (string)root.Attribute("DatabaseUser");
+            farm.DatabasePassword = (string)root.Attribute("DatabasePassword");
             foreach (XElement p in root.Elements("Property"))
                 farm.Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
             foreach (XElement s in root.Elements("Server"))
@@ -48,6 +51,7 @@ namespace Microsoft.SharePoint.Internal
             if (Directory.Exists(features))
                 foreach (string manifest in Directory.GetFiles(features, "Feature.xml", SearchOption.AllDirectories))
                     farm.FeatureDefinitions.Add(manifest, Guid.Empty, true);
+            FarmDatabases.Create(farm);
             return farm;
         }
 
@@ -95,6 +99,11 @@ namespace Microsoft.SharePoint.Internal
                 SPGroup group = groups[(string)g.Attribute("Name")];
                 foreach (XElement m in g.Elements("Member"))
                     group.AddUser(users[(string)m.Attribute("Login")]);
+            }
+            foreach (XElement h in e.Elements("Hits"))
+            {
+                if (!app.Farm.Hits.ContainsKey(site.ID)) app.Farm.Hits[site.ID] = new System.Collections.Generic.List<SPFarm.SiteHits>();
+                app.Farm.Hits[site.ID].Add(new SPFarm.SiteHits { Date = DateTime.Today.AddDays(-(int)h.Attribute("DaysAgo")), Hits = (int)h.Attribute("Hits"), Users = (int)h.Attribute("Users") });
             }
             XElement rootWeb = e.Element("Web") ?? new XElement("Web");
             site.SetRootWeb(ReadWeb(rootWeb, site, null));

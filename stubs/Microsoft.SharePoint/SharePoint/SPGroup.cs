@@ -25,6 +25,7 @@ namespace Microsoft.SharePoint
         public void AddUser(SPUser user)
         {
             if (!members.Exists(u => u.ID == user.ID)) members.Add(user);
+            Microsoft.SharePoint.Internal.FarmDatabases.Changed(Site);
         }
 
         public void AddUser(string loginName, string email, string name, string notes)
@@ -36,6 +37,7 @@ namespace Microsoft.SharePoint
         public void RemoveUser(SPUser user)
         {
             members.RemoveAll(u => u.ID == user.ID);
+            Microsoft.SharePoint.Internal.FarmDatabases.Changed(Site);
         }
 
         public void Update()

@@ -61,11 +61,13 @@ namespace Microsoft.SharePoint
             SPGroup group = new SPGroup(site, site.NewPrincipalId(), name, owner as SPPrincipal, description);
             if (defaultUser != null) group.AddUser(defaultUser);
             site.Principals.Add(group);
+            FarmDatabases.Changed(site);
         }
 
         public void Remove(string name)
         {
             site.Principals.Remove(this[name]);
+            FarmDatabases.Changed(site);
         }
 
         public IEnumerator<SPGroup> GetEnumerator() { return Items.ToList().GetEnumerator(); }
@@ -84,6 +86,7 @@ namespace Microsoft.SharePoint
         public void RemoveByID(int id)
         {
             site.Principals.Remove(GetByID(id));
+            FarmDatabases.Changed(site);
         }
     }
 }

@@ -166,6 +166,7 @@ namespace Microsoft.SharePoint
             foreach (SPWorkflowAssociation association in list.WorkflowAssociations)
                 if (association.Enabled && (isNew ? association.AutoStartCreate : association.AutoStartChange))
                     list.ParentWeb.Site.WorkflowManager.StartWorkflow(this, association, "");
+            FarmDatabases.Changed(list.ParentWeb.Site);
         }
 
         /// <summary>Deletes the item after the ItemDeleting receivers allow it.</summary>
@@ -182,6 +183,7 @@ namespace Microsoft.SharePoint
             SPItemEventProperties deleted = new SPItemEventProperties(SPEventReceiverType.ItemDeleted, list, null, id);
             deleted.BeforeUrl = Url;
             EventHost.Run(deleted, list.EventReceivers, list.ParentWeb.EventReceivers, list.ParentWeb.Site.EventReceivers);
+            FarmDatabases.Changed(list.ParentWeb.Site);
         }
 
         public Guid Recycle()

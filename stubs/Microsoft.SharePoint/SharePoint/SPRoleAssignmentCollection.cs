@@ -25,6 +25,14 @@ namespace Microsoft.SharePoint
             SPRoleAssignment existing = assignments.Find(a => a.Member.ID == roleAssignment.Member.ID);
             if (existing == null) { roleAssignment.Parent = ParentSecurableObject; assignments.Add(roleAssignment); }
             else foreach (SPRoleDefinition d in roleAssignment.RoleDefinitionBindings) existing.RoleDefinitionBindings.Add(d);
+            Changed();
+        }
+
+        /// <summary>Keeps the farm's content database in step with the assignments.</summary>
+        private void Changed()
+        {
+            SPWeb web = Parent as SPWeb ?? (ParentSecurableObject == null ? null : ParentSecurableObject.SecurableWeb);
+            if (web != null) Microsoft.SharePoint.Internal.FarmDatabases.Changed(web.Site);
         }
 
         public SPRoleAssignment GetAssignmentByPrincipal(SPPrincipal principal)
@@ -37,11 +45,13 @@ namespace Microsoft.SharePoint
         public void Remove(SPPrincipal principal)
         {
             assignments.RemoveAll(a => a.Member.ID == principal.ID);
+            Changed();
         }
 
         public void Remove(int index)
         {
             assignments.RemoveAt(index);
+            Changed();
         }
 
         public IEnumerator<SPRoleAssignment> GetEnumerator() { return assignments.ToArray().AsEnumerable().GetEnumerator(); }

@@ -201,6 +201,7 @@ namespace Microsoft.SharePoint
             parentWeb.ChildWebs.Remove(this);
             props = new SPWebEventProperties(SPEventReceiverType.WebDeleted, parentWeb, ID, ParentWebId, ServerRelativeUrl);
             EventHost.Run(props, parentWeb.EventReceivers, site.EventReceivers);
+            FarmDatabases.Changed(site);
         }
 
         public void Dispose()

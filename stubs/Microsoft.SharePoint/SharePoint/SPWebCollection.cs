@@ -68,6 +68,7 @@ namespace Microsoft.SharePoint
             webs.Add(web);
             SPWebEventProperties provisioned = new SPWebEventProperties(SPEventReceiverType.WebProvisioned, web, web.ID, parent.ID, url);
             EventHost.Run(provisioned, parent.EventReceivers, site.EventReceivers);
+            FarmDatabases.Changed(site);
             return web;
         }
 

@@ -1,0 +1,260 @@
+// Part of the SharePoint stand-in (no counterpart in the object model): the farm's own SQL Server
+// databases, kept on the SQL Server stand-in (stubs/SqlServer) for the code that reads them directly.
+//
+// The server is the farm file's DatabaseServer ("127.0.0.1,1433"), or the appSettings key
+// "SPDatabaseServer", or the environment variable SPDATABASE_SERVER; the login is the farm file's
+// DatabaseUser and DatabasePassword. When the farm is read, the configuration database (the farm's
+// Name), the usage database (WSS_Logging) and each web application's content database are created
+// there if missing and their tables rewritten from the in-memory farm: Objects (the farm object);
+// WATrafficAggregationByDate (the <Hits> of each site in the farm file); Webs, AllDocs (and its view
+// Docs), AllDocVersions, StorageMetricsChanges, AllLists, AllWebParts, UserInfo, Groups,
+// GroupMembership, Roles, Perms, RoleAssignment and the procedure proc_SecGetGroupSecurityScopes.
+// Only the columns the product's queries name are kept. A change made through the stand-in (items,
+// files, webs, groups, role assignments) rewrites the content database of its web application.
+// When no server answers (or it stops answering), the farm goes on in memory only and nothing more is written.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint.Internal
+{
+    internal static class FarmDatabases
+    {
+        internal const string ServerSetting = "SPDatabaseServer";
+        internal const string ServerVariable = "SPDATABASE_SERVER";
+        /// <summary>The class id of the farm object in the configuration database.</summary>
+        private const string FarmClassId = "674DA553-EA77-44A3-B9F8-3F70D786DE6A";
+
+        private const string ContentTables = @"
+            CREATE TABLE Webs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, ParentWebId uniqueidentifier NULL, FullUrl nvarchar(260), Title nvarchar(255));
+            CREATE TABLE AllDocs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, WebId uniqueidentifier, ListId uniqueidentifier NULL, DirName nvarchar(256), LeafName nvarchar(128),
+                Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16));
+            CREATE TABLE AllDocVersions (Id uniqueidentifier, SiteId uniqueidentifier, UIVersion int, Size int NULL, MetaInfoSize int NULL, DeleteTransactionId varbinary(16));
+            CREATE TABLE StorageMetricsChanges (SiteId uniqueidentifier, DocId uniqueidentifier, DeltaSize bigint);
+            CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16));
+            CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_Size int NULL, tp_Deleted bit);
+            CREATE TABLE UserInfo (tp_SiteID uniqueidentifier, tp_ID int, tp_Login nvarchar(255), tp_Title nvarchar(255), tp_Email nvarchar(255), tp_DomainGroup bit, tp_SiteAdmin bit, tp_Deleted int, PRIMARY KEY (tp_SiteID, tp_ID));
+            CREATE TABLE Groups (SiteId uniqueidentifier, ID int, Title nvarchar(255), Description nvarchar(512) NULL, Owner int, PRIMARY KEY (SiteId, ID));
+            CREATE TABLE GroupMembership (SiteId uniqueidentifier, GroupId int, MemberId int, PRIMARY KEY (SiteId, GroupId, MemberId));
+            CREATE TABLE Roles (SiteId uniqueidentifier, WebId uniqueidentifier, RoleId int, Title nvarchar(255), Type tinyint, PRIMARY KEY (SiteId, WebId, RoleId));
+            CREATE TABLE Perms (SiteId uniqueidentifier, WebId uniqueidentifier, ScopeId uniqueidentifier, ScopeUrl nvarchar(260), PRIMARY KEY (SiteId, ScopeId));
+            CREATE TABLE RoleAssignment (SiteId uniqueidentifier, ScopeId uniqueidentifier, RoleId int, PrincipalId int, PRIMARY KEY (SiteId, ScopeId, RoleId, PrincipalId));";
+
+        private const string DocsView = "CREATE VIEW Docs AS SELECT * FROM AllDocs WHERE DeleteTransactionId = 0x";
+
+        /// <summary>The security scopes (unique permissions) where the principal holds a role.</summary>
+        private const string GroupScopesProcedure = @"CREATE PROCEDURE proc_SecGetGroupSecurityScopes @SiteId uniqueidentifier, @PrincipalId int AS
+            SELECT DISTINCT Perms.ScopeId, Perms.ScopeUrl, Perms.WebId FROM Perms INNER JOIN RoleAssignment ON RoleAssignment.SiteId = Perms.SiteId AND RoleAssignment.ScopeId = Perms.ScopeId
+            WHERE Perms.SiteId = @SiteId AND RoleAssignment.PrincipalId = @PrincipalId ORDER BY Perms.ScopeUrl";
+
+        /// <summary>The server the farm's databases are on (setting, environment, then the farm file).</summary>
+        internal static string Server(SPFarm farm)
+        {
+            string server = null;
+            try { server = ConfigurationManager.AppSettings[ServerSetting]; }
+            catch (ConfigurationErrorsException) { }
+            if (string.IsNullOrEmpty(server)) server = Environment.GetEnvironmentVariable(ServerVariable);
+            return string.IsNullOrEmpty(server) ? farm.DatabaseServer : server;
+        }
+
+        internal static string ConnectionString(SPFarm farm, string database)
+        {
+            return new SqlConnectionStringBuilder
+            {
+                DataSource = Server(farm), InitialCatalog = database, UserID = farm.DatabaseUser ?? "", Password = farm.DatabasePassword ?? "",
+                Enlist = false, ConnectTimeout = 15
+            }.ConnectionString;
+        }
+
+        /// <summary>Creates the farm's databases and fills them from the farm; quietly does nothing when no server answers.</summary>
+        internal static void Create(SPFarm farm)
+        {
+            farm.DatabasesOnline = false;
+            if (string.IsNullOrEmpty(Server(farm))) return;
+            List<string> names = new List<string> { farm.Name, SPUsageApplication.UsageDatabaseName };
+            foreach (SPWebApplication app in farm.ContentService.WebApplications)
+                names.AddRange(app.ContentDatabases.Select(d => d.Name));
+            try
+            {
+                using (SqlConnection master = Open(farm, "master", 3))
+                    foreach (string name in names)
+                        using (SqlCommand exists = Command(master, "SELECT COUNT(*) FROM sysdatabases WHERE name = @name", "@name", name))
+                            if (Convert.ToInt32(exists.ExecuteScalar()) == 0)
+                                Command(master, "CREATE DATABASE [" + name.Replace("]", "]]") + "]").ExecuteNonQuery();
+            }
+            catch (SqlException)
+            {
+                return;
+            }
+            farm.DatabasesOnline = true;
+            WriteConfiguration(farm);
+            WriteUsage(farm);
+            foreach (SPWebApplication app in farm.ContentService.WebApplications)
+                WriteContent(app);
+        }
+
+        /// <summary>After a change made through the stand-in: rewrites the content database of the site's web application.</summary>
+        internal static void Changed(SPSite site)
+        {
+            if (site == null || site.WebApplication == null || !site.WebApplication.Farm.DatabasesOnline) return;
+            try
+            {
+                WriteContent(site.WebApplication);
+            }
+            catch (SqlException)
+            {
+                // The server went away: the farm goes on in memory only.
+                site.WebApplication.Farm.DatabasesOnline = false;
+            }
+        }
+
+        private static void WriteConfiguration(SPFarm farm)
+        {
+            using (SqlConnection c = Open(farm, farm.Name, 15))
+            {
+                Ensure(c, "Objects", "CREATE TABLE Objects (Id uniqueidentifier PRIMARY KEY, ClassId uniqueidentifier, ParentId uniqueidentifier, Name nvarchar(128))");
+                Command(c, "DELETE FROM Objects").ExecuteNonQuery();
+                Command(c, "INSERT INTO Objects (Id, ClassId, ParentId, Name) VALUES (@Id, @ClassId, @Id, @Name)",
+                    "@Id", farm.Id, "@ClassId", new Guid(FarmClassId), "@Name", farm.Name).ExecuteNonQuery();
+            }
+        }
+
+        private static void WriteUsage(SPFarm farm)
+        {
+            using (SqlConnection c = Open(farm, SPUsageApplication.UsageDatabaseName, 15))
+            {
+                Ensure(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
+                Command(c, "DELETE FROM WATrafficAggregationByDate").ExecuteNonQuery();
+                foreach (KeyValuePair<Guid, List<SPFarm.SiteHits>> site in farm.Hits)
+                    foreach (SPFarm.SiteHits day in site.Value)
+                    {
+                        int dateId = day.Date.Year * 10000 + day.Date.Month * 100 + day.Date.Day;
+                        string insert = "INSERT INTO WATrafficAggregationByDate (AggregationId, DateId, MetricType, Frequency) VALUES (@Id, @DateId, @Type, @Frequency)";
+                        Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
+                        Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
+                    }
+            }
+        }
+
+        /// <summary>Web analytics keeps a site's traffic under the MD5 hash of the site id's text.</summary>
+        private static Guid AggregationId(Guid siteId)
+        {
+            using (MD5 md5 = MD5.Create())
+                return new Guid(md5.ComputeHash(Encoding.Unicode.GetBytes(siteId.ToString())));
+        }
+
+        private static void WriteContent(SPWebApplication app)
+        {
+            foreach (SPContentDatabase database in app.ContentDatabases)
+                using (SqlConnection c = Open(app.Farm, database.Name, 15))
+                {
+                    if (!Ensure(c, "Webs", ContentTables))
+                        foreach (string table in new[] { "Webs", "AllDocs", "AllDocVersions", "StorageMetricsChanges", "AllLists", "AllWebParts", "UserInfo", "Groups", "GroupMembership", "Roles", "Perms", "RoleAssignment" })
+                            Command(c, "DELETE FROM " + table).ExecuteNonQuery();
+                    Ensure(c, "Docs", DocsView);
+                    Ensure(c, "proc_SecGetGroupSecurityScopes", GroupScopesProcedure);
+                    foreach (SPSite site in database.Sites)
+                        WriteSite(c, site);
+                }
+        }
+
+        private static void WriteSite(SqlConnection c, SPSite site)
+        {
+            Guid siteId = site.ID;
+            foreach (SPPrincipal principal in site.Principals)
+            {
+                SPUser user = principal as SPUser;
+                SPGroup group = principal as SPGroup;
+                if (user != null)
+                    Command(c, "INSERT INTO UserInfo (tp_SiteID, tp_ID, tp_Login, tp_Title, tp_Email, tp_DomainGroup, tp_SiteAdmin, tp_Deleted) VALUES (@Site, @ID, @Login, @Title, @Email, @Group, @Admin, 0)",
+                        "@Site", siteId, "@ID", user.ID, "@Login", user.LoginName, "@Title", user.Name, "@Email", user.Email ?? "", "@Group", user.IsDomainGroup, "@Admin", user.IsSiteAdmin).ExecuteNonQuery();
+                if (group == null) continue;
+                Command(c, "INSERT INTO Groups (SiteId, ID, Title, Description, Owner) VALUES (@Site, @ID, @Title, @Description, @Owner)",
+                    "@Site", siteId, "@ID", group.ID, "@Title", group.Name, "@Description", group.Description, "@Owner", group.Owner == null ? 0 : group.Owner.ID).ExecuteNonQuery();
+                foreach (SPUser member in group.Users)
+                    Command(c, "INSERT INTO GroupMembership (SiteId, GroupId, MemberId) VALUES (@Site, @Group, @Member)", "@Site", siteId, "@Group", group.ID, "@Member", member.ID).ExecuteNonQuery();
+            }
+            foreach (SPWeb web in site.AllWebs)
+            {
+                string fullUrl = web.ServerRelativeUrl.Trim('/');
+                Command(c, "INSERT INTO Webs (Id, SiteId, ParentWebId, FullUrl, Title) VALUES (@Id, @Site, @Parent, @FullUrl, @Title)",
+                    "@Id", web.ID, "@Site", siteId, "@Parent", web.ParentWebId == Guid.Empty ? null : (object)web.ParentWebId, "@FullUrl", fullUrl, "@Title", web.Title).ExecuteNonQuery();
+                if (web.HasUniqueRoleAssignments || web.IsRootWeb)
+                {
+                    foreach (SPRoleDefinition role in web.RoleDefinitions)
+                        Command(c, "INSERT INTO Roles (SiteId, WebId, RoleId, Title, Type) VALUES (@Site, @Web, @RoleId, @Title, @Type)",
+                            "@Site", siteId, "@Web", web.ID, "@RoleId", role.Id, "@Title", role.Name, "@Type", (int)role.Type).ExecuteNonQuery();
+                    WriteScope(c, siteId, web.ID, fullUrl, web.RoleAssignments);
+                }
+                foreach (SPList list in web.Lists)
+                {
+                    Command(c, "INSERT INTO AllLists (tp_ID, tp_SiteId, tp_WebId, tp_Title, tp_DeleteTransactionId) VALUES (@Id, @Site, @Web, @Title, 0x)",
+                        "@Id", list.ID, "@Site", siteId, "@Web", web.ID, "@Title", list.Title).ExecuteNonQuery();
+                    if (list.HasUniqueRoleAssignments)
+                        WriteScope(c, siteId, web.ID, (fullUrl + "/" + list.RootFolder.Url).Trim('/'), list.RoleAssignments);
+                }
+                WriteFolder(c, siteId, web, web.RootFolder);
+            }
+        }
+
+        private static void WriteScope(SqlConnection c, Guid siteId, Guid webId, string scopeUrl, SPRoleAssignmentCollection assignments)
+        {
+            Guid scopeId = Guid.NewGuid();
+            Command(c, "INSERT INTO Perms (SiteId, WebId, ScopeId, ScopeUrl) VALUES (@Site, @Web, @Scope, @Url)", "@Site", siteId, "@Web", webId, "@Scope", scopeId, "@Url", scopeUrl).ExecuteNonQuery();
+            foreach (SPRoleAssignment assignment in assignments)
+                foreach (SPRoleDefinition role in assignment.RoleDefinitionBindings)
+                    Command(c, "INSERT INTO RoleAssignment (SiteId, ScopeId, RoleId, PrincipalId) VALUES (@Site, @Scope, @Role, @Principal)",
+                        "@Site", siteId, "@Scope", scopeId, "@Role", role.Id, "@Principal", assignment.Member.ID).ExecuteNonQuery();
+        }
+
+        private static void WriteFolder(SqlConnection c, Guid siteId, SPWeb web, SPFolder folder)
+        {
+            foreach (SPFile file in folder.Files)
+            {
+                Guid docId = Guid.NewGuid();
+                Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId) VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x)",
+                    "@Id", docId, "@Site", siteId, "@Web", web.ID, "@List", folder.ParentListId == Guid.Empty ? null : (object)folder.ParentListId,
+                    "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length).ExecuteNonQuery();
+                long versions = 0;
+                foreach (SPFileVersion version in file.Versions)
+                {
+                    versions += version.Size;
+                    Command(c, "INSERT INTO AllDocVersions (Id, SiteId, UIVersion, Size, MetaInfoSize, DeleteTransactionId) VALUES (@Id, @Site, @Version, @Size, 0, 0x)",
+                        "@Id", docId, "@Site", siteId, "@Version", version.ID, "@Size", version.Size).ExecuteNonQuery();
+                }
+                Command(c, "INSERT INTO StorageMetricsChanges (SiteId, DocId, DeltaSize) VALUES (@Site, @Doc, @Size)", "@Site", siteId, "@Doc", docId, "@Size", file.Length + versions).ExecuteNonQuery();
+            }
+            foreach (SPFolder sub in folder.SubFolders)
+                WriteFolder(c, siteId, web, sub);
+        }
+
+        /// <summary>Runs the creation batch when the object is missing; true when it ran.</summary>
+        private static bool Ensure(SqlConnection c, string name, string create)
+        {
+            using (SqlCommand exists = Command(c, "SELECT COUNT(*) FROM sysobjects WHERE name = @name", "@name", name))
+                if (Convert.ToInt32(exists.ExecuteScalar()) > 0) return false;
+            Command(c, create).ExecuteNonQuery();
+            return true;
+        }
+
+        private static SqlConnection Open(SPFarm farm, string database, int timeout)
+        {
+            SqlConnection c = new SqlConnection(new SqlConnectionStringBuilder(ConnectionString(farm, database)) { ConnectTimeout = timeout, Pooling = false }.ConnectionString);
+            c.Open();
+            return c;
+        }
+
+        private static SqlCommand Command(SqlConnection c, string sql, params object[] parameters)
+        {
+            SqlCommand command = new SqlCommand(sql, c);
+            for (int i = 0; i < parameters.Length; i += 2)
+                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1] ?? DBNull.Value);
+            return command;
+        }
+    }
+}
