@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Web;
+using Belvovan.CommonCore;
+using Belvovan.Core.Logic.Operations.Analysis;
+using galsaRio.Logic;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.Win32;
+using SqlServer;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>The jobs that read SharePoint's own databases directly, on the sample farm whose databases the
+    /// SharePoint stand-in keeps on the SQL Server stand-in (started here on a free port with its own data folder).</summary>
+    public class SharePointDatabaseTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "spdatabases-" + Guid.NewGuid().ToString("N"));
+        private readonly TdsServer server;
+        private readonly SPFarm farm;
+
+        public SharePointDatabaseTests()
+        {
+            Directory.CreateDirectory(folder);
+            // The sample farm's login.
+            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "Belvovan1" } }),
+                new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + server.Port);
+            farm = SampleFarm.Load();
+            Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", null);
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void DiscoverySetupReadsTheFarmIdFromTheConfigurationDatabase()
+        {
+            // What SharePoint's setup writes on its server: where the configuration database is.
+            string registry = Path.Combine(folder, "registry");
+            string oldPath = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            const string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0\Secure\ConfigDB";
+            try
+            {
+                Registry.SetValue(key, "dsn", "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=SharePoint_Config;User ID=sa;Password=Belvovan1");
+                if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                    Environment.SetEnvironmentVariable("DISPLAY", ":" + Xvfb());
+                using (var form = new DiscoverySetup.DiscoverySetupForm1())
+                    Assert.Equal(farm.Id, form.GetType().GetMethod("GetFarmIDFromDb", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Shared Tools", false);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", oldPath);
+            }
+        }
+
+        [Fact]
+        public void UnusedGroupsAnalysisFindsTheGroupWithoutSecurityScopes()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            team.RootWeb.SiteGroups.Add("Team Site Readers", team.Owner, null, "No permission anywhere.");
+            bool hasErrors;
+            DataSet rights;
+            // The setting that turns the analysis on, as the web app's configuration gives it.
+            NameValueCollection settings = AppSettings();
+            settings.Set("ShowNoPermSPGroups", "1");
+            try
+            {
+                rights = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetUserRights("", false, "SITE", team.ID.ToString(), "", "", "", "",
+                    false, false, false, "ANY", false, false, false, "", xcAdminResources.GRPSUNUSED, false, "", "", "", "", false, out hasErrors, false);
+            }
+            finally
+            {
+                settings.Remove("ShowNoPermSPGroups");
+            }
+            DataRow row = Assert.Single(rights.Tables["xcUserRights"].Rows.Cast<DataRow>().Where(r => r["GroupHasNoPermissions"].ToString() == "+"));
+            Assert.Equal("Team Site Readers", row["GROUP"]);
+        }
+
+        /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
+        private static NameValueCollection AppSettings()
+        {
+            if (HttpRuntime.Cache == null) throw new InvalidOperationException();
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            return settings;
+        }
+
+        private static Process xvfb;
+
+        /// <summary>An X display for the setup form; the shell stops Xvfb once this process ends.</summary>
+        private static string Xvfb()
+        {
+            xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp & read _; kill $!\"")
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
+            return xvfb.StandardOutput.ReadLine();
+        }
+    }
+}
