@@ -93,6 +93,16 @@ namespace Belvovan.Tests
             Assert.Equal("Team Site Readers", row["GROUP"]);
         }
 
+        [Fact]
+        public void SiteStorageReportGivesEachWebsSizeAndFileCount()
+        {
+            DataSet storage = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", "");
+            // The team site's root web holds its two documents (25 and 36 bytes); its subweb none.
+            Guid team = new SPSite(SampleFarm.Url + "sites/team").ID;
+            Assert.Equal(new[] { "Team Site(/sites/team) - ROOTSITE 2 61", "....Projects 0 0" }, storage.Tables[0].Rows.Cast<DataRow>()
+                .Where(r => r["SITEGUID"].ToString() == team.ToString()).Select(r => r["WEB"] + " " + r["FileCount"] + " " + r["Size"]));
+        }
+
         /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
         private static NameValueCollection AppSettings()
         {
