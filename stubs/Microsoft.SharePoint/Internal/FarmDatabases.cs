@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.SharePoint.Administration;
@@ -75,7 +76,7 @@ namespace Microsoft.SharePoint.Internal
         internal static void Create(SPFarm farm)
         {
             farm.DatabasesOnline = false;
-            if (string.IsNullOrEmpty(Server(farm))) return;
+            if (string.IsNullOrEmpty(Server(farm)) || !Listening(Server(farm))) return;
             List<string> names = new List<string> { farm.Name, SPUsageApplication.UsageDatabaseName };
             foreach (SPWebApplication app in farm.ContentService.WebApplications)
                 names.AddRange(app.ContentDatabases.Select(d => d.Name));
@@ -231,6 +232,24 @@ namespace Microsoft.SharePoint.Internal
             }
             foreach (SPFolder sub in folder.SubFolders)
                 WriteFolder(c, siteId, web, sub);
+        }
+
+        /// <summary>Whether something listens at the server's address ("host,port"); a refused connection answers at once,
+        /// where the SQL client would retry until its timeout.</summary>
+        private static bool Listening(string server)
+        {
+            string[] parts = server.Split(',');
+            int port;
+            using (TcpClient tcp = new TcpClient())
+                try
+                {
+                    tcp.Connect(parts[0].Trim(), parts.Length > 1 && int.TryParse(parts[1], out port) ? port : 1433);
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
         }
 
         /// <summary>Runs the creation batch when the object is missing; true when it ran.</summary>
