@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Web;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.Operations.Analysis;
@@ -96,11 +97,12 @@ namespace Belvovan.Tests
         [Fact]
         public void SiteStorageReportGivesEachWebsSizeAndFileCount()
         {
+            // A document added through the object model joins the farm file's two (25 and 36 bytes) in the content database.
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            team.RootWeb.Lists["Documents"].RootFolder.Files.Add("Minutes.txt", Encoding.UTF8.GetBytes("Minutes."));
             DataSet storage = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", "");
-            // The team site's root web holds its two documents (25 and 36 bytes); its subweb none.
-            Guid team = new SPSite(SampleFarm.Url + "sites/team").ID;
-            Assert.Equal(new[] { "Team Site(/sites/team) - ROOTSITE 2 61", "....Projects 0 0" }, storage.Tables[0].Rows.Cast<DataRow>()
-                .Where(r => r["SITEGUID"].ToString() == team.ToString()).Select(r => r["WEB"] + " " + r["FileCount"] + " " + r["Size"]));
+            Assert.Equal(new[] { "Team Site(/sites/team) - ROOTSITE 3 69", "....Projects 0 0" }, storage.Tables[0].Rows.Cast<DataRow>()
+                .Where(r => r["SITEGUID"].ToString() == team.ID.ToString()).Select(r => r["WEB"] + " " + r["FileCount"] + " " + r["Size"]));
         }
 
         /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
