@@ -17,7 +17,8 @@
 //     run under; DatabaseServer ("127.0.0.1,1433") and the login are where the farm's databases are kept,
 //     see Internal/FarmDatabases.cs)
 //     <Property Key Value/>  <Server Name Address/> (each server runs the content web service)
-//     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>)
+//     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>
+//       <JobDefinition Name IsDisabled/>: a timer job defined on the web application)
 //       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Hits DaysAgo Hits Users/>  (the site's traffic that day, for the usage database)
 //         <Web Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>
