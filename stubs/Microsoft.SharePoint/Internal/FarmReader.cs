@@ -115,6 +115,7 @@ namespace Microsoft.SharePoint.Internal
         private static SPWeb ReadWeb(XElement e, SPSite site, SPWeb parent)
         {
             SPWeb web = new SPWeb(site, parent, Attr(e, "Name", ""), Attr(e, "Title", Attr(e, "Name", "")));
+            if (e.Attribute("Id") != null) web.ID = new Guid((string)e.Attribute("Id"));
             web.Description = Attr(e, "Description", "");
             web.WebTemplate = Attr(e, "Template", "STS");
             if (parent != null && e.Elements("RoleAssignment").Any())

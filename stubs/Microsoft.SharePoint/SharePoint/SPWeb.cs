@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
             if (parentWeb == null) roleAssignments = new SPRoleAssignmentCollection(this);
         }
 
-        public Guid ID { get; private set; }
+        public Guid ID { get; internal set; }
         public string Name { get; private set; }
         public string Title { get; set; }
         public string Description { get; set; }
