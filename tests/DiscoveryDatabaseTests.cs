@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using SqlServer;
+using Xunit;
+
+namespace Belvovan.Tests
+{
+    /// <summary>
+    /// 019_DiscoveryService's full discovery on the SQL Server stand-in (in this process, free port, own data folder,
+    /// xcAdmin made by the installer's SQL step): the service under mono-service on a copy of the sample farm whose
+    /// discovery timer job is disabled, its queue made due as DiscoverySetup's Run Now does.
+    /// </summary>
+    public class DiscoveryDatabaseTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "DiscoveryDatabaseTests" + Guid.NewGuid().ToString("N"));
+        private readonly string oldDir = Directory.GetCurrentDirectory();
+        private readonly TdsServer server;
+
+        public DiscoveryDatabaseTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "data"));
+            foreach (string file in new[] { "ControlPointInstall.exe.config", "sql/script_xcadmin.sql" })
+                File.Copy(SampleFarm.SourceFile("033_CodePlex/" + file), Path.Combine(dir, Path.GetFileName(file)));
+            foreach (string file in new[] { "DiscoveryService.exe", "DiscoveryService.exe.config", "xcAdmin.dll", "Microsoft.SharePoint.dll", "System.Management.Automation.dll", "System.Management.Automation.Pipeline.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+            Directory.SetCurrentDirectory(dir);
+            SampleFarm.Load();
+            server = new TdsServer(new Engine(Path.Combine(dir, "data"), new Dictionary<string, string> { { "sa", "pw" } }),
+                new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            Assert.True(ProgramRun.Main("ControlPointInstall", "CodePlex.SharePointInstaller.Program",
+                "runsqlscript", "script_xcadmin.sql", "127.0.0.1," + server.Port, "nothosted", "true", "sa", "pw").ExitCode > 0);
+            File.WriteAllText(Path.Combine(dir, "DiscoveryService.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiscoveryService.xml"))
+                .Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1," + server.Port + ";").Replace("Password=Belvovan1", "Password=pw")
+                .Replace("<TimeCheckCycle>300</TimeCheckCycle>", "<TimeCheckCycle>5</TimeCheckCycle>"));
+            File.WriteAllText(Path.Combine(dir, "farm.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"))
+                .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + server.Port + "\"").Replace("DatabasePassword=\"Belvovan1\"", "DatabasePassword=\"pw\"")
+                .Replace("IisPath=\"iis/ControlPoint\">", "IisPath=\"iis/ControlPoint\"><JobDefinition Name=\"BelvovanFullDiscovery\" IsDisabled=\"true\" />"));
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+            Directory.SetCurrentDirectory(oldDir);
+            Directory.Delete(dir, true);
+        }
+
+        private string Conn
+        {
+            get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw"; }
+        }
+
+        private int Scalar(string sql)
+        {
+            using (var c = new SqlConnection(Conn))
+            {
+                c.Open();
+                return Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
+            }
+        }
+
+        /// <summary>One run of the service: its first check makes the farm's queue, which is then made due as
+        /// DiscoverySetup's Run Now does; the service ends the process (code 1) after the run.</summary>
+        private void Run()
+        {
+            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "service.lock") + " -d:" + dir + " " + Path.Combine(dir, "DiscoveryService.exe"))
+                { UseShellExecute = false };
+            start.EnvironmentVariables["SPFARM_FILE"] = Path.Combine(dir, "farm.xml");
+            Process service = Process.Start(start);
+            for (int i = 0; i < 120 && Scalar("SELECT COUNT(*) FROM xcDiscoveryQueue") < 7; i++)
+                Thread.Sleep(500);
+            Scalar("Update xcdiscoveryQueue set QueueDateTime = CONVERT(datetime,GETDATE(),120)");
+            Assert.True(service.WaitForExit(120000));
+            Assert.Equal(1, service.ExitCode);
+        }
+
+        [Fact]
+        public void FullDiscoveryWritesTheSampleFarmAndASecondRunReplacesTheDaysRows()
+        {
+            Run();
+            string[] tables = { "xcTopHierarchy", "xcAdminAccess", "USERRIGHTS", "xcDiscoveryLog" };
+            int[] first = tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray();
+            Assert.Equal(5, first[0]);
+            Assert.All(first, n => Assert.True(n > 0));
+            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime = CONVERT(datetime,'1900-01-01')"));
+
+            Run();
+            Assert.Equal(first, tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray());
+        }
+    }
+}
