@@ -74,6 +74,8 @@ namespace Microsoft.SharePoint.Internal
             app.IisSettings[SPUrlZone.Default] = new SPIisSettings(Path.Combine(folder, iis)) { ServerComment = app.Name };
             foreach (XElement p in e.Elements("Property"))
                 app.Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
+            foreach (XElement j in e.Elements("JobDefinition"))
+                new SPJobDefinition((string)j.Attribute("Name"), app, null, SPJobLockType.None) { IsDisabled = (bool?)j.Attribute("IsDisabled") ?? false }.Update();
             foreach (XElement s in e.Elements("Site"))
                 app.Sites.Add(ReadSite(s, app));
             return app;
@@ -113,6 +115,7 @@ namespace Microsoft.SharePoint.Internal
         private static SPWeb ReadWeb(XElement e, SPSite site, SPWeb parent)
         {
             SPWeb web = new SPWeb(site, parent, Attr(e, "Name", ""), Attr(e, "Title", Attr(e, "Name", "")));
+            if (e.Attribute("Id") != null) web.ID = new Guid((string)e.Attribute("Id"));
             web.Description = Attr(e, "Description", "");
             web.WebTemplate = Attr(e, "Template", "STS");
             if (parent != null && e.Elements("RoleAssignment").Any())
