@@ -160,7 +160,9 @@ namespace SqlServer
             DateTime date;
             string text = value as string;
             if (text != null && text.Length >= 8 && (char.IsDigit(text[0]) || char.IsLetter(text[0]))
-                && DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                && (DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+                    // the unseparated form, as '20261206'
+                    || DateTime.TryParseExact(text, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)))
             {
                 return date;
             }
