@@ -801,17 +801,24 @@ namespace SqlServer
             return ToStorage(value);
         }
 
-        /// <summary>Looks a column name up in the tables the statement names, for its declared type.</summary>
+        /// <summary>Looks a column name up in the tables the statement names, for its declared type, then in the
+        /// select lists of its derived tables (FROM (SELECT ...) AS a).</summary>
         Func<string, string> ColumnTypes(List<Token> tokens)
         {
             Dictionary<string, string> types = null;
-            return column =>
+            Func<string, string> lookup = null;
+            lookup = column =>
             {
                 if (types == null)
                 {
                     types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    List<int> derived = new List<int>();
                     for (int i = 1; i < tokens.Count; i++)
                     {
+                        if ((tokens[i - 1].Is("FROM") || tokens[i - 1].Is("JOIN")) && tokens[i].IsSymbol("(") && i + 1 < tokens.Count && tokens[i + 1].Is("SELECT"))
+                        {
+                            derived.Add(i);
+                        }
                         if (!(tokens[i - 1].Is("FROM") || tokens[i - 1].Is("JOIN") || tokens[i - 1].IsSymbol(",")) || !(tokens[i].IsName || tokens[i].Kind == TokenKind.Variable))
                         {
                             continue;
@@ -831,10 +838,21 @@ namespace SqlServer
                         {
                         }
                     }
+                    Translator outer = new Translator(this, tokens);
+                    foreach (int open in derived)
+                    {
+                        List<Translator.SelectItem> items = outer.SelectItems(open + 1, outer.Match(open), lookup);
+                        foreach (Translator.SelectItem item in items ?? new List<Translator.SelectItem>())
+                        {
+                            string found = item.Name == "" || types.ContainsKey(item.Name) ? null : item.Type();
+                            if (found != null) types[item.Name] = found;
+                        }
+                    }
                 }
                 string type;
                 return types.TryGetValue(column, out type) ? type : null;
             };
+            return lookup;
         }
 
         List<ColumnInfo> TableColumns(string table)
