@@ -4,7 +4,7 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPUsageApplication : SPServiceApplication
     {
-        private SPUsageApplication(SPServer server) : base("Usage and Health data collection", null)
+        internal SPUsageApplication(SPServer server) : base("Usage and Health data collection", null)
         {
             UsageDatabase = new SPDatabase(UsageDatabaseName, server);
         }

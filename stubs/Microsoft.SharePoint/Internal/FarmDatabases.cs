@@ -6,7 +6,9 @@
 // DatabaseUser and DatabasePassword. When the farm is read, the configuration database (the farm's
 // Name), the usage database (WSS_Logging) and each web application's content database are created
 // there if missing and their tables rewritten from the in-memory farm: Objects (the farm object);
-// WATrafficAggregationByDate (the <Hits> of each site in the farm file); Webs, AllDocs (and its view
+// WATrafficAggregationByDate and RequestUsage (the <Hits> of each site in the farm file: one request a
+// hit to the home page of the site's root web, by as many distinct users as the day's Users, in the
+// day's partition of the 32 daily ones); Webs, AllDocs (and its view
 // Docs), AllDocVersions, StorageMetricsChanges, AllLists, AllWebParts, UserInfo, Groups,
 // GroupMembership, Roles, Perms, RoleAssignment and the procedure proc_SecGetGroupSecurityScopes.
 // Only the columns the product's queries name are kept. A change made through the stand-in (items,
@@ -138,6 +140,22 @@ namespace Microsoft.SharePoint.Internal
                         string insert = "INSERT INTO WATrafficAggregationByDate (AggregationId, DateId, MetricType, Frequency) VALUES (@Id, @DateId, @Type, @Frequency)";
                         Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
                         Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
+                    }
+                Ensure(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
+                    "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
+                Command(c, "DELETE FROM RequestUsage").ExecuteNonQuery();
+                foreach (SPWebApplication app in farm.ContentService.WebApplications)
+                    foreach (SPSite site in app.Sites)
+                    {
+                        List<SPFarm.SiteHits> days;
+                        if (!farm.Hits.TryGetValue(site.ID, out days)) continue;
+                        foreach (SPFarm.SiteHits day in days)
+                            for (int i = 0; i < day.Hits; i++)
+                                Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                                    "VALUES (@Partition, @LogTime, @Farm, @Site, @Web, @Path, @Login, 200, 1)",
+                                    "@Partition", (day.Date - new DateTime(1900, 1, 1)).Days % 32, "@LogTime", day.Date.AddHours(8).AddMinutes(i), "@Farm", farm.Id,
+                                    "@Site", site.ID, "@Web", site.RootWeb.ID, "@Path", site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/default.aspx",
+                                    "@Login", "SAMPLE\\visitor" + (i % Math.Max(day.Users, 1) + 1)).ExecuteNonQuery();
                     }
             }
         }

@@ -66,6 +66,8 @@ namespace Microsoft.SharePoint.Internal
             SPWebApplication app = new SPWebApplication((string)e.Attribute("Name"), service);
             if (e.Attribute("Id") != null) app.Id = new Guid((string)e.Attribute("Id"));
             app.ApplicationPool = new SPApplicationPool(Attr(e, "ApplicationPool", app.Name)) { Username = service.Farm.CurrentUserLogin };
+            // Every web application is connected to the farm's usage application (its logging database).
+            app.ServiceApplicationProxyGroup.Proxies.Add(new SPUsageApplicationProxy(new SPUsageApplication(SPDatabase.FarmDatabaseServer(service.Farm))));
             string url = (string)e.Attribute("Url");
             app.AlternateUrls.Add(new SPAlternateUrl(url.EndsWith("/") ? url : url + "/", SPUrlZone.Default));
             foreach (XElement a in e.Elements("AlternateUrl"))
