@@ -105,6 +105,16 @@ namespace Belvovan.Tests
                 .Where(r => r["SITEGUID"].ToString() == team.ID.ToString()).Select(r => r["WEB"] + " " + r["FileCount"] + " " + r["Size"]));
         }
 
+        [Fact]
+        public void SiteHitsReportGivesTheFarmFilesHits()
+        {
+            // The team site's hits in the farm file: 40, 25 and 12 by 4, 3 and 2 users over the last three days.
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            DataRow hits = Assert.Single(new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteHits(false, team.ID.ToString(), "SITE",
+                DateTime.Today.AddDays(-30).ToShortDateString(), DateTime.Today.ToShortDateString(), "", "").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.Url, 77m, 3m }, new[] { hits["WEBURL"], hits["Hits"], hits["Users"] });
+        }
+
         /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
         private static NameValueCollection AppSettings()
         {
