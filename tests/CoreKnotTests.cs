@@ -125,8 +125,7 @@ namespace Belvovan.Tests
                 Assert.Empty(r.Item1.Tables[0].Rows);
                 Assert.True(r.Item1.Tables[0].Columns.Contains(r.Item2), r.Item2);
             }
-            DataRow hits = Assert.Single(Reports().GetSiteHits(false, site, "SITE", from, to, "", "").Tables[0].Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { team.Url, 0m }, new[] { hits["WEBURL"], hits["Hits"] });
+            Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetSiteHits(false, site, "SITE", from, to, "", "")).GetBaseException());
             Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetChangeLog(site, "SITE", from, to, "", "", "")).GetBaseException());
             Assert.IsType<SqlException>(Assert.ThrowsAny<Exception>(() => Reports().GetFiles(site, team.RootWeb.ID.ToString(), "SITE", "", "100")).GetBaseException());
         }

@@ -38,6 +38,8 @@ namespace Belvovan.Tests
             server.Start();
             Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + server.Port);
             farm = SampleFarm.Load();
+            // The reports keep each web application's usage database connection for five minutes: an earlier test's server.
+            xcCache.getStoredCacheObject("hshSSPConnections", true);
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
         }
 
