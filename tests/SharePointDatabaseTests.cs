@@ -38,6 +38,8 @@ namespace Belvovan.Tests
             server.Start();
             Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + server.Port);
             farm = SampleFarm.Load();
+            // The reports keep each web application's usage database connection for five minutes: an earlier test's server.
+            xcCache.getStoredCacheObject("hshSSPConnections", true);
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
         }
 
@@ -103,6 +105,16 @@ namespace Belvovan.Tests
             DataSet storage = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteStorage(false, "", "FARM", DateTime.Today.ToShortDateString(), "", "");
             Assert.Equal(new[] { "Team Site(/sites/team) - ROOTSITE 3 69", "....Projects 0 0" }, storage.Tables[0].Rows.Cast<DataRow>()
                 .Where(r => r["SITEGUID"].ToString() == team.ID.ToString()).Select(r => r["WEB"] + " " + r["FileCount"] + " " + r["Size"]));
+        }
+
+        [Fact]
+        public void SiteHitsReportGivesTheFarmFilesHits()
+        {
+            // The team site's hits in the farm file: 40, 25 and 12 by 4, 3 and 2 users over the last three days.
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            DataRow hits = Assert.Single(new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin").GetSiteHits(false, team.ID.ToString(), "SITE",
+                DateTime.Today.AddDays(-30).ToShortDateString(), DateTime.Today.ToShortDateString(), "", "").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.Url, 77m, 3m }, new[] { hits["WEBURL"], hits["Hits"], hits["Users"] });
         }
 
         /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
