@@ -45,6 +45,13 @@ namespace SqlServer
                         CreateTable(translator, qualified, name, end, translator.Match(end), temp);
                         return;
                     }
+                case "VIEW":
+                    {
+                        int end = NameEnd(tokens, i + 1);
+                        int asAt = translator.Find(end, tokens.Count, "AS");
+                        Engine.Run(connection, "CREATE VIEW " + Translator.QuoteName(tokens[end - 1].Text) + " AS " + translator.Range(asAt + 1, tokens.Count));
+                        return;
+                    }
                 case "PROCEDURE": case "PROC":
                     {
                         int end = NameEnd(tokens, i + 1);
