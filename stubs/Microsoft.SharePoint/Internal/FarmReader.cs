@@ -42,6 +42,12 @@ namespace Microsoft.SharePoint.Internal
             farm.Services.Add(admin);
             farm.ContentService = content;
             farm.AdministrationService = admin;
+            // The database service: one server, online, holding the configuration database.
+            SPDatabaseService databases = new SPDatabaseService();
+            farm.Services.Add(databases);
+            SPDatabaseServiceInstance databaseServer = new SPDatabaseServiceInstance(SPDatabase.FarmDatabaseServer(farm)) { Status = SPObjectStatus.Online, Service = databases };
+            databaseServer.Databases.Add(new SPConfigurationDatabase(farm.Name, databaseServer.Server));
+            databases.Instances.Add(databaseServer);
             foreach (SPServer server in farm.Servers)
                 new SPWebServiceInstance(content, server);
             foreach (XElement w in root.Elements("WebApplication"))
