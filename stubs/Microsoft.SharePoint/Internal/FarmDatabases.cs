@@ -87,6 +87,7 @@ namespace Microsoft.SharePoint.Internal
                         using (SqlCommand exists = Command(master, "SELECT COUNT(*) FROM sysdatabases WHERE name = @name", "@name", name))
                             if (Convert.ToInt32(exists.ExecuteScalar()) == 0)
                                 Command(master, "CREATE DATABASE [" + name.Replace("]", "]]") + "]").ExecuteNonQuery();
+                PoolAccounts(farm, names);
             }
             catch (SqlException)
             {
@@ -97,6 +98,22 @@ namespace Microsoft.SharePoint.Internal
             WriteUsage(farm);
             foreach (SPWebApplication app in farm.ContentService.WebApplications)
                 WriteContent(app);
+        }
+
+        /// <summary>As SharePoint gives its databases' access to the accounts its application pools run under: each has a
+        /// Windows login and a user in each of the farm's databases.</summary>
+        private static void PoolAccounts(SPFarm farm, List<string> databases)
+        {
+            foreach (string account in farm.ContentService.WebApplications.Select(a => a.ApplicationPool == null ? null : a.ApplicationPool.Username)
+                .Where(a => !string.IsNullOrEmpty(a)).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                string principal = "[" + account.Replace("]", "]]") + "]";
+                foreach (string database in new[] { "master" }.Concat(databases))
+                    using (SqlConnection c = Open(farm, database, 15))
+                    using (SqlCommand exists = Command(c, database == "master" ? "SELECT COUNT(*) FROM syslogins WHERE name = @name" : "SELECT COUNT(*) FROM sysusers WHERE name = @name", "@name", account))
+                        if (Convert.ToInt32(exists.ExecuteScalar()) == 0)
+                            Command(c, database == "master" ? "CREATE LOGIN " + principal + " FROM WINDOWS" : "CREATE USER " + principal + " FOR LOGIN " + principal).ExecuteNonQuery();
+            }
         }
 
         /// <summary>After a change made through the stand-in: rewrites the content database of the site's web application.</summary>
