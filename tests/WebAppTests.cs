@@ -63,7 +63,8 @@ namespace Belvovan.Tests
         [Fact]
         public void MainPageReachesTheAdminDatabaseAndShowsTheErrorPage()
         {
-            // No SQL Server here: the session is made in the admin database, so Application_Error sends to Error.aspx.
+            // The session is made in the admin database, then the licence check refuses (or, with no SQL Server stand-in
+            // running, the connection fails): either way Application_Error sends to Error.aspx.
             Answer main = Get("xcMain.aspx");
             Assert.Equal(302, main.Status);
             Assert.EndsWith("/_layouts/belvovan/Error.aspx", main.Location);
