@@ -11,8 +11,6 @@ using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Xunit;
-using Engine = SqlServer.Engine;
-using TdsServer = SqlServer.TdsServer;
 
 namespace Belvovan.Tests
 {
@@ -20,26 +18,12 @@ namespace Belvovan.Tests
     /// installer's SQL step makes from the shipped creation script, used by the web app's code on the sample farm.</summary>
     public class AdminStatementTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "adminstatements-" + Guid.NewGuid().ToString("N"));
-        private readonly TdsServer server;
+        private readonly SqlStandIn sql = new SqlStandIn();
         private readonly string admin;
 
         public AdminStatementTests()
         {
-            Directory.CreateDirectory(folder);
-            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
-            server.Start();
-            var db = new xcDataManager();
-            try
-            {
-                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
-                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
-            }
-            finally
-            {
-                db.CloseAll();
-            }
-            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            admin = sql.Admin;
             SampleFarm.Load();
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
             // The web app as its host runs it: its folder and virtual path, and its settings naming the admin database.
@@ -53,8 +37,7 @@ namespace Belvovan.Tests
             HttpRuntime.Cache.Remove("ControlPointSettings");
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
-            server.Stop();
-            Directory.Delete(folder, true);
+            sql.Dispose();
         }
 
         /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>

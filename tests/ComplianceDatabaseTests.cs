@@ -19,8 +19,6 @@ using galsaRio.Logic;
 using Microsoft.SharePoint;
 using quaveRex.Logic.CommonProcessing;
 using Xunit;
-using Engine = SqlServer.Engine;
-using TdsServer = SqlServer.TdsServer;
 
 namespace Belvovan.Tests
 {
@@ -29,27 +27,13 @@ namespace Belvovan.Tests
     /// calls and presenter, on the sample farm's team site.</summary>
     public class ComplianceDatabaseTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "compliance-" + Guid.NewGuid().ToString("N"));
-        private readonly TdsServer server;
+        private readonly SqlStandIn sql = new SqlStandIn();
         private readonly CloudStandIn cloud = new CloudStandIn();
         private readonly string admin;
 
         public ComplianceDatabaseTests()
         {
-            Directory.CreateDirectory(folder);
-            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
-            server.Start();
-            var db = new xcDataManager();
-            try
-            {
-                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
-                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
-            }
-            finally
-            {
-                db.CloseAll();
-            }
-            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            admin = sql.Admin;
             SampleFarm.Load();
             string cloudUrl = cloud.BaseUrl.ToString().TrimEnd('/');
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string>
@@ -71,8 +55,7 @@ namespace Belvovan.Tests
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
             cloud.Dispose();
-            server.Stop();
-            Directory.Delete(folder, true);
+            sql.Dispose();
         }
 
         /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>

@@ -12,8 +12,6 @@ using Belvovan.Core.Logic.Operations.Support;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
-using Engine = SqlServer.Engine;
-using TdsServer = SqlServer.TdsServer;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -22,27 +20,13 @@ namespace Belvovan.Tests
     /// Server stand-in, with xcAdmin made by the installer's SQL step from the shipped script, on the sample farm.</summary>
     public class GovernanceDatabaseTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "governancedb-" + Guid.NewGuid().ToString("N"));
         private readonly string previousDirectory = Environment.CurrentDirectory;
-        private readonly TdsServer server;
+        private readonly SqlStandIn sql = new SqlStandIn();
         private readonly string admin;
 
         public GovernanceDatabaseTests()
         {
-            Directory.CreateDirectory(folder);
-            server = new TdsServer(new Engine(folder, new Dictionary<string, string> { { "sa", "pw" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
-            server.Start();
-            var db = new xcDataManager();
-            try
-            {
-                var connection = SqlExecute.ConnectToServer("127.0.0.1," + server.Port, "sa", "pw", db);
-                Assert.True(SqlExecute.RunSqlScript(SampleFarm.SourceFile("033_CodePlex/sql/script_xcadmin.sql"), connection, "", "") > 0, InstallConfiguration.SQLErrorMessage);
-            }
-            finally
-            {
-                db.CloseAll();
-            }
-            admin = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+            admin = sql.Admin;
             SetConnectionString("xcAdminConnectionString", admin);
             SampleFarm.Load();
         }
@@ -51,8 +35,7 @@ namespace Belvovan.Tests
         {
             Environment.CurrentDirectory = previousDirectory;
             SetConnectionString("xcAdminConnectionString", null);
-            server.Stop();
-            Directory.Delete(folder, true);
+            sql.Dispose();
         }
 
         /// <summary>A connection string where the programs read it (Mono keeps the collection read-only once loaded).</summary>
@@ -84,13 +67,13 @@ namespace Belvovan.Tests
         public void WizardSavesAPolicyWithItsAnswerThatIsListedAndScheduledThroughAnInstance()
         {
             // The wizard's metadata as shipped (App_Data), with a governance type added by the admin side's file writer.
-            string appData = Path.Combine(folder, "App_Data");
+            string appData = Path.Combine(sql.Folder, "App_Data");
             Directory.CreateDirectory(appData);
             foreach (string f in Directory.GetFiles(SampleFarm.SourceFile("009_xcAdmin/src/App_Data"), "xc*.xml"))
                 File.Copy(f, Path.Combine(appData, Path.GetFileName(f)));
             xcAdmin.DataAccessWizardXml.AddxcGovernanceType(Path.Combine(appData, "xcGovernanceType.xml"), new xcAdmin.xcGovernanceType
                 { Name = "Site lifecycle", Description = "", MinRank = "1", MaxRank = "3", DataContract = "Parameters", JobType = "REPORT" });
-            Environment.CurrentDirectory = folder;
+            Environment.CurrentDirectory = sql.Folder;
             Guid type = new Guid(WizardXmlHelpers.GetWizardMetaData("xcGovernanceType").Rows.Cast<DataRow>().Single()["xcGovernanceTypeID"].ToString());
 
             // The wizard's resource manager needs ASP.NET's compiled App_GlobalResources, which only a served page has; the
@@ -177,14 +160,14 @@ namespace Belvovan.Tests
             var db = new xcDataManager();
             try
             {
-                db.OpenConnection("master", "Data Source=127.0.0.1," + server.Port + ";User ID=sa;Password=pw");
+                db.OpenConnection("master", "Data Source=127.0.0.1," + sql.Server.Port + ";User ID=sa;Password=pw");
                 db.ExecuteSQL("master", "CREATE DATABASE xcArchive");
             }
             finally
             {
                 db.CloseAll();
             }
-            string archive = "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
+            string archive = "Data Source=127.0.0.1," + sql.Server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
             var transfer = new Belvovan.Core.Logic.AuditTransfer(new List<PTTreeNode>(), 30, 5, archive, Guid.NewGuid().ToString());
 
             // The archive's check before any slice is moved (the transfer itself needs the action service's web request).
