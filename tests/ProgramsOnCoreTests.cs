@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.SharePoint;
@@ -70,6 +72,32 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "Couldn't assign rights to the service account", "True" }, Run("changemanager").Where((v, i) => i % 4 == 0));
             // Without WMI the ViewPoint service account is not found: logged, and the run ends.
             Assert.Null(Run("viewpoint")[0]);
+        }
+
+        [Fact]
+        public void PermissionsGivesThePoolAccountItsRightsOnTheFarmDatabasesThenStopsAtTheEventLog()
+        {
+            // The sample farm's databases on a SQL Server stand-in with its login; its application pools' account is a user there.
+            var server = new SqlServer.TdsServer(new SqlServer.Engine(Path.Combine(dir, "sql"), new Dictionary<string, string> { { "sa", "Belvovan1" } }),
+                new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            server.Start();
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + server.Port);
+            try
+            {
+                Set("ApplicationServiceAccount", @"SAMPLE\spadmin");
+                // Every grant succeeded (else "Couldn't assign rights"); Mono maps no domain account to a SID.
+                Assert.Equal(new NotImplementedException().Message, Run("permissions")[0]);
+                using (var c = new SqlConnection("Data Source=127.0.0.1," + server.Port + ";Initial Catalog=WSS_Content_ControlPoint;User ID=sa;Password=Belvovan1"))
+                {
+                    c.Open();
+                    Assert.Equal(1, new SqlCommand(@"SELECT IS_ROLEMEMBER('db_owner', N'SAMPLE\spadmin')", c).ExecuteScalar());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SPDATABASE_SERVER", null);
+                server.Stop();
+            }
         }
 
         [Fact]
