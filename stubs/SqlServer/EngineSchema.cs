@@ -1,4 +1,4 @@
-// SQL Server stand-in: CREATE / DROP of databases, tables and procedures, ALTER DATABASE; logins, users, roles
+// SQL Server stand-in: CREATE / DROP of databases, tables and procedures (CREATE of inline table functions), ALTER DATABASE; logins, users, roles
 // and GRANT, kept in master (logins, server roles) and in each database (users, role members, rights); EXEC.
 using System;
 using System.Collections.Generic;
@@ -52,15 +52,18 @@ namespace SqlServer
                         Engine.Run(connection, "CREATE VIEW " + Translator.QuoteName(tokens[end - 1].Text) + " AS " + translator.Range(asAt + 1, tokens.Count));
                         return;
                     }
-                case "PROCEDURE": case "PROC":
+                case "PROCEDURE": case "PROC": case "FUNCTION":
                     {
                         int end = NameEnd(tokens, i + 1);
                         string name = tokens[end - 1].Text;
-                        if (Scalar("SELECT 1 FROM sqlsrv_procs WHERE name = @p0", name) != null)
+                        // a function is an inline table-valued one: (@parameters) RETURNS TABLE AS RETURN (SELECT ...)
+                        string table = what.Is("FUNCTION") ? "sqlsrv_functions" : "sqlsrv_procs";
+                        if (what.Is("FUNCTION") && !(tokens[end].IsSymbol("(") && tokens[translator.Match(end) + 2].Is("TABLE"))) throw Parser.Syntax(tokens[end]);
+                        if (Scalar("SELECT 1 FROM " + table + " WHERE name = @p0", name) != null)
                         {
                             throw new SqlServerError(2714, "There is already an object named '" + name + "' in the database.");
                         }
-                        Engine.Run(connection, "INSERT INTO sqlsrv_procs VALUES (@p0, @p1)", name, Source(tokens, end));
+                        Engine.Run(connection, "INSERT INTO " + table + " VALUES (@p0, @p1)", name, Source(tokens, end));
                         return;
                     }
                 case "DATABASE":

@@ -239,6 +239,7 @@ namespace SqlServer
                     Engine.Run(opened, "ATTACH DATABASE @p0 AS master", engine.FileOf("master"));
                 }
                 Engine.Run(opened, @"CREATE TABLE IF NOT EXISTS sqlsrv_procs (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, text ntext);
+                    CREATE TABLE IF NOT EXISTS sqlsrv_functions (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, text ntext);
                     CREATE TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
                     CREATE TABLE IF NOT EXISTS sqlsrv_users (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, login nvarchar(128) COLLATE NOCASE);
                     CREATE TABLE IF NOT EXISTS sqlsrv_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
@@ -246,7 +247,7 @@ namespace SqlServer
                     CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
                     CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
                         FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
-                        UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs;
+                        UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs UNION ALL SELECT name, rowid + 2000000, 'IF', 'IF' FROM main.sqlsrv_functions;
                     CREATE TEMP VIEW sysusers AS SELECT name, rowid + 4 AS uid, 1 AS islogin, 0 AS issqlrole FROM main.sqlsrv_users
                         UNION ALL SELECT 'dbo', 1, 1, 0 UNION ALL SELECT 'guest', 2, 0, 0 UNION ALL SELECT 'public', 0, 0, 1;
                     CREATE TEMP VIEW ""sys.tables"" AS SELECT name, rowid AS object_id FROM main.sqlite_master

@@ -177,6 +177,9 @@ namespace SqlServer
                 {
                     text = Variable(k.Text);
                 }
+                else if (k.IsName && (text = TableFunction(i, to, ref next)) != null)
+                {
+                }
                 else if (k.Kind == TokenKind.Word && (k.Is("LEFT") || k.Is("RIGHT")) && i + 1 < to && t[i + 1].IsSymbol("("))
                 {
                     int close = Match(i + 1);
@@ -454,6 +457,40 @@ namespace SqlServer
                     }
             }
             return name + "(" + Range(from, to) + ")";
+        }
+
+        /// <summary>At an item of FROM / JOIN: a call [dbo.]name(arguments) of an inline table-valued function, as its
+        /// query with each parameter replaced by its argument (next: the token after the call); null for anything else.</summary>
+        string TableFunction(int i, int to, ref int next)
+        {
+            if (i == 0 || !(t[i - 1].Is("FROM") || t[i - 1].Is("JOIN") || t[i - 1].IsSymbol(","))) return null;
+            int at = i + 2 < to && t[i].Is("dbo") && t[i + 1].IsSymbol(".") ? i + 2 : i;
+            string source = at + 1 < to && t[at + 1].IsSymbol("(") ? session.Scalar("SELECT text FROM sqlsrv_functions WHERE name = @p0", t[at].Text) as string : null;
+            if (source == null) return null;
+            int close = Match(at + 1);
+            List<int[]> args = Split(at + 2, close);
+            List<Token> f = Lexer.Tokenize(source);
+            Translator function = new Translator(session, f);
+            List<int[]> parameters = function.Split(1, function.Match(0));
+            List<Token> query = new List<Token>();
+            for (int b = function.Find(0, f.Count, "RETURN") + 1; b < f.Count; b++)
+            {
+                int n = parameters.FindIndex(p => f[b].Kind == TokenKind.Variable && f[p[0]].Text.Equals(f[b].Text, StringComparison.OrdinalIgnoreCase));
+                if (n < 0)
+                {
+                    query.Add(f[b]);
+                    continue;
+                }
+                if (n >= args.Count) throw new SqlServerError(313, "An insufficient number of arguments were supplied for the procedure or function " + t[at].Text + ".");
+                query.Add(new Token { Kind = TokenKind.Symbol, Text = "(" });
+                query.AddRange(t.GetRange(args[n][0], args[n][1] - args[n][0]));
+                query.Add(new Token { Kind = TokenKind.Symbol, Text = ")" });
+            }
+            Translator inner = new Translator(session, query);
+            string sql = inner.Range(0, query.Count);
+            foreach (KeyValuePair<string, object> value in inner.Values) Values[value.Key] = value.Value;
+            next = close + 1;
+            return query[0].IsSymbol("(") && inner.Match(0) == query.Count - 1 ? sql : "(" + sql + ")";
         }
 
         /// <summary>CONVERT and CAST to a character type without a length make it 30 long.</summary>
