@@ -8,9 +8,10 @@
 // there if missing and their tables rewritten from the in-memory farm: Objects (the farm object);
 // WATrafficAggregationByDate and RequestUsage (the <Hits> of each site in the farm file: one request a
 // hit to the home page of the site's root web, by as many distinct users as the day's Users, in the
-// day's partition of the 32 daily ones); Webs, AllDocs (and its view
-// Docs), AllDocVersions, StorageMetricsChanges, AllLists, AllWebParts, UserInfo, Groups,
-// GroupMembership, Roles, Perms, RoleAssignment and the procedure proc_SecGetGroupSecurityScopes.
+// day's partition of the 32 daily ones; the function fn_PartitionIdRangeMonthly gives the partitions
+// of a time range's requests); Webs, AllDocs (and its view Docs), AllDocVersions, StorageMetricsChanges,
+// AllLists, AllWebParts, UserInfo, Groups, GroupMembership, Roles, Perms, RoleAssignment and the
+// procedure proc_SecGetGroupSecurityScopes.
 // Only the columns the product's queries name are kept. A change made through the stand-in (items,
 // files, webs, groups, role assignments) rewrites the content database of its web application.
 // When no server answers (or it stops answering), the farm goes on in memory only and nothing more is written.
@@ -160,6 +161,8 @@ namespace Microsoft.SharePoint.Internal
                     }
                 Ensure(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
                     "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
+                Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
+                    "(SELECT DISTINCT PartitionId FROM RequestUsage WHERE LogTime >= @StartTime AND LogTime < @EndTime)");
                 Command(c, "DELETE FROM RequestUsage").ExecuteNonQuery();
                 foreach (SPWebApplication app in farm.ContentService.WebApplications)
                     foreach (SPSite site in app.Sites)
