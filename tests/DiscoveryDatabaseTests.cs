@@ -41,7 +41,7 @@ namespace Belvovan.Tests
                 .Replace("<TimeCheckCycle>300</TimeCheckCycle>", "<TimeCheckCycle>5</TimeCheckCycle>"));
             File.WriteAllText(Path.Combine(dir, "farm.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"))
                 .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + server.Port + "\"").Replace("DatabasePassword=\"Belvovan1\"", "DatabasePassword=\"pw\"")
-                .Replace("IisPath=\"iis/ControlPoint\">", "IisPath=\"iis/ControlPoint\"><JobDefinition Name=\"BelvovanFullDiscovery\" IsDisabled=\"true\" />"));
+                .Replace("<Hits DaysAgo=\"1\"", "<Hits DaysAgo=\"0\" Hits=\"7\" Users=\"2\" /><Hits DaysAgo=\"1\"").Replace("IisPath=\"iis/ControlPoint\">", "IisPath=\"iis/ControlPoint\"><JobDefinition Name=\"BelvovanFullDiscovery\" IsDisabled=\"true\" />"));
         }
 
         public void Dispose()
@@ -65,6 +65,17 @@ namespace Belvovan.Tests
             }
         }
 
+        private string[] Rows(string sql)
+        {
+            using (var c = new SqlConnection(Conn))
+            {
+                c.Open();
+                var table = new System.Data.DataTable();
+                new SqlDataAdapter(sql, c).Fill(table);
+                return table.Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray)).ToArray();
+            }
+        }
+
         /// <summary>One run of the service: its first check makes the farm's queue, which is then made due as
         /// DiscoverySetup's Run Now does; the service ends the process (code 1) after the run.</summary>
         private void Run()
@@ -84,11 +95,17 @@ namespace Belvovan.Tests
         public void FullDiscoveryWritesTheSampleFarmAndASecondRunReplacesTheDaysRows()
         {
             Run();
-            string[] tables = { "xcTopHierarchy", "xcAdminAccess", "USERRIGHTS", "xcDiscoveryLog" };
+            string[] tables = { "xcTopHierarchy", "xcAdminAccess", "USERRIGHTS", "xcDiscoveryLog", "xcSiteInfo" };
             int[] first = tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray();
             Assert.Equal(5, first[0]);
             Assert.All(first, n => Assert.True(n > 0));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime = CONVERT(datetime,'1900-01-01')"));
+            // Sizes as the SharePoint stand-in holds them (the team site's two files of 25 and 36 bytes, none in Projects;
+            // Alice's four, 59 bytes) and the hits of the day (the farm file's earlier days come before any site info row).
+            Assert.Equal(new[] { "ControlPoint 0", "....ControlPoint Configuration Site 0", "Team Site 61", "....Projects 0", "Alice Archer 59" },
+                Rows("SELECT WEB, CONVERT(int, Size) FROM xcTopHierarchy ORDER BY WEBGUID"));
+            Assert.Equal(new[] { "ControlPoint 0 0 0 0", "Team Site 2 61 7 2", "Alice Archer 4 59 0 0" }, Rows("SELECT SITE, FileCount, CONVERT(int, SizeRaw), Hits, " +
+                "CONVERT(int, Users) FROM xcSiteInfo S INNER JOIN xcTopHierarchy T ON T.SITEGUID = S.SITEGUID AND T.IsSite = 1 ORDER BY S.SITEGUID"));
 
             Run();
             Assert.Equal(first, tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray());
