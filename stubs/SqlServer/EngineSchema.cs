@@ -1,5 +1,6 @@
-// SQL Server stand-in: CREATE / DROP of databases, tables and procedures (CREATE of inline table functions), ALTER DATABASE; logins, users, roles
+// SQL Server stand-in: CREATE / DROP of databases, tables and procedures, ALTER DATABASE; logins, users, roles
 // and GRANT, kept in master (logins, server roles) and in each database (users, role members, rights); EXEC.
+// CREATE FUNCTION keeps an inline table-valued function's text; the FROM that calls it runs its query.
 using System;
 using System.Collections.Generic;
 using System.IO;
