@@ -128,17 +128,18 @@ namespace Belvovan.Core.Logic.Operations
             return failed;
         }
 
-        /// <summary>The rows of one web as DataTable XML in the backup's columns.</summary>
+        /// <summary>The rows of one web as DataTable XML in every column of the backup (the column sets of Attributes, as
+        /// ReconstructPermissionsDtFromXml reads them: LEVEL, GROUP and the rights beside USER).</summary>
         public static string ToXml(IEnumerable<DataRow> rows)
         {
             DataTable table = galsaRio.Reports.ReportsCommon.createEmptyTable(Attributes, "TraverseSet");
             foreach (DataRow row in rows)
             {
                 DataRow copy = table.NewRow();
-                foreach (string column in Attributes)
+                foreach (DataColumn column in table.Columns)
                 {
-                    if (row.Table.Columns.Contains(column))
-                        copy[column] = row[column];
+                    if (row.Table.Columns.Contains(column.ColumnName))
+                        copy[column] = row[column.ColumnName];
                 }
                 table.Rows.Add(copy);
             }
