@@ -244,8 +244,11 @@ namespace galsaRio.Logic
             return count;
         }
 
+        // A server object model list gives no item collection of its own (CPList), so its SPList is asked.
         public static int RestoreInheritanceOfUniqueListItemss(PermissionsInheritanceOperation inheritanceOperation, IxcCPList list)
         {
+            if (list is CPList)
+                return RestoreInheritanceOfUniqueListItemss(inheritanceOperation, ((CPList)list).GetList());
             int count = 0;
             foreach (IxcCPListItem item in list.GetItemsWithUniquePermissions())
             {
