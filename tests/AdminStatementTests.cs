@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web;
 using System.Web.Hosting;
+using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
@@ -122,6 +124,25 @@ namespace Belvovan.Tests
                 Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
                 Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
                 Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+            }
+        }
+
+        [Fact]
+        public void PermissionsBackupOfASiteIsListedAndItsRestorePutsBackARemovedGroupMember()
+        {
+            using (AppRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPGroup members = team.RootWeb.SiteGroups["Team Site Members"];
+                var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
+                new ActionManager().BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", site);
+                members.RemoveUser(members.Users["SAMPLE\\carol"]);
+
+                // The backups list gives the team site's backup; restoring it puts carol back into her group.
+                var backup = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().Single(b => (string)b["WebUrl"] == team.Url);
+                var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
+                new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
+                Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
             }
         }
     }
