@@ -2,12 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Web;
+using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Analysis;
+using Belvovan.Core.OuterModel.Operations;
+using Belvovan.Lib;
 using Belvovan.SPAccessCore;
 using DiscoveryService.Common;
 using DiscoveryService.DataLayer;
@@ -16,6 +21,7 @@ using galsaRio.Logic;
 using galsaRio.Search;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using quaveRex.Logic.CommonProcessing;
 using SqlServer;
 using Xunit;
 
@@ -25,10 +31,19 @@ namespace Belvovan.Tests
     /// The statements of SQL_Reports.xml and SQL_Search.xml over what discovery writes: the admin database made by
     /// the installer's SQL step on the SQL Server stand-in (in this process, free port, own data folder), the sample
     /// farm's team site written by DiscoveryService's own data access (mirror tables, then their copy statements),
-    /// read back through the report manager and the search as the pages call them.
+    /// read back through the report manager and the search as the pages call them; the farm's databases on the same
+    /// server. The search runs after a full discovery by DiscoveryService itself.
     /// </summary>
     public class ReportStatementTests : IDisposable
     {
+        /// <summary>The strings of an App_GlobalResources .resx, which ASP.NET compiles for a served page.</summary>
+        private sealed class ResxResources : System.Resources.ResourceManager
+        {
+            private readonly System.Resources.ResXResourceSet set;
+            public ResxResources(string file) { set = new System.Resources.ResXResourceSet(file); }
+            public override string GetString(string name, System.Globalization.CultureInfo culture) { return set.GetString(name); }
+        }
+
         private readonly string dir = Path.Combine(Path.GetTempPath(), "ReportStatementTests" + Guid.NewGuid().ToString("N"));
         private readonly string oldDir = Directory.GetCurrentDirectory();
         private readonly TdsServer server;
@@ -40,19 +55,22 @@ namespace Belvovan.Tests
             foreach (string file in new[] { "ControlPointInstall.exe.config", "sql/script_xcadmin.sql" })
                 File.Copy(SampleFarm.SourceFile("033_CodePlex/" + file), Path.Combine(dir, Path.GetFileName(file)));
             Directory.SetCurrentDirectory(dir);
-            SampleFarm.Load();
-            team = new SPSite(SampleFarm.Url + "sites/team");
-            server = new TdsServer(new Engine(Path.Combine(dir, "data"), new Dictionary<string, string> { { "sa", "pw" } }),
+            server = new TdsServer(new Engine(Path.Combine(dir, "data"), new Dictionary<string, string> { { "sa", "Belvovan1" } }),
                 new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
             server.Start();
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + server.Port);
+            SampleFarm.Load();
+            team = new SPSite(SampleFarm.Url + "sites/team");
             Assert.True(ProgramRun.Main("ControlPointInstall", "CodePlex.SharePointInstaller.Program",
-                "runsqlscript", "script_xcadmin.sql", "127.0.0.1," + server.Port, "nothosted", "true", "sa", "pw").ExitCode > 0);
+                "runsqlscript", "script_xcadmin.sql", "127.0.0.1," + server.Port, "nothosted", "true", "sa", "Belvovan1").ExitCode > 0);
             Discover();
+            Directory.SetCurrentDirectory(SampleFarm.SourceFile("009_xcAdmin/src"));
         }
 
         public void Dispose()
         {
             UseAdminDatabase(null);
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", null);
             server.Stop();
             Directory.SetCurrentDirectory(oldDir);
             Directory.Delete(dir, true);
@@ -66,7 +84,7 @@ namespace Belvovan.Tests
 
         private string Conn
         {
-            get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw"; }
+            get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=Belvovan1"; }
         }
 
         /// <summary>What a discovery run writes for the team site and its subweb, with the reporting user's admin access.
@@ -116,6 +134,30 @@ namespace Belvovan.Tests
                 settings.Add(new ConnectionStringSettings("xcAdminConnectionString", conn));
         }
 
+        /// <summary>One full discovery by DiscoveryService under mono-service (its queue made due as DiscoverySetup's Run Now
+        /// does), on a copy of the sample farm whose discovery timer job is disabled, where user is the application pool
+        /// account and stands in for Alice (the team site's administrator).</summary>
+        private void RunDiscovery(string user)
+        {
+            foreach (string file in new[] { "DiscoveryService.exe", "DiscoveryService.exe.config", "xcAdmin.dll", "Microsoft.SharePoint.dll", "System.Management.Automation.dll", "System.Management.Automation.Pipeline.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+            File.WriteAllText(Path.Combine(dir, "DiscoveryService.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiscoveryService.xml"))
+                .Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1," + server.Port + ";").Replace("<TimeCheckCycle>300</TimeCheckCycle>", "<TimeCheckCycle>5</TimeCheckCycle>"));
+            File.WriteAllText(Path.Combine(dir, "farm.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"))
+                .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + server.Port + "\"").Replace("SAMPLE\\alice", user).Replace("CurrentUser=\"SAMPLE\\spadmin\"", "CurrentUser=\"" + user + "\"")
+                .Replace("IisPath=\"iis/ControlPoint\">", "IisPath=\"iis/ControlPoint\"><JobDefinition Name=\"BelvovanFullDiscovery\" IsDisabled=\"true\" />"));
+            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "service.lock") + " -d:" + dir + " " + Path.Combine(dir, "DiscoveryService.exe")) { UseShellExecute = false };
+            start.EnvironmentVariables["SPFARM_FILE"] = Path.Combine(dir, "farm.xml");
+            Process service = Process.Start(start);
+            using (var dao = new DataAccessObject(Conn))
+            {
+                for (int i = 0; i < 120 && dao.CheckForRecords("SELECT COUNT(*) FROM xcDiscoveryQueue") < 7; i++)
+                    Thread.Sleep(500);
+                dao.ExecuteSql("Update xcdiscoveryQueue set QueueDateTime = CONVERT(datetime,GETDATE(),120)");
+            }
+            Assert.True(service.WaitForExit(120000));
+        }
+
         [Fact]
         public void LargestSiteCollectionsReportGivesTheDiscoveredSiteWithItsSizeAndHits()
         {
@@ -129,13 +171,98 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void SearchByNameGivesTheMatchingDiscoveredWebOnly()
+        public void SearchAfterADiscoveryGivesTheMatchingWebToAUserWithSiteAdminAccess()
         {
+            // The search reads the site admin access (xcAdminAccess.IsSiteAdmin) of the user it runs as: outside a request,
+            // this process's account. Discovery records the application pool account (its task log's user) and gives
+            // recorded users their access from their discovered site admin rights.
+            RunDiscovery(SPAccessC.GetUserName());
             SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
             UseAdminDatabase(Conn);
             DataTable dt = SearchCommon.Search(sub.Title, Guid.Empty.ToString(), "FARM", new List<PTTreeNode>());
             DataRow row = Assert.Single(dt.Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { sub.ID, sub.ServerRelativeUrl, (byte)0 }, new[] { new Guid((string)row["WEBGUID"]), row["WEBURL"], row["IsSite"] });
+            Assert.Equal(new object[] { sub.ID, sub.Url, (byte)0 }, new[] { new Guid((string)row["WEBGUID"]), row["WEBURL"], row["IsSite"] });
         }
+
+        [Fact]
+        public void ContentDatabaseSpaceReportGivesTheSiteWithItsContentDatabaseFigures()
+        {
+            Guid farm = SPAccessC.GetFarmId();
+            UseAdminDatabase(Conn);
+            // The report's resources, which a served page has compiled (App_GlobalResources).
+            FieldInfo resources = typeof(galsaRio.Logic.Traverse).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static);
+            resources.SetValue(null, new ResxResources(SampleFarm.SourceFile("009_xcAdmin/src/App_GlobalResources/Reports.resx")));
+            DataSet ds;
+            try
+            {
+                ds = new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", Me)
+                    .GetContentDBStorage(farm.ToString(), "FARM", "");
+            }
+            finally
+            {
+                resources.SetValue(null, null);
+            }
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.ServerRelativeUrl, team.ContentDatabase.Name, "3", "Online", true },
+                new[] { row["SITEURL"], row["CONTENTDB"], row["NUMSITES"], row["CDBSTATUS"], decimal.Parse((string)row["CDBUSED"]) > 0 });
+        }
+
+        [Fact]
+        public void WebPartsReportGivesTheDiscoveredWebPartOfTheSite()
+        {
+            Guid farm = SPAccessC.GetFarmId(), task = Guid.NewGuid();
+            // A closed web part on the team site's home page, as discovery writes it (the sample farm's pages hold none).
+            using (var dao = new DataAccessObject(Conn))
+            {
+                dao.ExecuteSql("INSERT INTO WEBPARTS_MIRROR (TASKID, FARMGUID, SITEGUID, WEBGUID, Title, Name, Page, Closed, Hidden) VALUES (@TASKID, @FARMGUID, @SITEGUID, @WEBGUID, @Title, @Name, @Page, 1, 0)",
+                    new Dictionary<string, object> { { "@TASKID", task }, { "@FARMGUID", farm }, { "@SITEGUID", team.ID }, { "@WEBGUID", team.RootWeb.ID },
+                        { "@Title", "News" }, { "@Name", "ContentEditorWebPart" }, { "@Page", "default.aspx" } });
+                dao.SegmentedInsert(new DeltaTableParameters { FarmId = farm, TaskId = task }, "WEBPARTS");
+            }
+            UseAdminDatabase(Conn);
+            DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me).GetWebParts(true, false, true, farm.ToString(), "FARM", "", "editor", "");
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.RootWeb.ServerRelativeUrl, "ContentEditorWebPart", "default.aspx", Belvovan.CommonCore.xcAdminResources.CLOSED },
+                new[] { row["WEBURL"], row["Name"], row["Page"], row["Closed"] });
+        }
+
+        [Fact]
+        public void PoliciesReportGivesTheSavedPolicyWithItsScope()
+        {
+            UseAdminDatabase(Conn);
+            var policy = new PolicyData { RuleId = (int)PolicyRules.InhibitListDeletion, PolicyName = "No list deletion", Active = true, Owner = "SAMPLE\\alice", CreatedBy = Me };
+            PolicyActions.SaveAndRegisterPolicies(policy, "", new List<PTTreeNode>(), null);
+            // The scope row that registering the policy stores for each web.
+            WebDataManager db = CommonC.OpenAdminConnection("POLICY_CONNECTION");
+            PolicyActions.InsertPolicyScope(new PolicyData(policy.PolicyId) { SelectionNodes = new List<PTTreeDBNode> { new PTTreeDBNode {
+                FarmGuid = SPAccessC.GetFarmId(), WapGuid = team.WebApplication.Id, SiteGuid = team.ID, WebGuid = team.RootWeb.ID, _Guid = team.RootWeb.ID, Type = "WEB", Name = team.RootWeb.Title, Url = team.Url } } }, db);
+            db.CloseConnection("POLICY_CONNECTION");
+            DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me)
+                .GetControlPointPolicies(SPAccessC.GetFarmId().ToString(), "FARM", "", "", "list", "true", "", DateTime.Today, DateTime.Today);
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "No list deletion", "SAMPLE\\alice", team.RootWeb.ID.ToString().ToUpper(), team.Url },
+                new[] { row["PolicyName"], row["Owner"], row["WEBGUID"], row["URL"] });
+        }
+
+        [Fact]
+        public void CustomPermissionsAreTheDiscoveredPermissionLevelsOfNoStandardType()
+        {
+            Guid farm = SPAccessC.GetFarmId(), task = Guid.NewGuid();
+            SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
+            // Carol's rights on the Projects web through two permission levels of type None, as discovery writes them.
+            using (var dao = new DataAccessObject(Conn))
+            {
+                dao.InsertPermissionsInUserRightsMirrorByBatch(new List<UserRightsMirrorData> { new UserRightsMirrorData { TASKID = task, FARMGUID = farm, SITEGUID = team.ID,
+                    WEBGUID = sub.ID, USER = "sample\\carol", USERNAME = "Carol Chen", ADMINISTRATOR = "+", NONE = "+", OTHER = "Approve,Review" } });
+                dao.SegmentedInsert(new DeltaTableParameters { FarmId = farm, SiteId = team.ID, TaskId = task }, "USERRIGHTS");
+            }
+            UseAdminDatabase(Conn);
+            // Farm-wide (within the selection) and within the site collection; each after the standard levels.
+            DataTable farmWide = new ReportManager(new List<PTTreeNode>(), false, "", Me).PopulatePermissions("", farm.ToString(), "FARM", "").Tables[0];
+            DataTable site = CPUserMgr.PopulatePermissions("", team.ID.ToString(), "SITE", "", false, false, true, new List<PTTreeNode>(), false).Tables[0];
+            foreach (DataTable t in new[] { farmWide, site })
+                Assert.Equal(new[] { "Approve", "Review" }, t.Rows.Cast<DataRow>().Skip(t.Rows.Count - 2).Select(r => (string)r["PERMVALUE"]));
+        }
+
     }
 }
