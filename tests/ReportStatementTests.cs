@@ -227,21 +227,20 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void PoliciesReportGivesTheSavedPolicyWithItsScope()
+        public void PoliciesReportGivesThePolicyOnEachWebItWasRegisteredOn()
         {
             UseAdminDatabase(Conn);
+            // The policy is registered by its owner (who must manage the web) as the signed-in administrator: outside a
+            // request, this process's account, here made the team site's administrator.
+            team.RootWeb.EnsureUser(Me).IsSiteAdmin = true;
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { AllChildren = true, FARMGUID = SPAccessC.GetFarmId(), SITEGUID = team.ID, WAPGUID = team.WebApplication.Id };
             var policy = new PolicyData { RuleId = (int)PolicyRules.InhibitListDeletion, PolicyName = "No list deletion", Active = true, Owner = "SAMPLE\\alice", CreatedBy = Me };
-            PolicyActions.SaveAndRegisterPolicies(policy, "", new List<PTTreeNode>(), null);
-            // The scope row that registering the policy stores for each web.
-            WebDataManager db = CommonC.OpenAdminConnection("POLICY_CONNECTION");
-            PolicyActions.InsertPolicyScope(new PolicyData(policy.PolicyId) { SelectionNodes = new List<PTTreeDBNode> { new PTTreeDBNode {
-                FarmGuid = SPAccessC.GetFarmId(), WapGuid = team.WebApplication.Id, SiteGuid = team.ID, WebGuid = team.RootWeb.ID, _Guid = team.RootWeb.ID, Type = "WEB", Name = team.RootWeb.Title, Url = team.Url } } }, db);
-            db.CloseConnection("POLICY_CONNECTION");
+            PolicyActions.SaveAndRegisterPolicies(policy, "", new List<PTTreeNode> { site }, site);
             DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", Me)
                 .GetControlPointPolicies(SPAccessC.GetFarmId().ToString(), "FARM", "", "", "list", "true", "", DateTime.Today, DateTime.Today);
-            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { "No list deletion", "SAMPLE\\alice", team.RootWeb.ID.ToString().ToUpper(), team.Url },
-                new[] { row["PolicyName"], row["Owner"], row["WEBGUID"], row["URL"] });
+            // One row for each web the policy was registered on.
+            Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => "No list deletion|SAMPLE\\alice|WEB|" + w.Url).OrderBy(r => r),
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["PolicyName"] + "|" + r["Owner"] + "|" + r["TYPE"] + "|" + r["URL"]).OrderBy(r => r));
         }
 
         [Fact]
