@@ -55,6 +55,7 @@ namespace Belvovan.Tests
             foreach (string file in new[] { "ControlPointInstall.exe.config", "sql/script_xcadmin.sql" })
                 File.Copy(SampleFarm.SourceFile("033_CodePlex/" + file), Path.Combine(dir, Path.GetFileName(file)));
             Directory.SetCurrentDirectory(dir);
+            // The sample farm's login: the farm keeps its own databases on this server too.
             server = new TdsServer(new Engine(Path.Combine(dir, "data"), new Dictionary<string, string> { { "sa", "Belvovan1" } }),
                 new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
             server.Start();
@@ -64,6 +65,7 @@ namespace Belvovan.Tests
             Assert.True(ProgramRun.Main("ControlPointInstall", "CodePlex.SharePointInstaller.Program",
                 "runsqlscript", "script_xcadmin.sql", "127.0.0.1," + server.Port, "nothosted", "true", "sa", "Belvovan1").ExitCode > 0);
             Discover();
+            // The reports' column sets (App_Data/Columns.xml).
             Directory.SetCurrentDirectory(SampleFarm.SourceFile("009_xcAdmin/src"));
         }
 
