@@ -21,6 +21,8 @@
 //       <JobDefinition Name IsDisabled/>: a timer job defined on the web application)
 //       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Hits DaysAgo Hits Users/>  (the site's traffic that day, for the usage database)
+//         <Audit DaysAgo Hour User Event ItemType Location Count/>  (Count audit entries of the user that day, one a
+//           minute from the hour; Event and ItemType as named in SPAuditEventType and SPAuditItemType)
 //         <Web Id Name Title Template>  <Property/> <RoleAssignment Principal Role/> <Web/>
 //           <List Title Url Template Description Hidden>  <Field Name DisplayName Type Required Choices/>
 //             <Item Field1=".." Field2=".."><Value Field="..">long text</Value></Item>  <File Name Field1="..">text</File>

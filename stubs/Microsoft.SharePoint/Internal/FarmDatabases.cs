@@ -10,7 +10,8 @@
 // hit to the home page of the site's root web, by as many distinct users as the day's Users, in the
 // day's partition of the 32 daily ones); Webs, AllDocs (and its view
 // Docs), AllDocVersions, StorageMetricsChanges, AllLists, AllWebParts, UserInfo, Groups,
-// GroupMembership, Roles, Perms, RoleAssignment and the procedure proc_SecGetGroupSecurityScopes.
+// GroupMembership, Roles, Perms, RoleAssignment, AuditData (each site's audit entries) and the procedure
+// proc_SecGetGroupSecurityScopes.
 // Only the columns the product's queries name are kept. A change made through the stand-in (items,
 // files, webs, groups, role assignments) rewrites the content database of its web application.
 // When no server answers (or it stops answering), the farm goes on in memory only and nothing more is written.
@@ -47,6 +48,8 @@ namespace Microsoft.SharePoint.Internal
             CREATE TABLE Roles (SiteId uniqueidentifier, WebId uniqueidentifier, RoleId int, Title nvarchar(255), Type tinyint, PRIMARY KEY (SiteId, WebId, RoleId));
             CREATE TABLE Perms (SiteId uniqueidentifier, WebId uniqueidentifier, ScopeId uniqueidentifier, ScopeUrl nvarchar(260), PRIMARY KEY (SiteId, ScopeId));
             CREATE TABLE RoleAssignment (SiteId uniqueidentifier, ScopeId uniqueidentifier, RoleId int, PrincipalId int, PRIMARY KEY (SiteId, ScopeId, RoleId, PrincipalId));";
+
+        private const string AuditTable = "CREATE TABLE AuditData (SiteId uniqueidentifier, Occurred datetime)";
 
         private const string DocsView = "CREATE VIEW Docs AS SELECT * FROM AllDocs WHERE DeleteTransactionId = 0x";
 
@@ -192,6 +195,8 @@ namespace Microsoft.SharePoint.Internal
                     if (!Ensure(c, "Webs", ContentTables))
                         foreach (string table in new[] { "Webs", "AllDocs", "AllDocVersions", "StorageMetricsChanges", "AllLists", "AllWebParts", "UserInfo", "Groups", "GroupMembership", "Roles", "Perms", "RoleAssignment" })
                             Command(c, "DELETE FROM " + table).ExecuteNonQuery();
+                    if (!Ensure(c, "AuditData", AuditTable))
+                        Command(c, "DELETE FROM AuditData").ExecuteNonQuery();
                     Ensure(c, "Docs", DocsView);
                     Ensure(c, "proc_SecGetGroupSecurityScopes", GroupScopesProcedure);
                     foreach (SPSite site in database.Sites)
@@ -215,6 +220,8 @@ namespace Microsoft.SharePoint.Internal
                 foreach (SPUser member in group.Users)
                     Command(c, "INSERT INTO GroupMembership (SiteId, GroupId, MemberId) VALUES (@Site, @Group, @Member)", "@Site", siteId, "@Group", group.ID, "@Member", member.ID).ExecuteNonQuery();
             }
+            foreach (SPAudit.Entry entry in site.Audit.Entries)
+                Command(c, "INSERT INTO AuditData (SiteId, Occurred) VALUES (@Site, @Occurred)", "@Site", siteId, "@Occurred", entry.Occurred).ExecuteNonQuery();
             foreach (SPWeb web in site.AllWebs)
             {
                 string fullUrl = web.ServerRelativeUrl.Trim('/');

@@ -115,6 +115,19 @@ namespace Microsoft.SharePoint.Internal
                 if (!app.Farm.Hits.ContainsKey(site.ID)) app.Farm.Hits[site.ID] = new System.Collections.Generic.List<SPFarm.SiteHits>();
                 app.Farm.Hits[site.ID].Add(new SPFarm.SiteHits { Date = DateTime.Today.AddDays(-(int)h.Attribute("DaysAgo")), Hits = (int)h.Attribute("Hits"), Users = (int)h.Attribute("Users") });
             }
+            // Count entries of the day, one a minute from the hour (local time), kept in UTC as SharePoint keeps them.
+            site.Audit.Entries.Clear();
+            foreach (XElement a in e.Elements("Audit"))
+                for (int i = 0; i < ((int?)a.Attribute("Count") ?? 1); i++)
+                    site.Audit.Entries.Add(new SPAudit.Entry
+                    {
+                        Occurred = DateTime.Today.AddDays(-(int)a.Attribute("DaysAgo")).AddHours((int?)a.Attribute("Hour") ?? 0).AddMinutes(i).ToUniversalTime(),
+                        EventType = (SPAuditEventType)Enum.Parse(typeof(SPAuditEventType), (string)a.Attribute("Event"), true),
+                        ItemType = (SPAuditItemType)Enum.Parse(typeof(SPAuditItemType), Attr(a, "ItemType", "None"), true),
+                        DocLocation = (string)a.Attribute("Location"),
+                        UserId = users[(string)a.Attribute("User")].ID
+                    });
+            site.Audit.Entries.Sort((x, y) => x.Occurred.CompareTo(y.Occurred));
             XElement rootWeb = e.Element("Web") ?? new XElement("Web");
             site.SetRootWeb(ReadWeb(rootWeb, site, null));
             return site;

@@ -1,5 +1,7 @@
 // Stand-in for Microsoft.SharePoint.SPAudit: the audit settings of a site, web, list or item (which
-// events are recorded) and its entries, kept in memory for the life of the farm object.
+// events are recorded) and its entries, kept in memory for the life of the farm object. A site's
+// entries start from the farm file's <Audit> entries each time the farm is read; a site's audit
+// entries are also in its content database (Internal/FarmDatabases.cs), rewritten when some are deleted.
 using System;
 using System.Collections.Generic;
 
@@ -30,8 +32,17 @@ namespace Microsoft.SharePoint
         /// <summary>Deletes the entries that occurred before the date; returns how many went.</summary>
         public int DeleteEntries(DateTime deleteEndDate)
         {
-            return entries.RemoveAll(e => e.Occurred < deleteEndDate.ToUniversalTime());
+            int deleted = entries.RemoveAll(e => e.Occurred < deleteEndDate.ToUniversalTime());
+            if (deleted > 0)
+                Internal.FarmDatabases.Changed(Site);
+            return deleted;
         }
+
+        /// <summary>The site collection whose audit this is (null for webs, lists and items).</summary>
+        internal SPSite Site;
+
+        /// <summary>The entries, oldest first.</summary>
+        internal List<Entry> Entries { get { return entries; } }
 
         private static readonly Dictionary<string, SPAudit> audits = new Dictionary<string, SPAudit>();
 
@@ -53,6 +64,9 @@ namespace Microsoft.SharePoint
             public SPAuditEventType EventType;
             public string SourceName;
             public string EventData;
+            public int UserId = -1;
+            public SPAuditItemType ItemType;
+            public string DocLocation;
         }
 
         /// <summary>The entries the query asks for, oldest first.</summary>
@@ -65,7 +79,7 @@ namespace Microsoft.SharePoint
                     continue;
                 if (query != null && query.RowLimit > 0 && found.Count >= query.RowLimit)
                     break;
-                found.Add(new SPAuditEntry { Occurred = e.Occurred, Event = e.EventType, SourceName = e.SourceName, EventData = e.EventData, UserId = -1 });
+                found.Add(new SPAuditEntry { Occurred = e.Occurred, Event = e.EventType, SourceName = e.SourceName, EventData = e.EventData, UserId = e.UserId, ItemType = e.ItemType, DocLocation = e.DocLocation });
             }
             return new SPAuditEntryCollection(found);
         }

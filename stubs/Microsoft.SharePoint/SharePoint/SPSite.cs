@@ -236,7 +236,15 @@ namespace Microsoft.SharePoint
         {
         }
 
-        public SPAudit Audit { get { return SPAudit.For("site:" + ID); } }
+        public SPAudit Audit
+        {
+            get
+            {
+                SPAudit audit = SPAudit.For("site:" + ID);
+                audit.Site = this;
+                return audit;
+            }
+        }
 
         /// <summary>The changes the query asks for. The farm keeps no change log, so there are none.</summary>
         public SPChangeCollection GetChanges(SPChangeQuery query)
