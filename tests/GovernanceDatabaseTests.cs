@@ -49,6 +49,22 @@ namespace Belvovan.Tests
                 strings.Add(new ConnectionStringSettings(name, value));
         }
 
+        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
+        private sealed class AppRequest : System.Web.Hosting.SimpleWorkerRequest
+        {
+            public const string VirtualDir = "/_layouts/Belvovan";
+            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
+
+            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+            {
+            }
+
+            public override string MapPath(string path)
+            {
+                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
+            }
+        }
+
         private DataTable Query(string sql)
         {
             var db = new xcDataManager();
@@ -141,16 +157,30 @@ namespace Belvovan.Tests
                 Assert.Equal(18, AnomalousActivityActions.GetAnomalousActivitySetup().Count(s => s.status == 0));
                 Assert.Equal(7, AnomalousActivityActions.GetAnomalousActivityHours().Count(h => h.status == 0));
 
-                // What the scheduling service runs for it, on the farm the product knows for this process.
-                Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
+                // What the action service then runs, in a request to it on the ControlPoint site with the web app's settings (a
+                // report cap above the default 45 rows): Carol's 120 views of yesterday exceed the default daily limit of 100.
+                farm.Farm.Properties["ControlPointSiteURL"] = SampleFarm.Url;
+                HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin }, { "REPCAP", "500" } });
+                AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+                AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+                HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"));
+                try
+                {
+                    Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
+                }
+                finally
+                {
+                    HttpContext.Current = null;
+                    HttpRuntime.Cache.Remove("ControlPointSettings");
+                    AppDomain.CurrentDomain.SetData(".appPath", null);
+                    AppDomain.CurrentDomain.SetData(".appVPath", null);
+                }
                 Assert.True(AnomalousActivityActions.GetLastAADTime(Belvovan.SPAccessCore.SPAccessC.GetFarmId().ToString()) > DateTime.Today.AddDays(-1));
 
-                // The sample farm's audit log holds no activity to raise an alert, so the alert is the one detection writes.
-                var audit = new AADAuditClass { EventTime = DateTime.Today, UserName = "SAMPLE\\carol", displayname = "Carol", EventSeverity = 3, TriggerLevel = 40, ExpectedLevel = 5, DeltaLevel = 35, FarmGuid = farm.Farm.Id.ToString() };
-                Assert.True(AnomalousActivityActions.InsertAnomalousActivityAudit(audit));
                 DataRow read = AnomalousActivityActions.GetAnomalousActivityAudits().Rows.Cast<DataRow>().Single();
-                Assert.Equal("SAMPLE\\carol", read["UserName"]);
-                Assert.Equal("Exceeds highly anomalous activity personal limit", read["SeverityName"]);
+                Assert.Equal("sample\\carol", read["UserName"]);
+                Assert.Equal(120, read["TriggerLevel"]);
+                Assert.Equal("Exceeds typical daily activity default limit", read["SeverityName"]);
             }
         }
 
