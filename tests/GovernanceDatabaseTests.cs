@@ -65,6 +65,28 @@ namespace Belvovan.Tests
             }
         }
 
+        /// <summary>Runs what the action service runs, in a request to it by the farm's administrator with the web app's settings:
+        /// the admin database and a report cap above the default 45 rows.</summary>
+        private void InActionService(Action run)
+        {
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin }, { "REPCAP", "500" }, { "SCHEDULEDREPCAP", "500" } });
+            AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+            HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"))
+                { User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity("SAMPLE\\spadmin"), null) };
+            try
+            {
+                run();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+        }
+
         private DataTable Query(string sql)
         {
             var db = new xcDataManager();
@@ -160,21 +182,7 @@ namespace Belvovan.Tests
                 // What the action service then runs, in a request to it on the ControlPoint site with the web app's settings (a
                 // report cap above the default 45 rows): Carol's 120 views of yesterday exceed the default daily limit of 100.
                 farm.Farm.Properties["ControlPointSiteURL"] = SampleFarm.Url;
-                HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin }, { "REPCAP", "500" } });
-                AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
-                AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
-                HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"));
-                try
-                {
-                    Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity();
-                }
-                finally
-                {
-                    HttpContext.Current = null;
-                    HttpRuntime.Cache.Remove("ControlPointSettings");
-                    AppDomain.CurrentDomain.SetData(".appPath", null);
-                    AppDomain.CurrentDomain.SetData(".appVPath", null);
-                }
+                InActionService(Belvovan.AdminBridge.Logic.Operations.CPAnomalousActivity.ProcessAnomalousActivity);
                 Assert.True(AnomalousActivityActions.GetLastAADTime(Belvovan.SPAccessCore.SPAccessC.GetFarmId().ToString()) > DateTime.Today.AddDays(-1));
 
                 DataRow read = AnomalousActivityActions.GetAnomalousActivityAudits().Rows.Cast<DataRow>().Single();
@@ -185,25 +193,50 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void ArchivingTheAuditLogCreatesTheArchiveTableOnTheArchiveDatabase()
+        public void ArchivingTheAuditLogMovesEntriesOlderThanTheDaysToRetainToTheArchiveDatabase()
         {
-            var db = new xcDataManager();
+            // The farm's databases on a server of their own, with the sample farm's login.
+            string folder = Path.Combine(sql.Folder, "farm");
+            Directory.CreateDirectory(folder);
+            var farmServer = new SqlServer.TdsServer(new SqlServer.Engine(folder, new Dictionary<string, string> { { "sa", "Belvovan1" } }), new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
+            farmServer.Start();
+            Environment.SetEnvironmentVariable("SPDATABASE_SERVER", "127.0.0.1," + farmServer.Port);
             try
             {
-                db.OpenConnection("master", "Data Source=127.0.0.1," + sql.Server.Port + ";User ID=sa;Password=pw");
-                db.ExecuteSQL("master", "CREATE DATABASE xcArchive");
+                SampleFarm.Load();
+                var db = new xcDataManager();
+                try
+                {
+                    db.OpenConnection("master", "Data Source=127.0.0.1," + sql.Server.Port + ";User ID=sa;Password=pw");
+                    db.ExecuteSQL("master", "CREATE DATABASE xcArchive");
+                }
+                finally
+                {
+                    db.CloseAll();
+                }
+                string archive = "Data Source=127.0.0.1," + sql.Server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
+                Microsoft.SharePoint.SPSite team = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team");
+                var selection = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id } };
+
+                // What the archive page (xcArchiveAuditLogs.aspx) runs for the team site with 30 days to retain, a day a slice.
+                InActionService(() => new Belvovan.Core.Logic.AuditTransfer(selection, 30, 24, archive, Guid.NewGuid().ToString()).RunAuditLogTransfer());
+
+                // The archive holds the table with every column the archived report reads, and Bob's three edits of 40 days ago,
+                // which went from the team site's audit log; Carol's views of yesterday stay.
+                Assert.True(Belvovan.Core.Logic.Operations.AuditLogOperation.IsArchiveSchemaUptodate());
+                db = new xcDataManager();
+                db.OpenConnection("archive", archive);
+                DataTable archived = db.GetDataTable("a", "archive", "SELECT LOGIN, EventType FROM AuditLog");
+                db.CloseAll();
+                Assert.Equal(3, archived.Rows.Count);
+                Assert.All(archived.Rows.Cast<DataRow>(), r => Assert.Equal("SAMPLE\\bob", r["LOGIN"]));
+                Assert.Equal(120, team.Audit.GetEntries(null).Count);
             }
             finally
             {
-                db.CloseAll();
+                Environment.SetEnvironmentVariable("SPDATABASE_SERVER", null);
+                farmServer.Stop();
             }
-            string archive = "Data Source=127.0.0.1," + sql.Server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
-            var transfer = new Belvovan.Core.Logic.AuditTransfer(new List<PTTreeNode>(), 30, 5, archive, Guid.NewGuid().ToString());
-
-            // The archive's check before any slice is moved (the transfer itself needs the action service's web request).
-            Assert.True((bool)typeof(Belvovan.Core.Logic.AuditTransfer).GetMethod("AuditLogTableExists", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(transfer, null));
-            // The archive now holds the table with every column the archived report reads.
-            Assert.True(Belvovan.Core.Logic.Operations.AuditLogOperation.IsArchiveSchemaUptodate());
         }
     }
 }
