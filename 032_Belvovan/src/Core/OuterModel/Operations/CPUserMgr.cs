@@ -76,7 +76,9 @@ namespace Belvovan.Core.OuterModel.Operations
                     data, false);
             }
             else
-            {                
+            {
+                // The task log names the users as they were entered, as a scheduled run does.
+                data.InWildcardSource = sUsers;
                 actMplb.ManageUsers(TaskName, TaskID,
                     sUsers, guid,
                     roottype,
