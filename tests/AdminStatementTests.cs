@@ -4,10 +4,13 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Principal;
 using System.Web;
 using System.Web.Hosting;
+using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
+using Belvovan.Core.OuterModel.Operations;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
@@ -124,6 +127,33 @@ namespace Belvovan.Tests
                 Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
                 Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
                 Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+            }
+        }
+
+        [Fact]
+        public void AddingAUserToAGroupWithBackupFirstBacksUpTheSitesWebsAndAddsTheUser()
+        {
+            using (AppRequest.To("xcUserMgr.aspx"))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+                // As the page fills it: the page's object as its selection (with all its children), the groups picked, the backup box.
+                PTTreeNode site = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "");
+                site.AllChildren = site.IsContainer();
+                var data = new UsrMgrData { selection = new List<PTTreeNode> { site }, TaskName = "AddUser2Group", bBackupFirst = true };
+                data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+                data.webguids.Add(team.RootWeb.ID);
+                data.usersfrom.Add("SAMPLE\\carol");
+                data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
+                Guid task = Guid.NewGuid();
+
+                CPUserMgr.RunSync(false, "AddUser2Group", task.ToString(), team.ID.ToString(), "SITE", "SAMPLE\\carol", data);
+
+                Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
+                // One backup per web of the site, taken by this task: the root web and the Projects web.
+                var backups = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, data.selection).Cast<DataRowView>().ToList();
+                Assert.Equal(team.AllWebs.Count, backups.Count(b => b["TaskId"].ToString() == task.ToString()));
             }
         }
 
