@@ -192,8 +192,10 @@ namespace Belvovan.Tests
             }
         }
 
-        [Fact]
-        public void ArchivingTheAuditLogMovesEntriesOlderThanTheDaysToRetainToTheArchiveDatabase()
+        [Theory]
+        [InlineData("SITE")]
+        [InlineData("WAP")]
+        public void ArchivingTheAuditLogMovesEntriesOlderThanTheDaysToRetainToTheArchiveDatabase(string selected)
         {
             // The farm's databases on a server of their own, with the sample farm's login.
             string folder = Path.Combine(sql.Folder, "farm");
@@ -216,9 +218,11 @@ namespace Belvovan.Tests
                 }
                 string archive = "Data Source=127.0.0.1," + sql.Server.Port + ";Initial Catalog=xcArchive;User ID=sa;Password=pw";
                 Microsoft.SharePoint.SPSite team = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team");
-                var selection = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id } };
-
-                // What the archive page (xcArchiveAuditLogs.aspx) runs for the team site with 30 days to retain, a day a slice.
+                // The archive page (xcArchiveAuditLogs.aspx) archives the selected team site; the action service's TransferAuditLogs
+                // (xcUtilities' /archiveauditlogs) the node of each included web application. Each with 30 days to retain, a day a slice.
+                var selection = new List<PTTreeNode> { selected == "SITE"
+                    ? new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id }
+                    : new Belvovan.Core.Logic.WebApplicationNodeFactory(team.WebApplication).FactoryMethod() };
                 InActionService(() => new Belvovan.Core.Logic.AuditTransfer(selection, 30, 24, archive, Guid.NewGuid().ToString()).RunAuditLogTransfer());
 
                 // The archive holds the table with every column the archived report reads, and Bob's three edits of 40 days ago,

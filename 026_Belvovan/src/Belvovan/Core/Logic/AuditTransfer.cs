@@ -448,7 +448,7 @@ namespace Belvovan.Core.Logic
                         auditLogTraverser.isAction = true;
 
 						//Is Action == true
-						auditLogTraverser.TraverseFarmbyTypeGuid(SPLevel.FARM,
+						auditLogTraverser.TraverseFarmbyTypeGuid(SPLevel.SITE,
 							"DELETEAUDITLOGS",
 							new string[] { },
 							new string[] { },
@@ -726,7 +726,7 @@ namespace Belvovan.Core.Logic
                 "true",
             };
             
-            return auditLogTraverser.TraverseFarmbyTypeGuid(SPLevel.FARM,
+            return auditLogTraverser.TraverseFarmbyTypeGuid(SPLevel.SITE,
                                               cmd,
                                               cmdOption,
                                               cmdOptionTo,
