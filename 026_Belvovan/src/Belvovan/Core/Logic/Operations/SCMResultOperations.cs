@@ -28,9 +28,10 @@ namespace Belvovan.Core.Logic.Operations
         private List<SubQuestionResponseDto> SearchTerms = new List<SubQuestionResponseDto>();
         public SCMResultOperations()
         {
-            // These flags make the base class walk lists and take a start and end date; report
+            // These flags make the base class walk the selected lists and take a start and end date; report
             // columns are not filled unless a step asks for them.
             ProcessLists = true;
+            ProcessSelectedContent = true;
             ProcessDatesParm = true;
             ProcessDatesParmRange = true;
             AllwaysPopulateReportColumns = false;
