@@ -173,5 +173,24 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "Send pending:1", "Intercepted:2", "Send pending:3" }, welcome.Select(r => r[0] + ":" + r[1]));
             Assert.Single(welcome.Select(r => r[2]).Distinct());
         }
+
+        /// <summary>The scan results report on the team site's library, read live: the page hands a library scope as
+        /// its web (RootType WEB, the site's guid) with the library in the selection.</summary>
+        [Fact]
+        public void ScanResultsReportOnTheScannedLibraryListsItsDocumentsAsRecorded()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            SPList docs = team.RootWeb.Lists["Documents"];
+            ScanTeamLibrary("Team scan", "1", false);
+            docs.RootFolder.Files.Add("Notes.txt", System.Text.Encoding.UTF8.GetBytes("Minutes"));
+
+            var library = new PTTreeNode(2, docs.ID, "LIB", docs.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID, WEBGUID = team.RootWeb.ID };
+            string today = DateTime.Today.ToShortDateString();
+            bool hasErrors;
+            DataTable report = new Belvovan.Core.Logic.Operations.Analysis.ReportManager(new List<PTTreeNode> { library }, false, "", "SAMPLE\\spadmin")
+                .GetScanResultsReport("", "", "", team.ID.ToString(), "WEB", "", docs.ID.ToString(), team.RootWeb.ID.ToString(), "", today, today, false, "", out hasErrors).Tables[0];
+            Assert.Equal(new[] { "Budget.csv:" + xcAdminResources.TermRecorded, "Notes.txt:" + xcAdminResources.TermNotRecorded, "Welcome.txt:" + xcAdminResources.TermRecorded },
+                report.Rows.Cast<DataRow>().Where(r => (string)r["LISTNAME"] == "Documents").Select(r => r["ITEMNAME"] + ":" + r["TERMNAME"]).OrderBy(r => r));
+        }
     }
 }
