@@ -10,6 +10,7 @@ using System.Web.Hosting;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
+using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
 using Belvovan.Datalayer;
 using CodePlex.SharePointInstaller;
@@ -170,6 +171,14 @@ namespace Belvovan.Tests
 
                 // The backups list gives the team site's backup; restoring it puts carol back into her group.
                 var backup = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().Single(b => (string)b["WebUrl"] == team.Url);
+                // The changes report from the backup to the live web ("0"), changes only, as the page hands it (no users picked,
+                // any permission level) and as its signed-in administrator reads the web: carol's removed membership, flagged.
+                bool errors;
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
+                DataTable changes = new ReportManager(site, false, "", "SAMPLE\\spadmin").GetUserRightsChanges("", Guid.NewGuid().ToString(), "", team.ID.ToString(),
+                    team.RootWeb.ID.ToString(), backup["BackupId"].ToString(), "0", true, false, false, "", "", out errors).Tables[0];
+                DataRow carol = Assert.Single(changes.Select());
+                Assert.Equal(new object[] { "sample\\carol", Belvovan.CommonCore.xcAdminResources.PermissionDeleted, true }, new[] { carol["USER"], carol["CONTRIBUTOR"], carol["CHANGED"] });
                 var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
                 new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
                 Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
