@@ -45,7 +45,7 @@ namespace Belvovan.Tests
             sql.Dispose();
         }
 
-        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
+        /// <summary>A request to the web app at /_layouts/Belvovan/ of the sample farm's web application, served from 009_xcAdmin/src.</summary>
         private sealed class AppRequest : SimpleWorkerRequest
         {
             public const string VirtualDir = "/_layouts/Belvovan";
@@ -68,6 +68,16 @@ namespace Belvovan.Tests
                 {
                     HttpContext.Current = null;
                 }
+            }
+
+            public override string GetServerName()
+            {
+                return new Uri(SampleFarm.Url).Host;
+            }
+
+            public override int GetLocalPort()
+            {
+                return new Uri(SampleFarm.Url).Port;
             }
 
             public override string MapPath(string path)
@@ -173,6 +183,27 @@ namespace Belvovan.Tests
                 var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
                 new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
                 Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
+            }
+        }
+
+        [Fact]
+        public void DuplicatingASubwebsPermissionsToASiteGivesItsWebTheSubwebsOwnRoles()
+        {
+            using (AppRequest.To("xcDuplicatePermissions.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team"), personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test");
+                SPWeb projects = team.OpenWeb("projects");
+                string farm = team.WebApplication.Farm.Id.ToString();
+                // As the page hands them: the Projects web as the source, Alice's site picked as the target, the page's default options.
+                PTTreeNode source = SelectionCommonA.GetSelectionNodeMF(farm, "WEB", projects.ID.ToString(), team.ID.ToString(), projects.ID.ToString());
+                PTTreeNode target = SelectionCommonA.GetSelectionNodeMF(farm, "SITE", personal.ID.ToString(), personal.ID.ToString(), "");
+                var dpp = new DupOrRestorePermParameters { sUser = "SAMPLE\\spadmin", taskId = Guid.NewGuid().ToString(), bBackupFirst = true, bReplacePerms = true, bDupList = true, bMergeMembers = true,
+                    sWebName = source.WEBNAME, sSrcSiteGuid = source.SITEGUID.ToString(), sSrcWebGuid = source.WEBGUID.ToString() };
+
+                Assert.Equal("", PermissionsCommon.DuplicatePermissionsFromSiteToTarget(dpp, new List<PTTreeNode> { target }, new List<PTTreeNode> { source }));
+                // Carol's Full Control on Projects is now the only role on Alice's web.
+                SPRoleAssignment carol = Assert.Single(new SPSite(personal.Url).RootWeb.RoleAssignments.Cast<SPRoleAssignment>());
+                Assert.Equal(new[] { "Full Control" }, carol.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
             }
         }
     }

@@ -353,7 +353,7 @@ namespace galsaRio.Logic
 
             sLogExtra = "<UserData><TopInfo><operation>" + op + "</operation></TopInfo></UserData>";
 
-            SPLevel level = SPLevel.SITE;
+            SPLevel level = SPLevel.WEB;
             Traverse trAction = new Traverse();
 
             try
