@@ -471,10 +471,16 @@ namespace SqlServer
             }
         }
 
+        /// <summary>The argument given by name, else the unnamed one at its position.</summary>
+        static Parameter FindArgument(IList<Parameter> arguments, int index, string name)
+        {
+            return arguments.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+        }
+
         static string Argument(IList<Parameter> arguments, int index, string name)
         {
-            Parameter parameter = arguments.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
-                ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+            Parameter parameter = FindArgument(arguments, index, name);
             return parameter == null || parameter.Value == null ? null : Convert.ToString(parameter.Value);
         }
 
@@ -544,8 +550,7 @@ namespace SqlServer
                 int typeEnd = typeStart + 1;
                 if (typeEnd < item[1] && tokens[typeEnd].IsSymbol("(")) typeEnd = translator.Match(typeEnd) + 1;
                 Variable variable = new Variable { Type = translator.TypeText(typeStart, typeEnd) };
-                Parameter argument = arguments.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase))
-                    ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+                Parameter argument = FindArgument(arguments, index, parameterName);
                 int equals = translator.Find(typeEnd, item[1], "OUTPUT", "OUT");
                 int defaultAt = typeEnd < item[1] && tokens[typeEnd].IsSymbol("=") ? typeEnd + 1 : -1;
                 if (argument != null)
