@@ -83,7 +83,7 @@ namespace SqlServer
                 case "LOGIN":
                     {
                         string name = tokens[i + 1].Text;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", name) != null)
+                        if (LoginExists(name))
                         {
                             throw new SqlServerError(15025, "The server principal '" + name + "' already exists.");
                         }
@@ -103,10 +103,7 @@ namespace SqlServer
                         }
                         int forAt = translator.Find(i + 2, tokens.Count, "LOGIN");
                         string login = forAt + 1 < tokens.Count ? tokens[forAt + 1].Text : name;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-                        {
-                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-                        }
+                        RequireLogin(login);
                         Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1)", name, login);
                         return;
                     }
@@ -408,16 +405,26 @@ namespace SqlServer
             Engine.Run(connection, "INSERT OR IGNORE INTO sqlsrv_role_members VALUES (@p0, @p1)", role, member);
         }
 
+        bool LoginExists(string login)
+        {
+            return Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) != null;
+        }
+
+        void RequireLogin(string login)
+        {
+            if (!LoginExists(login))
+            {
+                throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
+            }
+        }
+
         void AddServerRoleMember(string login, string role)
         {
             if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
                 throw new SqlServerError(15402, "'" + role + "' is not a fixed server role.");
             }
-            if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-            {
-                throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-            }
+            RequireLogin(login);
             Engine.Run(connection, "INSERT OR IGNORE INTO " + MasterTable("sqlsrv_server_role_members") + " VALUES (@p0, @p1)", role.ToLowerInvariant(), login);
         }
 
@@ -491,7 +498,7 @@ namespace SqlServer
                 case "sp_grantlogin":
                     {
                         string login = Argument(arguments, 0, "@loginame");
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) != null)
+                        if (LoginExists(login))
                         {
                             throw new SqlServerError(15025, "The server principal '" + login + "' already exists.");
                         }
@@ -502,10 +509,7 @@ namespace SqlServer
                     {
                         string login = Argument(arguments, 0, "@loginame");
                         string user = Argument(arguments, 1, "@name_in_db") ?? login;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-                        {
-                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-                        }
+                        RequireLogin(login);
                         if (Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 OR login = @p1", user, login) != null)
                         {
                             throw new SqlServerError(15023, "User, group, or role '" + user + "' already exists in the current database.");
