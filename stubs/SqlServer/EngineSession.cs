@@ -725,9 +725,7 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int n = tokens.Count;
-            int first = 1;
-            if (first < n && (tokens[first].Is("DISTINCT") || tokens[first].Is("ALL"))) first++;
-            if (first < n && tokens[first].Is("TOP")) first += tokens[first + 1].IsSymbol("(") ? translator.Match(first + 1) - first + 1 : 2;
+            int first = translator.ListStart(0, n);
             if (first + 1 < n && tokens[first].Kind == TokenKind.Variable && !tokens[first].Text.StartsWith("@@") && tokens[first + 1].IsSymbol("="))
             {
                 AssignSelect(translator, tokens, first);

@@ -547,14 +547,21 @@ namespace SqlServer
             throw new SqlServerError(208, "Invalid object name '" + string.Join(".", parts.ConvertAll(p => p == null ? "" : p.Text)) + "'.");
         }
 
+        /// <summary>Where the select list of the SELECT at select begins: after DISTINCT or ALL and TOP n or TOP (n).</summary>
+        public int ListStart(int select, int to)
+        {
+            int from = select + 1;
+            if (from < to && (t[from].Is("DISTINCT") || t[from].Is("ALL"))) from++;
+            if (from < to && t[from].Is("TOP")) from += t[from + 1].IsSymbol("(") ? Match(from + 1) - from + 1 : 2;
+            return from;
+        }
+
         /// <summary>For each item of the select list that starts at the SELECT at select: its column name (alias,
         /// or the column's name; "" for an expression) and the T-SQL type its expression has, when the tokens
         /// tell it (null when only the values can). Null when the list has a *.</summary>
         public List<SelectItem> SelectItems(int select, int to, Func<string, string> columnType)
         {
-            int from = select + 1;
-            if (from < to && (t[from].Is("DISTINCT") || t[from].Is("ALL"))) from++;
-            if (from < to && t[from].Is("TOP")) from += t[from + 1].IsSymbol("(") ? Match(from + 1) - from + 1 : 2;
+            int from = ListStart(select, to);
             int end = Find(from, to, "FROM", "INTO", "WHERE", "GROUP", "ORDER", "UNION", "HAVING", "EXCEPT", "INTERSECT");
             List<SelectItem> items = new List<SelectItem>();
             foreach (int[] item in Split(from, end))
