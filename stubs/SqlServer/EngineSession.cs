@@ -815,6 +815,7 @@ namespace SqlServer
                 {
                     types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     List<int> derived = new List<int>();
+                    Translator translator = new Translator(this, tokens);
                     for (int i = 1; i < tokens.Count; i++)
                     {
                         if ((tokens[i - 1].Is("FROM") || tokens[i - 1].Is("JOIN")) && tokens[i].IsSymbol("(") && i + 1 < tokens.Count && tokens[i + 1].Is("SELECT"))
@@ -825,12 +826,9 @@ namespace SqlServer
                         {
                             continue;
                         }
-                        int end = i;
-                        while (end + 2 < tokens.Count && tokens[end + 1].IsSymbol(".")) end += tokens[end + 2].IsSymbol(".") ? 1 : 2;
                         try
                         {
-                            Translator translator = new Translator(this, tokens);
-                            string table = translator.Range(i, end + 1);
+                            string table = translator.Range(i, NameEnd(tokens, i));
                             foreach (ColumnInfo info in TableColumns(table))
                             {
                                 if (info.BaseColumn != null && !types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
@@ -840,10 +838,9 @@ namespace SqlServer
                         {
                         }
                     }
-                    Translator outer = new Translator(this, tokens);
                     foreach (int open in derived)
                     {
-                        List<Translator.SelectItem> items = outer.SelectItems(open + 1, outer.Match(open), lookup);
+                        List<Translator.SelectItem> items = translator.SelectItems(open + 1, translator.Match(open), lookup);
                         foreach (Translator.SelectItem item in items ?? new List<Translator.SelectItem>())
                         {
                             string found = item.Name == "" || types.ContainsKey(item.Name) ? null : item.Type();
