@@ -185,20 +185,20 @@ namespace SqlServer
         /// <summary>The columns of a table as SQL Server describes them (SqlBulkCopy's metadata).</summary>
         public List<ColumnInfo> DescribeTable(string table)
         {
+            return ReadColumns(TableName(table));
+        }
+
+        /// <summary>A table's name as the client sends it, translated for SQLite.</summary>
+        string TableName(string table)
+        {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = new Translator(this, tokens).Range(0, tokens.Count);
-            using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + name + " LIMIT 0", new object[0]))
-            {
-                return Read(command, null, true).Columns;
-            }
+            return new Translator(this, tokens).Range(0, tokens.Count);
         }
 
         /// <summary>Inserts the rows (values in the columns' order) into the table, all or none.</summary>
         public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
         {
-            List<Token> tokens = Lexer.Tokenize(table);
-            string name = new Translator(this, tokens).Range(0, tokens.Count);
-            string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
+            string sql = "INSERT INTO " + TableName(table) + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
             bool own = TranCount == 0;
             if (own) Engine.Run(connection, "BEGIN");
@@ -860,6 +860,11 @@ namespace SqlServer
             {
                 return new List<ColumnInfo>();
             }
+            return ReadColumns(table);
+        }
+
+        List<ColumnInfo> ReadColumns(string table)
+        {
             using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + table + " LIMIT 0", new object[0]))
             {
                 return Read(command, null, true).Columns;
