@@ -14,7 +14,6 @@ namespace SqlServer
         public TokenKind Kind;
         public string Text;
         public bool Unicode;
-        public int Position;
 
         public bool Is(string word)
         {
@@ -71,7 +70,7 @@ namespace SqlServer
                     while (depth > 0 && i < sql.Length);
                     continue;
                 }
-                Token token = new Token { Position = i };
+                Token token = new Token();
                 if ((c == 'N' || c == 'n') && i + 1 < sql.Length && sql[i + 1] == '\'')
                 {
                     token.Unicode = true;

@@ -952,9 +952,10 @@ namespace SqlServer
                         }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
-                    else if (items != null && i < items.Count && items[i].Type() != null)
+                    else if (items != null && i < items.Count)
                     {
-                        SetType(column, items[i].Type());
+                        string type = items[i].Type();
+                        if (type != null) SetType(column, type);
                     }
                     if (items != null && i < items.Count)
                     {

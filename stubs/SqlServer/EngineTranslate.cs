@@ -101,7 +101,7 @@ namespace SqlServer
 
         public static bool IsKeyword(Token token)
         {
-            return token.Kind == TokenKind.Word && (Keywords.Contains(token.Text) || token.Is("WITH"));
+            return token.Kind == TokenKind.Word && Keywords.Contains(token.Text);
         }
 
         public static string Quote(string text)
@@ -145,6 +145,7 @@ namespace SqlServer
                 string text;
                 bool operand = true;
                 int next = i + 1;
+                int match;
                 if (k.IsSymbol("("))
                 {
                     int close = Match(i);
@@ -156,9 +157,9 @@ namespace SqlServer
                     text = "(" + Range(i + 1, close) + ")";
                     next = close + 1;
                 }
-                else if (k.Is("WITH") && i + 1 < to && t[i + 1].IsSymbol("(") && IsHint(i + 1, Match(i + 1)))
+                else if (k.Is("WITH") && i + 1 < to && t[i + 1].IsSymbol("(") && IsHint(i + 1, match = Match(i + 1)))
                 {
-                    i = Match(i + 1) + 1;
+                    i = match + 1;
                     continue;
                 }
                 else if (k.Kind == TokenKind.String)
@@ -227,11 +228,10 @@ namespace SqlServer
                 {
                     text = "NULL";
                 }
-                else if (k.Kind == TokenKind.Word && i + 1 < to && t[i + 1].IsSymbol("(") && !IsHint(i + 1, Match(i + 1)))
+                else if (k.Kind == TokenKind.Word && i + 1 < to && t[i + 1].IsSymbol("(") && !IsHint(i + 1, match = Match(i + 1)))
                 {
-                    int close = Match(i + 1);
-                    text = Function(k.Text, i + 2, close);
-                    next = close + 1;
+                    text = Function(k.Text, i + 2, match);
+                    next = match + 1;
                 }
                 else if (k.IsName)
                 {
@@ -628,11 +628,11 @@ namespace SqlServer
             {
                 if (t[i].IsSymbol("(")) depth++;
                 else if (t[i].IsSymbol(")")) depth--;
-                else if (depth == 0 && i > from && (t[i].IsSymbol("+") || t[i].IsSymbol("-")) && !t[i - 1].IsSymbol("(") && t[i - 1].Kind != TokenKind.Symbol | t[i - 1].IsSymbol(")"))
+                else if (depth == 0 && i > from && (t[i].IsSymbol("+") || t[i].IsSymbol("-")) && (t[i - 1].Kind != TokenKind.Symbol || t[i - 1].IsSymbol(")")))
                 {
                     // datetime plus or minus days stays a datetime; text joined to text stays text
                     string first = TypeOf(from, i, columnType);
-                    return first == "datetime" || (first != null && first.Contains("char")) ? (first == "datetime" ? first : "nvarchar(4000)") : null;
+                    return first == "datetime" ? first : first != null && first.Contains("char") ? "nvarchar(4000)" : null;
                 }
             }
             if (k.IsName && to - from == 3 && t[from + 1].IsSymbol("."))
