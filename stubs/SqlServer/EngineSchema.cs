@@ -364,8 +364,9 @@ namespace SqlServer
                 if (IsSysAdmin) permissions.AddRange(new[] { "CREATE ANY DATABASE", "ALTER ANY LOGIN", "VIEW SERVER STATE", "CONTROL SERVER" });
                 return permissions;
             }
-            string user = UserName;
-            if (IsSysAdmin || 1L.Equals(IsMember("db_owner", null)))
+            bool sysAdmin = IsSysAdmin;
+            string user = sysAdmin ? "dbo" : LoginUser;
+            if (sysAdmin || InRole("db_owner", user))
             {
                 return DatabasePermissions.ToList();
             }
@@ -374,9 +375,9 @@ namespace SqlServer
                 return permissions;
             }
             permissions.Add("CONNECT");
-            if (1L.Equals(IsMember("db_datareader", null))) permissions.Add("SELECT");
-            if (1L.Equals(IsMember("db_datawriter", null))) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
-            if (1L.Equals(IsMember("db_ddladmin", null))) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
+            if (InRole("db_datareader", user)) permissions.Add("SELECT");
+            if (InRole("db_datawriter", user)) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
+            if (InRole("db_ddladmin", user)) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
             using (SqliteCommand command = Engine.Command(connection, "SELECT permission FROM sqlsrv_permissions WHERE object = @p0 AND grantee IN (@p1, 'public')"
                 + " UNION ALL SELECT p.permission FROM sqlsrv_permissions p, sqlsrv_role_members m WHERE p.object = @p0 AND p.grantee = m.role AND m.member = @p1",
                 new object[] { securable ?? "", user }))

@@ -62,7 +62,13 @@ namespace SqlServer
 
         internal string UserName
         {
-            get { return IsSysAdmin ? "dbo" : (string)Scalar("SELECT name FROM sqlsrv_users WHERE login = @p0", LoginName) ?? "guest"; }
+            get { return IsSysAdmin ? "dbo" : LoginUser; }
+        }
+
+        /// <summary>The database user of the session's login (guest when it has none), sysadmin aside.</summary>
+        string LoginUser
+        {
+            get { return (string)Scalar("SELECT name FROM sqlsrv_users WHERE login = @p0", LoginName) ?? "guest"; }
         }
 
         /// <summary>Runs a batch; parameters (sp_executesql's) are its variables, output ones come back in Value.</summary>
@@ -351,8 +357,13 @@ namespace SqlServer
             {
                 return 1L;
             }
-            string user = principal == null ? UserName : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
-            return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null ? 1L : 0L;
+            string user = principal == null ? LoginUser : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
+            return InRole(role, user) ? 1L : 0L;
+        }
+
+        bool InRole(string role, string user)
+        {
+            return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null;
         }
 
         bool IsSysAdmin
