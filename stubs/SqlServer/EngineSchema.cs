@@ -83,7 +83,7 @@ namespace SqlServer
                 case "LOGIN":
                     {
                         string name = tokens[i + 1].Text;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", name) != null)
+                        if (LoginExists(name))
                         {
                             throw new SqlServerError(15025, "The server principal '" + name + "' already exists.");
                         }
@@ -103,10 +103,7 @@ namespace SqlServer
                         }
                         int forAt = translator.Find(i + 2, tokens.Count, "LOGIN");
                         string login = forAt + 1 < tokens.Count ? tokens[forAt + 1].Text : name;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-                        {
-                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-                        }
+                        RequireLogin(login);
                         Engine.Run(connection, "INSERT INTO sqlsrv_users VALUES (@p0, @p1)", name, login);
                         return;
                     }
@@ -367,8 +364,9 @@ namespace SqlServer
                 if (IsSysAdmin) permissions.AddRange(new[] { "CREATE ANY DATABASE", "ALTER ANY LOGIN", "VIEW SERVER STATE", "CONTROL SERVER" });
                 return permissions;
             }
-            string user = UserName;
-            if (IsSysAdmin || 1L.Equals(IsMember("db_owner", null)))
+            bool sysAdmin = IsSysAdmin;
+            string user = sysAdmin ? "dbo" : LoginUser;
+            if (sysAdmin || InRole("db_owner", user))
             {
                 return DatabasePermissions.ToList();
             }
@@ -377,9 +375,9 @@ namespace SqlServer
                 return permissions;
             }
             permissions.Add("CONNECT");
-            if (1L.Equals(IsMember("db_datareader", null))) permissions.Add("SELECT");
-            if (1L.Equals(IsMember("db_datawriter", null))) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
-            if (1L.Equals(IsMember("db_ddladmin", null))) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
+            if (InRole("db_datareader", user)) permissions.Add("SELECT");
+            if (InRole("db_datawriter", user)) permissions.AddRange(new[] { "INSERT", "UPDATE", "DELETE" });
+            if (InRole("db_ddladmin", user)) permissions.AddRange(new[] { "CREATE TABLE", "CREATE VIEW", "CREATE PROCEDURE", "ALTER" });
             using (SqliteCommand command = Engine.Command(connection, "SELECT permission FROM sqlsrv_permissions WHERE object = @p0 AND grantee IN (@p1, 'public')"
                 + " UNION ALL SELECT p.permission FROM sqlsrv_permissions p, sqlsrv_role_members m WHERE p.object = @p0 AND p.grantee = m.role AND m.member = @p1",
                 new object[] { securable ?? "", user }))
@@ -408,16 +406,26 @@ namespace SqlServer
             Engine.Run(connection, "INSERT OR IGNORE INTO sqlsrv_role_members VALUES (@p0, @p1)", role, member);
         }
 
+        bool LoginExists(string login)
+        {
+            return Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) != null;
+        }
+
+        void RequireLogin(string login)
+        {
+            if (!LoginExists(login))
+            {
+                throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
+            }
+        }
+
         void AddServerRoleMember(string login, string role)
         {
             if (!Engine.ServerRoles.Contains(role, StringComparer.OrdinalIgnoreCase))
             {
                 throw new SqlServerError(15402, "'" + role + "' is not a fixed server role.");
             }
-            if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-            {
-                throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-            }
+            RequireLogin(login);
             Engine.Run(connection, "INSERT OR IGNORE INTO " + MasterTable("sqlsrv_server_role_members") + " VALUES (@p0, @p1)", role.ToLowerInvariant(), login);
         }
 
@@ -471,10 +479,16 @@ namespace SqlServer
             }
         }
 
+        /// <summary>The argument given by name, else the unnamed one at its position.</summary>
+        static Parameter FindArgument(IList<Parameter> arguments, int index, string name)
+        {
+            return arguments.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+        }
+
         static string Argument(IList<Parameter> arguments, int index, string name)
         {
-            Parameter parameter = arguments.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
-                ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+            Parameter parameter = FindArgument(arguments, index, name);
             return parameter == null || parameter.Value == null ? null : Convert.ToString(parameter.Value);
         }
 
@@ -485,7 +499,7 @@ namespace SqlServer
                 case "sp_grantlogin":
                     {
                         string login = Argument(arguments, 0, "@loginame");
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) != null)
+                        if (LoginExists(login))
                         {
                             throw new SqlServerError(15025, "The server principal '" + login + "' already exists.");
                         }
@@ -496,10 +510,7 @@ namespace SqlServer
                     {
                         string login = Argument(arguments, 0, "@loginame");
                         string user = Argument(arguments, 1, "@name_in_db") ?? login;
-                        if (Scalar("SELECT 1 FROM " + MasterTable("syslogins") + " WHERE name = @p0", login) == null)
-                        {
-                            throw new SqlServerError(15007, "'" + login + "' is not a valid login or you do not have permission.");
-                        }
+                        RequireLogin(login);
                         if (Scalar("SELECT 1 FROM sqlsrv_users WHERE name = @p0 OR login = @p1", user, login) != null)
                         {
                             throw new SqlServerError(15023, "User, group, or role '" + user + "' already exists in the current database.");
@@ -544,8 +555,7 @@ namespace SqlServer
                 int typeEnd = typeStart + 1;
                 if (typeEnd < item[1] && tokens[typeEnd].IsSymbol("(")) typeEnd = translator.Match(typeEnd) + 1;
                 Variable variable = new Variable { Type = translator.TypeText(typeStart, typeEnd) };
-                Parameter argument = arguments.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase))
-                    ?? (index < arguments.Count && string.IsNullOrEmpty(arguments[index].Name) ? arguments[index] : null);
+                Parameter argument = FindArgument(arguments, index, parameterName);
                 int equals = translator.Find(typeEnd, item[1], "OUTPUT", "OUT");
                 int defaultAt = typeEnd < item[1] && tokens[typeEnd].IsSymbol("=") ? typeEnd + 1 : -1;
                 if (argument != null)

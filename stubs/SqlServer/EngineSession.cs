@@ -62,7 +62,13 @@ namespace SqlServer
 
         internal string UserName
         {
-            get { return IsSysAdmin ? "dbo" : (string)Scalar("SELECT name FROM sqlsrv_users WHERE login = @p0", LoginName) ?? "guest"; }
+            get { return IsSysAdmin ? "dbo" : LoginUser; }
+        }
+
+        /// <summary>The database user of the session's login (guest when it has none), sysadmin aside.</summary>
+        string LoginUser
+        {
+            get { return (string)Scalar("SELECT name FROM sqlsrv_users WHERE login = @p0", LoginName) ?? "guest"; }
         }
 
         /// <summary>Runs a batch; parameters (sp_executesql's) are its variables, output ones come back in Value.</summary>
@@ -185,20 +191,20 @@ namespace SqlServer
         /// <summary>The columns of a table as SQL Server describes them (SqlBulkCopy's metadata).</summary>
         public List<ColumnInfo> DescribeTable(string table)
         {
+            return ReadColumns(TableName(table));
+        }
+
+        /// <summary>A table's name as the client sends it, translated for SQLite.</summary>
+        string TableName(string table)
+        {
             List<Token> tokens = Lexer.Tokenize(table);
-            string name = new Translator(this, tokens).Range(0, tokens.Count);
-            using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + name + " LIMIT 0", new object[0]))
-            {
-                return Read(command, null, true).Columns;
-            }
+            return new Translator(this, tokens).Range(0, tokens.Count);
         }
 
         /// <summary>Inserts the rows (values in the columns' order) into the table, all or none.</summary>
         public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
         {
-            List<Token> tokens = Lexer.Tokenize(table);
-            string name = new Translator(this, tokens).Range(0, tokens.Count);
-            string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
+            string sql = "INSERT INTO " + TableName(table) + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
             bool own = TranCount == 0;
             if (own) Engine.Run(connection, "BEGIN");
@@ -351,8 +357,13 @@ namespace SqlServer
             {
                 return 1L;
             }
-            string user = principal == null ? UserName : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
-            return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null ? 1L : 0L;
+            string user = principal == null ? LoginUser : (string)Scalar("SELECT name FROM sqlsrv_users WHERE name = @p0 OR login = @p0", principal) ?? principal;
+            return InRole(role, user) ? 1L : 0L;
+        }
+
+        bool InRole(string role, string user)
+        {
+            return Scalar("SELECT 1 FROM sqlsrv_role_members WHERE role = @p0 AND member = @p1", role, user) != null;
         }
 
         bool IsSysAdmin
@@ -725,9 +736,7 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int n = tokens.Count;
-            int first = 1;
-            if (first < n && (tokens[first].Is("DISTINCT") || tokens[first].Is("ALL"))) first++;
-            if (first < n && tokens[first].Is("TOP")) first += tokens[first + 1].IsSymbol("(") ? translator.Match(first + 1) - first + 1 : 2;
+            int first = translator.ListStart(0, n);
             if (first + 1 < n && tokens[first].Kind == TokenKind.Variable && !tokens[first].Text.StartsWith("@@") && tokens[first + 1].IsSymbol("="))
             {
                 AssignSelect(translator, tokens, first);
@@ -817,6 +826,7 @@ namespace SqlServer
                 {
                     types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     List<int> derived = new List<int>();
+                    Translator translator = new Translator(this, tokens);
                     for (int i = 1; i < tokens.Count; i++)
                     {
                         if ((tokens[i - 1].Is("FROM") || tokens[i - 1].Is("JOIN")) && tokens[i].IsSymbol("(") && i + 1 < tokens.Count && tokens[i + 1].Is("SELECT"))
@@ -827,12 +837,9 @@ namespace SqlServer
                         {
                             continue;
                         }
-                        int end = i;
-                        while (end + 2 < tokens.Count && tokens[end + 1].IsSymbol(".")) end += tokens[end + 2].IsSymbol(".") ? 1 : 2;
                         try
                         {
-                            Translator translator = new Translator(this, tokens);
-                            string table = translator.Range(i, end + 1);
+                            string table = translator.Range(i, NameEnd(tokens, i));
                             foreach (ColumnInfo info in TableColumns(table))
                             {
                                 if (info.BaseColumn != null && !types.ContainsKey(info.Name)) types[info.Name] = info.TypeName + (info.Length != 0 && HasLength(info.TypeName) ? "(" + (info.Length < 0 ? "max" : info.Length.ToString()) + ")" : "");
@@ -842,10 +849,9 @@ namespace SqlServer
                         {
                         }
                     }
-                    Translator outer = new Translator(this, tokens);
                     foreach (int open in derived)
                     {
-                        List<Translator.SelectItem> items = outer.SelectItems(open + 1, outer.Match(open), lookup);
+                        List<Translator.SelectItem> items = translator.SelectItems(open + 1, translator.Match(open), lookup);
                         foreach (Translator.SelectItem item in items ?? new List<Translator.SelectItem>())
                         {
                             string found = item.Name == "" || types.ContainsKey(item.Name) ? null : item.Type();
@@ -865,6 +871,11 @@ namespace SqlServer
             {
                 return new List<ColumnInfo>();
             }
+            return ReadColumns(table);
+        }
+
+        List<ColumnInfo> ReadColumns(string table)
+        {
             using (SqliteCommand command = Engine.Command(connection, "SELECT * FROM " + table + " LIMIT 0", new object[0]))
             {
                 return Read(command, null, true).Columns;
@@ -952,9 +963,10 @@ namespace SqlServer
                         }
                         if (info["AllowDBNull"] is bool && !(bool)info["AllowDBNull"]) column.Nullable = false;
                     }
-                    else if (items != null && i < items.Count && items[i].Type() != null)
+                    else if (items != null && i < items.Count)
                     {
-                        SetType(column, items[i].Type());
+                        string type = items[i].Type();
+                        if (type != null) SetType(column, type);
                     }
                     if (items != null && i < items.Count)
                     {
