@@ -57,10 +57,11 @@ namespace SqlServer
     }
 
     /// <summary>What one statement of a batch gave, in order: a result set, a rows-affected count, an error,
-    /// a message, or a change of database.</summary>
+    /// a message, or a change of database. Browse: NO_BROWSETABLE was on when Rows were read (key info goes with them).</summary>
     public class StatementResult
     {
         public ResultSet Rows;
+        public bool Browse;
         public int? RowCount;
         public SqlServerError Error;
         public string Message;

@@ -744,7 +744,7 @@ namespace SqlServer
             {
                 ResultSet rows = Read(command, items, FmtOnly);
                 RowCount = rows.Rows.Count;
-                Add(new StatementResult { Rows = rows });
+                Add(new StatementResult { Rows = rows, Browse = NoBrowseTable });
                 if (!noCount && !FmtOnly)
                 {
                     Add(new StatementResult { RowCount = rows.Rows.Count });

@@ -52,7 +52,6 @@ namespace SqlServer
         const ushort CmdSelect = 0xC1, CmdInsert = 0xC3;
         static readonly Regex BulkQuery = new Regex(@"^select @@trancount; SET FMTONLY ON select \* from (.+) SET FMTONLY OFF exec .*sp_tablecollations_\d+ N'.*'$", RegexOptions.Singleline);
         static readonly Regex InsertBulk = new Regex(@"^\s*insert bulk\s+(.+?)\s*\(", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        static readonly Regex BrowseOn = new Regex(@"SET\s+NO_BROWSETABLE\s+ON", RegexOptions.IgnoreCase);
 
         readonly Engine engine;
         readonly TcpClient client;
@@ -251,12 +250,12 @@ namespace SqlServer
             Match m;
             if ((m = BulkQuery.Match(sql)).Success) { BulkMetadata(m.Groups[1].Value, w); return; }
             if ((m = InsertBulk.Match(sql)).Success) { bulkTable = m.Groups[1].Value; Done(w, 0xFD, 0, 0, 0); return; }
-            Run(w, () => session.Execute(sql, new List<Parameter>()), BrowseOn.IsMatch(sql), 0xFD, null);
+            Run(w, () => session.Execute(sql, new List<Parameter>()), 0xFD, null);
         }
 
         /// <summary>Runs a batch or procedure and writes its results; done is DONE (batch) or DONEINPROC (procedure),
         /// whose closing DONEPROC, return status and output values follow when parameters is given.</summary>
-        void Run(TdsWriter w, Func<BatchResult> execute, bool browse, byte done, List<Parameter> parameters)
+        void Run(TdsWriter w, Func<BatchResult> execute, byte done, List<Parameter> parameters)
         {
             bool wasInTransaction = session.InTransaction;
             BatchResult result;
@@ -270,7 +269,6 @@ namespace SqlServer
                 result = new BatchResult();
                 result.Statements.Add(new StatementResult { Error = e as SqlServerError ?? new SqlServerError(0, e.Message) });
             }
-            browse |= session.NoBrowseTable;
             foreach (var s in result.Statements)
             {
                 if (s.NewDatabase != null)
@@ -283,7 +281,7 @@ namespace SqlServer
                 if (s.Error == null && s.Rows != null)
                 {
                     var rw = new TdsWriter();
-                    try { WriteResultSet(rw, s.Rows, browse); rows = rw.ToArray(); }
+                    try { WriteResultSet(rw, s.Rows, s.Browse); rows = rw.ToArray(); }
                     catch (Exception e) { s.Error = e as SqlServerError ?? new SqlServerError(0, e.Message); }
                 }
                 if (s.Error != null)
@@ -401,9 +399,9 @@ namespace SqlServer
                 {
                     string sql = (string)parameters[0].Value;
                     var given = parameters.Skip(2).ToList();
-                    Run(w, () => session.Execute(sql, given), BrowseOn.IsMatch(sql), 0xFF, parameters);
+                    Run(w, () => session.Execute(sql, given), 0xFF, parameters);
                 }
-                else Run(w, () => session.ExecuteProcedure(name, parameters), false, 0xFF, parameters);
+                else Run(w, () => session.ExecuteProcedure(name, parameters), 0xFF, parameters);
                 if (!last) ChangeFinalDoneToMore(w);
             }
         }
