@@ -250,12 +250,13 @@ namespace SqlServer
             Match m;
             if ((m = BulkQuery.Match(sql)).Success) { BulkMetadata(m.Groups[1].Value, w); return; }
             if ((m = InsertBulk.Match(sql)).Success) { bulkTable = m.Groups[1].Value; Done(w, 0xFD, 0, 0, 0); return; }
-            Run(w, () => session.Execute(sql, new List<Parameter>()), 0xFD, null);
+            Run(w, () => session.Execute(sql, new List<Parameter>()), 0xFD, null, false);
         }
 
         /// <summary>Runs a batch or procedure and writes its results; done is DONE (batch) or DONEINPROC (procedure),
-        /// whose closing DONEPROC, return status and output values follow when parameters is given.</summary>
-        void Run(TdsWriter w, Func<BatchResult> execute, byte done, List<Parameter> parameters)
+        /// whose closing DONEPROC, return status and output values follow when parameters is given; more: another
+        /// procedure of the same RPC batch follows, which the DONEPROC says.</summary>
+        void Run(TdsWriter w, Func<BatchResult> execute, byte done, List<Parameter> parameters, bool more)
         {
             bool wasInTransaction = session.InTransaction;
             BatchResult result;
@@ -317,7 +318,7 @@ namespace SqlServer
                 w.TypeInfo(p.TypeName, p.Length, p.Precision, p.Scale, null);
                 w.Value(p.TypeName, p.Length, p.Scale, p.Value);
             }
-            Done(w, 0xFE, final, 0, 0);
+            Done(w, 0xFE, (ushort)(final | (more ? DoneMore : 0)), 0, 0);
         }
 
         void TransactionChange(TdsWriter w, byte type) => w.Token(0xE3, t =>
@@ -399,24 +400,10 @@ namespace SqlServer
                 {
                     string sql = (string)parameters[0].Value;
                     var given = parameters.Skip(2).ToList();
-                    Run(w, () => session.Execute(sql, given), 0xFF, parameters);
+                    Run(w, () => session.Execute(sql, given), 0xFF, parameters, !last);
                 }
-                else Run(w, () => session.ExecuteProcedure(name, parameters), 0xFF, parameters);
-                if (!last) ChangeFinalDoneToMore(w);
+                else Run(w, () => session.ExecuteProcedure(name, parameters), 0xFF, parameters, !last);
             }
-        }
-
-        // Between the procedures of one RPC batch, the closing DONEPROC says more follows.
-        static void ChangeFinalDoneToMore(TdsWriter w)
-        {
-            w.Flush();
-            var s = (MemoryStream)w.BaseStream;
-            long at = s.Position;
-            s.Position = at - 12;
-            int status = s.ReadByte() | s.ReadByte() << 8;
-            s.Position = at - 12;
-            w.Write((ushort)(status | DoneMore));
-            s.Position = at;
         }
 
         void Transaction(TdsReader r, TdsWriter w)
