@@ -206,8 +206,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
                 return false;
             }
             EnvChange(w, 1, session.Database, "master");
@@ -236,6 +235,13 @@ namespace SqlServer
         }
 
         static void Error(TdsWriter w, SqlServerError e) => Message(w, 0xAA, e.Number, e.State, e.Severity, e.Message);
+
+        // A request that failed as a whole: its error and a DONE that says so.
+        static void Fail(TdsWriter w, SqlServerError e)
+        {
+            Error(w, e);
+            Done(w, 0xFD, DoneError, 0, 0);
+        }
 
         static void Message(TdsWriter w, byte token, int number, byte state, byte severity, string text) =>
             w.Token(token, t =>
@@ -422,8 +428,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
 
@@ -449,8 +454,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
 
@@ -480,8 +484,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
     }
