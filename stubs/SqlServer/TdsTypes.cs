@@ -36,7 +36,8 @@ namespace SqlServer
         /// <summary>TYPE_INFO of a column or parameter.</summary>
         public void TypeInfo(string typeName, int length, byte precision, byte scale, string table)
         {
-            switch (Norm(typeName))
+            string t = Norm(typeName);
+            switch (t)
             {
                 case "int": Write((byte)0x26); Write((byte)4); break;
                 case "bigint": Write((byte)0x26); Write((byte)8); break;
@@ -50,20 +51,20 @@ namespace SqlServer
                 case "money": Write((byte)0x6E); Write((byte)8); break;
                 case "decimal":
                 case "numeric":
-                    Write((byte)(Norm(typeName) == "decimal" ? 0x6A : 0x6C)); Write((byte)17);
+                    Write((byte)(t == "decimal" ? 0x6A : 0x6C)); Write((byte)17);
                     Write(precision == 0 ? (byte)18 : precision); Write(scale); break;
                 case "nvarchar": case "nchar": case "varchar": case "char":
-                    bool n = typeName[0] == 'n', var = typeName.EndsWith("varchar");
+                    bool n = t[0] == 'n', var = t.EndsWith("varchar");
                     Write((byte)(n ? (var ? 0xE7 : 0xEF) : (var ? 0xA7 : 0xAF)));
-                    Write(IsMax(typeName, length) ? (ushort)0xFFFF : (ushort)(n ? length * 2 : length));
+                    Write(IsMax(t, length) ? (ushort)0xFFFF : (ushort)(n ? length * 2 : length));
                     Write(Collation); break;
                 case "varbinary": case "binary":
-                    Write((byte)(typeName == "varbinary" ? 0xA5 : 0xAD));
-                    Write(IsMax(typeName, length) ? (ushort)0xFFFF : (ushort)length); break;
+                    Write((byte)(t == "varbinary" ? 0xA5 : 0xAD));
+                    Write(IsMax(t, length) ? (ushort)0xFFFF : (ushort)length); break;
                 case "ntext": case "text": case "image":
-                    Write((byte)(typeName == "ntext" ? 0x63 : typeName == "text" ? 0x23 : 0x22));
-                    Write(typeName == "ntext" ? 0x7FFFFFFE : 0x7FFFFFFF);
-                    if (typeName != "image") Write(Collation);
+                    Write((byte)(t == "ntext" ? 0x63 : t == "text" ? 0x23 : 0x22));
+                    Write(t == "ntext" ? 0x7FFFFFFE : 0x7FFFFFFF);
+                    if (t != "image") Write(Collation);
                     Write((byte)1); UsVarChar(table ?? ""); break;
                 case "xml": Write((byte)0xF1); Write((byte)0); break;
                 default: throw new SqlServerError(2715, "Column, parameter, or variable: cannot find data type " + typeName + ".");
@@ -80,7 +81,7 @@ namespace SqlServer
             {
                 byte[] data = isNull ? null : v is byte[] b ? b
                     : (t[0] == 'n' || t == "xml" ? Encoding.Unicode : Ansi).GetBytes(v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff") : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
-                if (t == "xml" || IsMax(t, length))
+                if (IsMax(t, length))
                 {
                     if (data == null) { Write(ulong.MaxValue); return; }
                     Write((ulong)data.Length);
