@@ -80,7 +80,7 @@ namespace SqlServer
             if (t == "nvarchar" || t == "nchar" || t == "varchar" || t == "char" || t == "varbinary" || t == "binary" || t == "xml")
             {
                 byte[] data = isNull ? null : v is byte[] b ? b
-                    : (t[0] == 'n' || t == "xml" ? Encoding.Unicode : Ansi).GetBytes(v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff") : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
+                    : TextEncoding(t).GetBytes(v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff") : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
                 if (IsMax(t, length))
                 {
                     if (data == null) { Write(ulong.MaxValue); return; }
@@ -96,7 +96,7 @@ namespace SqlServer
             if (t == "ntext" || t == "text" || t == "image")
             {
                 if (isNull) { Write((byte)0); return; }
-                byte[] data = v is byte[] b ? b : (t == "ntext" ? Encoding.Unicode : Ansi).GetBytes(Convert.ToString(v));
+                byte[] data = v is byte[] b ? b : TextEncoding(t).GetBytes(Convert.ToString(v));
                 Write((byte)16); Write(new byte[16]); Write(new byte[8]); Write(data.Length); Write(data);
                 return;
             }
@@ -137,6 +137,9 @@ namespace SqlServer
         static decimal Pow10(int n) { decimal p = 1; while (n-- > 0) p *= 10; return p; }
 
         public static string Norm(string typeName) => (typeName ?? "nvarchar").ToLowerInvariant();
+
+        /// <summary>The encoding of a character type's text: UCS-2 for the n types and xml, code page 1252 for the others.</summary>
+        public static Encoding TextEncoding(string t) => t[0] == 'n' || t == "xml" ? Encoding.Unicode : Ansi;
 
         public static bool IsMax(string typeName, int length)
         {
@@ -278,7 +281,7 @@ namespace SqlServer
             if (data == null) return null;
             if (typeName == "varbinary" || typeName == "binary" || typeName == "image") return data;
             if (typeName == "xml") return Encoding.Unicode.GetString(data).TrimStart('\uFEFF'); // the client sends XML with a byte-order mark
-            return (typeName[0] == 'n' ? Encoding.Unicode : TdsWriter.Ansi).GetString(data);
+            return TdsWriter.TextEncoding(typeName).GetString(data);
         }
     }
 }
