@@ -83,7 +83,7 @@ namespace SqlServer
                     {
                         case PreLogin: WritePreLogin(w); break;
                         case Login7:
-                            if (!DoLogin(new TdsReader(message), w)) { Send(w); return; }
+                            if (!DoLogin(message, w)) { Send(w); return; }
                             break;
                         case SqlBatch: Batch(SkipHeaders(message), w); break;
                         case Rpc: RpcRequest(SkipHeaders(message), w); break;
@@ -180,9 +180,8 @@ namespace SqlServer
             foreach (var o in options) w.Write(o);
         }
 
-        bool DoLogin(TdsReader r, TdsWriter w)
+        bool DoLogin(byte[] b, TdsWriter w)
         {
-            byte[] b = r.ReadBytes((int)r.BaseStream.Length);
             string Field(int at, bool secret = false)
             {
                 int offset = BitConverter.ToUInt16(b, at), chars = BitConverter.ToUInt16(b, at + 2);
