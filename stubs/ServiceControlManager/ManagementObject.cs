@@ -56,10 +56,12 @@ namespace System.Management
         {
             if (methodName != "Change")
                 throw new NotSupportedException(methodName);
-            XDocument services = ServiceDatabase.Load();
             if (args[6] != null)
+            {
+                XDocument services = ServiceDatabase.Load();
                 ServiceDatabase.Find(services, name).SetAttributeValue("StartName", args[6]);
-            services.Save(ServiceDatabase.FileName);
+                services.Save(ServiceDatabase.FileName);
+            }
             return 0u;
         }
 
