@@ -278,8 +278,8 @@ namespace BrabefenCloudService
         {
             List<StoredFile> files;
             lock (_lock)
-                files = Files.Where(f => f.UserName == session.Account.UserName && f.Parameters.ContainsKey("FileID")
-                    && fileIds.Contains(f.Parameters["FileID"], StringComparer.OrdinalIgnoreCase)).ToList();
+                files = Files.Where(f => f.UserName == session.Account.UserName && f.Parameters.TryGetValue("FileID", out string fileId)
+                    && fileIds.Contains(fileId, StringComparer.OrdinalIgnoreCase)).ToList();
             var results = files.Select(f =>
             {
                 string text = Encoding.UTF8.GetString(f.Content);
@@ -288,13 +288,13 @@ namespace BrabefenCloudService
                 string result = score >= 50 ? "Severe" : score >= 20 ? "Moderate" : score > 0 ? "Mild" : "None";
                 return new
                 {
-                    FileID = f.Parameters["FileID"], FileName = f.Parameters.ContainsKey("FileName") ? f.Parameters["FileName"] : "", Status = "Processed",
+                    FileID = f.Parameters["FileID"], FileName = f.Parameters.TryGetValue("FileName", out string fileName) ? fileName : "", Status = "Processed",
                     Results = new[] { new { Result = result, Score = score, ContentTypes = found.Select(t => new { Type = t.Item1 }).ToList() } }
                 };
             }).ToList();
             return new
             {
-                JobID = files.Select(f => f.Parameters.ContainsKey("JobID") ? f.Parameters["JobID"] : "").FirstOrDefault() ?? "",
+                JobID = files.Select(f => f.Parameters.TryGetValue("JobID", out string jobId) ? jobId : "").FirstOrDefault() ?? "",
                 FilesUploaded = files.Count, FilesProcessed = results.Count, FilesQueued = 0, FileResults = results
             };
         }
