@@ -52,7 +52,6 @@ namespace SqlServer
         const ushort CmdSelect = 0xC1, CmdInsert = 0xC3;
         static readonly Regex BulkQuery = new Regex(@"^select @@trancount; SET FMTONLY ON select \* from (.+) SET FMTONLY OFF exec .*sp_tablecollations_\d+ N'.*'$", RegexOptions.Singleline);
         static readonly Regex InsertBulk = new Regex(@"^\s*insert bulk\s+(.+?)\s*\(", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        static readonly Regex BrowseOn = new Regex(@"SET\s+NO_BROWSETABLE\s+ON", RegexOptions.IgnoreCase);
 
         readonly Engine engine;
         readonly TcpClient client;
@@ -84,7 +83,7 @@ namespace SqlServer
                     {
                         case PreLogin: WritePreLogin(w); break;
                         case Login7:
-                            if (!DoLogin(new TdsReader(message), w)) { Send(w); return; }
+                            if (!DoLogin(message, w)) { Send(w); return; }
                             break;
                         case SqlBatch: Batch(SkipHeaders(message), w); break;
                         case Rpc: RpcRequest(SkipHeaders(message), w); break;
@@ -181,9 +180,8 @@ namespace SqlServer
             foreach (var o in options) w.Write(o);
         }
 
-        bool DoLogin(TdsReader r, TdsWriter w)
+        bool DoLogin(byte[] b, TdsWriter w)
         {
-            byte[] b = r.ReadBytes((int)r.BaseStream.Length);
             string Field(int at, bool secret = false)
             {
                 int offset = BitConverter.ToUInt16(b, at), chars = BitConverter.ToUInt16(b, at + 2);
@@ -207,8 +205,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
                 return false;
             }
             EnvChange(w, 1, session.Database, "master");
@@ -238,6 +235,13 @@ namespace SqlServer
 
         static void Error(TdsWriter w, SqlServerError e) => Message(w, 0xAA, e.Number, e.State, e.Severity, e.Message);
 
+        // A request that failed as a whole: its error and a DONE that says so.
+        static void Fail(TdsWriter w, SqlServerError e)
+        {
+            Error(w, e);
+            Done(w, 0xFD, DoneError, 0, 0);
+        }
+
         static void Message(TdsWriter w, byte token, int number, byte state, byte severity, string text) =>
             w.Token(token, t =>
             {
@@ -251,12 +255,13 @@ namespace SqlServer
             Match m;
             if ((m = BulkQuery.Match(sql)).Success) { BulkMetadata(m.Groups[1].Value, w); return; }
             if ((m = InsertBulk.Match(sql)).Success) { bulkTable = m.Groups[1].Value; Done(w, 0xFD, 0, 0, 0); return; }
-            Run(w, () => session.Execute(sql, new List<Parameter>()), BrowseOn.IsMatch(sql), 0xFD, null);
+            Run(w, () => session.Execute(sql, new List<Parameter>()), 0xFD, null, false);
         }
 
         /// <summary>Runs a batch or procedure and writes its results; done is DONE (batch) or DONEINPROC (procedure),
-        /// whose closing DONEPROC, return status and output values follow when parameters is given.</summary>
-        void Run(TdsWriter w, Func<BatchResult> execute, bool browse, byte done, List<Parameter> parameters)
+        /// whose closing DONEPROC, return status and output values follow when parameters is given; more: another
+        /// procedure of the same RPC batch follows, which the DONEPROC says.</summary>
+        void Run(TdsWriter w, Func<BatchResult> execute, byte done, List<Parameter> parameters, bool more)
         {
             bool wasInTransaction = session.InTransaction;
             BatchResult result;
@@ -270,7 +275,6 @@ namespace SqlServer
                 result = new BatchResult();
                 result.Statements.Add(new StatementResult { Error = e as SqlServerError ?? new SqlServerError(0, e.Message) });
             }
-            browse |= session.NoBrowseTable;
             foreach (var s in result.Statements)
             {
                 if (s.NewDatabase != null)
@@ -283,7 +287,7 @@ namespace SqlServer
                 if (s.Error == null && s.Rows != null)
                 {
                     var rw = new TdsWriter();
-                    try { WriteResultSet(rw, s.Rows, browse); rows = rw.ToArray(); }
+                    try { WriteResultSet(rw, s.Rows, s.Browse); rows = rw.ToArray(); }
                     catch (Exception e) { s.Error = e as SqlServerError ?? new SqlServerError(0, e.Message); }
                 }
                 if (s.Error != null)
@@ -319,7 +323,7 @@ namespace SqlServer
                 w.TypeInfo(p.TypeName, p.Length, p.Precision, p.Scale, null);
                 w.Value(p.TypeName, p.Length, p.Scale, p.Value);
             }
-            Done(w, 0xFE, final, 0, 0);
+            Done(w, 0xFE, (ushort)(final | (more ? DoneMore : 0)), 0, 0);
         }
 
         void TransactionChange(TdsWriter w, byte type) => w.Token(0xE3, t =>
@@ -401,24 +405,10 @@ namespace SqlServer
                 {
                     string sql = (string)parameters[0].Value;
                     var given = parameters.Skip(2).ToList();
-                    Run(w, () => session.Execute(sql, given), BrowseOn.IsMatch(sql), 0xFF, parameters);
+                    Run(w, () => session.Execute(sql, given), 0xFF, parameters, !last);
                 }
-                else Run(w, () => session.ExecuteProcedure(name, parameters), false, 0xFF, parameters);
-                if (!last) ChangeFinalDoneToMore(w);
+                else Run(w, () => session.ExecuteProcedure(name, parameters), 0xFF, parameters, !last);
             }
-        }
-
-        // Between the procedures of one RPC batch, the closing DONEPROC says more follows.
-        static void ChangeFinalDoneToMore(TdsWriter w)
-        {
-            w.Flush();
-            var s = (MemoryStream)w.BaseStream;
-            long at = s.Position;
-            s.Position = at - 12;
-            int status = s.ReadByte() | s.ReadByte() << 8;
-            s.Position = at - 12;
-            w.Write((ushort)(status | DoneMore));
-            s.Position = at;
         }
 
         void Transaction(TdsReader r, TdsWriter w)
@@ -437,8 +427,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
 
@@ -464,8 +453,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
 
@@ -495,8 +483,7 @@ namespace SqlServer
             }
             catch (SqlServerError e)
             {
-                Error(w, e);
-                Done(w, 0xFD, DoneError, 0, 0);
+                Fail(w, e);
             }
         }
     }
