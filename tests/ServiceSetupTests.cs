@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,23 +12,16 @@ namespace Belvovan.Tests
     /// <summary>
     /// 007_DiscoverySetup and 030_CASetup from their forms' Load: they find their services through the service
     /// control manager stand-in, here given a services file (SERVICES_FILE) in a temp folder. The forms need an X
-    /// display: DISPLAY, or an Xvfb this class starts.
+    /// display: DISPLAY, or an Xvfb Display starts.
     /// </summary>
     public class ServiceSetupTests : IDisposable
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "ServiceSetupTests" + Guid.NewGuid().ToString("N"));
-        private static Process xvfb;
 
         public ServiceSetupTests()
         {
-            if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-            {
-                // The shell stops Xvfb once this process ends and its stdin closes.
-                xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp & read _; kill $!\"")
-                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
-            }
+            Display.Ensure();
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("SERVICES_FILE", Path.Combine(dir, "Services.xml"));
         }

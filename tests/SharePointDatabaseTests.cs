@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -61,8 +60,7 @@ namespace Belvovan.Tests
             try
             {
                 Registry.SetValue(key, "dsn", "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=SharePoint_Config;User ID=sa;Password=Belvovan1");
-                if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                    Environment.SetEnvironmentVariable("DISPLAY", ":" + Xvfb());
+                Display.Ensure();
                 using (var form = new DiscoverySetup.DiscoverySetupForm1())
                     Assert.Equal(farm.Id, form.GetType().GetMethod("GetFarmIDFromDb", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null));
             }
@@ -124,16 +122,6 @@ namespace Belvovan.Tests
             NameValueCollection settings = ConfigurationManager.AppSettings;
             typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
             return settings;
-        }
-
-        private static Process xvfb;
-
-        /// <summary>An X display for the setup form; the shell stops Xvfb once this process ends.</summary>
-        private static string Xvfb()
-        {
-            xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp & read _; kill $!\"")
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
-            return xvfb.StandardOutput.ReadLine();
         }
     }
 }
