@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.UI;
 using Belvovan.Core.Logic.Operations.Support;
 using Belvovan.Datalayer;
-using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
 using Xunit;
 
