@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
-using SqlServer;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -19,46 +16,31 @@ namespace Belvovan.Tests
     public class DiscoveryDatabaseTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "DiscoveryDatabaseTests" + Guid.NewGuid().ToString("N"));
-        private readonly string oldDir = Directory.GetCurrentDirectory();
-        private readonly TdsServer server;
+        private readonly SqlStandIn sql = new SqlStandIn();
 
         public DiscoveryDatabaseTests()
         {
-            Directory.CreateDirectory(Path.Combine(dir, "data"));
-            foreach (string file in new[] { "ControlPointInstall.exe.config", "sql/script_xcadmin.sql" })
-                File.Copy(SampleFarm.SourceFile("033_CodePlex/" + file), Path.Combine(dir, Path.GetFileName(file)));
+            Directory.CreateDirectory(dir);
             foreach (string file in new[] { "DiscoveryService.exe", "DiscoveryService.exe.config", "xcAdmin.dll", "Microsoft.SharePoint.dll", "System.Management.Automation.dll", "System.Management.Automation.Pipeline.dll" })
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
-            Directory.SetCurrentDirectory(dir);
             SampleFarm.Load();
-            server = new TdsServer(new Engine(Path.Combine(dir, "data"), new Dictionary<string, string> { { "sa", "pw" } }),
-                new IPEndPoint(IPAddress.Loopback, CloudStandIn.FreePort()));
-            server.Start();
-            Assert.True(ProgramRun.Main("ControlPointInstall", "CodePlex.SharePointInstaller.Program",
-                "runsqlscript", "script_xcadmin.sql", "127.0.0.1," + server.Port, "nothosted", "true", "sa", "pw").ExitCode > 0);
             File.WriteAllText(Path.Combine(dir, "DiscoveryService.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiscoveryService.xml"))
-                .Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1," + server.Port + ";").Replace("Password=Belvovan1", "Password=pw")
+                .Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1," + sql.Server.Port + ";").Replace("Password=Belvovan1", "Password=pw")
                 .Replace("<TimeCheckCycle>300</TimeCheckCycle>", "<TimeCheckCycle>5</TimeCheckCycle>"));
             File.WriteAllText(Path.Combine(dir, "farm.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"))
-                .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + server.Port + "\"").Replace("DatabasePassword=\"Belvovan1\"", "DatabasePassword=\"pw\"")
+                .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + sql.Server.Port + "\"").Replace("DatabasePassword=\"Belvovan1\"", "DatabasePassword=\"pw\"")
                 .Replace("<Hits DaysAgo=\"1\"", "<Hits DaysAgo=\"0\" Hits=\"7\" Users=\"2\" /><Hits DaysAgo=\"1\"").Replace("IisPath=\"iis/ControlPoint\">", "IisPath=\"iis/ControlPoint\"><JobDefinition Name=\"BelvovanFullDiscovery\" IsDisabled=\"true\" />"));
         }
 
         public void Dispose()
         {
-            server.Stop();
-            Directory.SetCurrentDirectory(oldDir);
+            sql.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        private string Conn
-        {
-            get { return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw"; }
         }
 
         private int Scalar(string sql)
         {
-            using (var c = new SqlConnection(Conn))
+            using (var c = new SqlConnection(this.sql.Admin))
             {
                 c.Open();
                 return Convert.ToInt32(new SqlCommand(sql, c).ExecuteScalar());
@@ -67,7 +49,7 @@ namespace Belvovan.Tests
 
         private string[] Rows(string sql)
         {
-            using (var c = new SqlConnection(Conn))
+            using (var c = new SqlConnection(this.sql.Admin))
             {
                 c.Open();
                 var table = new System.Data.DataTable();
