@@ -11,7 +11,6 @@ using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
-using Belvovan.Datalayer;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Xunit;
@@ -23,17 +22,15 @@ namespace Belvovan.Tests
     public class AdminStatementTests : IDisposable
     {
         private readonly SqlStandIn sql = new SqlStandIn();
-        private readonly string admin;
 
         public AdminStatementTests()
         {
-            admin = sql.Admin;
             SampleFarm.Load();
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
             // The web app as its host runs it: its folder and virtual path, and its settings naming the admin database.
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", sql.Admin } });
         }
 
         public void Dispose()
@@ -85,21 +82,6 @@ namespace Belvovan.Tests
             }
         }
 
-        private object Scalar(string sql, Guid task)
-        {
-            var db = new xcDataManager();
-            try
-            {
-                db.OpenConnection("test", admin);
-                using (var r = db.GetDatareaderWParms("test", sql, new Dictionary<string, object> { { "@TaskId", task } }))
-                    return r.Read() ? r[0] : null;
-            }
-            finally
-            {
-                db.CloseAll();
-            }
-        }
-
         [Fact]
         public void SessionRowIsWrittenForTheUserAndReadBack()
         {
@@ -134,8 +116,8 @@ namespace Belvovan.Tests
                 new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
 
                 Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
-                Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
-                Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+                Assert.Equal("AddUser2Group", sql.Rows("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+                Assert.NotEqual(0, Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]));
             }
         }
 

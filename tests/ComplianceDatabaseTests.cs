@@ -9,7 +9,6 @@ using System.Web.Hosting;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
-using Belvovan.Datalayer;
 using cpPresenter.IView;
 using cpPresenter.Presenter;
 using galsaRio;
@@ -27,16 +26,14 @@ namespace Belvovan.Tests
     {
         private readonly SqlStandIn sql = new SqlStandIn();
         private readonly CloudStandIn cloud = new CloudStandIn();
-        private readonly string admin;
 
         public ComplianceDatabaseTests()
         {
-            admin = sql.Admin;
             SampleFarm.Load();
             string cloudUrl = cloud.BaseUrl.ToString().TrimEnd('/');
             HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string>
             {
-                { "xcAdminConnectionString", admin }, { "ComplianceAuthUrl", cloudUrl }, { "ComplianceClientId", CloudStandIn.ClientId },
+                { "xcAdminConnectionString", sql.Admin }, { "ComplianceAuthUrl", cloudUrl }, { "ComplianceClientId", CloudStandIn.ClientId },
                 { "ComplianceUploadURL", cloudUrl }, { "ComplianceResultsURL", cloudUrl }
             });
             // the web app as its host runs it: its folder and path, a request to it
@@ -69,20 +66,6 @@ namespace Belvovan.Tests
             public override string MapPath(string path)
             {
                 return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
-        }
-
-        private DataTable Rows(string sql, Guid submission)
-        {
-            var db = new xcDataManager();
-            try
-            {
-                db.OpenConnection("test", admin);
-                return db.GetDataTable("rows", "test", sql, new Dictionary<string, object> { { "@Id", submission } }, true);
-            }
-            finally
-            {
-                db.CloseAll();
             }
         }
 
@@ -135,8 +118,8 @@ namespace Belvovan.Tests
             team.RootWeb.Lists["Documents"].RootFolder.Files.Add("Payroll.txt", System.Text.Encoding.UTF8.GetBytes("Bob: SSN 078-05-1120"));
             Guid task = ScanTeamLibrary("Team scan", CommonC.GetUserId(me).ToString(), false);
 
-            Assert.Equal("Team scan", Rows("SELECT SubmissionName FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
-            var docs = Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", task);
+            Assert.Equal("Team scan", sql.Rows("SELECT SubmissionName FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", new Dictionary<string, object> { { "@Id", task } }).Rows[0][0]);
+            var docs = sql.Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", new Dictionary<string, object> { { "@Id", task } });
             Assert.Equal(new[] { "Budget.csv:Unsupported", "Payroll.txt:Send pending", "Welcome.txt:Send pending" }, docs.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
             Assert.Equal(2, PIICommon.GetComplianceUploadedCount());
 
@@ -144,7 +127,7 @@ namespace Belvovan.Tests
             xcAdmin.Logic.xcSchedule.ProcessCompliancePending();
             Assert.Equal("Welcome to the team site.", System.Text.Encoding.UTF8.GetString(cloud.Service.Files.Single(f => f.Parameters["FileName"] == "Welcome.txt").Content));
             xcAdmin.Logic.xcSchedule.ProcessComplianceResults();
-            Assert.Equal("Received", Rows("SELECT ResultStatus FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", task).Rows[0][0]);
+            Assert.Equal("Received", sql.Rows("SELECT ResultStatus FROM cpPiiSubmission WHERE cpPiiSubmissionId = @Id", new Dictionary<string, object> { { "@Id", task } }).Rows[0][0]);
 
             // cpDetailedClassificationAnalysis's presenter
             var details = new cpDetailedAnalysisController(new DetailsView(), null) { SubmissionID = task.ToString() };
@@ -167,7 +150,7 @@ namespace Belvovan.Tests
         {
             var scans = new[] { ScanTeamLibrary("First", "1", false), ScanTeamLibrary("Second", "1", false), ScanTeamLibrary("Third", "1", true) };
 
-            var welcome = scans.Select(task => Rows("SELECT ds.Status, ds.SubmissionItemNo, ds.cpDocPiiID FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id AND d.FileName = 'Welcome.txt'", task).Rows.Cast<DataRow>().Single()).ToList();
+            var welcome = scans.Select(task => sql.Rows("SELECT ds.Status, ds.SubmissionItemNo, ds.cpDocPiiID FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id AND d.FileName = 'Welcome.txt'", new Dictionary<string, object> { { "@Id", task } }).Rows.Cast<DataRow>().Single()).ToList();
             Assert.Equal(new[] { "Send pending:1", "Intercepted:2", "Send pending:3" }, welcome.Select(r => r[0] + ":" + r[1]));
             Assert.Single(welcome.Select(r => r[2]).Distinct());
         }

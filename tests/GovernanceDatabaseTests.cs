@@ -21,12 +21,10 @@ namespace Belvovan.Tests
     {
         private readonly string previousDirectory = Environment.CurrentDirectory;
         private readonly SqlStandIn sql = new SqlStandIn();
-        private readonly string admin;
 
         public GovernanceDatabaseTests()
         {
-            admin = sql.Admin;
-            SetConnectionString("xcAdminConnectionString", admin);
+            SetConnectionString("xcAdminConnectionString", sql.Admin);
             SampleFarm.Load();
         }
 
@@ -68,7 +66,7 @@ namespace Belvovan.Tests
         /// the admin database and a report cap above the default 45 rows.</summary>
         private void InActionService(Action run)
         {
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin }, { "REPCAP", "500" }, { "SCHEDULEDREPCAP", "500" } });
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", sql.Admin }, { "REPCAP", "500" }, { "SCHEDULEDREPCAP", "500" } });
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
             HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"))
@@ -83,20 +81,6 @@ namespace Belvovan.Tests
                 HttpRuntime.Cache.Remove("ControlPointSettings");
                 AppDomain.CurrentDomain.SetData(".appPath", null);
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
-            }
-        }
-
-        private DataTable Query(string sql)
-        {
-            var db = new xcDataManager();
-            try
-            {
-                db.OpenConnection("test", admin);
-                return db.GetDataTable("t", "test", sql);
-            }
-            finally
-            {
-                db.CloseAll();
             }
         }
 
@@ -132,11 +116,8 @@ namespace Belvovan.Tests
             int policyId = wizard.CurrentPolicyId;
             Assert.True(policyId > 0);
             // The answers as the wizard reads them back for the policy.
-            var db = new xcDataManager();
-            db.OpenConnection("test", admin);
-            DataRow answer = db.GetDataTable("xcDynamicQuestions", "test", db.getSQL("SQL_Wizard", "GET_DYNAMIC_QA_FOR_POLICY"),
+            DataRow answer = sql.Rows(new xcDataManager().getSQL("SQL_Wizard", "GET_DYNAMIC_QA_FOR_POLICY"),
                 new Dictionary<string, object> { { "@xcGovernancePolicyID", policyId.ToString() } }).Rows.Cast<DataRow>().Single();
-            db.CloseAll();
             Assert.Equal(question, answer["xcDynamicQuestionID"]);
             Assert.Equal("Finance", answer["StringAnswer"]);
             DataRow listed = GovernancePolicy.LoadGovernancePolicies().Rows.Cast<DataRow>().Single();
@@ -159,7 +140,7 @@ namespace Belvovan.Tests
             Assert.Equal("AUDITLOG", data.xcDataContracts.Single().DataContractCode);
             Assert.True(GovernancePolicy.SchedulePolicyInstance(policyId, instance, data, ref msg), msg + message);
 
-            Assert.Equal("Audit log_Finance sites", Query("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal("Audit log_Finance sites", sql.Rows("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
             Assert.Equal("Activated", GovernancePolicy.LoadGovernancePolicies().Rows[0]["Status"]);
         }
 

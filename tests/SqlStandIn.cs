@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Net;
 using Belvovan.Datalayer;
@@ -35,6 +36,21 @@ namespace Belvovan.Tests
                 db.CloseAll();
             }
             Admin = "Data Source=127.0.0.1," + Server.Port + ";Initial Catalog=xcAdmin;User ID=sa;Password=pw";
+        }
+
+        /// <summary>The rows query gives on xcAdmin, with parameters as SQL parameters.</summary>
+        public DataTable Rows(string query, Dictionary<string, object> parameters = null)
+        {
+            var db = new xcDataManager();
+            try
+            {
+                db.OpenConnection("test", Admin);
+                return db.GetDataTable("rows", "test", query, parameters ?? new Dictionary<string, object>(), true);
+            }
+            finally
+            {
+                db.CloseAll();
+            }
         }
 
         public void Dispose()
