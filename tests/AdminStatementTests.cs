@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
-using System.Web.Hosting;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
@@ -42,19 +40,16 @@ namespace Belvovan.Tests
         }
 
         /// <summary>A request to the web app at /_layouts/Belvovan/ of the sample farm's web application, served from 009_xcAdmin/src.</summary>
-        private sealed class AppRequest : SimpleWorkerRequest
+        private sealed class FarmRequest : AppRequest
         {
-            public const string VirtualDir = "/_layouts/Belvovan";
-            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
-
-            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+            public FarmRequest(string page) : base(page)
             {
             }
 
             /// <summary>Makes a request to the page the current web request until disposed.</summary>
             public static IDisposable To(string page)
             {
-                HttpContext.Current = new HttpContext(new AppRequest(page));
+                HttpContext.Current = new HttpContext(new FarmRequest(page));
                 return new End();
             }
 
@@ -75,17 +70,12 @@ namespace Belvovan.Tests
             {
                 return new Uri(SampleFarm.Url).Port;
             }
-
-            public override string MapPath(string path)
-            {
-                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
         }
 
         [Fact]
         public void SessionRowIsWrittenForTheUserAndReadBack()
         {
-            using (AppRequest.To("xcMain.aspx"))
+            using (FarmRequest.To("xcMain.aspx"))
             {
                 string session = Guid.NewGuid().ToString();
                 Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
@@ -98,7 +88,7 @@ namespace Belvovan.Tests
         [Fact]
         public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
         {
-            using (AppRequest.To("xcActionSvc.asmx"))
+            using (FarmRequest.To("xcActionSvc.asmx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
                 SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
@@ -124,7 +114,7 @@ namespace Belvovan.Tests
         [Fact]
         public void AddingAUserToAGroupWithBackupFirstBacksUpTheSitesWebsAndAddsTheUser()
         {
-            using (AppRequest.To("xcUserMgr.aspx"))
+            using (FarmRequest.To("xcUserMgr.aspx"))
             {
                 HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
@@ -151,7 +141,7 @@ namespace Belvovan.Tests
         [Fact]
         public void PermissionsBackupOfASiteIsListedAndItsRestorePutsBackARemovedGroupMember()
         {
-            using (AppRequest.To("xcActionSvc.asmx"))
+            using (FarmRequest.To("xcActionSvc.asmx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
                 SPGroup members = team.RootWeb.SiteGroups["Team Site Members"];
@@ -178,7 +168,7 @@ namespace Belvovan.Tests
         [Fact]
         public void DuplicatingASubwebsPermissionsToASiteGivesItsWebTheSubwebsOwnRoles()
         {
-            using (AppRequest.To("xcDuplicatePermissions.aspx"))
+            using (FarmRequest.To("xcDuplicatePermissions.aspx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team"), personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test");
                 SPWeb projects = team.OpenWeb("projects");

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Web;
-using System.Web.Hosting;
 using Belvovan.CommonCore;
 using Belvovan.Core.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
@@ -51,22 +49,6 @@ namespace Belvovan.Tests
             AppDomain.CurrentDomain.SetData(".appVPath", null);
             cloud.Dispose();
             sql.Dispose();
-        }
-
-        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
-        private sealed class AppRequest : SimpleWorkerRequest
-        {
-            public const string VirtualDir = "/_layouts/Belvovan";
-            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
-
-            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
-            {
-            }
-
-            public override string MapPath(string path)
-            {
-                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
         }
 
         private sealed class DetailsView : IDetailedAnalysisView

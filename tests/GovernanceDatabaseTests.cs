@@ -46,22 +46,6 @@ namespace Belvovan.Tests
                 strings.Add(new ConnectionStringSettings(name, value));
         }
 
-        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
-        private sealed class AppRequest : System.Web.Hosting.SimpleWorkerRequest
-        {
-            public const string VirtualDir = "/_layouts/Belvovan";
-            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
-
-            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
-            {
-            }
-
-            public override string MapPath(string path)
-            {
-                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
-        }
-
         /// <summary>Runs what the action service runs, in a request to it by the farm's administrator with the web app's settings:
         /// the admin database and a report cap above the default 45 rows.</summary>
         private void InActionService(Action run)

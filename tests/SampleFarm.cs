@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Web;
+using System.Web.Hosting;
 using Microsoft.SharePoint.Administration;
 
 namespace Belvovan.Tests
@@ -37,6 +38,22 @@ namespace Belvovan.Tests
             {
                 HttpContext.Current = null;
             }
+        }
+    }
+
+    /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
+    internal class AppRequest : SimpleWorkerRequest
+    {
+        public const string VirtualDir = "/_layouts/Belvovan";
+        public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
+
+        public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+        {
+        }
+
+        public override string MapPath(string path)
+        {
+            return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
         }
     }
 }
