@@ -179,7 +179,7 @@ namespace Belvovan.Tests
         }
 
         /// <summary>Runs action, closing each message box it shows; gives "caption: text" of each.</summary>
-        private static List<string> Dialogs(Action action)
+        internal static List<string> Dialogs(Action action)
         {
             var shown = new List<string>();
             var timer = new Timer { Interval = 100 };

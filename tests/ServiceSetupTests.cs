@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -46,9 +45,9 @@ namespace Belvovan.Tests
                 Assert.Equal(Path.Combine(dir, "DiscoveryService.exe"), Control<TextBox>(form, "txtPath").Text);
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
 
-                Assert.Empty(Dialogs(() => Control<Button>(form, "btnStart").PerformClick()));
+                Assert.Empty(DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnStart").PerformClick()));
                 Assert.Equal("Running", Control<Label>(form, "lblServiceStatus").Text);
-                Assert.Empty(Dialogs(() => Control<Button>(form, "btnStop").PerformClick()));
+                Assert.Empty(DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnStop").PerformClick()));
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
             }
             string log = File.ReadAllText(Directory.GetFiles(dir, "DiscoveryService*.log")[0]);
@@ -70,7 +69,7 @@ namespace Belvovan.Tests
                 Control<ToolStripButton>(form, "tsbUpLoadService").PerformClick();
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
 
-                List<string> dialogs = Dialogs(() => Control<Button>(form, "btnStart").PerformClick());
+                List<string> dialogs = DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnStart").PerformClick());
                 Assert.Equal(new[] { "Error: Cannot start service CPCAUploadService on computer '.'. Cannot find the specified file" }, dialogs);
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
             }
@@ -81,28 +80,6 @@ namespace Belvovan.Tests
         {
             File.WriteAllText(Path.Combine(dir, "Services.xml"), "<Services>" + string.Concat(names.Select(name =>
                 string.Format("<Service Name=\"{0}\" DisplayName=\"{0}\" Description=\"\" PathName=\"{0}.exe\" StartName=\"LocalSystem\" />", name))) + "</Services>");
-        }
-
-        /// <summary>Runs action, closing each message box it shows; gives "caption: text" of each.</summary>
-        private static List<string> Dialogs(Action action)
-        {
-            var shown = new List<string>();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form box in new ArrayList(Application.OpenForms))
-                {
-                    FieldInfo text = box.GetType().GetField("msgbox_text", Any);
-                    if (text == null)
-                        continue;
-                    shown.Add(box.Text + ": " + text.GetValue(box));
-                    box.Close();
-                }
-            };
-            timer.Start();
-            try { action(); }
-            finally { timer.Dispose(); }
-            return shown;
         }
 
         private static T Control<T>(Form form, string name)
