@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Principal;
 using System.Web;
-using System.Web.Hosting;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
-using Belvovan.Datalayer;
-using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Xunit;
@@ -25,17 +20,15 @@ namespace Belvovan.Tests
     public class AdminStatementTests : IDisposable
     {
         private readonly SqlStandIn sql = new SqlStandIn();
-        private readonly string admin;
 
         public AdminStatementTests()
         {
-            admin = sql.Admin;
             SampleFarm.Load();
             Environment.CurrentDirectory = SampleFarm.SourceFile("009_xcAdmin/src");
             // The web app as its host runs it: its folder and virtual path, and its settings naming the admin database.
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin } });
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", sql.Admin } });
         }
 
         public void Dispose()
@@ -47,19 +40,16 @@ namespace Belvovan.Tests
         }
 
         /// <summary>A request to the web app at /_layouts/Belvovan/ of the sample farm's web application, served from 009_xcAdmin/src.</summary>
-        private sealed class AppRequest : SimpleWorkerRequest
+        private sealed class FarmRequest : AppRequest
         {
-            public const string VirtualDir = "/_layouts/Belvovan";
-            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
-
-            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
+            public FarmRequest(string page) : base(page)
             {
             }
 
             /// <summary>Makes a request to the page the current web request until disposed.</summary>
             public static IDisposable To(string page)
             {
-                HttpContext.Current = new HttpContext(new AppRequest(page));
+                HttpContext.Current = new HttpContext(new FarmRequest(page));
                 return new End();
             }
 
@@ -80,32 +70,12 @@ namespace Belvovan.Tests
             {
                 return new Uri(SampleFarm.Url).Port;
             }
-
-            public override string MapPath(string path)
-            {
-                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
-        }
-
-        private object Scalar(string sql, Guid task)
-        {
-            var db = new xcDataManager();
-            try
-            {
-                db.OpenConnection("test", admin);
-                using (var r = db.GetDatareaderWParms("test", sql, new Dictionary<string, object> { { "@TaskId", task } }))
-                    return r.Read() ? r[0] : null;
-            }
-            finally
-            {
-                db.CloseAll();
-            }
         }
 
         [Fact]
         public void SessionRowIsWrittenForTheUserAndReadBack()
         {
-            using (AppRequest.To("xcMain.aspx"))
+            using (FarmRequest.To("xcMain.aspx"))
             {
                 string session = Guid.NewGuid().ToString();
                 Session.CreateSesion(session, "SAMPLE\\Carol", HttpContext.Current.Request);
@@ -118,7 +88,7 @@ namespace Belvovan.Tests
         [Fact]
         public void AddingAUserToAGroupWithATaskIdWritesTheTaskLogAndItsDetails()
         {
-            using (AppRequest.To("xcActionSvc.asmx"))
+            using (FarmRequest.To("xcActionSvc.asmx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
                 SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
@@ -136,15 +106,15 @@ namespace Belvovan.Tests
                 new ActionManager().ManageUsers("AddUser2Group", task.ToString(), "SAMPLE\\carol", team.ID.ToString(), "SITE", "SAMPLE\\spadmin", data);
 
                 Assert.Contains("SAMPLE\\carol", owners.Users.Cast<SPUser>().Select(u => u.LoginName));
-                Assert.Equal("AddUser2Group", Scalar("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", task));
-                Assert.NotEqual(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", task)));
+                Assert.Equal("AddUser2Group", sql.Rows("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+                Assert.NotEqual(0, Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]));
             }
         }
 
         [Fact]
         public void AddingAUserToAGroupWithBackupFirstBacksUpTheSitesWebsAndAddsTheUser()
         {
-            using (AppRequest.To("xcUserMgr.aspx"))
+            using (FarmRequest.To("xcUserMgr.aspx"))
             {
                 HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
@@ -171,7 +141,7 @@ namespace Belvovan.Tests
         [Fact]
         public void PermissionsBackupOfASiteIsListedAndItsRestorePutsBackARemovedGroupMember()
         {
-            using (AppRequest.To("xcActionSvc.asmx"))
+            using (FarmRequest.To("xcActionSvc.asmx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
                 SPGroup members = team.RootWeb.SiteGroups["Team Site Members"];
@@ -198,7 +168,7 @@ namespace Belvovan.Tests
         [Fact]
         public void DuplicatingASubwebsPermissionsToASiteGivesItsWebTheSubwebsOwnRoles()
         {
-            using (AppRequest.To("xcDuplicatePermissions.aspx"))
+            using (FarmRequest.To("xcDuplicatePermissions.aspx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team"), personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test");
                 SPWeb projects = team.OpenWeb("projects");

@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.UI;
 using Belvovan.Core.Logic.Operations.Support;
 using Belvovan.Datalayer;
-using CodePlex.SharePointInstaller;
 using galsaRio.Logic;
 using Xunit;
 
@@ -22,12 +21,10 @@ namespace Belvovan.Tests
     {
         private readonly string previousDirectory = Environment.CurrentDirectory;
         private readonly SqlStandIn sql = new SqlStandIn();
-        private readonly string admin;
 
         public GovernanceDatabaseTests()
         {
-            admin = sql.Admin;
-            SetConnectionString("xcAdminConnectionString", admin);
+            SetConnectionString("xcAdminConnectionString", sql.Admin);
             SampleFarm.Load();
         }
 
@@ -49,27 +46,11 @@ namespace Belvovan.Tests
                 strings.Add(new ConnectionStringSettings(name, value));
         }
 
-        /// <summary>A request to the web app at /_layouts/Belvovan/, served from 009_xcAdmin/src.</summary>
-        private sealed class AppRequest : System.Web.Hosting.SimpleWorkerRequest
-        {
-            public const string VirtualDir = "/_layouts/Belvovan";
-            public static readonly string Dir = SampleFarm.SourceFile("009_xcAdmin/src");
-
-            public AppRequest(string page) : base(VirtualDir, Dir, page, "", TextWriter.Null)
-            {
-            }
-
-            public override string MapPath(string path)
-            {
-                return path.StartsWith(VirtualDir + "/", StringComparison.OrdinalIgnoreCase) ? Path.Combine(Dir, path.Substring(VirtualDir.Length + 1)) : Dir;
-            }
-        }
-
         /// <summary>Runs what the action service runs, in a request to it by the farm's administrator with the web app's settings:
         /// the admin database and a report cap above the default 45 rows.</summary>
         private void InActionService(Action run)
         {
-            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", admin }, { "REPCAP", "500" }, { "SCHEDULEDREPCAP", "500" } });
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "xcAdminConnectionString", sql.Admin }, { "REPCAP", "500" }, { "SCHEDULEDREPCAP", "500" } });
             AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
             HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"))
@@ -84,20 +65,6 @@ namespace Belvovan.Tests
                 HttpRuntime.Cache.Remove("ControlPointSettings");
                 AppDomain.CurrentDomain.SetData(".appPath", null);
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
-            }
-        }
-
-        private DataTable Query(string sql)
-        {
-            var db = new xcDataManager();
-            try
-            {
-                db.OpenConnection("test", admin);
-                return db.GetDataTable("t", "test", sql);
-            }
-            finally
-            {
-                db.CloseAll();
             }
         }
 
@@ -133,11 +100,8 @@ namespace Belvovan.Tests
             int policyId = wizard.CurrentPolicyId;
             Assert.True(policyId > 0);
             // The answers as the wizard reads them back for the policy.
-            var db = new xcDataManager();
-            db.OpenConnection("test", admin);
-            DataRow answer = db.GetDataTable("xcDynamicQuestions", "test", db.getSQL("SQL_Wizard", "GET_DYNAMIC_QA_FOR_POLICY"),
+            DataRow answer = sql.Rows(new xcDataManager().getSQL("SQL_Wizard", "GET_DYNAMIC_QA_FOR_POLICY"),
                 new Dictionary<string, object> { { "@xcGovernancePolicyID", policyId.ToString() } }).Rows.Cast<DataRow>().Single();
-            db.CloseAll();
             Assert.Equal(question, answer["xcDynamicQuestionID"]);
             Assert.Equal("Finance", answer["StringAnswer"]);
             DataRow listed = GovernancePolicy.LoadGovernancePolicies().Rows.Cast<DataRow>().Single();
@@ -160,7 +124,7 @@ namespace Belvovan.Tests
             Assert.Equal("AUDITLOG", data.xcDataContracts.Single().DataContractCode);
             Assert.True(GovernancePolicy.SchedulePolicyInstance(policyId, instance, data, ref msg), msg + message);
 
-            Assert.Equal("Audit log_Finance sites", Query("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal("Audit log_Finance sites", sql.Rows("SELECT JobName FROM xcScheduledJob WHERE xcGovPolicyInstanceId = " + instance).Rows.Cast<DataRow>().Single()[0]);
             Assert.Equal("Activated", GovernancePolicy.LoadGovernancePolicies().Rows[0]["Status"]);
         }
 
