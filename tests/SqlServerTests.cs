@@ -46,6 +46,11 @@ namespace Belvovan.Tests
                     Assert.Equal(new string('x', 10000), r.GetString(4));
                     Assert.False(r.Read());
                 }
+                // a parameterised table's changes saved through its command builder, then read on the same connection
+                var table = db.GetDataTable("xcTest", "admin", "SELECT ID, Note FROM xcTest WHERE ID = @ID", new Dictionary<string, object> { { "@ID", id } }, true);
+                table.Rows[0]["Note"] = "saved";
+                Assert.Equal(1, db.UpdateDataTable(table));
+                Assert.Equal("saved", db.GetDataTable("check", "admin", "SELECT Note FROM xcTest", new Dictionary<string, object>(), true).Rows[0][0]);
                 Assert.Equal(2627, Assert.Throws<SqlException>(() => db.ExecuteSQLWParams("admin", insert, row(id))).Number);
             }
             finally

@@ -78,7 +78,7 @@ namespace SqlServer
             cancelled = false;
             Dictionary<string, Variable> saved = variables;
             HashSet<string> savedTables = tableVariables;
-            bool savedNoCount = noCount;
+            bool savedNoCount = noCount, savedFmtOnly = FmtOnly, savedNoBrowseTable = NoBrowseTable;
             variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
             tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             try
@@ -102,9 +102,13 @@ namespace SqlServer
             }
             finally
             {
+                // SET options made inside sp_executesql end with it, as on SQL Server (SqlClient's key-info query sets
+                // FMTONLY and NO_BROWSETABLE there and sends no reset)
                 if (parameters != null && parameters.Count > 0)
                 {
                     noCount = savedNoCount;
+                    FmtOnly = savedFmtOnly;
+                    NoBrowseTable = savedNoBrowseTable;
                 }
                 foreach (Parameter parameter in parameters ?? new Parameter[0])
                 {
