@@ -34,22 +34,24 @@ namespace Microsoft.SharePoint.Internal
         /// <summary>The class id of the farm object in the configuration database.</summary>
         private const string FarmClassId = "674DA553-EA77-44A3-B9F8-3F70D786DE6A";
 
-        private const string ContentTables = @"
-            CREATE TABLE Webs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, ParentWebId uniqueidentifier NULL, FullUrl nvarchar(260), Title nvarchar(255));
-            CREATE TABLE AllDocs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, WebId uniqueidentifier, ListId uniqueidentifier NULL, DirName nvarchar(256), LeafName nvarchar(128),
-                Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16));
-            CREATE TABLE AllDocVersions (Id uniqueidentifier, SiteId uniqueidentifier, UIVersion int, Size int NULL, MetaInfoSize int NULL, DeleteTransactionId varbinary(16));
-            CREATE TABLE StorageMetricsChanges (SiteId uniqueidentifier, DocId uniqueidentifier, DeltaSize bigint);
-            CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16));
-            CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_Size int NULL, tp_Deleted bit);
-            CREATE TABLE UserInfo (tp_SiteID uniqueidentifier, tp_ID int, tp_Login nvarchar(255), tp_Title nvarchar(255), tp_Email nvarchar(255), tp_DomainGroup bit, tp_SiteAdmin bit, tp_Deleted int, PRIMARY KEY (tp_SiteID, tp_ID));
-            CREATE TABLE Groups (SiteId uniqueidentifier, ID int, Title nvarchar(255), Description nvarchar(512) NULL, Owner int, PRIMARY KEY (SiteId, ID));
-            CREATE TABLE GroupMembership (SiteId uniqueidentifier, GroupId int, MemberId int, PRIMARY KEY (SiteId, GroupId, MemberId));
-            CREATE TABLE Roles (SiteId uniqueidentifier, WebId uniqueidentifier, RoleId int, Title nvarchar(255), Type tinyint, PRIMARY KEY (SiteId, WebId, RoleId));
-            CREATE TABLE Perms (SiteId uniqueidentifier, WebId uniqueidentifier, ScopeId uniqueidentifier, ScopeUrl nvarchar(260), PRIMARY KEY (SiteId, ScopeId));
-            CREATE TABLE RoleAssignment (SiteId uniqueidentifier, ScopeId uniqueidentifier, RoleId int, PrincipalId int, PRIMARY KEY (SiteId, ScopeId, RoleId, PrincipalId));";
-
-        private const string AuditTable = "CREATE TABLE AuditData (SiteId uniqueidentifier, Occurred datetime)";
+        /// <summary>The content database's tables: name and creation statement.</summary>
+        private static readonly (string Name, string Create)[] ContentTables =
+        {
+            ("Webs", "CREATE TABLE Webs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, ParentWebId uniqueidentifier NULL, FullUrl nvarchar(260), Title nvarchar(255))"),
+            ("AllDocs", "CREATE TABLE AllDocs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, WebId uniqueidentifier, ListId uniqueidentifier NULL, DirName nvarchar(256), LeafName nvarchar(128), " +
+                "Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16))"),
+            ("AllDocVersions", "CREATE TABLE AllDocVersions (Id uniqueidentifier, SiteId uniqueidentifier, UIVersion int, Size int NULL, MetaInfoSize int NULL, DeleteTransactionId varbinary(16))"),
+            ("StorageMetricsChanges", "CREATE TABLE StorageMetricsChanges (SiteId uniqueidentifier, DocId uniqueidentifier, DeltaSize bigint)"),
+            ("AllLists", "CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16))"),
+            ("AllWebParts", "CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_Size int NULL, tp_Deleted bit)"),
+            ("UserInfo", "CREATE TABLE UserInfo (tp_SiteID uniqueidentifier, tp_ID int, tp_Login nvarchar(255), tp_Title nvarchar(255), tp_Email nvarchar(255), tp_DomainGroup bit, tp_SiteAdmin bit, tp_Deleted int, PRIMARY KEY (tp_SiteID, tp_ID))"),
+            ("Groups", "CREATE TABLE Groups (SiteId uniqueidentifier, ID int, Title nvarchar(255), Description nvarchar(512) NULL, Owner int, PRIMARY KEY (SiteId, ID))"),
+            ("GroupMembership", "CREATE TABLE GroupMembership (SiteId uniqueidentifier, GroupId int, MemberId int, PRIMARY KEY (SiteId, GroupId, MemberId))"),
+            ("Roles", "CREATE TABLE Roles (SiteId uniqueidentifier, WebId uniqueidentifier, RoleId int, Title nvarchar(255), Type tinyint, PRIMARY KEY (SiteId, WebId, RoleId))"),
+            ("Perms", "CREATE TABLE Perms (SiteId uniqueidentifier, WebId uniqueidentifier, ScopeId uniqueidentifier, ScopeUrl nvarchar(260), PRIMARY KEY (SiteId, ScopeId))"),
+            ("RoleAssignment", "CREATE TABLE RoleAssignment (SiteId uniqueidentifier, ScopeId uniqueidentifier, RoleId int, PrincipalId int, PRIMARY KEY (SiteId, ScopeId, RoleId, PrincipalId))"),
+            ("AuditData", "CREATE TABLE AuditData (SiteId uniqueidentifier, Occurred datetime)")
+        };
 
         private const string DocsView = "CREATE VIEW Docs AS SELECT * FROM AllDocs WHERE DeleteTransactionId = 0x";
 
@@ -140,8 +142,7 @@ namespace Microsoft.SharePoint.Internal
         {
             using (SqlConnection c = Open(farm, farm.Name, 15))
             {
-                Ensure(c, "Objects", "CREATE TABLE Objects (Id uniqueidentifier PRIMARY KEY, ClassId uniqueidentifier, ParentId uniqueidentifier, Name nvarchar(128))");
-                Command(c, "DELETE FROM Objects").ExecuteNonQuery();
+                Empty(c, "Objects", "CREATE TABLE Objects (Id uniqueidentifier PRIMARY KEY, ClassId uniqueidentifier, ParentId uniqueidentifier, Name nvarchar(128))");
                 Command(c, "INSERT INTO Objects (Id, ClassId, ParentId, Name) VALUES (@Id, @ClassId, @Id, @Name)",
                     "@Id", farm.Id, "@ClassId", new Guid(FarmClassId), "@Name", farm.Name).ExecuteNonQuery();
             }
@@ -151,8 +152,7 @@ namespace Microsoft.SharePoint.Internal
         {
             using (SqlConnection c = Open(farm, SPUsageApplication.UsageDatabaseName, 15))
             {
-                Ensure(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
-                Command(c, "DELETE FROM WATrafficAggregationByDate").ExecuteNonQuery();
+                Empty(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
                 foreach (KeyValuePair<Guid, List<SPFarm.SiteHits>> site in farm.Hits)
                     foreach (SPFarm.SiteHits day in site.Value)
                     {
@@ -161,11 +161,10 @@ namespace Microsoft.SharePoint.Internal
                         Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
                         Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
                     }
-                Ensure(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
+                Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
                     "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
                 Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
                     "(SELECT DISTINCT PartitionId FROM RequestUsage WHERE LogTime >= @StartTime AND LogTime < @EndTime)");
-                Command(c, "DELETE FROM RequestUsage").ExecuteNonQuery();
                 foreach (SPWebApplication app in farm.ContentService.WebApplications)
                     foreach (SPSite site in app.Sites)
                     {
@@ -194,11 +193,8 @@ namespace Microsoft.SharePoint.Internal
             foreach (SPContentDatabase database in app.ContentDatabases)
                 using (SqlConnection c = Open(app.Farm, database.Name, 15))
                 {
-                    if (!Ensure(c, "Webs", ContentTables))
-                        foreach (string table in new[] { "Webs", "AllDocs", "AllDocVersions", "StorageMetricsChanges", "AllLists", "AllWebParts", "UserInfo", "Groups", "GroupMembership", "Roles", "Perms", "RoleAssignment" })
-                            Command(c, "DELETE FROM " + table).ExecuteNonQuery();
-                    if (!Ensure(c, "AuditData", AuditTable))
-                        Command(c, "DELETE FROM AuditData").ExecuteNonQuery();
+                    foreach ((string Name, string Create) table in ContentTables)
+                        Empty(c, table.Name, table.Create);
                     Ensure(c, "Docs", DocsView);
                     Ensure(c, "proc_SecGetGroupSecurityScopes", GroupScopesProcedure);
                     foreach (SPSite site in database.Sites)
@@ -303,6 +299,13 @@ namespace Microsoft.SharePoint.Internal
                 if (Convert.ToInt32(exists.ExecuteScalar()) > 0) return false;
             Command(c, create).ExecuteNonQuery();
             return true;
+        }
+
+        /// <summary>Creates the table when it is missing, else deletes its rows.</summary>
+        private static void Empty(SqlConnection c, string name, string create)
+        {
+            if (!Ensure(c, name, create))
+                Command(c, "DELETE FROM " + name).ExecuteNonQuery();
         }
 
         private static SqlConnection Open(SPFarm farm, string database, int timeout)
