@@ -104,7 +104,7 @@ namespace Microsoft.SharePoint.Internal
             WriteConfiguration(farm);
             WriteUsage(farm);
             foreach (SPWebApplication app in farm.ContentService.WebApplications)
-                WriteContent(app);
+                WriteContent(app, true);
         }
 
         /// <summary>As SharePoint gives its databases' access to the accounts its application pools run under: each has a
@@ -129,7 +129,7 @@ namespace Microsoft.SharePoint.Internal
             if (site == null || site.WebApplication == null || !site.WebApplication.Farm.DatabasesOnline) return;
             try
             {
-                WriteContent(site.WebApplication);
+                WriteContent(site.WebApplication, false);
             }
             catch (SqlException)
             {
@@ -188,15 +188,20 @@ namespace Microsoft.SharePoint.Internal
                 return new Guid(md5.ComputeHash(Encoding.Unicode.GetBytes(siteId.ToString())));
         }
 
-        private static void WriteContent(SPWebApplication app)
+        /// <summary>Empties the web application's content databases and writes them anew; with schema (when the farm is read),
+        /// first creates the tables, the Docs view and the procedure that are missing.</summary>
+        private static void WriteContent(SPWebApplication app, bool schema)
         {
             foreach (SPContentDatabase database in app.ContentDatabases)
                 using (SqlConnection c = Open(app.Farm, database.Name, 15))
                 {
                     foreach ((string Name, string Create) table in ContentTables)
-                        Empty(c, table.Name, table.Create);
-                    Ensure(c, "Docs", DocsView);
-                    Ensure(c, "proc_SecGetGroupSecurityScopes", GroupScopesProcedure);
+                        Empty(c, table.Name, schema ? table.Create : null);
+                    if (schema)
+                    {
+                        Ensure(c, "Docs", DocsView);
+                        Ensure(c, "proc_SecGetGroupSecurityScopes", GroupScopesProcedure);
+                    }
                     foreach (SPSite site in database.Sites)
                         WriteSite(c, site);
                 }
@@ -301,10 +306,10 @@ namespace Microsoft.SharePoint.Internal
             return true;
         }
 
-        /// <summary>Creates the table when it is missing, else deletes its rows.</summary>
+        /// <summary>Creates the table when it is missing (given its creation statement), else deletes its rows.</summary>
         private static void Empty(SqlConnection c, string name, string create)
         {
-            if (!Ensure(c, name, create))
+            if (create == null || !Ensure(c, name, create))
                 Command(c, "DELETE FROM " + name).ExecuteNonQuery();
         }
 
