@@ -153,14 +153,6 @@ namespace Microsoft.SharePoint.Internal
             using (SqlConnection c = Open(farm, SPUsageApplication.UsageDatabaseName, 15))
             {
                 Empty(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
-                foreach (KeyValuePair<Guid, List<SPFarm.SiteHits>> site in farm.Hits)
-                    foreach (SPFarm.SiteHits day in site.Value)
-                    {
-                        int dateId = day.Date.Year * 10000 + day.Date.Month * 100 + day.Date.Day;
-                        string insert = "INSERT INTO WATrafficAggregationByDate (AggregationId, DateId, MetricType, Frequency) VALUES (@Id, @DateId, @Type, @Frequency)";
-                        Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
-                        Command(c, insert, "@Id", AggregationId(site.Key), "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
-                    }
                 Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
                     "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
                 Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
@@ -170,13 +162,20 @@ namespace Microsoft.SharePoint.Internal
                     {
                         List<SPFarm.SiteHits> days;
                         if (!farm.Hits.TryGetValue(site.ID, out days)) continue;
+                        Guid aggregationId = AggregationId(site.ID);
                         foreach (SPFarm.SiteHits day in days)
+                        {
+                            int dateId = day.Date.Year * 10000 + day.Date.Month * 100 + day.Date.Day;
+                            string insert = "INSERT INTO WATrafficAggregationByDate (AggregationId, DateId, MetricType, Frequency) VALUES (@Id, @DateId, @Type, @Frequency)";
+                            Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
+                            Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
                             for (int i = 0; i < day.Hits; i++)
                                 Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
                                     "VALUES (@Partition, @LogTime, @Farm, @Site, @Web, @Path, @Login, 200, 1)",
                                     "@Partition", (day.Date - new DateTime(1900, 1, 1)).Days % 32, "@LogTime", day.Date.AddHours(8).AddMinutes(i), "@Farm", farm.Id,
                                     "@Site", site.ID, "@Web", site.RootWeb.ID, "@Path", site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/default.aspx",
                                     "@Login", "SAMPLE\\visitor" + (i % Math.Max(day.Users, 1) + 1)).ExecuteNonQuery();
+                        }
                     }
             }
         }
