@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint
             if (web != null)
                 EventHost.Run(new SPSecurityEventProperties(SPEventReceiverType.GroupAdding, web, SPObjectType.Group, web.Url, 0), web.EventReceivers, site.EventReceivers);
             SPGroup group = new SPGroup(site, site.NewPrincipalId(), name, owner as SPPrincipal, description);
-            if (defaultUser != null) group.AddUser(defaultUser);
+            if (defaultUser != null) group.Members.Add(defaultUser);
             site.Principals.Add(group);
             FarmDatabases.Changed(site);
         }

@@ -22,16 +22,29 @@ namespace Microsoft.SharePoint
         /// <summary>Adds the assignment, or adds its levels to the principal's existing one.</summary>
         public void Add(SPRoleAssignment roleAssignment)
         {
+            Insert(roleAssignment);
+            Changed();
+        }
+
+        /// <summary>Adds the copies of an inherited collection's assignments, with one rewrite of the content database.</summary>
+        internal void AddCopies(IEnumerable<SPRoleAssignment> copies)
+        {
+            bool added = false;
+            foreach (SPRoleAssignment copy in copies) { Insert(copy); added = true; }
+            if (added) Changed();
+        }
+
+        private void Insert(SPRoleAssignment roleAssignment)
+        {
             SPRoleAssignment existing = assignments.Find(a => a.Member.ID == roleAssignment.Member.ID);
             if (existing == null) { roleAssignment.Parent = ParentSecurableObject; assignments.Add(roleAssignment); }
             else foreach (SPRoleDefinition d in roleAssignment.RoleDefinitionBindings) existing.RoleDefinitionBindings.Add(d);
-            Changed();
         }
 
         /// <summary>Keeps the farm's content database in step with the assignments.</summary>
         private void Changed()
         {
-            SPWeb web = Parent as SPWeb ?? (ParentSecurableObject == null ? null : ParentSecurableObject.SecurableWeb);
+            SPWeb web = ParentSecurableObject?.SecurableWeb;
             if (web != null) Microsoft.SharePoint.Internal.FarmDatabases.Changed(web.Site);
         }
 

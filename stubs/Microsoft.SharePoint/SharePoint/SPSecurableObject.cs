@@ -1,6 +1,8 @@
 // Stand-in for Microsoft.SharePoint.SPSecurableObject: the common base of the objects that carry
 // role assignments (web, list, item). An object inherits its parent's assignments until
 // BreakRoleInheritance gives it its own.
+using System.Linq;
+
 namespace Microsoft.SharePoint
 {
     public abstract class SPSecurableObject : ISecurableObject
@@ -23,7 +25,7 @@ namespace Microsoft.SharePoint
             SPRoleAssignmentCollection inherited = RoleParent.RoleAssignments;
             uniqueRoleAssignments = new SPRoleAssignmentCollection(this);
             if (copyRoleAssignments)
-                foreach (SPRoleAssignment ra in inherited) uniqueRoleAssignments.Add(ra.Copy());
+                uniqueRoleAssignments.AddCopies(inherited.Select(ra => ra.Copy()));
         }
 
         /// <summary>Drops the object's own assignments: it inherits its parent's again.</summary>

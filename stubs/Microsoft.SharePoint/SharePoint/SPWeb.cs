@@ -116,7 +116,7 @@ namespace Microsoft.SharePoint
             SPRoleAssignmentCollection inherited = parentWeb.RoleAssignments;
             roleAssignments = new SPRoleAssignmentCollection(this);
             if (copyRoleAssignments)
-                foreach (SPRoleAssignment ra in inherited) roleAssignments.Add(ra.Copy());
+                roleAssignments.AddCopies(inherited.Select(ra => ra.Copy()));
         }
 
         public override void ResetRoleInheritance()
