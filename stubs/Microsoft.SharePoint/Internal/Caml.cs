@@ -49,13 +49,10 @@ namespace Microsoft.SharePoint.Internal
         {
             string name = (string)fieldRef.Attribute("Name");
             SPField field = null;
-            Guid id;
-            if (name != null && Guid.TryParse(name, out id))
-                field = list.Fields.FirstOrDefault(f => f.Id == id);
-            else if (name != null)
+            if (name != null && !Guid.TryParse(name, out _))
                 field = list.Fields.FirstOrDefault(f => string.Equals(f.InternalName, name, StringComparison.OrdinalIgnoreCase)) ?? list.Fields.GetFieldOrNull(name);
-            else if (fieldRef.Attribute("ID") != null)
-                field = list.Fields.FirstOrDefault(f => f.Id == new Guid((string)fieldRef.Attribute("ID")));
+            else if (name != null || fieldRef.Attribute("ID") != null)
+                field = list.Fields.FirstOrDefault(f => f.Id == new Guid(name ?? (string)fieldRef.Attribute("ID")));
             if (field == null)
                 throw new SPException("One or more field types are not installed properly. Go to the list settings page to delete these fields.");
             return field;
