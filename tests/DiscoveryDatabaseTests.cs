@@ -4,6 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
+using DiscoveryService.Framework;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -91,6 +95,34 @@ namespace Belvovan.Tests
 
             Run();
             Assert.Equal(first, tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray());
+        }
+
+        /// <summary>The statistics task needs a discovery of an earlier day: the first run is moved back a day, as if it ran
+        /// yesterday. The second run is the service's worker in this process, so the lists are read from its farm.</summary>
+        [Fact]
+        public void StatisticsTaskFillsTheControlPointWebsThreeStatisticsLists()
+        {
+            Run();
+            Scalar("UPDATE xcDiscoveryLog SET StartTime = DATEADD(day,-1,StartTime), EndTime = DATEADD(day,-1,EndTime), DayId = DayId - 1");
+            Scalar("UPDATE xcSiteInfo SET DayId = DayId - 1");
+            Scalar("UPDATE xcDay SET DayId = DayId - 1, FullDate = DATEADD(day,-1,FullDate)");
+            Scalar("Update xcdiscoveryQueue set QueueDateTime = CONVERT(datetime,GETDATE(),120)");
+            ServiceConfig cfg;
+            using (var reader = new StreamReader(Path.Combine(dir, "DiscoveryService.xml")))
+                cfg = (ServiceConfig)new XmlSerializer(typeof(ServiceConfig)).Deserialize(reader);
+            SPFarm.Load(Path.Combine(dir, "farm.xml"));
+            new SharePointLocalService { DatabaseConnectionString = cfg.ConnectionString, DiscoveryConfigSettings = cfg.RunSettings,
+                AnalyticsConfigSettings = cfg.AnalSettings, PermissionConfigSettings = cfg.PermsSettings }.ProcessJob();
+
+            using (SPSite site = new SPSite(SampleFarm.Url))
+            {
+                Func<string, string, string[]> items = (list, field) => site.RootWeb.Lists[list].Items.Cast<SPListItem>().Select(i => i.Title + " " + i[field]).ToArray();
+                Assert.Equal(new[] { "# Web Applications 1", "# Servers 1", "# Site Collections 3", "# Sites 5", "# Lists 15", "# Files 6", "Total Size (MB) 0", "Requests Last Day 12", "Requests Last 30 Days (Approx) 12" },
+                    items("Farm Statistics", "Value"));
+                Assert.Equal(new[] { "ControlPoint 3" }, items("Web Application Statistics", "# Site Collections"));
+                Assert.Equal(new[] { "Team Site http://127.0.0.1:8090/sites/team", "ControlPoint http://127.0.0.1:8090", "Alice Archer http://127.0.0.1:8090/personal/alice_sample_test" },
+                    items("Site Collection Statistics", "URL"));
+            }
         }
     }
 }
