@@ -107,6 +107,7 @@ namespace Belvovan.Tests
         {
             if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
                 StartXvfb();
+            TestRegistry.NoFarm();
             Directory.CreateDirectory(dir);
             form = new DiscoverySetupForm1();
         }

@@ -81,21 +81,12 @@ namespace Belvovan.Tests
         [Fact]
         public void GenGuidKeepsTheFarmGuidOfTheRegistry()
         {
-            string oldPath = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));
-            try
-            {
-                Run("genguid");
-                string guid = Setting("HOSTEDFARMGUID");
-                Guid.Parse(guid);
-                Run("config", "HOSTEDFARMGUID", "");
-                Run("genguid");
-                Assert.Equal(guid, Setting("HOSTEDFARMGUID"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", oldPath);
-            }
+            Run("genguid");
+            string guid = Setting("HOSTEDFARMGUID");
+            Guid.Parse(guid);
+            Run("config", "HOSTEDFARMGUID", "");
+            Run("genguid");
+            Assert.Equal(guid, Setting("HOSTEDFARMGUID"));
         }
 
         [Fact]

@@ -4,8 +4,35 @@ using System.Web;
 using System.Web.Hosting;
 using Microsoft.SharePoint.Administration;
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Not in .NET Framework 4.8: the compiler needs only its name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
 namespace Belvovan.Tests
 {
+    internal static class TestRegistry
+    {
+        /// <summary>Before anything reads it, the tests' HKLM (Mono keeps it where MONO_REGISTRY_PATH says at its first use) is a
+        /// folder of their own, which the programs they start inherit: the SharePoint stand-in writes the configuration database's
+        /// dsn there whenever a farm loads with a SQL Server stand-in answering. It stays: Mono writes it out as the process ends.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Use()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "registry-" + Guid.NewGuid().ToString("N")));
+        }
+
+        /// <summary>Takes away the dsn an earlier test's farm left, whose SQL Server stand-in is gone: no farm on this machine.</summary>
+        internal static void NoFarm()
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Shared Tools", false);
+        }
+    }
+
     /// <summary>The SharePoint stand-in's sample farm, read afresh, and a web request to it.</summary>
     public static class SampleFarm
     {

@@ -1,17 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DiscoveryService.DataLayer;
+using Microsoft.SharePoint.Administration;
 using Xunit;
 
 namespace Belvovan.Tests
 {
     /// <summary>
     /// 007_DiscoverySetup and 030_CASetup from their forms' Load: they find their services through the service
-    /// control manager stand-in, here given a services file (SERVICES_FILE) in a temp folder. The forms need an X
-    /// display: DISPLAY, or an Xvfb Display starts.
+    /// control manager stand-in, here given a services file (SERVICES_FILE) in a temp folder. DiscoverySetup finds the
+    /// farm of its discovery queue through the configuration database's dsn that the SharePoint stand-in leaves in the
+    /// registry. The forms need an X display: DISPLAY, or an Xvfb Display starts.
     /// </summary>
     public class ServiceSetupTests : IDisposable
     {
@@ -21,6 +25,7 @@ namespace Belvovan.Tests
         public ServiceSetupTests()
         {
             Display.Ensure();
+            TestRegistry.NoFarm();
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("SERVICES_FILE", Path.Combine(dir, "Services.xml"));
         }
@@ -56,6 +61,31 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void DiscoverySetupsQueuePageListsTheFarmsTasks()
+        {
+            using (var sql = new SqlStandIn())
+            using (var form = QueueForm(sql))
+            {
+                Control<ToolStripButton>(form, "tsbQueue").PerformClick();
+                Assert.Equal(new[] { "xcTopHierarchy", "xcUserRights", "xcUsers", "xcWapRights", "xcSiteInfo", "xcBAUsers", "xcStats" },
+                    Control<DataGridView>(form, "dgvQueue").Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Title"].Value));
+            }
+        }
+
+        [Fact]
+        public void DiscoverySetupsRunNowMakesTheFarmsTasksDue()
+        {
+            using (var sql = new SqlStandIn())
+            using (var form = QueueForm(sql))
+            {
+                Assert.Equal(new[] { "Run Discovery Tasks: Are you sure?", "Run Now: Discovery has been set to run now" },
+                    DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnRunNow").PerformClick()));
+                Assert.All(sql.Rows("SELECT QueueDateTime FROM xcDiscoveryQueue").Rows.Cast<DataRow>(),
+                    r => Assert.InRange((DateTime)r[0], DateTime.Now.AddMinutes(-1), DateTime.Now));
+            }
+        }
+
+        [Fact]
         public void CASetupShowsBothServicesSettingsAndItsStartReportsTheMissingProgram()
         {
             File.WriteAllText(Path.Combine(dir, "CPCAUploadService.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CPCAUploadService.xml")).Replace("<TimeStartDelay>0<", "<TimeStartDelay>7<"));
@@ -73,6 +103,23 @@ namespace Belvovan.Tests
                 Assert.Equal(new[] { "Error: Cannot start service CPCAUploadService on computer '.'. Cannot find the specified file" }, dialogs);
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
             }
+        }
+
+        /// <summary>DiscoverySetup shown with the service's settings at sql's xcAdmin, on a copy of the sample farm whose databases are
+        /// on sql, and the farm's discovery queue made as the service's first check makes it (due in a year).</summary>
+        private DiscoverySetup.DiscoverySetupForm1 QueueForm(SqlStandIn sql)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            File.WriteAllText(Path.Combine(dir, "farm.xml"), File.ReadAllText(Path.Combine(bin, "SampleFarm.xml"))
+                .Replace("DatabaseServer=\"127.0.0.1,1433\"", "DatabaseServer=\"127.0.0.1," + sql.Server.Port + "\"").Replace("DatabasePassword=\"Belvovan1\"", "DatabasePassword=\"pw\""));
+            SPFarm.Load(Path.Combine(dir, "farm.xml"));
+            new DataAccessObject(sql.Admin).CreateDiscoveryQueue();
+            File.WriteAllText(Path.Combine(dir, "DiscoveryService.xml"), File.ReadAllText(Path.Combine(bin, "DiscoveryService.xml"))
+                .Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1," + sql.Server.Port + ";").Replace("Password=Belvovan1", "Password=pw"));
+            WriteServices("DiscoveryService");
+            var form = new DiscoverySetup.DiscoverySetupForm1();
+            form.Show();
+            return form;
         }
 
         /// <summary>The services file: each service's program in the temp folder, run as LocalSystem.</summary>

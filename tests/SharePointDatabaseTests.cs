@@ -14,7 +14,6 @@ using Belvovan.Core.Logic.Operations.Analysis;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.Win32;
 using SqlServer;
 using Xunit;
 
@@ -47,28 +46,6 @@ namespace Belvovan.Tests
             Environment.SetEnvironmentVariable("SPDATABASE_SERVER", null);
             server.Stop();
             Directory.Delete(folder, true);
-        }
-
-        [Fact]
-        public void DiscoverySetupReadsTheFarmIdFromTheConfigurationDatabase()
-        {
-            // What SharePoint's setup writes on its server: where the configuration database is.
-            string registry = Path.Combine(folder, "registry");
-            string oldPath = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-            const string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0\Secure\ConfigDB";
-            try
-            {
-                Registry.SetValue(key, "dsn", "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=SharePoint_Config;User ID=sa;Password=Belvovan1");
-                Display.Ensure();
-                using (var form = new DiscoverySetup.DiscoverySetupForm1())
-                    Assert.Equal(farm.Id, form.GetType().GetMethod("GetFarmIDFromDb", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null));
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Shared Tools", false);
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", oldPath);
-            }
         }
 
         [Fact]

@@ -11,7 +11,10 @@
 // day's partition of the 32 daily ones; the function fn_PartitionIdRangeMonthly gives the partitions
 // of a time range's requests); Webs, AllDocs (and its view Docs), AllDocVersions, StorageMetricsChanges,
 // AllLists, AllWebParts, UserInfo, Groups, GroupMembership, Roles, Perms, RoleAssignment, AuditData (each
-// site's audit entries) and the procedure proc_SecGetGroupSecurityScopes.
+// site's audit entries) and the procedure proc_SecGetGroupSecurityScopes. As SharePoint's setup does, the
+// configuration database's connection string is left in the registry: HKLM\SOFTWARE\Microsoft\Shared Tools\
+// Web Server Extensions\<major of the farm's BuildVersion>.0\Secure\ConfigDB, value "dsn" (under Mono, in the
+// folder MONO_REGISTRY_PATH names, else in Mono's own).
 // Only the columns the product's queries name are kept. A change made through the stand-in (items,
 // files, webs, groups, role assignments) rewrites the content database of its web application.
 // When no server answers (or it stops answering), the farm goes on in memory only and nothing more is written.
@@ -24,6 +27,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.SharePoint.Administration;
+using Microsoft.Win32;
 
 namespace Microsoft.SharePoint.Internal
 {
@@ -146,6 +150,7 @@ namespace Microsoft.SharePoint.Internal
                 Command(c, "INSERT INTO Objects (Id, ClassId, ParentId, Name) VALUES (@Id, @ClassId, @Id, @Name)",
                     "@Id", farm.Id, "@ClassId", new Guid(FarmClassId), "@Name", farm.Name).ExecuteNonQuery();
             }
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\" + farm.BuildVersion.Major + @".0\Secure\ConfigDB", "dsn", ConnectionString(farm, farm.Name));
         }
 
         private static void WriteUsage(SPFarm farm)
