@@ -2197,14 +2197,13 @@ namespace DiscoverySetup
                 {
                     UpdateDiscoveryRecords(part1, parameters);
                 }
+                RunDiscoveryNow();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error Establishing connection: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-
-            RunDiscoveryNow();
 
             MessageBox.Show("Discovery has been set to run now", "Run Now", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
