@@ -265,5 +265,34 @@ namespace Belvovan.Tests
                 Assert.Equal(new[] { "Approve", "Review" }, t.Rows.Cast<DataRow>().Skip(t.Rows.Count - 2).Select(r => (string)r["PERMVALUE"]));
         }
 
+        [Fact]
+        public void DuplicateFilesReportGivesTheFilesOfTheSameNameAndSizeInTheContentDatabase()
+        {
+            Guid farm = SPAccessC.GetFarmId();
+            // A copy of the team site's welcome file in Alice's documents (the sample farm holds no two files alike).
+            SPFile welcome = team.RootWeb.GetFile("Shared Documents/Welcome.txt");
+            using (SPSite personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test"))
+                personal.RootWeb.Lists["Documents"].RootFolder.Files.Add("Welcome.txt", welcome.OpenBinary());
+            UseAdminDatabase(Conn);
+            // Reported to Alice, the administrator of both site collections.
+            DataSet ds = new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", "SAMPLE\\alice")
+                .GetDuplicateFiles(farm.ToString(), "", 2, "All", "All", "None", "", "FileNam", 0, "");
+            Assert.Equal(new[] { SampleFarm.Url + "personal/alice_sample_test/Documents/Welcome.txt|2", team.Url + "/Shared Documents/Welcome.txt|2" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["FileUrl"] + "|" + r["DuplicateNum"]).OrderBy(r => r, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void ActivityByUserReportGivesEachUsersHitsFromTheUsageDatabase()
+        {
+            Guid farm = SPAccessC.GetFarmId();
+            UseAdminDatabase(Conn);
+            string from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin")
+                .GetActivityByUser(team.ID.ToString(), "SITE", from, to, "All", "None", "", "", "", "", "", Belvovan.CommonCore.xcAdminResources.xcrAllActivity, false, "");
+            // The sample farm's hits on the team site's home page over three days, spread over its visitors.
+            Assert.Equal(new[] { "sample\\visitor1|/sites/team/default.aspx|25", "sample\\visitor2|/sites/team/default.aspx|24",
+                "sample\\visitor3|/sites/team/default.aspx|18", "sample\\visitor4|/sites/team/default.aspx|10" },
+                ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["USERNAME"] != DBNull.Value).Select(r => r["USERNAME"] + "|" + r["FULLURL"] + "|" + r["HITS"]).OrderBy(r => r));
+        }
     }
 }

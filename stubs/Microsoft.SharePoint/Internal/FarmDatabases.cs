@@ -261,7 +261,7 @@ namespace Microsoft.SharePoint.Internal
         {
             foreach (SPFile file in folder.Files)
             {
-                Guid docId = Guid.NewGuid();
+                Guid docId = file.UniqueId;
                 Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId) VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x)",
                     "@Id", docId, "@Site", siteId, "@Web", web.ID, "@List", folder.ParentListId == Guid.Empty ? null : (object)folder.ParentListId,
                     "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length).ExecuteNonQuery();

@@ -3717,9 +3717,10 @@ namespace galsaRio.Logic
 
             // LevelArray is ordered FARM, SERVER, WAP, SITE, WEB, USER, GROUP, Title, AccessItems,
             // ItemId. Copying indices below the level value carries the names of all enclosing
-            // levels. For example, a level with value 4 copies FARM through SITE. Changing the
-            // order of either LevelArray or SPLevel changes what is copied.
-            for (int i = 0; i <= ((int)level - 1); i++)
+            // levels. For example, a level with value 4 copies FARM through SITE; a level past the
+            // array (a folder, file or alert row) copies all of them. Changing the order of either
+            // LevelArray or SPLevel changes what is copied.
+            for (int i = 0; i <= ((int)level - 1) && i < LevelArray.Length; i++)
             {
                 if (theTable.Columns[LevelArray[i]] != null)
                 {
