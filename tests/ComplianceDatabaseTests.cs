@@ -137,6 +137,20 @@ namespace Belvovan.Tests
             Assert.Single(welcome.Select(r => r[2]).Distinct());
         }
 
+        /// <summary>The scans of a scope: those of a date range and type, or one by its id, with their reviewed documents.</summary>
+        [Fact]
+        public void SubmissionsOfTheSiteAreListedByDateAndTypeOrById()
+        {
+            Guid task = ScanTeamLibrary("Team scan", "1", false);
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", "Team Site", team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id, FARMGUID = team.WebApplication.Farm.Id } };
+            foreach (DataTable scans in new[] { PIICommon.GetPiiSubmissionsByDateEtc(DateTime.Today, DateTime.Today.AddDays(1), "Bulk", site, null), PIICommon.GetPiiSubmissionsByDateEtc(DateTime.MinValue, DateTime.MinValue, "", site, task.ToString()) })
+            {
+                DataRow scan = scans.Rows.Cast<DataRow>().Single();
+                Assert.Equal(new object[] { task.ToString(), "Team scan", "0 of 2" }, new[] { scan["cpPiiSubmissionId"], scan["SubmissionName"], scan["Reviewed"] });
+            }
+        }
+
         /// <summary>The scan results report on the team site's library, read live: the page hands a library scope as
         /// its web (RootType WEB, the site's guid) with the library in the selection.</summary>
         [Fact]
