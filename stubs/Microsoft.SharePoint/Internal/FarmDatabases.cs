@@ -158,7 +158,7 @@ namespace Microsoft.SharePoint.Internal
             using (SqlConnection c = Open(farm, SPUsageApplication.UsageDatabaseName, 15))
             {
                 Empty(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
-                Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
+                Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, WebApplicationId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
                     "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
                 Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
                     "(SELECT DISTINCT PartitionId FROM RequestUsage WHERE LogTime >= @StartTime AND LogTime < @EndTime)");
@@ -175,9 +175,9 @@ namespace Microsoft.SharePoint.Internal
                             Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
                             Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
                             for (int i = 0; i < day.Hits; i++)
-                                Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
-                                    "VALUES (@Partition, @LogTime, @Farm, @Site, @Web, @Path, @Login, 200, 1)",
-                                    "@Partition", (day.Date - new DateTime(1900, 1, 1)).Days % 32, "@LogTime", day.Date.AddHours(8).AddMinutes(i), "@Farm", farm.Id,
+                                Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, WebApplicationId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                                    "VALUES (@Partition, @LogTime, @Farm, @App, @Site, @Web, @Path, @Login, 200, 1)",
+                                    "@Partition", (day.Date - new DateTime(1900, 1, 1)).Days % 32, "@LogTime", day.Date.AddHours(8).AddMinutes(i), "@Farm", farm.Id, "@App", app.Id,
                                     "@Site", site.ID, "@Web", site.RootWeb.ID, "@Path", site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/default.aspx",
                                     "@Login", "SAMPLE\\visitor" + (i % Math.Max(day.Users, 1) + 1)).ExecuteNonQuery();
                         }
