@@ -136,6 +136,21 @@ namespace Belvovan.Tests
                 settings.Add(new ConnectionStringSettings("xcAdminConnectionString", conn));
         }
 
+        /// <summary>Runs report with the reports' resources, which a served page has compiled (App_GlobalResources).</summary>
+        private static DataSet WithReportResources(Func<DataSet> report)
+        {
+            FieldInfo resources = typeof(galsaRio.Logic.Traverse).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static);
+            resources.SetValue(null, new ResxResources(SampleFarm.SourceFile("009_xcAdmin/src/App_GlobalResources/Reports.resx")));
+            try
+            {
+                return report();
+            }
+            finally
+            {
+                resources.SetValue(null, null);
+            }
+        }
+
         /// <summary>One full discovery by DiscoveryService under mono-service (its queue made due as DiscoverySetup's Run Now
         /// does), on a copy of the sample farm whose discovery timer job is disabled, where user is the application pool
         /// account and stands in for Alice (the team site's administrator).</summary>
@@ -191,19 +206,8 @@ namespace Belvovan.Tests
         {
             Guid farm = SPAccessC.GetFarmId();
             UseAdminDatabase(Conn);
-            // The report's resources, which a served page has compiled (App_GlobalResources).
-            FieldInfo resources = typeof(galsaRio.Logic.Traverse).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static);
-            resources.SetValue(null, new ResxResources(SampleFarm.SourceFile("009_xcAdmin/src/App_GlobalResources/Reports.resx")));
-            DataSet ds;
-            try
-            {
-                ds = new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", Me)
-                    .GetContentDBStorage(farm.ToString(), "FARM", "");
-            }
-            finally
-            {
-                resources.SetValue(null, null);
-            }
+            DataSet ds = WithReportResources(() => new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", Me)
+                .GetContentDBStorage(farm.ToString(), "FARM", ""));
             DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { team.ServerRelativeUrl, team.ContentDatabase.Name, "3", "Online", true },
                 new[] { row["SITEURL"], row["CONTENTDB"], row["NUMSITES"], row["CDBSTATUS"], decimal.Parse((string)row["CDBUSED"]) > 0 });
@@ -293,6 +297,35 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "sample\\visitor1|/sites/team/default.aspx|25", "sample\\visitor2|/sites/team/default.aspx|24",
                 "sample\\visitor3|/sites/team/default.aspx|18", "sample\\visitor4|/sites/team/default.aspx|10" },
                 ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["USERNAME"] != DBNull.Value).Select(r => r["USERNAME"] + "|" + r["FULLURL"] + "|" + r["HITS"]).OrderBy(r => r));
+        }
+
+        [Fact]
+        public void InactiveUsersReportGivesThePermittedUsersWithoutRequestsInTheUsageDatabase()
+        {
+            Guid farm = SPAccessC.GetFarmId(), task = Guid.NewGuid();
+            // Rights on the team site for Carol and for one of its visitors, as discovery writes them.
+            using (var dao = new DataAccessObject(Conn))
+            {
+                dao.InsertPermissionsInUserRightsMirrorByBatch(new[] { "sample\\carol", "sample\\visitor1" }.Select(u => new UserRightsMirrorData { TASKID = task, FARMGUID = farm,
+                    SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, USER = u, USERNAME = u, READER = "+" }).ToList());
+                dao.SegmentedInsert(new DeltaTableParameters { FarmId = farm, SiteId = team.ID, TaskId = task }, "USERRIGHTS");
+            }
+            UseAdminDatabase(Conn);
+            DataSet ds = new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", Me)
+                .GetInactiveUsers(farm.ToString(), "FARM", "", "", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString(), "");
+            // The visitor's requests of the last days make the visitor active.
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["USERNAME"] != DBNull.Value));
+            Assert.Equal(new object[] { "sample\\carol", "1", "1", "2" }, new[] { row["USERNAME"], row["TActive"], row["TInactive"], row["TPermitted"] });
+        }
+
+        [Fact]
+        public void DatesAvailableAreTheDaysWithRequestsInTheUsageDatabase()
+        {
+            UseAdminDatabase(Conn);
+            DataSet ds = WithReportResources(() => new ReportManager(new List<PTTreeNode>(), false, "", Me).GetDBDatesAvailable("", false, ""));
+            // After the fixed ranges (LAST30...), the sample team site's three days of hits, latest first.
+            Assert.Equal(new[] { 1, 2, 3 }.Select(d => DateTime.Today.AddDays(-d).ToString("s")),
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["DateFull"]).Where(d => !d.StartsWith("LAST")));
         }
     }
 }
