@@ -114,9 +114,11 @@ namespace galsaRio.Logic
     }
 
     public enum ListReportSelector { List, ListItem, Page, User,
-        Lists, ListItems, Pages, Users, Data, Item, Document, AllItems, MostVisitedPages, MostVisitsToPages, MostFrequentVisitors,
-        OutdatedDocuments, INACTIVE_USERS, LIST_USAGE, ESSENTIAL_METADATA_STORAGE, ADVANCED_METADATA_STORAGE,
-        SIZEXLISTSORTER, QTYXLISTSORTER, SIZEXITEMSORTER, SIZEXITEMVERSORTER }
+        // The names the reports and operations use for the same four selectors.
+        Lists = List, Data = List, AllItems = List, LIST_USAGE = List, SIZEXLISTSORTER = List,
+        ListItems = ListItem, Item = ListItem, MostVisitsToPages = ListItem, ESSENTIAL_METADATA_STORAGE = ListItem, QTYXLISTSORTER = ListItem,
+        Pages = Page, Document = Page, MostVisitedPages = Page, ADVANCED_METADATA_STORAGE = Page, SIZEXITEMSORTER = Page,
+        Users = User, MostFrequentVisitors = User, OutdatedDocuments = User, INACTIVE_USERS = User, SIZEXITEMVERSORTER = User }
     public interface XMLDeserializable
     {
         void DeserializeFromXML(XmlNode doc);
