@@ -294,5 +294,86 @@ namespace Belvovan.Tests
                 "sample\\visitor3|/sites/team/default.aspx|18", "sample\\visitor4|/sites/team/default.aspx|10" },
                 ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["USERNAME"] != DBNull.Value).Select(r => r["USERNAME"] + "|" + r["FULLURL"] + "|" + r["HITS"]).OrderBy(r => r));
         }
-    }
+    
+        /// <summary>Runs a report with the report resources that a served page has compiled (App_GlobalResources).</summary>
+        private static DataSet WithReportResources(Func<DataSet> report)
+        {
+            FieldInfo resources = typeof(galsaRio.Logic.Traverse).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static);
+            resources.SetValue(null, new ResxResources(SampleFarm.SourceFile("009_xcAdmin/src/App_GlobalResources/Reports.resx")));
+            try
+            {
+                return report();
+            }
+            finally
+            {
+                resources.SetValue(null, null);
+            }
+        }
+
+        /// <summary>The whole farm, as the report pages select it.</summary>
+        private static List<PTTreeNode> FarmSelection()
+        {
+            Guid farm = SPAccessC.GetFarmId();
+            return new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } };
+        }
+
+        [Fact]
+        public void MostActiveSiteCollectionsAndSitesReportsGiveTheTeamSiteFromTheUsageDatabase()
+        {
+            string from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            UseAdminDatabase(Conn);
+            var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
+            // Only the team site has requests in the sample farm's usage database (77 over three days).
+            DataSet sites = manager.GetSiteCollMostActive("FARM", SPAccessC.GetFarmId().ToString(), "LAST10", 10, 0, "", false, "ALL", "", from, to);
+            DataRow site = Assert.Single(sites.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.Url, 77 }, new[] { site["SITEURL"], site["Hits"] });
+            DataSet webs = manager.GetWebMostActive(SPAccessC.GetFarmId().ToString(), from, to, 10, 0, -1, "", false, "ALL", "", "");
+            DataRow web = Assert.Single(webs.Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { team.RootWeb.ID, 77 }, new[] { new Guid((string)web["WEBGUID"]), web["Hits"] });
+        }
+
+        [Fact]
+        public void LargestSiteCollectionsLiveReportGivesEachSiteCollectionWithItsStoredBytes()
+        {
+            string today = DateTime.Today.ToShortDateString();
+            UseAdminDatabase(Conn);
+            DataSet ds = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin")
+                .GetSiteCollLargestStorage("FARM", SPAccessC.GetFarmId().ToString(), today, 10, -1, "", false, "ALL", "", today, today);
+            // Sizes in KB from the content database: the sample's few small files; the root site collection holds none.
+            Assert.Equal(new[] { team.Url + "|0.06", SampleFarm.Url + "personal/alice_sample_test|0.06", SampleFarm.Url.TrimEnd('/') + "|0" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["SITEURL"] + "|" + r["Size"]));
+        }
+
+        [Fact]
+        public void FileTypeStorageReportGivesTheFilesOfEachExtension()
+        {
+            UseAdminDatabase(Conn);
+            DataSet ds = WithReportResources(() => new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin")
+                .GetFileTypeStorage(SPAccessC.GetFarmId().ToString(), "", "FARM", "", "", "", ""));
+            Assert.Equal(new[] { "csv|1", "docx|1", "txt|3", "xlsx|1" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["Extension"] + "|" + r["TotalFiles"]).OrderBy(r => r, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void LargestListsAndListItemsReportsGiveTheListsAndFilesOfTheContentDatabase()
+        {
+            // A request for the team site's budget yesterday, in the usage database.
+            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
+            {
+                usage.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                    "VALUES (1, '" + DateTime.Today.AddDays(-1).AddHours(10).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SPAccessC.GetFarmId() + "', '" + team.ID + "', '" + team.RootWeb.ID +
+                    "', '/sites/team/Shared%20Documents/Budget.csv', 'SAMPLE\\bob', 200, 1)", usage).ExecuteNonQuery();
+            }
+            UseAdminDatabase(Conn);
+            var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
+            string farm = SPAccessC.GetFarmId().ToString(), today = DateTime.Today.ToShortDateString();
+            DataSet lists = WithReportResources(() => manager.GetListLargestStorage(farm, 3, -1, -1, "", "ALL", "", "", false, "", "", today, today));
+            Assert.Equal(new[] { team.Url + "/Documents|2", SampleFarm.Url + "personal/alice_sample_test/Documents|4", SampleFarm.Url + "Site Creation Requests|3" },
+                lists.Tables[0].Rows.Cast<DataRow>().Select(r => r["URL"] + "|" + r["ItemCount"]));
+            DataSet items = WithReportResources(() => manager.GetListItemLargestStorage(farm, 3, -1, "", "ALL", "", "All", false, "", "", "LAST10", today, today));
+            Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|1", team.Url + "/Shared%20Documents/Welcome.txt|0", SampleFarm.Url + "personal/alice_sample_test/Documents/Plan.docx|0" },
+                items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+        }
+}
 }

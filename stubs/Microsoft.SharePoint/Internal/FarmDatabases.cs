@@ -43,10 +43,10 @@ namespace Microsoft.SharePoint.Internal
         {
             ("Webs", "CREATE TABLE Webs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, ParentWebId uniqueidentifier NULL, FullUrl nvarchar(260), Title nvarchar(255))"),
             ("AllDocs", "CREATE TABLE AllDocs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, WebId uniqueidentifier, ListId uniqueidentifier NULL, DirName nvarchar(256), LeafName nvarchar(128), " +
-                "Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16))"),
+                "Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16), Extension nvarchar(128))"),
             ("AllDocVersions", "CREATE TABLE AllDocVersions (Id uniqueidentifier, SiteId uniqueidentifier, UIVersion int, Size int NULL, MetaInfoSize int NULL, DeleteTransactionId varbinary(16))"),
             ("StorageMetricsChanges", "CREATE TABLE StorageMetricsChanges (SiteId uniqueidentifier, DocId uniqueidentifier, DeltaSize bigint)"),
-            ("AllLists", "CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16))"),
+            ("AllLists", "CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16), tp_ItemCount int)"),
             ("AllWebParts", "CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_Size int NULL, tp_Deleted bit)"),
             ("UserInfo", "CREATE TABLE UserInfo (tp_SiteID uniqueidentifier, tp_ID int, tp_Login nvarchar(255), tp_Title nvarchar(255), tp_Email nvarchar(255), tp_DomainGroup bit, tp_SiteAdmin bit, tp_Deleted int, PRIMARY KEY (tp_SiteID, tp_ID))"),
             ("Groups", "CREATE TABLE Groups (SiteId uniqueidentifier, ID int, Title nvarchar(255), Description nvarchar(512) NULL, Owner int, PRIMARY KEY (SiteId, ID))"),
@@ -243,8 +243,8 @@ namespace Microsoft.SharePoint.Internal
                 }
                 foreach (SPList list in web.Lists)
                 {
-                    Command(c, "INSERT INTO AllLists (tp_ID, tp_SiteId, tp_WebId, tp_Title, tp_DeleteTransactionId) VALUES (@Id, @Site, @Web, @Title, 0x)",
-                        "@Id", list.ID, "@Site", siteId, "@Web", web.ID, "@Title", list.Title).ExecuteNonQuery();
+                    Command(c, "INSERT INTO AllLists (tp_ID, tp_SiteId, tp_WebId, tp_Title, tp_DeleteTransactionId, tp_ItemCount) VALUES (@Id, @Site, @Web, @Title, 0x, @Count)",
+                        "@Id", list.ID, "@Site", siteId, "@Web", web.ID, "@Title", list.Title, "@Count", list.ItemCount).ExecuteNonQuery();
                     if (list.HasUniqueRoleAssignments)
                         WriteScope(c, siteId, web.ID, (fullUrl + "/" + list.RootFolder.Url).Trim('/'), list.RoleAssignments);
                 }
@@ -267,9 +267,9 @@ namespace Microsoft.SharePoint.Internal
             foreach (SPFile file in folder.Files)
             {
                 Guid docId = file.UniqueId;
-                Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId) VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x)",
+                Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId, Extension) VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x, @Extension)",
                     "@Id", docId, "@Site", siteId, "@Web", web.ID, "@List", folder.ParentListId == Guid.Empty ? null : (object)folder.ParentListId,
-                    "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length).ExecuteNonQuery();
+                    "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length, "@Extension", System.IO.Path.GetExtension(file.Name).TrimStart('.')).ExecuteNonQuery();
                 long versions = 0;
                 foreach (SPFileVersion version in file.Versions)
                 {
