@@ -294,5 +294,29 @@ namespace Belvovan.Tests
                 "sample\\visitor3|/sites/team/default.aspx|18", "sample\\visitor4|/sites/team/default.aspx|10" },
                 ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["USERNAME"] != DBNull.Value).Select(r => r["USERNAME"] + "|" + r["FULLURL"] + "|" + r["HITS"]).OrderBy(r => r));
         }
+
+        [Fact]
+        public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRuns()
+        {
+            UseAdminDatabase(Conn);
+            int user = CommonC.GetUserId(Me);
+            string task = Guid.NewGuid().ToString();
+            // A weekly storage report scheduled from today, which ran once (its task logged as a report).
+            int job = CommonC.InsertScheduleRow(new Dictionary<string, object> { { "@JobCode", "xcrStorage" }, { "@JobName", "Weekly storage" }, { "@JobType", "Report" },
+                { "@JobScope", "" }, { "@OutputFileName", "" }, { "@Recurring", 1 }, { "@Active", 1 }, { "@StartScheduleDt", DateTime.Today }, { "@EndScheduleDt", DateTime.Today.AddDays(30) },
+                { "@NextRunDt", DateTime.Today.AddDays(7) }, { "@ScheduleStatus", "Pending" }, { "@DistToAdmins", 0 }, { "@DistToSiteCollAdmins", 0 }, { "@RunByHierarchy", 0 },
+                { "@ParentJobId", 0 }, { "@UserId", user }, { "@IncludeDateTimeStamp", 0 }, { "@UseListVersioning", 0 } });
+            int audit = CommonC.insertJobAudit(job, "Complete", task, "", "");
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql(SqlStatements.INSERT_TASKLOG, new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@TASKID", new Guid(task) },
+                    { "@USERID", user }, { "@TYPE", "Report" }, { "@INFO", "<Task />" } });
+            string from = DateTime.Today.ToShortDateString(), to = DateTime.Today.AddDays(7).ToShortDateString();
+            var reports = new ReportManager(new List<PTTreeNode>(), false, "", Me);
+            DataRow row = Assert.Single(reports.GetScheduledJobs("", from, to, "S1", "", Belvovan.CommonCore.xcAdminResources.ALL, true, "storage", "", "http://cp/", user, 0).Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { job, "Weekly storage", audit, "Complete", (byte)1, Me.ToLower(), "http://cp/xcReport.aspx?REPORT=xcrStorage&SCHEDULE=" + job + "&cm=true" },
+                new[] { row["ScheduledJobId"], row["JobName"], row["JobAuditId"], row["JobStatus"], row["Recurring"], row["UserName"], row["linkstring"] });
+            DataRow run = Assert.Single(reports.GetScheduledJobAudit("", from, to, job, "S1").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { task, "Complete", "Report" }, new[] { run["TaskId"], run["JobStatus"], run["TaskType"] });
+        }
     }
 }
