@@ -1870,7 +1870,7 @@ namespace galsaRio.Logic
                             
                             if (blnIs2Add && isWebIncluded)
                             {
-                                // Permission operations run at the SPLevel values before LIST (FARM for
+                                // Permission operations run at the SPLevel values before LIST (WEB for
                                 // discovery, SITE and WEB for rights reports and user actions, GROUP
                                 // for group deletion); from LIST on only in comprehensive rights
                                 // reports, which include the web rows. Permission backup also needs

@@ -1057,7 +1057,7 @@ namespace Belvovan.Core.Logic.Operations
                 // Defaults to on-perm discovery mechanism.
                 if (!isOntoAzure)
                 {
-                    trv.TraverseFarmbyTypeGuid(SPLevel.FARM, "DISCOVERY", discDataBases, "DISCOVERY", "", "FARM", false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "DISCOVERY", discDataBases, "DISCOVERY", "", "FARM", false);
                 }
                 // Calls into the external method that invokes discovery onto Azure (this is a deledate).
                 // If that delegate wasn't set, it is assumed that the job has finished as failed.
