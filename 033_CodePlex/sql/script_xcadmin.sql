@@ -219,7 +219,8 @@ CREATE TABLE [dbo].[xcTopHierarchy_MIRROR] (
     [LastModified] datetime NULL,
     [CONTENTDB] nvarchar(255) NULL,
     [WAID] uniqueidentifier NULL,
-    [SLEVEL] int NULL
+    [SLEVEL] int NULL,
+    CONSTRAINT [PK_xcTopHierarchy_MIRROR] PRIMARY KEY ([TASKID], [FARMGUID], [SITEGUID], [WEBGUID])
 )
 GO
 CREATE TABLE [dbo].[xcSiteInfo] (
