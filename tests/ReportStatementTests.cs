@@ -318,5 +318,21 @@ namespace Belvovan.Tests
             DataRow run = Assert.Single(reports.GetScheduledJobAudit("", from, to, job, "S1").Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { task, "Complete", "Report" }, new[] { run["TaskId"], run["JobStatus"], run["TaskType"] });
         }
+
+        /// <summary>The web app's full discovery as the action service runs it (no task): it walks every web of the farm
+        /// and moves them from its mirror rows into xcTopHierarchy, with the run's discovery log row.</summary>
+        [Fact]
+        public void WebAppFullDiscoveryWritesARowPerWebOfTheFarmAndItsDiscoveryLog()
+        {
+            UseAdminDatabase(Conn);
+            new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+
+            var webs = new[] { "", "sites/team", "personal/alice_sample_test" }.SelectMany(s => new SPSite(SampleFarm.Url + s).AllWebs.Cast<SPWeb>()).Select(w => w.ID.ToString()).OrderBy(w => w);
+            using (var dao = new DataAccessObject(Conn))
+            {
+                Assert.Equal(webs, dao.GetDataTable("SELECT WEBGUID FROM xcTopHierarchy", new Dictionary<string, object>()).Rows.Cast<DataRow>().Select(r => r[0].ToString()).OrderBy(w => w));
+                Assert.Equal(1, dao.CheckForRecords("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime >= StartTime"));
+            }
+        }
     }
 }

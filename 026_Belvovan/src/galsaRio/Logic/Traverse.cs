@@ -3137,6 +3137,8 @@ namespace galsaRio.Logic
             if (isDiscovery)
             {
                 workRow = GetWorkRow("xcSiteInfo", topLevelRow);
+                // The row's day, as the discovery service stamps its site-info rows: the last xcDay row, else today's.
+                workRow["DayId"] = dbman.GetDataTable("xcDay", DISCOVERYCONN, "Select ISNULL(max(DayId), DATEDIFF(day,Convert(datetime,36524),GetDate())) as MaxDayId from xcDay").Rows[0][0];
             }
 
             workRow["ListCount"] = ListCount;
