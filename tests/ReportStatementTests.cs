@@ -393,5 +393,45 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|1", team.Url + "/Shared%20Documents/Welcome.txt|0", SampleFarm.Url + "personal/alice_sample_test/Documents/Plan.docx|0" },
                 items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
         }
+
+        [Fact]
+        public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRuns()
+        {
+            UseAdminDatabase(Conn);
+            int user = CommonC.GetUserId(Me);
+            string task = Guid.NewGuid().ToString();
+            // A weekly storage report scheduled from today, which ran once (its task logged as a report).
+            int job = CommonC.InsertScheduleRow(new Dictionary<string, object> { { "@JobCode", "xcrStorage" }, { "@JobName", "Weekly storage" }, { "@JobType", "Report" },
+                { "@JobScope", "" }, { "@OutputFileName", "" }, { "@Recurring", 1 }, { "@Active", 1 }, { "@StartScheduleDt", DateTime.Today }, { "@EndScheduleDt", DateTime.Today.AddDays(30) },
+                { "@NextRunDt", DateTime.Today.AddDays(7) }, { "@ScheduleStatus", "Pending" }, { "@DistToAdmins", 0 }, { "@DistToSiteCollAdmins", 0 }, { "@RunByHierarchy", 0 },
+                { "@ParentJobId", 0 }, { "@UserId", user }, { "@IncludeDateTimeStamp", 0 }, { "@UseListVersioning", 0 } });
+            int audit = CommonC.insertJobAudit(job, "Complete", task, "", "");
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql(SqlStatements.INSERT_TASKLOG, new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@TASKID", new Guid(task) },
+                    { "@USERID", user }, { "@TYPE", "Report" }, { "@INFO", "<Task />" } });
+            string from = DateTime.Today.ToShortDateString(), to = DateTime.Today.AddDays(7).ToShortDateString();
+            var reports = new ReportManager(new List<PTTreeNode>(), false, "", Me);
+            DataRow row = Assert.Single(reports.GetScheduledJobs("", from, to, "S1", "", Belvovan.CommonCore.xcAdminResources.ALL, true, "storage", "", "http://cp/", user, 0).Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { job, "Weekly storage", audit, "Complete", (byte)1, Me.ToLower(), "http://cp/xcReport.aspx?REPORT=xcrStorage&SCHEDULE=" + job + "&cm=true" },
+                new[] { row["ScheduledJobId"], row["JobName"], row["JobAuditId"], row["JobStatus"], row["Recurring"], row["UserName"], row["linkstring"] });
+            DataRow run = Assert.Single(reports.GetScheduledJobAudit("", from, to, job, "S1").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { task, "Complete", "Report" }, new[] { run["TaskId"], run["JobStatus"], run["TaskType"] });
+        }
+
+        /// <summary>The web app's full discovery as the action service runs it (no task): it walks every web of the farm
+        /// and moves them from its mirror rows into xcTopHierarchy, with the run's discovery log row.</summary>
+        [Fact]
+        public void WebAppFullDiscoveryWritesARowPerWebOfTheFarmAndItsDiscoveryLog()
+        {
+            UseAdminDatabase(Conn);
+            new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+
+            var webs = new[] { "", "sites/team", "personal/alice_sample_test" }.SelectMany(s => new SPSite(SampleFarm.Url + s).AllWebs.Cast<SPWeb>()).Select(w => w.ID.ToString()).OrderBy(w => w);
+            using (var dao = new DataAccessObject(Conn))
+            {
+                Assert.Equal(webs, dao.GetDataTable("SELECT WEBGUID FROM xcTopHierarchy", new Dictionary<string, object>()).Rows.Cast<DataRow>().Select(r => r[0].ToString()).OrderBy(w => w));
+                Assert.Equal(1, dao.CheckForRecords("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime >= StartTime"));
+            }
+        }
     }
 }

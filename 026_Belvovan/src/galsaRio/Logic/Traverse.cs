@@ -1870,7 +1870,7 @@ namespace galsaRio.Logic
                             
                             if (blnIs2Add && isWebIncluded)
                             {
-                                // Permission operations run at the SPLevel values before LIST (FARM for
+                                // Permission operations run at the SPLevel values before LIST (WEB for
                                 // discovery, SITE and WEB for rights reports and user actions, GROUP
                                 // for group deletion); from LIST on only in comprehensive rights
                                 // reports, which include the web rows. Permission backup also needs
@@ -3137,6 +3137,8 @@ namespace galsaRio.Logic
             if (isDiscovery)
             {
                 workRow = GetWorkRow("xcSiteInfo", topLevelRow);
+                // The row's day, as the discovery service stamps its site-info rows: the last xcDay row, else today's.
+                workRow["DayId"] = dbman.GetDataTable("xcDay", DISCOVERYCONN, "Select ISNULL(max(DayId), DATEDIFF(day,Convert(datetime,36524),GetDate())) as MaxDayId from xcDay").Rows[0][0];
             }
 
             workRow["ListCount"] = ListCount;
