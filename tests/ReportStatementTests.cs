@@ -393,5 +393,77 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|1", team.Url + "/Shared%20Documents/Welcome.txt|0", SampleFarm.Url + "personal/alice_sample_test/Documents/Plan.docx|0" },
                 items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
         }
+
+        /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
+        private void AddRequests(DateTime time, Guid site, params object[][] requests)
+        {
+            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
+            {
+                usage.Open();
+                foreach (object[] r in requests)
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, QueryString, UserLogin, HttpStatus, RequestCount) " +
+                        "VALUES (1, @Time, @Farm, @Site, @Web, @Path, @Query, @Login, 200, 1)", usage) { Parameters = { new System.Data.SqlClient.SqlParameter("@Time", time),
+                        new System.Data.SqlClient.SqlParameter("@Farm", SPAccessC.GetFarmId()), new System.Data.SqlClient.SqlParameter("@Site", site),
+                        new System.Data.SqlClient.SqlParameter("@Web", r[1]), new System.Data.SqlClient.SqlParameter("@Path", r[2]),
+                        new System.Data.SqlClient.SqlParameter("@Query", r[3]), new System.Data.SqlClient.SqlParameter("@Login", r[0]) } }.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void ActivityByPostReportGivesEachBlogPostsVisitorsHitsAndComments()
+        {
+            // A blog site collection with one post and a comment on it (the sample farm holds no blog).
+            SPSite site = team.WebApplication.Sites.Add("/sites/blog", "Blog", "", 1033, "BLOG#0", "SAMPLE\\alice", "Alice Archer", "alice@sample.test");
+            SPWeb blog = site.RootWeb;
+            SPList posts = blog.Lists[blog.Lists.Add("Posts", "", SPListTemplateType.GenericList)], comments = blog.Lists[blog.Lists.Add("Comments", "", SPListTemplateType.GenericList)];
+            posts.Fields.Add("PublishedDate", SPFieldType.DateTime, false);
+            comments.Fields.Add("PostID", SPFieldType.Lookup, false);
+            SPListItem post = posts.AddItem();
+            post["Title"] = "Hello";
+            post["PublishedDate"] = DateTime.Today.AddDays(-2);
+            post.Update();
+            SPListItem comment = comments.AddItem();
+            comment["PostID"] = post.ID + ";#" + post.ID;
+            comment.Update();
+            // Three requests to the post's page by two users yesterday, and one to the blog's home page.
+            string page = blog.ServerRelativeUrl + "/Lists/Posts/Post.aspx";
+            AddRequests(DateTime.Today.AddDays(-1).AddHours(10), site.ID, new object[] { "SAMPLE\\bob", blog.ID, page, "?ID=" + post.ID }, new object[] { "SAMPLE\\carol", blog.ID, page, "?ID=" + post.ID },
+                new object[] { "SAMPLE\\bob", blog.ID, page, "?ID=" + post.ID }, new object[] { "SAMPLE\\bob", blog.ID, blog.ServerRelativeUrl + "/default.aspx", "" });
+            UseAdminDatabase(Conn);
+            bool errors;
+            DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin")
+                .GetActivityByPost("SITE", site.ID.ToString(), "", "", "", out errors, "", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString());
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["POSTURL"] != DBNull.Value));
+            Assert.Equal(new object[] { "Hello", "2", "3", "1", page + "?ID=" + post.ID },
+                new[] { row["POSTTITLE"], row["UNIQUEVISITORS"], row["HITS"], row["COMMENTS"], row["POSTURL"] });
+        }
+
+        [Fact]
+        public void ActivityByProfileReportGivesTheVisitorsOfEachProfileValueByMonth()
+        {
+            // Bob's request yesterday; the sample's visitors have no profile (they are no users of the site).
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            AddRequests(yesterday.AddHours(10), team.ID, new object[] { "SAMPLE\\bob", team.RootWeb.ID, "/sites/team/default.aspx", "" });
+            UseAdminDatabase(Conn);
+            bool errors;
+            DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin")
+                .GetActivityByProfile("SITE", team.ID.ToString(), "", "", "", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString(), "PreferredName", out errors);
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["PROPERTYNAME"] != DBNull.Value));
+            Assert.Equal(new object[] { yesterday.ToString("MMMM, yyyy", System.Globalization.CultureInfo.InvariantCulture), "Bob Baker", "1", "100%", "1" },
+                new[] { row["MONTH"], row["PROPERTYNAME"], row["UNIQUEVISITORS"], row["PERCENTAGEVISITORS"], row["DAYS"] });
+        }
+
+        [Fact]
+        public void CloudFarmIsAFarmWithHostedSiteCollections()
+        {
+            UseAdminDatabase(Conn);
+            Assert.Null(quaveRex.Logic.CommonProcessing.CommonC.IsThereCloudFarms());
+            // A site collection of another farm, hosted online, as that farm's traverse registers it.
+            Guid cloud = Guid.NewGuid();
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql("INSERT INTO xcTopHierarchy (FARMGUID, SITEGUID, WEBGUID, SITEURL, IsSite, CONTENTDB) VALUES (@FARMGUID, @SITEGUID, @SITEGUID, 'https://cloud/sites/a', 1, 'HOSTED ONLINE')",
+                    new Dictionary<string, object> { { "@FARMGUID", cloud }, { "@SITEGUID", Guid.NewGuid() } });
+            Assert.Equal(cloud, new Guid(quaveRex.Logic.CommonProcessing.CommonC.IsThereCloudFarms()));
+        }
     }
 }

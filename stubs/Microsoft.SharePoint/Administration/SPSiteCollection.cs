@@ -33,7 +33,8 @@ namespace Microsoft.SharePoint.Administration
             site.Owner = owner;
             SPWeb web = new SPWeb(site, null, "", title);
             web.Description = description ?? "";
-            if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate;
+            // SharePoint keeps the template's name apart from its configuration ("BLOG" of "BLOG#0").
+            if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate.Split('#')[0];
             site.SetRootWeb(web);
             sites.Add(site);
             return site;

@@ -159,7 +159,7 @@ namespace Microsoft.SharePoint.Internal
             {
                 Empty(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
                 Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, WebApplicationId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
-                    "DocumentPath nvarchar(260), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
+                    "DocumentPath nvarchar(260), QueryString nvarchar(max), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
                 Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
                     "(SELECT DISTINCT PartitionId FROM RequestUsage WHERE LogTime >= @StartTime AND LogTime < @EndTime)");
                 foreach (SPWebApplication app in farm.ContentService.WebApplications)
