@@ -387,11 +387,12 @@ namespace Belvovan.Tests
             var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
             string farm = SPAccessC.GetFarmId().ToString(), today = DateTime.Today.ToShortDateString();
             DataSet lists = WithReportResources(() => manager.GetListLargestStorage(farm, 3, -1, -1, "", "ALL", "", "", false, "", "", today, today));
-            Assert.Equal(new[] { team.Url + "/Documents|2", SampleFarm.Url + "personal/alice_sample_test/Documents|4", SampleFarm.Url + "Site Creation Requests|3" },
-                lists.Tables[0].Rows.Cast<DataRow>().Select(r => r["URL"] + "|" + r["ItemCount"]));
+            // Sizes in KB from the sample farm's files: the team's documents hold 61 bytes, Alice's 59.
+            Assert.Equal(new[] { team.Url + "/Documents|2|0.06", SampleFarm.Url + "personal/alice_sample_test/Documents|4|0.06", SampleFarm.Url + "Site Creation Requests|3|0" },
+                lists.Tables[0].Rows.Cast<DataRow>().Select(r => r["URL"] + "|" + r["ItemCount"] + "|" + r["Size"]));
             DataSet items = WithReportResources(() => manager.GetListItemLargestStorage(farm, 3, -1, "", "ALL", "", "All", false, "", "", "LAST10", today, today));
-            Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|1", team.Url + "/Shared%20Documents/Welcome.txt|0", SampleFarm.Url + "personal/alice_sample_test/Documents/Plan.docx|0" },
-                items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+            Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|1|36", team.Url + "/Shared%20Documents/Welcome.txt|0|25", SampleFarm.Url + "personal/alice_sample_test/Documents/Plan.docx|0|19" },
+                items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"] + "|" + r["ItemSize"]));
         }
 
         [Fact]

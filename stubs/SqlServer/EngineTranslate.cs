@@ -558,7 +558,8 @@ namespace SqlServer
 
         /// <summary>For each item of the select list that starts at the SELECT at select: its column name (alias,
         /// or the column's name; "" for an expression) and the T-SQL type its expression has, when the tokens
-        /// tell it (null when only the values can). Null when the list has a *.</summary>
+        /// tell it (null when only the values can). A * over derived tables (FROM (SELECT ...) AS a) gives their
+        /// items; null when the list has a * over a table.</summary>
         public List<SelectItem> SelectItems(int select, int to, Func<string, string> columnType)
         {
             int from = ListStart(select, to);
@@ -569,7 +570,21 @@ namespace SqlServer
                 int a = item[0], b = item[1];
                 if (t[b - 1].IsSymbol("*"))
                 {
-                    return null;
+                    int count = items.Count, stop = Find(end, to, "WHERE", "GROUP", "ORDER", "UNION", "HAVING", "EXCEPT", "INTERSECT");
+                    for (int i = end + 1; i < stop; i++)
+                    {
+                        int close = t[i].IsSymbol("(") ? Match(i) : i, name = close + 1 < stop && t[close + 1].Is("AS") ? close + 2 : close + 1;
+                        bool source = t[i - 1].Is("FROM") || t[i - 1].Is("JOIN") || t[i - 1].Is("APPLY") || t[i - 1].IsSymbol(",");
+                        if (source && (b - a == 1 || (name < stop && t[name].Text.Equals(t[a].Text, StringComparison.OrdinalIgnoreCase))))
+                        {
+                            List<SelectItem> inner = close > i && t[i + 1].Is("SELECT") ? SelectItems(i + 1, close, columnType) : null;
+                            if (inner == null) return null;
+                            items.AddRange(inner);
+                        }
+                        i = close;
+                    }
+                    if (items.Count == count) return null;
+                    continue;
                 }
                 string alias = null;
                 if (b - a >= 3 && t[b - 2].Is("AS"))
