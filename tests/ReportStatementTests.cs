@@ -395,6 +395,27 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void MostActiveListItemsAndPagesReportsGiveTheRequestedFilesFromTheUsageDatabase()
+        {
+            // Two requests for the team site's budget yesterday, besides the sample farm's requests for its home page.
+            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
+            {
+                usage.Open();
+                for (int i = 0; i < 2; i++)
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, ServerUrl, SiteUrl, WebUrl, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                        "VALUES (1, '" + DateTime.Today.AddDays(-1).AddHours(10 + i).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SPAccessC.GetFarmId() + "', '" + team.ID + "', '" + team.RootWeb.ID +
+                        "', '" + SampleFarm.Url.TrimEnd('/') + "', '/sites/team', '', '/sites/team/Shared Documents/Budget.csv', 'SAMPLE\\bob', 200, 1)", usage).ExecuteNonQuery();
+            }
+            UseAdminDatabase(Conn);
+            var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
+            string farm = SPAccessC.GetFarmId().ToString(), from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            DataSet items = WithReportResources(() => manager.GetMostActiveListItems(farm, 3, -1, "", "ALL", "", "All", false, "", "", "LAST10", from, to));
+            Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|2" }, items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+            DataSet pages = WithReportResources(() => manager.GetMostActivePages(farm, 3, -1, "", "ALL", "", "", "", "LAST10", from, to));
+            Assert.Equal(new[] { team.Url + "/default.aspx|77" }, pages.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+        }
+
+        [Fact]
         public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRuns()
         {
             UseAdminDatabase(Conn);

@@ -7,7 +7,8 @@
 // Name), the usage database (WSS_Logging) and each web application's content database are created
 // there if missing and their tables rewritten from the in-memory farm: Objects (the farm object);
 // WATrafficAggregationByDate and RequestUsage (the <Hits> of each site in the farm file: one request a
-// hit to the home page of the site's root web, by as many distinct users as the day's Users, in the
+// hit to the home page of the site's root web (its server, site collection and web address and its path from
+// the server's root), by as many distinct users as the day's Users, in the
 // day's partition of the 32 daily ones; the function fn_PartitionIdRangeMonthly gives the partitions
 // of a time range's requests); Webs, AllDocs (and its view Docs), AllDocVersions, StorageMetricsChanges,
 // AllLists, AllWebParts, UserInfo, Groups, GroupMembership, Roles, Perms, RoleAssignment, AuditData (each
@@ -159,7 +160,7 @@ namespace Microsoft.SharePoint.Internal
             {
                 Empty(c, "WATrafficAggregationByDate", "CREATE TABLE WATrafficAggregationByDate (AggregationId uniqueidentifier, DateId int, MetricType int, Frequency int)");
                 Empty(c, "RequestUsage", "CREATE TABLE RequestUsage (PartitionId int, LogTime datetime, FarmId uniqueidentifier, WebApplicationId uniqueidentifier, SiteId uniqueidentifier, WebId uniqueidentifier, " +
-                    "DocumentPath nvarchar(260), QueryString nvarchar(max), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
+                    "ServerUrl nvarchar(260), SiteUrl nvarchar(260), WebUrl nvarchar(260), DocumentPath nvarchar(260), QueryString nvarchar(max), UserLogin nvarchar(255), HttpStatus smallint, RequestCount int)");
                 Ensure(c, "fn_PartitionIdRangeMonthly", "CREATE FUNCTION fn_PartitionIdRangeMonthly (@StartTime datetime, @EndTime datetime) RETURNS TABLE AS RETURN " +
                     "(SELECT DISTINCT PartitionId FROM RequestUsage WHERE LogTime >= @StartTime AND LogTime < @EndTime)");
                 foreach (SPWebApplication app in farm.ContentService.WebApplications)
@@ -175,10 +176,10 @@ namespace Microsoft.SharePoint.Internal
                             Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 1, "@Frequency", day.Hits).ExecuteNonQuery();
                             Command(c, insert, "@Id", aggregationId, "@DateId", dateId, "@Type", 2, "@Frequency", day.Users).ExecuteNonQuery();
                             for (int i = 0; i < day.Hits; i++)
-                                Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, WebApplicationId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
-                                    "VALUES (@Partition, @LogTime, @Farm, @App, @Site, @Web, @Path, @Login, 200, 1)",
+                                Command(c, "INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, WebApplicationId, SiteId, WebId, ServerUrl, SiteUrl, WebUrl, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                                    "VALUES (@Partition, @LogTime, @Farm, @App, @Site, @Web, @Server, @SiteUrl, '', @Path, @Login, 200, 1)",
                                     "@Partition", (day.Date - new DateTime(1900, 1, 1)).Days % 32, "@LogTime", day.Date.AddHours(8).AddMinutes(i), "@Farm", farm.Id, "@App", app.Id,
-                                    "@Site", site.ID, "@Web", site.RootWeb.ID, "@Path", site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/default.aspx",
+                                    "@Site", site.ID, "@Web", site.RootWeb.ID, "@Server", new Uri(site.Url).GetLeftPart(UriPartial.Authority), "@SiteUrl", site.ServerRelativeUrl, "@Path", site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/default.aspx",
                                     "@Login", "SAMPLE\\visitor" + (i % Math.Max(day.Users, 1) + 1)).ExecuteNonQuery();
                         }
                     }
