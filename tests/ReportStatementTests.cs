@@ -455,6 +455,38 @@ namespace Belvovan.Tests
             }
         }
 
+        /// <summary>With the analytics speed option (SPEEDDISCOVERY "A"), the web app's full discovery gives the site info rows
+        /// of the last days their hits and daily users from the usage database.</summary>
+        [Fact]
+        public void WebAppFullDiscoveryWithTheAnalyticsOptionGivesTheSiteCollectionsTheirHitsOfYesterday()
+        {
+            // The team site's row of yesterday, as that day's discovery left it before reading its hits.
+            int yesterday = (DateTime.Today.AddDays(-1) - new DateTime(2000, 1, 1)).Days;
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql("INSERT INTO xcSiteInfo (FARMGUID, SITEGUID, DayId, Hits, Users, isANL) VALUES (@FARMGUID, @SITEGUID, @DAYID, -1, -1, 0)",
+                    new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@SITEGUID", team.ID }, { "@DAYID", yesterday } });
+            UseAdminDatabase(Conn);
+            ((Dictionary<string, string>)HttpRuntime.Cache["ControlPointSettings"])["SPEEDDISCOVERY"] = "A";
+            // As the action service runs it: in a request to the service, which reads the settings.
+            AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+            HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"));
+            try
+            {
+                new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+            // The sample farm's requests to the team site yesterday: 12 by 2 users.
+            using (var dao = new DataAccessObject(Conn))
+                Assert.Equal("12|2.00|1", string.Join("|", dao.GetDataTable("SELECT Hits, Users, isANL FROM xcSiteInfo WHERE DayId = " + yesterday,
+                    new Dictionary<string, object>()).Rows.Cast<DataRow>().Single().ItemArray));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, Guid site, params object[][] requests)
         {
