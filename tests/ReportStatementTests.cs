@@ -396,6 +396,27 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void MostActiveListItemsAndPagesReportsGiveTheRequestedFilesFromTheUsageDatabase()
+        {
+            // Two requests for the team site's budget yesterday, besides the sample farm's requests for its home page.
+            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
+            {
+                usage.Open();
+                for (int i = 0; i < 2; i++)
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, ServerUrl, SiteUrl, WebUrl, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
+                        "VALUES (1, '" + DateTime.Today.AddDays(-1).AddHours(10 + i).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SPAccessC.GetFarmId() + "', '" + team.ID + "', '" + team.RootWeb.ID +
+                        "', '" + SampleFarm.Url.TrimEnd('/') + "', '/sites/team', '', '/sites/team/Shared Documents/Budget.csv', 'SAMPLE\\bob', 200, 1)", usage).ExecuteNonQuery();
+            }
+            UseAdminDatabase(Conn);
+            var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
+            string farm = SPAccessC.GetFarmId().ToString(), from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            DataSet items = WithReportResources(() => manager.GetMostActiveListItems(farm, 3, -1, "", "ALL", "", "All", false, "", "", "LAST10", from, to));
+            Assert.Equal(new[] { team.Url + "/Shared%20Documents/Budget.csv|2" }, items.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+            DataSet pages = WithReportResources(() => manager.GetMostActivePages(farm, 3, -1, "", "ALL", "", "", "", "LAST10", from, to));
+            Assert.Equal(new[] { team.Url + "/default.aspx|77" }, pages.Tables[0].Rows.Cast<DataRow>().Select(r => r["ItemURL"] + "|" + r["Hits"]));
+        }
+
+        [Fact]
         public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRuns()
         {
             UseAdminDatabase(Conn);
@@ -433,6 +454,38 @@ namespace Belvovan.Tests
                 Assert.Equal(webs, dao.GetDataTable("SELECT WEBGUID FROM xcTopHierarchy", new Dictionary<string, object>()).Rows.Cast<DataRow>().Select(r => r[0].ToString()).OrderBy(w => w));
                 Assert.Equal(1, dao.CheckForRecords("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime >= StartTime"));
             }
+        }
+
+        /// <summary>With the analytics speed option (SPEEDDISCOVERY "A"), the web app's full discovery gives the site info rows
+        /// of the last days their hits and daily users from the usage database.</summary>
+        [Fact]
+        public void WebAppFullDiscoveryWithTheAnalyticsOptionGivesTheSiteCollectionsTheirHitsOfYesterday()
+        {
+            // The team site's row of yesterday, as that day's discovery left it before reading its hits.
+            int yesterday = (DateTime.Today.AddDays(-1) - new DateTime(2000, 1, 1)).Days;
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql("INSERT INTO xcSiteInfo (FARMGUID, SITEGUID, DayId, Hits, Users, isANL) VALUES (@FARMGUID, @SITEGUID, @DAYID, -1, -1, 0)",
+                    new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@SITEGUID", team.ID }, { "@DAYID", yesterday } });
+            UseAdminDatabase(Conn);
+            ((Dictionary<string, string>)HttpRuntime.Cache["ControlPointSettings"])["SPEEDDISCOVERY"] = "A";
+            // As the action service runs it: in a request to the service, which reads the settings.
+            AppDomain.CurrentDomain.SetData(".appPath", AppRequest.Dir + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", AppRequest.VirtualDir);
+            HttpContext.Current = new HttpContext(new AppRequest("xcActionSvc.asmx"));
+            try
+            {
+                new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+            // The sample farm's requests to the team site yesterday: 12 by 2 users.
+            using (var dao = new DataAccessObject(Conn))
+                Assert.Equal("12|2.00|1", string.Join("|", dao.GetDataTable("SELECT Hits, Users, isANL FROM xcSiteInfo WHERE DayId = " + yesterday,
+                    new Dictionary<string, object>()).Rows.Cast<DataRow>().Single().ItemArray));
         }
 
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
