@@ -102,6 +102,18 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ActionServiceAnswersTheHeaderKeyAfterInitializingTheApplication()
+        {
+            // CheckSecurity initializes the application, which calls the navigation service over WCF through
+            // the client endpoint web.config names, as the farm's jobs and xcUtilities find it.
+            string call = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">"
+                + "<soap:Header><xcSoapHeader xmlns=\"http://tempuri.org/\"><xcHdrKy>" + xcStandardLib.xcActionStd.rAction() + "</xcHdrKy></xcSoapHeader></soap:Header>"
+                + "<soap:Body><IsAvailable xmlns=\"http://tempuri.org/\" /></soap:Body></soap:Envelope>";
+            Answer answer = Get("xcActionSvc.asmx", "POST", call, "IsAvailable");
+            Assert.Contains("<IsAvailableResult>true</IsAvailableResult>", answer.Body);
+        }
+
+        [Fact]
         public void ActionsWcfServicePublishesItsContract()
         {
             Answer wsdl = Get("ActionsService.svc?wsdl");
