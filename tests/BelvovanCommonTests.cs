@@ -40,6 +40,10 @@ namespace Belvovan.Tests
         {
             SampleFarm.Load();
             ConfigSetMethods.AddConnStringToList(ConfigSite, "Data Source=127.0.0.1;Initial Catalog=xcAdmin", "", "", false);
+            // The installer's default port, which the installer's step replaces.
+            SPListItem inbound = Setting(ConfigSetMethods.INBOUND_URL);
+            inbound[ConfigSetMethods.LIST_VALUE_COLUMN_NAME] = "http://127.0.0.1:1818/_layouts/15/Belvovan/";
+            inbound.Update();
             ConfigSetMethods.ReplaceInboundCPUrl(ConfigSite, "2020");
             ConfigSetMethods.ReplaceSettingsListValue(ConfigSite, "DISCOVERYTHREADS", "8", "5", "", "", true);
             ConfigSetMethods.ReplaceSettingsListValue(ConfigSite, "NEWKEY", "on", null, "added", "", true);
