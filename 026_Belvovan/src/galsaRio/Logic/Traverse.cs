@@ -88,6 +88,8 @@ namespace galsaRio.Logic
 
         internal bool runAddUsersForDiscovery = false;
 
+        /// <summary>The day of a discovery's site-info rows.</summary>
+        private object siteInfoDayId;
         private decimal totalSecondsBeforeFillWeb = 0;
         private decimal totalSecondsAfterFillWeb = 0;
         private decimal totalSecondsPermissions = 0;
@@ -3137,8 +3139,11 @@ namespace galsaRio.Logic
             if (isDiscovery)
             {
                 workRow = GetWorkRow("xcSiteInfo", topLevelRow);
-                // The row's day, as the discovery service stamps its site-info rows: the last xcDay row, else today's.
-                workRow["DayId"] = dbman.GetDataTable("xcDay", DISCOVERYCONN, "Select ISNULL(max(DayId), DATEDIFF(day,Convert(datetime,36524),GetDate())) as MaxDayId from xcDay").Rows[0][0];
+                // The row's day, as the discovery service stamps its site-info rows: the last xcDay row, else today's,
+                // read once a run (xcDay is written only when the run ends).
+                if (siteInfoDayId == null)
+                    siteInfoDayId = dbman.GetDataTable("xcDay", DISCOVERYCONN, "Select ISNULL(max(DayId), DATEDIFF(day,Convert(datetime,36524),GetDate())) as MaxDayId from xcDay").Rows[0][0];
+                workRow["DayId"] = siteInfoDayId;
             }
 
             workRow["ListCount"] = ListCount;
