@@ -376,13 +376,7 @@ namespace Belvovan.Tests
         public void LargestListsAndListItemsReportsGiveTheListsAndFilesOfTheContentDatabase()
         {
             // A request for the team site's budget yesterday, in the usage database.
-            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
-            {
-                usage.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
-                    "VALUES (1, '" + DateTime.Today.AddDays(-1).AddHours(10).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SPAccessC.GetFarmId() + "', '" + team.ID + "', '" + team.RootWeb.ID +
-                    "', '/sites/team/Shared%20Documents/Budget.csv', 'SAMPLE\\bob', 200, 1)", usage).ExecuteNonQuery();
-            }
+            AddRequests(DateTime.Today.AddDays(-1).AddHours(10), team, new object[] { "SAMPLE\\bob", team.RootWeb.ID, "/sites/team/Shared%20Documents/Budget.csv", "" });
             UseAdminDatabase(Conn);
             var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
             string farm = SPAccessC.GetFarmId().ToString(), today = DateTime.Today.ToShortDateString();
@@ -399,14 +393,8 @@ namespace Belvovan.Tests
         public void MostActiveListItemsAndPagesReportsGiveTheRequestedFilesFromTheUsageDatabase()
         {
             // Two requests for the team site's budget yesterday, besides the sample farm's requests for its home page.
-            using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
-            {
-                usage.Open();
-                for (int i = 0; i < 2; i++)
-                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, ServerUrl, SiteUrl, WebUrl, DocumentPath, UserLogin, HttpStatus, RequestCount) " +
-                        "VALUES (1, '" + DateTime.Today.AddDays(-1).AddHours(10 + i).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SPAccessC.GetFarmId() + "', '" + team.ID + "', '" + team.RootWeb.ID +
-                        "', '" + SampleFarm.Url.TrimEnd('/') + "', '/sites/team', '', '/sites/team/Shared Documents/Budget.csv', 'SAMPLE\\bob', 200, 1)", usage).ExecuteNonQuery();
-            }
+            object[] budget = { "SAMPLE\\bob", team.RootWeb.ID, "/sites/team/Shared Documents/Budget.csv", "" };
+            AddRequests(DateTime.Today.AddDays(-1).AddHours(10), team, budget, budget);
             UseAdminDatabase(Conn);
             var manager = new ReportManager(FarmSelection(), false, "", "SAMPLE\\spadmin");
             string farm = SPAccessC.GetFarmId().ToString(), from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
@@ -489,15 +477,16 @@ namespace Belvovan.Tests
         }
 
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
-        private void AddRequests(DateTime time, Guid site, params object[][] requests)
+        private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {
             using (var usage = new System.Data.SqlClient.SqlConnection(Conn.Replace("xcAdmin", "WSS_Logging")))
             {
                 usage.Open();
                 foreach (object[] r in requests)
-                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, DocumentPath, QueryString, UserLogin, HttpStatus, RequestCount) " +
-                        "VALUES (1, @Time, @Farm, @Site, @Web, @Path, @Query, @Login, 200, 1)", usage) { Parameters = { new System.Data.SqlClient.SqlParameter("@Time", time),
-                        new System.Data.SqlClient.SqlParameter("@Farm", SPAccessC.GetFarmId()), new System.Data.SqlClient.SqlParameter("@Site", site),
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO RequestUsage (PartitionId, LogTime, FarmId, SiteId, WebId, ServerUrl, SiteUrl, WebUrl, DocumentPath, QueryString, UserLogin, HttpStatus, RequestCount) " +
+                        "VALUES (1, @Time, @Farm, @Site, @Web, @Server, @SiteUrl, '', @Path, @Query, @Login, 200, 1)", usage) { Parameters = { new System.Data.SqlClient.SqlParameter("@Time", time),
+                        new System.Data.SqlClient.SqlParameter("@Farm", SPAccessC.GetFarmId()), new System.Data.SqlClient.SqlParameter("@Site", site.ID),
+                        new System.Data.SqlClient.SqlParameter("@Server", new Uri(site.Url).GetLeftPart(UriPartial.Authority)), new System.Data.SqlClient.SqlParameter("@SiteUrl", site.ServerRelativeUrl),
                         new System.Data.SqlClient.SqlParameter("@Web", r[1]), new System.Data.SqlClient.SqlParameter("@Path", r[2]),
                         new System.Data.SqlClient.SqlParameter("@Query", r[3]), new System.Data.SqlClient.SqlParameter("@Login", r[0]) } }.ExecuteNonQuery();
             }
@@ -521,7 +510,7 @@ namespace Belvovan.Tests
             comment.Update();
             // Three requests to the post's page by two users yesterday, and one to the blog's home page.
             string page = blog.ServerRelativeUrl + "/Lists/Posts/Post.aspx";
-            AddRequests(DateTime.Today.AddDays(-1).AddHours(10), site.ID, new object[] { "SAMPLE\\bob", blog.ID, page, "?ID=" + post.ID }, new object[] { "SAMPLE\\carol", blog.ID, page, "?ID=" + post.ID },
+            AddRequests(DateTime.Today.AddDays(-1).AddHours(10), site, new object[] { "SAMPLE\\bob", blog.ID, page, "?ID=" + post.ID }, new object[] { "SAMPLE\\carol", blog.ID, page, "?ID=" + post.ID },
                 new object[] { "SAMPLE\\bob", blog.ID, page, "?ID=" + post.ID }, new object[] { "SAMPLE\\bob", blog.ID, blog.ServerRelativeUrl + "/default.aspx", "" });
             UseAdminDatabase(Conn);
             bool errors;
@@ -537,7 +526,7 @@ namespace Belvovan.Tests
         {
             // Bob's request yesterday; the sample's visitors have no profile (they are no users of the site).
             DateTime yesterday = DateTime.Today.AddDays(-1);
-            AddRequests(yesterday.AddHours(10), team.ID, new object[] { "SAMPLE\\bob", team.RootWeb.ID, "/sites/team/default.aspx", "" });
+            AddRequests(yesterday.AddHours(10), team, new object[] { "SAMPLE\\bob", team.RootWeb.ID, "/sites/team/default.aspx", "" });
             UseAdminDatabase(Conn);
             bool errors;
             DataSet ds = new ReportManager(new List<PTTreeNode>(), false, "", "SAMPLE\\spadmin")
