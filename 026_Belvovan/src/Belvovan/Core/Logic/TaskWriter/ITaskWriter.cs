@@ -36,7 +36,7 @@ namespace Belvovan.Core.Logic.TaskWriter
         /// <param name="taskMessage">The message.</param>
         /// <param name="isError">if set to <c>true</c> [is error].</param>
         /// <param name="eventType">The event type.</param>
-        void WriteTaskDetail(string taskId, Traverse trv, object o, string taskMessage, bool isError, string eventType);
+        void WriteTaskDetail(string taskId, Traverse trv, object o, string taskMessage, bool isError = false, string eventType = null);
 
         /// <summary>
         /// Write task details.
