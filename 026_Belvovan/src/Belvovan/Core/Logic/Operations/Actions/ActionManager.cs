@@ -91,7 +91,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
                     // The empty string is passed as the parameter argument. The other tasks pass a
                     // string array here, for example ManageUsers.
-                    dt = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "FARMUSERCOUNT", sNodes, "", guid, type, false);
+                    dt = trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "FARMUSERCOUNT", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("TASKLOG");
@@ -592,7 +592,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "SETAUDIT", sNodes, "", guid, type, false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "SETAUDIT", sNodes, "", guid, type, false);
                 });
 
                 DataTable taskInfo = new DataTable("TopInfo");
@@ -620,7 +620,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
             string[] sNodes = new String[4] { "FARM", "WAP", "SITE", "WEB" };
             String sOperation = "WebFeatures";
-            SPLevel level = SPLevel.WAP;
+            SPLevel level = SPLevel.WEB;
             bool bCollection = false;
 
             if (data.TaskName == "CollectionFeatures")
@@ -663,7 +663,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
                 DataRow dr = taskInfo.NewRow();
 
-                // For example "Activate WEBAPP Features", or "Deactivate Site Collection Features"
+                // For example "Activate WEB Features", or "Deactivate Site Collection Features"
                 // for collection features.
                 dr["Operation"] = (data.blnDeactivate ? "Deactivate " : "Activate ") + (bCollection ? "Site Collection" : level.ToString()) + " Features";
                 dr["Features"] = String.Join(", ", data.FeatureNames.ToArray());
@@ -690,7 +690,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             string[] sNodes = new String[4] { "FARM", "WAP", "SITE", "WEB" };
             try
             {
-                trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "PERMISSIONSINHERITANCE", sNodes, string.Empty, guid, type, false);
+                trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "PERMISSIONSINHERITANCE", sNodes, string.Empty, guid, type, false);
 
                 DataTable taskInfo = new DataTable("TopInfo");
 
@@ -872,7 +872,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 DataTable dtRights = null;
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "AUTOADDUSERSTOCP", sNodes, "", guid, type, false);
+                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "AUTOADDUSERSTOCP", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = CommonC.OpenAdminConnection("TASKLOG");
@@ -899,7 +899,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WAP, "DELETELISTS", sNodes, "", guid, type, false);
+                    dtRights = trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "DELETELISTS", sNodes, "", guid, type, false);
                 });
 
                 WebDataManager dbManager = CommonC.OpenAdminConnection("TASKLOG");
@@ -950,7 +950,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             try
             {
                 {
-                    trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "SETCOLUMNMETADATA", sNodes, "", guid, type, false);
+                    trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "SETCOLUMNMETADATA", sNodes, "", guid, type, false);
                 }
 
                 // The value type is chosen with numeric first, then text, with managed metadata
