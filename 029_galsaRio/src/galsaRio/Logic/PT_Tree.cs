@@ -300,6 +300,8 @@ namespace galsaRio.Logic
                     image = node.Attributes["image"].Value;
                 if (node.Attributes["accessible"] != null)
                     isAcessible = Boolean.Parse(node.Attributes["accessible"].Value);
+                if (node.Attributes["AllChildren"] != null)
+                    AllChildren = Boolean.Parse(node.Attributes["AllChildren"].Value);
 
                 // Only LISTITEM nodes carry child list-folder elements.
                 if (type == "LISTITEM" && node.ChildNodes.Count > 0)

@@ -42,7 +42,8 @@ namespace Belvovan.Core.Logic.Selection
 
         /// <summary>
         /// Reads the nodes of a serialized selection. Each node is rebuilt by getNode from its type and
-        /// guid; where getNode gives none, the node is taken as it was saved.
+        /// guid, keeping whether it was saved with all its children; where getNode gives none, the node
+        /// is taken as it was saved.
         /// </summary>
         public static List<PTTreeNode> DeserializeSelection(string xmlString, Func<XmlNode, string, string, PTTreeNode> getNode)
         {
@@ -62,6 +63,7 @@ namespace Belvovan.Core.Logic.Selection
                     nd = getNode(item, saved.type, saved.guid == Guid.Empty ? "" : saved.guid.ToString());
                 if (nd == null)
                     nd = saved;
+                nd.AllChildren = saved.AllChildren;
                 selection.Add(nd);
             }
             return selection;
