@@ -220,7 +220,8 @@ namespace cpPresenter.Presenter
             try
             {
                 PTTreeNode ndCommon = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.getCommonScope(MasterCtrlr.Selection);
-                ActionDataHolder output = model.ExecuteActionSync(MasterCtrlr.TaskID, ndCommon.FARMGUID.ToString(), ndCommon.type, false);
+                model.Data.selection = MasterCtrlr.Selection;
+                ActionDataHolder output = model.ExecuteActionSync(MasterCtrlr.TaskID, ndCommon.guid.ToString(), ndCommon.type, false);
                 view.SetStatus(GetActionStatus(output) + " " + xcAdminResources.REPORTGEN);
             }
             catch (Exception ex)
