@@ -4,13 +4,17 @@ using System.Data;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
+using Belvovan.AdminBridge.Logic.Bridge;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
+using cpPresenter.IView;
+using cpPresenter.Presenter;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -183,6 +187,154 @@ namespace Belvovan.Tests
                 // Carol's Full Control on Projects is now the only role on Alice's web.
                 SPRoleAssignment carol = Assert.Single(new SPSite(personal.Url).RootWeb.RoleAssignments.Cast<SPRoleAssignment>());
                 Assert.Equal(new[] { "Full Control" }, carol.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
+            }
+        }
+
+        /// <summary>Runs a job as the app's asynchronous run and the scheduler hand it over: its parameters and selection as saved and read back.</summary>
+        private static void RunJob(string code, Guid task, object parms, params PTTreeNode[] selection)
+        {
+            var job = new xcJobDataContract { sJobCode = code, TaskID = task.ToString(), sUser = "SAMPLE\\spadmin", sParmXml = CoreCommon.SerializeObjectToXML(parms, parms.GetType()) };
+            xcScheduleA.RunOperations(job, SelectionCommonA.DeserializeSelection(SelectionCommonA.SerializeSelection(selection.ToList())), false);
+        }
+
+        private List<string> Details(Guid task)
+        {
+            return sql.Rows("SELECT Operation FROM xcTaskDetail WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows.Cast<DataRow>().Select(r => (string)r[0]).ToList();
+        }
+
+        /// <summary>A node of the page's selection (a site with all its children).</summary>
+        private static PTTreeNode Node(string type, SPSite site, SPWeb web = null, SPList list = null)
+        {
+            PTTreeNode node = SelectionCommonA.GetSelectionNodeMF(site.WebApplication.Farm.Id.ToString(), type, (list != null ? list.ID : web != null ? web.ID : site.ID).ToString(), site.ID.ToString(), web != null ? web.ID.ToString() : "");
+            node.AllChildren = node.IsContainer();
+            return node;
+        }
+
+        [Fact]
+        public void FeaturesOfASiteCollectionAndOfItsProjectsWebAreActivatedWithTheirTaskDetails()
+        {
+            using (FarmRequest.To("xcFeatureMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPWeb projects = team.OpenWeb("projects");
+                SPFeatureDefinition approve = SPFarm.Local.FeatureDefinitions.Add(SampleFarm.SourceFile("036_CPAutoApproveRequests/src/CPAutoApproveRequests/Feature.xml"), Guid.Empty, true);
+                SPFeatureDefinition lists = SPFarm.Local.FeatureDefinitions.Add(SampleFarm.SourceFile("012_BelvovanevdeRel/src/Features/BelvovanLists/Feature.xml"), Guid.Empty, true);
+                Guid siteTask = Guid.NewGuid(), webTask = Guid.NewGuid();
+
+                RunJob("CollectionFeatures", siteTask, new xcFeatureData { TaskName = "CollectionFeatures", Features = { approve.Id.ToString() }, FeatureNames = { approve.DisplayName } }, Node("SITE", team));
+                RunJob("WebsiteFeatures", webTask, new xcFeatureData { TaskName = "WebsiteFeatures", Features = { lists.Id.ToString() }, FeatureNames = { lists.DisplayName } }, Node("WEB", team, projects));
+
+                Assert.NotNull(new SPSite(team.Url).Features[approve.Id]);
+                Assert.NotNull(new SPSite(team.Url).OpenWeb("projects").Features[lists.Id]);
+                Assert.Equal(new[] { "Feature " + approve.DisplayName + " activated" }, Details(siteTask));
+                Assert.Equal(new[] { "Feature " + lists.DisplayName + " activated" }, Details(webTask));
+            }
+        }
+
+        [Fact]
+        public void AGroupsPermissionLevelIsSetOnASiteWhoseSubwebInheritsAndAnUnknownLevelIsAnswered()
+        {
+            using (FarmRequest.To("xcUserMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                team.OpenWeb("projects").ResetRoleInheritance();
+                SPGroup members = team.RootWeb.SiteGroups["Team Site Members"];
+                Guid set = Guid.NewGuid(), unknown = Guid.NewGuid();
+
+                // As the page's Run hands it: the level picked, its role, the site with all its children.
+                Func<Guid, string, ActionDataHolder> run = (task, level) =>
+                {
+                    var data = new UsrMgrData { selection = new List<PTTreeNode> { Node("SITE", team) }, TaskName = "SetGroupPerm", spGroups = new List<int> { members.ID }, sPermission = level };
+                    CPUserMgr.SetRolesByPermission(data);
+                    return CPUserMgr.RunSync(true, "SetGroupPerm", task.ToString(), team.ID.ToString(), "SITE", "", data);
+                };
+
+                run(set, "Read");
+                Exception answer = Record.Exception(() => run(unknown, "Approve"));
+
+                Assert.Contains("Read", new SPSite(team.Url).RootWeb.RoleAssignments.GetAssignmentByPrincipal(members).RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
+                Assert.Equal(new[] { "Team Site Members [Contribute] has been granted Read permission level", "This site inherits permissions from the parent site, no changes have been made" }, Details(set));
+                Assert.Equal(new[] { "Permission Level Approve does not exist!" }, Details(unknown));
+                Assert.Equal("Permission Approve doesn't exist", answer.GetBaseException().Message);
+            }
+        }
+
+        [Fact]
+        public void BreakingInheritanceWithCopyOnAWebMakesItUniqueWithItsParentsRolesAndRestoringMakesItInherit()
+        {
+            using (FarmRequest.To("xcPermissionInheritanceMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                team.OpenWeb("projects").ResetRoleInheritance();
+                PTTreeNode projects = Node("WEB", team, team.OpenWeb("projects"));
+                Func<SPWeb> web = () => new SPSite(team.Url).OpenWeb("projects");
+
+                RunJob("PermissionsInheritance", Guid.NewGuid(), new xcPermissionsInheritanceData { TaskName = "PermissionsInheritance", blnBreak = true, blnCopy = true }, projects);
+                Assert.True(web().HasUniqueRoleAssignments);
+                Assert.Equal(team.RootWeb.RoleAssignments.Cast<SPRoleAssignment>().Select(a => a.Member.Name), web().RoleAssignments.Cast<SPRoleAssignment>().Select(a => a.Member.Name));
+
+                RunJob("PermissionsInheritance", Guid.NewGuid(), new xcPermissionsInheritanceData { TaskName = "PermissionsInheritance", blnRestore = true }, projects);
+                Assert.False(web().HasUniqueRoleAssignments);
+            }
+        }
+
+        private sealed class DeleteListsPage : IDeleteListsView, IAdminActionsView
+        {
+            public PropertyDict Properties { get; } = new PropertyDict();
+            public string SessionId { get { return "S1"; } }
+            public List<string> AlertMsgs { get; } = new List<string>();
+            public bool ShowSelectionOnError { get; set; }
+            public List<PTTreeNode> SelectionList { get; } = new List<PTTreeNode>();
+            public void SetStatus(string status) { }
+            public void SetStatus(string status, TimeSpan timeelapsed) { }
+            public void FinalizeTask(bool showrunResults, string status) { }
+            public void InitControls() { }
+            public void ResetControls() { }
+            public void SetControls(DeleteListsData data) { }
+            public bool Validate() { return true; }
+            public object GetLocalResourceObject(string resourceKey, System.Globalization.CultureInfo culture) { return resourceKey; }
+        }
+
+        [Fact]
+        public void DeleteListsDeletesTheSelectedListOfASubwebScheduledAndFromThePage()
+        {
+            using (FarmRequest.To("xcDeleteLists.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPWeb projects = team.OpenWeb("projects");
+                SPList issues = projects.Lists["Project Issues"], extra = projects.Lists[projects.Lists.Add("Minutes", "", SPListTemplateType.GenericList)];
+                int rootLists = team.RootWeb.Lists.Count;
+                Guid task = Guid.NewGuid();
+
+                RunJob("DeleteList", task, new DeleteListsData { IncludeVersion = DeleteListsData.IncludeVersionType.LastMajor }, Node("LIST", team, projects, issues));
+                // With RUNASYNC off the page's Run hands its settings and selection to the controller.
+                var page = new DeleteListsPage();
+                page.SelectionList.Add(Node("LIST", team, projects, extra));
+                var controller = new xcDeleteListsController(page, new xcAdminActionsCtrlr(page));
+                controller.SetData(false, false, "", false, DeleteListsData.IncludeVersionType.LastMajor);
+                controller.PerformAction();
+
+                SPWeb after = new SPSite(team.Url).OpenWeb("projects");
+                Assert.Null(after.Lists.TryGetList("Project Issues"));
+                Assert.Null(after.Lists.TryGetList("Minutes"));
+                Assert.Equal(rootLists, new SPSite(team.Url).RootWeb.Lists.Count);
+                foreach (string t in new[] { task.ToString(), (string)page.Properties["TaskID"] })
+                    Assert.Equal(1, Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", new Guid(t) } }).Rows[0][0]));
+            }
+        }
+
+        [Fact]
+        public void DeletingASiteCollectionRemovesItFromTheFarmWithItsTaskDetail()
+        {
+            using (FarmRequest.To("DeleteSite.aspx"))
+            {
+                SPSite personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test");
+                Guid task = Guid.NewGuid();
+
+                RunJob("DeleteSite", task, new SiteDelete { DoBackup = false, BackupSecurityLvl = SiteDelete.SecurityLevel.All }, Node("SITE", personal));
+
+                Assert.DoesNotContain(personal.ID, personal.WebApplication.Sites.Cast<SPSite>().Select(s => s.ID));
+                Assert.Contains(Details(task), d => d.Contains(personal.Url) && d.Contains("deleted"));
             }
         }
     }
