@@ -60,5 +60,36 @@ namespace Belvovan.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void FarmStampIsWrittenWhileAnotherConnectionHoldsAReadOfTheFarmInItsTransaction()
+        {
+            using (var sql = new SqlStandIn())
+            {
+                var reading = new xcDataManager();
+                var writing = new xcDataManager();
+                try
+                {
+                    var farm = new Dictionary<string, object> { { "@FARMGUID", Guid.NewGuid() } };
+                    reading.OpenConnection("xcAdmin", sql.Admin);
+                    reading.ExecuteSQLWParams("xcAdmin", "INSERT INTO xcFarm (FARMGUID, FARMNAME, URL) VALUES (@FARMGUID, 'Sample', 'http://127.0.0.1:8090/')", farm);
+                    reading.BeginTransaction("xcAdmin");
+                    using (CPSqlDataReader row = reading.GetDatareaderWParms("xcAdmin", reading.getSQL("SQL", "GET_XCFARM_RECORD_BY_FARMGUID"), farm))
+                    {
+                        Assert.True(row.Read());
+                        // the licence stamp's write, on a connection of its own as the licence data manager opens it
+                        writing.OpenConnection("DBCONN", sql.Admin);
+                        farm["@STAMP"] = new byte[] { 1, 2, 3 };
+                        Assert.Equal(1, writing.ExecuteSQLWParams("DBCONN", "SQL", "UPDATE_STAMP_IN_XCFARM", farm));
+                    }
+                    reading.CommitTransaction("xcAdmin");
+                }
+                finally
+                {
+                    reading.CloseAll();
+                    writing.CloseAll();
+                }
+            }
+        }
     }
 }

@@ -24,7 +24,7 @@ namespace SqlServer
             this.logins = new Dictionary<string, string>(logins, StringComparer.OrdinalIgnoreCase);
             Directory.CreateDirectory(folder);
             SqlFunctions.Register();
-            using (SqliteConnection master = Open(FileOf("master"), true))
+            using (SqliteConnection master = Open(FileOf("master")))
             {
                 Run(master, @"CREATE TABLE IF NOT EXISTS sysdatabases (name nvarchar(128) COLLATE NOCASE PRIMARY KEY, dbid int, crdate datetime, filename nvarchar(260));
                     CREATE VIEW IF NOT EXISTS ""sys.databases"" AS SELECT name, dbid AS database_id, crdate AS create_date FROM sysdatabases;
@@ -81,13 +81,13 @@ namespace SqlServer
             }
         }
 
-        /// <summary>Opens a database file; a new one is put in write-ahead mode (it stays so), where readers don't
-        /// block the writer.</summary>
-        internal static SqliteConnection Open(string file, bool create = false)
+        /// <summary>Opens (or creates) a database file in write-ahead mode, where readers don't block the writer.
+        /// Mono.Data.Sqlite sets the journal mode on each open, to its connection string's (rollback, when none).</summary>
+        internal static SqliteConnection Open(string file)
         {
-            SqliteConnection connection = new SqliteConnection("Data Source=" + file);
+            SqliteConnection connection = new SqliteConnection("Data Source=" + file + ";Journal Mode=WAL");
             connection.Open();
-            Run(connection, "PRAGMA busy_timeout = 30000;" + (create ? " PRAGMA journal_mode = WAL;" : ""));
+            Run(connection, "PRAGMA busy_timeout = 30000");
             return connection;
         }
 

@@ -75,7 +75,7 @@ namespace SqlServer
                             throw new SqlServerError(1801, "Database '" + name + "' already exists. Choose a different database name.");
                         }
                         File.Delete(engine.FileOf(name));
-                        Engine.Open(engine.FileOf(name), true).Dispose();
+                        Engine.Open(engine.FileOf(name)).Dispose();
                         Engine.Run(connection, "INSERT INTO " + MasterTable("sysdatabases") + " SELECT @p0, max(dbid) + 1, tsql_getdate(), @p1 FROM " + MasterTable("sysdatabases"),
                             name, name + ".sqlite");
                         return;
