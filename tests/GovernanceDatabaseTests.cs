@@ -129,6 +129,24 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void DeletingAPolicyScopeRemovesTheInstanceDeactivatesItsJobAndSetsThePolicyStatus()
+        {
+            // A policy with one scope and the scope's scheduled job, as the test above leaves them.
+            sql.Rows("INSERT INTO xcGovernancePolicy (Name, Status) VALUES ('Finance sites', 'Activated')");
+            sql.Rows("INSERT INTO xcGovPolicyInstance (xcGovernancePolicyId, InstanceName) VALUES (1, 'Finance')");
+            sql.Rows("INSERT INTO xcScheduledJob (JobName, Active, SchedStartDtTime, UserId, xcGovPolicyInstanceId) VALUES ('Audit log_Finance sites', 1, GETDATE(), 1, 1)");
+
+            // xcGovernancePolicy.aspx's Delete Scope: the policy's status is set on a connection of its own while the
+            // deletion's transaction is open.
+            GovernancePolicy.DeletePolicyOrInstance(1, "", "", "", "DELETE_INSTANCE_FOR_INSTANCE", "UPDATE_SCHEDULEDJOB_FOR_INSTANCE",
+                new Dictionary<string, object> { { "@xcGovPolicyInstanceId", 1 } });
+
+            Assert.Equal(0, sql.Rows("SELECT COUNT(*) FROM xcGovPolicyInstance").Rows[0][0]);
+            Assert.Equal(false, sql.Rows("SELECT Active FROM xcScheduledJob").Rows[0][0]);
+            Assert.Equal("NoScope", sql.Rows("SELECT Status FROM xcGovernancePolicy").Rows[0][0]);
+        }
+
+        [Fact]
         public void AnomalousActivityRunWritesSetupHoursAndLogThatTheAuditReportReads()
         {
             using (var farm = new PolicyFarm())

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 
 namespace SqlServer
@@ -15,6 +17,8 @@ namespace SqlServer
 
         readonly string folder;
         readonly IDictionary<string, string> logins;
+        /// <summary>The tables that open transactions have written, with the session of each.</summary>
+        readonly Dictionary<string, Session> writers = new Dictionary<string, Session>();
 
         /// <summary>Opens (or starts) the data folder. The logins given on the command line are the server's
         /// administrators: they log in with their passwords and are members of sysadmin.</summary>
@@ -89,6 +93,43 @@ namespace SqlServer
             connection.Open();
             Run(connection, "PRAGMA busy_timeout = 30000");
             return connection;
+        }
+
+        /// <summary>Waits until no other session's open transaction has written the table (a key "`db_name`.`table`"),
+        /// as SQL Server's locks hold what a transaction wrote until it ends; a session in a transaction then holds
+        /// the table itself. Lock request time out (1222) after 30 s, the busy timeout of the files.</summary>
+        internal void Lock(string table, Session session, bool hold)
+        {
+            lock (writers)
+            {
+                DateTime until = DateTime.UtcNow.AddSeconds(30);
+                Session owner;
+                while (writers.TryGetValue(table, out owner) && owner != session)
+                {
+                    TimeSpan left = until - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !Monitor.Wait(writers, left))
+                    {
+                        throw new SqlServerError(1222, "Lock request time out period exceeded.");
+                    }
+                }
+                if (hold)
+                {
+                    writers[table] = session;
+                }
+            }
+        }
+
+        /// <summary>Frees the tables the session's transaction held.</summary>
+        internal void Unlock(Session session)
+        {
+            lock (writers)
+            {
+                foreach (string table in writers.Where(w => w.Value == session).Select(w => w.Key).ToList())
+                {
+                    writers.Remove(table);
+                }
+                Monitor.PulseAll(writers);
+            }
         }
 
         internal static SqliteCommand Command(SqliteConnection connection, string sql, object[] values)

@@ -1,5 +1,8 @@
 // SQL Server stand-in: one login's connection. Runs T-SQL batches and procedures statement by statement on the
-// SQLite file of its current database (master attached for sysdatabases and the logins).
+// SQLite file of its current database (master attached for sysdatabases and the logins). A transaction holds no
+// SQLite transaction, which would lock the whole file until it ends: each statement commits as it runs, the tables
+// it writes are held from other sessions' writes until the transaction ends (SQL Server's locks hold rows), and
+// how to undo each change is kept for a rollback. Other sessions' reads see the changes before that.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -39,6 +42,9 @@ namespace SqlServer
         internal object Identity;
         internal long RowCount;
         internal int TranCount;
+        /// <summary>The tables the open transaction has written, with temp triggers (undo0$i, ...) that keep in
+        /// temp.sqlsrv_undo the statement that undoes each change of their rows.</summary>
+        readonly List<string> written = new List<string>();
 
         internal Session(Engine engine, string login)
         {
@@ -149,10 +155,6 @@ namespace SqlServer
 
         public void BeginTransaction()
         {
-            if (TranCount == 0)
-            {
-                Engine.Run(connection, "BEGIN");
-            }
             TranCount++;
         }
 
@@ -164,7 +166,7 @@ namespace SqlServer
             }
             if (--TranCount == 0)
             {
-                Engine.Run(connection, "COMMIT");
+                End(false);
             }
         }
 
@@ -174,8 +176,81 @@ namespace SqlServer
             {
                 throw new SqlServerError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
             }
+            End(true);
+        }
+
+        /// <summary>Ends the transaction: its triggers go, a rollback first runs the undo statements (the last change
+        /// first, all or none), and its tables are free for other sessions' writes.</summary>
+        void End(bool undo)
+        {
             TranCount = 0;
-            Engine.Run(connection, "ROLLBACK");
+            try
+            {
+                for (int i = 0; i < written.Count; i++)
+                {
+                    Engine.Run(connection, string.Format("DROP TRIGGER IF EXISTS `undo{0}$i`; DROP TRIGGER IF EXISTS `undo{0}$u`; DROP TRIGGER IF EXISTS `undo{0}$d`", i));
+                }
+                if (undo && written.Count > 0)
+                {
+                    List<string> statements = new List<string>();
+                    using (SqliteCommand command = Engine.Command(connection, "SELECT statement FROM temp.sqlsrv_undo ORDER BY seq DESC", new object[0]))
+                    using (SqliteDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            statements.Add(reader.GetString(0));
+                        }
+                    }
+                    Engine.Run(connection, "BEGIN");
+                    try
+                    {
+                        foreach (string statement in statements)
+                        {
+                            Engine.Run(connection, statement);
+                        }
+                    }
+                    catch (SqliteException)
+                    {
+                        Engine.Run(connection, "ROLLBACK");
+                        throw;
+                    }
+                    Engine.Run(connection, "COMMIT");
+                }
+            }
+            finally
+            {
+                if (written.Count > 0)
+                {
+                    Engine.Run(connection, "DELETE FROM temp.sqlsrv_undo");
+                }
+                written.Clear();
+                engine.Unlock(this);
+            }
+        }
+
+        /// <summary>Before a statement writes the table: waits while another session's open transaction holds it;
+        /// in a transaction, holds it until the end and adds its undo triggers. Temp tables and table variables are
+        /// the session's own; table variables are not rolled back, as on SQL Server.</summary>
+        void Write(string table)
+        {
+            string key = table.ToLowerInvariant();
+            if (!key.StartsWith("`#") && !key.StartsWith("`@"))
+            {
+                engine.Lock(key.Contains(".") ? key : "`db_" + database.ToLowerInvariant() + "`." + key, this, TranCount > 0);
+            }
+            if (TranCount == 0 || key.StartsWith("`@") || written.Contains(table))
+            {
+                return;
+            }
+            List<string> columns = ReadColumns(table).Select(c => Translator.QuoteName(c.Name)).ToList();
+            string name = "`undo" + written.Count, log = " BEGIN INSERT INTO sqlsrv_undo (statement) VALUES (";
+            Engine.Run(connection, "CREATE TEMP TRIGGER " + name + "$i` AFTER INSERT ON " + table + log
+                + Translator.Quote("DELETE FROM " + table + " WHERE rowid = ") + " || NEW.rowid); END; "
+                + "CREATE TEMP TRIGGER " + name + "$u` AFTER UPDATE ON " + table + log + Translator.Quote("UPDATE " + table + " SET ") + " || "
+                + string.Join(" || ', ' || ", columns.Select(c => Translator.Quote(c + " = ") + " || quote(OLD." + c + ")")) + " || ' WHERE rowid = ' || NEW.rowid); END; "
+                + "CREATE TEMP TRIGGER " + name + "$d` AFTER DELETE ON " + table + log + Translator.Quote("INSERT INTO " + table + " (rowid, " + string.Join(", ", columns) + ") VALUES (")
+                + " || OLD.rowid || ', ' || " + string.Join(" || ', ' || ", columns.Select(c => "quote(OLD." + c + ")")) + " || ')'); END");
+            written.Add(table);
         }
 
         public void Cancel()
@@ -183,12 +258,21 @@ namespace SqlServer
             cancelled = true;
         }
 
+        /// <summary>Closes the connection; an open transaction is rolled back, as SQL Server does when a connection
+        /// ends or is reset.</summary>
         public void Dispose()
         {
             if (connection != null)
             {
-                connection.Dispose();
-                connection = null;
+                try
+                {
+                    if (TranCount > 0) End(true);
+                }
+                finally
+                {
+                    connection.Dispose();
+                    connection = null;
+                }
             }
         }
 
@@ -208,21 +292,22 @@ namespace SqlServer
         /// <summary>Inserts the rows (values in the columns' order) into the table, all or none.</summary>
         public int BulkInsert(string table, IList<ColumnInfo> columns, IList<object[]> rows)
         {
-            string sql = "INSERT INTO " + TableName(table) + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
+            string name = TableName(table);
+            string sql = "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => Translator.QuoteName(c.Name))) + ") VALUES ("
                 + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
-            bool own = TranCount == 0;
-            if (own) Engine.Run(connection, "BEGIN");
+            Write(name);
+            Engine.Run(connection, "BEGIN");
             try
             {
                 foreach (object[] row in rows)
                 {
                     Engine.Run(connection, sql, row.Select(ToStorage).ToArray());
                 }
-                if (own) Engine.Run(connection, "COMMIT");
+                Engine.Run(connection, "COMMIT");
             }
             catch (SqliteException e)
             {
-                if (own) Engine.Run(connection, "ROLLBACK");
+                Engine.Run(connection, "ROLLBACK");
                 throw Map(e);
             }
             return rows.Count;
@@ -255,6 +340,7 @@ namespace SqlServer
                     CREATE TABLE IF NOT EXISTS sqlsrv_role_members (role nvarchar(128) COLLATE NOCASE, member nvarchar(128) COLLATE NOCASE, PRIMARY KEY (role, member));
                     CREATE TABLE IF NOT EXISTS sqlsrv_permissions (permission nvarchar(128) COLLATE NOCASE, object nvarchar(256) COLLATE NOCASE, grantee nvarchar(128) COLLATE NOCASE, PRIMARY KEY (permission, object, grantee));
                     CREATE TEMP TABLE IF NOT EXISTS sqlsrv_identity (tbl nvarchar(128) COLLATE NOCASE PRIMARY KEY, last bigint, increment bigint);
+                    CREATE TEMP TABLE IF NOT EXISTS sqlsrv_undo (seq INTEGER PRIMARY KEY, statement text);
                     CREATE TEMP VIEW sysobjects AS SELECT name, rowid AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type
                         FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlsrv!_%' ESCAPE '!' AND name NOT LIKE 'sqlite!_%' ESCAPE '!'
                         UNION ALL SELECT name, rowid + 1000000, 'P', 'P' FROM main.sqlsrv_procs UNION ALL SELECT name, rowid + 2000000, 'IF', 'IF' FROM main.sqlsrv_functions;
@@ -1031,13 +1117,13 @@ namespace SqlServer
         {
             Translator translator = new Translator(this, tokens);
             int n = tokens.Count;
-            string sql;
+            string sql, changed;
             string table = null;
             if (tokens[0].Is("INSERT"))
             {
                 int start = tokens[1].Is("INTO") ? 2 : 1;
                 int end = NameEnd(tokens, start);
-                table = translator.Range(start, end);
+                changed = table = translator.Range(start, end);
                 if (translator.Find(end, n, "EXEC", "EXECUTE") < n)
                 {
                     throw new SqlServerError(102, "Incorrect syntax near 'EXEC': INSERT ... EXEC is not served here.", 15);
@@ -1048,6 +1134,7 @@ namespace SqlServer
             {
                 int start = tokens[1].Is("FROM") ? 2 : 1;
                 int end = NameEnd(tokens, start);
+                changed = translator.Range(start, end);
                 int from = translator.Find(end, n, "FROM");
                 if (from < n)
                 {
@@ -1073,16 +1160,19 @@ namespace SqlServer
             else if (tokens[0].Is("TRUNCATE"))
             {
                 if (!tokens[1].Is("TABLE")) throw Parser.Syntax(tokens[1]);
-                sql = "DELETE FROM " + translator.Range(2, n);
+                changed = translator.Range(2, n);
+                sql = "DELETE FROM " + changed;
             }
             else
             {
+                changed = translator.Range(1, NameEnd(tokens, 1));
                 sql = translator.Range(0, n);
             }
             if (FmtOnly)
             {
                 return;
             }
+            Write(changed);
             long rows;
             using (SqliteCommand command = Prepare(sql, translator.Values))
             {
