@@ -14,7 +14,7 @@ namespace Belvovan.Tests
     /// <summary>003_Belvovan: config-site settings on the sample farm, ULS logging and trace roll-over.</summary>
     public class BelvovanCommonTests
     {
-        private const string ConfigSite = SampleFarm.Url + "cpconfig";
+        private const string ConfigSite = SampleFarm.Url;
 
         private static SPListItem Setting(string key)
         {

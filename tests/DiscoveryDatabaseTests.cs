@@ -83,14 +83,14 @@ namespace Belvovan.Tests
             Run();
             string[] tables = { "xcTopHierarchy", "xcAdminAccess", "USERRIGHTS", "xcDiscoveryLog", "xcSiteInfo" };
             int[] first = tables.Select(t => Scalar("SELECT COUNT(*) FROM " + t)).ToArray();
-            Assert.Equal(5, first[0]);
+            Assert.Equal(4, first[0]);
             Assert.All(first, n => Assert.True(n > 0));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM xcDiscoveryLog WHERE EndTime = CONVERT(datetime,'1900-01-01')"));
             // Sizes as the SharePoint stand-in holds them (the team site's two files of 25 and 36 bytes, none in Projects;
             // Alice's four, 59 bytes) and the hits of the day (the farm file's earlier days come before any site info row).
-            Assert.Equal(new[] { "ControlPoint 0", "....ControlPoint Configuration Site 0", "Team Site 61", "....Projects 0", "Alice Archer 59" },
+            Assert.Equal(new[] { "ControlPoint Configuration Site 0", "Team Site 61", "....Projects 0", "Alice Archer 59" },
                 Rows("SELECT WEB, CONVERT(int, Size) FROM xcTopHierarchy ORDER BY WEBGUID"));
-            Assert.Equal(new[] { "ControlPoint 0 0 0 0", "Team Site 2 61 7 2", "Alice Archer 4 59 0 0" }, Rows("SELECT SITE, FileCount, CONVERT(int, SizeRaw), Hits, " +
+            Assert.Equal(new[] { "ControlPoint Configuration Site 0 0 0 0", "Team Site 2 61 7 2", "Alice Archer 4 59 0 0" }, Rows("SELECT SITE, FileCount, CONVERT(int, SizeRaw), Hits, " +
                 "CONVERT(int, Users) FROM xcSiteInfo S INNER JOIN xcTopHierarchy T ON T.SITEGUID = S.SITEGUID AND T.IsSite = 1 ORDER BY S.SITEGUID"));
 
             Run();
@@ -117,10 +117,10 @@ namespace Belvovan.Tests
             using (SPSite site = new SPSite(SampleFarm.Url))
             {
                 Func<string, string, string[]> items = (list, field) => site.RootWeb.Lists[list].Items.Cast<SPListItem>().Select(i => i.Title + " " + i[field]).ToArray();
-                Assert.Equal(new[] { "# Web Applications 1", "# Servers 1", "# Site Collections 3", "# Sites 5", "# Lists 15", "# Files 6", "Total Size (MB) 0", "Requests Last Day 12", "Requests Last 30 Days (Approx) 12" },
+                Assert.Equal(new[] { "# Web Applications 1", "# Servers 1", "# Site Collections 3", "# Sites 4", "# Lists 15", "# Files 6", "Total Size (MB) 0", "Requests Last Day 12", "Requests Last 30 Days (Approx) 12" },
                     items("Farm Statistics", "Value"));
                 Assert.Equal(new[] { "ControlPoint 3" }, items("Web Application Statistics", "# Site Collections"));
-                Assert.Equal(new[] { "Team Site http://127.0.0.1:8090/sites/team", "ControlPoint http://127.0.0.1:8090", "Alice Archer http://127.0.0.1:8090/personal/alice_sample_test" },
+                Assert.Equal(new[] { "Team Site http://127.0.0.1:8090/sites/team", "ControlPoint Configuration Site http://127.0.0.1:8090", "Alice Archer http://127.0.0.1:8090/personal/alice_sample_test" },
                     items("Site Collection Statistics", "URL"));
             }
         }

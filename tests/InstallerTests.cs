@@ -159,7 +159,7 @@ namespace Belvovan.Tests
         private static string ListSetting(string title)
         {
             using (SPSite site = new SPSite(SampleFarm.Url))
-            using (SPWeb web = site.OpenWeb("cpconfig"))
+            using (SPWeb web = site.OpenWeb())
                 foreach (SPListItem item in web.Lists["ControlPoint Settings"].Items)
                     if (item.Title == title)
                         return (string)item["Parameter Value"];

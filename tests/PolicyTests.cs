@@ -251,9 +251,9 @@ namespace Belvovan.Tests
         public void ListsFeatureCreatesTheListsAndLoadsTheSettingsFiles()
         {
             using (var farm = new PolicyFarm())
-            using (SPSite site = new SPSite(SampleFarm.Url + "cpconfig"))
+            using (SPSite site = new SPSite(SampleFarm.Url))
             {
-                SPWeb web = site.OpenWeb("cpconfig");
+                SPWeb web = site.RootWeb;
                 farm.Activate("BelvovanLists", web);
 
                 SPList menus = web.Lists["ControlPoint Menus"];

@@ -175,7 +175,7 @@ namespace Belvovan.Tests
                 SampleFarm.Load();
                 ProgramRun run = ProgramRun.Main("xcClient", "xcClient.Program", args);
                 using (SPSite site = new SPSite(SampleFarm.Url))
-                using (SPWeb web = site.OpenWeb("cpconfig"))
+                using (SPWeb web = site.OpenWeb())
                 {
                     SPListItem[] items = web.Lists["ControlPoint Settings"].Items.Cast<SPListItem>().ToArray();
                     Func<string, string> setting = t => items.Where(i => i.Title == t).Select(i => (string)i["Parameter Value"]).FirstOrDefault();
@@ -187,7 +187,8 @@ namespace Belvovan.Tests
         }
     }
 
-    /// <summary>016_xcUtilities: it reads its switches from the process command line, so it runs as a process (on the sample farm beside it).</summary>
+    /// <summary>016_xcUtilities: it reads its switches from the process command line, so it runs as a process (on the sample farm beside it);
+    /// its window runs in a domain with the program's own configuration.</summary>
     public class XcUtilitiesTests
     {
         [Fact]
@@ -210,6 +211,36 @@ namespace Belvovan.Tests
         {
             // Allocating a console is Windows only; the error goes to the action service, whose failure ends the run.
             Assert.Contains("at xcUtilities.xcUtility.LogExceptionAndDisplayMessage", Run(true, "/archiveauditlogs", "/daystoretain", "30"));
+        }
+
+        [Fact]
+        public void UpdateToMultiLineTextConvertsTheConfigurationSitesSettingsList()
+        {
+            Display.Ensure();
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = SampleFarm.SourceFile("016_xcUtilities/src/App.config") };
+            AppDomain domain = AppDomain.CreateDomain("xcUtilities", null, setup);
+            string[] result = ((Window)domain.CreateInstanceAndUnwrap(typeof(Window).Assembly.FullName, typeof(Window).FullName)).UpdateToMultiLineText();
+            Assert.EndsWith(": ControlPoint Settings list has been successfully updated.", result[0]);
+            Assert.Equal(new[] { "Note", "http://127.0.0.1:8090/_layouts/Belvovan/" }, result.Skip(1));
+        }
+
+        /// <summary>The Utility window on the sample farm, in a domain with the program's own configuration.</summary>
+        public class Window : MarshalByRefObject
+        {
+            /// <summary>Presses "Update to multi-line text"; gives the status line, then the settings list's Parameter Value type and a value.</summary>
+            public string[] UpdateToMultiLineText()
+            {
+                SampleFarm.Load();
+                using (var form = new xcUtilities.xcUtility())
+                {
+                    form.Show();
+                    Func<string, Control> control = name => (Control)form.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                    ((Button)control("btnConfigSettingType")).PerformClick();
+                    SPList list = new SPSite(SampleFarm.Url).RootWeb.Lists["ControlPoint Settings"];
+                    SPListItem inbound = list.Items.Cast<SPListItem>().Single(i => i.Title == "INBOUNDCONTROLPOINTURL");
+                    return new[] { control("lblStatus").Text, list.Fields.GetField("Parameter Value").Type.ToString(), (string)inbound["Parameter Value"] };
+                }
+            }
         }
 
         /// <summary>Exit code and output; the error output too only when asked, since X may print warnings there.</summary>
