@@ -145,6 +145,20 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void RepairCopiesTheWebConfigIntoTheSettingsListAndSucceeds()
+        {
+            // The farm's hive holds the web app's web.config, as an installed farm's does (in the installer's spelling).
+            string layouts = Path.Combine(dir, "hive", "Template", "Layouts", "Belvovan");
+            Directory.CreateDirectory(layouts);
+            File.Copy(SampleFarm.SourceFile("009_xcAdmin/src/web.config"), Path.Combine(layouts, "web.config"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleFarm.xml"), Path.Combine(dir, "SampleFarm.xml"));
+            SPFarm.Load(Path.Combine(dir, "SampleFarm.xml"));
+            Assert.Empty(Dialogs(() => Run("install+silent", "1.0", "true", "deployhelp", "pwd")));
+            Assert.Equal("Success", Setting("InstallStatus"));
+            Assert.Equal("bin/SampleFarm.xml", ListSetting("SPFarmFile"));
+        }
+
+        [Fact]
         public void WithoutArgumentsItAsksForSetup()
         {
             List<string> dialogs = Dialogs(() => Run());

@@ -7,9 +7,10 @@ namespace Microsoft.SharePoint.Utilities
 {
     public static class SPUtility
     {
+        /// <summary>The setup folder ends with a separator, as SharePoint's does: "" gives the folder itself.</summary>
         public static string GetGenericSetupPath(string strSubdir)
         {
-            return Path.Combine(SPFarm.Local.HivePath, (strSubdir ?? "").Replace('\\', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar));
+            return Path.Combine(SPFarm.Local.HivePath + Path.DirectorySeparatorChar, (strSubdir ?? "").Replace('\\', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar));
         }
 
         public static string GetVersionedGenericSetupPath(string strSubdir, int requestedUIVersion)

@@ -41,6 +41,8 @@ namespace CodePlex.SharePointInstaller
         {
             TraceWrite("Operation " + Operation + " (" + operation + ") for " + InstallConfiguration.ControlPointURL);
             statusLabel.Text = SubTitle + "\n" + Operation + " completed.";
+            // The status Setup.exe reads back; a failure of the steps after the wizard replaces it.
+            new InstallKeys().SaveLastError(InstallConfiguration.ConfigFileName, "//appSettings", "", "Success");
             if (SilentInstall)
             {
                 AutoDismiss();
