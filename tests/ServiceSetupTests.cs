@@ -61,6 +61,25 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void DiscoverySetupsOkSavesTheTraceLevelChosenInTheGrid()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DiscoveryService.xml"), Path.Combine(dir, "DiscoveryService.xml"));
+            WriteServices("DiscoveryService");
+            using (var form = new DiscoverySetup.DiscoverySetupForm1())
+            {
+                form.Show();
+                Control<ToolStripButton>(form, "tsbTrace").PerformClick();
+                var grid = Control<DataGridView>(form, "dgvTraceSettings");
+                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => "Statistics".Equals(r.Cells[0].Value)).Cells[1];
+                Assert.Equal("Error", grid.CurrentCell.FormattedValue);
+                ((ComboBox)grid.EditingControl).SelectedIndex = 4;
+                Assert.Equal("Verbose", grid.CurrentCell.FormattedValue);
+                DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnOk").PerformClick());
+            }
+            Assert.Contains("<Statistics>4</Statistics>", File.ReadAllText(Path.Combine(dir, "DiscoveryService.xml")));
+        }
+
+        [Fact]
         public void DiscoverySetupsQueuePageListsTheFarmsTasks()
         {
             using (var sql = new SqlStandIn())
@@ -103,6 +122,23 @@ namespace Belvovan.Tests
                 Assert.Equal(new[] { "Error: Cannot start service CPCAUploadService on computer '.'. Cannot find the specified file" }, dialogs);
                 Assert.Equal("Stopped", Control<Label>(form, "lblServiceStatus").Text);
             }
+        }
+
+        [Fact]
+        public void CASetupKeepsEachServicesOwnThreadCount()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CPCAUploadService.xml"), Path.Combine(dir, "CPCAUploadService.xml"));
+            File.WriteAllText(Path.Combine(dir, "CPCAResultsService.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CPCAResultsService.xml")).Replace("<NumberOfThreads>1<", "<NumberOfThreads>3<"));
+            WriteServices("CPCAUploadService", "CPCAResultsService");
+            using (var form = new CASetup.frmCASetup())
+            {
+                form.Show();
+                Assert.Equal("1", Control<ComboBox>(form, "cbUploadThread").SelectedValue);
+                Control<ComboBox>(form, "cbResultsThread").SelectedValue = "4";
+                DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnOk").PerformClick());
+            }
+            Assert.Contains("<NumberOfThreads>1</NumberOfThreads>", File.ReadAllText(Path.Combine(dir, "CPCAUploadService.xml")));
+            Assert.Contains("<NumberOfThreads>4</NumberOfThreads>", File.ReadAllText(Path.Combine(dir, "CPCAResultsService.xml")));
         }
 
         /// <summary>DiscoverySetup shown with the service's settings at sql's xcAdmin, on a copy of the sample farm whose databases are

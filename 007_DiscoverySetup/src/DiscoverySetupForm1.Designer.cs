@@ -1093,6 +1093,7 @@ namespace DiscoverySetup
             this.dgvTraceSettings.TabIndex = 1;
             this.dgvTraceSettings.CellEnter += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvTraceSettings_CellEnter);
             this.dgvTraceSettings.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgvTraceSettings_EditingControlShowing);
+            this.dgvTraceSettings.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgvTraceSettings_CellFormatting);
             // 
             // panel2
             // 

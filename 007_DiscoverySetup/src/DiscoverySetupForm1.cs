@@ -2299,10 +2299,22 @@ namespace DiscoverySetup
             }
         }
 
+        private void dgvTraceSettings_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            // A value cell shows the level's name, as its list does.
+            if (e.Value is int && ((DataGridView)sender).Columns[e.ColumnIndex] is DataGridViewComboBoxColumn)
+            {
+                e.Value = ((TraceLevel)e.Value).ToString();
+                e.FormattingApplied = true;
+            }
+        }
+
         private void LastColumnComboSelectionChanged(object sender, EventArgs e)
         {
             // A trace value change counts as an unsaved edit.
             _dirtyTracker.IsDirty = true;
+            // The pick goes to the bound row at once: OK reads the rows, not the editing control.
+            ((IDataGridViewEditingControl)sender).EditingControlDataGridView.CurrentCell.Value = ((ComboBox)sender).SelectedValue;
          }
 
         private void chkPermissions_CheckedChanged(object sender, EventArgs e)

@@ -692,6 +692,8 @@ namespace CASetup
             this.dgvResultsTraceSettings.RowHeadersDefaultCellStyle = dataGridViewCellStyle2;
             this.dgvResultsTraceSettings.Size = new System.Drawing.Size(667, 202);
             this.dgvResultsTraceSettings.TabIndex = 1;
+            this.dgvResultsTraceSettings.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgvTraceSettings_EditingControlShowing);
+            this.dgvResultsTraceSettings.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgvTraceSettings_CellFormatting);
             // 
             // panel10
             // 
@@ -752,6 +754,7 @@ namespace CASetup
             this.dgvUploadTraceSettings.TabIndex = 1;
             this.dgvUploadTraceSettings.CellEnter += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvTraceSettings_CellEnter);
             this.dgvUploadTraceSettings.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgvTraceSettings_EditingControlShowing);
+            this.dgvUploadTraceSettings.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgvTraceSettings_CellFormatting);
             // 
             // panel2
             // 

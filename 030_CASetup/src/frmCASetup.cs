@@ -151,7 +151,8 @@ namespace CASetup
             cbUploadThread.ValueMember = "ItemValue";
             txtUploadDelay.Text = "0";
             txtUploadInterval.Text = "1000";
-            cbResultsThread.DataSource = numThreads;
+            // A list of its own: two boxes on one list share one selection.
+            cbResultsThread.DataSource = new List<ListItem>(numThreads);
             cbResultsThread.DisplayMember = "ItemText";
             cbResultsThread.ValueMember = "ItemValue";
             txtResultsDelay.Text = "0";
@@ -896,10 +897,22 @@ namespace CASetup
             }
         }
 
+        private void dgvTraceSettings_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            // A value cell shows the level's name, as its list does.
+            if (e.Value is int && ((DataGridView)sender).Columns[e.ColumnIndex] is DataGridViewComboBoxColumn)
+            {
+                e.Value = ((System.Diagnostics.TraceLevel)e.Value).ToString();
+                e.FormattingApplied = true;
+            }
+        }
+
         private void LastColumnComboSelectionChanged(object sender, EventArgs e)
         {
             // Any pick in a trace combo marks the form dirty, so closing prompts to save.
             _dirtyTracker.IsDirty = true;
+            // The pick goes to the bound row at once: OK reads the rows, not the editing control.
+            ((IDataGridViewEditingControl)sender).EditingControlDataGridView.CurrentCell.Value = ((ComboBox)sender).SelectedValue;
         }
 
         private void chkAutoRefresh_Click(object sender, EventArgs e)
