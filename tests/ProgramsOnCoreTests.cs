@@ -208,8 +208,11 @@ namespace Belvovan.Tests
         [Fact]
         public void ArchiveReportsTheFailureToTheActionService()
         {
-            // Allocating a console is Windows only; the error goes to the action service, whose failure ends the run.
+            // Allocating a console is Windows only; the error goes to the program's log and to the action service, whose failure ends the run.
+            string log = SampleFarm.SourceFile("016_xcUtilities/bin/Debug/xcUtilities.log");
+            File.Delete(log);
             Assert.Contains("at xcUtilities.xcUtility.LogExceptionAndDisplayMessage", Run(true, "/archiveauditlogs", "/daystoretain", "30"));
+            Assert.Contains(",Archive Audit Log,Error,AllocConsole", File.ReadAllText(log));
         }
 
         /// <summary>Exit code and output; the error output too only when asked, since X may print warnings there.</summary>
