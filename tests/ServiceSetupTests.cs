@@ -71,8 +71,9 @@ namespace Belvovan.Tests
                 Control<ToolStripButton>(form, "tsbTrace").PerformClick();
                 var grid = Control<DataGridView>(form, "dgvTraceSettings");
                 grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => "Statistics".Equals(r.Cells[0].Value)).Cells[1];
-                Assert.Equal("Error", grid.CurrentCell.FormattedValue);
-                ((ComboBox)grid.EditingControl).SelectedIndex = 4;
+                var levels = (ComboBox)grid.EditingControl;
+                Assert.Equal("Error", levels.Text);
+                levels.SelectedIndex = 4;
                 Assert.Equal("Verbose", grid.CurrentCell.FormattedValue);
                 DiscoverySetupTests.Dialogs(() => Control<Button>(form, "btnOk").PerformClick());
             }

@@ -2295,6 +2295,8 @@ namespace DiscoverySetup
                 // The grid reuses the same editing ComboBox, so removing the handler first keeps
                 // it from being attached once per edit.
                 comboBox.SelectedIndexChanged -= LastColumnComboSelectionChanged;
+                // The list opens on the cell's own level (Mono's editing control starts on the first).
+                comboBox.SelectedValue = ((DataGridView)sender).CurrentCell.Value;
                 comboBox.SelectedIndexChanged += LastColumnComboSelectionChanged;
             }
         }

@@ -893,6 +893,8 @@ namespace CASetup
                 // The grid reuses its editing control, so the handler is removed before being
                 // added to keep a single subscription.
                 cb.SelectedIndexChanged -= LastColumnComboSelectionChanged;
+                // The list opens on the cell's own level (Mono's editing control starts on the first).
+                cb.SelectedValue = ((DataGridView)sender).CurrentCell.Value;
                 cb.SelectedIndexChanged += LastColumnComboSelectionChanged;
             }
         }
