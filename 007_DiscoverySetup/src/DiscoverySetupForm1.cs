@@ -2295,7 +2295,19 @@ namespace DiscoverySetup
                 // The grid reuses the same editing ComboBox, so removing the handler first keeps
                 // it from being attached once per edit.
                 comboBox.SelectedIndexChanged -= LastColumnComboSelectionChanged;
+                // The list opens on the cell's own level (Mono's editing control starts on the first).
+                comboBox.SelectedValue = ((DataGridView)sender).CurrentCell.Value;
                 comboBox.SelectedIndexChanged += LastColumnComboSelectionChanged;
+            }
+        }
+
+        private void dgvTraceSettings_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            // A value cell shows the level's name, as its list does.
+            if (e.Value is int && ((DataGridView)sender).Columns[e.ColumnIndex] is DataGridViewComboBoxColumn)
+            {
+                e.Value = ((TraceLevel)e.Value).ToString();
+                e.FormattingApplied = true;
             }
         }
 
@@ -2303,6 +2315,8 @@ namespace DiscoverySetup
         {
             // A trace value change counts as an unsaved edit.
             _dirtyTracker.IsDirty = true;
+            // The pick goes to the bound row at once: OK reads the rows, not the editing control.
+            ((IDataGridViewEditingControl)sender).EditingControlDataGridView.CurrentCell.Value = ((ComboBox)sender).SelectedValue;
          }
 
         private void chkPermissions_CheckedChanged(object sender, EventArgs e)
