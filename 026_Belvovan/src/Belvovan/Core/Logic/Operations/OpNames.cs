@@ -89,7 +89,7 @@ namespace Belvovan.Core.Logic.Operations
             OperationClasses.Add("FARMHIERARCHY", typeof(FarmHierarchyOperation));
             OperationClasses.Add("FARMSOLUTIONS", typeof(FarmSolutionsOperation));
             OperationClasses.Add("FARMUSERCOUNT", typeof(Belvovan.Core.Logic.Operations.Actions.GetFarmUserCountOperation));
-            OperationClasses.Add("GRANTACCESSRIGHTS", typeof(Belvovan.Core.Logic.Operations.Actions.GrantAccessRightsOperation));
+            OperationClasses.Add(" GRANTACCESSRIGHTS", typeof(Belvovan.Core.Logic.Operations.Actions.GrantAccessRightsOperation));
             OperationClasses.Add("LISTPROPERTIESREPORT", typeof(ListPropertiesReportOperation));
             OperationClasses.Add("LISTSTORAGE", typeof(ListStorageOperation));
             OperationClasses.Add("BACKUPPERMISSIONS", typeof(PermissionBackupOperation));
