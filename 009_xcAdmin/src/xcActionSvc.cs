@@ -918,8 +918,8 @@ namespace xcAdmin
 
                 if (count == 1 || count > 1)
                 {
-                    if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.Site ||
-                        parm.Action == SiteActions.MovingSiteParameters.ActionTypes.Web)
+                    if (parm.SourceObjectType == SPDeploymentObjectType.Site ||
+                        parm.SourceObjectType == SPDeploymentObjectType.Web)
                     {
                         //#76439: SPDeploymentObjectType: SPClientOMSource_DeploymentObjectType
                         if (previousIncludeDescendants != parm.IncludeDescendants)
@@ -932,8 +932,8 @@ namespace xcAdmin
                         }
 
                     }
-                    else if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.List ||
-                     parm.Action == SiteActions.MovingSiteParameters.ActionTypes.ListItem)
+                    else if (parm.SourceObjectType == SPDeploymentObjectType.List ||
+                     parm.SourceObjectType == SPDeploymentObjectType.ListItem)
                     {
                         parm.InsertTaskInfo = false;
                     }
@@ -957,13 +957,13 @@ namespace xcAdmin
                 parm.FileName = fileName;
                 parm.BackupFileName = backupFileName;
 
-                if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.Site && string.IsNullOrEmpty(parm.DestinationRelativeURL))
+                if (parm.SourceObjectType == SPDeploymentObjectType.Site && string.IsNullOrEmpty(parm.DestinationRelativeURL))
                 {
                     string[] sp = parm.DestionationSiteFullURL.Split('/');
                     var sc = sp.Count();
                     parm.DestinationRelativeURL = sp[sc - 1];
                 }
-                else if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.List && string.IsNullOrEmpty(parm.DestinationRelativeURL))
+                else if (parm.SourceObjectType == SPDeploymentObjectType.List && string.IsNullOrEmpty(parm.DestinationRelativeURL))
                 {
                     parm.DestinationRelativeURL = "";
                 }
@@ -975,13 +975,13 @@ namespace xcAdmin
                 try
                 {
                     string strReturn = "";
-                    if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.Site ||
-                        parm.Action == SiteActions.MovingSiteParameters.ActionTypes.Web)
+                    if (parm.SourceObjectType == SPDeploymentObjectType.Site ||
+                        parm.SourceObjectType == SPDeploymentObjectType.Web)
                     {
                         strReturn = CopyMoveSite(movingSiteParamXML);
                     }
-                    else if (parm.Action == SiteActions.MovingSiteParameters.ActionTypes.List ||
-                        parm.Action == SiteActions.MovingSiteParameters.ActionTypes.ListItem)
+                    else if (parm.SourceObjectType == SPDeploymentObjectType.List ||
+                        parm.SourceObjectType == SPDeploymentObjectType.ListItem)
                     {
                         strReturn = CopyMoveList(movingSiteParamXML);
                     }

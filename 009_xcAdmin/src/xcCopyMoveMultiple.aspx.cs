@@ -267,7 +267,7 @@ namespace xcAdmin
             else
             {
                 List<MovingSiteParameters> lstParams = CoreCommon.DeserializeXMLToObject<List<MovingSiteParameters>>(myMaster.jobSchedule.parmXML);
-                lstParams[0].Action = MovingSiteParameters.ActionTypes.Move;
+                lstParams[0].Action = MovingSiteParameters.ActionTypes.MoveList;
                 lstParams[0].BackupBeforeDelete = DelayedDeleteUC.Backup;
                 lstParams[0].BackupFileLocation = DelayedDeleteUC.BackupLocation;
                 var sParm = CoreCommon.SerializeObjectToXML(lstParams, lstParams.GetType());
@@ -582,7 +582,7 @@ namespace xcAdmin
                 else
                     rtnP.hdDestBackup = "false";
                 rtnP.hdDestLoc = param.DestinationBackupFileLocation;
-                if (param.Action == MovingSiteParameters.ActionTypes.Copy)
+                if (param.Action == MovingSiteParameters.ActionTypes.CopyList)
                 {
                     myMaster.SetTitle(xcAdminResources.CopyList);
                     phBackup.Visible = false;
@@ -817,11 +817,11 @@ namespace xcAdmin
                 }
                 if (!phBackup.Visible)
                 {
-                    param.Action = MovingSiteParameters.ActionTypes.Copy;
+                    param.Action = MovingSiteParameters.ActionTypes.CopyList;
                 }
                 else
                 {
-                    param.Action = MovingSiteParameters.ActionTypes.Move;
+                    param.Action = MovingSiteParameters.ActionTypes.MoveList;
                     param.BackupDays = DelayedDeleteUC.Days;
                     param.BackupFileLocation = DelayedDeleteUC.BackupLocation;
                     param.BackupBeforeDelete = DelayedDeleteUC.Backup;
@@ -855,11 +855,11 @@ namespace xcAdmin
             }
             if (!phBackup.Visible)
             {
-                param.Action = MovingSiteParameters.ActionTypes.Copy;
+                param.Action = MovingSiteParameters.ActionTypes.CopyList;
             }
             else
             {
-                param.Action = MovingSiteParameters.ActionTypes.Move;
+                param.Action = MovingSiteParameters.ActionTypes.MoveList;
                 param.BackupDays = DelayedDeleteUC.Days;
                 param.BackupFileLocation = DelayedDeleteUC.BackupLocation;
                 param.BackupBeforeDelete = DelayedDeleteUC.Backup;
@@ -876,7 +876,7 @@ namespace xcAdmin
                             hasDocumentIdFeature = true;
                         }
                     }
-                    param.CopyDocumentID = hasDocumentIdFeature && param.Action == MovingSiteParameters.ActionTypes.Move;
+                    param.CopyDocumentID = hasDocumentIdFeature && param.Action == MovingSiteParameters.ActionTypes.MoveList;
                 }
             });
             return param;
