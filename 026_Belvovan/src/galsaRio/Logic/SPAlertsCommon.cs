@@ -124,11 +124,11 @@ namespace galsaRio.Logic
                         if (myAlert == null)
                             myAlert = oWeb.Alerts[alertGuid];
 
-                        // Item-type alerts get a LIST node, while everything else gets a node for
+                        // List-type alerts get a LIST node, while everything else gets a node for
                         // the single item the alert watches and turns on propagation to lists. The
                         // branch compares against the SPAlertType enum name, so sAlertType must
                         // hold that exact text.
-                        if (spAlrt.sAlertType == SPAlertType.Item.ToString())
+                        if (spAlrt.sAlertType == SPAlertType.List.ToString())
                         {
                               thisNode = new PTTreeNode(-1, listGuid, "LIST", string.Empty, string.Empty, -1);
                             thisNode.name = myAlert.List.Title;

@@ -10,20 +10,24 @@ namespace Belvovan.Core.Logic.Operations
 {
     /// <summary>
     /// UPDATESPALERTS / CHANGESPALERT: changes the alert sAlertId of the action's xcSharePointAlert
-    /// in the web sWebGuid: the new title when one is given, and the event type, frequency, send
-    /// time and filter of the alert data.
+    /// in the web sWebGuid, on its list sListGuid of the selection: the new title when one is given,
+    /// and the event type, frequency, send time and filter of the alert data.
     /// </summary>
     public class UpdateSPAlertOperation : OperationBase
     {
         public UpdateSPAlertOperation()
             : base()
         {
+            ProcessLists = true;
         }
 
-        public override void ProcessWebAction(SPWeb web, ref bool continueToNext)
+        public override void ProcessListAction(SPList list)
         {
             xcSharePointAlert data = trv.ActionData as xcSharePointAlert;
+            SPWeb web = list.ParentWeb;
             if (data == null || !SetSPAlertOperation.SameGuid(web.ID, data.sWebGuid))
+                return;
+            if (!string.IsNullOrEmpty(data.sListGuid) && !SetSPAlertOperation.SameGuid(list.ID, data.sListGuid))
                 return;
             try
             {
