@@ -295,11 +295,11 @@ namespace galsaRio.Logic
             return groups;
         }
 
-        /// <summary>Whether a claims login is a Windows one: a Windows user ("i:0#.w|") or group ("c:0+.w|") claim.</summary>
+        /// <summary>Whether a login is a Windows one: a Windows user ("i:0#.w|") or group ("c:0+.w|") claim, or a classic DOMAIN\name login.</summary>
         public static bool IsWindowsAuthenticationModeLoginName(string login)
         {
             string l = (login ?? "").ToLower();
-            return l.StartsWith("i:0#.w|") || l.StartsWith("c:0+.w|");
+            return l.StartsWith("i:0#.w|") || l.StartsWith("c:0+.w|") || (l.IndexOf('\\') > 0 && l.IndexOf('|') < 0);
         }
 
         /// <summary>Renames a farm and sets its URL in the admin database's farm list.</summary>
