@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
+using Belvovan.AdminBridge.Logic.Bridge;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
@@ -11,7 +13,9 @@ using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Deployment;
 using Xunit;
+using MovingSiteParameters = galsaRio.Logic.SiteActions.MovingSiteParameters;
 
 namespace Belvovan.Tests
 {
@@ -183,6 +187,140 @@ namespace Belvovan.Tests
                 // Carol's Full Control on Projects is now the only role on Alice's web.
                 SPRoleAssignment carol = Assert.Single(new SPSite(personal.Url).RootWeb.RoleAssignments.Cast<SPRoleAssignment>());
                 Assert.Equal(new[] { "Full Control" }, carol.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
+            }
+        }
+
+        private Dictionary<string, object> Task(Guid task)
+        {
+            return new Dictionary<string, object> { { "@TaskId", task } };
+        }
+
+        [Fact]
+        public void GrantAccessRightsFromItsSavedJobRunsAndWritesItsTaskLog()
+        {
+            using (FarmRequest.To("xcTask.aspx"))
+            {
+                Guid farm = new SPSite(SampleFarm.Url).WebApplication.Farm.Id, task = Guid.NewGuid();
+                // As xcTask.aspx?TASK=GrantAccessRights saves it: its parameters and the farm selection.
+                var job = new xcJobDataContract { sJobCode = "GrantAccessRights", TaskID = task.ToString(), sUser = "SAMPLE\\spadmin", sParmXml = "<GrantAccessRights/>" };
+                xcScheduleA.RunOperations(job, new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 1) { FARMGUID = farm, AllChildren = true } }, false);
+                Assert.Equal("Configure Web Application", sql.Rows("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", Task(task)).Rows[0][0]);
+            }
+        }
+
+        /// <summary>The web app's App_GlobalResources as ASP.NET compiles it for a served page: its ConfigSettings strings.</summary>
+        private static readonly Lazy<System.Reflection.Assembly> GlobalResources = new Lazy<System.Reflection.Assembly>(() =>
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "App_GlobalResources" + Guid.NewGuid().ToString("N")), resources = Path.Combine(dir, "Resources.ConfigSettings.resources");
+            Directory.CreateDirectory(dir);
+            using (var writer = new System.Resources.ResourceWriter(resources))
+                foreach (System.Collections.DictionaryEntry entry in new System.Resources.ResXResourceReader(SampleFarm.SourceFile("009_xcAdmin/src/App_GlobalResources/ConfigSettings.resx")))
+                    writer.AddResource((string)entry.Key, entry.Value);
+            var options = new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = Path.Combine(dir, "App_GlobalResources.dll") };
+            options.EmbeddedResources.Add(resources);
+            return new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, "").CompiledAssembly;
+        });
+
+        [Fact]
+        public void CopyMoveWithTheCopyMovePagesListParametersRunsTheListCopyAndWritesItsTaskLog()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team"), personal = new SPSite(SampleFarm.Url + "personal/alice_sample_test");
+                SPList source = team.RootWeb.Lists["Announcements"];
+                // As xcCopyMoveMultiple.aspx fills them for a copy of the list to Alice's site (the destination as xcBrowse returns it).
+                var param = new MovingSiteParameters { Action = MovingSiteParameters.ActionTypes.CopyList, SourceObjectType = SPDeploymentObjectType.List, SourceObjectGuid = source.ID,
+                    IncludeDescendants = SPIncludeDescendants.All, ImportVersion = SPUpdateVersions.Overwrite, ExportVersion = SPIncludeVersions.All, IsDestinationFarmSame = true,
+                    IsDestinationRootWeb = true, DestinationSiteGuidListItems = personal.ID, FileLocation = Path.GetTempPath(), SiteOwnerLogin = "SAMPLE\\spadmin", SPUserName = "SAMPLE\\spadmin",
+                    ListTemplateId = (int)source.BaseTemplate, ListName = source.Title, SourceTitle = source.Title, DestinationSiteTitle = source.Title, IsSourceRootWeb = true,
+                    SourceSiteGuidListItems = team.ID, SourceSiteURL = team.Url, SourceWebURL = SiteActions.GetDestRelativeUrl(team.Url, team.ServerRelativeUrl),
+                    DestionationObjectGuid = personal.ID, DestinationRelativeURL = "", DestionationSiteFullURL = personal.Url, DestionationSiteURL = personal.Url, TaskID = Guid.NewGuid(),
+                    SourceFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/", DestionationFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/" };
+                var svc = new xcAdmin.xcActionSvc { xcSoapHead = new xcAdmin.xcSoapHeader { xcHdrKy = xcStandardLib.xcActionStd.rAction() } };
+
+                // The application as the served app has it once initialized (CheckSecurity's first call, which needs ASP.NET's
+                // compiled App_GlobalResources): the settings are in the cache and the resource assembly is loaded.
+                ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? GlobalResources.Value : null;
+                AppDomain.CurrentDomain.AssemblyResolve += resources;
+                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
+                try
+                {
+                    svc.CopyMove(CoreCommon.SerializeObjectToXML(new List<MovingSiteParameters> { param }, typeof(List<MovingSiteParameters>)));
+                }
+                finally
+                {
+                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = false;
+                    AppDomain.CurrentDomain.AssemblyResolve -= resources;
+                }
+
+                Assert.Equal("CopyList", sql.Rows("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", Task(param.TaskID)).Rows[0][0]);
+            }
+        }
+
+        /// <summary>A list alert of carol on the team site's Tasks, and the change to it as xcSPAlertMgr.aspx fills it from its grid row.</summary>
+        private static xcSharePointAlert CarolsTasksAlertChanged(SPWeb web)
+        {
+            SPList tasks = web.Lists["Tasks"];
+            Guid id = web.Alerts.Add(web.EnsureUser("SAMPLE\\carol"), tasks, null, "Tasks");
+            return new xcSharePointAlert { sAlertId = id.ToString(), sSiteGuid = web.Site.ID.ToString(), sWebGuid = web.ID.ToString(), sListGuid = tasks.ID.ToString(),
+                sAlertTitle = "Tasks", sAlertType = SPAlertType.List.ToString(), sNewAlertTitle = "Tasks daily", sFrequency = "Daily", nHour = 7 };
+        }
+
+        [Fact]
+        public void ScheduledChangeOfAListAlertGivesItItsNewTitleAndFrequency()
+        {
+            using (FarmRequest.To("xcSPAlertMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                xcSharePointAlert change = CarolsTasksAlertChanged(team.RootWeb);
+                // The job's saved XML (the alerts without their selection nodes) and the page's selection, the team site.
+                var job = new xcJobDataContract { sJobCode = "ChangeSPAlerts", TaskID = Guid.NewGuid().ToString(), sUser = "SAMPLE\\spadmin",
+                    sParmXml = CoreCommon.SerializeObjectToXML(new List<xcSharePointAlert> { change }, typeof(List<xcSharePointAlert>)) };
+
+                xcScheduleA.RunOperations(job, new List<PTTreeNode> { SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "") }, false);
+
+                SPAlert alert = new SPSite(team.Url).RootWeb.Alerts[new Guid(change.sAlertId)];
+                Assert.Equal(new object[] { "Tasks daily", SPAlertFrequency.Daily }, new object[] { alert.Title, alert.AlertFrequency });
+            }
+        }
+
+        [Fact]
+        public void ListAlertChangedFromThePageGetsItsNewTitleAndFrequencyAndADetailRow()
+        {
+            using (FarmRequest.To("xcSPAlertMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                xcSharePointAlert change = CarolsTasksAlertChanged(team.RootWeb);
+                change.selection.Add(CPSPAlerts.GetAlertNode(change, team.ID, team.RootWeb.ID, new Guid(change.sAlertId), new Guid(change.sListGuid)));
+                Guid task = Guid.NewGuid();
+
+                CPSPAlerts.UpdateMultipleAlerts(new List<xcSharePointAlert> { change }, task.ToString(), "SAMPLE\\spadmin", false, change.selection);
+
+                SPAlert alert = new SPSite(team.Url).RootWeb.Alerts[new Guid(change.sAlertId)];
+                Assert.Equal(new object[] { "Tasks daily", SPAlertFrequency.Daily }, new object[] { alert.Title, alert.AlertFrequency });
+                Assert.NotEqual(0, Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", Task(task)).Rows[0][0]));
+            }
+        }
+
+        [Fact]
+        public void AddUserJobWithAClassicLoginGivesTheUserReadOnTheWeb()
+        {
+            using (FarmRequest.To("xcUserMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPWeb projects = team.OpenWeb("projects");
+                // As xcUserMgr.aspx's controller saves the job: bob picked, Read chosen (replicate on: AddUser hides its box), the Projects web selected.
+                var data = new UsrMgrData { TaskName = "AddUser", sPermission = Belvovan.CommonCore.xcAdminResources.Read, blnFullScope = true, blnReplicate = true };
+                data.usersfrom.Add("SAMPLE\\bob");
+                data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\bob" });
+                CPUserMgr.SetRolesByPermission(data);
+                data.sPermission = data.sPermission.ToLower();
+                var job = new xcJobDataContract { sJobCode = "AddUser", TaskID = Guid.NewGuid().ToString(), sUser = "SAMPLE\\spadmin", sParmXml = CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData)) };
+
+                xcScheduleA.RunOperations(job, new List<PTTreeNode> { SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "WEB", projects.ID.ToString(), team.ID.ToString(), projects.ID.ToString()) }, false);
+
+                SPRoleAssignment bob = new SPSite(team.Url).OpenWeb("projects").RoleAssignments.Cast<SPRoleAssignment>().Single(r => r.Member.LoginName == "SAMPLE\\bob");
+                Assert.Contains("Read", bob.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
             }
         }
     }
