@@ -470,6 +470,7 @@ namespace galsaRio.Logic
                 messages.Add(new TaskDetailMessages(xcAdminResources.Source + " \"" + param.SourceTitle + "\" " + xcAdminResources.iscopiedtodestination + " (" + param.DestionationSiteFullURL + ")", param.DestionationObjectType, SPAuditEventType.Copy.ToString(), false));
 
             param.TaskDetails = messages.ToArray();
+            param.ListItemGuidXref = new SerializableDictionary<Guid, Guid>();
             return param;
         }
 
