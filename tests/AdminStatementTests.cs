@@ -222,7 +222,7 @@ namespace Belvovan.Tests
         });
 
         [Fact]
-        public void CopyMoveWithTheCopyMovePagesListParametersRunsTheListCopyAndWritesItsTaskLog()
+        public void ListCopiedWithTheCopyMovePagesParametersArrivesAtItsDestination()
         {
             using (FarmRequest.To("xcActionSvc.asmx"))
             {
@@ -253,7 +253,7 @@ namespace Belvovan.Tests
                     AppDomain.CurrentDomain.AssemblyResolve -= resources;
                 }
 
-                Assert.Equal("CopyList", sql.Rows("SELECT TaskType FROM xcTaskLog WHERE TaskId = @TaskId", Task(param.TaskID)).Rows[0][0]);
+                Assert.Contains(source.Title, new SPSite(personal.Url).RootWeb.Lists.Cast<SPList>().Select(l => l.Title));
             }
         }
 
