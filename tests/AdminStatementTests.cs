@@ -24,6 +24,8 @@ namespace Belvovan.Tests
     public class AdminStatementTests : IDisposable
     {
         private readonly SqlStandIn sql = new SqlStandIn();
+        /// <summary>Alerts a test made on the team site: the farm keeps alerts beyond a reload, so they are deleted after it.</summary>
+        private readonly List<Guid> alerts = new List<Guid>();
 
         public AdminStatementTests()
         {
@@ -37,6 +39,8 @@ namespace Belvovan.Tests
 
         public void Dispose()
         {
+            foreach (Guid alert in alerts)
+                new SPSite(SampleFarm.Url + "sites/team").RootWeb.Alerts.Delete(alert);
             HttpRuntime.Cache.Remove("ControlPointSettings");
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
@@ -242,6 +246,7 @@ namespace Belvovan.Tests
                 // compiled App_GlobalResources): the settings are in the cache and the resource assembly is loaded.
                 ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? GlobalResources.Value : null;
                 AppDomain.CurrentDomain.AssemblyResolve += resources;
+                bool initialized = Belvovan.SPAccessAdmin.xcSecurity.IsInitialized;
                 Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
                 try
                 {
@@ -249,7 +254,7 @@ namespace Belvovan.Tests
                 }
                 finally
                 {
-                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = false;
+                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = initialized;
                     AppDomain.CurrentDomain.AssemblyResolve -= resources;
                 }
 
@@ -258,10 +263,11 @@ namespace Belvovan.Tests
         }
 
         /// <summary>A list alert of carol on the team site's Tasks, and the change to it as xcSPAlertMgr.aspx fills it from its grid row.</summary>
-        private static xcSharePointAlert CarolsTasksAlertChanged(SPWeb web)
+        private xcSharePointAlert CarolsTasksAlertChanged(SPWeb web)
         {
             SPList tasks = web.Lists["Tasks"];
             Guid id = web.Alerts.Add(web.EnsureUser("SAMPLE\\carol"), tasks, null, "Tasks");
+            alerts.Add(id);
             return new xcSharePointAlert { sAlertId = id.ToString(), sSiteGuid = web.Site.ID.ToString(), sWebGuid = web.ID.ToString(), sListGuid = tasks.ID.ToString(),
                 sAlertTitle = "Tasks", sAlertType = SPAlertType.List.ToString(), sNewAlertTitle = "Tasks daily", sFrequency = "Daily", nHour = 7 };
         }
