@@ -476,6 +476,24 @@ namespace Belvovan.Tests
                     new Dictionary<string, object>()).Rows.Cast<DataRow>().Single().ItemArray));
         }
 
+        /// <summary>The reports as SAMPLE\\spadmin on the farm selection that the master page builds, after the web app's full
+        /// discovery as the action service runs it.</summary>
+        private ReportManager ReportsAfterFullDiscovery()
+        {
+            UseAdminDatabase(Conn);
+            new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+            return new ReportManager(new xcAdmin.xcAdminActions().GetFarmSelection(), false, "", "SAMPLE\\spadmin");
+        }
+
+        [Fact]
+        public void TopSitesReportGivesTheTeamSite()
+        {
+            ReportManager reports = ReportsAfterFullDiscovery();
+            string from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            DataSet ds = reports.GetTopSites("FARM", SPAccessC.GetFarmId().ToString(), from, to, 10, 0, "AD", "");
+            Assert.Contains(team.Url, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["SITEURL"]));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {

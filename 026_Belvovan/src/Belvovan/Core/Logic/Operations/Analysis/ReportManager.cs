@@ -2987,14 +2987,15 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		{
 			GetCaller(SessionId);
 			string[] sAttributes = new string[0];
-			string[] sAxulliary = new string[6]
+			string[] sAxulliary = new string[7]
 			{
 				asOfDate,
-				asOfDateEnd,
 				iTop.ToString(),
 				Threshold.ToString(),
 				Option,
-				string.Empty
+				string.Empty,
+				asOfDate,
+				asOfDateEnd
 			};
 			bool isCached = true;
 			return Traverse(SPLevel.CONTENTDB, "GETTOPSITES", sAttributes, sAxulliary, guid, RootType, isCached);
