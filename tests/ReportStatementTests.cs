@@ -494,6 +494,15 @@ namespace Belvovan.Tests
             Assert.Contains(team.Url, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["SITEURL"]));
         }
 
+        [Fact]
+        public void FilesReportGivesTheDocumentsOfTheWeb()
+        {
+            DataSet ds = ReportsAfterFullDiscovery().GetFiles(team.ID.ToString(), team.RootWeb.ID.ToString(), "SITE", "", "100");
+            // The team site's two documents, largest first, with their bytes.
+            Assert.Equal(new[] { "Budget.csv|sites/team/Shared Documents|36", "Welcome.txt|sites/team/Shared Documents|25" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["Title"] + "|" + r["Folder"] + "|" + r["Size"]));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {

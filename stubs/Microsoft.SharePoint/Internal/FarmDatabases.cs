@@ -44,11 +44,12 @@ namespace Microsoft.SharePoint.Internal
         {
             ("Webs", "CREATE TABLE Webs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, ParentWebId uniqueidentifier NULL, FullUrl nvarchar(260), Title nvarchar(255))"),
             ("AllDocs", "CREATE TABLE AllDocs (Id uniqueidentifier PRIMARY KEY, SiteId uniqueidentifier, WebId uniqueidentifier, ListId uniqueidentifier NULL, DirName nvarchar(256), LeafName nvarchar(128), " +
-                "Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16), Extension nvarchar(128))"),
+                "Size int NULL, MetaInfoSize int NULL, UnVersionedMetaInfoSize int NULL, IsCurrentVersion bit, DeleteTransactionId varbinary(16), Extension nvarchar(128), " +
+                "TimeLastModified datetime, Version int, UIVersion int)"),
             ("AllDocVersions", "CREATE TABLE AllDocVersions (Id uniqueidentifier, SiteId uniqueidentifier, UIVersion int, Size int NULL, MetaInfoSize int NULL, DeleteTransactionId varbinary(16))"),
             ("StorageMetricsChanges", "CREATE TABLE StorageMetricsChanges (SiteId uniqueidentifier, DocId uniqueidentifier, DeltaSize bigint)"),
             ("AllLists", "CREATE TABLE AllLists (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_WebId uniqueidentifier, tp_Title nvarchar(255), tp_DeleteTransactionId varbinary(16), tp_ItemCount int)"),
-            ("AllWebParts", "CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_Size int NULL, tp_Deleted bit)"),
+            ("AllWebParts", "CREATE TABLE AllWebParts (tp_ID uniqueidentifier PRIMARY KEY, tp_SiteId uniqueidentifier, tp_ListId uniqueidentifier, tp_PageUrlID uniqueidentifier, tp_Size int NULL, tp_Deleted bit)"),
             ("UserInfo", "CREATE TABLE UserInfo (tp_SiteID uniqueidentifier, tp_ID int, tp_Login nvarchar(255), tp_Title nvarchar(255), tp_Email nvarchar(255), tp_DomainGroup bit, tp_SiteAdmin bit, tp_Deleted int, PRIMARY KEY (tp_SiteID, tp_ID))"),
             ("Groups", "CREATE TABLE Groups (SiteId uniqueidentifier, ID int, Title nvarchar(255), Description nvarchar(512) NULL, Owner int, PRIMARY KEY (SiteId, ID))"),
             ("GroupMembership", "CREATE TABLE GroupMembership (SiteId uniqueidentifier, GroupId int, MemberId int, PRIMARY KEY (SiteId, GroupId, MemberId))"),
@@ -268,9 +269,12 @@ namespace Microsoft.SharePoint.Internal
             foreach (SPFile file in folder.Files)
             {
                 Guid docId = file.UniqueId;
-                Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId, Extension) VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x, @Extension)",
+                // A file's versions are its earlier major versions: the current one is the next (UIVersion 512 a major version).
+                Command(c, "INSERT INTO AllDocs (Id, SiteId, WebId, ListId, DirName, LeafName, Size, MetaInfoSize, UnVersionedMetaInfoSize, IsCurrentVersion, DeleteTransactionId, Extension, TimeLastModified, Version, UIVersion) " +
+                    "VALUES (@Id, @Site, @Web, @List, @Dir, @Leaf, @Size, 0, 0, 1, 0x, @Extension, @Modified, @Version, @UIVersion)",
                     "@Id", docId, "@Site", siteId, "@Web", web.ID, "@List", folder.ParentListId == Guid.Empty ? null : (object)folder.ParentListId,
-                    "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length, "@Extension", System.IO.Path.GetExtension(file.Name).TrimStart('.')).ExecuteNonQuery();
+                    "@Dir", folder.ServerRelativeUrl.Trim('/'), "@Leaf", file.Name, "@Size", file.Length, "@Extension", System.IO.Path.GetExtension(file.Name).TrimStart('.'),
+                    "@Modified", file.TimeLastModified.ToUniversalTime(), "@Version", file.Versions.Count + 1, "@UIVersion", (file.Versions.Count + 1) * 512).ExecuteNonQuery();
                 long versions = 0;
                 foreach (SPFileVersion version in file.Versions)
                 {
