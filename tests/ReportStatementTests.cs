@@ -503,6 +503,21 @@ namespace Belvovan.Tests
                 ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["Title"] + "|" + r["Folder"] + "|" + r["Size"]));
         }
 
+        [Fact]
+        public void SiteStorageTrendGivesARowForEachDiscoveredDay()
+        {
+            // The team site's row of yesterday, as that day's discovery left it.
+            int yesterday = (DateTime.Today.AddDays(-1) - new DateTime(2000, 1, 1)).Days;
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql("INSERT INTO xcDay (DayId, FullDate, IsHistorical) VALUES (@DAYID, @DAY, 0); INSERT INTO xcSiteInfo (FARMGUID, SITEGUID, DayId, SiteCount, Hits, isANL) VALUES (@FARMGUID, @SITEGUID, @DAYID, 2, 12, 1)",
+                    new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@SITEGUID", team.ID }, { "@DAYID", yesterday }, { "@DAY", DateTime.Today.AddDays(-1) } });
+            ReportManager reports = ReportsAfterFullDiscovery();
+            DataSet ds = reports.GetSiteStorageTrend(SPAccessC.GetFarmId().ToString(), "FARM", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString(), "ST", "");
+            // Newest first: today's discovery of the three site collections, and yesterday's of the team site.
+            Assert.Equal(new[] { DateTime.Today + "|5|0", DateTime.Today.AddDays(-1) + "|2|12" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["day"]) + "|" + r["SiteCount"] + "|" + r["Hits"]));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {
