@@ -518,6 +518,20 @@ namespace Belvovan.Tests
                 ds.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["day"]) + "|" + r["SiteCount"] + "|" + r["Hits"]));
         }
 
+        [Fact]
+        public void UserRightsReportForAllUsersGivesEachUsersAndGroupsRightsOnEachWeb()
+        {
+            bool errors;
+            DataSet ds = ReportsAfterFullDiscovery().GetUserRights("", false, "FARM", SPAccessC.GetFarmId().ToString(), "", "", "", "",
+                false, false, false, "ANY", false, false, false, "", "", false, "", "", "", "", false, out errors, false);
+            // Each site collection's users through its groups (two or more group role assignments on the web) and its administrators.
+            Assert.Equal(new[] { "|sample\\alice|ControlPoint Visitors|READER", "|sample\\spadmin||SITEADMIN", "|sample\\spadmin|ControlPoint Owners|ADMINISTRATOR",
+                "/sites/team|sample\\alice||SITEADMIN", "/sites/team|sample\\alice|Team Site Owners|ADMINISTRATOR", "/sites/team|sample\\bob|Team Site Members|CONTRIBUTOR",
+                "/sites/team|sample\\carol|Team Site Members|CONTRIBUTOR", "/personal/alice_sample_test|sample\\alice||SITEADMIN" },
+                ds.Tables["xcUserRights"].Rows.Cast<DataRow>().Select(r => r["WEBURL"].ToString().Substring(SampleFarm.Url.Length - 1) + "|" + r["USER"] + "|" + r["GROUP"] + "|" +
+                    string.Join(",", new[] { "SITEADMIN", "ADMINISTRATOR", "CONTRIBUTOR", "READER" }.Where(c => r[c].ToString() == "+"))));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {

@@ -603,7 +603,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			// to false otherwise.
 			ShowExternalUsersOnly = (SPAccessC.isClientOM ? ShowExternalUsersOnly : false);
 			HasErrors = false;
-			string[] sAttributes = new string[14]
+			string[] sAttributes = new string[15]
 			{
 				"WAPINIT",
 				"SITE",
@@ -616,6 +616,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"WEBGUID",
 				"IsSecurityUnique",
 				"RIGHTS",
+				"LIST",
 				"ADMEMBER",
 				"OTHERSUMMARY",
 				"GroupHasNoPermissions"
