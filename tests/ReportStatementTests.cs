@@ -532,6 +532,16 @@ namespace Belvovan.Tests
                     string.Join(",", new[] { "SITEADMIN", "ADMINISTRATOR", "CONTRIBUTOR", "READER" }.Where(c => r[c].ToString() == "+"))));
         }
 
+        [Fact]
+        public void SharedWithDocumentsReportGivesAlicesShares()
+        {
+            bool errors;
+            DataSet ds = ReportsAfterFullDiscovery().GetSharedWithItems("FARM", SPAccessC.GetFarmId().ToString(), "", "", "", true, out errors);
+            // A row for each site collection's root web; its documents are counted only on a client object model farm.
+            Assert.Equal(new[] { "", "sites/team", "personal/alice_sample_test" }.Select(u => new SPSite(SampleFarm.Url + u).RootWeb.ID + "|0|0"),
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEBGUID"] + "|" + r["SHAREDITEMS"] + "|" + r["TOTALITEMS"]));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {
