@@ -542,6 +542,27 @@ namespace Belvovan.Tests
                 ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEBGUID"] + "|" + r["SHAREDITEMS"] + "|" + r["TOTALITEMS"]));
         }
 
+        [Fact]
+        public void AuditAlertRunNowReportsCarolsViewsOfYesterday()
+        {
+            ReportsAfterFullDiscovery();
+            // An alert job for views on the team site, run now from the alerts page over its default ten days, with a report
+            // cap (REPCAP, 45 rows when unset) above the day's views.
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { AllChildren = true, FARMGUID = SPAccessC.GetFarmId(), SITEGUID = team.ID, WAPGUID = team.WebApplication.Id };
+            var alert = new xcCPAlertsMgrData { EventTypes = new List<xcAlertType> { xcAlertType.View }, ItemTypes = new List<string> { "Document" } };
+            string report;
+            SharePointDatabaseTests.AppSettings().Set("REPCAP", "1000");
+            try
+            {
+                report = xcAdmin.Logic.xcSchedule.ProcessAlertsNow(new List<PTTreeNode> { site }, alert, DateTime.Now.AddDays(-10));
+            }
+            finally
+            {
+                SharePointDatabaseTests.AppSettings().Remove("REPCAP");
+            }
+            Assert.Equal(120, report.Split(new[] { "<br/>" }, StringSplitOptions.None).Count(l => l.Contains("by SAMPLE\\carol") || l.Contains("by sample\\carol")));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {

@@ -93,7 +93,7 @@ namespace Belvovan.Tests
         }
 
         /// <summary>The appSettings of the web app's configuration system (which the reports start), made writable.</summary>
-        private static NameValueCollection AppSettings()
+        internal static NameValueCollection AppSettings()
         {
             if (HttpRuntime.Cache == null) throw new InvalidOperationException();
             NameValueCollection settings = ConfigurationManager.AppSettings;

@@ -199,7 +199,7 @@ namespace galsaRio.Logic
 			string[] columns = new string[]{"FARMGUID", "SERVER", "WAP", "WAPGUID",
 												"SITE", "WEB", "SITEURL", "WEBURL",
 												    "SITEGUID", "WEBGUID", "LOGIN",
-                                            "EventTypeRaw", tableName};
+                                            "EventTypeRaw", "Description", tableName};
 			string[] relationRestricts = new string[8];
 			relationRestricts[0] = startTime.ToString();
 			relationRestricts[1] = endTime.ToString();
@@ -218,7 +218,7 @@ namespace galsaRio.Logic
 				{
 					foreach (DataRow r in dt.Rows)
 					{
-						cal.Add(new xcAlertItem( r, "EventType", "User", "DOCURL", xcAlertType.UnknownChangeType ));
+						cal.Add(new xcAlertItem( r, "EventType", "User", "DOCURL", xcAlertType.Auditable ));
 					}
 				}
 			}
