@@ -476,7 +476,7 @@ namespace Belvovan.Tests
                     new Dictionary<string, object>()).Rows.Cast<DataRow>().Single().ItemArray));
         }
 
-        /// <summary>The reports as SAMPLE\\spadmin on the farm selection that the master page builds, after the web app's full
+        /// <summary>The reports as SAMPLE\spadmin on the farm selection that the master page builds, after the web app's full
         /// discovery as the action service runs it.</summary>
         private ReportManager ReportsAfterFullDiscovery()
         {
@@ -519,7 +519,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void UserRightsReportForAllUsersGivesEachUsersAndGroupsRightsOnEachWeb()
+        public void UserRightsReportForAllUsersGivesEachUsersAndGroupsRightsOnEachSiteCollection()
         {
             bool errors;
             DataSet ds = ReportsAfterFullDiscovery().GetUserRights("", false, "FARM", SPAccessC.GetFarmId().ToString(), "", "", "", "",
@@ -533,7 +533,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void SharedWithDocumentsReportGivesAlicesShares()
+        public void SharedWithDocumentsReportGivesARowForEachSiteCollectionsRootWeb()
         {
             bool errors;
             DataSet ds = ReportsAfterFullDiscovery().GetSharedWithItems("FARM", SPAccessC.GetFarmId().ToString(), "", "", "", true, out errors);
@@ -560,7 +560,7 @@ namespace Belvovan.Tests
             {
                 SharePointDatabaseTests.AppSettings().Remove("REPCAP");
             }
-            Assert.Equal(120, report.Split(new[] { "<br/>" }, StringSplitOptions.None).Count(l => l.Contains("by SAMPLE\\carol") || l.Contains("by sample\\carol")));
+            Assert.Equal(120, report.Split(new[] { "<br/>" }, StringSplitOptions.None).Count(l => l.Contains("by SAMPLE\\carol")));
         }
 
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
