@@ -476,6 +476,93 @@ namespace Belvovan.Tests
                     new Dictionary<string, object>()).Rows.Cast<DataRow>().Single().ItemArray));
         }
 
+        /// <summary>The reports as SAMPLE\spadmin on the farm selection that the master page builds, after the web app's full
+        /// discovery as the action service runs it.</summary>
+        private ReportManager ReportsAfterFullDiscovery()
+        {
+            UseAdminDatabase(Conn);
+            new Belvovan.AdminBridge.Logic.Operations.ActionManagerA().ExecuteAction("FULLDISCOVERY");
+            return new ReportManager(new xcAdmin.xcAdminActions().GetFarmSelection(), false, "", "SAMPLE\\spadmin");
+        }
+
+        [Fact]
+        public void TopSitesReportGivesTheTeamSite()
+        {
+            ReportManager reports = ReportsAfterFullDiscovery();
+            string from = DateTime.Today.AddDays(-5).ToShortDateString(), to = DateTime.Today.ToShortDateString();
+            DataSet ds = reports.GetTopSites("FARM", SPAccessC.GetFarmId().ToString(), from, to, 10, 0, "AD", "");
+            Assert.Contains(team.Url, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["SITEURL"]));
+        }
+
+        [Fact]
+        public void FilesReportGivesTheDocumentsOfTheWeb()
+        {
+            DataSet ds = ReportsAfterFullDiscovery().GetFiles(team.ID.ToString(), team.RootWeb.ID.ToString(), "SITE", "", "100");
+            // The team site's two documents, largest first, with their bytes.
+            Assert.Equal(new[] { "Budget.csv|sites/team/Shared Documents|36", "Welcome.txt|sites/team/Shared Documents|25" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["Title"] + "|" + r["Folder"] + "|" + r["Size"]));
+        }
+
+        [Fact]
+        public void SiteStorageTrendGivesARowForEachDiscoveredDay()
+        {
+            // The team site's row of yesterday, as that day's discovery left it.
+            int yesterday = (DateTime.Today.AddDays(-1) - new DateTime(2000, 1, 1)).Days;
+            using (var dao = new DataAccessObject(Conn))
+                dao.ExecuteSql("INSERT INTO xcDay (DayId, FullDate, IsHistorical) VALUES (@DAYID, @DAY, 0); INSERT INTO xcSiteInfo (FARMGUID, SITEGUID, DayId, SiteCount, Hits, isANL) VALUES (@FARMGUID, @SITEGUID, @DAYID, 2, 12, 1)",
+                    new Dictionary<string, object> { { "@FARMGUID", SPAccessC.GetFarmId() }, { "@SITEGUID", team.ID }, { "@DAYID", yesterday }, { "@DAY", DateTime.Today.AddDays(-1) } });
+            ReportManager reports = ReportsAfterFullDiscovery();
+            DataSet ds = reports.GetSiteStorageTrend(SPAccessC.GetFarmId().ToString(), "FARM", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString(), "ST", "");
+            // Newest first: today's discovery of the three site collections, and yesterday's of the team site.
+            Assert.Equal(new[] { DateTime.Today + "|5|0", DateTime.Today.AddDays(-1) + "|2|12" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["day"]) + "|" + r["SiteCount"] + "|" + r["Hits"]));
+        }
+
+        [Fact]
+        public void UserRightsReportForAllUsersGivesEachUsersAndGroupsRightsOnEachSiteCollection()
+        {
+            bool errors;
+            DataSet ds = ReportsAfterFullDiscovery().GetUserRights("", false, "FARM", SPAccessC.GetFarmId().ToString(), "", "", "", "",
+                false, false, false, "ANY", false, false, false, "", "", false, "", "", "", "", false, out errors, false);
+            // Each site collection's users through its groups (two or more group role assignments on the web) and its administrators.
+            Assert.Equal(new[] { "|sample\\alice|ControlPoint Visitors|READER", "|sample\\spadmin||SITEADMIN", "|sample\\spadmin|ControlPoint Owners|ADMINISTRATOR",
+                "/sites/team|sample\\alice||SITEADMIN", "/sites/team|sample\\alice|Team Site Owners|ADMINISTRATOR", "/sites/team|sample\\bob|Team Site Members|CONTRIBUTOR",
+                "/sites/team|sample\\carol|Team Site Members|CONTRIBUTOR", "/personal/alice_sample_test|sample\\alice||SITEADMIN" },
+                ds.Tables["xcUserRights"].Rows.Cast<DataRow>().Select(r => r["WEBURL"].ToString().Substring(SampleFarm.Url.Length - 1) + "|" + r["USER"] + "|" + r["GROUP"] + "|" +
+                    string.Join(",", new[] { "SITEADMIN", "ADMINISTRATOR", "CONTRIBUTOR", "READER" }.Where(c => r[c].ToString() == "+"))));
+        }
+
+        [Fact]
+        public void SharedWithDocumentsReportGivesARowForEachSiteCollectionsRootWeb()
+        {
+            bool errors;
+            DataSet ds = ReportsAfterFullDiscovery().GetSharedWithItems("FARM", SPAccessC.GetFarmId().ToString(), "", "", "", true, out errors);
+            // A row for each site collection's root web; its documents are counted only on a client object model farm.
+            Assert.Equal(new[] { "", "sites/team", "personal/alice_sample_test" }.Select(u => new SPSite(SampleFarm.Url + u).RootWeb.ID + "|0|0"),
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEBGUID"] + "|" + r["SHAREDITEMS"] + "|" + r["TOTALITEMS"]));
+        }
+
+        [Fact]
+        public void AuditAlertRunNowReportsCarolsViewsOfYesterday()
+        {
+            ReportsAfterFullDiscovery();
+            // An alert job for views on the team site, run now from the alerts page over its default ten days, with a report
+            // cap (REPCAP, 45 rows when unset) above the day's views.
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { AllChildren = true, FARMGUID = SPAccessC.GetFarmId(), SITEGUID = team.ID, WAPGUID = team.WebApplication.Id };
+            var alert = new xcCPAlertsMgrData { EventTypes = new List<xcAlertType> { xcAlertType.View }, ItemTypes = new List<string> { "Document" } };
+            string report;
+            SharePointDatabaseTests.AppSettings().Set("REPCAP", "1000");
+            try
+            {
+                report = xcAdmin.Logic.xcSchedule.ProcessAlertsNow(new List<PTTreeNode> { site }, alert, DateTime.Now.AddDays(-10));
+            }
+            finally
+            {
+                SharePointDatabaseTests.AppSettings().Remove("REPCAP");
+            }
+            Assert.Equal(120, report.Split(new[] { "<br/>" }, StringSplitOptions.None).Count(l => l.Contains("by SAMPLE\\carol")));
+        }
+
         /// <summary>Adds requests to a site collection in the farm's usage database: each one a login, a web and a document's path and query string.</summary>
         private void AddRequests(DateTime time, SPSite site, params object[][] requests)
         {

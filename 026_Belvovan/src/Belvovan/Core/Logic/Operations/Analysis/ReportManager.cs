@@ -603,7 +603,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			// to false otherwise.
 			ShowExternalUsersOnly = (SPAccessC.isClientOM ? ShowExternalUsersOnly : false);
 			HasErrors = false;
-			string[] sAttributes = new string[14]
+			string[] sAttributes = new string[15]
 			{
 				"WAPINIT",
 				"SITE",
@@ -616,6 +616,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"WEBGUID",
 				"IsSecurityUnique",
 				"RIGHTS",
+				"LIST",
 				"ADMEMBER",
 				"OTHERSUMMARY",
 				"GroupHasNoPermissions"
@@ -2987,14 +2988,15 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		{
 			GetCaller(SessionId);
 			string[] sAttributes = new string[0];
-			string[] sAxulliary = new string[6]
+			string[] sAxulliary = new string[7]
 			{
 				asOfDate,
-				asOfDateEnd,
 				iTop.ToString(),
 				Threshold.ToString(),
 				Option,
-				string.Empty
+				string.Empty,
+				asOfDate,
+				asOfDateEnd
 			};
 			bool isCached = true;
 			return Traverse(SPLevel.CONTENTDB, "GETTOPSITES", sAttributes, sAxulliary, guid, RootType, isCached);
