@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
@@ -11,6 +12,7 @@ using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Deployment;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -183,6 +185,75 @@ namespace Belvovan.Tests
                 // Carol's Full Control on Projects is now the only role on Alice's web.
                 SPRoleAssignment carol = Assert.Single(new SPSite(personal.Url).RootWeb.RoleAssignments.Cast<SPRoleAssignment>());
                 Assert.Equal(new[] { "Full Control" }, carol.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
+            }
+        }
+    
+
+        /// <summary>The copy parameters that xcMove builds for a web (a root web: its site collection) and a destination of the
+        /// type xcBrowse gives (SITE: a new web under the site at destinationSiteUrl; WAP: a site collection), the package in a
+        /// folder of the test's own under the name CopyMove gives it.</summary>
+        private static SiteActions.MovingSiteParameters CopyOf(SPWeb source, string destinationType, string destinationSiteUrl, string destinationUrl)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "copy-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            SPDeploymentObjectType type = source.IsRootWeb ? SPDeploymentObjectType.Site : SPDeploymentObjectType.Web;
+            return new SiteActions.MovingSiteParameters
+            {
+                Action = SiteActions.MovingSiteParameters.ActionTypes.CopySite, TaskID = Guid.NewGuid(), IsDestinationFarmSame = true, SourceObjectType = type,
+                SourceObjectGuid = source.IsRootWeb ? source.Site.ID : source.ID, SourceTitle = source.Title, SourceSiteURL = source.Url, SourceServerRelativeUrl = source.ServerRelativeUrl,
+                SourceSiteLCID = source.Language, SourceWebTemplate = source.WebTemplate + "#" + source.Configuration, IncludeDescendants = SPIncludeDescendants.All, ExportVersion = SPIncludeVersions.All,
+                ImportVersion = SPUpdateVersions.Overwrite, SiteOwnerLogin = "SAMPLE\\alice", ADDestinationUserName = "SAMPLE\\alice", SPDestinationUserName = "SAMPLE\\alice",
+                DestionationObjectType = destinationType, DestionationSiteURL = destinationSiteUrl, DestionationSiteFullURL = destinationUrl,
+                DestinationRelativeURL = destinationUrl.Substring(destinationUrl.LastIndexOf('/') + 1), DestinationContentDBName = "WSS_Content_ControlPoint",
+                SourceFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/", DestionationFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/",
+                FileLocation = folder, DestinationBackupFileLocation = folder, FileName = SiteActions.CreateFileName(type, source.Title)
+            };
+        }
+
+        private static string Xml(SiteActions.MovingSiteParameters parameters)
+        {
+            return CoreCommon.SerializeObjectToXML(parameters, typeof(SiteActions.MovingSiteParameters));
+        }
+
+        private int TaskDetails(Guid task)
+        {
+            return Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+        }
+
+        [Fact]
+        public void AnExportedWebIsImportedAsANewWebWithItsListsAndItems()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                // As the action service's CopyMoveSite: export under the product's name, create the web, import the package into it.
+                string copy = Xml(CopyOf(team.OpenWeb("projects"), "SITE", team.Url, team.Url + "/projectscopy"));
+                new SiteActions().ExportObject(CoreCommon.DeserializeXMLToObject<SiteActions.MovingSiteParameters>(copy), null, null);
+                SiteActions.CreateSite(copy);
+                new SiteActions().ImportSite(copy);
+
+                Assert.Equal("Vendor contract late", team.OpenWeb("projectscopy").Lists["Project Issues"].Items[0]["Title"]);
+            }
+        }
+
+        [Fact]
+        public void TheScheduledSetColumnMetadataJobSetsATextColumnOnTheItemsAndWritesItsTaskLog()
+        {
+            using (FarmRequest.To("xcSetColumnMetadata.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPList announcements = team.RootWeb.Lists["Announcements"];
+                PTTreeNode list = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "LIST", announcements.ID.ToString(), team.ID.ToString(), team.RootWeb.ID.ToString());
+                Guid task = Guid.NewGuid();
+                var job = new xcJobDataContract { sJobCode = "SetColumnMetadata", sJobType = "Action", sUser = "SAMPLE\\spadmin", TaskID = task.ToString(),
+                    sJobScopeXml = xcAdmin.Logic.xcSchedule.SerializeSelection(new List<PTTreeNode> { list }),
+                    sParmXml = CoreCommon.SerializeObjectToXML(new SetMetadataDataHolder { IsString = true, StringVal = "Office moved", FieldName = "Title", Overwrite = true }, typeof(SetMetadataDataHolder)) };
+
+                xcAdmin.Logic.xcSchedule.ProcessJob(job, true);
+
+                Assert.Equal("Office moved", announcements.Items[0]["Title"]);
+                Assert.Equal(1, sql.Rows("SELECT COUNT(*) FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+                Assert.NotEqual(0, TaskDetails(task));
             }
         }
     }

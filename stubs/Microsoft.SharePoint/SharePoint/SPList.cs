@@ -42,6 +42,8 @@ namespace Microsoft.SharePoint
             fields.Create("Modified", "Modified", SPFieldType.DateTime).ReadOnlyField = true;
             fields.Create("Author", "Created By", SPFieldType.User).ReadOnlyField = true;
             fields.Create("Editor", "Modified By", SPFieldType.User).ReadOnlyField = true;
+            // Every list has the built-in Content Type column: the name of each item's content type.
+            fields.Create("ContentType", "Content Type", SPFieldType.Computed).ReadOnlyField = true;
             if (IsLibrary)
             {
                 // A library's documents also carry their creator's and last modifier's login as text, and the user they are checked out to.

@@ -72,6 +72,7 @@ namespace Microsoft.SharePoint
             {
                 case "ID": return id == 0 ? (object)null : id;
                 case "Attachments": return attachments.Count > 0;
+                case "ContentType": return ContentType.Name;
                 default:
                     object value;
                     return values.TryGetValue(internalName, out value) ? value : null;
