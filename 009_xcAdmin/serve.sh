@@ -37,6 +37,8 @@ http {
 		rewrite "(?i)^.*/_layouts/belvovan/(.*)$" $VPATH/\$1 break;
 		location / {
 			fastcgi_pass 127.0.0.1:$FCGI_PORT;
+			# Copying or moving a site collection takes minutes; the action service's callers wait up to hours.
+			fastcgi_read_timeout 3600s;
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";
 			fastcgi_param REQUEST_URI \$uri\$is_args\$args;

@@ -256,5 +256,67 @@ namespace Belvovan.Tests
                 Assert.NotEqual(0, TaskDetails(task));
             }
         }
+
+        [Fact]
+        public void TheTeamSiteCollectionCopiedToANewUrlInAChosenContentDatabaseHasItsWebsAndLists()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                string copy = Xml(CopyOf(team.RootWeb, "WAP", SampleFarm.Url, SampleFarm.Url + "sites/teamcopy"));
+                new SiteActions().ExportObject(CoreCommon.DeserializeXMLToObject<SiteActions.MovingSiteParameters>(copy), null, null);
+                SiteActions.CreateSite(copy);
+                new SiteActions().ImportSite(copy);
+
+                SPSite teamCopy = new SPSite(SampleFarm.Url + "sites/teamcopy");
+                Assert.Equal("/sites/teamcopy", teamCopy.ServerRelativeUrl);
+                Assert.Equal("WSS_Content_ControlPoint", teamCopy.ContentDatabase.Name);
+                Assert.Equal("Vendor contract late", teamCopy.OpenWeb("projects").Lists["Project Issues"].Items[0]["Title"]);
+                Assert.Equal(1, teamCopy.RootWeb.Lists["Announcements"].ItemCount);
+            }
+        }
+
+        [Fact]
+        public void ASiteCollectionBackedUpIsRestoredInTheChosenContentDatabaseWithItsContent()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                // As the action service's CopySiteAnotherContent with backup and restore: back up, delete, restore into the database.
+                SiteActions.MovingSiteParameters move = CopyOf(team.RootWeb, "WAP", team.Url, team.Url);
+                move.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB;
+                move.UseBackupRestore = move.DestinationOverwrite = true;
+                move.DestinationContentDBName = "WSS_Content_ControlPoint2";
+                SiteActions.BackupSite(Xml(move), true);
+                SiteActions.DeleteDestinationSite(Xml(move));
+                SiteActions.RestoreSiteCollection(Xml(move));
+
+                SPSite restored = new SPSite(team.Url);
+                Assert.Equal("WSS_Content_ControlPoint2", restored.ContentDatabase.Name);
+                Assert.Equal("Vendor contract late", restored.OpenWeb("projects").Lists["Project Issues"].Items[0]["Title"]);
+                Assert.Equal(1, restored.RootWeb.Lists["Announcements"].ItemCount);
+            }
+        }
+
+        [Fact]
+        public void TheTeamSiteCollectionMovedToAnotherContentDatabaseIsListedThereOnly()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SiteActions.MovingSiteParameters move = CopyOf(team.RootWeb, "WAP", team.Url, team.Url);
+                move.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB;
+                move.SourceContentDBName = "WSS_Content_ControlPoint";
+                move.DestinationContentDBName = "WSS_Content_ControlPoint2";
+                // As the action service's CopySiteAnotherContent without backup and restore.
+                SiteActions.SetTaskInfo(Xml(move), move.SiteOwnerLogin);
+                SiteActions.SetTaskDetail(SiteActions.MoveToAnotherContentDB(Xml(move)));
+
+                Dictionary<string, SPSite[]> sites = team.WebApplication.ContentDatabases.ToDictionary(d => d.Name, d => d.Sites.ToArray());
+                Assert.Contains(team.ID, sites["WSS_Content_ControlPoint2"].Select(s => s.ID));
+                Assert.DoesNotContain(team.ID, sites["WSS_Content_ControlPoint"].Select(s => s.ID));
+                Assert.NotEqual(0, TaskDetails(move.TaskID));
+            }
+        }
     }
 }

@@ -208,7 +208,8 @@ namespace Belvovan.Tests
             UseAdminDatabase(Conn);
             DataSet ds = WithReportResources(() => new ReportManager(new List<PTTreeNode> { new PTTreeNode(1, farm, "FARM", "", "", 0) { FARMGUID = farm } }, false, "", Me)
                 .GetContentDBStorage(farm.ToString(), "FARM", ""));
-            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>());
+            // A row a content database: the sample farm's web application has a second one, empty.
+            DataRow row = ds.Tables[0].Rows.Cast<DataRow>().Single(r => (string)r["CONTENTDB"] == team.ContentDatabase.Name);
             Assert.Equal(new object[] { team.ServerRelativeUrl, team.ContentDatabase.Name, "3", "Online", true },
                 new[] { row["SITEURL"], row["CONTENTDB"], row["NUMSITES"], row["CDBSTATUS"], decimal.Parse((string)row["CDBUSED"]) > 0 });
         }

@@ -49,6 +49,8 @@ namespace Microsoft.SharePoint.Administration
                 else
                     site.MoveToDatabase(destinationDatabase);
             }
+            foreach (SPSite site in sites)
+                Microsoft.SharePoint.Internal.FarmDatabases.Changed(site);
         }
 
         /// <summary>An empty database object, not attached to a server or web application.</summary>

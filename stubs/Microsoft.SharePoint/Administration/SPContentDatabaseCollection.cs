@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Administration.SPContentDatabaseCollection: the content databases
-// of a web application; the stand-in farm keeps every site collection of a web application in one
-// database on the farm's database server (its first server).
+// of a web application, on the farm's database server (its first server): WSS_Content_<web application>,
+// which holds its site collections until one is created in or moved to another, and those the farm
+// file names (<ContentDatabase Name/>).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,6 +14,11 @@ namespace Microsoft.SharePoint.Administration
         internal SPContentDatabaseCollection(SPWebApplication webApplication)
         {
             databases.Add(new SPContentDatabase("WSS_Content_" + webApplication.Name, SPDatabase.FarmDatabaseServer(webApplication.Farm), webApplication));
+        }
+
+        internal void Add(string name, SPWebApplication webApplication)
+        {
+            databases.Add(new SPContentDatabase(name, SPDatabase.FarmDatabaseServer(webApplication.Farm), webApplication));
         }
 
         public int Count { get { return databases.Count; } }

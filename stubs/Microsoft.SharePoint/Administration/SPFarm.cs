@@ -18,7 +18,8 @@
 //     see Internal/FarmDatabases.cs)
 //     <Property Key Value/>  <Server Name Address/> (each server runs the content web service)
 //     <WebApplication Id Name Url ApplicationPool IisPath>  (<AlternateUrl Url Zone/> <Property Key Value/>
-//       <JobDefinition Name IsDisabled/>: a timer job defined on the web application)
+//       <JobDefinition Name IsDisabled/>: a timer job defined on the web application; <ContentDatabase Name/>: a content
+//       database besides WSS_Content_<Name>, which holds the site collections)
 //       <Site Id Url Owner>  <User Login Name Email IsSiteAdmin/>  <Group Name Owner Description><Member Login/></Group>
 //         <Hits DaysAgo Hits Users/>  (the site's traffic that day, for the usage database)
 //         <Audit DaysAgo Hour User Event ItemType Location Count/>  (Count audit entries of the user that day, one a

@@ -22,12 +22,20 @@ namespace Microsoft.SharePoint.Administration
             sites.Add(site);
         }
 
-        public SPSite Add(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail)
+        /// <summary>A new site collection at the URL, with no webs yet.</summary>
+        internal SPSite AddEmpty(string siteUrl)
         {
             string path = "/" + (siteUrl.Contains("://") ? new Uri(siteUrl).AbsolutePath : siteUrl).Trim('/');
             if (sites.Exists(s => string.Equals(s.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase)))
                 throw new SPException("Another site already exists at " + path + ".");
             SPSite site = new SPSite(webApplication, path);
+            sites.Add(site);
+            return site;
+        }
+
+        public SPSite Add(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail)
+        {
+            SPSite site = AddEmpty(siteUrl);
             SPUser owner = new SPUserCollection(site, null).AddUser(ownerLogin, ownerEmail, ownerName, "");
             owner.IsSiteAdmin = true;
             site.Owner = owner;
@@ -36,7 +44,6 @@ namespace Microsoft.SharePoint.Administration
             // SharePoint keeps the template's name apart from its configuration ("BLOG" of "BLOG#0").
             if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate.Split('#')[0];
             site.SetRootWeb(web);
-            sites.Add(site);
             return site;
         }
 
@@ -85,6 +92,20 @@ namespace Microsoft.SharePoint.Administration
             return site;
         }
 
+        /// <summary>SharePoint's non-public overload (found by reflection) that creates the site collection in the given
+        /// content database.</summary>
+        internal SPSite Add(SPContentDatabase database, SPSiteSubscription siteSubscription, string siteUrl, string title, string description, uint nLCID, int compatibilityLevel,
+            string webTemplate, string ownerLogin, string ownerName, string ownerEmail, string secondaryContactLogin, string secondaryContactName, string secondaryContactEmail,
+            string quotaTemplate, string sscRootWebUrl, bool useHostHeaderAsSiteName)
+        {
+            if (database == null || database.WebApplication != webApplication)
+                throw new SPException("The content database does not belong to the web application.");
+            SPSite site = Add(siteUrl, title, description, nLCID, compatibilityLevel, webTemplate, ownerLogin, ownerName, ownerEmail, secondaryContactLogin, secondaryContactName, secondaryContactEmail, useHostHeaderAsSiteName);
+            site.MoveToDatabase(database);
+            Microsoft.SharePoint.Internal.FarmDatabases.Changed(site);
+            return site;
+        }
+
         /// <summary>Writes the site collection (its webs, lists and items) to the backup file, as an
         /// uncompressed SPExport package.</summary>
         public void Backup(string strSiteUrl, string strFilename, bool bOverwrite)
@@ -97,6 +118,7 @@ namespace Microsoft.SharePoint.Administration
             settings.SiteUrl = site.Url;
             settings.FileLocation = folder;
             settings.BaseFileName = "backup";
+            settings.FileCompression = false;
             settings.OverwriteExistingDataFile = true;
             Microsoft.SharePoint.Deployment.SPExportObject root = new Microsoft.SharePoint.Deployment.SPExportObject();
             root.Id = site.ID;
@@ -113,12 +135,7 @@ namespace Microsoft.SharePoint.Administration
         /// only when bOverwrite is set) and imports its content.</summary>
         public void Restore(string strSiteUrl, string strFilename, bool bOverwrite)
         {
-            System.Xml.XmlDocument package = new System.Xml.XmlDocument();
-            package.Load(strFilename);
-            System.Xml.XmlElement rootWeb = package.DocumentElement["Web"];
-            if (rootWeb == null)
-                throw new SPException("The file " + strFilename + " is not a site collection backup.");
-
+            SPSite.BackupRootWeb(strFilename);
             string path = "/" + (strSiteUrl.Contains("://") ? new Uri(strSiteUrl).AbsolutePath : strSiteUrl).Trim('/');
             SPSite existing = sites.Find(s => string.Equals(s.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase));
             if (existing != null)
@@ -127,18 +144,8 @@ namespace Microsoft.SharePoint.Administration
                     throw new SPException("Another site already exists at " + path + ".");
                 Remove(existing);
             }
-            SPSite site = Add(strSiteUrl, rootWeb.GetAttribute("Title"), "", 1033, rootWeb.GetAttribute("Template"), "SHAREPOINT\\system", "System Account", "");
-
-            string folder = Path.Combine(Path.GetTempPath(), "sprestore_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(strFilename, Path.Combine(folder, "restore.xml"));
-            Microsoft.SharePoint.Deployment.SPImportSettings settings = new Microsoft.SharePoint.Deployment.SPImportSettings();
-            settings.SiteUrl = site.Url;
-            settings.FileLocation = folder;
-            settings.BaseFileName = "restore";
-            using (Microsoft.SharePoint.Deployment.SPImport import = new Microsoft.SharePoint.Deployment.SPImport(settings))
-                import.Run();
-            Directory.Delete(folder, true);
+            bool masterPage = false, customActions = false;
+            AddEmpty(strSiteUrl).Restore(strFilename, false, ref masterPage, ref customActions);
         }
 }
 }

@@ -45,6 +45,18 @@ namespace Microsoft.SharePoint.Administration
 
         internal Guid ContentDatabaseId { get; private set; }
 
+        /// <summary>The farm's configuration database (non-public in SharePoint; the product reads it by reflection).</summary>
+        internal SPConfigurationDatabase ConfigurationDatabase
+        {
+            get
+            {
+                foreach (SPServiceInstance instance in Farm.Services.GetValue<SPDatabaseService>().Instances)
+                    foreach (SPDatabase database in ((SPDatabaseServiceInstance)instance).Databases)
+                        if (database is SPConfigurationDatabase) return (SPConfigurationDatabase)database;
+                return null;
+            }
+        }
+
         /// <summary>The IIS settings of the zone, else of the default zone.</summary>
         public SPIisSettings GetIisSettingsWithFallback(SPUrlZone zone)
         {

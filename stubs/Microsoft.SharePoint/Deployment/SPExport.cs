@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Deployment.SPExport: writes the export objects of the settings
-// (site collections, webs with their sub webs, lists) as one XML package: webs, lists and items with
-// their column values. FileCompression writes it gzip-compressed as BaseFileName.cmp, otherwise as
-// BaseFileName.xml, in FileLocation. An object that cannot be found raises Error and is skipped;
+// (site collections, webs with their sub webs, lists) as one XML package: webs, lists (with their
+// URL and template) and items with their column values. FileCompression writes it gzip-compressed as
+// BaseFileName.cmp, otherwise as BaseFileName.xml, in FileLocation. An object that cannot be found raises Error and is skipped;
 // LogFilePath gets a line per object.
 using System;
 using System.Collections.Generic;
@@ -106,6 +106,7 @@ namespace Microsoft.SharePoint.Deployment
             xml.WriteAttributeString("Id", list.ID.ToString());
             xml.WriteAttributeString("Title", list.Title ?? "");
             xml.WriteAttributeString("Url", list.RootFolder.Url);
+            xml.WriteAttributeString("Template", list.BaseTemplate.ToString());
             if (items)
             {
                 foreach (SPListItem item in list.Items)

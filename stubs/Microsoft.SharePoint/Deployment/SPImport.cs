@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Deployment.SPImport: reads a package written by SPExport and
 // puts its webs, lists and items into the web of SiteUrl/WebUrl: webs missing there are created
-// with their template, lists are found by title or created, and every item is added with the
-// column values the list has (columns it lacks are added as text). Started is raised with the
+// with their template, lists are found by title or created with their URL and template, and every
+// item is added with the column values the list has (columns it lacks are added as text). Started is raised with the
 // top-level objects before anything is written; a failure on one object raises Error and the rest
 // go on. LogFilePath gets a line per object.
 using System;
@@ -121,8 +121,11 @@ namespace Microsoft.SharePoint.Deployment
             }
             if (list == null)
                 list = web.Lists.TryGetList(title);
+            SPListTemplateType template;
+            if (!Enum.TryParse(element.GetAttribute("Template"), out template))
+                template = SPListTemplateType.GenericList;
             if (list == null)
-                list = web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)];
+                list = web.Lists[web.Lists.Add(title, "", element.GetAttribute("Url"), template)];
 
             foreach (XmlNode node in element.ChildNodes)
             {

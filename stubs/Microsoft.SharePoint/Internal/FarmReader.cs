@@ -82,6 +82,8 @@ namespace Microsoft.SharePoint.Internal
             app.IisSettings[SPUrlZone.Default] = new SPIisSettings(Path.Combine(folder, iis)) { ServerComment = app.Name };
             foreach (XElement p in e.Elements("Property"))
                 app.Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
+            foreach (XElement d in e.Elements("ContentDatabase"))
+                app.ContentDatabases.Add((string)d.Attribute("Name"), app);
             foreach (XElement j in e.Elements("JobDefinition"))
                 new SPJobDefinition((string)j.Attribute("Name"), app, null, SPJobLockType.None) { IsDisabled = (bool?)j.Attribute("IsDisabled") ?? false }.Update();
             foreach (XElement s in e.Elements("Site"))

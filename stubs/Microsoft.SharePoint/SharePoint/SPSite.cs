@@ -335,5 +335,42 @@ namespace Microsoft.SharePoint
         }
 
         internal void MoveToDatabase(SPContentDatabase database) { m.contentDatabase = database; }
+
+        /// <summary>The root web element of a site collection backup (an SPExport package of the site collection).</summary>
+        internal static System.Xml.XmlElement BackupRootWeb(string filename)
+        {
+            System.Xml.XmlDocument package = new System.Xml.XmlDocument();
+            package.Load(filename);
+            System.Xml.XmlElement rootWeb = package.DocumentElement["Web"];
+            if (rootWeb == null)
+                throw new SPException("The file " + filename + " is not a site collection backup.");
+            return rootWeb;
+        }
+
+        /// <summary>SharePoint's non-public restore (found by reflection) into this site collection, made with no webs: the
+        /// backup's root web (title and template), owned by the system account, and its lists, items and sub webs.</summary>
+        internal void Restore(string filename, bool createADAccounts, ref bool masterPageSettings, ref bool customActions)
+        {
+            System.Xml.XmlElement backupRoot = BackupRootWeb(filename);
+            SPUser owner = new SPUserCollection(this, null).AddUser("SHAREPOINT\\system", "", "System Account", "");
+            owner.IsSiteAdmin = true;
+            Owner = owner;
+            SPWeb web = new SPWeb(this, null, "", backupRoot.GetAttribute("Title"));
+            web.Description = "";
+            if (backupRoot.GetAttribute("Template").Length > 0) web.WebTemplate = backupRoot.GetAttribute("Template").Split('#')[0];
+            SetRootWeb(web);
+
+            string folder = Path.Combine(Path.GetTempPath(), "sprestore_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(filename, Path.Combine(folder, "restore.xml"));
+            Microsoft.SharePoint.Deployment.SPImportSettings settings = new Microsoft.SharePoint.Deployment.SPImportSettings();
+            settings.SiteUrl = Url;
+            settings.FileLocation = folder;
+            settings.BaseFileName = "restore";
+            using (Microsoft.SharePoint.Deployment.SPImport import = new Microsoft.SharePoint.Deployment.SPImport(settings))
+                import.Run();
+            Directory.Delete(folder, true);
+            Microsoft.SharePoint.Internal.FarmDatabases.Changed(this);
+        }
 }
 }
