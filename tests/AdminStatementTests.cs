@@ -480,5 +480,135 @@ namespace Belvovan.Tests
                 Assert.Contains("Read", bob.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
             }
         }
+
+        /// <summary>The copy parameters that xcMove builds for a web (a root web: its site collection) and a destination of the
+        /// type xcBrowse gives (SITE: a new web under the site at destinationSiteUrl; WAP: a site collection), the package in a
+        /// folder of the test's own under the name CopyMove gives it.</summary>
+        private static SiteActions.MovingSiteParameters CopyOf(SPWeb source, string destinationType, string destinationSiteUrl, string destinationUrl)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "copy-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            SPDeploymentObjectType type = source.IsRootWeb ? SPDeploymentObjectType.Site : SPDeploymentObjectType.Web;
+            return new SiteActions.MovingSiteParameters
+            {
+                Action = SiteActions.MovingSiteParameters.ActionTypes.CopySite, TaskID = Guid.NewGuid(), IsDestinationFarmSame = true, SourceObjectType = type,
+                SourceObjectGuid = source.IsRootWeb ? source.Site.ID : source.ID, SourceTitle = source.Title, SourceSiteURL = source.Url, SourceServerRelativeUrl = source.ServerRelativeUrl,
+                SourceSiteLCID = source.Language, SourceWebTemplate = source.WebTemplate + "#" + source.Configuration, IncludeDescendants = SPIncludeDescendants.All, ExportVersion = SPIncludeVersions.All,
+                ImportVersion = SPUpdateVersions.Overwrite, SiteOwnerLogin = "SAMPLE\\alice", ADDestinationUserName = "SAMPLE\\alice", SPDestinationUserName = "SAMPLE\\alice",
+                DestionationObjectType = destinationType, DestionationSiteURL = destinationSiteUrl, DestionationSiteFullURL = destinationUrl,
+                DestinationRelativeURL = destinationUrl.Substring(destinationUrl.LastIndexOf('/') + 1), DestinationContentDBName = "WSS_Content_ControlPoint",
+                SourceFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/", DestionationFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/",
+                FileLocation = folder, DestinationBackupFileLocation = folder, FileName = SiteActions.CreateFileName(type, source.Title)
+            };
+        }
+
+        private static string Xml(SiteActions.MovingSiteParameters parameters)
+        {
+            return CoreCommon.SerializeObjectToXML(parameters, typeof(SiteActions.MovingSiteParameters));
+        }
+
+        private int TaskDetails(Guid task)
+        {
+            return Convert.ToInt32(sql.Rows("SELECT COUNT(*) FROM xcTaskDetail WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+        }
+
+        [Fact]
+        public void AnExportedWebIsImportedAsANewWebWithItsListsAndItems()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                // As the action service's CopyMoveSite: export under the product's name, create the web, import the package into it.
+                string copy = Xml(CopyOf(team.OpenWeb("projects"), "SITE", team.Url, team.Url + "/projectscopy"));
+                new SiteActions().ExportObject(CoreCommon.DeserializeXMLToObject<SiteActions.MovingSiteParameters>(copy), null, null);
+                SiteActions.CreateSite(copy);
+                new SiteActions().ImportSite(copy);
+
+                Assert.Equal("Vendor contract late", team.OpenWeb("projectscopy").Lists["Project Issues"].Items[0]["Title"]);
+            }
+        }
+
+        [Fact]
+        public void TheScheduledSetColumnMetadataJobSetsATextColumnOnTheItemsAndWritesItsTaskLog()
+        {
+            using (FarmRequest.To("xcSetColumnMetadata.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPList announcements = team.RootWeb.Lists["Announcements"];
+                PTTreeNode list = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "LIST", announcements.ID.ToString(), team.ID.ToString(), team.RootWeb.ID.ToString());
+                Guid task = Guid.NewGuid();
+                var job = new xcJobDataContract { sJobCode = "SetColumnMetadata", sJobType = "Action", sUser = "SAMPLE\\spadmin", TaskID = task.ToString(),
+                    sJobScopeXml = xcAdmin.Logic.xcSchedule.SerializeSelection(new List<PTTreeNode> { list }),
+                    sParmXml = CoreCommon.SerializeObjectToXML(new SetMetadataDataHolder { IsString = true, StringVal = "Office moved", FieldName = "Title", Overwrite = true }, typeof(SetMetadataDataHolder)) };
+
+                xcAdmin.Logic.xcSchedule.ProcessJob(job, true);
+
+                Assert.Equal("Office moved", announcements.Items[0]["Title"]);
+                Assert.Equal(1, sql.Rows("SELECT COUNT(*) FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
+                Assert.NotEqual(0, TaskDetails(task));
+            }
+        }
+
+        [Fact]
+        public void TheTeamSiteCollectionCopiedToANewUrlInAChosenContentDatabaseHasItsWebsAndLists()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                string copy = Xml(CopyOf(team.RootWeb, "WAP", SampleFarm.Url, SampleFarm.Url + "sites/teamcopy"));
+                new SiteActions().ExportObject(CoreCommon.DeserializeXMLToObject<SiteActions.MovingSiteParameters>(copy), null, null);
+                SiteActions.CreateSite(copy);
+                new SiteActions().ImportSite(copy);
+
+                SPSite teamCopy = new SPSite(SampleFarm.Url + "sites/teamcopy");
+                Assert.Equal("/sites/teamcopy", teamCopy.ServerRelativeUrl);
+                Assert.Equal("WSS_Content_ControlPoint", teamCopy.ContentDatabase.Name);
+                Assert.Equal("Vendor contract late", teamCopy.OpenWeb("projects").Lists["Project Issues"].Items[0]["Title"]);
+                Assert.Equal(1, teamCopy.RootWeb.Lists["Announcements"].ItemCount);
+            }
+        }
+
+        [Fact]
+        public void ASiteCollectionBackedUpIsRestoredInTheChosenContentDatabaseWithItsContent()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                // As the action service's CopySiteAnotherContent with backup and restore: back up, delete, restore into the database.
+                SiteActions.MovingSiteParameters move = CopyOf(team.RootWeb, "WAP", team.Url, team.Url);
+                move.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB;
+                move.UseBackupRestore = move.DestinationOverwrite = true;
+                move.DestinationContentDBName = "WSS_Content_ControlPoint2";
+                SiteActions.BackupSite(Xml(move), true);
+                SiteActions.DeleteDestinationSite(Xml(move));
+                SiteActions.RestoreSiteCollection(Xml(move));
+
+                SPSite restored = new SPSite(team.Url);
+                Assert.Equal("WSS_Content_ControlPoint2", restored.ContentDatabase.Name);
+                Assert.Equal("Vendor contract late", restored.OpenWeb("projects").Lists["Project Issues"].Items[0]["Title"]);
+                Assert.Equal(1, restored.RootWeb.Lists["Announcements"].ItemCount);
+            }
+        }
+
+        [Fact]
+        public void TheTeamSiteCollectionMovedToAnotherContentDatabaseIsListedThereOnly()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SiteActions.MovingSiteParameters move = CopyOf(team.RootWeb, "WAP", team.Url, team.Url);
+                move.Action = SiteActions.MovingSiteParameters.ActionTypes.MoveToAnotherContentDB;
+                move.SourceContentDBName = "WSS_Content_ControlPoint";
+                move.DestinationContentDBName = "WSS_Content_ControlPoint2";
+                // As the action service's CopySiteAnotherContent without backup and restore.
+                SiteActions.SetTaskInfo(Xml(move), move.SiteOwnerLogin);
+                SiteActions.SetTaskDetail(SiteActions.MoveToAnotherContentDB(Xml(move)));
+
+                Dictionary<string, SPSite[]> sites = team.WebApplication.ContentDatabases.ToDictionary(d => d.Name, d => d.Sites.ToArray());
+                Assert.Contains(team.ID, sites["WSS_Content_ControlPoint2"].Select(s => s.ID));
+                Assert.DoesNotContain(team.ID, sites["WSS_Content_ControlPoint"].Select(s => s.ID));
+                Assert.NotEqual(0, TaskDetails(move.TaskID));
+            }
+        }
     }
 }
