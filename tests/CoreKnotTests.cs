@@ -77,6 +77,28 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void RecycleBinReportGivesARecycledItemWithWhoDeletedIt()
+        {
+            SPSite team = Team();
+            team.RootWeb.Lists["Tasks"].Items.Cast<SPListItem>().Single(i => i.Title == "Order laptops").Recycle();
+            DataSet ds = Reports().GetRecBin("", team.ID.ToString(), "SITE", "");
+            DataRow row = Assert.Single(ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["Title"] != DBNull.Value));
+            Assert.Equal(new object[] { "FirstStageRecycleBin", "ListItem", "sites/team/Lists/Tasks", team.RootWeb.CurrentUser.Name, team.RootWeb.ID.ToString() },
+                new[] { row["BIN"], row["ItemType"], row["Location"], row["DeletedBy"], row["WEBGUID"] });
+        }
+
+        [Fact]
+        public void CheckedOutDocumentsReportGivesTheDocumentWithTheUserItIsCheckedOutTo()
+        {
+            SPSite team = Team();
+            team.RootWeb.GetFile("Shared Documents/Budget.csv").CheckOut();
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { AllChildren = true, FARMGUID = team.WebApplication.Farm.Id, SITEGUID = team.ID, WAPGUID = team.WebApplication.Id };
+            DataSet ds = new ReportManager(new List<PTTreeNode> { site }, false, "", "SAMPLE\\spadmin").GetCheckedOutDocs(team.ID.ToString(), "SITE", "", "", "All", "None", "", "", "", "", "", "", false, "");
+            DataRow row = Assert.Single(ds.Tables[1].Rows.Cast<DataRow>().Where(r => r["DOCNAME"] != DBNull.Value));
+            Assert.Equal(new object[] { "Budget", team.RootWeb.CurrentUser.LoginName.ToLower() }, new[] { row["DOCNAME"], row["USERNAME"].ToString().ToLower() });
+        }
+
+        [Fact]
         public void ComprehensiveUserRightsReportGivesTheUsersRightsOnEachList()
         {
             SPSite team = Team();

@@ -13,6 +13,7 @@ namespace Microsoft.SharePoint
         public static readonly Guid ContentType = new Guid("c283bccd-c1f7-4679-8b6f-16cf12dab47a");
         public static readonly Guid Created = new Guid("e3c99d8c-651e-4a24-8920-66477c8697c8");
         public static readonly Guid Created_x0020_By = new Guid("6359b231-3982-4370-9809-5dc0571b91eb");
+        public static readonly Guid FileRef = new Guid("94f89715-e097-4e8b-ba79-ea02aa8b7adb");
         public static readonly Guid Modified_x0020_By = new Guid("ea1102d0-a8e3-4552-9c9a-779eeca19ddd");
         public static readonly Guid Notes = new Guid("49595f5c-df39-4045-b2ed-49fc2aa5cc3b");
         public static readonly Guid TaskStatus = new Guid("390d993f-af8f-4057-b40d-692686786671");
@@ -27,6 +28,7 @@ namespace Microsoft.SharePoint
             { "ContentType", ContentType },
             { "Created", Created },
             { "Created_x0020_By", Created_x0020_By },
+            { "FileRef", FileRef },
             { "Modified_x0020_By", Modified_x0020_By },
             { "Notes", Notes },
             { "Status", TaskStatus },
@@ -38,6 +40,14 @@ namespace Microsoft.SharePoint
         {
             Guid id;
             return internalName != null && byName.TryGetValue(internalName, out id) ? id : Guid.NewGuid();
+        }
+
+        /// <summary>The internal name of the built-in column with this id, or null.</summary>
+        internal static string NameOf(Guid id)
+        {
+            foreach (KeyValuePair<string, Guid> e in byName)
+                if (e.Value == id) return e.Key;
+            return null;
         }
     }
 }

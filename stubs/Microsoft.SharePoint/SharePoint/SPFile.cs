@@ -109,16 +109,22 @@ namespace Microsoft.SharePoint
             ShortTerm
         }
 
+        /// <summary>Checks the file out to the current user (the item's CheckoutUser column).</summary>
         public void CheckOut()
         {
             if (CheckOutStatus != SPCheckOutStatus.None)
                 throw new SPException("The file " + Name + " is already checked out.");
             CheckOutStatus = SPCheckOutStatus.ShortTerm;
+            SPUser user = folder.ParentWeb.CurrentUser;
+            if (Item == null || user == null) return;
+            Item["CheckoutUser"] = user.ID.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";#" + user.Name;
+            Item.SystemUpdate(false);
         }
 
         public void CheckIn(string comment, SPCheckinType checkinType)
         {
             CheckOutStatus = SPCheckOutStatus.None;
+            if (Item != null && Item.Fields.ContainsField("CheckoutUser")) Item["CheckoutUser"] = null;
             if (Item != null) Item.Update();
         }
 

@@ -253,14 +253,13 @@ namespace Microsoft.SharePoint
         /// <summary>What anonymous users may do in the list (nothing unless granted).</summary>
         public SPBasePermissions AnonymousPermMask64 { get; set; } = SPBasePermissions.EmptyMask;
 
-        /// <summary>Moves the list to the recycle bin; the stand-in's bin keeps nothing, so the list goes.</summary>
+        /// <summary>Deletes the list and keeps it in its web's recycle bin.</summary>
         public Guid Recycle()
         {
             if (!AllowDeletion)
                 throw new SPException("The list " + Title + " may not be deleted.");
-            Guid id = ID;
             Delete();
-            return id;
+            return ParentWeb.Recycled(Title, ParentWeb.ServerRelativeUrl.TrimStart('/'), SPRecycleBinItemType.List, 0);
         }
 
         /// <summary>Adds the workflow association to the associations here.</summary>

@@ -72,6 +72,7 @@ namespace Microsoft.SharePoint
             {
                 case "ID": return id == 0 ? (object)null : id;
                 case "Attachments": return attachments.Count > 0;
+                case "FileRef": return values.ContainsKey("FileRef") ? values["FileRef"] : FileRefUrl();
                 default:
                     object value;
                     return values.TryGetValue(internalName, out value) ? value : null;
@@ -186,10 +187,14 @@ namespace Microsoft.SharePoint
             FarmDatabases.Changed(list.ParentWeb.Site);
         }
 
+        /// <summary>Deletes the item as Delete does and keeps it in its web's recycle bin.</summary>
         public Guid Recycle()
         {
+            SPFile file = File;
+            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
             Delete();
-            return Guid.NewGuid();
+            if (list.Stored(id) != null) return Guid.Empty;
+            return Web.Recycled(Name, dir.TrimStart('/'), file != null ? SPRecycleBinItemType.File : SPRecycleBinItemType.ListItem, file != null ? file.Length : 0);
         }
 
         public SPAudit Audit { get { return SPAudit.For("item:" + UniqueId); } }
@@ -233,6 +238,17 @@ namespace Microsoft.SharePoint
             values["FileDirRef"] = folderUrl;
             values["FSObjType"] = (int)type;
             if (leafName != null) values["FileLeafRef"] = leafName;
+        }
+
+        /// <summary>The item's server-relative URL (FileRef): its file's, its folder's, else its own in its folder.</summary>
+        private string FileRefUrl()
+        {
+            if (File != null) return File.ServerRelativeUrl;
+            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
+            object type;
+            if (values.TryGetValue("FSObjType", out type) && type is int && (int)type == (int)SPFileSystemObjectType.Folder)
+                return dir.TrimEnd('/') + "/" + values["FileLeafRef"];
+            return dir.TrimEnd('/') + "/" + id.ToString(CultureInfo.InvariantCulture) + "_.000";
         }
 
         /// <summary>The folder a folder item stands for, or null for other items.</summary>

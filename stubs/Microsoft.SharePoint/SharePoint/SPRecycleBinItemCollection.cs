@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.SharePoint.SPRecycleBinItemCollection: a web's recycle bin. The stand-in
-// deletes items outright, so the bin holds nothing and DeleteAll empties it.
+// Stand-in for Microsoft.SharePoint.SPRecycleBinItemCollection: a web's recycle bin, holding the items
+// and lists recycled in the web (in memory); DeleteAll empties it.
 namespace Microsoft.SharePoint
 {
     public class SPRecycleBinItemCollection
@@ -10,6 +10,12 @@ namespace Microsoft.SharePoint
 
         public void DeleteAll()
         {
+            items.Clear();
+        }
+
+        internal void Add(SPRecycleBinItem item)
+        {
+            items.Add(item);
         }
 
         private readonly System.Collections.Generic.List<SPRecycleBinItem> items = new System.Collections.Generic.List<SPRecycleBinItem>();

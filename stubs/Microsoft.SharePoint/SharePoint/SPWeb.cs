@@ -270,7 +270,18 @@ namespace Microsoft.SharePoint
             return results.Append("</Results>").ToString();
         }
 
-        public SPRecycleBinItemCollection RecycleBin { get { return new SPRecycleBinItemCollection(); } }
+        /// <summary>The web's recycle bin: the items and lists recycled in it.</summary>
+        public SPRecycleBinItemCollection RecycleBin { get { return recycleBin; } }
+        private readonly SPRecycleBinItemCollection recycleBin = new SPRecycleBinItemCollection();
+
+        /// <summary>Puts a recycled object into the web's recycle bin, deleted now by the current user.</summary>
+        internal Guid Recycled(string title, string dirName, SPRecycleBinItemType type, long size)
+        {
+            SPUser user = CurrentUser;
+            SPRecycleBinItem item = new SPRecycleBinItem { ID = Guid.NewGuid(), Title = title, DirName = dirName, ItemType = type, ItemState = SPRecycleBinItemState.FirstStageRecycleBin, DeletedByName = user == null ? "" : user.Name, DeletedDate = DateTime.UtcNow, Size = size };
+            recycleBin.Add(item);
+            return item.ID;
+        }
         public short Configuration { get; set; }
         public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
         public string Theme { get; set; } = "";
@@ -486,9 +497,11 @@ namespace Microsoft.SharePoint
             if (!string.IsNullOrEmpty(query.ViewFields))
                 foreach (System.Xml.Linq.XElement f in System.Xml.Linq.XElement.Parse("<V>" + query.ViewFields + "</V>").Elements())
                     if (f.Attribute("Name") != null) names.Add((string)f.Attribute("Name"));
+                    else if (f.Attribute("ID") != null && SPBuiltInFieldId.NameOf(new Guid((string)f.Attribute("ID"))) != null) names.Add(SPBuiltInFieldId.NameOf(new Guid((string)f.Attribute("ID"))));
 
+            // As SharePoint gives them: ListId and WebId first, then the view fields (ID among them).
             System.Data.DataTable table = new System.Data.DataTable();
-            foreach (string name in names.Concat(new[] { "ListId", "WebId", "ID" }).Distinct(StringComparer.OrdinalIgnoreCase))
+            foreach (string name in new[] { "ListId", "WebId" }.Concat(names).Concat(new[] { "ID" }).Distinct(StringComparer.OrdinalIgnoreCase))
                 table.Columns.Add(name, typeof(string));
             foreach (SPWeb w in scope)
             {
@@ -496,13 +509,19 @@ namespace Microsoft.SharePoint
                 {
                     if (baseType != null && ((int)list.BaseType).ToString() != baseType)
                         continue;
+                    // As in SharePoint, a list without a column that the query names is not queried.
+                    if (!string.IsNullOrEmpty(query.Query) && System.Xml.Linq.XElement.Parse("<Q>" + query.Query + "</Q>").Descendants("FieldRef")
+                        .Any(f => f.Attribute("Name") != null && !list.Fields.ContainsField((string)f.Attribute("Name"))))
+                        continue;
                     foreach (SPListItem item in list.GetItems(new SPQuery { Query = query.Query }))
                     {
                         if (query.RowLimit > 0 && table.Rows.Count >= query.RowLimit)
                             return table;
                         System.Data.DataRow row = table.NewRow();
                         foreach (string name in names)
-                            if (list.Fields.ContainsField(name))
+                            if (string.Equals(name, "FileRef", StringComparison.OrdinalIgnoreCase))
+                                row[name] = item.ID + ";#" + Convert.ToString(item.GetValue("FileRef")).TrimStart('/');
+                            else if (list.Fields.ContainsField(name))
                                 row[name] = Convert.ToString(item[name]);
                         row["ListId"] = list.ID.ToString("B").ToUpperInvariant();
                         row["WebId"] = w.ID.ToString("B").ToUpperInvariant();
