@@ -185,5 +185,27 @@ namespace Belvovan.Tests
                 Assert.Equal(new[] { "Full Control" }, carol.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
             }
         }
+
+        [Fact]
+        public void ProvisionedRequestWhoseJobsAreRetiredEndsInTheCompletedFolder()
+        {
+            string key = Guid.NewGuid().ToString();
+            // A request whose site was made and whose jobs (none left) are retired, waiting in the list's root.
+            SPWeb config = new SPSite(SampleFarm.Url).OpenWeb("cpconfig");
+            SPList requests = config.Lists.TryGetList("Site Creation Requests") ?? config.Lists[config.Lists.Add("Site Creation Requests", "", SPListTemplateType.GenericList)];
+            foreach (string column in new[] { "RequestStatus", "CPUniqueKey", "SiteName", "SiteURL", "Description", "RequestType", "TemplateId", "PrimaryUser", "PrimaryUserEmail", "SecondaryUser", "Requestor", "RequestorEmail" })
+                if (!requests.Fields.ContainsField(column)) requests.Fields.Add(column, SPFieldType.Text, false);
+            SPListItem request = requests.AddItem();
+            request["Title"] = "HR site";
+            request["CPUniqueKey"] = key;
+            request["RequestStatus"] = "Instantiation";
+            request.Update();
+            using (FarmRequest.To("xcActionSvc.asmx"))
+                Belvovan.AdminBridge.Logic.Operations.CPProvisioning.ProcessProvisioningRequests();
+            // As the requests page lists them, by folder.
+            Assert.Equal(new[] { "Completed" }, ProvisionActions.GetRequestsFoldersDataTable().Rows.Cast<DataRow>().Skip(1).Select(r => r["Title"]));
+            DataRow done = Assert.Single(ProvisionActions.GetRequestsDataTable("Completed").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { key, "Completed" }, new[] { done["CPUniqueKey"], done["RequestStatus"] });
+        }
     }
 }

@@ -53,7 +53,10 @@ namespace Microsoft.SharePoint
         public SPFile File { get; private set; }
         public SPFolder Folder { get { return FolderOfItem(); } }
         public SPAttachmentCollection Attachments { get { return attachments; } }
-        public SPFileSystemObjectType FileSystemObjectType { get { return SPFileSystemObjectType.File; } }
+        public SPFileSystemObjectType FileSystemObjectType
+        {
+            get { object type; return values.TryGetValue("FSObjType", out type) && type is int ? (SPFileSystemObjectType)(int)type : SPFileSystemObjectType.File; }
+        }
         public string Title { get { return values.ContainsKey("Title") ? values["Title"] as string : null; } }
         public string Name { get { return File != null ? File.Name : Title; } }
         public string DisplayName { get { return Name; } }
