@@ -99,6 +99,18 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ModelGroupOfTheGroupManagerGivesTheOwnersGroupsDescriptionPermissionsAndUsers()
+        {
+            SPSite team = Team();
+            SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+            var node = new PTTreeNode(1, Guid.Empty, "GROUP", owners.Name, "", 0) { GroupId = owners.ID, FARMGUID = team.WebApplication.Farm.Id, SITEGUID = team.ID, WEBGUID = team.RootWeb.ID };
+            var group = new GroupData();
+            GroupMgmtSupport.GetNewModelGroupParams(new List<PTTreeNode> { node }, group);
+            Assert.Equal(new[] { "Team Site Owners", "Full control of the team site.", "Full Control", owners.Users.Count.ToString() },
+                new[] { group.GroupName, group.GroupDescription, group.PermissionInfo, group.UserNum });
+        }
+
+        [Fact]
         public void ComprehensiveUserRightsReportGivesTheUsersRightsOnEachList()
         {
             SPSite team = Team();

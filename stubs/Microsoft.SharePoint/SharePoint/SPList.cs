@@ -140,6 +140,20 @@ namespace Microsoft.SharePoint
             LastItemModifiedDate = DateTime.Now;
         }
 
+        /// <summary>The user information list's item of a principal, under the principal's ID, with its name and notes.</summary>
+        internal void KeepPrincipal(int id, string name, string notes)
+        {
+            SPListItem item = Stored(id);
+            if (item == null)
+            {
+                item = new SPListItem(this, id);
+                stored.Add(item);
+                if (nextId <= id) nextId = id + 1;
+            }
+            item.Values["Title"] = name;
+            item.Values["Notes"] = notes;
+        }
+
         internal void Forget(int id)
         {
             stored.RemoveAll(i => i.ID == id);

@@ -27,6 +27,12 @@ namespace Microsoft.SharePoint
             if (file != null) values["FileLeafRef"] = file.Name;
         }
 
+        /// <summary>An item stored under a given ID (the user information list's principals).</summary>
+        internal SPListItem(SPList list, int id) : this(list, (SPFile)null)
+        {
+            this.id = id;
+        }
+
         internal SPListItem Copy()
         {
             SPListItem copy = new SPListItem(list, File);

@@ -63,7 +63,8 @@ namespace Microsoft.SharePoint
         public SPEventReceiverDefinitionCollection EventReceivers { get { return eventReceivers; } }
         public SPFolder RootFolder { get { return rootFolder; } }
         /// <summary>The list definitions of the features activated on this web.</summary>
-        /// <summary>The site collection's hidden user information list (made on first use).</summary>
+        /// <summary>The site collection's hidden user information list (made on first use): an item for each site
+        /// group under the group's ID, with its name and, in Notes, its description.</summary>
         public SPList SiteUserInfoList
         {
             get
@@ -74,7 +75,10 @@ namespace Microsoft.SharePoint
                 {
                     list = root.Lists[root.Lists.Add("User Information List", "", "_catalogs/users", SPListTemplateType.UserInformation)];
                     list.Hidden = true;
+                    list.Fields.Add("Notes", SPFieldType.Note, false);
                 }
+                foreach (SPGroup group in SiteGroups)
+                    list.KeepPrincipal(group.ID, group.Name, group.Description);
                 return list;
             }
         }
