@@ -28,9 +28,12 @@ namespace Microsoft.SharePoint.Client
             return OpenSite(url).OpenWeb();
         }
 
+        /// <summary>The file at a server-relative URL of the site collection, in whichever of its webs holds it
+        /// (list attachments at Lists/LIST/Attachments/ID/NAME too).</summary>
         public static SPFile GetFile(string webUrl, string serverRelativeUrl)
         {
-            return OpenWeb(webUrl).GetFile(serverRelativeUrl);
+            string path = serverRelativeUrl.Replace('\\', '/');
+            return (path.StartsWith("/") ? OpenWeb(new Uri(new Uri(webUrl), path).ToString()) : OpenWeb(webUrl)).GetFile(path);
         }
 
         public static void SaveFile(string webUrl, string serverRelativeUrl, byte[] content, bool overwrite)

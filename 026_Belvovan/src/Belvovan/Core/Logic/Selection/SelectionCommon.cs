@@ -211,9 +211,12 @@ namespace Belvovan.Core.Logic.Selection
             return nd;
         }
 
-        /// <summary>The job's scope as a selection of one node, the web (and what is below it when includeChildren).</summary>
+        /// <summary>The job's scope as a selection of one node, the web (and what is below it when includeChildren);
+        /// without a web, the scope the job carries (sJobScopeXml).</summary>
         public static string CreateOneWebSelection(xcJobDataContract job, object web, bool includeChildren)
         {
+            if (web == null)
+                return job.sJobScopeXml;
             return SerializeSelection(new List<PTTreeNode> { CreateNodeFromObject(web, includeChildren) });
         }
 
