@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using ControlPoint.ThirdPartyWrapper;
 using Microsoft.SharePoint.Client;
 using OfficeOpenXml;
@@ -39,6 +40,49 @@ namespace Belvovan.Tests
             Assert.Equal(OneDrive + "/Documents/Plan.docx", table.Rows[0]["DOCURL"]);
             Assert.Equal("alice", table.Rows[0]["OWNER"]);
             Assert.Equal("Bob Baker", table.Rows[1]["USERNAME"]);
+        }
+
+        [Fact]
+        public void HostedReportJobUploadsItsScopeAndEndsDoneWithTheAttachedResultTable()
+        {
+            var root = new Microsoft.SharePoint.SPSite(SampleFarm.Url);
+            Microsoft.SharePoint.SPWeb config = root.OpenWeb("cpconfig");
+            // The instructions list as the online configuration makes it on the hosted site collection's config site.
+            Microsoft.SharePoint.SPList instructions = config.Lists[config.Lists.Add("ControlPoint Task Instructions", "", Microsoft.SharePoint.SPListTemplateType.GenericList)];
+            foreach (string column in new[] { "TaskId", "Status", "JobContract", "ParameterList", "Scope" })
+                instructions.Fields.Add(column, column == "TaskId" || column == "Status" ? Microsoft.SharePoint.SPFieldType.Text : Microsoft.SharePoint.SPFieldType.Note, false);
+            var site = new galsaRio.Logic.PTTreeNode(1, root.ID, "SITE", root.RootWeb.Title, root.Url, 0) { SITEGUID = root.ID };
+            string scope = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.SerializeSelection(new List<galsaRio.Logic.PTTreeNode> { site });
+            var job = new galsaRio.Logic.xcJobDataContract { sJobType = "Report", sJobScopeXml = scope, SiteId = root.ID, TaskID = Guid.NewGuid() + "$GetRecBin",
+                sReportFormat = "DataSet", sJobCode = "GetRecBin", sUser = "SAMPLE\\spadmin" };
+            Belvovan.SPAccessCore.SPAccessC.HostedSiteCollections[root.ID] = root.Url;
+            Belvovan.SPAccessCore.SPAccessC.isClientOM = true;
+            try
+            {
+                Belvovan.AdminBridge.Logic.CommonProcessing.CommonClient.UploadTaskIntoCloud(job);
+                Microsoft.SharePoint.SPListItem instruction = Assert.Single(instructions.Items.Cast<Microsoft.SharePoint.SPListItem>());
+                Assert.Equal(new object[] { job.TaskID, scope }, new[] { instruction["TaskId"], instruction["Scope"] });
+                // The hosted side: its result table attached to a repository item, then its status.
+                var result = new DataSet();
+                result.Tables.Add("TraverseSet").Columns.Add("Title");
+                result.Tables[0].Rows.Add("Order laptops");
+                Microsoft.SharePoint.SPListItem stored = config.Lists["ControlPoint Repository"].AddItem();
+                stored["TaskId"] = job.TaskID;
+                stored["TableName"] = "TraverseSet";
+                stored.Update();
+                stored.Attachments.AddNow("TraverseSet", Belvovan.Lib.ConfigSetMethods.GetBinaryFormatData(result));
+                instruction["Status"] = "@@@@Done";
+                instruction.Update();
+                DataSet ds = null;
+                Belvovan.AdminBridge.Logic.CommonProcessing.CommonClient.RunJob(job, new galsaRio.Logic.ProgressMonitor(), ref ds);
+                Assert.Equal("Done", job.sStatus);
+                Assert.Equal(new[] { "Order laptops" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["Title"]));
+            }
+            finally
+            {
+                Belvovan.SPAccessCore.SPAccessC.isClientOM = false;
+                Belvovan.SPAccessCore.SPAccessC.HostedSiteCollections.Remove(root.ID);
+            }
         }
 
         [Fact]
