@@ -101,6 +101,9 @@ namespace Microsoft.SharePoint
             IEnumerable<SPListItem> from = stored;
             if (query.ListItemCollectionPosition != null)
                 from = stored.Where(i => i.ID > query.ListItemCollectionPosition.LastId);
+            // A query of a folder gives the items directly in it.
+            if (query.Folder != null)
+                from = from.Where(i => string.Equals((i.GetValue("FileDirRef") as string ?? RootFolder.ServerRelativeUrl).TrimEnd('/'), query.Folder.ServerRelativeUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
             List<SPListItem> page = Caml.Select(this, from, query);
             SPListItemCollection result = new SPListItemCollection(this, page.Select(i => i.Copy()).ToList());
             // A full page may have more after it: the position of its last item lets the next query go on.
@@ -137,6 +140,20 @@ namespace Microsoft.SharePoint
             if (existing == null) stored.Add(item.Copy());
             else existing.CopyValuesFrom(item);
             LastItemModifiedDate = DateTime.Now;
+        }
+
+        /// <summary>The user information list's item of a principal, under the principal's ID, with its name and notes.</summary>
+        internal void KeepPrincipal(int id, string name, string notes)
+        {
+            SPListItem item = Stored(id);
+            if (item == null)
+            {
+                item = new SPListItem(this, id);
+                stored.Add(item);
+                if (nextId <= id) nextId = id + 1;
+            }
+            item.Values["Title"] = name;
+            item.Values["Notes"] = notes;
         }
 
         internal void Forget(int id)
@@ -255,14 +272,13 @@ namespace Microsoft.SharePoint
         /// <summary>What anonymous users may do in the list (nothing unless granted).</summary>
         public SPBasePermissions AnonymousPermMask64 { get; set; } = SPBasePermissions.EmptyMask;
 
-        /// <summary>Moves the list to the recycle bin; the stand-in's bin keeps nothing, so the list goes.</summary>
+        /// <summary>Deletes the list and keeps it in its web's recycle bin.</summary>
         public Guid Recycle()
         {
             if (!AllowDeletion)
                 throw new SPException("The list " + Title + " may not be deleted.");
-            Guid id = ID;
             Delete();
-            return id;
+            return ParentWeb.Recycled(Title, ParentWeb.ServerRelativeUrl.TrimStart('/'), SPRecycleBinItemType.List, 0);
         }
 
         /// <summary>Adds the workflow association to the associations here.</summary>

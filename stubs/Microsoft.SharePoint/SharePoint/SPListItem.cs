@@ -27,6 +27,12 @@ namespace Microsoft.SharePoint
             if (file != null) values["FileLeafRef"] = file.Name;
         }
 
+        /// <summary>An item stored under a given ID (the user information list's principals).</summary>
+        internal SPListItem(SPList list, int id) : this(list, (SPFile)null)
+        {
+            this.id = id;
+        }
+
         internal SPListItem Copy()
         {
             SPListItem copy = new SPListItem(list, File);
@@ -53,7 +59,10 @@ namespace Microsoft.SharePoint
         public SPFile File { get; private set; }
         public SPFolder Folder { get { return FolderOfItem(); } }
         public SPAttachmentCollection Attachments { get { return attachments; } }
-        public SPFileSystemObjectType FileSystemObjectType { get { return SPFileSystemObjectType.File; } }
+        public SPFileSystemObjectType FileSystemObjectType
+        {
+            get { object type; return values.TryGetValue("FSObjType", out type) && type is int ? (SPFileSystemObjectType)(int)type : SPFileSystemObjectType.File; }
+        }
         public string Title { get { return values.ContainsKey("Title") ? values["Title"] as string : null; } }
         public string Name { get { return File != null ? File.Name : Title; } }
         public string DisplayName { get { return Name; } }
@@ -73,6 +82,7 @@ namespace Microsoft.SharePoint
                 case "ID": return id == 0 ? (object)null : id;
                 case "Attachments": return attachments.Count > 0;
                 case "ContentType": return ContentType.Name;
+                case "FileRef": return values.ContainsKey("FileRef") ? values["FileRef"] : FileRefUrl();
                 default:
                     object value;
                     return values.TryGetValue(internalName, out value) ? value : null;
@@ -187,10 +197,14 @@ namespace Microsoft.SharePoint
             FarmDatabases.Changed(list.ParentWeb.Site);
         }
 
+        /// <summary>Deletes the item as Delete does and keeps it in its web's recycle bin.</summary>
         public Guid Recycle()
         {
+            SPFile file = File;
+            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
             Delete();
-            return Guid.NewGuid();
+            if (list.Stored(id) != null) return Guid.Empty;
+            return Web.Recycled(Name, dir.TrimStart('/'), file != null ? SPRecycleBinItemType.File : SPRecycleBinItemType.ListItem, file != null ? file.Length : 0);
         }
 
         public SPAudit Audit { get { return SPAudit.For("item:" + UniqueId); } }
@@ -234,6 +248,17 @@ namespace Microsoft.SharePoint
             values["FileDirRef"] = folderUrl;
             values["FSObjType"] = (int)type;
             if (leafName != null) values["FileLeafRef"] = leafName;
+        }
+
+        /// <summary>The item's server-relative URL (FileRef): its file's, its folder's, else its own in its folder.</summary>
+        private string FileRefUrl()
+        {
+            if (File != null) return File.ServerRelativeUrl;
+            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
+            object type;
+            if (values.TryGetValue("FSObjType", out type) && type is int && (int)type == (int)SPFileSystemObjectType.Folder)
+                return dir.TrimEnd('/') + "/" + values["FileLeafRef"];
+            return dir.TrimEnd('/') + "/" + id.ToString(CultureInfo.InvariantCulture) + "_.000";
         }
 
         /// <summary>The folder a folder item stands for, or null for other items.</summary>
