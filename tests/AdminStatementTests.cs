@@ -166,6 +166,25 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void StoredPolicyForbiddingItemDeletionOnASiteRefusesADeleteOnItsTasksList()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPList tasks = team.RootWeb.Lists["Tasks"];
+                // As the policy manager hands it: the team site with all its children.
+                PTTreeNode site = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "");
+                site.AllChildren = true;
+                Assert.False(PolicyActions.CPPolicyEventReceiverItemDeleting("SAMPLE\\spadmin", team.ID, team.RootWeb.ID, tasks.ID, tasks.Items[0].UniqueId, 0));
+
+                PolicyActions.SaveAndRegisterPolicies(new PolicyData { RuleId = (int)PolicyRules.InhibitDeletingItem, PolicyName = "No item deletion", Active = true, Prevent = true,
+                    Owner = "SAMPLE\\alice", CreatedBy = "SAMPLE\\spadmin" }, "", new List<PTTreeNode> { site }, site);
+                Assert.True(PolicyActions.CPPolicyEventReceiverItemDeleting("SAMPLE\\spadmin", team.ID, team.RootWeb.ID, tasks.ID, tasks.Items[0].UniqueId, 0));
+            }
+        }
+
+        [Fact]
         public void DuplicatingASubwebsPermissionsToASiteGivesItsWebTheSubwebsOwnRoles()
         {
             using (FarmRequest.To("xcDuplicatePermissions.aspx"))

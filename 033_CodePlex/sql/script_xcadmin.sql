@@ -521,7 +521,7 @@ CREATE TABLE [dbo].[xcPolicy] (
     [LoginName] nvarchar(255) NULL,
     [Active] bit NOT NULL CONSTRAINT [DF_xcPolicy_Active] DEFAULT (1),
     [Prevent] bit NOT NULL CONSTRAINT [DF_xcPolicy_Prevent] DEFAULT (0),
-    [EmailNotification] nvarchar(max) NULL,
+    [EmailNotification] bit NOT NULL CONSTRAINT [DF_xcPolicy_EmailNotification] DEFAULT (0),
     [PolicyNote] nvarchar(max) NULL,
     [SendToViolator] bit NOT NULL CONSTRAINT [DF_xcPolicy_SendToViolator] DEFAULT (0),
     [DynamicContractId] int NULL,
