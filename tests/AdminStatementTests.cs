@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Web;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
+using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
@@ -181,6 +182,20 @@ namespace Belvovan.Tests
                 PolicyActions.SaveAndRegisterPolicies(new PolicyData { RuleId = (int)PolicyRules.InhibitDeletingItem, PolicyName = "No item deletion", Active = true, Prevent = true,
                     Owner = "SAMPLE\\alice", CreatedBy = "SAMPLE\\spadmin" }, "", new List<PTTreeNode> { site }, site);
                 Assert.True(PolicyActions.CPPolicyEventReceiverItemDeleting("SAMPLE\\spadmin", team.ID, team.RootWeb.ID, tasks.ID, tasks.Items[0].UniqueId, 0));
+            }
+        }
+
+        [Fact]
+        public void SiteAssignmentSavedWithAQuoteInItsPasswordIsListedAndGivesBackItsCredentials()
+        {
+            using (FarmRequest.To("xcSiteAssignment.aspx"))
+            {
+                ActDirGroupUserSupport.SaveGridRecord(0, "SAMPLE", "carol", "Pa'ss;word");
+                DataRow row = Assert.Single(ActDirGroupUserSupport.GetTableSource().Rows.Cast<DataRow>());
+                Assert.Equal(new object[] { "sample", "carol" }, new[] { row["Domain"], row["UserName"] });
+                string user = null, password = null;
+                ActDirGroupUserSupport.GetCredentialsFromDB("sample", ref user, ref password);
+                Assert.Equal(new[] { "carol", "Pa'ss;word" }, new[] { user, password });
             }
         }
 

@@ -636,13 +636,15 @@ CREATE TABLE [dbo].[xcGovPolicyInstance] (
     CONSTRAINT [PK_xcGovPolicyInstance] PRIMARY KEY ([xcGovPolicyInstanceId])
 )
 GO
+-- Stored domain credentials: Version holds the encrypted domain, ServerComment the encrypted user and password,
+-- the other columns random filler of up to 119 characters.
 CREATE TABLE [dbo].[xcSiteAssignment] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ServerName] nvarchar(255) NULL,
-    [Version] nvarchar(50) NULL,
-    [ServerType] nvarchar(50) NULL,
+    [Version] nvarchar(255) NULL,
+    [ServerType] nvarchar(255) NULL,
     [ServerComment] nvarchar(max) NULL,
-    [ServerState] nvarchar(50) NULL,
+    [ServerState] nvarchar(255) NULL,
     CONSTRAINT [PK_xcSiteAssignment] PRIMARY KEY ([Id])
 )
 GO

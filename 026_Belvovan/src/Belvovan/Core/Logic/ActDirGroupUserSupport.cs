@@ -1132,8 +1132,8 @@ namespace Belvovan.Core.Logic
             string domainBlobSingleQuoteLit = String.IsNullOrEmpty(domainblob) ? String.Empty : domainblob;
             try
             {
-                // Single quotes are doubled before the value is passed as a parameter. Base64 text
-                // contains no quotes, so this does not change the encrypted domain.
+                // Single quotes are doubled before the value is put into the statement's text. Base64
+                // text contains no quotes, so this does not change the encrypted domain.
                 domainBlobSingleQuoteLit = domainBlobSingleQuoteLit.Replace("'", "''");
                 dict.Add(domainBlobParam, domainBlobSingleQuoteLit);
                 dbman = CommonC.OpenAdminConnection("MAIN");
