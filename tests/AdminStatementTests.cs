@@ -200,6 +200,37 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void PermissionBackupStartedFromTheTaskPageBacksUpTheSelectedSitesWebsOnly()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                PTTreeNode site = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "");
+                site.AllChildren = true;
+                string task = Guid.NewGuid().ToString();
+                // xcTask.aspx leaves its selection in the cache under the task, then calls the action service.
+                Belvovan.CommonCore.xcCache.StoreCacheObject(new List<PTTreeNode> { site }, "PermissionsBackup_" + task, (int)Belvovan.CommonCore.CacheScopeType.ScopedToUser);
+                var service = new xcAdmin.xcActionSvc { xcSoapHead = new xcAdmin.xcSoapHeader { xcHdrKy = xcStandardLib.xcActionStd.rAction() } };
+                // As in the served app: started (its first request initialised it), and with ASP.NET's compiled
+                // App_GlobalResources, which the settings code names (no resource string is read here).
+                ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? typeof(AdminStatementTests).Assembly : null;
+                AppDomain.CurrentDomain.AssemblyResolve += resources;
+                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
+                try
+                {
+                    Assert.True(service.BackupPermission(task, "SAMPLE\\spadmin"));
+                }
+                finally
+                {
+                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = false;
+                    AppDomain.CurrentDomain.AssemblyResolve -= resources;
+                }
+                Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.ID).OrderBy(id => id),
+                    sql.Rows("SELECT WEBGUID FROM xcPermissionBackup WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows.Cast<DataRow>().Select(r => (Guid)r[0]).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
         public void DuplicatingASubwebsPermissionsToASiteGivesItsWebTheSubwebsOwnRoles()
         {
             using (FarmRequest.To("xcDuplicatePermissions.aspx"))

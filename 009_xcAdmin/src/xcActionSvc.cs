@@ -444,7 +444,7 @@ namespace xcAdmin
             try
             {
                 CheckSecurity(xcSoapHead);
-                List<PTTreeNode> Nodes = (List<PTTreeNode>)xcCache.getStoredCacheObject("PermissionBackup_" + taskId, true);
+                List<PTTreeNode> Nodes = (List<PTTreeNode>)xcCache.getStoredCacheObject("PermissionsBackup_" + taskId, true);
                 if (Nodes != null)
                 {
                     Thread.Sleep(1000);
