@@ -144,6 +144,12 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void ActionServiceAnswersTheProductsVersion()
+        {
+            Assert.Equal("1.0", new xcActionSvc().GetCPVersion());
+        }
+
+        [Fact]
         public void GridRendersOnlyTheBoundPage()
         {
             DataTable rows = new DataTable();
