@@ -7,6 +7,7 @@ using System.Security.Principal;
 using System.Web;
 using Belvovan.AdminBridge.Logic.Bridge;
 using Belvovan.AdminBridge.Logic.CommonProcessing;
+using Belvovan.Core.Logic;
 using Belvovan.Core.Logic.Operations;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
@@ -173,6 +174,70 @@ namespace Belvovan.Tests
                 var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
                 new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
                 Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
+            }
+        }
+
+        [Fact]
+        public void StoredPolicyForbiddingItemDeletionOnASiteRefusesADeleteOnItsTasksList()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPList tasks = team.RootWeb.Lists["Tasks"];
+                // As the policy manager hands it: the team site with all its children.
+                PTTreeNode site = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "");
+                site.AllChildren = true;
+                Assert.False(PolicyActions.CPPolicyEventReceiverItemDeleting("SAMPLE\\spadmin", team.ID, team.RootWeb.ID, tasks.ID, tasks.Items[0].UniqueId, 0));
+
+                PolicyActions.SaveAndRegisterPolicies(new PolicyData { RuleId = (int)PolicyRules.InhibitDeletingItem, PolicyName = "No item deletion", Active = true, Prevent = true,
+                    Owner = "SAMPLE\\alice", CreatedBy = "SAMPLE\\spadmin" }, "", new List<PTTreeNode> { site }, site);
+                Assert.True(PolicyActions.CPPolicyEventReceiverItemDeleting("SAMPLE\\spadmin", team.ID, team.RootWeb.ID, tasks.ID, tasks.Items[0].UniqueId, 0));
+            }
+        }
+
+        [Fact]
+        public void SiteAssignmentSavedWithAQuoteInItsPasswordIsListedAndGivesBackItsCredentials()
+        {
+            using (FarmRequest.To("xcSiteAssignment.aspx"))
+            {
+                ActDirGroupUserSupport.SaveGridRecord(0, "SAMPLE", "carol", "Pa'ss;word");
+                DataRow row = Assert.Single(ActDirGroupUserSupport.GetTableSource().Rows.Cast<DataRow>());
+                Assert.Equal(new object[] { "sample", "carol" }, new[] { row["Domain"], row["UserName"] });
+                string user = null, password = null;
+                ActDirGroupUserSupport.GetCredentialsFromDB("sample", ref user, ref password);
+                Assert.Equal(new[] { "carol", "Pa'ss;word" }, new[] { user, password });
+            }
+        }
+
+        [Fact]
+        public void PermissionBackupStartedFromTheTaskPageBacksUpTheSelectedSitesWebsOnly()
+        {
+            using (FarmRequest.To("xcActionSvc.asmx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                PTTreeNode site = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "");
+                site.AllChildren = true;
+                string task = Guid.NewGuid().ToString();
+                // xcTask.aspx leaves its selection in the cache under the task, then calls the action service.
+                Belvovan.CommonCore.xcCache.StoreCacheObject(new List<PTTreeNode> { site }, "PermissionsBackup_" + task, (int)Belvovan.CommonCore.CacheScopeType.ScopedToUser);
+                var service = new xcAdmin.xcActionSvc { xcSoapHead = new xcAdmin.xcSoapHeader { xcHdrKy = xcStandardLib.xcActionStd.rAction() } };
+                // As in the served app: started (its first request initialised it), and with ASP.NET's compiled
+                // App_GlobalResources, which the settings code names (no resource string is read here).
+                ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? typeof(AdminStatementTests).Assembly : null;
+                AppDomain.CurrentDomain.AssemblyResolve += resources;
+                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
+                try
+                {
+                    Assert.True(service.BackupPermission(task, "SAMPLE\\spadmin"));
+                }
+                finally
+                {
+                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = false;
+                    AppDomain.CurrentDomain.AssemblyResolve -= resources;
+                }
+                Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.ID).OrderBy(id => id),
+                    sql.Rows("SELECT WEBGUID FROM xcPermissionBackup WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows.Cast<DataRow>().Select(r => (Guid)r[0]).OrderBy(id => id));
             }
         }
 
