@@ -594,13 +594,14 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void TheScheduledSetColumnMetadataJobSetsATextColumnOnTheItemsAndWritesItsTaskLog()
+        public void TheScheduledSetColumnMetadataJobSetsATextColumnOnTheItemsOfASubwebsListAndWritesItsTaskLog()
         {
             using (FarmRequest.To("xcSetColumnMetadata.aspx"))
             {
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-                SPList announcements = team.RootWeb.Lists["Announcements"];
-                PTTreeNode list = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "LIST", announcements.ID.ToString(), team.ID.ToString(), team.RootWeb.ID.ToString());
+                SPWeb projects = team.OpenWeb("projects");
+                SPList issues = projects.Lists["Project Issues"];
+                PTTreeNode list = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "LIST", issues.ID.ToString(), team.ID.ToString(), projects.ID.ToString());
                 Guid task = Guid.NewGuid();
                 var job = new xcJobDataContract { sJobCode = "SetColumnMetadata", sJobType = "Action", sUser = "SAMPLE\\spadmin", TaskID = task.ToString(),
                     sJobScopeXml = xcAdmin.Logic.xcSchedule.SerializeSelection(new List<PTTreeNode> { list }),
@@ -608,7 +609,7 @@ namespace Belvovan.Tests
 
                 xcAdmin.Logic.xcSchedule.ProcessJob(job, true);
 
-                Assert.Equal("Office moved", announcements.Items[0]["Title"]);
+                Assert.Equal("Office moved", issues.Items[0]["Title"]);
                 Assert.Equal(1, sql.Rows("SELECT COUNT(*) FROM xcTaskLog WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows[0][0]);
                 Assert.NotEqual(0, TaskDetails(task));
             }
