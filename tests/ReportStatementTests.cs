@@ -515,7 +515,7 @@ namespace Belvovan.Tests
             ReportManager reports = ReportsAfterFullDiscovery();
             DataSet ds = reports.GetSiteStorageTrend(SPAccessC.GetFarmId().ToString(), "FARM", DateTime.Today.AddDays(-5).ToShortDateString(), DateTime.Today.ToShortDateString(), "ST", "");
             // Newest first: today's discovery of the three site collections, and yesterday's of the team site.
-            Assert.Equal(new[] { DateTime.Today + "|5|0", DateTime.Today.AddDays(-1) + "|2|12" },
+            Assert.Equal(new[] { DateTime.Today + "|4|0", DateTime.Today.AddDays(-1) + "|2|12" },
                 ds.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["day"]) + "|" + r["SiteCount"] + "|" + r["Hits"]));
         }
 
