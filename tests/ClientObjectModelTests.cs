@@ -46,11 +46,14 @@ namespace Belvovan.Tests
         public void HostedReportJobUploadsItsScopeAndEndsDoneWithTheAttachedResultTable()
         {
             var root = new Microsoft.SharePoint.SPSite(SampleFarm.Url);
-            Microsoft.SharePoint.SPWeb config = root.OpenWeb("cpconfig");
-            // The instructions list as the online configuration makes it on the hosted site collection's config site.
+            // The hosted site collection's config site (its cpconfig web) with the instructions and repository lists, as the online configuration makes them.
+            Microsoft.SharePoint.SPWeb config = root.RootWeb.Webs.Add("cpconfig");
             Microsoft.SharePoint.SPList instructions = config.Lists[config.Lists.Add("ControlPoint Task Instructions", "", Microsoft.SharePoint.SPListTemplateType.GenericList)];
             foreach (string column in new[] { "TaskId", "Status", "JobContract", "ParameterList", "Scope" })
                 instructions.Fields.Add(column, column == "TaskId" || column == "Status" ? Microsoft.SharePoint.SPFieldType.Text : Microsoft.SharePoint.SPFieldType.Note, false);
+            Microsoft.SharePoint.SPList repository = config.Lists[config.Lists.Add("ControlPoint Repository", "", Microsoft.SharePoint.SPListTemplateType.GenericList)];
+            foreach (string column in new[] { "TaskId", "TableName" })
+                repository.Fields.Add(column, Microsoft.SharePoint.SPFieldType.Text, false);
             var site = new galsaRio.Logic.PTTreeNode(1, root.ID, "SITE", root.RootWeb.Title, root.Url, 0) { SITEGUID = root.ID };
             string scope = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.SerializeSelection(new List<galsaRio.Logic.PTTreeNode> { site });
             var job = new galsaRio.Logic.xcJobDataContract { sJobType = "Report", sJobScopeXml = scope, SiteId = root.ID, TaskID = Guid.NewGuid() + "$GetRecBin",
@@ -66,7 +69,7 @@ namespace Belvovan.Tests
                 var result = new DataSet();
                 result.Tables.Add("TraverseSet").Columns.Add("Title");
                 result.Tables[0].Rows.Add("Order laptops");
-                Microsoft.SharePoint.SPListItem stored = config.Lists["ControlPoint Repository"].AddItem();
+                Microsoft.SharePoint.SPListItem stored = repository.AddItem();
                 stored["TaskId"] = job.TaskID;
                 stored["TableName"] = "TraverseSet";
                 stored.Update();
@@ -82,6 +85,7 @@ namespace Belvovan.Tests
             {
                 Belvovan.SPAccessCore.SPAccessC.isClientOM = false;
                 Belvovan.SPAccessCore.SPAccessC.HostedSiteCollections.Remove(root.ID);
+                config.Delete();
             }
         }
 
