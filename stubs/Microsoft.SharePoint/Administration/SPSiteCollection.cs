@@ -36,14 +36,7 @@ namespace Microsoft.SharePoint.Administration
         public SPSite Add(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail)
         {
             SPSite site = AddEmpty(siteUrl);
-            SPUser owner = new SPUserCollection(site, null).AddUser(ownerLogin, ownerEmail, ownerName, "");
-            owner.IsSiteAdmin = true;
-            site.Owner = owner;
-            SPWeb web = new SPWeb(site, null, "", title);
-            web.Description = description ?? "";
-            // SharePoint keeps the template's name apart from its configuration ("BLOG" of "BLOG#0").
-            if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate.Split('#')[0];
-            site.SetRootWeb(web);
+            site.CreateRootWeb(title, description, webTemplate, ownerLogin, ownerName, ownerEmail);
             return site;
         }
 

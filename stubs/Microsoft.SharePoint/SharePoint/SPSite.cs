@@ -336,6 +336,19 @@ namespace Microsoft.SharePoint
 
         internal void MoveToDatabase(SPContentDatabase database) { m.contentDatabase = database; }
 
+        /// <summary>The root web of a site collection made with no webs, and its owner as site collection administrator.</summary>
+        internal void CreateRootWeb(string title, string description, string webTemplate, string ownerLogin, string ownerName, string ownerEmail)
+        {
+            SPUser owner = new SPUserCollection(this, null).AddUser(ownerLogin, ownerEmail, ownerName, "");
+            owner.IsSiteAdmin = true;
+            Owner = owner;
+            SPWeb web = new SPWeb(this, null, "", title);
+            web.Description = description ?? "";
+            // SharePoint keeps the template's name apart from its configuration ("BLOG" of "BLOG#0").
+            if (!string.IsNullOrEmpty(webTemplate)) web.WebTemplate = webTemplate.Split('#')[0];
+            SetRootWeb(web);
+        }
+
         /// <summary>The root web element of a site collection backup (an SPExport package of the site collection).</summary>
         internal static System.Xml.XmlElement BackupRootWeb(string filename)
         {
@@ -352,13 +365,7 @@ namespace Microsoft.SharePoint
         internal void Restore(string filename, bool createADAccounts, ref bool masterPageSettings, ref bool customActions)
         {
             System.Xml.XmlElement backupRoot = BackupRootWeb(filename);
-            SPUser owner = new SPUserCollection(this, null).AddUser("SHAREPOINT\\system", "", "System Account", "");
-            owner.IsSiteAdmin = true;
-            Owner = owner;
-            SPWeb web = new SPWeb(this, null, "", backupRoot.GetAttribute("Title"));
-            web.Description = "";
-            if (backupRoot.GetAttribute("Template").Length > 0) web.WebTemplate = backupRoot.GetAttribute("Template").Split('#')[0];
-            SetRootWeb(web);
+            CreateRootWeb(backupRoot.GetAttribute("Title"), "", backupRoot.GetAttribute("Template"), "SHAREPOINT\\system", "System Account", "");
 
             string folder = Path.Combine(Path.GetTempPath(), "sprestore_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
