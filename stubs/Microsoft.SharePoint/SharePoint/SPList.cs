@@ -103,7 +103,7 @@ namespace Microsoft.SharePoint
                 from = stored.Where(i => i.ID > query.ListItemCollectionPosition.LastId);
             // A query of a folder gives the items directly in it.
             if (query.Folder != null)
-                from = from.Where(i => string.Equals((i.GetValue("FileDirRef") as string ?? RootFolder.ServerRelativeUrl).TrimEnd('/'), query.Folder.ServerRelativeUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+                from = from.Where(i => string.Equals(i.DirRef.TrimEnd('/'), query.Folder.ServerRelativeUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
             List<SPListItem> page = Caml.Select(this, from, query);
             SPListItemCollection result = new SPListItemCollection(this, page.Select(i => i.Copy()).ToList());
             // A full page may have more after it: the position of its last item lets the next query go on.

@@ -201,7 +201,7 @@ namespace Microsoft.SharePoint
         public Guid Recycle()
         {
             SPFile file = File;
-            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
+            string dir = DirRef;
             Delete();
             if (list.Stored(id) != null) return Guid.Empty;
             return Web.Recycled(Name, dir.TrimStart('/'), file != null ? SPRecycleBinItemType.File : SPRecycleBinItemType.ListItem, file != null ? file.Length : 0);
@@ -250,22 +250,25 @@ namespace Microsoft.SharePoint
             if (leafName != null) values["FileLeafRef"] = leafName;
         }
 
+        /// <summary>The server-relative URL of the folder the item is in (FileDirRef): the list's root folder unless it was placed in another.</summary>
+        internal string DirRef
+        {
+            get { return (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl; }
+        }
+
         /// <summary>The item's server-relative URL (FileRef): its file's, its folder's, else its own in its folder.</summary>
         private string FileRefUrl()
         {
             if (File != null) return File.ServerRelativeUrl;
-            string dir = (values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null) ?? list.RootFolder.ServerRelativeUrl;
-            object type;
-            if (values.TryGetValue("FSObjType", out type) && type is int && (int)type == (int)SPFileSystemObjectType.Folder)
-                return dir.TrimEnd('/') + "/" + values["FileLeafRef"];
-            return dir.TrimEnd('/') + "/" + id.ToString(CultureInfo.InvariantCulture) + "_.000";
+            if (FileSystemObjectType == SPFileSystemObjectType.Folder)
+                return DirRef.TrimEnd('/') + "/" + values["FileLeafRef"];
+            return DirRef.TrimEnd('/') + "/" + id.ToString(CultureInfo.InvariantCulture) + "_.000";
         }
 
         /// <summary>The folder a folder item stands for, or null for other items.</summary>
         internal SPFolder FolderOfItem()
         {
-            object type;
-            if (!values.TryGetValue("FSObjType", out type) || !(type is int) || (int)type != (int)SPFileSystemObjectType.Folder) return null;
+            if (FileSystemObjectType != SPFileSystemObjectType.Folder) return null;
             string dir = values.ContainsKey("FileDirRef") ? values["FileDirRef"] as string : null;
             SPFolder parent = list.FolderAt(dir);
             return parent == null ? null : parent.Find(values["FileLeafRef"] as string);

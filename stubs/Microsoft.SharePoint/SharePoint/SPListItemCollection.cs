@@ -75,7 +75,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>A new item (a file or a folder named leafName) in the folder; it is saved by its Update.</summary>
         /// <summary>A new item in the folder at folderUrl; a Folder item makes its folder (see SPList.AddItem).</summary>
         public SPListItem Add(string folderUrl, SPFileSystemObjectType underlyingObjectType, string leafName)
         {

@@ -500,8 +500,11 @@ namespace Microsoft.SharePoint
             List<string> names = new List<string>();
             if (!string.IsNullOrEmpty(query.ViewFields))
                 foreach (System.Xml.Linq.XElement f in System.Xml.Linq.XElement.Parse("<V>" + query.ViewFields + "</V>").Elements())
-                    if (f.Attribute("Name") != null) names.Add((string)f.Attribute("Name"));
-                    else if (f.Attribute("ID") != null && SPBuiltInFieldId.NameOf(new Guid((string)f.Attribute("ID"))) != null) names.Add(SPBuiltInFieldId.NameOf(new Guid((string)f.Attribute("ID"))));
+                {
+                    // A field named by its id is a built-in one.
+                    string name = f.Attribute("Name") != null ? (string)f.Attribute("Name") : f.Attribute("ID") != null ? SPBuiltInFieldId.NameOf(new Guid((string)f.Attribute("ID"))) : null;
+                    if (name != null) names.Add(name);
+                }
 
             // As SharePoint gives them: ListId and WebId first, then the view fields (ID among them).
             System.Data.DataTable table = new System.Data.DataTable();
