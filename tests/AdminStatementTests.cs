@@ -222,20 +222,7 @@ namespace Belvovan.Tests
                 // xcTask.aspx leaves its selection in the cache under the task, then calls the action service.
                 Belvovan.CommonCore.xcCache.StoreCacheObject(new List<PTTreeNode> { site }, "PermissionsBackup_" + task, (int)Belvovan.CommonCore.CacheScopeType.ScopedToUser);
                 var service = new xcAdmin.xcActionSvc { xcSoapHead = new xcAdmin.xcSoapHeader { xcHdrKy = xcStandardLib.xcActionStd.rAction() } };
-                // As in the served app: started (its first request initialised it), and with ASP.NET's compiled
-                // App_GlobalResources, which the settings code names (no resource string is read here).
-                ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? typeof(AdminStatementTests).Assembly : null;
-                AppDomain.CurrentDomain.AssemblyResolve += resources;
-                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
-                try
-                {
-                    Assert.True(service.BackupPermission(task, "SAMPLE\\spadmin"));
-                }
-                finally
-                {
-                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = false;
-                    AppDomain.CurrentDomain.AssemblyResolve -= resources;
-                }
+                AsServedApp(() => Assert.True(service.BackupPermission(task, "SAMPLE\\spadmin")));
                 Assert.Equal(team.AllWebs.Cast<SPWeb>().Select(w => w.ID).OrderBy(id => id),
                     sql.Rows("SELECT WEBGUID FROM xcPermissionBackup WHERE TaskId = @TaskId", new Dictionary<string, object> { { "@TaskId", task } }).Rows.Cast<DataRow>().Select(r => (Guid)r[0]).OrderBy(id => id));
             }
@@ -441,6 +428,25 @@ namespace Belvovan.Tests
             return new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, "").CompiledAssembly;
         });
 
+        /// <summary>Runs call as the served app runs the action service once initialized (CheckSecurity's first call, which
+        /// needs ASP.NET's compiled App_GlobalResources): the settings are in the cache and the resource assembly is loaded.</summary>
+        private static void AsServedApp(Action call)
+        {
+            ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? GlobalResources.Value : null;
+            AppDomain.CurrentDomain.AssemblyResolve += resources;
+            bool initialized = Belvovan.SPAccessAdmin.xcSecurity.IsInitialized;
+            Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
+            try
+            {
+                call();
+            }
+            finally
+            {
+                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = initialized;
+                AppDomain.CurrentDomain.AssemblyResolve -= resources;
+            }
+        }
+
         [Fact]
         public void ListCopiedWithTheCopyMovePagesParametersArrivesAtItsDestination()
         {
@@ -457,22 +463,7 @@ namespace Belvovan.Tests
                     DestionationObjectGuid = personal.ID, DestinationRelativeURL = "", DestionationSiteFullURL = personal.Url, DestionationSiteURL = personal.Url, TaskID = Guid.NewGuid(),
                     SourceFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/", DestionationFarmBelvovanURL = SampleFarm.Url + "_layouts/Belvovan/" };
                 var svc = new xcAdmin.xcActionSvc { xcSoapHead = new xcAdmin.xcSoapHeader { xcHdrKy = xcStandardLib.xcActionStd.rAction() } };
-
-                // The application as the served app has it once initialized (CheckSecurity's first call, which needs ASP.NET's
-                // compiled App_GlobalResources): the settings are in the cache and the resource assembly is loaded.
-                ResolveEventHandler resources = (o, e) => e.Name.StartsWith("App_GlobalResources") ? GlobalResources.Value : null;
-                AppDomain.CurrentDomain.AssemblyResolve += resources;
-                bool initialized = Belvovan.SPAccessAdmin.xcSecurity.IsInitialized;
-                Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = true;
-                try
-                {
-                    svc.CopyMove(CoreCommon.SerializeObjectToXML(new List<MovingSiteParameters> { param }, typeof(List<MovingSiteParameters>)));
-                }
-                finally
-                {
-                    Belvovan.SPAccessAdmin.xcSecurity.IsInitialized = initialized;
-                    AppDomain.CurrentDomain.AssemblyResolve -= resources;
-                }
+                AsServedApp(() => svc.CopyMove(CoreCommon.SerializeObjectToXML(new List<MovingSiteParameters> { param }, typeof(List<MovingSiteParameters>))));
 
                 Assert.Contains(source.Title, new SPSite(personal.Url).RootWeb.Lists.Cast<SPList>().Select(l => l.Title));
             }
