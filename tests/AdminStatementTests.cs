@@ -487,10 +487,7 @@ namespace Belvovan.Tests
                 SPSite team = new SPSite(SampleFarm.Url + "sites/team");
                 xcSharePointAlert change = CarolsTasksAlertChanged(team.RootWeb);
                 // The job's saved XML (the alerts without their selection nodes) and the page's selection, the team site.
-                var job = new xcJobDataContract { sJobCode = "ChangeSPAlerts", TaskID = Guid.NewGuid().ToString(), sUser = "SAMPLE\\spadmin",
-                    sParmXml = CoreCommon.SerializeObjectToXML(new List<xcSharePointAlert> { change }, typeof(List<xcSharePointAlert>)) };
-
-                xcScheduleA.RunOperations(job, new List<PTTreeNode> { SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), "") }, false);
+                RunJob("ChangeSPAlerts", Guid.NewGuid(), new List<xcSharePointAlert> { change }, SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "SITE", team.ID.ToString(), team.ID.ToString(), ""));
 
                 SPAlert alert = new SPSite(team.Url).RootWeb.Alerts[new Guid(change.sAlertId)];
                 Assert.Equal(new object[] { "Tasks daily", SPAlertFrequency.Daily }, new object[] { alert.Title, alert.AlertFrequency });
@@ -528,9 +525,7 @@ namespace Belvovan.Tests
                 data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\bob" });
                 CPUserMgr.SetRolesByPermission(data);
                 data.sPermission = data.sPermission.ToLower();
-                var job = new xcJobDataContract { sJobCode = "AddUser", TaskID = Guid.NewGuid().ToString(), sUser = "SAMPLE\\spadmin", sParmXml = CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData)) };
-
-                xcScheduleA.RunOperations(job, new List<PTTreeNode> { SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "WEB", projects.ID.ToString(), team.ID.ToString(), projects.ID.ToString()) }, false);
+                RunJob("AddUser", Guid.NewGuid(), data, SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "WEB", projects.ID.ToString(), team.ID.ToString(), projects.ID.ToString()));
 
                 SPRoleAssignment bob = new SPSite(team.Url).OpenWeb("projects").RoleAssignments.Cast<SPRoleAssignment>().Single(r => r.Member.LoginName == "SAMPLE\\bob");
                 Assert.Contains("Read", bob.RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
