@@ -49,6 +49,14 @@ namespace Microsoft.SharePoint
             uniqueRoleAssignments = other.uniqueRoleAssignments;
         }
 
+        /// <summary>The item gets its own assignments at once, as stored, with no Update.</summary>
+        public override void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            base.BreakRoleInheritance(copyRoleAssignments);
+            SPListItem stored = list.Stored(id);
+            if (stored != null) stored.uniqueRoleAssignments = uniqueRoleAssignments;
+        }
+
         public override int ID { get { return id; } }
         public Guid UniqueId { get; private set; }
         public SPList ParentList { get { return list; } }
