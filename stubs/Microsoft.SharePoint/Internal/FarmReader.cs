@@ -148,6 +148,18 @@ namespace Microsoft.SharePoint.Internal
                 web.Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
                 web.AllProperties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
             }
+            ReadRoleAssignments(e, site, web);
+            foreach (XElement l in e.Elements("List"))
+                ReadList(l, web);
+            foreach (XElement f in e.Elements("File"))
+                web.RootFolder.Ensure(Path.GetDirectoryName((string)f.Attribute("Name")) ?? "").Files.AddPlain(Path.GetFileName((string)f.Attribute("Name")), Encoding.UTF8.GetBytes(f.Value));
+            foreach (XElement w in e.Elements("Web"))
+                web.ChildWebs.Add(ReadWeb(w, site, web));
+            return web;
+        }
+
+        private static void ReadRoleAssignments(XElement e, SPSite site, SPSecurableObject target)
+        {
             foreach (XElement r in e.Elements("RoleAssignment"))
             {
                 string principal = (string)r.Attribute("Principal");
@@ -156,15 +168,8 @@ namespace Microsoft.SharePoint.Internal
                 if (member == null) throw new InvalidDataException("Role assignment for unknown principal " + principal + ".");
                 SPRoleAssignment assignment = new SPRoleAssignment(member);
                 assignment.RoleDefinitionBindings.Add(site.RoleDefinitions[(string)r.Attribute("Role")]);
-                web.RoleAssignments.Add(assignment);
+                target.RoleAssignments.Add(assignment);
             }
-            foreach (XElement l in e.Elements("List"))
-                ReadList(l, web);
-            foreach (XElement f in e.Elements("File"))
-                web.RootFolder.Ensure(Path.GetDirectoryName((string)f.Attribute("Name")) ?? "").Files.AddPlain(Path.GetFileName((string)f.Attribute("Name")), Encoding.UTF8.GetBytes(f.Value));
-            foreach (XElement w in e.Elements("Web"))
-                web.ChildWebs.Add(ReadWeb(w, site, web));
-            return web;
         }
 
         private static void ReadList(XElement e, SPWeb web)
@@ -208,6 +213,10 @@ namespace Microsoft.SharePoint.Internal
                         file.Item[a.Name.LocalName] = a.Value;
                     file.Item.Update();
                 }
+                // A shared file has its own permissions: those it had, and the recipients' roles.
+                if (f.Elements("RoleAssignment").Any())
+                    file.Item.BreakRoleInheritance(true);
+                ReadRoleAssignments(f, web.Site, file.Item);
             }
         }
     }
