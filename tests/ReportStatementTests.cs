@@ -534,12 +534,12 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void SharedWithDocumentsReportGivesARowForEachSiteCollectionsRootWeb()
+        public void SharedWithDocumentsReportCountsAlicesSharedDocuments()
         {
             bool errors;
             DataSet ds = ReportsAfterFullDiscovery().GetSharedWithItems("FARM", SPAccessC.GetFarmId().ToString(), "", "", "", true, out errors);
-            // A row for each site collection's root web; its documents are counted only on a client object model farm.
-            Assert.Equal(new[] { "", "sites/team", "personal/alice_sample_test" }.Select(u => new SPSite(SampleFarm.Url + u).RootWeb.ID + "|0|0"),
+            // A row for each site collection's root web: its documents, and those shared (alice's three with bob or dave, not Private.txt).
+            Assert.Equal(new[] { "|0|0", "sites/team|0|2", "personal/alice_sample_test|3|4" }.Select(u => new SPSite(SampleFarm.Url + u.Split('|')[0]).RootWeb.ID + u.Substring(u.IndexOf('|'))),
                 ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["WEBGUID"] + "|" + r["SHAREDITEMS"] + "|" + r["TOTALITEMS"]));
         }
 

@@ -1,7 +1,10 @@
 using System.Data;
+using System.Linq;
 
+using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 
+using Belvovan.SPAccessCore;
 using Belvovan.SPAccessCore.ClientOM;
 using Belvovan.SPObjects;
 
@@ -13,14 +16,27 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             private const int MaxDocumentsPerLibrary = 5000;
 
             /// <summary>
-            /// Counts the documents of a client-side library and, among them, the ones shared
-            /// (unique permissions that grant Read or Contribute, see IsShared). Other lists add nothing.
+            /// Counts the documents of a library and, among them, the ones shared (unique permissions
+            /// that grant Read or Contribute, see IsShared), through the client object model or, for a
+            /// server library, from its items' own permissions. Other lists add nothing.
             /// </summary>
             private void ProcessDocumentLibray(IxcCPList iList, ref DataRow workRow, ref int sharedItemsCount, ref int totalItemsCount)
             {
                 CPListClient cpList = iList as CPListClient;
                 if (cpList == null)
+                {
+                    CPList serverList = iList as CPList;
+                    if (serverList == null)
+                        return;
+                    foreach (SPListItem document in serverList.GetList().Items.Cast<SPListItem>().Where(i => i.FileSystemObjectType == SPFileSystemObjectType.File).Take(MaxDocumentsPerLibrary))
+                    {
+                        totalItemsCount++;
+                        if (document.HasUniqueRoleAssignments && document.RoleAssignments.Cast<SPRoleAssignment>()
+                                .Any(a => a.RoleDefinitionBindings.Cast<SPRoleDefinition>().Any(rol => rol.Name == "Read" || rol.Name == "Contribute")))
+                            sharedItemsCount++;
+                    }
                     return;
+                }
 
                 ClientContext context = cpList.GetContext();
                 ListItemCollection items = cpList.GetList().GetItems(CamlQueryListItems(MaxDocumentsPerLibrary, 0, "FileLeafRef"));
