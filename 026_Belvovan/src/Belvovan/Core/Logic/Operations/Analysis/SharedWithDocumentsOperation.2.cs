@@ -15,6 +15,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             /// <summary>Documents read per library.</summary>
             private const int MaxDocumentsPerLibrary = 5000;
 
+            /// <summary>A role that sharing gives: exactly Read or Contribute (localized names do not match).</summary>
+            private static bool GrantsSharing(string roleName)
+            {
+                return roleName == "Read" || roleName == "Contribute";
+            }
+
             /// <summary>
             /// Counts the documents of a library and, among them, the ones shared (unique permissions
             /// that grant Read or Contribute, see IsShared), through the client object model or, for a
@@ -32,7 +38,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     {
                         totalItemsCount++;
                         if (document.HasUniqueRoleAssignments && document.RoleAssignments.Cast<SPRoleAssignment>()
-                                .Any(a => a.RoleDefinitionBindings.Cast<SPRoleDefinition>().Any(rol => rol.Name == "Read" || rol.Name == "Contribute")))
+                                .Any(a => a.RoleDefinitionBindings.Cast<SPRoleDefinition>().Any(rol => GrantsSharing(rol.Name))))
                             sharedItemsCount++;
                     }
                     return;

@@ -160,7 +160,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 {
                     var rolDefinition = role.RoleDefinitionBindings.ToList();
 
-                    var countRol = rolDefinition.Where(rol => (rol.Name == "Read" || rol.Name == "Contribute")).Count();
+                    var countRol = rolDefinition.Where(rol => GrantsSharing(rol.Name)).Count();
                     if (countRol > 0)
                     {
                         shared = true;
