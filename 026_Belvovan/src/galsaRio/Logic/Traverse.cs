@@ -3841,15 +3841,13 @@ namespace galsaRio.Logic
                     }
                 }
                 
-                // At list level and deeper these columns are copied; tables renewed at that depth
-                // must contain LISTGUID and LISTNAME (Unique, Items and img where they have them).
+                // At list level and deeper these columns are copied without a column check, so
+                // tables renewed at that depth must contain Unique, Items, LISTGUID, LISTNAME and
+                // img.
                 if ((int)level >= (int)SPLevel.LIST)
                 {
-                    if (theTable.Columns["Unique"] != null)
-                    {
-                        newRow["Unique"] = workRow["Unique"];
-                        newRow["Items"] = workRow["Items"];
-                    }
+                    newRow["Unique"] = workRow["Unique"];
+                    newRow["Items"] = workRow["Items"];
                     if (theTable.Columns["GROUPID"]!=null)
                     {
                         newRow["GROUPID"] = workRow["GROUPID"];
@@ -3860,10 +3858,7 @@ namespace galsaRio.Logic
                     }
                     newRow["LISTGUID"] = workRow["LISTGUID"];
                     newRow["LISTNAME"] = workRow["LISTNAME"];
-                    if (theTable.Columns["img"] != null)
-                    {
-                        newRow["img"] = workRow["img"];
-                    }
+                    newRow["img"] = workRow["img"];
 
                     if (level == SPLevel.JOB)
                     {
