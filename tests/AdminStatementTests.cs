@@ -669,10 +669,7 @@ namespace Belvovan.Tests
             string key = Guid.NewGuid().ToString();
             // A request whose site was made and whose jobs (none left) are retired, waiting in the list's root.
             SPWeb config = new SPSite(SampleFarm.Url).RootWeb;
-            SPList requests = config.Lists.TryGetList("Site Creation Requests") ?? config.Lists[config.Lists.Add("Site Creation Requests", "", SPListTemplateType.GenericList)];
-            foreach (string column in new[] { "RequestStatus", "CPUniqueKey", "SiteName", "SiteURL", "Description", "RequestType", "TemplateId", "PrimaryUser", "PrimaryUserEmail", "SecondaryUser", "Requestor", "RequestorEmail" })
-                if (!requests.Fields.ContainsField(column)) requests.Fields.Add(column, SPFieldType.Text, false);
-            SPListItem request = requests.AddItem();
+            SPListItem request = config.Lists["Site Creation Requests"].AddItem();
             request["Title"] = "HR site";
             request["CPUniqueKey"] = key;
             request["RequestStatus"] = "Instantiation";
@@ -683,6 +680,27 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "Completed" }, ProvisionActions.GetRequestsFoldersDataTable().Rows.Cast<DataRow>().Skip(1).Select(r => r["Title"]));
             DataRow done = Assert.Single(ProvisionActions.GetRequestsDataTable("Completed").Rows.Cast<DataRow>());
             Assert.Equal(new object[] { key, "Completed" }, new[] { done["CPUniqueKey"], done["RequestStatus"] });
+        }
+
+        [Fact]
+        public void ASiteCollectionRequestIsRegisteredListedAndProvisionedOnceApproved()
+        {
+            using (FarmRequest.To("CPSiteProvisioning.aspx"))
+            {
+                ProvisionActions.UpdateProvisionTemplate(0, "Team", "", "Team site", "STS#0", "SC15", null, null);
+                string templateId = ProvisionActions.GetProvisionTemplates().Rows[0]["xcProvisionTemplateId"].ToString();
+                var result = Belvovan.AdminBridge.Logic.Operations.CPProvisioning.MakeProvisioningRequest("Probe site", "desc", SampleFarm.Url + "sites/probe", "SC", templateId,
+                    "SAMPLE\\alice", "alice@sample.test", "", "SAMPLE\\alice", "alice@sample.test");
+                Assert.StartsWith("Your provisioning request was successfully placed.", result.success);
+                DataRow request = Belvovan.AdminBridge.Logic.Operations.CPProvisioning.ReadProvisionRequests("Incomplete").Rows.Cast<DataRow>().Single(r => r["SiteName"] as string == "Probe site");
+                Assert.Equal(new object[] { "Site Collection", "Pending" }, new[] { request["RequestType"], request["RequestStatus"] });
+
+                ProvisionActions.UpdateItemStatus((int)request["ID"], ProvisionStatus.Approved);
+                Belvovan.AdminBridge.Logic.Operations.CPProvisioning.ProcessProvisioningRequests();
+
+                Assert.True(SPSite.Exists(new Uri(SampleFarm.Url + "sites/probe")));
+                Assert.Equal("Instantiation", new SPSite(SampleFarm.Url).RootWeb.Lists["Site Creation Requests"].GetItemById((int)request["ID"])["RequestStatus"]);
+            }
         }
     }
 }
