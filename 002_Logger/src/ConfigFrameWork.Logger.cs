@@ -132,11 +132,15 @@ namespace Logger
 
             // One lock object per file path, so writes to the same file take turns and writes to
             // different files do not block each other.
-            if (!LockObjects.ContainsKey(fileName))
+            Object currLockObj;
+            lock (LockObjects)
             {
-                LockObjects.Add(fileName, new Object());
+                if (!LockObjects.ContainsKey(fileName))
+                {
+                    LockObjects.Add(fileName, new Object());
+                }
+                currLockObj = LockObjects[fileName];
             }
-            Object currLockObj = LockObjects[fileName];
 
             lock (currLockObj)
             {
@@ -175,7 +179,8 @@ namespace Logger
                 // When only errors are wanted, warnings and information never reach the event log.
                 if (type != Log.EventType.ERROR && Log.WriteOnlyErrorsToEventLog) return;
 
-                EventLog eventLog = new EventLog("");
+                using (EventLog eventLog = new EventLog(""))
+                {
                 if (!EventLog.SourceExists(Log.AppName))
                 {
                     // Creating an event source needs administrator rights. Without them this
@@ -201,6 +206,7 @@ namespace Logger
                 }
 
                 eventLog.WriteEntry(mess, elType, id);
+                }
             }
             catch (System.Security.SecurityException sEx)
             {
