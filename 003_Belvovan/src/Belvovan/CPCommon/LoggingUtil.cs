@@ -58,7 +58,7 @@ namespace Belvovan.CPCommon
         public const string CONTROLPOINT_CONFIGURATION_LIST = "ControlPoint Settings";
 
         /// <summary>
-        /// A plain Dictionary shared by all threads, with no locking.
+        /// A plain Dictionary shared by all threads; access is locked on the dictionary itself.
         /// </summary>
         public static Dictionary<string, Stopwatch> LoggingStopWatch = new Dictionary<string, Stopwatch>();
 
@@ -92,9 +92,12 @@ namespace Belvovan.CPCommon
                 // Nested or concurrent calls of the same method share one stopwatch: the inner
                 // begin is ignored and the first end removes it.
                 string key = GenerateStopwatchKey(method, "1234");
-                if (TryAddStopwatch(key))
+                lock (LoggingStopWatch)
                 {
-                    LoggingStopWatch[key].Start();
+                    if (TryAddStopwatch(key))
+                    {
+                        LoggingStopWatch[key].Start();
+                    }
                 }
 
                 string message = string.Format("Method Started: {0} | Context: {1}", method, context);
@@ -111,13 +114,16 @@ namespace Belvovan.CPCommon
                 Stopwatch sw = null;
                 TimeSpan ts = TimeSpan.Zero;
 
-                if (TryGetStopwatch(key, out sw))
+                lock (LoggingStopWatch)
                 {
-                    // Elapsed is read before Stop; stopping first would give the same value. If no
-                    // begin was recorded, the logged time is 00:00:00.
-                    ts = sw.Elapsed;
-                    sw.Stop();
-                    LoggingStopWatch.Remove(key);
+                    if (TryGetStopwatch(key, out sw))
+                    {
+                        // Elapsed is read before Stop; stopping first would give the same value. If no
+                        // begin was recorded, the logged time is 00:00:00.
+                        ts = sw.Elapsed;
+                        sw.Stop();
+                        LoggingStopWatch.Remove(key);
+                    }
                 }
 
                 string message = string.Format("Method Finished: {0} | Context: {1} | Elapsed time: {2}", method, context, ts.ToString());
