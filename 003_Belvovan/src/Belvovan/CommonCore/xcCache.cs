@@ -21,14 +21,14 @@ namespace Belvovan.CommonCore
         public static string StoreObject(System.Web.HttpApplicationState Application, object oPassed)
         {
             string key = GenUniqueKey();
-            // Application.Add does not replace an existing key the way an indexer set would, so a
-            // key reused through StoreObjectWithKey can leave more than one entry under that name.
+            // Application.Add does not replace an existing key the way an indexer set would. The
+            // GUID key is new on every call, so no earlier entry shares its name.
             Application.Add(key, oPassed);
             return key;
         }
         public static void StoreObjectWithKey(System.Web.HttpApplicationState Application, string key, object oPassed)
         {
-            Application.Add(key, oPassed);
+            Application.Set(key, oPassed);
         }
         /// <summary>
         /// Stores an object to hashtable object uses expirein as minutes before automatically removed
@@ -167,12 +167,12 @@ namespace Belvovan.CommonCore
         /// <param name="minToKeep">The number of minutes to keep the message. To keep the message indefinitely, set minToKeep to 0</param>        
         public static void SetStatus(string taskID, object message, int minToKeep)
         {
-            // The absolute expiry is Now plus minToKeep minutes, so a minToKeep of 0 expires the
-            // entry immediately rather than keeping it. This call needs a current HttpContext, and
+            // The absolute expiry is Now plus minToKeep minutes, and a minToKeep of 0 keeps the
+            // entry with no absolute expiry. This call needs a current HttpContext, and
             // throws a NullReferenceException outside a request.
             HttpContext.Current.Cache.Remove("TASK_" + taskID.ToString());
             HttpContext.Current.Cache.Insert("TASK_" + taskID.ToString(), message, null,
-                    DateTime.Now.AddMinutes(minToKeep), System.Web.Caching.Cache.NoSlidingExpiration,
+                    minToKeep == 0 ? System.Web.Caching.Cache.NoAbsoluteExpiration : DateTime.Now.AddMinutes(minToKeep), System.Web.Caching.Cache.NoSlidingExpiration,
                     System.Web.Caching.CacheItemPriority.NotRemovable, null);
         }
 
