@@ -118,6 +118,7 @@ namespace Belvovan.Lib
         {
             var list = (SPList)null;
             SPWeb web = null;
+            bool bListFromWeb = false;
             // The configuration site is found by comparing each web's Name and Title, lowercased
             // and trimmed, to the lowercased site title.
             string sSiteName = CPCONFIGSITETITLE;
@@ -141,6 +142,7 @@ namespace Belvovan.Lib
                     w.Dispose();
                 }
                 list = GetConfigList(web, listName);
+                bListFromWeb = list != null;
                 // When the web is not found, or the list is absent from it, the lookup is retried
                 // from the current HTTP request.
                 if(list == null)
@@ -155,8 +157,8 @@ namespace Belvovan.Lib
             }
             finally
             {
-                // The list is still returned after its parent web is disposed here.
-                if (web != null)
+                // The web is kept open when the returned list belongs to it.
+                if (web != null && !bListFromWeb)
                 {
                     web.Dispose();
                 }
@@ -186,12 +188,14 @@ namespace Belvovan.Lib
                     int nCharPA = url.IndexOf("/", 9);
                     if (nCharPA >= 0)
                     {
-                        using (site = new SPSite(url.Substring(0, nCharPA)))
+                        site = new SPSite(url.Substring(0, nCharPA));
+                        web = site.OpenWeb();
+                        list = GetConfigList(web, listName);
+                        // The site and web stay open while the returned list uses them.
+                        if (list == null)
                         {
-                            using (web = site.OpenWeb())
-                            {
-                                list = GetConfigList(web, listName);
-                            }
+                            web.Dispose();
+                            site.Dispose();
                         }
                     }
                 }
@@ -1124,9 +1128,9 @@ namespace Belvovan.Lib
                     Dictionary<string, string> switches = new Dictionary<string, string>();
                     foreach (SPListItem item in GetListItemsWithSPQuery(listTraceSwitches))
                     {
-                        // The null checks use the first two fields by position, but the values are
-                        // read by the switch name and level column names.
-                        if (item[0] != null && item[1] != null)
+                        // The null checks and the reads both use the switch name and level column
+                        // names.
+                        if (item[TRACESWITCHES_NAME] != null && item[TRACESWITCHES_LEVEL] != null)
                         {
                             // A duplicate switch name makes Dictionary.Add throw, so names must be
                             // unique in the list.
