@@ -71,7 +71,7 @@ namespace mivaTec
             string fileNoExtPath = Path.GetFileNameWithoutExtension(_sOrigfilePAth);
             string fileDir = Path.GetDirectoryName(_sOrigfilePAth);
             string fileExtPath = Path.GetExtension(_sOrigfilePAth);
-            if (!Directory.Exists(fileDir))
+            if (!string.IsNullOrEmpty(fileDir) && !Directory.Exists(fileDir))
             {
                 // Creates the folder as the process identity rather than the impersonated caller.
                 using (WindowsIdentity.Impersonate(IntPtr.Zero))
@@ -80,7 +80,7 @@ namespace mivaTec
                 }
             }
             // Minute precision: two rolls within the same minute append to the same file.
-            return string.Concat(fileDir, Path.DirectorySeparatorChar, DateTime.Now.ToString("yyyy-MM-dd-HH.mm-"), fileNoExtPath, fileExtPath);
+            return Path.Combine(fileDir ?? string.Empty, string.Concat(DateTime.Now.ToString("yyyy-MM-dd-HH.mm-"), fileNoExtPath, fileExtPath));
         }
         void SetNewWriter()
         {
