@@ -19,9 +19,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAddingItemLimit(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAddingItemLimit(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -50,9 +56,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAddingItemFileExtension(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAddingItemFileExtension(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
