@@ -21,9 +21,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyListEventReceiverListAdded(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyListEventReceiverListAdded(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -44,9 +50,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyListEventReceiverItemDeletionListAdded(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyListEventReceiverItemDeletionListAdded(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -67,9 +79,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyListEventReceiverContentInsertionListAdded(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyListEventReceiverContentInsertionListAdded(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
