@@ -23,9 +23,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverWebAdding(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverWebAdding(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -40,9 +46,15 @@ namespace xcCPPolicy
            try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverWebProvisioned(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverWebProvisioned(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -57,9 +69,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverWebDeleting(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverWebDeleting(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -78,9 +96,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverWebDeleting(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverWebDeleting(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
