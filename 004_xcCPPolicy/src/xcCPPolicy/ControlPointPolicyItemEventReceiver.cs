@@ -22,9 +22,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAdding(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAdding(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -39,9 +45,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAdded(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAdded(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -56,9 +68,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemUpdating(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemUpdating(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -73,9 +91,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemUpdated(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemUpdated(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -90,9 +114,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemDeleting(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemDeleting(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -107,9 +137,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAttachmentAdding(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAttachmentAdding(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {                
@@ -124,9 +160,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAttachmentAdded(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAttachmentAdded(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {                
@@ -143,9 +185,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverItemAttachmentDeleting(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverItemAttachmentDeleting(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
