@@ -19,9 +19,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverListAdding(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverListAdding(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -43,9 +49,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverListAdded(properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverListAdded(properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
@@ -67,9 +79,15 @@ namespace xcCPPolicy
             try
             {
                 WindowsImpersonationContext impContext = WindowsIdentity.Impersonate(IntPtr.Zero);
-                PolicyCommon2010.CPPolicyEventReceiverListDeleting(ref properties);
-                if (impContext != null)
-                    impContext.Undo();
+                try
+                {
+                    PolicyCommon2010.CPPolicyEventReceiverListDeleting(ref properties);
+                }
+                finally
+                {
+                    if (impContext != null)
+                        impContext.Undo();
+                }
             }
             catch (Exception exc)
             {
