@@ -376,20 +376,20 @@ namespace DiscoverySetup
             cbWeeklyStartDay.DisplayMember = "ItemText";
             cbWeeklyStartDay.ValueMember = "ItemValue";
 
-            cbWeeklyStartHour.DataSource = HourItems;
+            cbWeeklyStartHour.DataSource = new List<ListItem>(HourItems);
             cbWeeklyStartHour.DisplayMember = "ItemText";
             cbWeeklyStartHour.ValueMember = "ItemValue";
 
-            cbWeeklyStartMin.DataSource = DayMins;
+            cbWeeklyStartMin.DataSource = new List<ListItem>(DayMins);
             cbWeeklyStartMin.DisplayMember = "ItemText";
             cbWeeklyStartMin.ValueMember = "ItemValue";
 
             //Set Monthly Controls
-            cbMonthlyStartHour.DataSource = HourItems;
+            cbMonthlyStartHour.DataSource = new List<ListItem>(HourItems);
             cbMonthlyStartHour.DisplayMember = "ItemText";
             cbMonthlyStartHour.ValueMember = "ItemValue";
             
-            cbMonthlyStartMin.DataSource = DayMins;
+            cbMonthlyStartMin.DataSource = new List<ListItem>(DayMins);
             cbMonthlyStartMin.DisplayMember = "ItemText";
             cbMonthlyStartMin.ValueMember = "ItemValue";
 
@@ -397,11 +397,11 @@ namespace DiscoverySetup
             cbMonthlyStartNum.DisplayMember = "ItemText";
             cbMonthlyStartNum.ValueMember = "ItemValue";
 
-            cbMonthlyHour.DataSource = HourItems;
+            cbMonthlyHour.DataSource = new List<ListItem>(HourItems);
             cbMonthlyHour.DisplayMember = "ItemText";
             cbMonthlyHour.ValueMember = "ItemValue";
             
-            cbMonthlyMin.DataSource = DayMins;
+            cbMonthlyMin.DataSource = new List<ListItem>(DayMins);
             cbMonthlyMin.DisplayMember = "ItemText";
             cbMonthlyMin.ValueMember = "ItemValue";
 
@@ -409,7 +409,7 @@ namespace DiscoverySetup
             cbMonthlyNum.DisplayMember = "ItemText";
             cbMonthlyNum.ValueMember = "ItemValue";
 
-            cbMonthlyDay.DataSource = DaysOfWeek;
+            cbMonthlyDay.DataSource = new List<ListItem>(DaysOfWeek);
             cbMonthlyDay.DisplayMember = "ItemText";
             cbMonthlyDay.ValueMember = "ItemValue";
         }
@@ -430,7 +430,7 @@ namespace DiscoverySetup
                         // tcTimes. The explicit index set at the end gives the same page either
                         // way.
                         rbHourly.Checked = true;
-                        cbHourlyMin.SelectedValue = sc.RunSettings.Hourly.startbymins.ToString();
+                        cbHourlyMin.SelectedValue = sc.RunSettings.Hourly.startbymins.ToString("00");
                         break;
                     }
                 case "D":
