@@ -30,11 +30,12 @@ namespace Belvovan.evdeRel
         {
             try
             {
-                var spParent = properties.Feature.Parent as SPWebApplication;
+                var spParent = properties.Feature != null ? properties.Feature.Parent as SPWebApplication : null;
                 // Using the BelvovanLog instead or Core's ControlPointLog here for Install/Repair messages simply because we
                 // are invoking the feature from ControlPointSetup at that point and ControlPointLog has not been initialized
                 // within the timer job or event receiver at that time.
-                Logging.SetLogLocation(spParent);
+                if (spParent != null)
+                    Logging.SetLogLocation(spParent);
             }
             catch (Exception ex)
             {
@@ -86,8 +87,9 @@ namespace Belvovan.evdeRel
             try
             {
                 Logging.LogMessage("BelvovanLog", "Warning", "Enter FeatureUninstalling handler called. ");
-                var spParent = properties.Feature.Parent as SPWebApplication;
-                Logging.SetLogLocation(spParent);
+                var spParent = properties.Feature != null ? properties.Feature.Parent as SPWebApplication : null;
+                if (spParent != null)
+                    Logging.SetLogLocation(spParent);
                 Logging.LogMessage("BelvovanLog", "Warning", "Belvovan Feature Uninstalling handler called. ");
             }
             catch (Exception ex)
