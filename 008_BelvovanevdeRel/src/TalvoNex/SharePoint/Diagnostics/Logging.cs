@@ -115,12 +115,13 @@ namespace TalvoNex.SharePoint.Diagnostics
                     + "-" + strCurDateFormat
                                       + LogExtention);
 
-                // The pattern also matches other names that start with logfile, and the order of
-                // the returned names is not sorted here despite the list's name.
+                // The pattern also matches other names that start with logfile; the returned names
+                // are sorted by name so the dated files run oldest to newest.
                 string[] logFiles = Directory.GetFiles(folderPath, logfile + "*" + LogExtention, SearchOption.TopDirectoryOnly);
 
                 ArrayList sortedLogFiles = new ArrayList();
                 sortedLogFiles.AddRange(logFiles);
+                sortedLogFiles.Sort();
 
                 if (sortedLogFiles.Count > SPDiagnosticsService.Local.LogsToKeep)
                 {
