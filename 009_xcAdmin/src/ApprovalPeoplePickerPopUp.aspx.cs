@@ -215,14 +215,13 @@ namespace xcAdmin
                     // partial list is returned.
                     if (!string.IsNullOrEmpty(entityUser.Email))
                     {
-                        // The values are put into the XML template as they are, without escaping.
-                        // The @-placeholders are replaced in order, so a display name holding
-                        // "@AccountId" would be replaced as well.
-                        developPerson = _personFormat.Replace("@DisplayName", entityUser.DisplayName).Replace("@AccountId", entityUser.Login).Replace("@AccountType", entityUser.PrincipalType);
+                        // The values are XML-escaped before they are put into the template, and "@"
+                        // is written as a character reference so no value can match a placeholder.
+                        developPerson = _personFormat.Replace("@DisplayName", EscapePersonValue(entityUser.DisplayName)).Replace("@AccountId", EscapePersonValue(entityUser.Login)).Replace("@AccountType", EscapePersonValue(entityUser.PrincipalType));
                         associationXml.Append(developPerson);
                         displayUserNames = displayUserNames + entityUser.DisplayName + ", ";
                         loginNames = loginNames + entityUser.Login + "; ";
-                        displayAssociationXml = displayAssociationXml + "<User><DisplayName>" + entityUser.DisplayName + "</DisplayName><Login>" + entityUser.Login + "</Login><Type>" + entityUser.PrincipalType + "</Type><Email>" + entityUser.Email + "</Email></User>";
+                        displayAssociationXml = displayAssociationXml + "<User><DisplayName>" + System.Security.SecurityElement.Escape(entityUser.DisplayName) + "</DisplayName><Login>" + System.Security.SecurityElement.Escape(entityUser.Login) + "</Login><Type>" + System.Security.SecurityElement.Escape(entityUser.PrincipalType) + "</Type><Email>" + System.Security.SecurityElement.Escape(entityUser.Email) + "</Email></User>";
                     }
                     else
                     {
@@ -242,6 +241,15 @@ namespace xcAdmin
                 error = "Error : " + ex.Message;
                 return null;
             }
+        }
+
+        private static string EscapePersonValue(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return System.Security.SecurityElement.Escape(value).Replace("@", "&#64;");
         }
     }
 }
