@@ -323,6 +323,8 @@ namespace xcAdmin
         {
             string savAcct = (string)System.Web.HttpContext.Current.Session["AUTHHOSTED"];
             string savPwd = (string)System.Web.HttpContext.Current.Session["AUTHHOSTEDPWD"];
+            try
+            {
 
             DataTable dtSetup = ProvisionActions.GetProvisioningSetup(0);
             if (dtSetup.Rows.Count > 0)
@@ -355,7 +357,7 @@ namespace xcAdmin
             ProvisioningResults results = new ProvisioningResults();
             try
             {
-                string validationResults = ValidateRequiredFields(ScopeName, Description, Url, PrimaryAdmin, PrimaryAdminEmail, SecondaryAdmin, Requestor, RequestorEmail);
+                string validationResults = ValidateRequiredFields(ScopeName, Description, this.txtWAPUrl.Text, PrimaryAdmin, PrimaryAdminEmail, SecondaryAdmin, Requestor, RequestorEmail);
                 if (string.IsNullOrEmpty(validationResults))
                 {
                     results = Belvovan.AdminBridge.Logic.Operations.CPProvisioning.MakeProvisioningRequest(ScopeName, Description, Url, TemplateType, templateid,
@@ -373,10 +375,13 @@ namespace xcAdmin
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "Error occurred when placing end user provisioning request: " + ex.Message + " Trace: " + ex.StackTrace, Belvovan.Core.Logic.Operations.PolicyActions.PolicyTraceSwitch);                
             }
 
-            System.Web.HttpContext.Current.Session["AUTHHOSTED"] = savAcct;
-            System.Web.HttpContext.Current.Session["AUTHHOSTEDPWD"] = savPwd;
-
-            return results;        
+            return results;
+            }
+            finally
+            {
+                System.Web.HttpContext.Current.Session["AUTHHOSTED"] = savAcct;
+                System.Web.HttpContext.Current.Session["AUTHHOSTEDPWD"] = savPwd;
+            }
         }
 
  
