@@ -84,9 +84,8 @@ namespace xcAdmin
             // The empty key is the "Select" placeholder; Add throws if the service already returns
             // an empty key.
             Waps.Add(string.Empty, xcAdminResources.Select);
-            // Sorted by display name, so "Select" lands wherever its text falls alphabetically,
-            // not necessarily first.
-            return Waps.OrderBy(d => d.Value);
+            // "Select" is kept first so it is the default; the rest are sorted by display name.
+            return Waps.OrderBy(d => d.Key != string.Empty).ThenBy(d => d.Value);
         }
 
         private void DisplayError(string message)
