@@ -322,7 +322,7 @@ namespace xcAdmin
         protected void SetDefault()
         {
             xcCbBackUp.Checked = true;
-            ddlIncSec.SelectedValue = "2";
+            ddlIncSec.SelectedValue = "0";
             cbCompr.Checked = true;
         }
         protected void FillSecurityDDL()
