@@ -441,6 +441,7 @@ namespace xcAdmin
             {
                 message = xcAdminResources.MenuExists;
                 MenuCommon.ShowMessage(pnlMenu, "", message, UpdatePanel2, MsgImageType.OK);
+                return false;
             }
 
             return true;
