@@ -377,14 +377,15 @@ namespace xcAdmin
             DonutChartData donutData = new DonutChartData();
 
             donutData.TotalSites = ctrlr.NumberOfSiteCollections;
-            donutData.TotalSitesWithCA = ctrlr.SitesWithCAScans();
+            donutData.TotalSitesWithCA = ctrlr.SitesWithCAScansOnly();
             donutData.TotalSitesWithCAPoliciesWithJobs = ctrlr.GetNumberOfSitePoliciesandJobsWithoutScan();
             int totalSitesCA_CAPolicyResult = ctrlr.GetNumberOfSitePoliciesandJobsWithScan();
             int totalSitesCA_CAPolicyJobs = 0;
 
-            // The "plus jobs" slice is the sum of scan-only sites, sites with a scan plus policies
-            // and jobs, and sites with policies and jobs but no scan.
-            totalSitesCA_CAPolicyJobs = ctrlr.SitesWithCAScansOnly() + totalSitesCA_CAPolicyResult + donutData.TotalSitesWithCAPoliciesWithJobs;
+            // The "plus jobs" slice is the sum of sites with a scan plus policies or jobs and sites
+            // with policies or jobs but no scan; scan-only sites are the first slice, so the three
+            // slices do not overlap.
+            totalSitesCA_CAPolicyJobs = totalSitesCA_CAPolicyResult + donutData.TotalSitesWithCAPoliciesWithJobs;
 
             // The counts are ints, so the integer division truncates before the decimal conversion
             // and the Math.Round below has no effect. Example: 133 * 100 / 323 gives 41, not
@@ -394,10 +395,10 @@ namespace xcAdmin
 
             donutData.percentSitesWithScan = Math.Round(donutData.percentSitesWithScan, 0);
             donutData.percentScansPlusJobs = Math.Round(donutData.percentScansPlusJobs, 0);
-            // Unlike the test branch, the remainder here subtracts only the "plus jobs" share.
-            // When that share is 0 the remainder is also 0, so with no data all three slices are
+            // As in the test branch, the remainder subtracts both shares.
+            // When both shares are 0 the remainder is also 0, so with no data all three slices are
             // 0.
-            donutData.percentRestOfDonut = (donutData.percentScansPlusJobs == 0) ? 0 : (100 - donutData.percentScansPlusJobs);
+            donutData.percentRestOfDonut = ((donutData.percentSitesWithScan + donutData.percentScansPlusJobs) == 0) ? 0 : (100 - (donutData.percentSitesWithScan + donutData.percentScansPlusJobs));
 
             return donutData;
         }
