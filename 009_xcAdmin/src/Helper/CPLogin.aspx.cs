@@ -147,11 +147,21 @@ namespace xcAdmin.Helper
             if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri))
                 return false;
             if (uri.IsAbsoluteUri)
-                return uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps;
+                return (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && IsKnownHost(uri);
 
             int end = url.IndexOfAny(new[] { '?', '#' });
             string path = end < 0 ? url : url.Substring(0, end);
             return path.IndexOf(':') < 0;
+        }
+
+        private static bool IsKnownHost(Uri uri)
+        {
+            HttpContext context = HttpContext.Current;
+            if (context != null && string.Equals(uri.Host, context.Request.Url.Host, StringComparison.OrdinalIgnoreCase))
+                return true;
+            Uri farm;
+            return Uri.TryCreate(GetDefaultRequestorUrl(), UriKind.Absolute, out farm) &&
+                   string.Equals(uri.Host, farm.Host, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
