@@ -920,7 +920,7 @@ namespace xcAdmin
                         }
                         DataView dt = GetItems(id2);
 
-                        if (Mode == COPY_MOVE_MODE)
+                        if (Mode == COPY_MOVE_MODE && dt != null)
                         {
                             foreach (DataRow itemrow in dt.Table.Rows)
                             {
@@ -1152,7 +1152,8 @@ namespace xcAdmin
                 string currentView = GetViewName();
                 if (uList != null)
                 {
-                    RecursiveSelectAll(uList.RootFolder, obj, query, currentView, !this.chkBxSelectAll.Checked);
+                    MakeSureSelectedFolderIsNotNull();
+                    RecursiveSelectAll(this.chkBxSelectAll.Checked && SelectedFolder != null ? SelectedFolder : uList.RootFolder, obj, query, currentView, !this.chkBxSelectAll.Checked);
                 }
 
                 RadGrid1.Rebind();
