@@ -28,7 +28,7 @@ namespace xcAdmin.Logic
         {
             get
             {
-                return Encrypt(_serviceAccountPassword);
+                return ToCipherText(_serviceAccountPassword);
             }
             set
             {
@@ -61,7 +61,7 @@ namespace xcAdmin.Logic
         {
             get
             {
-                return Encrypt(_sqlUserLoginPassword);
+                return ToCipherText(_sqlUserLoginPassword);
             }
             set
             {
@@ -89,6 +89,19 @@ namespace xcAdmin.Logic
         public string HostedEmailFrom { get; set; }
 
         public string HostedFarmGuid { get; set; }
+
+        private string ToCipherText(string value)
+        {
+            try
+            {
+                Decrypt(value);
+                return value;
+            }
+            catch (Exception)
+            {
+                return Encrypt(value);
+            }
+        }
 
         private string Encrypt(string clearText)
         {
