@@ -675,7 +675,7 @@ namespace xcAdmin.Logic
         public static void MoveVertically(xcTreeView tree, bool blnUp, TreeNavigation trv, xcButton btnRemove)
         {
             if ((tree.SelectedNode == null && tree.PrevSelectedNode == null) ||
-                tree.SelectedNode.ParentNode == null) //not allowed to change order of root folders
+                (tree.SelectedNode ?? tree.PrevSelectedNode).ParentNode == null) //not allowed to change order of root folders
                 return;
 
 
@@ -845,9 +845,9 @@ namespace xcAdmin.Logic
         public static XmlNode GetSelectedNode(xcTreeView tree, TreeNavigation trv)
         {
             RadTreeNode node = tree.SelectedNode; 
-            // PrevSelectedNode wins when it differs from the current selection. SelectedNode must
-            // not be null here.
-            if (tree.PrevSelectedNode != null && tree.PrevSelectedNode.FullPath != tree.SelectedNode.FullPath)
+            // PrevSelectedNode wins when it differs from the current selection or when nothing
+            // is currently selected.
+            if (tree.PrevSelectedNode != null && (tree.SelectedNode == null || tree.PrevSelectedNode.FullPath != tree.SelectedNode.FullPath))
             {
                 node = tree.PrevSelectedNode;
             }
@@ -1453,7 +1453,7 @@ namespace xcAdmin.Logic
             else if (!String.IsNullOrEmpty(btnscript))
             {
                 // On first load the alert is delayed by 515 ms and runs as a startup script.
-                btnscript = "setTimeout(\"" + btnscript + "\",515);";
+                btnscript = "setTimeout(\"" + btnscript.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",515);";
                 ScriptManager.RegisterStartupScript(control, control.GetType(), "alertCustom", btnscript, true);
             }
             
