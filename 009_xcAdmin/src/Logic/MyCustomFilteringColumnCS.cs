@@ -13,6 +13,7 @@ using Belvovan.SPAccessAdmin;
 using System.Xml;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
+using System.Globalization;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 using Belvovan.Core.Logic.CommonProcessing;
@@ -131,7 +132,8 @@ namespace xcAdmin.Logic
             switch (selectedFieldDataType)
             {
                 case ("System.Int32"):
-                    sFilter = UniqueName + " = " + e.Text;
+                    int iVal;
+                    sFilter = int.TryParse(e.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out iVal) ? UniqueName + " = " + iVal.ToString(CultureInfo.InvariantCulture) : "1 = 0";
                     break;
 
                 case ("System.String"):
@@ -139,15 +141,18 @@ namespace xcAdmin.Logic
                     break;
 
                 case ("System.Boolean"):
-                    sFilter = UniqueName + " = " + e.Text;
+                    bool bVal;
+                    sFilter = bool.TryParse(e.Text, out bVal) ? UniqueName + " = " + bVal.ToString() : "1 = 0";
                     break;
 
                 case ("System.Double"):
-                    sFilter = UniqueName + " = " + e.Text;
+                    double dVal;
+                    sFilter = double.TryParse(e.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out dVal) ? UniqueName + " = " + dVal.ToString("R", CultureInfo.InvariantCulture) : "1 = 0";
                     break;
 
                 case ("System.Decimal"):
-                    sFilter = UniqueName + " = " + e.Text;
+                    decimal mVal;
+                    sFilter = decimal.TryParse(e.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out mVal) ? UniqueName + " = " + mVal.ToString(CultureInfo.InvariantCulture) : "1 = 0";
                     break;
 
                 case ("System.DateTime"):
@@ -161,7 +166,7 @@ namespace xcAdmin.Logic
             if (!string.IsNullOrEmpty(e.Text))
             {
                 var grid = (RadGrid)((comboBox).Parent.Parent.Parent.Parent.Parent.Parent);
-                comboBox.DataSource = GetDataTable(query, siteGuid, webGuid, new Guid(grid.Attributes["ListGuid"]), sFilter, grid.Attributes["ViewName"]);
+                comboBox.DataSource = GetDataTable(query, siteGuid, webGuid, new Guid(grid.Attributes["ListGuid"]), sFilter, grid.Attributes["ViewName"], grid.Attributes["checkSecurity"]);
                 comboBox.DataBind();
             }
         }
