@@ -505,10 +505,13 @@ namespace xcAdmin.Logic
         public static List<string > CheckCrossFarmTempAccess(string destUserAcnt, string tempLoc, string destUrl, string dmn, string usr, string psswrd)
         {
             // Impersonating IntPtr.Zero reverts to the process identity for the remote check. The
-            // context is disposed at the end to restore the caller's identity; an exception from
-            // the service call skips that step.
+            // context is disposed at the end to restore the caller's identity, also when the
+            // service call throws.
             System.Security.Principal.WindowsImpersonationContext severImpContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero);
             xcAdmin.xcAdminService.xcActionSvc service;
+            List<string> tempCanNtAcess = new List<string>();
+            try
+            {
                 if (!string.IsNullOrEmpty(dmn) && !string.IsNullOrEmpty(usr) && !string.IsNullOrEmpty(psswrd))
                 {
                     // Trailing slashes are trimmed before the service URL is built. The one-hour
@@ -519,15 +522,18 @@ namespace xcAdmin.Logic
                 {
                     service = xcAdmin.Logic.Actions.InitializeAdminService(destUrl.TrimEnd(new char[] { '/' }), 3600000);
                 }
-                List<string> tempCanNtAcess = new List<string>();
                 string comp=    service.ValidateTempLocation(destUserAcnt, tempLoc);
                     // A non-empty reply from ValidateTempLocation is collected as a location that
                     // cannot be accessed. An empty list means no problem was reported.
                     if (!string.IsNullOrEmpty(comp))
                         tempCanNtAcess.Add(comp);
 
-            if (severImpContext != null)
-                severImpContext.Dispose();
+            }
+            finally
+            {
+                if (severImpContext != null)
+                    severImpContext.Dispose();
+            }
         
             return tempCanNtAcess;
         }
