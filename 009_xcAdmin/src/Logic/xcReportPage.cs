@@ -6,6 +6,7 @@ using Belvovan.SPAccessCore;
 using Belvovan.SPObjects;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web;
@@ -2851,9 +2852,26 @@ namespace xcAdmin.Logic
                         if (ctrl is Telerik.Web.UI.RadDatePicker)
                         {
                             // The date flags and compare dates are passed by value here, so
-                            // anything set inside DatePickerValidation does not reach the caller's
-                            // ref parameters.
+                            // they are set below from the picker and the stored parameter.
+                            Telerik.Web.UI.RadDatePicker dpv = (Telerik.Web.UI.RadDatePicker)ctrl;
+                            bool hadDateParm = rptObj.htParmValues.ContainsKey(dpv.ID);
                             DatePickerValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, bGotStartDt, bGotEndDt, compareStart, compareEnd);
+                            DateTime? gotDate = dpv.SelectedDate;
+                            bool parsedDate = gotDate == null && !hadDateParm && rptObj.htParmValues.ContainsKey(dpv.ID) && rptObj.htParmValues[dpv.ID] is DateTime;
+                            if (parsedDate)
+                            {
+                                gotDate = (DateTime)rptObj.htParmValues[dpv.ID];
+                            }
+                            if (gotDate != null && (dpv.ID == "StartDate" || (!parsedDate && dpv.ID == "StartedAfter")))
+                            {
+                                bGotStartDt = true;
+                                compareStart = gotDate.Value;
+                            }
+                            if (gotDate != null && (dpv.ID == "EndDate" || (!parsedDate && dpv.ID == "EndedBefore")))
+                            {
+                                bGotEndDt = true;
+                                compareEnd = gotDate.Value;
+                            }
 
                         } // end if datepicker
 
@@ -2866,6 +2884,11 @@ namespace xcAdmin.Logic
                         else if (ctrl.GetType().BaseType.FullName == "xcAdmin.PeopleEditorControl")
                         {
                             PeopleEditorValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, ref sUsers, profileseld);
+                            HtmlInputHidden profHidden = ((PeopleEditorControl)ctrl).ProfilePropSelection;
+                            if (profHidden != null && !string.IsNullOrEmpty(profHidden.Value))
+                            {
+                                profileseld = true;
+                            }
                         }
                     }
                 }
@@ -3354,8 +3377,8 @@ namespace xcAdmin.Logic
                 string msg = (paramInfo.sValidationType == "BLANKORNUMERIC" || paramInfo.sValidationType == "BLANKORNUMERIC2") ? xcAdminResources.BLANKORNUMERIC : xcAdminResources.BLANKORINT;
                 if (tb.Text != "" && tb.Text != null)
                 {
-                    // The third argument asks CanConvert to use culture-invariant parsing, while
-                    // the parse below uses the current culture.
+                    // The third argument asks CanConvert to use culture-invariant parsing, and
+                    // the parse below uses the invariant culture as well.
                     if (!BaseCompareValidator.CanConvert(tb.Text, vdt, true)) // Apparently passes blank text by default. We know it isnt blank, since we're inside this else structure.
                     {
                         bReturn = false;
@@ -3364,7 +3387,7 @@ namespace xcAdmin.Logic
                     }
                     else
                     {
-                        testNumD = (paramInfo.sValidationType == "BLANKORNUMERIC" || paramInfo.sValidationType == "BLANKORNUMERIC2") ? double.Parse(tb.Text) : int.Parse(tb.Text);
+                        testNumD = (paramInfo.sValidationType == "BLANKORNUMERIC" || paramInfo.sValidationType == "BLANKORNUMERIC2") ? double.Parse(tb.Text, CultureInfo.InvariantCulture) : int.Parse(tb.Text, CultureInfo.InvariantCulture);
                         if (testNumD < 0)
                         {
                             bReturn = false;
