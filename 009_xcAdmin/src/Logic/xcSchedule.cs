@@ -411,6 +411,11 @@ namespace xcAdmin.Logic
 			// are exempt.
 			if (job.sJobCode == "Discovery" && Belvovan.AdminBridge.Logic.Operations.CPDiscovery.isDiscoveryRunning() != DateTime.MinValue && !job.IsPartialJob)
 			{
+				if (isScheduled == true)
+				{
+					nRunningProcesses--;
+					RunningJobs.Remove(job.nScheduledJobId);
+				}
 				return;
 			}
 			
@@ -422,6 +427,7 @@ namespace xcAdmin.Logic
 			// put back after each branch and in the finally block, so the audit and the cache use
 			// the same id.
 			String saveTaskID = job.TaskID;
+			WindowsImpersonationContext sw = null;
 			try {
 				CPCommon.LoggingUtil.WriteTrace( TraceLevel.Verbose, "Starting job #" + job.nScheduledJobId, CPScheduling.SchedulingSwitch );
 				
@@ -449,7 +455,6 @@ namespace xcAdmin.Logic
 				}
 
 				job.sStatus = "";
-				WindowsImpersonationContext sw = null;
 				bool useImpersonation = ImpersonateIfNeeded(job, ref sw);
 
 				if (SPAccessC.isClientOM || galsaRio.Logic.Traverse.ParallelProcessingAllowed)
@@ -562,9 +567,12 @@ namespace xcAdmin.Logic
 				}
 				// Impersonation is undone before final status and distribution. FinalizeJob then
 				// runs elevated instead of as the job user. If an exception skips this line, the
-				// context is not undone here.
+				// context is undone in the finally block.
 				if (sw != null)
+				{
 					sw.Undo();
+					sw = null;
+				}
 
 				// A final progress status is written only for interactive, whole, non-Discovery
 				// runs. Scheduled runs check for cancellation instead.
@@ -604,6 +612,8 @@ namespace xcAdmin.Logic
 					setsTobeCached = null;
 			}
 			finally {
+				if (sw != null)
+					sw.Undo();
 				job.TaskID = saveTaskID;
 				if (!job.IsPartialJob)
 				{
@@ -963,7 +973,11 @@ namespace xcAdmin.Logic
             String sFolderUrl = "";
 
 			CPSqlDataReader rdr = CommonC.ReadDistribution( nJobId, isScheduledJob, dbMan, DMConn );
-			if (rdr == null) return "Reading distribution failed";
+			if (rdr == null)
+			{
+				dbMan.CloseConnectionIfExists(DMConn);
+				return "Reading distribution failed";
+			}
 			while (rdr.Read() ) {
 				sDistType = "";
 				sDistType = (String)rdr["DistType"];
@@ -992,6 +1006,8 @@ namespace xcAdmin.Logic
 							sJobStatus = "Failed";
 							j.sStatus = xcAdminResources.FileTransferFailure;
 							CPCommon.LoggingUtil.WriteTrace(TraceLevel.Error, "File is too large to transfer to remote farm '" + sFarmURL + ", Title: " + j.sCompleteFileName, CPScheduling.SchedulingSwitch, 896);
+							rdr.Close();
+							dbMan.CloseConnectionIfExists(DMConn);
 							return j.sStatus;
 						}
 						string xferSvcUrl = remoteUrl + CoreCommon.FSLayoutsBelvovan() + "Services/FileXferService.svc";
@@ -1003,14 +1019,19 @@ namespace xcAdmin.Logic
 						WindowsImpersonationContext wic = null;
 						ImpersonateIfNeeded(j, ref wic);
 		
+						try
+						{
 						client.UseServiceClient<IFileXferService>(
 							(clt) => {
 		                     	                     	        sUpdateListStatus = clt.ProcessUpdateList(j.bytes, j.sCompleteFileName, j.sJobName, sSiteguid, sWebguid, sListguid, sFolderUrl, clientToken); 
 		                     }
 						);
-
+						}
+						finally
+						{
 						if (wic != null)
 							wic.Undo();
+						}
 
 
 
@@ -1082,6 +1103,7 @@ namespace xcAdmin.Logic
 				}
 			}
 			rdr.Close();
+			dbMan.CloseConnectionIfExists(DMConn);
 
 			// The earlier job status appears in the result only when some e-mail row was skipped
 			// because of it.
@@ -1533,9 +1555,9 @@ namespace xcAdmin.Logic
 			
 			var now = DateTime.Now;
 			now = now.ToUniversalTime();
-			// The cutoff is one hour before now in UTC. Tokens whose expiry is at or before that
+			// The cutoff is one hour after now in UTC. Tokens whose expiry is at or before that
 			// time are refreshed. An expiry that cannot be parsed throws out of the whole refresh.
-			var nowTokenIsAboutToExpire = now.AddMinutes(-60);
+			var nowTokenIsAboutToExpire = now.AddMinutes(60);
 			var tokensAboutToGetExpire = (from row in cpUsers.AsEnumerable()
 			                              where DateTime.Parse(CoreCommon.xc2string(row["ComplianceExpiry"])) <= nowTokenIsAboutToExpire
 			                              select row).ToList();
@@ -1792,7 +1814,7 @@ namespace xcAdmin.Logic
 							string url = node.url.ToLower();
 						    xcCPAlertsMgrData alertData = null;
                             // Parameters that do not name xcCPAlertsMgrData use the format read by
-                            // RestoreData. The second loop below always deserializes them as XML.
+                            // RestoreData. The second loop below reads them the same way.
                             if (!j.sParmXml.Contains("xcCPAlertsMgrData"))
                             {
                                 alertData = new xcCPAlertsMgrData();
@@ -1862,7 +1884,16 @@ namespace xcAdmin.Logic
 					{
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Processing the job #" + j.nScheduledJobId + " - " + j.sJobName + "for " + j.sUser, CPScheduling.SchedulingSwitch);
 						var sw = new System.Text.StringBuilder(300);
-						var ca = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(j.sParmXml);
+						xcCPAlertsMgrData ca = null;
+						if (!j.sParmXml.Contains("xcCPAlertsMgrData"))
+						{
+							ca = new xcCPAlertsMgrData();
+							ca.RestoreData(j.sParmXml);
+						}
+						else
+						{
+							ca = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(j.sParmXml);
+						}
 
 						foreach (PTTreeNode node in jobInfo.collections.ToList())
 						{
