@@ -49,13 +49,27 @@ namespace xcAdmin
                 MenuCommon.PageLoad(this, true);
                 // The GUID is formatted without dashes, so the key travels as a plain 32-character
                 // query value in the browse window URL built in btnCustTemplate_Click.
-                cacheID = Guid.NewGuid().ToString().Replace("-", string.Empty);
+                string newCacheID = Guid.NewGuid().ToString().Replace("-", string.Empty);
+                cacheID = newCacheID;
+                ViewState["xcProvCacheID"] = newCacheID;
+                Response.Cookies.Add(new HttpCookie("xcProvCacheID", newCacheID) { HttpOnly = true });
             }
 
             ctrlr.InitializeView(Page.IsPostBack);
             if (radListNavigation.SelectedItem !=null)
                 radListNavigation.SelectedItem.Attributes.Add("class", "selectedradio");
             UpdateProgress1.ProgressTemplate = new xcTemplate(" <div id=\"lblProgress\"  style=\"padding-left: 3px; padding-top: 3px; font-size: 8pt;\"  >" + xcAdminResources.Processing + " </div>");
+        }
+
+        private string PageCacheID
+        {
+            get { return Convert.ToString(ViewState["xcProvCacheID"]); }
+        }
+
+        private static string RequestCacheID()
+        {
+            HttpCookie c = HttpContext.Current.Request.Cookies["xcProvCacheID"];
+            return c != null && c.Value != null ? c.Value : string.Empty;
         }
 
         public void InitControls()
@@ -69,10 +83,11 @@ namespace xcAdmin
         public static String ChildPageParameters()
         {
             // Static page method called from script; it returns the value the browse window stored
-            // under the shared cacheID, or an empty string when nothing is cached yet.
-            if (HttpContext.Current.Cache[cacheID] != null)
+            // under this user's cache key, or an empty string when nothing is cached yet.
+            string userCacheID = RequestCacheID();
+            if (HttpContext.Current.Cache[userCacheID] != null)
             {
-                return HttpContext.Current.Cache[cacheID].ToString();
+                return HttpContext.Current.Cache[userCacheID].ToString();
             }
             return "";
         }
@@ -83,10 +98,11 @@ namespace xcAdmin
         /// </summary>
         protected void InitializeChildParameters(object sender, EventArgs e)
         {
-            if (Cache[cacheID] != null)
+            string pageCacheID = PageCacheID;
+            if (Cache[pageCacheID] != null)
             {
                 xcTemplateSiteParams retparams = null;
-                string retvalue = galsaRio.Logic.CoreCommon.xc2string(Cache[cacheID]);
+                string retvalue = galsaRio.Logic.CoreCommon.xc2string(Cache[pageCacheID]);
                 // A cached value that is not valid xcTemplateSiteParams XML is swallowed and
                 // treated as absent, so registration is skipped but the list below is still
                 // refreshed.
@@ -124,7 +140,7 @@ namespace xcAdmin
                 lstSPTemplates.SelectedIndex = 0;
                 // The cache entry is removed once consumed, so a later call to this handler for
                 // the same cacheID does nothing until the browse window stores a new value.
-                Cache.Remove(cacheID);
+                Cache.Remove(pageCacheID);
                 updEdit.Update();
             }
         }
@@ -351,7 +367,7 @@ namespace xcAdmin
                 string ssURL = CoreCommon.GetHomeFarmUrl();
                 string myURL = SPAccessA.GetCurrentSite().Url.ToLower().Trim().TrimEnd(new char[] { '/' });
                 myURL = myURL + galsaRio.Logic.CoreCommon.FSLayoutsBelvovan() + "xcBrowse.aspx";
-                string sTemplate= sScript.Replace("@url", myURL).Replace("@action", action).Replace("@ssurl", ssURL).Replace("@cacheID", cacheID).Replace("@farmid", SPAccessC.GetFarmId().ToString()).Replace("@farmurl", farmURL);
+                string sTemplate= sScript.Replace("@url", myURL).Replace("@action", action).Replace("@ssurl", ssURL).Replace("@cacheID", PageCacheID).Replace("@farmid", SPAccessC.GetFarmId().ToString()).Replace("@farmurl", farmURL);
                 // The script is registered while the elevated block runs, so the browse URL is
                 // built from data read under elevated rights.
                 ScriptManager.RegisterStartupScript(btnAddCustTemplate, typeof(xcButton), "launchScript1", sTemplate, true);
