@@ -484,6 +484,11 @@ namespace xcAdmin
         protected void grdSettings_UpdateCommand(object source, GridCommandEventArgs e)
         {
             // Update command - supporting the modification of existing situations
+            if (!UserHasEditItems)
+            {
+                e.Canceled = true;
+                return;
+            }
             var item = e.Item as GridEditableItem;
 
             // The grid's data keys must include SettingName and categoryid, or these lookups fail.
@@ -528,6 +533,11 @@ namespace xcAdmin
         protected void grdSettings_InsertCommand(object source, GridCommandEventArgs e)
         {
             // Insert command - supporting the addition of hidden settings
+            if (!UserHasEditItems)
+            {
+                e.Canceled = true;
+                return;
+            }
             var item = e.Item as GridEditFormInsertItem;
             var lstSettings = item.FindControl("lstSettings") as xcListBox;
             if (lstSettings.CheckedItems.Count > 0)
@@ -614,7 +624,7 @@ namespace xcAdmin
                             // Each visible column's width is the longest string in its column of
                             // theSettings. This relies on every displayed column's UniqueName
                             // being a column of the table.
-                            int len = theSettings.AsEnumerable().Max(x => x.Field<string>(col.UniqueName).Length);
+                            int len = theSettings.AsEnumerable().Select(x => Convert.ToString(x[col.UniqueName]).Length).DefaultIfEmpty(0).Max();
                             grdSettings.PDFExportColWidths.Add(len);
                         }
                     }
@@ -632,6 +642,12 @@ namespace xcAdmin
             if (this.Properties.ContainsKey("SessionExpired") && Properties["SessionExpired"].ToString() == "True")
             {
                 MenuCommon.ShowError(pnlMenu, Belvovan.CommonCore.xcAdminResources.SessionTimedOut, UpdatePanel2);
+                e.Canceled = true;
+                return;
+            }
+
+            if ((e.CommandName == "DeleteSettings" && !UserHasDeleteItems) || (e.CommandName == "RebindGrid" && !UserHasEditItems))
+            {
                 e.Canceled = true;
                 return;
             }
@@ -655,9 +671,8 @@ namespace xcAdmin
                     break;
                 case "RebindGrid":                  // reset the selected settings to their default values
                     #region rebindgrid
-                    // Selected rows are reset to their stored defaults. The default is lower-cased
-                    // and stripped of <nobr> tags, the same form used when preselecting drop-down
-                    // values.
+                    // Selected rows are reset to their stored defaults. The default is stripped of
+                    // <nobr> tags before it is stored.
                     if (grdSettings.SelectedItems.Count > 0)
                     {
                         foreach (GridDataItem row in grdSettings.SelectedItems)
@@ -667,7 +682,7 @@ namespace xcAdmin
                             var catId = values["categoryid"];
                             var settingName = values["SettingName"];
                             var defaultValue = string.IsNullOrEmpty(values["DefaultValue"]) ? "" : values["DefaultValue"];
-                            defaultValue = defaultValue.ToLower().Replace("<nobr>", "").Replace("</nobr>", "");
+                            defaultValue = defaultValue.Replace("<nobr>", "").Replace("</nobr>", "");
                             var category = theCategories.Where(Y => Y.CategoryId == catId).ToList();
                             if (!SPAccessC.isClientOM)
                                 ConfSetMethods.UpdateConfigSetting(settingName, defaultValue, category[0].Category);
