@@ -214,8 +214,8 @@ namespace xcAdmin
         {
             if (!IsPostBack)
             {
-                // Runs before EnableControls, which in Update mode calls fillDropdowns again and
-                // appends a second copy of each item, because the fill never clears the lists.
+                // Runs before EnableControls, which in Update mode clears the lists and calls
+                // fillDropdowns again.
                 fillDropdowns();
                 EnableControls();
                 lblAlertType.Text = xcAdminResources.AlertType;
@@ -436,6 +436,10 @@ namespace xcAdmin
                 rbAlerts8.Visible = false;
                 rbAlertsView.Visible = false;
                 lblFilter.Visible = false;
+                ddFrequency.Items.Clear();
+                ddEventTypes.Items.Clear();
+                ddDay.Items.Clear();
+                ddAlertType.Items.Clear();
                 fillDropdowns();
                 
             }
@@ -527,11 +531,11 @@ namespace xcAdmin
             // skip the day and hour sync.
             if (this.FormUseMode == "Update")
             {
-                if (hdAlertTime != null)
+                if (hdAlertTime != null && !string.IsNullOrEmpty(hdAlertTime.Value))
                 {
                      CultureInfo enUS = System.Threading.Thread.CurrentThread.CurrentUICulture;
                      // Parses with the UI culture, so the hidden time must be written in that
-                     // culture's format. An empty or malformed value throws a FormatException.
+                     // culture's format. A malformed value throws a FormatException.
                      dtAlert = DateTime.Parse(hdAlertTime.Value, enUS);
                 }
 
