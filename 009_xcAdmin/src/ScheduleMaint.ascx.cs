@@ -1848,6 +1848,7 @@ namespace xcAdmin
 
                 // Compared before FillScheduleObjectsFromUI overwrites the contract. ValidateForm
                 // passed, so dtStart has a value.
+                bStartDateChange = false;
                 if (scheduleData.dtSchedStart != dtStart.SelectedDate.Value)
                 {
                     bStartDateChange = true;
@@ -2086,6 +2087,7 @@ namespace xcAdmin
         private void ProcessPeoplePicker()
         {
             bUsersWithNoEmailSelected = false;
+            distributionData.sEmailTo = string.Empty;
 
             // Use this Dictionary object to keep track of unique logins we pass to the Distribution Object, and we don't
             // want to duplicate Emails either.
@@ -2331,6 +2333,10 @@ namespace xcAdmin
             scheduleData = CommonC.GetJobScheduleById(nJobId);
             parmXML = scheduleData.sParmXml;
             distributionDataCollection = CommonC.GetJobDistributionById(nJobId);
+            if (distributionDataCollection.Count > 0)
+            {
+                distributionData = distributionDataCollection[0];
+            }
         }
 
         /// <summary>
@@ -2503,13 +2509,14 @@ namespace xcAdmin
             {
                 xcJobDistributionData jd = jobDistData[0];
 
-                // A library destination restores only the folder, site and web. The list GUID and
-                // farm are not restored on this path.
+                // A library destination restores the folder, site, web, list GUID and farm.
                 if (ddReportFormat.SelectedValue == "SPLIST")
                 {
                     txtLibraryList.Text = jd.sFolderUrl;
                     SiteGuid = jd.sSiteGuid;
                     WebGuid = jd.sWebGuid;
+                    ListGuid = jd.sListGuid;
+                    FarmUrl = jd.sFarmUrl;
                 }
                 else
                 {
