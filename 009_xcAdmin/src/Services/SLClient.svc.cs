@@ -247,7 +247,7 @@ namespace xcAdmin.Services
                 err = ex.Message;
             }
             CPException f = new CPException();
-            f.ErrorMessage = sMessage + " " + err + " Machine " + Environment.MachineName + ". " + galsaRio.Logic.CoreCommon.GetExceptionString(ex);
+            f.ErrorMessage = sMessage + " " + err;
             throw new FaultException<CPException>(f, new FaultReason(sMessage + " " + err));
         }
     }
