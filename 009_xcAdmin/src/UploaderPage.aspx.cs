@@ -41,8 +41,8 @@ namespace xcAdmin
             if (_fileUpload.FileContent != null)
             {
                 byte[] bytesArray = null;
-                // The bytes are copied out first; reading FileContent moves its position to the
-                // end, so a reader of the cached stream may need to seek back.
+                // The bytes are copied out first; the cached stream is a memory copy of them,
+                // so it stays readable after this request ends.
                 using (MemoryStream ms = new MemoryStream())
                 {
                     _fileUpload.FileContent.CopyTo(ms);
@@ -51,7 +51,7 @@ namespace xcAdmin
 
                 // Stream, name and bytes share one key plus a suffix and one expiration, so the
                 // uploader control finds all three together.
-                xcCache.StoreCacheObject(_fileUpload.FileContent,GeneratedKey, galsaRio.Logic.CoreCommon.GetUIChacheExpiration());
+                xcCache.StoreCacheObject(new MemoryStream(bytesArray),GeneratedKey, galsaRio.Logic.CoreCommon.GetUIChacheExpiration());
 
                 xcCache.StoreCacheObject(_fileUpload.FileName, GeneratedKey + "FileName", galsaRio.Logic.CoreCommon.GetUIChacheExpiration());
 
