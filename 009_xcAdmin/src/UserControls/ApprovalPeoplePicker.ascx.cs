@@ -11,6 +11,7 @@ using System.Web.UI.WebControls.WebParts;
 using galsaRio.Logic;
 using System.Xml;
 using System.Xml.Serialization;
+using System.Security;
 using Telerik.Web.UI;
 
 namespace xcAdmin.UserControls
@@ -284,6 +285,8 @@ namespace xcAdmin.UserControls
                 // The grid's item index is used directly as a position in the cached list, so the
                 // grid has to be bound from that same list in the same order.
                 List<PIIApprovalData> ApprovalUsers = (List<PIIApprovalData>)xcCache.getStoredCacheObject(this.ID + ApprovalPeoplePickerTaskId.ToString(), false);
+                if (ApprovalUsers == null)
+                    return;
                 ApprovalUsers.RemoveAt(ApprovalGrid.SelectedItems[0].ItemIndex);
 
                 ApprovalGrid.DataSource = ApprovalUsers;
@@ -333,6 +336,8 @@ namespace xcAdmin.UserControls
                 PIIApprovalData ccUsers = null;
                 returnXml += "<ApprovalUsers>";
                 List<PIIApprovalData> ApprovalUsers = (List<PIIApprovalData>)xcCache.getStoredCacheObject(this.ID + ApprovalPeoplePickerTaskId.ToString(), false);
+                if (ApprovalUsers == null)
+                    return null;
                 string assignemnXml = string.Empty;
                 string ccXml = string.Empty;
                 string Occurence = string.Empty;
@@ -344,7 +349,7 @@ namespace xcAdmin.UserControls
                     if (approval.DisplayFormat != "CC")
                     {
                         returnXml += "<AssignedUsers>";
-                        returnXml += "<DisplayUserName>" + approval.DisplayUserName + "</DisplayUserName>";
+                        returnXml += "<DisplayUserName>" + SecurityElement.Escape(approval.DisplayUserName) + "</DisplayUserName>";
                         returnXml += "<DisplayFormat>" + approval.DisplayFormat + "</DisplayFormat>";
                         returnXml += approval.DisplayAssociationXml;
 
@@ -366,7 +371,7 @@ namespace xcAdmin.UserControls
                 if (ccUsers != null)
                 {
                     returnXml += "<CCUsers>";
-                    returnXml += "<DisplayUserName>" + ccUsers.DisplayUserName + "</DisplayUserName>";
+                    returnXml += "<DisplayUserName>" + SecurityElement.Escape(ccUsers.DisplayUserName) + "</DisplayUserName>";
                     returnXml += "<DisplayFormat>" + ccUsers.DisplayFormat + "</DisplayFormat>";
                     returnXml += ccUsers.DisplayAssociationXml;
                     ccXml = ccUsers.AssociationXml;
@@ -378,7 +383,7 @@ namespace xcAdmin.UserControls
                     // has the field.
                     ccXml = "<d:CC />";
                 }
-                returnXml += "<WorkflowStarter>" + ViewState[this.ID + "WorkflowStarter"] + "</WorkflowStarter>";
+                returnXml += "<WorkflowStarter>" + SecurityElement.Escape((string)ViewState[this.ID + "WorkflowStarter"]) + "</WorkflowStarter>";
 
                 string actionXml = associationXml.Replace("@Assignments", assignemnXml).Replace("@CCMessage", ccXml);
                 returnXml += actionXml;
@@ -478,7 +483,7 @@ namespace xcAdmin.UserControls
 
             foreach (XmlNode xnode in xmlDoc.SelectNodes("DisplayAssociationXml/DisplayAssociation/User"))
             {
-                eachName = eachName + _personFormat.Replace("@DisplayName", xnode.SelectSingleNode("DisplayName").InnerText).Replace("@AccountId", xnode.SelectSingleNode("Login").InnerText).Replace("@AccountType", xnode.SelectSingleNode("Type").InnerText);
+                eachName = eachName + _personFormat.Replace("@DisplayName", SecurityElement.Escape(xnode.SelectSingleNode("DisplayName").InnerText).Replace("@", "&#64;")).Replace("@AccountId", SecurityElement.Escape(xnode.SelectSingleNode("Login").InnerText).Replace("@", "&#64;")).Replace("@AccountType", SecurityElement.Escape(xnode.SelectSingleNode("Type").InnerText).Replace("@", "&#64;"));
             }
 
             if (displayFormat != "CC")
