@@ -85,6 +85,7 @@ namespace xcAdmin.UserControls
                         tempRulesDetails.Add(mildLevelXml);
                         tempRulesDetails.Add(moderateLevelXml);
                         tempRulesDetails.Add(severeLevelXml);
+                        profiles = (Dictionary<string, string>)ViewState["CurrentProfiles"] ?? new Dictionary<string, string>();
                         if ((RulesNamesDropDownCustom.SelectedItem == null) || (UpdateSavedCheckBox.Checked))
                         {
                             if (!string.IsNullOrEmpty(RulesNamesDropDownCustom.Text) && RulesNamesDropDownCustom.SelectedItem == null && !profiles.Values.Contains(RulesNamesDropDownCustom.Text))
@@ -95,7 +96,7 @@ namespace xcAdmin.UserControls
                             else
                             {
                                 tempRulesDetails.Add("Update");
-                                tempRulesDetails.Add(RulesNamesDropDownCustom.SelectedItem.Text);
+                                tempRulesDetails.Add(RulesNamesDropDownCustom.SelectedItem != null ? RulesNamesDropDownCustom.SelectedItem.Text : RulesNamesDropDownCustom.Text);
                             }
                         }
                         else
@@ -987,7 +988,7 @@ namespace xcAdmin.UserControls
                 usersXml += "<User>";
                 usersXml += "<DisplayName>" + SecurityElement.Escape(user.Key) + "</DisplayName>";
                 usersXml += "<LoginName>" + SecurityElement.Escape(user.Value.Split(seperators, StringSplitOptions.RemoveEmptyEntries)[0]) + "</LoginName>";
-                usersXml += "<Email>" + SecurityElement.Escape(user.Value.Split(seperators, StringSplitOptions.RemoveEmptyEntries)[1]) + "</Email>";
+                usersXml += "<Email>" + SecurityElement.Escape(user.Value.Split(seperators, StringSplitOptions.None)[1]) + "</Email>";
                 usersXml += "</User>";
             }
             usersXml += "</Users>";
