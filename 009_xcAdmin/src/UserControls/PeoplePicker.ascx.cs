@@ -129,16 +129,17 @@ namespace xcAdmin.UserControls
             if (!string.IsNullOrEmpty(e.Argument) && this.ID == elements[0])
             {
                 var value = xcCache.getStoredCacheObject(elements[0] + "_User" + PeoplePickerTaskId, true);
+                if (value == null) return;
                 CPUserEntity user = CoreCommon.DeserializeXMLToObject<CPUserEntity>(value.ToString());
                 if (user != null)
                 {
                     // skip a user who is already in the list
                     if (UsersListBox.Items != null && UsersListBox.Items.Count > 0)
                     {
-                        // Any user whose email appears in an existing item's value
-                        // ("Login$$$Email") counts as a duplicate, and the change event is then
+                        // Any user whose "Login$$$Email" equals an existing item's value
+                        // counts as a duplicate, and the change event is then
                         // not raised.
-                        var existUser = UsersListBox.Items.FirstOrDefault(i => i.Value.Contains(user.Email));                        
+                        var existUser = UsersListBox.Items.FirstOrDefault(i => i.Value == user.Login + "$$$" + user.Email);                        
                         if (existUser != null) return;                        
                     }
                     UsersListBox.Items.Add(new RadListBoxItem(user.DisplayName, user.Login + "$$$" + user.Email));
