@@ -47,10 +47,10 @@ namespace xcAdmin.UserControls
         /// </summary>
         protected void Page_PreRender(object sender, EventArgs e)
         {
-            ViewState.Add("termsSetSelected", _termsSetSelected);
-            ViewState.Add("mainParentGuid", _mainParentGuid);
-            ViewState.Add("selectedTerms", _selectedTerms);
-            ViewState.Add("selectedGuids", _selectedGuids); 
+            if (_termsSetSelected != null) ViewState.Add("termsSetSelected", _termsSetSelected);
+            if (_mainParentGuid != null) ViewState.Add("mainParentGuid", _mainParentGuid);
+            if (_selectedTerms != null) ViewState.Add("selectedTerms", _selectedTerms);
+            if (_selectedGuids != null) ViewState.Add("selectedGuids", _selectedGuids); 
         }
         /// <summary>
         /// Both autocomplete boxes are rebound on every load, including postbacks, so their data
