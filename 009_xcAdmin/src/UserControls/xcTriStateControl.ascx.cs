@@ -196,8 +196,10 @@ namespace xcAdmin.UserControls
                 var control = (Label)item.FindControl(header);
                 if (control != null)
                 {
-                    if (HeaderToControl.TryGetValue(control.Text, out targetControlId)) //get the control ID for setting, set, etc
+                    string mappedControlId;
+                    if (HeaderToControl.TryGetValue(control.Text, out mappedControlId)) //get the control ID for setting, set, etc
                     {
+                        targetControlId = mappedControlId;
                         enumHeader = HeaderToControl.Keys.FirstOrDefault(h => h == control.Text);
                     }
                     if (EnableSelectAll && targetControlId != SettingControlId)
