@@ -84,7 +84,7 @@ namespace xcAdmin
             if (!IsPostBack)
             {
 
-                if (!IsItSource)
+                if (IsItSource)
                 {
                     // The label is prefixed only on the first load, so postbacks do not stack the
                     // prefix again and again.

@@ -79,7 +79,7 @@
 <xc:xcLabel ID="XcLabel15e" runat="server" />
 <xc:xcLabel ID="XcLabel5" runat="server" />
 <xc:xcDropDownList ID="ddlContentDB" runat="server" />
-<uc:UserCredential ID="userCredUC" runat="server" />
+<uc:UserCredential ID="userCredUC" runat="server" IsItSource="true" />
 <xc:xcButton ID="btnSelect" runat="server" OnClick="btnSelect_Click" />
 <xc:xcButton ID="btnCancel" runat="server" OnClick="btnCancel_Click" />
 <asp:HiddenField ID="RelativeURL" runat="server" />
