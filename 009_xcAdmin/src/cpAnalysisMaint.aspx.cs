@@ -308,7 +308,9 @@ namespace xcAdmin
         {
             if (rebind)
             {
-                this.myMaster.TimerMaster.Interval = this.ConvertSecondsToMilliseconds(this.txtRefreshRate.Text);
+                double seconds;
+                if (double.TryParse(this.txtRefreshRate.Text, out seconds) && seconds * 1000 >= int.MinValue && seconds * 1000 <= int.MaxValue)
+                    this.myMaster.TimerMaster.Interval = this.ConvertSecondsToMilliseconds(this.txtRefreshRate.Text);
             }
 
             // The scan progress query runs with elevated privileges, and DataBind happens inside
