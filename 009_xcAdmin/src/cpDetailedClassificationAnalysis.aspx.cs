@@ -429,9 +429,9 @@ namespace xcAdmin
                 if (!col.Display) continue;
                 // Each visible column's width is the longest string in that column of the current
                 // tab view, e.g. values of length 12, 40 and 7 give a width of 40. This assumes
-                // every visible column's unique name is also a string field in the table. An empty
-                // view makes Max throw.
-                int maxlength = controller.TheScanTabView.AsEnumerable().Max(x => x.Field<string>(col.UniqueName).Length);
+                // every visible column's unique name is also a field in the table. An empty
+                // view gives a width of 0.
+                int maxlength = controller.TheScanTabView.AsEnumerable().Select(x => Convert.ToString(x[col.UniqueName]).Length).DefaultIfEmpty(0).Max();
                 colwidths.Add(maxlength);
             }
             return colwidths;
