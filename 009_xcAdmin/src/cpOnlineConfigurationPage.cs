@@ -75,6 +75,14 @@ namespace xcAdmin
                 catch (Exception error)
                 {
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "There was an error at moment to configure the windows tasks and xcUtilities tool. Original Error Message : " + error.Message, LoggingUtil.GeneralTraceSwitch);
+
+                    if (loginButton != null)
+                        loginButton.Enabled = true;
+
+                    OutMessageLabel.Text = "Error: There was an error configuring the windows tasks and xcUtilities tool.";
+                    OutMessageLabel.Visible = true;
+                    e.Cancel = true;
+                    return;
                 }
             }
 
