@@ -118,7 +118,7 @@ namespace xcAdmin
                     btnSubmitOrCancel.ToolTip = btnSubmit.ToolTip;
                     btnSubmitOrCancel.UseSubmitBehavior = true;
                 }
-                this.lblCurrentUser.Text = string.Format(this.lblCurrentUser.Text, this.CurrentUser);
+                this.lblCurrentUser.Text = string.Format(this.lblCurrentUser.Text, HttpUtility.HtmlEncode(this.CurrentUser));
                 Title = xcAdminResources.cpRegistrationPII_TITLE;
                 Master.SetTitle(Title);
                 Master.SetHelpVisible(false);
