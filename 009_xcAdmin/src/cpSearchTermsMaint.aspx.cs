@@ -114,7 +114,7 @@ namespace xcAdmin
                 
 
                 ctrlr.CurrentSearchTermVisibility = termvis;
-                if (termvis == Convert.ToString(PIIItemVisibility.Global))
+                if (termvis == Convert.ToString((int)PIIItemVisibility.Global))
                 {
                     chkPublic.Checked = true;
                 }
@@ -123,7 +123,7 @@ namespace xcAdmin
                     chkPublic.Checked = false;
                 }
 
-                if (termvis == Convert.ToString(PIIItemVisibility.BuiltIn))
+                if (termvis == Convert.ToString((int)PIIItemVisibility.BuiltIn))
                 {
                     chkPublic.Visible = false;
                 }
@@ -332,6 +332,7 @@ namespace xcAdmin
                     e.Canceled = true;
                     if (e.CommandName == "EditSelected")
                     {
+                        if (grdSearchTerms.SelectedItems.Count == 0) break;
                         var gridEditForm = grdSearchTerms.SelectedItems[0] as GridDataItem;
                         ctrlr.CurrentSearchTermId = ((Telerik.Web.UI.GridDataItem)(gridEditForm))["SubQuestionId"].Text;
                     }
