@@ -281,7 +281,7 @@ namespace xcAdmin
                     SelectionCtrlr.GetSelectionFromCache(SessionId, "N"),
                     rootURL + "xcPolicy.aspx?SessionId=" + SessionId);
 
-                string script = "window.open('" + url + "', '_self');";
+                string script = "window.open('" + System.Web.HttpUtility.JavaScriptStringEncode(url) + "', '_self');";
 
                 ScriptManager.RegisterStartupScript(btnCPPolicy, btnCPPolicy.GetType(), "Policy", script, true);
             }
