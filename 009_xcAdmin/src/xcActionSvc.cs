@@ -2209,6 +2209,7 @@ namespace xcAdmin
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public void PolicyListEventReceiverListAdded(Guid siteId, Guid webId, Guid listId)
         {
+            CheckSecurity(xcSoapHead);
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
                 using (SPSite site = new SPSite(siteId))
@@ -2239,6 +2240,7 @@ namespace xcAdmin
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public void PolicyListEventReceiverItemDeletionListAdded(Guid siteId, Guid webId, Guid listId)
         {
+            CheckSecurity(xcSoapHead);
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
                 using (SPSite site = new SPSite(siteId))
@@ -2262,6 +2264,7 @@ namespace xcAdmin
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public void PolicyListEventReceiverContentInsertionListAdded(Guid siteId, Guid webId, Guid listId)
         {
+            CheckSecurity(xcSoapHead);
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
                 using (SPSite site = new SPSite(siteId))
@@ -2334,6 +2337,7 @@ namespace xcAdmin
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public string CPPolicyEventReceiverWebProvisioned(string user, Guid siteId, Guid parentWebId, Guid currentWebId)
         {
+            CheckSecurity(xcSoapHead);
             string rtnValue = "";
 
             xcSecurity.RunWithElevatedPrivileges(() =>
@@ -2375,6 +2379,7 @@ namespace xcAdmin
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public void CPPolicyEventReceiverListAdded(String user, Guid siteId, Guid webId, Guid listId)
         {
+            CheckSecurity(xcSoapHead);
             xcSecurity.RunWithElevatedPrivileges(() =>
             {
                 PolicyActions.CPPolicyEventReceiverListAdded(user, siteId, webId, listId);
