@@ -1897,7 +1897,7 @@ protected void Page_Load(object sender, EventArgs e)
                 job.IsSandboxJob = chkRunInsideSandbox.Checked;
 
                 // The timer and button changes are made before the controller runs the job. A
-                // failed start has to undo them, which RestoreButtons does below.
+                // failed start has to undo them, which is done below.
                 TimerMaster.Enabled = true;
                 if (canCancel) btnCancel.Visible = true;
 
@@ -1916,6 +1916,8 @@ protected void Page_Load(object sender, EventArgs e)
                     }
                     MenuCommon.ShowError(btnRun, isNoMFSelected ? xcAdminResources.NoMultiFarmSelection : xcAdminResources.NOVALIDSELECTION, updButtons);
                     RestoreButtons();
+                    btnRun.Visible = true;
+                    btnDryRun.Visible = isDryRunVisible;
                 }
             }
         }
