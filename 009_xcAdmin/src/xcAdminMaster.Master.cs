@@ -274,10 +274,11 @@ namespace xcAdmin
         {
             if (e.Argument == "InitialPageLoad")
             {
-                // Farm loading is started on its own thread, so the AJAX request returns without
-                // waiting.
+                // Farm loading runs on its own thread, and the AJAX request waits for it so the
+                // request context stays valid while farms are loaded.
                 Thread oL = new System.Threading.Thread(GetFarms4DD);
                 oL.Start();
+                oL.Join();
             }
             else if (e.Argument == "clearreportselection")
             {
