@@ -360,7 +360,7 @@ namespace xcAdmin
             string urlDest = Request.QueryString["farmURL"].ToString() + CoreCommon.FSLayoutsBelvovan() + "Helper/CrossDomainRedirect.aspx?link=" + listUrl + "&warning=" + checkoutWarning;
 
             string gp = Request.QueryString["GP"] != null ? "Y" : "N"; //this was created to fix the [0]/[1] tags issue when comming back from a quicklink
-            string returnToParent = "returnToParent('" + urlDest + "', '" + gp + "');";
+            string returnToParent = "returnToParent('" + HttpUtility.JavaScriptStringEncode(urlDest) + "', '" + gp + "');";
             ReturnParametersToParent(returnToParent);
         }
 
