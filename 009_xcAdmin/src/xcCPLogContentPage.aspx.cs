@@ -30,10 +30,12 @@ namespace xcAdmin
         #region Private data members and public property
             
         /// <summary>
-        /// Static, so the data source is shared by every request and user of this page within the
-        /// app domain, and it survives postbacks. A later valid request replaces it for everyone.
+        /// Kept in the user's session, so it survives postbacks and is not shared with other users.
+        /// A later valid request replaces it for that user.
         /// </summary>
-        private static LogParserDataSource ods;
+        private LogParserDataSource ods;
+
+        private const string OdsSessionKey = "xcCPLogContentPage.ods";
 
         private bool _requestValidated;
 
@@ -69,6 +71,9 @@ namespace xcAdmin
         {
             base.OnInit(e);
 
+            if (Page.IsPostBack)
+                ods = Session[OdsSessionKey] as LogParserDataSource;
+
             // Only the first GET with FType sets the source. An FType that cannot be parsed falls
             // back to LOG instead of failing.
             if (!Page.IsPostBack && Request.QueryString["FType"] != null)
@@ -89,11 +94,13 @@ namespace xcAdmin
                     Response.Write(xcAdminResources.ErrorHappens);
                     LoggingUtil.WriteTrace(TraceLevel.Info, "A log reader GET request containing an invalid URL has been received,  URL: " + HttpContext.Current.Request.Url.ToString(), LoggingUtil.GeneralTraceSwitch);
                     this.Context.ApplicationInstance.CompleteRequest();
+                    Session.Remove(OdsSessionKey);
                     return;
                 }
 
                 ods = new LogParserDataSource();
                 ods.LogTypeAndFile = typeAndFile;
+                Session[OdsSessionKey] = ods;
             }
         }
 
