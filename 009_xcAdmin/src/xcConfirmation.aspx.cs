@@ -30,9 +30,9 @@ namespace xcAdmin
             Logic.MenuCommon.GetServerTimeOut(Page);
             if (Request.QueryString["cacheid"] != null)
             {
-                // A missing or expired cache entry makes msgBuilder null, so ToString throws.
+                // A missing or expired cache entry makes msgBuilder null, so no message is shown.
                 var msgBuilder = (System.Text.StringBuilder)Cache[Encoder.HtmlEncode(Request.QueryString["cacheid"]).ToString()];
-                lblMsg.Text = msgBuilder.ToString();
+                lblMsg.Text = msgBuilder != null ? msgBuilder.ToString() : string.Empty;
             }
             else if (Request.QueryString["msg"] != null)
             {
