@@ -120,6 +120,8 @@ namespace xcAdmin
                 MenuCommon.PageLoad(this, false);
                 InitialUI();
                 cacheID = Guid.NewGuid().ToString().Replace("-", "");
+                ViewState["xcMoveListCacheID"] = cacheID;
+                Response.Cookies.Add(new HttpCookie("xcMoveListCacheID", cacheID) { HttpOnly = true });
             }
             myMaster.jobSchedule.AfterLoad += new ScheduleMaint.AfterLoadDelegate(jobSchedule_AfterLoad);
             myMaster.scheduleControl.getParmsXML += new ScheduleMaint.getParmsDelegate(scheduleControl_ValidateParameters);
@@ -302,23 +304,26 @@ namespace xcAdmin
         [System.Web.Services.WebMethod]
         public static string ChildPageParameters()
         {
-            if (HttpContext.Current.Cache[cacheID] != null)
+            HttpCookie c = HttpContext.Current.Request.Cookies["xcMoveListCacheID"];
+            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            if (HttpContext.Current.Cache[userCacheID] != null)
             {
-                return HttpContext.Current.Cache[cacheID].ToString();
+                return HttpContext.Current.Cache[userCacheID].ToString();
             }
             return "";
         }
         protected void InitializeChildParameters(object sender, System.EventArgs e)
         {
-            if (this.Cache[cacheID] != null)
+            string pageCacheID = Convert.ToString(ViewState["xcMoveListCacheID"]);
+            if (this.Cache[pageCacheID] != null)
             {
-                if (this.Cache[cacheID] is string)
+                if (this.Cache[pageCacheID] is string)
                 {
-                    this.Cache.Remove(cacheID);
+                    this.Cache.Remove(pageCacheID);
                     return;
                 }
 
-                List<string> sReturnedParams = (List<string>)this.Cache[cacheID];
+                List<string> sReturnedParams = (List<string>)this.Cache[pageCacheID];
                 lstReturnedParams = new List<ReturnedParameters>();
 
                 if (sReturnedParams.Count > 1)
@@ -331,7 +336,7 @@ namespace xcAdmin
                     phDestinationUrls.Visible = false;
                     lblURLDes.Visible = true;
                 }
-                this.Cache.Remove(cacheID);
+                this.Cache.Remove(pageCacheID);
 
                 lbDestinationUrls.Items.Clear();
                 int i = 0;
@@ -478,7 +483,7 @@ namespace xcAdmin
 
                     string clientScript = "Confirm('{0}?ListName={1}&Action={2}&SSURL={3}&CID={4}&SHWSEC={5}&FarmID={6}&ListGuid={7}&IsClaim={8}&ListTemp={9}&ListTitle={10}');";
                     ScriptManager.RegisterStartupScript(xcBrowseDes, typeof(string), "alertScript1", string.Format(clientScript,
-                        url, listName, type, SourceSiteUrl, cacheID, ShowSecurityOptions, SPContext.Current.Site.WebApplication.Farm.Id.ToString(), lstNodes[0].guid, claimClient, listBaseTemp, listTitle), true);
+                        url, listName, type, SourceSiteUrl, Convert.ToString(ViewState["xcMoveListCacheID"]), ShowSecurityOptions, SPContext.Current.Site.WebApplication.Farm.Id.ToString(), lstNodes[0].guid, claimClient, listBaseTemp, listTitle), true);
                 }
             });
         }
@@ -526,6 +531,7 @@ namespace xcAdmin
                 if (rtnP.hdDestIsRootWeb.ToLower() != "true")
                 {
                     rtnP.hdDestWebGuid = param.DestinationSiteGuidListItems.ToString();
+                    rtnP.hdDestSiteGuid = param.DestinationSiteColId.ToString();
                 }
                 if (param.IsDestinationFarmSame)
                 {
