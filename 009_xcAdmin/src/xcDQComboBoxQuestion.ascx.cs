@@ -58,7 +58,10 @@ namespace xcAdmin
                 string val = value.ToString();
                 // A value not among the items is ignored and the current selection stays.
                 if (dqAnswer.FindItemByValue(val) != null)
+                {
+                    dqAnswer.ClearSelection();
                     dqAnswer.FindItemByValue(val).Selected = true;
+                }
             }
         }
 
@@ -73,7 +76,7 @@ namespace xcAdmin
                 if (dqAnswer.SelectedValue == xcAdminResources.Select)
                     return "";
                 else
-                    return dqAnswer.SelectedValue;
+                    return dqAnswer.SelectedItem.Text;
             }
 
             set
