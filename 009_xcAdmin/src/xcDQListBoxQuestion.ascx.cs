@@ -57,7 +57,10 @@ namespace xcAdmin
                     string v = value.ToString();
 
                     if (dqAnswer.Items.FindByValue(v) != null)
+                    {
+                        dqAnswer.ClearSelection();
                         dqAnswer.Items.FindByValue(v).Selected = true;
+                    }
                 }
             }
         }
