@@ -175,6 +175,11 @@ namespace xcAdmin
 
         private bool IsRecordAlreadyEntered(string domain, string uname)
         {
+            return IsRecordAlreadyEntered(domain, uname, null);
+        }
+
+        private bool IsRecordAlreadyEntered(string domain, string uname, int? excludeId)
+        {
             bool AlreadyEntered = false;
 
             string dname, uname2;
@@ -186,6 +191,7 @@ namespace xcAdmin
 
             foreach (DataRow row in GridSource.Rows)
             {
+                if (excludeId.HasValue && (int)row["Id"] == excludeId.Value) continue;
                 dname = row["Domain"].ToString().Trim().ToLower();
                 uname2 = row["UserName"].ToString().Trim().ToLower();
                 if (dname == nDomain)
@@ -254,7 +260,7 @@ namespace xcAdmin
                     sMessages[0] = Belvovan.CommonCore.xcAdminResources.FOREST_NoDomainNameSuffix;
                     MenuCommon.DisplayMessages(sMessages, this.xcGridForest, null, null);
                 }
-                else if (IsRecordAlreadyEntered(domainValue, unameValue))
+                else if (IsRecordAlreadyEntered(domainValue, unameValue, recordId))
                 {
                     sMessages[0] = Belvovan.CommonCore.xcAdminResources.FOREST_RecordEntered;
                     MenuCommon.DisplayMessages(sMessages, this.xcGridForest, null, null);
