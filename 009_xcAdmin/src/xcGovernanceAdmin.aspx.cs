@@ -241,9 +241,9 @@ namespace xcAdmin
                 string controlSrc = ((System.Collections.Hashtable)e.Item.OwnerTableView.DataKeyValues[itemIndex])["ControlSrc"].ToString();
                 string questionId = ((System.Collections.Hashtable)e.Item.OwnerTableView.DataKeyValues[itemIndex])["xcQuestionId"].ToString();
 
-                // ControlSrc is appended after an "xc" prefix, so the stored value must leave out
-                // the leading "xc" of the file name.
-                string ctlSrc = ResolveUrl(CoreCommon.FSLayoutsBelvovan() + "UserControls//Wizard//xc" + controlSrc);
+                // ControlSrc is appended after an "xc" prefix unless the stored value already
+                // starts with the "xc" of the file name.
+                string ctlSrc = ResolveUrl(CoreCommon.FSLayoutsBelvovan() + "UserControls//Wizard//" + (controlSrc.StartsWith("xc") ? "" : "xc") + controlSrc);
 
                 var control = LoadControl(ctlSrc) as System.Web.UI.UserControl;
 
@@ -446,6 +446,8 @@ namespace xcAdmin
 
             }
 
+            GovMetaData = GetGovernanceMetaData();
+
         }
         protected void grdGovTypes_UpdateCommand(object source, GridCommandEventArgs e)
         {
@@ -504,6 +506,8 @@ namespace xcAdmin
                 o_Data.CloseAll();
             }
 
+            GovMetaData = GetGovernanceMetaData();
+
         }
         protected void grdGovTypes_InsertCommand(object source, GridCommandEventArgs e)
         {
@@ -555,6 +559,8 @@ namespace xcAdmin
             {
                 o_Data.CloseAll();
             }
+
+            GovMetaData = GetGovernanceMetaData();
 
         }
 
@@ -988,9 +994,12 @@ namespace xcAdmin
                 lstParentQuestion.Items.Insert(0, new RadListBoxItem(null,null));
               
                 
-                // The indexer throws KeyNotFoundException if the selected type was added after
-                // this page was first loaded, because DataContractColumns is only filled in
-                // Page_Load on the first request.
+                // DataContractColumns is filled in Page_Load on the first request, so it is
+                // rebuilt when the selected type was added after that.
+                if (!DataContractColumns.ContainsKey(currSelected))
+                {
+                    GetDataContracts();
+                }
                 List<string> drpList = DataContractColumns[currSelected];
                 drpContractColumn.DataSource = drpList;
                 drpContractColumn.DataBind();
