@@ -790,6 +790,7 @@ namespace xcAdmin
                             msg = AddMessage(msg, string.Format(WizardQuestions.GovPolicyName, sPolicyName) + ": " + xcAdminResources.NoScope);
                             // A policy with no scope is reported and skipped; it is not counted as
                             // an error.
+                            index++;
                             continue;
                         }
                     }
@@ -950,6 +951,7 @@ namespace xcAdmin
                             if (Data.xcDataContracts.Count == 0)
                             {
                                 msg = AddMessage(msg, string.Format(WizardQuestions.GovPolicyName, policyName) + ": " + xcAdminResources.NoScope);
+                                index++;
                                 continue;
                             }
                             // The existing schedule is removed first so that activating again does
@@ -967,6 +969,7 @@ namespace xcAdmin
                         else
                         {
                             msg = AddMessage(msg, string.Format(WizardQuestions.GovPolicyName, policyName) + ": " + xcAdminResources.NoScope);
+                            index++;
                             continue;
                         }
                         msg = AddMessage(msg, appendMsg);
