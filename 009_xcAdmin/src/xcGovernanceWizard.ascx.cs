@@ -1091,29 +1091,29 @@ namespace xcAdmin
                         case "Integer":
                             qa.DataType = xcDQDataTypes.Integer;
                             if (question.da != null)
-                                qa.AnswerValue = galsaRio.Logic.CoreCommon.xc2Int(question.da.Field<int>("IntegerAnswer"));
+                                qa.AnswerValue = question.da.IsNull("IntegerAnswer") ? null : (object)galsaRio.Logic.CoreCommon.xc2Int(question.da.Field<int>("IntegerAnswer"));
                             break;
                         case "Double":
                             qa.DataType = xcDQDataTypes.Double;
                             if (question.da != null)
-                                qa.AnswerValue = galsaRio.Logic.CoreCommon.xc2long(question.da.Field<double>("DoubleAnswer"));
+                                qa.AnswerValue = question.da.IsNull("DoubleAnswer") ? null : (object)galsaRio.Logic.CoreCommon.xc2long(question.da.Field<double>("DoubleAnswer"));
                             break;
                         case "Date":
                             qa.DataType = xcDQDataTypes.Date;
                             if (question.da != null)
                             {
-                                qa.AnswerValue = question.da.Field<DateTime>("DateAnswer");
+                                qa.AnswerValue = question.da.IsNull("DateAnswer") ? null : (object)question.da.Field<DateTime>("DateAnswer");
                             }
                             break;
                         case "Currency":
                             qa.DataType = xcDQDataTypes.Currency;
                             if (question.da != null)
-                                qa.AnswerValue = galsaRio.Logic.CoreCommon.xc2decimal( question.da.Field<decimal>("CurrencyAnswer"));
+                                qa.AnswerValue = question.da.IsNull("CurrencyAnswer") ? null : (object)galsaRio.Logic.CoreCommon.xc2decimal( question.da.Field<decimal>("CurrencyAnswer"));
                             break;
                         case "Boolean":
                             qa.DataType = xcDQDataTypes.Boolean;
                             if (question.da != null)
-                                qa.AnswerValue = galsaRio.Logic.CoreCommon.xc2Bool(question.da.Field<bool>("BooleanAnswer"));
+                                qa.AnswerValue = question.da.IsNull("BooleanAnswer") ? null : (object)galsaRio.Logic.CoreCommon.xc2Bool(question.da.Field<bool>("BooleanAnswer"));
                             else if (isTopic)
                             {
                                 xcDQAnswers dqAI = new xcDQAnswers();
@@ -2134,7 +2134,7 @@ namespace xcAdmin
                         // Editing skips the name/type page and opens on the first topic, which is
                         // step 2.
                         currentTopic = 1; 
-                        txtGovPolicyName.Text = Encoder.HtmlEncode(CurrentPolicyName);                           
+                        txtGovPolicyName.Text = CurrentPolicyName;
                         // An existing policy loads its stored answers. A topic with no stored
                         // answer starts as a pending Yes.
                         this.GetDynamicPolicyQA(CurrentPolicyId.ToString(), CurrentTypeId);                        
@@ -2847,8 +2847,15 @@ namespace xcAdmin
             dictValues.Add("@xcGovernancePolicyId", PolicyId);
 
             // Do with sp
-            if (oDataManager.ExecuteSQLWParams(ConnectionString, "xcAddDynamicAnswer", dictValues, System.Data.CommandType.StoredProcedure) <= 0)
-                return false;            
+            try
+            {
+                if (oDataManager.ExecuteSQLWParams(ConnectionString, "xcAddDynamicAnswer", dictValues, System.Data.CommandType.StoredProcedure) <= 0)
+                    return false;
+            }
+            finally
+            {
+                oDataManager.CloseAll();
+            }
 
             return true;
         }
