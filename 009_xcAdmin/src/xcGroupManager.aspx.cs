@@ -585,7 +585,7 @@ namespace xcAdmin
                 else
                 {
                     jsFunctionName = "javascript:this.OpenViewGroupWnd('{0}');";
-                    strNavigateUrl = strWebUrl + "/_layouts/people.aspx?MembershipGroupId=" + strGroupId;
+                    strNavigateUrl = Microsoft.Security.Application.Encoder.JavaScriptEncode(strWebUrl + "/_layouts/people.aspx?MembershipGroupId=" + strGroupId, false);
                 }
 
                 lnkViewModel.NavigateUrl = string.Format(jsFunctionName, strNavigateUrl);
@@ -1004,20 +1004,25 @@ namespace xcAdmin
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Changing FormDigestSettings: \n" + ex, GroupMgmtSupport.SPGroupManagementSwitch);
             }
 
-            // If the sync throws, the status and digest-restore steps below are skipped and the
-            // exception reaches the caller.
-            GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, SessionId, isInserting, false);
-            
-            string msgString = String.Empty;
-            // Notes collected while adjusting the selection are joined with "; " ahead of the
-            // action status.
-            if (messages.Count > 0)
-                msgString = String.Join("; ",messages.ToArray()) + " ";
-            SetStatus(msgString + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
-
-            if (blnTurnDigestOff)
+            // If the sync throws, the status step below is skipped, the digest setting is still
+            // restored and the exception reaches the caller.
+            try
             {
-                SPAccessA.RestoreWAPDigest(originalFormDigestSettings);
+                GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, SessionId, isInserting, false);
+                
+                string msgString = String.Empty;
+                // Notes collected while adjusting the selection are joined with "; " ahead of the
+                // action status.
+                if (messages.Count > 0)
+                    msgString = String.Join("; ",messages.ToArray()) + " ";
+                SetStatus(msgString + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
+            }
+            finally
+            {
+                if (blnTurnDigestOff)
+                {
+                    SPAccessA.RestoreWAPDigest(originalFormDigestSettings);
+                }
             }
         }
 
