@@ -313,9 +313,12 @@ namespace xcAdmin
                 myMaster.isSchedulingAvailable = true;
                 myMaster.Selection.ChooseItems = true;
                 // cacheID is static, so every request to this page shares one value. Each new
-                // non-postback load replaces it with a new guid without dashes, which is the key
-                // the browse page and InitializeChildParameters use.
+                // non-postback load replaces it with a new guid without dashes; the key the browse
+                // page and InitializeChildParameters use is this page's copy in ViewState, and the
+                // static ChildPageParameters reads the copy in the cookie.
                 cacheID = System.Guid.NewGuid().ToString().Replace("-", "");
+                ViewState["xcListItemCopyCacheID"] = cacheID;
+                Response.Cookies.Add(new HttpCookie("xcListItemCopyCacheID", cacheID) { HttpOnly = true });
 
             }
           
@@ -665,7 +668,7 @@ namespace xcAdmin
                 else
                 {
                     MappedFieldsObject.bIsRootWeb = false;
-                    MappedFieldsObject.sSiteGuid = param.DestinationSiteGuidListItems.ToString();
+                    MappedFieldsObject.sWebGuid = param.DestinationSiteGuidListItems.ToString();
                 }
                 MappedFieldsObject.sNodeGuid = param.CopyListItemDestListId.ToString();
                 if (param.CopyListItemDestFolderId != System.Guid.Empty)
@@ -690,9 +693,9 @@ namespace xcAdmin
                 
                 MappedFieldsObject.sDestinationUser = param.ADDestinationUserName;
                 MappedFieldsObject.bCopyListSecurity = param.IncludeSecurity == Microsoft.SharePoint.Deployment.SPIncludeSecurity.All ? true : false;
-                // ListGuid is overwritten with the destination list's guid here, so later calls
-                // that open the source list through ListGuid use this value.
-                ListGuid = param.DestionationObjectGuid;
+                // The destination list's guid is kept in the mapping object, so ListGuid still
+                // refers to the source list.
+                MappedFieldsObject.sNodeGuid = param.DestionationObjectGuid.ToString();
                 MappedFieldsObject.sDestinationRelativeUrl = param.DestinationRelativeURL;
                 MappedFieldsObject.sDestinationSiteUrl = param.DestionationSiteFullURL;
                 DestinationBelvovanUrl = param.DestionationFarmBelvovanURL;
@@ -2325,9 +2328,9 @@ namespace xcAdmin
                     {
                         url1 = CoreCommon.GetHomeFarmUrl();
                     }
-                    // The browse page gets the shared cacheID as CID; the destination choice comes
+                    // The browse page gets this page's cache key as CID; the destination choice comes
                     // back through that cache entry.
-                    string browseUrl = url + "?ListName=" + ListName + "&Action=CPYLI&SSURL=" + url1 + "&CID=" + cacheID + "&FarmID="
+                    string browseUrl = url + "?ListName=" + ListName + "&Action=CPYLI&SSURL=" + url1 + "&CID=" + Convert.ToString(ViewState["xcListItemCopyCacheID"]) + "&FarmID="
                                        + SPContext.Current.Site.WebApplication.Farm.Id.ToString() + "&SListTemp=" + listtemp + "&SListID=" + ndList[0].guid + "&IsClaim=" + claimsEnabled.ToString();
                     ScriptManager.RegisterStartupScript(xcBrowseDes, typeof(String), "alertScript1",
                                                         "Confirm(" + Microsoft.Security.Application.Encoder.JavaScriptEncode(browseUrl, true) + ");", true);
@@ -2341,10 +2344,13 @@ namespace xcAdmin
         [System.Web.Services.WebMethod]
         public static string ChildPageParameters()
         {
-            // cacheID is static, so this returns the entry of the most recently loaded page.
-            if (HttpContext.Current.Cache.Get(cacheID) != null)
+            // The key comes from the cookie set with it, so this returns the entry of the page
+            // this user loaded most recently.
+            HttpCookie c = HttpContext.Current.Request.Cookies["xcListItemCopyCacheID"];
+            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            if (HttpContext.Current.Cache.Get(userCacheID) != null)
             {
-                return HttpContext.Current.Cache.Get(cacheID).ToString();
+                return HttpContext.Current.Cache.Get(userCacheID).ToString();
             }
             else
                 return "";
@@ -2389,12 +2395,13 @@ namespace xcAdmin
 
         protected void InitializeChildParameters(object sender, EventArgs e)
         {
-            if (Cache[cacheID] != null)
+            string pageCacheID = Convert.ToString(ViewState["xcListItemCopyCacheID"]);
+            if (Cache[pageCacheID] != null)
             {
-                String destParms = Cache.Get(cacheID).ToString();
+                String destParms = Cache.Get(pageCacheID).ToString();
                 MappedFieldsObject = CoreCommon.DeserializeXMLToObject<xcAdmin.Logic.xcCopyMoveListItemParams>(destParms);
                 // The cache entry is removed once read, so a destination choice is used only once.
-                Cache.Remove(cacheID);
+                Cache.Remove(pageCacheID);
                 if (MappedFieldsObject.DestinationFieldsList != null && MappedFieldsObject.DestinationFieldsList.Count > 0)
                 {
                     // The destination must run the same SharePoint version and experience version
