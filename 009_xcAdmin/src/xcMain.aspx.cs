@@ -432,6 +432,7 @@ namespace xcAdmin
             {
                 HttpContext.Current.Session.Remove("AUTHHOSTED");
                 HttpContext.Current.Request.Cookies.Remove(cpCookieName);
+                HttpContext.Current.Response.Cookies.Add(new HttpCookie(cpCookieName) { Expires = DateTime.Now.AddDays(-1) });
                 Page.Response.Redirect("Helper/CPLogin.aspx");
             }
 
@@ -460,6 +461,7 @@ namespace xcAdmin
             {
                 HttpContext.Current.Session.Remove("AUTHHOSTED");
                 HttpContext.Current.Request.Cookies.Remove(cpCookieName);
+                HttpContext.Current.Response.Cookies.Add(new HttpCookie(cpCookieName) { Expires = DateTime.Now.AddDays(-1) });
                 System.Web.UI.ScriptManager.RegisterClientScriptBlock(HiddenField1, typeof(xcLabel), "OK", "window.close();", true);
                 updHidden.Update();
 
@@ -648,6 +650,10 @@ namespace xcAdmin
                         else if (Mode == "SITE")
                         {
                             sContent = CoreCommon.xc2string(Request.QueryString["WEBURL"]);
+                            if (!IsWebUrl(sContent))
+                            {
+                                sContent = string.Empty;
+                            }
                             treenav.Mode = "CHILD";
                             string siteguid = CoreCommon.xc2string(Request.QueryString["SITEGUID"]);
                             if (sContent != "" && siteguid != "")
@@ -1201,7 +1207,7 @@ namespace xcAdmin
                 }
 
                 string sEncodedUrl = Server.HtmlEncode(sUrl).Replace("&amp;", "&").Replace("'", "%27").Replace(" ", "%20").Replace("\\", "%5C");
-                if (SPAccessC.isClientOM)
+                if (SPAccessC.isClientOM && node != null)
                 {
                     sEncodedUrl = string.Format("{0}{1}&{2}={3}", sEncodedUrl, (sEncodedUrl.IndexOf('?') > -1) ? string.Empty : "?", "ActionId", node.actionId);
                 }
