@@ -266,6 +266,8 @@ namespace xcAdmin
                     }
 
                     cacheID = Guid.NewGuid().ToString().Replace("-", "");
+                    ViewState["xcMoveCacheID"] = cacheID;
+                    Response.Cookies.Add(new HttpCookie("xcMoveCacheID", cacheID) { HttpOnly = true });
                     myMaster.HelpLink = sHelp;
                     btnCreateXML.Visible = false;
                 }
@@ -678,9 +680,11 @@ namespace xcAdmin
         [WebMethod]
         public static string ChildPageParameters()
         {
-            if (HttpContext.Current.Cache[cacheID] != null)
+            HttpCookie c = HttpContext.Current.Request.Cookies["xcMoveCacheID"];
+            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            if (HttpContext.Current.Cache[userCacheID] != null)
             {
-                return HttpContext.Current.Cache[cacheID].ToString();
+                return HttpContext.Current.Cache[userCacheID].ToString();
             }
             else
             {
@@ -819,7 +823,7 @@ namespace xcAdmin
                         url = url = CoreCommon.GetHomeFarmUrl();
                     }
                     List<PTTreeNode> prms = myMaster.getSelection();
-                    string browseUrl = destinationURL + "?WTemp=" + WebTemplate + "&LCID=" + LCID + "&Action=" + childType + "&SSURL=" + url + "&CID=" + cacheID + "&SHWSEC=" + ShowSecurityOptions
+                    string browseUrl = destinationURL + "?WTemp=" + WebTemplate + "&LCID=" + LCID + "&Action=" + childType + "&SSURL=" + url + "&CID=" + Convert.ToString(ViewState["xcMoveCacheID"]) + "&SHWSEC=" + ShowSecurityOptions
                         + "&FarmID=" + SPContext.Current.Site.WebApplication.Farm.Id.ToString() + "&SiteGuid=" + prms[0].guid.ToString() + "&SourceType=" + prms[0].type + "&IsClaim=" + IsClaim;
                     ScriptManager.RegisterStartupScript(xcBrowseDes, typeof(string), "alertScript1", "Confirm('" + Microsoft.Security.Application.Encoder.JavaScriptEncode(browseUrl, false)
                         + "');"
@@ -846,17 +850,18 @@ namespace xcAdmin
 
         protected void InitializeChildParameters(object sender, EventArgs e)
         {
-            if (Cache[cacheID] != null)
+            string pageCacheID = Convert.ToString(ViewState["xcMoveCacheID"]);
+            if (Cache[pageCacheID] != null)
             {
-                if (Cache[cacheID] is string)
+                if (Cache[pageCacheID] is string)
                 {
-                    Cache.Remove(cacheID);
+                    Cache.Remove(pageCacheID);
                     return;
                 }
                 else
                 {
-                    List<string> tmpLst = (List<string>)Cache[cacheID];
-                    Cache.Remove(cacheID);
+                    List<string> tmpLst = (List<string>)Cache[pageCacheID];
+                    Cache.Remove(pageCacheID);
                     if (tmpLst != null)
                     {
                         lstReturnedParams = new List<ReturnedParameters>();
@@ -1782,13 +1787,17 @@ namespace xcAdmin
                             }
                             param.IncludeListWorkflowAssociations = (rbAll.Checked || rbContent.Checked);
                             param.IncludeSubsitesWorkflowAssociations = rbAll.Checked;
-                            VersionCompatible.LoadWebWorkflowAssociationDetails(web,
-                                                                                param.IncludeListWorkflowAssociations,
-                                                                                param.IncludeSubsitesWorkflowAssociations,
-                                                                                out ootbWorkflowAssociationData,
-                                                                                out designerWorkflowAssociationData,
-                                                                                out officalFileNames,
-                                                                                out websiteWorkflowAssociationData);
+                            using (SPSite wfSite = web != null ? new SPSite(myNodes[0].type == "WEB" ? myNodes[0].SITEGUID : myNodes[0].guid, SPAccessC.GetWorkingZone()) : null)
+                            using (SPWeb wfWeb = wfSite != null ? (myNodes[0].type == "WEB" ? wfSite.OpenWeb(myNodes[0].guid) : wfSite.OpenWeb()) : null)
+                            {
+                                VersionCompatible.LoadWebWorkflowAssociationDetails(wfWeb,
+                                                                                    param.IncludeListWorkflowAssociations,
+                                                                                    param.IncludeSubsitesWorkflowAssociations,
+                                                                                    out ootbWorkflowAssociationData,
+                                                                                    out designerWorkflowAssociationData,
+                                                                                    out officalFileNames,
+                                                                                    out websiteWorkflowAssociationData);
+                            }
                             param.OOTB_WorkflowAssociationData = ootbWorkflowAssociationData;
                             param.Designer_WorkflowAssociationData = designerWorkflowAssociationData;
                             param.WebsiteMigrationData = websiteWorkflowAssociationData;
