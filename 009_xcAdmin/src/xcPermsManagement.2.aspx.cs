@@ -298,7 +298,7 @@ namespace xcAdmin
 
             if (tab != null)
             {
-                tab.Enabled = true;
+                tab.Enabled = false;
             }
         }
 
