@@ -445,8 +445,8 @@ namespace xcAdmin
             // Setup the list to include which objects we want to work on.
 
 
-            data.blnPropagate2Items = TaskName == "DeleteUser" || chkLists.Checked || rbReplacePerms.Checked ? true : false;
-            data.blnPropagate2Lists = TaskName == "DeleteUser" || chkItems.Checked || rbReplacePerms.Checked ? true : false;
+            data.blnPropagate2Items = TaskName == "DeleteUser" || chkItems.Checked || rbReplacePerms.Checked ? true : false;
+            data.blnPropagate2Lists = TaskName == "DeleteUser" || chkLists.Checked || rbReplacePerms.Checked ? true : false;
 
             string strUserFromNames = objEditor.GetUsers(true);
             string strUserFromNamesFrom = TaskName == "DuplicateUser" ? objEditorFrom.GetUsers(true) : "";
