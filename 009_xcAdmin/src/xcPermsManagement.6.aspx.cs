@@ -708,10 +708,10 @@ namespace xcAdmin
                 else
                 {
                     jsfunction = "javascript:this.OpenViewGroupWnd('{0}');";
-                    jsparam = weburl + "/_layouts/people.aspx?MembershipGroupId=" + mgmtid;
+                    jsparam = Encoder.JavaScriptEncode(weburl + "/_layouts/people.aspx?MembershipGroupId=" + mgmtid, false);
                 }
-                // weburl and mgmtid are placed unescaped inside a single-quoted script string, so
-                // a quote in either value ends that string.
+                // weburl and mgmtid are script-encoded before being placed inside a single-quoted
+                // script string.
                 viewModelLink.NavigateUrl = string.Format(jsfunction, jsparam);
             }
         }
