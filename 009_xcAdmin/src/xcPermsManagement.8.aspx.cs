@@ -513,7 +513,7 @@ namespace xcAdmin
                 // Here more than one resolved entity is treated as an account-name match on that
                 // side. The wildcard error is raised only when both sides are such matches and
                 // both contain an asterisk.
-                bool fromIsAcntname = (fromCPentities.Count > 1);
+                bool fromIsAcntname = (fromCPentities != null && fromCPentities.Count > 1);
                 bool isToAcnt = false;
                 if (toCPEntitles != null && toCPEntitles.Count > 1)
                 {
@@ -687,7 +687,8 @@ namespace xcAdmin
                 if (grpNode.type != "GROUP")
                     continue;
                 //Navigate up the hierarchy to the parent site (web application scope) or parent web (site scope)
-                PTTreeNode parentNode = FarmNodes[grpNode.iParentId];
+                PTTreeNode parentNode;
+                FarmNodes.TryGetValue(grpNode.iParentId, out parentNode);
                 if (parentNode != null)
                 {
                     string sSiteType = "";
@@ -705,7 +706,7 @@ namespace xcAdmin
                     }
                     while (parentNode != null && parentNode.type != sSiteType)
                     {
-                        parentNode = FarmNodes[parentNode.iParentId];
+                        FarmNodes.TryGetValue(parentNode.iParentId, out parentNode);
                     }//while
                     // Each site or web is added once, even when several selected groups share it.
                     // It is marked AllChildren so the whole site or web is included.
