@@ -440,9 +440,9 @@ namespace xcAdmin
                         // as the header title.
                         string[] titleParts = GetTitle().Split(new char[] { '>' });
                         string dialogTitle = Title;
-                        url = string.Format("xcScheduleMaint.aspx?SessionId={0}&DialogTitle={1}&HeaderTitle={2}", Master.SessionId, dialogTitle, titleParts[1]);
+                        url = string.Format("xcScheduleMaint.aspx?SessionId={0}&DialogTitle={1}&HeaderTitle={2}", Master.SessionId, System.Web.HttpUtility.UrlEncode(dialogTitle), System.Web.HttpUtility.UrlEncode(titleParts[1]));
                         url = MenuCommon.PassObjectInURL(scheduleData, url);
-                        ScriptManager.RegisterStartupScript(button, typeof(xcButton), "alertScript", "OpenScheduleWindow('" + url + "');", true);
+                        ScriptManager.RegisterStartupScript(button, typeof(xcButton), "alertScript", "OpenScheduleWindow('" + System.Web.HttpUtility.JavaScriptStringEncode(url) + "');", true);
                         if (button.ID == "btnSyncSchedule")
                         {
                             updAssocButtons.Update();
@@ -509,17 +509,23 @@ namespace xcAdmin
             {
                 LoggingUtil.WriteTrace(TraceLevel.Warning, "Changing FormDigestSettings: \n" + ex.ToString(), GroupMgmtSupport.SPGroupManagementSwitch);
             }
-            GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, Master.SessionId, isInserting, false);
-            string status = "";
-            // Collected page messages come before the action status, joined with "; ".
-            if (messages.Count > 0)
+            try
             {
-                status = string.Join("; ", messages.ToArray()) + " ";
+                GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, Master.SessionId, isInserting, false);
+                string status = "";
+                // Collected page messages come before the action status, joined with "; ".
+                if (messages.Count > 0)
+                {
+                    status = string.Join("; ", messages.ToArray()) + " ";
+                }
+                SetStatus(status + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
             }
-            SetStatus(status + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
-            if (digestChanged)
+            finally
             {
-                SPAccessA.RestoreWAPDigest(digestSetting);
+                if (digestChanged)
+                {
+                    SPAccessA.RestoreWAPDigest(digestSetting);
+                }
             }
         }
 
