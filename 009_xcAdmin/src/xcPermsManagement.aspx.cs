@@ -751,7 +751,7 @@ namespace xcAdmin
                 // The header title is split on '>' and the second segment is used, so the
                 // breadcrumb title must contain at least one '>' here; a title such as "Admin >
                 // Permissions" yields " Permissions" as HeaderTitle, with the leading space kept.
-                String strUrl = string.Format("xcScheduleMaint.aspx?SessionId={0}&DialogTitle={1}&HeaderTitle={2}", this.Master.SessionId, DialogTitle, custom[1].ToString());
+                String strUrl = string.Format("xcScheduleMaint.aspx?SessionId={0}&DialogTitle={1}&HeaderTitle={2}", this.Master.SessionId, HttpUtility.UrlEncode(DialogTitle), HttpUtility.UrlEncode(custom[1].ToString()));
                 // The job contract travels to the scheduling page inside the URL, so everything in
                 // scheduleData has to be serializable by PassObjectInURL.
                 strUrl = Logic.MenuCommon.PassObjectInURL(scheduleData, strUrl);
@@ -760,7 +760,7 @@ namespace xcAdmin
                 // is refreshed right after, so the window opens on the partial postback that this
                 // panel triggers.
                 ScriptManager.RegisterStartupScript(btnSchedule1, typeof(xcButton),
-                    "alertScript", "OpenScheduleWindow('" + strUrl + "');", true); ;
+                    "alertScript", "OpenScheduleWindow('" + HttpUtility.JavaScriptStringEncode(strUrl) + "');", true); ;
                 // Without this explicit update the startup script can be left out of the partial
                 // response when the panel only refreshes on request.
                 updNavButtons.Update();
