@@ -415,10 +415,10 @@ namespace xcAdmin
                 }
 
                 // These two values are captured at bind time so the update handler can tell
-                // whether the URL or status changed. They are static, so every request handled by
-                // the process sees the same values.
-                OrigRequestStatus = ddlRequestStatus.SelectedValue.ToString().ToLower();
-                OrigRequestURL = ((xcTextBox)item.FindControl("txtSiteURL")).Text;
+                // whether the URL or status changed. They are kept in Properties so they belong
+                // to this page and survive postbacks.
+                Properties["OrigRequestStatus"] = ddlRequestStatus.SelectedValue.ToString().ToLower();
+                Properties["OrigRequestURL"] = ((xcTextBox)item.FindControl("txtSiteURL")).Text;
                 // populate Site Collection Info if request type starts with SC or contains "collection"
                 string reqType = item["RequestType"].Text;
                 bool show = false;
@@ -572,8 +572,8 @@ namespace xcAdmin
                         if (!String.IsNullOrEmpty(workflowlink))
                         {
                             // The link is placed inside a single-quoted JavaScript string literal
-                            // without escaping.
-                            string script = "OpenPageEx('" + workflowlink + "', 'Workflow', null, null, null, null, 'C', true);";
+                            // after encoding its special characters.
+                            string script = "OpenPageEx('" + JsEncode(workflowlink) + "', 'Workflow', null, null, null, null, 'C', true);";
                             RunScript("urlchange", script);
                         }
                     }
@@ -586,6 +586,24 @@ namespace xcAdmin
                 default:
                     break;
             }
+        }
+
+        private static string JsEncode(string value)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (char c in value)
+            {
+                if (c == '\\' || c == '\'' || c == '"' || c == '<' || c == '>' || c == '&' ||
+                    c < 0x20 || c == '\u2028' || c == '\u2029')
+                {
+                    sb.AppendFormat("\\u{0:x4}", (int)c);
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
         }
 
         private void RunScript(string ScriptName, string ScriptBody)
@@ -703,13 +721,15 @@ namespace xcAdmin
             string requestStatus = drpRequestStatus.Text;
             string requestoremail = txtRequestorEmail.Text;
             string requestor = lblRequestor.Text;
+            string origRequestURL = Convert.ToString(Properties["OrigRequestURL"]);
+            string origRequestStatus = Convert.ToString(Properties["OrigRequestStatus"]);
             try
             {
                 // The arguments are passed by position into ValidateRequestData's parameters.
-                if (ValidateRequestData(sitename, description, siteurl, OrigRequestURL,
+                if (ValidateRequestData(sitename, description, siteurl, origRequestURL,
                                                    primaryUser, primaryUserEmail, secondaryUser,
                                                    RequestType, TemplateId, requestStatus, 
-                                                   requestoremail, requestor))
+                                                   requestor, requestoremail))
                 {
                     if (CPProvisioning.UpdateProvisionRequest(id, sitename, description, siteurl,
                                                                  primaryUser, primaryUserEmail,
@@ -720,7 +740,7 @@ namespace xcAdmin
                         // the status was something else when editing began. Saving an already
                         // rejected request again sends nothing.
                         if (requestStatus.ToLower() == ProvisionStatus.Rejected.ToString().ToLower() &&
-                            OrigRequestStatus.ToLower() != requestStatus.ToLower())
+                            origRequestStatus.ToLower() != requestStatus.ToLower())
                         {
                             CPProvisioning.SendProvisioningEmail(sitename, CPUniqueKey,  siteurl,  requestoremail);
                         }
