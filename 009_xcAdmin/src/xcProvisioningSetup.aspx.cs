@@ -190,9 +190,9 @@ namespace xcAdmin
         /// <param name="e"></param>
         protected void grdAccount_ItemDataBound(object sender, GridItemEventArgs e)
         {
-            // Only rows in edit mode have the dropdown; the insert form also passes this check, so
-            // its data item must expose AccountType.
-            if (e.Item is GridEditableItem && e.Item.IsInEditMode)
+            // Only rows in edit mode have the dropdown; the insert form binds with no data item,
+            // so it keeps the dropdown's default selection.
+            if (e.Item is GridEditableItem && e.Item.IsInEditMode && e.Item.DataItem != null)
             {
                 var drpAccountType = (e.Item as GridEditableItem).FindControl("drpAccountType") as xcDropDownList;
                 drpAccountType.SelectedValue = DataBinder.Eval(e.Item.DataItem, "AccountType").ToString();
