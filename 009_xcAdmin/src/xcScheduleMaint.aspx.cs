@@ -129,12 +129,16 @@ namespace xcAdmin
                 object o = null;
 
                 // The cached job is read only on the first load; if the cache has no valid
-                // xcJobDataContract under this key, scheduleData is null and the property reads
-                // below throw.
+                // xcJobDataContract under this key, scheduleData is null and the job settings
+                // below are skipped.
                 if (key != null)
                 {
                     o = xcCache.getStoredCacheObject(key, false);
                     scheduleData = o as xcJobDataContract;
+                }
+
+                if (scheduleData != null)
+                {
 
                     Master.jobSchedule.IsModal = true;
                     Master.jobSchedule.ParentActionMode = scheduleData.sJobType;
@@ -176,6 +180,11 @@ namespace xcAdmin
         {
             // The job fields are copied again from ViewState, since the first-load assignments
             // above are not repeated on postback.
+            if (scheduleData == null)
+            {
+                e.isGood = false;
+                return;
+            }
             Master.jobSchedule.ParentActionMode = scheduleData.sJobType;
             Master.jobSchedule.sJobCode = scheduleData.sJobCode;
             Master.jobSchedule.parmXML = scheduleData.sParmXml;
