@@ -34,7 +34,7 @@ namespace xcAdmin
         #region Class Variables
         protected DateTime lowDate = DateTime.Today.AddYears(-10);
         protected int nMsg = 0;
-        protected static DataTable dt1;
+        protected DataTable dt1;
         protected string[] sMessage = new string[3];
         protected List<string> SelectedIDs = new List<string>();
         protected string IDofSelectedItem = "";
@@ -445,6 +445,7 @@ namespace xcAdmin
             // default filters: today to plus 7 days, all statuses, a 60-second rate.
             if (chkAutoRefresh.Checked)
             {
+                this.chkAutoRefresh.Checked = false;
                 ResetFieldsToOriginalState(true);
             }
             Array.Clear(sMessage, 0, 2);
@@ -473,7 +474,8 @@ namespace xcAdmin
 
         protected void lblStatus_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Rebinds from the static table and stores it as the page's data source.
+            // Rebinds from the stored table and stores it as the page's data source.
+            dt1 = (DataTable)Properties["DataSource"];
             this.grdMonitorList.DataSource = dt1;
             this.grdMonitorList.DataBind();
             Properties["DataSource"] = dt1;
@@ -634,8 +636,9 @@ namespace xcAdmin
         protected void ReloadGrid(bool setTimer)
         {
             // The interval is recomputed only on timer-driven reloads. For example, "60" becomes
-            // 60000 ms. Text that is not a number throws here.
-            if (setTimer)
+            // 60000 ms. Text that is not a number, or too large, leaves the interval unchanged.
+            double seconds;
+            if (setTimer && double.TryParse(this.txtRefreshRate.Text, out seconds) && seconds * 1000 >= int.MinValue && seconds * 1000 <= int.MaxValue)
                 myMaster.TimerMaster.Interval = ConvertSecondsToMilliseconds(this.txtRefreshRate.Text);
             // An empty ValidationDate means no date was picked, so the previous value is kept. On
             // the first load that is today for the start and today plus 7 days for the end.
