@@ -150,14 +150,14 @@ namespace xcAdmin
             {
                 bool isNewWindow = MenuCommon.OpenInANewWindow(false, null, path);
 
-                // The path and item text go into a single-quoted JavaScript string, so a quote
-                // inside either would break the emitted script.
+                // The path and item text go into a single-quoted JavaScript string, so both are
+                // JavaScript-string encoded before they are placed in the emitted script.
                 if (MenuCommon.AlwaysOpenPopUp(base.Request))
-                    s = "parent.OpenGivenURL('" + path + "',true);";
+                    s = "parent.OpenGivenURL('" + HttpUtility.JavaScriptStringEncode(path) + "',true);";
                 else if (isNewWindow)
-                    s = "parent.OpenPageEx('" + path.Replace(" ", "_") + "','" + item.Text.Replace(" ", "_") + "', 750, 550, null, null, 'C');";
+                    s = "parent.OpenPageEx('" + HttpUtility.JavaScriptStringEncode(path.Replace(" ", "_")) + "','" + HttpUtility.JavaScriptStringEncode(item.Text.Replace(" ", "_")) + "', 750, 550, null, null, 'C');";
                 else
-                    s = "parent.loadURL('" + path + "','" + item.Text + "'); ";
+                    s = "parent.loadURL('" + HttpUtility.JavaScriptStringEncode(path) + "','" + HttpUtility.JavaScriptStringEncode(item.Text) + "'); ";
 
                 s = s + "parent.MinimizeSelection();";
             }
