@@ -1320,7 +1320,7 @@ namespace xcAdmin
                 rbSortA.Checked = data.blnSortAuto;
                 rbSortM.Checked = data.blnSortMnl;
 
-                if (xcrbAsc.Checked)
+                if (data.blnSortOrderAsc)
                 {
                     data.blnSortOrderAsc = true;
                 }
@@ -1340,7 +1340,7 @@ namespace xcAdmin
                     xcrbDesc.Checked = true;
                 }
 
-                xcDdlSortBy.SelectedItem.Text = data.SortBystr;
+                xcDdlSortBy.SelectedValue = data.SortBy.ToString();
 
                 cbSortStartPages.Checked = data.blnSortStrPages;
 
@@ -1399,11 +1399,9 @@ namespace xcAdmin
             DdlwebHijriDays.SelectedItem.Value = data.regionalHijriDays.ToString();
             DdlwebHijriDays.SelectedItem.Text = data.regionalHijriDaysstr;
 
-            DdlwebCalType.SelectedItem.Value = data.regionalCalendarType.ToString();
-            DdlwebCalType.SelectedItem.Text = data.regionalCalendarTypestr;
+            SwapCalendars(DdlwebCalType, DdlwebCalTypeWithROC, data.regionalCalendarType);
 
-            DdlwebAltCalType.SelectedItem.Value = data.regionalAlternateCalendarType.ToString();
-            DdlwebAltCalType.SelectedItem.Text = data.regionalAlternateCalendarTypestr;
+            SwapCalendars(DdlwebAltCalType, DdlwebAltCalTypeWithROC, data.regionalAlternateCalendarType);
 
             string bitstr = BitsToString((short)data.regionalWorkDays, 7);
             PopWorkWeek(bitstr, data.regionalFirstDayOfWeek, data.regionalFirstWeekOfYear);
