@@ -526,8 +526,8 @@ namespace xcAdmin
                     // and isServerTimeOutErr mark a failure of the whole job.
                     CPCopyMove.CopyMoveResultAnalize(CopyMoveResult, ref CopyMoveStatus, ref sb, ref isServerTimeOutErr, ref isErrorAlert);
                     // Deleting the moved source is scheduled only when the job neither alerted nor
-                    // timed out. A partly failed result, where CopyMoveStatus is false, still
-                    // schedules the delete.
+                    // timed out. CopyMoveStatus turns false only together with one of those two
+                    // flags, so a partly failed result does not schedule the delete either.
                     if (!isErrorAlert && !isServerTimeOutErr)
                     {
                         // Only the first holder in the list is checked for a move. With several
@@ -556,9 +556,9 @@ namespace xcAdmin
                 {
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, string.Format("'{0}' - '{1}'", ex.Message, ex.StackTrace), CPCopyMove.SiteActionsSwitch);
                     SetStatus(CoreCommon.GetExceptionString(ex));
-                    // An exception leaves CopyMoveStatus as it was before the throw, which can
-                    // still be true. In that case the label shows ProcessCompleted and the
-                    // exception text is not shown, although YesOrNo below still becomes "Yes".
+                    // An exception clears CopyMoveStatus, so the label shows the exception text
+                    // and YesOrNo below becomes "Yes".
+                    CopyMoveStatus = false;
                     isErrorAlert = true;
                     sb.Append(ex.Message);
                 }
