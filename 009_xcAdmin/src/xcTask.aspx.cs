@@ -272,7 +272,7 @@ namespace xcAdmin
             }
             if (!string.IsNullOrEmpty(sTmp))
             {
-                if ((Properties["TaskName"].ToString() == "BackupPermissions" && Properties["TaskName"].ToString() == "FarmUserCount" && Properties["TaskName"].ToString() == "GrantAccessRights"))
+                if ((Properties["TaskName"].ToString() == "BackupPermissions" || Properties["TaskName"].ToString() == "FarmUserCount" || Properties["TaskName"].ToString() == "GrantAccessRights"))
                 {
                     foreach (PTTreeNode ptTreeNode in Selection1.getSelection((xcPage)Page))
                     {
