@@ -169,6 +169,8 @@ namespace CPCACommon
                     TokenInfo test = ado.GetRefreshToken(uti.UserTokens.RefreshToken);
                     // The renewed values are written back for this farm before returning, so the
                     // next database read gets the new token instead of refreshing again.
+                    if (string.IsNullOrEmpty(test.errmsg))
+                    {
                     SetComplianceDBInfo(test.Token, test.RefreshToken, test.ExpiryDate, uti.UserId);
                     ti = new UserTokenInfo()
                     {
@@ -180,6 +182,7 @@ namespace CPCACommon
                             ExpiryDate = test.ExpiryDate
                         }
                     };
+                    }
                 }
             }
             return ti;
