@@ -577,7 +577,7 @@ namespace CPCACommon
                     WriteTrace(TraceLevel.Verbose, statusMsg, ConfigFrameWork.ServiceConfiguration.TraceSwitches.CPProcessing);
 
                     var fileResults = helper.SendFilesToContentAnalysis(listItemsForBatch, token_val);
-                    rejectedFileIds = fileResults.Where(x=>x.Status == "Rejected" || x.Status == "Error").Select(a => a.FileId).ToList();
+                    rejectedFileIds.AddRange(fileResults.Where(x=>x.Status == "Rejected" || x.Status == "Error").Select(a => a.FileId));
                     acceptedFileIds = fileResults.Where(x=> x.Status == "Sent").Select(a => a.FileId).ToList();
 
                     string statusLogMsg = string.Format("Files attempted {0}, Files Submitted {1}, Files Rejected {2}", listItemsForBatch.Count, acceptedFileIds.Count, rejectedFileIds.Count);
