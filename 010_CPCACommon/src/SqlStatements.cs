@@ -214,6 +214,7 @@ namespace CPCACommon
 
 	        WHILE charindex(',',@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId
   				  FROM cpPiiDocSearchTermXref
 				 WHERE cpDocPiiSubmissionId = @CPDOCSUBID
@@ -229,6 +230,7 @@ namespace CPCACommon
 
 	        if LEN(@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId FROM cpPiiDocSearchTermXref WHERE cpDocPiiSubmissionId = @CPDOCSUBID AND SearchTermId = @SEARCHTERMID
 
                 IF @SID IS NULL
