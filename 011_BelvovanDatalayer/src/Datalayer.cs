@@ -241,7 +241,9 @@ namespace Belvovan.Datalayer
             if (hshParm != null)
             {
                 // let's check if there values
-                foreach (string sMember in hshParm.Keys)
+                List<string> sortedKeys = new List<string>(hshParm.Keys);
+                sortedKeys.Sort((a, b) => b.Length.CompareTo(a.Length));
+                foreach (string sMember in sortedKeys)
                 {
                     if (sMember != "@PEOPLELIST" && sMember != "@USER_LIST" && sMember != "@SCHEDULESTATUS" && sMember != "@SITELIST" && sMember != "@QuarantineScope" && sMember != "@ReclassifyDocPiiSubmissionId" && !sMember.StartsWith("@@"))
                     {
@@ -628,7 +630,7 @@ namespace Belvovan.Datalayer
                 if (hshParm != null)
                 {
                     SqlParameter cmdParm = new SqlParameter(parameterName, SqlDbType.UniqueIdentifier);
-                    cmdParm.Value = null;
+                    cmdParm.Value = DBNull.Value;
                     if (parameterValue != Guid.Empty)
                     {
                         cmdParm.Value = parameterValue;
