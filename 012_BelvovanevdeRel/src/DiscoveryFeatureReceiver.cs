@@ -123,7 +123,15 @@ namespace Belvovan.evdeRel
                                 File.Delete(path2);
                             }                            
                             File.Move(path1, path2);       
-                            publish.GacInstall(path2);
+                            try
+                            {
+                                publish.GacInstall(path2);
+                            }
+                            catch
+                            {
+                                File.Move(path2, path1);
+                                throw;
+                            }
                             Logging.LogMessage
                                            (
                                                "BelvovanLog",
@@ -222,14 +230,14 @@ namespace Belvovan.evdeRel
                     (w) => { AddSystemDiagnosticsSwitchNameEntry(w); },
                 };
 
-                // Pending modifications are reset for each call. isModified and configDocument are
-                // not reset.
+                // Pending modifications and the cached web.config are reset for each call.
+                // isModified is not reset.
                 cfgModifications = new List<SPWebConfigModification>();
+                configDocument = null;
 
-                // This loads the cached web.config that CheckIfNodeExists reads. The cache is kept
-                // after the first successful load, so later calls for a different web application
-                // still check against the first file loaded. If the load fails, every check
-                // reports the node as existing and nothing gets queued.
+                // This loads this web application's web.config that CheckIfNodeExists reads.
+                // If the load fails, every check reports the node as existing and nothing gets
+                // queued.
                 GetConfigAsXDocument(oWap);
 
                 // No changes are applied unless a backup copy was written first.
@@ -548,6 +556,11 @@ namespace Belvovan.evdeRel
             string handlerType = @"Telerik.ReportViewer.WebForms.HttpHandler, Telerik.ReportViewer.WebForms, Version=8.2.14.1027, Culture=neutral, PublicKeyToken=a9d7983dfcc261be";
 
             if (CheckIfNodeExists("configuration/system.webServer/handlers/add[@type='{0}']", handlerType))
+            {
+                return;
+            }
+
+            if (!CheckIfNodeExists("configuration/system.webServer/handlers/add[@name='{0}']", handlerName))
             {
                 return;
             }
