@@ -132,12 +132,13 @@ namespace CreateVirtDirectory
 						{
 							ProjectData.SetProjectError(ex3);
 							Exception e = ex3;
+							Interaction.MsgBox("Warning: Failed to create the Belvovan Virtual Directory. " + "\r\n" + e.Message + "\r\n\r\nYou may have to create the Virtual Directory manually through IIS Manager.", MsgBoxStyle.Exclamation);
 							ProjectData.ClearProjectError();
 						}
 					}
 					else
 					{
-						// The warning is shown only when no site with either name was found.
+						// This warning is shown when no site with either name was found.
 						Interaction.MsgBox("Warning: Failed to create the Belvovan Virtual Directoy. " + "\r\nThe ControlPoint Web Application was not found." + "\r\n\r\nYou may have to create the Virtual Directory manually through IIS Manager.", MsgBoxStyle.Exclamation);
 					}
 				}
