@@ -223,7 +223,7 @@ namespace Belvovan.Tests
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = SampleFarm.SourceFile("016_xcUtilities/src/App.config") };
             AppDomain domain = AppDomain.CreateDomain("xcUtilities", null, setup);
             string[] result = ((Window)domain.CreateInstanceAndUnwrap(typeof(Window).Assembly.FullName, typeof(Window).FullName)).UpdateToMultiLineText();
-            Assert.EndsWith(": ControlPoint Settings list has been successfully updated.", result[0]);
+            Assert.EndsWith(": The field Description has been already converted to multi-line text.", result[0]);
             Assert.Equal(new[] { "Note", "http://127.0.0.1:8090/_layouts/Belvovan/" }, result.Skip(1));
         }
 

@@ -536,7 +536,7 @@ namespace xcUtilities
 
             if (srvc == null)
             {
-                srvc = new xcActionSvc();
+                srvc = InitializeAdminService(string.Empty, 72000000);
             }
 
             if (srvc != null)
@@ -582,7 +582,7 @@ namespace xcUtilities
         {
             if (srvc == null)
             {
-                srvc = new xcActionSvc();
+                srvc = InitializeAdminService(string.Empty, 72000000);
             }
 
             if (srvc != null)
@@ -1118,12 +1118,12 @@ namespace xcUtilities
                 AuditLogAppSettings logSettings = srvc.GetAuditLogSettings();
                 var lstWebApps = new List<string>();
                 lstWebApps.AddRange(logSettings.IncludedWebApplications);
-                var processInterval = logSettings.ProcessInterval;
-                // Text that is not a number gives -1 here, and that value is passed on unchanged.
+                var processInterval = _processIntervalOverride ?? logSettings.ProcessInterval;
+                // Text that is not a number gives -1 here, and that value is rejected below.
                 int daysToRetainInAuditLog = ValidateInput(txtDaysOfAuditLogToRetain.Text);
                 var currentUser = SPAccessC.GetUserName();
 
-                if (processInterval > -1)
+                if (daysToRetainInAuditLog > -1)
                 {
                     if (CommandLine == true)
                     {
@@ -1245,12 +1245,13 @@ namespace xcUtilities
             {
                 try
                 {
-                    // Exceptions from the synchronous transfer are discarded, so the command-line
-                    // archive shows no error for a failed transfer.
+                    // Exceptions from the synchronous transfer are logged and mark the task as
+                    // failed.
                     srvc.TransferAuditLogs(includedWebApplications.ToArray(), connectionString, TaskId, processInterval, daysToRetainInAuditLog, currentUser);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LogExceptionAndDisplayMessage("An exception occurred in the Archive Audit Log function. Please see xcUtilities.log for more details.", ex);
                 }
             }
             else
@@ -2333,8 +2334,11 @@ namespace xcUtilities
                                     setStatus(statusMessage);
                                     // statusMessage is captured by the delegate, so this
                                     // assignment is also what the setStatus after the elevated
-                                    // block shows whenever the settings list was found.
-                                    statusMessage = "ControlPoint Settings list has been successfully updated.";
+                                    // block shows when the conversion left no message.
+                                    if (string.IsNullOrEmpty(statusMessage))
+                                    {
+                                        statusMessage = "ControlPoint Settings list has been successfully updated.";
+                                    }
                                     LoggingUtil.WriteTrace(TraceLevel.Verbose, String.Format("End multiline conversion with message:'{0}'", statusMessage), Traverse.TraverseTimingSwitch);
                                     // This return leaves only the anonymous delegate. The finally
                                     // below still disposes the current site.
