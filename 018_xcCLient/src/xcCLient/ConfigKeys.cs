@@ -22,7 +22,7 @@ namespace xcCLient
 
                 bool hasBeenUpdated = false;
                 // The section is an XPath; if it matches nothing, nodes[0] is null and the error
-                // is swallowed below.
+                // is passed on to the caller below.
                 XmlNodeList nodes = xmlDoc.SelectNodes(section);
 
                 XmlNode myNode = nodes[0];
@@ -59,6 +59,7 @@ namespace xcCLient
                 String writeError = "SetKey: filename='" + filename + "'; Section='" + section + "'; key=''; value='" +
                     value + "';  Error: " + exc.ToString();
                 Console.WriteLine(exc.ToString());
+                throw;
             }
         }
     }
