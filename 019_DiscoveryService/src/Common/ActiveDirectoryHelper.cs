@@ -46,11 +46,14 @@ namespace DiscoveryService.Common
                     searcher.PropertiesToLoad.Add("cn");
                     searcher.PropertiesToLoad.Add("samaccountname");//pre windows 2000 login name
                     searcher.PropertiesToLoad.Add("memberOf");
-                    foreach(SearchResult r in searcher.FindAll())
+                    using(SearchResultCollection results = searcher.FindAll())
                     {
-                        // Each direct group is added and then followed up through its memberOf
-                        // values, so the list also holds the groups those groups belong to.
-                        GetUserGroupsRecursive(groups, r, root);
+                        foreach(SearchResult r in results)
+                        {
+                            // Each direct group is added and then followed up through its memberOf
+                            // values, so the list also holds the groups those groups belong to.
+                            GetUserGroupsRecursive(groups, r, root);
+                        }
                     }
                 }
                 catch(Exception ex)
@@ -82,10 +85,11 @@ namespace DiscoveryService.Common
                 groupName = (string)sr.Properties["samaccountname"][0];
             }
 
-            if(!groups.Contains(groupName))
+            if(groups.Contains(groupName))
             {
-                groups.Add(groupName);
+                return;
             }
+            groups.Add(groupName);
 
             DirectorySearcher s;
             SearchResult r;
@@ -106,8 +110,8 @@ namespace DiscoveryService.Common
                     s.PropertiesToLoad.Add("samaccountname");
                     s.PropertiesToLoad.Add("memberOf");
                     r = s.FindOne();
-                    // The recursion continues even when groupName was already in the list, so
-                    // every memberOf path is searched again.
+                    // The recursion stops at a group already in the list, so each group is
+                    // followed only once.
                     GetUserGroupsRecursive(groups, r, de);
                 }
             }
@@ -317,12 +321,12 @@ namespace DiscoveryService.Common
                 {
                     foreach(string groupList in searchResult.Properties["memberOf"])
                     {
-                        // Matching is a substring test on the whole memberOf string, so a group
-                        // name inside another group's name or inside an OU or DC part also counts,
-                        // and a user is added once for each memberOf entry that matches.
-                        if(groupList.Contains(group))
+                        // Matching compares the group's CN part of the memberOf string, and a
+                        // user is added once.
+                        if(groupList.StartsWith("CN=" + group + ",", StringComparison.OrdinalIgnoreCase))
                         {
                             userAccountNames.Add(searchResult.Properties["name"][0].ToString());
+                            break;
                         }
                     }
                 }
@@ -348,6 +352,7 @@ namespace DiscoveryService.Common
             {
                 using(UserPrincipal up = UserPrincipal.FindByIdentity(pc, userName))
                 {
+                    if(up == null) return false;
                     using(PrincipalSearchResult<Principal> groups = up.GetAuthorizationGroups())
                     {
                         return groups.OfType<GroupPrincipal>().Any(g => g.Name.Equals(groupName, StringComparison.OrdinalIgnoreCase));
