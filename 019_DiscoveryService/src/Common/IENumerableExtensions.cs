@@ -101,9 +101,9 @@ namespace DiscoveryService.Common
 
             foreach (PropertyDescriptor prop in props)
             {
-                // Column types come straight from property types, so a nullable property type such
-                // as int? is passed to the column as it stands.
-                dt.Columns.Add(prop.Name, prop.PropertyType);
+                // Column types come from property types; a nullable property type such as int?
+                // is given to the column as its underlying type.
+                dt.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
             }
 
             return dt;
