@@ -365,14 +365,17 @@ namespace DiscoveryService.Common
                 // The first web of the first site collection of Central Administration holds the
                 // Farm Administrators group. Logins are compared case-insensitively but still
                 // claim-encoded.
-                var rootWeb = admW.Sites[0].AllWebs[0];
-                SPGroup adminSG = rootWeb.SiteGroups["Farm Administrators"];
-                foreach (SPUser user in adminSG.Users)
+                using (var adminSite = admW.Sites[0])
+                using (var rootWeb = adminSite.AllWebs[0])
                 {
-                    if (user.LoginName.ToLower() == loginName.ToLower())
+                    SPGroup adminSG = rootWeb.SiteGroups["Farm Administrators"];
+                    foreach (SPUser user in adminSG.Users)
                     {
-                        isFarmAdmin = true;
-                        break;
+                        if (user.LoginName.ToLower() == loginName.ToLower())
+                        {
+                            isFarmAdmin = true;
+                            break;
+                        }
                     }
                 }
             });
