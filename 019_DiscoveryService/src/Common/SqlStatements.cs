@@ -99,8 +99,8 @@ namespace DiscoveryService.Common
    (select S.SiteCount from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where S.SITEGUID=xcTopHierarchy.SITEGUID  and S.FARMGUID = xcTopHierarchy.FARMGUID   and  D.FullDate = @ENDDATE) as SiteCount,   
    (select S.filecount from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where  S.SITEGUID=xcTopHierarchy.SITEGUID  and S.FARMGUID = xcTopHierarchy.FARMGUID   and  D.FullDate = @ENDDATE) as FileCount,
    (select S.Owner from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where  S.SITEGUID=xcTopHierarchy.SITEGUID  and S.FARMGUID = xcTopHierarchy.FARMGUID   and  D.FullDate = @ENDDATE) as Owner,
-   (SELECT MIN(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId  where S.isANL=1 and xcTopHierarchy.IsSite=1 and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE) as MinDate,
-   (SELECT MAX(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId  where S.isANL=1 and xcTopHierarchy.IsSite=1) as MaxDate,
+   (SELECT MIN(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId  where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID and xcTopHierarchy.IsSite=1 and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE) as MinDate,
+   (SELECT MAX(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId  where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID and xcTopHierarchy.IsSite=1) as MaxDate,
    (SELECT SUM(S.Hits) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID  and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE ) as Hits,
    (SELECT SUM(S.USERS)/(DateDiff(day, (select MIN(D1.FullDate) 
       from xcSiteInfo S1 
@@ -290,7 +290,7 @@ ORDER BY 1";
            "           IsSiteAdmin=(select IsSiteAdmin from xcAdminAccess model " + "\r\n" +
            "           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId) ," + "\r\n" +
            "           IsReader=(select IsReader from xcAdminAccess model " + "\r\n" +
-           "           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUIDNEW and xcAdminAccess.UserId=model.UserId)  " + "\r\n" +
+           "           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId)  " + "\r\n" +
            "           where xcAdminAccess.FARMGUID= @FARMGUID and  xcAdminAccess.SITEGUID= @SITEGUID and  xcAdminAccess.WEBGUID= @WEBGUIDNEW and" + "\r\n" +
            "           exists (select IsSiteAdmin from xcAdminAccess model " + "\r\n" +
            "           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId)";
@@ -402,7 +402,7 @@ ORDER BY 1";
              where USERRIGHTS.FARMGUID= @FARMGUID and USERRIGHTS.FARMGUID=xcAdminAccess.FARMGUID 
              and USERRIGHTS.SITEGUID=xcAdminAccess.SITEGUID 
              and USERRIGHTS.WEBGUID=xcAdminAccess.WEBGUID 
-             and USERRIGHTS.SITEADMIN <> '+')";
+             and USERRIGHTS.SITEADMIN <> '+' and xcUser.UserId = xcAdminAccess.UserId)";
 
         public const string UPDATE_ADMIN_NO_ACCESS =@"UPDATE xcAdminAccess Set IsAdmin=0 where exists (
              SELECT  UserId,FARMGUID,SITEGUID,WEBGUID,1,1,1 
@@ -411,7 +411,7 @@ ORDER BY 1";
              where USERRIGHTS.FARMGUID= @FARMGUID and USERRIGHTS.FARMGUID=xcAdminAccess.FARMGUID 
              and USERRIGHTS.SITEGUID=xcAdminAccess.SITEGUID 
              and USERRIGHTS.WEBGUID=xcAdminAccess.WEBGUID 
-             and USERRIGHTS.ADMINISTRATOR <> '+')";
+             and USERRIGHTS.ADMINISTRATOR <> '+' and xcUser.UserId = xcAdminAccess.UserId)";
 
         public const string DSC_PIGGYBACK_XCSITEINFO_MIRROR = @"INSERT INTO xcSiteInfo_MIRROR (FARMGUID, SITEGUID, ListCount, SiteCount, FileCount, Owner, Size, SizeRaw, Quota, Hits, Users, DayId, isANL, TASKID)
           SELECT FARMGUID, SITEGUID, ListCount, SiteCount, FileCount, Owner, Size, SizeRaw, Quota, Hits, Users, (SELECT MAX(DayId) from xcDay),  isANL, @TASKID
