@@ -29,7 +29,10 @@ namespace DiscoveryService.Framework
 
             foreach (string Txt in Args)
             {
-                Parts = Spliter.Split(Txt, 3);
+                // Only a token that starts with a name prefix is split; any other token is a value.
+                Parts = (Txt.StartsWith("-") || Txt.StartsWith("/"))
+                    ? Spliter.Split(Txt, 3)
+                    : new string[] { Txt };
 
                 switch (Parts.Length)
                 {
