@@ -321,6 +321,7 @@ namespace DiscoveryService.Framework
         {
             this.FARMGUID = other.FARMGUID;
             this.SITEGUID = other.SITEGUID;
+            this.WEBGUID = other.WEBGUID;
             this.USER = other.USER;
             this.USERNAME = other.USERNAME;
             this.ISGROUP = other.ISGROUP;
