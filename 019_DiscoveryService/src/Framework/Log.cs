@@ -200,6 +200,7 @@ namespace DiscoveryService.Framework
                 sLogMsg = String.Format("{0},{1}", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), sLogMsg);
             }
             _streamWriter.WriteLine(sLogMsg);
+            _streamWriter.Flush();
 
         }
 
