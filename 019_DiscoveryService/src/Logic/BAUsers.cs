@@ -259,7 +259,7 @@ namespace DiscoveryService.Logic
                 {
                     userLogin = AccessableObjects.DeClaimName(b.LoginName).ToLower();
                     var userList = ActiveDirectoryHelper.GetMembersOfAdGroup(userLogin, null);
-                    BAGroupUserList.Add(userLogin, userList);
+                    BAGroupUserList[userLogin] = BAGroupUserList.ContainsKey(userLogin) ? BAGroupUserList[userLogin].Union(userList).ToList() : userList;
                     foreach (var l in userList)
                     {
                         if (!BAUserList.Contains(l))
