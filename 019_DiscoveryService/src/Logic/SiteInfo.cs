@@ -308,7 +308,7 @@ namespace DiscoveryService.Logic
                         
                         AnalyticsConnection aconn = SharePointHelper.GetActivityConnections(wap);
                         // Each web application's connections are cached once per run. A failing
-                        // one is only logged and left out, and a later lookup for it throws.
+                        // one is only logged and left out, and its sites are skipped later.
                         WapAnalyticsConnection.Add(w, aconn);
                         
                     }
@@ -677,10 +677,15 @@ namespace DiscoveryService.Logic
                         _DAO.UpdateQueueMessage(QueueId, $"Processing {++numprocessed} of {sites.Count} {site.Url} ");
 
 
-                        // Throws KeyNotFoundException when the web application's connections were
-                        // not loaded in ProcessWAPConnectionStrings. The outer catch in
-                        // ProcessTask then stops the whole run before PostProcessTask.
-                        AnalyticsConnectionInfo = WapAnalyticsConnection[site.WebApplication.Id];
+                        // A site whose web application's connections were not loaded in
+                        // ProcessWAPConnectionStrings is skipped and stays pending for the next run.
+                        AnalyticsConnection wapConn;
+                        if (!WapAnalyticsConnection.TryGetValue(site.WebApplication.Id, out wapConn))
+                        {
+                            Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("No Analytics Connections for WAPID: {0}, skipping site {1}", site.WebApplication.Id, site.Url), TraceSwitches.TraverseSiteInfo, true);
+                            continue;
+                        }
+                        AnalyticsConnectionInfo = wapConn;
                         xcSiteInfo si = new xcSiteInfo
                         {
                             SiteGuid = site.ID,
@@ -772,11 +777,6 @@ namespace DiscoveryService.Logic
                             w.Dispose();
                         }
                         siteinfoList.Add(si);
-
-                        // Each site is marked done in DiscoverySiteWork as it finishes. The rows
-                        // still go to the mirror in a single bulk insert after the loop, so a
-                        // failure partway through marks sites done whose rows never get inserted.
-                        _DAO.UpdateDiscoverySiteWork(SharePointHelper.FarmId, s.SiteGuid, false);
                     }
                 }
 
@@ -787,6 +787,12 @@ namespace DiscoveryService.Logic
                 Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Inserting {0} records into xcSiteInfo_Mirror", siteinfoList.Count), TraceSwitches.TraverseSiteInfo, true);
                 //Bulk Insert into SiteInfo_Mirror
                 _DAO.InsertxcSiteInfoMirror(siteinfoList);
+
+                // Sites are marked done in DiscoverySiteWork only after their rows are in the mirror.
+                foreach (xcSiteInfo done in siteinfoList)
+                {
+                    _DAO.UpdateDiscoverySiteWork(SharePointHelper.FarmId, done.SiteGuid, false);
+                }
             }
         }
         
@@ -1260,7 +1266,7 @@ namespace DiscoveryService.Logic
 
                                 while (dr.Read())
                                 {
-                                    if (SharePointHelper.SPVersion == 15 && is2013loggingserver)
+                                    if (SharePointHelper.SPVersion >= 15 && is2013loggingserver)
                                     {
                                         DateTime[] dtCalculatedStartEnd = new DateTime[2];
                                         // The version 15 branch casts @ENDDATE to DateTime, so it
@@ -1382,9 +1388,11 @@ namespace DiscoveryService.Logic
             Dictionary<string, object> Parms = new Dictionary<string, object>();
             Parms.Add("@SITEGUID", SiteId);
                 Parms.Add("@FARMGUID", FarmId);
-            // Size is stored as size/1024 to two places and SizeRaw as the input.
-            Parms.Add("@SIZE", Math.Round(size / 1024, 2));
-            Parms.Add("@SIZERAW", size);
+            // Size is stored in KB to two places and SizeRaw in bytes. On version 14 the input is
+            // already in KB.
+            decimal sizeBytes = SharePointHelper.SPVersion == 14 ? size * 1024 : size;
+            Parms.Add("@SIZE", Math.Round(sizeBytes / 1024, 2));
+            Parms.Add("@SIZERAW", sizeBytes);
             Parms.Add("@FILECOUNT", filecount);
             Parms.Add("@DATEPASSED", processDate);
 
@@ -1599,7 +1607,7 @@ namespace DiscoveryService.Logic
             {
                 if (dr.Read())
                 {
-                    if (SharePointHelper.SPVersion == 15 && !isLoggingConnection)
+                    if (SharePointHelper.SPVersion >= 15 && !isLoggingConnection)
                     {
                         DateTime[] dtCalculatedStartEnd = new DateTime[2];
                         DateTime dtStart = (DateTime)parms["@STARTDATE"];
