@@ -154,6 +154,7 @@ namespace DiscoveryService.Logic
             {
                 Log.Instance.WriteTrace(TraceLevel.Error, string.Format("Error occurred during ProcessHierarchy: {0}", ex.Message),
                             TraceSwitches.TraverseHierarchy);
+                allHierarchy.Clear();
 
             }
         }
@@ -165,6 +166,7 @@ namespace DiscoveryService.Logic
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 foreach (SPSite site in ((SPSiteCollection)sites))
+                using (site)
                 {
                     // Fully locked site collections are skipped entirely: they are neither counted
                     // nor written to the mirror nor queued.
