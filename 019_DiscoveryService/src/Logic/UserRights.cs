@@ -93,6 +93,7 @@ namespace DiscoveryService.Logic
             catch (Exception e)
             {
                 Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Error, string.Format("Error occurred during Process User Rights: {0}", e.Message), TraceSwitches.TraverseUserRights, true);
+                return;
             }
             
             // The swap into the live table is skipped when nothing was gathered. This keeps the
@@ -155,6 +156,7 @@ namespace DiscoveryService.Logic
             TotalSiteCollectionsToProcess = sites.Count;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
+                List<SiteCollectionDetails> failedSites = new List<SiteCollectionDetails>();
 
                 foreach (SiteCollectionDetails scd in sites)
                 {
@@ -186,12 +188,15 @@ namespace DiscoveryService.Logic
                     catch (Exception e)
                     {
                         Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Error getting Site: {0} ", e.Message), TraceSwitches.TraverseUserRights, true);
+                        failedSites.Add(scd);
                     }
                     
                         // The work record is marked even when the site collection failed, so a
                         // failed site collection is not retried on this list.
                         _DAO.UpdateDiscoverySiteWork(SharePointHelper.FarmId, scd.SiteGuid, true);
                 }
+
+                sites.RemoveAll(failedSites.Contains);
             }
             );
         }
@@ -651,13 +656,12 @@ namespace DiscoveryService.Logic
                 // Group members are cached for each site collection, because the cache is replaced
                 // at the start of every site collection. A group used on many webs of the same
                 // site collection is therefore looked up only once.
-                if (!AdGroupUsersRunning.ContainsKey(grpName))
+                if (!AdGroupUsersRunning.ContainsKey(grpName) || grpName.ToLower().StartsWith("nt authority") || grpName.ToLower().StartsWith("everyone"))
                 {
                     List<string> users = new List<string>();
                     // Built-in principals and everyone-type groups are not looked up in the
                     // directory. All users seen on the current web are treated as their members
-                    // instead. That list is cached under the group's name and then reused for
-                    // later webs in the same site collection.
+                    // instead. That list is built again for each web.
                     if (grpName.ToLower().StartsWith("nt authority") || grpName.ToLower().StartsWith("everyone"))
                     {
                         foreach (string p in WebUsers.Keys)
@@ -679,7 +683,7 @@ namespace DiscoveryService.Logic
                         });
                     }
                     
-                    AdGroupUsersRunning.Add(grpName, users);
+                    AdGroupUsersRunning[grpName] = users;
                 }
 
                 List<string> grpUsers = AdGroupUsersRunning[grpName];
