@@ -136,9 +136,10 @@ namespace DiscoveryService.Logic
             catch (Exception ex)
             {
                 // A failure ends the enumeration of the remaining web applications.
-                // PostProcessTask still runs with the rows gathered before the error.
+                // The partial rows are dropped, so PostProcessTask leaves the stored rows as they are.
                 Log.Instance.WriteTrace(TraceLevel.Error,
                     string.Format("Error occurred during Process WAP Rights: {0}", ex.Message), TraceSwitches.TraverseWapRights);
+                rightsList.Clear();
             }
             PostProcessTask();
             Log.Instance.WriteTrace(TraceLevel.Verbose, "End Of Process WAP Rights", TraceSwitches.TraverseWapRights);
@@ -240,6 +241,9 @@ namespace DiscoveryService.Logic
                     spPCol.AnonymousPolicy == SPAnonymousPolicy.DenyAll)
                 {
                     //Anonymous Users are foobar and need to be treated seperately
+                    wu.TaskId = TaskId;
+                    wu.FarmGuid = SharePointHelper.FarmId;
+                    wu.WapGuid = spWAP.Id;
                     wu.sUser = "Anonymous User";
                     wu.sDenyAll = (spPCol.AnonymousPolicy == SPAnonymousPolicy.DenyAll ? "+" : "");
                     wu.sDenyWrite = (spPCol.AnonymousPolicy == SPAnonymousPolicy.DenyWrite ? "+" : "");
@@ -345,6 +349,8 @@ namespace DiscoveryService.Logic
                                 case "SYSTEM": { wu.sSystem = "+"; } break;
                                 case "FULLCONTROL": { wu.sFullControl = "+"; } break;
                                 case "FULLREAD": { wu.sFullRead = "+"; } break;
+                                case "DENYALL": { wu.sDenyAll = "+"; } break;
+                                case "DENYWRITE": { wu.sDenyWrite = "+"; } break;
                                 default:
                                     {
                                         // Custom entries look like CUSTOM_A,B, which gives sCustom
