@@ -15,7 +15,13 @@ namespace Brabefen.Cloud.Core.Web
             : base(WrapStream(content))
         {
             ExternalOwnedDisposal = externalOwnedDisposal;
+            if (!content.CanSeek)
+            {
+                _ownedCopy = BaseStream;
+            }
         }
+
+        private Stream _ownedCopy;
 
         public bool ExternalOwnedDisposal { get; private set; }
 
@@ -114,6 +120,9 @@ namespace Brabefen.Cloud.Core.Web
                 {
                     Content?.Dispose();
                 }
+
+                _ownedCopy?.Dispose();
+                _ownedCopy = null;
 
                 ClearContent();
             }
