@@ -108,8 +108,8 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// Returns a deferred query over the whole table. No rows are read until the caller
-        /// enumerates it.
+        /// Returns a deferred query over the whole table. With a context passed in, no rows are
+        /// read until the caller enumerates it; with a null context the rows are read at once.
         /// </summary>
         public static IQueryable<T> SelectAll<T>(xcAdminDB ctx) where T : class
         {
@@ -122,6 +122,7 @@ namespace galsaRio.Logic
             var q = (from o in ctx.GetTable<T>() select o);
             if (selfCreateCtx)
             {
+                q = q.ToList().AsQueryable();
                 ctx.Dispose();
             }
             return q;
