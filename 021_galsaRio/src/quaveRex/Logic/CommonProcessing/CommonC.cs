@@ -1046,9 +1046,11 @@ namespace quaveRex.Logic.CommonProcessing
             WebDataManager dbMan = OpenAdminConnection("DBCONN");
 
             // The reader comes from ReadDistribution, which returns null when the query fails. The
-            // admin connection opened above is not closed in this method.
+            // admin connection opened above is closed once the rows are read.
             CPSqlDataReader dr = ReadDistribution(nJobNo, isScheduledJob, dbMan, "DBCONN");
 
+            try
+            {
             while (dr.Read())
             {
                 jd = new xcJobDistributionData();
@@ -1079,6 +1081,11 @@ namespace quaveRex.Logic.CommonProcessing
                 ret.Add(jd);
             }
             dr.Close();
+            }
+            finally
+            {
+                dbMan.CloseAll();
+            }
             return ret;
         }
 
