@@ -431,12 +431,13 @@ namespace Belvovan.Lib
             }
 
 
-            // The attribute is added once per cell to the same row.
+            // The attribute is added once to a row that has cells.
             foreach (var cell in e.Row.Cells)
             {
                 GridExcelBuilder.CellElement cElement = (GridExcelBuilder.CellElement)cell;
 
-                e.Row.Attributes.Add("ss:AutoFitHeight", "1");
+                if (!e.Row.Attributes.Contains("ss:AutoFitHeight"))
+                    e.Row.Attributes.Add("ss:AutoFitHeight", "1");
             }
         }
 
@@ -616,7 +617,7 @@ namespace Belvovan.Lib
                     numberOfColumns++;
             }
 
-            double columnWidth = (1 / numberOfColumns);
+            double columnWidth = (100 / numberOfColumns);
 
             foreach (GridColumn dgc in radGrid.Columns)
             {
@@ -837,8 +838,8 @@ namespace Belvovan.Lib
         }
 
         /// <summary>
-        /// Opens 15 rows from row 3 and fills the template cells. Cells are indexed column first
-        /// and row second.
+        /// Opens 15 rows from row 3 when there is a caption row, otherwise from row 1, and fills
+        /// the template cells. Cells are indexed column first and row second.
         /// </summary>
         private void SetExcelBiffExportTemplate(object obj, GridBiffExportingEventArgs e)
         {
@@ -847,7 +848,7 @@ namespace Belvovan.Lib
                 var table = e.ExportStructure.Tables[0];
                 // Rows are shifted before anything is written, so the fixed positions below land
                 // in the space that was opened.
-                table.ShiftRowsDown(3, 15);
+                table.ShiftRowsDown(ExportHeaderRow.Count > 0 ? 3 : 1, 15);
 
                 table.InsertImage(new Range("A2", "C2"), this.ExportTemplate.Header.LogoUrl);
                 table.Cells[1, 2].Style.HorizontalAlign = HorizontalAlign.Left;
