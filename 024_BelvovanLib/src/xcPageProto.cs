@@ -354,7 +354,7 @@ namespace Belvovan.Lib
                     if (isReport == "")
                         isReport = "600"; // minutes => 10 hours
                     
-                    HttpContext.Current.Cache.Insert(
+                    HttpRuntime.Cache.Insert(
                         key,
                         obj,
                         null,
@@ -370,7 +370,7 @@ namespace Belvovan.Lib
               //!! Force them to stay in the pool!
               if (NonremovableCacheKeys.Contains(key))
               {
-                HttpContext.Current.Cache.Insert(
+                HttpRuntime.Cache.Insert(
                        key,
                       obj,
                       null,
