@@ -53,7 +53,7 @@ namespace Belvovan.Lib
             base.AddAttributesToRender(writer);
             if (TextMode == System.Web.UI.WebControls.TextBoxMode.Password)
             {
-                string text = this.Text;
+                string text = string.Empty;
                 if (text.Length > 0)
                 {
                     writer.AddAttribute(System.Web.UI.HtmlTextWriterAttribute.Value, text);
