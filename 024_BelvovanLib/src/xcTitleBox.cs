@@ -70,7 +70,7 @@ namespace Belvovan.Lib
                     GetType(), "xcTitleBox_NoDuplicateScript", NoDuplicateScript(), true);
             }
             Page.ClientScript.RegisterClientScriptBlock(GetType(),
-                "xcTitleBox_" + DateTime.Now.Ticks.ToString(), MultiControlScript(), true);
+                "xcTitleBox_" + ClientID, MultiControlScript(), true);
         }
 
         /// <summary>
