@@ -202,13 +202,17 @@ namespace UpdateInstallerUI
             setupProcess.StandardError.ReadToEnd();
             setupProcess.WaitForExit();
             // The wait for related processes happens only after a zero exit code; a failed setup
-            // returns immediately and the update continues.
+            // throws and stops the update.
             if (setupProcess.ExitCode == 0)
             {
                 if (!string.IsNullOrEmpty(programDescription))
                 {
                     WaitForExitProcess(programDescription);
                 }
+            }
+            else
+            {
+                throw new InvalidOperationException("Setup '" + fileName + "' exited with code " + setupProcess.ExitCode + ".");
             }
         }
         #endregion
