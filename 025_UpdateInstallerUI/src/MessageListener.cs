@@ -58,7 +58,7 @@ namespace UpdateInstallerUI
         /// </summary>
         public static readonly DependencyProperty UpdateProgressProperty =
             DependencyProperty.Register("UpdateProgress", typeof(int), typeof(MessageListener),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(0));
 
         public int UpdateProgress
         {
