@@ -378,7 +378,7 @@ namespace Belvovan.Core.Logic
                 DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://" + domain);
                 var groupSearch = new DirectorySearcher(directoryEntry);
                 // could add user search as well, but just go for groups for now 
-                groupSearch.Filter = "(objectClass=group)" + "&(sAMAccountName=" + EscapeLdapFilterValue(username) + ")"; // filtering by sAMAccountName hopefully guards against odd group names like '#ExchangeEnterpriceServers'
+                groupSearch.Filter = "(&(objectClass=group)" + "(sAMAccountName=" + EscapeLdapFilterValue(username) + "))"; // filtering by sAMAccountName hopefully guards against odd group names like '#ExchangeEnterpriceServers'
                 groupSearch.SearchScope = SearchScope.Subtree;
 
                 using (var results = groupSearch.FindAll())
@@ -413,18 +413,26 @@ namespace Belvovan.Core.Logic
 
             if (!domain.Any(char.IsWhiteSpace))
             {
-                UserPrincipal up = UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain, domain), IdentityType.SamAccountName, userName);
-                DirectoryEntry root = new DirectoryEntry(string.Format("LDAP://{0}", domain));
-                DirectorySearcher dSearcher = new DirectorySearcher(root);
-                dSearcher.Filter = "(&(objectClass=group)(member=" + EscapeLdapFilterValue(up.DistinguishedName) + "))";
-                dSearcher.PropertiesToLoad.Add("cn");
-                dSearcher.PropertiesToLoad.Add("samaccountname");
-                dSearcher.PropertiesToLoad.Add("memberOf");
-
-                foreach (SearchResult sr in dSearcher.FindAll())
+                using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain, domain))
+                using (UserPrincipal up = UserPrincipal.FindByIdentity(ctx, IdentityType.SamAccountName, userName))
+                using (DirectoryEntry root = new DirectoryEntry(string.Format("LDAP://{0}", domain)))
                 {
-                    // Recursively search for groups
-                    GetUserGroupsRecursive(groups, sr, root);
+                    if (up == null)
+                        return groups;
+                    DirectorySearcher dSearcher = new DirectorySearcher(root);
+                    dSearcher.Filter = "(&(objectClass=group)(member=" + EscapeLdapFilterValue(up.DistinguishedName) + "))";
+                    dSearcher.PropertiesToLoad.Add("cn");
+                    dSearcher.PropertiesToLoad.Add("samaccountname");
+                    dSearcher.PropertiesToLoad.Add("memberOf");
+
+                    using (SearchResultCollection results = dSearcher.FindAll())
+                    {
+                        foreach (SearchResult sr in results)
+                        {
+                            // Recursively search for groups
+                            GetUserGroupsRecursive(groups, sr, root);
+                        }
+                    }
                 }
             }
             return groups;
@@ -441,10 +449,11 @@ namespace Belvovan.Core.Logic
             string cn = (string)sr.Properties["cn"][0];
             if (string.IsNullOrEmpty(cn))
                 cn = (string)sr.Properties["samaccountname"][0];
-            // A name already in the list is not added again, but its parents are still searched.
+            // A name already in the list has been walked already, so it and its parents are skipped.
             // Only the recursion through memberOf moves the walk upward.
-            if (!groups.Contains(cn))
-                groups.Add(cn);
+            if (groups.Contains(cn))
+                return;
+            groups.Add(cn);
             foreach (string group in sr.Properties["memberof"])
             {
                 // Takes the text between the first '=' and the next ',' of a DN. For
@@ -560,9 +569,12 @@ namespace Belvovan.Core.Logic
                 searcher.PageSize = 1000;
                 searcher.SizeLimit = 0;
 
-                foreach (SearchResult result in searcher.FindAll())
+                using (SearchResultCollection results = searcher.FindAll())
                 {
-                    yield return result;
+                    foreach (SearchResult result in results)
+                    {
+                        yield return result;
+                    }
                 }
             }
         }
