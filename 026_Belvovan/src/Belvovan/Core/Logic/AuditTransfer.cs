@@ -27,6 +27,7 @@ namespace Belvovan.Core.Logic
 
         private static string _connectionString;
         public static string ConnectionString { get { return _connectionString; } }
+        private string _instanceConnectionString;
 
         private string _taskId;
         private int _daysToLeaveInAuditLog;
@@ -42,9 +43,9 @@ namespace Belvovan.Core.Logic
         {
             _selection = selection;
             _daysToLeaveInAuditLog = daysToLeaveInAuditLog;
-            // The connection string is stored in a static field, so the last instance constructed
-            // sets ConnectionString for all of them.
-            _connectionString = connectionString;
+            // The static ConnectionString, which the delete pass reads, is set only when a run
+            // starts, so constructing another instance does not redirect a running transfer.
+            _instanceConnectionString = connectionString;
             _processInterval = processInterval;
             _taskId = taskId;
             _dataManager = new Belvovan.Lib.WebDataManager();
@@ -54,7 +55,7 @@ namespace Belvovan.Core.Logic
         {
             _selection = selection;
             _daysToLeaveInAuditLog = daysToLeaveInAuditLog;
-            _connectionString = connectionString;
+            _instanceConnectionString = connectionString;
             _processInterval = processInterval;
             _taskId = taskId;
             _currentUser = currentUser;
@@ -73,6 +74,7 @@ namespace Belvovan.Core.Logic
             try
             {
                 IsRunning = true;
+                _connectionString = _instanceConnectionString;
 
                 var curUer = SPAccessC.GetUserName();
                 if (string.IsNullOrEmpty(curUer) || string.Compare(curUer, "NA", StringComparison.CurrentCultureIgnoreCase) == 0)
@@ -476,7 +478,7 @@ namespace Belvovan.Core.Logic
 
                     WriteTrace(string.Format("Adding task id {0} to audit report data table...", _taskId),TraceLevel.Verbose);
 
-                    returnValue = AuditTransferC.SaveAuditReport(auditReport, _taskId, _connectionString, AuditTransferSwitch);
+                    returnValue = AuditTransferC.SaveAuditReport(auditReport, _taskId, _instanceConnectionString, AuditTransferSwitch);
                 }
                 catch (Exception ex)
                 {
@@ -554,9 +556,8 @@ namespace Belvovan.Core.Logic
                                 if (sqlReader["Occurred"] != System.DBNull.Value)
                                 {
                                     DateTime sqlDate = Convert.ToDateTime(sqlReader["Occurred"]);
-                                    // Only the date part is compared here, while the WAP version
-                                    // compares full timestamps.
-                                    if (sqlDate.Date < startDate || startDate.Equals(DateTime.MinValue))
+                                    // The adjusted start time is compared here, as in the WAP version.
+                                    if (new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0)) < startDate || startDate.Equals(DateTime.MinValue))
                                     {
                                         // The earliest time is truncated to the whole hour and
                                         // converted to local time. The loop end dates come from
@@ -606,7 +607,7 @@ namespace Belvovan.Core.Logic
                                 if (sqlReader["Occurred"] != System.DBNull.Value)
                                 {
                                     DateTime sqlDate = Convert.ToDateTime(sqlReader["Occurred"]);
-                                    if (sqlDate < startDate || startDate.Equals(DateTime.MinValue))
+                                    if (new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0)) < startDate || startDate.Equals(DateTime.MinValue))
                                     {
                                         startDate = new DateTime(sqlDate.Year,
                                                                  sqlDate.Month,
@@ -639,7 +640,7 @@ namespace Belvovan.Core.Logic
             bool returnValue = false;
             try
             {
-                _dataManager.OpenConnection(_CONNECTION_NAME, _connectionString);
+                _dataManager.OpenConnection(_CONNECTION_NAME, _instanceConnectionString);
 
                 string sql = _dataManager.getSQL("SQL_Actions", "CHECK_EXTERNAL_AUDIT_TABLE_EXISTENCE");
 
