@@ -190,6 +190,13 @@ namespace Belvovan.Core.Logic.CPLog
 									inc = false;
 								}
 							}
+							if (!String.IsNullOrEmpty(filterdate))
+							{
+								if (DateTime.Parse(filterdate).Date != entry.LogDate.Date)
+								{
+									inc = false;
+								}
+							}
 							if (inc)
 							{
 								logs.Add(entry);
