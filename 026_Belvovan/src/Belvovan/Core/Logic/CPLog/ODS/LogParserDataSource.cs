@@ -10,12 +10,13 @@ namespace Belvovan.Core.Logic.CPLog.ODS
 {
     /// <summary>
     /// Paging source for a data-bound log grid. The parsed log, its row count and the current
-    /// parameters are all held in the application-wide ASP.NET cache, so every user shares one
-    /// selection.
+    /// parameters are all held in the application-wide ASP.NET cache under keys scoped to the
+    /// current user, so each user keeps their own selection.
     /// </summary>
     public class LogParserDataSource
     {
         Cache cache;
+        string userKey = string.Empty;
         const string ODSLOGPARAMS = "OdsLogParameters";
         const string ODSLOGCOUNT = "OdsLogCount";
         const string ODSLOGCONTENT = "OdsLogContent";
@@ -27,24 +28,33 @@ namespace Belvovan.Core.Logic.CPLog.ODS
             if (HttpContext.Current != null)
             {
                 cache = HttpContext.Current.Cache;
+                if (HttpContext.Current.User != null && HttpContext.Current.User.Identity != null)
+                {
+                    userKey = HttpContext.Current.User.Identity.Name;
+                }
             }
+        }
+
+        private string Key(string name)
+        {
+            return name + "|" + userKey;
         }
 
         public LogParameters LogTypeAndFile
         {
             get
             {
-                LogParameters lp = cache.Get(ODSLOGPARAMS) as LogParameters;
+                LogParameters lp = cache.Get(Key(ODSLOGPARAMS)) as LogParameters;
                 return lp;
             }
             set
             {
                 // Assigning an equal value keeps the cached content. Any different value,
                 // including null, clears all three entries before the new one is stored.
-                if (cache.Get(ODSLOGPARAMS) as LogParameters != value)
+                if (cache.Get(Key(ODSLOGPARAMS)) as LogParameters != value)
                 {
                     ResetCache();
-                    cache.Insert(ODSLOGPARAMS, value);
+                    cache.Insert(Key(ODSLOGPARAMS), value);
                 }
             }
         }
@@ -54,22 +64,25 @@ namespace Belvovan.Core.Logic.CPLog.ODS
         /// </summary>
         public int SelectCount()
         {
-            if(cache.Get(ODSLOGCOUNT) == null)
+            object count = cache.Get(Key(ODSLOGCOUNT));
+            if(count == null)
             {
-                Select(0, 0);
+                return Select(0, int.MaxValue).Count;
             }
 
-            return (int)cache.Get(ODSLOGCOUNT);
+            return (int)count;
         }
 
         public List<ICPLogContent> Select(int startRowIndex, int maximumRows)
         {
+            List<ICPLogContent> col = null;
             xcSecurity.RunWithElevatedPrivileges(new Action(
                 () => 
                 {
                     // Parsing is skipped when the content is cached, so later pages reuse the
                     // first parse until the parameters change.
-                    if (cache.Get(ODSLOGCONTENT) == null)
+                    col = cache.Get(Key(ODSLOGCONTENT)) as List<ICPLogContent>;
+                    if (col == null)
                     {
                         try
                         {
@@ -91,20 +104,21 @@ namespace Belvovan.Core.Logic.CPLog.ODS
                             // caught below.
                             p.LogFile = LogTypeAndFile.LogFile;
                             List<ICPLogContent> list = p.ParseLog().ConvertAll<ICPLogContent>((CPLogContent i) => { return i; });
-                            cache.Insert(ODSLOGCONTENT, list);
+                            col = list;
+                            cache.Insert(Key(ODSLOGCONTENT), list);
                         }
                         catch (Exception)
                         {
                             // On any parse failure an empty list is cached, so the grid shows
                             // nothing and the failure is not retried until the parameters change.
-                            cache.Insert(ODSLOGCONTENT, new List<ICPLogContent>());
+                            col = new List<ICPLogContent>();
+                            cache.Insert(Key(ODSLOGCONTENT), col);
                         }
                     }
                 })
                 );
 
-            var col =  cache.Get(ODSLOGCONTENT) as List<ICPLogContent>;
-            cache.Insert(ODSLOGCOUNT, col.Count);
+            cache.Insert(Key(ODSLOGCOUNT), col.Count);
 
             // Skip and Take page the cached list. For example, startRowIndex 20 with maximumRows
             // 10 returns rows 20 to 29.
@@ -125,7 +139,7 @@ namespace Belvovan.Core.Logic.CPLog.ODS
 
             foreach (var v in itemsToClear)
             {
-                cache.Remove(v);
+                cache.Remove(Key(v));
             }
         }
     }
