@@ -147,9 +147,15 @@ namespace Belvovan.Core.Logic.CPLog
             string firstPattern = "\tMessage:";
             string firstNew = "\t\"Message:";
 
-            if (current.Contains(firstPattern))
+            int index = current.IndexOf(firstPattern);
+            if (index >= 0)
             {
-                current = current.Replace(firstPattern, firstNew);
+                current = current.Substring(0, index) + firstNew
+                    + current.Substring(index + firstPattern.Length).Replace("\"", "\"\"");
+            }
+            else
+            {
+                current = current.Replace("\"", "\"\"");
             }
 
 
