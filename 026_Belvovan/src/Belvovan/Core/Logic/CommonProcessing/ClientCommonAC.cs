@@ -272,6 +272,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             {
                                 TransferRows(dsInc.Tables[0], ds.Tables[0]);
                             }
+                            else
+                            {
+                                ds.Tables.Add(dsInc.Tables[0].Copy());
+                            }
 
                             if (dsInc.Tables.Count > 1)
                             {
@@ -282,9 +286,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                 }
                                 else
                                 {
-                                    // When the second table is missing, only an empty table with
-                                    // that name is added, and its incoming rows are not copied.
-                                    ds.Tables.Add(dsInc.Tables[1].TableName);
+                                    // When the second table is missing, a copy of the incoming
+                                    // table, with its rows, is added.
+                                    ds.Tables.Add(dsInc.Tables[1].Copy());
                                 }
 
 
