@@ -206,10 +206,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Getting compliance information for user: {0}", userName), PIICommon.SDASwitch);
             WebDataManager dbMan = CommonC.OpenAdminConnection("xcAdminConn");
+            CPSqlDataReader dr = null;
 
             try
             {
-                CPSqlDataReader dr = dbMan.GetDatareader(
+                dr = dbMan.GetDatareader(
                     "xcAdminConn", "SQL", "GET_COMPLIANCE_INFO", paramlist);
 
                 // When several rows match, the last one read wins. With no rows, an empty instance
@@ -224,13 +225,19 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                 UserName = userName //keep the user name as typed by the user and not the one in db
                             };
                 }
-
-                dr.Close();
             }
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning,
                     string.Format("Error in GetComplianceUser: {0}", e.Message), PIICommon.SDASwitch);
+            }
+            finally
+            {
+                if (dr != null)
+                {
+                    dr.Close();
+                }
+                dbMan.CloseConnection("xcAdminConn");
             }
 
             return cri;
@@ -247,10 +254,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Getting compliance information for user: {0}", userId), PIICommon.SDASwitch);
             WebDataManager dbMan = CommonC.OpenAdminConnection("xcAdminConn");
+            CPSqlDataReader dr = null;
 
             try
             {
-                CPSqlDataReader dr = dbMan.GetDatareader(
+                dr = dbMan.GetDatareader(
                     "xcAdminConn", "SQL", "GET_COMPLIANCE_INFO_BY_ID", paramlist);
                 
                 while (dr.Read())
@@ -263,13 +271,19 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         UserName = CoreCommon.xc2string(dr["UserName"])
                     };
                 }
-
-                dr.Close();
             }
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning,
                     string.Format("Error in GetComplianceUser: {0}", e.Message), PIICommon.SDASwitch);
+            }
+            finally
+            {
+                if (dr != null)
+                {
+                    dr.Close();
+                }
+                dbMan.CloseConnection("xcAdminConn");
             }
 
             return cri;
