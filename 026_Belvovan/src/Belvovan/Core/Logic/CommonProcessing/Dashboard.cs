@@ -67,6 +67,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         {
             DashboardContainer container = null;
             string sUserName = "";
+            bool bStarted = false;
             try
             {
                 // Get containers
@@ -82,7 +83,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 // Don't repeat if data is available
                 if (container.isDataAvailable || container.isInProcess)
                     return;
-                lock (container) { container.isInProcess = true; } // prevents each user from initiating multiple instances
+                lock (container) { container.isInProcess = true; bStarted = true; } // prevents each user from initiating multiple instances
 
                 PTTreeNode fn = CommonC.getFarmNode();
                 fn.AllChildren = true;
@@ -107,7 +108,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             finally
             {
-                if (container != null)
+                if (container != null && bStarted)
                 {
                     lock (container) { container.isInProcess = false; }
                 }
