@@ -1150,8 +1150,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     folder = CreateFolderInList(targetSPList, foldername);
                 }
 
-                // Insertion goes before Delete. If the copy fails, InsertItemIntoFolder swallows
-                // the error and the original is still deleted.
+                // Insertion goes before Delete. If the copy fails, InsertItemIntoFolder rethrows
+                // the error and the original is kept.
                 InsertItemIntoFolder(targetSPList, folder, targetListItem);
                 targetListItem.Delete();
                 sourceList.Update();
@@ -1211,6 +1211,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
