@@ -54,7 +54,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             complianceUploadURL = galsaRio.Logic.CoreCommon.getAppSettings("ComplianceUploadURL");
             string filename = file.Name;
             // test the file for allowable file extensions
-            if (!AllowableExtensions.Contains(file.Name.Substring(file.Name.LastIndexOf('.')).ToLower()))
+            if (file.Name.LastIndexOf('.') < 0 || !AllowableExtensions.Contains(file.Name.Substring(file.Name.LastIndexOf('.')).ToLower()))
             {
                 retMessage = xcAdminResources.PIINotAllowableExtension;
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PIIOperation: SubmitComplianceAnalysis 'File is not allowable extension type': filename: " + filename + "; jobID: " + jobID + "; fileID: " + fileID + ";", SDASwitch);
@@ -624,9 +624,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
             // -1 marks failure; callers test RegexId > -1 for success.
             wsret.RegexId = -1;
             string jsonRegex = JavaScriptSerializeObject(regex);
-            // ASCII encoding turns any non-ASCII character in the name or pattern into '?' before
-            // it is sent; ContentLength below is taken from this byte count.
-            byte[] databytes = Encoding.ASCII.GetBytes(jsonRegex);
+            // UTF-8 encoding keeps any non-ASCII character in the name or pattern when it is
+            // sent; ContentLength below is taken from this byte count.
+            byte[] databytes = Encoding.UTF8.GetBytes(jsonRegex);
             // Call the Profile api for the appropriate Compliance version
             string strnApiMethod = ApiMethodForSCM["CreateRegex"];
             // Set up the request url
@@ -668,7 +668,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             // -1 marks failure; callers test SubQuestionId > -1.
             subquestionret.SubQuestionId = -1;
             string jsonRegex = JavaScriptSerializeObject(question);
-            byte[] databytes = Encoding.ASCII.GetBytes(jsonRegex);
+            byte[] databytes = Encoding.UTF8.GetBytes(jsonRegex);
             // Call the Profile api for the appropriate Compliance version
             string strnApiMethod = ApiMethodForSCM["CreateSearchTerm"];
             // Set up the request url
@@ -736,11 +736,16 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         returnresult = new TermRegExReturn() { RegexId = regRet.RegexId, ErrorMessage = regRet.ErrorMessage };
                     }
                     // The returned result is replaced only when both the pattern and the term were
-                    // created; a pattern that was created while the term failed leaves an empty
-                    // result with no error message, so an audit entry is still written.
+                    // created; a pattern that was created while the term failed is removed and
+                    // the term's error is returned, so no audit entry is written.
                     if (regRet.RegexId > -1 && subRet.SubQuestionId > -1)
                     {
                         returnresult = new TermRegExReturn() { RegexId = regRet.RegexId, SubQuestionId = subRet.SubQuestionId };
+                    }
+                    else if (regRet.RegexId > -1)
+                    {
+                        DeleteRegEx(regRet.RegexId, AuthToken);
+                        returnresult = new TermRegExReturn() { RegexId = -1, SubQuestionId = subRet.SubQuestionId, ErrorMessage = string.IsNullOrEmpty(subRet.ErrorMessage) ? "Search Term not created" : subRet.ErrorMessage };
                     }
 
                     // write change to audit
