@@ -74,6 +74,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 if (dr != null) {
                     dr.Close();
                 }
+                webData.CloseAll();
             }
 
             // Clone copies the schema and key but no rows, so the filtered rows are built into a
@@ -144,6 +145,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 if (dr != null) {
                     dr.Close();
                 }
+                webData.CloseAll();
             }
 
             DataTable tblReturned = tblSubmission.Clone();
@@ -212,7 +214,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 if (dr != null) {
                     dr.Close();
                 }
-                // Unlike the two list queries above, this method also closes the admin connection.
+                // Like the two list queries above, this method also closes the admin connection.
                 webData.CloseAll();
             }
 
