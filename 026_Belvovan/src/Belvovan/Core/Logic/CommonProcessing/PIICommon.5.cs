@@ -112,7 +112,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                                 if (lastListItem == item.listItemNo)
                                                 {
                                                     // atleast one file of the email had the significating severity
-                                                    needNewListItem = false;
+                                                    string priorSeverityLevel = resultSeverityLevel;
                                                      if (resultSeverityLevel != "Severe")
                                                      {
                                                          if (item.severityLevel == "Severe")
@@ -128,6 +128,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                                              resultSeverityLevel = item.severityLevel;
                                                          }
                                                      }
+                                                     needNewListItem = resultSeverityLevel != priorSeverityLevel;
                                                 }
                                                 else
                                                 {
@@ -499,7 +500,14 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 LoggingUtil.WriteTrace(TraceLevel.Error, "Problem fetching file name from fileId " + ex.ToString(), SDASwitch);
                 return null;
             }
-            rdr.Close();
+            finally
+            {
+                if (rdr != null)
+                {
+                    rdr.Close();
+                }
+                dbMan.CloseConnection(dbConn);
+            }
 
             return fileName;
         }
