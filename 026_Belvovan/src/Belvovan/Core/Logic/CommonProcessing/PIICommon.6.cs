@@ -216,6 +216,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
             catch (Exception ex)
             {
                 resultJson = ex.Message;
+                retResults.ErrorMessage = ex.Message;
+                LoggingUtil.WriteTrace(TraceLevel.Error, "PIIOperation: Get results by file ids: " + ex.ToString(), SDASwitch);
             }
 
             return retResults;
