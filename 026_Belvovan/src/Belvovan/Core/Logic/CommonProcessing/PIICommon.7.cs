@@ -116,8 +116,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                 }
 
                                 // The original AllowUnsafeUpdates value is captured so it can be
-                                // put back after the action. If the action throws, the restore
-                                // lines are skipped and the web keeps the changed setting.
+                                // put back after the action, even if the action throws.
                                 bool allowUnsafeUpdateOrig = web.AllowUnsafeUpdates;
                                 bool wDigestEnabled = false;
                                 web.AllowUnsafeUpdates = true;
@@ -128,6 +127,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                 if (!SPAccessC.isClientOM)
                                     wDigestEnabled = Details1.DisableWebAppDigest(site);
 
+                                try
+                                {
                                 switch (actionType)
                                 {
 
@@ -190,9 +191,13 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                     default:
                                         break; // case NoAction is handled here
                                 }
+                                }
+                                finally
+                                {
                                 web.AllowUnsafeUpdates = allowUnsafeUpdateOrig;
                                 if (!SPAccessC.isClientOM)
                                     Details1.RestoreWAPDigest(site, wDigestEnabled);
+                                }
                                 // The task message is written only after a successful action;
                                 // failures are recorded by the catch below instead.
                                 taskMessage = tempActionStatus + ", action taken on item " + itemNo + " of list " + list.Title + " of web site " + web.Title + ", file " + itemDetails.name + ".";
@@ -574,10 +579,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             whereClause += galsaRio.Logic.Common.IsGuid(node.SITEGUID.ToString()) && node.SITEGUID.ToString() != "00000000-0000-0000-0000-000000000000" ? string.Format(" SITEGUID = '{0}' AND", node.SITEGUID.ToString()) : " ";
                             whereClause += galsaRio.Logic.Common.IsGuid(node.WAPGUID.ToString()) && node.WAPGUID.ToString () != "00000000-0000-0000-0000-000000000000" ? string.Format(" WAPGUID = '{0}' AND", node.WAPGUID.ToString()) : " ";
                             whereClause += galsaRio.Logic.Common.IsGuid(node.FARMGUID.ToString()) && node.FARMGUID.ToString() != "00000000-0000-0000-0000-000000000000" ? string.Format(" FARMGUID = '{0}' AND", node.FARMGUID.ToString()) : " ";
-                            // Dropping the last four characters removes the final " AND", as in "
+                            // Trailing padding is trimmed and the final " AND" dropped, as in "
                             // LISTGUID = 'x' AND" becoming " LISTGUID = 'x'". When every level is
                             // skipped, this instead cuts into the padding spaces.
-                            whereClause = whereClause.Substring(0, whereClause.Length - 4);
+                            string trimmedClause = whereClause.TrimEnd();
+                            whereClause = trimmedClause.EndsWith(" AND") ? trimmedClause.Substring(0, trimmedClause.Length - 4) : whereClause.Substring(0, whereClause.Length - 4);
                             // The same parameter entry is overwritten for each node, and
                             // @SubmissionId is never added on this path.
                             hshParm["@QuarantineScope"] = whereClause;
