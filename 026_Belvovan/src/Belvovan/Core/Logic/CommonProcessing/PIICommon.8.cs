@@ -142,7 +142,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
 										}
 
 										// Add the permission level with the former principal
-										galsaRio.Logic.PermissionsCommon.AddPermissionsForPrincipalByRoleType(ixcClientListItem, _principal, roleType, string.Empty, false);
+										foreach (XmlNode oRole in oAssignment.SelectNodes("Role"))
+										{
+											SPRoleType assignedRole = (SPRoleType)Enum.Parse(typeof(SPRoleType), oRole.InnerText);
+											galsaRio.Logic.PermissionsCommon.AddPermissionsForPrincipalByRoleType(ixcClientListItem, _principal, assignedRole, string.Empty, false);
+										}
 									    // The log line is written only when at least one
 									    // assignment was re-added.
 									    writeToLog = true;
@@ -437,6 +441,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
                         // CPF flag to enable/disable REST based web app security validation
                         bool isWAPDigestDisabled = Details.Details1.DisableWebAppDigest(spSite);
+						try
+						{
 
 						spWeb.AllowUnsafeUpdates = true;
 						// 4139 : SharePoint 2013 : Site Migration : Approval workflows not copying Approvers in Intranet 1 set up.
@@ -453,9 +459,12 @@ namespace Belvovan.Core.Logic.CommonProcessing
 						// Unsafe updates are restored before the web app digest setting is
 						// restored.
 						spWeb.AllowUnsafeUpdates = oldAllowUnsafeUpdatesValue;
-
+						}
+						finally
+						{
                         // Restore web app digest
                          Details.Details1.RestoreWAPDigest(spSite, isWAPDigestDisabled);
+						}
 					}
 				});
 			}
