@@ -443,8 +443,8 @@ namespace Belvovan.Core.Logic.CommonProcessing
         }
 
         /// <summary>
-        /// Checks each list node against this submission. The count from the last row of the last
-        /// node that returned rows is what decides the result, so earlier nodes do not add to it.
+        /// Checks each list node against this submission. The counts returned for all nodes are
+        /// added together.
         /// Any nonzero count means scanned.
         /// </summary>
         public static bool IsListItemScanned(List<PTTreeNode> nds, string cpPiiSubmissionId, WebDataManager dbManPII, string CONNAME)
@@ -489,7 +489,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         resultQuery = dbManPII.GetDatareader(CONNAME, "SQL", "GET_PII_FilterJobsWithListItem", hshParm);
                         while (resultQuery.Read())
                         {
-                            numberOfScannedDocs = Convert.ToInt32(resultQuery["Records"]);
+                            numberOfScannedDocs += Convert.ToInt32(resultQuery["Records"]);
                         }
                     }
                     catch (Exception ex)
@@ -1487,7 +1487,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
         private static string SendJson(string sUrl, string method, object body, string token)
         {
-            byte[] databytes = System.Text.Encoding.ASCII.GetBytes(JavaScriptSerializeObject(body));
+            byte[] databytes = System.Text.Encoding.UTF8.GetBytes(JavaScriptSerializeObject(body));
             System.Net.WebRequest request = GetPIIWebRequest(sUrl, token, System.Net.CredentialCache.DefaultCredentials);
             request.Method = method;
             request.ContentType = "application/json";
