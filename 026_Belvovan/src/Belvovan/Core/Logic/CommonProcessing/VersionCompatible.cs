@@ -377,14 +377,14 @@ namespace Belvovan.Core.Logic.CommonProcessing
             try
             {
                 // The taxonomy assembly is loaded by partial name at run time, and its
-                // MetadataListFieldSettings type is reached by reflection. The CPList wrapper is
-                // passed to a constructor that expects an SPList.
+                // MetadataListFieldSettings type is reached by reflection. The server list behind
+                // the CPList wrapper is passed to a constructor that expects an SPList.
                 var assembly = Assembly.LoadWithPartialName("Microsoft.SharePoint.Taxonomy");
                 var type = assembly.GetType("Microsoft.SharePoint.Taxonomy.MetadataListFieldSettings");
                 var metadataListFieldSettingsConstructor =
                     type.GetConstructor(new[] { typeof(SPList) });
                 var metadataListFieldSettings =
-                    metadataListFieldSettingsConstructor.Invoke(new object[] { list });
+                    metadataListFieldSettingsConstructor.Invoke(new object[] { ((CPList)list).GetList() });
 
                 // Keywords are only ever switched on here. A false or null
                 // EnableEnterpriseKeywords leaves the list as it is and writes no audit record.
