@@ -178,10 +178,9 @@ namespace Belvovan.Core.Logic
                     sURL = string.Format(", URL = REPLACE(URL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
                     sWeb = string.Format(", SITEURL = REPLACE(SITEURL, '{0}', '{1}'),  WEBURL = REPLACE(WEBURL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
                     sWeb2 = string.Format(", WEBURL = REPLACE(g.WEBURL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
-                    // Folder URLs are rebuilt from WEBURL with the host swapped, overwriting
-                    // whatever FOLDERURL held.
+                    // Folder URLs keep their path and only have the host swapped.
                     Queries["xcJobDistribution"].Add(string.Format(@"UPDATE xcJobDistribution 
-                                        SET FOLDERURL = REPLACE(WEBURL, '{0}', '{1}')
+                                        SET FOLDERURL = REPLACE(jd.FOLDERURL, '{0}', '{1}')
                                         FROM xcJobDistribution jd
                                         INNER JOIN xcScheduledJob sj
                                         ON jd.ScheduledJobId = sj.ScheduledJobId
@@ -301,14 +300,13 @@ namespace Belvovan.Core.Logic
                                     changeParms = true;
                                 }
                             }
-                            if(changeParms)
-                            {
-                                // Saving the parameters sits inside the root check, so a
-                                // FARMGUID-only parameter change is not written when RootType or
-                                // RootGuid is missing.
-                                updateParts.Add(string.Format(" ParameterList = '{0}'", EscapeSql(SchedulingCommon.turnParmDictionaryIntoXML(param))));
-                            }
                         } 
+                        if(changeParms)
+                        {
+                            // Parameters are saved whenever any of them changed, including a
+                            // FARMGUID-only change.
+                            updateParts.Add(string.Format(" ParameterList = '{0}'", EscapeSql(SchedulingCommon.turnParmDictionaryIntoXML(param))));
+                        }
                     }
                     // Always true for rows from the query above, so every selected job gets its
                     // FARMGUID updated.
