@@ -107,6 +107,7 @@ namespace TalvoNex.SharePoint.Diagnostics
 
                 ArrayList sortedlogfiles = new ArrayList();
                 sortedlogfiles.AddRange(logfiles);
+                sortedlogfiles.Sort();
 
                 if (sortedlogfiles.Count > Microsoft.SharePoint.Administration.SPDiagnosticsService.Local.LogsToKeep)
                 {
