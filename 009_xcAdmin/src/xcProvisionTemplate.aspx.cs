@@ -67,6 +67,8 @@ namespace xcAdmin
                 // A new cache key per first load; the browse dialog receives it as CID and writes
                 // its result under it.
                 cacheID = Guid.NewGuid().ToString().Replace("-", "");
+                ViewState["xcProvTplCacheID"] = cacheID;
+                Response.Cookies.Add(new HttpCookie("xcProvTplCacheID", cacheID) { HttpOnly = true });
                 Master.SetHelp(Resources.Help.xcProvisionTemplate);
             }
             // Set on every request, postbacks included, so the progress indicator template is
@@ -81,8 +83,10 @@ namespace xcAdmin
         [WebMethodAttribute()]
         public static string ChildPageParameters()
         {
-            if (HttpContext.Current.Cache[cacheID] != null)
-                return HttpContext.Current.Cache[cacheID].ToString();
+            HttpCookie c = HttpContext.Current.Request.Cookies["xcProvTplCacheID"];
+            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            if (HttpContext.Current.Cache[userCacheID] != null)
+                return HttpContext.Current.Cache[userCacheID].ToString();
             else
                 return "";
         }
@@ -93,10 +97,11 @@ namespace xcAdmin
         /// </summary>
         protected void InitializeChildParameters(object sender, EventArgs e)
         {
-            if (Page.Cache[cacheID] != null)
+            string pageCacheID = Convert.ToString(ViewState["xcProvTplCacheID"]);
+            if (Page.Cache[pageCacheID] != null)
             {
                 xcTemplateSiteParams retparams = null;
-                string returnvalue = CoreCommon.xc2string(Page.Cache[cacheID]);
+                string returnvalue = CoreCommon.xc2string(Page.Cache[pageCacheID]);
                 try
                 {
                     // A value that does not deserialize is treated like no result; the entry is
@@ -127,7 +132,7 @@ namespace xcAdmin
                 }
                 // Removed whether or not the add succeeded, so a stale result is never processed
                 // twice.
-                this.Cache.Remove(cacheID);
+                this.Cache.Remove(pageCacheID);
                 this.grdCustTemp.Rebind();
                 updgrd.Update();
             }
@@ -234,7 +239,7 @@ namespace xcAdmin
                             // The trailing slash is trimmed so the layouts path joins without a
                             // double slash.
                             string baseurl = SPAccessA.GetCurrentSite().Url.ToLower().Trim().TrimEnd(new char[1] { '/' }) + galsaRio.Logic.CoreCommon.FSLayoutsBelvovan() + "xcBrowse.aspx";
-                            string strScript = str.Replace("@url", baseurl).Replace("@action", action).Replace("@ssurl", ssUrl).Replace("@cacheID", cacheID).Replace("@farmid", SPAccessC.GetFarmId().ToString()).Replace("@farmurl", farmUrl);
+                            string strScript = str.Replace("@url", baseurl).Replace("@action", action).Replace("@ssurl", ssUrl).Replace("@cacheID", Convert.ToString(ViewState["xcProvTplCacheID"])).Replace("@farmid", SPAccessC.GetFarmId().ToString()).Replace("@farmurl", farmUrl);
                             ScriptManager.RegisterStartupScript(pnlTemplates, typeof(xcPanel), "launchScript1", strScript, true);
                             updTemplateMgr.Update();
                         });
