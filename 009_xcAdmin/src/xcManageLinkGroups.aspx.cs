@@ -1142,7 +1142,18 @@ namespace xcAdmin
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "Changing FormDigestSettings: \n" + ex.ToString(), galsaRio.Logic.GroupMgmtSupport.SPGroupManagementSwitch);
             }
 
-            string emergencyBroadCastMessage = GroupMgmtSupport.SynchronizeSelection(broadcastId, gData, wrkList, SessionId, isInserting, false);
+            string emergencyBroadCastMessage;
+            try
+            {
+                emergencyBroadCastMessage = GroupMgmtSupport.SynchronizeSelection(broadcastId, gData, wrkList, SessionId, isInserting, false);
+            }
+            finally
+            {
+                if (isDigestDisabled)
+                {
+                    SPAccessA.RestoreWAPDigest(restoreDigestSettings);
+                }
+            }
             // Lines gathered in the page's messages list are merged with this call's message into
             // one text.
             if (messages.Count > 0)
@@ -1152,10 +1163,6 @@ namespace xcAdmin
                     messages.Add(emergencyBroadCastMessage);
                 }
                 emergencyBroadCastMessage = ConsolidateMessages(messages);
-            }
-            if (isDigestDisabled)
-            {
-                SPAccessA.RestoreWAPDigest(restoreDigestSettings);
             }
             return emergencyBroadCastMessage;
         }
