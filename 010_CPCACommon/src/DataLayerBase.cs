@@ -184,10 +184,13 @@ namespace CPCACommon
                     AuthenticationHelper ah = new AuthenticationHelper(ClientId, ComplianceAuthURL);
                     TokenInfo ti = ah.GetRefreshToken(retUti.UserTokens.RefreshToken);
                     // The refreshed tokens are saved before they are returned, so the stored row
-                    // and the caller stay in step.
-                    SetComplianceDBInfo(ti.Token, ti.RefreshToken, ti.ExpiryDate, uti.UserId);
-                    retUti = new UserTokenInfo() {UserId = uti.UserId, UserTokens = new TokenInfo() {
-                                        Token = ti.Token, RefreshToken = ti.RefreshToken, ExpiryDate = ti.ExpiryDate } };
+                    // and the caller stay in step. A failed refresh (errmsg set) keeps both as they were.
+                    if (string.IsNullOrEmpty(ti.errmsg))
+                    {
+                        SetComplianceDBInfo(ti.Token, ti.RefreshToken, ti.ExpiryDate, uti.UserId);
+                        retUti = new UserTokenInfo() {UserId = uti.UserId, UserTokens = new TokenInfo() {
+                                            Token = ti.Token, RefreshToken = ti.RefreshToken, ExpiryDate = ti.ExpiryDate } };
+                    }
                 }
             }
             return retUti;
