@@ -816,7 +816,7 @@ namespace CPCACommon
                                             //if multiple pii results are found, create a aggregate of results : mutliple listitems in the same document
                                                     if (doc.listItemNo == lastItemNo)
                                                     {
-                                                        reviseAggregate = false;
+                                                        string priorSeverityLevels = aggregatedSeverityLevels;
                                                         if (aggregatedSeverityLevels != "Severe")
                                                         {
                                                             if (doc.severityLevel == "Severe")
@@ -826,6 +826,7 @@ namespace CPCACommon
                                                             else if (doc.severityLevel == "Mild" && (aggregatedSeverityLevels == "Passed" || aggregatedSeverityLevels == "Undetectable"))
                                                                 aggregatedSeverityLevels = doc.severityLevel;
                                                         }
+                                                        reviseAggregate = aggregatedSeverityLevels != priorSeverityLevels;
                                                     }
                                                     else
                                                     {
@@ -1700,6 +1701,7 @@ namespace CPCACommon
 
 	        WHILE charindex(',',@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId
   				  FROM cpPiiDocSearchTermXref
 				 WHERE cpDocPiiSubmissionId = @CPDOCSUBID
@@ -1715,6 +1717,7 @@ namespace CPCACommon
 
 	        if LEN(@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId FROM cpPiiDocSearchTermXref WHERE cpDocPiiSubmissionId = @CPDOCSUBID AND SearchTermId = @SEARCHTERMID
 
                 IF @SID IS NULL
@@ -1852,6 +1855,7 @@ namespace CPCACommon
 
 	        WHILE charindex(',',@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId
   				  FROM cpPiiDocSearchTermXref
 				 WHERE cpDocPiiSubmissionId = @CPDOCSUBID
@@ -1867,6 +1871,7 @@ namespace CPCACommon
 
 	        if LEN(@SEARCHTERMID) > 0
 	        BEGIN
+		        SET @SID = NULL
 		        SELECT @SID = SearchTermId FROM cpPiiDocSearchTermXref WHERE cpDocPiiSubmissionId = @CPDOCSUBID AND SearchTermId = @SEARCHTERMID
 
                 IF @SID IS NULL
