@@ -1540,9 +1540,9 @@ namespace DiscoveryService.Logic
                                      (select S.filecount from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where  S.SITEGUID=xcTopHierarchy.SITEGUID  and S.FARMGUID = xcTopHierarchy.FARMGUID   and  D.FullDate = @ENDDATE) as FileCount,
                                      (select S.Owner from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId where  S.SITEGUID=xcTopHierarchy.SITEGUID  and S.FARMGUID = xcTopHierarchy.FARMGUID   and  D.FullDate = @ENDDATE) as Owner,
                                      (SELECT MIN(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId 
-                                      where S.isANL=1 and xcTopHierarchy.IsSite=1 and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE) as MinDate,
+                                      where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID and xcTopHierarchy.IsSite=1 and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE) as MinDate,
                                      (SELECT MAX(D.FullDate) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId 
-                                      where S.isANL=1 and xcTopHierarchy.IsSite=1) as MaxDate,
+                                      where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID and xcTopHierarchy.IsSite=1) as MaxDate,
                                      (SELECT SUM(S.Hits) from xcSiteInfo S INNER JOIN xcDay D on S.DayId = D.DayId
                                       where S.isANL=1 and S.SITEGUID=xcTopHierarchy.SITEGUID and S.FARMGUID = xcTopHierarchy.FARMGUID 
                                             and  D.FullDate <= @ENDDATE AND D.FullDate >= @STARTDATE ) as Hits,
