@@ -765,10 +765,8 @@ namespace Belvovan.Core.Logic.Operations
                     fstat = CommonC.GetFilePiiStatus(dicParams, dbManPII);
 
                     // The extension test takes everything from the last '.' onward, so
-                    // "report.PDF" is checked as ".pdf"; a name with no '.' makes Substring(-1)
-                    // throw, which the surrounding catch only logs, so such an item gets no DocPII
-                    // submission row and no batch entry.
-                    if (!PIICommon.AllowableExtensions.Contains(fileName.Substring(fileName.LastIndexOf('.')).ToLower()))
+                    // "report.PDF" is checked as ".pdf"; a name with no '.' is unsupported.
+                    if (fileName.LastIndexOf('.') < 0 || !PIICommon.AllowableExtensions.Contains(fileName.Substring(fileName.LastIndexOf('.')).ToLower()))
                     {
                         //unsuppported file extension
                         if (!fstat.docReviewedBefore)
