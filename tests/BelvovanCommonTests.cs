@@ -124,5 +124,22 @@ namespace Belvovan.Tests
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void RollTraceListenerWritesABareFileNameIntoTheWorkingFolder()
+        {
+            string name = "roll-" + Guid.NewGuid().ToString("N") + ".log";
+            try
+            {
+                var listener = new mivaTec.RollTraceListener(name);
+                listener.WriteLine("first");
+                listener.Close();
+                Assert.Equal("first" + Environment.NewLine, File.ReadAllText(Assert.Single(Directory.GetFiles(".", "*-" + name))));
+            }
+            finally
+            {
+                foreach (string f in Directory.GetFiles(".", "*" + name)) File.Delete(f);
+            }
+        }
     }
 }

@@ -62,6 +62,13 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void NamedStatementFillsAParameterWhoseNameStartsWithAnother()
+        {
+            var parms = new Dictionary<string, object> { { "@SIZE", 2m }, { "@SIZERAW", 2048m } };
+            Assert.Contains("Size= 2, SizeRaw= 2048 ", new xcDataManager().getSQL("SQL", "UPDATE_SIZE_SC", parms));
+        }
+
+        [Fact]
         public void FarmStampIsWrittenWhileAnotherConnectionHoldsAReadOfTheFarmInItsTransaction()
         {
             using (var sql = new SqlStandIn())

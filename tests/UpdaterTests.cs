@@ -58,5 +58,23 @@ namespace Belvovan.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void DataXmlSavedAgainAfterLoadingStillGivesPlainPasswords()
+        {
+            Type type = Assembly.Load("UpdateInstallerUI").GetType("xcAdmin.Logic.InstallerData", true);
+            dynamic data = Activator.CreateInstance(type);
+            data.ServiceAccountPassword = "p@ss\"word";
+            data.SqlUserLoginPassword = "sqlpw";
+            var serializer = new XmlSerializer(type);
+            for (int save = 0; save < 2; save++)
+            {
+                var xml = new StringWriter();
+                serializer.Serialize(xml, data);
+                data = serializer.Deserialize(new StringReader(xml.ToString()));
+            }
+            Assert.Equal("p@ss\"word", (string)data.ServiceAccountPasswordPlainText);
+            Assert.Equal("sqlpw", (string)data.SqlUserLoginPasswordPlainText);
+        }
     }
 }
