@@ -87,6 +87,22 @@ namespace Belvovan.Tests
             return task;
         }
 
+        /// <summary>The upload service's settings (010_CPCACommon reads them from the configuration site's settings list):
+        /// the admin database, the cloud stand-in, and the service rather than the timer job doing the uploads.</summary>
+        private void ListTheServiceSettings()
+        {
+            SPList list = new SPSite(SampleFarm.Url).RootWeb.Lists["ControlPoint Settings"];
+            string cloudUrl = cloud.BaseUrl.ToString().TrimEnd('/');
+            foreach (var setting in new Dictionary<string, string> { { "xcAdminConnectionString", sql.Admin }, { "ComplianceClientId", CloudStandIn.ClientId },
+                { "ComplianceAuthURL", cloudUrl }, { "ComplianceUploadURL", cloudUrl }, { "ISSCMBYTIMERJOBENABLED", "false" } })
+            {
+                SPListItem item = list.Items.Cast<SPListItem>().SingleOrDefault(i => i.Title == setting.Key) ?? list.Items.Add();
+                item["Title"] = setting.Key;
+                item["Parameter Value"] = setting.Value;
+                item.Update();
+            }
+        }
+
         [Fact]
         public void ScanOfTheTeamSiteIsStoredUploadedReviewedShownAndItsDocumentQuarantined()
         {
@@ -168,6 +184,43 @@ namespace Belvovan.Tests
                 .GetScanResultsReport("", "", "", team.ID.ToString(), "WEB", "", docs.ID.ToString(), team.RootWeb.ID.ToString(), "", today, today, false, "", out hasErrors).Tables[0];
             Assert.Equal(new[] { "Budget.csv:" + xcAdminResources.TermRecorded, "Notes.txt:" + xcAdminResources.TermNotRecorded, "Welcome.txt:" + xcAdminResources.TermRecorded },
                 report.Rows.Cast<DataRow>().Where(r => (string)r["LISTNAME"] == "Documents").Select(r => r["ITEMNAME"] + ":" + r["TERMNAME"]).OrderBy(r => r));
+        }
+
+        /// <summary>The results helper finds its user's token near expiry while the cloud cannot be reached: the stored
+        /// token is kept for the next try.</summary>
+        [Fact]
+        public void AFailedTokenRefreshKeepsTheStoredToken()
+        {
+            ListTheServiceSettings();
+            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
+            cloud.Service.TokenLifetime = TimeSpan.FromMinutes(5);
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
+            object stored = sql.Rows("SELECT ComplianceRefreshToken FROM cpPiiUser").Rows[0][0];
+            cloud.Service.Dispose();
+
+            new CPCACommon.CAResultsHelper(cloud.BaseUrl.ToString(), "api/v1.0/JobResults/{0}").ProcessFileSubmissionList(new List<string> { "1" }, CommonC.GetUserId(me));
+            Assert.Equal(stored, sql.Rows("SELECT ComplianceRefreshToken FROM cpPiiUser").Rows[0][0]);
+        }
+
+        /// <summary>The upload service's pass over the pending documents: a zero-length one, skipped before the upload,
+        /// is marked rejected beside the uploaded ones.</summary>
+        [Fact]
+        public void TheUploadServiceMarksAZeroLengthDocumentRejected()
+        {
+            ListTheServiceSettings();
+            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
+            new SPSite(SampleFarm.Url + "sites/team").RootWeb.Lists["Documents"].RootFolder.Files.Add("Empty.txt", new byte[0]);
+            Guid task = ScanTeamLibrary("Team scan", CommonC.GetUserId(me).ToString(), false);
+
+            Guid thread = Guid.NewGuid();
+            using (var service = new CPCACommon.CAUploadDAO(thread))
+            {
+                service.oConnection.executeNonQuery(string.Format(CPCACommon.SqlStatements.UPDATE_TOP_PENDING_FILES_ALL, thread));
+                service.ProcessPensingFileSubmissions();
+            }
+            var docs = sql.Rows("SELECT d.FileName, ds.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id ORDER BY d.FileName", new Dictionary<string, object> { { "@Id", task } });
+            Assert.Equal(new[] { "Budget.csv:Unsupported", "Empty.txt:Rejected", "Welcome.txt:Submitted" }, docs.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
         }
     }
 }
