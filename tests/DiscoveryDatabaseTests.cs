@@ -124,5 +124,28 @@ namespace Belvovan.Tests
                     items("Site Collection Statistics", "URL"));
             }
         }
+
+        /// <summary>The web application's policies (a Deny Write user policy, and Deny All for anonymous users) as its
+        /// WAPRIGHTS rows show them, after a discovery by the service's worker in this process on the farm holding them
+        /// (its first call makes the farm's queue, which is then made due as Run Now does).</summary>
+        [Fact]
+        public void WapRightsShowTheDenyPoliciesOfAUserAndOfAnonymousUsers()
+        {
+            ServiceConfig cfg;
+            using (var reader = new StreamReader(Path.Combine(dir, "DiscoveryService.xml")))
+                cfg = (ServiceConfig)new XmlSerializer(typeof(ServiceConfig)).Deserialize(reader);
+            SPFarm.Load(Path.Combine(dir, "farm.xml"));
+            SPWebApplication wap = SPWebApplication.Lookup(new Uri(SampleFarm.Url));
+            wap.Policies.Add("sample\\bob", "Bob").PolicyRoleBindings.Add(wap.PolicyRoles[SPPolicyRoleType.DenyWrite]);
+            wap.ZonePolicies(SPUrlZone.Default).AnonymousPolicy = SPAnonymousPolicy.DenyAll;
+            var service = new SharePointLocalService { DatabaseConnectionString = cfg.ConnectionString, DiscoveryConfigSettings = cfg.RunSettings,
+                AnalyticsConfigSettings = cfg.AnalSettings, PermissionConfigSettings = cfg.PermsSettings };
+            service.ProcessJob();
+            Scalar("Update xcdiscoveryQueue set QueueDateTime = CONVERT(datetime,GETDATE(),120)");
+            service.ProcessJob();
+
+            Assert.Equal(new[] { "Anonymous User Default  +", "sample\\bob (AllZones) + " },
+                Rows("SELECT [USER], ZONE, DENYWRITE, DENYALL FROM WAPRIGHTS WHERE [USER] IN ('Anonymous User', 'sample\\bob') ORDER BY [USER]"));
+        }
     }
 }

@@ -293,5 +293,20 @@ namespace Belvovan.Tests
                 Assert.Contains("<add name=\"Policy\" value=\"1\" />", config);
             }
         }
+
+        [Fact]
+        public void ConfigurationChangesAreWrittenToAWebConfigWithoutTheTelerikHandler()
+        {
+            using (var farm = new PolicyFarm())
+            {
+                string webConfig = Path.Combine(farm.Folder, "iis", "ControlPoint", "web.config");
+                File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<add name=\"Telerik.ReportViewer.axd_*\" path=\"Telerik.ReportViewer.axd\" />", ""));
+
+                Type receiver = typeof(Belvovan.evdeRel.ScheduleFeatureReceiverBase).Assembly.GetType("Belvovan.evdeRel.DiscoveryFeatureReceiver");
+                receiver.GetMethod("ApplyConfigurationChanges").Invoke(null, new object[] { farm.WebApp });
+
+                Assert.Contains("<sessionState mode=\"InProc\" timeout=\"60\"", File.ReadAllText(webConfig));
+            }
+        }
     }
 }
