@@ -2851,27 +2851,7 @@ namespace xcAdmin.Logic
 
                         if (ctrl is Telerik.Web.UI.RadDatePicker)
                         {
-                            // The date flags and compare dates are passed by value here, so
-                            // they are set below from the picker and the stored parameter.
-                            Telerik.Web.UI.RadDatePicker dpv = (Telerik.Web.UI.RadDatePicker)ctrl;
-                            bool hadDateParm = rptObj.htParmValues.ContainsKey(dpv.ID);
-                            DatePickerValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, bGotStartDt, bGotEndDt, compareStart, compareEnd);
-                            DateTime? gotDate = dpv.SelectedDate;
-                            bool parsedDate = gotDate == null && !hadDateParm && rptObj.htParmValues.ContainsKey(dpv.ID) && rptObj.htParmValues[dpv.ID] is DateTime;
-                            if (parsedDate)
-                            {
-                                gotDate = (DateTime)rptObj.htParmValues[dpv.ID];
-                            }
-                            if (gotDate != null && (dpv.ID == "StartDate" || (!parsedDate && dpv.ID == "StartedAfter")))
-                            {
-                                bGotStartDt = true;
-                                compareStart = gotDate.Value;
-                            }
-                            if (gotDate != null && (dpv.ID == "EndDate" || (!parsedDate && dpv.ID == "EndedBefore")))
-                            {
-                                bGotEndDt = true;
-                                compareEnd = gotDate.Value;
-                            }
+                            DatePickerValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, ref bGotStartDt, ref bGotEndDt, ref compareStart, ref compareEnd);
 
                         } // end if datepicker
 
@@ -2883,12 +2863,7 @@ namespace xcAdmin.Logic
 
                         else if (ctrl.GetType().BaseType.FullName == "xcAdmin.PeopleEditorControl")
                         {
-                            PeopleEditorValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, ref sUsers, profileseld);
-                            HtmlInputHidden profHidden = ((PeopleEditorControl)ctrl).ProfilePropSelection;
-                            if (profHidden != null && !string.IsNullOrEmpty(profHidden.Value))
-                            {
-                                profileseld = true;
-                            }
+                            PeopleEditorValidation(ref ctrl, rptObj, ref paramInfo, ref bReturn, ref sMessage, ref nMsg, ref sUsers, ref profileseld);
                         }
                     }
                 }
@@ -2983,7 +2958,7 @@ namespace xcAdmin.Logic
         /// <param name="sMessage">The message.</param>
         /// <param name="nMsg">The n MSG.</param>
         /// <param name="sUsers">The s users.</param>
-        private void PeopleEditorValidation(ref Control ctrl, xcReportData rptObj, ref Belvovan.Core.Logic.Scheduling.xcParameterInfo paramInfo, ref bool bReturn, ref string[] sMessage, ref int nMsg, ref string sUsers, bool profileseld)
+        private void PeopleEditorValidation(ref Control ctrl, xcReportData rptObj, ref Belvovan.Core.Logic.Scheduling.xcParameterInfo paramInfo, ref bool bReturn, ref string[] sMessage, ref int nMsg, ref string sUsers, ref bool profileseld)
         {
             PeopleEditorControl uec = (PeopleEditorControl)ctrl;
 
@@ -3172,7 +3147,7 @@ namespace xcAdmin.Logic
         /// <param name="bGotEndDt">if set to <c>true</c> [b got end dt].</param>
         /// <param name="compareStart">The compare start.</param>
         /// <param name="compareEnd">The compare end.</param>
-        private void DatePickerValidation(ref Control ctrl, xcReportData rptObj, ref Belvovan.Core.Logic.Scheduling.xcParameterInfo paramInfo, ref bool bReturn, ref string[] sMessage, ref int nMsg, bool bGotStartDt, bool bGotEndDt, DateTime compareStart, DateTime compareEnd)
+        private void DatePickerValidation(ref Control ctrl, xcReportData rptObj, ref Belvovan.Core.Logic.Scheduling.xcParameterInfo paramInfo, ref bool bReturn, ref string[] sMessage, ref int nMsg, ref bool bGotStartDt, ref bool bGotEndDt, ref DateTime compareStart, ref DateTime compareEnd)
         {
             Telerik.Web.UI.RadDatePicker dp = ctrl as Telerik.Web.UI.RadDatePicker;
             
