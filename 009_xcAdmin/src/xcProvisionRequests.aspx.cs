@@ -573,7 +573,7 @@ namespace xcAdmin
                         {
                             // The link is placed inside a single-quoted JavaScript string literal
                             // after encoding its special characters.
-                            string script = "OpenPageEx('" + JsEncode(workflowlink) + "', 'Workflow', null, null, null, null, 'C', true);";
+                            string script = "OpenPageEx('" + HttpUtility.JavaScriptStringEncode(workflowlink) + "', 'Workflow', null, null, null, null, 'C', true);";
                             RunScript("urlchange", script);
                         }
                     }
@@ -586,24 +586,6 @@ namespace xcAdmin
                 default:
                     break;
             }
-        }
-
-        private static string JsEncode(string value)
-        {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            foreach (char c in value)
-            {
-                if (c == '\\' || c == '\'' || c == '"' || c == '<' || c == '>' || c == '&' ||
-                    c < 0x20 || c == '\u2028' || c == '\u2029')
-                {
-                    sb.AppendFormat("\\u{0:x4}", (int)c);
-                }
-                else
-                {
-                    sb.Append(c);
-                }
-            }
-            return sb.ToString();
         }
 
         private void RunScript(string ScriptName, string ScriptBody)
