@@ -243,7 +243,7 @@ namespace xcAdmin
             }
         }
 
-        private static string EscapePersonValue(string value)
+        internal static string EscapePersonValue(string value)
         {
             if (value == null)
             {

@@ -483,7 +483,7 @@ namespace xcAdmin.UserControls
 
             foreach (XmlNode xnode in xmlDoc.SelectNodes("DisplayAssociationXml/DisplayAssociation/User"))
             {
-                eachName = eachName + _personFormat.Replace("@DisplayName", SecurityElement.Escape(xnode.SelectSingleNode("DisplayName").InnerText).Replace("@", "&#64;")).Replace("@AccountId", SecurityElement.Escape(xnode.SelectSingleNode("Login").InnerText).Replace("@", "&#64;")).Replace("@AccountType", SecurityElement.Escape(xnode.SelectSingleNode("Type").InnerText).Replace("@", "&#64;"));
+                eachName = eachName + _personFormat.Replace("@DisplayName", ApprovalPeoplePickerPopUp.EscapePersonValue(xnode.SelectSingleNode("DisplayName").InnerText)).Replace("@AccountId", ApprovalPeoplePickerPopUp.EscapePersonValue(xnode.SelectSingleNode("Login").InnerText)).Replace("@AccountType", ApprovalPeoplePickerPopUp.EscapePersonValue(xnode.SelectSingleNode("Type").InnerText));
             }
 
             if (displayFormat != "CC")
