@@ -66,12 +66,6 @@ namespace xcAdmin
             get { return Convert.ToString(ViewState["xcProvCacheID"]); }
         }
 
-        private static string RequestCacheID()
-        {
-            HttpCookie c = HttpContext.Current.Request.Cookies["xcProvCacheID"];
-            return c != null && c.Value != null ? c.Value : string.Empty;
-        }
-
         public void InitControls()
         {
             Title = xcAdminResources.ProvisioningProfileManagerResource;
@@ -84,7 +78,7 @@ namespace xcAdmin
         {
             // Static page method called from script; it returns the value the browse window stored
             // under this user's cache key, or an empty string when nothing is cached yet.
-            string userCacheID = RequestCacheID();
+            string userCacheID = MenuCommon.RequestCookieValue("xcProvCacheID");
             if (HttpContext.Current.Cache[userCacheID] != null)
             {
                 return HttpContext.Current.Cache[userCacheID].ToString();

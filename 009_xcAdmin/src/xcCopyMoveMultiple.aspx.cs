@@ -304,8 +304,7 @@ namespace xcAdmin
         [System.Web.Services.WebMethod]
         public static string ChildPageParameters()
         {
-            HttpCookie c = HttpContext.Current.Request.Cookies["xcMoveListCacheID"];
-            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            string userCacheID = MenuCommon.RequestCookieValue("xcMoveListCacheID");
             if (HttpContext.Current.Cache[userCacheID] != null)
             {
                 return HttpContext.Current.Cache[userCacheID].ToString();

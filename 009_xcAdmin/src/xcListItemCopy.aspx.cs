@@ -2346,8 +2346,7 @@ namespace xcAdmin
         {
             // The key comes from the cookie set with it, so this returns the entry of the page
             // this user loaded most recently.
-            HttpCookie c = HttpContext.Current.Request.Cookies["xcListItemCopyCacheID"];
-            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            string userCacheID = xcAdmin.Logic.MenuCommon.RequestCookieValue("xcListItemCopyCacheID");
             if (HttpContext.Current.Cache.Get(userCacheID) != null)
             {
                 return HttpContext.Current.Cache.Get(userCacheID).ToString();

@@ -680,8 +680,7 @@ namespace xcAdmin
         [WebMethod]
         public static string ChildPageParameters()
         {
-            HttpCookie c = HttpContext.Current.Request.Cookies["xcMoveCacheID"];
-            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            string userCacheID = MenuCommon.RequestCookieValue("xcMoveCacheID");
             if (HttpContext.Current.Cache[userCacheID] != null)
             {
                 return HttpContext.Current.Cache[userCacheID].ToString();

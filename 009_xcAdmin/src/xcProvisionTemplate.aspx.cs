@@ -83,8 +83,7 @@ namespace xcAdmin
         [WebMethodAttribute()]
         public static string ChildPageParameters()
         {
-            HttpCookie c = HttpContext.Current.Request.Cookies["xcProvTplCacheID"];
-            string userCacheID = c != null && c.Value != null ? c.Value : string.Empty;
+            string userCacheID = MenuCommon.RequestCookieValue("xcProvTplCacheID");
             if (HttpContext.Current.Cache[userCacheID] != null)
                 return HttpContext.Current.Cache[userCacheID].ToString();
             else

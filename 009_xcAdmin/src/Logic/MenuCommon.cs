@@ -357,6 +357,16 @@ namespace xcAdmin.Logic
             return Radlst;
         }
 
+        /// <summary>
+        /// The value of the current request's cookie of this name, or an empty string when the
+        /// request has none. Pages keep a user's cache key there for their static page methods.
+        /// </summary>
+        public static string RequestCookieValue(string name)
+        {
+            HttpCookie c = HttpContext.Current.Request.Cookies[name];
+            return c != null && c.Value != null ? c.Value : string.Empty;
+        }
+
         [Obsolete]
         public static string PassObjectInURL(HttpContext context, Object oPassed, string sUrl)
         {
