@@ -556,20 +556,15 @@ namespace Belvovan.Core.Logic
                                 if (sqlReader["Occurred"] != System.DBNull.Value)
                                 {
                                     DateTime sqlDate = Convert.ToDateTime(sqlReader["Occurred"]);
+                                    // The earliest time is truncated to the whole hour and
+                                    // converted to local time. The loop end dates come from
+                                    // DateTime.Today, which is also local.
+                                    // step back two hours so that records near the boundary are included
+                                    DateTime adjustedDate = new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0));
                                     // The adjusted start time is compared here, as in the WAP version.
-                                    if (new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0)) < startDate || startDate.Equals(DateTime.MinValue))
+                                    if (adjustedDate < startDate || startDate.Equals(DateTime.MinValue))
                                     {
-                                        // The earliest time is truncated to the whole hour and
-                                        // converted to local time. The loop end dates come from
-                                        // DateTime.Today, which is also local.
-                                        startDate = new DateTime(sqlDate.Year,
-                                                                 sqlDate.Month,
-                                                                 sqlDate.Day,
-                                                                 sqlDate.Hour,
-                                                                 0,
-                                                                 0).ToLocalTime();
-                                        // step back two hours so that records near the boundary are included
-                                        startDate = startDate.Subtract(new TimeSpan(2, 0, 0));
+                                        startDate = adjustedDate;
                                     }
                                 }
                             }
@@ -607,16 +602,11 @@ namespace Belvovan.Core.Logic
                                 if (sqlReader["Occurred"] != System.DBNull.Value)
                                 {
                                     DateTime sqlDate = Convert.ToDateTime(sqlReader["Occurred"]);
-                                    if (new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0)) < startDate || startDate.Equals(DateTime.MinValue))
+                                    // step back two hours so that records near the boundary are included
+                                    DateTime adjustedDate = new DateTime(sqlDate.Year, sqlDate.Month, sqlDate.Day, sqlDate.Hour, 0, 0).ToLocalTime().Subtract(new TimeSpan(2, 0, 0));
+                                    if (adjustedDate < startDate || startDate.Equals(DateTime.MinValue))
                                     {
-                                        startDate = new DateTime(sqlDate.Year,
-                                                                 sqlDate.Month,
-                                                                 sqlDate.Day,
-                                                                 sqlDate.Hour,
-                                                                 0,
-                                                                 0).ToLocalTime();
-                                        // step back two hours so that records near the boundary are included
-                                        startDate = startDate.Subtract(new TimeSpan(2, 0, 0));
+                                        startDate = adjustedDate;
                                     }
                                 }
                             }
