@@ -54,7 +54,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             complianceUploadURL = galsaRio.Logic.CoreCommon.getAppSettings("ComplianceUploadURL");
             string filename = file.Name;
             // test the file for allowable file extensions
-            if (file.Name.LastIndexOf('.') < 0 || !AllowableExtensions.Contains(file.Name.Substring(file.Name.LastIndexOf('.')).ToLower()))
+            if (!HasAllowableExtension(file.Name))
             {
                 retMessage = xcAdminResources.PIINotAllowableExtension;
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PIIOperation: SubmitComplianceAnalysis 'File is not allowable extension type': filename: " + filename + "; jobID: " + jobID + "; fileID: " + fileID + ";", SDASwitch);

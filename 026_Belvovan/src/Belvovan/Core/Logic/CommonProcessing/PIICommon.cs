@@ -1000,6 +1000,16 @@ namespace Belvovan.Core.Logic.CommonProcessing
         public static List<string> AllowableExtensions = new List<string> { ".doc", ".docx", ".pdf", ".xls", ".xlsx", ".ppt", ".pptx", ".pps", ".msg", ".eml", ".txt" };
 
         /// <summary>
+        /// True when the name ends in one of AllowableExtensions, in any case ("report.PDF" is
+        /// checked as ".pdf"); a name with no '.' has none.
+        /// </summary>
+        public static bool HasAllowableExtension(string fileName)
+        {
+            int dot = fileName.LastIndexOf('.');
+            return dot >= 0 && AllowableExtensions.Contains(fileName.Substring(dot).ToLower());
+        }
+
+        /// <summary>
         /// The body of the service's answer; when clean is set, a JSON string answer is unwrapped.
         /// </summary>
         public static string CleanResult(System.Net.WebResponse response, bool clean)

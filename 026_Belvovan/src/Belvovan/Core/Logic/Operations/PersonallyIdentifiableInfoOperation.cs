@@ -766,7 +766,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     // The extension test takes everything from the last '.' onward, so
                     // "report.PDF" is checked as ".pdf"; a name with no '.' is unsupported.
-                    if (fileName.LastIndexOf('.') < 0 || !PIICommon.AllowableExtensions.Contains(fileName.Substring(fileName.LastIndexOf('.')).ToLower()))
+                    if (!PIICommon.HasAllowableExtension(fileName))
                     {
                         //unsuppported file extension
                         if (!fstat.docReviewedBefore)
