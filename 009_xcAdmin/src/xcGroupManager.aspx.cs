@@ -1009,13 +1009,6 @@ namespace xcAdmin
             try
             {
                 GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, SessionId, isInserting, false);
-                
-                string msgString = String.Empty;
-                // Notes collected while adjusting the selection are joined with "; " ahead of the
-                // action status.
-                if (messages.Count > 0)
-                    msgString = String.Join("; ",messages.ToArray()) + " ";
-                SetStatus(msgString + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
             }
             finally
             {
@@ -1024,6 +1017,13 @@ namespace xcAdmin
                     SPAccessA.RestoreWAPDigest(originalFormDigestSettings);
                 }
             }
+            
+            string msgString = String.Empty;
+            // Notes collected while adjusting the selection are joined with "; " ahead of the
+            // action status.
+            if (messages.Count > 0)
+                msgString = String.Join("; ",messages.ToArray()) + " ";
+            SetStatus(msgString + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
         }
 
         /// <summary>

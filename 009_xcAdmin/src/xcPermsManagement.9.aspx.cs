@@ -512,13 +512,6 @@ namespace xcAdmin
             try
             {
                 GroupMgmtSupport.SynchronizeSelection(Master.TaskID, groupData, wrkList, Master.SessionId, isInserting, false);
-                string status = "";
-                // Collected page messages come before the action status, joined with "; ".
-                if (messages.Count > 0)
-                {
-                    status = string.Join("; ", messages.ToArray()) + " ";
-                }
-                SetStatus(status + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
             }
             finally
             {
@@ -527,6 +520,13 @@ namespace xcAdmin
                     SPAccessA.RestoreWAPDigest(digestSetting);
                 }
             }
+            string status = "";
+            // Collected page messages come before the action status, joined with "; ".
+            if (messages.Count > 0)
+            {
+                status = string.Join("; ", messages.ToArray()) + " ";
+            }
+            SetStatus(status + MenuCommon.GetActionStatus(groupData) + " " + xcAdminResources.REPORTGEN);
         }
 
         /// <summary>
