@@ -1762,6 +1762,21 @@ namespace xcAdmin.Logic
 			};
 		}
 
+		/// <summary>
+		/// An alert job's parameters. Parameters that do not name xcCPAlertsMgrData use the format
+		/// read by RestoreData; the others are deserialized as XML.
+		/// </summary>
+		private static xcCPAlertsMgrData ReadAlertsData(string parmXml)
+		{
+			if (!parmXml.Contains("xcCPAlertsMgrData"))
+			{
+				xcCPAlertsMgrData alertData = new xcCPAlertsMgrData();
+				alertData.RestoreData(parmXml);
+				return alertData;
+			}
+			return CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(parmXml);
+		}
+
 		public static string ProcessAlerts(List<xcJobDataContract> alertjobs, bool isScheduled)
 		{
 			string retval=null;
@@ -1812,18 +1827,7 @@ namespace xcAdmin.Logic
 						foreach (PTTreeNode node in jobInfo.collections)
 						{
 							string url = node.url.ToLower();
-						    xcCPAlertsMgrData alertData = null;
-                            // Parameters that do not name xcCPAlertsMgrData use the format read by
-                            // RestoreData. The second loop below reads them the same way.
-                            if (!j.sParmXml.Contains("xcCPAlertsMgrData"))
-                            {
-                                alertData = new xcCPAlertsMgrData();
-                                alertData.RestoreData(j.sParmXml);
-                            }
-                            else
-                            {
-                                alertData = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(j.sParmXml);
-                            }
+						    xcCPAlertsMgrData alertData = ReadAlertsData(j.sParmXml);
                             
                             // Collections are keyed by lower-cased URL, so a site collection
                             // shared by several jobs is queried only once. Its event types are
@@ -1884,16 +1888,7 @@ namespace xcAdmin.Logic
 					{
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Processing the job #" + j.nScheduledJobId + " - " + j.sJobName + "for " + j.sUser, CPScheduling.SchedulingSwitch);
 						var sw = new System.Text.StringBuilder(300);
-						xcCPAlertsMgrData ca = null;
-						if (!j.sParmXml.Contains("xcCPAlertsMgrData"))
-						{
-							ca = new xcCPAlertsMgrData();
-							ca.RestoreData(j.sParmXml);
-						}
-						else
-						{
-							ca = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(j.sParmXml);
-						}
+						xcCPAlertsMgrData ca = ReadAlertsData(j.sParmXml);
 
 						foreach (PTTreeNode node in jobInfo.collections.ToList())
 						{
