@@ -1111,6 +1111,7 @@ namespace Belvovan.Core.Logic.Details
                             else
                             {
                                 sTaskDetail = string.Format("{0} : Adding rights to {1} Failed.", DateTime.Now.ToString("o"), runningDB == null ? "Unknown DB Connection" : runningDB.DatabaseConnectionString);
+                                isSuccessfull = false;
                                 LoggingUtil.WriteTrace(TraceLevel.Info, sTaskDetail, LoggingUtil.GeneralTraceSwitch);
                                 if (!string.IsNullOrEmpty(TaskId))
                                     OperationBase.TaskWriter.WriteTaskDetail(TaskId, wdbman, wap, sTaskDetail, false);
@@ -1288,9 +1289,8 @@ namespace Belvovan.Core.Logic.Details
             {
                 dbman.OpenConnection("USER_DB_RIGHTS_CONNECTION", dbConnectionString);
                 Dictionary<string, object> pTemp = new Dictionary<string, object>();
-                // The check runs for the identity of the current process, not for the userName
-                // argument.
-                pTemp.Add("@User", WindowsIdentity.GetCurrent().Name);
+                // The check runs for the userName argument.
+                pTemp.Add("@User", userName);
                 result = dbman.ExecuteSQL("USER_DB_RIGHTS_CONNECTION", "SQL", sqlID, pTemp, true);
             }
             catch (Exception ex)
@@ -1336,9 +1336,9 @@ namespace Belvovan.Core.Logic.Details
                 SPAccessC.isClientOM)
                 return true;
 
-            // The 'as' cast yields null for a non-SPSite implementation. The resulting exception
-            // is caught in the SPSite overload, which then returns true.
-            return DisableWebAppDigest(iSite as SPSite);
+            // The SPSite is taken from the wrapper's root web. An exception in the SPSite
+            // overload is caught there, which then returns true.
+            return DisableWebAppDigest(((CPWeb)iSite.RootWeb).GetWeb().Site);
         }
 
         /// <summary>
@@ -1373,7 +1373,7 @@ namespace Belvovan.Core.Logic.Details
                 SPAccessC.isClientOM)
                 return;
 
-            RestoreWAPDigest(iSite as SPSite, holder);
+            RestoreWAPDigest(((CPWeb)iSite.RootWeb).GetWeb().Site, holder);
         }
 
         public static void RestoreWAPDigest(SPSite site, bool holder)
