@@ -31,11 +31,11 @@ namespace Belvovan.Core.Logic.Operations
         List<string> AccessibleWebs;
         Dictionary<string, string> AccessibleWebUrls;
 
-        static Dictionary<string, string> dictUsers = new Dictionary<string, string>();
-        static Dictionary<string, string> dictAllUsers = new Dictionary<string, string>();
+        Dictionary<string, string> dictUsers = new Dictionary<string, string>();
+        Dictionary<string, string> dictAllUsers = new Dictionary<string, string>();
         string ItemSecurityLevel;
         bool ViewItemsAllowed;
-        static bool WildCardCharactersInUse = false;
+        bool WildCardCharactersInUse = false;
         public bool IsMostLeastUsageOperation;
 
         public ActivityByUserOperation()
@@ -804,7 +804,7 @@ namespace Belvovan.Core.Logic.Operations
                 sUsersList += ")";
             }
         }
-        private static string FindUniqueActiveUsers(string sType, string sGuid, WebDataManager dbman, List<string> lstAllUsers, string sUsername)
+        private string FindUniqueActiveUsers(string sType, string sGuid, WebDataManager dbman, List<string> lstAllUsers, string sUsername)
         {
             if (lstAllUsers.Count > 0)
             {
@@ -884,7 +884,7 @@ namespace Belvovan.Core.Logic.Operations
             return dictUsersWithID;
         }
 
-        private static string InsertUserDisplayNames(string sUsersList, List<string> lstUsers)
+        private string InsertUserDisplayNames(string sUsersList, List<string> lstUsers)
         {
             string sNewList = sUsersList;
             if (lstUsers.Count == 0) return sNewList;
