@@ -174,10 +174,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             valuePercentage = userPropertyNullOrEmptyMap[outer.Key].Count;
                         }
 
-                        // Integer percentage of this value's visitors against this value plus the
-                        // users with no value; for example 3 and 1 give 3*100/4 = "75%". Other
-                        // property values are not counted in the denominator.
-                        workrow["PERCENTAGEVISITORS"] = (((inner.Value.UniqueVisitors.Count * 100) / (inner.Value.UniqueVisitors.Count + valuePercentage)).ToString() + "%");
+                        // Integer percentage of this value's visitors against all visitors of the
+                        // month with any value plus the users with no value; for example 3 of 3 and
+                        // 1 give 3*100/4 = "75%". Other property values are counted in the denominator.
+                        workrow["PERCENTAGEVISITORS"] = (((inner.Value.UniqueVisitors.Count * 100) / (outer.Value.Values.Sum(v => v.UniqueVisitors.Count) + valuePercentage)).ToString() + "%");
 
                         // DAYS is the number of distinct days in the month on which this value had
                         // any visitor.
