@@ -95,7 +95,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         Desc = link.Description;
                         Url = link.Url;
 
-                        var uri = new Uri(Url);
+                        var uri = new Uri(new Uri(spweb.Url), Url);
                         
                         var request  = (HttpWebRequest)null;
                         var request1 = (FileWebRequest)null;
@@ -117,17 +117,19 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         }
                         catch
                         {
-                            return;
+                            continue;
                         }
                         
 
                         if (request != null)
                         {
+                            // Windows credentials go only to the web's own host.
+                            bool sameHost = string.Equals(uri.Host, new Uri(spweb.Url).Host, StringComparison.OrdinalIgnoreCase);
                             xcSecurity.RunWithElevatedPrivileges(() =>
                             {
                                 try
                                 {
-                                    request.UseDefaultCredentials = true;
+                                    request.UseDefaultCredentials = sameHost;
                                     var response = request.GetResponse() as HttpWebResponse;
                                     requestResult = response.StatusCode.ToString();
                                     if (response != null)
@@ -135,6 +137,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                         response.Close();
                                     }
 
+                                    IsThisABrokenLink = false;
+                                }
+                                catch (WebException wex) when (!sameHost && wex.Response is HttpWebResponse && ((HttpWebResponse)wex.Response).StatusCode == HttpStatusCode.Unauthorized)
+                                {
+                                    // Another host answered and asks for a sign-in that is not sent to it: the link is not broken.
+                                    requestResult = HttpStatusCode.Unauthorized.ToString();
+                                    wex.Response.Close();
                                     IsThisABrokenLink = false;
                                 }
                                 catch (Exception ex)
