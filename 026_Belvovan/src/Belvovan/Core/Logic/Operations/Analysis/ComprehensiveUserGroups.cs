@@ -21,10 +21,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
     public class ComprehensiveUserGroups : PermissionsOperationBase
     {
         /// <summary>
-        /// Set once for the whole run, so AD groups are looked up for only the first non-group user
-        /// found, and only once.
+        /// Set once the AD groups of any non-group user have been looked up.
         /// </summary>
         bool adGroupsProcessed = false;
+        /// <summary>
+        /// Login names whose AD groups have already been reported, so each user gets them only once.
+        /// </summary>
+        HashSet<string> adGroupsProcessedUsers = new HashSet<string>();
         /// <summary>
         /// Per login name, the web and group keys already reported, so a group already reported for
         /// that user and web is not repeated.
@@ -53,13 +56,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
                 if (user != null)
                 {
-                    // After the first non-group user has been handled, no other user gets AD group
-                    // rows.
-                    if (!adGroupsProcessed)
+                    // Each non-group user gets AD group rows only once.
+                    if (!adGroupsProcessedUsers.Contains(user.LoginName))
                     {
                         if (!user.IsDomainGroup)
                         {
                             adGroupsProcessed = true;
+                            adGroupsProcessedUsers.Add(user.LoginName);
                             GetActiveDirectoryGroupsForUser(user, ref workRow);
                         }
                     }
