@@ -230,7 +230,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             // user ID.
             query.Query = "<Where>" +
                                     "<Eq>" +
-                                        "<FieldRef Name='" + SPBuiltInFieldId.AssignedTo + "'/>" +
+                                        "<FieldRef Name='" + list.Fields[SPBuiltInFieldId.AssignedTo].InternalName + "'/>" +
                                         "<Value Type='Text'>" + System.Security.SecurityElement.Escape(UserValue) + "</Value>" +
                                     "</Eq>" +
                                   "</Where>";
