@@ -156,7 +156,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             IxcCPTaxonomyField txonomyField = field.GetTaxonomyField();
                             if (txonomyField != null) //this is the cast from TaxonomyField to xcCPTaxonomyField
                             {
-                                galsaRio.Logic.Traverse.SetData(row, "Title", "AAAAAA");
+                                galsaRio.Logic.Traverse.SetData(row, "Title", iList.Title);
                                 galsaRio.Logic.Traverse.SetData(row, "COLUMNNAME", field.Title);
                                 // A column anchored to a term starts its path at that term;
                                 // otherwise it starts at the whole term set.
