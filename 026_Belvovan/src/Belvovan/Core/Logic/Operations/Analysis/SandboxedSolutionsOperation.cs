@@ -109,12 +109,14 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                         }
                                     }
 
+                                    resourceUsage = string.Empty;
+
                                     if (spListItem["Resource Usage"] != null)
                                     {
                                         string lookupFieldName = "LookupQuota";
                                         // Stays "0.00" when the lookup field is missing or empty;
-                                        // when "Resource Usage" itself is null, the value left by
-                                        // the previous item is reused.
+                                        // when "Resource Usage" itself is null, the value stays
+                                        // empty.
                                         resourceUsage = "0.00";
 
                                         if (spList.Fields.ContainsField(lookupFieldName))
