@@ -81,8 +81,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             }                           
                         }
                     }
-                    // Owner fields come from the last SetUserInfo call, so they stay from a
-                    // previous site collection if this one has no client-side owner.
+                    // Owner fields come from the last SetUserInfo call, so they are empty
+                    // if this site collection has no client-side owner.
                     workRow["USER"] = loginName;
                     workRow["USERNAME"] = userName;
                     workRow["SHAREDITEMS"] = sharedItemsCount;
@@ -207,8 +207,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
             private void SetUserInfo(IxcCPSite iSite)
             {
-                // Only a client-side owner is read; otherwise the login and display name keep
-                // their earlier values, initially empty.
+                // Only a client-side owner is read; otherwise the login and display name are
+                // left empty.
+                loginName = "";
+                userName = "";
                 CPUserClient cpProp = iSite.Owner as CPUserClient;
                 if (cpProp != null)
                 {
