@@ -40,6 +40,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 try
                 {
                     this.SetUserInfo(iSite);
+                    // Without a client-side owner there is no user to search for.
+                    if (string.IsNullOrEmpty(loginName))
+                        return true;
                      // The cast expects a client site; any other site type makes this null and the
                      // failure ends up in the catch below.
                      ClientContext ctx = (iSite as CPSiteClient).GetContext();
@@ -48,8 +51,6 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 string[] viewFields = new string[] { "Title", "Path", "DisplayAuthor" ,"Author", "EditorOWSUser","AuthorOWSUser" };
 
 
-                    // An empty login, when no client owner was found, yields a query of just the
-                    // property name with a colon.
                     HelperOnline.ExecuteQuery(ref ctx, string.Format("SharedWithUsersOWSUser:{0}", loginName), viewFields,w=>trv.RenewRowSimple(w,SPLevel.SITE),loginName,userName, ref workrow);
 
                   
@@ -68,6 +69,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             /// </summary>
             private void SetUserInfo(IxcCPSite iSite)
             {
+                loginName = "";
+                userName = "";
                 CPUserClient cpProp = iSite.Owner as CPUserClient;
                 if (cpProp != null)
                 {
