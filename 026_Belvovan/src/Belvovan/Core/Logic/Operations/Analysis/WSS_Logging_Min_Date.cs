@@ -155,7 +155,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             SPSiteCollection sites = wap.Sites;
             foreach (SPSite site in sites)
             {
-                minDate = CompareMinDates(minDate, GetMinDate(site));
+                using (site)
+                {
+                    minDate = CompareMinDates(minDate, GetMinDate(site));
+                }
             }
 
             SaveCacheValue("WAP", wap.Id.ToString(), minDate);
