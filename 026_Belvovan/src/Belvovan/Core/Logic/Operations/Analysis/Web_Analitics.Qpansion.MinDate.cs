@@ -165,7 +165,14 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             }
             foreach (var site in wap.Sites)
             {
-                minimumDate = this.CompareMinDates(minimumDate, this.GetMinDate(site));
+                try
+                {
+                    minimumDate = this.CompareMinDates(minimumDate, this.GetMinDate(site));
+                }
+                finally
+                {
+                    site.Dispose();
+                }
             }
             this.SaveCacheValue("WAP", wap.Id.ToString(), minimumDate);
             return minimumDate;
