@@ -80,6 +80,8 @@ namespace Belvovan.Core.Logic.Operations
                 //Cannot duplicate a claims enabled source to a non-claims enabled target
                 if (AssociationWorkflowsOperation.ValidateSrcToTargetCopy(web, data))
                 {
+                    //each target web must get the designer workflow files at least one time
+                    migrateWorkflowFilesToDestination = true;
                     this.ProcessAssociateWFA(web, data);
                 }
                 else if (!data.bRemoveOperation)
@@ -574,8 +576,9 @@ namespace Belvovan.Core.Logic.Operations
                                 migrateWorkflowFilesToDestination = false;
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            msg = Common.GetExceptionString(ex);
                         }
                     }
                     string s = string.Empty;
