@@ -118,10 +118,9 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                             }
 
-                            // If every remaining member was a configured user, nothing is removed
-                            // from the next pass's view unless collection is now empty, so only
-                            // removal or marking lets the loop end.
-                            if (collection.Count > 0)
+                            // If every remaining member was a configured user, all were removed,
+                            // so no group is created; only removal or marking lets the loop end.
+                            if (GetPotentialMembers(collection) != null)
                             {
                                 string trace = string.Format("AutoAddUsersToCPOperation: Creating new group.  Member count is {0}", members != null ? members.Count().ToString() : "-1");
                                 LoggingUtil.WriteTrace(TraceLevel.Info, trace, Traverse.TraverseTimingSwitch);
@@ -226,6 +225,7 @@ namespace Belvovan.Core.Logic.Operations
                         norm = CoreSPCompatible.DeClaimName(member.LoginName)
                     }).Where(v => !currentMembers.Contains(v.norm.ToLower()))
                                select v.member);
+                    members.Except(mbrs).ToList().ForEach(m => m.IsGroupMember = true);
                     LoggingUtil.WriteTrace(TraceLevel.Info, "ProcessGroup - in logic if skip is off: " + skipCPUsers.ToString(), Traverse.TraverseDetailsSwitch);
                 }
                 else
