@@ -206,6 +206,10 @@ namespace Belvovan.Core.Logic.Operations
                     _reportTable.Rows[0][WEB_URL] = "-1";
                 }
 
+                // The traversal's clean-up normally detaches the table already; only an early
+                // return leaves it in dsEncloser.
+                if (_reportTable.DataSet != null)
+                    _reportTable.DataSet.Tables.Remove(_reportTable);
                 reportDataSet.Tables.Add(_reportTable);
             }
 
@@ -324,7 +328,7 @@ namespace Belvovan.Core.Logic.Operations
             }
 
             string templateName = string.Empty;
-            var documentLibrary = list as SPDocumentLibrary;
+            var documentLibrary = (list is CPList) ? ((CPList)list).GetList() as SPDocumentLibrary : null;
             if (documentLibrary != null &&
                 !string.IsNullOrEmpty(documentLibrary.DocumentTemplateUrl))
             {
