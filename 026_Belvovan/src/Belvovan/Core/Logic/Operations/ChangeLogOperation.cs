@@ -72,13 +72,12 @@ namespace Belvovan.Core.Logic.Operations
             // Site-collection scope runs only for admins or report-security overrides; others get
             // per-web results as the traversal continues.
             var skipRSChecks = (trv.isUserSCAdmin || trv.oUser.isReportSecurityOverride || trv.oUser.isRSOverrideWithPermChecked);
-            if (!isSC || skipRSChecks)
-            {
-                GetChangeLog(spweb, isSC, ref workRow, trv);
-            }
+            // Non-admins get the root web's own changes at web scope; the traversal then visits
+            // the child webs.
+            GetChangeLog(spweb, isSC && skipRSChecks, ref workRow, trv);
 
             // On Site Collection level - grab SC data and go no further
-            if (isSC)
+            if (isSC && skipRSChecks)
             {
                 // The site-scope query already holds the child webs, so traversal stops here to
                 // avoid duplicate rows.
@@ -284,8 +283,8 @@ namespace Belvovan.Core.Logic.Operations
                                     string webId = Common.xc2string(changeDetailsReader["WebId"]);
                                     // A row with an empty WebId is kept; otherwise the web must be
                                     // in the list of sites the current user can access. Changes
-                                    // whose row is skipped keep no recovered URL, modifier or web
-                                    // id.
+                                    // whose row is skipped are dropped for users without an
+                                    // admin or report-security override.
                                     if (webId == "" || webIds.Contains(webId))
                                     {
                                         string changeId = changeDetailsReader["Id"].ToString();
@@ -297,6 +296,11 @@ namespace Belvovan.Core.Logic.Operations
                                             change.RecoveredUrl = Common.xc2string(changeDetailsReader["ItemFullUrl"]);
                                             change.RecoveredModifiedBy = Common.xc2string(changeDetailsReader["ModifiedBy"]);
                                         }
+                                    }
+                                    else if (!(trv.isUserSCAdmin || trv.oUser.isReportSecurityOverride || trv.oUser.isRSOverrideWithPermChecked))
+                                    {
+                                        // A restricted user gets no change from a web they cannot open.
+                                        changeIdToChangeDic.Remove(changeDetailsReader["Id"].ToString());
                                     }
                                 }
                                 changeDetailsReader.Close();
@@ -401,7 +405,7 @@ namespace Belvovan.Core.Logic.Operations
                                 }
 
                                 // The shared web is used as a fallback only for PopulateChanges;
-                                // it is not disposed below unless getSCdata is set.
+                                // it is never disposed below.
                                 if (changeWeb == null)
                                 {
                                     changeWeb = web;
@@ -435,7 +439,7 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                             }
 
-                            if (getSCdata && changeWeb != null)
+                            if (getSCdata && changeWeb != null && changeWeb != web)
                             {
                                 changeWeb.Dispose();
                             }
