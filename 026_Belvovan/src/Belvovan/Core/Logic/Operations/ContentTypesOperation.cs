@@ -308,6 +308,13 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                                 else
                                 {
+                                    // Items are counted one by one below, so this list's usage
+                                    // counts start at zero, not at the list's item count that
+                                    // AddListToDict gave them.
+                                    foreach (ContentType entry in dictCT.Values)
+                                        foreach (ListType usage in entry.listNames)
+                                            if (usage.Guid == guid) usage.itemCount = 0;
+
                                     // Do this for each page.
                                     SPAccess.GetFolderItems(list, list.RootFolder, coll =>
                                                             {
@@ -391,6 +398,8 @@ namespace Belvovan.Core.Logic.Operations
                         workRow["LISTPARENT"] = "";
                         workRow["LISTSOURCE"] = "";
                         workRow["ITEMCOUNT"] = 0;
+                        workRow["ITEMTITLE"] = "";
+                        workRow["ITEMURL"] = "";
                         if (bWrite)
                         {
                             writeWorkRow(ref workRow);
@@ -765,6 +774,8 @@ namespace Belvovan.Core.Logic.Operations
                     if (item.ContentType == null || item.ContentType.Hidden || item.ContentType.Group.ToLower() == "_hidden") continue;
 
                     key = item.ContentType.Name.ToString();
+                    string sParent = item.ContentType.Parent.Name.ToString();
+                    if (!(dictCT.ContainsKey(key) && key == sParent)) key = key + sParent;
 
                     ProcessItemNames(item, ref dictCT, list, guid, key);
 
@@ -787,8 +798,9 @@ namespace Belvovan.Core.Logic.Operations
         }
 
         /// <summary>
-        /// Counts the item under its content type name only when that name is already a key, so
-        /// items of filtered or excluded types are dropped.
+        /// Counts the item under its key (the content type name, or name plus parent as
+        /// AddListToDict stores it) only when that key exists, so items of filtered or excluded
+        /// types are dropped.
         /// </summary>
         private void ProcessItemNames(SPListItem item, ref Dictionary<string, ContentType> dictCT, SPList list, string guid, string key)
         {
