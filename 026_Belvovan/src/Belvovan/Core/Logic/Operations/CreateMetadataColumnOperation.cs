@@ -100,7 +100,7 @@ namespace Belvovan.Core.Logic.Operations
                         IxcCPTerm ct = selectedTermSet.GetTerm(termId);
                         // childLabels keys are lower-cased, so the term name is lower-cased before
                         // the lookup.
-                        if (childLabels.ContainsKey(ct.Name.ToLower()))
+                        if (ct != null && childLabels.ContainsKey(ct.Name.ToLower()))
                         {
                             bFound = true;
                         }
@@ -164,6 +164,7 @@ namespace Belvovan.Core.Logic.Operations
             // end of this method reports only this list.
             processed = ignored = 0;
             targetFieldNameOriginal = string.Empty;
+            bReusingTarget = false;
 
             CreateManagedMetadataData data = (CreateManagedMetadataData)this.trv.ActionData;
             List<IxcCPContentType> contentTypeCollection = GetContentTypesToProcess(list, data.ContentTypeName);
@@ -241,6 +242,13 @@ namespace Belvovan.Core.Logic.Operations
                         // source field as the target.
                         fieldMMD = null;
                         taxFieldId = Guid.Empty;
+                        AddMMDFieldToList(list, ref fieldMMD, ref data);
+                        if (fieldMMD == null)
+                        {
+                            msg = "The target field '" + targetFieldNameOriginal + "' could not be created on the list '" + Common.GetDisplayName(list) + "'. The termset or term may be invalid. Skipping.";
+                            WriteToLog(msg, list, false, TraceLevel.Verbose);
+                            return;
+                        }
                     }
                     else
                     {
@@ -1086,9 +1094,9 @@ namespace Belvovan.Core.Logic.Operations
         private string GetTargetValueText(IxcCPListItem listItem, CreateManagedMetadataData data, IxcCPField targetField)
         {
             string targetValue = string.Empty;
-            // Existing target text is read only in append-without-overwrite mode. In every other
+            // Existing target text is read only when overwrite is not chosen. In every other
             // case it stays empty, so the "already has value" check passes.
-            if (!data.overwriteTerms && data.appendTerms)
+            if (!data.overwriteTerms)
             {
                 if (this.taxonomyFieldTarget.AllowMultipleValues)
                 {
