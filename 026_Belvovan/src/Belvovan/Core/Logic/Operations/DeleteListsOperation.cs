@@ -103,7 +103,7 @@ namespace Belvovan.Core.Logic.Operations
                 currentWebId = list.ParentWeb.ID.ToString();
                 currentFolder = string.Format("{0}\\{1}_{2}",
                                               TrimEndFolderPath(data.ExportLocation),
-                                              list.ParentWeb.Title.Replace(" ", "_"),
+                                              galsaRio.Logic.SiteActions.FilterIllegalCharFromFileName(list.ParentWeb.Title.Replace(" ", "_").Replace("/", "_")),
                                               currentWebId);
             }
             // A list is queued for deletion only if export was not requested or export succeeded;
@@ -364,6 +364,7 @@ namespace Belvovan.Core.Logic.Operations
                                                 // Lists marked as non-deletable would reject Delete,
                                                 // so deletion is enabled first.
                                                 list.AllowDeletion = true;
+                                                list.Update();
                                                 list.Delete();
                                             }
                                             rwebLocal.AllowUnsafeUpdates = false;
