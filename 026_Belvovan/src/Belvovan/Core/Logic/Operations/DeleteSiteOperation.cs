@@ -260,6 +260,7 @@ namespace Belvovan.Core.Logic.Operations
                 // 30-character title becomes 24. A title of exactly 25 is kept.
                 if (spWebTitle.Length > 25)
                     spWebTitle = spWebTitle.Remove(24);
+                spWebTitle = FilterIllegalCharFromFileName(spWebTitle.Replace("/", "_"));
 
                 // When compressed, FileLocation is just the target folder and BaseFileName names
                 // the .CAB file. When uncompressed, FileLocation is a new folder named after the
