@@ -392,7 +392,7 @@ namespace Belvovan.Core.Logic.Operations
                             // This trims xcTopHierarchy down to its last row; for example, 3 rows
                             // lead to 2 removals. AcceptChanges then marks that row unchanged, so
                             // the next update does not insert it again.
-                            for (int i = 0; i <= dt.Rows.Count - 2; i++)
+                            for (int i = 0; i < iCount - 1; i++)
                             {
                                 dt.Rows.RemoveAt(0);
                             }
