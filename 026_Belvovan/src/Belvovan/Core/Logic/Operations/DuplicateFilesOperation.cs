@@ -393,7 +393,7 @@ namespace Belvovan.Core.Logic.Operations
 				}
 				using (SPSite site = new SPSite(node.SITEGUID))
 				{
-					using (SPWeb openedWeb = site.OpenWeb(node.WEBGUID))
+					using (SPWeb openedWeb = site.OpenWeb(webGuid))
 					{
 						try
 						{
