@@ -49,6 +49,12 @@ namespace Belvovan.Core.Logic.Operations
         {
             DuplicatePermLevelsData data = (DuplicatePermLevelsData)trv.ActionData;
             if (roleDef == null) roleDef = getRoleDef(data);
+            if (roleDef == null)
+            {
+                OperationBase.TaskWriter.WriteTaskDetail(trv.taskID, trv.DBManager, webTarget,
+                    "Source Permission Level '" + data.PermissionLevelName + "' was not found. Skipping.", true);
+                return;
+            }
             setRoleDef(data, webTarget);
         }
 
@@ -109,6 +115,9 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         else if (data.InheritBehavior == BreakOnlyCurrent || (data.InheritBehavior == DoNotBreak && webTarget.IsRootWeb))
                         {
+                            //Break for this site only
+                            string breakResult = BreakInheritance(data, webTarget);
+                            existingRoleDef = webTarget.RoleDefinitions[data.PermissionLevelName];
                             if (existingRoleDef.BasePermissions != roleDef.BasePermissions)
                             {
                                 updateRoleDef(webTarget, existingRoleDef);
@@ -120,8 +129,7 @@ namespace Belvovan.Core.Logic.Operations
                                     + "'. Skipping.";
                             }
 
-                            //Break for this site only
-                            result = BreakInheritance(data, webTarget) + result;
+                            result = breakResult + result;
                         }
                         else if (data.InheritBehavior == BreakAll && !webTarget.IsRootWeb)
                         {
