@@ -311,9 +311,10 @@ namespace Belvovan.Core.Logic.Operations
                 && (Decimal.Compare(activityThreshold, 0) >= 0);
 
             // Picks the column summed in the having clause: Hits from the temp tables,
-            // COUNT(RequestCount) from RequestUsage, or the historical table's Hits column.
+            // a 1 per non-null RequestCount from RequestUsage (so the sum equals
+            // COUNT(RequestCount)), or the historical table's Hits column.
             string countCalc = (isCreateTempTableRequired) ? "Hits" :
-                                              (hasWA) ? "COUNT(RequestCount)" :
+                                              (hasWA) ? "CASE WHEN RequestCount IS NULL THEN 0 ELSE 1 END" :
                                               usageTable + ".Hits";
             if (isTopActivity)
             {
