@@ -5,6 +5,7 @@ namespace Belvovan.Core.Logic.Operations
     using System.Diagnostics;
     using System.Linq;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Web;
     using Belvovan.CPCommon;
     using Belvovan.Core.Logic.CommonProcessing;
@@ -982,10 +983,11 @@ namespace Belvovan.Core.Logic.Operations
 
                 retVal = retVal.Replace("@siteTempTable", siteTemptable);
                 retVal = retVal.Replace("@webTempTable", guidTableName);
-                // @SELECTION is replaced before @SELECTION_WEBS. Because the first is a prefix of
-                // the second, that replacement also removes the start of @SELECTION_WEBS.
-                retVal = retVal.Replace("@SELECTION", "");
+                // @SELECTION_WEBS is replaced before the bare @SELECTION, and the bare placeholder is
+                // matched only where no further name characters follow, so longer placeholders such
+                // as @SELECTION_SITES stay whole for later replacement.
                 retVal = retVal.Replace("@SELECTION_WEBS", "");
+                retVal = Regex.Replace(retVal, "@SELECTION(?!\\w)", "");
 
                 string urlFilter = GetUrlWebsFilter(webList);
                 string serverUrlFilter = GetUrlSitesFilter(siteColList);
