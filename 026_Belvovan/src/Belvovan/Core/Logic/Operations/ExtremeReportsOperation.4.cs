@@ -439,6 +439,10 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     dt = GetSiteCollectionsByActivity(isTopActivity, guid, asOfDate, iTop, activityThreshold, UrlFilter, selection, context,
                         maxListCount, currentRptUser, StartDate, EndDate);
+                    if (!isTopActivity && dt == null)
+                    {
+                        dt = CreateSiteCollUsageTable();
+                    }
                     if (!isTopActivity && dt != null)
                     {
                         // Zero-activity rows are merged into the activity rows on HITS, keeping at
@@ -681,6 +685,7 @@ namespace Belvovan.Core.Logic.Operations
                         if (dt == null)
                         {
                             dt = CreateWebUsageTable();
+                            MergeDataTable(adjustmentTbl, decisionColName, iTop, false, ref dt);
                         }
                         else
                         {
