@@ -854,7 +854,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 int pos = 0;
                 string webTemplate = Common.getWebTemplate(web);
-                webTemplate = string.IsNullOrEmpty(webTemplate) ? string.Empty : webTemplate.Trim();
+                webTemplate = string.IsNullOrEmpty(webTemplate) ? string.Empty : webTemplate.Trim().ToUpper();
 
                 pos = webTemplate.IndexOf(" (");
                 if (pos >= 0)
@@ -864,7 +864,7 @@ namespace Belvovan.Core.Logic.Operations
                 }
 
                 //RequestedSiteDefinition contains a webTemplateCode?
-                ret = RequestedSiteDefinition.IndexOf(webTemplate) >= 0;
+                ret = webTemplate != string.Empty && RequestedSiteDefinition.ToUpper().IndexOf(webTemplate) >= 0;
             }
 
             return ret;
