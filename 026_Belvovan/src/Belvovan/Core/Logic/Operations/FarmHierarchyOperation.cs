@@ -136,7 +136,7 @@ namespace Belvovan.Core.Logic.Operations
 
                         // Strips any path so only the last segment remains, e.g. "a/b/c.docx"
                         // gives "c.docx". A name ending in '/' is kept as is.
-                        int index = itemName.LastIndexOf('/') > 0 ? itemName.LastIndexOf('/') : 0;
+                        int index = itemName.LastIndexOf('/');
                         if (index < itemName.Length && !itemName.EndsWith("/"))
                         {
                             itemName = itemName.Remove(0, index + 1);
