@@ -192,9 +192,8 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             string userAlt = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(userFound);
                             key = userAlt.ToLower();
-                            // The entry is read back by the de-claimed, lowercased name. That name
-                            // has to be a key of dictActiveT too.
-                            UserName thisUser = (UserName)dictActiveT[key];
+                            // The entry is read back by the matched permitted-user key.
+                            UserName thisUser = (UserName)dictActiveT[userFound];
 
                             // A user is marked inactive only if they are not already known as
                             // active from an earlier node. Together with the removal below, being
@@ -748,7 +747,7 @@ namespace Belvovan.Core.Logic.Operations
                             dbman.CloseConnection("MAIN");
                         });
                     }
-                    TotalActiveUsers = htTotal["total"];
+                    TotalActiveUsers = htTotal.ContainsKey("total") ? htTotal["total"] : TotalActiveUsers;
                     Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "GetTotalActiveFarmUsers Total Active Users: " + TotalActiveUsers, PermittedUsersOperation.PermittedUsersSwitch);
                 }
             }
@@ -890,6 +889,7 @@ namespace Belvovan.Core.Logic.Operations
                                         dictSelectedGuids.Add(web.ID.ToString(), mysite.ID.ToString());
                                         web.Dispose();
                                     }
+                                    mysite.Dispose();
                                 }
                                break;
                             }
