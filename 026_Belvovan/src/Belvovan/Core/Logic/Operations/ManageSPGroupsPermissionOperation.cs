@@ -35,14 +35,13 @@ namespace Belvovan.Core.Logic.Operations
 		{
 			// An inheriting item is skipped; the message is written only when item propagation is
 			// off, to avoid a log line per item during a propagated run.
+			data = trv.ActionData as UsrMgrData;
 			if (!iItem.HasUniqueRoleAssignments)
 			{
 				if (!data.blnPropagate2Items)
                 TaskWriter.WriteTaskDetail(trv.taskID, trv, iItem, "This list item inherits permissions from the parent list, no changes have been made", false);
 				return;
 			}
-			// Set here because the earlier check reads data left by a previous call.
-			data = trv.ActionData as UsrMgrData;
             if (!SPAccessC.isOnline && iItem.ParentList.BaseType == SPBaseType.DocumentLibrary && iItem.File.IsCheckOutRequired)
             {
                 string subject = iItem.File.CheckOutStatus;
