@@ -77,6 +77,7 @@ namespace Belvovan.Core.Logic.Operations
                     }
                     else   //Either input & output matches the mapping file Pattern
                     {
+                        ipstarIndex = input.IndexOf('*');
                         List<string> matcheduserList = GetMatchedUsers(input);
                         int maxusers = Common.GetMaxUsersForActions();
                         // Above the configured threshold, nothing from this pattern is migrated
@@ -249,7 +250,7 @@ namespace Belvovan.Core.Logic.Operations
                     // IN AD Level recursion is not supported
                     //External group recursion not supported in AD
                     IEnumerable<string> checkUser = ActDirGroupUser.GetADGroupUsers(readerGroups["USER"].ToString(), false, ref notused)
-                        .Where(user => Regex.IsMatch(user.Replace("\\", ""), (@"^" + ipPattern.Replace("\\", "")) + (ipstarIndex == ipPattern.Length - 1 ? "$" : ""), RegexOptions.IgnoreCase));
+                        .Where(user => Regex.IsMatch(user.Replace("\\", ""), "^" + Regex.Escape(ipPattern.Replace("\\", "")).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase));
                     groupUsers.AddRange(checkUser);
                 }
             }
