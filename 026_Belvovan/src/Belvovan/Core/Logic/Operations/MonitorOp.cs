@@ -288,19 +288,19 @@ namespace Belvovan.Core.Logic.Operations
                         try
                         {
                             if (secondItem.PageMemory_TimeStamp != firstItem.PageMemory_TimeStamp)
-                                sPAGEPERMEMORY = Math.Round((secondItem.PageMemory - firstItem.PageMemory) / ((secondItem.PageMemory_TimeStamp - firstItem.PageMemory_TimeStamp) / firstItem.PageMemory_Frequency_PerfTime), 2).ToString();
+                                sPAGEPERMEMORY = Math.Round((secondItem.PageMemory - firstItem.PageMemory) / ((secondItem.PageMemory_TimeStamp - firstItem.PageMemory_TimeStamp) / 10000000), 2).ToString();
                             if (secondItem.ProcessTime_TimeStamp != firstItem.ProcessTime_TimeStamp)
                                 sPROCTIME = Math.Round(((decimal)1 - ((secondItem.ProcessTime - firstItem.ProcessTime) / (secondItem.ProcessTime_TimeStamp - firstItem.ProcessTime_TimeStamp))) * 100, 2).ToString();
-                            if (secondItem.WebRequests_TimeStamp != firstItem.WebRequests_TimeStamp)
-                                sWEBREQUESTPERSEC_String = Math.Round((secondItem.WebRequests - firstItem.WebRequests) / ((secondItem.WebRequests_TimeStamp - firstItem.WebRequests_TimeStamp) / 10000000), 2).ToString();
+                            if (secondItem.WebRequests_TimeStamp != firstItem.WebRequests_TimeStamp && firstItem.PageMemory_Frequency_PerfTime != 0)
+                                sWEBREQUESTPERSEC_String = Math.Round((secondItem.WebRequests - firstItem.WebRequests) / ((secondItem.WebRequests_TimeStamp - firstItem.WebRequests_TimeStamp) / firstItem.PageMemory_Frequency_PerfTime), 2).ToString();
                             else
                                 sWEBREQUESTPERSEC_String = "N/A";
                             // Connection attempts come from formatted data, which already holds a
                             // per-second value, so the larger of the two samples is reported
                             // rather than a delta.
                             sWEBSRVCONNATTEMPPERSEC = (secondItem.WebSrvConnAttempPerSec > firstItem.WebSrvConnAttempPerSec ? secondItem.WebSrvConnAttempPerSec : firstItem.WebSrvConnAttempPerSec).ToString();
-                            if (secondItem.WebErrorEventPerSec_TimeStamp != firstItem.WebErrorEventPerSec_TimeStamp)
-                                sWEBERROREVENTPERSEC = Math.Round((secondItem.WebErrorEventPerSec - firstItem.WebErrorEventPerSec) / (secondItem.WebErrorEventPerSec_TimeStamp - firstItem.WebErrorEventPerSec_TimeStamp), 2).ToString();
+                            if (secondItem.WebErrorEventPerSec_TimeStamp != firstItem.WebErrorEventPerSec_TimeStamp && firstItem.PageMemory_Frequency_PerfTime != 0)
+                                sWEBERROREVENTPERSEC = Math.Round((secondItem.WebErrorEventPerSec - firstItem.WebErrorEventPerSec) / ((secondItem.WebErrorEventPerSec_TimeStamp - firstItem.WebErrorEventPerSec_TimeStamp) / firstItem.PageMemory_Frequency_PerfTime), 2).ToString();
                             else
                                 sWEBERROREVENTPERSEC = "N/A";
 
