@@ -368,7 +368,7 @@ namespace Belvovan.Core.Logic.Operations
                     // permissions, since inheriting items need no change.
                     list.ProcessOnlyItemsWithUniquePermissions = data.blnRestore;
 
-                    if (data.blnRestore && VersionCompatible.VersionNumber >= 14 && !SPAccessC.isOnline)
+                    if (data.blnRestore && VersionCompatible.VersionNumber >= 14 && !SPAccessC.isOnline && spList != null)
                         itemCounter = VersionCompatible.RestoreInheritanceOfUniqueListItems(this, spList);
                     else
                         SPAccess.GetFolderItems(list, list.RootFolder,
