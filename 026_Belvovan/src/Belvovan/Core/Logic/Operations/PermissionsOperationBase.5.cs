@@ -180,7 +180,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         catch (Exception ex)
                         {
-                            string sException = "AddPermissions: " + (!string.IsNullOrEmpty(userAlt.Login.ToString()) ? (userAlt.Login.ToString() + ": ") : "");
+                            string sException = "AddPermissions: " + (!string.IsNullOrEmpty(thisuser.Login.ToString()) ? (thisuser.Login.ToString() + ": ") : "");
                             ProtoActions.ProcessActionException(trv, sException + ex.Message, sException + Common.GetExceptionString(ex), host);
                         }
                     }
@@ -312,10 +312,6 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     foreach (string givenuser1 in UMData.usersfrom)
                     {
-                        // The group is recorded as touched before membership is known.
-                        // RemoveDirectPerms4GroupAdd later reads this list, and the same ID can be
-                        // added more than once.
-                        UMData.groupsUserWasAddedTo.Add(thisGroup.ID);
                         bool exists = false;
                         bool isUserGroupMember = false;
 
@@ -384,6 +380,13 @@ namespace Belvovan.Core.Logic.Operations
                             }
                         }
 
+                        // A user already in a requested group gets its roles through it, so the
+                        // group still counts when matching direct roles are removed.
+                        if (exists && addUsers && groups != null && groups.Contains(thisGroup.ID))
+                        {
+                            UMData.groupsUserWasAddedTo.Add(thisGroup.ID);
+                        }
+
                         // Work is done either for an existing member when users are not being
                         // added (copy or delete), or for a non-member in add mode. The add case
                         // needs groups to be non-null.
@@ -445,6 +448,10 @@ namespace Belvovan.Core.Logic.Operations
                                             if (isCurrentUserAllowedToMaintainGroup(thisGroup, iWeb))
                                             {
                                                 thisGroup.AddUser(thisuser.Login, thisuser.Email, thisuser.DisplayName, "");
+                                                // The group is recorded once the user has been added.
+                                                // RemoveDirectPerms4GroupAdd later reads this list, and the same ID can be
+                                                // added more than once.
+                                                UMData.groupsUserWasAddedTo.Add(thisGroup.ID);
 
                                                 sMessage = iWeb.Title + ": Added user " + target_login + " to the group " + thisGroup.Name;
                                                 TaskWriter.WriteTaskDetail(trv.taskID, trv, thisGroup, sMessage, false, "SecGroupMemberAdd");
@@ -752,7 +759,7 @@ namespace Belvovan.Core.Logic.Operations
                             var userperms2Remove = groupperms.Except(userperms);
                             if (userperms2Remove == null || (userperms2Remove != null && userperms2Remove.Count() <= 0))
                             {
-                                roles.AddRange(userperms2Remove);
+                                roles.AddRange(groupperms);
                             }
                         }
                         else
