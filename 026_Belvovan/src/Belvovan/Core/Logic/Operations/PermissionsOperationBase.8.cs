@@ -355,9 +355,9 @@ namespace Belvovan.Core.Logic.Operations
                 foreach (string tu in intersection)
                 {
                     if (!trv.lstDontDeleteUsers.Contains(tu)) trv.lstDontDeleteUsers.Add(tu);
-                    // Users are removed by their lowercased login, so an entry whose case differs
-                    // from the source stays in the delete list.
-                    if (lstdeleteMySiteusers.Contains(tu)) lstdeleteMySiteusers.Remove(tu);
+                    // Users are removed without regard to case, so an entry whose case differs
+                    // from the source is removed from the delete list too.
+                    lstdeleteMySiteusers.RemoveAll(u => string.Equals(u, tu, StringComparison.OrdinalIgnoreCase));
                 }
             }
         }
