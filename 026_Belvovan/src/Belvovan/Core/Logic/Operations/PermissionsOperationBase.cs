@@ -607,7 +607,8 @@ namespace Belvovan.Core.Logic.Operations
                         Users.Add(keyname.ToLower(), new Dictionary<string, SPRoleType>());
                         Users.Add(GetUserMark(keyname), new CPUser(user));
                     }
-                    users2Claims.Add(keyname, null);
+                    SortedList earlierUG;
+                    users2Claims.TryGetValue(keyname, out earlierUG);
                     foreach (SPRoleAssignment ra in roleAssignmentss)
                     {
                         SPPrincipal rap = ra.Member;
@@ -664,8 +665,15 @@ namespace Belvovan.Core.Logic.Operations
 
                         }
                     }
-                    // Replaces the null placeholder with the collected groups; users with no role
-                    // assignments get no key at all.
+                    if (earlierUG != null)
+                    {
+                        // A second account with the same normalized name adds its groups.
+                        foreach (DictionaryEntry e in UG)
+                            if (!earlierUG.ContainsKey(e.Key)) earlierUG.Add(e.Key, e.Value);
+                        UG = earlierUG;
+                    }
+                    // Stores the collected groups; users with no role assignments get no key at
+                    // all.
                     users2Claims[keyname] = UG;
                 }
             }
