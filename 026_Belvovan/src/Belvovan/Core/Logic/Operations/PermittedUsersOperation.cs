@@ -31,9 +31,9 @@ namespace Belvovan.Core.Logic.Operations
 
         public override List<string> ProcessAuxilliary(string[] sAuxilliary)
         {
-            // Only reads the arguments when two or more are given; a single argument leaves both
-            // guids unset. The inner length check is then always true.
-            if (sAuxilliary.Length > 1)
+            // Reads the web guid from the first argument and the list guid from the second, when
+            // given.
+            if (sAuxilliary.Length > 0)
             {
                 trv.sWebGuid = sAuxilliary[0];
 
