@@ -721,7 +721,7 @@ namespace Belvovan.Core.Logic.Operations
 
                             dicParams.Add("@FileName", fileName);
                         }
-                        LoggingUtil.WriteTrace(TraceLevel.Verbose, ((bIncludeFile) ? "List Item text: " + data : "List Item text empty"), PIICommon.SDASwitch);
+                        LoggingUtil.WriteTrace(TraceLevel.Verbose, ((bIncludeFile) ? "List Item text length: " + data.Length : "List Item text empty"), PIICommon.SDASwitch);
                     }
                 }
             }
