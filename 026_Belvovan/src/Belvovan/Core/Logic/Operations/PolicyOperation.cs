@@ -180,7 +180,7 @@ namespace Belvovan.Core.Logic.Operations
                 if (!CheckPolicyOwnerPermission(web))
                     return;
 
-                using (SPSite site = web.Site)
+                SPSite site = web.Site;
                 {
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Registering list event, rule id= " + Policy.RuleId, PolicyActions.PolicyTraceSwitch);
                     list.ParentWeb.AllowUnsafeUpdates = true;
@@ -258,7 +258,7 @@ namespace Belvovan.Core.Logic.Operations
                     // check if the web is a parent website.  checking TYPE = SITE is sufficent for 2007, but needs
                     // and additional check fo 2010, since the url '/' is NOT listed as a web guid
 
-                    using (SPSite thisSite = web.Site)
+                    SPSite thisSite = web.Site;
                     {
                         foreach (PTTreeDBNode node in Policy.SelectionNodes)
                         {
@@ -349,7 +349,7 @@ namespace Belvovan.Core.Logic.Operations
                         Policy.RuleId == 25
                         )
                     {                        
-                        if (this.trv.currentSelection.type != "LIB" || this.trv.currentSelection.type != "LIST" || this.trv.currentSelection.type != "LISTITEM")
+                        if (this.trv.currentSelection.type != "LIB" && this.trv.currentSelection.type != "LIST" && this.trv.currentSelection.type != "LISTITEM")
                         {
                             InsertNodeIntoDB(web, null, null, isParent);
                         }
@@ -387,7 +387,9 @@ namespace Belvovan.Core.Logic.Operations
                 else
                 {
                     // "delete gone custom event" has to be done by the caller, by using Policy.SelectionNodes.Contains()
-                    if (Policy.RuleId == 1 || Policy.RuleId == 3 || Policy.RuleId == 2 || Policy.RuleId == 4 || Policy.RuleId == 8 || Policy.RuleId == 9)
+                    if (Policy.RuleId == 1 || Policy.RuleId == 3 || Policy.RuleId == 2 || Policy.RuleId == 4 || Policy.RuleId == 8 || Policy.RuleId == 9
+                        || Policy.RuleId == 5 || Policy.RuleId == 6 || Policy.RuleId == 7 || Policy.RuleId == 10 || Policy.RuleId == 25
+                        || (Policy.RuleId >= 11 && Policy.RuleId <= 22))
                     {
                         DeleteRegisteredEvents(web.EventReceivers, web.ID, Guid.Empty);
                     }
