@@ -63,6 +63,8 @@ namespace Belvovan.Core.Logic.Operations
             String taskinfo = "<UserData><TopInfo><operation>Restore Permissions</operation></TopInfo></UserData>";
             // One task log connection serves every backup in the loop.
             WebDataManager dbTask = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("TASKLOG");
+            try
+            {
 
 
             // IDInfo must be non-null; a null value throws before any backup is processed.
@@ -81,8 +83,8 @@ namespace Belvovan.Core.Logic.Operations
                     CPSqlDataReader dr = dbConn.GetDatareader("DBCONN", "SQL", "GET_SELECTED_BACKUP", parameters);
 
                     // If the backup id is not found, the guids and XML keep their values from the
-                    // previous backup, or stay empty on the first, which makes the Guid parse
-                    // below throw.
+                    // previous backup, or stay empty on the first, in which case the Guid parse
+                    // below fails and the backup is skipped.
                     if (dr.Read())
                     {
                         sWebGuid = dr["WEBGUID"].ToString();
@@ -99,10 +101,13 @@ namespace Belvovan.Core.Logic.Operations
 
                 LoggingUtil.WriteTrace(TraceLevel.Info, "RestorePermissionsOperation: After load of BackUp Data", Traverse.TraverseTimingSwitch);
 
-                // Parsed outside every try block, so a bad guid ends the whole restore and skips
-                // the final task info write.
-                Guid guidSite = new Guid(sSiteGuid);
-                Guid guidWeb = new Guid(sWebGuid);
+                // A guid that cannot be parsed skips this backup and moves on to the next one.
+                Guid guidSite;
+                Guid guidWeb;
+                if (!Guid.TryParse(sSiteGuid, out guidSite) || !Guid.TryParse(sWebGuid, out guidWeb))
+                {
+                    continue;
+                }
                 Boolean bUserIsAdmin = false;
 
                 // Elevation is needed to open the site, but the restore itself is gated on the
@@ -215,6 +220,11 @@ namespace Belvovan.Core.Logic.Operations
             TaskWriter.WriteTaskInfo(parms.taskId, taskinfo, parms.sUser, dbTask, "RestorePermissions");
 
             return operationResults;
+            }
+            finally
+            {
+                dbTask.CloseConnectionIfExists("TASKLOG");
+            }
         }
     }
 }
