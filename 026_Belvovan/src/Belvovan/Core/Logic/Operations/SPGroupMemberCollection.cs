@@ -123,10 +123,10 @@ namespace Belvovan.Core.Logic.Operations
         /// <param name="arrayIndex"></param>
         public void CopyTo(SPGroupMember[] array, int arrayIndex)
         {
-            // arrayIndex is ignored; items are always copied starting at array position 0.
+            // Items are copied starting at array position arrayIndex.
             for(int i=0; i<innerCol.Count; i++)
             {
-                array[i] = innerCol[i];
+                array[i + arrayIndex] = innerCol[i];
             }
         }
 
