@@ -654,9 +654,9 @@ namespace Belvovan.Core.Logic.Operations
 		{
 			if (this.ListPropertySettings.ModifyTemplateSettings)
 			{
-				// Only libraries backed by the server SPDocumentLibrary type take a template.
+				// Only document libraries take a template.
 				// Other lists get a log entry instead.
-				var spList = list as Microsoft.SharePoint.SPDocumentLibrary;
+				var spList = list.BaseType == SPBaseType.DocumentLibrary ? list : null;
 				if (spList != null)
 				{
 					try
@@ -684,7 +684,7 @@ namespace Belvovan.Core.Logic.Operations
 
 							//while posting a variable length of files to the serviece the length of the file object
 							//in one scenario could be too long, so try to put in server and then move on if not there.
-							if (ListPropertySettings.IsDuplicate && !list.ParentWeb.Site.RootWeb.GetFile(sourceUrl).Exists)
+							if (ListPropertySettings.IsDuplicate && !list.ParentWeb.GetFile(sourceUrl).Exists)
 							{
 								// When duplicating and the template is not yet present on the
 								// target, the file is copied from the source list's Forms folder,
@@ -694,7 +694,7 @@ namespace Belvovan.Core.Logic.Operations
 									using (var sourceWeb = sourceSite.OpenWeb(new Guid(ListPropertySettings.SourceWebGuid)))
 									{
 										var sourceList = sourceWeb.Lists[new Guid(ListPropertySettings.SourceListGuid)];
-										using (var fileStream = sourceWeb.Site.RootWeb.GetFile(string.Format("{0}/Forms/{1}", sourceList.RootFolder.Name, ListPropertySettings.TemplatUrl)).OpenBinaryStream())
+										using (var fileStream = sourceWeb.GetFile(string.Format("{0}/Forms/{1}", sourceList.RootFolder.Name, ListPropertySettings.TemplatUrl)).OpenBinaryStream())
 										{
 											var fileurl = $"{list.ParentWeb.Url}/{list.RootFolder.Name}/Forms/{ListPropertySettings.TemplatUrl}";
 											list.ParentWeb.Files.Add(fileurl, fileStream, true);
