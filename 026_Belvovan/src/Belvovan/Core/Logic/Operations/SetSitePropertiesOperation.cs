@@ -129,6 +129,7 @@ namespace Belvovan.Core.Logic.Operations
                             }
                             if (siteData.blnMdfGlobalNav)
                             {
+                                siteData.blnInheritTopNavGlobal = GetValueFromNavigationSettings(navSettings, "inheritTopNavRadioButton");
                                 siteData.blnShowSubsitesGlobal = GetValueFromNavigationSettings(navSettings, "rdShowSubsitesGlobal");
                                 siteData.blnShowPagesGlobal = GetValueFromNavigationSettings(navSettings, "rdShowPagesGlobal");
                                 // The child limit key exists only when GetNavigState read version
@@ -798,9 +799,9 @@ namespace Belvovan.Core.Logic.Operations
                                     if (siteData.UpdateNavSort)
                                     {
                                         // The sort field and direction are written only for
-                                        // ordering method 1 or 2. Under automatic ordering both
+                                        // ordering method 0 or 1. Under fully manual ordering both
                                         // are left as they are on the target.
-                                        if (!siteData.blnSortAuto)
+                                        if (siteData.blnSortAuto || siteData.blnSortStrPages)
                                         {
                                             pubWebType.GetProperty("NavigationAutomaticSortingMethod").SetValue(pubWeb, siteData.SortBy, null);
                                             taskDetailString.Append(" // " + xcAdminResources.Sortby + ":" + siteData.SortBystr);
