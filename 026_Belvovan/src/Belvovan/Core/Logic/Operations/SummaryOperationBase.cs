@@ -52,8 +52,9 @@ namespace Belvovan.Core.Logic.Operations
         #region isSPIncluded
         /// <summary>
         /// Decides whether a site is included, based on its features of the given scope. Without
-        /// "deact" in limitFeatures, the site is included as soon as one feature title appears in
-        /// selectFeatures. With "deact", it is excluded only when the matches reach the list size.
+        /// "deact" in limitFeatures, the site is included as soon as one feature title equals a
+        /// selected feature name (ignoring case). With "deact", it is excluded only when the
+        /// matches reach the list size.
         /// Example: with 2 selected features and both found, the result is false; with only 1
         /// found, it is true.
         /// </summary>
@@ -80,12 +81,12 @@ namespace Belvovan.Core.Logic.Operations
                         if (feature.Definition != null && feature.Definition.Scope == scope)
                         {
                             GetFeatureTitleDesc(ref sFeature, ref sFeatureDesc, feature.Definition, trv.resourceCulture);
-                            // This is a substring test on lower-cased text, so a short title also
-                            // matches inside a longer selected name. An empty title always
-                            // matches.
-                            if (featuresDeactivated && selectFeatures.ToLower().Contains(sFeature.ToLower()))
+                            // The whole title is compared, ignoring case, with each selected
+                            // feature name. An empty title never matches.
+                            bool isSelected = !string.IsNullOrEmpty(sFeature) && lstSelectFeatures.Exists(f => f != null && string.Equals(f.Trim(), sFeature.Trim(), StringComparison.OrdinalIgnoreCase));
+                            if (featuresDeactivated && isSelected)
                                 return true;
-                            else if (!featuresDeactivated && selectFeatures.ToLower().Contains(sFeature.ToLower()))
+                            else if (!featuresDeactivated && isSelected)
                                 featuresFound++;
                         }
 
