@@ -142,7 +142,14 @@ namespace Belvovan.Core.Logic.Operations.Support
                 ht.Add("@XmlDataContract", strXML);
 
                 WebDataManager dbMan = CommonC.OpenAdminConnection(connName);
-                dbMan.ExecuteSQLWParams(connName, "SQL_Wizard", "UPDATE_DATACONTRACT", ht);
+                try
+                {
+                    dbMan.ExecuteSQLWParams(connName, "SQL_Wizard", "UPDATE_DATACONTRACT", ht);
+                }
+                finally
+                {
+                    dbMan.CloseAll();
+                }
 
                 string sAction = "updated";
                 policyData = new List<string>() { contract.sJobName, contractId, sAction };
@@ -683,9 +690,10 @@ namespace Belvovan.Core.Logic.Operations.Support
             ht.Add("@xcGovPolicyInstanceId", PolicyInstanceId);
 
             WebDataManager dbMan = CommonC.OpenAdminConnection(connName);
+            CPSqlDataReader dr = null;
             try
             {
-                CPSqlDataReader dr = dbMan.GetDatareaderWParms(connName, dbMan.getSQL("SQL_Wizard", "GET_SCHEDULED_JOBS_FOR_INSTANCE"), ht);
+                dr = dbMan.GetDatareaderWParms(connName, dbMan.getSQL("SQL_Wizard", "GET_SCHEDULED_JOBS_FOR_INSTANCE"), ht);
                 while (dr.Read())
                 {
                     int id = galsaRio.Logic.CoreCommon.xc2Int(dr["scheduledjobid"]);
@@ -696,6 +704,12 @@ namespace Belvovan.Core.Logic.Operations.Support
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "Delete instance policy " + e.ToString(), PolicyActions.PolicyTraceSwitch);
+            }
+            finally
+            {
+                if (dr != null && !dr.IsClosed)
+                    dr.Close();
+                dbMan.CloseAll();
             }
 
             // Jobs are deleted only after the reader is done. A read error is logged, and only the
@@ -790,8 +804,8 @@ namespace Belvovan.Core.Logic.Operations.Support
                 if (sched.bUseListVersioning)
                     nUseListVersioning = 1;
 
-                InsertSchedule(sched, dist, PolicyInstanceId, nRecurring, nActive, nIncludeStamp, nDistToSiteAdmins,
-                                nDistToAdmins, nRunByHierarchy, parentJobId, nUseListVersioning, dc.xcDynamicDataContractId);
+                InsertSchedule(sched, dist, PolicyInstanceId, nRecurring, nActive, nIncludeStamp, nDistToAdmins,
+                                nDistToSiteAdmins, nRunByHierarchy, parentJobId, nUseListVersioning, dc.xcDynamicDataContractId);
 
                 // Runs after each scheduled rule, so one scheduled rule is enough for the policy
                 // to show Activated.
@@ -1098,6 +1112,10 @@ namespace Belvovan.Core.Logic.Operations.Support
                 // read.
                 message = e.ToString();
             }
+            finally
+            {
+                dbman.CloseAll();
+            }
             return gpd;
         }
 
@@ -1127,6 +1145,10 @@ namespace Belvovan.Core.Logic.Operations.Support
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "GetDynamicPolicyQA-Client " + e.ToString(), PolicyActions.PolicyTraceSwitch);
+            }
+            finally
+            {
+                dbman.CloseAll();
             }
             return pi;
         }
@@ -1523,6 +1545,10 @@ namespace Belvovan.Core.Logic.Operations.Support
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "GetInstanceId: " + e.ToString(), PolicyActions.PolicyTraceSwitch);
             }
+            finally
+            {
+                dbMan.CloseAll();
+            }
 
             return InstanceId;
         }
@@ -1548,6 +1574,10 @@ namespace Belvovan.Core.Logic.Operations.Support
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "GetPolicyOperationCode: " + e.ToString(), PolicyActions.PolicyTraceSwitch);
+            }
+            finally
+            {
+                dbMan.CloseAll();
             }
 
             return path;
@@ -1693,6 +1723,10 @@ namespace Belvovan.Core.Logic.Operations.Support
             {
                 dbMan.RollbackTransaction(connName);
                 throw;
+            }
+            finally
+            {
+                dbMan.CloseAll();
             }
         }
     }
