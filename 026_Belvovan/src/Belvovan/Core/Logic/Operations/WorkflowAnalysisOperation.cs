@@ -1151,7 +1151,7 @@ namespace Belvovan.Core.Logic.Operations
                if (!string.IsNullOrEmpty(_EndedBefore))
                {
                    var endedBefore = Convert.ToDateTime(_EndedBefore);
-                   GetWorkflowStateText((int)wf.InternalState, ref CurrentStates, true);
+                   GetWorkflowStateText((int)wf.InternalState, ref CurrentStates, false);
                    bool isDone = false;
                    foreach (var state in CurrentStates)
                    {
@@ -1232,20 +1232,17 @@ namespace Belvovan.Core.Logic.Operations
                            _query.ViewAttributes = "Scope=\"Recursive\"";
                            // The user's display name is XML-escaped because it is placed inside
                            // the CAML query text.
-                           wherexml += "<Eq><FieldRef Name='" + SPBuiltInFieldId.AssignedTo + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(userValue.LookupValue) + "</Value></Eq>";
+                           string eqxml = "<Eq><FieldRef Name='AssignedTo'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(userValue.LookupValue) + "</Value></Eq>";
                            iCount++;
-                           if (_FilterByUsers.Count > 1)
-                           {
-                               if (iCount == 1)
-                                   wherexml = xmlstart + wherexml;
-                               if (iCount >= 2)
-                                   wherexml = wherexml + xmlend;
-                           }
+                           if (iCount == 1)
+                               wherexml = eqxml;
+                           else
+                               wherexml = xmlstart + wherexml + eqxml + xmlend;
                        }
                    }
                    if (!valid)
                        return false;
-                   _query.Query = _FilterByUsers.Count > 2 ? "<Where><Or>" + wherexml + "</Where>" : "<Where>" + wherexml + "</Where>";
+                   _query.Query = "<Where>" + wherexml + "</Where>";
 
                    try
                    {
