@@ -469,7 +469,8 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask
                         break;
                     case CPTriggerType.Weekly:
                         (trigger as TaskScheduler.IWeeklyTrigger).WeeksInterval = Convert.ToInt16(item["Interval"].ToString());
-                        (trigger as TaskScheduler.IWeeklyTrigger).DaysOfWeek = 1;
+                        if ((trigger as TaskScheduler.IWeeklyTrigger).DaysOfWeek == 0)
+                            (trigger as TaskScheduler.IWeeklyTrigger).DaysOfWeek = 1;
                         break;
                     case CPTriggerType.Monthly:
                         break;
