@@ -60,9 +60,9 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask
                     //For now only are supporting a trigger per task.
                     CPScheduleTriggerInfo trigger = currentTask.Triggers[0];
                     row["RunInfo"] = trigger.ToString();
-                    // Written in current-culture 12-hour form; ConfigureTriggers parses it back
+                    // Written in 24-hour form; ConfigureTriggers parses it back
                     // with Convert.ToDateTime.
-                    row["StartDate"] = trigger.StartTime.ToString("yyyy-MM-dd h:mm:ss tt");
+                    row["StartDate"] = trigger.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
 
 
                     row["Recurrency"] = CPTriggerType.Once != trigger.Type;
@@ -71,7 +71,7 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask
                     row["Active"] = trigger.Enabled;
                     if (trigger.DoesExpire)
                     {
-                        row["EndDate"] = trigger.EndTime.ToString("yyyy-MM-dd h:mm:ss tt");
+                        row["EndDate"] = trigger.EndTime.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     // Repetition columns are filled only when an interval exists, matching the
                     // DoesRepetition flag read on update.
