@@ -202,7 +202,7 @@ namespace Belvovan.Core.Logic.Scheduling
             IxcCPSite iSite = null;
             //we need to distribute the selected sites only from admin distribution or where jobs were scheduled
             //not part of runNow execution
-            if (job.parentJobId == 0 | (job.parentJobId == 0 && selectedNode.type == "SITE" && job.distToAdmins))
+            if (job.parentJobId == 0 || (job.parentJobId > 0 && selectedNode.type == "SITE" && job.distToAdmins))
             {
                 selectedWebs = PermissionsCommon.BuildWebList(job.sUser, NodeSelection);
             }
@@ -275,9 +275,9 @@ namespace Belvovan.Core.Logic.Scheduling
                         }
                         if (job.distToAdmins)
                         {
-                            // selectedWebs is filled only when parentJobId is 0, so in this branch
-                            // the loop body does not run. Per-web owners and permission holders
-                            // are then not added for a SITE node.
+                            // selectedWebs is also filled in this branch for a SITE node with
+                            // admin distribution, so per-web owners and permission holders of
+                            // the selected site are added here.
                             foreach (SiteWebGuids siteweb in selectedWebs)
                             {
                                 if (siteweb.guidSite == selectedNode.SITEGUID)
