@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 
@@ -636,7 +637,11 @@ namespace galsaRio.Logic
         /// </summary>
         public static AADAuditClass DetermineAuditRecord(int actionstaken, string eventtime, AADCacheDataClass item, List<AADSetupClass> setup, bool reliablebaseline, int duringworkhrs)
         {
-            DateTime eventdate = Convert.ToDateTime(eventtime);
+            DateTime eventdate;
+            if (!DateTime.TryParseExact(eventtime, "M/d/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out eventdate))
+            {
+                eventdate = Convert.ToDateTime(eventtime);
+            }
             int threeTrigger = reliablebaseline ? setup[0].Segma : setup[3].Segma;
             int fiveTrigger = reliablebaseline ? setup[1].Segma : setup[4].Segma;
             int sevenTrigger = reliablebaseline ? setup[2].Segma : setup[5].Segma;
@@ -711,13 +716,13 @@ namespace galsaRio.Logic
                     // On a tie the second candidate is taken.
                     if (reliablebaseline)
                     {
-                        setup = setuprecs[WorkHoursReliable].ActionRequired > setuprecs[WorkHoursNonReliable].ActionRequired ?
-                                            setuprecs[WorkHoursReliable] : setuprecs[WorkHoursNonReliable];
+                        setup = setuprecs[WorkHoursReliable].ActionRequired > setuprecs[OffWorkHoursReliable].ActionRequired ?
+                                            setuprecs[WorkHoursReliable] : setuprecs[OffWorkHoursReliable];
                     }
                     else
                     {
-                        setup = setuprecs[OffWorkHoursReliable].ActionRequired > setuprecs[OffWorkHoursNonReliable].ActionRequired ?
-                            setuprecs[OffWorkHoursReliable] : setuprecs[OffWorkHoursNonReliable];
+                        setup = setuprecs[WorkHoursNonReliable].ActionRequired > setuprecs[OffWorkHoursNonReliable].ActionRequired ?
+                            setuprecs[WorkHoursNonReliable] : setuprecs[OffWorkHoursNonReliable];
                     }
                     break;
             }
