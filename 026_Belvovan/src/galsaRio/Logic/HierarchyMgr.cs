@@ -397,6 +397,10 @@ namespace galsaRio.Logic
             {
                 return new Traverse4Hosted();
             }
+            else if (SPAccessC.isClientOM)
+            {
+                return new Traverse4Client();
+            }
             return new Traverse();
         }
 
