@@ -212,14 +212,14 @@ namespace galsaRio.Logic
         public static string DeleteBackup(string ID)
         {
             string retval = "";
-            // The connection is opened under "DELCONN2", but the delete runs under "DELCONN", and
-            // only "DELCONN2" is closed.
+            // The connection is opened under "DELCONN2", the delete runs under it, and it is
+            // closed under it.
             WebDataManager dbman = CommonC.OpenAdminConnection("DELCONN2");
             try
             {
                 Dictionary<string, object> QueryArgu = new Dictionary<string, object>();
                 QueryArgu.Add("@BackupId", ID);
-                dbman.ExecuteSQL("DELCONN", "SQL", "DELETE_BACKUP", QueryArgu);
+                dbman.ExecuteSQL("DELCONN2", "SQL", "DELETE_BACKUP", QueryArgu);
             }
             catch (Exception err)
             {
@@ -416,13 +416,20 @@ namespace galsaRio.Logic
                     // The digest setting is saved and disabled around the source traversal and
                     // restored with the saved value afterwards.
                     bWarnWebAppDigestSetting = Details1.DisableWebAppDigest(SPContext.Current.Web.Site);
-                    trAction.AllowWriteProgress = false;
-                    DataTable sourcePermissionsDT = trAction.TraverseFarmbyTypeGuid(level, "BACKUPPERMISSIONS", fields, values, dpp.sSrcSiteGuid, "SITE", false);
-                    // The first traversal object is disposed here and replaced with a fresh one
-                    // for the write pass. The finally block disposes whichever instance trAction
-                    // holds at the end.
-                    trAction.Dispose();
-                    Details1.RestoreWAPDigest(SPContext.Current.Web.Site, bWarnWebAppDigestSetting);
+                    DataTable sourcePermissionsDT;
+                    try
+                    {
+                        trAction.AllowWriteProgress = false;
+                        sourcePermissionsDT = trAction.TraverseFarmbyTypeGuid(level, "BACKUPPERMISSIONS", fields, values, dpp.sSrcSiteGuid, "SITE", false);
+                        // The first traversal object is disposed here and replaced with a fresh one
+                        // for the write pass. The outer finally block disposes whichever instance
+                        // trAction holds at the end.
+                        trAction.Dispose();
+                    }
+                    finally
+                    {
+                        Details1.RestoreWAPDigest(SPContext.Current.Web.Site, bWarnWebAppDigestSetting);
+                    }
                     // Duplication always restores groups and group membership and never resets
                     // site collection admins, whatever the caller passed.
                     dpp.bLatestOnly = false;
@@ -823,14 +830,14 @@ namespace galsaRio.Logic
                         if (!bExists)
                         {
                             // A web that inherits role definitions cannot take new ones, so
-                            // inheritance is broken without copying the parent levels before the
-                            // new level is added.
+                            // inheritance is broken, copying the parent levels and keeping the
+                            // existing assignments, before the new level is added.
                             if (!tgtWeb.HasUniqueRoleDefinitions)
                             {
                                 try
                                 {
                                     tgtWeb.AllowUnsafeUpdates = true;
-                                    tgtWeb.RoleDefinitions.BreakInheritance(false, false);
+                                    tgtWeb.RoleDefinitions.BreakInheritance(true, true);
                                     tgtWeb.Update();
                                 }
                                 finally
@@ -2084,7 +2091,7 @@ namespace galsaRio.Logic
                                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "ProcessNewGroupLogic - could not add to AssociatedGroups: " + ex1.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                             }
-                            bGroupExists = true;
+                            bGroupExists = GroupExists(iTrgWeb.SiteGroups, groupName);
 
                             // Add throws on a duplicate key, so this relies on the source group
                             // being created only once, which the htGroupsRestored guard above
@@ -2185,7 +2192,7 @@ namespace galsaRio.Logic
                                 iPrincipal = iGroupToAdd;
                             }
                         }
-                        if (bSameGroup & !bSameByCopy)
+                        if (bSameGroup & !bSameByCopy & bGroupExists)
                         {
                             msg = Belvovan.CommonCore.xcAdminResources.SettingGroupName + groupName;
                             iGroupToAdd = iTrgWeb.SiteGroups[groupName];
@@ -2434,6 +2441,12 @@ namespace galsaRio.Logic
                     }
                     
                 }
+                if (roleDef == null)
+                {
+                    retVal.bPermissionProcessed = false;
+                    retVal.sErrorMessage = "Permission level " + (isCustom ? sPermission : roleType.ToString()) + " was not found";
+                    return retVal;
+                }
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "AddPermissionsForPrincipalByRoleType: Role definition (def): " + roleDef.Name, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "AddPermissionsForPrincipalByRoleType: Principal: " + iPrincipal.PrincipalType.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
                 // have to create a role assignment to assign a roledefinition to a user
@@ -2664,12 +2677,11 @@ namespace galsaRio.Logic
                 {
                     bool hasError = false;
                     // Backslashes are dropped from both sides before matching. The pattern is
-                    // anchored at the start, and also at the end when the asterisk is its last
-                    // character. The asterisk itself acts as a regex quantifier on the character
-                    // before it.
+                    // anchored at both ends; the asterisk matches any run of characters and
+                    // everything else is matched literally.
                     var matchedUsers = from user in ActDirGroupUser.GetADGroupUsers(dr["USER"].ToString(), false, ref hasError)
                                        where Regex.IsMatch(user.Replace("\\", ""),  
-                                                            "^" + ipPattern.Replace("\\", "") + ((ipstarIndex == ipPattern.Length - 1) ? "$" : ""), 
+                                                            "^" + Regex.Escape(ipPattern.Replace("\\", "")).Replace("\\*", ".*") + "$", 
                                                             RegexOptions.IgnoreCase)
                                        select user;
                     retList.AddRange(matchedUsers);
@@ -3321,8 +3333,8 @@ namespace galsaRio.Logic
                         }
                     }
                 }
-                // Every standard flag that is not set on an unmatched row adds one, and every
-                // custom level adds one. A row with only Read and no custom levels adds 4.
+                // Every standard flag that is set on an unmatched row adds one, and every
+                // custom level adds one. A row with only Read and no custom levels adds 1.
                 if (nonmatchedperms.Count > 0)
                 {
                     //compare each user perm with the matching groups to see if 
@@ -3344,23 +3356,23 @@ namespace galsaRio.Logic
                     {
                         foreach (DataRow dr in nonmatchperms)
                         {
-                            if (!HasPermission(dr["ADMINISTRATOR"]))
+                            if (HasPermission(dr["ADMINISTRATOR"]))
                             {
                                 nomatchusercount += 1;
                             }
-                            if (!HasPermission(dr["CONTRIBUTOR"]))
+                            if (HasPermission(dr["CONTRIBUTOR"]))
                             {
                                 nomatchusercount += 1;
                             }
-                            if (!HasPermission(dr["WEBDESIGNER"]))
+                            if (HasPermission(dr["WEBDESIGNER"]))
                             {
                                 nomatchusercount += 1;
                             }
-                            if (!HasPermission(dr["READER"]))
+                            if (HasPermission(dr["READER"]))
                             {
                                 nomatchusercount += 1;
                             }
-                            if (!HasPermission(dr["EDITOR"]))
+                            if (HasPermission(dr["EDITOR"]))
                             {
                                 nomatchusercount += 1;
                             }
