@@ -279,8 +279,8 @@ namespace galsaRio.Logic
 				}
 
 				// Both lookups are stored from the same read so they never disagree;
-				// GetOperationsByAction relies on this, since it calls StoreOperations but returns
-				// its by-name result.
+				// GetOperationsByAction relies on this, since it calls StoreOperations and then
+				// reads the by-Action entry.
 				xcCache.StoreCacheObject(dict, "CPOperations", -1);
 				xcCache.StoreCacheObject(dictAction, "CPOperationsByAction", -1);
 			}
@@ -304,9 +304,10 @@ namespace galsaRio.Logic
 		{
 			Dictionary<string, CPOperation> dict = (Dictionary<string, CPOperation>)xcCache.getStoredCacheObject("CPOperationsByAction", false);
 			if (dict != null) return dict;
-			// On a miss this returns the dictionary keyed by Name, not by Action, although the
-			// by-Action dictionary has just been cached.
-			return StoreOperations();
+			// On a miss the file is read again and the freshly cached by-Action dictionary is
+			// returned.
+			StoreOperations();
+			return (Dictionary<string, CPOperation>)xcCache.getStoredCacheObject("CPOperationsByAction", false);
 		}
 
 		// Get CPOperation by OperationCode / OperationId
