@@ -751,6 +751,7 @@ namespace galsaRio.Logic
             // getPropertiesByGuid returns null when no row matches, and the object id is passed as
             // a query parameter.
             string xmlText = getPropertiesByGuid(dbman, guid);
+            if (xmlText == null) return null;
             XmlDocument xml = new XmlDocument();
             xml.XmlResolver = null;
                 xml.LoadXml(xmlText);
@@ -1996,10 +1997,14 @@ namespace galsaRio.Logic
                         {
                             roleAssignment.RoleDefinitionBindings.Add(roleDefinition);
                             // A new assignment is added to the web; an existing one has the
-                            // binding added in place.
+                            // binding added in place and is then updated.
                             if (bSave)
                             {
                                 web.RoleAssignments.Add(roleAssignment);
+                            }
+                            else
+                            {
+                                roleAssignment.Update();
                             }
                         }
                     }
