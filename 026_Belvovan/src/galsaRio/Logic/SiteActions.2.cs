@@ -73,6 +73,10 @@ namespace galsaRio.Logic
                     }
                 }
 
+                Guid newGuid = Guid.Empty;
+                bool digestRestorePending = true;
+                try
+                {
                 // Find out the name or the sitecollection backup file to be restored
                 string fileToRestore = param.FileName.TrimEnd('C', 'A', 'B') + "BAK";
 
@@ -99,12 +103,13 @@ namespace galsaRio.Logic
                 // CreateSite is non-public and is resolved by reflection against the four
                 // parameter types above; if the signature differs, GetMethod returns null and
                 // Invoke throws a NullReferenceException.
-                Guid newGuid = (Guid)spConfigDB.GetType().GetMethod("CreateSite",
+                newGuid = (Guid)spConfigDB.GetType().GetMethod("CreateSite",
                         BindingFlags.NonPublic | BindingFlags.Instance,
                         Type.DefaultBinder, types, modifiers).Invoke(spConfigDB, new object[] { webapp, contentDB,
                             param.SourceServerRelativeUrl, false });
 
                 msgs.Add(new TaskDetailMessages(param.DestionationSiteFullURL + " " + xcAdminResources.created, "SITE", SPAuditEventType.Copy.ToString(), false));
+                digestRestorePending = false;
                 try
                 {
                     using (SPSite site = new SPSite(newGuid))
@@ -192,6 +197,23 @@ namespace galsaRio.Logic
                             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 698);
                         }
                     }
+                }
+                }
+                catch (Exception)
+                {
+                    if (digestRestorePending && (param.IsDestinationFarmSame || !Belvovan.SPAccessCore.SPAccessC.IsBelvovanSubSite()))
+                    {
+                        try
+                        {
+                            Details1.RestoreWAPDigest(param.DestionationFarmBelvovanWebApplication, isWebApp1, true);
+                            Details1.RestoreWAPDigest(param.DestionationFarmWebApplication, isWebApp2, true);
+                        }
+                        catch(Exception ex)
+                        {
+                            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 698);
+                        }
+                    }
+                    throw;
                 }
                 //Write the entry so that the Core will come to know what are the ID generated for the Site Collection
                 Belvovan.Lib.WebDataManager DataManager = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("DBCONN");
@@ -412,16 +434,22 @@ namespace galsaRio.Logic
             else
             {
                 WindowsImpersonationContext impContext = CoreCommon.Impersonate(param.ADDestinationUserName);
-                if (param.IsDestinationFarmSame || !Belvovan.SPAccessCore.SPAccessC.IsBelvovanSubSite())
+                try
                 {
-                    SPUtility.ValidateFormDigest();
+                    if (param.IsDestinationFarmSame || !Belvovan.SPAccessCore.SPAccessC.IsBelvovanSubSite())
+                    {
+                        SPUtility.ValidateFormDigest();
+                    }
+                    par = ImportSite(param);
                 }
-                par = ImportSite(param);
-                // If ImportSite throws, Undo is never reached and the thread keeps the
-                // impersonated identity.
-                if (impContext != null)
+                finally
                 {
-                    impContext.Undo();
+                    // Undo runs even when ImportSite throws, so the thread does not keep the
+                    // impersonated identity.
+                    if (impContext != null)
+                    {
+                        impContext.Undo();
+                    }
                 }
             }
             return par;
