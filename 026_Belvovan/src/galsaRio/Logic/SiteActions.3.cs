@@ -187,7 +187,7 @@ namespace galsaRio.Logic
                         // only the extension.
                         dr["Source_Site_Backup_File_Location"] = param.BackupFileLocation.TrimEnd(new char[] { '\\', '/' }) + @"\" + param.BackupFileName.TrimEnd(new char[] { 'C', 'A', 'B' }) + "BAK";
                     }
-                    if (param.DestinationBackup)
+                    if (param.DestinationBackup && param.Action != MovingSiteParameters.ActionTypes.MoveToAnotherContentDB)
                     {
                         dr["Destination_Site_Backup_File_Location"] = param.DestinationBackupFileLocation.TrimEnd(new char[] { '\\', '/' }) + @"\" + param.DestinationBackupFileName;
                     }
