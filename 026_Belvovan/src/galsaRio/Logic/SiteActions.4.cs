@@ -65,6 +65,8 @@ namespace galsaRio.Logic
                         }
                     }
 
+                    try
+                    {
                     using (SPSite site = new SPSite(param.DestionationSiteURL))
                     {
                         site.CatchAccessDeniedException = true;
@@ -135,7 +137,11 @@ namespace galsaRio.Logic
                             // is disposed by hand. The SPSite disposes itself at the end of its
                             // using block.
                             web.Dispose();
-
+                        }
+                    }
+                    }
+                    finally
+                    {
                             if (param.IsDestinationFarmSame || SPAccessC.IsBelvovanSubSite() == false)
                             {
                                 try
@@ -147,7 +153,6 @@ namespace galsaRio.Logic
                                 {
                                 }
                             }
-                        }
                     }
                 });
                 // This pause is taken after privileges are restored, before the caller goes on to
@@ -607,11 +612,11 @@ namespace galsaRio.Logic
         protected static MovingSiteParameters SetNavigationSettings(MovingSiteParameters param)
         {
             List<TaskDetailMessages> tsk = new List<TaskDetailMessages>();
+            WindowsImpersonationContext impersonatedUser = null;
             try
             {
-                // Impersonation is undone only on success. If the block throws, it is not undone
-                // here.
-                WindowsImpersonationContext impersonatedUser = CoreCommon.Impersonate(param.ADDestinationUserName);
+                // Impersonation is undone in the finally block, whether or not the block throws.
+                impersonatedUser = CoreCommon.Impersonate(param.ADDestinationUserName);
 
                 xcSecurity.RunWithElevatedPrivileges(delegate ()
                 {
@@ -627,8 +632,6 @@ namespace galsaRio.Logic
                         tsk.Add(new TaskDetailMessages(xcAdminResources.SiteNavigationSettingsAreUpdated, "WEB", false));
                     }
                 });
-                if (impersonatedUser != null)
-                    impersonatedUser.Undo();
             }
             catch (Exception ex)
             {
@@ -636,6 +639,8 @@ namespace galsaRio.Logic
             }
             finally
             {
+                if (impersonatedUser != null)
+                    impersonatedUser.Undo();
                 param.TaskDetails = tsk.ToArray();
             }
             return param;
@@ -647,9 +652,10 @@ namespace galsaRio.Logic
         protected static MovingSiteParameters SetSubSitePermissionSettings(MovingSiteParameters param)
         {
             List<TaskDetailMessages> tsk = new List<TaskDetailMessages>();
+            WindowsImpersonationContext impersonatedUser = null;
             try
             {
-                WindowsImpersonationContext impersonatedUser = CoreCommon.Impersonate(param.ADDestinationUserName);
+                impersonatedUser = CoreCommon.Impersonate(param.ADDestinationUserName);
                 if ((param.DestionationObjectType.Equals("SITE") && param.DestinationOverwrite == false) || param.DestionationObjectType.Equals("WEB"))
                 {
                     using (SPSite site = new SPSite(param.DestionationSiteFullURL))
@@ -662,14 +668,14 @@ namespace galsaRio.Logic
                         }
                     }
                 }
-                if (impersonatedUser != null)
-                    impersonatedUser.Undo();
             }
             catch (Exception)
             {
             }
             finally
             {
+                if (impersonatedUser != null)
+                    impersonatedUser.Undo();
                 param.TaskDetails = tsk.ToArray();
             }
             return param;
