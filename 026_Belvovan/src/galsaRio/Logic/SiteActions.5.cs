@@ -600,8 +600,8 @@ namespace galsaRio.Logic
             string returnValue = "";
             MovingSiteParameters MSP = (MovingSiteParameters)Common.DeserializeXMLToObject(xmlParam, typeof(MovingSiteParameters));
             // With the setting missing, empty or "false", the copy runs with elevated privileges.
-            // Otherwise it runs while impersonating the destination user. If CopyListSecurityBody
-            // throws in that branch, the impersonation is not undone.
+            // Otherwise it runs while impersonating the destination user, and the impersonation
+            // is undone even if CopyListSecurityBody throws.
             if (CoreCommon.getAppSettings("COPYIMPERSONATEUSER").ToLower() == "false" || CoreCommon.getAppSettings("COPYIMPERSONATEUSER") == "")
             {
                 xcSecurity.RunWithElevatedPrivileges(() =>
@@ -612,8 +612,14 @@ namespace galsaRio.Logic
             else
             {
                 WindowsImpersonationContext impContext = CoreCommon.Impersonate(MSP.ADDestinationUserName);
-                returnValue = CopyListSecurityBody(xmlParam);
-                if (impContext != null) impContext.Undo();
+                try
+                {
+                    returnValue = CopyListSecurityBody(xmlParam);
+                }
+                finally
+                {
+                    if (impContext != null) impContext.Undo();
+                }
             }
 
             return returnValue;
@@ -628,6 +634,8 @@ namespace galsaRio.Logic
         {
             WindowsImpersonationContext impContext = CoreCommon.Impersonate(ADDestinationUserName);
 
+            try
+            {
             using (SPSite site = new SPSite(DestionationSiteFullURL))
             {
                 using (SPWeb web = site.OpenWeb(GetDestRelativeUrl(DestionationSiteFullURL, site.ServerRelativeUrl)))
@@ -648,8 +656,11 @@ namespace galsaRio.Logic
                     }
                 }
             }
-
-            if (impContext != null) impContext.Undo();
+            }
+            finally
+            {
+                if (impContext != null) impContext.Undo();
+            }
         }
 
         private static void UpdateItemsAuthEd(string UserValue, SPListItemCollection items)
