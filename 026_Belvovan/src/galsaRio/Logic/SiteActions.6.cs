@@ -163,6 +163,8 @@ namespace galsaRio.Logic
 						GetListItemPermissionsByFolder(web, list, li, ref listItemPermissions, ref assignedItems, param.SourceSiteURL, param.SourceTitle);
 					}
 					param.SourceAssignedItems = assignedItems.ToArray();
+					itemPerms.ListItemPerms = listItemPermissions.ToArray();
+					param.ListItemPerm = itemPerms;
 				}
 			}
 		}
