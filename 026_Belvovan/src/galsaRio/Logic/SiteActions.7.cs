@@ -104,10 +104,15 @@ namespace galsaRio.Logic
                 qItems.Folder = item.Folder;
                 // The row limit bounds how many children of each folder are returned per query.
                 qItems.RowLimit = CoreSPCompatible.GetQueryLimit();
-                foreach (SPListItem listItemInFolder in item.ParentList.GetItems(qItems))
+                do
                 {
-                    GetMetadata(listItems, web, listItemInFolder, collectDocId, recursive);
-                }
+                    SPListItemCollection folderItems = item.ParentList.GetItems(qItems);
+                    foreach (SPListItem listItemInFolder in folderItems)
+                    {
+                        GetMetadata(listItems, web, listItemInFolder, collectDocId, recursive);
+                    }
+                    qItems.ListItemCollectionPosition = folderItems.ListItemCollectionPosition;
+                } while (qItems.ListItemCollectionPosition != null);
             }
         }
         /// <summary>
