@@ -245,9 +245,9 @@ namespace galsaRio.Logic
                     }
                 });
                    
-                 // This branch runs only for DELETE_SITE. The list item checks inside it test the
-                 // same Action for other values.
-                 if (Action.ToString() == DELETE_SITE)
+                 // This branch runs for every action other than DELETE_SITE. The list item checks
+                 // inside it apply only to list item actions.
+                 if (Action.ToString() != DELETE_SITE)
                 {
                     if (Action.ToString() == MOVE_LIST_ITEM_ACTION || Action.ToString() == COPY_LIST_ITEM_ACTION)
                     {
@@ -255,7 +255,7 @@ namespace galsaRio.Logic
                         {
                             validationMessages.Add(Belvovan.CommonCore.xcAdminResources.UmustSelectatLeastOneItem);
                         }
-                        using (SPSite source = new SPSite(SourceSiteGuidListItems))
+                        using (SPSite source = new SPSite(SourceSiteURL))
                         {
                             ValidateUser(source, currentUser, validationMessages);
                         }
