@@ -229,12 +229,11 @@ namespace galsaRio.Logic
 
                                             SPWebTarget.Lists[param.DestionationObjectGuid].AllowDeletion = true;
 
-                                            // This branch chooses by whether a folder id was
-                                            // given, which differs from the root-folder check used
-                                            // when the file was added. With a non-empty folder id,
+                                            // This branch uses the same root-folder check as
+                                            // when the file was added. With any other folder id,
                                             // the file is found by its stored URL within that
                                             // folder.
-                                            if (param.CopyListItemDestFolderId == Guid.Empty)
+                                            if (param.CopyListItemDestFolderId == Guid.Empty || param.CopyListItemDestFolderId == SPWebTarget.Lists[param.DestionationObjectGuid].RootFolder.UniqueId)
                                                 SPWebTarget.Lists[param.DestionationObjectGuid].GetItemByUniqueId(itmGuid).File.Delete();
                                             else
                                                 SPWebTarget.Lists[param.DestionationObjectGuid].Folders[param.CopyListItemDestFolderId].Folder.Files[url].Delete();
@@ -561,9 +560,13 @@ namespace galsaRio.Logic
                 string fileName = param.FileName.TrimEnd(new char[] { 'C', 'A', 'B' }) + "BAK";
 
                 // Backs up to "<backup location without trailing \>\<name>.BAK", overwriting any
-                // existing file. If Backup throws, the digest restore below does not run.
-                webApp.Sites.Backup(param.DestionationSiteFullURL, param.DestinationBackupFileLocation.TrimEnd(new char[] { '\\' }) + "\\" + fileName, true);
-
+                // existing file. The digest restore below runs even if Backup throws.
+                try
+                {
+                    webApp.Sites.Backup(param.DestionationSiteFullURL, param.DestinationBackupFileLocation.TrimEnd(new char[] { '\\' }) + "\\" + fileName, true);
+                }
+                finally
+                {
                 if (param.IsDestinationFarmSame || !SPAccessC.IsBelvovanSubSite())
                 {
                     try
@@ -578,6 +581,7 @@ namespace galsaRio.Logic
                     {
                         LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 695);
                     }
+                }
                 }
             });
 
@@ -647,13 +651,19 @@ namespace galsaRio.Logic
                 if (CoreCommon.getAppSettings("COPYIMPERSONATEUSER").ToLower() == "true")
                 {
                     WindowsImpersonationContext ctx = CoreCommon.Impersonate(param.ADDestinationUserName);
-                    if (param.IsDestinationFarmSame || !SPAccessC.IsBelvovanSubSite())
-                        SPUtility.ValidateFormDigest();
-                    // If Invoke throws, Undo is skipped and the exception is recorded as a task
-                    // message by the outer catch.
-                    sccMethod.Invoke(sccClassObject, args);
-                    if (ctx != null)
-                        ctx.Undo();
+                    try
+                    {
+                        if (param.IsDestinationFarmSame || !SPAccessC.IsBelvovanSubSite())
+                            SPUtility.ValidateFormDigest();
+                        // If Invoke throws, Undo still runs and the exception is recorded as a task
+                        // message by the outer catch.
+                        sccMethod.Invoke(sccClassObject, args);
+                    }
+                    finally
+                    {
+                        if (ctx != null)
+                            ctx.Undo();
+                    }
                 }
                 else
                 {
@@ -732,12 +742,18 @@ namespace galsaRio.Logic
                     if (CoreCommon.getAppSettings("COPYIMPERSONATEUSER").ToLower() == "true")
                     {
                         WindowsImpersonationContext ctx = CoreCommon.Impersonate(param.ADDestinationUserName);
-                        if (param.IsDestinationFarmSame || !SPAccessC.IsBelvovanSubSite())
-                            SPUtility.ValidateFormDigest();
-                        // failedSites is replaced by the out value from Move.
-                        site.ContentDatabase.Move(ToContentDatabase, sites, out failedSites);
-                        if (ctx != null)
-                            ctx.Undo();
+                        try
+                        {
+                            if (param.IsDestinationFarmSame || !SPAccessC.IsBelvovanSubSite())
+                                SPUtility.ValidateFormDigest();
+                            // failedSites is replaced by the out value from Move.
+                            site.ContentDatabase.Move(ToContentDatabase, sites, out failedSites);
+                        }
+                        finally
+                        {
+                            if (ctx != null)
+                                ctx.Undo();
+                        }
                     }
                     else
                     {
@@ -809,6 +825,9 @@ namespace galsaRio.Logic
                 if (dbName == db.Name)
                     break;
             }
+
+            if (dbName != db.Name)
+                throw new ArgumentException("Content database not found: " + dbName, "dbName");
 
             return db;
         }
