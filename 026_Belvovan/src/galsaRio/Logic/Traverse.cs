@@ -1186,9 +1186,12 @@ namespace galsaRio.Logic
                                 {
                                     SCollections.Add(iSite);
                                 }
+                                else
+                                {
+                                    iSite.Dispose();
+                                }
 
                                 blnIncludeChildren = false;
-                                iSite.Dispose();
                             }
                         }
                         else
@@ -1549,7 +1552,7 @@ namespace galsaRio.Logic
                     // Temporarily override the form digest requirement for the web app.
                     var bDigestNeeded = false;
                     // Form digest validation is switched off only around FillWeb and restored
-                    // right after, so a failure inside FillWeb would skip the restore.
+                    // right after, even when FillWeb fails.
                     if (Operation.ChangeWebApplicationFormDigestSettings && !SPAccessCore.SPAccessC.isOnline)
                     {
                         bDigestNeeded = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(trvCurrentSite);
@@ -1557,13 +1560,18 @@ namespace galsaRio.Logic
 
                     var blnAddSites = false;
                     FillWebBeforeStart = DateTime.Now;
-                    FillWeb(ref workRow, iSite.RootWeb, level, 1, ref blnAddSites, ref blnContinue);
-                    FillWebBeforeEnd = DateTime.Now;
-
-                    // Restore the web application's form digest requirement.
-                    if (Operation.ChangeWebApplicationFormDigestSettings && !SPAccessCore.SPAccessC.isOnline)
+                    try
                     {
-                        Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(trvCurrentSite, bDigestNeeded);
+                        FillWeb(ref workRow, iSite.RootWeb, level, 1, ref blnAddSites, ref blnContinue);
+                        FillWebBeforeEnd = DateTime.Now;
+                    }
+                    finally
+                    {
+                        // Restore the web application's form digest requirement.
+                        if (Operation.ChangeWebApplicationFormDigestSettings && !SPAccessCore.SPAccessC.isOnline)
+                        {
+                            Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(trvCurrentSite, bDigestNeeded);
+                        }
                     }
 
                     var oldWorkRow = workRow;
@@ -1719,6 +1727,8 @@ namespace galsaRio.Logic
                 // the comprehensive rights report.
                 isComprehensiveRightsReport = (sOperationCode == "USERRIGHTS" && sListGuid == "@@@@")
                                               || sOperationCode == "BACKUPPERMISSIONS";
+
+                isCachedR = isCachedR && !isComprehensiveRightsReport;
 
                 if (!isCachedR && sAttributes != null)
                 {
@@ -5432,7 +5442,7 @@ namespace galsaRio.Logic
             {
                 if (sb.ToString().Contains("@USERNAMETOP"))
                 {
-                    sb.Replace("@USERNAMETOP", changeUser.ToLower());
+                    sb.Replace("@USERNAMETOP", changeUser.ToLower().Replace("'", "''"));
                 }
             }
         }
