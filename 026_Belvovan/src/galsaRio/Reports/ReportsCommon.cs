@@ -364,9 +364,10 @@ namespace galsaRio.Reports
 			Dictionary<string, object> parms = new Dictionary<string, object>();
 			Dictionary<string, object> retVal = null;
 			parms.Add("@TaskId", TaskId);
-			parms.Add("@xcTaskLog.Info,", "xcTaskLog.Info.query('UserData/TopInfo/WARNINGS').value('.','varchar(max)') as Warnings,");
+			string sWarningsColumn = "xcTaskLog.Info.query('UserData/TopInfo/WARNINGS').value('.','varchar(max)') as Warnings,";
+			parms.Add("@xcTaskLog.Info,", sWarningsColumn);
 			string sql = dbman.getSQL("SQL", "GET_TASK", parms);
-			sql = sql.Replace("''","'");
+			sql = sql.Replace(sWarningsColumn.Replace("'", "''"), sWarningsColumn);
 			CPSqlDataReader dr = dbman.GetDatareader("MAIN", sql);
 			if (dr.Read())
 			{
@@ -448,21 +449,29 @@ namespace galsaRio.Reports
 		public static DataTable GetErrorLog(string guid, string RootType, string asOfDate, string asOfDateEnd, string SessionId)
 		{
 			Belvovan.Lib.WebDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
-			ReportsCommon.EnforceReportLimitonSQL(false, dbman);
-			Dictionary<string, object> parms = new Dictionary<string, object>();
-			string queryName = "ERRORLOG";
-			parms.Add("@STARTDATE", DateTime.Parse(asOfDate));
-			parms.Add("@ENDDATE", DateTime.Parse(asOfDateEnd));
-			Guid farmGuid = Belvovan.SPAccessCore.SPAccessC.GetFarmId();
-			parms.Add("@FARMGUID", farmGuid);
-			DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", dbman.getSQL("SQL_Reports", queryName), parms, true);
-			int iLimit = ReportsCommon.ReportLimit(false);
-			if (dt.Rows.Count >= iLimit)
+			try
 			{
-				// set server to 'too many'
-				ReportsCommon.SetTooManyRows(dt, "SERVER");
+				ReportsCommon.EnforceReportLimitonSQL(false, dbman);
+				Dictionary<string, object> parms = new Dictionary<string, object>();
+				string queryName = "ERRORLOG";
+				parms.Add("@STARTDATE", DateTime.Parse(asOfDate));
+				parms.Add("@ENDDATE", DateTime.Parse(asOfDateEnd));
+				Guid farmGuid = Belvovan.SPAccessCore.SPAccessC.GetFarmId();
+				parms.Add("@FARMGUID", farmGuid);
+				DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", dbman.getSQL("SQL_Reports", queryName), parms, true);
+				int iLimit = ReportsCommon.ReportLimit(false);
+				if (dt.Rows.Count >= iLimit)
+				{
+					// set server to 'too many'
+					ReportsCommon.SetTooManyRows(dt, "SERVER");
+				}
+				return dt;
 			}
-			return dt;
+			finally
+			{
+				if (dbman != null)
+					dbman.CloseAll();
+			}
 		}
 		public static void SetTooManyRows(DataTable dt, string colName)
 		{
