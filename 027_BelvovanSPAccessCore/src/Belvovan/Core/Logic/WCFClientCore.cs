@@ -286,6 +286,7 @@ namespace Belvovan.Core.Logic
         {
             serviceCallSuccessful = true;
             generalServiceException = null;
+            clientException = null;
 
             var client = RESTFactory.CreateInstance<T>(ServiceUri.ToString());
             RESTClientBase r = client as RESTClientBase;
