@@ -164,9 +164,10 @@ namespace Belvovan.SPAccessCore
                 // name it is stored under, which can differ from the display name.
                 SPField newField = spFieldCollection.CreateNewField(typeName, displayName);
                 string internalName = spFieldCollection.Add(newField);
-                // Saves the parent list so the new field is persisted; this assumes the collection
+                // Saves the parent list so the new field is persisted when the collection
                 // belongs to a list.
-                spFieldCollection.List.Update();
+                if (spFieldCollection.List != null)
+                    spFieldCollection.List.Update();
                 // The field is looked up again by the name Add returned, rather than the unsaved
                 // template being returned.
                 SPField field = spFieldCollection.GetFieldByInternalName(internalName);
@@ -179,9 +180,8 @@ namespace Belvovan.SPAccessCore
             }
             catch (Exception )
             {
-                // Any failure while creating, adding or saving is reported only as null, so
-                // callers cannot tell which step failed.
-                return null;
+                // Any failure while creating, adding or saving is passed on to the caller.
+                throw;
             }
         }
         public void Add(IxcCPTaxonomyField field)
