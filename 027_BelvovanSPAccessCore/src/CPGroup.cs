@@ -7,8 +7,8 @@ namespace Belvovan.SPAccessCore
     public class CPGroup : CPBaseObject<SPGroup>, Belvovan.SPObjects.IxcCPGroup, Belvovan.SPObjects.IxcPrincipal
     {
         /// <summary>
-        /// Stores the value set through Description but never reads it, so the group's own
-        /// description is not changed.
+        /// Stores the value set through Description but never reads it; the group's own
+        /// description is set as well.
         /// </summary>
         private string description;
         private SPGroup spGroup;
@@ -85,6 +85,7 @@ namespace Belvovan.SPAccessCore
             set
             {
                 this.description = value;
+                this.spGroup.Description = value;
             }
         }
         public Belvovan.SPObjects.IxcCPUserCollection Users
