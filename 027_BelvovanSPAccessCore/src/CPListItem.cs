@@ -85,14 +85,15 @@ namespace Belvovan.SPAccessCore
         }
 
         /// <summary>
-        /// Returns null unless the stored value is itself a CPTaxonomyFieldValue; for raw taxonomy
-        /// values use GetTaxonomyFieldValue.
+        /// Wraps a single taxonomy value; null, or any other value type, gives null. For collections
+        /// use GetTaxonomyFieldValue.
         /// </summary>
         public IxcCPTaxonomyFieldValue this[Guid guid]
         {
             get
             {
-                return item[guid] as CPTaxonomyFieldValue;
+                TaxonomyFieldValue tfv = item[guid] as TaxonomyFieldValue;
+                return tfv == null ? null : new CPTaxonomyFieldValue(tfv);
             }
         }
 
