@@ -104,9 +104,16 @@ namespace Belvovan.SPAccessCore
 
         public IxcCPListItem TryGetById(int itemId)
         {
-            // Treats the id as a position in the collection, not as the item's list id, so it only
-            // finds the item when the two happen to coincide.
-            return this[itemId];
+            // Looks the item up by its list id among the loaded items; null when none matches.
+            if (listItemCollection != null)
+            {
+                foreach (ListItem item in listItemCollection)
+                {
+                    if (item.Id == itemId)
+                    { return new ClientOM.CPListItemClient(context, item, false, this.parent); }
+                }
+            }
+            return null;
         }
 
         public ListItemCollection GetItemCollection()
