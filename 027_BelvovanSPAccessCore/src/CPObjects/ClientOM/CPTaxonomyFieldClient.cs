@@ -207,9 +207,11 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
 
         public IxcCPTaxonomyFieldValue GetFieldValueAsTaxonomyFieldValue(string termText)
         {
-            // Value is read at once, so the server result must already be available when this call
-            // returns; no ExecuteQuery is issued here.
-            return new CPTaxonomyFieldValueClient(sptField.GetFieldValueAsTaxonomyFieldValue(termText).Value);
+            // Value is read only after ExecuteQuery has brought the server result back, so this call
+            // costs one round trip.
+            var fieldValueResult = sptField.GetFieldValueAsTaxonomyFieldValue(termText);
+            sptField.Context.ExecuteQuery();
+            return new CPTaxonomyFieldValueClient(fieldValueResult.Value);
         }
 
         public Guid SspId
