@@ -216,7 +216,10 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
         public IEnumerable<IxcCPTerm> GetAllTerms()
         {
             
-            foreach (Term term in spTermSet.GetAllTerms())
+            TermCollection allTerms = spTermSet.GetAllTerms();
+            contextClient.Load(allTerms);
+            contextClient.ExecuteQuery();
+            foreach (Term term in allTerms)
             {
                 yield return new CPTermClient(term, contextClient);
             }
@@ -352,16 +355,14 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
         }
 
         /// <summary>
-        /// GetTermSet is called a second time to build the wrapper, so the object that is wrapped
-        /// is not the one that was checked. Returns null only when GetTermSet itself returns null.
+        /// Returns null when the store has no term set with this id.
         /// </summary>
         public IxcCPTermSet GetTermSet(Guid guid)
         {
-            if (spTermStore.GetTermSet(guid) != null)
-            {
-                return new CPTermSetClient(spTermStore.GetTermSet(guid), contextClient);
-            }
-            return null;
+            TermSet termSet = spTermStore.GetTermSet(guid);
+            contextClient.Load(termSet, ts => ts.Id);
+            contextClient.ExecuteQuery();
+            return termSet.ServerObjectIsNull == false ? new CPTermSetClient(termSet, contextClient) : null;
         }
 
         #endregion
