@@ -69,7 +69,14 @@ namespace Belvovan.SPAccessCore
             if (principal == null)
                 throw new InvalidOperationException("Can't cast 'member' argument to SPPrincipal.");
 
-            SPRoleAssignment finidng = roleAssignmentCollection.GetAssignmentByPrincipal(principal);
+            SPRoleAssignment finidng = null;
+            try
+            {
+                finidng = roleAssignmentCollection.GetAssignmentByPrincipal(principal);
+            }
+            catch (ArgumentException)
+            {
+            }
 
             if (finidng != null)
                 return new CPRoleAssignment(finidng);
