@@ -279,13 +279,13 @@ namespace Belvovan.SPAccessCore
             {
                 IxcCPTerm taxonomyTerm = this.GetTerm(cpListItem, new Guid(fieldValueColl.TermGuid));
 
-                int wssId = this.GetWssIdByTermId(parentListItem.ParentList.ParentWeb, taxonomyTerm.WrappedObject as Term);
+                int wssId = this.GetWssIdByTermId(parentListItem.ParentList.ParentWeb.Site.RootWeb, taxonomyTerm.WrappedObject as Term);
                 // If the hidden list is missing from the web or the entry could not be added, the
-                // item's own ID is used as the lookup id.
+                // lookup id is left as -1 so the field resolves it.
                 if (wssId != -1)
                     fieldValueColl.WssId = wssId;
                 else
-                    fieldValueColl.WssId = parentListItem.ID;
+                    fieldValueColl.WssId = -1;
             }
 
             spTaxonomyField.SetFieldValue(parentListItem, fieldValueColl);
@@ -394,8 +394,8 @@ namespace Belvovan.SPAccessCore
 
 
         /// <summary>
-        /// Writes every parsed value, and gives each one the item's own ID as its lookup id instead
-        /// of a hidden-list entry.
+        /// Writes every parsed value, and gives each one a lookup id of -1 so the field resolves
+        /// its hidden-list entry.
         /// </summary>
         public void SetFieldValueByValueCollection(IxcCPListItem cpListItem, string formattedTerm)
         {
@@ -404,7 +404,7 @@ namespace Belvovan.SPAccessCore
             SPListItem item = (SPListItem)cpListItem.WrappedObject;
             foreach (TaxonomyFieldValue Label in valueCollection)
             {
-                Label.WssId = item.ID;
+                Label.WssId = -1;
             }
 
             spTaxonomyField.SetFieldValue((SPListItem)cpListItem.WrappedObject, valueCollection);
