@@ -62,8 +62,8 @@ namespace Belvovan.SPAccessCore
         }
 
         /// <summary>
-        /// Parses into a separate collection that is then discarded, so this value's label and GUID
-        /// stay as they were; any parse error is also ignored.
+        /// Parses into a separate collection and takes its first value as this value's label and
+        /// GUID; any parse error is ignored.
         /// </summary>
         public void PopulateFromLabelGuidPair(string text)
         {
@@ -72,6 +72,7 @@ namespace Belvovan.SPAccessCore
                 var taxonomyFieldValueColl = new Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValueCollection(context, text, taxonomyField);
 
                 taxonomyFieldValueColl.PopulateFromLabelGuidPairs(text);
+                spTaxonomyFieldValue = taxonomyFieldValueColl[0];
             }
             catch (Exception ex)
             {
