@@ -10,11 +10,12 @@ using Belvovan.CPCommon;
 namespace Belvovan.SPAccessCore
 {
     /// <summary>
-    /// Wraps an SPUser; Dispose does nothing because the user holds no resources of its own.
+    /// Wraps an SPUser; Dispose releases the site opened by the site id constructor, if any.
     /// </summary>
     public class CPUser : CPBaseObject<SPUser>, IxcCPUser, IDisposable
     {
         private SPUser user = null;
+        private SPSite ownedSite = null;
 
         #region Constructors
         public CPUser(SPUser auser)
@@ -23,14 +24,14 @@ namespace Belvovan.SPAccessCore
         }
 
         /// <summary>
-        /// The site is disposed on leaving the using block, so the stored user keeps a reference to
-        /// a web from a disposed site; a missing login leaves user null and only logs a warning.
+        /// The site stays open until this object is disposed, so the stored user keeps a usable
+        /// web; a missing login leaves user null and only logs a warning.
         /// </summary>
         public CPUser(Guid siteGuid, string login)
         {
-            using (SPSite site = new SPSite(siteGuid))
+            ownedSite = new SPSite(siteGuid);
             {
-                SPWeb web = site.RootWeb;
+                SPWeb web = ownedSite.RootWeb;
 
                 try
                 {
@@ -240,6 +241,11 @@ namespace Belvovan.SPAccessCore
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing && ownedSite != null)
+            {
+                ownedSite.Dispose();
+                ownedSite = null;
+            }
         }
     }
 

@@ -587,7 +587,7 @@ namespace galsaRio.Logic
                 }
                 catch
                 {
-                    CPUser owner = new CPUser(iSrcWeb.ParentSite.ID, ((SPUser)((CPMember)tempGrp.Owner).spMember).LoginName);
+                    using (CPUser owner = new CPUser(iSrcWeb.ParentSite.ID, ((SPUser)((CPMember)tempGrp.Owner).spMember).LoginName)) { }
                     type = SPPrincipalType.User;
                 }
             
@@ -1994,12 +1994,13 @@ namespace galsaRio.Logic
                     if (parms.bRestoreGroups & !bGroupExists)
                     {
                         string sOwnerName = parms.sUser;
+                        CPUser ownedOwner = null;
                         try
                         {
                             IxcPrincipal newOwner = VersionCompatible.FindSPUserInSPWeb(iTrgWeb, sOwnerName);
                             if (newOwner == null)
                             {
-                                newOwner = new CPUser(iTrgWeb.ParentSite.ID, sOwnerName);
+                                newOwner = ownedOwner = new CPUser(iTrgWeb.ParentSite.ID, sOwnerName);
                             }
                             CPUser curUser = null;
                             string sGroupDescription = String.Empty;
@@ -2013,6 +2014,7 @@ namespace galsaRio.Logic
                             msg = "Failed to Add Group " + groupName + " with owner " + sOwnerName;
                             OperationBase.TaskWriter.WriteTaskDetail(parms.taskId, dbTask, iTrgWeb, msg, true);
                         }
+                        finally { if (ownedOwner != null) ownedOwner.Dispose(); }
                     }
                 }
                 else
@@ -2077,6 +2079,7 @@ namespace galsaRio.Logic
                                     OperationBase.TaskWriter.WriteTaskDetail(parms.taskId, dbTask, iTrgWeb, msg, true);
                                 }
                             }
+                            curUser.Dispose();
 
                             //---> catch owner login not found scenario
                             try
