@@ -338,6 +338,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             catch (Exception ex)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error,"Error occurred when attempting to create/update list " + listName + " Message: " + ex.Message + " Trace: " + ex.StackTrace,SPAccessC.SPAccessSwitch);
+                errors = true;
             }
             return errors;
         }
@@ -409,7 +410,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                         configList.Fields.AddFieldAsXml("<Field Type=\"Choice\" DisplayName=\"Origin\"> <Default>ControlPoint</Default> <CHOICES> <CHOICE>ControlPoint</CHOICE> <CHOICE>Custom</CHOICE></CHOICES></Field>", true, AddFieldOptions.DefaultValue);
                         configList.Fields.AddFieldAsXml("<Field Type=\"Choice\" DisplayName=\"Target\" > <Default>FARMActions</Default> <CHOICES> <CHOICE>FARMActions</CHOICE> <CHOICE>SERVERActions</CHOICE> <CHOICE>WAPActions</CHOICE> <CHOICE>SITEActions</CHOICE> <CHOICE>WEBActions</CHOICE> <CHOICE>ListActions</CHOICE> <CHOICE>Tools</CHOICE> <CHOICE>ManageCP</CHOICE> <CHOICE>USERActions</CHOICE> <CHOICE>SiteAdminActions</CHOICE> </CHOICES></Field>", true, AddFieldOptions.DefaultValue);
                         configList.Fields.AddFieldAsXml("<Field Type=\"Text\" DisplayName=\"Description\" Name=\"Description\" StaticName=\"Description\" />", true, AddFieldOptions.DefaultValue);
-                        context.Load(configList, l => l.DefaultViewUrl);
+                        context.Load(configList, l => l.DefaultViewUrl, l => l.Title);
                         context.ExecuteQuery();
                     }
                     catch (Exception ex)
@@ -495,7 +496,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                         configList.DefaultView.ViewFields.Remove("LinkTitle");
                         configList.DefaultView.Update();
 
-                        context.Load(configList, l => l.Fields, l => l.DefaultViewUrl);
+                        context.Load(configList, l => l.Fields, l => l.DefaultViewUrl, l => l.Title);
                         context.ExecuteQuery();
                     }
                     catch (Exception ex)
@@ -1142,9 +1143,9 @@ namespace Belvovan.SPAccessCore.ClientOM
             }
             catch (Exception ex)
             {
-                // Paths that contain "wsp" are rethrown instead of logged, so the caller sees the
-                // failure.
-                if (fullName.Contains("wsp"))
+                // Paths that contain "wsp" and files with origin "Custom" are rethrown instead of
+                // logged, so the caller sees the failure.
+                if (fullName.Contains("wsp") || origin == "Custom")
                 {
                     throw; //// rethrow error - otherwise silenced by the catch block where exception is thrown
                 }
