@@ -151,7 +151,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         public string AddFieldAsXml(string schemaXml, bool addToDefaultView, SPAddFieldOptions op)
         {
             // Queues the add; nothing reaches the server until ExecuteQuery runs below.
-            Field field = fields.AddFieldAsXml(schemaXml, addToDefaultView, op);
+            Field field = fields.AddFieldAsXml(schemaXml, addToDefaultView, (AddFieldOptions)(int)op);
 
             // SchemaXml is loaded in the same round trip so the returned schema is the one the
             // server stored.
