@@ -143,7 +143,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         /// <returns>Parent Folder in <see cref="CPFolder"/> object.</returns>
         public IxcCPFolder GetParentFolder()
         {
-            if (folder.ParentFolder == null)
+            if (folder.ParentFolder == null || folder.ParentFolder.ServerObjectIsNull == true)
             {
                 return null;
             }
