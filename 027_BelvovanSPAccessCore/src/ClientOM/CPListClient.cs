@@ -63,8 +63,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         }
 
         /// <summary>
-        /// A new web wrapper is built on each call, and GetDataTable calls it once for every date
-        /// cell.
+        /// A new web wrapper is built on each call.
         /// </summary>
         public virtual IxcCPWeb GetParentWeb() { return new CPWebClient(this.context.Site, this.list.ParentWeb); }
         public bool ProcessOnlyItemsWithUniquePermissions
@@ -333,12 +332,13 @@ namespace Belvovan.SPAccessCore.ClientOM
                                     // a separate ExecuteQuery for every date cell, so many date
                                     // columns on many items mean many round trips.
                                     ClientResult<string> dateTimeConverstation = Utility.FormatDateTime(context, context.Web, (DateTime)valueObject, DateTimeFormat.DateTime);
+                                    context.Load(context.Web.RegionalSettings, r => r.LocaleId);
                                     context.ExecuteQuery();
-                                    // The formatted text is parsed back with the web's language id
+                                    // The formatted text is parsed back with the web's regional locale id
                                     // as the culture, so the cell holds a DateTime in web local
                                     // time. If the server's format does not parse under that
                                     // culture, Convert.ToDateTime throws and the export stops.
-                                    cellValue = Convert.ToDateTime(dateTimeConverstation.Value, new CultureInfo((int)itemin.GetParentWeb().Language));
+                                    cellValue = Convert.ToDateTime(dateTimeConverstation.Value, new CultureInfo((int)context.Web.RegionalSettings.LocaleId));
                                 }
                                 break;
                             default:
@@ -371,9 +371,9 @@ namespace Belvovan.SPAccessCore.ClientOM
             }
 
             // DocIcon is added last as an empty column, so every row holds null there. It is added
-            // even if a DocIcon column already exists from the item fields, in which case
-            // DataTable.Columns.Add throws a DuplicateNameException.
-            data.Columns.Add("DocIcon");
+            // only if no DocIcon column already exists from the item fields.
+            if (!data.Columns.Contains("DocIcon"))
+                data.Columns.Add("DocIcon");
             return data;
         }
 
