@@ -161,8 +161,12 @@ namespace Belvovan.SPAccessCore.ClientOM
                     item.Context.ExecuteQuery();
                 }
 
+                Field field = item.ParentList.Fields.GetById(guid);
+                item.Context.Load(field, f => f.InternalName);
+                item.Context.ExecuteQuery();
+
                 return
-                    item.FieldValues.Where(value => value.Key.Equals(guid.ToString()))
+                    item.FieldValues.Where(value => value.Key.Equals(field.InternalName))
                         .Select(value => new CPTaxonomyFieldValueClient(value.Value as TaxonomyFieldValue))
                         .FirstOrDefault();
             }
@@ -468,7 +472,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             {
                 try
                 {
-                    return (string)GetFieldValue("Author");
+                    return (GetFieldValue("Author") as FieldUserValue)?.LookupValue ?? string.Empty;
                 }
                 catch
                 {
@@ -487,7 +491,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             {
                 try
                 {
-                    return (string)GetFieldValue("Editor");
+                    return (GetFieldValue("Editor") as FieldUserValue)?.LookupValue ?? string.Empty;
                 }
                 catch
                 {
