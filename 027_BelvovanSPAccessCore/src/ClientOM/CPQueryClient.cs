@@ -97,7 +97,11 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get => this.query.ViewXml;
 
-            set => this.query.ViewXml = value;
+            set
+            {
+                this.query.ViewXml = value;
+                this.viewDoc.LoadXml(value);
+            }
         }
 
         /// <summary>
@@ -118,7 +122,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                 }
 
                 qxml.InnerXml = strQuery;
-                this.SetRowLimit(this.rowLimit);
+                this.SetRowLimit(this.GetRowLimit());
             }
         }
 
@@ -129,11 +133,21 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             set
             {
-                int iView = this.Query.IndexOf("<View");
-                if (iView > -1)
+                if (string.IsNullOrEmpty(value))
                 {
-                    this.query.ViewXml = this.query.ViewXml.Insert(iView + 5, " " + value);
+                    return;
                 }
+
+                // The attributes are set on the internal document (a Scope given here replaces the
+                // default one), so later regeneration of the view XML keeps them.
+                System.Xml.XmlDocument attributes = new System.Xml.XmlDocument();
+                attributes.LoadXml("<View " + value + " />");
+                foreach (System.Xml.XmlAttribute attribute in attributes.DocumentElement.Attributes)
+                {
+                    this.viewDoc.DocumentElement.SetAttribute(attribute.Name, attribute.Value);
+                }
+
+                this.query.ViewXml = this.viewDoc.OuterXml;
             }
         }
 
@@ -243,9 +257,9 @@ namespace Belvovan.SPAccessCore.ClientOM
                 var prop = this.viewDoc.SelectSingleNode("View");
                 if (prop != null)
                 {
-                    while (this.xmlViewFields.ChildNodes.Count > 0)
+                    if (this.xmlViewFields.ParentNode != prop)
                     {
-                        prop.AppendChild(this.xmlViewFields.ChildNodes[0]);
+                        prop.AppendChild(this.xmlViewFields);
                     }
                 }
 
