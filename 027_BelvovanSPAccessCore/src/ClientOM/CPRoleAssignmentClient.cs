@@ -52,9 +52,14 @@ namespace Belvovan.SPAccessCore.ClientOM
 				// trip the PrincipalType check below would read an unloaded property.
 				context.Load(roleAssignment.Member, p => p.LoginName, p => p.PrincipalType, p => p.Title, p=>p.Id);
                 context.ExecuteQuery();
-                // Only security groups and users are wrapped. Any other principal type leaves the
+                // Only groups and users are wrapped. Any other principal type leaves the
                 // result null and is logged as not found.
-                if (roleAssignment.Member.PrincipalType == clientOM.Utilities.PrincipalType.SecurityGroup)
+                if (roleAssignment.Member.PrincipalType == clientOM.Utilities.PrincipalType.SharePointGroup)
+                {
+                    // The member proxy is typed Principal, so a site group is cast through the context.
+                    rolePrincipal = new CPGroupClient(context.CastTo<clientOM.Group>(roleAssignment.Member));
+                }
+                else if (roleAssignment.Member.PrincipalType == clientOM.Utilities.PrincipalType.SecurityGroup)
                 {
                     clientOM.Group spGroup = roleAssignment.Member as clientOM.Group;
                     if (spGroup != null)
