@@ -151,6 +151,8 @@ namespace Belvovan.SPAccessCore.ClientOM
             {
                 try
                 {
+                    context.Load(roleAssignment);
+                    context.ExecuteQuery();
                     return new CPRoleAssignmentClient(roleAssignment, parentWeb);
                 }
                 catch (System.Exception)
