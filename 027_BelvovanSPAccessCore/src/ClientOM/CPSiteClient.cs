@@ -254,9 +254,12 @@ namespace Belvovan.SPAccessCore.ClientOM
             try
             {
                 user = site.RootWeb.EnsureUser(login);
+                context.Load(user);
+                context.ExecuteQuery();
             }
             catch
             {
+                user = null;
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "IxcCPUser GetUser: User " + login + "is not found at the site with Guid " + site.Id, SPAccessC.SPAccessSwitch);
             }
 
