@@ -275,13 +275,19 @@ namespace Belvovan.SPAccessCore.ClientOM
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Getting Site Collections using Tenant"), SPAccessC.SPAccessSwitch);
 
                 SPOSitePropertiesEnumerable sites = null;
-                // GetSiteProperties(0, true) returns one page of results starting at index 0 with
-                // details included. No further pages are requested, so large tenants may return
-                // only a subset.
-                sites = _tenant.GetSiteProperties(0, true);
-                ctx.Load(sites);
-                ctx.ExecuteQuery();
-                LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Retrieved {0} Site Collections from Tenant", sites.Count), SPAccessC.SPAccessSwitch);
+                List<Microsoft.Online.SharePoint.TenantAdministration.SiteProperties> allSites = new List<Microsoft.Online.SharePoint.TenantAdministration.SiteProperties>();
+                // GetSiteProperties(startIndex, true) returns one page of results with details
+                // included. The next page starts after the sites read so far; an empty page ends it.
+                int startIndex = 0;
+                do
+                {
+                    sites = _tenant.GetSiteProperties(startIndex, true);
+                    ctx.Load(sites);
+                    ctx.ExecuteQuery();
+                    allSites.AddRange(sites);
+                    startIndex += sites.Count;
+                } while (sites.Count > 0);
+                LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("Retrieved {0} Site Collections from Tenant", allSites.Count), SPAccessC.SPAccessSwitch);
 
                 // exclude any site collections
                 List<string> excludes = new List<string>();
@@ -293,7 +299,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     excludes.AddRange(value.Split(new char[] { ',' }));
                     excludes = (from url in excludes.Cast<string>() select url.Trim().ToLower()).ToList();
                 }
-                foreach (Microsoft.Online.SharePoint.TenantAdministration.SiteProperties sp in sites)
+                foreach (Microsoft.Online.SharePoint.TenantAdministration.SiteProperties sp in allSites)
                 {
                     // An exclusion matches as a substring anywhere in the site URL, so "/sites/hr"
                     // also excludes "/sites/hrteam". Sites with an empty Title are skipped as
@@ -743,7 +749,11 @@ namespace Belvovan.SPAccessCore.ClientOM
                 itemCopy.Update();
                 sourceList.Context.ExecuteQuery();
             }
-            catch (Exception) { }
+            catch (Exception exception)
+            {
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Error occurred when attempting to insert item into folder: Message: " + exception.Message + " Trace: " + exception.StackTrace, SPAccessC.SPAccessSwitch);
+                throw;
+            }
         }
 
         /// <summary>
