@@ -97,11 +97,13 @@ namespace Belvovan.SPAccessCore.ClientOM
             // match, null is returned.
             foreach (TermStore termStore in this.taxonomySession.TermStores)
             {
-                // GetTermSet is used without a load or query, so the term set wraps an unloaded
-                // client object.
+                // Only the term set Id is loaded, so other term set properties stay unavailable
+                // until loaded elsewhere.
                 TermSet termset = termStore.GetTermSet(termSetId);
+                this.context.Load(termset, ts => ts.Id);
+                this.context.ExecuteQuery();
 
-                if (termset != null)
+                if (termset.ServerObjectIsNull == false)
                 {
                     client = new CPTermSetClient(termset, context);
                     break;
