@@ -248,7 +248,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         /// </summary>
         public Belvovan.SPObjects.IxcRoleAssignment CreateRoleAssignment(Belvovan.SPObjects.IxcSecurableObject host, Belvovan.SPObjects.IxcRoleDefinition roleDef)
         {
-            IxcCPWeb webWS = host as IxcCPWeb;
+            IxcCPWeb webWS = host as Web_Services.CPWebWS;
             if (webWS != null)
             {
                 using (UserGroup.UserGroup service = Web_Services.CommonWS.GetUserGroupService(webWS.Site.ID, webWS.Url))
