@@ -70,7 +70,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 
 		private void InitializeWeb(Guid WebGuid)
 		{
-			// Objects built through this path own the context, so Dispose also releases it along
+			// Objects built from site and web ids own the context, so Dispose also releases it along
 			// with the cached parent site and parent web.
 			disposeParent = true;
 			site = context.Site;
@@ -120,6 +120,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 		{
 			context = aContext;
 			InitializeWeb(WebGuid);
+			disposeParent = false;
 			LoadSitenWeb(site, web);
 		}
 
