@@ -799,8 +799,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     {
                         // possibleLimit is the row count reached after the next page. With counter
                         // 50 and a limit of 120, after two pages it is 150, so the rowlimit
-                        // becomes 150 - 120 = 30. Once set, this smaller rowlimit stays on every
-                        // later page, and the loop itself only ends on an empty page.
+                        // becomes 120 - 100 = 20. Once the limit has been reached, paging stops.
                         int possibleLimit = (iteration * counter) + counter;
                         /*We must check wether for the next iteration the rowlimit will get above the OneDrive limit.
                          If it will then it will be set according to that.
@@ -809,12 +808,14 @@ namespace Belvovan.SPAccessCore.ClientOM
 
                         if (possibleLimit > oneDriveHierarchyLimit)
                         {
-                            resultRowsLimit = "&rowlimit=" + (possibleLimit - oneDriveHierarchyLimit);
+                            int remainingRows = oneDriveHierarchyLimit - (iteration * counter);
+                            if (remainingRows <= 0)
+                                bContinueQuerying = false;
+                            resultRowsLimit = "&rowlimit=" + remainingRows;
                         }
                     }
                     // startrow always steps by counter, even when the rowlimit has been lowered.
-                    // Pages therefore never overlap, but a shorter page can leave a gap before the
-                    // next start row.
+                    // Pages therefore never overlap, and a shorter page is the last one requested.
                     reqURIWithRowlimit = reqURI +
                         "&startrow=" + (iteration * counter).ToString() +
                         resultRowsLimit;
