@@ -739,10 +739,9 @@ namespace Belvovan.SPAccessCore
         /// <returns></returns>
         public static IxcCPWeb GetCurrentWeb(Guid siteId, Guid webId)
         {
-            // The cache key holds only the user name, not the site or web ids. A later call by the
-            // same user within the cache lifetime returns the cached web, even when it asks for
-            // different ids.
-            string cacheKey = "ConfigSiteCSOMOnline" + SPAccessC.GetUserName();
+            // The cache key holds the user name and the site and web ids, so each user caches one
+            // web for each pair of ids.
+            string cacheKey = "ConfigSiteCSOMOnline" + SPAccessC.GetUserName() + siteId.ToString() + webId.ToString();
 
             IxcCPWeb influentialWeb = (IxcCPWeb)xcCache.getStoredCacheObject(cacheKey, false);
 
@@ -844,8 +843,11 @@ namespace Belvovan.SPAccessCore
         /// <returns></returns>
         public static int GetExperienceVersion(Guid siteId)
         {
-            // The SPSite created here is not disposed.
-            return new SPSite(siteId).CompatibilityLevel;
+            // The SPSite created here is disposed once the level is read.
+            using (SPSite site = new SPSite(siteId))
+            {
+                return site.CompatibilityLevel;
+            }
         }
 
         /// <summary>
