@@ -1106,6 +1106,8 @@ namespace Belvovan.SPAccessCore
                             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "This line is printed if user is a part of DomainGroup", SPAccessC.SPAccessSwitch);
                             string domainGroup = aduser.LoginName;
                             bool IsClaimsDecoded = DetermineDomainGroupName(isClaims: isClaims, domainGroup: ref domainGroup);
+                            if (domainGroup == null)
+                                domainGroup = aduser.LoginName;
                             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Is Claims Decoded" + IsClaimsDecoded.ToString(), SPAccessC.SPAccessSwitch);
                             if (SPAccessC.IsUserInADGroup(domainGroup, u_norm))
                             {
