@@ -103,14 +103,21 @@ namespace Belvovan.SPAccessCore.Web_Services
 
         public override bool CanCurrentUserEditMembership
         {
-            get { return CanCurrentUserEditMembership; }
+            get
+            {
+                context.Load(csomGroup, g => g.CanCurrentUserEditMembership);
+                context.ExecuteQuery();
+                return base.CanCurrentUserEditMembership;
+            }
         }
 
         public override bool AllowMembersEditMembership
         {
             get
             {
-                return AllowMembersEditMembership;
+                context.Load(csomGroup, g => g.AllowMembersEditMembership);
+                context.ExecuteQuery();
+                return base.AllowMembersEditMembership;
             }
             set
             {
@@ -122,7 +129,9 @@ namespace Belvovan.SPAccessCore.Web_Services
         {
             get
             {
-                return OnlyAllowMembersViewMembership;
+                context.Load(csomGroup, g => g.OnlyAllowMembersViewMembership);
+                context.ExecuteQuery();
+                return base.OnlyAllowMembersViewMembership;
             }
             set
             {
