@@ -170,7 +170,7 @@ namespace Belvovan.SPAccessCore.Web_Services
             }
             set
             {
-                siteMData.InheritedSecurity = value;
+                siteMData.InheritedSecurity = !value;
             }
         }
 
@@ -451,6 +451,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                 return listColl;
             }
 
+            HashSet<string> visibleTitles = new HashSet<string>();
             foreach (XmlNode listNode in result.SelectNodes("*"))
             {
                 // Hidden lists are left out. This attribute is expected on every node, otherwise
@@ -460,6 +461,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                     List objList = this.GetSharePointObject().Lists.GetById(new Guid(listNode.Attributes["ID"].Value));
                     CPListWS list = new CPListWS(listNode, this, siteUrl, objList);
                     listColl.Add(list);
+                    visibleTitles.Add(list.Title);
                 }
             }
 
@@ -471,10 +473,11 @@ namespace Belvovan.SPAccessCore.Web_Services
             if (lists != null)
             {
                 // The second service call supplies inheritance flags. Each flag is matched to a
-                // list from the first call by title, so each title must exist in listColl.
+                // list from the first call by title. Titles not in listColl, such as hidden lists, are skipped.
                 foreach (_sList listDesc in lists)
                 {
-                    (listColl[listDesc.Title] as IxcSecurableObject).HasUniqueRoleAssignments = !listDesc.InheritedSecurity;
+                    if (visibleTitles.Contains(listDesc.Title))
+                        (listColl[listDesc.Title] as IxcSecurableObject).HasUniqueRoleAssignments = !listDesc.InheritedSecurity;
                 }
             }
             return listColl;
