@@ -40,7 +40,7 @@ namespace Belvovan.Core.Logic
             // A field that shares its name with a property is skipped, so it is not validated
             // twice.
             var modelTypeFieldValidationErrorMessages = (from e in modelType.GetFields().SelectMany(item => item.GetCustomAttributes(typeof(ValidationAttribute), true), (item, attribute) => new { item, attribute })
-                                                         where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && !((ValidationAttribute)e.attribute).IsValid(e.item.GetValue(instance))
+                                                         where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && instance.GetType().GetField(e.item.Name) != null && !((ValidationAttribute)e.attribute).IsValid(instance.GetType().GetField(e.item.Name).GetValue(instance))
                                                          select ((ValidationAttribute)e.attribute).FormatErrorMessage(string.Empty)).ToList();
 
             if (modelTypeFieldValidationErrorMessages != null) modelPropertiesValidationErrorMessages.AddRange(modelTypeFieldValidationErrorMessages);
@@ -67,13 +67,13 @@ namespace Belvovan.Core.Logic
             var properties = TypeDescriptor.GetProperties(instance.GetType()).Cast<PropertyDescriptor>();
             try
             {
-                // First() throws when no property fails. The catch below turns that into "no
-                // property problem" and the field check continues.
+                // FirstOrDefault() yields null when no property fails, and the field check
+                // continues.
                 var modelPropertiesProblem = (from property in typeProperties
                                               join modelProp in properties on property.Name equals modelProp.Name
                                               from attribute in property.Attributes.OfType<ValidationAttribute>()
                                               where !attribute.IsValid(modelProp.GetValue(instance))
-                                              select property).First();
+                                              select property).FirstOrDefault();
                 if (modelPropertiesProblem != null)
                 {
                     return false;
@@ -83,16 +83,16 @@ namespace Belvovan.Core.Logic
             }
             catch (Exception ex)
             {
-
+                throw;
             }
 
             try
             {
-                // The same First() and catch pattern applies here: no failing field means the
+                // The same FirstOrDefault() pattern applies here: no failing field means the
                 // check falls through to Validate().
                 var modelTypeFieldProblem = (from e in modelType.GetFields().SelectMany(item => item.GetCustomAttributes(typeof(ValidationAttribute), true), (item, attribute) => new { item, attribute })
-                                             where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && !((ValidationAttribute)e.attribute).IsValid(e.item.GetValue(instance))
-                                             select e.item).First();
+                                             where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && instance.GetType().GetField(e.item.Name) != null && !((ValidationAttribute)e.attribute).IsValid(instance.GetType().GetField(e.item.Name).GetValue(instance))
+                                             select e.item).FirstOrDefault();
 
                 if (modelTypeFieldProblem != null)
                 {
@@ -101,7 +101,7 @@ namespace Belvovan.Core.Logic
             }
             catch (Exception exm)
             {
-
+                throw;
             }
 
             var result = instance.Validate();
