@@ -70,7 +70,7 @@ namespace galsaRio.Logic
         /// <param name="Warning"></param>
         public void addWarning(String Warning)
         {
-            sWarnings = "WARNINGS";
+            sWarnings += Warning + Environment.NewLine;
         }
 
         /// <summary>
