@@ -158,7 +158,7 @@ namespace galsaRio.Logic
                     int temp = 0;
                     // A value that does not parse clears the retention to null instead of keeping
                     // the old one.
-                    if (int.TryParse(value.ToString(),out temp))
+                    if (value != null && int.TryParse(value.ToString(),out temp))
                     {
                         this.TrimRetention = temp;
                     }
