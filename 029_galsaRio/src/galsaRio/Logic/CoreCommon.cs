@@ -1916,8 +1916,17 @@ namespace galsaRio.Logic
                 }
 
                 //Check group level permission
-                var cwi = WindowsIdentity.GetCurrent();
-                if (cwi.Groups != null)
+                var cwi = wi;
+                if (cwi == null)
+                {
+                    // No identity can be built for built-in or local accounts (or with the bypass
+                    // settings); their groups are known only when the account is the one this
+                    // process runs as, as for "AppPool" after Impersonate(IntPtr.Zero).
+                    var current = WindowsIdentity.GetCurrent();
+                    if (current != null && String.Equals(current.Name, userName, StringComparison.OrdinalIgnoreCase))
+                        cwi = current;
+                }
+                if (cwi != null && cwi.Groups != null)
                 {
                     IdentityReferenceCollection objGroups = cwi.Groups;
                     foreach (FileSystemAccessRule rule in folderSecurity.GetAccessRules(true, true, typeof(SecurityIdentifier)))
