@@ -30,8 +30,8 @@ namespace galsaRio.Logic
         [DataMember]
         public SerializableDictionary<string, Pair[]> ColumnDefaultValues = new SerializableDictionary<string, Pair[]>();
         /// <summary>
-        /// BuildDisplayTable reads .Count on this without a null check, so a load that yields null
-        /// for it makes the summary throw.
+        /// A load can yield null for this; BuildDisplayTable then leaves out the column default
+        /// value rows.
         /// </summary>
         [DataMember]
         public SerializableDictionary<string, string> NewColumnDefaultValues = new SerializableDictionary<string, string>();
@@ -255,7 +255,7 @@ namespace galsaRio.Logic
             CDVSHeaderRow["Value"] = string.Empty;
             table.Rows.Add(CDVSHeaderRow);
 
-            if (this.NewColumnDefaultValues.Count > 0)
+            if (this.NewColumnDefaultValues != null && this.NewColumnDefaultValues.Count > 0)
             {
                 DataRow CDVHeaderRow = table.NewRow();
                 CDVHeaderRow["Section"] = xcAdminResources.ColumnDefaultValues;
