@@ -257,6 +257,7 @@ namespace galsaRio.Logic
             try
             {
 
+                iNodeId = aiNodeId;
                 name = node.Attributes["name"].Value.Replace("@@singlequote@@", "'");                
                 type = node.Attributes["type"].Value;
                 string taguid = null;
