@@ -80,7 +80,7 @@ namespace galsaRio.Logic
                 message = message.ToString().Substring(4);
                 isFinal = true;
             }
-            return (string)message;
+            return message.ToString();
         }
 
         /// <summary>
