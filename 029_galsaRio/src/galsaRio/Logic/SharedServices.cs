@@ -215,7 +215,13 @@ namespace Belvovan.Lib
             if (os == null || os is System.DBNull)
                 return (Int64)0;
             else if (os.IsNumeric())
-                return Int64.Parse(os.ToString());
+            {
+                decimal parsedValue;
+                if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
+                    && parsedValue >= Int64.MinValue && parsedValue <= Int64.MaxValue)
+                    return (Int64)parsedValue;
+                return (Int64)0;
+            }
             else return (Int64)0;
         }
 
