@@ -12,15 +12,19 @@ namespace galsaRio.Logic
     [DataContract]
     public class WorkflowMigrationSettings
     {
+        [DataMember]
         public string sourceWebUrl { get; set; }
 
         /// <summary>
         /// No constructor fills these lists, so they stay null until assigned.
         /// </summary>
+        [DataMember]
         public List<WorkflowAssociationMigrationData> workflowMigrationData { get; set; }
 
+        [DataMember]
         public string srcFarmUrl { get; set; }
 
+        [DataMember]
         public List<string> ReusableWFNames { get; set; }
     }
 }
