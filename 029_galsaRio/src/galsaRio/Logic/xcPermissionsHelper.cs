@@ -569,10 +569,9 @@ namespace galsaRio.Logic
             // Validate overwrites blnFullScope from TaskName, so a value set before the call, or
             // read from xml, is lost.
             blnFullScope = TaskName != "AddUser2Group" && TaskName != "DeleteGroup";
-            // groups.Keys is never null for a non-null dictionary, so with a non-null groups this
-            // fires for every AddUser2Group and DeleteGroup task.
+            // This fires for an AddUser2Group or DeleteGroup task when no groups are selected.
             if (!blnFullScope
-                 && groups != null && groups.Keys != null )
+                 && (groups == null || groups.Count == 0))
             {
                 errors.Add(xcAdminResources.NoSites);
             }
@@ -602,8 +601,8 @@ namespace galsaRio.Logic
             spGroups = (List<int>)CoreCommon.GetDMValue(doc, "spGroups", typeof(List<int>));
           
             GrpSelectionXml = CoreCommon.GetDMString(doc, "GrpSelectionXml");
-            // blnRun is read from the "blnReplicate" element, so it always matches blnReplicate.
-            blnRun = CoreCommon.GetDMBool(doc, "blnReplicate");
+            // blnRun is read from its own "blnRun" element.
+            blnRun = CoreCommon.GetDMBool(doc, "blnRun");
             sPermission = CoreCommon.GetDMString(doc, "sPermission");
             role = (CPRoleType) CoreCommon.GetDMValue(doc, "role", typeof(CPRoleType));
 
