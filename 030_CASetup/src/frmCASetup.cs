@@ -446,7 +446,7 @@ namespace CASetup
                 string objPath = string.Format("Win32_Service.Name='{0}'", servicename);
                 ManagementObject svcmgmt = new ManagementObject(objPath);
                 svcmgmt.Get();
-                wi.ServiceDescription = svcmgmt["Description"].ToString();
+                wi.ServiceDescription = Convert.ToString(svcmgmt["Description"]);
                 // Double quotes around PathName are removed so the value reads as a plain path.
                 wi.ServicePath =svcmgmt["PathName"].ToString().Replace("\"", "");
                 wi.ServiceAccount = svcmgmt["StartName"].ToString();
