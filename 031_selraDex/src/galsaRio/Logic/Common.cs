@@ -83,15 +83,19 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// Returns 0 for null, DBNull or non-numeric input. IsNumeric accepts decimals and
-        /// thousands separators under invariant rules, which long.Parse may still reject.
+        /// Returns 0 for null, DBNull or non-numeric input, and also for decimals or thousands
+        /// separators that IsNumeric accepts but long.TryParse rejects.
         /// </summary>
         public static long xc2long(object os)
         {
             if (os == null || os is System.DBNull)
                 return (long)0;
             else if (IsNumeric(os))
-                return long.Parse(os.ToString());
+            {
+                long result;
+                if (long.TryParse(os.ToString(), out result))
+                    return result;
+            }
 
             return (long)0;
         }
