@@ -688,11 +688,12 @@ namespace selraDex.ViewModel
             if (!ReportDataModel.HandleWCFError(e)) return;
             //Get Data returned by WCF Result
             DataSetDataContract result = e.Result;
+            string dsName = (result.Settings != null && !string.IsNullOrEmpty(result.Settings.DataSetName)) ? result.Settings.DataSetName : SelectedDSName;
 
             //Cached the DataSet
-            if (!CachedDataSets.ContainsKey(SelectedDSName)) CachedDataSets.Add(SelectedDSName, result);
+            if (!CachedDataSets.ContainsKey(dsName)) CachedDataSets.Add(dsName, result);
 
-            LoadGridData(result);
+            if (dsName == SelectedDSName) LoadGridData(result);
         }
 
         private void client_GetDSNamesCompleted(object sender, GetDSNamesCompletedEventArgs e)
@@ -702,8 +703,7 @@ namespace selraDex.ViewModel
             {
                 // Deal With the Result
                 Status = "";
-                Choices.Clear();
-                Choices.AddRange(e.Result);
+                choices = new List<string>(e.Result);
 
                 //Central Admin URL
                 sCentralURL = choices[choices.Count - 1];
@@ -717,6 +717,7 @@ namespace selraDex.ViewModel
                 
                 HideAnime = anim  ;
                 choices.RemoveAt(choices.Count - 1);
+                RaisePropertyChanged("Choices");
 
                 // The names reply and the menus reply can arrive in either order. Both handlers
                 // check for a single dataset, and this one waits until menus exist, because
@@ -794,7 +795,7 @@ namespace selraDex.ViewModel
             
 
             bool bLocalStrechOpen = false;
-            if (sURL.Substring(0, 8).IndexOf("://") > 0 || sURL.IndexOf("@@SiteURL@@") >= 0)
+            if (sURL.Substring(0, Math.Min(8, sURL.Length)).IndexOf("://") > 0 || sURL.IndexOf("@@SiteURL@@") >= 0)
             {
                 sURLRequested = sURL;
                 bLocalStrechOpen = true;
@@ -930,7 +931,7 @@ namespace selraDex.ViewModel
         public void SaveAnimationSetting()
         {
             if (SelectedDSName != "" )
-                model.SaveAnimationSetting(!HideAnime);
+                model.SaveAnimationSetting(HideAnime);
         }
         public void ClearConfigurationName()
         {
