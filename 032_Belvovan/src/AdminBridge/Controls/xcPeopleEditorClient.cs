@@ -25,6 +25,10 @@ namespace Belvovan.AdminBridge.Controls
         /// only for the span of one call and clears it afterwards.
         /// </summary>
         bool UserInfoFetched;
+        /// <summary>
+        /// Set by ValidateUsers when at least one entry was ambiguous and offered alternatives.
+        /// </summary>
+        bool MultipleMatchesFound;
 
         xcPage ParentPage
         {
@@ -137,10 +141,10 @@ namespace Belvovan.AdminBridge.Controls
 
         bool SPObjects.IxcPeopleEditor.HasMultipleMatches()
         {
-            // Throws if UserInfo is still null, that is before any validation or resolution has
-            // run.
-            IEnumerable<PrincipalInfo> list = UserInfo.Cast<PrincipalInfo>().Where(pi => pi.MoreMatches.Count() > 0);
-            return list != null && list.Count() > 0;
+            // Before any validation or resolution has run, UserInfo is null and no matches are
+            // reported.
+            IEnumerable<PrincipalInfo> list = UserInfo == null ? Enumerable.Empty<PrincipalInfo>() : UserInfo.Cast<PrincipalInfo>().Where(pi => pi.MoreMatches.Count() > 0);
+            return MultipleMatchesFound || list.Count() > 0;
         }
 
         bool SPObjects.IxcPeopleEditor.isValidated { get; set; }
@@ -173,7 +177,7 @@ namespace Belvovan.AdminBridge.Controls
 
             // When validating, bypassValidation is false, so only resolved, non-wildcard accounts
             // are returned.
-            string returnValue = ProcessUsers(!blnValidate, true, normalizeClaimUsers);
+            string returnValue = ProcessUsers(!blnValidate, false, normalizeClaimUsers);
 
             // Reset so a later call resolves from the current Text rather than stale results.
             UserInfoFetched = false;
@@ -198,7 +202,7 @@ namespace Belvovan.AdminBridge.Controls
 
         string ProcessUsers(bool bypassValidation, bool allowWildcard, bool normalizeClaimUsers)
         {
-            List<galsaRio.Logic.CPUserEntity> AllEntities = ((SPObjects.IxcPeopleEditor)this).GetCPEntities(bypassValidation, false);
+            List<galsaRio.Logic.CPUserEntity> AllEntities = ((SPObjects.IxcPeopleEditor)this).GetCPEntities(bypassValidation, allowWildcard);
 
             if (AllEntities.Count == 0)
                 return "";
@@ -264,7 +268,12 @@ namespace Belvovan.AdminBridge.Controls
             if (string.IsNullOrEmpty(this.Text)) return;
 
             if (!UserInfoFetched)
+            {
                 UserInfo = Logic.CommonProcessing.CommonClient.ResolvePrincipals(this.Text, SiteGuid);
+                MultipleMatchesFound = false;
+            }
+
+            if (UserInfo == null) return;
 
             foreach (PrincipalInfo info in UserInfo)
             {
@@ -402,6 +411,8 @@ namespace Belvovan.AdminBridge.Controls
                 else
                     invalidUsers += ", " + acct;
             }
+
+            MultipleMatchesFound = resolvedMatches.Count > 0;
 
             if (foundUsers.Count > 0)
                 UserInfo = foundUsers.ToArray();
