@@ -793,7 +793,22 @@ namespace Belvovan.AdminBridge.Logic.Bridge
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
             }
 
-            DetailsA.isUserFarmAdministrator();
+            List<string> jobIds = IDs;
+            if (jobIds != null && !IsScheduleAdministrator())
+            {
+                // A user who is not a farm administrator deletes only the jobs he owns, the ones
+                // the schedule monitor lists for him.
+                string userName = SPAccessC.GetUserName();
+                int currentUserId = string.IsNullOrEmpty(userName) ? 0 : quaveRex.Logic.CommonProcessing.CommonC.GetUserId(userName);
+                jobIds = jobIds.FindAll(id =>
+                {
+                    int jobId;
+                    return currentUserId > 0 && id != null && int.TryParse(id.Trim(), out jobId)
+                        && quaveRex.Logic.CommonProcessing.CommonC.GetJobScheduleById(jobId).nUserId == currentUserId;
+                });
+                if (jobIds.Count == 0)
+                    return;
+            }
             WebDataManager oDataManager = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
             try
             {
@@ -801,7 +816,7 @@ namespace Belvovan.AdminBridge.Logic.Bridge
                                                  "DELETE_JOB_DISTRIBUTION_BY_IDS", 
                                                  "DELETE_SCHEDULE_BY_IDS" };
 
-                List<string> safeIds = IDs == null ? null : IDs.FindAll(IsSafeJobId);
+                List<string> safeIds = jobIds == null ? null : jobIds.FindAll(IsSafeJobId);
                 string strJobIds = xcDataManager.CreateInClause(safeIds, "ScheduledJobId in (");
 
                 string strSql;
@@ -842,8 +857,17 @@ namespace Belvovan.AdminBridge.Logic.Bridge
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
             }
             string sAllJobSelect = "";
-            bool bIsAdmin = DetailsA.isUserFarmAdministrator();
+            bool bIsAdmin = IsScheduleAdministrator();
 
+            int includeSystemJobs = (bIsAdmin ? 1 : 0);
+            bool isFilter = false;
+            string sCurrentUserName = "";
+            return ReportsCommon.GetScheduledJobs(culture, nUserid, isFilter, includeSystemJobs, sCurrentUserName, sAllJobSelect, hshFilters);
+        }
+
+        private static bool IsScheduleAdministrator()
+        {
+            bool bIsAdmin = DetailsA.isUserFarmAdministrator();
             if (!SPAccessC.isClientOM && !bIsAdmin)
             {
                 string userName = CoreSPCompatible.DeClaimName(SPAccessC.GetUserName()).ToLower();
@@ -853,11 +877,7 @@ namespace Belvovan.AdminBridge.Logic.Bridge
                     bIsAdmin = userName.ToLower() == appPoolUser.ToLower();
                 });
             }
-
-            int includeSystemJobs = (bIsAdmin ? 1 : 0);
-            bool isFilter = false;
-            string sCurrentUserName = "";
-            return ReportsCommon.GetScheduledJobs(culture, nUserid, isFilter, includeSystemJobs, sCurrentUserName, sAllJobSelect, hshFilters);
+            return bIsAdmin;
         }
 
         #endregion
