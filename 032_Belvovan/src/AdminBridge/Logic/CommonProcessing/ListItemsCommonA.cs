@@ -883,7 +883,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                     {
                         // In this data table the yes/no field arrives as text, and only "1" counts
                         // as public.
-                        bool bPublicSelection = localComputer.PublicSelection.Equals("1") ? true : false;
+                        bool bPublicSelection = "1".Equals(localComputer.PublicSelection) ? true : false;
                         string suHasPermCheck = bPublicSelection ? "Images/Include-check.png" : "Images/include-check-empty.png";
 
                         DataRow itemRow = savedSelections.NewRow();
@@ -893,7 +893,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                         itemRow.SetField<string>("HiddenCheck", suHasPermCheck);
                         itemRow.SetField<string>("CPUniqueKey", localComputer.CPUniqueKey);
 
-                        string sXML = localComputer.SelectionXML.ToString();
+                        string sXML = localComputer.SelectionXML == null ? string.Empty : localComputer.SelectionXML.ToString();
 
                         if (sXML != "")
                         {
