@@ -71,6 +71,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
