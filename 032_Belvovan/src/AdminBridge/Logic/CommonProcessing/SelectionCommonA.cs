@@ -38,13 +38,13 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
             // widens it through CalculateCommonScope.
             PTTreeNode nd = null;
             string sSPGroup = SPAccessC.GetUserName();
-             // Impersonating the zero token reverts to the process identity; the finally block
-             // undoes it before returning. The null check below returns without undoing it.
-             WindowsImpersonationContext wic = WindowsIdentity.Impersonate(IntPtr.Zero);
-            
             // A null selection returns null without touching any node.
             if (selection == null)
                 return null;
+
+             // Impersonating the zero token reverts to the process identity; the finally block
+             // undoes it before returning.
+             WindowsImpersonationContext wic = WindowsIdentity.Impersonate(IntPtr.Zero);
 
             // Every exception, remote ones included, is swallowed here, so callers get the scope
             // reached so far, or null.
@@ -428,7 +428,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
                             if (!bClear)
                             {
                                 //try to detect the difference between the new selection and the old selection
-                                if (selection.Count == 0 || (selection.Count > 0 && selection[0].type != newNode.type))
+                                if (selection.Count == 0 || (selection.Count > 0 && selection[0].type != sTypeCache))
                                     bSelectionChanged = true;
 
                                 selection.Clear();
