@@ -72,9 +72,9 @@ namespace Belvovan.AdminBridge.Logic.Data
                     System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(@"^\d+$"); // New RegEx instance.
                     if (re.IsMatch(processInterval))
                     {
-                        // Conversion is to a 16-bit value, so digits above 32767, such as "40000",
+                        // Conversion is to a 32-bit value, so digits above 2147483647
                         // throw OverflowException and end up in the trace from the catch block.
-                        this.ProcessInterval = Convert.ToInt16(processInterval);
+                        this.ProcessInterval = Convert.ToInt32(processInterval);
                     }
                 }
             }
