@@ -110,6 +110,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
             changed = true;
             xcSecurity.RunWithElevatedPrivileges(delegate()
             {
+                try
+                {
                 var usageSetting = SPWebService.AdministrationService.UsageSettings;
                 if (usageSetting != null && usageSetting.UsageProcessingEnabled)
                 {
@@ -120,9 +122,13 @@ namespace Belvovan.AdminBridge.Logic.Operations
                     usageSetting.SetProcessingInterval(startTime.Hour, startTime.Minute, endTime.Hour, endTime.Minute);
                     usageSetting.Update();
                 }
+                }
+                finally
+                {
                 if (changed)
                 {
                     Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(SPContext.Current.Web.Site, holder1);
+                }
                 }
             }
             );
