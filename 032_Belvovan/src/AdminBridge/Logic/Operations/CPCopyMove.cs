@@ -513,7 +513,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
                     // as taken URLs. It runs only when neither kind of overwrite is asked for.
                     xcSecurity.RunWithElevatedPrivileges(() =>
                         {
-                            foreach (SPWeb web in site.AllWebs)
+                            using (SPSite elevatedSite = new SPSite(SelectedNodeSiteGuid))
+                            foreach (SPWeb web in elevatedSite.AllWebs)
                             {
                                 if (web.Url.ToLower().Equals(DestinationURL.ToLower()))
                                 {
@@ -1223,7 +1224,10 @@ namespace Belvovan.AdminBridge.Logic.Operations
                         // so one site where the user lacks rights makes the whole selection throw.
                         foreach (SPSite site in wapp.Sites)
                         {
-                            DeleteSiteUserPermissionCheck(site.RootWeb, SPAccessA.GetUserName());
+                            using (site)
+                            {
+                                DeleteSiteUserPermissionCheck(site.RootWeb, SPAccessA.GetUserName());
+                            }
                         }
                     }
                 }
