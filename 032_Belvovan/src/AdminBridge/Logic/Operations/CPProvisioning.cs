@@ -158,6 +158,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 }
                 catch (Exception pe)
                 {
+                    bret = false;
                     galsaRio.Logic.ProvisionActions.ProcessProvisionException("Error Occured creating Scope XML for Provisioning Request: " + name + ": " + pe.ToString());
                 }
             }
@@ -586,8 +587,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 string configRejectedValue = xcLogic.CoreCommon.getAppSettings("WorkflowRejectedValue");
                 // The setting values are comma-separated and upper-cased to match the upper-cased
                 // field text. For example, "approved,Done" becomes ["APPROVED","DONE"].
-                var COLLWFAcceptedValues = configAcceptedValue.ToUpper().Split(',').ToList<string>();
-                var COLLWFRejectedValues = configRejectedValue.ToUpper().Split(',').ToList<string>();
+                var COLLWFAcceptedValues = String.IsNullOrEmpty(configAcceptedValue) ? null : configAcceptedValue.ToUpper().Split(',').ToList<string>();
+                var COLLWFRejectedValues = String.IsNullOrEmpty(configRejectedValue) ? null : configRejectedValue.ToUpper().Split(',').ToList<string>();
 
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "ProcessRequestItemWorkflow: process '" + workflowName + "' for item " + itemid + 
                     ", AcceptedValues: '" + configAcceptedValue + "'; RejectedValues: '" + configRejectedValue + "'", PolicyActions.PolicyTraceSwitch);
