@@ -173,10 +173,9 @@ namespace Belvovan.AdminBridge.Logic
 
                         var schedule = new SPDailySchedule();
                         // The window starts one hour after the latest usage end and lasts two
-                        // hours, so maxhour 4 gives 05:00 to 07:00. The hours are added without
-                        // wrapping at midnight.
-                        schedule.BeginHour = maxhour + 1;
-                        schedule.EndHour = maxhour + 3;
+                        // hours, so maxhour 4 gives 05:00 to 07:00. The hours wrap at midnight.
+                        schedule.BeginHour = (maxhour + 1) % 24;
+                        schedule.EndHour = (maxhour + 3) % 24;
                         schedule.BeginMinute = 0;
                         schedule.EndMinute = 0;
                         schedule.BeginSecond = 0;
@@ -288,7 +287,7 @@ namespace Belvovan.AdminBridge.Logic
                 {
                     if (item.Properties["Origin"] != null && item.Properties["Origin"].ToString() != "ControlPoint" && item.Properties["Origin"].ToString() != "Belvovan")
                     {
-                        string strItem = String.Format(strTemplate, item.Name, item["Description"], item["Target"], item.ID.ToString());
+                        string strItem = String.Format(strTemplate, System.Security.SecurityElement.Escape(item.Name), System.Security.SecurityElement.Escape(Convert.ToString(item["Description"])), System.Security.SecurityElement.Escape(Convert.ToString(item["Target"])), item.ID.ToString());
                         sb.Append(strItem);
                         blnFound = true;
                     }
