@@ -638,7 +638,7 @@ namespace Belvovan.Core.Logic.Navigation
 
         public bool CanUserRunReportsOrActions(PTTreeNode nd, string url, NavigationDataContract contract)
         {
-            bool hasRights = true;
+            bool hasRights = false;
             string farmGuid = nd.FARMGUID.ToString();
             bool isHomeFarm = SPAccessA.IsHomeFarm(farmGuid);
             AdjustContractAccount(contract, farmGuid);
@@ -1003,7 +1003,6 @@ namespace Belvovan.Core.Logic.Navigation
                             }
 
                         }
-                        web.Dispose();
                     }
                 }
                 else
@@ -1019,7 +1018,8 @@ namespace Belvovan.Core.Logic.Navigation
                             }
 
                         }
-                        web.Dispose();
+                        if (!lstWebs.Contains(web))
+                            web.Dispose();
                     }
                 }
             }
@@ -1053,7 +1053,7 @@ namespace Belvovan.Core.Logic.Navigation
                     ((XmlElement)subsiteNode).SetAttribute("security", security);
 
                 }
-                web.Dispose();
+                if (cachedList == null) web.Dispose();
             }
             mySite.Dispose();
 
@@ -1232,7 +1232,6 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 finally
                 {
-                    spSiteColl1.Dispose();
                     slCon.Site.Dispose();
                 }
             }
@@ -1856,6 +1855,7 @@ namespace Belvovan.Core.Logic.Navigation
                     {
                         hasListAlreadyInCache = true;
                         lstLists = (List<IxcCPList>)cachedList;
+                        iFlag = lstLists.Count;
                     }
                     if (iNav1 >= iFlag)
                     {
@@ -2926,7 +2926,8 @@ namespace Belvovan.Core.Logic.Navigation
                         {
                             webList.Add(temp);
                         }
-                        temp.Dispose();
+                        else
+                            temp.Dispose();
                     }
                 }
                 webList.Sort(this.CompareName);
@@ -3272,6 +3273,7 @@ namespace Belvovan.Core.Logic.Navigation
             if (WAP == null)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "Blank WAP when getting site collections:", CoreCommon.NavigationSwitch, 138);
+                return new List<SPSiteContainer>();
             }
 
             List<SPSiteContainer> lstSiteCollections = new List<SPSiteContainer>();
@@ -3388,7 +3390,8 @@ namespace Belvovan.Core.Logic.Navigation
             string msCulture = System.Threading.Thread.CurrentThread.CurrentCulture.IetfLanguageTag.ToLower();
             string cacheKeyBase = "PopulateTypes" + msCulture;
 
-            if ((!force) && CommonCore.xcCache.getStoredCacheObject(cacheKeyBase, false) != null)
+            if ((!force) && CommonCore.xcCache.getStoredCacheObject(cacheKeyBase, false) != null
+                && CommonCore.xcCache.getStoredCacheObject("TypeActions" + sCurrentUser.ToLower() + msCulture, false) != null)
                 return;
 
             PTFarm crmFarm = Common.getFarmObject();
