@@ -1123,7 +1123,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
 
             if (Navigation.PreloadSiteCache() && !this.nav.oUser.isUserBusinessAdministrator)
             {
-                foreach (var siteItem in sites)
+                foreach (var siteItem in currentSites)
                 {
                     AddSiteCollectionToProcessingList(siteItem, newSites, sUser);
                 }
