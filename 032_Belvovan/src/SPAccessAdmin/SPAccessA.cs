@@ -195,6 +195,7 @@ namespace Belvovan.SPAccessAdmin
             // path, not on early return or exception.
             MemoryStream menuStream = new MemoryStream();
             myXml.Save(menuStream);
+            menuStream.Position = 0;
             SPList menuList = SPContext.Current.Web.Lists["ControlPoint Menus"];
             SPWeb myweb = SPContext.Current.Web;
             // Unsafe updates stay enabled until the end; an exception in between leaves them on
@@ -247,6 +248,7 @@ namespace Belvovan.SPAccessAdmin
         {
             MemoryStream menuStream = new MemoryStream();
             myXml.Save(menuStream);
+            menuStream.Position = 0;
             SPList menuList = SPContext.Current.Web.Lists["ControlPoint Menus"];
             SPWeb myweb = SPContext.Current.Web;
             myweb.AllowUnsafeUpdates = true;
