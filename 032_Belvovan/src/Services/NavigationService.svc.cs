@@ -56,6 +56,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret; 
@@ -94,6 +95,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
             return ret;
 
@@ -127,6 +129,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret;
@@ -196,6 +199,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret; 
@@ -230,6 +234,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret; 
@@ -273,6 +278,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret; 
@@ -324,6 +330,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
         }
@@ -357,6 +364,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
         }
@@ -390,6 +398,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
 
             return ret;
@@ -424,6 +433,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
                 return ret;
         }
@@ -457,6 +467,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
             return ret;
         }
@@ -566,6 +577,7 @@ namespace Belvovan.Services
             }
             catch
             {
+                throw;
             }
             return ret;
 
