@@ -32,7 +32,10 @@ namespace galsaRio.Search
             DataTable dt;
             #endregion vars                       
 
-            sSQL = getSearchSQL(sCriteria, Guid.Empty.ToString(), RootType, dbman,selection);
+            Guid scopeGuid;
+            if ((selection != null && selection.Count > 0) || !Guid.TryParse(guid, out scopeGuid))
+                scopeGuid = Guid.Empty;
+            sSQL = getSearchSQL(sCriteria, scopeGuid.ToString(), RootType, dbman,selection);
             dt = dbman.GetDataTable("TraverseSet", "MAIN", sSQL);
             if (galsaRio.Logic.Common.IsMultiFarmOperation(selection))
             {
