@@ -487,11 +487,10 @@ namespace cpPresenter.Presenter
                             case "WAP":
                             case "FARM":
 
-                                // A WAP guid absent from WAPSites throws KeyNotFoundException
-                                // here. This method has no catch, so the exception escapes. FARM
+                                // A WAP guid absent from WAPSites marks no sites. FARM
                                 // scope marks every site of every WAP.
                                 List<string> siteids = (CoreCommon.xc2string(dr["Type"]) == "WAP") ?
-                                                            WAPSites[dr["WAPGuid"].ToString()] :
+                                                            (WAPSites.ContainsKey(dr["WAPGuid"].ToString()) ? WAPSites[dr["WAPGuid"].ToString()] : new List<string>()) :
                                                             WAPSites.Values.SelectMany(x => x).ToList();
 
                                 foreach (string site in siteids)
@@ -562,10 +561,9 @@ namespace cpPresenter.Presenter
                             case "FARM":
                             case "WAP":
 
-                                // The same KeyNotFoundException applies for a WAP guid not in
-                                // WAPSites. Here it also escapes InitializeView.
+                                // A WAP guid not in WAPSites likewise marks no sites.
                                 List<string> siteids = (node.type == "WAP") ?
-                                                            WAPSites[node.WAPGUID.ToString()] :
+                                                            (WAPSites.ContainsKey(node.WAPGUID.ToString()) ? WAPSites[node.WAPGUID.ToString()] : new List<string>()) :
                                                             WAPSites.Values.SelectMany(x => x).ToList();
 
                                 foreach (string site in siteids)
@@ -758,14 +756,12 @@ namespace cpPresenter.Presenter
             // data, so nothing needs filling.
             if (dt.Rows.Count == 8) { return dt; }
             
-            // With no rows, the walk back starts from monthend. That value is the last day of the
-            // current month, not the first, so it never equals a YearMonth value.
+            // lowerLimit holds the latest month with data, or monthend when there are no rows.
             DateTime lowerLimit = dtend;
 
             if (dt.Rows.Count > 0)
             {
-                // The minimum is computed but not used. Only the maximum month seeds the backward
-                // walk below.
+                // The minimum and maximum are computed but not used by the walk below.
                 DateTime next = (DateTime) dt.Rows.Cast<DataRow>()
                                                .Min(row => (DateTime)row["YearMonth"]);
                 lowerLimit = (DateTime) dt.Rows.Cast<DataRow>()
@@ -776,7 +772,7 @@ namespace cpPresenter.Presenter
 
            
             // Add missing
-            for (DateTime date = lowerLimit; date <= lowerLimit && dates.Count < 8; date = date.AddMonths(-1))
+            for (DateTime date = new DateTime(dtend.Year, dtend.Month, 1); date >= dtstart && dates.Count < 8; date = date.AddMonths(-1))
             {
                 if (!dates.Contains(date))
                 {
