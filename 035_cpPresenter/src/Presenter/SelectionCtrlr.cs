@@ -155,9 +155,8 @@ namespace cpPresenter.Presenter
         public PTTreeNode GetSelectionNodeFromReport(String sent)
         {
             // Drops the first 8 characters and the last one of the trimmed text. The length used
-            // is taken from the text before trimming, so surrounding whitespace would shift the
-            // cut.
-            sent = sent.Trim().Substring(8, sent.Length - 9);
+            // is taken from the trimmed text as well.
+            sent = sent.Trim().Substring(8, sent.Trim().Length - 9);
             String[] parts = sent.Split(',');
             String type = parts[0];
             String parent = null;
@@ -259,7 +258,10 @@ namespace cpPresenter.Presenter
                     // deleted and recreated under the same key with the new permissions. The new
                     // item is created only if the delete succeeds.
                     if (isPublicSelection == PrivatePermissions)
-                        CreateNewCustomCPList = DeleteSavedSelection(CPUniqueKey);
+                    {
+                        if (!DeleteSavedSelection(CPUniqueKey))
+                            return false;
+                    }
                     else
                         CreateNewCustomCPList = false;
                 }
