@@ -21,12 +21,12 @@ namespace cpPresenter.Presenter
         private IAssociateWorkflowView view;
 
         /// <summary>
-        /// These fields are static, so they are shared by every request and user in the application
-        /// domain; InitView clears the workflow caches on the first load of the page.
+        /// These fields belong to this controller instance, so each request keeps its own source
+        /// and workflows; InitView clears the workflow caches on the first load of the page.
         /// </summary>
-        private static galsaRio.Logic.PTTreeNode _nd;
+        private galsaRio.Logic.PTTreeNode _nd;
 
-        private static Dictionary<Guid, WorkflowAssociationIdentity> _cpSourceWFAssocs;
+        private Dictionary<Guid, WorkflowAssociationIdentity> _cpSourceWFAssocs;
         public Dictionary<Guid, WorkflowAssociationIdentity> CPSourceWorkflowsAssocs
         {
             get
@@ -41,7 +41,7 @@ namespace cpPresenter.Presenter
                 return _cpSourceWFAssocs;
             }
         }
-        private static List<WorkflowAssociationIdentity> _cpWFAList;
+        private List<WorkflowAssociationIdentity> _cpWFAList;
         public List<WorkflowAssociationIdentity> CPSourceWFAlst
         {
             get
@@ -49,7 +49,7 @@ namespace cpPresenter.Presenter
                 if (_cpWFAList == null)
                 {
                     Dictionary<Guid, WorkflowAssociationIdentity> wfAssocs = this.CPSourceWorkflowsAssocs;
-                    // This checks the static field that was just filled through the property, so a
+                    // This checks the instance field that was just filled through the property, so a
                     // null load leaves the list null.
                     if (_cpSourceWFAssocs != null)
                     {
@@ -95,7 +95,7 @@ namespace cpPresenter.Presenter
             model.Data.bRemoveOperation = bRemoveWorkflowOperation;
 
             // Set Base Template Id  and Asocciation ID
-            foreach (Guid key in _cpSourceWFAssocs.Keys)
+            foreach (Guid key in this.CPSourceWorkflowsAssocs.Keys)
             {
                 if (key.ToString().ToLower() == WorkflowGuid.ToLower())
                 {
