@@ -24,10 +24,10 @@ namespace cpPresenter.Presenter
         AutoAddUsersToCPModel model;
 
         /// <summary>
-        /// These fields are static, so the loaded permissions and groups are shared by all users
-        /// and sessions until they are reset.
+        /// The groups field is static, so the loaded groups are shared by all users and sessions
+        /// until they are reset. The loaded permissions are kept per controller instance.
         /// </summary>
-        static Dictionary<string, string> _permissions;
+        Dictionary<string, string> _permissions;
         static List<string> _cpSecurityGroups;
 
         public string TaskName
