@@ -222,7 +222,7 @@ namespace cpPresenter.Presenter
         {
             string ret = String.Format
                 ("xcReport.aspx?REPORT=xcrUserToGroupAnalysis&SessionId={0}&TopType=SITE&TopGuid={1}&IncludeSPGroups={2}&IncludeADGroups={3}&Users={4}&isCached=false&WEBING=true&RUNNOW=true",
-                SessionId, Guid, IncludeSPGroups.ToString().ToLower(), IncludeADGroups.ToString().ToLower(), sUsers.Replace(@"\", @"\\"));
+                SessionId, Guid, IncludeSPGroups.ToString().ToLower(), IncludeADGroups.ToString().ToLower(), Uri.EscapeDataString(sUsers));
 
             ret = MenuCommonA.PassObjectInURL(selectedScope, ret);
 
