@@ -19,11 +19,11 @@ namespace cpPresenter.Presenter
 
         #region statics
         /// <summary>
-        /// Static fields: the loaded levels and the source node are shared by all instances and
-        /// requests until InitView runs on a first load.
+        /// Instance fields: the loaded levels and the source node are kept per controller
+        /// until InitView runs on a first load.
         /// </summary>
-        static List<string> _cpCustomPermLevels = null;
-        static PTTreeNode _nd = null;
+        private List<string> _cpCustomPermLevels = null;
+        private PTTreeNode _nd = null;
         #endregion
 
         public xcDuplicatePermLevelsController(IDuplicatePermLevelsView iview, xcAdminActionsCtrlr MasterCtrlr)
@@ -86,7 +86,7 @@ namespace cpPresenter.Presenter
             model.Data.Override = data.Override;
             model.Data.PermissionLevelName = data.PermissionLevelName;
             model.Data.InheritBehavior = data.InheritBehavior;
-            // Source fields come from the static node; before any levels are loaded they are all
+            // Source fields come from the source node; before any levels are loaded they are all
             // empty strings.
             model.Data.sourceType =   (_nd == null)? "" : _nd.type.ToString();
             model.Data.SiteGuid =      (_nd == null)? "" : _nd.SITEGUID.ToString();
