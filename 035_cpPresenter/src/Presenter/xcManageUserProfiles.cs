@@ -34,11 +34,13 @@ namespace cpPresenter.Presenter
         {
             try
             {
-                // Any failure leaves ProfileProperties unset and shows nothing to the user.
+                // Any failure leaves ProfileProperties unset and is reported as an alert.
                 view.ProfileProperties = GetListProps();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LoggingUtil.WriteTrace(TraceLevel.Error, ex.ToString(), new TraceSwitch("GeneralTrace", "GeneralTrace"));
+                base.AlertMsgs.Add(ex.Message);
             }
         }
 
