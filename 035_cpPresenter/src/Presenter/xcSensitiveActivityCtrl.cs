@@ -556,7 +556,7 @@ namespace cpPresenter.Presenter
                 var sensitiveActivityByMonth = new List<SensitiveActivityBySeverity>();
                 // When no month in the range matches, the key falls back to the row's own date,
                 // and rows with distinct fallback dates stay in separate groups.
-                foreach (var grouping in sensitiveActivityBySeverity.GroupBy(sensitiveActivity => monthsRange.Where(x => (x.Year > sensitiveActivity.DateAcceced.Date.Year && x.Month > sensitiveActivity.DateAcceced.Date.Month)).Select(x => x.Date).DefaultIfEmpty(sensitiveActivity.DateAcceced.Date).First()))
+                foreach (var grouping in sensitiveActivityBySeverity.GroupBy(sensitiveActivity => monthsRange.Where(x => (x.Year == sensitiveActivity.DateAcceced.Date.Year && x.Month == sensitiveActivity.DateAcceced.Date.Month)).Select(x => x.Date).DefaultIfEmpty(sensitiveActivity.DateAcceced.Date).First()))
                 {
                     var itemMonth = new SensitiveActivityBySeverity();
                     itemMonth.DateAcceced = grouping.Key;
@@ -571,13 +571,13 @@ namespace cpPresenter.Presenter
                 }
                 return sensitiveActivityByMonth;
             }
-            // Above 1500 days the daily rows are merged by a year key with the same fallback to
-            // the row's own date.
+            // Above 1500 days the daily rows are merged by a year key, falling back to January 1
+            // of the row's own year.
             if (amountDays > 1500) //Grouped by Year)
             {
                 IEnumerable<DateTime> yearsRange = YearsBetween(startDate, endDate);
                 var sensitiveActivityByYear = new List<SensitiveActivityBySeverity>();
-                foreach (var grouping in sensitiveActivityBySeverity.GroupBy(sensitiveActivity => yearsRange.Where(x => (x.Year > sensitiveActivity.DateAcceced.Date.Year)).Select(x => x.Date).DefaultIfEmpty(sensitiveActivity.DateAcceced.Date).First()))
+                foreach (var grouping in sensitiveActivityBySeverity.GroupBy(sensitiveActivity => yearsRange.Where(x => (x.Year == sensitiveActivity.DateAcceced.Date.Year)).Select(x => x.Date).DefaultIfEmpty(new DateTime(sensitiveActivity.DateAcceced.Date.Year, 1, 1)).First()))
                 {
                     var itemYear = new SensitiveActivityBySeverity();
                     itemYear.DateAcceced = grouping.Key;
