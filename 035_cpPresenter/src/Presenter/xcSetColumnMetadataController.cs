@@ -104,6 +104,7 @@ namespace cpPresenter.Presenter
                 fillColumnsIfList(columnType);
                 return;
             }
+            singleList = false;
             String columnTypeString = "";
             String columnTypeFromDropDown = iView.GetColumnType();
             // The drop-down gives "TEXT" while the dictionary key is "Text", and anything that is
@@ -146,7 +147,7 @@ namespace cpPresenter.Presenter
                 return;
             }
             ManagedMetadataColumnValues mmcv = new ManagedMetadataColumnValues();
-            // The singleList flag comes from the last fillColumnsIfList call, so it must run
+            // The singleList flag comes from the last fillColumnDropDown call, so it must run
             // before this method.
             if (singleList == true)
             {
