@@ -433,7 +433,7 @@ namespace cpPresenter.Presenter
             List<PTTreeNode> selection = new List<PTTreeNode>(this.masterCtrlr.Selection);
             if (commandName == "Backup")
             {
-                URL = "xcTask.aspx?TASK=BackupPermissions&SessionId=" + SessionId + " guid=\"\"";
+                URL = "xcTask.aspx?TASK=BackupPermissions&SessionId=" + SessionId + "&guid=\"\"";
             }
             else
             {
@@ -464,7 +464,7 @@ namespace cpPresenter.Presenter
                                       + "&TopGuid=" + Guid
                                       + "&RUNNOW=true&WEBING=true&TITLE=Comprehensive User Analysis"
                                       + "&isCached=false&AnonymousOnly=false&isExpanded=true&UniquePerm=false"
-                                      + "&Users=" + sUsers.Replace(@"\", @"\\");
+                                      + "&Users=" + Uri.EscapeDataString(sUsers);
                     }
                 }//user user profile property names and values
                 else
@@ -476,7 +476,7 @@ namespace cpPresenter.Presenter
                                                      + "&TopGuid=" + Guid
                                                      + "&RUNNOW=true&WEBING=true&TITLE=Site Permissions by User"
                                                      + "&isCached=false&AnonymousOnly=false&isExpanded=true&UniquePerm=false&DirectUsersOnly=false"
-                                                     + "&Users=" + sUsers.Replace(@"\", @"\\");
+                                                     + "&Users=" + Uri.EscapeDataString(sUsers);
                     if (ProfileValue != string.Empty)
                     {
                         // ProfileValue is expected as "name:value:displayName". Fewer than three
