@@ -134,9 +134,9 @@ namespace cpPresenter.Services
             //Scalability: to be on the safe side we need to get fresh copy of token whenever we start the job.
             ServicesCommon.InitializeAdminServiceStd(out token, out serviceurl);
 
-            // With the client object model, the session's Windows user wins over LoggedInUser. The
-            // else branch checks Session for null, but this branch reads it without that check.
-            if (SPAccessC.isClientOM && (string)HttpContext.Current.Session["WindowsLoggedInUser"] != null)
+            // With the client object model, the session's Windows user wins over LoggedInUser. Both
+            // branches check Session for null before reading it.
+            if (SPAccessC.isClientOM && HttpContext.Current.Session != null && (string)HttpContext.Current.Session["WindowsLoggedInUser"] != null)
             {
                 //this is necessary to call ProcessJob under user context instead of service account (by default when selist is scheduled
                 //SchedulingClient under SP timer call ProcessJob under service account whereas this line sets the job to be processed under current user account)
@@ -228,6 +228,8 @@ namespace cpPresenter.Services
             //STEP 3 - Prepare MFOperation list for each farm 
             foreach (var farm in farmList)
             {
+                if (operations.Any(o => o.FarmId == farm.FARMGUID.ToString()))
+                    continue;
                 List<PTTreeNode> sel = selection.Where(t => t.FARMGUID == farm.FARMGUID).ToList();
                 // An XML round trip gives each farm its own deep copy, so changing the scope, user
                 // or farm GUID does not affect the other farms' jobs.
