@@ -48,7 +48,9 @@ namespace CPAutoApproveRequests
                         if (farm.Properties.Count > 0
                             && farm.Properties.Contains(CPAutoApproveRequestsFT.ControlPointSiteURL))
                         {
-                            cpWebAppURL = farm.Properties[CPAutoApproveRequestsFT.ControlPointSiteURL].ToString();
+                            cpWebAppURL = farm.Properties[CPAutoApproveRequestsFT.ControlPointWebAppURL].ToString();
+                            cpWebsiteURL = farm.Properties[CPAutoApproveRequestsFT.ControlPointSiteURL].ToString();
+                            if (string.IsNullOrEmpty(cpWebsiteURL)) cpWebsiteURL = cpWebAppURL;
                         }
                     }
 
@@ -130,11 +132,11 @@ namespace CPAutoApproveRequests
 
                     if (!string.IsNullOrEmpty(cpWebAppURL) && !string.IsNullOrEmpty(cpWebsiteURL))
                     {
-                        // The site is opened from the web application URL and the list is read
-                        // from its root web. cpWebsiteURL only gates entry.
-                        using (SPSite site = new SPSite(cpWebAppURL))
+                        // The site is opened from the configured site URL and the list is read
+                        // from the web at that URL.
+                        using (SPSite site = new SPSite(cpWebsiteURL))
                         {
-                            using (SPWeb web = site.RootWeb)
+                            using (SPWeb web = site.OpenWeb())
                             {
                                 // Allows updates under elevation without a form digest. It is
                                 // reset once the items are saved.
