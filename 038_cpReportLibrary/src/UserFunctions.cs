@@ -163,11 +163,11 @@ namespace cpReportLibrary
                         if (field.ToLower().StartsWith("http"))
                         {
 
-                            // Assumes the absolute URL contains "_layouts". If it does not,
-                            // IndexOf returns -1 and Substring throws.
+                            // The absolute URL is cut at "_layouts". If it has none, the field
+                            // is kept as is.
                             int sTrim = field.ToLower().IndexOf(@"_layouts");
 
-                            strUrl = field.Substring(sTrim);
+                            strUrl = (sTrim >= 0) ? field.Substring(sTrim) : field;
 
 
                         }
@@ -529,10 +529,10 @@ namespace cpReportLibrary
                     System.Data.DataTable dt = ds.Tables[tableName];
                     if (dt.Columns.Contains(fieldName))
                     {
-                        // Nulls become "", which is compared as an object. Mixing strings with
+                        // Null cells become null and are skipped by Max. Mixing strings with
                         // non-string cell values makes Max throw. An empty table makes Max return
                         // null, which is then mapped to "0".
-                        maxValue = dt.AsEnumerable().Cast<DataRow>().Select(dr => (!dr[fieldName].Equals(DBNull.Value)) ? dr[fieldName] : "").Max();
+                        maxValue = dt.AsEnumerable().Cast<DataRow>().Select(dr => (!dr[fieldName].Equals(DBNull.Value)) ? dr[fieldName] : null).Max();
                     }
                 }
                 if (maxValue == null)
@@ -588,9 +588,9 @@ namespace cpReportLibrary
                     System.Data.DataTable dt = ds.Tables[tableName];
                     if (dt.Columns.Contains(fieldName))
                     {
-                        // Unlike MaxFieldInTable, an empty-string result is returned as is. Any
-                        // null cell turns into "" and can become the minimum.
-                        minValue = dt.AsEnumerable().Cast<DataRow>().Select(dr => (!dr[fieldName].Equals(DBNull.Value)) ? dr[fieldName] : "").Min();
+                        // Unlike MaxFieldInTable, an empty-string result is returned as is. Null
+                        // cells become null and are skipped by Min.
+                        minValue = dt.AsEnumerable().Cast<DataRow>().Select(dr => (!dr[fieldName].Equals(DBNull.Value)) ? dr[fieldName] : null).Min();
                     }
                 }
                 if (minValue == null)
@@ -1042,10 +1042,9 @@ namespace cpReportLibrary
                 return 0;
             }
 
-            // The queue is trimmed only when it already holds more than queueLength items, so it
-            // grows to queueLength + 1 before the oldest is dropped. Example with length 3: the
-            // 5th call enqueues without removing, and the 6th call removes the 1st value.
-            if (queue[Index].Count > queueLength)
+            // The oldest value is dropped once the queue holds queueLength items, so the window
+            // never exceeds queueLength. Example with length 3: the 4th call removes the 1st value.
+            if (queue[Index].Count >= queueLength)
             {
                 elementToBeRemoved = queue[Index].Dequeue(); //removes and returns first element of queue
             }            
@@ -1067,8 +1066,7 @@ namespace cpReportLibrary
                 else
                 {                    
                     // Example with length 3 and values 3, 6, 9, 12. The third call returns 18 / 3
-                    // = 6. The fourth removes nothing because the count is 3, not more than 3, so
-                    // it returns (12 - 0) / 3 = 4.
+                    // = 6. The fourth removes 3, so it returns (12 - 3) / 3 = 3.
                     return (currentValue - elementToBeRemoved) / (queueLength);
                 }
            
