@@ -175,7 +175,7 @@ namespace Brabefen.Cloud.Client
 
             if (SessionManager != null)
             {
-                // The session id is recorded only on password sign-in; requests then carry it so
+                // The session id is recorded on sign-in; requests then carry it so
                 // renewed tokens can be matched back to this client.
                 _callContext.SessionId = SessionManager.Add(token);
             }
@@ -216,12 +216,12 @@ namespace Brabefen.Cloud.Client
 
             if (SessionManager != null)
             {
-                // A refresh token not yet known to the manager starts a new session, but the new
-                // id is not stored as this client's session id.
+                // A refresh token not yet known to the manager starts a new session, and the new
+                // id is stored as this client's session id.
                 var sessionId = SessionManager.FindByRefreshTokenValue(refreshToken);
                 if(sessionId == Guid.Empty)
                 {
-                    SessionManager.Add(token);
+                    _callContext.SessionId = SessionManager.Add(token);
                 }
                 else
                 {
@@ -409,11 +409,11 @@ namespace Brabefen.Cloud.Client
                 throw new InvalidOperationException("You must authenticate successfully (using AuthenticateAsync) before getting user context.");
             }
 
-            // The current user is cached under a fixed key shared by all instances, so after
-            // signing in as someone else this returns the earlier user until the entry expires.
-            if (_usersCache.Contains(CURRENT_USER_CACHE_KEY))
+            // The current user is cached under a key tied to the access token that made the call.
+            var cacheKey = CURRENT_USER_CACHE_KEY + ":" + _callContext.AccessToken;
+            if (_usersCache.Contains(cacheKey))
             {
-                return (UserDTO)_usersCache.Get(CURRENT_USER_CACHE_KEY);
+                return (UserDTO)_usersCache.Get(cacheKey);
             }
 
             var request = new Request(_callContext.GetUri("GetCurrentUserInfo"))
@@ -429,7 +429,7 @@ namespace Brabefen.Cloud.Client
             UserDTO dto = JsonConvert.DeserializeObject<UserDTO>(response.ContentString);
 
             _usersCache.Add(
-               new CacheItem(CURRENT_USER_CACHE_KEY, dto),
+               new CacheItem(cacheKey, dto),
                new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.Now.Add(cacheDuration) });
 
             return dto;
@@ -456,11 +456,12 @@ namespace Brabefen.Cloud.Client
                 throw new InvalidOperationException("You must authenticate successfully (using AuthenticateAsync) before getting user context.");
             }
 
-            // Like the current user, the context sits under one fixed key regardless of which
-            // token made the call.
-            if (_usersCache.Contains(CURRENT_USER_CONTEXT_CACHE_KEY))
+            // Like the current user, the context sits under a key tied to the token that made
+            // the call.
+            var cacheKey = CURRENT_USER_CONTEXT_CACHE_KEY + ":" + _callContext.AccessToken;
+            if (_usersCache.Contains(cacheKey))
             {
-                return (UserContextDTO)_usersCache.Get(CURRENT_USER_CONTEXT_CACHE_KEY);
+                return (UserContextDTO)_usersCache.Get(cacheKey);
             }
 
             var request = new Request(_callContext.GetUri("GetUserContext"))
@@ -476,7 +477,7 @@ namespace Brabefen.Cloud.Client
             UserContextDTO dto = JsonConvert.DeserializeObject<UserContextDTO>(response.ContentString);
 
             _usersCache.Add(
-               new CacheItem(CURRENT_USER_CONTEXT_CACHE_KEY, dto),
+               new CacheItem(cacheKey, dto),
                new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.Now.Add(cacheDuration) });
 
             return dto;
