@@ -64,7 +64,7 @@ namespace Brabefen.CloudHelper
         {
             if (string.IsNullOrWhiteSpace(alltext))
             { return; }
-            alltext = alltext.TrimStart(new char[] { '{' });
+            alltext = alltext.Trim().TrimStart(new char[] { '{' });
             alltext = alltext.TrimEnd(new char[] { '}' });
 
             _paramsValues = new Dictionary<string, string>();
@@ -78,7 +78,7 @@ namespace Brabefen.CloudHelper
                 var ary2 = index.Split(new char[] { ':' });
                 if (ary2.Length == 2)
                 {
-                    _paramsValues.Add(ary2[0].Trim(new char[] { '"' }), ary2[1].Trim(new char[] { '"' }));
+                    _paramsValues.Add(ary2[0].Trim().Trim(new char[] { '"' }), ary2[1].Trim().Trim(new char[] { '"' }));
                 }
             }
             if (_paramsValues.ContainsKey("expires_in"))
