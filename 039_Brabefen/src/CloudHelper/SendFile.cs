@@ -49,7 +49,7 @@ namespace Brabefen.CloudHelper
                     value = value.TrimEnd(new char[] { ',' });
                     foreach (var ParamX in value.Split(new char[] { ',' }))
                     {
-                        var ParamV = ParamX.Split(new char[] { ':' });
+                        var ParamV = ParamX.Split(new char[] { ':' }, 2);
                         _parameters.Add(ParamV[0], ParamV[1]);
                     }
                 }
