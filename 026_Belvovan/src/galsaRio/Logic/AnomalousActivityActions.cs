@@ -603,7 +603,6 @@ namespace galsaRio.Logic
                             }
                         }
 
-                        DateTime testeventdate = Convert.ToDateTime(item.eventdate);
                         // A run whose start date is today keeps the pending observation count at
                         // one, because repeated runs on the same day add actions but not another
                         // observation day. Any other start date counts as a further observation.
