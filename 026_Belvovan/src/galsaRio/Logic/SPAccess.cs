@@ -654,7 +654,8 @@ namespace galsaRio.Logic
 
                 // The administration site id is read from an sFld element, not an fld element as
                 // in the other property lookups.
-                siteGuid = doc.SelectSingleNode("//sFld[@name='m_AdministrationSiteId']").FirstChild.Value;
+                XmlNode node = doc == null ? null : doc.SelectSingleNode("//sFld[@name='m_AdministrationSiteId']");
+                if (node != null && node.FirstChild != null) siteGuid = node.FirstChild.Value;
 
                 if (siteGuid != null)
                 {
