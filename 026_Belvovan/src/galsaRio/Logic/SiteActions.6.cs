@@ -175,45 +175,48 @@ namespace galsaRio.Logic
 			SPFolder folder = web.GetFolder(new Guid(li.ListItemName));
 			query.Folder = folder;
 			// Setting Folder without a recursive scope returns only the folder's direct children.
-			// The row limit caps how many of them are read.
+			// The row limit is the page size; every page is read.
 			query.RowLimit = CoreSPCompatible.GetQueryLimit();
-
-			SPListItemCollection lic = list.GetItems(query);
 
 			// Items are collected only when the folder itself, or a folder above it, matches the
 			// selected folder id.
 			if (AnyParentFolderSelected(li.ListItemName.ToString(), folder))
 			{
-				for (int i = 0; i < lic.Count; i++)
+				do
 				{
-					SPListItem temp = lic[i];
-					// Only non-folder items with their own permissions are captured here. Folders
-					// are collected separately by GetListFolderPermsCollection.
-					if (temp.HasUniqueRoleAssignments && temp.Folder == null)
+					SPListItemCollection lic = list.GetItems(query);
+					for (int i = 0; i < lic.Count; i++)
 					{
-						ListItemPermissions itemPerm = GetListItemPermissions(SourceSiteUrl, SourceTitle, temp.UniqueId);
-						listItemPerm.Add(itemPerm);
-					}
-
-					// The empty catch skips any item whose Assigned To cannot be parsed or whose
-					// user id is not found, so one bad value does not stop the folder loop.
-					try
-					{
-						if (temp["Assigned To"] != null)
+						SPListItem temp = lic[i];
+						// Only non-folder items with their own permissions are captured here. Folders
+						// are collected separately by GetListFolderPermsCollection.
+						if (temp.HasUniqueRoleAssignments && temp.Folder == null)
 						{
-							xcAssignedItems ai = new xcAssignedItems();
-							ai.ItemId = temp.UniqueId;
-							// The field value is stored as "id;#display". Only the part before the
-							// first ";#" is parsed, so "12;#Some Name" gives user id 12.
-							SPUser assignedTo = web.AllUsers.GetByID(Convert.ToInt32(temp["Assigned To"].ToString().Split(new string[] { ";#" }, StringSplitOptions.None)[0]));
-							ai.AssignedTo = assignedTo.LoginName;
-							assignedItems.Add(ai);
+							ListItemPermissions itemPerm = GetListItemPermissions(SourceSiteUrl, SourceTitle, temp.UniqueId);
+							listItemPerm.Add(itemPerm);
+						}
+
+						// The empty catch skips any item whose Assigned To cannot be parsed or whose
+						// user id is not found, so one bad value does not stop the folder loop.
+						try
+						{
+							if (temp["Assigned To"] != null)
+							{
+								xcAssignedItems ai = new xcAssignedItems();
+								ai.ItemId = temp.UniqueId;
+								// The field value is stored as "id;#display". Only the part before the
+								// first ";#" is parsed, so "12;#Some Name" gives user id 12.
+								SPUser assignedTo = web.AllUsers.GetByID(Convert.ToInt32(temp["Assigned To"].ToString().Split(new string[] { ";#" }, StringSplitOptions.None)[0]));
+								ai.AssignedTo = assignedTo.LoginName;
+								assignedItems.Add(ai);
+							}
+						}
+						catch
+						{
 						}
 					}
-					catch
-					{
-					}
-				}
+					query.ListItemCollectionPosition = lic.ListItemCollectionPosition;
+				} while (query.ListItemCollectionPosition != null);
 			}
 		}
 
