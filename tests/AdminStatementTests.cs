@@ -702,5 +702,22 @@ namespace Belvovan.Tests
                 Assert.Equal("Instantiation", new SPSite(SampleFarm.Url).RootWeb.Lists["Site Creation Requests"].GetItemById((int)request["ID"])["RequestStatus"]);
             }
         }
+
+        [Fact]
+        public void ValidatingAListItemCopyFromASubwebGivesItsMessages()
+        {
+            using (FarmRequest.To("xcListItemCopy.aspx"))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\spadmin"), new string[0]);
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPWeb projects = team.OpenWeb("projects");
+                // As xcListItemCopy.aspx fills it for a list of a subweb: the web's id as the source, no items picked.
+                var param = new MovingSiteParameters { Action = MovingSiteParameters.ActionTypes.CopyListItem, DestionationSiteFullURL = team.Url, DestionationSiteURL = team.Url,
+                    DestionationObjectType = "WEB", FileLocation = Path.GetTempPath(), IsSourceRootWeb = false, SourceSiteGuidListItems = projects.ID, SourceSiteURL = projects.Url,
+                    ListItems = new SiteActions.xcListItems[0] };
+
+                Assert.Contains(Belvovan.CommonCore.xcAdminResources.UmustSelectatLeastOneItem, param.Validate());
+            }
+        }
     }
 }
