@@ -719,5 +719,22 @@ namespace Belvovan.Tests
                 Assert.Contains(Belvovan.CommonCore.xcAdminResources.UmustSelectatLeastOneItem, param.Validate());
             }
         }
+
+        [Fact]
+        public void APermissionsBackupDeletedFromTheBackupsPageIsNoLongerListed()
+        {
+            using (FarmRequest.To("xcBackupRestore.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
+                new ActionManager().BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", site);
+                Func<IEnumerable<string>> backups = () => PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().Select(b => b["BackupId"].ToString());
+                string id = backups().First();
+
+                // As the page's delete button calls it, with the backup's id only.
+                Assert.Equal("", PermissionsCommon.DeleteBackup(id));
+                Assert.DoesNotContain(id, backups());
+            }
+        }
     }
 }
