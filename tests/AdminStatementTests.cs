@@ -736,5 +736,26 @@ namespace Belvovan.Tests
                 Assert.DoesNotContain(id, backups());
             }
         }
+
+        [Fact]
+        public void AnAnomalousActivityDayWrittenMonthFirstIsReadBackUnderADayFirstCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+                // Every setup row asks for an action at a limit of 3; the day is written as the detection writes it.
+                var setup = Enumerable.Range(0, 18).Select(i => new AADSetupClass { Segma = 3, ActionRequired = 1 }).ToList();
+                string day = new DateTime(2024, 3, 15).ToString("M/d/yyyy");
+
+                AADAuditClass audit = AnomalousActivityActions.DetermineAuditRecord(50, day, new AADCacheDataClass { login = "SAMPLE\\carol" }, setup, false, 1);
+
+                Assert.Equal(new DateTime(2024, 3, 15), audit.EventTime);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
