@@ -120,12 +120,16 @@ namespace Belvovan.SPAccessCore
         }
 
         /// <summary>
-        /// Uses the int indexer, so itemId is treated as a position in the collection, not an item
-        /// ID, and an out-of-range value throws.
+        /// Looks the item up by its list id among the collection's items; null when none matches.
         /// </summary>
         public Belvovan.SPObjects.IxcCPListItem TryGetById(int itemId)
         {
-            return this[itemId];
+            foreach (SPListItem spListItem in spListItemCollection)
+            {
+                if (spListItem.ID == itemId)
+                    return new CPListItem(spListItem);
+            }
+            return null;
         }
 
     }
