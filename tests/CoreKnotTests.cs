@@ -11,6 +11,7 @@ using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
 using galsaRio.Logic;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Taxonomy;
 using Xunit;
 
 namespace Belvovan.Tests
@@ -254,6 +255,23 @@ namespace Belvovan.Tests
             Team();
             Exception e = Assert.ThrowsAny<Exception>(() => CPLicenseActivator.GetStamp("", CoreCommon.GetCPCurrentVersion(false), true));
             Assert.Equal(NoAdminDb, e.Message);
+        }
+
+        [Fact]
+        public void TaxonomyValuesWrittenFromTextLeaveTheLookupIdToTheField()
+        {
+            SPSite team = Team();
+            SPList list = team.RootWeb.Lists["Announcements"];
+            var tf = new TaxonomyField(list.Fields, "Colour") { AllowMultipleValues = true };
+            list.Fields.Add(tf);
+            try
+            {
+                SPListItem item = list.Items[0];
+                new Belvovan.SPAccessCore.CPTaxonomyField(tf).SetFieldValueByValueCollection(new Belvovan.SPAccessCore.CPListItem(item), "Blue|" + Guid.NewGuid());
+                var stored = (TaxonomyFieldValueCollection)item["Colour"];
+                Assert.Equal(-1, Assert.Single(stored).WssId);
+            }
+            finally { list.Fields.Delete("Colour"); }
         }
     }
 }
