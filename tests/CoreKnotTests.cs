@@ -273,5 +273,14 @@ namespace Belvovan.Tests
             }
             finally { list.Fields.Delete("Colour"); }
         }
+
+        [Fact]
+        public void ListItemsAreFoundByTheirIdNotTheirPosition()
+        {
+            SPSite team = Team();
+            var tasks = new Belvovan.SPAccessCore.CPList(team.RootWeb.Lists["Tasks"]).GetItems(new Belvovan.SPAccessCore.CPQuery());
+            Assert.Equal("Plan offsite", tasks.TryGetById(1).Title);
+            Assert.Null(tasks.TryGetById(99));
+        }
     }
 }
