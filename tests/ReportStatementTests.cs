@@ -636,5 +636,16 @@ namespace Belvovan.Tests
                     new Dictionary<string, object> { { "@FARMGUID", cloud }, { "@SITEGUID", Guid.NewGuid() } });
             Assert.Equal(cloud, new Guid(quaveRex.Logic.CommonProcessing.CommonC.IsThereCloudFarms()));
         }
+
+        [Fact]
+        public void SearchWithoutASelectionIsScopedToThePassedSiteCollection()
+        {
+            RunDiscovery(SPAccessC.GetUserName());
+            SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
+            UseAdminDatabase(Conn);
+            DataTable dt = SearchCommon.Search(sub.Title, team.ID.ToString(), "SITE", new List<PTTreeNode>());
+            Assert.Equal(sub.ID, new Guid((string)Assert.Single(dt.Rows.Cast<DataRow>())["WEBGUID"]));
+        }
+
     }
 }
