@@ -14,6 +14,7 @@ using Belvovan.Core.Logic.Operations.Analysis;
 using Belvovan.Core.OuterModel.Operations;
 using Belvovan.Lib;
 using Belvovan.SPAccessCore;
+using cpReportLibrary;
 using DiscoveryService.Common;
 using DiscoveryService.DataLayer;
 using DiscoveryService.Framework;
@@ -647,5 +648,16 @@ namespace Belvovan.Tests
             Assert.Equal(sub.ID, new Guid((string)Assert.Single(dt.Rows.Cast<DataRow>())["WEBGUID"]));
         }
 
+        [Fact]
+        public void TrendReportMovingAverageKeepsItsWindowAtTheGivenLength()
+        {
+            // The trend report's "nositecount" heading resets the moving averages; after the window's mean,
+            // each step is the change in the mean.
+            UserFunctions.GetHeaderNameDs(null, "xcrTrendReport", "nositecount");
+            Assert.Null(UserFunctions.MovingQueue(3, 3, 0));
+            Assert.Null(UserFunctions.MovingQueue(6, 3, 0));
+            Assert.Equal(6d, UserFunctions.MovingQueue(9, 3, 0));
+            Assert.Equal(3d, UserFunctions.MovingQueue(12, 3, 0));
+        }
     }
 }
