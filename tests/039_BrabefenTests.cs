@@ -96,5 +96,23 @@ namespace Belvovan.Tests
                 Assert.Throws<ArgumentException>(() => batch.SendFileBatch(cloud.BaseUrl.ToString(), token));
             }
         }
+
+        [Fact]
+        public void EachSignedInUserGetsTheirOwnUserAndContext()
+        {
+            using (var cloud = new CloudStandIn())
+            {
+                Guid bob = cloud.Service.AddUser("bob", "pw2");
+                var alice = new AuthenticationServiceClient(CloudStandIn.ClientId, cloud.BaseUrl);
+                alice.AuthenticateAsync(CloudStandIn.User, CloudStandIn.Password).GetAwaiter().GetResult();
+                Assert.Equal(cloud.UserId, alice.GetUserContextAsync().GetAwaiter().GetResult().UserId);
+                Assert.Equal(CloudStandIn.User, alice.GetCurrentUserAsync().GetAwaiter().GetResult().userName);
+
+                var other = new AuthenticationServiceClient(CloudStandIn.ClientId, cloud.BaseUrl);
+                other.AuthenticateAsync("bob", "pw2").GetAwaiter().GetResult();
+                Assert.Equal(bob, other.GetUserContextAsync().GetAwaiter().GetResult().UserId);
+                Assert.Equal("bob", other.GetCurrentUserAsync().GetAwaiter().GetResult().userName);
+            }
+        }
     }
 }
