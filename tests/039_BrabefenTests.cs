@@ -114,5 +114,19 @@ namespace Belvovan.Tests
                 Assert.Equal("bob", other.GetCurrentUserAsync().GetAwaiter().GetResult().userName);
             }
         }
+
+        [Fact]
+        public void RefreshWithATokenFromAnotherClientStartsThisClientsSession()
+        {
+            using (var cloud = new CloudStandIn())
+            {
+                var token = new AuthenticationServiceClient(CloudStandIn.ClientId, cloud.BaseUrl)
+                    .AuthenticateAsync(CloudStandIn.User, CloudStandIn.Password).GetAwaiter().GetResult();
+                var client = new AuthenticationServiceClient(CloudStandIn.ClientId, cloud.BaseUrl);
+                var renewed = client.RefreshAsync(token.RefreshToken).GetAwaiter().GetResult();
+                Assert.NotEqual(Guid.Empty, client.SessionId);
+                Assert.Equal(renewed.Token, client.SessionManager.Get(client.SessionId).Token);
+            }
+        }
     }
 }
