@@ -128,5 +128,12 @@ namespace Belvovan.Tests
                 Assert.Equal(renewed.Token, client.SessionManager.Get(client.SessionId).Token);
             }
         }
+
+        [Fact]
+        public void PrettyPrintedTokenReplyGivesItsTokens()
+        {
+            var token = new OAuthResponse("{\n  \"access_token\": \"abc\",\n  \"refresh_token\": \"r1\"\n}\n");
+            Assert.Equal(new[] { "abc", "r1" }, new[] { token.Token, token.RefreshToken });
+        }
     }
 }
