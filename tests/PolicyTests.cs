@@ -308,5 +308,26 @@ namespace Belvovan.Tests
                 Assert.Contains("<sessionState mode=\"InProc\" timeout=\"60\"", File.ReadAllText(webConfig));
             }
         }
+
+        [Fact]
+        public void MenuSavedToTheMenusLibraryKeepsItsXml()
+        {
+            using (var farm = new PolicyFarm())
+            using (SPSite site = new SPSite(SampleFarm.Url))
+            using (SampleFarm.Request(SampleFarm.Url + "_layouts/Belvovan/xcMain.aspx"))
+            {
+                SPWeb web = site.RootWeb;
+                farm.Activate("BelvovanLists", web);
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<Menu><Item name='x'/></Menu>");
+                Assert.True(Belvovan.SPAccessAdmin.SPAccessA.SaveMenuToLibrary(doc, "T.xml", "d", "Tools", 0));
+                SPListItem item = web.Lists["ControlPoint Menus"].Items.Cast<SPListItem>().Single(i => i.File.Name == "T.xml");
+                Assert.Contains("<Item name=\"x\"", Encoding.UTF8.GetString(item.File.OpenBinary()));
+
+                doc.LoadXml("<Menu><Item name='y'/></Menu>");
+                Assert.True(Belvovan.SPAccessAdmin.SPAccessA.SaveMenuDocToLibrary(doc, item.ID));
+                Assert.Contains("<Item name=\"y\"", Encoding.UTF8.GetString(item.File.OpenBinary()));
+            }
+        }
     }
 }
