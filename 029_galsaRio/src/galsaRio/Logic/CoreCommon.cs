@@ -1765,9 +1765,8 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// The value is checked with invariant culture and NumberStyles.Any but parsed with the
-        /// current culture and integer rules. So "1.5" passes the check and then Int64.Parse throws
-        /// on it.
+        /// The value is checked and read with invariant culture and NumberStyles.Any; a decimal
+        /// value is truncated, and one outside the Int64 range gives 0.
         /// </summary>
         public static long xc2long(object os)
         {
@@ -1778,7 +1777,11 @@ namespace galsaRio.Logic
 
             if (CoreCommon.IsNumeric(os))
             {
-                return Int64.Parse(os.ToString());
+                decimal parsedValue;
+                if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
+                    && parsedValue >= Int64.MinValue && parsedValue <= Int64.MaxValue)
+                    return (Int64)parsedValue;
+                return 0;
             }
             else
             {
