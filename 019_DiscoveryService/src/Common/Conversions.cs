@@ -144,7 +144,13 @@ namespace DiscoveryService.Common
             }
 
             if (IsNumeric(os))
-                return long.Parse(os.ToString());
+            {
+                decimal parsedValue;
+                if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
+                    && parsedValue >= long.MinValue && parsedValue <= long.MaxValue)
+                    return (long)parsedValue;
+                return 0;
+            }
             else
                 return 0;
         }
