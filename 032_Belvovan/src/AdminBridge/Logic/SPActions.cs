@@ -47,29 +47,35 @@ namespace Belvovan.AdminBridge.Logic
             // returned flag is handed back to RestoreWAPDigest afterwards to put back the previous
             // state.
             blnFormDigest = SPAccessA.DisableWebAppDigest(SPAccessC.GetCPConfigurationRootSite().Site);
-            // Because changed is set right away, the restore step inside the delegate runs
-            // whenever the delegate reaches it.
+            // Because changed is set right away, the restore step in the delegate's finally runs
+            // even when the update throws.
             changed = true;
 
             xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    SPUsageSettings mySettings = SPWebService.AdministrationService.UsageSettings;
+                    try
+                    {
+                        SPUsageSettings mySettings = SPWebService.AdministrationService.UsageSettings;
 
-                    // A null settings object or disabled usage processing leaves the interval
-                    // alone, but the digest is still restored below.
-                    if (mySettings != null && mySettings.UsageProcessingEnabled)
-                    {
-                        DateTime start = mySettings.ProcessingStartTime;
-                        DateTime end = mySettings.ProcessingEndTime;
-                        // The stored start and end times are written back as they are, so an
-                        // interval of 01:00 to 03:30 is set again as 1, 0, 3, 30.
-                        mySettings.SetProcessingInterval(start.Hour, start.Minute, end.Hour, end.Minute);
-                        mySettings.Update();
+                        // A null settings object or disabled usage processing leaves the interval
+                        // alone, but the digest is still restored below.
+                        if (mySettings != null && mySettings.UsageProcessingEnabled)
+                        {
+                            DateTime start = mySettings.ProcessingStartTime;
+                            DateTime end = mySettings.ProcessingEndTime;
+                            // The stored start and end times are written back as they are, so an
+                            // interval of 01:00 to 03:30 is set again as 1, 0, 3, 30.
+                            mySettings.SetProcessingInterval(start.Hour, start.Minute, end.Hour, end.Minute);
+                            mySettings.Update();
+                        }
                     }
-                    // restore digest for all web applications
-                    if (changed)
+                    finally
                     {
-                        SPAccessA.RestoreWAPDigest(SPAccessC.GetCPConfigurationRootSite().Site, blnFormDigest);
+                        // restore digest for all web applications
+                        if (changed)
+                        {
+                            SPAccessA.RestoreWAPDigest(SPAccessC.GetCPConfigurationRootSite().Site, blnFormDigest);
+                        }
                     }
                 });
         }
