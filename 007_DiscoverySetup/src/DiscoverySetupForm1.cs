@@ -1160,7 +1160,7 @@ namespace DiscoverySetup
             ManagementObject ManagementObject = new ManagementObject(string.Format("Win32_Service.Name='{0}'", ServiceName));
             ManagementObject.Get();
 
-            wmiinfo.ServiceDescription = ManagementObject["Description"].ToString();
+            wmiinfo.ServiceDescription = Convert.ToString(ManagementObject["Description"]);
             // PathName is quoted when it holds spaces. The quotes are stripped so it can be used
             // as a plain file path.
             wmiinfo.ServicePath = ManagementObject["PathName"].ToString().Replace(@"""", "");
