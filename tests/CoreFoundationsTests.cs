@@ -27,5 +27,18 @@ namespace Belvovan.Tests
             Assert.Equal(new List<int> { 3, 5 }, back.GetGroups(web, site, true));
             Assert.Null(back.GetGroups(web, site, false));
         }
+
+        [Fact]
+        public void SavedUserManagementJobKeepsItsRunFlag()
+        {
+            var data = new UsrMgrData { TaskName = "AddUser", blnRun = true, blnReplicate = false };
+
+            var doc = new XmlDocument();
+            doc.LoadXml(CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData)));
+            var back = CoreCommon.DeserializeXMLManually<UsrMgrData>(doc);
+
+            Assert.True(back.blnRun);
+            Assert.False(back.blnReplicate);
+        }
     }
 }
