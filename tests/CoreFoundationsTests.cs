@@ -40,5 +40,15 @@ namespace Belvovan.Tests
             Assert.True(back.blnRun);
             Assert.False(back.blnReplicate);
         }
+
+        [Fact]
+        public void GroupTaskWithGroupsPassesTheSiteCheck()
+        {
+            var data = new UsrMgrData { TaskName = "DeleteGroup" };
+            data.groups.Add(Guid.NewGuid(), new List<int> { 3 });
+
+            Assert.DoesNotContain(Belvovan.CommonCore.xcAdminResources.NoSites, data.Validate());
+            Assert.Contains(Belvovan.CommonCore.xcAdminResources.NoSites, new UsrMgrData { TaskName = "DeleteGroup" }.Validate());
+        }
     }
 }
