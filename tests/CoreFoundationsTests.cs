@@ -50,5 +50,15 @@ namespace Belvovan.Tests
             Assert.DoesNotContain(Belvovan.CommonCore.xcAdminResources.NoSites, data.Validate());
             Assert.Contains(Belvovan.CommonCore.xcAdminResources.NoSites, new UsrMgrData { TaskName = "DeleteGroup" }.Validate());
         }
+
+        [Fact]
+        public void UnsetAuditRetentionClearsTheRetention()
+        {
+            var data = new CollectionData { TrimRetention = 5 };
+
+            data.SetValueOnSPAuditLogTrimmingSetting(new Dictionary<string, object> { { "TrimRetention", null } });
+
+            Assert.Null(data.TrimRetention);
+        }
     }
 }
