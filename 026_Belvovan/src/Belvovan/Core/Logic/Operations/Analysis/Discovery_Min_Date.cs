@@ -187,7 +187,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             // cache entries; a null from one site leaves the result to the comparer.
             foreach (var site in wap.Sites)
             {
-                minimumDate = this.CompareMinDates(minimumDate, this.GetMinDate(site));
+                using (site)
+                {
+                    minimumDate = this.CompareMinDates(minimumDate, this.GetMinDate(site));
+                }
             }
             this.SaveCacheValue("WAP", wap.Id.ToString(), minimumDate);
             
