@@ -282,5 +282,16 @@ namespace Belvovan.Tests
             Assert.Equal("Plan offsite", tasks.TryGetById(1).Title);
             Assert.Null(tasks.TryGetById(99));
         }
+
+        [Fact]
+        public void ListPropertiesReportGivesTheLibrarysDocumentTemplate()
+        {
+            SPSite team = Team();
+            ((SPDocumentLibrary)team.RootWeb.Lists["Documents"]).DocumentTemplateUrl = "Documents/Forms/template.dotx";
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID };
+            DataSet ds = new ReportManager(new List<PTTreeNode> { site }, false, "", "SAMPLE\\spadmin").GetListPropertiesReport("", "", "All", false, "", "", false, "");
+            DataRow docs = ds.Tables[0].Rows.Cast<DataRow>().Single(r => r["NAME"].ToString() == "Documents" && r["COLUMN_NAME"].ToString() == "");
+            Assert.Equal("template.dotx", docs["TEMPLATE_URL"]);
+        }
     }
 }
