@@ -293,5 +293,18 @@ namespace Belvovan.Tests
             DataRow docs = ds.Tables[0].Rows.Cast<DataRow>().Single(r => r["NAME"].ToString() == "Documents" && r["COLUMN_NAME"].ToString() == "");
             Assert.Equal("template.dotx", docs["TEMPLATE_URL"]);
         }
+
+        [Fact]
+        public void ContentTypesReportListsEachTaskOnceWithItsCount()
+        {
+            SPSite team = Team();
+            // The task list's one content type is Task, child of Item, as on a real farm.
+            SPList list = team.RootWeb.Lists["Tasks"];
+            list.ContentTypes.Delete(list.ContentTypes[0].Id);
+            list.ContentTypes.Add(new SPContentType(new SPContentType(null, null, "Item"), list.ContentTypes, "Task") { Group = "List Content Types" });
+            DataSet ds = Reports().GetContentTypes(team.ID.ToString(), "SITE", "", "", false, false, true, true, false, "");
+            var tasks = ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["LISTNAME"].ToString() == "Tasks" && r["ITEMTITLE"].ToString() != "").ToList();
+            Assert.Equal(new[] { "Plan offsite|2", "Order laptops|2" }, tasks.Select(r => r["ITEMTITLE"] + "|" + r["ITEMCOUNT"]));
+        }
     }
 }
