@@ -659,5 +659,16 @@ namespace Belvovan.Tests
             Assert.Equal(6d, UserFunctions.MovingQueue(9, 3, 0));
             Assert.Equal(3d, UserFunctions.MovingQueue(12, 3, 0));
         }
+
+        /// <summary>The farm hierarchy with lists, folders and items, on the traverse's job level (the one that walks each
+        /// list's items; the report manager's own call stops at the lists).</summary>
+        [Fact]
+        public void FarmHierarchyWithItemsGivesEachItemItsWholeName()
+        {
+            DataSet ds = galsaRio.Reports.ReportsCommon.GetTraverseDS(galsaRio.Logic.SPLevel.JOB, "FARMHIERARCHY", new[] { "WAPINIT", "SITEGUID", "WEBGUID", "LEVEL", "ITEMNAME" },
+                new[] { "True", "False", "False", "True" }, team.ID.ToString(), "SITE", false, false, "SAMPLE\\spadmin", null, FarmSelection(), "");
+            Assert.Equal(new[] { "Welcome.txt", "Budget.csv" },
+                ds.Tables[0].Rows.Cast<DataRow>().Where(r => (string)r["LEVEL"] == "ITEM" && (string)r["LISTNAME"] == "Documents").Select(r => r["ITEMNAME"]));
+        }
     }
 }
