@@ -670,5 +670,21 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "Welcome.txt", "Budget.csv" },
                 ds.Tables[0].Rows.Cast<DataRow>().Where(r => (string)r["LEVEL"] == "ITEM" && (string)r["LISTNAME"] == "Documents").Select(r => r["ITEMNAME"]));
         }
+
+        [Fact]
+        public void DuplicateFilesReportOnAWebWithItsChildrenGivesTheFilesOfItsSubwebs()
+        {
+            Guid farm = SPAccessC.GetFarmId();
+            // A copy of the team site's welcome file in a library of its subweb.
+            SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
+            sub.Lists[sub.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary)].RootFolder.Files.Add("Welcome.txt", team.RootWeb.GetFile("Shared Documents/Welcome.txt").OpenBinary());
+            UseAdminDatabase(Conn);
+            // The team site's root web selected with all its children.
+            var web = new PTTreeNode(1, team.RootWeb.ID, "WEB", "", team.Url, 0) { SITEGUID = team.ID, WEBGUID = team.RootWeb.ID, AllChildren = true, FARMGUID = farm };
+            DataSet ds = new ReportManager(new List<PTTreeNode> { web }, false, "", "SAMPLE\\alice")
+                .GetDuplicateFiles(farm.ToString(), "", 2, "All", "All", "None", "", "FileNam", 0, "");
+            Assert.Equal(new[] { team.Url + "/Shared Documents/Welcome.txt|2", sub.Url + "/Documents/Welcome.txt|2" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["FileUrl"] + "|" + r["DuplicateNum"]).OrderBy(r => r, StringComparer.Ordinal));
+        }
     }
 }
