@@ -155,5 +155,26 @@ namespace Belvovan.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void ClientListItemIdsComeFromAQueryThatKeepsItsRecursiveAllScope()
+        {
+            ClientContext context = new ClientContext(SampleFarm.Url + "sites/team");
+            var list = new Belvovan.SPAccessCore.ClientOM.CPListClient(context, context.Web.Lists.GetByTitle("Tasks"));
+            var server = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team").RootWeb.Lists["Tasks"];
+            Belvovan.SPAccessCore.SPAccessC.isClientOM = true;
+            try
+            {
+                var query = (Belvovan.SPAccessCore.ClientOM.CPQueryClient)Belvovan.SPAccessCore.SPAccessC.GetQuery();
+                query.ViewAttributes = "Scope=\"RecursiveAll\"";
+                query.ViewFields = "<FieldRef Name=\"ID\" />";
+                Assert.Equal("RecursiveAll", (string)System.Xml.Linq.XElement.Parse(query.ViewXml).Attribute("Scope"));
+                Assert.Equal(server.Items.Cast<Microsoft.SharePoint.SPListItem>().Select(i => i.ID), Belvovan.SPAccessCore.SPAccessC.GetListItemIds(list));
+            }
+            finally
+            {
+                Belvovan.SPAccessCore.SPAccessC.isClientOM = false;
+            }
+        }
     }
 }
