@@ -176,5 +176,20 @@ namespace Belvovan.Tests
                 Belvovan.SPAccessCore.SPAccessC.isClientOM = false;
             }
         }
+
+        [Fact]
+        public void ASiteGroupAssignedOnAClientWebComesBackAsAGroup()
+        {
+            ClientContext context = new ClientContext(SampleFarm.Url + "sites/team");
+            RoleAssignmentCollection assignments = context.Web.RoleAssignments;
+            context.Load(assignments);
+            context.ExecuteQuery();
+            var web = new Belvovan.SPAccessCore.ClientOM.CPWebClient(context, context.Web);
+
+            Belvovan.SPObjects.IxcPrincipal member = new Belvovan.SPAccessCore.ClientOM.CPRoleAssignmentClient(assignments.First(), web).Member;
+
+            Assert.IsAssignableFrom<Belvovan.SPObjects.IxcCPGroup>(member);
+            Assert.Equal("Team Site Owners", member.Name);
+        }
     }
 }
