@@ -191,5 +191,19 @@ namespace Belvovan.Tests
             Assert.IsAssignableFrom<Belvovan.SPObjects.IxcCPGroup>(member);
             Assert.Equal("Team Site Owners", member.Name);
         }
+
+        [Fact]
+        public void ALibraryWithADocIconFieldGivesADataTableWithItsDocIconColumn()
+        {
+            new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team").RootWeb.Lists["Documents"].Fields.Add("DocIcon", Microsoft.SharePoint.SPFieldType.Text, false);
+            ClientContext context = new ClientContext(SampleFarm.Url + "sites/team");
+            var list = new Belvovan.SPAccessCore.ClientOM.CPListClient(context, context.Web.Lists.GetByTitle("Documents"));
+            Belvovan.SPObjects.IxcCPListItemCollection items = list.GetItems(new Belvovan.SPAccessCore.ClientOM.CPQueryClient());
+
+            DataTable table = list.GetDataTable(items);
+
+            Assert.True(table.Columns.Contains("DocIcon"));
+            Assert.Equal(items.Count, table.Rows.Count);
+        }
     }
 }
