@@ -757,5 +757,32 @@ namespace Belvovan.Tests
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void AGroupAddThatIsRefusedKeepsTheUsersDirectRoleThatTheGroupAlsoGives()
+        {
+            using (FarmRequest.To("xcUserMgr.aspx"))
+            {
+                // Carol, given Full Control of the team web but no say over the owners group, is refused as she asks to join it:
+                // her direct Full Control (the owners' role) stays.
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\carol"), new string[0]);
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPGroup owners = team.RootWeb.SiteGroups["Team Site Owners"];
+                var direct = new SPRoleAssignment(team.RootWeb.SiteUsers["SAMPLE\\carol"]);
+                direct.RoleDefinitionBindings.Add(team.RootWeb.RoleDefinitions["Full Control"]);
+                team.RootWeb.RoleAssignments.Add(direct);
+                var data = new UsrMgrData { selection = new List<PTTreeNode> { Node("SITE", team) }, TaskName = "AddUser2Group", bRemoveDirectPerms = true };
+                data.groups[team.RootWeb.ID] = new List<int> { owners.ID };
+                data.webguids.Add(team.RootWeb.ID);
+                data.usersfrom.Add("SAMPLE\\carol");
+                data.usersto.Add(new CPUserEntity { Login = "SAMPLE\\carol" });
+
+                CPUserMgr.RunSync(false, "AddUser2Group", Guid.NewGuid().ToString(), team.ID.ToString(), "SITE", "SAMPLE\\carol", data);
+
+                SPWeb web = new SPSite(team.Url).RootWeb;
+                Assert.DoesNotContain("SAMPLE\\carol", web.SiteGroups["Team Site Owners"].Users.Cast<SPUser>().Select(u => u.LoginName));
+                Assert.Contains("Full Control", web.RoleAssignments.GetAssignmentByPrincipal(web.SiteUsers["SAMPLE\\carol"]).RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
+            }
+        }
     }
 }
