@@ -506,17 +506,17 @@ namespace xcAdmin
                     //get the dates that can be null here.
                     if ((this.dtStart.SelectedDate != null) && (this.dtStart.SelectedDate.HasValue))
                     {
-                        // Dates are saved as text in a fixed 12-hour pattern, e.g. 2 PM on 5 March
-                        // 2024 becomes "2024-03-05 2:00:00 PM"; the reading side must accept this
+                        // Dates are saved as text in a fixed 24-hour pattern, e.g. 2 PM on 5 March
+                        // 2024 becomes "2024-03-05 14:00:00"; the reading side must accept this
                         // exact layout.
-                        rowNew["StartDate"] = ((DateTime)this.dtStart.SelectedDate).ToString("yyyy-MM-dd h:mm:ss tt");
+                        rowNew["StartDate"] = ((DateTime)this.dtStart.SelectedDate).ToString("yyyy-MM-dd HH:mm:ss");
                     }
                     else
                     {
                         // DateTime.Parse throws on bad text; this is only safe because
                         // ValidateForm already accepted the same input before the update event is
                         // raised.
-                        rowNew["StartDate"] = DateTime.Parse(this.dtStart.DateInput.Text).ToString("yyyy-MM-dd h:mm:ss tt");
+                        rowNew["StartDate"] = DateTime.Parse(this.dtStart.DateInput.Text).ToString("yyyy-MM-dd HH:mm:ss");
                     }
 
                     rowNew["Active"] = cbActive.Checked;
@@ -544,13 +544,13 @@ namespace xcAdmin
                         //get the dates that can be null here.
                         if ((this.dtEnd.SelectedDate != null) && (this.dtEnd.SelectedDate.HasValue))
                         {
-                            rowNew["EndDate"] = ((DateTime)this.dtEnd.SelectedDate).ToString("yyyy-MM-dd h:mm:ss tt");
+                            rowNew["EndDate"] = ((DateTime)this.dtEnd.SelectedDate).ToString("yyyy-MM-dd HH:mm:ss");
                         }
                         else
                         {
                             // Same parse as the start date; the end date is written only when the
                             // task expires, otherwise EndDate stays unset.
-                            rowNew["EndDate"] = DateTime.Parse(this.dtEnd.DateInput.Text).ToString("yyyy-MM-dd h:mm:ss tt");
+                            rowNew["EndDate"] = DateTime.Parse(this.dtEnd.DateInput.Text).ToString("yyyy-MM-dd HH:mm:ss");
                         }
                     }
 
