@@ -1770,23 +1770,7 @@ namespace galsaRio.Logic
         /// </summary>
         public static long xc2long(object os)
         {
-            if (os == null || os is DBNull)
-            {
-                return 0;
-            }
-
-            if (CoreCommon.IsNumeric(os))
-            {
-                decimal parsedValue;
-                if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
-                    && parsedValue >= Int64.MinValue && parsedValue <= Int64.MaxValue)
-                    return (Int64)parsedValue;
-                return 0;
-            }
-            else
-            {
-                return 0;
-            }
+            return Belvovan.Lib.CPExtensions.xc2long(os);
         }
 
         public static decimal xc2decimal(object os)
