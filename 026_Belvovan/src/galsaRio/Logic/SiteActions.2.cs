@@ -74,7 +74,6 @@ namespace galsaRio.Logic
                 }
 
                 Guid newGuid = Guid.Empty;
-                bool digestRestorePending = true;
                 try
                 {
                 // Find out the name or the sitecollection backup file to be restored
@@ -109,7 +108,6 @@ namespace galsaRio.Logic
                             param.SourceServerRelativeUrl, false });
 
                 msgs.Add(new TaskDetailMessages(param.DestionationSiteFullURL + " " + xcAdminResources.created, "SITE", SPAuditEventType.Copy.ToString(), false));
-                digestRestorePending = false;
                 try
                 {
                     using (SPSite site = new SPSite(newGuid))
@@ -180,6 +178,7 @@ namespace galsaRio.Logic
                     // although the full text is traced just above.
                     throw new Exception(ex.Message);
                 }
+                }
                 finally
                 {
                     // Digest settings are put back only under the same condition that disabled
@@ -197,23 +196,6 @@ namespace galsaRio.Logic
                             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 698);
                         }
                     }
-                }
-                }
-                catch (Exception)
-                {
-                    if (digestRestorePending && (param.IsDestinationFarmSame || !Belvovan.SPAccessCore.SPAccessC.IsBelvovanSubSite()))
-                    {
-                        try
-                        {
-                            Details1.RestoreWAPDigest(param.DestionationFarmBelvovanWebApplication, isWebApp1, true);
-                            Details1.RestoreWAPDigest(param.DestionationFarmWebApplication, isWebApp2, true);
-                        }
-                        catch(Exception ex)
-                        {
-                            LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, ex.ToString(), SiteActionsSwitch, 698);
-                        }
-                    }
-                    throw;
                 }
                 //Write the entry so that the Core will come to know what are the ID generated for the Site Collection
                 Belvovan.Lib.WebDataManager DataManager = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("DBCONN");
