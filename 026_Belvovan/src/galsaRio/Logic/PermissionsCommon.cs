@@ -2670,28 +2670,33 @@ namespace galsaRio.Logic
             // The query looks up every directory group in the pattern's domain. With no backslash
             // the pattern is just "*", so all groups are fetched.
             dom = (dom + "*");
-            int ipstarIndex = ipPattern.IndexOf('*');
             // Null is returned when no groups match, and callers must check for that.
             dr = GetUserRightsReader(dom, 1, excludeUsers, trv, farm);
             if (dr.HasRows)
             {
                 retList = new List<string>();
+                string userPattern = WildcardUserPattern(ipPattern);
                 while (dr.Read())
                 {
                     bool hasError = false;
-                    // Backslashes are dropped from both sides before matching. The pattern is
-                    // anchored at both ends; the asterisk matches any run of characters and
-                    // everything else is matched literally.
                     var matchedUsers = from user in ActDirGroupUser.GetADGroupUsers(dr["USER"].ToString(), false, ref hasError)
-                                       where Regex.IsMatch(user.Replace("\\", ""),  
-                                                            "^" + Regex.Escape(ipPattern.Replace("\\", "")).Replace("\\*", ".*") + "$", 
-                                                            RegexOptions.IgnoreCase)
+                                       where Regex.IsMatch(user.Replace("\\", ""), userPattern, RegexOptions.IgnoreCase)
                                        select user;
                     retList.AddRange(matchedUsers);
                 }
             }
             dr.Close();
             return retList;
+        }
+
+        /// <summary>
+        /// The pattern a user name, with its backslashes dropped, is matched against for a mapping
+        /// pattern: its backslashes are dropped too, it is anchored at both ends, the asterisk
+        /// matches any run of characters and everything else is matched literally.
+        /// </summary>
+        public static string WildcardUserPattern(string ipPattern)
+        {
+            return "^" + Regex.Escape(ipPattern.Replace("\\", "")).Replace("\\*", ".*") + "$";
         }
 
         /// <summary>

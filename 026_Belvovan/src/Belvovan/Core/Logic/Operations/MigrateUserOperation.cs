@@ -90,7 +90,6 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             if (matcheduserList.Count > 0)
                             {
-                                ipstarIndex = input.IndexOf('*');
                                 // Executing Migrate user on each input user.
                                 foreach (string ipUser in matcheduserList)
                                 {
@@ -244,13 +243,14 @@ namespace Belvovan.Core.Logic.Operations
             if (readerGroups.HasRows)
             {
                 groupUsers = new List<string>();
+                string userPattern = PermissionsCommon.WildcardUserPattern(ipPattern);
                 while (readerGroups.Read())
                 {
                     bool notused = false;
                     // IN AD Level recursion is not supported
                     //External group recursion not supported in AD
                     IEnumerable<string> checkUser = ActDirGroupUser.GetADGroupUsers(readerGroups["USER"].ToString(), false, ref notused)
-                        .Where(user => Regex.IsMatch(user.Replace("\\", ""), "^" + Regex.Escape(ipPattern.Replace("\\", "")).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase));
+                        .Where(user => Regex.IsMatch(user.Replace("\\", ""), userPattern, RegexOptions.IgnoreCase));
                     groupUsers.AddRange(checkUser);
                 }
             }
