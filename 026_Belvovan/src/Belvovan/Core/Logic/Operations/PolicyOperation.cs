@@ -180,7 +180,6 @@ namespace Belvovan.Core.Logic.Operations
                 if (!CheckPolicyOwnerPermission(web))
                     return;
 
-                SPSite site = web.Site;
                 {
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Registering list event, rule id= " + Policy.RuleId, PolicyActions.PolicyTraceSwitch);
                     list.ParentWeb.AllowUnsafeUpdates = true;
@@ -387,9 +386,7 @@ namespace Belvovan.Core.Logic.Operations
                 else
                 {
                     // "delete gone custom event" has to be done by the caller, by using Policy.SelectionNodes.Contains()
-                    if (Policy.RuleId == 1 || Policy.RuleId == 3 || Policy.RuleId == 2 || Policy.RuleId == 4 || Policy.RuleId == 8 || Policy.RuleId == 9
-                        || Policy.RuleId == 5 || Policy.RuleId == 6 || Policy.RuleId == 7 || Policy.RuleId == 10 || Policy.RuleId == 25
-                        || (Policy.RuleId >= 11 && Policy.RuleId <= 22))
+                    if ((Policy.RuleId >= 1 && Policy.RuleId <= 22) || Policy.RuleId == 25)
                     {
                         DeleteRegisteredEvents(web.EventReceivers, web.ID, Guid.Empty);
                     }
