@@ -656,8 +656,7 @@ namespace Belvovan.Core.Logic.Operations
 			{
 				// Only document libraries take a template.
 				// Other lists get a log entry instead.
-				var spList = list.BaseType == SPBaseType.DocumentLibrary ? list : null;
-				if (spList != null)
+				if (list.BaseType == SPBaseType.DocumentLibrary)
 				{
 					try
 					{
@@ -665,7 +664,7 @@ namespace Belvovan.Core.Logic.Operations
 						// uploaded file (name plus content) is checked before a bare URL.
 						if (string.IsNullOrEmpty(ListPropertySettings.TemplateName) && string.IsNullOrEmpty(ListPropertySettings.TemplatUrl))
 						{
-							spList.DocumentTemplateUrl = string.Empty;
+							list.DocumentTemplateUrl = string.Empty;
 							WriteLogAndTaskAuditRecord(list, "Document Template Url is empty");
 						}
 						else if (!string.IsNullOrEmpty(ListPropertySettings.TemplateName) && ListPropertySettings.TemplateContent != null)
@@ -674,7 +673,7 @@ namespace Belvovan.Core.Logic.Operations
 							// The upload overwrites any existing file with the same name in the
 							// library's Forms folder.
 							list.ParentWeb.Files.Add(fileurl, ListPropertySettings.TemplateContent, true);
-							spList.DocumentTemplateUrl = $"{list.RootFolder.Name}/Forms/{ListPropertySettings.TemplateName}";
+							list.DocumentTemplateUrl = $"{list.RootFolder.Name}/Forms/{ListPropertySettings.TemplateName}";
 							WriteLogAndTaskAuditRecord(list, string.Format("Document Template Url: {0}", ListPropertySettings.TemplateName));
 						}
 						else if (!string.IsNullOrEmpty(ListPropertySettings.TemplatUrl))
@@ -702,7 +701,7 @@ namespace Belvovan.Core.Logic.Operations
 									}
 								}
 							}
-							spList.DocumentTemplateUrl = sourceUrl;
+							list.DocumentTemplateUrl = sourceUrl;
 
 							WriteLogAndTaskAuditRecord(list, string.Format("Document Template Url: {0}", ListPropertySettings.TemplatUrl));
 						}
