@@ -164,7 +164,6 @@ namespace galsaRio.Logic
 					}
 					param.SourceAssignedItems = assignedItems.ToArray();
 					itemPerms.ListItemPerms = listItemPermissions.ToArray();
-					param.ListItemPerm = itemPerms;
 				}
 			}
 		}

@@ -100,19 +100,14 @@ namespace galsaRio.Logic
             listItems.Add(listItem);
             if (listItem.ListItemType == SPDeploymentObjectType.Folder && recursive)
             {
-                SPQuery qItems = new SPQuery();
-                qItems.Folder = item.Folder;
-                // The row limit bounds how many children of each folder are returned per query.
-                qItems.RowLimit = CoreSPCompatible.GetQueryLimit();
-                do
+                // Every page of the folder's children is read.
+                SPAccess.GetFolderItems(item.ParentList, item.Folder, folderItems =>
                 {
-                    SPListItemCollection folderItems = item.ParentList.GetItems(qItems);
                     foreach (SPListItem listItemInFolder in folderItems)
                     {
                         GetMetadata(listItems, web, listItemInFolder, collectDocId, recursive);
                     }
-                    qItems.ListItemCollectionPosition = folderItems.ListItemCollectionPosition;
-                } while (qItems.ListItemCollectionPosition != null);
+                });
             }
         }
         /// <summary>
