@@ -92,25 +92,17 @@ namespace Belvovan.SPAccessCore.ClientOM
         public IxcCPTermSet GetTermSet(Guid termSetId)
         {
             this.LoadTermStores();
-            IxcCPTermSet client = null;
             // Takes the first store whose GetTermSet result is non-null and stops there; if none
-            // match, null is returned.
+            // match, null is returned. Only the term set Id is loaded, so other term set
+            // properties stay unavailable until loaded elsewhere.
             foreach (TermStore termStore in this.taxonomySession.TermStores)
             {
-                // Only the term set Id is loaded, so other term set properties stay unavailable
-                // until loaded elsewhere.
-                TermSet termset = termStore.GetTermSet(termSetId);
-                this.context.Load(termset, ts => ts.Id);
-                this.context.ExecuteQuery();
-
-                if (termset.ServerObjectIsNull == false)
-                {
-                    client = new CPTermSetClient(termset, context);
-                    break;
-                }
+                IxcCPTermSet client = new CPTermStoreClient(termStore, context).GetTermSet(termSetId);
+                if (client != null)
+                    return client;
             }
 
-            return client;
+            return null;
         }
     }
 }
