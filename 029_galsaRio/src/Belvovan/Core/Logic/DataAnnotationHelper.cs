@@ -40,7 +40,9 @@ namespace Belvovan.Core.Logic
             // A field that shares its name with a property is skipped, so it is not validated
             // twice.
             var modelTypeFieldValidationErrorMessages = (from e in modelType.GetFields().SelectMany(item => item.GetCustomAttributes(typeof(ValidationAttribute), true), (item, attribute) => new { item, attribute })
-                                                         where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && instance.GetType().GetField(e.item.Name) != null && !((ValidationAttribute)e.attribute).IsValid(instance.GetType().GetField(e.item.Name).GetValue(instance))
+                                                         where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0
+                                                         let instanceField = instance.GetType().GetField(e.item.Name)
+                                                         where instanceField != null && !((ValidationAttribute)e.attribute).IsValid(instanceField.GetValue(instance))
                                                          select ((ValidationAttribute)e.attribute).FormatErrorMessage(string.Empty)).ToList();
 
             if (modelTypeFieldValidationErrorMessages != null) modelPropertiesValidationErrorMessages.AddRange(modelTypeFieldValidationErrorMessages);
@@ -65,43 +67,29 @@ namespace Belvovan.Core.Logic
 
             var typeProperties = TypeDescriptor.GetProperties(modelType).Cast<PropertyDescriptor>();
             var properties = TypeDescriptor.GetProperties(instance.GetType()).Cast<PropertyDescriptor>();
-            try
+            // FirstOrDefault() yields null when no property fails, and the field check
+            // continues.
+            var modelPropertiesProblem = (from property in typeProperties
+                                          join modelProp in properties on property.Name equals modelProp.Name
+                                          from attribute in property.Attributes.OfType<ValidationAttribute>()
+                                          where !attribute.IsValid(modelProp.GetValue(instance))
+                                          select property).FirstOrDefault();
+            if (modelPropertiesProblem != null)
             {
-                // FirstOrDefault() yields null when no property fails, and the field check
-                // continues.
-                var modelPropertiesProblem = (from property in typeProperties
-                                              join modelProp in properties on property.Name equals modelProp.Name
-                                              from attribute in property.Attributes.OfType<ValidationAttribute>()
-                                              where !attribute.IsValid(modelProp.GetValue(instance))
-                                              select property).FirstOrDefault();
-                if (modelPropertiesProblem != null)
-                {
-                    return false;
-                }
-
-
-            }
-            catch (Exception ex)
-            {
-                throw;
+                return false;
             }
 
-            try
-            {
-                // The same FirstOrDefault() pattern applies here: no failing field means the
-                // check falls through to Validate().
-                var modelTypeFieldProblem = (from e in modelType.GetFields().SelectMany(item => item.GetCustomAttributes(typeof(ValidationAttribute), true), (item, attribute) => new { item, attribute })
-                                             where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0 && instance.GetType().GetField(e.item.Name) != null && !((ValidationAttribute)e.attribute).IsValid(instance.GetType().GetField(e.item.Name).GetValue(instance))
-                                             select e.item).FirstOrDefault();
+            // The same FirstOrDefault() pattern applies here: no failing field means the
+            // check falls through to Validate().
+            var modelTypeFieldProblem = (from e in modelType.GetFields().SelectMany(item => item.GetCustomAttributes(typeof(ValidationAttribute), true), (item, attribute) => new { item, attribute })
+                                         where typeProperties.Where(tp => tp.Name == e.item.Name).Count() == 0
+                                         let instanceField = instance.GetType().GetField(e.item.Name)
+                                         where instanceField != null && !((ValidationAttribute)e.attribute).IsValid(instanceField.GetValue(instance))
+                                         select e.item).FirstOrDefault();
 
-                if (modelTypeFieldProblem != null)
-                {
-                    return false;
-                }
-            }
-            catch (Exception exm)
+            if (modelTypeFieldProblem != null)
             {
-                throw;
+                return false;
             }
 
             var result = instance.Validate();
