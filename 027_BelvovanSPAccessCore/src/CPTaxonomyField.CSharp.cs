@@ -280,12 +280,9 @@ namespace Belvovan.SPAccessCore
                 IxcCPTerm taxonomyTerm = this.GetTerm(cpListItem, new Guid(fieldValueColl.TermGuid));
 
                 int wssId = this.GetWssIdByTermId(parentListItem.ParentList.ParentWeb.Site.RootWeb, taxonomyTerm.WrappedObject as Term);
-                // If the hidden list is missing from the web or the entry could not be added, the
-                // lookup id is left as -1 so the field resolves it.
-                if (wssId != -1)
-                    fieldValueColl.WssId = wssId;
-                else
-                    fieldValueColl.WssId = -1;
+                // If the hidden list is missing from the web or the entry could not be added, wssId
+                // is -1 and the lookup id is left as -1 so the field resolves it.
+                fieldValueColl.WssId = wssId;
             }
 
             spTaxonomyField.SetFieldValue(parentListItem, fieldValueColl);
@@ -407,7 +404,7 @@ namespace Belvovan.SPAccessCore
                 Label.WssId = -1;
             }
 
-            spTaxonomyField.SetFieldValue((SPListItem)cpListItem.WrappedObject, valueCollection);
+            spTaxonomyField.SetFieldValue(item, valueCollection);
         }
 
         public void SetFieldValue(IxcCPListItem cpListItem, IxcCPTaxonomyFieldValue cpTaxonomyFieldValue)
