@@ -451,7 +451,6 @@ namespace Belvovan.SPAccessCore.Web_Services
                 return listColl;
             }
 
-            HashSet<string> visibleTitles = new HashSet<string>();
             foreach (XmlNode listNode in result.SelectNodes("*"))
             {
                 // Hidden lists are left out. This attribute is expected on every node, otherwise
@@ -461,7 +460,6 @@ namespace Belvovan.SPAccessCore.Web_Services
                     List objList = this.GetSharePointObject().Lists.GetById(new Guid(listNode.Attributes["ID"].Value));
                     CPListWS list = new CPListWS(listNode, this, siteUrl, objList);
                     listColl.Add(list);
-                    visibleTitles.Add(list.Title);
                 }
             }
 
@@ -473,11 +471,13 @@ namespace Belvovan.SPAccessCore.Web_Services
             if (lists != null)
             {
                 // The second service call supplies inheritance flags. Each flag is matched to a
-                // list from the first call by title. Titles not in listColl, such as hidden lists, are skipped.
+                // list from the first call by title. Titles not in listColl, such as hidden lists, are
+                // skipped, because the title indexer returns null for them.
                 foreach (_sList listDesc in lists)
                 {
-                    if (visibleTitles.Contains(listDesc.Title))
-                        (listColl[listDesc.Title] as IxcSecurableObject).HasUniqueRoleAssignments = !listDesc.InheritedSecurity;
+                    IxcSecurableObject securable = listColl[listDesc.Title] as IxcSecurableObject;
+                    if (securable != null)
+                        securable.HasUniqueRoleAssignments = !listDesc.InheritedSecurity;
                 }
             }
             return listColl;
