@@ -23,8 +23,6 @@ namespace Belvovan.SPAccessCore.ClientOM
 
         private System.Xml.XmlNode xmlViewFields;
 
-        private uint rowLimit;
-
         #endregion
 
         #region Constructors and Destructors
@@ -68,8 +66,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 
             set
             {
-                this.rowLimit = value;
-                this.SetRowLimit(this.rowLimit);
+                this.SetRowLimit(value);
             }
         }
 
