@@ -61,6 +61,9 @@ namespace Belvovan.SPAccessCore.ClientOM
 		public void ConstructClientObjects(Guid siteGuid, Guid webGuid, bool loadWeb)
 		{
 			context = SPAccessClientC.GetClientContext(siteGuid);
+			// This object created the context, so Dispose also releases it along with the cached
+			// parent site and parent web.
+			disposeParent = true;
 			InitializeWeb(webGuid);
 			// When loadWeb is false, no query is sent here. Properties are then fetched on demand
 			// by EnsureProperty.
@@ -70,9 +73,6 @@ namespace Belvovan.SPAccessCore.ClientOM
 
 		private void InitializeWeb(Guid WebGuid)
 		{
-			// Objects built from site and web ids own the context, so Dispose also releases it along
-			// with the cached parent site and parent web.
-			disposeParent = true;
 			site = context.Site;
 			// An empty web id selects the configuration web instead of opening a web by id.
 			if (WebGuid == Guid.Empty)
@@ -120,7 +120,6 @@ namespace Belvovan.SPAccessCore.ClientOM
 		{
 			context = aContext;
 			InitializeWeb(WebGuid);
-			disposeParent = false;
 			LoadSitenWeb(site, web);
 		}
 
