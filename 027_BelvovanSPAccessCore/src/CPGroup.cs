@@ -6,11 +6,6 @@ namespace Belvovan.SPAccessCore
 {
     public class CPGroup : CPBaseObject<SPGroup>, Belvovan.SPObjects.IxcCPGroup, Belvovan.SPObjects.IxcPrincipal
     {
-        /// <summary>
-        /// Stores the value set through Description but never reads it; the group's own
-        /// description is set as well.
-        /// </summary>
-        private string description;
         private SPGroup spGroup;
         public CPGroup(SPGroup gr)
         {
@@ -84,7 +79,6 @@ namespace Belvovan.SPAccessCore
             }
             set
             {
-                this.description = value;
                 this.spGroup.Description = value;
             }
         }
