@@ -158,31 +158,24 @@ namespace Belvovan.SPAccessCore
         /// <returns>Wrapper class for SPField</returns>
         public IxcCPField CreateNewField(string typeName, string displayName)
         {
-            try
+            // The new field is only a template until it is added; Add returns the internal
+            // name it is stored under, which can differ from the display name. Any failure while
+            // creating, adding or saving is passed on to the caller.
+            SPField newField = spFieldCollection.CreateNewField(typeName, displayName);
+            string internalName = spFieldCollection.Add(newField);
+            // Saves the parent list so the new field is persisted when the collection
+            // belongs to a list.
+            if (spFieldCollection.List != null)
+                spFieldCollection.List.Update();
+            // The field is looked up again by the name Add returned, rather than the unsaved
+            // template being returned.
+            SPField field = spFieldCollection.GetFieldByInternalName(internalName);
+            if (field != null)
             {
-                // The new field is only a template until it is added; Add returns the internal
-                // name it is stored under, which can differ from the display name.
-                SPField newField = spFieldCollection.CreateNewField(typeName, displayName);
-                string internalName = spFieldCollection.Add(newField);
-                // Saves the parent list so the new field is persisted when the collection
-                // belongs to a list.
-                if (spFieldCollection.List != null)
-                    spFieldCollection.List.Update();
-                // The field is looked up again by the name Add returned, rather than the unsaved
-                // template being returned.
-                SPField field = spFieldCollection.GetFieldByInternalName(internalName);
-                if (field != null)
-                {
-                    return new CPField(field);
-                }
-                else
-                    return null;
+                return new CPField(field);
             }
-            catch (Exception )
-            {
-                // Any failure while creating, adding or saving is passed on to the caller.
-                throw;
-            }
+            else
+                return null;
         }
         public void Add(IxcCPTaxonomyField field)
         {
