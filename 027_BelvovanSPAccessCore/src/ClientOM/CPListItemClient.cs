@@ -155,12 +155,10 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get
             {
+                // The field values (when not yet loaded) and the field's internal name are fetched
+                // in one request.
                 if (!item.IsObjectPropertyInstantiated("FieldValues"))
-                {
                     item.Context.Load(item, i => i.FieldValues);
-                    item.Context.ExecuteQuery();
-                }
-
                 Field field = item.ParentList.Fields.GetById(guid);
                 item.Context.Load(field, f => f.InternalName);
                 item.Context.ExecuteQuery();
