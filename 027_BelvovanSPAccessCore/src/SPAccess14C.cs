@@ -1080,13 +1080,6 @@ namespace Belvovan.SPAccessCore
                         string domainGroup = adgroup;
                         Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "DomainGroup" + domainGroup, SPAccessC.SPAccessSwitch);
                         bool IsClaimsDecoded = DetermineDomainGroupName(isClaims: isClaims, domainGroup: ref domainGroup);
-                        // When decoding yields null, the raw group name is used for the admin
-                        // lookup.
-                        if (domainGroup == null)
-                        {
-                            Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "This line is printed if domain group is null", SPAccessC.SPAccessSwitch);
-                            domainGroup = adgroup;
-                        }
                         Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Is Claims Decoded" + IsClaimsDecoded.ToString(), SPAccessC.SPAccessSwitch);
                         if (checkGroup(spweb.SiteAdministrators, domainGroup))
                         {
@@ -1106,8 +1099,6 @@ namespace Belvovan.SPAccessCore
                             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "This line is printed if user is a part of DomainGroup", SPAccessC.SPAccessSwitch);
                             string domainGroup = aduser.LoginName;
                             bool IsClaimsDecoded = DetermineDomainGroupName(isClaims: isClaims, domainGroup: ref domainGroup);
-                            if (domainGroup == null)
-                                domainGroup = aduser.LoginName;
                             Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Is Claims Decoded" + IsClaimsDecoded.ToString(), SPAccessC.SPAccessSwitch);
                             if (SPAccessC.IsUserInADGroup(domainGroup, u_norm))
                             {
@@ -1124,16 +1115,21 @@ namespace Belvovan.SPAccessCore
 
         /// <summary>
         /// Only claims web applications decode the name; otherwise it is left unchanged and true is
-        /// returned.
+        /// returned. When decoding yields null, the raw group name is kept for the lookup.
         /// </summary>
         private static bool DetermineDomainGroupName(bool isClaims, ref string domainGroup)
         {
             bool IsClaimsDecoded = true;
+            string decoded = domainGroup;
             if (isClaims)
             {
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "WebApp is claims " + isClaims.ToString(), SPAccessC.SPAccessSwitch);
-                IsClaimsDecoded = TryDecodeClaim(domainGroup, out domainGroup);
+                IsClaimsDecoded = TryDecodeClaim(domainGroup, out decoded);
             }
+            if (decoded == null)
+                Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "This line is printed if domain group is null", SPAccessC.SPAccessSwitch);
+            else
+                domainGroup = decoded;
             return IsClaimsDecoded;
         }
 
