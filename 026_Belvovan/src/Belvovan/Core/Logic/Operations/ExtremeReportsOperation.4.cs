@@ -439,12 +439,12 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     dt = GetSiteCollectionsByActivity(isTopActivity, guid, asOfDate, iTop, activityThreshold, UrlFilter, selection, context,
                         maxListCount, currentRptUser, StartDate, EndDate);
-                    if (!isTopActivity && dt == null)
+                    if (!isTopActivity)
                     {
-                        dt = CreateSiteCollUsageTable();
-                    }
-                    if (!isTopActivity && dt != null)
-                    {
+                        if (dt == null)
+                        {
+                            dt = CreateSiteCollUsageTable();
+                        }
                         // Zero-activity rows are merged into the activity rows on HITS, keeping at
                         // most iTop rows, so a least-active grid is filled first with fully
                         // inactive site collections.
@@ -685,12 +685,8 @@ namespace Belvovan.Core.Logic.Operations
                         if (dt == null)
                         {
                             dt = CreateWebUsageTable();
-                            MergeDataTable(adjustmentTbl, decisionColName, iTop, false, ref dt);
                         }
-                        else
-                        {
-                            MergeDataTable(adjustmentTbl, decisionColName, iTop, false, ref dt);
-                        }
+                        MergeDataTable(adjustmentTbl, decisionColName, iTop, false, ref dt);
                     }
                 }
                 else
