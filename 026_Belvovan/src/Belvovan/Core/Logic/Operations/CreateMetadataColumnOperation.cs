@@ -205,10 +205,7 @@ namespace Belvovan.Core.Logic.Operations
             else
             {
                 // We can assume the target field is new and so we need to create it.
-                if (!bReusingTarget || !this.SimulationMode)
-                {
-                    AddMMDFieldToList(list, ref fieldMMD, ref data);
-                }
+                AddMMDFieldToList(list, ref fieldMMD, ref data);
                
                 if (fieldMMD == null)
                 {
