@@ -21,10 +21,6 @@ namespace Belvovan.Core.Logic.Operations.Analysis
     public class ComprehensiveUserGroups : PermissionsOperationBase
     {
         /// <summary>
-        /// Set once the AD groups of any non-group user have been looked up.
-        /// </summary>
-        bool adGroupsProcessed = false;
-        /// <summary>
         /// Login names whose AD groups have already been reported, so each user gets them only once.
         /// </summary>
         HashSet<string> adGroupsProcessedUsers = new HashSet<string>();
@@ -57,14 +53,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 if (user != null)
                 {
                     // Each non-group user gets AD group rows only once.
-                    if (!adGroupsProcessedUsers.Contains(user.LoginName))
+                    if (!user.IsDomainGroup && adGroupsProcessedUsers.Add(user.LoginName))
                     {
-                        if (!user.IsDomainGroup)
-                        {
-                            adGroupsProcessed = true;
-                            adGroupsProcessedUsers.Add(user.LoginName);
-                            GetActiveDirectoryGroupsForUser(user, ref workRow);
-                        }
+                        GetActiveDirectoryGroupsForUser(user, ref workRow);
                     }
 
                     this.GetSPGroupsForUser(user, ref workRow);
