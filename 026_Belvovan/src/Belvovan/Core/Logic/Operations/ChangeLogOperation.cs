@@ -278,6 +278,7 @@ namespace Belvovan.Core.Logic.Operations
                                     }
                                 };
                                 CPSqlDataReader changeDetailsReader = ((xcDataManager)trv.DBManager).GetDatareader("CHANGELOG", ((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_CHANGE_DATA", daramsDic));
+                                bool restrictedUser = !(trv.isUserSCAdmin || trv.oUser.isReportSecurityOverride || trv.oUser.isRSOverrideWithPermChecked);
                                 while (changeDetailsReader.Read())
                                 {
                                     string webId = Common.xc2string(changeDetailsReader["WebId"]);
@@ -297,7 +298,7 @@ namespace Belvovan.Core.Logic.Operations
                                             change.RecoveredModifiedBy = Common.xc2string(changeDetailsReader["ModifiedBy"]);
                                         }
                                     }
-                                    else if (!(trv.isUserSCAdmin || trv.oUser.isReportSecurityOverride || trv.oUser.isRSOverrideWithPermChecked))
+                                    else if (restrictedUser)
                                     {
                                         // A restricted user gets no change from a web they cannot open.
                                         changeIdToChangeDic.Remove(changeDetailsReader["Id"].ToString());
