@@ -1336,9 +1336,9 @@ namespace Belvovan.Core.Logic.Details
                 SPAccessC.isClientOM)
                 return true;
 
-            // The SPSite is taken from the wrapper's root web. An exception in the SPSite
-            // overload is caught there, which then returns true.
-            return DisableWebAppDigest(((CPWeb)iSite.RootWeb).GetWeb().Site);
+            // The SPSite is the one the wrapper holds. An exception in the SPSite overload is
+            // caught there, which then returns true.
+            return DisableWebAppDigest(((CPSite)iSite).GetSPSite());
         }
 
         /// <summary>
@@ -1373,7 +1373,7 @@ namespace Belvovan.Core.Logic.Details
                 SPAccessC.isClientOM)
                 return;
 
-            RestoreWAPDigest(((CPWeb)iSite.RootWeb).GetWeb().Site, holder);
+            RestoreWAPDigest(((CPSite)iSite).GetSPSite(), holder);
         }
 
         public static void RestoreWAPDigest(SPSite site, bool holder)
