@@ -327,8 +327,9 @@ namespace Belvovan.Core.Logic.Operations
                 versioningType = global::galsaRio.Logic.VersionHistoryType.MajorAndMinorVersions;
             }
 
+            var list3 = list as CPList;
             string templateName = string.Empty;
-            var documentLibrary = (list is CPList) ? ((CPList)list).GetList() as SPDocumentLibrary : null;
+            var documentLibrary = list3 != null ? list3.GetList() as SPDocumentLibrary : null;
             if (documentLibrary != null &&
                 !string.IsNullOrEmpty(documentLibrary.DocumentTemplateUrl))
             {
@@ -372,8 +373,6 @@ namespace Belvovan.Core.Logic.Operations
             row[ENABLE_AUDIENCE_TARGETING] = list.Fields.ContainsField("Target Audiences");
             row[CONTENT_APPROVAL_IS_REQUIRED] = list.EnableModeration;
             row[VERSION_HISTORY_TYPE] = versioningType;
-
-            var list3 = list as CPList;
 
             if (list3 != null)
             {
