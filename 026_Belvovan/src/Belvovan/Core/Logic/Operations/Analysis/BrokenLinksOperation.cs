@@ -75,6 +75,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             index_of_pack = list.ItemCount / count_of_items_to_return + 1;
             
             System.Collections.Generic.List<int> idOfLast = null;
+            var webUri = new Uri(spweb.Url);
             for (int i = 0; i < index_of_pack; i++)
             {
                 SPListItemCollection currentPack = ListItemsCommon.GetListItemsColl(idOfLast == null ? not_brache_items_ids : idOfLast , list, "", count_of_items_to_return, null, out idOfLast);
@@ -95,7 +96,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         Desc = link.Description;
                         Url = link.Url;
 
-                        var uri = new Uri(new Uri(spweb.Url), Url);
+                        var uri = new Uri(webUri, Url);
                         
                         var request  = (HttpWebRequest)null;
                         var request1 = (FileWebRequest)null;
@@ -124,7 +125,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         if (request != null)
                         {
                             // Windows credentials go only to the web's own host.
-                            bool sameHost = string.Equals(uri.Host, new Uri(spweb.Url).Host, StringComparison.OrdinalIgnoreCase);
+                            bool sameHost = string.Equals(uri.Host, webUri.Host, StringComparison.OrdinalIgnoreCase);
                             xcSecurity.RunWithElevatedPrivileges(() =>
                             {
                                 try
