@@ -150,6 +150,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 var renew = false;
                 foreach (var outer in map)
                 {
+                    int monthVisitors = outer.Value.Values.Sum(v => v.UniqueVisitors.Count);
                     foreach (var inner in outer.Value)
                     {
                         // The first group fills the incoming row; each later group starts a new
@@ -177,7 +178,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         // Integer percentage of this value's visitors against all visitors of the
                         // month with any value plus the users with no value; for example 3 of 3 and
                         // 1 give 3*100/4 = "75%". Other property values are counted in the denominator.
-                        workrow["PERCENTAGEVISITORS"] = (((inner.Value.UniqueVisitors.Count * 100) / (outer.Value.Values.Sum(v => v.UniqueVisitors.Count) + valuePercentage)).ToString() + "%");
+                        workrow["PERCENTAGEVISITORS"] = (((inner.Value.UniqueVisitors.Count * 100) / (monthVisitors + valuePercentage)).ToString() + "%");
 
                         // DAYS is the number of distinct days in the month on which this value had
                         // any visitor.
