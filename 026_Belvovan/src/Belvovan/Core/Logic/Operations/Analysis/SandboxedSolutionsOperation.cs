@@ -65,7 +65,6 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     string solutionId = string.Empty;
                     Guid gSolutionId = Guid.Empty;
                     string status = string.Empty;
-                    string resourceUsage = string.Empty;
 
                     if (pages > 0)
                     {
@@ -109,7 +108,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                         }
                                     }
 
-                                    resourceUsage = string.Empty;
+                                    string resourceUsage = string.Empty;
 
                                     if (spListItem["Resource Usage"] != null)
                                     {
