@@ -165,13 +165,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             }
             foreach (var site in wap.Sites)
             {
-                try
+                using (site)
                 {
                     minimumDate = this.CompareMinDates(minimumDate, this.GetMinDate(site));
-                }
-                finally
-                {
-                    site.Dispose();
                 }
             }
             this.SaveCacheValue("WAP", wap.Id.ToString(), minimumDate);
