@@ -756,18 +756,6 @@ namespace cpPresenter.Presenter
             // data, so nothing needs filling.
             if (dt.Rows.Count == 8) { return dt; }
             
-            // lowerLimit holds the latest month with data, or monthend when there are no rows.
-            DateTime lowerLimit = dtend;
-
-            if (dt.Rows.Count > 0)
-            {
-                // The minimum and maximum are computed but not used by the walk below.
-                DateTime next = (DateTime) dt.Rows.Cast<DataRow>()
-                                               .Min(row => (DateTime)row["YearMonth"]);
-                lowerLimit = (DateTime) dt.Rows.Cast<DataRow>()
-                                               .Max(row => (DateTime)row["YearMonth"]);
-            }
-
             List<DateTime> dates = dt.Rows.Cast<DataRow>().Select(row => (DateTime)row["YearMonth"]).ToList();
 
            
