@@ -1009,16 +1009,10 @@ namespace Belvovan.Core.Logic.Navigation
                 {
                     foreach (IxcCPWeb web in mySite.RootWeb.GetWebs())
                     {
-                        if (!web.IsRootWeb)
-                        {
-                            // This is done to allow Business admins to see child sites that they should have permissions to see
-                            if (IsWebAccessableForBusinessAdmins(node, sUser, ref hasRights, ref WebNodeId, iCollNodeId, web))
-                            {
-                                lstWebs.Add(web);
-                            }
-
-                        }
-                        if (!lstWebs.Contains(web))
+                        // This is done to allow Business admins to see child sites that they should have permissions to see
+                        if (!web.IsRootWeb && IsWebAccessableForBusinessAdmins(node, sUser, ref hasRights, ref WebNodeId, iCollNodeId, web))
+                            lstWebs.Add(web);
+                        else
                             web.Dispose();
                     }
                 }
