@@ -13,7 +13,7 @@ namespace Belvovan.Tests
         public void UserManagementJobRoundTripsThroughItsSavedXml()
         {
             Guid web = Guid.NewGuid(), site = Guid.NewGuid();
-            var data = new UsrMgrData { role = CPRoleType.Administrator, sPermission = "Full Control", TaskName = "AddUser" };
+            var data = new UsrMgrData { role = CPRoleType.Administrator, sPermission = "Full Control", TaskName = "AddUser", blnRun = true, blnReplicate = false };
             data.usersfrom.Add("CONTOSO\\ann");
             data.groups.Add(site, new List<int> { 3, 5 });
 
@@ -26,17 +26,6 @@ namespace Belvovan.Tests
             Assert.Equal("Full Control", back.sPermission);
             Assert.Equal(new List<int> { 3, 5 }, back.GetGroups(web, site, true));
             Assert.Null(back.GetGroups(web, site, false));
-        }
-
-        [Fact]
-        public void SavedUserManagementJobKeepsItsRunFlag()
-        {
-            var data = new UsrMgrData { TaskName = "AddUser", blnRun = true, blnReplicate = false };
-
-            var doc = new XmlDocument();
-            doc.LoadXml(CoreCommon.SerializeObjectToXML(data, typeof(UsrMgrData)));
-            var back = CoreCommon.DeserializeXMLManually<UsrMgrData>(doc);
-
             Assert.True(back.blnRun);
             Assert.False(back.blnReplicate);
         }
