@@ -171,7 +171,8 @@ namespace Belvovan.Tests
                     team.RootWeb.ID.ToString(), backup["BackupId"].ToString(), "0", true, false, false, "", "", out errors).Tables[0];
                 DataRow carol = Assert.Single(changes.Select());
                 Assert.Equal(new object[] { "sample\\carol", Belvovan.CommonCore.xcAdminResources.PermissionDeleted, true }, new[] { carol["USER"], carol["CONTRIBUTOR"], carol["CHANGED"] });
-                var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
+                // The first id names no backup: it is skipped and the team site's backup after it is still restored.
+                var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = "999999" }, new BackupLocation { id = backup["BackupId"].ToString() } }, sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
                 new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
                 Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
             }
@@ -782,26 +783,6 @@ namespace Belvovan.Tests
                 SPWeb web = new SPSite(team.Url).RootWeb;
                 Assert.DoesNotContain("SAMPLE\\carol", web.SiteGroups["Team Site Owners"].Users.Cast<SPUser>().Select(u => u.LoginName));
                 Assert.Contains("Full Control", web.RoleAssignments.GetAssignmentByPrincipal(web.SiteUsers["SAMPLE\\carol"]).RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
-            }
-        }
-
-        [Fact]
-        public void RestoreOfABackupListAfterAnUnknownBackupIdStillPutsBackTheRemovedGroupMember()
-        {
-            using (FarmRequest.To("xcActionSvc.asmx"))
-            {
-                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
-                SPGroup members = team.RootWeb.SiteGroups["Team Site Members"];
-                var site = new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 1) { FARMGUID = team.WebApplication.Farm.Id, WAPGUID = team.WebApplication.Id, SITEGUID = team.ID } };
-                new ActionManager().BackupPermission(Guid.NewGuid().ToString(), "SAMPLE\\spadmin", site);
-                members.RemoveUser(members.Users["SAMPLE\\carol"]);
-                var backup = PermissionsCommon.GetBackupData(DateTime.Today.AddDays(-1), DateTime.MaxValue, false, site).Cast<DataRowView>().Single(b => (string)b["WebUrl"] == team.Url);
-
-                // The first id names no backup: it is skipped and the team site's backup after it is still restored.
-                var restore = new DupOrRestorePermParameters { IDInfo = new List<BackupLocation> { new BackupLocation { id = "999999" }, new BackupLocation { id = backup["BackupId"].ToString() } },
-                    sUser = "SAMPLE\\alice", bRestoreUsrToGrps = true };
-                new RestorePermissionsOperation().ProcessJob(Guid.NewGuid().ToString(), new xcJobDataContract { sParmXml = CoreCommon.SerializeObjectToXML(restore, typeof(DupOrRestorePermParameters)) }, site, null);
-                Assert.Contains("SAMPLE\\carol", team.RootWeb.SiteGroups["Team Site Members"].Users.Cast<SPUser>().Select(u => u.LoginName));
             }
         }
     }
