@@ -200,6 +200,7 @@ namespace Belvovan.Tests
             DataTable dt = SearchCommon.Search(sub.Title, Guid.Empty.ToString(), "FARM", new List<PTTreeNode>());
             DataRow row = Assert.Single(dt.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { sub.ID, sub.Url, (byte)0 }, new[] { new Guid((string)row["WEBGUID"]), row["WEBURL"], row["IsSite"] });
+            Assert.Equal(sub.ID, new Guid((string)Assert.Single(SearchCommon.Search(sub.Title, team.ID.ToString(), "SITE", new List<PTTreeNode>()).Rows.Cast<DataRow>())["WEBGUID"]));
         }
 
         [Fact]
@@ -636,16 +637,6 @@ namespace Belvovan.Tests
                 dao.ExecuteSql("INSERT INTO xcTopHierarchy (FARMGUID, SITEGUID, WEBGUID, SITEURL, IsSite, CONTENTDB) VALUES (@FARMGUID, @SITEGUID, @SITEGUID, 'https://cloud/sites/a', 1, 'HOSTED ONLINE')",
                     new Dictionary<string, object> { { "@FARMGUID", cloud }, { "@SITEGUID", Guid.NewGuid() } });
             Assert.Equal(cloud, new Guid(quaveRex.Logic.CommonProcessing.CommonC.IsThereCloudFarms()));
-        }
-
-        [Fact]
-        public void SearchWithoutASelectionIsScopedToThePassedSiteCollection()
-        {
-            RunDiscovery(SPAccessC.GetUserName());
-            SPWeb sub = team.AllWebs.Cast<SPWeb>().Single(w => !w.IsRootWeb);
-            UseAdminDatabase(Conn);
-            DataTable dt = SearchCommon.Search(sub.Title, team.ID.ToString(), "SITE", new List<PTTreeNode>());
-            Assert.Equal(sub.ID, new Guid((string)Assert.Single(dt.Rows.Cast<DataRow>())["WEBGUID"]));
         }
 
         [Fact]
