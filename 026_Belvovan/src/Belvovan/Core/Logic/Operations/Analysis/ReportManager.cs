@@ -63,33 +63,33 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetUserRightsChanges(string sUsers, string taskid, string SessionId, string SiteGuid, string WebGuid, string ChangesFrom, string ChangesTo, bool ChangesOnly, bool isUniqueOnly, bool IncludeImplicit, string limitPermission, string CustomPermissionLevels, out bool HasErrors)
 		{
 			GetCaller(SessionId);
-			DataSet dataSet = GetPermissionsBackupById(ChangesFrom);
+			DataSet fromDataSet = GetPermissionsBackupById(ChangesFrom);
 			// The AD member table is never built for a change report, whatever the caller asks
 			// for.
 			bool includeADTable = false;
-			NormalizeUserRights(dataSet, sUsers, includeADTable, false);
-			DataSet dataSet2;
+			NormalizeUserRights(fromDataSet, sUsers, includeADTable, false);
+			DataSet toDataSet;
 			if (ChangesTo == "0")
 			{
-				dataSet2 = GetPermissionsImpersonatingBackup(SiteGuid, WebGuid);
+				toDataSet = GetPermissionsImpersonatingBackup(SiteGuid, WebGuid);
 			}
 			else
 			{
-				dataSet2 = GetPermissionsBackupById(ChangesTo);
+				toDataSet = GetPermissionsBackupById(ChangesTo);
 			}
-			NormalizeUserRights(dataSet2, sUsers, includeADTable, false);
+			NormalizeUserRights(toDataSet, sUsers, includeADTable, false);
 			// Both tables need the CHANGED column before the compare. ReflectUserRightsChanges
 			// writes it on the "to" rows and on the "from" rows it imports, and ImportRow needs
 			// matching columns.
-			dataSet2.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
-			dataSet.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
+			toDataSet.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
+			fromDataSet.Tables["xcUserRights"].Columns.Add("CHANGED", typeof(bool));
 			// ApplyFilters must run after this call, because the ChangesOnly filter reads the
 			// CHANGED flags that this compare sets.
-			ReflectUserRightsChanges(dataSet.Tables["xcUserRights"], dataSet2.Tables["xcUserRights"]);
+			ReflectUserRightsChanges(fromDataSet.Tables["xcUserRights"], toDataSet.Tables["xcUserRights"]);
 			LoggingUtil.WriteTrace(TraceLevel.Verbose, "Apply Filter", galsaRio.Logic.Traverse.TraverseTimingSwitch);
-			ApplyFilters(dataSet2.Tables["xcUserRights"], ChangesOnly, sUsers, limitPermission, CustomPermissionLevels);
+			ApplyFilters(toDataSet.Tables["xcUserRights"], ChangesOnly, sUsers, limitPermission, CustomPermissionLevels);
 			HasErrors = false;
-			return dataSet2;
+			return toDataSet;
 		}
 
 		/// <summary>
@@ -209,24 +209,24 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			}
 			if (!string.IsNullOrEmpty(limitPermission))
 			{
-				List<string> list = limitPermission.Split(',').ToList();
+				List<string> permissionList = limitPermission.Split(',').ToList();
 				// "ANY" means no permission filter. If it was the only entry, nothing is removed.
-				list.Remove("ANY");
-				if (list.Count > 0)
+				permissionList.Remove("ANY");
+				if (permissionList.Count > 0)
 				{
 					// A row is kept when it has any one of the listed permissions (OR). A row that
 					// matches twice is just added to the keep list twice, which does no harm.
-					List<DataRow> rowsToKeep = new List<DataRow>();
-					list.ForEach(delegate(string p)
+					List<DataRow> permissionRowsToKeep = new List<DataRow>();
+					permissionList.ForEach(delegate(string p)
 					{
 						(from r in dtEnum
 							where DoesRowContainPermission(r, p)
 							select r).ToList().ForEach(delegate(DataRow x)
 						{
-							rowsToKeep.Add(x);
+							permissionRowsToKeep.Add(x);
 						});
 					});
-					dtEnum.Except(rowsToKeep).ToList().ForEach(delegate(DataRow x)
+					dtEnum.Except(permissionRowsToKeep).ToList().ForEach(delegate(DataRow x)
 					{
 						x.Delete();
 					});
@@ -239,18 +239,18 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			{
 				return;
 			}
-			List<string> list2 = CustomPermissionLevels.Split(',').ToList();
-			List<DataRow> rowsToKeep2 = new List<DataRow>();
-			list2.ForEach(delegate(string p)
+			List<string> customLevels = CustomPermissionLevels.Split(',').ToList();
+			List<DataRow> customLevelRowsToKeep = new List<DataRow>();
+			customLevels.ForEach(delegate(string p)
 			{
 				(from r in dtEnum
 					where !string.IsNullOrEmpty((string)r["OTHER"]) && ((string)r["OTHER"]).Contains(p)
 					select r).ToList().ForEach(delegate(DataRow x)
 				{
-					rowsToKeep2.Add(x);
+					customLevelRowsToKeep.Add(x);
 				});
 			});
-			dtEnum.Except(rowsToKeep2).ToList().ForEach(delegate(DataRow x)
+			dtEnum.Except(customLevelRowsToKeep).ToList().ForEach(delegate(DataRow x)
 			{
 				x.Delete();
 			});
@@ -270,24 +270,24 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			}
 			catch
 			{
-				string obj = (string)dr["OTHER"];
-				if (string.IsNullOrEmpty(obj))
+				string otherLevels = (string)dr["OTHER"];
+				if (string.IsNullOrEmpty(otherLevels))
 				{
 					return false;
 				}
 				// The Added/Deleted markers written by CompareCustomPermissions are removed first,
 				// so "X-[Deleted]" still matches X. A deleted custom level therefore still counts
 				// as held.
-				string arg = $"-[{xcAdminResources.PermissionDeleted}]";
-				string arg2 = $"-[{xcAdminResources.PermissionAdded}]";
-				obj = obj.Replace(arg2, string.Empty);
-				obj = obj.Replace(arg, string.Empty);
-				List<string> list = (obj.Contains(",") ? obj.Split(',').ToList() : new List<string>
+				string deletedMarker = $"-[{xcAdminResources.PermissionDeleted}]";
+				string addedMarker = $"-[{xcAdminResources.PermissionAdded}]";
+				otherLevels = otherLevels.Replace(addedMarker, string.Empty);
+				otherLevels = otherLevels.Replace(deletedMarker, string.Empty);
+				List<string> levels = (otherLevels.Contains(",") ? otherLevels.Split(',').ToList() : new List<string>
 				{
-					obj
+					otherLevels
 				});
-				result = list.Contains(permission);
-				LoggingUtil.WriteTrace(TraceLevel.Verbose, "DoesRowContainPermission. Custom Check. Permission: " + permission + ". Checking against: " + obj + " Result: " + result, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				result = levels.Contains(permission);
+				LoggingUtil.WriteTrace(TraceLevel.Verbose, "DoesRowContainPermission. Custom Check. Permission: " + permission + ". Checking against: " + otherLevels + " Result: " + result, galsaRio.Logic.Traverse.TraverseTimingSwitch);
 			}
 			return result;
 		}
@@ -646,10 +646,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			if (sUsers == "@GHOST@")
 			{
 				isCached = false;
-				List<string> list = new List<string>();
-				list.AddRange(sAttributes);
-				list.Add("AllowOrphanDelete");
-				sAttributes = list.ToArray();
+				List<string> attributeList = new List<string>();
+				attributeList.AddRange(sAttributes);
+				attributeList.Add("AllowOrphanDelete");
+				sAttributes = attributeList.ToArray();
 			}
 			// The display label for all Windows users is mapped to the account name that the
 			// traversal matches on.
@@ -707,18 +707,18 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					}
 				}
 				DataSet dataSet = null;
-				List<string> list2 = new List<string>();
+				List<string> customLevels = new List<string>();
 				if (!string.IsNullOrEmpty(CustomPermissionLevels))
 				{
-					list2.AddRange(CustomPermissionLevels.Split(','));
+					customLevels.AddRange(CustomPermissionLevels.Split(','));
 				}
 				// When custom levels are given, "any" is dropped and the custom levels alone
 				// become the permission filter, joined onto limitPermission with commas.
-				if (!string.IsNullOrEmpty(limitPermission) && limitPermission.ToLower() == "any" && list2.Count > 0)
+				if (!string.IsNullOrEmpty(limitPermission) && limitPermission.ToLower() == "any" && customLevels.Count > 0)
 				{
 					limitPermission = string.Empty;
 				}
-				foreach (string item in list2)
+				foreach (string item in customLevels)
 				{
 					limitPermission += ((!string.IsNullOrEmpty(limitPermission)) ? ("," + item) : item);
 				}
