@@ -757,115 +757,115 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// </summary>
 		private void NormalizeUserRights(DataSet ds, string sUsers, bool IncludeADTable, bool CalculateTotals)
 		{
-			DataTable dataTable = ds.Tables[0].Clone();
-			DataRow[] array = ds.Tables[0].Select("", "");
-			if (!dataTable.Columns.Contains("GroupProcessed"))
+			DataTable userRightsTable = ds.Tables[0].Clone();
+			DataRow[] sourceRows = ds.Tables[0].Select("", "");
+			if (!userRightsTable.Columns.Contains("GroupProcessed"))
 			{
 				DataColumn column = new DataColumn("GroupProcessed", typeof(string));
-				dataTable.Columns.Add(column);
+				userRightsTable.Columns.Add(column);
 			}
-			string text = "";
-			string text2 = "";
-			string text3 = "";
-			DataRow[] array2 = array;
-			foreach (DataRow dataRow in array2)
+			string groupName = "";
+			string userLogin = "";
+			string processedGroupName = "";
+			DataRow[] array2 = sourceRows;
+			foreach (DataRow sourceRow in array2)
 			{
-				DataRow dataRow2 = dataTable.NewRow();
-				dataRow2.ItemArray = dataRow.ItemArray;
-				text = dataRow2["GROUP"].ToString();
-				text2 = dataRow2["USER"].ToString();
+				DataRow newRow = userRightsTable.NewRow();
+				newRow.ItemArray = sourceRow.ItemArray;
+				groupName = newRow["GROUP"].ToString();
+				userLogin = newRow["USER"].ToString();
 				// For an empty group the group name is taken from USER, except for the built-in NT
 				// Authority, All Authenticated and BUILTIN principals.
-				if (dataRow2.Table.Columns["ISEMPTYGROUP"] != null && dataRow2["ISEMPTYGROUP"].ToString() == "1" && !text.ToLower().StartsWith("nt authority") && !text.ToLower().StartsWith("all authenticated") && !text.ToLower().StartsWith("builtin"))
+				if (newRow.Table.Columns["ISEMPTYGROUP"] != null && newRow["ISEMPTYGROUP"].ToString() == "1" && !groupName.ToLower().StartsWith("nt authority") && !groupName.ToLower().StartsWith("all authenticated") && !groupName.ToLower().StartsWith("builtin"))
 				{
-					text = dataRow2["USER"].ToString();
+					groupName = newRow["USER"].ToString();
 				}
 				// GroupProcessed keeps only the part before "->". For example "Owners->DOM\team"
 				// gives "Owners".
-				if (text.Contains("->"))
+				if (groupName.Contains("->"))
 				{
-					text3 = text.Substring(0, text.IndexOf("->"));
+					processedGroupName = groupName.Substring(0, groupName.IndexOf("->"));
 				}
 				else
 				{
-					text3 = text;
+					processedGroupName = groupName;
 				}
-				dataRow2.SetField("GroupProcessed", text3);
+				newRow.SetField("GroupProcessed", processedGroupName);
 				// In orphan mode the anonymous user row is dropped. Every other row is kept.
-				if (sUsers != "@GHOST@" || !(text2 == xcAdminResources.Anonymous_User))
+				if (sUsers != "@GHOST@" || !(userLogin == xcAdminResources.Anonymous_User))
 				{
-					if (dataRow2.Table.Columns.Contains("USERNAME") && dataRow2["USERNAME"] != null)
+					if (newRow.Table.Columns.Contains("USERNAME") && newRow["USERNAME"] != null)
 					{
-						string text4 = dataRow2["USERNAME"].ToString();
+						string displayName = newRow["USERNAME"].ToString();
 						// When USERNAME is still just the login, a display name is looked up
 						// through the row's web application.
-						if (!string.IsNullOrEmpty(text2) && !string.IsNullOrEmpty(text4) && text2.ToLower() == text4.ToLower() && dataRow2.Table.Columns.Contains("WAPGUID") && dataRow2["WAPGUID"] != null)
+						if (!string.IsNullOrEmpty(userLogin) && !string.IsNullOrEmpty(displayName) && userLogin.ToLower() == displayName.ToLower() && newRow.Table.Columns.Contains("WAPGUID") && newRow["WAPGUID"] != null)
 						{
-							string text5 = dataRow2["WAPGUID"].ToString();
-							if (!string.IsNullOrEmpty(text5))
+							string wapGuid = newRow["WAPGUID"].ToString();
+							if (!string.IsNullOrEmpty(wapGuid))
 							{
-								text4 = PermissionsCommon.GetDisplayName(new Guid(text5), text2);
-								dataRow2.SetField("USERNAME", text4);
+								displayName = PermissionsCommon.GetDisplayName(new Guid(wapGuid), userLogin);
+								newRow.SetField("USERNAME", displayName);
 							}
 						}
 					}
-					dataTable.Rows.Add(dataRow2);
+					userRightsTable.Rows.Add(newRow);
 				}
 			}
-			dataTable.TableName = "xcUserRights";
-			DataTable dataTable2 = new DataTable();
-			dataTable2.TableName = "xcADTable";
-			dataTable2.Columns.Add(new DataColumn
+			userRightsTable.TableName = "xcUserRights";
+			DataTable adTable = new DataTable();
+			adTable.TableName = "xcADTable";
+			adTable.Columns.Add(new DataColumn
 			{
 				ColumnName = "SERVER",
 				DataType = typeof(string)
 			});
-			dataTable2.Columns.Add(new DataColumn
+			adTable.Columns.Add(new DataColumn
 			{
 				ColumnName = "GROUP",
 				DataType = typeof(string)
 			});
-			dataTable2.Columns.Add(new DataColumn
+			adTable.Columns.Add(new DataColumn
 			{
 				ColumnName = "USER",
 				DataType = typeof(string)
 			});
 			if (IncludeADTable)
 			{
-				EnumerableRowCollection<DataRow> enumerableRowCollection = from row in dataTable.AsEnumerable()
+				EnumerableRowCollection<DataRow> enumerableRowCollection = from row in userRightsTable.AsEnumerable()
 					where (row["ISGROUP"] != DBNull.Value && row["ISGROUP"].ToString().Trim() == "1") || row["ADMEMBER"].ToString() == "1"
 					select row;
 				if (enumerableRowCollection != null && enumerableRowCollection.Count() > 0)
 				{
-					PermissionsCommon.GetAdTableMembers(enumerableRowCollection.CopyToDataTable(), ref dataTable2);
+					PermissionsCommon.GetAdTableMembers(enumerableRowCollection.CopyToDataTable(), ref adTable);
 				}
 			}
-			DataTable dataTable3 = new DataTable();
-			dataTable3.TableName = "PermittedUsersDS";
+			DataTable permittedUsersTable = new DataTable();
+			permittedUsersTable.TableName = "PermittedUsersDS";
 			// The totals come from a per-task cache entry. When that entry is missing or empty,
 			// PermittedUsersDS stays with no rows.
-			Dictionary<string, UserName> dictionary = (Dictionary<string, UserName>)xcCache.getStoredCacheObject("CalculatedTotals" + TaskID, true);
+			Dictionary<string, UserName> calculatedTotals = (Dictionary<string, UserName>)xcCache.getStoredCacheObject("CalculatedTotals" + TaskID, true);
 			ReportsCommon.createColumns(new string[3]
 			{
 				"FARMGUID",
 				"FARMNAME",
 				"TPermitted"
-			}, dataTable3);
-			if (dictionary != null && dictionary.Count > 0)
+			}, permittedUsersTable);
+			if (calculatedTotals != null && calculatedTotals.Count > 0)
 			{
-				DataRow dataRow3 = dataTable3.NewRow();
-				dataRow3["FARMGUID"] = SPAccessC.GetFarmId().ToString();
-				dataRow3["FARMNAME"] = Common.getFarmObject().sName;
-				DataRow obj = dataRow3;
+				DataRow totalsRow = permittedUsersTable.NewRow();
+				totalsRow["FARMGUID"] = SPAccessC.GetFarmId().ToString();
+				totalsRow["FARMNAME"] = Common.getFarmObject().sName;
+				DataRow obj = totalsRow;
 				string columnName = "TPermitted";
-				int num = dictionary.Count;
+				int num = calculatedTotals.Count;
 				obj[columnName] = num.ToString();
-				dataTable3.Rows.Add(dataRow3);
+				permittedUsersTable.Rows.Add(totalsRow);
 			}
 			ds.Tables.Clear();
-			ds.Tables.Add(dataTable);
-			ds.Tables.Add(dataTable2);
-			ds.Tables.Add(dataTable3);
+			ds.Tables.Add(userRightsTable);
+			ds.Tables.Add(adTable);
+			ds.Tables.Add(permittedUsersTable);
 		}
 
 		/// <summary>
@@ -877,40 +877,40 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		{
 			bool HasErrors = false;
 			ShowExternalUsersOnly = (SPAccessC.isClientOM ? ShowExternalUsersOnly : false);
-			DataSet userRights = GetUserRights(sUsers, false, RootType, guid, webguid, listguid, taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, limitPermission, AnonymousOnly, true, true, "", "", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
-			DataTable dt = userRights.Tables[0].Copy();
+			DataSet directUserRights = GetUserRights(sUsers, false, RootType, guid, webguid, listguid, taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, limitPermission, AnonymousOnly, true, true, "", "", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
+			DataTable dt = directUserRights.Tables[0].Copy();
 			dt.TableName = "xcUserRights";
-			// Anonymous access rows are left out. array2 keeps only the AD group rows, which feed
+			// Anonymous access rows are left out. adGroupRows keeps only the AD group rows, which feed
 			// the group-rights build.
-			DataRow[] array = (from row in dt.AsEnumerable()
+			DataRow[] directUserRows = (from row in dt.AsEnumerable()
 				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>"
 				select row).ToArray();
-			DataRow[] array2 = (from row in dt.AsEnumerable()
+			DataRow[] adGroupRows = (from row in dt.AsEnumerable()
 				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>" && row["ISGROUP"].ToString() == "1"
 				select row).ToArray();
-			if (array != null && array.Count() > 0)
+			if (directUserRows != null && directUserRows.Count() > 0)
 			{
-				dt = array.CopyToDataTable();
+				dt = directUserRows.CopyToDataTable();
 			}
 			else
 			{
 				dt.Rows.Clear();
 			}
-			userRights.Tables.Clear();
-			DataSet userRights2 = GetUserRights("", false, RootType, guid, "", "", taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, "ANY", AnonymousOnly, false, true, "", "SPGROUPSALL", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
-			DataTable dataTable = userRights2.Tables[0].Copy();
+			directUserRights.Tables.Clear();
+			DataSet spGroupRights = GetUserRights("", false, RootType, guid, "", "", taskid, SessionId, isUniqueOnly, IncludeImplicit, IncludeADTable, "ANY", AnonymousOnly, false, true, "", "SPGROUPSALL", IncludeItems, userProfilePropertyName, userProfilePropertyValue, CustomPermissionLevels, "", false, out HasErrors, ShowExternalUsersOnly);
+			DataTable groupRightsTable = spGroupRights.Tables[0].Copy();
 			// A group counts only if it holds a standard right or a non-blank custom one.
 			// SITEADMIN and GUEST are not checked here.
-			DataRow[] array3 = (from gr in dataTable.AsEnumerable()
+			DataRow[] groupsWithRights = (from gr in groupRightsTable.AsEnumerable()
 				where !string.IsNullOrEmpty(gr.Field<string>("GROUP")) && (gr.Field<string>("ADMINISTRATOR") == "+" || gr.Field<string>("CONTRIBUTOR") == "+" || gr.Field<string>("WEBDESIGNER") == "+" || gr.Field<string>("READER") == "+" || gr.Field<string>("EDITOR") == "+" || (!string.IsNullOrEmpty(gr.Field<string>("OTHER")) && gr.Field<string>("OTHER").Trim() != ""))
 				select gr).ToArray();
-			dataTable = PermissionsCommon.BuildGroupRightsDt(dataTable, array3, array2, IncludeSPGroups, IncludeADGroups);
-			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(dt, dataTable);
-			DataTable dataTable2 = PermissionsCommon.BuildUserToGroupPermsDT(dt, userGroupPerms);
-			userRights2.Tables.Clear();
-			userRights2.Tables.Add(dataTable2);
-			userRights2.Tables.Add(dataTable);
-			return userRights2;
+			groupRightsTable = PermissionsCommon.BuildGroupRightsDt(groupRightsTable, groupsWithRights, adGroupRows, IncludeSPGroups, IncludeADGroups);
+			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(dt, groupRightsTable);
+			DataTable userToGroupTable = PermissionsCommon.BuildUserToGroupPermsDT(dt, userGroupPerms);
+			spGroupRights.Tables.Clear();
+			spGroupRights.Tables.Add(userToGroupTable);
+			spGroupRights.Tables.Add(groupRightsTable);
+			return spGroupRights;
 		}
 
 		public DataSet GetProfileProperties(string sessionId, string sCulture)
