@@ -1029,74 +1029,74 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			// catch duplicate alerts.
 			string filterExpression = "AlertID <> '' ";
 			string sort = "";
-			DataRow[] array = dataSet.Tables[0].Select(filterExpression, sort);
-			DataTable dataTable = dataSet.Tables[0].Clone();
-			dataTable.Columns.Add(new DataColumn("Link", typeof(string)));
-			dataTable.Columns.Add(new DataColumn("altKey", typeof(int)));
-			dataTable.PrimaryKey = new DataColumn[1]
+			DataRow[] alertRows = dataSet.Tables[0].Select(filterExpression, sort);
+			DataTable alertsTable = dataSet.Tables[0].Clone();
+			alertsTable.Columns.Add(new DataColumn("Link", typeof(string)));
+			alertsTable.Columns.Add(new DataColumn("altKey", typeof(int)));
+			alertsTable.PrimaryKey = new DataColumn[1]
 			{
-				dataTable.Columns["AlertID"]
+				alertsTable.Columns["AlertID"]
 			};
-			List<string> list = new List<string>();
+			List<string> users = new List<string>();
 			if (!string.IsNullOrEmpty(sUsers))
 			{
-				string[] array2 = sUsers.Split(';');
-				list.AddRange(array2);
+				string[] userNames = sUsers.Split(';');
+				users.AddRange(userNames);
 				// The user list is extended with claims forms of the names before it is matched
 				// against UserForAlert.
-				VersionCompatible.GetClaimsAwareUserList(selection, list);
+				VersionCompatible.GetClaimsAwareUserList(selection, users);
 			}
-			int num = 0;
-			bool flag = true;
-			DataRow[] array3 = array;
-			foreach (DataRow dataRow in array3)
+			int keptCount = 0;
+			bool keepRow = true;
+			DataRow[] array3 = alertRows;
+			foreach (DataRow alertRow in array3)
 			{
-				flag = true;
-				DataRow dataRow2 = dataTable.NewRow();
-				dataRow2.ItemArray = dataRow.ItemArray;
+				keepRow = true;
+				DataRow newRow = alertsTable.NewRow();
+				newRow.ItemArray = alertRow.ItemArray;
 				// Each filter can only clear the flag, so a row must pass every filter that is
 				// set. The title filter matches a substring without case.
-				if (list != null && list.Count > 0)
+				if (users != null && users.Count > 0)
 				{
-					flag = false;
-					if (list.Contains(dataRow["UserForAlert"].ToString()))
+					keepRow = false;
+					if (users.Contains(alertRow["UserForAlert"].ToString()))
 					{
-						flag = true;
+						keepRow = true;
 					}
 				}
-				string item = CoreCommon.xc2string(dataRow["AlertID"]);
-				if (dataTable.Rows.Find(item) != null)
+				string alertId = CoreCommon.xc2string(alertRow["AlertID"]);
+				if (alertsTable.Rows.Find(alertId) != null)
 				{
-					flag = false;
+					keepRow = false;
 				}
-				if (!string.IsNullOrEmpty(sEvent) && sEvent != dataRow["EventType"].ToString())
+				if (!string.IsNullOrEmpty(sEvent) && sEvent != alertRow["EventType"].ToString())
 				{
-					flag = false;
+					keepRow = false;
 				}
-				if (!string.IsNullOrEmpty(sFrequency) && sFrequency != dataRow["AlertFrequency"].ToString())
+				if (!string.IsNullOrEmpty(sFrequency) && sFrequency != alertRow["AlertFrequency"].ToString())
 				{
-					flag = false;
+					keepRow = false;
 				}
-				if (!string.IsNullOrEmpty(sType) && sType != dataRow["AlertType"].ToString())
+				if (!string.IsNullOrEmpty(sType) && sType != alertRow["AlertType"].ToString())
 				{
-					flag = false;
+					keepRow = false;
 				}
-				if (!string.IsNullOrEmpty(sTitle) && !((string)dataRow["TitleOfAlert"]).ToLower().Contains(sTitle.ToLower()))
+				if (!string.IsNullOrEmpty(sTitle) && !((string)alertRow["TitleOfAlert"]).ToLower().Contains(sTitle.ToLower()))
 				{
-					flag = false;
+					keepRow = false;
 				}
-				if (flag)
+				if (keepRow)
 				{
 					string value = sURLBase + "xcSPAlertMgr.aspx?TASK=ChangeSPAlerts&SessionId=" + SessionId;
-					dataRow2.SetField("Link", value);
+					newRow.SetField("Link", value);
 					// altKey counts only the rows that were kept, so it runs 0..n-1 with no gaps.
-					dataRow2.SetField("altKey", num);
-					dataTable.Rows.Add(dataRow2);
-					num++;
+					newRow.SetField("altKey", keptCount);
+					alertsTable.Rows.Add(newRow);
+					keptCount++;
 				}
 			}
 			dataSet.Tables.Clear();
-			dataSet.Tables.Add(dataTable);
+			dataSet.Tables.Add(alertsTable);
 			return dataSet;
 		}
 
@@ -1216,20 +1216,20 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// </summary>
 		private bool isReport(string taskid, string SessionId)
 		{
-			bool flag = string.IsNullOrEmpty(taskid);
-			if (!flag)
+			bool mustTraverse = string.IsNullOrEmpty(taskid);
+			if (!mustTraverse)
 			{
 				UMData = xcCache.getStoredCacheObject("UM_" + taskid) as UsrMgrData;
 				if (UMData != null)
 				{
-					flag = !UMData.blnRun;
+					mustTraverse = !UMData.blnRun;
 				}
 				else
 				{
-					flag = false;
+					mustTraverse = false;
 				}
 			}
-			return flag;
+			return mustTraverse;
 		}
 
 		public DataSet GetTaskTop(string taskID, string SessionId)
@@ -1434,12 +1434,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				}
 				if (!SPAccessC.isClientOM)
 				{
-					string text = "Get File Type Storage Report";
+					string traceTitle = "Get File Type Storage Report";
 					FileTypeStorageOperation fileTypeStorageOperation = new FileTypeStorageOperation();
-					LoggingUtil.WriteTrace(TraceLevel.Info, text + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+					LoggingUtil.WriteTrace(TraceLevel.Info, traceTitle + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 					string currentReportUser = GetCurrentRptUser(SessionId);
 					dataSet = fileTypeStorageOperation.GetFileTypeStorageDataSet(guid, webguid, RootType, SessionId, fileExtensions, includeExtensions, sCulture, selection, HttpContext.Current, isFromScheduler, currentReportUser, TaskID);
-					LoggingUtil.WriteTrace(TraceLevel.Info, text + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+					LoggingUtil.WriteTrace(TraceLevel.Info, traceTitle + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 					return dataSet;
 				}
 				string[] sAttributes = new string[1]
@@ -1463,24 +1463,24 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetWorkflowAnalysis(int InactiveDays, int Duration, string Users, string Status, string listName, string listType, bool ShowInstances, string StartedAfter, string EndedBefore, bool NameIncluded, string webguid, string listguid, bool drillThru, string ListURL)
 		{
 			WorkflowAnalysisOperation workflowAnalysisOperation = new WorkflowAnalysisOperation();
-			List<string> list = new List<string>();
+			List<string> listTypes = new List<string>();
 			if (!string.IsNullOrEmpty(listType))
 			{
-				list.AddRange(listType.Split(','));
+				listTypes.AddRange(listType.Split(','));
 			}
 			DataSet result;
 			if (drillThru)
 			{
-				PTTreeNode item = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, false).FactoryMethod();
+				PTTreeNode webNode = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, false).FactoryMethod();
 				List<PTTreeNode> selection = new List<PTTreeNode>
 				{
-					item
+					webNode
 				};
-				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, list, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, false, TaskID);
+				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, listTypes, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, false, TaskID);
 			}
 			else
 			{
-				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, list, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, TaskID);
+				result = workflowAnalysisOperation.GetWorkflowAnalysis(InactiveDays, Duration, Users, Status, listName, listTypes, StartedAfter, EndedBefore, ShowInstances, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, TaskID);
 			}
 			return result;
 		}
@@ -1493,24 +1493,24 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			{
 				versionHistoryType = (VersionHistoryType)Enum.Parse(typeof(VersionHistoryType), versionSettings);
 			}
-			List<string> list = new List<string>();
+			List<string> listTypes = new List<string>();
 			if (!string.IsNullOrEmpty(listType))
 			{
-				list.AddRange(listType.Split(','));
+				listTypes.AddRange(listType.Split(','));
 			}
 			DataSet result;
 			if (drillThru)
 			{
-				PTTreeNode item = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, new Guid(listguid), false).FactoryMethod();
-				List<PTTreeNode> list2 = new List<PTTreeNode>
+				PTTreeNode listNode = new GenericNodeFactory(galsaRio.Logic.SPHierarchyLevel.WEB, ListURL, new Guid(listguid), false).FactoryMethod();
+				List<PTTreeNode> listSelection = new List<PTTreeNode>
 				{
-					item
+					listNode
 				};
-				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, list, versionHistoryType, SelectionCommon.getCommonScope(list2), list2, false, sCurrentUser);
+				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, listTypes, versionHistoryType, SelectionCommon.getCommonScope(listSelection), listSelection, false, sCurrentUser);
 			}
 			else
 			{
-				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, list, versionHistoryType, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, sCurrentUser);
+				result = listPropertiesReportOperation.GetListPropertiesReport(TaskID, listName, listTypes, versionHistoryType, SelectionCommon.getCommonScope(selection), selection, isFromScheduler, sCurrentUser);
 			}
 			return result;
 		}
@@ -1611,20 +1611,20 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				false.ToString()
 			};
 			string operation_cd = "USERRIGHTS";
-			DataTable dataTable = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
-			DataRow[] array = (from row in dataTable.AsEnumerable()
+			DataTable directUserTable = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
+			DataRow[] adGroupRows = (from row in directUserTable.AsEnumerable()
 				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>" && row["ISGROUP"].ToString() == "1"
 				select row).ToArray();
-			DataRow[] array2 = (from row in dataTable.AsEnumerable()
+			DataRow[] directUserRows = (from row in directUserTable.AsEnumerable()
 				where string.IsNullOrEmpty(row.Field<string>("GROUP")) && row.Field<string>("USER") != "<Anonymous Access>"
 				select row).ToArray();
-			if (array2 != null && array2.Count() > 0)
+			if (directUserRows != null && directUserRows.Count() > 0)
 			{
-				dataTable = array2.CopyToDataTable();
+				directUserTable = directUserRows.CopyToDataTable();
 			}
 			else
 			{
-				dataTable.Rows.Clear();
+				directUserTable.Rows.Clear();
 			}
 			// The second pass reuses the array and changes only the listed slots: all users, web
 			// "a", permission "ANY", direct users off and all SharePoint groups.
@@ -1633,13 +1633,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			sAxulliary[5] = "ANY";
 			sAxulliary[6] = false.ToString();
 			sAxulliary[7] = "SPGROUPSALL";
-			DataTable dataTable2 = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
-			DataRow[] array3 = (from gr in dataTable2.AsEnumerable()
+			DataTable groupRightsTable = Traverse(SPLevel.LIST, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: false).Tables[0].Copy();
+			DataRow[] groupsWithRights = (from gr in groupRightsTable.AsEnumerable()
 				where !string.IsNullOrEmpty(gr.Field<string>("GROUP")) && (gr.Field<string>("ADMINISTRATOR") == "+" || gr.Field<string>("CONTRIBUTOR") == "+" || gr.Field<string>("WEBDESIGNER") == "+" || gr.Field<string>("READER") == "+" || gr.Field<string>("EDITOR") == "+" || (!string.IsNullOrEmpty(gr.Field<string>("OTHER")) && gr.Field<string>("OTHER").Trim() != ""))
 				select gr).ToArray();
-			dataTable2 = PermissionsCommon.BuildGroupRightsDt(dataTable2, array3, array, IncludeSPGroups, IncludeADGroups);
-			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(dataTable, dataTable2);
-			return PermissionsCommon.CreateUserToGroupPermsTable(dataTable, userGroupPerms);
+			groupRightsTable = PermissionsCommon.BuildGroupRightsDt(groupRightsTable, groupsWithRights, adGroupRows, IncludeSPGroups, IncludeADGroups);
+			List<UserGroupPermissions> userGroupPerms = PermissionsCommon.GetUserGroupPerms(directUserTable, groupRightsTable);
+			return PermissionsCommon.CreateUserToGroupPermsTable(directUserTable, userGroupPerms);
 		}
 
 		/// <summary>
@@ -1649,7 +1649,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// </summary>
 		public static DataTable fillUserToGroupPermsTable(object Invoker, string guid, string RootType, string SessionId, string TaskId, string sUsers, bool IncludeSPGroups, bool IncludeADGroups)
 		{
-			string text = "GetUserToGroupPermissions";
+			string methodName = "GetUserToGroupPermissions";
 			PropertyDict propertyDict = new PropertyDict();
 			propertyDict.Add("guid", guid);
 			propertyDict.Add("RootType", RootType);
@@ -1658,23 +1658,23 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			propertyDict.Add("sUsers", sUsers);
 			propertyDict.Add("IncludeSPGroups", IncludeSPGroups.ToString());
 			propertyDict.Add("IncludeADGroups", IncludeADGroups.ToString());
-			MethodInfo method = Invoker.GetType().GetMethod(text);
-			List<object> list = new List<object>();
+			MethodInfo method = Invoker.GetType().GetMethod(methodName);
+			List<object> argumentList = new List<object>();
 			ParameterInfo[] parameters = method.GetParameters();
 			foreach (ParameterInfo parameterInfo in parameters)
 			{
 				if (propertyDict.ContainsKey(parameterInfo.Name))
 				{
 					string parName = parameterInfo.Name;
-					list = addEntryToParameterList(parameterInfo, parName, list, propertyDict);
+					argumentList = addEntryToParameterList(parameterInfo, parName, argumentList, propertyDict);
 				}
 			}
-			object[] array = new object[list.Count];
-			for (int j = 0; j < list.Count; j++)
+			object[] arguments = new object[argumentList.Count];
+			for (int j = 0; j < argumentList.Count; j++)
 			{
-				array[j] = list[j];
+				arguments[j] = argumentList[j];
 			}
-			return (DataTable)method.Invoke(Invoker, array);
+			return (DataTable)method.Invoke(Invoker, arguments);
 		}
 
 		/// <summary>
@@ -1688,7 +1688,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			string itemTypes = string.Join(",", sItemTypes.ToArray());
 			string asOfDate = dtStart.ToLongDateString();
 			string asOfDateEnd = dtEnd.ToLongDateString();
-			string text = "GetAuditLog";
+			string methodName = "GetAuditLog";
 			PropertyDict propertyDict = new PropertyDict();
 			propertyDict.Add("readFromArchive", UseArchiveFlag);
 			propertyDict.Add("guid", ScopeGuid);
@@ -1704,23 +1704,23 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			propertyDict.Add("listguid", "");
 			propertyDict.Add("search", "");
 			propertyDict.Add("deleteReport", true);
-			MethodInfo method = Invoker.GetType().GetMethod(text);
-			List<object> list = new List<object>();
+			MethodInfo method = Invoker.GetType().GetMethod(methodName);
+			List<object> argumentList = new List<object>();
 			ParameterInfo[] parameters = method.GetParameters();
 			foreach (ParameterInfo parameterInfo in parameters)
 			{
 				if (propertyDict.ContainsKey(parameterInfo.Name))
 				{
 					string parName = parameterInfo.Name;
-					list = addEntryToParameterList(parameterInfo, parName, list, propertyDict);
+					argumentList = addEntryToParameterList(parameterInfo, parName, argumentList, propertyDict);
 				}
 			}
-			object[] array = new object[list.Count];
-			for (int j = 0; j < list.Count; j++)
+			object[] arguments = new object[argumentList.Count];
+			for (int j = 0; j < argumentList.Count; j++)
 			{
-				array[j] = list[j];
+				arguments[j] = argumentList[j];
 			}
-			return (DataSet)method.Invoke(Invoker, array);
+			return (DataSet)method.Invoke(Invoker, arguments);
 		}
 
 		public DataSet GetControlPointPolicies(string guid, string RootType, string SessionId, string PolicyOwner, string PolicyLike, string Active, string PolicyRules, DateTime dtStart, DateTime dtEnd)
@@ -1738,16 +1738,16 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"OWNER"
 			};
 			string operation_cd = "GETCONTROLPOINTPOLICIES";
-			string text = dtStart.ToLongDateString();
-			string text2 = dtEnd.ToLongDateString();
+			string startDate = dtStart.ToLongDateString();
+			string endDate = dtEnd.ToLongDateString();
 			string[] sAxulliary = new string[6]
 			{
 				PolicyOwner,
 				PolicyLike,
 				Active,
 				PolicyRules,
-				text,
-				text2
+				startDate,
+				endDate
 			};
 			return Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached: true);
 		}
