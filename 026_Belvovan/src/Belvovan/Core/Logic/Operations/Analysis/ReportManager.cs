@@ -1916,123 +1916,123 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// </summary>
 		private static void UpdatePendingColumns(char sTimeInterval, DataRow[] rows, ref DataTable dt1)
 		{
-			int num = 0;
+			int maxSiteCount = 0;
 			int hits = 0;
-			decimal num2 = default(decimal);
-			Dictionary<string, List<decimal>> dictionary = new Dictionary<string, List<decimal>>();
-			Dictionary<string, List<int>> dictionary2 = new Dictionary<string, List<int>>();
-			Dictionary<string, List<int>> dictionary3 = new Dictionary<string, List<int>>();
+			decimal maxSize = default(decimal);
+			Dictionary<string, List<decimal>> sizesByPeriod = new Dictionary<string, List<decimal>>();
+			Dictionary<string, List<int>> hitsByPeriod = new Dictionary<string, List<int>>();
+			Dictionary<string, List<int>> siteCountsByPeriod = new Dictionary<string, List<int>>();
 			switch (sTimeInterval)
 			{
 			case 'D':
-				foreach (DataRow dataRow in rows)
+				foreach (DataRow dayRow in rows)
 				{
-					if (Convert.ToDecimal(dataRow["size"]) > num2)
+					if (Convert.ToDecimal(dayRow["size"]) > maxSize)
 					{
-						num2 = Convert.ToDecimal(dataRow["size"]);
+						maxSize = Convert.ToDecimal(dayRow["size"]);
 					}
-					if (Convert.ToInt32(dataRow["Hits"]) > hits)
+					if (Convert.ToInt32(dayRow["Hits"]) > hits)
 					{
-						hits = Convert.ToInt32(dataRow["Hits"]);
+						hits = Convert.ToInt32(dayRow["Hits"]);
 					}
-					if (Convert.ToInt32(dataRow["SiteCount"]) > num)
+					if (Convert.ToInt32(dayRow["SiteCount"]) > maxSiteCount)
 					{
-						num = Convert.ToInt32(dataRow["SiteCount"]);
+						maxSiteCount = Convert.ToInt32(dayRow["SiteCount"]);
 					}
-					DataRow dataRow2 = dt1.NewRow();
+					DataRow newRow = dt1.NewRow();
 					// The ItemArray copy on the next line overwrites this column too, so
 					// TimeInterval ends up null unless the source rows carry that column.
-					dataRow2.SetField("TimeInterval", sTimeInterval);
-					dataRow2.ItemArray = dataRow.ItemArray;
-					dt1.Rows.Add(dataRow2);
+					newRow.SetField("TimeInterval", sTimeInterval);
+					newRow.ItemArray = dayRow.ItemArray;
+					dt1.Rows.Add(newRow);
 				}
 				break;
 			case 'W':
-				foreach (DataRow dataRow3 in rows)
+				foreach (DataRow dayRow in rows)
 				{
-					DateTime dateTime = Convert.ToDateTime(dataRow3["day"]);
+					DateTime dateTime = Convert.ToDateTime(dayRow["day"]);
 					string weekNumber = GetWeekNumber(dateTime);
 					// The key is year plus week number with no separator. For example week 1 of
 					// 2012 and week 11 of 201 would both give "20121", and so would month 12 of
 					// 201 and month 2 of 2012 in the M case.
-					if (dictionary.ContainsKey(dateTime.Year.ToString() + weekNumber))
+					if (sizesByPeriod.ContainsKey(dateTime.Year.ToString() + weekNumber))
 					{
-						dictionary[dateTime.Year.ToString() + weekNumber].Add(Convert.ToDecimal(dataRow3["size"]));
-						dictionary2[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dataRow3["Hits"]));
-						dictionary3[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dataRow3["SiteCount"]));
+						sizesByPeriod[dateTime.Year.ToString() + weekNumber].Add(Convert.ToDecimal(dayRow["size"]));
+						hitsByPeriod[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dayRow["Hits"]));
+						siteCountsByPeriod[dateTime.Year.ToString() + weekNumber].Add(Convert.ToInt32(dayRow["SiteCount"]));
 					}
 					else
 					{
-						dictionary.Add(dateTime.Year.ToString() + weekNumber, new List<decimal>
+						sizesByPeriod.Add(dateTime.Year.ToString() + weekNumber, new List<decimal>
 						{
-							Convert.ToDecimal(dataRow3["size"])
+							Convert.ToDecimal(dayRow["size"])
 						});
-						dictionary2.Add(dateTime.Year.ToString() + weekNumber, new List<int>
+						hitsByPeriod.Add(dateTime.Year.ToString() + weekNumber, new List<int>
 						{
-							Convert.ToInt32(dataRow3["Hits"])
+							Convert.ToInt32(dayRow["Hits"])
 						});
-						dictionary3.Add(dateTime.Year.ToString() + weekNumber, new List<int>
+						siteCountsByPeriod.Add(dateTime.Year.ToString() + weekNumber, new List<int>
 						{
-							Convert.ToInt32(dataRow3["SiteCount"])
+							Convert.ToInt32(dayRow["SiteCount"])
 						});
 					}
-					DataRow dataRow4 = dt1.NewRow();
-					dataRow4.SetField("TimeInterval", sTimeInterval);
-					dataRow4.ItemArray = dataRow3.ItemArray;
-					dt1.Rows.Add(dataRow4);
+					DataRow newRow = dt1.NewRow();
+					newRow.SetField("TimeInterval", sTimeInterval);
+					newRow.ItemArray = dayRow.ItemArray;
+					dt1.Rows.Add(newRow);
 				}
 				// The zero added before Max means an empty input gives 0 and not an exception.
-				num2 = dictionary.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
+				maxSize = sizesByPeriod.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
 					.Max();
-				hits = dictionary2.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+				hits = hitsByPeriod.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
 					.Max();
-				num = dictionary3.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+				maxSiteCount = siteCountsByPeriod.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
 					.Max();
 				break;
 			case 'M':
-				foreach (DataRow dataRow5 in rows)
+				foreach (DataRow dayRow in rows)
 				{
-					DateTime dateTime2 = Convert.ToDateTime(dataRow5["day"]);
-					string text = dateTime2.Month.ToString(CultureInfo.CurrentCulture);
-					if (dictionary.ContainsKey(dateTime2.Year.ToString() + text))
+					DateTime dateTime = Convert.ToDateTime(dayRow["day"]);
+					string monthNumber = dateTime.Month.ToString(CultureInfo.CurrentCulture);
+					if (sizesByPeriod.ContainsKey(dateTime.Year.ToString() + monthNumber))
 					{
-						dictionary[dateTime2.Year.ToString() + text].Add(Convert.ToDecimal(dataRow5["size"]));
-						dictionary2[dateTime2.Year.ToString() + text].Add(Convert.ToInt32(dataRow5["Hits"]));
-						dictionary3[dateTime2.Year.ToString() + text].Add(Convert.ToInt32(dataRow5["SiteCount"]));
+						sizesByPeriod[dateTime.Year.ToString() + monthNumber].Add(Convert.ToDecimal(dayRow["size"]));
+						hitsByPeriod[dateTime.Year.ToString() + monthNumber].Add(Convert.ToInt32(dayRow["Hits"]));
+						siteCountsByPeriod[dateTime.Year.ToString() + monthNumber].Add(Convert.ToInt32(dayRow["SiteCount"]));
 					}
 					else
 					{
-						dictionary.Add(dateTime2.Year.ToString() + text, new List<decimal>
+						sizesByPeriod.Add(dateTime.Year.ToString() + monthNumber, new List<decimal>
 						{
-							Convert.ToDecimal(dataRow5["size"])
+							Convert.ToDecimal(dayRow["size"])
 						});
-						dictionary2.Add(dateTime2.Year.ToString() + text, new List<int>
+						hitsByPeriod.Add(dateTime.Year.ToString() + monthNumber, new List<int>
 						{
-							Convert.ToInt32(dataRow5["Hits"])
+							Convert.ToInt32(dayRow["Hits"])
 						});
-						dictionary3.Add(dateTime2.Year.ToString() + text, new List<int>
+						siteCountsByPeriod.Add(dateTime.Year.ToString() + monthNumber, new List<int>
 						{
-							Convert.ToInt32(dataRow5["SiteCount"])
+							Convert.ToInt32(dayRow["SiteCount"])
 						});
 					}
-					DataRow dataRow6 = dt1.NewRow();
-					dataRow6.SetField("TimeInterval", sTimeInterval);
-					dataRow6.ItemArray = dataRow5.ItemArray;
-					dt1.Rows.Add(dataRow6);
+					DataRow newRow = dt1.NewRow();
+					newRow.SetField("TimeInterval", sTimeInterval);
+					newRow.ItemArray = dayRow.ItemArray;
+					dt1.Rows.Add(newRow);
 				}
-				num2 = dictionary.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
+				maxSize = sizesByPeriod.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
 					.Max();
-				hits = dictionary2.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+				hits = hitsByPeriod.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
 					.Max();
-				num = dictionary3.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
+				maxSiteCount = siteCountsByPeriod.Select((KeyValuePair<string, List<int>> pair) => pair.Value.Sum((int x) => x)).ToArray().Concat(new int[1])
 					.Max();
 				break;
 			}
 			foreach (DataRow row in dt1.Rows)
 			{
-				row.SetField("MAXSIZE", num2);
+				row.SetField("MAXSIZE", maxSize);
 				row.SetField("MAXACTIVITY", hits);
-				row.SetField("MAXCOUNT", num);
+				row.SetField("MAXCOUNT", maxSiteCount);
 			}
 		}
 
@@ -2493,21 +2493,21 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				dataSet = new DataSet("SiteFeatures_DS");
 				isSiteScope = false;
 			}
-			DataTable dataTable = new DataTable();
+			DataTable featuresTable = new DataTable();
 			CultureInfo culture = new CultureInfo(sCulture);
 			using (Traverse trv = new Traverse(isFromScheduler, sCurrentUser))
 			{
-				dataTable = GetFarmFeaturesInternal(isSiteScope, true, trv, culture);
+				featuresTable = GetFarmFeaturesInternal(isSiteScope, true, trv, culture);
 			}
-			DataTable dataTable2 = dataTable.Clone();
-			DataRow[] array = dataTable.Select("", "DisplayName ASC");
-			foreach (DataRow dataRow in array)
+			DataTable sortedFeaturesTable = featuresTable.Clone();
+			DataRow[] sortedRows = featuresTable.Select("", "DisplayName ASC");
+			foreach (DataRow featureRow in sortedRows)
 			{
-				DataRow dataRow2 = dataTable2.NewRow();
-				dataRow2.ItemArray = dataRow.ItemArray;
-				dataTable2.Rows.Add(dataRow2);
+				DataRow newRow = sortedFeaturesTable.NewRow();
+				newRow.ItemArray = featureRow.ItemArray;
+				sortedFeaturesTable.Rows.Add(newRow);
 			}
-			dataSet.Tables.Add(dataTable2);
+			dataSet.Tables.Add(sortedFeaturesTable);
 			return dataSet;
 		}
 
@@ -2528,22 +2528,22 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"FARMGUID"
 			};
 			GetCaller(SessionId);
-			bool flag = isReport(taskid, SessionId);
+			bool mustTraverse = isReport(taskid, SessionId);
 			bool isCached = false;
-			if (flag && CalculateTotals)
+			if (mustTraverse && CalculateTotals)
 			{
-				bool flag2 = false;
-				foreach (PTTreeNode item in selection)
+				bool needsPermittedUsersTraversal = false;
+				foreach (PTTreeNode node in selection)
 				{
 					// A web with children, a library or a list needs the PERMITTEDUSERS traversal.
 					// Wider scopes use today's inactive-users data.
-					if ((item.AllChildren && item.type == "WEB") || item.type == "LIB" || item.type == "LIST")
+					if ((node.AllChildren && node.type == "WEB") || node.type == "LIB" || node.type == "LIST")
 					{
-						flag2 = true;
+						needsPermittedUsersTraversal = true;
 						break;
 					}
 				}
-				if (flag2)
+				if (needsPermittedUsersTraversal)
 				{
 					SPLevel level = SPLevel.SITE;
 					if (string.IsNullOrEmpty(webguid))
@@ -2633,7 +2633,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"ANALYTICSDB",
 				"LISTSCOPE"
 			};
-			string[] sAttributes2 = new string[28]
+			string[] checkedOutAttributes = new string[28]
 			{
 				"WAPINIT",
 				"WEBGUID",
@@ -2681,14 +2681,14 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					fileNamePattern
 				};
 				DataSet dataSet = Traverse(SPLevel.SITE, "ACTIVITYBYUSER", sAttributes, sAxulliary, guid, RootType, isCached);
-				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
-				ReportsCommon.createColumns(sAttributes2, dataTable);
-				dataSet.Tables.Add(dataTable);
+				DataTable emptyCheckedOutTable = new DataTable("CheckedOutDocReportDS");
+				ReportsCommon.createColumns(checkedOutAttributes, emptyCheckedOutTable);
+				dataSet.Tables.Add(emptyCheckedOutTable);
 				return dataSet;
 			}
 			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrCheckedOutDoc)
 			{
-				string[] sAxulliary2 = new string[10]
+				string[] checkedOutAxulliary = new string[10]
 				{
 					sUsers,
 					userProfilePropertyName,
@@ -2701,15 +2701,15 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					excludeFileNames,
 					fileNamePattern
 				};
-				DataSet dataSet2 = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary2, guid, RootType, isCached: false);
-				dataSet2.Tables[0].TableName = "CheckedOutDocReportDS";
-				DataTable dataTable2 = dataSet2.Tables[0].Copy();
-				dataSet2.Tables.Clear();
-				DataTable dataTable3 = new DataTable("Activity_VirtualDS");
-				ReportsCommon.createColumns(sAttributes, dataTable3);
-				dataSet2.Tables.Add(dataTable3);
-				dataSet2.Tables.Add(dataTable2);
-				return dataSet2;
+				DataSet checkedOutDataSet = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", checkedOutAttributes, checkedOutAxulliary, guid, RootType, isCached: false);
+				checkedOutDataSet.Tables[0].TableName = "CheckedOutDocReportDS";
+				DataTable checkedOutTable = checkedOutDataSet.Tables[0].Copy();
+				checkedOutDataSet.Tables.Clear();
+				DataTable emptyActivityTable = new DataTable("Activity_VirtualDS");
+				ReportsCommon.createColumns(sAttributes, emptyActivityTable);
+				checkedOutDataSet.Tables.Add(emptyActivityTable);
+				checkedOutDataSet.Tables.Add(checkedOutTable);
+				return checkedOutDataSet;
 			}
 			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByUser: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 			return new DataSet();
@@ -2734,7 +2734,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"ANALYTICSDB",
 				"LISTSCOPE"
 			};
-			string[] sAttributes2 = new string[28]
+			string[] checkedOutAttributes = new string[28]
 			{
 				"WAPINIT",
 				"WEBGUID",
@@ -2780,14 +2780,14 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					fileNamePattern
 				};
 				DataSet dataSet = Traverse(SPLevel.SITE, "ACTIVITYBYDOC", sAttributes, sAxulliary, guid, RootType, isCached);
-				DataTable dataTable = new DataTable("CheckedOutDocReportDS");
-				ReportsCommon.createColumns(sAttributes2, dataTable);
-				dataSet.Tables.Add(dataTable);
+				DataTable emptyCheckedOutTable = new DataTable("CheckedOutDocReportDS");
+				ReportsCommon.createColumns(checkedOutAttributes, emptyCheckedOutTable);
+				dataSet.Tables.Add(emptyCheckedOutTable);
 				return dataSet;
 			}
 			if (ReportOnType == Belvovan.CommonCore.xcAdminResources.xcrCheckedOutDoc)
 			{
-				string[] sAxulliary2 = new string[10]
+				string[] checkedOutAxulliary = new string[10]
 				{
 					sUsers,
 					userProfilePropertyName,
@@ -2800,15 +2800,15 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					excludeFileNames,
 					fileNamePattern
 				};
-				DataSet dataSet2 = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary2, guid, RootType, isCached: false);
-				dataSet2.Tables[0].TableName = "CheckedOutDocReportDS";
-				DataTable dataTable2 = dataSet2.Tables[0].Copy();
-				dataSet2.Tables.Clear();
-				DataTable dataTable3 = new DataTable("Activity_VirtualDS");
-				ReportsCommon.createColumns(sAttributes, dataTable3);
-				dataSet2.Tables.Add(dataTable3);
-				dataSet2.Tables.Add(dataTable2);
-				return dataSet2;
+				DataSet checkedOutDataSet = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", checkedOutAttributes, checkedOutAxulliary, guid, RootType, isCached: false);
+				checkedOutDataSet.Tables[0].TableName = "CheckedOutDocReportDS";
+				DataTable checkedOutTable = checkedOutDataSet.Tables[0].Copy();
+				checkedOutDataSet.Tables.Clear();
+				DataTable emptyActivityTable = new DataTable("Activity_VirtualDS");
+				ReportsCommon.createColumns(sAttributes, emptyActivityTable);
+				checkedOutDataSet.Tables.Add(emptyActivityTable);
+				checkedOutDataSet.Tables.Add(checkedOutTable);
+				return checkedOutDataSet;
 			}
 			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByDoc: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 			return new DataSet();
@@ -2833,7 +2833,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"ANALYTICSDB",
 				"LISTSCOPE"
 			};
-			string[] sAttributes2 = new string[28]
+			string[] checkedOutAttributes = new string[28]
 			{
 				"WAPINIT",
 				"WEBGUID",
@@ -2877,14 +2877,14 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				excludeFileNames,
 				fileNamePattern
 			};
-			DataSet dataSet = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", sAttributes2, sAxulliary, guid, RootType, isCached: false);
+			DataSet dataSet = Traverse(SPLevel.WEB, "CHECKEDOUTDOC", checkedOutAttributes, sAxulliary, guid, RootType, isCached: false);
 			dataSet.Tables[0].TableName = "CheckedOutDocReportDS";
-			DataTable dataTable = dataSet.Tables[0].Copy();
+			DataTable checkedOutTable = dataSet.Tables[0].Copy();
 			dataSet.Tables.Clear();
-			DataTable dataTable2 = new DataTable("Activity_VirtualDS");
-			ReportsCommon.createColumns(sAttributes, dataTable2);
-			dataSet.Tables.Add(dataTable2);
-			dataSet.Tables.Add(dataTable);
+			DataTable emptyActivityTable = new DataTable("Activity_VirtualDS");
+			ReportsCommon.createColumns(sAttributes, emptyActivityTable);
+			dataSet.Tables.Add(emptyActivityTable);
+			dataSet.Tables.Add(checkedOutTable);
 			LoggingUtil.WriteTrace(TraceLevel.Info, "GetActivityByDoc: ReportOnType failed to match", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 			return dataSet;
 		}
