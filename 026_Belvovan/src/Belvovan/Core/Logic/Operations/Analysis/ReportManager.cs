@@ -3014,21 +3014,21 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		public DataSet GetDuplicateFiles(string guid, string SessionId, int minDuplicateNum, string requestedListBaseTypes, string includeFileExtensions, string excludeFileNames, string fileNamePattern, string sortBy, decimal fileSizeDelta, string sCulture)
 		{
-			string text = "Get Duplicate Files Report: ";
+			string traceTitle = "Get Duplicate Files Report: ";
 			try
 			{
-				decimal num = fileSizeDelta;
+				decimal sizeDeltaPercent = fileSizeDelta;
 				// The size delta is a percentage capped at 100 and passed on as a fraction. For
 				// example 5 gives 0.05.
-				if (decimal.Compare(num, 100m) > 0)
+				if (decimal.Compare(sizeDeltaPercent, 100m) > 0)
 				{
-					num = 100m;
+					sizeDeltaPercent = 100m;
 				}
-				DuplicateFilesOperation duplicateFilesOperation = new DuplicateFilesOperation(num / 100m);
-				LoggingUtil.WriteTrace(TraceLevel.Info, text + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				DuplicateFilesOperation duplicateFilesOperation = new DuplicateFilesOperation(sizeDeltaPercent / 100m);
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceTitle + "Start", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 				string currentReportUser = GetCurrentRptUser(SessionId);
 				DataSet result = duplicateFilesOperation.GetDuplicateFilesDataSet(guid, SessionId, minDuplicateNum, requestedListBaseTypes, includeFileExtensions, excludeFileNames, fileNamePattern, sortBy, sCulture, selection, HttpContext.Current, isFromScheduler, currentReportUser);
-				LoggingUtil.WriteTrace(TraceLevel.Info, text + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
+				LoggingUtil.WriteTrace(TraceLevel.Info, traceTitle + "End", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 				return result;
 			}
 			catch (Exception e)
@@ -3085,46 +3085,46 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			try
 			{
 				GetCaller(SessionId);
-				List<string> list = new List<string>();
+				List<string> fileNames = new List<string>();
 				// Versions above 12 use the newer exclude list.
 				if (VersionCompatible.VersionNumber > 12)
 				{
-					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref list);
+					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref fileNames);
 				}
 				else
 				{
-					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2007.xml", false, ref list);
+					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2007.xml", false, ref fileNames);
 				}
 				DataSet dataSet = new DataSet("dsExcludeFileNamesForActivityReport");
 				DataTable dataTable = new DataTable();
 				DataRow dataRow = null;
 				dataTable.Columns.Add("sLabel", typeof(string));
 				dataTable.Columns.Add("sValue", typeof(string));
-				foreach (string item in list)
+				foreach (string fileName in fileNames)
 				{
 					dataRow = dataTable.NewRow();
-					dataRow["sLabel"] = item;
-					dataRow["sValue"] = item;
+					dataRow["sLabel"] = fileName;
+					dataRow["sValue"] = fileName;
 					dataTable.Rows.Add(dataRow);
 				}
 				dataRow = dataTable.NewRow();
 				dataRow["sLabel"] = xcAdminResources.Exclude_FileName_AllBuiltIn;
 				dataRow["sValue"] = "All";
 				dataTable.Rows.Add(dataRow);
-				DataRow dataRow2 = dataTable.NewRow();
-				dataRow2["sLabel"] = xcAdminResources.Exclude_FileName_None;
-				dataRow2["sValue"] = "None";
-				dataTable.Rows.Add(dataRow2);
+				DataRow noneRow = dataTable.NewRow();
+				noneRow["sLabel"] = xcAdminResources.Exclude_FileName_None;
+				noneRow["sValue"] = "None";
+				dataTable.Rows.Add(noneRow);
 				// A copy is sorted by label and then written back, so the "All" and "None" entries
 				// are sorted in with the rest.
-				DataTable dataTable2 = dataTable.Copy();
-				dataTable2.DefaultView.Sort = "sLabel ASC";
+				DataTable sortedTable = dataTable.Copy();
+				sortedTable.DefaultView.Sort = "sLabel ASC";
 				dataTable.Rows.Clear();
-				foreach (DataRowView defaultView in dataTable2.DefaultView)
+				foreach (DataRowView sortedRowView in sortedTable.DefaultView)
 				{
 					dataRow = dataTable.NewRow();
-					dataRow["sLabel"] = defaultView["sLabel"];
-					dataRow["sValue"] = defaultView["sValue"];
+					dataRow["sLabel"] = sortedRowView["sLabel"];
+					dataRow["sValue"] = sortedRowView["sValue"];
 					dataTable.Rows.Add(dataRow);
 				}
 				dataTable.AcceptChanges();
@@ -3168,28 +3168,28 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		private DataSet GetExtremesSiteCollData(string RootType, string guid, string asOfDate, int iTop, decimal Threshold, string Option, string SessionId, bool isCached, string UrlFilter, string StartDate, string EndDate)
 		{
-			string text = sCurrentUser;
+			string currentUser = sCurrentUser;
 			DataSet dataSet = null;
 			string[] sAttributes = new string[0];
-			string text2 = string.IsNullOrEmpty(UrlFilter) ? string.Empty : UrlFilter.Trim();
+			string trimmedUrlFilter = string.IsNullOrEmpty(UrlFilter) ? string.Empty : UrlFilter.Trim();
 			string[] sAxulliary = new string[7]
 			{
 				asOfDate,
 				iTop.ToString(),
 				Threshold.ToString(),
 				Option,
-				text2,
+				trimmedUrlFilter,
 				StartDate,
 				EndDate
 			};
-			List<PTTreeNode> list = null;
+			List<PTTreeNode> scopeSelection = null;
 			if (ExtremeReportsOperation.IsLowerNodeTypeSelected(selection))
 			{
-				list = ExtremeReportsOperation.GetAcceptableSelection(selection);
+				scopeSelection = ExtremeReportsOperation.GetAcceptableSelection(selection);
 			}
 			else
 			{
-				list = selection;
+				scopeSelection = selection;
 			}
 			// The cached path reads GETTOPSITES. For most active ("AD") it drops zero-activity
 			// rows. For least active ("AA") with no rows it adds zero-activity sites. Both then
@@ -3203,7 +3203,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				}
 				if (Option == "AA" && dataSet.Tables[0] != null && dataSet.Tables[0].Rows.Count == 0)
 				{
-					dataSet = ExtremeReportsOperation.AddZeroActivitySiteCollDataForCached(dataSet, iTop, Threshold, UrlFilter, asOfDate, text, list, HttpContext.Current, isFromScheduler, StartDate, EndDate);
+					dataSet = ExtremeReportsOperation.AddZeroActivitySiteCollDataForCached(dataSet, iTop, Threshold, UrlFilter, asOfDate, currentUser, scopeSelection, HttpContext.Current, isFromScheduler, StartDate, EndDate);
 				}
 				if (Option == "AD" || Option == "AA")
 				{
@@ -3214,7 +3214,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			{
 				bool showZeroActivity = Option == "AD" || Option == "AA";
 				bool showLargest = Option == "AD" || Option == "SD";
-				dataSet = ExtremeReportsOperation.GetLiveSiteCollUsageData(showZeroActivity, showLargest, guid, asOfDate, iTop, Threshold, UrlFilter, list, HttpContext.Current, isFromScheduler, text, StartDate, EndDate);
+				dataSet = ExtremeReportsOperation.GetLiveSiteCollUsageData(showZeroActivity, showLargest, guid, asOfDate, iTop, Threshold, UrlFilter, scopeSelection, HttpContext.Current, isFromScheduler, currentUser, StartDate, EndDate);
 			}
 			ExtremeReportsOperation.AddRankColumn(dataSet);
 			return dataSet;
@@ -3272,9 +3272,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		private DataSet GetWebExtremesData(string guid, string StartDate, string EndDate, int iTop, decimal Threshold, string SessionId, string RequestedSiteDefinition, string UrlFilter, string rptUsageType, bool isActivity, bool isTop, bool isCached)
 		{
-			string text = sCurrentUser;
+			string currentUser = sCurrentUser;
 			DataSet dataSet = null;
-			dataSet = ((!isActivity) ? ExtremeReportsOperation.GetSiteStorageData(isTop, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, text) : ExtremeReportsOperation.GetSiteAnalytics(isTop, isCached, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, text, rptUsageType));
+			dataSet = ((!isActivity) ? ExtremeReportsOperation.GetSiteStorageData(isTop, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, currentUser) : ExtremeReportsOperation.GetSiteAnalytics(isTop, isCached, guid, StartDate, EndDate, iTop, Threshold, RequestedSiteDefinition, UrlFilter, selection, HttpContext.Current, isFromScheduler, currentUser, rptUsageType));
 			ExtremeReportsOperation.AddRankColumn(dataSet);
 			return dataSet;
 		}
@@ -3652,22 +3652,22 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				MaxFiles
 			};
 			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, siteguid, RootType, isCached: false);
-			DataTable dataTable = dataSet.Tables[0].Clone();
+			DataTable filesTable = dataSet.Tables[0].Clone();
 			// Only files larger than zero are kept, largest first, and rowOrder is set to the rank
 			// counting from 0.
-			DataRow[] array = dataSet.Tables[0].Select("Size > 0", "Size DESC");
-			int num = 0;
-			DataRow[] array2 = array;
-			foreach (DataRow dataRow in array2)
+			DataRow[] filesBySize = dataSet.Tables[0].Select("Size > 0", "Size DESC");
+			int rowOrder = 0;
+			DataRow[] array2 = filesBySize;
+			foreach (DataRow fileRow in array2)
 			{
-				DataRow dataRow2 = dataTable.NewRow();
-				dataRow2.ItemArray = dataRow.ItemArray;
-				dataRow2.SetField("rowOrder", num);
-				dataTable.Rows.Add(dataRow2);
-				num++;
+				DataRow newRow = filesTable.NewRow();
+				newRow.ItemArray = fileRow.ItemArray;
+				newRow.SetField("rowOrder", rowOrder);
+				filesTable.Rows.Add(newRow);
+				rowOrder++;
 			}
 			dataSet.Tables.Clear();
-			dataSet.Tables.Add(dataTable);
+			dataSet.Tables.Add(filesTable);
 			return dataSet;
 		}
 
@@ -3865,41 +3865,41 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		public DataSet GetScheduledJobs(string culture, string StartDate, string EndDate, string SessionId, string FarmId, string ScheduleStatus, bool SuppressChildren, string JobName, string JobTypes, string sURLBase, int nUserId, int isAdmin)
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			string text = "";
-			string text2 = "";
+			Dictionary<string, object> queryParameters = new Dictionary<string, object>();
+			string jobStatuses = "";
+			string scheduleStatuses = "";
 			if (ScheduleStatus.Contains(xcAdminResources.ALL))
 			{
 				ScheduleStatus = string.Empty;
 			}
 			else
 			{
-				List<string> list = ScheduleStatus.Split(',').ToList();
-				string text3 = "Cancelling";
-				string text4 = "Cancelled";
-				foreach (string item in list)
+				List<string> selectedStatuses = ScheduleStatus.Split(',').ToList();
+				string cancellingStatus = "Cancelling";
+				string cancelledStatus = "Cancelled";
+				foreach (string status in selectedStatuses)
 				{
-					if (item == xcAdminResources.CancellingJob || item == xcAdminResources.CancelledJob)
+					if (status == xcAdminResources.CancellingJob || status == xcAdminResources.CancelledJob)
 					{
-						string text5 = (item == xcAdminResources.CancellingJob) ? text3 : text4;
-						text = ((!string.IsNullOrEmpty(text)) ? (text + "," + text5) : text5);
+						string jobStatus = (status == xcAdminResources.CancellingJob) ? cancellingStatus : cancelledStatus;
+						jobStatuses = ((!string.IsNullOrEmpty(jobStatuses)) ? (jobStatuses + "," + jobStatus) : jobStatus);
 					}
 					else
 					{
-						text2 = ((!string.IsNullOrEmpty(text2)) ? (text2 + "," + item) : item);
+						scheduleStatuses = ((!string.IsNullOrEmpty(scheduleStatuses)) ? (scheduleStatuses + "," + status) : status);
 					}
 				}
 			}
-			dictionary.Add("@STARTDATE", StartDate);
-			dictionary.Add("@ENDDATE", EndDate);
-			dictionary.Add("@SCHEDSTATUS", text2);
-			dictionary.Add("@JOBSTATUS", text);
+			queryParameters.Add("@STARTDATE", StartDate);
+			queryParameters.Add("@ENDDATE", EndDate);
+			queryParameters.Add("@SCHEDSTATUS", scheduleStatuses);
+			queryParameters.Add("@JOBSTATUS", jobStatuses);
 			// Single quotes are doubled in the job name before it is passed on.
-			dictionary.Add("@JOBNAME", JobName.Trim().Replace("'", "''"));
-			dictionary.Add("@SUPPRESSCHILD", SuppressChildren);
-			dictionary.Add("@JOBTYPES", JobTypes);
+			queryParameters.Add("@JOBNAME", JobName.Trim().Replace("'", "''"));
+			queryParameters.Add("@SUPPRESSCHILD", SuppressChildren);
+			queryParameters.Add("@JOBTYPES", JobTypes);
 			GetCaller(SessionId);
-			DataTable scheduledJobs = ReportsCommon.GetScheduledJobs(culture, nUserId, isFromScheduler, isAdmin, FarmId, sURLBase, dictionary);
+			DataTable scheduledJobs = ReportsCommon.GetScheduledJobs(culture, nUserId, isFromScheduler, isAdmin, FarmId, sURLBase, queryParameters);
 			DataTable dt = new DataTable();
 			CoreCommon.AddLinkStringColumn(sURLBase, SessionId, ref scheduledJobs, ref dt);
 			scheduledJobs.Clear();
@@ -3933,32 +3933,32 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		private DataSet GetBackups(string SiteGuid, string WebGuid, bool addNowRow)
 		{
 			DataTable availablePermissionsBackups = ReportsCommon.GetAvailablePermissionsBackups(SiteGuid, WebGuid);
-			DataTable dataTable = new DataTable();
-			dataTable.Columns.Add("BACKUPNAME", typeof(string));
-			dataTable.Columns.Add("BACKUPVALUE", typeof(string));
-			DataRow dataRow = dataTable.NewRow();
-			dataRow = dataTable.NewRow();
-			dataRow["BACKUPVALUE"] = "-1";
-			dataRow["BACKUPNAME"] = xcAdminResources.Select;
-			dataTable.Rows.Add(dataRow);
+			DataTable backupsTable = new DataTable();
+			backupsTable.Columns.Add("BACKUPNAME", typeof(string));
+			backupsTable.Columns.Add("BACKUPVALUE", typeof(string));
+			DataRow backupRow = backupsTable.NewRow();
+			backupRow = backupsTable.NewRow();
+			backupRow["BACKUPVALUE"] = "-1";
+			backupRow["BACKUPNAME"] = xcAdminResources.Select;
+			backupsTable.Rows.Add(backupRow);
 			if (addNowRow)
 			{
-				DataRow dataRow2 = dataTable.NewRow();
-				dataRow2 = dataTable.NewRow();
+				DataRow nowRow = backupsTable.NewRow();
+				nowRow = backupsTable.NewRow();
 				// 0 stands for the live "now" snapshot, which GetUserRightsChanges reads when
 				// ChangesTo is "0". -1 is the empty choice.
-				dataRow2["BACKUPVALUE"] = 0;
-				dataRow2["BACKUPNAME"] = xcAdminResources.Now;
-				dataTable.Rows.Add(dataRow2);
+				nowRow["BACKUPVALUE"] = 0;
+				nowRow["BACKUPNAME"] = xcAdminResources.Now;
+				backupsTable.Rows.Add(nowRow);
 			}
 			foreach (DataRow row in availablePermissionsBackups.Rows)
 			{
-				dataRow = dataTable.NewRow();
-				dataRow["BACKUPVALUE"] = row["BackupId"];
-				dataRow["BACKUPNAME"] = row["BackupDtTime"].ToString();
-				dataTable.Rows.Add(dataRow);
+				backupRow = backupsTable.NewRow();
+				backupRow["BACKUPVALUE"] = row["BackupId"];
+				backupRow["BACKUPNAME"] = row["BackupDtTime"].ToString();
+				backupsTable.Rows.Add(backupRow);
 			}
-			return DataSetWrap(dataTable);
+			return DataSetWrap(backupsTable);
 		}
 
 		public DataSet GetBackupsFrom(string SiteGuid, string WebGuid)
@@ -4156,51 +4156,51 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				isbyItem.ToString()
 			};
 			DataSet dataSet = Traverse(SPLevel.WEB, "SOCIALFEATURESBYUSER", sAttributes, sAxulliary, guid, RootType, isCached: false);
-			DataTable dataTable = new DataTable("SocialActivitySummaryDT");
-			dataTable.Columns.Add("COMMENTSCOUNT", typeof(string));
-			dataTable.Columns.Add("RATINGSCOUNT", typeof(string));
-			dataTable.Columns.Add("STATUSMESSAGECOUNT", typeof(string));
-			dataTable.Columns.Add("TAGSCOUNT", typeof(string));
-			dataTable.Columns.Add("USERSCOUNT", typeof(string));
+			DataTable summaryTable = new DataTable("SocialActivitySummaryDT");
+			summaryTable.Columns.Add("COMMENTSCOUNT", typeof(string));
+			summaryTable.Columns.Add("RATINGSCOUNT", typeof(string));
+			summaryTable.Columns.Add("STATUSMESSAGECOUNT", typeof(string));
+			summaryTable.Columns.Add("TAGSCOUNT", typeof(string));
+			summaryTable.Columns.Add("USERSCOUNT", typeof(string));
 			if (dataSet.Tables != null && dataSet.Tables.Count > 0)
 			{
-				DataTable dataTable2 = dataSet.Tables[0];
-				if (dataTable2.Rows.Count > 0)
+				DataTable detailTable = dataSet.Tables[0];
+				if (detailTable.Rows.Count > 0)
 				{
 					// The last row holds the totals. It is moved into its own table and marked
 					// Deleted in the detail table.
-					DataRow dataRow = dataTable2.Rows[dataTable2.Rows.Count - 1];
-					DataRow dataRow2 = dataTable.NewRow();
-					dataRow2["COMMENTSCOUNT"] = (dataTable2.Columns.Contains("COMMENTSCOUNT") ? dataRow["COMMENTSCOUNT"].ToString() : string.Empty);
-					dataRow2["RATINGSCOUNT"] = (dataTable2.Columns.Contains("RATINGSCOUNT") ? dataRow["RATINGSCOUNT"].ToString() : string.Empty);
-					dataRow2["STATUSMESSAGECOUNT"] = (dataTable2.Columns.Contains("STATUSMESSAGECOUNT") ? dataRow["STATUSMESSAGECOUNT"].ToString() : string.Empty);
-					dataRow2["TAGSCOUNT"] = (dataTable2.Columns.Contains("TAGSCOUNT") ? dataRow["TAGSCOUNT"].ToString() : string.Empty);
-					dataRow2["USERSCOUNT"] = (dataTable2.Columns.Contains("USERSCOUNT") ? dataRow["USERSCOUNT"].ToString() : string.Empty);
-					dataTable.Rows.Add(dataRow2);
-					dataRow.Delete();
+					DataRow totalsRow = detailTable.Rows[detailTable.Rows.Count - 1];
+					DataRow summaryRow = summaryTable.NewRow();
+					summaryRow["COMMENTSCOUNT"] = (detailTable.Columns.Contains("COMMENTSCOUNT") ? totalsRow["COMMENTSCOUNT"].ToString() : string.Empty);
+					summaryRow["RATINGSCOUNT"] = (detailTable.Columns.Contains("RATINGSCOUNT") ? totalsRow["RATINGSCOUNT"].ToString() : string.Empty);
+					summaryRow["STATUSMESSAGECOUNT"] = (detailTable.Columns.Contains("STATUSMESSAGECOUNT") ? totalsRow["STATUSMESSAGECOUNT"].ToString() : string.Empty);
+					summaryRow["TAGSCOUNT"] = (detailTable.Columns.Contains("TAGSCOUNT") ? totalsRow["TAGSCOUNT"].ToString() : string.Empty);
+					summaryRow["USERSCOUNT"] = (detailTable.Columns.Contains("USERSCOUNT") ? totalsRow["USERSCOUNT"].ToString() : string.Empty);
+					summaryTable.Rows.Add(summaryRow);
+					totalsRow.Delete();
 				}
 			}
-			dataSet.Tables.Add(dataTable);
+			dataSet.Tables.Add(summaryTable);
 			return dataSet;
 		}
 
 		public DataSet GetSocialFeaturesByUserChoiceList(string SessionId, string sCulture)
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("All", xcAdminResources.ALL);
-			dictionary.Add("RT", xcAdminResources.RATINGS);
-			dictionary.Add("TG", xcAdminResources.TAGS);
-			dictionary.Add("CM", xcAdminResources.COMMENTS);
-			dictionary.Add("SM", xcAdminResources.STATUSMESSAGES);
+			Dictionary<string, string> featureLabels = new Dictionary<string, string>();
+			featureLabels.Add("All", xcAdminResources.ALL);
+			featureLabels.Add("RT", xcAdminResources.RATINGS);
+			featureLabels.Add("TG", xcAdminResources.TAGS);
+			featureLabels.Add("CM", xcAdminResources.COMMENTS);
+			featureLabels.Add("SM", xcAdminResources.STATUSMESSAGES);
 			DataSet dataSet = new DataSet("dsSocialFeaturesList");
 			DataTable dataTable = new DataTable();
 			dataTable.Columns.Add("FEATUREVALUE", typeof(string));
 			dataTable.Columns.Add("FEATURELABEL", typeof(string));
-			foreach (string key in dictionary.Keys)
+			foreach (string key in featureLabels.Keys)
 			{
 				DataRow dataRow = dataTable.NewRow();
 				dataRow["FEATUREVALUE"] = key;
-				dataRow["FEATURELABEL"] = dictionary[key];
+				dataRow["FEATURELABEL"] = featureLabels[key];
 				dataTable.Rows.Add(dataRow);
 			}
 			dataSet.Tables.Add(dataTable);
