@@ -262,21 +262,21 @@ namespace galsaRio.Logic
 				if (Action == ActionTypes.CopySite || Action == ActionTypes.MoveSite)
 				{
 					SetValidationPageRow(xcAdminResources.SourceSiteContentSettings, "", table);
-					string value = "";
+					string contentChoice = "";
 					// Any value other than All or Content, including None, is shown as no content.
 					if (IncludeDescendants == SPIncludeDescendants.All)
 					{
-						value = xcAdminResources.AllContent;
+						contentChoice = xcAdminResources.AllContent;
 					}
 					else if (IncludeDescendants == SPIncludeDescendants.Content)
 					{
-						value = xcAdminResources.LimitedContent;
+						contentChoice = xcAdminResources.LimitedContent;
 					}
 					else
 					{
-						value = xcAdminResources.NoContent;
+						contentChoice = xcAdminResources.NoContent;
 					}
-					SetValidationPageRow(xcAdminResources.ContentType, value, table);
+					SetValidationPageRow(xcAdminResources.ContentType, contentChoice, table);
 					SetValidationPageRow(xcAdminResources.DestinationSettings, "", table);
 					SetValidationPageRow(xcAdminResources.TemporaryLocation, FileLocation, table);
 					SetValidationPageRow(xcAdminResources.DestinationURL, DestionationSiteFullURL, table);
@@ -297,25 +297,25 @@ namespace galsaRio.Logic
 					// "Yes" if either web or list workflow associations are included. Subsite
 					// associations are not considered here.
 					SetValidationPageRow(xcAdminResources.IncludeSelectedContentWorkflow, (IncludeWebWorkflowAssociations || IncludeListWorkflowAssociations) ? xcAdminResources.yes : xcAdminResources.no, table);
-					string value2 = "";
+					string versionChoice = "";
 					// There is no default branch. An ExportVersion outside these four leaves the
 					// row value as an empty string.
 					switch (ExportVersion)
 					{
 						case SPIncludeVersions.All:
-							value2 = xcAdminResources.All1;
+							versionChoice = xcAdminResources.All1;
 							break;
 						case SPIncludeVersions.CurrentVersion:
-							value2 = xcAdminResources.CurrentVersion;
+							versionChoice = xcAdminResources.CurrentVersion;
 							break;
 						case SPIncludeVersions.LastMajor:
-							value2 = xcAdminResources.LastMajor;
+							versionChoice = xcAdminResources.LastMajor;
 							break;
 						case SPIncludeVersions.LastMajorAndMinor:
-							value2 = xcAdminResources.LastMajorAndMinor;
+							versionChoice = xcAdminResources.LastMajorAndMinor;
 							break;
 					}
-					SetValidationPageRow(xcAdminResources.Version, value2, table);
+					SetValidationPageRow(xcAdminResources.Version, versionChoice, table);
 					// The overwrite and destination backup rows appear only when overwrite is
 					// chosen, so the overwrite row itself always reads "yes".
 					if (DestinationOverwrite)
@@ -350,15 +350,15 @@ namespace galsaRio.Logic
 					// Shows the AD user name by default. For WAP, SITE and WEB targets, the
 					// SharePoint user name is shown instead when AreUsersEqual reports the two
 					// differ.
-					string value3 = ADDestinationUserName;
+					string destinationUser = ADDestinationUserName;
 					if (DestionationObjectType == "WAP" || DestionationObjectType == "SITE" || DestionationObjectType == "WEB")
 					{
 						if (!VersionCompatible.AreUsersEqual(ADDestinationUserName, SPDestinationUserName))
 						{
-							value3 = SPDestinationUserName;
+							destinationUser = SPDestinationUserName;
 						}
 					}
-					SetValidationPageRow(xcAdminResources.DestinationUser, value3, table);
+					SetValidationPageRow(xcAdminResources.DestinationUser, destinationUser, table);
 				}
 				else if (Action == ActionTypes.CopyList || Action == ActionTypes.MoveList)
 				{
@@ -378,24 +378,24 @@ namespace galsaRio.Logic
 					SetValidationPageRow(xcAdminResources.Compress, Compress ? xcAdminResources.yes : xcAdminResources.no, table);
 					SetValidationPageRow(xcAdminResources.ExcludeDependencies, ExcludeDependencies ? xcAdminResources.yes : xcAdminResources.no, table);
 					SetValidationPageRow(xcAdminResources.IncludeListWorkflow, IncludeListWorkflowAssociations ? xcAdminResources.yes : xcAdminResources.no, table);
-					string value4 = "";
+					string versionChoice = "";
 					// Same mapping as the site branch. Unlisted values give an empty row value.
 					switch (ExportVersion)
 					{
 						case SPIncludeVersions.All:
-							value4 = xcAdminResources.All1;
+							versionChoice = xcAdminResources.All1;
 							break;
 						case SPIncludeVersions.CurrentVersion:
-							value4 = xcAdminResources.CurrentVersion;
+							versionChoice = xcAdminResources.CurrentVersion;
 							break;
 						case SPIncludeVersions.LastMajor:
-							value4 = xcAdminResources.LastMajor;
+							versionChoice = xcAdminResources.LastMajor;
 							break;
 						case SPIncludeVersions.LastMajorAndMinor:
-							value4 = xcAdminResources.LastMajorAndMinor;
+							versionChoice = xcAdminResources.LastMajorAndMinor;
 							break;
 					}
-					SetValidationPageRow(xcAdminResources.Version, value4, table);
+					SetValidationPageRow(xcAdminResources.Version, versionChoice, table);
 					// The destination list backup rows appear only when overwrite is chosen.
 					if (DestinationOverwrite)
 					{
@@ -441,24 +441,24 @@ namespace galsaRio.Logic
 					if (IsVersioningAvaliableAtSrc)
 					{
 						SetValidationPageRow(xcAdminResources.SourceListItemVersionSelection, "", table);
-						string value5 = "";
+						string versionChoice = "";
 						// Same mapping again. Unlisted values give an empty row value.
 						switch (ExportVersion)
 						{
 							case SPIncludeVersions.All:
-								value5 = xcAdminResources.All1;
+								versionChoice = xcAdminResources.All1;
 								break;
 							case SPIncludeVersions.CurrentVersion:
-								value5 = xcAdminResources.CurrentVersion;
+								versionChoice = xcAdminResources.CurrentVersion;
 								break;
 							case SPIncludeVersions.LastMajor:
-								value5 = xcAdminResources.LastMajor;
+								versionChoice = xcAdminResources.LastMajor;
 								break;
 							case SPIncludeVersions.LastMajorAndMinor:
-								value5 = xcAdminResources.LastMajorAndMinor;
+								versionChoice = xcAdminResources.LastMajorAndMinor;
 								break;
 						}
-						SetValidationPageRow(xcAdminResources.Version, value5, table);
+						SetValidationPageRow(xcAdminResources.Version, versionChoice, table);
 					}
 					// Source deletion settings apply only to a list item move.
 					if (Action == ActionTypes.MoveListItem)
