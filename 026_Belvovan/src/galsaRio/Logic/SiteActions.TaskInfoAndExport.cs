@@ -418,10 +418,10 @@ namespace galsaRio.Logic
                                     // a null traverse and no progress update.
                                     if (!isError)
                                         isError = td.TaskError;
-                                    Traverse trv1 = null;
+                                    Traverse detailTraverse = null;
                                     if (!isError)
                                     {
-                                        trv1 = trv;
+                                        detailTraverse = trv;
                                         galsaRio.Logic.ProgressMonitor pm = new galsaRio.Logic.ProgressMonitor();
                                         pm.SetStatus(param.TaskID.ToString(), td.TaskDetailMsg);
                                     }
@@ -430,7 +430,7 @@ namespace galsaRio.Logic
 
                                     if (param.DestionationObjectType == "WAP")
                                     {
-                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, param.DestionationFarmWebApplication, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, param.DestionationFarmWebApplication, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                     }
                                     // This is a separate if, not an else-if on the WAP branch. For
                                     // "WAP" the chain continues into the list/list-item branch
@@ -444,12 +444,12 @@ namespace galsaRio.Logic
                                             // SPSite, and none stays open across the loop.
                                             using (SPSite siteDestination = new SPSite(param.DestionationSiteFullURL))
                                             {
-                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, siteDestination, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, siteDestination, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                             }
                                         }
                                         else
                                         {
-                                            OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, param.DestionationFarmWebApplication, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                            OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, param.DestionationFarmWebApplication, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                         }
                                     }
                                     else if (param.DestionationObjectType == "WEB")
@@ -466,18 +466,18 @@ namespace galsaRio.Logic
                                                         // exist. The catch then writes the detail against
                                                         // the site collection instead.
                                                         Guid webId = web.ID;
-                                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                                     }
                                                     catch
                                                     {
-                                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, destSPSite, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                        OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, destSPSite, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                                     }
 
                                                 }
                                             }
                                             else
                                             {
-                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, destSPSite, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, destSPSite, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                             }
                                         }
                                     }
@@ -487,7 +487,7 @@ namespace galsaRio.Logic
                                         {
                                             using (SPWeb dweb = dsite.OpenWeb(param.DestinationRelativeURL))
                                             {
-                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, dweb, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, dweb, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                             }
                                         }
                                     }
@@ -497,7 +497,7 @@ namespace galsaRio.Logic
                             {
                                 foreach (var td in param.TaskDetails)
                                 {
-                                    Traverse trv1 = null;
+                                    Traverse detailTraverse = null;
                                     if (!isError)
                                         isError = td.TaskError;
                                     // The same latching rule as the destination loop applies.
@@ -505,7 +505,7 @@ namespace galsaRio.Logic
                                     // the monitor shows the last message before the failure.
                                     if (!isError)
                                     {
-                                        trv1 = trv;
+                                        detailTraverse = trv;
                                         galsaRio.Logic.ProgressMonitor pm = new galsaRio.Logic.ProgressMonitor();
                                         pm.SetStatus(param.TaskID.ToString(), td.TaskDetailMsg);
                                     }
@@ -516,7 +516,7 @@ namespace galsaRio.Logic
                                     {
                                         using (SPSite siteSource = new SPSite(param.SourceSiteURL))
                                         {
-                                            OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, siteSource, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                            OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, siteSource, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                         }
                                     }
                                     else if (param.SourceObjectType == SPDeploymentObjectType.Web)
@@ -525,7 +525,7 @@ namespace galsaRio.Logic
                                         {
                                             using (SPWeb web = src.OpenWeb(param.SourceObjectGuid))
                                             {
-                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                             }
                                         }
                                     }
@@ -535,7 +535,7 @@ namespace galsaRio.Logic
                                         {
                                             using (SPWeb web = src.OpenWeb(param.SourceWebURL))
                                             {
-                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, trv1, eventType);
+                                                OperationBase.TaskWriter.WriteTaskDetail(param.TaskID.ToString(), objMgr, web, td.TaskDetailMsg, td.TaskError, detailTraverse, eventType);
                                             }
                                         }
                                     }
@@ -577,7 +577,7 @@ namespace galsaRio.Logic
             {
                 try
                 {
-                    Microsoft.SharePoint.Deployment.SPExportObject param1 = new SPExportObject();
+                    Microsoft.SharePoint.Deployment.SPExportObject unusedExportObject = new SPExportObject();
                     List<Microsoft.SharePoint.Deployment.SPExportObject> lsObj = new List<Microsoft.SharePoint.Deployment.SPExportObject>();
                     // Only a list-item source adds an export object. For any other type,
                     // settings.ExportObjects stays empty.
@@ -589,7 +589,7 @@ namespace galsaRio.Logic
                         objSpExportObjectTopLvl.IncludeDescendants = SPIncludeDescendants.All;
                         lsObj.Add(objSpExportObjectTopLvl);
                     }
-                    param1.IncludeDescendants = param.IncludeDescendants;
+                    unusedExportObject.IncludeDescendants = param.IncludeDescendants;
 
                     SPExportSettings settings = new SPExportSettings();
                     if (param.SourceObjectType == SPDeploymentObjectType.ListItem)
