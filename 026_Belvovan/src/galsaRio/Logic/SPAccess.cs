@@ -1138,7 +1138,7 @@ namespace galsaRio.Logic
                     {
                         // The node image is filled in here when the parent node came back without
                         // one.
-                        if (parent.image == null) //If DPE-70, image is not set, as we do not call getTheTreeNodeLazy for farm
+                        if (parent.image == null) //Image is not set, as we do not call getTheTreeNodeLazy for farm
                             parent.image = Common.getImagebyType(parent.type, context);
                         list.Add(parent);
                         // Recursion walks up one level at a time, so the list is ordered from the
@@ -1225,7 +1225,7 @@ namespace galsaRio.Logic
 
                     if (parent != null)
                     {
-                        if (parent.image == null) //If DPE-70, image is not set, as we do not call getTheTreeNodeLazy for farm
+                        if (parent.image == null) //Image is not set, as we do not call getTheTreeNodeLazy for farm
                             parent.image = Common.getImagebyType(parent.type);
                         list.Add(parent);
                         list.AddRange(getParentsList(parent));

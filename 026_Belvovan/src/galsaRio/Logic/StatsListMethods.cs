@@ -315,7 +315,7 @@ namespace galsaRio.Logic
                 // CanPrepareStatsLists reads it as "fewer than two discoveries compiled".
                 if (DateTime.Compare(retVal, DateTime.MinValue) > 0)
                 {
-                    //Bug 14929 -Web Application Statistics List and Site Collection Statistics List record last date as default value at times when enough results are not compiled
+                    //Web Application Statistics List and Site Collection Statistics List record last date as default value at times when enough results are not compiled
                     //Web Application Statistics and Site Collections Statistics lists should have data till yesterday.Mostly DB will have compiled results till previous day.
                     DateTime yesterday = DateTime.Today.AddDays(-1);
                     // The date is capped at yesterday, because the database normally holds
@@ -338,7 +338,7 @@ namespace galsaRio.Logic
 
         /// <summary>
         /// Checks if the Statistics Lists can be prepared.
-        /// FB #37295 - Statistics Lists Update: Check if enough data is compiled before proceeding.
+        /// Statistics Lists Update: Check if enough data is compiled before proceeding.
         /// if GET_PROCESS_STATS_TIME returns DateTime.MinValue that means there is not enough data (atleast two dates) in the DB to proceed with the collation of statistics.
         /// </summary>
         private static bool CanPrepareStatsLists(DateTime ProcessStatsTime)
@@ -647,7 +647,7 @@ namespace galsaRio.Logic
                         }
                         break;
                     case CPStatsListType.SiteCollectionStats:
-                        //Bug 11112 in Bugzilla-OEM - For public customer V5.6.900 release the "Basic Content Management" WAP dispayed 
+                        //For public customer V5.6.900 release the "Basic Content Management" WAP dispayed 
                         //in the WAP list and the associated site collection records did not appear in the "Site Collections Details" list. 
                         //A partner internal solution contains a XCAdmin config file element that in Dashboard::GetWAPSummaryDS() and
                         //Dashboard::GetDiscoveryDetailsDS() results we are filtering out only the data for these WAPs.
@@ -743,7 +743,7 @@ namespace galsaRio.Logic
             // All items are removed in a single ProcessBatchData call instead of being deleted one
             // by one.
             LoggingUtil.WriteTrace(TraceLevel.Info, "Deleting existing items from " + statsList.Title + " List", Traverse.TraverseTimingSwitch);
-            //Bug 17246 - Throttling in execution of  batch statements in Vista and SharePoint 2008
+            //Throttling in execution of  batch statements in Vista and SharePoint 2008
             StringBuilder sbDelete = BuildBatchDeleteCommand(statsList);
 
             try
