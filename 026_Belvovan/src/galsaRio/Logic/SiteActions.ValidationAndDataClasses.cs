@@ -426,13 +426,13 @@ namespace galsaRio.Logic
                 memoryStream.Position = 0;
 
                 // Deserializes the object from the stream.
-                object obj = binaryFormatter.Deserialize(memoryStream);
+                object clone = binaryFormatter.Deserialize(memoryStream);
 
                 // Closes the memory stream.
                 memoryStream.Close();
 
                 // Returns the cloned object.
-                return obj;
+                return clone;
             }
         }
 

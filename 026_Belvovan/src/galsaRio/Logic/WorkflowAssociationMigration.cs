@@ -304,7 +304,7 @@ namespace galsaRio.Logic
             return list;
         }
 
-        private static void CopyDesignerFilesReplace(ref string text, WorkflowAssociationMigrationData data, SPWeb web)
+        private static void CopyDesignerFilesReplace(ref string fileContent, WorkflowAssociationMigrationData data, SPWeb web)
         {
             foreach (DesignerFilesDetails details in data.ListFieldValues ?? new List<DesignerFilesDetails>())
             {
@@ -312,7 +312,7 @@ namespace galsaRio.Logic
                 if (destList == null || string.IsNullOrEmpty(details.ListId))
                     continue;
                 Guid sourceId = new Guid(details.ListId);
-                text = text.Replace(sourceId.ToString("B").ToUpper(), destList.ID.ToString("B").ToUpper())
+                fileContent = fileContent.Replace(sourceId.ToString("B").ToUpper(), destList.ID.ToString("B").ToUpper())
                            .Replace(sourceId.ToString("B"), destList.ID.ToString("B"))
                            .Replace(sourceId.ToString(), destList.ID.ToString());
             }
@@ -336,9 +336,9 @@ namespace galsaRio.Logic
                                 message = "Workflow " + data.AssociationName + " was not migrated: " + href + " was not found at " + sourceWebUrl + ".";
                                 return;
                             }
-                            string text = Encoding.UTF8.GetString(file.OpenBinary());
-                            CopyDesignerFilesReplace(ref text, data, web);
-                            web.Files.Add(href, Encoding.UTF8.GetBytes(text), true);
+                            string fileContent = Encoding.UTF8.GetString(file.OpenBinary());
+                            CopyDesignerFilesReplace(ref fileContent, data, web);
+                            web.Files.Add(href, Encoding.UTF8.GetBytes(fileContent), true);
                         }
                     }
                 }
