@@ -767,8 +767,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			string groupName = "";
 			string userLogin = "";
 			string processedGroupName = "";
-			DataRow[] array2 = sourceRows;
-			foreach (DataRow sourceRow in array2)
+			foreach (DataRow sourceRow in sourceRows)
 			{
 				DataRow newRow = userRightsTable.NewRow();
 				newRow.ItemArray = sourceRow.ItemArray;
@@ -856,10 +855,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				DataRow totalsRow = permittedUsersTable.NewRow();
 				totalsRow["FARMGUID"] = SPAccessC.GetFarmId().ToString();
 				totalsRow["FARMNAME"] = Common.getFarmObject().sName;
-				DataRow obj = totalsRow;
-				string columnName = "TPermitted";
-				int num = calculatedTotals.Count;
-				obj[columnName] = num.ToString();
+				totalsRow["TPermitted"] = calculatedTotals.Count.ToString();
 				permittedUsersTable.Rows.Add(totalsRow);
 			}
 			ds.Tables.Clear();
@@ -1048,8 +1044,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			}
 			int keptCount = 0;
 			bool keepRow = true;
-			DataRow[] array3 = alertRows;
-			foreach (DataRow alertRow in array3)
+			foreach (DataRow alertRow in alertRows)
 			{
 				keepRow = true;
 				DataRow newRow = alertsTable.NewRow();
@@ -3657,8 +3652,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			// counting from 0.
 			DataRow[] filesBySize = dataSet.Tables[0].Select("Size > 0", "Size DESC");
 			int rowOrder = 0;
-			DataRow[] array2 = filesBySize;
-			foreach (DataRow fileRow in array2)
+			foreach (DataRow fileRow in filesBySize)
 			{
 				DataRow newRow = filesTable.NewRow();
 				newRow.ItemArray = fileRow.ItemArray;
