@@ -4213,9 +4213,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		private static DataTable GetFarmFeaturesInternal(bool isSiteScope, bool ShowHidden, Traverse trv, CultureInfo culture)
 		{
-			SPFeatureScope sPFeatureScope = isSiteScope ? SPFeatureScope.Site : SPFeatureScope.Web;
+			SPFeatureScope featureScope = isSiteScope ? SPFeatureScope.Site : SPFeatureScope.Web;
 			DataTable dt = new DataTable("Features");
-			ReportsCommon.GetFarmFeatureDefinitions(sPFeatureScope, culture, ShowHidden, ref dt, trv);
+			ReportsCommon.GetFarmFeatureDefinitions(featureScope, culture, ShowHidden, ref dt, trv);
 			return dt;
 		}
 
