@@ -4285,86 +4285,86 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			case "GetUserRights":
 			{
 				// Slot 23 stands for the out HasErrors parameter and is not read.
-				if (((object[])job.DatasetMethodParams).Length != 25)
+				if (job.DatasetMethodParams.Length != 25)
 				{
 					throw new Exception("Parameters did not match with report method 'GetUserRights'");
 				}
 				bool HasErrors = false;
-				result = GetUserRights((string)((object[])job.DatasetMethodParams)[0], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[10]), (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[13]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[14]), (string)((object[])job.DatasetMethodParams)[15], (string)((object[])job.DatasetMethodParams)[16], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[17]), (string)((object[])job.DatasetMethodParams)[18], (string)((object[])job.DatasetMethodParams)[19], (string)((object[])job.DatasetMethodParams)[20], (string)((object[])job.DatasetMethodParams)[21], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[22]), out HasErrors, CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[24]));
+				result = GetUserRights((string)job.DatasetMethodParams[0], CoreCommon.xc2Bool(job.DatasetMethodParams[1]), (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], (string)job.DatasetMethodParams[6], (string)job.DatasetMethodParams[7], CoreCommon.xc2Bool(job.DatasetMethodParams[8]), CoreCommon.xc2Bool(job.DatasetMethodParams[9]), CoreCommon.xc2Bool(job.DatasetMethodParams[10]), (string)job.DatasetMethodParams[11], CoreCommon.xc2Bool(job.DatasetMethodParams[12]), CoreCommon.xc2Bool(job.DatasetMethodParams[13]), CoreCommon.xc2Bool(job.DatasetMethodParams[14]), (string)job.DatasetMethodParams[15], (string)job.DatasetMethodParams[16], CoreCommon.xc2Bool(job.DatasetMethodParams[17]), (string)job.DatasetMethodParams[18], (string)job.DatasetMethodParams[19], (string)job.DatasetMethodParams[20], (string)job.DatasetMethodParams[21], CoreCommon.xc2Bool(job.DatasetMethodParams[22]), out HasErrors, CoreCommon.xc2Bool(job.DatasetMethodParams[24]));
 				break;
 			}
 			case "GetSPAlerts":
-				if (((object[])job.DatasetMethodParams).Length != 12)
+				if (job.DatasetMethodParams.Length != 12)
 				{
 					throw new Exception("Parameters did not match with report method 'GetSPAlerts'");
 				}
-				result = GetSPAlerts((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], (string)((object[])job.DatasetMethodParams)[9], (string)((object[])job.DatasetMethodParams)[10], (string)((object[])job.DatasetMethodParams)[11]);
+				result = GetSPAlerts((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], (string)job.DatasetMethodParams[6], (string)job.DatasetMethodParams[7], (string)job.DatasetMethodParams[8], (string)job.DatasetMethodParams[9], (string)job.DatasetMethodParams[10], (string)job.DatasetMethodParams[11]);
 				break;
 			case "GetWebParts":
-				if (((object[])job.DatasetMethodParams).Length != 8)
+				if (job.DatasetMethodParams.Length != 8)
 				{
 					throw new Exception("Parameters did not match with report method 'GetWebParts'");
 				}
-				result = GetWebParts(CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[0]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[2]), (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7]);
+				result = GetWebParts(CoreCommon.xc2Bool(job.DatasetMethodParams[0]), CoreCommon.xc2Bool(job.DatasetMethodParams[1]), CoreCommon.xc2Bool(job.DatasetMethodParams[2]), (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], (string)job.DatasetMethodParams[6], (string)job.DatasetMethodParams[7]);
 				break;
 			case "GetUserAndGroupRights":
-				if (((object[])job.DatasetMethodParams).Length != 22)
+				if (job.DatasetMethodParams.Length != 22)
 				{
 					throw new Exception("Parameters did not match with report method 'GetUserAndGroupRights'");
 				}
 				// The IncludeSPGroups and IncludeADGroups flags are fixed to false here, and slot
 				// 21 feeds ShowExternalUsersOnly.
-				result = GetUserAndGroupRights((string)((object[])job.DatasetMethodParams)[0], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[10]), (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[13]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[14]), (string)((object[])job.DatasetMethodParams)[15], (string)((object[])job.DatasetMethodParams)[16], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[17]), (string)((object[])job.DatasetMethodParams)[18], (string)((object[])job.DatasetMethodParams)[19], (string)((object[])job.DatasetMethodParams)[20], false, false, CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[21]));
+				result = GetUserAndGroupRights((string)job.DatasetMethodParams[0], CoreCommon.xc2Bool(job.DatasetMethodParams[1]), (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], (string)job.DatasetMethodParams[6], (string)job.DatasetMethodParams[7], CoreCommon.xc2Bool(job.DatasetMethodParams[8]), CoreCommon.xc2Bool(job.DatasetMethodParams[9]), CoreCommon.xc2Bool(job.DatasetMethodParams[10]), (string)job.DatasetMethodParams[11], CoreCommon.xc2Bool(job.DatasetMethodParams[12]), CoreCommon.xc2Bool(job.DatasetMethodParams[13]), CoreCommon.xc2Bool(job.DatasetMethodParams[14]), (string)job.DatasetMethodParams[15], (string)job.DatasetMethodParams[16], CoreCommon.xc2Bool(job.DatasetMethodParams[17]), (string)job.DatasetMethodParams[18], (string)job.DatasetMethodParams[19], (string)job.DatasetMethodParams[20], false, false, CoreCommon.xc2Bool(job.DatasetMethodParams[21]));
 				break;
 			case "GetListPropertiesReport":
-				if (((object[])job.DatasetMethodParams).Length != 8)
+				if (job.DatasetMethodParams.Length != 8)
 				{
 					throw new Exception("Parameters did not match with report method 'GetListPropertiesReport'");
 				}
-				result = GetListPropertiesReport((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[3]), (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7]);
+				result = GetListPropertiesReport((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], CoreCommon.xc2Bool(job.DatasetMethodParams[3]), (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], CoreCommon.xc2Bool(job.DatasetMethodParams[6]), (string)job.DatasetMethodParams[7]);
 				break;
 			case "GetUserGroups":
-				if (((object[])job.DatasetMethodParams).Length != 8)
+				if (job.DatasetMethodParams.Length != 8)
 				{
 					throw new Exception("Parameters did not match with report method 'GetUserGroups'");
 				}
-				result = GetUserGroups((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], (string)((object[])job.DatasetMethodParams)[6], (string)((object[])job.DatasetMethodParams)[7]);
+				result = GetUserGroups((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], (string)job.DatasetMethodParams[6], (string)job.DatasetMethodParams[7]);
 				break;
 			case "GetUserToGroupPermissions":
-				if (((object[])job.DatasetMethodParams).Length != 5)
+				if (job.DatasetMethodParams.Length != 5)
 				{
 					throw new Exception("Parameters did not match with report method 'GetUserToGroupPermissions'");
 				}
 				result = new DataSet();
-				result.Tables.Add(GetUserToGroupPermissions((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], IncludeSPGroups: false, IncludeADGroups: false));
+				result.Tables.Add(GetUserToGroupPermissions((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], IncludeSPGroups: false, IncludeADGroups: false));
 				break;
 			case "GetWorkflowAnalysis":
-				if (((object[])job.DatasetMethodParams).Length != 14)
+				if (job.DatasetMethodParams.Length != 14)
 				{
 					throw new Exception("Parameters did not match with report method 'GetWorkflowAnalysis'");
 				}
-				result = GetWorkflowAnalysis(CoreCommon.xc2Int(((object[])job.DatasetMethodParams)[0]), CoreCommon.xc2Int(((object[])job.DatasetMethodParams)[1]), (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], (string)((object[])job.DatasetMethodParams)[4], (string)((object[])job.DatasetMethodParams)[5], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), (string)((object[])job.DatasetMethodParams)[10], (string)((object[])job.DatasetMethodParams)[11], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[12]), (string)((object[])job.DatasetMethodParams)[13]);
+				result = GetWorkflowAnalysis(CoreCommon.xc2Int(job.DatasetMethodParams[0]), CoreCommon.xc2Int(job.DatasetMethodParams[1]), (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], (string)job.DatasetMethodParams[4], (string)job.DatasetMethodParams[5], CoreCommon.xc2Bool(job.DatasetMethodParams[6]), (string)job.DatasetMethodParams[7], (string)job.DatasetMethodParams[8], CoreCommon.xc2Bool(job.DatasetMethodParams[9]), (string)job.DatasetMethodParams[10], (string)job.DatasetMethodParams[11], CoreCommon.xc2Bool(job.DatasetMethodParams[12]), (string)job.DatasetMethodParams[13]);
 				break;
 			case "GetContentTypes":
-				if (((object[])job.DatasetMethodParams).Length != 10)
+				if (job.DatasetMethodParams.Length != 10)
 				{
 					throw new Exception("Parameters did not match with report method 'GetContentTypes'");
 				}
-				result = GetContentTypes((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[4]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[5]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[7]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[8]), (string)((object[])job.DatasetMethodParams)[9]);
+				result = GetContentTypes((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], CoreCommon.xc2Bool(job.DatasetMethodParams[4]), CoreCommon.xc2Bool(job.DatasetMethodParams[5]), CoreCommon.xc2Bool(job.DatasetMethodParams[6]), CoreCommon.xc2Bool(job.DatasetMethodParams[7]), CoreCommon.xc2Bool(job.DatasetMethodParams[8]), (string)job.DatasetMethodParams[9]);
 				break;
 			case "GetSiteSummary":
-				if (((object[])job.DatasetMethodParams).Length != 10)
+				if (job.DatasetMethodParams.Length != 10)
 				{
 					throw new Exception("Parameters did not match with report method 'GetSiteSummary'");
 				}
-				result = GetSiteSummary((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[4]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[5]), CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[6]), (string)((object[])job.DatasetMethodParams)[7], (string)((object[])job.DatasetMethodParams)[8], CoreCommon.xc2Bool(((object[])job.DatasetMethodParams)[9]), string.Empty);
+				result = GetSiteSummary((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3], CoreCommon.xc2Bool(job.DatasetMethodParams[4]), CoreCommon.xc2Bool(job.DatasetMethodParams[5]), CoreCommon.xc2Bool(job.DatasetMethodParams[6]), (string)job.DatasetMethodParams[7], (string)job.DatasetMethodParams[8], CoreCommon.xc2Bool(job.DatasetMethodParams[9]), string.Empty);
 				break;
 			case "GetRecBin":
-				if (((object[])job.DatasetMethodParams).Length != 4)
+				if (job.DatasetMethodParams.Length != 4)
 				{
 					throw new Exception("Parameters did not match with report method 'GetRecBin'");
 				}
-				result = GetRecBin((string)((object[])job.DatasetMethodParams)[0], (string)((object[])job.DatasetMethodParams)[1], (string)((object[])job.DatasetMethodParams)[2], (string)((object[])job.DatasetMethodParams)[3]);
+				result = GetRecBin((string)job.DatasetMethodParams[0], (string)job.DatasetMethodParams[1], (string)job.DatasetMethodParams[2], (string)job.DatasetMethodParams[3]);
 				break;
 			}
 			return result;
