@@ -1244,8 +1244,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetTaskDetail(string taskID, string sSearch, string SessionId)
 		{
 			GetCaller(SessionId);
-			DataTable taskDetails = ReportsCommon.GetTaskDetails(taskID, sSearch);
-			return DataSetWrap(taskDetails);
+			return DataSetWrap(ReportsCommon.GetTaskDetails(taskID, sSearch));
 		}
 
 		public DataSet GetUserPolicies(string sUsers, bool isCached, string RootType, string guid, string webguid, string taskid, string SessionId, string userProfilePropertyName, string userProfilePropertyValue)
@@ -3698,8 +3697,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetFirstTaskDate(string culture, string SessionId)
 		{
 			GetCaller(SessionId);
-			DataTable firstTaskDate = ReportsCommon.GetFirstTaskDate(culture);
-			return DataSetWrap(firstTaskDate);
+			return DataSetWrap(ReportsCommon.GetFirstTaskDate(culture));
 		}
 
 		public DataSet GetTaskTypes(string culture, string SessionId)
@@ -3716,15 +3714,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetTaskAudit(string culture, string Administrator, string TaskType, string StartDate, string EndDate, string sSearch, string TaskID, string SessionId, string FarmId)
 		{
 			string currentReportUser = GetCurrentRptUser(SessionId);
-			DataTable taskAudit = ReportsCommon.GetTaskAudit(culture, Administrator, TaskType, StartDate, EndDate, sSearch, TaskID, FarmId, isFromScheduler, currentReportUser);
-			return DataSetWrap(taskAudit);
+			return DataSetWrap(ReportsCommon.GetTaskAudit(culture, Administrator, TaskType, StartDate, EndDate, sSearch, TaskID, FarmId, isFromScheduler, currentReportUser));
 		}
 
 		public DataSet GetSubmissionResults(string culture, string SubmissionId, string SessionId)
 		{
 			string currentReportUser = GetCurrentRptUser(SessionId);
-			DataTable submissionResults = ReportsCommon.GetSubmissionResults(culture, SubmissionId, currentReportUser);
-			return DataSetWrap(submissionResults);
+			return DataSetWrap(ReportsCommon.GetSubmissionResults(culture, SubmissionId, currentReportUser));
 		}
 
 		public DataSet GetScanResultsReport(string listName, string listType, string versionSettings, string guid, string RootType, string SessionId, string listguid, string webguid, string taskid, string asOfDateStart, string asOfDateEnd, bool isCached, string FilterBySearchTerm, out bool HasErrors)
@@ -3835,26 +3831,22 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetProjectActivity(string culture, string StartDate, string EndDate, string ProjectUID, string ResourceUID, string TaskStatus, string AssignmentStatus, string TaskNameContains)
 		{
 			string currentReportUser = GetCurrentRptUser("");
-			DataTable projectActivity = ReportsCommon.GetProjectActivity(culture, StartDate, EndDate, ProjectUID, ResourceUID, TaskStatus, AssignmentStatus, TaskNameContains, isFromScheduler, currentReportUser);
-			return DataSetWrap(projectActivity);
+			return DataSetWrap(ReportsCommon.GetProjectActivity(culture, StartDate, EndDate, ProjectUID, ResourceUID, TaskStatus, AssignmentStatus, TaskNameContains, isFromScheduler, currentReportUser));
 		}
 
 		public DataSet GetProjects()
 		{
-			DataTable projectDropDown = ReportsCommon.GetProjectDropDown("GET_PROJECTS");
-			return DataSetWrap(projectDropDown);
+			return DataSetWrap(ReportsCommon.GetProjectDropDown("GET_PROJECTS"));
 		}
 
 		public DataSet GetProjectResources()
 		{
-			DataTable projectDropDown = ReportsCommon.GetProjectDropDown("GET_PROJECT_RESOURCES");
-			return DataSetWrap(projectDropDown);
+			return DataSetWrap(ReportsCommon.GetProjectDropDown("GET_PROJECT_RESOURCES"));
 		}
 
 		public DataSet GetTaskStatusCodes()
 		{
-			DataTable taskStatusCodes = ReportsCommon.GetTaskStatusCodes();
-			return DataSetWrap(taskStatusCodes);
+			return DataSetWrap(ReportsCommon.GetTaskStatusCodes());
 		}
 
 		public DataSet GetScheduledJobs(string culture, string StartDate, string EndDate, string SessionId, string FarmId, string ScheduleStatus, bool SuppressChildren, string JobName, string JobTypes, string sURLBase, int nUserId, int isAdmin)
@@ -3903,8 +3895,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		public DataSet GetScheduledJobAudit(string culture, string StartDate, string EndDate, int ScheduledJobId, string SessionId)
 		{
 			GetCaller(SessionId);
-			DataTable scheduledJobAudit = ReportsCommon.GetScheduledJobAudit(culture, StartDate, EndDate, ScheduledJobId, isFromScheduler);
-			return DataSetWrap(scheduledJobAudit);
+			return DataSetWrap(ReportsCommon.GetScheduledJobAudit(culture, StartDate, EndDate, ScheduledJobId, isFromScheduler));
 		}
 
 		public DataSet GetServerWmiData()
@@ -3914,14 +3905,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		public DataSet GetScheduleStatusCodes()
 		{
-			DataTable scheduleStatusCodes = ReportsCommon.GetScheduleStatusCodes();
-			return DataSetWrap(scheduleStatusCodes);
+			return DataSetWrap(ReportsCommon.GetScheduleStatusCodes());
 		}
 
 		public DataSet GetScheduledJobTypes()
 		{
-			DataTable scheduledJobTypes = ReportsCommon.GetScheduledJobTypes();
-			return DataSetWrap(scheduledJobTypes);
+			return DataSetWrap(ReportsCommon.GetScheduledJobTypes());
 		}
 
 		private DataSet GetBackups(string SiteGuid, string WebGuid, bool addNowRow)
@@ -4004,15 +3993,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				farmNode.image = Common.getImagebyType(farmNode.type, HttpContext.Current);
 				selection.Add(farmNode);
 			}
-			DataTable dt = ReportsCommon.GetReportSelection(selection);
-			return DataSetWrap(dt);
+			return DataSetWrap(ReportsCommon.GetReportSelection(selection));
 		}
 
 		public DataSet GetErrorLog(string guid, string RootType, string asOfDate, string asOfDateEnd, string SessionId)
 		{
 			GetCaller(SessionId);
-			DataTable errorLog = ReportsCommon.GetErrorLog(guid, RootType, asOfDate, asOfDateEnd, SessionId);
-			return DataSetWrap(errorLog);
+			return DataSetWrap(ReportsCommon.GetErrorLog(guid, RootType, asOfDate, asOfDateEnd, SessionId));
 		}
 
 		public DataSet GetChangeLog(string guid, string RootType, string asOfDate, string asOfDateEnd, string eventtype, string search, string SessionId)
