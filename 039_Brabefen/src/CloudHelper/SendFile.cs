@@ -27,13 +27,13 @@ namespace Brabefen.CloudHelper
                     return string.Empty;
                 }
 
-                var txt = new StringBuilder();
-                foreach (var t in _parameters)
+                var joined = new StringBuilder();
+                foreach (var parameter in _parameters)
                 {
                     // Pairs come out in dictionary order joined by commas, e.g. "a:1,b:2".
-                    txt.AppendFormat(",{0}:{1}", t.Key, t.Value);
+                    joined.AppendFormat(",{0}:{1}", parameter.Key, parameter.Value);
                 }
-                return txt.ToString().TrimStart(new char[] { ',' });
+                return joined.ToString().TrimStart(new char[] { ',' });
             }
 
             set
@@ -47,10 +47,10 @@ namespace Brabefen.CloudHelper
                 {
                     value = value.TrimStart(new char[] { ',' });
                     value = value.TrimEnd(new char[] { ',' });
-                    foreach (var ParamX in value.Split(new char[] { ',' }))
+                    foreach (var pair in value.Split(new char[] { ',' }))
                     {
-                        var ParamV = ParamX.Split(new char[] { ':' }, 2);
-                        _parameters.Add(ParamV[0], ParamV[1]);
+                        var nameAndValue = pair.Split(new char[] { ':' }, 2);
+                        _parameters.Add(nameAndValue[0], nameAndValue[1]);
                     }
                 }
                 catch (ArgumentException)
