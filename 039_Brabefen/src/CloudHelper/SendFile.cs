@@ -130,8 +130,7 @@ namespace Brabefen.CloudHelper
                     var task = httpClient.PostAsync("/api/v1.1/fileupload", formData);
                     task.Wait();
 
-                    var result = task.Result.Content.ReadAsStringAsync().Result;
-                    return result;
+                    return task.Result.Content.ReadAsStringAsync().Result;
                 }
                 catch
                 {
