@@ -191,9 +191,9 @@ namespace Brabefen.CloudHelper
                     {
                         // Any exception is reported as a synthetic 500 carrying fixed text; the
                         // real exception is not kept.
-                        HttpResponseMessage httpResponseException = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
-                        httpResponseException.Content = new StringContent("An error occured while uploading batch files from web api");
-                        return httpResponseException;
+                        HttpResponseMessage errorResponse = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+                        errorResponse.Content = new StringContent("An error occured while uploading batch files from web api");
+                        return errorResponse;
                     }
                     finally
                     {

@@ -178,9 +178,9 @@ namespace Brabefen.CloudHelper
                 {
                     // Failures become a synthetic 500 with fixed text, so a real server 500 and a
                     // client-side failure look alike apart from the body.
-                    HttpResponseMessage httpResponseException = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
-                    httpResponseException.Content = new StringContent("An error occured while uploading file from web api");
-                    return httpResponseException;
+                    HttpResponseMessage errorResponse = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+                    errorResponse.Content = new StringContent("An error occured while uploading file from web api");
+                    return errorResponse;
                 }
             }
         }
