@@ -62,15 +62,15 @@ namespace selraDex.Model
 
             // This list sets the order of the top-level menu entries, and each entry is also the
             // resource key used for its caption.
-            List<string> list1 = new List<string>();
-            list1.Add("FARM");
-            list1.Add("WAP");
-            list1.Add("SITE");
-            list1.Add("WEB");
-            list1.Add("LIST");
-            list1.Add("USER");
+            List<string> topMenuCodes = new List<string>();
+            topMenuCodes.Add("FARM");
+            topMenuCodes.Add("WAP");
+            topMenuCodes.Add("SITE");
+            topMenuCodes.Add("WEB");
+            topMenuCodes.Add("LIST");
+            topMenuCodes.Add("USER");
 
-            tops = list1;
+            tops = topMenuCodes;
 
         }
 
@@ -542,21 +542,21 @@ namespace selraDex.Model
                     continue;
                 }
 
-                foreach (string group1 in group.Keys)
+                foreach (string groupName in group.Keys)
                 {
                     // A group whose name is blank or only spaces puts its actions straight onto
                     // the top item. This applies only under USER; such groups are dropped for
                     // every other entry.
-                    bool isMainSeparator = (group1.Trim() == "");
+                    bool isMainSeparator = (groupName.Trim() == "");
 
                     if (isMainSeparator && s != "USER")
                         continue;
 
-                    Dictionary<string, PTAction> subgroup = group[group1];
+                    Dictionary<string, PTAction> subgroup = group[groupName];
 
                     MenuItem subitem = item;
                     if (!isMainSeparator)
-                        subitem = new MenuItem() { Text = group1 };
+                        subitem = new MenuItem() { Text = groupName };
 
                     // For a blank group the top item's sub-item list is replaced here. If several
                     // blank groups exist, only the last one's actions remain.
