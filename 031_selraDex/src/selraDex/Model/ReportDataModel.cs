@@ -332,62 +332,62 @@ namespace selraDex.Model
                     if (t != typeof(System.String) && t != typeof(System.String))
                     {
 
-                        object oTemp = null;
+                        object converted = null;
 
                         if (t == typeof(Int64))
                         {
-                            Int64 iTmp;
-                            if (Int64.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Int64 parsed;
+                            if (Int64.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
                         else if (t == typeof(Int16))
                         {
-                            Int16 iTmp = 0;
-                            if (Int16.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Int16 parsed = 0;
+                            if (Int16.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
                         else if (t == typeof(Int32))
                         {
-                            Int32 iTmp = 0;
-                            if (Int32.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Int32 parsed = 0;
+                            if (Int32.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
                         else if (t == typeof(System.Decimal))
                         {
-                            Decimal iTmp;
-                            if (Decimal.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Decimal parsed;
+                            if (Decimal.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
                         else if (t == typeof(System.Boolean))
                         {
-                            Boolean iTmp;
-                            if (Boolean.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Boolean parsed;
+                            if (Boolean.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
                         else if (t == typeof(System.DateTime))
                         {
-                            DateTime iTmp;
-                            if (DateTime.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            DateTime parsed;
+                            if (DateTime.TryParse(items[i], out parsed))
+                                converted = parsed;
                             else
-                                oTemp = DateTime.MinValue;
+                                converted = DateTime.MinValue;
                         }
                         else if (t == typeof(System.Guid))
                         {
-                            Guid iTmp = new Guid();
-                            if (Guid.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Guid parsed = new Guid();
+                            if (Guid.TryParse(items[i], out parsed))
+                                converted = parsed;
                             else
-                                oTemp = Guid.Empty;
+                                converted = Guid.Empty;
                         }
                         else if (t == typeof(System.Byte) || t == typeof(System.Byte))
                         {
-                            Byte iTmp = 0;
-                            if (Byte.TryParse(items[i], out iTmp))
-                                oTemp = iTmp;
+                            Byte parsed = 0;
+                            if (Byte.TryParse(items[i], out parsed))
+                                converted = parsed;
                         }
 
-                        row[sCol] = oTemp;
+                        row[sCol] = converted;
 
                     }
                     else
@@ -421,9 +421,9 @@ namespace selraDex.Model
         /// </summary>
         public string GetActionURL(PTAction act)
         {
-            string sTmp = act.URL;
-            Common.ProcessURL(ref sTmp, SessionId);
-            return sTmp;
+            string url = act.URL;
+            Common.ProcessURL(ref url, SessionId);
+            return url;
         }
         #endregion
 
