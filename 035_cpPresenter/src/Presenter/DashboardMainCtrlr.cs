@@ -174,16 +174,16 @@ namespace cpPresenter.Presenter
         /// </summary>
         public int GetNumberOfSitePoliciesandJobsWithoutScan()
         {
-            int objAll = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == true 
+            int withPoliciesAndJobs = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == true 
                                               && item.hasCASchedJobs == true).Count();
             
-            int obj1 = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == false 
+            int withJobsOnly = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == false 
                                               && item.hasCASchedJobs == true).Count();
             
-            int obj2 = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == true 
+            int withPoliciesOnly = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == true 
                                               && item.hasCASchedJobs == false).Count();
             
-            int total = objAll + obj1 + obj2;
+            int total = withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
 
             return total;
         }
@@ -194,16 +194,16 @@ namespace cpPresenter.Presenter
         /// </summary>
         public int GetNumberOfSitePoliciesandJobsWithScan()
         {
-            int objAll = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == true
+            int withPoliciesAndJobs = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == true
                                               && item.hasCASchedJobs == true).Count();
 
-            int obj1 = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == false
+            int withJobsOnly = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == false
                                               && item.hasCASchedJobs == true).Count();
 
-            int obj2 = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == true
+            int withPoliciesOnly = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == true
                                               && item.hasCASchedJobs == false).Count();
 
-            int total = objAll + obj1 + obj2;
+            int total = withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
 
             return total;
         }
