@@ -183,9 +183,7 @@ namespace cpPresenter.Presenter
             int withPoliciesOnly = sitesdata.Where(item => item.hasCAScanDone == false && item.hasCAPolicies == true 
                                               && item.hasCASchedJobs == false).Count();
             
-            int total = withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
-
-            return total;
+            return withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
         }
 
         /// <summary>
@@ -203,9 +201,7 @@ namespace cpPresenter.Presenter
             int withPoliciesOnly = sitesdata.Where(item => item.hasCAScanDone == true && item.hasCAPolicies == true
                                               && item.hasCASchedJobs == false).Count();
 
-            int total = withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
-
-            return total;
+            return withPoliciesAndJobs + withJobsOnly + withPoliciesOnly;
         }
 
         public int GetPercentofSiteWithAuditing()
