@@ -264,8 +264,7 @@ namespace Brabefen.Cloud.Client
         /// <param name="apiKey">ApiKey to be tested for access</param>
         public async Task<ApplicationDTO> GetAppFromApiKeyAsync(string apiKey)
         {
-            var result = await GetAppFromApiKeyAsync(apiKey, _defaultCacheDuration).ConfigureAwait(false);
-            return result;
+            return await GetAppFromApiKeyAsync(apiKey, _defaultCacheDuration).ConfigureAwait(false);
         }
         /// <summary>
         /// Singular ApiKey check for this app. At a minimum, pass in the ApiKey
@@ -341,8 +340,7 @@ namespace Brabefen.Cloud.Client
         /// <returns></returns>
         public async Task<UserDTO> GetUserAsync(Guid userId)
         {
-            var result = await GetUserAsync(userId, _defaultCacheDuration).ConfigureAwait(false);
-            return result;
+            return await GetUserAsync(userId, _defaultCacheDuration).ConfigureAwait(false);
         }
         /// <summary>
         /// Grabbing user information from the authorization service.
@@ -394,8 +392,7 @@ namespace Brabefen.Cloud.Client
         /// <returns></returns>
         public async Task<UserDTO> GetCurrentUserAsync()
         {
-            var result = await GetCurrentUserAsync(_defaultCacheDuration).ConfigureAwait(false);
-            return result;
+            return await GetCurrentUserAsync(_defaultCacheDuration).ConfigureAwait(false);
         }
         /// <summary>
         /// Grabbing user information from the authorization service for the current user.
@@ -441,8 +438,7 @@ namespace Brabefen.Cloud.Client
         /// <returns></returns>
         public async Task<UserContextDTO> GetUserContextAsync()
         {
-            var result = await GetUserContextAsync(_defaultCacheDuration).ConfigureAwait(false);
-            return result;
+            return await GetUserContextAsync(_defaultCacheDuration).ConfigureAwait(false);
         }
         /// <summary>
         /// Grabbing the current user's context from the authorization service.
@@ -503,9 +499,7 @@ namespace Brabefen.Cloud.Client
             var response = await _handler.ExecuteAsync<string>(request).ConfigureAwait(false);
             response.ThrowOnError();
 
-            List<UserDTO> dtos = JsonConvert.DeserializeObject<List<UserDTO>>(response.ContentString);
-
-            return dtos;
+            return JsonConvert.DeserializeObject<List<UserDTO>>(response.ContentString);
         }
 
         public async Task<bool> IsValidSecurityStamp(string securityStamp)
