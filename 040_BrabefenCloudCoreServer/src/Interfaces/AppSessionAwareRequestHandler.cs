@@ -56,9 +56,7 @@ namespace Brabefen.Cloud.Core.Server.Interfaces
                 request.Authorization = session.AccessToken;
             }
 
-            var resp = await this._innerHandler.ExecuteAsync<T>(request).ConfigureAwait(false);
-
-            return resp;
+            return await this._innerHandler.ExecuteAsync<T>(request).ConfigureAwait(false);
         }
         
         /// <summary>
@@ -81,9 +79,7 @@ namespace Brabefen.Cloud.Core.Server.Interfaces
                 request.Authorization = session.AccessToken;
             }
 
-            var resp = await this._innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken).ConfigureAwait(false);
-
-            return resp;
+            return await this._innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken).ConfigureAwait(false);
         }
 
         public event OnAuthorizeHandler OnAuthorize;

@@ -71,8 +71,7 @@ namespace Brabefen.Cloud.Client
                 request.Authorization = tok.Token;
             }
 
-            var response = await _innerHandler.ExecuteAsync<T>(request);
-            return response;
+            return await _innerHandler.ExecuteAsync<T>(request);
         }
 
         /// <summary>
@@ -105,8 +104,7 @@ namespace Brabefen.Cloud.Client
                 request.Authorization = tok.Token;
             }
 
-            var response = await _innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken);
-            return response;
+            return await _innerHandler.ExecuteAsync<T>(request, retryPolicy, cancellationToken);
         }
     }
 }
