@@ -238,12 +238,12 @@ namespace cpPresenter.Presenter
                 {
                     PropertyDict existingItem = CommonProcessing.ListItemsCommonA.GetSavedSelectionItem(CPUniqueKey);
                     // ok, existing, get IssPublic and copare it to the current IsPublic
-                    bool tmp = false;
-                    // A flag that will not parse leaves tmp false, which the comparison then
+                    bool storedIsPublic = false;
+                    // A flag that will not parse leaves storedIsPublic false, which the comparison then
                     // treats as a stored private selection.
-                    Boolean.TryParse(existingItem["PublicSelection"].ToString(), out tmp);
+                    Boolean.TryParse(existingItem["PublicSelection"].ToString(), out storedIsPublic);
                     // if the visibility changed, delete the existing item and recreate it (because of the way perms are set), otherwise update it
-                    if (tmp == PrivatePermissions)
+                    if (storedIsPublic == PrivatePermissions)
                     {
 
                         ret = DeleteSavedSelection(CPUniqueKey);
@@ -388,17 +388,17 @@ namespace cpPresenter.Presenter
         /// </summary>
         public DataTable GetSavedSelectionsTableLayout(Boolean bAddScopeName)
         {
-            DataTable dt1 = new DataTable();
-            dt1.Columns.Add("SelectionName", typeof(string));
-            dt1.Columns.Add("Description", typeof(string));
-            dt1.Columns.Add("SelectionXML", typeof(object));
-            dt1.Columns.Add("PublicSelection", typeof(Boolean));
-            dt1.Columns.Add("CPUniqueKey", typeof(string));
+            DataTable layout = new DataTable();
+            layout.Columns.Add("SelectionName", typeof(string));
+            layout.Columns.Add("Description", typeof(string));
+            layout.Columns.Add("SelectionXML", typeof(object));
+            layout.Columns.Add("PublicSelection", typeof(Boolean));
+            layout.Columns.Add("CPUniqueKey", typeof(string));
             if (bAddScopeName)
             {
-                dt1.Columns.Add("ScopeName", typeof(string));
+                layout.Columns.Add("ScopeName", typeof(string));
             }
-            return dt1;
+            return layout;
         }
         public List<PTTreeNode> DeserializeSaveSelectionXml(string xml)
         {
@@ -643,13 +643,13 @@ namespace cpPresenter.Presenter
             {
                 return null;
             }
-            DataTable tmp = CPUserMgr.PopulatePermissions("", commonscope.guid.ToString(), commonscope.type.ToString(), SessionId, useSelect, includeSiteAdmin, limitScopeToSC, SelectionList, false).Tables[0];
-            List<DataRow> tods = (from row in tmp.Rows.Cast<DataRow>()
+            DataTable permissionLevels = CPUserMgr.PopulatePermissions("", commonscope.guid.ToString(), commonscope.type.ToString(), SessionId, useSelect, includeSiteAdmin, limitScopeToSC, SelectionList, false).Tables[0];
+            List<DataRow> guestRows = (from row in permissionLevels.Rows.Cast<DataRow>()
                                   where row["PERMVALUE"].ToString() == "GUEST"
                                   select row).ToList();
-            if (tods.Count > 0)
-                tods[0].Delete();
-            return tmp;
+            if (guestRows.Count > 0)
+                guestRows[0].Delete();
+            return permissionLevels;
         }
         /// <summary>
         /// Only group nodes with a real id are kept; a GroupId of 0 is skipped.
