@@ -219,7 +219,7 @@ namespace cpPresenter.Presenter
         public DataTable LoadSPSiteTemplates()
         {
             List<string> _files = new List<string>();
-            DataTable d1 = new DataTable("BaseTemplates");
+            DataTable baseTemplates = new DataTable("BaseTemplates");
             string TemplatePath = string.Empty;
             // Only versions 12, 14 and 15 are handled. Any other version returns an empty table
             // with no columns.
@@ -231,7 +231,7 @@ namespace cpPresenter.Presenter
                     // empty folder reaches the trace branch.
                     _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();
                     if (_files.Count > 0)
-                        d1 = PopulateTemplateTable(_files,"12");
+                        baseTemplates = PopulateTemplateTable(_files,"12");
                     else
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Path to web templates not found in 12 hive: " + TemplatePath, new TraceSwitch("Policy", "Policy Timing switch"));
                     break;
@@ -240,7 +240,7 @@ namespace cpPresenter.Presenter
                     TemplatePath = GetFilePath("14");
                     _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();
                     if (_files.Count > 0)
-                        d1 = PopulateTemplateTable(_files, "14");
+                        baseTemplates = PopulateTemplateTable(_files, "14");
                     else
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Path to web templates not found in 14 hive: " + TemplatePath, new TraceSwitch("Policy", "Policy Timing switch"));
                     // Version 15 keeps the 14 templates and adds its own. The rows are told apart
@@ -251,15 +251,15 @@ namespace cpPresenter.Presenter
                         _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();
                         if (_files.Count > 0)
                         {
-                            DataTable d2 = PopulateTemplateTable(_files, "15");
-                            d1.Merge(d2);
+                            DataTable version15Templates = PopulateTemplateTable(_files, "15");
+                            baseTemplates.Merge(version15Templates);
                         }
                         else
                             LoggingUtil.WriteTrace(TraceLevel.Verbose, "Path to web templates not found in 15 hive: " + TemplatePath, new TraceSwitch("Policy", "Policy Timing switch"));
                     }
                     break;
             }
-            return d1;
+            return baseTemplates;
         }
 
 
@@ -294,12 +294,12 @@ namespace cpPresenter.Presenter
         /// </summary>
         public DataTable PopulateTemplateTable(List<string> _files, string SPVersion)
         {
-            DataTable dt1 = new DataTable("BaseTemplates");
-            dt1.Columns.Add("DataTextField", typeof(string));
-            dt1.Columns.Add("DataValueField", typeof(string));
-            dt1.Columns.Add("DataCategoryField", typeof(string));
-            dt1.Columns.Add("DataExperienceField", typeof(string));
-            dt1.Columns.Add("DataWebOnlyField", typeof(string));
+            DataTable baseTemplates = new DataTable("BaseTemplates");
+            baseTemplates.Columns.Add("DataTextField", typeof(string));
+            baseTemplates.Columns.Add("DataValueField", typeof(string));
+            baseTemplates.Columns.Add("DataCategoryField", typeof(string));
+            baseTemplates.Columns.Add("DataExperienceField", typeof(string));
+            baseTemplates.Columns.Add("DataWebOnlyField", typeof(string));
 
             foreach (var file in _files)
             {
@@ -326,7 +326,7 @@ namespace cpPresenter.Presenter
                                 // SC means root web only, SS means sub web only, and All means
                                 // neither. RootWebOnly wins when both are true.
                                 string _webonly = _rootOnly ? "SC" : _subOnly ? "SS" : "All";
-                                DataRow dataRow = dt1.NewRow();
+                                DataRow dataRow = baseTemplates.NewRow();
                                 dataRow["DataTextField"] = (string)config.Attribute("Title");
                                 // The value has the form "<template Name>#<configuration ID>",
                                 // e.g. "STS#0". Other methods match on this exact string.
@@ -334,7 +334,7 @@ namespace cpPresenter.Presenter
                                 dataRow["DataCategoryField"] = (string)config.Attribute("DisplayCategory");
                                 dataRow["DataWebOnlyField"] = _webonly;
                                 dataRow["DataExperienceField"] = SPVersion;
-                                dt1.Rows.Add(dataRow);
+                                baseTemplates.Rows.Add(dataRow);
                             }
                         }
                     }
@@ -344,8 +344,8 @@ namespace cpPresenter.Presenter
                     LoggingUtil.WriteTrace(TraceLevel.Error, string.Format("Error Processing web template file : {0} - {1}", file, e.Message), new TraceSwitch("Policy", "Policy Timing switch"));
                 }
             }
-            dt1.AcceptChanges();
-            return dt1;
+            baseTemplates.AcceptChanges();
+            return baseTemplates;
         }
 
         //Get Category name for a base template
@@ -361,14 +361,14 @@ namespace cpPresenter.Presenter
             string typ = cpTemplateType.Substring(0, 2);
             string exp = cpTemplateType.Substring(2);
 
-            DataRow dri = (from r in dt.AsEnumerable()
+            DataRow templateRow = (from r in dt.AsEnumerable()
                            where r.Field<string>("DataExperienceField") == exp &&
                                  baseTemplate == r.Field<string>("DataValueField") &&
                             (typ == r.Field<string>("DataWebOnlyField") || r.Field<string>("DataWebOnlyField") == "All")
                            select r).SingleOrDefault();
-            if (dri == null)
+            if (templateRow == null)
                 return string.Empty;
-            return dri.Field<string>("DataCategoryField");
+            return templateRow.Field<string>("DataCategoryField");
         }
 
         public DataTable LoadCategoryNames(DataTable dt, string cpTemplateType)
@@ -377,22 +377,22 @@ namespace cpPresenter.Presenter
             string exp = cpTemplateType.Substring(2);
 
             // CopyToDataTable throws when no row matches the scope and version.
-            DataTable t2 = ((from r in dt.AsEnumerable()
+            DataTable matchingTemplates = ((from r in dt.AsEnumerable()
                              where r.Field<string>("DataExperienceField") == exp &&
                                   (typ == r.Field<string>("DataWebOnlyField") || r.Field<string>("DataWebOnlyField") == "All")
                              select r).CopyToDataTable());
             string[] fieldNames = new string[]{"DataCategoryField"};
             // ToTable(true, ...) keeps only distinct category names.
-            DataTable dt1 = t2.DefaultView.ToTable(true, fieldNames);
+            DataTable categories = matchingTemplates.DefaultView.ToTable(true, fieldNames);
             // "Custom" is appended as a fixed extra category unless the HIDECUSTOMTAB setting is
             // on.
             if (!SNames.IsTrue("HIDECUSTOMTAB"))
             {
-                DataRow dr = dt1.NewRow();
+                DataRow dr = categories.NewRow();
                 dr["DataCategoryField"] = "Custom";
-                dt1.Rows.Add(dr);
+                categories.Rows.Add(dr);
             } 
-            return dt1;
+            return categories;
         }
 
         public DataTable FilterTemplateByCategory(DataTable dt, string cpTemplateType, string category)
