@@ -423,12 +423,12 @@ namespace cpPresenter.Presenter
         /// <returns></returns>
         public DataTable GetTemplateTypes(bool IncludeSelect)
         {
-            return (DataTable)CPProvisioning.GetTemplateTypes(IncludeSelect);           
+            return CPProvisioning.GetTemplateTypes(IncludeSelect);           
         }
 
         public Dictionary<string, string> GetTemplateDataContracts(string ProvisionTemplateId)
         {
-            return (Dictionary<string, string>)CPProvisioning.GetTemplateDataContracts(ProvisionTemplateId);
+            return CPProvisioning.GetTemplateDataContracts(ProvisionTemplateId);
         }
 
         // Retrieve error messages from the resource file
