@@ -124,9 +124,9 @@ namespace cpPresenter.Presenter
             // held in Properties.
             if (!isPostBack)
             {
-                TheTemplateTypes = (DataTable)CPProvisioning.GetTemplateTypes(false);
-                TheSPTemplates = (DataTable)GetAvailableWebTemplates();
-                GovPolicies = (DataTable)LoadGovPolicies();
+                TheTemplateTypes = CPProvisioning.GetTemplateTypes(false);
+                TheSPTemplates = GetAvailableWebTemplates();
+                GovPolicies = LoadGovPolicies();
                 TheCustomTemplates = LoadCustomTemplates();
                 // Resource messages have to be in place before the view initialises its controls,
                 // because validation reads them through GetResourceMessage.
@@ -146,12 +146,12 @@ namespace cpPresenter.Presenter
         /// <returns></returns>
         public DataTable LoadProvisionTemplates()
         {
-            return (DataTable)CPProvisioning.GetProvisionTemplates();
+            return CPProvisioning.GetProvisionTemplates();
         }
 
         public DataTable GetProvisionTemplate(string ProvisionTemplateId)
         {
-            return (DataTable)CPProvisioning.GetProvisionTemplate(ProvisionTemplateId);
+            return CPProvisioning.GetProvisionTemplate(ProvisionTemplateId);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace cpPresenter.Presenter
         /// <returns></returns>
         public DataTable LoadGovPolicies()
         {
-            return (DataTable)CPProvisioning.GetGovernancePolicies();
+            return CPProvisioning.GetGovernancePolicies();
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace cpPresenter.Presenter
         /// <returns></returns>
         public DataTable LoadProvisionPolicies(int ProvisionTemplateId)
         {
-            return (DataTable)CPProvisioning.GetProvisionTemplatePolicies(ProvisionTemplateId);
+            return CPProvisioning.GetProvisionTemplatePolicies(ProvisionTemplateId);
         }
 
         /// <summary>
