@@ -72,13 +72,13 @@ namespace Brabefen.CloudHelper
             // A pair whose value contains ',' or ':' does not split into exactly two parts and is
             // dropped without notice; unquoted numbers are kept as text. A repeated key makes Add
             // throw.
-            var ary = alltext.Split(new char[] { ',' });
-            foreach (var index in ary)
+            var pairs = alltext.Split(new char[] { ',' });
+            foreach (var pair in pairs)
             {
-                var ary2 = index.Split(new char[] { ':' });
-                if (ary2.Length == 2)
+                var nameAndValue = pair.Split(new char[] { ':' });
+                if (nameAndValue.Length == 2)
                 {
-                    _paramsValues.Add(ary2[0].Trim().Trim(new char[] { '"' }), ary2[1].Trim().Trim(new char[] { '"' }));
+                    _paramsValues.Add(nameAndValue[0].Trim().Trim(new char[] { '"' }), nameAndValue[1].Trim().Trim(new char[] { '"' }));
                 }
             }
             if (_paramsValues.ContainsKey("expires_in"))
