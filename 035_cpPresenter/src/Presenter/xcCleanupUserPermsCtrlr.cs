@@ -406,7 +406,7 @@ namespace cpPresenter.Presenter
             int neededperms = 0;
             int permstaken = 0;
             int matchingperms = 0;
-            int delta1 = 0;
+            int redistributed = 0;
 
             foreach(DataRow row in query)
             {
@@ -441,14 +441,14 @@ namespace cpPresenter.Presenter
                 {
                     // After unticking, the freed count goes to other selected groups of the same
                     // site and user that still have room, that is MATCHINGPERMS above PERMSTAKEN.
-                    var query1 = from r in dt.AsEnumerable()
+                    var groupsWithRoom = from r in dt.AsEnumerable()
                                  where r.Field<string>("Site") == Site && r.Field<string>("User") == User && r.Field<bool>("IsSelected") == true && r.Field<int>("MATCHINGPERMS") > r.Field<int>("PERMSTAKEN")
                                  select r;
 
-                    if (query1 != null && query1.Count() > 0)
+                    if (groupsWithRoom != null && groupsWithRoom.Count() > 0)
                     {
-                        delta1 = 0;
-                        foreach (DataRow row in query1)
+                        redistributed = 0;
+                        foreach (DataRow row in groupsWithRoom)
                         {
 
                             if (neededperms > 0)
@@ -464,7 +464,7 @@ namespace cpPresenter.Presenter
 
                                 row.AcceptChanges();
 
-                                delta1 += addPermstaken;
+                                redistributed += addPermstaken;
 
                                 neededperms -= addPermstaken;
                             }
@@ -473,13 +473,13 @@ namespace cpPresenter.Presenter
                     }
                 }
 
-                var query2 = from r in dt.AsEnumerable()
+                var siteUserRows = from r in dt.AsEnumerable()
                              where r.Field<string>("Site") == Site && r.Field<string>("User") == User
                              select r;
 
-                if (query2 != null && query2.Count() > 0)
+                if (siteUserRows != null && siteUserRows.Count() > 0)
                 {
-                    foreach (DataRow row in query2)
+                    foreach (DataRow row in siteUserRows)
                     {
                         // USERPERMSLEFT is a per-user value on each site, so every row for that
                         // site and user gets the same new remainder.
