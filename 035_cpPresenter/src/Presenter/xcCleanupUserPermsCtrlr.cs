@@ -421,7 +421,7 @@ namespace cpPresenter.Presenter
                 if (delta != 0)
                 {
                     row["PERMSTAKEN"] = (GroupChecked == true) ? ((int)row["PERMSTAKEN"]+delta) : ((int)row["PERMSTAKEN"] - delta);
-                    row["IsSelected"] = (bool)GroupChecked;
+                    row["IsSelected"] = GroupChecked;
                     // neededperms and delta hold the values from the last matching row, and the
                     // steps below use those values.
                     neededperms = (GroupChecked == true) ? (int)row["USERPERMSLEFT"] - delta : (int)row["USERPERMSLEFT"] + delta;
