@@ -220,25 +220,25 @@ namespace cpPresenter.Presenter
             // optionally, LISTITEM nodes whose guid matches that list. Any other node, or a second
             // list, gives null.
             int i = 0;
-            PTTreeNode nd = null;
+            PTTreeNode listNode = null;
             // The loop stops at the first list or library node, so the one chosen is the first in
             // selection order.
-            for (; i < selectionList.Count && nd == null; i++)
+            for (; i < selectionList.Count && listNode == null; i++)
             {
                 if (selectionList[i].type == "LIST" || selectionList[i].type == "LIB")
-                    nd = selectionList[i];
+                    listNode = selectionList[i];
             }
-            if (nd == null)
+            if (listNode == null)
                 return null;
-            foreach (PTTreeNode nd1 in selectionList)
+            foreach (PTTreeNode otherNode in selectionList)
             {
-                if (nd1 != nd)
+                if (otherNode != listNode)
                 {
-                    if ((nd1.type != "LISTITEM") || (nd1.guid != nd.guid))
+                    if ((otherNode.type != "LISTITEM") || (otherNode.guid != listNode.guid))
                         return null;
                 }
             }
-            return nd;
+            return listNode;
         }
 
         /// <summary>
@@ -247,8 +247,8 @@ namespace cpPresenter.Presenter
         /// <param name="type"></param>
         private bool fillColumnsIfList(string type)
         {
-            PTTreeNode nd = isSingleList(view.SelectionList);
-            if (nd != null)
+            PTTreeNode listNode = isSingleList(view.SelectionList);
+            if (listNode != null)
             {
                 singleList = true;
                 // A column type that is not a TypeField name leaves fieldType at TypeField.ALL;
@@ -264,7 +264,7 @@ namespace cpPresenter.Presenter
                 // Metadata columns are always requested alongside the chosen type and then split,
                 // so the source list and the target metadata list both come from one lookup.
                 List<TypeField> field = new List<TypeField> { TypeField.METADATA, fieldType };
-                Dictionary<String, ManagedMetadataColumnValues> dict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.GetListColumns(nd, field, false);
+                Dictionary<String, ManagedMetadataColumnValues> dict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.GetListColumns(listNode, field, false);
                 singleListDict = dict.Where(itemPair => itemPair.Value.TypeField != TypeField.METADATA).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 MMDsingleListDict = dict.Where(itemPair => itemPair.Value.TypeField == TypeField.METADATA).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 view.SetColumns(singleListDict.Keys.ToList(), MMDsingleListDict.Keys.ToList());
@@ -302,11 +302,11 @@ namespace cpPresenter.Presenter
             actualTitle = columnName.Substring(0, index - 1);
             try
             {
-                PTTreeNode nd = isSingleList(view.SelectionList);
-                if (nd != null)
+                PTTreeNode listNode = isSingleList(view.SelectionList);
+                if (listNode != null)
                 {
                     Dictionary<string, ManagedMetadataColumnValues> dictionary = new Dictionary<string, ManagedMetadataColumnValues>();
-                    dictionary = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListColumns(nd, fieldType, true);
+                    dictionary = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListColumns(listNode, fieldType, true);
                     if (dictionary.ContainsKey(columnName))
                         return columnName;
                     else if (dictionary.ContainsKey(actualTitle))
@@ -416,17 +416,17 @@ namespace cpPresenter.Presenter
             List<string> allTypes = new List<string>();
             // A single list loads content types from that list, and only then is "All" offered.
             // Otherwise types come from the whole selection.
-            PTTreeNode nd = isSingleList(view.SelectionList);
-            if (nd != null)
+            PTTreeNode listNode = isSingleList(view.SelectionList);
+            if (listNode != null)
             {                
-                contentTypeDict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListTypes(nd, filterText);
+                contentTypeDict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListTypes(listNode, filterText);
             }
             else
             { 
                 contentTypeDict = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.GetTypes(view.SelectionList, filterText);
             }
             allTypes = contentTypeDict.Keys.ToList();
-            if (nd != null)
+            if (listNode != null)
                 allTypes.Add(xcAdminResources.ALL);
             view.SetTypes(allTypes);
             // The column lists are refilled right away so they match the newly loaded types.
