@@ -10,10 +10,9 @@ namespace Brabefen.Cloud.Core.Web.Extensions
         {
             using (var cts = new System.Threading.CancellationTokenSource())
             {
-                var readAsStreamTask = task;
                 // WhenAny races the task against a delay; the task is not cancelled on timeout and
                 // keeps running in the background.
-                if (await Task.WhenAny(readAsStreamTask, Task.Delay(timeout, cts.Token)).ConfigureAwait(false) == readAsStreamTask)
+                if (await Task.WhenAny(task, Task.Delay(timeout, cts.Token)).ConfigureAwait(false) == task)
                 {
                     // Refetch the task to throw any inner exceptions
                     cts.Cancel();
@@ -32,8 +31,7 @@ namespace Brabefen.Cloud.Core.Web.Extensions
         {
             using (var cts = new System.Threading.CancellationTokenSource())
             {
-                var readAsStreamTask = task;
-                if (await Task.WhenAny(readAsStreamTask, Task.Delay(timeout, cts.Token)).ConfigureAwait(false) == readAsStreamTask)
+                if (await Task.WhenAny(task, Task.Delay(timeout, cts.Token)).ConfigureAwait(false) == task)
                 {
                     // Refetch the task to throw any inner exceptions
                     cts.Cancel();
