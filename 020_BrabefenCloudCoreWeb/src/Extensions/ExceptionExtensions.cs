@@ -20,13 +20,13 @@ namespace Brabefen.Cloud.Core.Web.Extensions
         /// </summary>
         public static bool IsConnectionException(this Exception exception)
         {
-            var httpRequestExeption = exception as HttpRequestException;
-            if (httpRequestExeption == null)
+            var httpRequestException = exception as HttpRequestException;
+            if (httpRequestException == null)
                 return false;
 
             // Only HttpRequestException counts; an IOException anywhere below it, at any depth,
             // qualifies.
-            return IsInnerExceptionOfType(httpRequestExeption, typeof(IOException));
+            return IsInnerExceptionOfType(httpRequestException, typeof(IOException));
         }
 
         /// <summary>
