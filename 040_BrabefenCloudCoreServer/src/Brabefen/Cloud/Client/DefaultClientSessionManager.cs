@@ -54,13 +54,13 @@ namespace Brabefen.Cloud.Client
         {
             Guard.ArgumentNotNull(token, nameof(token));
 
-            ClientSession s = new ClientSession(token);
+            ClientSession session = new ClientSession(token);
             if (token is ClientSession)
-                s = (ClientSession)token;
+                session = (ClientSession)token;
 
-            _repo.Add(s.SessionId, s);
+            _repo.Add(session.SessionId, session);
 
-            return s.SessionId;
+            return session.SessionId;
         }
 
         public void Remove(Guid sessionId)
@@ -81,13 +81,13 @@ namespace Brabefen.Cloud.Client
             var oldSess = Get(sessionId);
 
             Remove(sessionId);
-            ClientSession s = new ClientSession(token);
+            ClientSession session = new ClientSession(token);
             if (token is ClientSession)
-                s = (ClientSession)token;
+                session = (ClientSession)token;
             // The new session takes over the old id, so callers holding that id keep working after
             // a refresh.
-            s.SessionId = sessionId;
-            Add(s);
+            session.SessionId = sessionId;
+            Add(session);
 
             if (OnSessionUpdated != null)
             {
@@ -95,7 +95,7 @@ namespace Brabefen.Cloud.Client
                 {
                     SessionId = sessionId,
                     PreviousSession = oldSess,
-                    NewSession = s,
+                    NewSession = session,
                 });
             }
         }
