@@ -560,12 +560,12 @@ namespace cpPresenter.Presenter
                 {
                     var itemMonth = new SensitiveActivityBySeverity();
                     itemMonth.DateAcceced = grouping.Key;
-                    foreach (var l in grouping)
+                    foreach (var dailyActivity in grouping)
                     {
-                        itemMonth.Mild += l.Mild;
-                        itemMonth.Moderate += l.Moderate;
-                        itemMonth.Severe += l.Severe;
-                        itemMonth.TotalDocsAcceced += l.TotalDocsAcceced;
+                        itemMonth.Mild += dailyActivity.Mild;
+                        itemMonth.Moderate += dailyActivity.Moderate;
+                        itemMonth.Severe += dailyActivity.Severe;
+                        itemMonth.TotalDocsAcceced += dailyActivity.TotalDocsAcceced;
                     }
                     sensitiveActivityByMonth.Add(itemMonth);
                 }
@@ -581,12 +581,12 @@ namespace cpPresenter.Presenter
                 {
                     var itemYear = new SensitiveActivityBySeverity();
                     itemYear.DateAcceced = grouping.Key;
-                    foreach (var l in grouping)
+                    foreach (var dailyActivity in grouping)
                     {
-                        itemYear.Mild += l.Mild;
-                        itemYear.Moderate += l.Moderate;
-                        itemYear.Severe += l.Severe;
-                        itemYear.TotalDocsAcceced += l.TotalDocsAcceced;
+                        itemYear.Mild += dailyActivity.Mild;
+                        itemYear.Moderate += dailyActivity.Moderate;
+                        itemYear.Severe += dailyActivity.Severe;
+                        itemYear.TotalDocsAcceced += dailyActivity.TotalDocsAcceced;
                     }
                     sensitiveActivityByYear.Add(itemYear);
                 }
