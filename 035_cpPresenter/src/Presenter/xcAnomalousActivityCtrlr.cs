@@ -211,14 +211,14 @@ namespace cpPresenter.Presenter
 
             if (results.Any())
             {
-                foreach (var x in results) {
+                foreach (var userActivity in results) {
                     var row = dtnew.NewRow();
-                    row["UserName"] = x.UserName;
-                    row["DisplayName"] = x.DisplayName;
-                    row["EventTime"] = x.EventTime;
-                    row["EventSeverity"] = x.EventSeverity;
+                    row["UserName"] = userActivity.UserName;
+                    row["DisplayName"] = userActivity.DisplayName;
+                    row["EventTime"] = userActivity.EventTime;
+                    row["EventSeverity"] = userActivity.EventSeverity;
 
-                    row["MaxEventTime"] = x.MaxEventTime;
+                    row["MaxEventTime"] = userActivity.MaxEventTime;
             
                     // Only the first row carries the day count of the whole input, and the rest
                     // get 0. Summing TotalDays then gives back that count without multiplying it
