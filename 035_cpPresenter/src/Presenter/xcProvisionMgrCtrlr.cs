@@ -611,7 +611,7 @@ namespace cpPresenter.Presenter
             }
 
             //Save the last contract to cache under the newly generated contract key for later retrieval
-            string u = rootUrl + propertiesaspx + "&FormMode=setparams";
+            string formUrl = rootUrl + propertiesaspx + "&FormMode=setparams";
             if (!string.IsNullOrEmpty(LastTemplateContract))
             {
                 // The last saved contract for this job is cached for 10 time units under the new
@@ -620,7 +620,7 @@ namespace cpPresenter.Presenter
                 xcCache.StoreCacheObject(LastTemplateContract, ContractKey, 10); 
             }
 
-            return u + "&ContractKey=" + ContractKey;
+            return formUrl + "&ContractKey=" + ContractKey;
         }
 
         public List<DataSourceListItem> GetMasterPages()
