@@ -160,8 +160,8 @@ namespace cpPresenter.Presenter
             String[] parts = sent.Split(',');
             String type = parts[0];
             String parent = null;
-            int pc = parts.Length;
-            if (pc >= 3)
+            int partCount = parts.Length;
+            if (partCount >= 3)
             {
                 parent = parts[2];
             }
@@ -169,9 +169,9 @@ namespace cpPresenter.Presenter
             // type; otherwise the local farm id is used instead.
             String FarmId = parts[parts.Length - 1];
             
-            if (((type == "SITE") && (pc < 3)) ||
-                ((type == "WEB") && (pc < 4)) ||
-                ((type != "SITE") && (type != "WEB") && (pc < 5)))
+            if (((type == "SITE") && (partCount < 3)) ||
+                ((type == "WEB") && (partCount < 4)) ||
+                ((type != "SITE") && (type != "WEB") && (partCount < 5)))
             {
                 FarmId = SPAccessC.GetFarmId().ToString();
             }
