@@ -263,8 +263,8 @@ namespace Belvovan.SPAccessCore.ClientOM
 
             RoleAssignment csomRoleAssignment = null;
             CPWebClient client = host as CPWebClient;
-            CPListClient client2 = host as CPListClient;
-            CPListItemClient client3 = host as CPListItemClient;
+            CPListClient listClient = host as CPListClient;
+            CPListItemClient itemClient = host as CPListItemClient;
 
             RoleDefinition csomRoleDef = null;
             var roleDefinitionBindingCollection = (RoleDefinitionBindingCollection)null;
@@ -283,15 +283,15 @@ namespace Belvovan.SPAccessCore.ClientOM
                 {
                     web = client.GetWeb();
                 }
-                else if (client2 != null)
+                else if (listClient != null)
                 {
-                    web = ((CPWebClient)(client2.ParentWeb)).GetWeb();
+                    web = ((CPWebClient)(listClient.ParentWeb)).GetWeb();
                 }
                 else
                 {
                     // Any host that is not a web or list client is treated as an item client; a
                     // host of another type fails here with a null reference.
-                    web = ((CPWebClient)(client3.GetParentWeb())).GetWeb();
+                    web = ((CPWebClient)(itemClient.GetParentWeb())).GetWeb();
                 }
 
                 csomRoleDef = web.RoleDefinitions.GetByName(roleDef.Name);
@@ -306,13 +306,13 @@ namespace Belvovan.SPAccessCore.ClientOM
             {
                 csomRoleAssignment = client.GetWeb().RoleAssignments.Add(this.getUser(), roleDefinitionBindingCollection);
             }
-            else if (client2 != null)
+            else if (listClient != null)
             {
-                csomRoleAssignment = client2.GetList().RoleAssignments.Add(this.getUser(), roleDefinitionBindingCollection);
+                csomRoleAssignment = listClient.GetList().RoleAssignments.Add(this.getUser(), roleDefinitionBindingCollection);
             }
-            else if (client3 != null)
+            else if (itemClient != null)
             {
-                csomRoleAssignment = client3.GetItem().RoleAssignments.Add(this.getUser(), roleDefinitionBindingCollection);
+                csomRoleAssignment = itemClient.GetItem().RoleAssignments.Add(this.getUser(), roleDefinitionBindingCollection);
             }
 
             // One round trip sends both the role lookup and the assignment.
@@ -320,13 +320,13 @@ namespace Belvovan.SPAccessCore.ClientOM
 
             // Clearing the cached assignments forces the list or item to reload them and include
             // the new one.
-            if (client2 != null)
+            if (listClient != null)
             {
-                client2.raS = null;
+                listClient.raS = null;
             }
-            else if (client3 != null)
+            else if (itemClient != null)
             {
-                client3.raS = null;
+                itemClient.raS = null;
             }
 
             return new CPRoleAssignmentClient(csomRoleAssignment, (CPWebClient)ParentWeb);
