@@ -267,12 +267,12 @@ namespace Belvovan.SPAccessCore.ClientOM
             }
 
             // Add all the columns to the table first
-            IxcCPListItem myitem = items[0];
+            IxcCPListItem firstItem = items[0];
 
             // Columns come only from the first item's loaded fields. A field that later items have
             // but the first lacks gets no column, and a field the first has but a later item lacks
             // has to be readable on that item by the same name.
-            Microsoft.SharePoint.Client.ListItem item = ((CPListItemClient)myitem).GetItem();
+            Microsoft.SharePoint.Client.ListItem item = ((CPListItemClient)firstItem).GetItem();
             // The field values must be loaded before FieldValues.Keys is read, or the key set
             // would be empty or partial.
             CPListItemClient.LoadItem(item);
@@ -283,16 +283,16 @@ namespace Belvovan.SPAccessCore.ClientOM
 
             foreach (IxcCPListItem itemin in items)
             {
-                Microsoft.SharePoint.Client.ListItem myitem1 = ((CPListItemClient)itemin).GetItem();
+                Microsoft.SharePoint.Client.ListItem clientItem = ((CPListItemClient)itemin).GetItem();
                 // Each item is loaded separately, so one export makes a server round trip per item
                 // on top of the per-date calls below.
-                CPListItemClient.LoadItem(myitem1);
+                CPListItemClient.LoadItem(clientItem);
                 // The row is added before it is filled, so each cell is written through the last
                 // row index.
                 data.Rows.Add(data.NewRow());
                 for (int columnNumber = 0; columnNumber < data.Columns.Count; columnNumber++)
                 {
-                    object valueObject = myitem1[data.Columns[columnNumber].ColumnName];
+                    object valueObject = clientItem[data.Columns[columnNumber].ColumnName];
                     object cellValue = null;
 
                     if (valueObject != null)
