@@ -252,7 +252,7 @@ namespace Belvovan.SPAccessCore
             // When the provider list is null or empty, the name is kept unverified.
             if (prov != null && prov.Count > 0)
             {
-                if (string.IsNullOrEmpty(prov.Cast<string>().Where(prov1 => { return prov1.ToLower() == adfs; }).FirstOrDefault()))
+                if (string.IsNullOrEmpty(prov.Cast<string>().Where(provider => { return provider.ToLower() == adfs; }).FirstOrDefault()))
                     adfs = string.Empty;
             }
 
@@ -541,10 +541,10 @@ namespace Belvovan.SPAccessCore
                 {
                     if (cpWeb != null)
                     {
-                        var foundUser2 = FindUserInSPWebSlow(cpWeb.GetWeb(), user);
-                        if (foundUser2 == null)
+                        var slowSearchUser = FindUserInSPWebSlow(cpWeb.GetWeb(), user);
+                        if (slowSearchUser == null)
                             return null;
-                        return new CPUser(foundUser2);
+                        return new CPUser(slowSearchUser);
                     }
                     else
                         return null;
@@ -974,10 +974,10 @@ namespace Belvovan.SPAccessCore
                         SPClaim cl = cpm.DecodeClaim(userName);
                         if (cl != null)
                         {
-                            string claimType1 = "http://schemas.microsoft.com/ws/2008/06/identity/claims/groupsid";
+                            string groupSidClaimType = "http://schemas.microsoft.com/ws/2008/06/identity/claims/groupsid";
                             if (!string.IsNullOrEmpty(cl.OriginalIssuer))
                             {
-                                if (cl.OriginalIssuer == SPOriginalIssuerType.Windows.ToString() && cl.ClaimType == claimType1)
+                                if (cl.OriginalIssuer == SPOriginalIssuerType.Windows.ToString() && cl.ClaimType == groupSidClaimType)
                                 {
                                     string adNameTemp = cpm.ConvertClaimToIdentifier(cl.ToEncodedString());
                                     if (!string.IsNullOrEmpty(adNameTemp))
@@ -1035,8 +1035,8 @@ namespace Belvovan.SPAccessCore
                 return isFound;
             };
 
-            bool yes = checkGroup(spweb.SiteAdministrators, u_norm);
-            if (yes)
+            bool isAdminLocally = checkGroup(spweb.SiteAdministrators, u_norm);
+            if (isAdminLocally)
             {
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LocalSearch:", SPAccessC.SPAccessSwitch);
                 return true;
@@ -1270,8 +1270,8 @@ namespace Belvovan.SPAccessCore
                 // at index 4 is retried with an "i:" prefix so the decoder accepts it.
                 if (value[4] == '|')
                 {
-                    string value2 = string.Format("i:{0}", value);
-                    result = cpm.DecodeClaim(value2).Value;
+                    string prefixedValue = string.Format("i:{0}", value);
+                    result = cpm.DecodeClaim(prefixedValue).Value;
                     if (result.IndexOf(@"\") != -1)
                     {
                         return true;
@@ -1287,22 +1287,22 @@ namespace Belvovan.SPAccessCore
             {
                 string usernameclaim = value.Substring(idx + 1);
                 if (string.IsNullOrEmpty(usernameclaim)) return false;
-                var ttt = usernameclaim.IndexOf("|");
-                if (ttt != -1)
+                var providerEnd = usernameclaim.IndexOf("|");
+                if (providerEnd != -1)
                 {
-                    string tttInitial = usernameclaim.Substring(0, ttt);
-                    if (string.IsNullOrEmpty(tttInitial))
+                    string membershipProvider = usernameclaim.Substring(0, providerEnd);
+                    if (string.IsNullOrEmpty(membershipProvider))
                     {
                         return false;
                     }
-                    string clVersion = usernameclaim.Substring(ttt + 1);
-                    if (string.IsNullOrEmpty(clVersion))
+                    string memberName = usernameclaim.Substring(providerEnd + 1);
+                    if (string.IsNullOrEmpty(memberName))
                     {
                         return false;
                     }
                     if (value.Contains(".f|"))
                     {
-                        result = string.Format("{0}:{1}", tttInitial, clVersion);
+                        result = string.Format("{0}:{1}", membershipProvider, memberName);
                         return true;
                     }
                     else
