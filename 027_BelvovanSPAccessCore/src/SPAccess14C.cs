@@ -1137,12 +1137,10 @@ namespace Belvovan.SPAccessCore
         {
             try
             {
-                bool ret;
                 SPUser user = FindSPUserInSPWeb(spweb, login);
                 // When no user is found, the raw login is passed to the permission check.
                 string userToEnsure = (user == null) ? login : user.LoginName;
-                ret = spweb.DoesUserHavePermissions(userToEnsure, permissionMask);
-                return ret;
+                return spweb.DoesUserHavePermissions(userToEnsure, permissionMask);
             }
             catch (Exception) { return false; }
         }
