@@ -51,11 +51,11 @@ namespace cpReportLibrary
             
             DataSet ds = null;
 
-            string item = ReportName + SessionId;            
-            object ht = HttpRuntime.Cache.Get(item);
-            if (ht != null)
+            string cacheKey = ReportName + SessionId;            
+            object cachedData = HttpRuntime.Cache.Get(cacheKey);
+            if (cachedData != null)
             {
-                ds = (DataSet)ht;
+                ds = (DataSet)cachedData;
             }
 
             ObjectDataSource source = new ObjectDataSource() { DataSource = ds, DataMember = "xcHeadings" };
@@ -71,11 +71,11 @@ namespace cpReportLibrary
 
             // The key is ReportName + ItemName + SessionId with no separators. Null is returned
             // when nothing is cached.
-            string item = ReportName + ItemName + SessionId;
-            object ht = HttpRuntime.Cache.Get(item);
-            if (ht != null)
+            string cacheKey = ReportName + ItemName + SessionId;
+            object cachedTable = HttpRuntime.Cache.Get(cacheKey);
+            if (cachedTable != null)
             {
-                dtb = (DataTable)ht;
+                dtb = (DataTable)cachedTable;
             }
 
             return dtb;
@@ -933,39 +933,39 @@ namespace cpReportLibrary
             
             int nSPVersion = Convert.ToInt32(GetHeaderNameDs(r.DataSource, r.Name, "SPVERSION"));
 
-            string sTmp = sDate;
+            string labelText = sDate;
 
-            int sTmp2 = -1;
-            string sPos = "/";
+            int yearIndex = -1;
+            string yearSeparator = "/";
             // Removes the four-digit Year and the separator next to it from the label. For
             // versions below 15, the year is re-appended at the end. Example: "2024/5/3" gives
             // "5/3/2024".
-            sTmp2 = sDate.IndexOf(Year);
-            if (sTmp2 == -1)
+            yearIndex = sDate.IndexOf(Year);
+            if (yearIndex == -1)
             {
-                return sTmp;
+                return labelText;
             }
-            if (sTmp2 == 0)
+            if (yearIndex == 0)
             {
-                sPos = sTmp.Substring(4, 1);
-                sTmp = sTmp.Substring(5);
+                yearSeparator = labelText.Substring(4, 1);
+                labelText = labelText.Substring(5);
             }
-            else if (sTmp2 + 4 == sDate.Length)
+            else if (yearIndex + 4 == sDate.Length)
             {
-                sPos = sTmp.Substring(sTmp2 - 1, 1);
-                sTmp = sTmp.Substring(0, sTmp2 - 1);
+                yearSeparator = labelText.Substring(yearIndex - 1, 1);
+                labelText = labelText.Substring(0, yearIndex - 1);
             }
             else
             {
                 
-                sPos = sTmp.Substring(sTmp2 - 1, 1);
-                sTmp = sTmp.Substring(0, sTmp2 - 1) + sTmp.Substring(sTmp2 + 4);
+                yearSeparator = labelText.Substring(yearIndex - 1, 1);
+                labelText = labelText.Substring(0, yearIndex - 1) + labelText.Substring(yearIndex + 4);
             }
             if (nSPVersion < 15)
             {
-                sTmp = sTmp + sPos + Year;
+                labelText = labelText + yearSeparator + Year;
             }
-            return sTmp;
+            return labelText;
         }
 
         public static string ReportDate(string rptDate,string rptLabel)
