@@ -18,19 +18,19 @@ namespace ControlPoint.ThirdPartyWrapper
             paClient = PAClientFactory.GetPAClient();
             //FlowController contains settings that control
             //how and when the library will connect to the messaging endpoint and send the records.
-            FlowController f = new FlowController();
+            FlowController flowController = new FlowController();
             // Queue settings apply only to this start call's flow controller.
-            f.QueueSize = queueSize;
-            f.HighWater = highWater;
-            BinaryInfo bi = new BinaryInfo();
-            bi.MethodName = "AppStart";
-            bi.ClassName = "MainPage";
+            flowController.QueueSize = queueSize;
+            flowController.HighWater = highWater;
+            BinaryInfo binaryInfo = new BinaryInfo();
+            binaryInfo.MethodName = "AppStart";
+            binaryInfo.ClassName = "MainPage";
             ExtendedKeys extKeys = new ExtendedKeys();
             // The SPVersion key carries the CPVersion argument, which shadows the static field of
             // the same name.
             extKeys.Add("SPVersion", CPVersion);
             extKeys.Add("WFEs", WFEs);
-            paClient.ApplicationStart(extKeys, bi, f);
+            paClient.ApplicationStart(extKeys, binaryInfo, flowController);
         }
 
         public static void ApplicationStop()
