@@ -41,21 +41,21 @@ namespace ControlPoint.ThirdPartyWrapper
 
                                 // Example: End.Row of 10 gives 7 result rows, taken from sheet
                                 // rows 4 to 10.
-                                string[][] resultado = new string[rowCount - 3][];
+                                string[][] auditRows = new string[rowCount - 3][];
 
-                                for (int rows = 4; rows <= rowCount; rows++)
+                                for (int row = 4; row <= rowCount; row++)
                                 {
                                     // Index 0 is left null so result column numbers match
                                     // spreadsheet column numbers 1 to 12.
-                                    resultado[rows - 4] = new string[13]; // 13 columns with 1base i.e column 0 dont have info.
+                                    auditRows[row - 4] = new string[13]; // 13 columns with 1base i.e column 0 dont have info.
                                     for (int col = 1; col <= 12; col++)
                                     {
                                         // Text is the displayed cell text, so numbers and dates
                                         // arrive formatted as shown in the sheet.
-                                        resultado[rows - 4][col] = (string)excelTable[rows, col].Text;
+                                        auditRows[row - 4][col] = (string)excelTable[row, col].Text;
                                     }
                                 }
-                                return resultado;
+                                return auditRows;
                             }
                         }
                     }
