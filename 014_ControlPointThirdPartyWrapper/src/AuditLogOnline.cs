@@ -52,7 +52,7 @@ namespace ControlPoint.ThirdPartyWrapper
                                     {
                                         // Text is the displayed cell text, so numbers and dates
                                         // arrive formatted as shown in the sheet.
-                                        auditRows[row - 4][col] = (string)excelTable[row, col].Text;
+                                        auditRows[row - 4][col] = excelTable[row, col].Text;
                                     }
                                 }
                                 return auditRows;
