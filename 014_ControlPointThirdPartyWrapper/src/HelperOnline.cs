@@ -44,7 +44,7 @@ namespace ControlPoint.ThirdPartyWrapper
             catch (Exception)
             {
             }
-            bool fCurrent = false;
+            bool firstRowUsed = false;
             if (results.Value != null && results.Value.Count > 0)
             {
                 foreach (ResultTable resultTable in results.Value)
@@ -55,13 +55,13 @@ namespace ControlPoint.ThirdPartyWrapper
                         {
                             // The first hit reuses the row passed in, so no empty extra row is
                             // created.
-                            if (fCurrent)
+                            if (firstRowUsed)
                             {
                                 workrow=newrowAction(workrow);
                             }
                             else
                             {
-                                fCurrent = true;
+                                firstRowUsed = true;
                             }
                             workrow["USER"]=loginName;
                             workrow["USERNAME"] = userName;
@@ -132,15 +132,15 @@ namespace ControlPoint.ThirdPartyWrapper
         private static string GetNameUser(string url)
         {
             
-            string resultado = string.Empty;                       
+            string ownerName = string.Empty;                       
             // Throws on a relative or malformed URL, which ExecuteQuery does not catch.
             Uri uri = new Uri(url);
-            string filename = uri.LocalPath;
+            string localPath = uri.LocalPath;
             string sep = "/";
             bool fOk = false;
-            if (filename.Contains(sep))
+            if (localPath.Contains(sep))
             {
-                string[] paths = filename.Split(sep.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] paths = localPath.Split(sep.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if ((paths != null) && (paths.Length > 1) && (paths[0] == "personal"))
                 {
                     string docPath = paths[1];
@@ -150,13 +150,13 @@ namespace ControlPoint.ThirdPartyWrapper
                         paths = docPath.Split(sep.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         if ((paths != null) && (paths.Length != 0))
                         {
-                            resultado = paths[0];
+                            ownerName = paths[0];
                             fOk = true;
                         }
                     }
                 }
             }
-            return resultado;
+            return ownerName;
         }
     }
 }
