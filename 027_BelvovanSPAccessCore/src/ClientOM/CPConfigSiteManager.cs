@@ -200,17 +200,17 @@ namespace Belvovan.SPAccessCore.ClientOM
 
                         try
                         {
-                            var wt = new CPWebClient(clientContext, web);
+                            var configWeb = new CPWebClient(clientContext, web);
                             var compAdminGroupClient = new CPGroupClient(compAdminGroup);
                             var quarAdminGroupClient = new CPGroupClient(quarAdminGroup);
 
                             // Role assignment failures are only logged, so the groups can exist
                             // without Read permission on the web.
-                            var roleDef = new CPRoleDefinitionClient(clientContext.Web.RoleDefinitions.GetByName("Read"));
-                            compAdminGroupClient.CreateRoleAssignment(wt, roleDef);
+                            var compAdminRoleDef = new CPRoleDefinitionClient(clientContext.Web.RoleDefinitions.GetByName("Read"));
+                            compAdminGroupClient.CreateRoleAssignment(configWeb, compAdminRoleDef);
 
-                            var roleDef2 = new CPRoleDefinitionClient(clientContext.Web.RoleDefinitions.GetByName("Read"));
-                            quarAdminGroupClient.CreateRoleAssignment(wt, roleDef2);
+                            var quarAdminRoleDef = new CPRoleDefinitionClient(clientContext.Web.RoleDefinitions.GetByName("Read"));
+                            quarAdminGroupClient.CreateRoleAssignment(configWeb, quarAdminRoleDef);
                         }
                         catch (Exception ex)
                         {
