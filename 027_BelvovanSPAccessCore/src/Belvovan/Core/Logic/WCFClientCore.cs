@@ -378,10 +378,10 @@ namespace Belvovan.Core.Logic
         }
         public static void CacheWCFObject(object oPassed, string sKey)
         {
-            System.Web.Caching.CacheDependency dependency1 = null;
+            System.Web.Caching.CacheDependency noDependency = null;
             // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
             System.Web.HttpRuntime.Cache.Remove(sKey);
-            System.Web.HttpRuntime.Cache.Insert(sKey, oPassed, dependency1,
+            System.Web.HttpRuntime.Cache.Insert(sKey, oPassed, noDependency,
                 System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(4320), System.Web.Caching.CacheItemPriority.NotRemovable,
                 WCFCacheRemoved);
         }
