@@ -50,8 +50,7 @@ namespace Belvovan.SPAccessCore.Web_Services
         {
             get 
             {
-                var grp = iGroups.FirstOrDefault(g => g.Name == name);
-                return grp;
+                return iGroups.FirstOrDefault(g => g.Name == name);
             }
         }
 
@@ -65,8 +64,7 @@ namespace Belvovan.SPAccessCore.Web_Services
         /// </summary>
         public IxcCPGroup GetByID(int id)
         {
-            var grp = iGroups.FirstOrDefault(g => g.ID == id);
-            return grp;
+            return iGroups.FirstOrDefault(g => g.ID == id);
         }
         #endregion
 
