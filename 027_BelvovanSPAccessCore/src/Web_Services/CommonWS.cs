@@ -199,8 +199,7 @@ namespace Belvovan.SPAccessCore.Web_Services
             string msOnlineRealm = "";
 
             SPAccessHTTPHelperWrapper helper = SPAccessClientC.GetOnlineHelper(siteId, true, ref stsUrl, ref msOnlineRealm, context);
-            CookieContainer cookieContainer = helper.CookieContainer;
-            return cookieContainer;
+            return helper.CookieContainer;
         }
         #endregion
 
