@@ -24,8 +24,7 @@ namespace Belvovan.SPAccessCore
             {
                 // Each index access builds a new wrapper, so wrappers from two reads are different
                 // objects.
-                CPRoleDefinition cPRoleDef = new CPRoleDefinition(spRoleDefinitionBindingCollection[index]);
-                return cPRoleDef;
+                return new CPRoleDefinition(spRoleDefinitionBindingCollection[index]);
             }
         }
 
