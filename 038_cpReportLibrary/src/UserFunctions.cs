@@ -1019,8 +1019,7 @@ namespace cpReportLibrary
             System.Globalization.DateTimeFormatInfo dtir = System.Globalization.DateTimeFormatInfo.CurrentInfo;
             // Uses the current culture's week rule and first day, so results differ from
             // GetWeekOfYear.
-            int weekNum = dtir.Calendar.GetWeekOfYear(dtPassed, dtir.CalendarWeekRule, dtir.FirstDayOfWeek);
-            return weekNum;
+            return dtir.Calendar.GetWeekOfYear(dtPassed, dtir.CalendarWeekRule, dtir.FirstDayOfWeek);
         }
 
         private static List<double> queueSum = new List<double>();
