@@ -26,7 +26,7 @@ namespace Belvovan.SPAccessCore
         /// <summary>
         /// Built on first use of RoleAssignments and kept for the life of this wrapper.
         /// </summary>
-        CPRoleAssignmentCollection raS;
+        CPRoleAssignmentCollection cachedRoleAssignments;
 
         public CPList(SPList alist)
         {
@@ -606,11 +606,11 @@ namespace Belvovan.SPAccessCore
         {
             get
             {
-                if (raS == null)
+                if (cachedRoleAssignments == null)
                 {
-                    raS = new CPRoleAssignmentCollection(this);
+                    cachedRoleAssignments = new CPRoleAssignmentCollection(this);
                 }
-                return raS;
+                return cachedRoleAssignments;
             }
         }
 

@@ -28,7 +28,7 @@ namespace Belvovan.SPAccessCore
         bool isCurrentWeb = false;
 
         List<IxcCPGroup> cpGroups;
-        CPRoleAssignmentCollection raS = null;
+        CPRoleAssignmentCollection cachedRoleAssignments = null;
 
         List<IxcCPUser> siteAdmins;
         IxcCPUserCollection siteUsers;
@@ -451,11 +451,11 @@ namespace Belvovan.SPAccessCore
         {
             get
             {
-                if (this.raS == null)
+                if (this.cachedRoleAssignments == null)
                 {
-                    this.raS = new CPRoleAssignmentCollection(this);
+                    this.cachedRoleAssignments = new CPRoleAssignmentCollection(this);
                 }
-                return this.raS;
+                return this.cachedRoleAssignments;
             }
         }
 

@@ -296,15 +296,15 @@ namespace Belvovan.SPAccessCore.ClientOM
 			// together; nothing reaches the server before this call.
 			this.context.ExecuteQuery();
 
-            // The list or item keeps its role assignments in raS; clearing it makes the next read
+            // The list or item keeps its role assignments in cachedRoleAssignments; clearing it makes the next read
             // fetch them again so the new group shows up.
             if (cL != null)
             {
-                cL.raS = null;
+                cL.cachedRoleAssignments = null;
             }
             else if (cLI != null)
             {
-                cLI.raS = null;
+                cLI.cachedRoleAssignments = null;
             }
 
 			return new CPRoleAssignmentClient(newAssign,(CPWebClient)ParentWeb);

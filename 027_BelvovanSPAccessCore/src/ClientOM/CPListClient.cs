@@ -27,7 +27,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         private CPContentTypeCollectionClient contentTypes;
         public Guid parentWebId = Guid.Empty;
         private string listFolders;
-        public CPRoleAssignmentCollectionClient raS;
+        public CPRoleAssignmentCollectionClient cachedRoleAssignments;
 
         /// <summary>
         /// The context argument is not used. The context is always taken from the list itself.
@@ -450,15 +450,15 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get
             {
-                // When raS is unset, a new collection wrapper is built on every read, so state
+                // When cachedRoleAssignments is unset, a new collection wrapper is built on every read, so state
                 // kept on one wrapper is not seen on the next read.
-                if (this.raS == null)
+                if (this.cachedRoleAssignments == null)
                 {
                     return new CPRoleAssignmentCollectionClient(list.RoleAssignments, this, (CPWebClient)this.GetParentWeb());
                 }
                 else
                 {
-                    return this.raS;
+                    return this.cachedRoleAssignments;
                 }
 
             }
@@ -899,7 +899,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         }
 
         /// <summary>
-        /// Goes through the RoleAssignments property, so when raS is unset a fresh collection
+        /// Goes through the RoleAssignments property, so when cachedRoleAssignments is unset a fresh collection
         /// wrapper is used.
         /// </summary>
         public void AddRoleAssignment(IxcPrincipal principal, IxcRoleDefinition roleDefinition)

@@ -28,7 +28,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         private ClientContext context;
         private IxcCPFolder folder;
         private IxcCPFile file;
-        public CPRoleAssignmentCollectionClient raS;
+        public CPRoleAssignmentCollectionClient cachedRoleAssignments;
         private IxcCPFieldCollection fields;
 
         #endregion
@@ -309,15 +309,15 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get
             {
-                if (this.raS == null)
+                if (this.cachedRoleAssignments == null)
                 {
-                    this.raS = new CPRoleAssignmentCollectionClient(
+                    this.cachedRoleAssignments = new CPRoleAssignmentCollectionClient(
                         item.RoleAssignments,
                         this,
                         (CPWebClient)this.GetParentWeb());
                 }
 
-                return this.raS;
+                return this.cachedRoleAssignments;
             }
         }
 

@@ -322,11 +322,11 @@ namespace Belvovan.SPAccessCore.ClientOM
             // the new one.
             if (listClient != null)
             {
-                listClient.raS = null;
+                listClient.cachedRoleAssignments = null;
             }
             else if (itemClient != null)
             {
-                itemClient.raS = null;
+                itemClient.cachedRoleAssignments = null;
             }
 
             return new CPRoleAssignmentClient(csomRoleAssignment, (CPWebClient)ParentWeb);

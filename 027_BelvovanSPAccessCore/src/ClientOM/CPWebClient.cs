@@ -27,7 +27,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 		List<IxcCPList> lists = new List<IxcCPList>();
 		List<IxcCPUser> users = null;
 		bool allowUnsafeUpdates = false;
-		CPRoleAssignmentCollectionClient raS = null;
+		CPRoleAssignmentCollectionClient cachedRoleAssignments = null;
 		CPUserCollectionClient siteUsers = null;
 		List<IxcRoleDefinition> roleDefs = null;
 
@@ -849,9 +849,9 @@ namespace Belvovan.SPAccessCore.ClientOM
 		{
 			get
 			{
-				if (raS == (CPRoleAssignmentCollectionClient)null)
-					raS = new CPRoleAssignmentCollectionClient(web.RoleAssignments, this, this);
-				return raS;
+				if (cachedRoleAssignments == (CPRoleAssignmentCollectionClient)null)
+					cachedRoleAssignments = new CPRoleAssignmentCollectionClient(web.RoleAssignments, this, this);
+				return cachedRoleAssignments;
 			}
 		}
 
