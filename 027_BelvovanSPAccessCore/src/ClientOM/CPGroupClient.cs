@@ -241,16 +241,16 @@ namespace Belvovan.SPAccessCore.ClientOM
             }
 
             Microsoft.SharePoint.Client.RoleAssignment newAssign = null;
-			CPWebClient cW = host as CPWebClient;
-            CPListClient cL = host as CPListClient;
-            CPListItemClient cLI = host as CPListItemClient;
+			CPWebClient webClient = host as CPWebClient;
+            CPListClient listClient = host as CPListClient;
+            CPListItemClient itemClient = host as CPListItemClient;
             RoleDefinition role=null;
 			RoleDefinitionBindingCollection roleBindingCollection=null;
 
-			CPRoleDefinitionClient cRD = roleDef as CPRoleDefinitionClient;
-            if (cRD != null)
+			CPRoleDefinitionClient clientRoleDef = roleDef as CPRoleDefinitionClient;
+            if (clientRoleDef != null)
             {
-                role = cRD.GetSharePointObject();
+                role = clientRoleDef.GetSharePointObject();
             }
             else
             {
@@ -258,17 +258,17 @@ namespace Belvovan.SPAccessCore.ClientOM
                 // web. A list or item resolves to its parent web, because role definitions belong
                 // to the web.
                 Web web = null;
-                if (cW != null)
+                if (webClient != null)
                 {
-                    web = cW.GetWeb();
+                    web = webClient.GetWeb();
                 }
-                else if (cL != null)
+                else if (listClient != null)
                 {
-                    web = ((CPWebClient)cL.ParentWeb).GetWeb();
+                    web = ((CPWebClient)listClient.ParentWeb).GetWeb();
                 }
                 else
                 {
-                    web = ((CPWebClient)cLI.GetParentWeb()).GetWeb();
+                    web = ((CPWebClient)itemClient.GetParentWeb()).GetWeb();
                 }
 
                 role = web.RoleDefinitions.GetByName(roleDef.Name);
@@ -279,17 +279,17 @@ namespace Belvovan.SPAccessCore.ClientOM
 			roleBindingCollection = new RoleDefinitionBindingCollection((Microsoft.SharePoint.Client.ClientContext)role.Context);
 			roleBindingCollection.Add(role);
 			
-			if (cW != null)
+			if (webClient != null)
 			{
-				newAssign = cW.GetWeb().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
+				newAssign = webClient.GetWeb().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
 			}
-            else if (cL != null)
+            else if (listClient != null)
             {
-                newAssign = cL.GetList().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
+                newAssign = listClient.GetList().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
             }
-            else if (cLI != null)
+            else if (itemClient != null)
             {
-                newAssign = cLI.GetItem().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
+                newAssign = itemClient.GetItem().RoleAssignments.Add(this.csomGroup, roleBindingCollection);
             }
 
 			// A single round trip sends the role lookup, the binding and the new assignment
@@ -298,13 +298,13 @@ namespace Belvovan.SPAccessCore.ClientOM
 
             // The list or item keeps its role assignments in cachedRoleAssignments; clearing it makes the next read
             // fetch them again so the new group shows up.
-            if (cL != null)
+            if (listClient != null)
             {
-                cL.cachedRoleAssignments = null;
+                listClient.cachedRoleAssignments = null;
             }
-            else if (cLI != null)
+            else if (itemClient != null)
             {
-                cLI.cachedRoleAssignments = null;
+                itemClient.cachedRoleAssignments = null;
             }
 
 			return new CPRoleAssignmentClient(newAssign,(CPWebClient)ParentWeb);
