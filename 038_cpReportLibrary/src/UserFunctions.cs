@@ -441,30 +441,30 @@ namespace cpReportLibrary
         {
             
 
-            string sTmp = sLevel.Trim();
-            switch (sTmp.ToLower())
+            string permissionLabel = sLevel.Trim();
+            switch (permissionLabel.ToLower())
             {         
                 case "administrator":
-                    sTmp = sAdmin;
+                    permissionLabel = sAdmin;
                     break;
                 case "any":
-                    sTmp = sAny;
+                    permissionLabel = sAny;
                     break;
                 case "webdesigner":
-                    sTmp = sDesign;
+                    permissionLabel = sDesign;
                     break;
                 case "contributor":
-                    sTmp = sContribute;
+                    permissionLabel = sContribute;
                     break;
                 case "reader":
-                    sTmp = sRead;
+                    permissionLabel = sRead;
                     break;
                 case "editor":
-                    sTmp = sEdit;
+                    permissionLabel = sEdit;
                     break;                    
             }
                        
-            return sTmp.Trim();
+            return permissionLabel.Trim();
         }
         
         public static string GetFieldValueinTable(object reportDataSource, string tableName, string fieldName)
@@ -821,15 +821,15 @@ namespace cpReportLibrary
         }
         public static string GetDocurl(string fullurl)
         {
-            int strTmp = 0;
+            int hostEnd = 0;
             string strRes = "";
             string strURL = fullurl;
             if (strURL.StartsWith("http"))
             {
                 // Starting the search at index 9 skips the "//" after the scheme. Everything after
                 // the host is returned, with no leading slash.
-                strTmp = strURL.IndexOf("/", 9);
-                strRes = strURL.Substring(strTmp + 1);
+                hostEnd = strURL.IndexOf("/", 9);
+                strRes = strURL.Substring(hostEnd + 1);
 
             }
             else
@@ -840,13 +840,13 @@ namespace cpReportLibrary
         }
         public static string GetDirValue(string sWebURL,string sDir)
         {
-            int sTmp = -1;
+            int hostEnd = -1;
             string strRes = sDir;
 
-            sTmp = sWebURL.IndexOf("/", 9);
-            if (sTmp > 0)
+            hostEnd = sWebURL.IndexOf("/", 9);
+            if (hostEnd > 0)
             {
-                strRes = sWebURL.Substring(0, sTmp) + "/" + sDir;
+                strRes = sWebURL.Substring(0, hostEnd) + "/" + sDir;
             }
             else
             {
@@ -885,7 +885,7 @@ namespace cpReportLibrary
         }
         public static string GetAuthorUrl(string fullurl,string authorID)
         {
-            int sTmp = -1;
+            int trailingSlashIndex = -1;
             string strRes = "";
             if (!string.IsNullOrEmpty(fullurl))
             {
@@ -895,15 +895,15 @@ namespace cpReportLibrary
                 // or empty fullurl yields a relative "/_layouts/..." link.
                 if (strURL.EndsWith("/"))
                 {
-                    sTmp = strURL.LastIndexOf ("/");
+                    trailingSlashIndex = strURL.LastIndexOf ("/");
                 }
                 else
                 {
-                    sTmp = -1;
+                    trailingSlashIndex = -1;
                 }
-                if (sTmp >= 0)
+                if (trailingSlashIndex >= 0)
                 {
-                    strRes = strURL.Substring(0, sTmp);
+                    strRes = strURL.Substring(0, trailingSlashIndex);
 
                 }
                 else
