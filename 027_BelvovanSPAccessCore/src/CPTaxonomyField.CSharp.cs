@@ -608,8 +608,8 @@ namespace Belvovan.SPAccessCore
         {
             if (tFieldValueCollection == null)
                 yield break;
-            foreach (TaxonomyFieldValue temp in tFieldValueCollection)
-                yield return new CPTaxonomyFieldValue(temp) as IxcCPTaxonomyFieldValue;
+            foreach (TaxonomyFieldValue fieldValue in tFieldValueCollection)
+                yield return new CPTaxonomyFieldValue(fieldValue) as IxcCPTaxonomyFieldValue;
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

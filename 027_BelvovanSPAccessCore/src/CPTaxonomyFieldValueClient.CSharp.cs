@@ -109,8 +109,8 @@ namespace Belvovan.SPAccessCore
         {
             if (tFieldValueCollection == null)
                 yield break;
-            foreach (TaxonomyFieldValue temp in tFieldValueCollection)
-                yield return new CPTaxonomyFieldValueClient(temp) as IxcCPTaxonomyFieldValue;
+            foreach (TaxonomyFieldValue fieldValue in tFieldValueCollection)
+                yield return new CPTaxonomyFieldValueClient(fieldValue) as IxcCPTaxonomyFieldValue;
         }
 
         public int Count

@@ -618,8 +618,8 @@ namespace Belvovan.SPAccessCore.ClientOM
 				IEnumerator<Web> iter = web.Webs.GetEnumerator();
 				while (iter.MoveNext())
 				{
-					IxcCPWeb temp = new CPWebClient(site, iter.Current);
-					webs.Add(temp);
+					IxcCPWeb childWeb = new CPWebClient(site, iter.Current);
+					webs.Add(childWeb);
 				}
 			}
 			return webs;
