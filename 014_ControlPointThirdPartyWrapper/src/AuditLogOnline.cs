@@ -14,7 +14,7 @@ namespace ControlPoint.ThirdPartyWrapper
         /// Returns one array per data row of the second worksheet, or null when the workbook has
         /// fewer than two sheets, three or fewer rows, or reading throws.
         /// </summary>
-        public static string[][] GetDataFromExcelFile(string localFilePath, string selectionUrl, TraceSwitch traveseTimingSwitch)
+        public static string[][] GetDataFromExcelFile(string localFilePath, string selectionUrl, TraceSwitch traverseTimingSwitch)
         {
             ExcelRange excelTable = null;
             int rowCount = 0;
@@ -37,7 +37,7 @@ namespace ControlPoint.ThirdPartyWrapper
                             {
                                 excelTable = worksheet.Cells;
                                 rowCount = worksheet.Dimension.End.Row;
-                                LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("{0} rows found in the audit log for {1} at {2}", rowCount - 3, selectionUrl, DateTime.Now.ToLongDateString()), traveseTimingSwitch);
+                                LoggingUtil.WriteTrace(TraceLevel.Verbose, string.Format("{0} rows found in the audit log for {1} at {2}", rowCount - 3, selectionUrl, DateTime.Now.ToLongDateString()), traverseTimingSwitch);
 
                                 // Example: End.Row of 10 gives 7 result rows, taken from sheet
                                 // rows 4 to 10.
@@ -63,7 +63,7 @@ namespace ControlPoint.ThirdPartyWrapper
                     {
                         // Errors are only traced at Verbose level and the method then returns
                         // null.
-                        LoggingUtil.WriteTrace(TraceLevel.Verbose, "Error Reading Audit Excel file for " + selectionUrl + " at " + DateTime.Now.ToLongDateString() + " - " + ex.Message, traveseTimingSwitch);
+                        LoggingUtil.WriteTrace(TraceLevel.Verbose, "Error Reading Audit Excel file for " + selectionUrl + " at " + DateTime.Now.ToLongDateString() + " - " + ex.Message, traverseTimingSwitch);
                     }
                 }
             }

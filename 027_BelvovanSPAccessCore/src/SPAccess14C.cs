@@ -177,7 +177,7 @@ namespace Belvovan.SPAccessCore
                 #region Get From Cache
 
                 bool bFoundInCache = false;
-                string cachedValue = SPAccessC.GetCachedNormailzedName(loginName, ref bFoundInCache);
+                string cachedValue = SPAccessC.GetCachedNormalizedName(loginName, ref bFoundInCache);
                 if (bFoundInCache)
                 {
                     return cachedValue;
@@ -205,7 +205,7 @@ namespace Belvovan.SPAccessCore
 
                 // Both successful and null results are cached under the original login, so repeat
                 // lookups skip decoding. A cached null is returned as-is.
-                SPAccessC.SetCachedNormailzedName(loginName, user);
+                SPAccessC.SetCachedNormalizedName(loginName, user);
                 
                 #endregion
 

@@ -1205,14 +1205,14 @@ namespace Belvovan.SPAccessCore
             return SPUtility.ResolveWindowsPrincipal(wap, login, SPPrincipalType.All, false);
         }
 
-        public static string GetCachedNormailzedName(string login, ref bool found)
+        public static string GetCachedNormalizedName(string login, ref bool found)
         {
             string value = xcCache.getStoredCacheObject(NormalizedNameKey + login, false) as string;
             found = value != null;
             return value;
         }
 
-        public static void SetCachedNormailzedName(string login, string normalized)
+        public static void SetCachedNormalizedName(string login, string normalized)
         {
             xcCache.StoreCacheObject(normalized, NormalizedNameKey + login, CoreCommon.GetUIChacheExpiration());
         }
