@@ -264,7 +264,7 @@ namespace Belvovan.Datalayer
 
                     }
                     else
-                    {//PEOPLELIST OR USER_LIST , it means we have already added the necessary single quotes before. So, do not replace quotes (Bug #31514)
+                    {//PEOPLELIST OR USER_LIST , it means we have already added the necessary single quotes before. So, do not replace quotes
                         sValue = (hshParm[sMember] == null) ? "" : hshParm[sMember].ToString();
                     }
                     // get SQL string and replace the parameter by the value

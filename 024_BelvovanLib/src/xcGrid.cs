@@ -283,8 +283,8 @@ namespace Belvovan.Lib
             // The repaint script runs only for a visible grid with static headers.
             if (this.Visible && this.ClientSettings.Scrolling.UseStaticHeaders)
             {
-                //Please do not change this setTimeout of 10 milliseconds. Needed to fix the following defect:
-                //CENO-896: Telerik Repaint Method throws error when Static Headers property is enabled.
+                //Please do not change this setTimeout of 10 milliseconds. Needed because the
+                //Telerik Repaint Method throws error when Static Headers property is enabled.
                 string script = "setTimeout(\" var grid = $find('" + this.ClientID + "'); if (grid) grid.repaint(); \", 10);";
 
                 // A first load registers a startup script. A postback registers a client script

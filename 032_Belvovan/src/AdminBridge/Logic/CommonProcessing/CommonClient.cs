@@ -62,7 +62,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
                 // Rows with an empty name or value are not copied into the parameter variables,
                 // and the connection-string row is excluded by a case-insensitive name comparison.
                 if ((li[LIST_KEY_COLUMN_NAME] != null) && (li[InnerNameOfValueField] != null)
-                    && (li[LIST_KEY_COLUMN_NAME].ToString().ToUpper() != "xcAdminConnectionString".ToUpper())) // Bug16452: AB crashes when adding of an custom field into rule with connection string in list
+                    && (li[LIST_KEY_COLUMN_NAME].ToString().ToUpper() != "xcAdminConnectionString".ToUpper())) // AB crashes when adding of an custom field into rule with connection string in list
                 {
                     // Names are upper-cased so the lookups below and ProcessAppSetting can compare
                     // without regard to case.

@@ -192,7 +192,7 @@ namespace Belvovan.Core.Logic.Navigation
                             // Only the two store-plus lock kinds count as locked. Any other lock
                             // value leaves the node unmarked.
                             bool locked = (iLock1 == galsaRio.Logic.CPLock.scStorePlusDataLock || iLock1 == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
-                            //bug 42823.. adding a lock icon
+                            //adding a lock icon
                             if (locked)
                                 topSntoreNode.SetAttribute("Locked", sLockReason);
 
@@ -875,7 +875,6 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                 tRdr = dataMgt.GetDatareaderWParms(strDBKeyName, dataMgt.getSQL("SQL_14", "GET_SC_GUIDS"), htParams);
 
                 Belvovan.SPAccessCore.SPAccessC.HostedSiteCollections = new Dictionary<Guid, string>();
-                //bug 46201
                 hshRsc.Add("WAP", "");
                 // The incoming hshRsc must already hold FARMGUID and must not hold WAP or WAPGUID.
                 // Dictionary.Add throws if either condition fails, and the catch below then ends
@@ -958,10 +957,10 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                             string type = (node.Attributes["type"].Value != "ONEDRIVEFOLDER") ? "SITE" : "ONEDRIVE";
                             XmlElement topSntoreNode = nav.createXMLNode(xmldoc, false, sTitle, nodeInfo1, type, spSiteCollItem.guid, iWapNodeId, "", hshRsc, ref iSiteCollNodeId);
                             bool locked = (iLock1 == galsaRio.Logic.CPLock.scStorePlusDataLock || iLock1 == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
-                            //bug 42823.. adding a lock icon
+                            //adding a lock icon
                             if (locked)
                                 topSntoreNode.SetAttribute("Locked", sLockReason);
-                            //bug 45411 : Site should be visible with Locked by indicator .
+                            //Site should be visible with Locked by indicator .
                                
                             bool postPoneTrim = (!sWebSecurityCheck && !locked);
 
