@@ -2154,8 +2154,8 @@ namespace Belvovan.Core.Logic.Navigation
             bool hasRights = String.IsNullOrEmpty(sUser);
             SPUser spThisUser = null;
             string EncodedURL = spweb.Url.Replace(" ", "%20");
-            int iNav1 = NavigationSPGroupUserLimit("SPUSERCAP");
-            int flag = 0;
+            int userLimit = NavigationSPGroupUserLimit("SPUSERCAP");
+            int usersShown = 0;
             Dictionary<string, string> auxRsc = null;
             auxRsc = ProtoActions.populateAuxRes(spweb);
 
@@ -2224,10 +2224,10 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 else
                 {
-                    flag--;
+                    usersShown--;
                 }
-                flag++;
-                if (flag >= iNav1)
+                usersShown++;
+                if (usersShown >= userLimit)
                 {
                     break;
                 }
