@@ -1672,7 +1672,6 @@ namespace galsaRio.Logic
             return ex1.Message;
         }
 
-        // 171961 - Error message 1 during detaching content database
         public static String GetOriginalExceptionString(Exception ex)
         {
             Exception innerEx = ex;
