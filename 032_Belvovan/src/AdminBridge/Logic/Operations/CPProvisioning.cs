@@ -305,10 +305,10 @@ namespace Belvovan.AdminBridge.Logic.Operations
                         }
                     }
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    xcLogic.ProvisionActions.ProcessProvisionException("Error Registering Provisioning Request: " + name + ": " + ex3.ToString());
-                    result.error = "Error occurred when registering provisioning request: " + name + ": " + ex3.ToString() + ". Please contact your SharePoint administrator for further details. ";
+                    xcLogic.ProvisionActions.ProcessProvisionException("Error Registering Provisioning Request: " + name + ": " + ex.ToString());
+                    result.error = "Error occurred when registering provisioning request: " + name + ": " + ex.ToString() + ". Please contact your SharePoint administrator for further details. ";
                 }
             };
 
@@ -527,9 +527,9 @@ namespace Belvovan.AdminBridge.Logic.Operations
                                     } // if (newStatus == ProvisionStatus.Completed)
                                 } // if (bUpdate)
                             }
-                            catch (Exception ex2)
+                            catch (Exception ex)
                             {
-                                galsaRio.Logic.ProvisionActions.ProcessProvisionException("Error processing Provisioning Request, Item Id = " + itemId + ": " + ex2.ToString());
+                                galsaRio.Logic.ProvisionActions.ProcessProvisionException("Error processing Provisioning Request, Item Id = " + itemId + ": " + ex.ToString());
                                 galsaRio.Logic.ProvisionActions.UpdateItemStatus(item, xcLogic.ProvisionStatus.Failed, itemId);
                             }
                         }

@@ -397,10 +397,10 @@ namespace Belvovan.Core.Logic.Navigation
                                     }
                                 }
                             }
-                            catch (Exception ex0)
+                            catch (Exception ex)
                             {
-                                LoggingUtil.WriteTrace(TraceLevel.Error, "BuildXmlTree: " + ex0.ToString(), CoreCommon.NavigationSwitch);
-                                CoreCommon.ThrowNotFoundException(ex0);
+                                LoggingUtil.WriteTrace(TraceLevel.Error, "BuildXmlTree: " + ex.ToString(), CoreCommon.NavigationSwitch);
+                                CoreCommon.ThrowNotFoundException(ex);
                             }
                         }
                     }
@@ -1122,9 +1122,9 @@ namespace Belvovan.Core.Logic.Navigation
                     }
                 }, SPAccessC.isClientOM);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                LoggingUtil.WriteTrace(TraceLevel.Error, "Populate Site node::" + ex1.ToString(), CoreCommon.NavigationSwitch, 131);
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Populate Site node::" + ex.ToString(), CoreCommon.NavigationSwitch, 131);
             }
             #endregion
             return hasRights;
@@ -1220,9 +1220,9 @@ namespace Belvovan.Core.Logic.Navigation
                         #endregion
                     }
                 }
-                catch (Exception ex0)
+                catch (Exception ex)
                 {
-                    LoggingUtil.WriteTrace(TraceLevel.Error, "AddSiteCollection error on " + sActualUrl + ": " + ex0, CoreCommon.NavigationSwitch, 133);
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "AddSiteCollection error on " + sActualUrl + ": " + ex, CoreCommon.NavigationSwitch, 133);
                 }
                 finally
                 {
@@ -2363,9 +2363,9 @@ namespace Belvovan.Core.Logic.Navigation
                     }
                     continue;
                 }
-                catch (Exception ex0)
+                catch (Exception ex)
                 {
-                    LoggingUtil.WriteTrace(TraceLevel.Error, "AddSiteCollection error on " + sActualUrl + ": " + ex0, CoreCommon.NavigationSwitch, 133);
+                    LoggingUtil.WriteTrace(TraceLevel.Error, "AddSiteCollection error on " + sActualUrl + ": " + ex, CoreCommon.NavigationSwitch, 133);
                 }
                 finally
                 {
