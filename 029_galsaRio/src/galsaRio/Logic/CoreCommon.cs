@@ -1653,10 +1653,10 @@ namespace galsaRio.Logic
 
         /// <summary>
         /// DEVENV gives the full stack text and takes priority over HideAllExceptions, which gives
-        /// only a generic message. Otherwise the message of ex1 is returned. Settings that are
+        /// only a generic message. Otherwise the message of messageException is returned. Settings that are
         /// empty or not "true"/"false" count as false.
         /// </summary>
-        public static String GetExceptionString(Exception ex, Exception ex1)
+        public static String GetExceptionString(Exception ex, Exception messageException)
         {
             bool isDEVENV;
             bool b1 = Boolean.TryParse(CoreCommon.getAppSettings("DEVENV").ToLower(), out isDEVENV);
@@ -1669,7 +1669,7 @@ namespace galsaRio.Logic
             if (hiddenFull)
                 return xcAdminResources.ErrorHappens;
 
-            return ex1.Message;
+            return messageException.Message;
         }
 
         public static String GetOriginalExceptionString(Exception ex)
