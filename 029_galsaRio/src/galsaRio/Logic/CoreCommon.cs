@@ -1659,9 +1659,9 @@ namespace galsaRio.Logic
         public static String GetExceptionString(Exception ex, Exception messageException)
         {
             bool isDEVENV;
-            bool b1 = Boolean.TryParse(CoreCommon.getAppSettings("DEVENV").ToLower(), out isDEVENV);
+            Boolean.TryParse(CoreCommon.getAppSettings("DEVENV").ToLower(), out isDEVENV);
             bool hiddenFull;
-            bool b2 = Boolean.TryParse(CoreCommon.getAppSettings("HideAllExceptions").ToLower(), out hiddenFull);
+            Boolean.TryParse(CoreCommon.getAppSettings("HideAllExceptions").ToLower(), out hiddenFull);
 
             if (isDEVENV)
                 return ex.ToString();
