@@ -1073,9 +1073,9 @@ namespace quaveRex.Logic.CommonProcessing
                     if (dr["FARMURL"] != System.DBNull.Value)
                         jd.sFarmUrl = (string)(dr["FARMURL"]).ToString();
                     // ToString turns a DBNull GUID into an empty string rather than throwing.
-                    jd.sListGuid = (string)dr["LISTGUID"].ToString();
-                    jd.sSiteGuid = (string)dr["SITEGUID"].ToString();
-                    jd.sWebGuid = (string)dr["WEBGUID"].ToString();
+                    jd.sListGuid = dr["LISTGUID"].ToString();
+                    jd.sSiteGuid = dr["SITEGUID"].ToString();
+                    jd.sWebGuid = dr["WEBGUID"].ToString();
                     jd.sFolderUrl = galsaRio.Logic.CoreCommon.xc2string(dr["FOLDERURL"]);
                 }
                 ret.Add(jd);
