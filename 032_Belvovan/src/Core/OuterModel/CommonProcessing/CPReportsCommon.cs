@@ -119,7 +119,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
             int i = 0;
             bool found = false;
             string keyValue;
-            string keyValue2 = "";
+            string parameterKey = "";
             string QPValue;
             bool hasErrors = false;
     
@@ -131,9 +131,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                 //first check to see if its a parameter that came along with the string - i.e. those in the form culture,XUL
                 if (htParmValues.ContainsKey(nextop.Name))
                 {
-                    keyValue2 = nextop.Name;
+                    parameterKey = nextop.Name;
 
-                    lo = Belvovan.Core.Logic.Operations.Analysis.ReportManager.addEntryToParameterList(nextop, keyValue2, lo, htParmValues);
+                    lo = Belvovan.Core.Logic.Operations.Analysis.ReportManager.addEntryToParameterList(nextop, parameterKey, lo, htParmValues);
 
                     found = true;
                 }
@@ -811,16 +811,16 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         /// </summary>
         public static void SortActivityStorageDS(List<xcPopulatedDataSet> xcSets)
         {
-            var ssds3 = from s in xcSets
+            var storageSets = from s in xcSets
                         where s.setName.ToLower() == "storage_virtualserversds" && s.ds.Tables[0].Columns.Contains("rowOrder")
                         select s;
 
-            if (ssds3.Count() > 0)
+            if (storageSets.Count() > 0)
             {
-                foreach (var s in ssds3)
+                foreach (var s in storageSets)
                 {
                     // THERE IS ONLY ONE TABLE 
-                    DataTable d3 = s.ds.Tables[0].Clone();
+                    DataTable sortedTable = s.ds.Tables[0].Clone();
                     DataRow[] drs;                    
                     if (s.ds.Tables[0].Columns.Contains("Hits"))
                     {
@@ -837,14 +837,14 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                     int i = 0;
                     foreach (DataRow dr in drs)
                     {
-                        DataRow d4 = d3.NewRow();
-                        d4.ItemArray = dr.ItemArray;
+                        DataRow sortedRow = sortedTable.NewRow();
+                        sortedRow.ItemArray = dr.ItemArray;
                         // rowOrder must be an int column, or SetField<int> throws.
-                        d4.SetField<int>("rowOrder", i++);
-                        d3.Rows.Add(d4);
+                        sortedRow.SetField<int>("rowOrder", i++);
+                        sortedTable.Rows.Add(sortedRow);
                     }
                     s.ds.Tables.Clear();
-                    s.ds.Tables.Add(d3);
+                    s.ds.Tables.Add(sortedTable);
                 }
             }
         }
