@@ -219,25 +219,25 @@ namespace Belvovan.CPCommon
         /// <summary>
         /// Expects text such as "&lt;time&gt; Severity: Warning Switch: X Message: text". It splits
         /// out the severity and the switch name, then keeps the time and the message body. The
-        /// labels are 9, 7 and 8 characters long. If "Message:" is absent, s3 is -1, so
+        /// labels are 9, 7 and 8 characters long. If "Message:" is absent, messageIndex is -1, so
         /// Substring(7) drops the first seven characters of the text instead. A severity that is
         /// not a TraceEventType name other than "Info" throws from Enum.Parse.
         /// </summary>
         public static void WriteTraceFromHosted(string sMsg)
         {
             string switchName = "General";
-            int s1 = sMsg.IndexOf("Severity:");
-            int s2 = sMsg.IndexOf("Switch:");
-            int s3 = sMsg.IndexOf("Message:");
+            int severityIndex = sMsg.IndexOf("Severity:");
+            int switchIndex = sMsg.IndexOf("Switch:");
+            int messageIndex = sMsg.IndexOf("Message:");
             string sev = "Error";
-            if (s1 > 0 && s2 > s1)
+            if (severityIndex > 0 && switchIndex > severityIndex)
             {
-                sev = sMsg.Substring(s1 + 9, s2 - (s1 + 9)).Trim();
-                if (s3 > s2)
+                sev = sMsg.Substring(severityIndex + 9, switchIndex - (severityIndex + 9)).Trim();
+                if (messageIndex > switchIndex)
                 {
-                    switchName = sMsg.Substring(s2 + 7, s3 - (s2 + 7)).Trim();
+                    switchName = sMsg.Substring(switchIndex + 7, messageIndex - (switchIndex + 7)).Trim();
                 }
-                sMsg = "Server time: " + sMsg.Substring(0, s1) + " " + sMsg.Substring(s3 + 8);
+                sMsg = "Server time: " + sMsg.Substring(0, severityIndex) + " " + sMsg.Substring(messageIndex + 8);
             }
             TraceEventType ttype = sev == "Info" ? TraceEventType.Information : (TraceEventType)Enum.Parse(typeof(TraceEventType), sev, true);
             mivaTec.ELLogger.WriteTrace(sMsg, -1, -1, ttype, switchName);
