@@ -1174,20 +1174,20 @@ namespace quaveRex.Logic.CommonProcessing
             ts.LastSubmitTime = DateTime.MinValue;
             if (ts.docReviewedBefore)
             {
-                CPSqlDataReader dr2 = dbManPII.GetDatareader("PII", "SQL", "GET_CURRENT_SUBMISSION_ITEM_NO", hshParm);
-                if (dr2.Read())
+                CPSqlDataReader itemNoReader = dbManPII.GetDatareader("PII", "SQL", "GET_CURRENT_SUBMISSION_ITEM_NO", hshParm);
+                if (itemNoReader.Read())
                 {
-                    if ((int)dr2["howManyRows"] > 0)
+                    if ((int)itemNoReader["howManyRows"] > 0)
                     {
-                        itemNo = (int)dr2["ItemNo"];
-                        ts.LastSubmitTime = (DateTime)dr2["LastInserted"];
-                        ts.LastReason = dr2["LastReason"].ToString();
+                        itemNo = (int)itemNoReader["ItemNo"];
+                        ts.LastSubmitTime = (DateTime)itemNoReader["LastInserted"];
+                        ts.LastReason = itemNoReader["LastReason"].ToString();
                         // The next item number is one past the highest stored one. For example,
                         // stored ItemNo 3 gives nextSubItemNo 4.
                         itemNo = itemNo + 1;
                     }
                 }
-                dr2.Close();
+                itemNoReader.Close();
             }
             ts.nextSubItemNo = itemNo;
             return ts;
@@ -1303,19 +1303,19 @@ namespace quaveRex.Logic.CommonProcessing
         public static galsaRio.Logic.PIIProfileRules GetSelectedProfileRulesByGuid(Dictionary<string, object> hshParm, WebDataManager dbMan, string dbConn)
         {
             galsaRio.Logic.PIIProfileRules rule = new galsaRio.Logic.PIIProfileRules();
-            CPSqlDataReader dr1 = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE_BY_GUID", hshParm);
+            CPSqlDataReader ruleReader = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE_BY_GUID", hshParm);
             // An unknown rule returns an empty rule object, not null. The reader is not closed
             // here.
-            if (dr1.Read())
+            if (ruleReader.Read())
             {
-                rule.cpPiiRuleId = (System.Guid)dr1["cpPiiRuleId"];
-                rule.RuleName = dr1["RuleName"].ToString();
+                rule.cpPiiRuleId = (System.Guid)ruleReader["cpPiiRuleId"];
+                rule.RuleName = ruleReader["RuleName"].ToString();
                 // The creator is parsed from text, so a null column becomes an empty string and
                 // int.Parse throws.
-                rule.CreatedBy = int.Parse(dr1["UserCreatedBy"].ToString());
-                rule.MildLevelActionDetails = dr1["MildLevelActionDetails"].ToString();
-                rule.ModerateLevelActionDetails = dr1["ModerateLevelActionDetails"].ToString();
-                rule.SevereLevelActionDetails = dr1["SevereLevelActionDetails"].ToString();
+                rule.CreatedBy = int.Parse(ruleReader["UserCreatedBy"].ToString());
+                rule.MildLevelActionDetails = ruleReader["MildLevelActionDetails"].ToString();
+                rule.ModerateLevelActionDetails = ruleReader["ModerateLevelActionDetails"].ToString();
+                rule.SevereLevelActionDetails = ruleReader["SevereLevelActionDetails"].ToString();
             }
             return rule;
         }
@@ -1323,15 +1323,15 @@ namespace quaveRex.Logic.CommonProcessing
         public static galsaRio.Logic.PIIProfileRules GetSelectedProfileRules(Dictionary<string, object> hshParm, WebDataManager dbMan, string dbConn)
         {
             galsaRio.Logic.PIIProfileRules rule = new galsaRio.Logic.PIIProfileRules();
-            CPSqlDataReader dr1 = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE", hshParm);
-            if (dr1.Read())
+            CPSqlDataReader ruleReader = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE", hshParm);
+            if (ruleReader.Read())
             {
-                rule.cpPiiRuleId = (System.Guid)dr1["cpPiiRuleId"];
-                rule.RuleName = dr1["RuleName"].ToString();
-                rule.CreatedBy = int.Parse(dr1["UserCreatedBy"].ToString());
-                rule.MildLevelActionDetails = dr1["MildLevelActionDetails"].ToString();
-                rule.ModerateLevelActionDetails = dr1["ModerateLevelActionDetails"].ToString();
-                rule.SevereLevelActionDetails = dr1["SevereLevelActionDetails"].ToString();
+                rule.cpPiiRuleId = (System.Guid)ruleReader["cpPiiRuleId"];
+                rule.RuleName = ruleReader["RuleName"].ToString();
+                rule.CreatedBy = int.Parse(ruleReader["UserCreatedBy"].ToString());
+                rule.MildLevelActionDetails = ruleReader["MildLevelActionDetails"].ToString();
+                rule.ModerateLevelActionDetails = ruleReader["ModerateLevelActionDetails"].ToString();
+                rule.SevereLevelActionDetails = ruleReader["SevereLevelActionDetails"].ToString();
             }
 
             return rule;
@@ -1340,12 +1340,12 @@ namespace quaveRex.Logic.CommonProcessing
         public static string GetProfileRuleById(Dictionary<string, object> hshParm, WebDataManager dbMan, string dbConn)
         {
             string validationMessage = null;
-            CPSqlDataReader dr1 = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE_BY_ID", hshParm);
-            if (dr1.Read())
+            CPSqlDataReader ruleReader = dbMan.GetDatareader(dbConn, "SQL", "GET_REQUESTED_PII_RULE_BY_ID", hshParm);
+            if (ruleReader.Read())
             {
                 // The indexer returns DBNull, not null, for database nulls. The effective test is
                 // therefore the non-empty RuleName.
-                if (dr1["cpPiiRuleId"] != null && dr1["RuleName"] != null && !string.IsNullOrEmpty(dr1["RuleName"].ToString()))
+                if (ruleReader["cpPiiRuleId"] != null && ruleReader["RuleName"] != null && !string.IsNullOrEmpty(ruleReader["RuleName"].ToString()))
                     validationMessage = "Rule Exists";
             }
             // Returns "Rule Exists" when found, otherwise null.
