@@ -101,12 +101,12 @@ namespace Belvovan.AdminBridge.Logic.Operations
             bool useProtoToEnable = InitAsyncProcessing(false, taskID);
             SPFarm farm = SPAccessC.GetFarm();
             bool changed = false;
-            bool holder1 = false;
+            bool originalDigestSetting = false;
 
             // The web application digest setting is changed before the elevated block and put back
             // inside it, using the value returned here. The changed flag is always true, so the
             // restore always runs.
-            holder1 = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(SPContext.Current.Web.Site);
+            originalDigestSetting = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(SPContext.Current.Web.Site);
             changed = true;
             xcSecurity.RunWithElevatedPrivileges(delegate()
             {
@@ -127,7 +127,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 {
                 if (changed)
                 {
-                    Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(SPContext.Current.Web.Site, holder1);
+                    Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(SPContext.Current.Web.Site, originalDigestSetting);
                 }
                 }
             }
