@@ -73,28 +73,28 @@ namespace Belvovan.Services
                 bool uriHostMatchd = false;
                 string serviceHostName = "";
 
-                int firstIndex1 = wcfListeningAddr.Host.IndexOf(".");
-                if (firstIndex1 == -1)
+                int serviceHostDotIndex = wcfListeningAddr.Host.IndexOf(".");
+                if (serviceHostDotIndex == -1)
                 {
                     serviceHostName = wcfListeningAddr.Host;
                 }
                 else
                 {
-                    serviceHostName = wcfListeningAddr.Host.Substring(0, firstIndex1);
+                    serviceHostName = wcfListeningAddr.Host.Substring(0, serviceHostDotIndex);
                 }
 
 
                 foreach (Uri ba in baseAddresses)
                 {
                     string urlHostName = "";
-                    int firstIndex2 = ba.Host.IndexOf(".");
-                    if (firstIndex2 == -1)
+                    int urlHostDotIndex = ba.Host.IndexOf(".");
+                    if (urlHostDotIndex == -1)
                     {
                         urlHostName = ba.Host;
                     }
                     else
                     {
-                        urlHostName = ba.Host.Substring(0, firstIndex2);
+                        urlHostName = ba.Host.Substring(0, urlHostDotIndex);
                     }
                     uriHostMatchd = false;
                     if (urlHostName.ToLower() == serviceHostName.ToLower())
@@ -272,7 +272,7 @@ namespace Belvovan.Services
                 
                 string username = SPAccessC.GetUserName();
                 
-                string username2 = username.ToLower();
+                string lowerUsername = username.ToLower();
                 try
                 {
                     if (VersionCompatible.IsClaimsEnabled( SPAccessC.GetBelvovanWAP()))
@@ -285,8 +285,8 @@ namespace Belvovan.Services
                     LoggingUtil.WriteTrace(TraceLevel.Error, "IsUserWCFAllowed: Failed to obtain CP Site.",WCFServiceFactoryBase.WCFTraceSwitch,193);
                 }
 
-                if (((SPContext.Current != null) && (username2 == SPContext.Current.Site.WebApplication.ApplicationPool.Username.ToLower())) ||
-                    ((SPContext.Current == null) && (username2 == Thread.CurrentPrincipal.Identity.Name.ToLower())))
+                if (((SPContext.Current != null) && (lowerUsername == SPContext.Current.Site.WebApplication.ApplicationPool.Username.ToLower())) ||
+                    ((SPContext.Current == null) && (lowerUsername == Thread.CurrentPrincipal.Identity.Name.ToLower())))
                 {
                     UserAllowed = true;
                 }
@@ -300,7 +300,7 @@ namespace Belvovan.Services
                         string[] fAuthArray = foreignAuthorities.ToLower().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string fAuthority in fAuthArray)
                         {
-                            if (fAuthority == username2)
+                            if (fAuthority == lowerUsername)
                             {
                                 UserAllowed = true;
                                 break;
