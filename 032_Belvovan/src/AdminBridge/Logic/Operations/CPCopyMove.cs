@@ -41,20 +41,20 @@ namespace Belvovan.AdminBridge.Logic.Operations
             // The cached value may be a single parameter object, a list of them or a list of
             // holders; each is turned into a list of holders. Any other value returns null and
             // leaves the ref arguments unchanged.
-            SiteActions.MovingSiteParameters CopyMoveSiteData1 = obj as SiteActions.MovingSiteParameters;
-            List<SiteActions.MovingSiteParameters> CopyMoveSiteDatas1 = obj as List<SiteActions.MovingSiteParameters>;
+            SiteActions.MovingSiteParameters cachedParameters = obj as SiteActions.MovingSiteParameters;
+            List<SiteActions.MovingSiteParameters> cachedParameterList = obj as List<SiteActions.MovingSiteParameters>;
             List<ActionDataHolder> CopyMoveSiteDatasHolder = obj as List<ActionDataHolder>;
 
-            if (CopyMoveSiteData1 != null)
+            if (cachedParameters != null)
             {
-                CopyMoveSiteData = CopyMoveSiteData1;
+                CopyMoveSiteData = cachedParameters;
                 CopyMoveSiteDatas = new List<ActionDataHolder>();
                 CopyMoveSiteDatas.Add(CopyMoveSiteData);
             }
-            else if (CopyMoveSiteDatas1 != null)
+            else if (cachedParameterList != null)
             {
                 CopyMoveSiteDatas = new List<ActionDataHolder>();
-                foreach (SiteActions.MovingSiteParameters item in CopyMoveSiteDatas1)
+                foreach (SiteActions.MovingSiteParameters item in cachedParameterList)
                 {
                     CopyMoveSiteDatas.Add(item);
                 }
@@ -76,18 +76,18 @@ namespace Belvovan.AdminBridge.Logic.Operations
             SiteActions.MovingSiteParameters CopyMoveSiteData = null;
             object obj = Belvovan.CommonCore.xcCache.getStoredCacheObject(taskID, false);
 
-            SiteActions.MovingSiteParameters CopyMoveSiteData1 = obj as SiteActions.MovingSiteParameters;
-            List<SiteActions.MovingSiteParameters> CopyMoveSiteDatas1 = obj as List<SiteActions.MovingSiteParameters>;
+            SiteActions.MovingSiteParameters cachedParameters = obj as SiteActions.MovingSiteParameters;
+            List<SiteActions.MovingSiteParameters> cachedParameterList = obj as List<SiteActions.MovingSiteParameters>;
 
-            if (CopyMoveSiteData1 != null)
+            if (cachedParameters != null)
             {
-                CopyMoveSiteData = CopyMoveSiteData1;
+                CopyMoveSiteData = cachedParameters;
                 CopyMoveSiteDatas = new List<SiteActions.MovingSiteParameters>();
                 CopyMoveSiteDatas.Add(CopyMoveSiteData);
             }
-            else if (CopyMoveSiteDatas1 != null)
+            else if (cachedParameterList != null)
             {
-                CopyMoveSiteDatas = CopyMoveSiteDatas1;
+                CopyMoveSiteDatas = cachedParameterList;
             }
             else
                 return null;
