@@ -96,12 +96,12 @@ namespace galsaRio.Logic
                 return (q != null ? q.AsEnumerable() : null);
             }
 
-            var farm2 = GetFarm(SPAccessC.GetFarmId().ToString(), ctx);
+            var currentFarm = GetFarm(SPAccessC.GetFarmId().ToString(), ctx);
 
             List<xcFarm> farmList = new List<xcFarm>();
-            if (farm2 != null)
+            if (currentFarm != null)
             {
-                farmList.Add(farm2);
+                farmList.Add(currentFarm);
             }
 
             return farmList;
