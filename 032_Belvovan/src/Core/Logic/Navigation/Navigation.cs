@@ -3516,14 +3516,14 @@ namespace Belvovan.Core.Logic.Navigation
             LoggingUtil.WriteMethodBeginTrace("Navigation.GetCustomizedTreeSP", "File name: " + fileName, NavigationTimingSwitch);
             string msCulture = System.Threading.Thread.CurrentThread.CurrentCulture.IetfLanguageTag.ToLower ();
             string msCultureShort = System.Threading.Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName.ToLower();
-            string mName2 = fileName.ToLower ();
-            if ((mName2.IndexOf(".xml") > 0) & blnCustomize)
+            string rootName = fileName.ToLower ();
+            if ((rootName.IndexOf(".xml") > 0) & blnCustomize)
             {
-                mName2 = fileName.ToLower().Substring(0, fileName.ToLower().IndexOf(".xml"));  //this is the root, without the extension.
+                rootName = fileName.ToLower().Substring(0, fileName.ToLower().IndexOf(".xml"));  //this is the root, without the extension.
             }
             if (SPAccessC.isClientOM)
             {
-                return SPACompatible.GetCustomizedTreeSP(fileName, blnCustomize, this, msCulture, msCultureShort, mName2);
+                return SPACompatible.GetCustomizedTreeSP(fileName, blnCustomize, this, msCulture, msCultureShort, rootName);
             }
      
             XmlDocument doc = null;
@@ -3571,8 +3571,8 @@ namespace Belvovan.Core.Logic.Navigation
                     {
                         string nameLower = item.File.Name.ToLower ();
                         string menuName = GetOrigin(item);
-                        if ((!blnCustomize && (nameLower == mName2))
-                                 || (blnCustomize && (menuName == mName2)))
+                        if ((!blnCustomize && (nameLower == rootName))
+                                 || (blnCustomize && (menuName == rootName)))
                         {
 
                             if (blnCustomize)
@@ -3675,7 +3675,7 @@ namespace Belvovan.Core.Logic.Navigation
 
             string key = action.Attributes["action"].Value;
             //action name
-            string name1 = action.Attributes["name"].Value;
+            string actionName = action.Attributes["name"].Value;
             //url to execute
             string URL = action.Attributes["URL"].Value;
             string actiontype = action.Attributes["type"].Value;
@@ -3767,21 +3767,21 @@ namespace Belvovan.Core.Logic.Navigation
                 doc.Load(sPath);
                 if (blnCustomize)
                 {
-                    string name2 = fileName.ToLower();
-                    if (name2.EndsWith(".xml"))
+                    string customFileName = fileName.ToLower();
+                    if (customFileName.EndsWith(".xml"))
                     {
-                        name2 = name2.Replace(".xml", "_custom.xml");
+                        customFileName = customFileName.Replace(".xml", "_custom.xml");
                     }
                     else
                     {
-                        name2 = name2 + "_custom.xml";
+                        customFileName = customFileName + "_custom.xml";
                     }
-                    string path2 = this.GetFilePath(name2, true);
-                    if (!String.IsNullOrEmpty(path2))
+                    string customFilePath = this.GetFilePath(customFileName, true);
+                    if (!String.IsNullOrEmpty(customFilePath))
                     {
-                        XmlDocument doc2 = new XmlDocument();
-                        doc2.Load(path2);
-                        doc = MergeTrees(doc, doc2);
+                        XmlDocument customDoc = new XmlDocument();
+                        customDoc.Load(customFilePath);
+                        doc = MergeTrees(doc, customDoc);
                     }
                 }
             }
@@ -3803,17 +3803,17 @@ namespace Belvovan.Core.Logic.Navigation
             string sPath = GetFilePath(name);
             if ((msCulture != "en-US") & blnLocalize)   //check for culture first!
             {
-                string sPath2 = sPath.ToLower().Replace(".xml", "." + msCulture + ".xml");
-                if (File.Exists(sPath2))
+                string localizedPath = sPath.ToLower().Replace(".xml", "." + msCulture + ".xml");
+                if (File.Exists(localizedPath))
                 {
-                    return sPath2;
+                    return localizedPath;
                 }
                 else
                 {
-                    sPath2 = sPath.ToLower().Replace(".xml", "." + msCultureShort + ".xml");
-                    if (File.Exists(sPath2))
+                    localizedPath = sPath.ToLower().Replace(".xml", "." + msCultureShort + ".xml");
+                    if (File.Exists(localizedPath))
                     {
-                        return sPath2;
+                        return localizedPath;
                     }
                 }
             }
