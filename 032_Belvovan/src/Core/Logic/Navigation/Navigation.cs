@@ -3014,9 +3014,7 @@ namespace Belvovan.Core.Logic.Navigation
             }
             else
             {
-                int tempIx1 = index + firstIndex;
-                int tempIx2 = index + secondIndex;
-                return (nameList[firstIndex] + "&^*~;" + (tempIx1) + "&|*~;" + nameList[secondIndex] + "&^*~;" + (tempIx2)).Replace(",", "&comma;");
+                return (nameList[firstIndex] + "&^*~;" + (index + firstIndex) + "&|*~;" + nameList[secondIndex] + "&^*~;" + (index + secondIndex)).Replace(",", "&comma;");
             }
         }
 
