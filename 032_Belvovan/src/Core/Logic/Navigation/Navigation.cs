@@ -3952,9 +3952,9 @@ namespace Belvovan.Core.Logic.Navigation
                             PTAction action = actionsMenuOperation[operationName];
                             if (action.actiontype != "SEPARATOR" && action.actiontype != "SPACTION" && !action.containsExclusion("NOGP"))
                             {
-                                string url1 = action.URL.Replace("TopType=SITE&", "").Replace("TopGuid=@@Guid@@&", "").Replace("@@Cachedrep@@", "false");
+                                string actionUrl = action.URL.Replace("TopType=SITE&", "").Replace("TopGuid=@@Guid@@&", "").Replace("@@Cachedrep@@", "false");
                                 if (groupName.Trim().ToLower() == "compliance")
-                                    url1 += "&cm=true";
+                                    actionUrl += "&cm=true";
                                 Dictionary<string, string> oneActionOperation = null;
                                 if (action.actiontype == "ACTION" && (action.id.EndsWith("CPPLCY") || action.id.EndsWith("CPSPAMGRE")))
                                 {
@@ -3968,7 +3968,7 @@ namespace Belvovan.Core.Logic.Navigation
                                 {
                                     oneActionOperation = oneVAaction;
                                 }
-                                oneActionOperation.Add(action.name, url1);
+                                oneActionOperation.Add(action.name, actionUrl);
                             }
                         }
                         if (oneoperationaction.Count > 0)
@@ -4266,13 +4266,13 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 using (IxcCPSite spSite = SPAccessC.GetSite (SPAccessC.GetCPConfigurationSite ().Url))
                 {
-                    using (IxcCPWeb rootWeb1 = spSite.RootWeb)
+                    using (IxcCPWeb rootWeb = spSite.RootWeb)
                     {
                         IxcCPUserCollection siteUsers = null;
                         try
                         {
-                            string sName1 = "ControlPoint Application Administrators";
-                            siteUsers = rootWeb1.GetGroupByName(sName1).Users;
+                            string adminsGroupName = "ControlPoint Application Administrators";
+                            siteUsers = rootWeb.GetGroupByName(adminsGroupName).Users;
                             if (siteUsers != null)
                             {
                                 string sDeclaim = CoreSPCompatible.DeClaimName(userAccount);
@@ -4280,7 +4280,7 @@ namespace Belvovan.Core.Logic.Navigation
                                 {
                                     foreach (IxcCPUser thisUser in siteUsers)
                                     {
-                                        string sTest = CoreSPCompatible.DeClaimName(rootWeb1, thisUser);
+                                        string sTest = CoreSPCompatible.DeClaimName(rootWeb, thisUser);
                                         if (thisUser.IsDomainGroup)
                                         {
                                             if (ActDirGroupUser.IsUserInADGroup(sTest, sDeclaim))
