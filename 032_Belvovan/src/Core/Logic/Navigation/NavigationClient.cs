@@ -147,12 +147,12 @@ namespace Belvovan.Core.Logic.Navigation
         /// </summary>
         public bool ApplyPostponedSecurity(IxcCPSite spSiteColl1, string sUser, System.Xml.XmlNode node, galsaRio.Logic.PTTreeNode nd, bool ShowGroupsNoPerms)
         {
-            galsaRio.Logic.CPLock iLock1;
+            galsaRio.Logic.CPLock siteLock;
             string sLockReason;
 
             galsaRio.Logic.SPSiteContainer spSiteColl = new galsaRio.Logic.SPSiteContainer();
             var site = new Microsoft.SharePoint.SPSite(spSiteColl1.ID);
-            spSiteColl.SiteName = galsaRio.Logic.Common.GetSiteCollectionNameAndLock(site, out iLock1, out sLockReason, false);
+            spSiteColl.SiteName = galsaRio.Logic.Common.GetSiteCollectionNameAndLock(site, out siteLock, out sLockReason, false);
             spSiteColl.Site = site;
 
 
@@ -171,7 +171,7 @@ namespace Belvovan.Core.Logic.Navigation
                     siteUrl = spSiteColl1.Url;
                     var blnApp = false;
                     var isFullDiscovery = false;
-                    var itempId = -1;
+                    var parentNodeId = -1;
                     var zone = SPAccessC.GetCPURLZone(SPAccessC.GetWorkingZone(isFullDiscovery));
 
                     using (var cpSite = SPAccessA.GetSite(spSiteColl1, zone))
@@ -179,22 +179,22 @@ namespace Belvovan.Core.Logic.Navigation
                         if (count < iSiteNavLimit)
                         {
                             nav.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "AddSiteCollections - processing " + cpSite.Url);
-                            sTitle = SPAccessA.GetSiteCollectionNameAndLock(cpSite, out iLock1, out sLockReason, true);
+                            sTitle = SPAccessA.GetSiteCollectionNameAndLock(cpSite, out siteLock, out sLockReason, true);
                             var xmldoc = node.OwnerDocument;
                             var spAccessSite = cpSite as Belvovan.SPAccessCore.CPSite;
                             if (spAccessSite != null)
                                 spAccessSite.GetSPSite().CatchAccessDeniedException = false;
                             var hshRsc = galsaRio.Logic.ProtoActions.populateAuxRes(cpSite);
 
-                            var iWapNodeId1 = -1;
+                            var siteCollNodeId = -1;
                             string url = cpSite.Url;
-                            XmlElement topSntoreNode = this.nav.createXMLNode(xmldoc, false, sTitle, url, "SITE", cpSite.ID, itempId, "", hshRsc, ref iWapNodeId1);
+                            XmlElement siteCollectionNode = this.nav.createXMLNode(xmldoc, false, sTitle, url, "SITE", cpSite.ID, parentNodeId, "", hshRsc, ref siteCollNodeId);
                             // Only the two store-plus lock kinds count as locked. Any other lock
                             // value leaves the node unmarked.
-                            bool locked = (iLock1 == galsaRio.Logic.CPLock.scStorePlusDataLock || iLock1 == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
+                            bool locked = (siteLock == galsaRio.Logic.CPLock.scStorePlusDataLock || siteLock == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
                             //adding a lock icon
                             if (locked)
-                                topSntoreNode.SetAttribute("Locked", sLockReason);
+                                siteCollectionNode.SetAttribute("Locked", sLockReason);
 
                             // In plain navigation (not search), locked site collections are still
                             // expanded, so they show with their lock reason instead of
@@ -206,22 +206,22 @@ namespace Belvovan.Core.Logic.Navigation
                                 {
                                     if (!blnApp && (isFullDiscovery || sWebSecurityCheck) || blnApp && isFullDiscovery && (this.nav.isSearch || this.nav.Mode == "CHILD"))
                                     {
-                                        PopulateSiteNode(sUser, topSntoreNode, null, ShowGroupsNoPerms);
+                                        PopulateSiteNode(sUser, siteCollectionNode, null, ShowGroupsNoPerms);
                                         var ReadOnly = locked || (this.nav.Mode == "CHILD" || this.nav.Mode == "SITE") && (!DetailsA.isSiteAccessible(rootWeb, this.nav.sCurrentUser, false, false, false, false));
                                         if (blnApp)
                                         {
                                             if (ReadOnly)
-                                                this.nav.SetNodeDisabled(topSntoreNode);
+                                                this.nav.SetNodeDisabled(siteCollectionNode);
                                         }
                                     }
 
                                     else if (this.nav.Mode == "NAVIGATION" && this.nav.WebAllowedBySearch(rootWeb))
                                     {
                                         isEnabled = !locked &&
-                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(rootWeb, sUser, (XmlNode)topSntoreNode))) ||
+                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(rootWeb, sUser, (XmlNode)siteCollectionNode))) ||
                                                              (this.nav.oUser.isUserBusinessAdministrator && this.nav.BAAccessibleSC.Contains(cpSite.ID)));
                                         if (!isEnabled)
-                                            this.nav.SetNodeDisabled(topSntoreNode);
+                                            this.nav.SetNodeDisabled(siteCollectionNode);
                                     }
                                 }
 
@@ -560,13 +560,13 @@ namespace Belvovan.Core.Logic.Navigation
             // folder.
             int iNavigationLimit = Navigation.NavigationSPGroupUserLimit(@"SPUSERCAP");
             int count = 0;
-            int iNodeId1 = -1;
+            int userNodeId = -1;
 
             foreach (IxcCPUser user in groupMembers)
             {
                 string strID = user.ID.ToString();
-                System.Xml.XmlNode iMenuNode1 = this.nav.createXMLNode(folderXmlNode.OwnerDocument, false, user.Name, cachedWebUrl + "/_layouts/useredit.aspx?ID=" + strID, "USER", SiteGuid, folderPTNode.iNodeId, cachedWebUrl, folderPTNode.auxRsc, ref iNodeId1);
-                folderXmlNode.AppendChild(iMenuNode1);
+                System.Xml.XmlNode userNode = this.nav.createXMLNode(folderXmlNode.OwnerDocument, false, user.Name, cachedWebUrl + "/_layouts/useredit.aspx?ID=" + strID, "USER", SiteGuid, folderPTNode.iNodeId, cachedWebUrl, folderPTNode.auxRsc, ref userNodeId);
+                folderXmlNode.AppendChild(userNode);
                 count = count + 1;
                 if (count >= iNavigationLimit)
                 {
@@ -637,23 +637,23 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 if ((nav.Mode != "LIBONLY") || (nav.Mode == "LIBONLY" && spList.isLibrary()))
                 {
-                    int iNodeId1 = -1;
+                    int listNodeId = -1;
                     var type = "LIST";
                     var dispName = nav.GetDisplayName(spList);
                     if (spList.isLibrary()) type = "LIB";
 
-                    System.Xml.XmlNode iMenuNode1 = this.nav.createXMLNode(folderXmlNode.OwnerDocument, false, dispName, strUrl + spList.DefaultViewUrl, type, spList.ID, folderPTNode.iNodeId, "", hshRsc, ref iNodeId1);
-                    var iPTNode1 = this.nav.getNodeInfo(iMenuNode1);
-                    iPTNode1.setProp("EditURL", siteUrl.Replace(" ", "%20") + "/_layouts/ListEdit.aspx?List={" + spList.ID.ToString() + "}");
+                    System.Xml.XmlNode listNode = this.nav.createXMLNode(folderXmlNode.OwnerDocument, false, dispName, strUrl + spList.DefaultViewUrl, type, spList.ID, folderPTNode.iNodeId, "", hshRsc, ref listNodeId);
+                    var listNodeInfo = this.nav.getNodeInfo(listNode);
+                    listNodeInfo.setProp("EditURL", siteUrl.Replace(" ", "%20") + "/_layouts/ListEdit.aspx?List={" + spList.ID.ToString() + "}");
                     // The aux attribute is rewritten after setProp so the XML carries the EditURL.
                     // This relies on createXMLNode having created the aux and image attributes.
-                    iMenuNode1.Attributes["aux"].Value = iPTNode1.getAux();
+                    listNode.Attributes["aux"].Value = listNodeInfo.getAux();
                     if (!String.IsNullOrEmpty(spList.ImageUrl))
                     {
-                        iPTNode1.image = nav.CPURL + spList.ImageUrl;
-                        iMenuNode1.Attributes["image"].Value = iPTNode1.image;
+                        listNodeInfo.image = nav.CPURL + spList.ImageUrl;
+                        listNode.Attributes["image"].Value = listNodeInfo.image;
                     }
-                    folderXmlNode.AppendChild(iMenuNode1);
+                    folderXmlNode.AppendChild(listNode);
                 }
             }
         }
@@ -889,9 +889,9 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
 
                     Belvovan.SPAccessCore.SPAccessC.HostedSiteCollections.Add(siteGuid, siteUrl.ToLower());
 
-                    int iSiteCollNodeId1 = -1;
-                    XmlNode newNode1 = nav.createXMLNode(xmldoc, false, sSite, siteUrl, "SITE", siteGuid, iTopNodeId, "", hshRsc, ref iSiteCollNodeId1);
-                    TopNode.AppendChild(newNode1);
+                    int siteNodeId = -1;
+                    XmlNode siteNode = nav.createXMLNode(xmldoc, false, sSite, siteUrl, "SITE", siteGuid, iTopNodeId, "", hshRsc, ref siteNodeId);
+                    TopNode.AppendChild(siteNode);
 
                 }
 
@@ -935,7 +935,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                                 continue;
                             if (node.Attributes["type"].Value == "ONEDRIVEFOLDER" && !spSiteCollItem.URL.Contains("my.sharepoint.com/personal/"))
                                 continue;
-                            galsaRio.Logic.CPLock iLock1;
+                            galsaRio.Logic.CPLock siteLock;
                             string sLockReason = string.Empty;
 
                             nav.WriteTrace(TraceLevel.Verbose, "AddSiteCollections - processing " + spSiteCollItem.URL);
@@ -947,19 +947,19 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                                 sTitle = spSiteCollItem.URL;
                             }
 
-                            iLock1 = galsaRio.Logic.CPLock.no_scLock;
+                            siteLock = galsaRio.Logic.CPLock.no_scLock;
 
-                            var nodeInfo1 = spSiteCollItem.URL;
+                            var siteCollUrl = spSiteCollItem.URL;
 
                             var iSiteCollNodeId = -1;
                             hshRsc = PopulateAuxRes(spSiteCollItem, node);
 
                             string type = (node.Attributes["type"].Value != "ONEDRIVEFOLDER") ? "SITE" : "ONEDRIVE";
-                            XmlElement topSntoreNode = nav.createXMLNode(xmldoc, false, sTitle, nodeInfo1, type, spSiteCollItem.guid, iWapNodeId, "", hshRsc, ref iSiteCollNodeId);
-                            bool locked = (iLock1 == galsaRio.Logic.CPLock.scStorePlusDataLock || iLock1 == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
+                            XmlElement siteCollectionNode = nav.createXMLNode(xmldoc, false, sTitle, siteCollUrl, type, spSiteCollItem.guid, iWapNodeId, "", hshRsc, ref iSiteCollNodeId);
+                            bool locked = (siteLock == galsaRio.Logic.CPLock.scStorePlusDataLock || siteLock == galsaRio.Logic.CPLock.scStorePlusNoDataLock);
                             //adding a lock icon
                             if (locked)
-                                topSntoreNode.SetAttribute("Locked", sLockReason);
+                                siteCollectionNode.SetAttribute("Locked", sLockReason);
                             //Site should be visible with Locked by indicator .
                                
                             bool postPoneTrim = (!sWebSecurityCheck && !locked);
@@ -973,12 +973,12 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                                     Belvovan.SPObjects.IxcCPWeb site = CommonWS.GetWebObject(spSiteCollItem.guid, spSiteCollItem.URL, false);
                                     if (!isSearchTree && (isFullDiscovery || sWebSecurityCheck) || isSearchTree && isFullDiscovery && (nav.isSearch || (this.nav.Mode == "CHILD")))
                                     {
-                                        postPoneTrim = PopulateSiteNode(sUser, topSntoreNode, null, false);
+                                        postPoneTrim = PopulateSiteNode(sUser, siteCollectionNode, null, false);
                                         var ReadOnly = locked || (this.nav.Mode == "CHILD" || this.nav.Mode == "SITE") && (!IsSiteAccessible(site, this.nav.sCurrentUser, false, false, false, false, false));
                                         if (isSearchTree)
                                         {
                                             if (ReadOnly)
-                                                this.nav.SetNodeDisabled(topSntoreNode);
+                                                this.nav.SetNodeDisabled(siteCollectionNode);
                                         }
 
                                     }
@@ -986,10 +986,10 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                                     else if (this.nav.Mode == "NAVIGATION" && this.nav.WebAllowedBySearch(spSiteCollItem.SiteName, spSiteCollItem.URL))
                                     {
                                         bool isEnabled = !locked &&
-                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(site, sUser, topSntoreNode))) ||
+                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(site, sUser, siteCollectionNode))) ||
                                                              (this.nav.oUser.isUserBusinessAdministrator && this.nav.BAAccessibleSC.Contains(spSiteCollItem.guid)));
                                         if (!isEnabled)
-                                            this.nav.SetNodeDisabled(topSntoreNode);
+                                            this.nav.SetNodeDisabled(siteCollectionNode);
                                         // The node is kept when it is enabled, or when a farm
                                         // admin runs with SUPERADMIN in navigation or report site
                                         // mode. It is also kept for a farm admin on a locked
@@ -1007,9 +1007,9 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                             if (postPoneTrim )
                             {
                                 if (node != null)
-                                    node.AppendChild((XmlNode)topSntoreNode);
+                                    node.AppendChild((XmlNode)siteCollectionNode);
                                 else
-                                    xmldoc.AppendChild((XmlNode)topSntoreNode);
+                                    xmldoc.AppendChild((XmlNode)siteCollectionNode);
 
                                 siteSec = true;
                                 count = count + 1;
@@ -1051,7 +1051,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
         public bool IsSiteCollectionProcessable(galsaRio.Logic.SPSiteContainer sc, string sUser, out string sTitle, out bool isEnabled)
         {
             SPSiteContainerClient spSiteColl = (SPSiteContainerClient)sc;
-            galsaRio.Logic.CPLock iLock1 = galsaRio.Logic.CPLock.no_scLock;
+            galsaRio.Logic.CPLock siteLock = galsaRio.Logic.CPLock.no_scLock;
             nav.WriteTrace(TraceLevel.Verbose, "IsCollectionProcessible - processing " + spSiteColl.URL);
 
           // Callers who are not the collection admin are rejected at once, with an empty title and
@@ -1068,7 +1068,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
            sTitle = spSiteColl.SiteName;
 
 
-            var notlocked = iLock1 != galsaRio.Logic.CPLock.scStorePlusDataLock && iLock1 != galsaRio.Logic.CPLock.scStorePlusNoDataLock;
+            var notlocked = siteLock != galsaRio.Logic.CPLock.scStorePlusDataLock && siteLock != galsaRio.Logic.CPLock.scStorePlusNoDataLock;
             
 
             isEnabled = false;
