@@ -541,14 +541,14 @@ namespace Belvovan.Datalayer
             Dictionary<string, object> blobParms = new Dictionary<string, object>();
             foreach (string sMember in hshParm.Keys)
             {
-                object obj = hshParm[sMember];
-                if (obj is byte[])
+                object parmValue = hshParm[sMember];
+                if (parmValue is byte[])
                 {
-                    blobParms.Add(sMember, obj);
+                    blobParms.Add(sMember, parmValue);
                 }
                 else
                 {
-                    otherParms.Add(sMember, obj);
+                    otherParms.Add(sMember, parmValue);
                 }
             }
 
