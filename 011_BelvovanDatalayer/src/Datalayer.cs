@@ -68,10 +68,10 @@ namespace Belvovan.Datalayer
             {
                 if (commandTimeout <= 0)
                 {
-                    string cmd = xcDataManager.getAppSettings("COMMANDTIMEOUT");
-                    if (cmd != "")
+                    string timeoutSetting = xcDataManager.getAppSettings("COMMANDTIMEOUT");
+                    if (timeoutSetting != "")
                     {
-                        try { commandTimeout = int.Parse(cmd); }
+                        try { commandTimeout = int.Parse(timeoutSetting); }
                         catch { commandTimeout = 60; }
                     }
                 }
