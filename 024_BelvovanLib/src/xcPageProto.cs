@@ -245,26 +245,26 @@ namespace Belvovan.Lib
 
         public string GetUniqueId()
         {
-            string sTmp = (string) this.ViewState["PagePTID"];
-            if (string.IsNullOrEmpty(sTmp))
+            string pageId = (string) this.ViewState["PagePTID"];
+            if (string.IsNullOrEmpty(pageId))
             {
-                sTmp = System.Guid.NewGuid().ToString();
-                this.ViewState["PagePTID"] = sTmp;
-                string sTraceInfo = System.DateTime.Now.ToString() + ": Page " + LibCommon.xc2string(Title) + " was initialized with unique ID:" + sTmp;
+                pageId = System.Guid.NewGuid().ToString();
+                this.ViewState["PagePTID"] = pageId;
+                string sTraceInfo = System.DateTime.Now.ToString() + ": Page " + LibCommon.xc2string(Title) + " was initialized with unique ID:" + pageId;
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(
                     TraceLevel.Verbose,
                     sTraceInfo,
                     xcPageSwitch);
             }
-            return sTmp;
+            return pageId;
         }
 
         protected override void LoadViewState(Object savedState)
         {
             base.LoadViewState(savedState);
 
-            string sTmp = GetUniqueId();
-            Properties = (galsaRio.Logic.PropertyDict) Cache[sTmp];
+            string pageId = GetUniqueId();
+            Properties = (galsaRio.Logic.PropertyDict) Cache[pageId];
 
             if (Properties == null)
             {
@@ -290,12 +290,12 @@ namespace Belvovan.Lib
 
         public void InsertCache(string sId)
         {
-            string isReport = LibCommon.getAppSettings("CACHEREPORT4");
+            string timeoutMinutes = LibCommon.getAppSettings("CACHEREPORT4");
             if (this.isMainPage)
-                isReport = LibCommon.getAppSettings("STIMEOUT");
+                timeoutMinutes = LibCommon.getAppSettings("STIMEOUT");
 
-            if (isReport == "")
-                isReport = "20";
+            if (timeoutMinutes == "")
+                timeoutMinutes = "20";
             // Mono's cache throws when Insert replaces a NotRemovable item, so the old one is removed first.
             Cache.Remove(sId);
             Cache.Insert(
@@ -303,11 +303,11 @@ namespace Belvovan.Lib
                    Properties,
                    null,
                     System.Web.Caching.Cache.NoAbsoluteExpiration,
-                   TimeSpan.FromMinutes(double.Parse(isReport)),  //timeout in minutes 20 min for report
+                   TimeSpan.FromMinutes(double.Parse(timeoutMinutes)),  //timeout in minutes 20 min for report
                    System.Web.Caching.CacheItemPriority.NotRemovable,
                    new System.Web.Caching.CacheItemRemovedCallback(CacheRemoved)
                    );
-            string sTraceInfo = System.DateTime.Now.ToString() + ": Page " + LibCommon.xc2string(Title) + "  with unique ID:" + sId + " save properties for " + isReport + " minutes";
+            string sTraceInfo = System.DateTime.Now.ToString() + ": Page " + LibCommon.xc2string(Title) + "  with unique ID:" + sId + " save properties for " + timeoutMinutes + " minutes";
             Belvovan.CPCommon.LoggingUtil.WriteTrace(
                 TraceLevel.Verbose,
                 sTraceInfo,
@@ -350,21 +350,21 @@ namespace Belvovan.Lib
                 if (htObj!= null && htObj.Contains("isMainPage") && (bool)htObj["isMainPage"])
                 {
                     // re-insert the control center page data
-                    string isReport = LibCommon.getAppSettings("STIMEOUT");
-                    if (isReport == "")
-                        isReport = "600"; // minutes => 10 hours
+                    string timeoutMinutes = LibCommon.getAppSettings("STIMEOUT");
+                    if (timeoutMinutes == "")
+                        timeoutMinutes = "600"; // minutes => 10 hours
                     
                     HttpRuntime.Cache.Insert(
                         key,
                         obj,
                         null,
                         System.Web.Caching.Cache.NoAbsoluteExpiration,
-                        TimeSpan.FromMinutes(double.Parse(isReport)),  //timeout in minutes
+                        TimeSpan.FromMinutes(double.Parse(timeoutMinutes)),  //timeout in minutes
                         System.Web.Caching.CacheItemPriority.NotRemovable,
                         new System.Web.Caching.CacheItemRemovedCallback(CacheRemoved)
                         );
 
-                    System.Diagnostics.Debug.WriteLine(key + " Cache key set to expire in " + isReport + " minutes");
+                    System.Diagnostics.Debug.WriteLine(key + " Cache key set to expire in " + timeoutMinutes + " minutes");
                 }
               //!! Studio object should be "NotRemovable" in order to preserve the state!
               //!! Force them to stay in the pool!
