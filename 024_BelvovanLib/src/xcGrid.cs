@@ -487,9 +487,9 @@ namespace Belvovan.Lib
                 }
 
                 // Set borders of cells
-                foreach (GridExcelBuilder.BorderStyles border1 in allBorders)
+                foreach (GridExcelBuilder.BorderStyles borderStyle in allBorders)
                 {
-                    style.Borders.Add(border1);
+                    style.Borders.Add(borderStyle);
                 }
 
                 // Wrap text withing cells
@@ -765,14 +765,14 @@ namespace Belvovan.Lib
             header.Append("</tbody>");
             header.Append("</table>");
 
-            string builder = e.ExportOutput;
+            string exportOutput = e.ExportOutput;
             string appendText = "<body>";
-            int pos = builder.IndexOf(appendText);
+            int pos = exportOutput.IndexOf(appendText);
             // If the output has no body tag, it is left unchanged.
             if (pos > -1)
             {
                 pos = pos + appendText.Length;
-                e.ExportOutput = builder.Insert(pos, header.ToString());
+                e.ExportOutput = exportOutput.Insert(pos, header.ToString());
             }
         }
 
