@@ -782,9 +782,7 @@ namespace Belvovan.Lib
         /// </summary>
         protected void RadGrid1_GridExporting(object source, GridExportingArgs e)
         {
-            ExportType ex = e.ExportType;
-
-            if (ex == ExportType.Excel)
+            if (e.ExportType == ExportType.Excel)
             {
                 if (this.UseDefaultTemplateExport)
                 {
