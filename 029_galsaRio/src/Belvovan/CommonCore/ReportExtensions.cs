@@ -146,11 +146,11 @@ namespace Belvovan.CommonCore
         public static bool GetBool(this object el, string xname, string element, bool dflt)
         {
             bool booRet = true;
-            XElement reportCancelNode = (XElement)el;
+            XElement xmlElement = (XElement)el;
 
             try
             {
-                XElement bVal = reportCancelNode.Element(xname + element);
+                XElement bVal = xmlElement.Element(xname + element);
                 if (bVal != null)
                 {
                     if (bVal.Value == "false")
@@ -202,11 +202,11 @@ namespace Belvovan.CommonCore
         public static string GetDataType(this object el)
         {
             string stringRet = "string";
-            XElement reportCancelNode = (XElement)el;
+            XElement xmlElement = (XElement)el;
 
             try
             {
-                stringRet = reportCancelNode.Element("DataType").Value;
+                stringRet = xmlElement.Element("DataType").Value;
             }
             catch (Exception)
             {
@@ -356,11 +356,11 @@ namespace Belvovan.CommonCore
         public static string CheckAndReturnDefault(this object el, string xname, string sDefaultString)
         {
             string stringRet = sDefaultString;
-            XElement reportCancelNode = (XElement)el;
+            XElement xmlElement = (XElement)el;
 
             try
             {
-                stringRet = reportCancelNode.Element(xname + "Values").Element(xname + "Value").Value;
+                stringRet = xmlElement.Element(xname + "Values").Element(xname + "Value").Value;
             }
             catch (Exception)
             {
@@ -376,9 +376,9 @@ namespace Belvovan.CommonCore
         /// </summary>
         public static string CheckAndReturnAttributeString(this XElement rootElement, string xname, string elementName, string sDefaultString)
         {
-            string currentElement = (string)rootElement.Attribute(xname + elementName);
-            if (currentElement == null) return sDefaultString;
-            return currentElement;
+            string attributeValue = (string)rootElement.Attribute(xname + elementName);
+            if (attributeValue == null) return sDefaultString;
+            return attributeValue;
         }
 
         /// <summary>
@@ -388,11 +388,11 @@ namespace Belvovan.CommonCore
         public static string CheckAndReturnAttributeDefault(this object el, string xname, string sDefaultString)
         {
             string stringRet = sDefaultString;
-            XElement reportCancelNode = (XElement)el;
+            XElement xmlElement = (XElement)el;
 
             try
             {
-                stringRet = reportCancelNode.Attribute(xname + "Value").Value;
+                stringRet = xmlElement.Attribute(xname + "Value").Value;
             }
             catch (Exception)
             {
