@@ -410,22 +410,22 @@ namespace galsaRio.Logic
                     }
                     else
                     {
-                        int indx_s = migrateUser.Key.IndexOf('*');
+                        int fromWildcardIndex = migrateUser.Key.IndexOf('*');
                         // A second '*' makes the pattern invalid. For example "a*b*" fails, while
                         // "dom\*" passes.
-                        if (indx_s >= 0 && migrateUser.Key.IndexOf('*', indx_s + 1) > 0)
+                        if (fromWildcardIndex >= 0 && migrateUser.Key.IndexOf('*', fromWildcardIndex + 1) > 0)
                         {
                             errors.Add(xcAdminResources.MigrateAlertInvalidFrom + migrateUser.Key);
                         }
-                        int indx_d = migrateUser.Value.IndexOf('*');
-                        if (indx_d >= 0 && migrateUser.Value.IndexOf('*', indx_d + 1) > 0)
+                        int toWildcardIndex = migrateUser.Value.IndexOf('*');
+                        if (toWildcardIndex >= 0 && migrateUser.Value.IndexOf('*', toWildcardIndex + 1) > 0)
                         {
                             errors.Add(xcAdminResources.MigrateAlertInvalidTo + migrateUser.Value);
                         }
 
                         // The wildcard must be on both sides or on neither. For example "a*" ->
                         // "b" is rejected.
-                        if ((indx_s >= 0 && indx_d < 0) || (indx_s < 0 && indx_d >= 0))
+                        if ((fromWildcardIndex >= 0 && toWildcardIndex < 0) || (fromWildcardIndex < 0 && toWildcardIndex >= 0))
                             errors.Add(xcAdminResources.MigrateAlertNotValid + migrateUser.Key + "-" + migrateUser.Value);
                     }
                 }
@@ -543,16 +543,16 @@ namespace galsaRio.Logic
             // also appears as a target. Only the first such match is reported.
             if (usersfrom != null && usersfrom.Count > 0 && usersto != null && usersto.Count > 0 && TaskName != "AddUser2Group" && TaskName != "AddUser")
             {
-                bool dupaFound = false;
+                bool duplicateFound = false;
                 foreach (string user_from in this.usersfrom)
                 {
-                    if (!dupaFound)
+                    if (!duplicateFound)
                     {
                         for (int i = 0; i < this.usersto.Count; i++)
                         {
-                            if (!dupaFound && user_from == usersto[i].Login)
+                            if (!duplicateFound && user_from == usersto[i].Login)
                             {
-                                dupaFound = true;
+                                duplicateFound = true;
                                 errors.Add(xcAdminResources.DuplicateUser1);
                             }
                         }
