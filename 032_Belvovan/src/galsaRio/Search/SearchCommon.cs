@@ -394,16 +394,16 @@ namespace galsaRio.Search
                     }
                     else if (sPair.Length == 1) // for Names
                     {
-                        string temp = sPair[0].Trim();
+                        string nameCriterion = sPair[0].Trim();
                         Column = "NAMES";
                         if (dicCriteria.ContainsKey("NAMES"))
                         {
                             data = dicCriteria["NAMES"];
-                            data[1] += "," + temp;
+                            data[1] += "," + nameCriterion;
                         }
                         else
                         {
-                            data[1] = temp;
+                            data[1] = nameCriterion;
                             data[0] = "";
                         }
                     }
