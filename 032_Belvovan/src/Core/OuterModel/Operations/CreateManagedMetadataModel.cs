@@ -165,25 +165,25 @@ namespace Belvovan.Core.OuterModel.Operations
                     catch (ArgumentException)
                     {
                         bool remove = false;
-                        Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>> tempDict2 = dict2[type.Key];
-                        foreach (KeyValuePair<string, Dictionary<string, ManagedMetadataColumnValues>> type2 in type.Value)
+                        Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>> groups2 = dict2[type.Key];
+                        foreach (KeyValuePair<string, Dictionary<string, ManagedMetadataColumnValues>> group in type.Value)
                         {
                             // A group in dict1 that dict2 lacks marks the type for removal. Only
                             // dict1's side is checked, so extra groups or columns in dict2 do not
                             // count.
-                            if (!tempDict2.ContainsKey(type2.Key) || remove)
+                            if (!groups2.ContainsKey(group.Key) || remove)
                             {
                                 remove = true;
                                 break;
                             }
-                            Dictionary<string, ManagedMetadataColumnValues> tempDict1 = type.Value[type2.Key];
-                            tempDict2 = dict2[type.Key];
-                            Dictionary<string, ManagedMetadataColumnValues> tempTempDict2 = tempDict2[type2.Key];
-                            foreach (string column in tempDict1.Keys)
+                            Dictionary<string, ManagedMetadataColumnValues> columns1 = type.Value[group.Key];
+                            groups2 = dict2[type.Key];
+                            Dictionary<string, ManagedMetadataColumnValues> columns2 = groups2[group.Key];
+                            foreach (string column in columns1.Keys)
                             {
                                 // Column values are compared with !=, so the result depends on how
                                 // ManagedMetadataColumnValues defines equality.
-                                if (!tempTempDict2.ContainsKey(column) || tempTempDict2[column] != tempDict1[column])
+                                if (!columns2.ContainsKey(column) || columns2[column] != columns1[column])
                                 {
                                     remove = true;
                                     break;
