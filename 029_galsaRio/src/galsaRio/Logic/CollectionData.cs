@@ -155,12 +155,12 @@ namespace galsaRio.Logic
                     this.IsTrimAuditLog = (bool)value;
                 else if ("TrimRetention" == key)
                 {
-                    int temp = 0;
+                    int retention = 0;
                     // A value that does not parse clears the retention to null instead of keeping
                     // the old one.
-                    if (value != null && int.TryParse(value.ToString(),out temp))
+                    if (value != null && int.TryParse(value.ToString(),out retention))
                     {
-                        this.TrimRetention = temp;
+                        this.TrimRetention = retention;
                     }
                     else
                     { this.TrimRetention =(int?) null;

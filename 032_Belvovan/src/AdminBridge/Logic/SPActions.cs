@@ -231,17 +231,17 @@ namespace Belvovan.AdminBridge.Logic
             {
                 foreach (SPListItem item in ListItemsCommon.GetAllItems(menuList))
                 {
-                    bool temp = false;
+                    bool isListedFile = false;
                     // Files are matched only in mode V or when the caller mode ends with C. The
                     // lower-cased Target is compared, so the entries in files must be lower case
                     // to match.
                     if (Mode == "V" || pMode.EndsWith("C"))
                     {
                         string origin = GetOrigin(item);
-                        temp = files.Contains(origin);
+                        isListedFile = files.Contains(origin);
                     }
 
-                    if (temp)
+                    if (isListedFile)
                         addToMenus.Add(item.Name);
                     if (Mode == "M")
                     {
