@@ -627,13 +627,13 @@ namespace Belvovan.Core.Logic.Operations
         private static void RegisterWebReceivers(SPWeb web, int ruleId)
         {
             web.AllowUnsafeUpdates = true;
-            if (ruleId == 5 || ruleId == 6 || ruleId == 7 || ruleId == 10 || ruleId == 25)
+            if (ruleId == (int)PolicyRules.InhibitSiteQuota || ruleId == (int)PolicyRules.InhibitDeletingItem || ruleId == (int)PolicyRules.InhibitCustomContentInsertion || ruleId == (int)PolicyRules.InhibitItemUploadLimit || ruleId == (int)PolicyRules.InhibitItemUploadByFileType)
                 VersionCompatible.RegisterPolicyEventListAdded(web, PolicyOperation.ASSEMBLY_NAME, PolicyOperation.CLASS_NAME_LIST_RECEIVER);
-            else if (ruleId == 8)
+            else if (ruleId == (int)PolicyRules.InhibitListCreation)
                 VersionCompatible.RegisterPolicyEventListAdded(web, PolicyOperation.ASSEMBLY_NAME, PolicyOperation.CLASS_NAME_LIST_RECEIVER_LIST_CREATION);
-            else if (ruleId == 9)
+            else if (ruleId == (int)PolicyRules.InhibitListDeletion)
                 VersionCompatible.RegisterPolicyEventListAdded(web, PolicyOperation.ASSEMBLY_NAME, PolicyOperation.CLASS_NAME_LIST_RECEIVER_LIST_DELETION);
-            else if (ruleId >= 11 && ruleId <= 22)
+            else if (ruleId >= (int)PolicyRules.InhibitRoleAssignmentAdding && ruleId <= (int)PolicyRules.InhibitInheritanceResetting)
             {
                 foreach (SPEventReceiverType type in GetPolicyEvents(ruleId))
                     web.EventReceivers.Add(type, PolicyOperation.ASSEMBLY_NAME, PolicyOperation.CLASS_NAME_SECURITY_RECEIVER);
@@ -674,8 +674,8 @@ namespace Belvovan.Core.Logic.Operations
                         foreach (SPEventReceiverType type in GetPolicyEvents(ruleId))
                         {
                             // The receiver classes the policy operation registers on the lists of its scope.
-                            string className = ruleId == 10 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_UPLOAD_LIMIT :
-                                ruleId == 25 ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_EXTENSION_LIMIT :
+                            string className = ruleId == (int)PolicyRules.InhibitItemUploadLimit ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_UPLOAD_LIMIT :
+                                ruleId == (int)PolicyRules.InhibitItemUploadByFileType ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER_EXTENSION_LIMIT :
                                 type.ToString().StartsWith("Item") ? PolicyOperation.CLASS_NAME_ITEM_RECEIVER :
                                 type == SPEventReceiverType.ListDeleting ? PolicyOperation.CLASS_NAME_LIST_RECEIVER_LIST_DELETION : null;
                             if (className != null)
