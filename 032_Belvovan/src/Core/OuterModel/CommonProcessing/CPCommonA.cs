@@ -107,9 +107,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 			using (Traverse trav = new Traverse(false, false, ""))
 			{
 				SPFeatureScope scope = isSiteScope ? SPFeatureScope.Site : SPFeatureScope.Web;
-				DataTable dt1 = new DataTable("Features");
-				ReportsCommon.GetFarmFeatureDefinitions(scope, culture, ShowHidden, ref dt1, trav);
-				return dt1;
+				DataTable featuresTable = new DataTable("Features");
+				ReportsCommon.GetFarmFeatureDefinitions(scope, culture, ShowHidden, ref featuresTable, trav);
+				return featuresTable;
 			}
 		}
 
@@ -492,7 +492,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 		/// <summary>Retrieves user that is running request for the session id</summary>
 		public static string GetCallerBySession(string SessionId)
 		{
-			bool guid = false;
+			bool isGuid = false;
 			// The literal "<null>" is treated as no session.
 			if (SessionId == "<null>")
 			{
@@ -503,12 +503,12 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 				try
 				{
 					new Guid(SessionId);
-					guid = true; // it is guid indeed
+					isGuid = true; // it is guid indeed
 				}
 				catch { }
 			}
 			// Rejects a missing or non-GUID id before any lookup.
-			if (string.IsNullOrEmpty(SessionId) || !guid)
+			if (string.IsNullOrEmpty(SessionId) || !isGuid)
 			{
 				// safeguard to prevent awful things later
 				throw new Exception("Session info is not provided");
