@@ -123,9 +123,9 @@ namespace Belvovan.SPAccessAdmin
                 {
                     Belvovan.Core.Logic.WCFClient client = galsaRio.Logic.Common.GetWCFClient(farmGuid, "NavigationService");
                     client.OperationTimeout = galsaRio.Logic.CoreCommon.GetNavigationTimeOut();
-                    client.UseServiceClient<Belvovan.Services.INavigationService>(delegate (Belvovan.Services.INavigationService client1)
+                    client.UseServiceClient<Belvovan.Services.INavigationService>(delegate (Belvovan.Services.INavigationService navigationService)
                     {
-                        farm = client1.GetFarmProperties(farm);
+                        farm = navigationService.GetFarmProperties(farm);
                     });
                 });
 
@@ -594,9 +594,9 @@ namespace Belvovan.SPAccessAdmin
                                 nd.name = galsaRio.Reports.ReportsCommon.GetRootSiteName(nd.name);
                             }
                             else
-                                using (IxcCPWeb web1 = web.ParentWeb)
+                                using (IxcCPWeb parentWeb = web.ParentWeb)
                                 {
-                                    parent = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.GetCPNodeFromObject("WEB", web1.ID.ToString(), parentSite.ID.ToString(), web1);
+                                    parent = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.GetCPNodeFromObject("WEB", parentWeb.ID.ToString(), parentSite.ID.ToString(), parentWeb);
                                 }
                         }
                     }
@@ -771,9 +771,9 @@ namespace Belvovan.SPAccessAdmin
             {
                 // The container's site is reopened by id in the working zone so its URLs use that
                 // zone.
-                CPSite site1 = new CPSite(container.Site);
+                CPSite containerSite = new CPSite(container.Site);
                 bool isDiscovery = false;
-                return new CPSite(new SPSite(site1.ID, Belvovan.SPAccessCore.SPAccessC.GetWorkingZone(isDiscovery)));
+                return new CPSite(new SPSite(containerSite.ID, Belvovan.SPAccessCore.SPAccessC.GetWorkingZone(isDiscovery)));
             }
         }
 
@@ -787,10 +787,10 @@ namespace Belvovan.SPAccessAdmin
             {
                 // Only server-model sites are reopened in the requested zone; anything else comes
                 // back as it is.
-                CPSite site1 = site as CPSite;
-                if (site1 != null)
+                CPSite serverSite = site as CPSite;
+                if (serverSite != null)
                 {
-                    return new CPSite(new SPSite(site1.ID, Belvovan.SPAccessCore.SPAccessC.GetSPUrlZone(zone)));
+                    return new CPSite(new SPSite(serverSite.ID, Belvovan.SPAccessCore.SPAccessC.GetSPUrlZone(zone)));
                 }
                 return site;
             }
