@@ -714,9 +714,9 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
                 else
                 {
                     // Everything inside runs under the workflow account's token.
-                    using (SPSite ws2 = new SPSite(confSiteGuid, SPUrlZone.Default, wfUser))
+                    using (SPSite configSiteProxy = new SPSite(confSiteGuid, SPUrlZone.Default, wfUser))
                     {
-                        using (SPWeb configWebProxy = ws2.OpenWeb())
+                        using (SPWeb configWebProxy = configSiteProxy.OpenWeb())
                         {
                             configWebProxy.AllowUnsafeUpdates = true;
 
