@@ -321,8 +321,7 @@ namespace Belvovan.CommonCore
             {
                 // Enum.Parse also accepts numeric text, so "5" casts to 5 even when no member has
                 // that value.
-                VerticalAlignment value = (VerticalAlignment)Enum.Parse(typeof(VerticalAlignment), strValue, true);
-                return value;
+                return (VerticalAlignment)Enum.Parse(typeof(VerticalAlignment), strValue, true);
             }
             catch
             {

@@ -336,8 +336,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing
             string farmid, webguid;
             string siteguid = SelectionCommon.GetNodeParams(nd, out farmid, out webguid);
 
-            PTTreeNode result = GetSelectionNodeMF(farmid, type, guid, siteguid, webguid);
-            return result;
+            return GetSelectionNodeMF(farmid, type, guid, siteguid, webguid);
         }
 
         /// <summary>
