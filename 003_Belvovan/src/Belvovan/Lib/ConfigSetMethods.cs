@@ -507,28 +507,28 @@ namespace Belvovan.Lib
             connStrDescr = string.Empty;
             connStrNote = string.Empty;
             string sCategory = "";
-            SPListItem temp = null;
+            SPListItem existingItem = null;
             if (configList != null)
             {
-                temp = GetListItem(configList, key);
-                if (temp != null)
+                existingItem = GetListItem(configList, key);
+                if (existingItem != null)
                 {
                     IsKeyPresent = true;
                     // True when the value cell is null or only whitespace.
-                    IsValueBlank = ((temp[LIST_VALUE_COLUMN_NAME] == null) || (temp[LIST_VALUE_COLUMN_NAME] != null && temp[LIST_VALUE_COLUMN_NAME].ToString().Trim() == string.Empty));
-                    if (temp[LIST_DESC_COLUMN_NAME] != null)
+                    IsValueBlank = ((existingItem[LIST_VALUE_COLUMN_NAME] == null) || (existingItem[LIST_VALUE_COLUMN_NAME] != null && existingItem[LIST_VALUE_COLUMN_NAME].ToString().Trim() == string.Empty));
+                    if (existingItem[LIST_DESC_COLUMN_NAME] != null)
                     {
-                        connStrDescr = temp[LIST_DESC_COLUMN_NAME].ToString().Trim();
+                        connStrDescr = existingItem[LIST_DESC_COLUMN_NAME].ToString().Trim();
                     }
-                    if (temp[LIST_NOTES_COLUMN_NAME] != null)
+                    if (existingItem[LIST_NOTES_COLUMN_NAME] != null)
                     {
-                        connStrNote = temp[LIST_NOTES_COLUMN_NAME].ToString().Trim();
+                        connStrNote = existingItem[LIST_NOTES_COLUMN_NAME].ToString().Trim();
                     }
-                    if (temp.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
+                    if (existingItem.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
                     {
-                        if (temp[LIST_CATEGORY_COLUMN_NAME] != null)
+                        if (existingItem[LIST_CATEGORY_COLUMN_NAME] != null)
                         {
-                            sCategory = temp[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
+                            sCategory = existingItem[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
                         }
                     }
                 }
@@ -557,28 +557,28 @@ namespace Belvovan.Lib
             IsValueBlank = false;
             connStrDescr = string.Empty;
             connStrNote = string.Empty;
-            SPListItem temp = null;
+            SPListItem existingItem = null;
             if (configList != null)
             {
-                temp = GetListItem(configList, CONN_STRING_TO_INCLUDE);
-                if (temp != null)
+                existingItem = GetListItem(configList, CONN_STRING_TO_INCLUDE);
+                if (existingItem != null)
                 {
                     IsConnStrPresent = true;
-                    IsValueBlank = ((temp[LIST_VALUE_COLUMN_NAME] == null) || (temp[LIST_VALUE_COLUMN_NAME] != null && temp[LIST_VALUE_COLUMN_NAME].ToString().Trim() == string.Empty));
-                    if (temp[LIST_DESC_COLUMN_NAME] != null)
+                    IsValueBlank = ((existingItem[LIST_VALUE_COLUMN_NAME] == null) || (existingItem[LIST_VALUE_COLUMN_NAME] != null && existingItem[LIST_VALUE_COLUMN_NAME].ToString().Trim() == string.Empty));
+                    if (existingItem[LIST_DESC_COLUMN_NAME] != null)
                     {
-                        connStrDescr = temp[LIST_DESC_COLUMN_NAME].ToString().Trim();
+                        connStrDescr = existingItem[LIST_DESC_COLUMN_NAME].ToString().Trim();
                     }
-                    if (temp[LIST_NOTES_COLUMN_NAME] != null)
+                    if (existingItem[LIST_NOTES_COLUMN_NAME] != null)
                     {
-                        connStrNote = temp[LIST_NOTES_COLUMN_NAME].ToString().Trim();
+                        connStrNote = existingItem[LIST_NOTES_COLUMN_NAME].ToString().Trim();
                     }
                     
-                    if (temp.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
+                    if (existingItem.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
                     {
-                        if (temp[LIST_CATEGORY_COLUMN_NAME] != null)
+                        if (existingItem[LIST_CATEGORY_COLUMN_NAME] != null)
                         {
-                            string sCategory = temp[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
+                            string sCategory = existingItem[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
                         }
                     }
                 }
@@ -598,15 +598,15 @@ namespace Belvovan.Lib
         private static void AddOrReplaceKeyValuePair(SPList spList, string key, string value, string descr, string note, bool replaceExistingEntry, bool PreserveExistingDescrAndNote)
         {
 
-            SPListItem temp = null;
+            SPListItem existingItem = null;
             var tempDescr = string.IsNullOrEmpty(descr) ? string.Empty : descr.Trim();
             var tempNote = string.IsNullOrEmpty(note) ? string.Empty : note.Trim();
             var tempKey = string.IsNullOrEmpty(key) ? string.Empty : key.Trim();
             string sCategory = string.Empty;
             if (spList != null)
             {
-                temp = GetListItem(spList, tempKey);
-                if (temp == null)
+                existingItem = GetListItem(spList, tempKey);
+                if (existingItem == null)
                 {
                     // New items get no category from this overload.
                     AddListItem(spList, key, value, descr, note);
@@ -616,19 +616,19 @@ namespace Belvovan.Lib
                 {
                     if (PreserveExistingDescrAndNote)
                     {
-                        if (temp[LIST_DESC_COLUMN_NAME] != null)
+                        if (existingItem[LIST_DESC_COLUMN_NAME] != null)
                         {
-                            tempDescr = temp[LIST_DESC_COLUMN_NAME].ToString().Trim();
+                            tempDescr = existingItem[LIST_DESC_COLUMN_NAME].ToString().Trim();
                         }
-                        if (temp[LIST_NOTES_COLUMN_NAME] != null)
+                        if (existingItem[LIST_NOTES_COLUMN_NAME] != null)
                         {
-                            tempNote = temp[LIST_NOTES_COLUMN_NAME].ToString().Trim();
+                            tempNote = existingItem[LIST_NOTES_COLUMN_NAME].ToString().Trim();
                         }
-                        if (temp.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
+                        if (existingItem.Fields.ContainsField(LIST_CATEGORY_COLUMN_NAME))
                         {
-                            if (temp[LIST_CATEGORY_COLUMN_NAME] != null)
+                            if (existingItem[LIST_CATEGORY_COLUMN_NAME] != null)
                             {
-                                sCategory = temp[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
+                                sCategory = existingItem[LIST_CATEGORY_COLUMN_NAME].ToString().Trim();
                             }
                         }
 
@@ -823,8 +823,8 @@ namespace Belvovan.Lib
                                         string sInboundURLValue = item[LIST_VALUE_COLUMN_NAME].ToString();
                                         if (sInboundURLValue.Contains(":1818") && port != "1818")
                                         {
-                                            string CPWIth1818 = ":" + port;
-                                            sInboundURLValue = sInboundURLValue.Replace(":1818", CPWIth1818);
+                                            string portSuffix = ":" + port;
+                                            sInboundURLValue = sInboundURLValue.Replace(":1818", portSuffix);
                                             if (item[LIST_DESC_COLUMN_NAME] != null)
                                             {
                                                 sDescription = item[LIST_DESC_COLUMN_NAME].ToString().Trim();
