@@ -1010,8 +1010,8 @@ namespace galsaRio.Logic
         public static int CacheReportFor()
         {
             int reportCacheTime = 60; //min
-            string s = CoreCommon.getAppSettings("CACHEREPORT4"); //"0"-disables reporting caching
-            if ((s != "") && (!Int32.TryParse(s, out reportCacheTime)))
+            string cacheSetting = CoreCommon.getAppSettings("CACHEREPORT4"); //"0"-disables reporting caching
+            if ((cacheSetting != "") && (!Int32.TryParse(cacheSetting, out reportCacheTime)))
             {
                 reportCacheTime = 60;
             }
