@@ -138,11 +138,11 @@ namespace Belvovan.AdminBridge.Logic
                                                                         maxhour = spDailySchedule.EndHour;
                                                                     }
 
-                                                                    var s = jobDef.Title;
+                                                                    var jobName = jobDef.Title;
                                                                     if (jobDef.WebApplication != null)
-                                                                    {s = s + " _ " + jobDef.WebApplication.Name;}
+                                                                    {jobName = jobName + " _ " + jobDef.WebApplication.Name;}
 
-                                                                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "Job " + s + " end time:" + spDailySchedule.EndHour, SPAccessA.SPAccessAdminSwitch);
+                                                                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "Job " + jobName + " end time:" + spDailySchedule.EndHour, SPAccessA.SPAccessAdminSwitch);
                                                                 }
                                                             }
                                                             else if (type == "DiscoveryJob")

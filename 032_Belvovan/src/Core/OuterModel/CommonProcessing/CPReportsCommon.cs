@@ -1190,10 +1190,10 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                     }
                 }
 
-                var w = new List<DataRow>();
+                var exportRows = new List<DataRow>();
                 foreach (DataRow dataRow in dtExport.Rows)
                 {
-                    w.Add(dataRow);
+                    exportRows.Add(dataRow);
                 }
                 if (sbrow.Length > 0)
                 {
@@ -1209,9 +1209,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                 int garbageCollectTime = 0;
                 int markCount = 0;
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, "Before real csv loop ", galsaRio.Logic.SPAccess.SPAccessSwitch);
-                for (int ww = 0; ww < w.Count; ww++)
+                for (int rowIndex = 0; rowIndex < exportRows.Count; rowIndex++)
                 {
-                    DataRow dataRow = w[ww];
+                    DataRow dataRow = exportRows[rowIndex];
                     int cols = 0;
 
                     foreach (object o in dataRow.ItemArray)
