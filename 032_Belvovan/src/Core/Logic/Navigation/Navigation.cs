@@ -1277,7 +1277,7 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 List<string> lstScNames = new List<string>();
                 List<SPSiteContainer> lstScValid = new List<SPSiteContainer>();
-                List<IxcCPSite> lstScValid2 = new List<IxcCPSite>();
+                List<IxcCPSite> lstScValidSites = new List<IxcCPSite>();
                 var doSecTrim = !PreloadSiteCache() || oUser.isUserBusinessAdministrator || !(lstSC.Count > iNav);
                 foreach (SPSiteContainer scon in lstSC)
                 {
@@ -1301,7 +1301,7 @@ namespace Belvovan.Core.Logic.Navigation
                             if (SPAccessC.isClientOM)
                                 lstScValid.Add(scon);
                             else
-                                lstScValid2.Add(SPAccessA.GetSite(scon));
+                                lstScValidSites.Add(SPAccessA.GetSite(scon));
                         }
                     }
                     if (scon.Site != null)
@@ -1316,7 +1316,7 @@ namespace Belvovan.Core.Logic.Navigation
                     }
                     else
                     {
-                        AddSiteCollections(lstScValid2, xmldoc, node, iWapNodeId, sUser, false, false,
+                        AddSiteCollections(lstScValidSites, xmldoc, node, iWapNodeId, sUser, false, false,
                             false, PostponeSecuritytrim && (!oUser.isUserBusinessAdministrator));
                     }
                 }
