@@ -1150,7 +1150,7 @@ namespace Belvovan.Core.Logic.Navigation
             int iCountSC = 0;
             bool skipAccessCheck = !String.IsNullOrEmpty(sUser);
             string sActualUrl = "";
-            int iNav1 = NavigationLimit();
+            int navLimit = NavigationLimit();
             if (isSCable)
             {
                 try
@@ -1162,7 +1162,7 @@ namespace Belvovan.Core.Logic.Navigation
                     using (IxcCPSite spSiteColl = SPAccessA.GetSite(spSiteColl1, zone))
                     {
                         #region Add Site Collection
-                        if (!isSearch || iCountSC < iNav1)
+                        if (!isSearch || iCountSC < navLimit)
                         {
                             WriteTrace(TraceLevel.Verbose, "AddSiteCollections - processing " + spSiteColl.Url);
                             sTitle1 = SPAccessA.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, true);
@@ -1527,7 +1527,7 @@ namespace Belvovan.Core.Logic.Navigation
             bool retVal = false;
             int shNav = 0;
             int iSiteNodeId = -1;
-            int iNav1 = NavigationLimit();
+            int navLimit = NavigationLimit();
             List<string> lstWebNames = new List<string>();
             List<IxcCPWeb> lstWebs = new List<IxcCPWeb>();
             
@@ -1588,14 +1588,14 @@ namespace Belvovan.Core.Logic.Navigation
                 web.Dispose();
             }
 
-            if (iNav1 >= lstWebNames.Count || isSearch)
+            if (navLimit >= lstWebNames.Count || isSearch)
             {
                 bool oneAdded = true;
                 foreach (XmlNode xn in lstNodes)
                 {
                     if (oneAdded)
                     {
-                        if (!isSearch || shNav < iNav1)
+                        if (!isSearch || shNav < navLimit)
                         {
                             node.AppendChild(xn);
                             shNav++;
@@ -1612,7 +1612,7 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 Folder folder = new Folder();
                 folder.nameList = lstWebNames;
-                folder.iNav = iNav1;
+                folder.iNav = navLimit;
                 folder.CacheID = cacheID;
                 folder.xmldoc = node.OwnerDocument;
                 folder.iWapNodeId = iParentId;
@@ -1749,7 +1749,7 @@ namespace Belvovan.Core.Logic.Navigation
                         groupFolderNode = node;
                     }
                     // Check whether to show groups with no permissions
-                    int iNav1 = NavigationSPGroupUserLimit("SPGROUPCAP");
+                    int groupLimit = NavigationSPGroupUserLimit("SPGROUPCAP");
                     int iFlag = 0;
                     XmlNode childNodeGroup = null;
                     int iGroup = -1;
@@ -1775,7 +1775,7 @@ namespace Belvovan.Core.Logic.Navigation
                                     hasRights = hasRights | PopulateUsers(childNodeGroup, spweb, lstIUCurUsers, iGroup, sUser, out spThisUser, true, true);
                                 iFlag++;
                             }
-                            if (iFlag >= iNav1)
+                            if (iFlag >= groupLimit)
                                 break;
                         }
                     }
@@ -1828,7 +1828,7 @@ namespace Belvovan.Core.Logic.Navigation
                 {
                     string cacheID = "LIST" + siteId.ToString() + spweb.ID.ToString();
                     object cachedList = CommonCore.xcCache.getStoredCacheObject(cacheID, false);
-                    int iNav1 = NavigationLimit();
+                    int navLimit = NavigationLimit();
                     int iFlag = 0;
                     bool hasListAlreadyInCache = false;
                     List<IxcCPList> lstLists = new List<IxcCPList>();
@@ -1851,7 +1851,7 @@ namespace Belvovan.Core.Logic.Navigation
                         lstLists = (List<IxcCPList>)cachedList;
                         iFlag = lstLists.Count;
                     }
-                    if (iNav1 >= iFlag)
+                    if (navLimit >= iFlag)
                     {
                         CreateListNodes(lstLists, spThisUser, spweb, node, listFolderNode, iListFolderNodeId);
                     }
@@ -1871,7 +1871,7 @@ namespace Belvovan.Core.Logic.Navigation
                         }
                         Folder folder = new Folder();
                         folder.nameList = lstListNames;
-                        folder.iNav = iNav1;
+                        folder.iNav = navLimit;
                         folder.CacheID = cacheID;
                         folder.xmldoc = node.OwnerDocument;
                         folder.iWapNodeId = iListFolderNodeId;
@@ -2273,7 +2273,7 @@ namespace Belvovan.Core.Logic.Navigation
             bool sCheck = !String.IsNullOrEmpty(sUser);
             bool retVal = !sCheck;
             string sActualUrl = "";
-            int iNav1 = NavigationLimit();
+            int navLimit = NavigationLimit();
             foreach (IxcCPSite spSiteColl1 in sites)
             {
                 try
@@ -2284,7 +2284,7 @@ namespace Belvovan.Core.Logic.Navigation
                     using (IxcCPSite spSiteColl = SPAccessA.GetSite(spSiteColl1, zone))
                     {
                         #region Add Site Collection
-                        if (!isSearch || iCountSC < iNav1)
+                        if (!isSearch || iCountSC < navLimit)
                         {
                             WriteTrace(TraceLevel.Verbose, "AddSiteCollections - processing " + spSiteColl.Url);
                             CPLock cpLock;
