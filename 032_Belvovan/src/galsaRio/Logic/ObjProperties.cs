@@ -93,12 +93,12 @@ namespace galsaRio.Logic
         internal DataSet GetTransformedDataSet(DataSet ds, string TransformXslFileName,
             string OutXmlFileName, bool RemoveOutFile)
         {
-            DataSet ds1 = new DataSet();
+            DataSet transformed = new DataSet();
 
             TransformDataSetToXML(ds, TransformXslFileName, OutXmlFileName);
 
             if (File.Exists(OutXmlFileName)) {
-                ds1.ReadXml(OutXmlFileName);
+                transformed.ReadXml(OutXmlFileName);
                 // The output file is deleted only after it has been read into the result.
                 if (RemoveOutFile == true) {
                     File.Delete(OutXmlFileName);
@@ -108,12 +108,12 @@ namespace galsaRio.Logic
                 throw new System.ApplicationException("Cannot locate the output XML file "
                     + OutXmlFileName);
             }
-            return ds1;
+            return transformed;
         }
 		
         internal DataSet GetTransformedDataSet(DataSet ds, string TransformXslFileName)
         {
-            DataSet ds1 = new DataSet();
+            DataSet transformed = new DataSet();
             XmlDataDocument xmlDoc = null;
             XslCompiledTransform xslTransform = null;
             XmlTextWriter writer = null;
@@ -141,17 +141,17 @@ namespace galsaRio.Logic
                 // The stream must be rewound to the start before ReadXml, otherwise the reader
                 // starts at the end and the returned DataSet has no tables.
                 xstream.Position = 0;
-                ds1.ReadXml(xstream);
+                transformed.ReadXml(xstream);
             } finally {
                 if (xstream != null) xstream.Close();
             }
-            return ds1;
+            return transformed;
         }
 
         internal DataSet GetTransStrDataSet(System.Data.DataSet ds, 
                                             string XslString)
         {
-            DataSet ds1 = new DataSet();
+            DataSet transformed = new DataSet();
             XmlDataDocument xmlDoc = null;
             XmlTextWriter writer = null;
             MemoryStream xstream = null;
@@ -182,12 +182,12 @@ namespace galsaRio.Logic
                 // Rewinding to the start lets ReadXml read everything the transform just wrote
                 // into the stream.
                 xstream.Position = 0;
-                ds1.ReadXml(xstream);
+                transformed.ReadXml(xstream);
             } finally {
                 if (xReader != null) xReader.Close();
                 if (xstream != null) xstream.Close();
             }
-            return ds1;
+            return transformed;
         }
 
         private string GetXSLTFileName(string typename)
