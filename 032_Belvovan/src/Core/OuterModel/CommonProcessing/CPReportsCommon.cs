@@ -1342,7 +1342,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 
             if (IncludeTimeStamp)
             {
-                //12893761 SPECIAL LOGIC TO PLACE TIMESTAMP IN PLACE MARKER IF ONE WAS PUT INTO THE LIST NAME
+                //SPECIAL LOGIC TO PLACE TIMESTAMP IN PLACE MARKER IF ONE WAS PUT INTO THE LIST NAME
                 int Loc = ListName.IndexOf("<TS>");
                 if (Loc == -1)
                 {
