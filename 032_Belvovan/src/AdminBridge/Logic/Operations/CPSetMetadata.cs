@@ -272,11 +272,11 @@ namespace Belvovan.AdminBridge.Logic.Operations
         /// </summary>
         private static Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> populateTypeDict(string filter, IxcCPContentTypeCollection types)
         {
-            var ct = new Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>>();
+            var typeDict = new Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>>();
 
             if (types == null)
             {
-                return ct;
+                return typeDict;
             }
 
             IEnumerable<IxcCPContentType> filteredTypes = null;
@@ -297,14 +297,14 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 string ctTitle = type.Name;
                 // Content types with the same name share one entry, and their fields are pooled
                 // under it.
-                if (!ct.ContainsKey(ctTitle))
+                if (!typeDict.ContainsKey(ctTitle))
                 {
-                    ct.Add(ctTitle, new Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>());
+                    typeDict.Add(ctTitle, new Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>());
                 }
 
                 foreach (var field in type.Fields) //each field inside the the current 
                 {
-                    var sourceType = ct[ctTitle];
+                    var sourceType = typeDict[ctTitle];
                     var txnmyField = field.GetTaxonomyField();
                     string fType = GetFieldType(txnmyField, field);
                     // The sub-dictionary is created on first use. The ref is not needed because
@@ -341,7 +341,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 }
             }
 
-            return ct;
+            return typeDict;
         }
 
         /// <summary>
