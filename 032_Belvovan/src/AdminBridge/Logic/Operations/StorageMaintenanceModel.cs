@@ -28,18 +28,18 @@ namespace Belvovan.AdminBridge.Logic.Operations
             {
                 WebDataManager xm = CommonC.OpenAdminConnection("DBCONN");
                 string sql = xm.getSQL("SQL_Actions", "GET_FARMS_FROM_HISTORICAL_DATA");
-                DataTable t = new DataTable();
+                DataTable farmsTable = new DataTable();
                 
                 //get farms
                 // result should have 3 columns
                 // 1.server name, 2. sessiontable name, 3. timestamp
 
                 CPSqlDataReader reader = xm.GetDatareader("DBCONN", sql);
-                t.Load(reader);
+                farmsTable.Load(reader);
                 // Rows are ordered by timestamp then session table, and the dictionary maps server
                 // name to session table; two rows with the same server name make ToDictionary
                 // throw.
-                farms = t.AsEnumerable().OrderBy(q => q[2]).ThenBy(q => q[1]).ToDictionary(q => q[0].ToString(), q => q[1].ToString());
+                farms = farmsTable.AsEnumerable().OrderBy(row => row[2]).ThenBy(row => row[1]).ToDictionary(row => row[0].ToString(), row => row[1].ToString());
             }
 
             return farms;
