@@ -516,7 +516,7 @@ namespace quaveRex.Logic.CommonProcessing
         public static bool checkActionTakenId(string subDocId)
         {
             string dbConn = "chkact";
-            WebDataManager dbMangler = OpenAdminConnection(dbConn);
+            WebDataManager dbMan = OpenAdminConnection(dbConn);
             bool found = false;
 
             xcSecurity.RunWithElevatedPrivileges(delegate()
@@ -527,7 +527,7 @@ namespace quaveRex.Logic.CommonProcessing
                     hshParm.Add("@cpDocPiiSubmissionId", subDocId);
                     // Any matching row means an action was recorded for the submission. The row
                     // contents are not read.
-                    CPSqlDataReader dr = dbMangler.GetDatareader(dbConn, "SQL", "CHECK_ACTIONTAKEN", hshParm);
+                    CPSqlDataReader dr = dbMan.GetDatareader(dbConn, "SQL", "CHECK_ACTIONTAKEN", hshParm);
                     if (dr.Read())
                     {
                         found = true;
@@ -536,7 +536,7 @@ namespace quaveRex.Logic.CommonProcessing
                 }
                 finally
                 {
-                    dbMangler.CloseAll();
+                    dbMan.CloseAll();
                 }
             }, false);
             return found;
