@@ -76,21 +76,21 @@ namespace Belvovan.SPAccessAdmin
         private static Microsoft.SharePoint.Client.List GetMenuList(IxcCPWeb thisweb, string ClientCacheKey)
         {
             CPWebClient web = thisweb as CPWebClient;
-            Microsoft.SharePoint.Client.List odly = null;
+            Microsoft.SharePoint.Client.List menuList = null;
             if (string.IsNullOrEmpty(ClientCacheKey))
             {
-                odly = web.GetWeb().Lists.GetByTitle("ControlPoint Menus");
+                menuList = web.GetWeb().Lists.GetByTitle("ControlPoint Menus");
             }
             else
             {
-                odly = xcCache.getStoredCacheObject(ClientCacheKey + "ControlPointMenuList", false) as Microsoft.SharePoint.Client.List;
-                if (odly == null)
+                menuList = xcCache.getStoredCacheObject(ClientCacheKey + "ControlPointMenuList", false) as Microsoft.SharePoint.Client.List;
+                if (menuList == null)
                 {
-                    odly = web.GetWeb().Lists.GetByTitle("ControlPoint Menus");
-                    xcCache.StoreCacheObject(odly, ClientCacheKey + "ControlPointMenuList", (int)CoreCommon.GetNavigationTimeOut().TotalMinutes);
+                    menuList = web.GetWeb().Lists.GetByTitle("ControlPoint Menus");
+                    xcCache.StoreCacheObject(menuList, ClientCacheKey + "ControlPointMenuList", (int)CoreCommon.GetNavigationTimeOut().TotalMinutes);
                 }
             }
-            return odly;
+            return menuList;
         }
 
         private static bool LoadFile(List<ListItem> results, ClientContext context, int i, XmlDocument xdoc1, string FilePath, TraceSwitch trsv)
@@ -190,8 +190,8 @@ namespace Belvovan.SPAccessAdmin
             CPWebClient webc = web as Belvovan.SPAccessCore.ClientOM.CPWebClient;
             if (webc != null)
             {
-                IxcCPSite wap = web.ParentSite;
-                return CommonWS.IsUserSCAdmin(sCurrentUser, wap.ID, wap.Url, false);
+                IxcCPSite parentSite = web.ParentSite;
+                return CommonWS.IsUserSCAdmin(sCurrentUser, parentSite.ID, parentSite.Url, false);
             }
             return false;
         }

@@ -369,31 +369,31 @@ namespace Belvovan.AdminBridge.Controls
 
                 if (matches != null)
                 {
-                    List<PrincipalInfo> lpi = (from pi in matches.Cast<PrincipalInfo>()
+                    List<PrincipalInfo> resolvedPrincipals = (from pi in matches.Cast<PrincipalInfo>()
                                                where pi.IsResolved
                                                select pi).ToList();
 
                     // Unresolved entries with no alternatives are reported as invalid.
-                    var pic = from pi in matches.Cast<PrincipalInfo>()
+                    var noMatchPrincipals = from pi in matches.Cast<PrincipalInfo>()
                               where !pi.IsResolved && pi.MoreMatches.Count() == 0
                               select pi;
 
                     // Unresolved entries with alternatives are also reported invalid, and each
                     // alternative becomes a picker choice shown as "alternative (typed)".
-                    var pmm = from pi in matches.Cast<PrincipalInfo>()
+                    var multiMatchPrincipals = from pi in matches.Cast<PrincipalInfo>()
                               where !pi.IsResolved && pi.MoreMatches.Count() > 0
                               select pi;
 
-                    if (pic != null)
+                    if (noMatchPrincipals != null)
                     {
-                        foreach (PrincipalInfo pinf in pic)
+                        foreach (PrincipalInfo pinf in noMatchPrincipals)
                             invalidUsers += ", " + pinf.AccountName.JavaScriptEncode();
                     }
 
                     //-- Populate resolved matches
-                    if (pmm != null)
+                    if (multiMatchPrincipals != null)
                     {
-                        foreach (PrincipalInfo pinf in pmm)
+                        foreach (PrincipalInfo pinf in multiMatchPrincipals)
                         {
                             invalidUsers += ", " + pinf.AccountName.JavaScriptEncode();
 
@@ -405,8 +405,8 @@ namespace Belvovan.AdminBridge.Controls
                         }
                     }
 
-                    if (lpi != null && lpi.Count > 0)
-                        foundUsers.AddRange(lpi);
+                    if (resolvedPrincipals != null && resolvedPrincipals.Count > 0)
+                        foundUsers.AddRange(resolvedPrincipals);
                 }
                 else
                     invalidUsers += ", " + acct;
