@@ -67,18 +67,18 @@ namespace Belvovan.AdminBridge.Logic.ServiceContract.REST
         {
             // guid must be a valid GUID string, because new Guid throws on null or malformed input
             // before any request is made.
-            PTTreeNode s = new PTTreeNode(new Guid(guid), type, "N/A", "N/A", new Dictionary<string, string>());
+            PTTreeNode selectionNode = new PTTreeNode(new Guid(guid), type, "N/A", "N/A", new Dictionary<string, string>());
 
             if (!string.IsNullOrEmpty(siteguid))
             {
-                s.SITEGUID = new Guid(siteguid);
+                selectionNode.SITEGUID = new Guid(siteguid);
             }
             if (!string.IsNullOrEmpty(webguid))
             {
-                s.WEBGUID = new Guid(webguid);
+                selectionNode.WEBGUID = new Guid(webguid);
             }
 
-            s.url = s.image = s.name = s.WEBNAME = s.SITENAME = s.FARMNAME = "a";
+            selectionNode.url = selectionNode.image = selectionNode.name = selectionNode.WEBNAME = selectionNode.SITENAME = selectionNode.FARMNAME = "a";
 
             return PostMessage<PTTreeNode, SelectionDataContract>("api/Navigation/GetSelectionNode", contract).Result;
         }
