@@ -96,7 +96,7 @@ namespace Belvovan.Datalayer
         {
             WriteTrace(TraceLevel.Verbose, "User: " + WindowsIdentity.GetCurrent().Name + " reading file " + filePath);
             string fileName = filePath;
-            XmlDocument xmlFile = ReadEmpeddedFile(filePath, ref fileName);
+            XmlDocument xmlFile = ReadEmbeddedFile(filePath, ref fileName);
             if (xmlFile == null)
             {
                 xmlFile = CoreCommon.ReadXMLFile(filePath, ref fileName);
@@ -124,7 +124,7 @@ namespace Belvovan.Datalayer
             }
         }
 
-        public XmlDocument ReadEmpeddedFile(string FilePath, ref string FileName)
+        public XmlDocument ReadEmbeddedFile(string FilePath, ref string FileName)
         {
             XmlDocument doc = null;
 
