@@ -408,7 +408,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                     retVal = true;
                 }
             }
-            CoreCommon.StoreInRefresheableCache(retVal, key);
+            CoreCommon.StoreInRefreshableCache(retVal, key);
             return retVal;
         }
         #endregion

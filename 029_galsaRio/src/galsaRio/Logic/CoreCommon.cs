@@ -145,14 +145,14 @@ namespace galsaRio.Logic
             return (T)Enum.Parse(typeof(T), type.ToString());
         }
 
-        public static void StoreInRefresheableCache(Object o, string cacheID)
+        public static void StoreInRefreshableCache(Object o, string cacheID)
         {
             xcCache.StoreCacheObject(o, cacheID, CoreCommon.GetCacheDuration(), 0);
             InsertCashedDataKey(cacheID);
         }
 
         /// <summary>
-        /// Keeps a ';'-separated list of the keys stored through StoreInRefresheableCache so they
+        /// Keeps a ';'-separated list of the keys stored through StoreInRefreshableCache so they
         /// can be found later. It lives one minute longer than the items, so the list outlasts
         /// them. Keys already listed are appended again, and the read and write are not atomic.
         /// </summary>

@@ -1553,7 +1553,7 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 lstWebs.Sort(this.CompareName);
                 // Store the information in the Cache
-                CoreCommon.StoreInRefresheableCache(lstWebs, cacheID);
+                CoreCommon.StoreInRefreshableCache(lstWebs, cacheID);
             }
 
             List<XmlNode> lstNodes = new List<XmlNode>();
@@ -1888,7 +1888,7 @@ namespace Belvovan.Core.Logic.Navigation
                     if (!hasListAlreadyInCache)
                     {
                         // Store the information in the Cache
-                        CoreCommon.StoreInRefresheableCache(lstLists, cacheID);
+                        CoreCommon.StoreInRefreshableCache(lstLists, cacheID);
                     }
                 }
 
