@@ -267,7 +267,7 @@ namespace xcAdmin
 
         protected void SetPeoplePickerScope()
         {
-            // SECDEL-172 OSS Scalability enhancement
+            // OSS Scalability enhancement
             if (this.Page != null && (this.Page as xcPage).Properties["COMMONSCOPE"] == null)  
             {
                 List<galsaRio.Logic.PTTreeNode> nodes = Selection1.getSelection(this.Page as xcPage);
@@ -283,7 +283,7 @@ namespace xcAdmin
                 return;
             try
             {
-                // SECDEL-172 OSS Scalability enhancement
+                // OSS Scalability enhancement
                 if (p[0] == "WEB")
                 {
                     // for a top type of WEB the site (web) id is used, not the root guid

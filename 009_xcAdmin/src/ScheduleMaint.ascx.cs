@@ -1508,7 +1508,7 @@ namespace xcAdmin
         /// <returns></returns>        
         public bool PopulateScheduleObject(bool AddMode, bool isDeleteJob)
         {
-            // re-initialize the messages on every call - case 719208: confusing error messages
+            // re-initialize the messages on every call, so old error messages do not confuse
             Array.Clear(sMessage, 0,19);
 
             // On success the return value is true and scheduleData is filled (and stored when
@@ -1809,7 +1809,7 @@ namespace xcAdmin
 
         protected void update_Click(Object sender, EventArgs e)
         {
-            // re-initialize the messages on every call - case 719208: confusing error messages
+            // re-initialize the messages on every call, so old error messages do not confuse
             Array.Clear(sMessage, 0, 19);
             // Unlike PopulateScheduleObject, the handlers here get the real sender. Any handler
             // reporting false fails the update.
@@ -1943,7 +1943,7 @@ namespace xcAdmin
             scheduleData.dtSchedStart = dtStart.SelectedDate.Value;
             scheduleData.sIntervalType = ddIntervalType.SelectedValue;
 
-            // Case 740585 - Error schedule: "Index was outside the bounds of the array" 
+            // Error schedule: "Index was outside the bounds of the array" 
             if (txtInterval.Text == null)
             {
                 scheduleData.nInterval = 1; // default is '1'
@@ -2134,7 +2134,7 @@ namespace xcAdmin
                 }
 
                 // Requirement changed to allow none AD/LDAP users to appear in the people picker to be emailed
-                // If we filter out on the email they just get lost in the picker and are not emailed - bug 740674
+                // If we filter out on the email they just get lost in the picker and are not emailed
                 // if set to null we get a exception
                 if (u.Description != null)
                 {
@@ -2145,7 +2145,7 @@ namespace xcAdmin
                     pplEditorText = pplEditorText.Replace(u.Description, string.Empty);
                 }
 
-                // Case 744816 People Picker is showing all users login ids as the mail
+                // People Picker is showing all users login ids as the mail
                 pplEditorText = pplEditorText.Replace(u.Login + ";", string.Empty);
                 pplEditorText = pplEditorText.Replace(u.Login, string.Empty);
             }
@@ -2593,7 +2593,7 @@ namespace xcAdmin
                 scheduleData.nUserId = CommonC.GetUserId(currUserName);
             }
 
-            // There are cases where we should  disable last job details per bug 713029 (24231-16) will do for Final Score Card
+            // There are cases where we should  disable last job details, will do for Final Score Card
             // these are checked if they are empty for cases where the object needs to be populated from DB                        
 
             cbByHierarchy.Checked = false; 

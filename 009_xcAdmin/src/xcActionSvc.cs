@@ -209,7 +209,7 @@ namespace xcAdmin
             }
             catch (Exception ex)
             {
-                // bugid 48312: caught this exception only in claims base authentication. 
+                // Caught this exception only in claims base authentication. 
                 // Fix: Handled the exception, problem will continue.
 
                 if (ex.InnerException is ThreadAbortException && CoreCommon.IsBelvovanWAPClaimsEnabled())
@@ -608,7 +608,7 @@ namespace xcAdmin
             moveParm.SourceServerRelativeUrl = HttpUtility.HtmlDecode(moveParm.SourceServerRelativeUrl);
             xcAdminService.xcActionSvc svc = null;
 
-            // PT3 - #96717: Site Collections - Copy to needs the option to utilize a custom credential for destination
+            // Site Collections - Copy to can use a custom credential for the destination
             if (!moveParm.UseCustomCredential)
             {
                 svc = Actions.InitializeAdminService(moveParm.DestionationFarmBelvovanURL.TrimEnd(new char[] { '/' }), 36000000);
@@ -848,7 +848,7 @@ namespace xcAdmin
                         movingSiteParamDest.DestinationOverwrite = true;
                         String movingSiteParamDestXML = CoreCommon.SerializeObjectToXML(movingSiteParamDest, typeof(SiteActions.MovingSiteParameters));
 
-                        // #49195: [Options.conf - Enabling Rollback of Failure during Copy/Move Operations
+                        // Options.conf - Enabling Rollback of Failure during Copy/Move Operations
                         string valueStr = LibCommon.getAppSettings("COPYSITEROLLBACK");
                         if (valueStr.ToLower() != "false") 
                         {
@@ -921,7 +921,7 @@ namespace xcAdmin
                     if (parm.SourceObjectType == SPDeploymentObjectType.Site ||
                         parm.SourceObjectType == SPDeploymentObjectType.Web)
                     {
-                        //#76439: SPDeploymentObjectType: SPClientOMSource_DeploymentObjectType
+                        //SPDeploymentObjectType: SPClientOMSource_DeploymentObjectType
                         if (previousIncludeDescendants != parm.IncludeDescendants)
                         {
                             parm.InsertTaskInfo = true;
@@ -940,7 +940,7 @@ namespace xcAdmin
                 }
                 previousIncludeDescendants = parm.IncludeDescendants;
 
-                // #74257: [PT2.5] Copy/Move history shows OD url and backup file name for site collection, web, and list operations
+                // Copy/Move history shows the destination URL (or multiple destinations) for site collection, web, and list operations
                 if (count == 0)
                 {
                     parm.TaskInfoDestinationURL = parm.DestionationSiteFullURL;
@@ -1241,7 +1241,7 @@ namespace xcAdmin
             LoggingUtil.WriteTrace(TraceLevel.Verbose, String.Format("(CopyMoveList) DestionationFarmBelvovanURL: {0}", param.DestionationFarmBelvovanURL), CPCopyMove.SiteActionsSwitch);
 
             xcAdminService.xcActionSvc svc = null;
-            // PT3 - #96717: Site Collections - Copy to needs the option to utilize a custom credential for destination
+            // Site Collections - Copy to can use a custom credential for the destination
             if (!param.UseCustomCredential)
             {
                 svc = Actions.InitializeAdminService(param.DestionationFarmBelvovanURL.TrimEnd(new char[] { '/' }), 36000000);
@@ -1256,7 +1256,7 @@ namespace xcAdmin
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, String.Format("(CopyMoveList) Created instance of Destination Service ({0}). With following parameters- Domain: {1}; LoginName: {2}", param.DestionationFarmBelvovanURL.TrimEnd(new char[] { '/' }), credArray[0], credArray[1]), CPCopyMove.SiteActionsSwitch);
             }
 
-            // #76446: [PT2.5] listcreation policy must not block copy or move if Inaccessible Sites checkbox (in Copy and move wizard) is checked
+            // listcreation policy must not block copy or move if Inaccessible Sites checkbox (in Copy and move wizard) is checked
             bool policyExist = false;
             if (param.IsDestinationFarmSame)
             {
@@ -1573,7 +1573,7 @@ namespace xcAdmin
             param.SourceSiteURL = HttpUtility.HtmlDecode(param.SourceSiteURL);
             param.SourceServerRelativeUrl = HttpUtility.HtmlDecode(param.SourceServerRelativeUrl);
             xcAdminService.xcActionSvc svc = null;
-            // PT3 - #96717: Site Collections - Copy to needs the option to utilize a custom credential for destination
+            // Site Collections - Copy to can use a custom credential for the destination
             if (!param.UseCustomCredential)
             {
                 svc = Actions.InitializeAdminService(param.DestionationFarmBelvovanURL.TrimEnd(new char[] { '/' }), 36000000);
@@ -1628,7 +1628,7 @@ namespace xcAdmin
                 {
                     SiteActions.MovingSiteParameters movingSiteParamDest = (SiteActions.MovingSiteParameters)Common.DeserializeXMLToObject(CoreCommon.SerializeObjectToXML(param, typeof(SiteActions.MovingSiteParameters)), typeof(SiteActions.MovingSiteParameters), false);
 
-                    // #84445: [AL13] Exported list item is imported as invalid version
+                    // Without this, an exported list item is imported as an invalid version
                     if (movingSiteParamDest.IsDestinationRootWeb)
                     {
                         movingSiteParamDest.SourceObjectType = SPDeploymentObjectType.Site;
@@ -1782,7 +1782,7 @@ namespace xcAdmin
                     {
                         SiteActions.MovingSiteParameters sourceMovingSiteParameter = (SiteActions.MovingSiteParameters)Common.DeserializeXMLToObject(CoreCommon.SerializeObjectToXML(param, typeof(SiteActions.MovingSiteParameters)), typeof(SiteActions.MovingSiteParameters), false);
 
-                        // #84445: [AL13] Exported list item is imported as invalid version
+                        // Without this, an exported list item is imported as an invalid version
                         if (sourceMovingSiteParameter.IsSourceRootWeb)
                         {
                             sourceMovingSiteParameter.SourceObjectType = SPDeploymentObjectType.Site;
@@ -2003,7 +2003,7 @@ namespace xcAdmin
             return VersionCompatible.IsClaimsEnabled(url);
         }
 
-        //#65141: listCreation/Deletion/ListItemDeletion/Insertion policy does not honored during copy process
+        //listCreation/Deletion/ListItemDeletion/Insertion policy is to be honored during copy process
         [WebMethod, SoapHeader("xcSoapHead"), TraceExtension]
         public bool ValidateCPPolicy(string policyUser, int ruleId, string policyRuleValue, Guid siteId, Guid webId, Guid listId)
         {

@@ -679,7 +679,7 @@ namespace xcAdmin
                 this.helpLink = value;
             }
         }
-        //  Bug 86897: To change the link of the help if different operation modes are 
+        //  To change the link of the help if different operation modes are 
         //  in the same ASPX page
         public string HelpLinkResults
         {
@@ -699,7 +699,6 @@ namespace xcAdmin
         /// </summary>
         public List<PTTreeNode> getSelection()
         {
-            //2013 19248 Bug fix
             List<PTTreeNode> selection = (List<PTTreeNode>)this.Properties[SelectionCtrlr.NodeSelection];
 
             if (selection == null)
@@ -834,7 +833,7 @@ protected void Page_Load(object sender, EventArgs e)
                     GovPolicyId = policyId;
                 }
 
-                // bug 63294: IE8 Compatible mode
+                // IE8 Compatible mode
                 this.xcPageMaster.IE8Compatible(SPVersion.Version);
                 if (this.HelpLinkResults == "")
                 {
@@ -1498,7 +1497,7 @@ protected void Page_Load(object sender, EventArgs e)
                         // script block is still registered below.
                         if (results != null)
                         {
-                            //Bug 102502: to handle saving both rule parms and rule setting (stepId) returned by CheckPolicyRule
+                            //To handle saving both rule parms and rule setting (stepId) returned by CheckPolicyRule
                             if (results.Count > 2)
                             {
                                 // The first three results are joined as "a:b:c", each
@@ -1514,7 +1513,7 @@ protected void Page_Load(object sender, EventArgs e)
                                 if (isEmptyJobname)
                                 {
                                     //The duplicated instance shouldn't be saved with the message that it has yet another empty name.
-                                    //Bug 109905 - this.Page is the webform
+                                    //this.Page is the webform
                                     string sa = xcAdminResources.EmptyPolicyRuleName;
                                     ScriptManager.RegisterStartupScript(this.Page,
                                                                         this.Page.GetType(),
@@ -1529,8 +1528,8 @@ protected void Page_Load(object sender, EventArgs e)
                                 }
                                 else
                                 {
-                                    //bug 74567: warn duplicated name
-                                    //Bug 109905 - this.Page is the webform
+                                    //Warn duplicated name
+                                    //this.Page is the webform
                                     string sb = xcAdminResources.DuplicatedPolicyRuleName;
                                     ScriptManager.RegisterStartupScript(this.Page,
                                                                         this.Page.GetType(),
@@ -1666,7 +1665,7 @@ protected void Page_Load(object sender, EventArgs e)
         {
             if (scheduleControl.PopulateScheduleObject(false))
             {
-                //Bug 32769 Set Job in XML format in Session State
+                //Set Job in XML format in Session State
                 xcAdmin.Logic.MenuCommon.CallDownloadPage(
                     AdminBridge.xcScheduleA.SerializeOperation2XML(scheduleControl.scheduleData)
                     , this.btnRun, this.updButtons, this.Page.Title);

@@ -1198,9 +1198,6 @@ namespace xcAdmin
 
         }
 
-        /// <summary>
-        /// UC09
-        /// </summary>
         /// <param name="returnToParentScript"></param>
         protected void ReturnParametersToParent(string returnToParentScript)
         {

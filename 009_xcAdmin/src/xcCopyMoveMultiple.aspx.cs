@@ -517,7 +517,6 @@ namespace xcAdmin
             lstReturnedParams = new List<ReturnedParameters>();
             ReturnedParameters distinct = null;
 
-            //Bug ID 20320								
             //Restoring both destination's farm URL and farm ID.
             CPCopyMove.ScheduleRestoreUIDestinationFarmDropDown(ddFarmsDes, prms[0], txtDESTURL);
 
@@ -799,8 +798,8 @@ namespace xcAdmin
                 param.DestionationSiteFullURL = rtnP.hdDestSiteURL;
                 param.SourceTitle = HttpUtility.HtmlEncode(listName);
                 param.DestinationSiteTitle = param.SourceTitle;
-                param.SourceSiteURL = HttpUtility.HtmlEncode(param.SourceSiteURL); // Added for Bug ID 36600
-                param.SourceServerRelativeUrl = HttpUtility.HtmlEncode(param.SourceServerRelativeUrl); // Added for Bug ID 36600
+                param.SourceSiteURL = HttpUtility.HtmlEncode(param.SourceSiteURL);
+                param.SourceServerRelativeUrl = HttpUtility.HtmlEncode(param.SourceServerRelativeUrl);
                 param.TaskID = new Guid(myMaster.TaskID);
                 param.SourceFarmBelvovanURL = SPContext.Current.Web.Url + CoreCommon.FSLayoutsBelvovan();
                 param.DestionationFarmBelvovanURL = hdDestinationBelvovanURL.Value;
@@ -916,7 +915,6 @@ namespace xcAdmin
         /// <param name="e"></param>
         protected void ddFarmsDes_SelectedIndexChanged(object sender, RadComboBoxSelectedIndexChangedEventArgs e)
         {
-            //Bug ID 20320
             //Destination Farm Settings
             txtDESTURL.Text = Microsoft.Security.Application.Encoder.HtmlEncode(ddFarmsDes.SelectedValue);
         }

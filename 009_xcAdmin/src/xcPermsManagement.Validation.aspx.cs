@@ -433,7 +433,7 @@ namespace xcAdmin
                     return false;
             }
 
-            //DEVNOTE661: Perms By User Task:
+            //Perms By User Task:
             bool ValidateFrom = true;
             bool AllowExtraDomainChars = false;
 
@@ -447,7 +447,7 @@ namespace xcAdmin
                 this.ValidatePP(ref bExtraChars, this.objEditorFrom, false, false);
                 if (this.AlertMsgs.Count > 0)
                     return false;
-                // DEVNOTE661: From Wildcard support in wildcards
+                // From Wildcard support in wildcards
                 fromCPentities = this.objEditorFrom.GetCPEntities(ValidateFrom, !AllowExtraDomainChars);
                 if (fromCPentities == null || fromCPentities.Count == 0)
                 {
@@ -507,7 +507,6 @@ namespace xcAdmin
                 if (this.AlertMsgs.Count > 0)
                     return false;
             }
-            //DEVNOTE661:
             if (task[1] == "DupPermsFromUser")
             {
                 // Here more than one resolved entity is treated as an account-name match on that

@@ -192,7 +192,7 @@ namespace xcAdmin
             //delete button hitting
             myMaster.jobSchedule.AfterLoad += new ScheduleMaint.AfterLoadDelegate(Jobscheduler_AfterLoad);
 
-            //[EP#1=NewIssues,REL101012-35=7.60] Schedule: Email Permission validation for BAs
+            //Schedule: Email Permission validation for BAs
             myMaster.scheduleControl.bBAPreventEmail = false;
             if (CoreCommon.xc2string(LibCommon.getAppSettings("BAPreventScheduledEmail")).ToLower() == "true" && isUserBAdmin)
             {
@@ -789,7 +789,6 @@ namespace xcAdmin
 
             string strCriteria = EncodeCriteria();
 
-            //Added for fixing 63, 89177
             if (strCriteria == "")
             {
                 // The empty case has already shown its message inside EncodeCriteria, so this only

@@ -1271,7 +1271,6 @@ namespace velsaRa
             }
             else
             {
-                // fixes TFS bug 1587
                 if (selList.Contains("ALL"))
                 {
                     // Only "ALL," with a trailing comma is removed. If ALL is the only value
