@@ -204,7 +204,7 @@ namespace xcAdmin
                 ForTree.Add(new PTTreeNode(1, SPAccessC.GetFarmId(), "FARM", "FARM", "", 1));
                 job.sJobScopeXml = xcSchedule.SerializeSelection(ForTree);
                 job.TaskID = taskId;
-                CoreCommon.InitializeOneTimeJob(job, (string)SPAccessC.GetUserName());
+                CoreCommon.InitializeOneTimeJob(job, SPAccessC.GetUserName());
                 xcSecurity.RunWithElevatedPrivileges(() => xcSchedule.ProcessJob(job, true));
             }
             catch (Exception ex)

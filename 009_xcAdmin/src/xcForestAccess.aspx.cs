@@ -52,7 +52,7 @@ namespace xcAdmin
                 {
                     DataTable table = GetTableSource();
                     ViewState["_gds"] = table;
-                    return (DataTable)table;
+                    return table;
                 }
             }
         }

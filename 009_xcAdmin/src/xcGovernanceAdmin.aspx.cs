@@ -1231,9 +1231,9 @@ namespace xcAdmin
 
                 // Rows with an empty XML column are skipped. Any non-empty text that is not
                 // well-formed XML makes XElement.Parse throw and stops loading the whole grid.
-                if (((object)rdr["DataContractXML"]).ToString() != "")
+                if (rdr["DataContractXML"].ToString() != "")
                 {
-                    var x = XElement.Parse(((object)rdr["DataContractXML"]).ToString());
+                    var x = XElement.Parse(rdr["DataContractXML"].ToString());
 
                     var e = x.Elements();
                     foreach (XElement xe in e)
@@ -1359,7 +1359,7 @@ namespace xcAdmin
             CPSqlDataReader rdr = CommonProcessing.CommonC.OpenAdminConnection(xcAdminConn).GetDatareaderWParms(xcAdminConn, sSql, parms);
             while (rdr.Read())
             {
-                xml = ((object)rdr["DataContractXML"]).ToString();
+                xml = rdr["DataContractXML"].ToString();
             }
 
             rdr.Close();

@@ -2453,16 +2453,16 @@ namespace xcAdmin
                                 // Enum values must match member names exactly. Enum.Parse throws
                                 // otherwise.
                                 case "VersionHistoryType":
-                                    info.SetValue(lpsContract, (VersionHistoryType)Enum.Parse(typeof(VersionHistoryType), (string)xmlPropValue.Value), null);
+                                    info.SetValue(lpsContract, (VersionHistoryType)Enum.Parse(typeof(VersionHistoryType), xmlPropValue.Value), null);
                                     break;
                                 case "CPDraftVisibilityType":
-                                    info.SetValue(lpsContract, (CPDraftVisibilityType)Enum.Parse(typeof(CPDraftVisibilityType), (string)xmlPropValue.Value), null);
+                                    info.SetValue(lpsContract, (CPDraftVisibilityType)Enum.Parse(typeof(CPDraftVisibilityType), xmlPropValue.Value), null);
                                     break;
                                 case "ItemLevelPermissions":
-                                    info.SetValue(lpsContract, (ItemLevelPermissions)Enum.Parse(typeof(ItemLevelPermissions), (string)xmlPropValue.Value), null);
+                                    info.SetValue(lpsContract, (ItemLevelPermissions)Enum.Parse(typeof(ItemLevelPermissions), xmlPropValue.Value), null);
                                     break;
                                 case "CPDefaultItemOpen":
-                                    info.SetValue(lpsContract, (CPDefaultItemOpen)Enum.Parse(typeof(CPDefaultItemOpen), (string)xmlPropValue.Value), null);
+                                    info.SetValue(lpsContract, (CPDefaultItemOpen)Enum.Parse(typeof(CPDefaultItemOpen), xmlPropValue.Value), null);
                                     break;
                                 default:
                                     info.SetValue(lpsContract, xmlPropValue.Value, null);

@@ -249,7 +249,7 @@ namespace xcAdmin
             }
             set
             {
-                Properties["SiteAdminSiteGuid"] = (string)value;
+                Properties["SiteAdminSiteGuid"] = value;
             }
         }
 
@@ -265,7 +265,7 @@ namespace xcAdmin
             }
             set
             {
-                Properties["SiteAdminWebGuid"] = (string)value;
+                Properties["SiteAdminWebGuid"] = value;
             }
         }
 

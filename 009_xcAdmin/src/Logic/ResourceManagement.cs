@@ -353,7 +353,7 @@ namespace xcAdmin.Logic
         {
             // The scope selected on the page takes priority over the TopType query-string value.
             // With neither present, the scope defaults to FARM.
-            if ((object)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
+            if (page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
             {
                 return ((galsaRio.Logic.PTTreeNode)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope]).type;
             }
@@ -369,7 +369,7 @@ namespace xcAdmin.Logic
         }
         public static string GetGuid(Belvovan.Lib.xcPage page)
         {
-            if ((object)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
+            if (page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
             {
                 return ((galsaRio.Logic.PTTreeNode)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope]).guid.ToString();
             }
@@ -387,7 +387,7 @@ namespace xcAdmin.Logic
         public static string GetFarm(Belvovan.Lib.xcPage page)
         {
             string gtTopGuid = page.Request.QueryString["TopGuid"];
-            if ((object)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
+            if (page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope] != null)
             {
                 return ((galsaRio.Logic.PTTreeNode)page.Properties[cpPresenter.Presenter.SelectionCtrlr.CommonScope]).FARMGUID.ToString();
             }

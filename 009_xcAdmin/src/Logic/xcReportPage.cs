@@ -3076,7 +3076,7 @@ namespace xcAdmin.Logic
 
             // For userpicker only - we're not storing - just applying hard-wired specialized behavior
             HtmlInputHidden hidden = uec.ProfilePropSelection;
-            if (hidden != null && !string.IsNullOrEmpty(((string)hidden.Value)))
+            if (hidden != null && !string.IsNullOrEmpty(hidden.Value))
             {
                 profileseld = true;
                 // The hidden field must hold at least three colon-separated parts. Fewer parts

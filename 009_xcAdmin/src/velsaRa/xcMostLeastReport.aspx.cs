@@ -1111,7 +1111,7 @@ namespace velsaRa
             if (formOK)
             {
 
-                myMaster.jobSchedule.parmXML = (string)rptObj.turnReportHashtableIntoXML();
+                myMaster.jobSchedule.parmXML = rptObj.turnReportHashtableIntoXML();
                 myMaster.jobSchedule.selectionXML = xcSchedule.SerializeSelection(myMaster.getSelection());
             }
             e.isGood = true;
