@@ -296,19 +296,19 @@ namespace xcAdmin
         public object GetControlValues(string controlname)
         {
             // Unknown control names return an empty string, never null.
-            object obj = "";
+            object controlValue = "";
             switch (controlname)
             {
                 case "SomeControl":
                     break;
 
                 case "lstAssignedPolicies":
-                    obj = new List<string>();
+                    controlValue = new List<string>();
                     break;
                 default:
                     break;
             }
-            return obj;
+            return controlValue;
         }
 
         // grid events 

@@ -457,9 +457,9 @@ namespace xcAdmin
 
         protected void ToggleRowSelection(object sender, EventArgs e)
         {
-            CheckBox obj = sender as CheckBox;
+            CheckBox checkBox = sender as CheckBox;
         
-            ((obj.Parent.Parent) as GridItem).Selected = obj.Checked;
+            ((checkBox.Parent.Parent) as GridItem).Selected = checkBox.Checked;
         }
         protected IxcCPList populateGridInitial()
         {
@@ -510,7 +510,7 @@ namespace xcAdmin
 
         protected IxcCPList populateGrid(IxcCPQuery Query)
         {
-            MyCustomFilteringColumnCS obj = new MyCustomFilteringColumnCS();
+            MyCustomFilteringColumnCS filteringColumn = new MyCustomFilteringColumnCS();
             string id = string.Empty;
             if (Query.Folder != null)
             {
@@ -524,7 +524,7 @@ namespace xcAdmin
             if (dt == null || this.PreviousView != currentView)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, "Call to Populate DataView for current view: " + currentView + " and security check of " + checkSecurity.ToString(), new TraceSwitch("SiteActions", "Site Actions Timing switch"));
-                dt = obj.GetDataTable(Query, SiteGuid, WebGuid, ListGuid, "", currentView, checkSecurity.ToString());
+                dt = filteringColumn.GetDataTable(Query, SiteGuid, WebGuid, ListGuid, "", currentView, checkSecurity.ToString());
                 if (dt == null && Page.IsPostBack && !chckShowAllSelected.Checked)
                     dt = dtEmpty.AsDataView();
                 if (dt == null)
@@ -548,7 +548,7 @@ namespace xcAdmin
                     {
                         MenuCommon.ShowMessage(btnApply, "", xcAdminResources.NOVALIDSELECTION, updButtons);
                     }
-                    return obj.List;
+                    return filteringColumn.List;
                 }
                 if (PreviousView != currentView)
                 {
@@ -639,7 +639,7 @@ namespace xcAdmin
 
             this.PreviousView = currentView;
 
-            return obj.List;
+            return filteringColumn.List;
         }
 
         private string GetViewName()
@@ -678,7 +678,7 @@ namespace xcAdmin
         {
             string ViewName = GetViewName();
 
-            MyCustomFilteringColumnCS obj = new MyCustomFilteringColumnCS();
+            MyCustomFilteringColumnCS filteringColumn = new MyCustomFilteringColumnCS();
             if (intItemIds.Count == 0)
             {
                 chckShowAllSelected.Checked = false;
@@ -741,7 +741,7 @@ namespace xcAdmin
             {
                 IxcCPQuery spQuery = SPAccessC.GetQuery();
                 spQuery.Folder = SelectedFolder;
-                MyCustomFilteringColumnCS obj = new MyCustomFilteringColumnCS();
+                MyCustomFilteringColumnCS filteringColumn = new MyCustomFilteringColumnCS();
                 string id = "";
                 if (spQuery.Folder != null)
                 {
@@ -1148,12 +1148,12 @@ namespace xcAdmin
             {
                 IxcCPList uList = ParentList;                
                 IxcCPQuery query = SPAccessC.GetQuery();
-                MyCustomFilteringColumnCS obj = new MyCustomFilteringColumnCS();
+                MyCustomFilteringColumnCS filteringColumn = new MyCustomFilteringColumnCS();
                 string currentView = GetViewName();
                 if (uList != null)
                 {
                     MakeSureSelectedFolderIsNotNull();
-                    RecursiveSelectAll(this.chkBxSelectAll.Checked && SelectedFolder != null ? SelectedFolder : uList.RootFolder, obj, query, currentView, !this.chkBxSelectAll.Checked);
+                    RecursiveSelectAll(this.chkBxSelectAll.Checked && SelectedFolder != null ? SelectedFolder : uList.RootFolder, filteringColumn, query, currentView, !this.chkBxSelectAll.Checked);
                 }
 
                 RadGrid1.Rebind();
@@ -1161,10 +1161,10 @@ namespace xcAdmin
             }
         }
 
-        private void RecursiveSelectAll(IxcCPFolder folder, MyCustomFilteringColumnCS obj, IxcCPQuery query, string currentView, bool recurse)
+        private void RecursiveSelectAll(IxcCPFolder folder, MyCustomFilteringColumnCS filteringColumn, IxcCPQuery query, string currentView, bool recurse)
         {
             query.Folder = folder;
-            DataView dt = obj.GetDataTable(query, SiteGuid, WebGuid, ListGuid, "", currentView, checkSecurity.ToString());
+            DataView dt = filteringColumn.GetDataTable(query, SiteGuid, WebGuid, ListGuid, "", currentView, checkSecurity.ToString());
             if(dt != null)
             {
                 foreach (DataRow dtr in dt.Table.Rows)
@@ -1190,7 +1190,7 @@ namespace xcAdmin
                 if (subfolders != null && subfolders.Count > 0)
                 {
                     foreach (IxcCPFolder subFolder in subfolders)
-                        RecursiveSelectAll(subFolder, obj, query, currentView, true);
+                        RecursiveSelectAll(subFolder, filteringColumn, query, currentView, true);
                 }
             }
         }
@@ -1251,12 +1251,12 @@ namespace xcAdmin
         }
         protected void chckIncludeFolder_CheckedChanged(object sender, EventArgs e)
         {
-            xcCheckBox obj = (xcCheckBox)sender;
-            GridDataItem uSelectedRow = (GridDataItem)(obj.NamingContainer);
+            xcCheckBox checkBox = (xcCheckBox)sender;
+            GridDataItem uSelectedRow = (GridDataItem)(checkBox.NamingContainer);
             if (uSelectedRow.ItemIndex > -1)
             {
                 int id = this.GetItemId(uSelectedRow);
-                if (obj.Checked)
+                if (checkBox.Checked)
                 {
                     foreach (List<int> ls in intItemIds.Values)
                     {
@@ -1272,12 +1272,12 @@ namespace xcAdmin
                 //the user has decided to 'Include all sub dirs', so 
                 //that when the user collapses the folders and the grid
                 //has to be rebinded, this info continues to be remembered
-                if (obj.Checked && !FoldersWithAllChildren.Contains(id))
+                if (checkBox.Checked && !FoldersWithAllChildren.Contains(id))
                     FoldersWithAllChildren.Add(id);
-                else if (!obj.Checked && FoldersWithAllChildren.Contains(id))
+                else if (!checkBox.Checked && FoldersWithAllChildren.Contains(id))
                     FoldersWithAllChildren.Remove(id);
 
-                if (obj.Checked && !intItemIds.Keys.Contains(id))
+                if (checkBox.Checked && !intItemIds.Keys.Contains(id))
                 {
                     AddItemWithParents(id);
                     RadGrid1.Rebind();

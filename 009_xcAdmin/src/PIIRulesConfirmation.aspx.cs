@@ -136,10 +136,10 @@ public partial class PIIRulesConfirmation : xcPage
         string userSelections;
         
         var delimeter = new[] { "$$$" };
-        var temp = ruleName.Split(delimeter, StringSplitOptions.None);
+        var ruleParts = ruleName.Split(delimeter, StringSplitOptions.None);
         // When the first part is a GUID the display name is taken after the "$$$" delimiter;
         // otherwise the whole string is shown.
-        ruleName=!galsaRio.Logic.Common.IsGuid(temp[0]) ? ruleName : temp[1];
+        ruleName=!galsaRio.Logic.Common.IsGuid(ruleParts[0]) ? ruleName : ruleParts[1];
         UserActionLabel.Text = "You are attempting to " + HttpUtility.HtmlEncode(mode.ToLower()) + " the compliance action '" + HttpUtility.HtmlEncode(ruleName) + "'";
 
         if (mode != "Delete")

@@ -1514,11 +1514,11 @@ protected void Page_Load(object sender, EventArgs e)
                                 {
                                     //The duplicated instance shouldn't be saved with the message that it has yet another empty name.
                                     //this.Page is the webform
-                                    string sa = xcAdminResources.EmptyPolicyRuleName;
+                                    string emptyNameMessage = xcAdminResources.EmptyPolicyRuleName;
                                     ScriptManager.RegisterStartupScript(this.Page,
                                                                         this.Page.GetType(),
                                                                         "text",
-                                                                        "alert('" + sa + "');",
+                                                                        "alert('" + emptyNameMessage + "');",
                                                                         true);
 
                                     // This return leaves the elevated delegate before the
@@ -1530,11 +1530,11 @@ protected void Page_Load(object sender, EventArgs e)
                                 {
                                     //Warn duplicated name
                                     //this.Page is the webform
-                                    string sb = xcAdminResources.DuplicatedPolicyRuleName;
+                                    string duplicateNameMessage = xcAdminResources.DuplicatedPolicyRuleName;
                                     ScriptManager.RegisterStartupScript(this.Page,
                                                                         this.Page.GetType(),
                                                                         "text",
-                                                                        "alert('" + sb + "');",
+                                                                        "alert('" + duplicateNameMessage + "');",
                                                                         true);
 
 

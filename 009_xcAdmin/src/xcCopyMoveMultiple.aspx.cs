@@ -247,17 +247,17 @@ namespace xcAdmin
 
             if (myMaster.jobSchedule.scheduleData.sJobCode != "DeleteSourceList")
             {
-                List<MovingSiteParameters> obj;
+                List<MovingSiteParameters> moveParams;
 
-                obj = ValidateAndInitializeParameters();
-                string sParm = CoreCommon.SerializeObjectToXML(obj, obj.GetType());
+                moveParams = ValidateAndInitializeParameters();
+                string sParm = CoreCommon.SerializeObjectToXML(moveParams, moveParams.GetType());
 
                 if (sParm[0] != '<')
                 {
                     sParm = sParm.Remove(0, 1);
                 }
                 myMaster.scheduleControl.parmXML = sParm;
-                foreach (MovingSiteParameters param in obj)
+                foreach (MovingSiteParameters param in moveParams)
                 {
                     if (!param.DestinationOverwrite)
                     {

@@ -42,11 +42,11 @@ namespace xcAdmin
         {
             get
             {
-                object obj = ViewState["_gds"];
+                object storedTable = ViewState["_gds"];
 
-                if (obj != null)
+                if (storedTable != null)
                 {
-                    return (DataTable)obj;
+                    return (DataTable)storedTable;
                 }
                 else
                 {

@@ -1233,10 +1233,10 @@ namespace xcAdmin
                 // well-formed XML makes XElement.Parse throw and stops loading the whole grid.
                 if (rdr["DataContractXML"].ToString() != "")
                 {
-                    var x = XElement.Parse(rdr["DataContractXML"].ToString());
+                    var contractRoot = XElement.Parse(rdr["DataContractXML"].ToString());
 
-                    var e = x.Elements();
-                    foreach (XElement xe in e)
+                    var contractElements = contractRoot.Elements();
+                    foreach (XElement xe in contractElements)
                     {
                         DataRow drEle = dataContractXmlTable.NewRow();
 
@@ -1718,12 +1718,12 @@ namespace xcAdmin
         protected List<string> GetContractElements(string contract)
         {
             List<string> colList = new List<string>();
-            var colName = GetSerializedDataObject(contract);
-            if (colName != "")
+            var serializedData = GetSerializedDataObject(contract);
+            if (serializedData != "")
             {
-                var x = XElement.Parse(colName);
-                var e = x.Elements();
-                foreach (XElement xe in e)
+                var contractRoot = XElement.Parse(serializedData);
+                var contractElements = contractRoot.Elements();
+                foreach (XElement xe in contractElements)
                 {
                     colList.Add(xe.Name.ToString());
                 }

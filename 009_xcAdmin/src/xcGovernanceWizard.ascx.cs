@@ -2336,28 +2336,28 @@ namespace xcAdmin
         /// </summary>
         protected string GetSerializedDataObject(string contract)
         {
-            object obj = new object();
+            object contractData = new object();
             string serializedData = "";
 
             switch (contract)
             {
                 case "CollectionData":
-                    obj = new CollectionData();
+                    contractData = new CollectionData();
                     break;
                 case "ListPropertySettings":
-                    obj = new ListPropertySettings(true);
+                    contractData = new ListPropertySettings(true);
                     break;
                 case "PermissionsAnalysisDataHolder":
-                    obj = new PermissionsAnalysisDataHolder();
+                    contractData = new PermissionsAnalysisDataHolder();
                     break;
                 default:
-                    obj = null;
+                    contractData = null;
                     break;
             }
 
-            if (obj != null)
+            if (contractData != null)
             {
-                serializedData = galsaRio.Logic.CoreCommon.SerializeObjectToXML(obj, obj.GetType());
+                serializedData = galsaRio.Logic.CoreCommon.SerializeObjectToXML(contractData, contractData.GetType());
                 // A leading non-'<' character, such as a byte-order mark, is removed so
                 // XElement.Parse accepts the text.
                 if (serializedData != "") if (serializedData[0] != '<') serializedData = serializedData.Remove(0, 1);

@@ -583,19 +583,19 @@ namespace xcAdmin
             DataTable dt = GroupMgmtSupport.GetAllMasterGroups(ctrlr.UserId, SPAccessA.GetFarmId().ToString(), ctrlr.UserName);
             dt.PrimaryKey = new DataColumn[] { dt.Columns["GROUPMGMTID"] };
             dt.Columns.Add(new DataColumn("Selected", typeof(bool)));
-            DataTable dt2 = dt.Clone();
+            DataTable masterGroups = dt.Clone();
             DataRow[] drs = dt.Select();
             foreach (DataRow dr in drs)
             {
-                DataRow newDR = dt2.NewRow();
+                DataRow newDR = masterGroups.NewRow();
                 newDR.ItemArray = dr.ItemArray;
-                if (dt2.Columns["Selected"] != null)
+                if (masterGroups.Columns["Selected"] != null)
                 {
                     newDR["Selected"] = false;
                 }
-                dt2.Rows.Add(newDR);
+                masterGroups.Rows.Add(newDR);
             }
-            Properties["MasterDataSource"] = dt2;
+            Properties["MasterDataSource"] = masterGroups;
         }
 
         /// <summary>
@@ -801,19 +801,19 @@ namespace xcAdmin
 
             DataTable dt = GroupMgmtSupport.GetMemberGroups(GroupMgmtId, SelectedGroupIds, userid, userName);
             dt.Columns.Add(new DataColumn("Selected", typeof(bool)));
-            DataTable dt2 = dt.Clone();
+            DataTable memberGroups = dt.Clone();
             DataRow[] drs = dt.Select();
             foreach (DataRow dr in drs)
             {
-                DataRow newDR = dt2.NewRow();
+                DataRow newDR = memberGroups.NewRow();
                 newDR.ItemArray = dr.ItemArray;
-                if (dt2.Columns["Selected"] != null)
+                if (memberGroups.Columns["Selected"] != null)
                 {
                     newDR["Selected"] = false;
                 }
-                dt2.Rows.Add(newDR);
+                memberGroups.Rows.Add(newDR);
             }
-            return dt2;
+            return memberGroups;
         }
         protected void xcGridMembers_NeedDataSource(object source, GridNeedDataSourceEventArgs e)
         {

@@ -489,7 +489,7 @@ namespace xcAdmin
 
         protected override bool PostValidateForm()
         {
-            string temp = string.Empty;
+            string concreteReportName = string.Empty;
 
             // The combined reports map to a concrete report by GROUPBY: "Sites" or "Post" gives
             // the by-site or by-post one, any other value the by-user one. GROUPBY must be
@@ -501,17 +501,17 @@ namespace xcAdmin
                         string groupby = rptObj.htParmValues["GROUPBY"].ToString();
                         if(originalreportName == "xcrRightsBySiteOrUser")
                         {
-                            temp = (groupby == "Sites") ? "xcrRightsBySiteUser" : "xcrRightsByUserSite";
+                            concreteReportName = (groupby == "Sites") ? "xcrRightsBySiteUser" : "xcrRightsByUserSite";
                         }
                         else
                             {
-                            temp = (groupby == "Sites") ? "xcrCompRightsBySiteUser" : "xcrCompRightsByUserSite";
+                            concreteReportName = (groupby == "Sites") ? "xcrCompRightsBySiteUser" : "xcrCompRightsByUserSite";
                         }
-                    SetReportName(temp);
+                    SetReportName(concreteReportName);
                     break;
                 case "xcrActivityByPostOrUser":
-                        temp = (rptObj.htParmValues["GROUPBY"].ToString() == "Post") ? "xcrActivityByPostUser" : "xcrActivityByUserPost";
-                    SetReportName(temp);
+                        concreteReportName = (rptObj.htParmValues["GROUPBY"].ToString() == "Post") ? "xcrActivityByPostUser" : "xcrActivityByUserPost";
+                    SetReportName(concreteReportName);
                     break;
             }
             return true;

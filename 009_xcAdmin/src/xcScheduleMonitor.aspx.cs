@@ -34,7 +34,7 @@ namespace xcAdmin
         #region Class Variables
         protected DateTime lowDate = DateTime.Today.AddYears(-10);
         protected int nMsg = 0;
-        protected DataTable dt1;
+        protected DataTable monitorTable;
         protected string[] sMessage = new string[3];
         protected List<string> SelectedIDs = new List<string>();
         protected string IDofSelectedItem = "";
@@ -215,14 +215,14 @@ namespace xcAdmin
         private void btnSelectAll_Click(object sender, EventArgs e)
         {
             // Marks every loaded row as selected and rebinds, so all checkboxes show as ticked.
-            dt1 = (DataTable)this.Properties["DataSource"];
+            monitorTable = (DataTable)this.Properties["DataSource"];
 
             // Until we find another mechanism, we have to select the manual way
-            foreach (DataRow dr in dt1.Rows)
+            foreach (DataRow dr in monitorTable.Rows)
             {
                 dr["Selected"] = true;
             }
-            this.grdMonitorList.DataSource = dt1;
+            this.grdMonitorList.DataSource = monitorTable;
             this.grdMonitorList.DataBind();
             this.updMain.Update();
         }
@@ -274,11 +274,11 @@ namespace xcAdmin
             {
                 return;
             }
-            dt1 = (DataTable)Properties["DataSource"];
+            monitorTable = (DataTable)Properties["DataSource"];
             // Only rows that are ticked, have run at least once (JobAuditId above 0) and show the
             // localized Running status can be cancelled. The status text is compared against the
             // resource string, so it depends on the current culture.
-            DataRow[] dcRows = dt1.AsEnumerable().Where(row => row.Field<bool>("Selected") 
+            DataRow[] dcRows = monitorTable.AsEnumerable().Where(row => row.Field<bool>("Selected") 
                 && row.Field<int>("JobAuditId") > 0 
                 && row.Field<string>("ScheduleStatus") == xcAdminResources.Running).ToArray();
 
@@ -414,10 +414,10 @@ namespace xcAdmin
             {
                 return;
             }
-            dt1 = (DataTable)Properties["DataSource"];
+            monitorTable = (DataTable)Properties["DataSource"];
             SelectedIDs.Clear();
             // Collects the ScheduledJobId of every ticked row as a string for the delete call.
-            SelectedIDs.AddRange(dt1.Rows.Cast<DataRow>()
+            SelectedIDs.AddRange(monitorTable.Rows.Cast<DataRow>()
                 .Where(row => { return (bool)row["Selected"]; })
                 .Select(row => { return row["ScheduledJobId"].ToString(); }).ToList());
 
@@ -475,10 +475,10 @@ namespace xcAdmin
         protected void lblStatus_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Rebinds from the stored table and stores it as the page's data source.
-            dt1 = (DataTable)Properties["DataSource"];
-            this.grdMonitorList.DataSource = dt1;
+            monitorTable = (DataTable)Properties["DataSource"];
+            this.grdMonitorList.DataSource = monitorTable;
             this.grdMonitorList.DataBind();
-            Properties["DataSource"] = dt1;
+            Properties["DataSource"] = monitorTable;
             updMain.Update();
         }
 
@@ -625,11 +625,11 @@ namespace xcAdmin
 
         private DataRow GetDataRowFromGrid(GridDataItem item)
         {
-            dt1 = (DataTable)Properties["DataSource"];
+            monitorTable = (DataTable)Properties["DataSource"];
             // The row's ScheduledJobId is read from the grid's data keys by item index and then
             // found through the table's primary key.
             long lastID = galsaRio.Logic.CoreCommon.xc2long(((Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["ScheduledJobId"]);
-            DataRow dr = dt1.Rows.Find(lastID);
+            DataRow dr = monitorTable.Rows.Find(lastID);
             return dr;
         }
 
@@ -721,7 +721,7 @@ namespace xcAdmin
             // This column carries the checkbox state for each row. It is not part of the query
             // result.
             dt.Columns.Add(new DataColumn("Selected", typeof(Boolean)));
-            dt1 = new DataTable();
+            monitorTable = new DataTable();
 
             string url = this.Request.Url.ToString();
             // Cuts the request URL back to its folder, keeping the trailing slash. For example,
@@ -737,14 +737,14 @@ namespace xcAdmin
             {
                 serviceUrl = url;
             }
-            // Builds dt1 from dt with the extra link column. After that, the grid and the stored
-            // copy use dt1, and dt is cleared.
-            galsaRio.Logic.CoreCommon.AddLinkStringColumn(serviceUrl, sessionId, ref dt, ref dt1);
-            this.grdMonitorList.DataSource = dt1;
+            // Builds monitorTable from dt with the extra link column. After that, the grid and the stored
+            // copy use monitorTable, and dt is cleared.
+            galsaRio.Logic.CoreCommon.AddLinkStringColumn(serviceUrl, sessionId, ref dt, ref monitorTable);
+            this.grdMonitorList.DataSource = monitorTable;
             // The table kept in Properties is what later postbacks (select all, row ticks, cancel,
             // delete, NeedDataSource) read back, so they work on the last loaded rows without
             // querying again.
-            this.Properties["DataSource"] = dt1;
+            this.Properties["DataSource"] = monitorTable;
             this.grdMonitorList.DataBind();
             dt.Clear();
             // Row checkboxes are disabled whenever auto refresh is on, which matches the disabled

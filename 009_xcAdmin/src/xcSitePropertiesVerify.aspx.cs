@@ -45,7 +45,7 @@ namespace xcAdmin
         protected xcButton xcCancel;
 
         private DataSet ds = new DataSet("UserData");
-        private DataSet ds1 = new DataSet("UserData");
+        private DataSet originalUserData = new DataSet("UserData");
         public bool isClientOM
         {
             get { return SPAccessC.isClientOM; }
@@ -301,9 +301,9 @@ namespace xcAdmin
                     }
                 }
             }
-            // The grid binds to the processed copy. The untouched original goes into ds1, which
+            // The grid binds to the processed copy. The untouched original goes into originalUserData, which
             // nothing here reads.
-            ds1.Tables.Add(table);
+            originalUserData.Tables.Add(table);
             ds.Tables.Add(table1);
             grdSiteProperties.Columns[0].HeaderText = xcAdminResources.Section;
             grdSiteProperties.Columns[1].HeaderText = xcAdminResources.Value;
