@@ -324,10 +324,10 @@ namespace xcAdmin
             prms.Clear();
             PTTreeNode selectedNode = SelectedNode;
             string listUrl = "";
-            string b = Request.QueryString["Action"].ToString().ToLower();
+            string action = Request.QueryString["Action"].ToString().ToLower();
             this.desFarmID = SPAccessC.GetFarmId().ToString();
 
-            if (b == "schl")
+            if (action == "schl")
             {
 
                 if (selectedNode.type == "FOLDER")
@@ -356,7 +356,7 @@ namespace xcAdmin
 
             prms.Add(parms);
 
-            string checkoutWarning = b == "schl" ? Belvovan.AdminBridge.Logic.Operations.CPCopyMove.GetListCheckoutWarning(selectedNode) : string.Empty;
+            string checkoutWarning = action == "schl" ? Belvovan.AdminBridge.Logic.Operations.CPCopyMove.GetListCheckoutWarning(selectedNode) : string.Empty;
             string urlDest = Request.QueryString["farmURL"].ToString() + CoreCommon.FSLayoutsBelvovan() + "Helper/CrossDomainRedirect.aspx?link=" + listUrl + "&warning=" + checkoutWarning;
 
             string gp = Request.QueryString["GP"] != null ? "Y" : "N"; //this was created to fix the [0]/[1] tags issue when comming back from a quicklink

@@ -638,12 +638,12 @@ namespace xcAdmin
         protected void ToggleSelectedState(object sender, EventArgs e)
         {
             CheckBox headerCheckBox = (sender as CheckBox);
-            int b = 0;
+            int checkedCount = 0;
             foreach (GridDataItem dataItem in grdRequest.MasterTableView.Items)
             {
                 if (headerCheckBox.Checked)
                 { 
-                    b++;
+                    checkedCount++;
                 }
                     ((CheckBox)dataItem.FindControl("chkRowSelect")).Checked = headerCheckBox.Checked;
                     dataItem.Selected = headerCheckBox.Checked;

@@ -236,11 +236,11 @@ namespace xcAdmin.Logic
                     Account = DetailsA.GetSavedUser();
                     if (Account != null && Account != "IgnoreCloud")
                     {
-                        string l = (string)HttpContext.Current.Session["LoggedInUser"];
-                        string c = (string)HttpContext.Current.Session["LoggedInChruken"];
+                        string loggedInUser = (string)HttpContext.Current.Session["LoggedInUser"];
+                        string loggedInChruken = (string)HttpContext.Current.Session["LoggedInChruken"];
                         // When the remote farm rejects the session credentials, both session
                         // entries are cleared and the user is sent to the login page.
-                        if (!CheckRemoteUser(RemoteCloudFarmId, l, c)) { HttpContext.Current.Session["LoggedInUser"] = null; HttpContext.Current.Session["LoggedInChruken"] = null; Account = null; } 
+                        if (!CheckRemoteUser(RemoteCloudFarmId, loggedInUser, loggedInChruken)) { HttpContext.Current.Session["LoggedInUser"] = null; HttpContext.Current.Session["LoggedInChruken"] = null; Account = null; } 
                     }
                     if (Account == null)
                     {
@@ -321,9 +321,9 @@ namespace xcAdmin.Logic
                     {
                         adminServiceUrl = Actions.GetAdminServiceURL(url);
                     }
-                    bool b = farm.FARMGUID.ToString() == SPAccessC.GetFarmId().ToString();
+                    bool isCurrentFarm = farm.FARMGUID.ToString() == SPAccessC.GetFarmId().ToString();
 
-                    if (!b & check)
+                    if (!isCurrentFarm & check)
                     {
                         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Checking " + farm.FARMNAME, TreeNavigation.NavigationTimingSwitch);
                         try
@@ -346,7 +346,7 @@ namespace xcAdmin.Logic
                     if (avail)
                     {
                         RadComboBoxItem na = new RadComboBoxItem(farm.FARMNAME, url);
-                        na.Selected = b;
+                        na.Selected = isCurrentFarm;
                         Radlst.Add(na);
                     }
                 }

@@ -2899,7 +2899,7 @@ namespace xcAdmin.Logic
         private void ListBoxValidation(ref Control ctrl, xcReportData rptObj, ref Belvovan.Core.Logic.Scheduling.xcParameterInfo paramInfo, ref bool bReturn, ref string[] sMessage, ref int nMsg, ref string sListBoxValues)
         {
 
-            int t =0;
+            int selectedCount =0;
             sListBoxValues = "";
             Belvovan.Lib.xcListBox lb = (Belvovan.Lib.xcListBox)ctrl;
             bool all = false;
@@ -2910,7 +2910,7 @@ namespace xcAdmin.Logic
                 // counted.
                 if(!all && lb.Items[i].Selected && lb.Items[i].Value != "NOT_SELECTED")
                 {
-                    if (t > 0)
+                    if (selectedCount > 0)
                     {
                         sListBoxValues += "," + lb.Items[i].Value;
                     }
@@ -2922,12 +2922,12 @@ namespace xcAdmin.Logic
                     {
                        all = true;
                     }
-                    t++;
+                    selectedCount++;
                 }
             }
             // At least one real item must be selected, otherwise the report is refused with a
             // must-select message.
-            if (t == 0)
+            if (selectedCount == 0)
             {
                 bReturn = false;
                 sMessage[nMsg] = rptObj.GetPromptForParm(lb.ID) + " " + xcAdminResources.MustSelect;

@@ -41,8 +41,8 @@ namespace xcAdmin.Controllers.api
 
                 xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    string s = xferSvc.ProcessUpdateList(bytes, sFilename, sDescription, sSiteGuid, sWebGuid, sListGuid, sFolderURL, this.token);
-                    response = request.CreateResponse(HttpStatusCode.OK, s);
+                    string result = xferSvc.ProcessUpdateList(bytes, sFilename, sDescription, sSiteGuid, sWebGuid, sListGuid, sFolderURL, this.token);
+                    response = request.CreateResponse(HttpStatusCode.OK, result);
                 });
             }
             catch (Exception e)
@@ -56,12 +56,12 @@ namespace xcAdmin.Controllers.api
 
         private static string GetHeader(HttpRequestMessage request, string headerName)
         {
-            string s = "";
+            string headerValue = "";
             if (request.Headers.Contains(headerName))
             {
-                s = request.Headers.GetValues(headerName).FirstOrDefault();
+                headerValue = request.Headers.GetValues(headerName).FirstOrDefault();
             }
-            return s;
+            return headerValue;
         }
 
         [HttpPostAttribute]
