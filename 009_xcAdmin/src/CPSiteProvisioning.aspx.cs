@@ -406,8 +406,7 @@ namespace xcAdmin
 
         public Dictionary<string, string> GetPageErrorMessages()
         {
-            Dictionary<string, string> dd = new Dictionary<string, string>();
-            return dd;
+            return new Dictionary<string, string>();
         }
 
         public xcAdminAction Master

@@ -617,8 +617,7 @@ namespace xcAdmin
         public DateTime GetNewEndDate()
         {
             // Extends the chosen end day to 23:59:59 so events on that day are included.
-            DateTime tmpEndDate = Convert.ToDateTime(EndDatePicker.SelectedDate).Date.AddDays(1).AddSeconds(-1);
-            return tmpEndDate;
+            return Convert.ToDateTime(EndDatePicker.SelectedDate).Date.AddDays(1).AddSeconds(-1);
         }
         public DateTime GetNewStartDate()
         {

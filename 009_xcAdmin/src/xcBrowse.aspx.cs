@@ -2244,8 +2244,7 @@ namespace xcAdmin
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         protected void btnWhatdoes_Click(object sender, EventArgs e)
         {
-            string m1 = xcAdminResources.WhatdoesThisMeanMsg;
-            string radalert = "radalert('" + m1 + "',480,300,'" + xcAdminResources.WhatdoesThisMean + "');";
+            string radalert = "radalert('" + xcAdminResources.WhatdoesThisMeanMsg + "',480,300,'" + xcAdminResources.WhatdoesThisMean + "');";
             ScriptManager.RegisterStartupScript(this, this.GetType(), "radalert", radalert, true);
         }
         #endregion

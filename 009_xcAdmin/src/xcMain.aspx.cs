@@ -377,8 +377,7 @@ namespace xcAdmin
 
             if (myMaster.Properties["DiscoveryRunning"] == null && CPDiscovery.isDiscoveryRunning() != DateTime.MinValue)
             {
-                string s = xcAdminResources.TASK_FullDiscoveryRuns1 + " " + DiscoverySingleton.start.ToString() + ".";
-                DisplayWarning(s);
+                DisplayWarning(xcAdminResources.TASK_FullDiscoveryRuns1 + " " + DiscoverySingleton.start.ToString() + ".");
                 myMaster.Properties["DiscoveryRunning"] = "DiscoveryRunning";
                 return;
             }

@@ -629,8 +629,7 @@ namespace xcAdmin
             // The row's ScheduledJobId is read from the grid's data keys by item index and then
             // found through the table's primary key.
             long lastID = galsaRio.Logic.CoreCommon.xc2long(((Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["ScheduledJobId"]);
-            DataRow dr = monitorTable.Rows.Find(lastID);
-            return dr;
+            return monitorTable.Rows.Find(lastID);
         }
 
         protected void ReloadGrid(bool setTimer)
