@@ -201,7 +201,7 @@ namespace xcAdmin
                 job.IsSandboxJob = SNames.IsTrue(SNames.RunNightlyDiscoveryInSandbox);
                 job.sParmXml = "<PartialDiscovery/>";
                 List<PTTreeNode> ForTree = new List<PTTreeNode>();
-                ForTree.Add(new PTTreeNode(1, SPAccessC.GetFarmId(), "FARM", "FARM", "", 1));
+                ForTree.Add(new PTTreeNode(EntityType.Farm, SPAccessC.GetFarmId(), "FARM", "FARM", "", 1));
                 job.sJobScopeXml = xcSchedule.SerializeSelection(ForTree);
                 job.TaskID = taskId;
                 CoreCommon.InitializeOneTimeJob(job, SPAccessC.GetUserName());

@@ -940,7 +940,7 @@ protected void Page_Load(object sender, EventArgs e)
             // AllChildren and carries its own guid and name as FARMGUID and FARMNAME.
             xcSecurity.RunWithElevatedPrivileges(delegate
             {
-                PTTreeNode farmNode = new PTTreeNode(1, SPAccessC.GetFarmId(), "FARM",
+                PTTreeNode farmNode = new PTTreeNode(EntityType.Farm, SPAccessC.GetFarmId(), "FARM",
                                                                          SPAccessC.GetFarmName(), "", 1);
                 farmNode.FARMGUID = farmNode.guid;
                 farmNode.FARMNAME = farmNode.name;

@@ -638,7 +638,7 @@ namespace xcAdmin.Logic
 				if (selection != null && selection.Count == 1)
 					farm = selection[0];
 				else
-					farm = new PTTreeNode(1, SPAccessC.GetFarmId(), "FARM", "FARM", "", 1);
+					farm = new PTTreeNode(EntityType.Farm, SPAccessC.GetFarmId(), "FARM", "FARM", "", 1);
 			}
 
 			selection = SPACompatible.SplitFarmSelection(selection);
