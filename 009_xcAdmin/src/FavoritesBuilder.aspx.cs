@@ -143,7 +143,7 @@ namespace xcAdmin
                 // "V" is the default for a first load; a Mode query-string value overrides it, so
                 // a request without Mode opens the personal favorites editor.
                 Mode = "V";
-                string s = null;
+                string pageTitle = null;
                 if (Request.QueryString["Mode"] != null)
                 {
                     Mode = Request.QueryString["Mode"];
@@ -152,10 +152,10 @@ namespace xcAdmin
                 {
                     // The title comes from the query string and is HTML-encoded before it reaches
                     // the master page.
-                    s = Microsoft.Security.Application.Encoder.HtmlEncode(Request.QueryString["Title"]);
+                    pageTitle = Microsoft.Security.Application.Encoder.HtmlEncode(Request.QueryString["Title"]);
                 }
 
-                Master.SetTitle(s);
+                Master.SetTitle(pageTitle);
                 TreeBuilder1.Resize();
                 if (Mode == "M")
                 {
@@ -169,7 +169,7 @@ namespace xcAdmin
                 switch (Mode)
                 {
                     case "V":
-                        Title = s = xcAdminResources.FavoritesMaint;
+                        Title = pageTitle = xcAdminResources.FavoritesMaint;
 
                         XmlDocument doc = null;
                         string user = SPAccessC.GetUserName();

@@ -278,24 +278,24 @@ namespace xcAdmin
                 (this.Page as xcPage).Properties["COMMONSCOPE"] = pTTn;
             }
 
-            string[] p = Logic.Actions.GetTopTypeAndTopGuid(this.Page as xcPage);
-            if (p[2] != SPAccessC.GetFarmId().ToString())  // OSS Scalability
+            string[] topTypeAndGuid = Logic.Actions.GetTopTypeAndTopGuid(this.Page as xcPage);
+            if (topTypeAndGuid[2] != SPAccessC.GetFarmId().ToString())  // OSS Scalability
                 return;
             try
             {
                 // OSS Scalability enhancement
-                if (p[0] == "WEB")
+                if (topTypeAndGuid[0] == "WEB")
                 {
                     // for a top type of WEB the site (web) id is used, not the root guid
-                    p[1] = "";
+                    topTypeAndGuid[1] = "";
                     if (this.Page.Request.QueryString["RootGuid"] != null)
-                        p[1] = this.Page.Request.QueryString["RootGuid"].ToString();
+                        topTypeAndGuid[1] = this.Page.Request.QueryString["RootGuid"].ToString();
                     else if (this.Page.Request.QueryString["SiteGuid"] != null)
-                        p[1] = this.Page.Request.QueryString["SiteGuid"].ToString();
+                        topTypeAndGuid[1] = this.Page.Request.QueryString["SiteGuid"].ToString();
                 }
 
-                if (galsaRio.Logic.Common.IsGuid(p[1]))
-                    pplEditor.SetScopeIdByTypeGuid(p[0], new Guid(p[1]));
+                if (galsaRio.Logic.Common.IsGuid(topTypeAndGuid[1]))
+                    pplEditor.SetScopeIdByTypeGuid(topTypeAndGuid[0], new Guid(topTypeAndGuid[1]));
             }
             catch (Exception ex)
             {

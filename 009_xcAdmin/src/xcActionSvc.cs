@@ -959,9 +959,9 @@ namespace xcAdmin
 
                 if (parm.SourceObjectType == SPDeploymentObjectType.Site && string.IsNullOrEmpty(parm.DestinationRelativeURL))
                 {
-                    string[] sp = parm.DestionationSiteFullURL.Split('/');
-                    var sc = sp.Count();
-                    parm.DestinationRelativeURL = sp[sc - 1];
+                    string[] urlParts = parm.DestionationSiteFullURL.Split('/');
+                    var partCount = urlParts.Count();
+                    parm.DestinationRelativeURL = urlParts[partCount - 1];
                 }
                 else if (parm.SourceObjectType == SPDeploymentObjectType.List && string.IsNullOrEmpty(parm.DestinationRelativeURL))
                 {

@@ -290,7 +290,7 @@ namespace xcAdmin
             // Each immediate run gets a new task id, which is also passed on in parms.
             Properties["TaskID"] = Guid.NewGuid().ToString();
             string sTaskID = (string)Properties["TaskID"];
-            string s = "";
+            string duplicationError = "";
             string user = SPAccessC.GetUserName();
             GetParmValues();
             parms.taskId = sTaskID;
@@ -315,14 +315,14 @@ namespace xcAdmin
             if (!bConfirmFarm || bDupFarmConfirmed)
             {
 
-                s = PermissionsCommon.DuplicatePermissionsFromSiteToTarget(parms, selectionList, myMaster.Selection.SelectionList);
-                if (string.IsNullOrEmpty(s))
+                duplicationError = PermissionsCommon.DuplicatePermissionsFromSiteToTarget(parms, selectionList, myMaster.Selection.SelectionList);
+                if (string.IsNullOrEmpty(duplicationError))
                 {
                     myMaster.showRunResults();
                 }
                 else
                 {
-                    sMessage[nMsg] = s;
+                    sMessage[nMsg] = duplicationError;
                     nMsg++;
                     MenuCommon.DisplayMessages(sMessage, myMaster.btnRun, UpdatePanel2, myMaster.btnRun);
                 }
@@ -333,7 +333,7 @@ namespace xcAdmin
 
                 // The confirmation panel is hidden only on success. On failure it stays visible
                 // next to the error messages.
-                if (string.IsNullOrEmpty(s) && pnlValidateFarm.Visible)
+                if (string.IsNullOrEmpty(duplicationError) && pnlValidateFarm.Visible)
                 {
                     pnlValidateFarm.Visible = false;
                     UpdDupFarm.Update();

@@ -1741,30 +1741,30 @@ namespace xcAdmin
         /// </summary>
         protected string GetSerializedDataObject(string contract)
         {
-            object o = new object();
+            object contractData = new object();
 
             string xmlVersion = "";
             switch (contract)
             {
                 case "CollectionData":
-                    o = new CollectionData();
+                    contractData = new CollectionData();
                     break;
                 case "ListPropertySettings":
-                    o = new ListPropertySettings();
+                    contractData = new ListPropertySettings();
                     break;
                 case "PermissionsAnalysisDataHolder":
-                    o = new PermissionsAnalysisDataHolder();
+                    contractData = new PermissionsAnalysisDataHolder();
                     break;
                 default:
-                    o = null;
+                    contractData = null;
                     break;
             }
-            if (o != null)
+            if (contractData != null)
             {
                 // The serializer runs with the platform default encoding and no declaration; the
                 // first character of the decoded text can then be a byte-order mark, which the
                 // next check strips so XElement.Parse receives text that starts with '<'.
-                xmlVersion = Serialize(o, o.GetType(), Encoding.Default, /*OmitDecl*/ true);
+                xmlVersion = Serialize(contractData, contractData.GetType(), Encoding.Default, /*OmitDecl*/ true);
                 if (xmlVersion != "")
                 {
                     // Only a single leading character is removed, so this expects at most one

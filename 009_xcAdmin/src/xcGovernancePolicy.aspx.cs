@@ -704,13 +704,13 @@ namespace xcAdmin
             string sCPInstanceDeleteSP = "";
             string sCPJobSP = "";
 
-            var b = e.CommandSource as RadButton;
-            if (b == null)
+            var button = e.CommandSource as RadButton;
+            if (button == null)
                 return;
             int index = 0;
             // A policy delete is refused as a whole if any selected policy is still used by a
             // provisioning template; nothing is deleted in that case.
-            if (b.ID == "btnDelete")
+            if (button.ID == "btnDelete")
             {
                 string cancelMsg = "";
                 foreach (GridDataItem item in grdGovPolicy.SelectedItems)
@@ -754,7 +754,7 @@ namespace xcAdmin
                     Dictionary<string, object> parms = new Dictionary<string, object>();
                     GridDataItem selectedItem = GetValuesFromSelectedRow(index);
                     string sPolicyName = CurrentPolicyValues["PolicyName"].ToString();
-                    if (b.ID == "btnDelete")
+                    if (button.ID == "btnDelete")
                     {
                         // Delete Governance Policy - all instances and other instance stuff
                         sCPJobSP = "UPDATE_SCHEDULEDJOB_FOR_POLICY";
@@ -767,7 +767,7 @@ namespace xcAdmin
                         sConfMessage = string.Format(WizardQuestions.PolicyHasBeenDeleted, sPolicyName);
                         sMessage = "DeleteGovernancePolicy";
                     }
-                    else if (b.ID == "btnDeleteScope")
+                    else if (button.ID == "btnDeleteScope")
                     {
                         // Only the first scope in the policy's nested table is found, so one
                         // delete removes at most one scope for each policy.
@@ -807,7 +807,7 @@ namespace xcAdmin
                     {
                         errors = true;
                         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "Deleting Policies or Policy Scope: " + ex.ToString(), Belvovan.Core.Logic.Operations.PolicyActions.PolicyTraceSwitch);
-                        if (b.ID == "btnDelete")
+                        if (button.ID == "btnDelete")
                             msg = AddMessage(msg, string.Format(Belvovan.CommonCore.xcAdminResources.ErrorDeletingPolicy, sPolicyName, ex.Message));
                         else
                             msg = AddMessage(msg, string.Format(Belvovan.CommonCore.xcAdminResources.ErrorDeletingScope, sPolicyName, ex.Message));

@@ -287,9 +287,9 @@ namespace xcAdmin
             {
                 rptObjInitial.reportTitle = rptObjInitial.GetResourceTitle(rptObjInitial.reportName, SessionId);
             }
-            string s = "window.open('Helper/CallSL.aspx?UniqueId=" + GetUniqueId() + "&SessionId=" + SessionId + "&User=" + Server.UrlEncode(rptObjInitial.sCurrentUser) + "&Title=" + Server.UrlEncode(rptObjInitial.reportTitle) + "', 'ControlPoint', 'status=no,toolbar=no,menubar=no,location=no,scrollbars=yes,resizable=yes');";
+            string openReportScript = "window.open('Helper/CallSL.aspx?UniqueId=" + GetUniqueId() + "&SessionId=" + SessionId + "&User=" + Server.UrlEncode(rptObjInitial.sCurrentUser) + "&Title=" + Server.UrlEncode(rptObjInitial.reportTitle) + "', 'ControlPoint', 'status=no,toolbar=no,menubar=no,location=no,scrollbars=yes,resizable=yes');";
 
-            ScriptManager.RegisterStartupScript(btnCSV, typeof(xcButton), "runreportniw", s, true);
+            ScriptManager.RegisterStartupScript(btnCSV, typeof(xcButton), "runreportniw", openReportScript, true);
         }
 
         protected void btnCSV_Click(object sender, EventArgs e)
