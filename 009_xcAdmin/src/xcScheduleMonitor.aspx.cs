@@ -368,9 +368,9 @@ namespace xcAdmin
             foreach (DataRow dr in JobRows)
             {
                 string TaskId = dr["TaskId"].ToString();
-                int JobAuditId = (int)dr.Field<int>("JobAuditId");
-                var ScheduledJobId = (int)dr.Field<int>("ScheduledJobId");
-                var Recurring = (byte)dr.Field<byte>("Recurring");
+                int JobAuditId = dr.Field<int>("JobAuditId");
+                var ScheduledJobId = dr.Field<int>("ScheduledJobId");
+                var Recurring = dr.Field<byte>("Recurring");
                 DateTime NextRunDtTime = dr.Field<DateTime>("NextRunDtTime");
                 DateTime SchedEndDtTime = dr.Field<DateTime>("SchedEndDtTime");
                 int newactive = 0;
