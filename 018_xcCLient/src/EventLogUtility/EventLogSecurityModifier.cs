@@ -233,7 +233,7 @@ namespace EventLogUtility
             }
             catch (Exception ex)
             {
-                //log error to CP Event/Web log Why:: LP-2255
+                //log error to CP Event/Web log
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(TraceLevel.Error, "Could not add source to registry for event logging- " + ex.ToString(), Belvovan.CPCommon.LoggingUtil.GeneralTraceSwitch);
             }
         }
