@@ -30,7 +30,6 @@ namespace CreateVirtDirectory
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				ProjectData.ClearProjectError();
 			}
 			sIISpath = "15";
@@ -71,10 +70,9 @@ namespace CreateVirtDirectory
 									break;
 								}
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								ProjectData.SetProjectError(ex2);
-								Exception e = ex2;
+								ProjectData.SetProjectError(ex);
 								ProjectData.ClearProjectError();
 							}
 						}
@@ -128,11 +126,10 @@ namespace CreateVirtDirectory
 							NewLateBinding.LateCall(oWebApp, null, "AppCreate", new object[] { true }, null, null, null, true);
 							NewLateBinding.LateCall(oWebApp, null, "SetInfo", new object[0], null, null, null, true);
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
-							ProjectData.SetProjectError(ex3);
-							Exception e = ex3;
-							Interaction.MsgBox("Warning: Failed to create the Belvovan Virtual Directory. " + "\r\n" + e.Message + "\r\n\r\nYou may have to create the Virtual Directory manually through IIS Manager.", MsgBoxStyle.Exclamation);
+							ProjectData.SetProjectError(ex);
+							Interaction.MsgBox("Warning: Failed to create the Belvovan Virtual Directory. " + "\r\n" + ex.Message + "\r\n\r\nYou may have to create the Virtual Directory manually through IIS Manager.", MsgBoxStyle.Exclamation);
 							ProjectData.ClearProjectError();
 						}
 					}
