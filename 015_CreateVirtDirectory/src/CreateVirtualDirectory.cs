@@ -39,7 +39,7 @@ namespace CreateVirtDirectory
 			strPath = "C:\\Program Files\\Common Files\\Microsoft Shared\\web server extensions\\" + sIISpath + "\\TEMPLATE\\LAYOUTS\\Belvovan";
 			strThisWebAppPath = "";
 			bool flFound = false;
-			oWebApp = RuntimeHelpers.GetObjectValue(Interaction.GetObject(Conversions.ToString("IIS://localhost/W3SVC"), null));
+			oWebApp = RuntimeHelpers.GetObjectValue(Interaction.GetObject("IIS://localhost/W3SVC", null));
 			if (!Information.IsNothing(RuntimeHelpers.GetObjectValue(oWebApp)))
 			{
 				oSchema = RuntimeHelpers.GetObjectValue(Interaction.GetObject(Conversions.ToString(RuntimeHelpers.GetObjectValue(NewLateBinding.LateGet(oWebApp, null, "Schema", new object[0], null, null, null))), null));
@@ -84,7 +84,7 @@ namespace CreateVirtDirectory
 							(oWebAppIds as IDisposable).Dispose();
 						}
 					}
-					if (Conversions.ToBoolean(flFound))
+					if (flFound)
 					{
 						try
 						{
