@@ -1801,46 +1801,46 @@ namespace DiscoverySetup
         private bool GrantUserLoginAsService(string account)
         {
 
-			bool flag = false;
+			bool rightGranted = false;
             try
             {
                 LsaHelper lsaHelper = new LsaHelper();
                 // Without SeServiceLogonRight the service cannot start under the new account.
                 lsaHelper.SetRights(account, "SeServiceLogonRight");
-                flag = true;
+                rightGranted = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                rightGranted = false;
                 MessageBox.Show(string.Format("Failed to set Logon as a service right Exception: {0}", ex.Message), "Failed to set Logon as a service right", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            return flag;
+            return rightGranted;
 
 		}
 
         private bool setAccountForService(string account, string password, string serviceName)
         {
-            bool flag = true;
+            bool succeeded = true;
 
             // The account is changed first and the logon right granted second. If the grant fails,
             // the service already uses the new account and no success message appears.
-            flag = UpdateAccountForService(account, password, serviceName);
+            succeeded = UpdateAccountForService(account, password, serviceName);
 
-            if (flag)
+            if (succeeded)
             {
-                flag = GrantUserLoginAsService(account);
+                succeeded = GrantUserLoginAsService(account);
             }
 
-            if (flag)
+            if (succeeded)
             {
                 MessageBox.Show("Service account information changed successfully", "Service Account Updated", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            return flag;
+            return succeeded;
         }
 
         private bool UpdateAccountForService(string account, string password, string serviceName)
         {
-            bool flag = true;
+            bool accountChanged = true;
             // Texts for the Change method's return codes 0 to 24.
             Dictionary<uint, string> errors = new Dictionary<uint, string>()
             {
@@ -1884,21 +1884,21 @@ namespace DiscoverySetup
                     uint result = (uint)wmiService.InvokeMethod("Change", paramList);
                     if (result == 0)
                     {
-                        flag = true;
+                        accountChanged = true;
                     }
                     else
                     {
-                        flag = false;
+                        accountChanged = false;
                         MessageBox.Show(string.Format("Failed to change Service account information\nError code: {0}", errors[result]), "Failed to change Service account information", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
             }
             catch (Exception ex)
             {
-                flag = false;
+                accountChanged = false;
                 MessageBox.Show(string.Format("Failed to change Service account information Exception: {0}", ex.Message), "Failed to change Service account information", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            return flag;
+            return accountChanged;
 
         }
         
