@@ -75,8 +75,7 @@ namespace UpdateInstallerUI
             // in the install folder.
             var serializer = new XmlSerializer(typeof(InstallerData));
             TextReader reader = new StreamReader(Path.Combine(installDir, "LAYOUTS\\Belvovan\\App_Data\\Data.xml"));
-            object obj = serializer.Deserialize(reader);
-            InstallerData data = (InstallerData)obj;
+            InstallerData data = (InstallerData)serializer.Deserialize(reader);
 
             List<string> parameters = GetParamatersList(data);
             reader.Close();
