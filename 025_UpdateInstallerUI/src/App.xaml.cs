@@ -77,7 +77,7 @@ namespace UpdateInstallerUI
             TextReader reader = new StreamReader(Path.Combine(installDir, "LAYOUTS\\Belvovan\\App_Data\\Data.xml"));
             InstallerData data = (InstallerData)serializer.Deserialize(reader);
 
-            List<string> parameters = GetParamatersList(data);
+            List<string> parameters = GetParametersList(data);
             reader.Close();
 
             // For example, C:\Apps\ becomes "C:\Apps\\" so the trailing backslash does not escape
@@ -97,7 +97,7 @@ namespace UpdateInstallerUI
             process.Start();
         }
 
-        private static List<string> GetParamatersList(InstallerData data)
+        private static List<string> GetParametersList(InstallerData data)
         {
             return new List<string>
             {
