@@ -797,10 +797,10 @@ namespace CASetup
             errorMessage.Add(24, "The service is currently paused in the system.");
 
 
-            var obj = string.Format("Win32_Service.Name='{0}'", serviceName);
+            var servicePath = string.Format("Win32_Service.Name='{0}'", serviceName);
             try
             {
-                using (ManagementObject Service = new ManagementObject(new ManagementPath(obj)))
+                using (ManagementObject Service = new ManagementObject(new ManagementPath(servicePath)))
                 {
                     // Win32_Service.Change takes its eleven arguments by position, and null leaves
                     // that property unchanged. Only StartName and StartPassword are altered.
@@ -947,7 +947,7 @@ namespace CASetup
 
         protected void myTimer_Tick(object sender, System.EventArgs e)
        {
-           string str="Monitor is polling for results...";
+           string statusText="Monitor is polling for results...";
            string endText = "";
            System.TimeSpan elapsedTime = System.DateTime.Now - TimerStartTime;
            // Milliseconds / 10 gives hundredths, so 1 h 2 min 3.456 s shows as "01:02:03.45".
@@ -955,11 +955,11 @@ namespace CASetup
            endText = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", elapsedTime.Hours, elapsedTime.Minutes, elapsedTime.Seconds, elapsedTime.Milliseconds / 10);
            // The message is written both before and after the query, so the label shows polling
            // while the query runs.
-           WriteTextMessage(String.Format("{0} {1}", endText, str));
-           str = GetResults(str);
+           WriteTextMessage(String.Format("{0} {1}", endText, statusText));
+           statusText = GetResults(statusText);
            elapsedTime = System.DateTime.Now - TimerStartTime;
            endText = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", elapsedTime.Hours, elapsedTime.Minutes, elapsedTime.Seconds, elapsedTime.Milliseconds / 10);
-           WriteTextMessage(String.Format("{0} {1}", endText, str));
+           WriteTextMessage(String.Format("{0} {1}", endText, statusText));
        }
 
         private string GetResults(string msg)
