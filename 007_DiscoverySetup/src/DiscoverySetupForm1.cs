@@ -997,8 +997,8 @@ namespace DiscoverySetup
                          TaskName = String.Format("Task {0}", dr["Title"].ToString());
                          message = dr["QueueMessage"].ToString();
 
-                         DateTime str = (DateTime)(dr["LastRunStartDate"]);
-                         TimeSpan elapsed = DateTime.Now -  str;
+                         DateTime lastRunStart = (DateTime)(dr["LastRunStartDate"]);
+                         TimeSpan elapsed = DateTime.Now -  lastRunStart;
                          elapsedTime = string.Format("{0:00}:{1:00}:{2:00}.{3:00}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds / 10);
 
                          dgvQueue.Rows[i].Cells["ImageStatus"].Value = Properties.Resources.PROCESS_PROCESSING;
