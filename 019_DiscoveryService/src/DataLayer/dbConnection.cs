@@ -474,7 +474,7 @@ namespace DiscoveryService.DataLayer
                         oCmd.Parameters.AddRange(sqlParameter.ToArray());
                         // ExecuteNonQuery returns -1 when SET NOCOUNT ON is in effect, so -1 means
                         // success with no count, not failure.
-                        iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                        iRowsAffected = oCmd.ExecuteNonQuery();
                         sqlTran.Commit();
                     }
                     catch (Exception ex)
@@ -508,7 +508,7 @@ namespace DiscoveryService.DataLayer
                     oCmd.CommandText = _query;
                     oCmd.CommandTimeout = commandTimeout;
                     oCmd.Parameters.AddRange(sqlParameter.ToArray());
-                    iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                    iRowsAffected = oCmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -536,7 +536,7 @@ namespace DiscoveryService.DataLayer
                         oCmd.CommandTimeout = commandTimeout;
                         oCmd.CommandText = _query;
                         oCmd.Parameters.AddRange(sqlParameter.ToArray());
-                        iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                        iRowsAffected = oCmd.ExecuteNonQuery();
                         sqlTran.Commit();
                     }
                     catch (Exception ex)
@@ -565,7 +565,7 @@ namespace DiscoveryService.DataLayer
                     oCmd.CommandText = _query;
                     oCmd.CommandTimeout = commandTimeout;
                     oCmd.Parameters.AddRange(sqlParameter.ToArray());
-                    iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                    iRowsAffected = oCmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -595,7 +595,7 @@ namespace DiscoveryService.DataLayer
                         // Unlike the other write methods, this one accepts a null parameter list.
                         if (sqlParameter != null)
                             oCmd.Parameters.AddRange(sqlParameter.ToArray());
-                        iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                        iRowsAffected = oCmd.ExecuteNonQuery();
                         sqlTran.Commit();
                     }
                     catch (Exception ex)
@@ -624,7 +624,7 @@ namespace DiscoveryService.DataLayer
                     oCmd.CommandText = _query;
                     oCmd.CommandTimeout = commandTimeout;
                     oCmd.Parameters.AddRange(sqlParameter.ToArray());
-                    iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                    iRowsAffected = oCmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -786,7 +786,7 @@ namespace DiscoveryService.DataLayer
                     oCmd.Connection = oConnection;
                     oCmd.CommandTimeout = commandTimeout;
                     oCmd.CommandText = Sql;
-                    iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                    iRowsAffected = oCmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -817,7 +817,7 @@ namespace DiscoveryService.DataLayer
                         oCmd.CommandTimeout = commandTimeout;
                         oCmd.Transaction = sqlTran;
                         oCmd.CommandText = Sql;
-                        iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                        iRowsAffected = oCmd.ExecuteNonQuery();
                         sqlTran.Commit();
                     }
                     catch (Exception ex)
@@ -852,7 +852,7 @@ namespace DiscoveryService.DataLayer
                         oCmd.CommandTimeout = commandTimeout;
                         oCmd.CommandText = Sql;
                         oCmd.Parameters.AddRange(sqlParameters.ToArray());
-                        iRowsAffected = (int)oCmd.ExecuteNonQuery();
+                        iRowsAffected = oCmd.ExecuteNonQuery();
                         sqlTran.Commit();
                     }
                     catch (Exception ex)

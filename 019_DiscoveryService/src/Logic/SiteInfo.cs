@@ -976,7 +976,7 @@ namespace DiscoveryService.Logic
                 return -1;
             }
             // Web rows are excluded from the sum. It returns -1 when no metrics are available.
-            return tblInfo.AsEnumerable().Where(x => x.Field<string>("Type") != "Web").Sum(x => (long)x.Field<long>("TotalSize"));
+            return tblInfo.AsEnumerable().Where(x => x.Field<string>("Type") != "Web").Sum(x => x.Field<long>("TotalSize"));
         }
 
         /// <summary>
