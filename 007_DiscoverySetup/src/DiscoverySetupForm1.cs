@@ -865,8 +865,7 @@ namespace DiscoverySetup
             string ampm = hourstring.Substring(3, 2);
 
             string time = String.Format("{0}:{1} {2}", hour, minstring, ampm);
-            DateTime dt2 = DateTime.ParseExact(time, "h:mm tt", CultureInfo.InvariantCulture);
-            return dt2.TimeOfDay;
+            return DateTime.ParseExact(time, "h:mm tt", CultureInfo.InvariantCulture).TimeOfDay;
         }
 
         /// <summary>
@@ -906,7 +905,7 @@ namespace DiscoverySetup
                 return;
             }
 
-            List<SqlParameter> params1 = new List<SqlParameter>();
+            List<SqlParameter> parameters = new List<SqlParameter>();
 
 
             string sql = "Select *  From xcdiscoveryQueue where active = 1 and FarmGuid = @FARMGUID order by QueueOrder";
@@ -915,8 +914,8 @@ namespace DiscoverySetup
             {
                 DateTime NextDiscoveryTime = GetNextDiscoveryDateTime(sc.RunSettings);
                 // @RUNDATE must be added before @FARMGUID because it is set through index 0.
-                params1.Add(new SqlParameter("@RUNDATE", SqlDbType.DateTime));
-                params1[0].Value = NextDiscoveryTime;
+                parameters.Add(new SqlParameter("@RUNDATE", SqlDbType.DateTime));
+                parameters[0].Value = NextDiscoveryTime;
 
                 // Style 120 keeps yyyy-mm-dd hh:mi:ss, so both sides drop fractional seconds and
                 // compare to the whole second. Ordering by Status first gives a different row
@@ -928,12 +927,12 @@ namespace DiscoverySetup
                             Order by Status, QueueDateTime, QueueOrder";
             }
 
-            params1.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
+            parameters.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
 
             DataTable dt = new DataTable();
             try
             {
-                dt = GetDataTable(sql, params1);
+                dt = GetDataTable(sql, parameters);
                 dgvQueue.DataSource = dt;
                 int count = dt.Rows.Count;
                 // Grid row i matches data row i because the grid is bound to this table and
@@ -1342,12 +1341,12 @@ namespace DiscoverySetup
             {
 
                 // Every row of the farm, active or not, moves to the next computed run time.
-                string sql1 = "Update xcdiscoveryQueue set QueueDateTime = @QUEUEDATE where FarmGuid = @FARMGUID";
+                string sql = "Update xcdiscoveryQueue set QueueDateTime = @QUEUEDATE where FarmGuid = @FARMGUID";
                 List<SqlParameter> parameters = new List<SqlParameter>();
                 parameters.Add(new SqlParameter("@QUEUEDATE", SqlDbType.DateTime));
                 parameters[0].Value = DiscoveryDateTime;
                 parameters.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
-                UpdateDiscoveryRecords(sql1, parameters);
+                UpdateDiscoveryRecords(sql, parameters);
 
             }
             catch (Exception ex)
@@ -1440,15 +1439,15 @@ namespace DiscoverySetup
                 // title text reaches the SQL string.
                 string sql = @"Update xcdiscoveryQueue set active = {0} Where status = 1 and Title in ({1}) and FarmGuid = @FARMGUID";
 
-                string part1 = "";
+                string statement = "";
                 if (enable.Count > 0)
                 {
                     // A SqlParameter can belong to only one command's collection at a time, so
                     // each statement builds its own list.
                     List<SqlParameter> parameters = new List<SqlParameter>();
                     parameters.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
-                    part1 = String.Format(sql, 1, AddTitleParameters(enable, parameters));
-                    UpdateDiscoveryRecords(part1, parameters);
+                    statement = String.Format(sql, 1, AddTitleParameters(enable, parameters));
+                    UpdateDiscoveryRecords(statement, parameters);
                 }
                 
                 // Disable runs after enable, so a title that appeared in both lists would end up
@@ -1457,8 +1456,8 @@ namespace DiscoverySetup
                 {
                     List<SqlParameter> parameters = new List<SqlParameter>();
                     parameters.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
-                    part1 = String.Format(sql, 0, AddTitleParameters(disable, parameters));
-                    UpdateDiscoveryRecords(part1, parameters);
+                    statement = String.Format(sql, 0, AddTitleParameters(disable, parameters));
+                    UpdateDiscoveryRecords(statement, parameters);
                 }
             }
             catch (Exception ex)
@@ -2186,16 +2185,16 @@ namespace DiscoverySetup
                 parameters.Add(new SqlParameter("@FARMGUID", FarmId.ToString()));
                 // GetDate() uses the SQL Server clock. The service is then triggered through
                 // RunDiscoveryNow.
-                string part1 = "Update xcdiscoveryQueue set QueueDateTime = GetDate() where FarmGuid = @FARMGUID ";
+                string sql = "Update xcdiscoveryQueue set QueueDateTime = GetDate() where FarmGuid = @FARMGUID ";
 
                 if (chklstTasks.Visible)
                 {
-                    string part2 = string.Format(" and Title in ({0})", AddTitleParameters(RunTaskList, parameters));
-                    UpdateDiscoveryRecords(part1 + part2, parameters);
+                    string titleFilter = string.Format(" and Title in ({0})", AddTitleParameters(RunTaskList, parameters));
+                    UpdateDiscoveryRecords(sql + titleFilter, parameters);
                 }
                 else
                 {
-                    UpdateDiscoveryRecords(part1, parameters);
+                    UpdateDiscoveryRecords(sql, parameters);
                 }
                 RunDiscoveryNow();
             }
