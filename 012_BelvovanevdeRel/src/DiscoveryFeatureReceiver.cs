@@ -88,8 +88,8 @@ namespace Belvovan.evdeRel
         private static void MoveCPAssembliesToGAC()
         {
             string line = "";
-            string path1 = "";
-            string path2 = "";
+            string savedPath = "";
+            string assemblyPath = "";
             try
             {
                 // The second argument, 15, selects the versioned setup folder (the 15 hive) rather
@@ -110,37 +110,37 @@ namespace Belvovan.evdeRel
                     {
                         while ((line = sr.ReadLine()) != null)
                         {                                              
-                            path1 = strSPPath + line;
+                            savedPath = strSPPath + line;
                             // Replace removes every occurrence of ".sav", not only a trailing one.
-                            // A line without ".sav" gives path2 equal to path1, so the delete
+                            // A line without ".sav" gives assemblyPath equal to savedPath, so the delete
                             // below removes the file itself and the move that follows throws.
-                            path2 = path1.Replace(".sav", String.Empty);
+                            assemblyPath = savedPath.Replace(".sav", String.Empty);
 
                             // File.Move fails when the target already exists, so any earlier copy
                             // with the stripped name is deleted first.
-                            if (File.Exists(path2) )
+                            if (File.Exists(assemblyPath) )
                             {                               
-                                File.Delete(path2);
+                                File.Delete(assemblyPath);
                             }                            
-                            File.Move(path1, path2);       
+                            File.Move(savedPath, assemblyPath);       
                             try
                             {
-                                publish.GacInstall(path2);
+                                publish.GacInstall(assemblyPath);
                             }
                             catch
                             {
-                                File.Move(path2, path1);
+                                File.Move(assemblyPath, savedPath);
                                 throw;
                             }
                             Logging.LogMessage
                                            (
                                                "BelvovanLog",
                                                "Error",
-                                               "Third party assmebly " +path2 + " loaded into the GAC."
+                                               "Third party assmebly " +assemblyPath + " loaded into the GAC."
                                            );                                      
                             // Restoring the ".sav" name puts the folder back in its starting
                             // state, so a later install can read the same list again.
-                            File.Move(path2, path1);
+                            File.Move(assemblyPath, savedPath);
                         }
                     }
                 }
@@ -152,9 +152,9 @@ namespace Belvovan.evdeRel
                                             "BelvovanLog",
                                             ex
                                         );
-                // path2 holds the last file attempted, so the message names the assembly that
+                // assemblyPath holds the last file attempted, so the message names the assembly that
                 // failed.
-                throw new Exception("BelvovanDiscoveryFeature-FeatureInstalled: Failed to install third party assemblies into GAC *** " + path2, ex);
+                throw new Exception("BelvovanDiscoveryFeature-FeatureInstalled: Failed to install third party assemblies into GAC *** " + assemblyPath, ex);
             }
         }
 
