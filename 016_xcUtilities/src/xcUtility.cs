@@ -2550,11 +2550,11 @@ namespace xcUtilities
             // The admin URL is turned into the personal-sites host. A value ending in
             // "-admin.sharepoint.com" becomes the same prefix ending in "-my.sharepoint.com/".
             var url = CoreCommon.getAppSettings("HOSTEDCENTRALURL").Replace("-admin.sharepoint.com", "-my.sharepoint.com/");
-            var pass1 = new SecureString();
+            var securePassword = new SecureString();
             foreach (char c in pass)
-                pass1.AppendChar(c);
+                securePassword.AppendChar(c);
 
-            Microsoft.SharePoint.Client.SharePointOnlineCredentials cred = new Microsoft.SharePoint.Client.SharePointOnlineCredentials(user, pass1);
+            Microsoft.SharePoint.Client.SharePointOnlineCredentials cred = new Microsoft.SharePoint.Client.SharePointOnlineCredentials(user, securePassword);
 
             using (Microsoft.SharePoint.Client.ClientContext ctx = new Microsoft.SharePoint.Client.ClientContext(url))
             {
