@@ -177,8 +177,7 @@ namespace DiscoveryService.Common
 
             // Parsed with the invariant culture, so "1,5" is read using the comma as a group
             // separator, not as a decimal point.
-            bool isNum = Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
-            return isNum;
+            return Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
         }
 
         #endregion

@@ -74,8 +74,7 @@ namespace DiscoveryService.DataLayer
 
             string sqlClearMirror = string.Format("DELETE FROM {0}_MIRROR WHERE {1} {2} {3}", table, sWhereClause, sWhereClause2, sWhereClause3);
 
-            int iReturn = oConnection.executeNonQuery(sqlClearMirror);
-            return iReturn;
+            return oConnection.executeNonQuery(sqlClearMirror);
         }
         //added for xcTopHierarchy_MIRROR for now, this overloaded method can also be used else where
         public int ClearMirrorTable(string table, Guid farmGuid)
@@ -128,8 +127,7 @@ namespace DiscoveryService.DataLayer
             });
             #endregion 
 
-            int iReturn = oConnection.executeInsertQueryBatch("WAPRIGHTS_MIRROR", dt, wapColMap);
-            return iReturn;
+            return oConnection.executeInsertQueryBatch("WAPRIGHTS_MIRROR", dt, wapColMap);
         }
 
         public int InsertxcTopHierarchyMirror(List<xcTopHierarchy_MIRROR> theHierarchy)
@@ -556,8 +554,7 @@ Title,SiteId from Webs W where SiteId= @SITEGUID and W.Id= @WEBGUID";
 
             sqlMain = sqlMain.Replace("@SITEGUID", string.Format(QuotedString, SiteId.ToString()));
             sqlMain = sqlMain.Replace("@WEBGUID", string.Format(QuotedString, WebId.ToString()));
-            DataTable dt = oConnection.executeSelectQuery(sqlMain, (List<SqlParameter>)null);
-            return dt;
+            return oConnection.executeSelectQuery(sqlMain, (List<SqlParameter>)null);
         }
 
         public int RepairDiscoveryDays(Guid farmGuid)
@@ -923,8 +920,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
         {
             string sqlMaxDay = @"Select ISNULL(max(DayId), DATEDIFF(day,Convert(datetime,36524),GetDate())) as MaxDayId from xcDay";
             DataTable dt = oConnection.executeSelectQuery(sqlMaxDay, (List<SqlParameter>)null);
-            int iMaxDay = dt.AsEnumerable().Select(row => row.Field<int>("MaxDayId")).SingleOrDefault();
-            return iMaxDay;
+            return dt.AsEnumerable().Select(row => row.Field<int>("MaxDayId")).SingleOrDefault();
 
         }
 
@@ -1020,8 +1016,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
 
         public int ExecuteSql(string sql)
         {
-            int iRets = oConnection.executeNonQuery(sql);
-            return iRets;
+            return oConnection.executeNonQuery(sql);
         }
 
         public int ExecuteSql(string sql, Dictionary<string, object> hshParm)
@@ -1034,8 +1029,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
 
         public int ExecuteSql(string sql, List<SqlParameter> sqlParameters)
         {
-            int iRets = oConnection.executeNonQueryTranaction(sql, sqlParameters);
-            return iRets;
+            return oConnection.executeNonQueryTranaction(sql, sqlParameters);
         }
 
         public void InsertDiscoverySiteWorkBatch(List<xcSiteWork> list)
@@ -1526,8 +1520,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
             string sqlInsUrBase = GetParamFilledSQL(@"insert into USERRIGHTS_MIRROR 
                      (FARMGUID, SITEGUID, WEBGUID, [USER], USERNAME, GROUPID, [GROUP], SITEADMIN, ADMINISTRATOR, CONTRIBUTOR, WEBDESIGNER, READER, EDITOR, GUEST, NONE, OTHER, ISGROUP, GROUPADHIERARCHY, ISEXTERNAL, TASKID)
               values (@FARMGUID, @SITEGUID, @WEBGUID , @USERLOGINNAME, @USERDISPLAYNAME, @GROUPID, @GROUPNAME, @SITEADMIN, @ADMINISTRATOR, @CONTRIBUTOR, @WEBDESIGNER, @READER, @EDITOR, @GUEST, @NONE, @OTHER, @ISGROUP, @GROUPADHIERARCHY, @ISEXTERNAL, @TASKID)", hshParm);
-            int iReturn = oConnection.executeNonQuery(sqlInsUrBase);
-            return iReturn;
+            return oConnection.executeNonQuery(sqlInsUrBase);
         }
 
         public int InsertPermissionsInUserRightsMirrorByBatch(List<UserRightsMirrorData> urmList)
@@ -1740,8 +1733,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
 
             sqlInsAdminAccess = sqlInsAdminAccess.Replace("@ADGROUP", adGroup.ToString().Replace("'", "''"));
             sqlInsAdminAccess = sqlInsAdminAccess.Replace("@MEMBERUSERID", memberId.ToString());
-            int iReturn = oConnection.executeNonQuery(sqlInsAdminAccess);
-            return iReturn;
+            return oConnection.executeNonQuery(sqlInsAdminAccess);
         }
 
         public int UpdateAdminAccessForBAMembers(Guid FarmId, string adGroup, string members)
