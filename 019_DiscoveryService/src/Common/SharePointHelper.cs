@@ -440,7 +440,7 @@ namespace DiscoveryService.Common
                     {
                         spsite.CatchAccessDeniedException = false;
                         //just making sure site is accessiable;
-                        int res = spsite.RootWeb.Webs.Count;
+                        int webCount = spsite.RootWeb.Webs.Count;
                     }
                     catch (UnauthorizedAccessException)
                     {
@@ -646,16 +646,16 @@ namespace DiscoveryService.Common
                             // The property is read by reflection, so no compile-time reference to
                             // the web analytics assembly is needed. If the property is missing,
                             // nothing is found and "" is returned.
-                            PropertyInfo u = sapp.GetType().GetProperty("WarehouseSubscriptions");
-                            Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Trying to find Analytics ConnectionString #2, islocalservice= {0}:{1}", isLocalService, u == null), TraceSwitches.TraverseSiteInfo, true);
-                            if (u != null)
+                            PropertyInfo subscriptionsProperty = sapp.GetType().GetProperty("WarehouseSubscriptions");
+                            Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Trying to find Analytics ConnectionString #2, islocalservice= {0}:{1}", isLocalService, subscriptionsProperty == null), TraceSwitches.TraverseSiteInfo, true);
+                            if (subscriptionsProperty != null)
                             {
-                                object o = u.GetValue(sapp, null);
-                                if (o != null)
+                                object subscriptions = subscriptionsProperty.GetValue(sapp, null);
+                                if (subscriptions != null)
                                 {
-                                    string val = o.ToString();
+                                    string subscriptionsXml = subscriptions.ToString();
                                     XmlDocument doc = new XmlDocument();
-                                    doc.LoadXml(val);
+                                    doc.LoadXml(subscriptionsXml);
                                     if (doc.ChildNodes.Count > 0 && doc.ChildNodes[0].ChildNodes.Count > 0)
                                     {
                                         // The first child of the first XML node holds the database

@@ -375,7 +375,7 @@ namespace DiscoveryService.DataLayer
         public int executeSingleIntegerColumnQuery(string query,List<SqlParameter> Parameters)
         {
             SqlDataReader rdr = null;
-            int x = 0;
+            int result = 0;
             try
             {
                 rdr = GetDatareaderWParms(query, Parameters);
@@ -383,7 +383,7 @@ namespace DiscoveryService.DataLayer
                 {                    
                     // Convert.ToInt32 accepts any numeric column type that fits in Int32, for
                     // example a bigint count of 5 becomes 5.
-                    x = Convert.ToInt32(rdr[0]);
+                    result = Convert.ToInt32(rdr[0]);
                 }
             }
             catch (Exception ex)
@@ -399,7 +399,7 @@ namespace DiscoveryService.DataLayer
                         rdr.Close();
                     }                
             }
-            return x;
+            return result;
         }        
 
         /// <summary>

@@ -243,8 +243,8 @@ namespace DiscoveryService.Logic
 
                     DeltaTableParameters Parm = new DeltaTableParameters { FarmId = SharePointHelper.FarmId, SiteId = Guid.Empty, TaskId = this.TaskId };
 
-                    var temp = _DAO.SegmentedInsert(Parm, "xcSiteInfo");
-                    Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Inserted {0} records into xcSiteInfo from xcSiteinfo_mirror", temp), TraceSwitches.TraverseSiteInfo, true);
+                    var insertedRows = _DAO.SegmentedInsert(Parm, "xcSiteInfo");
+                    Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format("Inserted {0} records into xcSiteInfo from xcSiteinfo_mirror", insertedRows), TraceSwitches.TraverseSiteInfo, true);
 
                     //Delete all records for the farm from Mirror
                     delrows = _DAO.ClearMirrorTable("xcSiteInfo", SharePointHelper.FarmId);

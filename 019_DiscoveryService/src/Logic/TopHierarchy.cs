@@ -70,17 +70,17 @@ namespace DiscoveryService.Logic
 
             // The mirror table is emptied first so that only rows written by this run are later
             // copied into xcTopHierarchy.
-            int ret = _DAO.ClearMirrorTable("xcTopHierarchy", SharePointHelper.FarmId);
-            Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy_Mirror", ret), TraceSwitches.TraverseHierarchy);
+            int rowCount = _DAO.ClearMirrorTable("xcTopHierarchy", SharePointHelper.FarmId);
+            Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy_Mirror", rowCount), TraceSwitches.TraverseHierarchy);
 
             // An empty rights or site-info table marks a first run, which later forces every site
             // into the work queue.
-            ret = _DAO.CheckForRecords("Select count(1) from USERRIGHTS");
-            NeedInitialPermissions = (ret == 0);
-            ret = _DAO.CheckForRecords("Select count(1) from xcSiteInfo");
-            NeedInitialAnalytics = (ret == 0);
+            rowCount = _DAO.CheckForRecords("Select count(1) from USERRIGHTS");
+            NeedInitialPermissions = (rowCount == 0);
+            rowCount = _DAO.CheckForRecords("Select count(1) from xcSiteInfo");
+            NeedInitialAnalytics = (rowCount == 0);
 
-            ret = _DAO.DeleteDiscoverySiteWork(SharePointHelper.FarmId, true);
+            rowCount = _DAO.DeleteDiscoverySiteWork(SharePointHelper.FarmId, true);
         }
 
         public void ProcessTask()
@@ -458,17 +458,17 @@ namespace DiscoveryService.Logic
 
                     // Order matters: rows are marked historical and removed before the mirror rows
                     // are inserted, and the mirror is cleared only after that insert.
-                    int ret = (_DAO.UpdatexcTopHierarchyHistory(SharePointHelper.FarmId, new List<string>())); //Setthe missing elements to historical - INSERTED older than task
-                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Set {0} records as Historical in xcTopHierarchy", ret), TraceSwitches.TraverseHierarchy);
+                    int rowCount = (_DAO.UpdatexcTopHierarchyHistory(SharePointHelper.FarmId, new List<string>())); //Setthe missing elements to historical - INSERTED older than task
+                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Set {0} records as Historical in xcTopHierarchy", rowCount), TraceSwitches.TraverseHierarchy);
 
-                    ret = (_DAO.DeletexcTopHierarchyHistory(TaskId, SharePointHelper.FarmId, new List<string>())); //Remove all historical elements
-                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy", ret), TraceSwitches.TraverseHierarchy);
+                    rowCount = (_DAO.DeletexcTopHierarchyHistory(TaskId, SharePointHelper.FarmId, new List<string>())); //Remove all historical elements
+                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy", rowCount), TraceSwitches.TraverseHierarchy);
 
-                    ret = (_DAO.SegmentedInsert(parms, "xcTopHierarchy"));
-                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Inserted {0} records into xcTopHierarchy", ret), TraceSwitches.TraverseHierarchy);
+                    rowCount = (_DAO.SegmentedInsert(parms, "xcTopHierarchy"));
+                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Inserted {0} records into xcTopHierarchy", rowCount), TraceSwitches.TraverseHierarchy);
 
-                    ret = _DAO.ClearMirrorTable("xcTopHierarchy", SharePointHelper.FarmId);
-                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy_Mirror", ret), TraceSwitches.TraverseHierarchy);
+                    rowCount = _DAO.ClearMirrorTable("xcTopHierarchy", SharePointHelper.FarmId);
+                    Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcTopHierarchy_Mirror", rowCount), TraceSwitches.TraverseHierarchy);
                 }
             }
             catch (Exception ex)

@@ -340,9 +340,9 @@ namespace DiscoveryService.Logic
                         {
                             // Matching uses the upper-cased text, so role type names such as
                             // FullControl match the upper-case cases.
-                            var s = p.ToString().ToUpper();
+                            var permissionName = p.ToString().ToUpper();
                             int index = p.ToString().IndexOf("_");
-                            switch (s)
+                            switch (permissionName)
                             {
                                 case "AUDITOR": { wu.sAuditor = "+"; } break;
                                 case "ADMINISTRATOR": { wu.sAdministrator = "+"; } break;
