@@ -91,8 +91,8 @@ namespace ConfigFrameWork
         {
             if (string.IsNullOrEmpty(path)) return path;
             // A service's PathName may carry arguments after the program name.
-            int d = path.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
-            return d >= 0 ? path.Substring(0, d) + ".xml" : Path.ChangeExtension(path, ".xml");
+            int exeIndex = path.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            return exeIndex >= 0 ? path.Substring(0, exeIndex) + ".xml" : Path.ChangeExtension(path, ".xml");
         }
     }
 }

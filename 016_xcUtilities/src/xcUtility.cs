@@ -206,7 +206,7 @@ namespace xcUtilities
                 groupBox6.Visible = false;
             }
 
-            var foo = VersionCompatible.VersionNumber;
+            var versionNumber = VersionCompatible.VersionNumber;
             btnRunAnomalousActivity.Visible = true;
 
             var siteprov = ConfigurationManager.AppSettings["SiteProv"];

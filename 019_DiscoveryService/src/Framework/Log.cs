@@ -46,13 +46,13 @@ namespace DiscoveryService.Framework
             string sLogFullFileName = "";
             string sApplicationFullFileName = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // If the assembly path has no ".exe", IndexOf returns -1 and Substring throws.
-            int d = sApplicationFullFileName.IndexOf(".exe");
+            int exeIndex = sApplicationFullFileName.IndexOf(".exe");
 
 
-            sApplicationFullFileName = sApplicationFullFileName.Substring(0, d);
+            sApplicationFullFileName = sApplicationFullFileName.Substring(0, exeIndex);
 
-            int dd = sApplicationFullFileName.LastIndexOf('\\');
-            ModuleName = sApplicationFullFileName.Substring(dd + 1);
+            int lastSeparator = sApplicationFullFileName.LastIndexOf('\\');
+            ModuleName = sApplicationFullFileName.Substring(lastSeparator + 1);
 
             DateTimeFormatInfo dtfi = DateTimeFormatInfo.CurrentInfo;
             DateTime now = DateTime.Now;
@@ -107,9 +107,9 @@ namespace DiscoveryService.Framework
             System.Diagnostics.TraceLevel tl = System.Diagnostics.TraceLevel.Off;
             
             string sApplicationFullFileName = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            int d = sApplicationFullFileName.IndexOf(".exe");
+            int exeIndex = sApplicationFullFileName.IndexOf(".exe");
 
-            sApplicationFullFileName = sApplicationFullFileName.Substring(0, d) + ".xml";
+            sApplicationFullFileName = sApplicationFullFileName.Substring(0, exeIndex) + ".xml";
 
             XmlSerializer xs = new XmlSerializer(typeof(ServiceConfig));
             ServiceConfig serviceConfig = new ServiceConfig();

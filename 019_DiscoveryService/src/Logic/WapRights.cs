@@ -120,11 +120,11 @@ namespace DiscoveryService.Logic
                                 if (!spWAP.IsAdministrationWebApplication && SharePointHelper.IsWebAppConfigured(spWAP) &&
                                     !WAPExclude.Contains(spWAP.Id))
                                 {
-                                    var r = ProcessWebApplication(spWAP);
-                                    if (r.Count > 0)
+                                    var webAppRights = ProcessWebApplication(spWAP);
+                                    if (webAppRights.Count > 0)
                                     {
                                         summary.TotalWaps++;
-                                        rightsList.AddRange(r);
+                                        rightsList.AddRange(webAppRights);
                                     }
                                 }
                             }
