@@ -599,8 +599,8 @@ namespace CodePlex.SharePointInstaller
                     else
                     {
                         // Success update the ConfigSettings List for the install of ControlPoint
-                        string paramValue2 = "";
-                        string paramValue1 = "";
+                        string settingDescription = "";
+                        string settingNote = "";
                         // webConf is reused here to hold the ControlPoint database server name, no
                         // longer a path.
                         webConf = InstallConfiguration.ControlPointServiceDBServer;
@@ -645,16 +645,16 @@ namespace CodePlex.SharePointInstaller
                                 m_bOverride = true;
                             }
 
-                            string bothell = (m_bOverride) ? "true;" : "false;";
-                            buffer = "Add xcAdminConnectionString to Config Settings list, value='" + connStringServer + "'; Override = " + bothell;
+                            string overrideText = (m_bOverride) ? "true;" : "false;";
+                            buffer = "Add xcAdminConnectionString to Config Settings list, value='" + connStringServer + "'; Override = " + overrideText;
                             InstallProcessControl.TraceWrite(buffer);
-                            ConfigSetMethods.AddConnStringToList(cpLocation, connStringServer, paramValue2, paramValue1, m_bOverride);
+                            ConfigSetMethods.AddConnStringToList(cpLocation, connStringServer, settingDescription, settingNote, m_bOverride);
 
-                            paramValue2 = InstallConfiguration.DatePickerSkinDescription;
-                            paramValue1 = "";
+                            settingDescription = InstallConfiguration.DatePickerSkinDescription;
+                            settingNote = "";
 
                             bool bAdd = true;
-                            ConfigSetMethods.ReplaceSettingsListValue(cpLocation, "DATEPICKERSKIN", "Vista", "GRAY", paramValue2, paramValue1, bAdd);
+                            ConfigSetMethods.ReplaceSettingsListValue(cpLocation, "DATEPICKERSKIN", "Vista", "GRAY", settingDescription, settingNote, bAdd);
                         }
                         else
                         {
