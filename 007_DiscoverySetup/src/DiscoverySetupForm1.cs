@@ -1655,8 +1655,8 @@ namespace DiscoverySetup
 
             // Reads the table bound to the grid, which holds the user's edits. Rows are matched by
             // SwitchText; an unknown name is ignored and its field keeps its default.
-            var detroit = dgvTraceSettings.DataSource as DataTable;
-            foreach (DataRow row in detroit.Rows)
+            var switchTable = dgvTraceSettings.DataSource as DataTable;
+            foreach (DataRow row in switchTable.Rows)
             {
                 string name = row["SwitchText"].ToString();
                 int id = Convert.ToInt32(row["SwitchValue"]);
