@@ -166,8 +166,8 @@ namespace xcClient
                     }
                     break;
                 case "changemanager":
-                    string ApplicationServiceAccount1 = galsaRio.Logic.CoreCommon.getAppSettings("ApplicationServiceAccount");
-                    ChangeManagerRights(ApplicationServiceAccount1);
+                    string changeManagerAccount = galsaRio.Logic.CoreCommon.getAppSettings("ApplicationServiceAccount");
+                    ChangeManagerRights(changeManagerAccount);
                     break;
                 case "viewpoint":
                     // Failures in this mode are logged and swallowed, so the process still exits
