@@ -361,11 +361,11 @@ namespace DiscoveryService.Common
             bool isFarmAdmin = false;
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                var admW = SPAdministrationWebApplication.Local;
+                var adminWebApp = SPAdministrationWebApplication.Local;
                 // The first web of the first site collection of Central Administration holds the
                 // Farm Administrators group. Logins are compared case-insensitively but still
                 // claim-encoded.
-                using (var adminSite = admW.Sites[0])
+                using (var adminSite = adminWebApp.Sites[0])
                 using (var rootWeb = adminSite.AllWebs[0])
                 {
                     SPGroup adminSG = rootWeb.SiteGroups["Farm Administrators"];
@@ -408,8 +408,8 @@ namespace DiscoveryService.Common
                         // Policy user names are stripped of their claim prefix in the same way
                         // before the case-insensitive comparison. Only a FullControl binding
                         // counts.
-                        var username1 = p.UserName.Remove(0, p.UserName.IndexOf("|") + 1);
-                        if (!isConfigured && username1.ToLower() == username.ToLower())
+                        var policyUserName = p.UserName.Remove(0, p.UserName.IndexOf("|") + 1);
+                        if (!isConfigured && policyUserName.ToLower() == username.ToLower())
                         {
                             foreach (SPPolicyRole role in p.PolicyRoleBindings)
                             {

@@ -57,8 +57,8 @@ namespace DiscoveryService.Logic
             {
                 // The mirror table is cleared for the whole farm before traversal, so rows left by
                 // an earlier run that stopped part way cannot mix with new ones.
-                int ei = _DAO.ClearMirrorTable("USERRIGHTS", SharePointHelper.FarmId);
-                Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Info, string.Format("Deleted {0} records from USERRIGHTS_MIRROR", ei), TraceSwitches.TraverseUserRights, true);
+                int deletedRows = _DAO.ClearMirrorTable("USERRIGHTS", SharePointHelper.FarmId);
+                Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Info, string.Format("Deleted {0} records from USERRIGHTS_MIRROR", deletedRows), TraceSwitches.TraverseUserRights, true);
                 // If this step fails, cpAppPoolAccount stays null. The mirror table may also be
                 // left uncleared if the clear call itself failed.
                 cpAppPoolAccount = AccessableObjects.DeClaimName(SharePointHelper.getControlPointAppPoolAccount()).ToLower();
@@ -312,11 +312,11 @@ namespace DiscoveryService.Logic
             // Admin flags that already exist for the child web take the parent's values for users
             // who have a parent row. IsReader is read from the child row itself, so it stays the
             // same.
-            int rowsInserted2 = _DAO.UpdateUniquePermissionsInUserRightsMirror("UPDATE xcAdminAccess Set IsAdmin=(select IsAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId) ,\r\n           IsSiteAdmin=(select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId) ,\r\n           IsReader=(select IsReader from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUIDNEW and xcAdminAccess.UserId=model.UserId)  \r\n           where xcAdminAccess.FARMGUID= @FARMGUID and  xcAdminAccess.SITEGUID= @SITEGUID and  xcAdminAccess.WEBGUID= @WEBGUIDNEW and\r\n           exists (select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId)", parameterCollection, false);
+            int adminRowsUpdated = _DAO.UpdateUniquePermissionsInUserRightsMirror("UPDATE xcAdminAccess Set IsAdmin=(select IsAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId) ,\r\n           IsSiteAdmin=(select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId) ,\r\n           IsReader=(select IsReader from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUIDNEW and xcAdminAccess.UserId=model.UserId)  \r\n           where xcAdminAccess.FARMGUID= @FARMGUID and  xcAdminAccess.SITEGUID= @SITEGUID and  xcAdminAccess.WEBGUID= @WEBGUIDNEW and\r\n           exists (select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUID and xcAdminAccess.UserId=model.UserId)", parameterCollection, false);
 
             // Parent admin rows with no row yet for the child web are copied over under the
             // child's web id.
-            int rowsInserted3 = _DAO.UpdateUniquePermissionsInUserRightsMirror("INSERT into xcAdminAccess (UserId,FARMGUID,SITEGUID,WEBGUID,IsAdmin,IsSiteAdmin,IsReader)\r\n           SELECT  UserId,FARMGUID,SITEGUID,@WEBGUIDNEW,IsAdmin,IsSiteAdmin,IsReader from xcAdminAccess\r\n           where xcAdminAccess.FARMGUID= @FARMGUID and  xcAdminAccess.SITEGUID= @SITEGUID and  xcAdminAccess.WEBGUID= @WEBGUID and\r\n           not exists (select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUIDNEW and xcAdminAccess.UserId=model.UserId)", parameterCollection, true);
+            int adminRowsInserted = _DAO.UpdateUniquePermissionsInUserRightsMirror("INSERT into xcAdminAccess (UserId,FARMGUID,SITEGUID,WEBGUID,IsAdmin,IsSiteAdmin,IsReader)\r\n           SELECT  UserId,FARMGUID,SITEGUID,@WEBGUIDNEW,IsAdmin,IsSiteAdmin,IsReader from xcAdminAccess\r\n           where xcAdminAccess.FARMGUID= @FARMGUID and  xcAdminAccess.SITEGUID= @SITEGUID and  xcAdminAccess.WEBGUID= @WEBGUID and\r\n           not exists (select IsSiteAdmin from xcAdminAccess model \r\n           where model.FARMGUID= @FARMGUID and model.SITEGUID= @SITEGUID and model.WEBGUID= @WEBGUIDNEW and xcAdminAccess.UserId=model.UserId)", parameterCollection, true);
 
             return rowsInserted;
         }
@@ -330,8 +330,8 @@ namespace DiscoveryService.Logic
 
             string userName = "";
 
-            DateTime s = DateTime.MinValue;
-            DateTime e = DateTime.MinValue;
+            DateTime lookupStart = DateTime.MinValue;
+            DateTime lookupEnd = DateTime.MinValue;
 
             SortedList oSitesAdmins = new SortedList();
             // Site administrators are keyed by display name when they are directory groups and by
@@ -397,12 +397,12 @@ namespace DiscoveryService.Logic
                             // Add the group to the list of groups to lookup, skip the group if we have seen while processing other users
                             if (!skipDiscoveryOfPermisionsViaAD && !WebGroups.Contains(grp_user.Name))
                             {
-                                UserRightsDataVariable urv3 = new UserRightsDataVariable();
-                                urv3.ISGROUP = 1;
-                                urv3.USER = userName.ToLower();
-                                urv3.USERNAME = userName;
+                                UserRightsDataVariable groupLookupRights = new UserRightsDataVariable();
+                                groupLookupRights.ISGROUP = 1;
+                                groupLookupRights.USER = userName.ToLower();
+                                groupLookupRights.USERNAME = userName;
 
-                                UserRightsMirrorData urm = SetUserRightsMirror(urc, urv3);
+                                UserRightsMirrorData urm = SetUserRightsMirror(urc, groupLookupRights);
                                 WebGroups.Add(grp_user.Name, urm);
                             }
 
@@ -421,12 +421,12 @@ namespace DiscoveryService.Logic
                             }
                         }
 
-                        UserRightsMirrorData urm2 = SetUserRightsMirror(urc, urv);                        
+                        UserRightsMirrorData userRightsRow = SetUserRightsMirror(urc, urv);                        
                         // Contains on the row list finds duplicates only as far as
                         // UserRightsMirrorData defines equality.
-                        if (!UserPermissions.Contains(urm2))
+                        if (!UserPermissions.Contains(userRightsRow))
                         {
-                            UserPermissions.Add(urm2);
+                            UserPermissions.Add(userRightsRow);
                         }
                     }
                 }
@@ -469,12 +469,12 @@ namespace DiscoveryService.Logic
                         // Add the group to the list of groups to lookup, skip the group if we have seen while processing other users
                         if (!skipDiscoveryOfPermisionsViaAD && !WebGroups.Contains(user.Name))
                         {
-                            UserRightsDataVariable urv3 = new UserRightsDataVariable();
-                            urv3.ISGROUP = 1;
-                            urv3.USER = user.Name;
-                            urv3.USERNAME = user.Name;
+                            UserRightsDataVariable groupLookupRights = new UserRightsDataVariable();
+                            groupLookupRights.ISGROUP = 1;
+                            groupLookupRights.USER = user.Name;
+                            groupLookupRights.USERNAME = user.Name;
 
-                            UserRightsMirrorData urmGroup = SetUserRightsMirror(urc, urv3);
+                            UserRightsMirrorData urmGroup = SetUserRightsMirror(urc, groupLookupRights);
                             WebGroups.Add(user.Name, urmGroup);
                         }
                     }
@@ -524,7 +524,7 @@ namespace DiscoveryService.Logic
             // read, so members can be matched against all users of this web.
             if (!skipDiscoveryOfPermisionsViaAD)
             {
-                s = DateTime.Now;
+                lookupStart = DateTime.Now;
                 if (WebGroups.Count > 0)
                 {
                     // Expansion adds rows only for users that already hold rights on this web and
@@ -533,9 +533,9 @@ namespace DiscoveryService.Logic
                     List<UserRightsMirrorData> adUsersPermissions = AttachADGroupsToUsers(UserPermissions, WebUsers, WebGroups);
                     if (adUsersPermissions.Count > 0)
                         UserPermissions.AddRange(adUsersPermissions);
-                    e = DateTime.Now;
-                    double lookupTimem1 = e.Subtract(s).TotalSeconds;
-                    Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Info, string.Format("PERF_DATA: {0}, took {1} seconds to process ad group members (new)", iWeb.Title, lookupTimem1.ToString()), TraceSwitches.TraverseUserRights, true);
+                    lookupEnd = DateTime.Now;
+                    double lookupSeconds = lookupEnd.Subtract(lookupStart).TotalSeconds;
+                    Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Info, string.Format("PERF_DATA: {0}, took {1} seconds to process ad group members (new)", iWeb.Title, lookupSeconds.ToString()), TraceSwitches.TraverseUserRights, true);
                 }
             }
 
