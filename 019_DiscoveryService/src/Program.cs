@@ -16,18 +16,18 @@ namespace DiscoveryService
                 // With neither switch, the service runs.
                 if (arguments["install"] != null)
                 {
-                    string ssu = "";
-                    string ssp = "";
+                    string serviceAccount = "";
+                    string servicePassword = "";
 
                     if (arguments["account"] != null)
-                        ssu = arguments["account"];
+                        serviceAccount = arguments["account"];
 
                     if (arguments["password"] != null)
-                        ssp = arguments["password"];
+                        servicePassword = arguments["password"];
 
                     // Only a fixed mask is logged, never the password.
-                    Log.Instance.WriteLine(String.Format("install U:{0} P:{1}", ssu, "********"), true);
-                    WindowsServiceInstaller.RuntimeInstall<ServiceImplementation>(ssu, ssp);
+                    Log.Instance.WriteLine(String.Format("install U:{0} P:{1}", serviceAccount, "********"), true);
+                    WindowsServiceInstaller.RuntimeInstall<ServiceImplementation>(serviceAccount, servicePassword);
                 }
                 else if (arguments["uninstall"] != null)
                     WindowsServiceInstaller.RuntimeUnInstall<ServiceImplementation>();

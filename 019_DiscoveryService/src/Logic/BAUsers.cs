@@ -206,7 +206,7 @@ namespace DiscoveryService.Logic
         /// <returns></returns>
         private bool AddUserId(string loginName)
         {
-            var bret = false;
+            var userAdded = false;
 
             //add the item if it doesnot already exist            
             var sLower = loginName.ToLower();
@@ -229,7 +229,7 @@ namespace DiscoveryService.Logic
                 {
                 }
             }
-            return bret;
+            return userAdded;
         }
 
         /// <summary>

@@ -223,19 +223,19 @@ namespace DiscoveryService.Logic
                             DateTime siteLSMD = site.LastSecurityModifiedDate;
                             DateTime siteLCMD = site.LastContentModifiedDate;
                             bool hasUniquePerms = false;
-                            List<xcTopHierarchy_MIRROR> h = ProcessWebSites(site.AllWebs, sitenode, ref hasUniquePerms);
+                            List<xcTopHierarchy_MIRROR> webRows = ProcessWebSites(site.AllWebs, sitenode, ref hasUniquePerms);
                             // Max throws InvalidOperationException when the site has no webs, so
                             // the empty case never reaches the Count check below and the whole
                             // farm walk ends in the outer catch.
-                            DateTime lastUpdate = h.Max(r => r.INSERTED);
+                            DateTime lastUpdate = webRows.Max(r => r.INSERTED);
                             // The site is disposed only after its dates and webs have been read;
                             // everything needed later is already copied into locals or sitenode.
                             site.Dispose();
 
-                            if (h.Count > 0)
+                            if (webRows.Count > 0)
                             {
-                                _DAO.InsertxcTopHierarchyMirror(h);
-                                allHierarchy.AddRange(h);
+                                _DAO.InsertxcTopHierarchyMirror(webRows);
+                                allHierarchy.AddRange(webRows);
                             }
 
                             // A site is due for permission rediscovery when its security changed
@@ -335,13 +335,13 @@ namespace DiscoveryService.Logic
                             sitenode.Pages = 0;
                             sitenode.WAId = GetWAId(sitenode.SiteGuid.ToString());
                             bool hasUniquePerms = false;
-                            List<xcTopHierarchy_MIRROR> h = ProcessWebSites(site.AllWebs, sitenode, ref hasUniquePerms);
-                            DateTime lastUpdate = h.Max(r => r.INSERTED);
+                            List<xcTopHierarchy_MIRROR> webRows = ProcessWebSites(site.AllWebs, sitenode, ref hasUniquePerms);
+                            DateTime lastUpdate = webRows.Max(r => r.INSERTED);
 
-                            if (h.Count > 0)
+                            if (webRows.Count > 0)
                             {
-                                _DAO.InsertxcTopHierarchyMirror(h);
-                                allHierarchy.AddRange(h);
+                                _DAO.InsertxcTopHierarchyMirror(webRows);
+                                allHierarchy.AddRange(webRows);
                             }
 
                             bool NeedsPerm = (site.LastSecurityModifiedDate >= lastUpdate);
@@ -404,8 +404,8 @@ namespace DiscoveryService.Logic
                     // The web's depth below the site root is one more than the slashes in the
                     // remaining URL; for root ".../sites/a" and web ".../sites/a/b/c" the rest is
                     // "/b/c", giving level 3 and a title prefixed with eight dots.
-                    string wt = site.Url.Substring(sitenode.SiteUrl.Length);
-                    slevel = (wt.Count(c => c == '/')) + 1;
+                    string webPath = site.Url.Substring(sitenode.SiteUrl.Length);
+                    slevel = (webPath.Count(c => c == '/')) + 1;
                     webtitle = new string('.', Math.Max((slevel - 1), 0) * 4) + site.Title;
 
                 }

@@ -185,13 +185,13 @@ namespace DiscoveryService.Logic
         private List<WapRightsMirrorData> ProcessWebApplication(SPWebApplication wap)
         {
             //Get Web Application Policies
-            var l = new List<WapRightsMirrorData>();
+            var rights = new List<WapRightsMirrorData>();
             if (!wap.IsAdministrationWebApplication && SharePointHelper.IsWebAppConfigured(wap))
             {
                 _DAO.UpdateQueueMessage(QueueId, string.Format("Processing {0}", wap.Name));
-                l = AddUsersToWapRights(wap);
+                rights = AddUsersToWapRights(wap);
             }
-            return l;
+            return rights;
         }
         /// <summary>
         /// Adds the list of SPUsers in the passed WebApp to the user rights
