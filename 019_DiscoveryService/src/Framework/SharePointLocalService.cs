@@ -72,9 +72,9 @@ namespace DiscoveryService.Framework
 
 
             // Fetched once. The loop works through this snapshot and never re-queries.
-            List<QueueRecord> dqr = _DAO.GetQueueRecords(NDTLIMIT);
+            List<QueueRecord> queueRecords = _DAO.GetQueueRecords(NDTLIMIT);
             // Any due record makes the worker exit the process after this call returns.
-            RestartOnExit = dqr.Count > 0;
+            RestartOnExit = queueRecords.Count > 0;
 
 
             // This local id keys the task log and task detail rows for this call. The TaskId
@@ -84,21 +84,21 @@ namespace DiscoveryService.Framework
             do
             {
                 Log.Instance.WriteTrace(TraceLevel.Verbose,
-                                    String.Format("{0} Queue records", dqr.Count),TraceSwitches.GeneralTrace);
+                                    String.Format("{0} Queue records", queueRecords.Count),TraceSwitches.GeneralTrace);
 
                 //This will check to see if an queue record is already being processed.
-                if (dqr.Count > 0)
+                if (queueRecords.Count > 0)
                 {
                     // A head record with status 0 ends the whole call without touching the rest.
                     // RestartOnExit stays true.
-                    if (dqr[0].QueueStatus == 0)
+                    if (queueRecords[0].QueueStatus == 0)
                     {
                         Log.Instance.WriteTrace(TraceLevel.Verbose,
-                                    String.Format("{0} Job in progress", dqr[0].QueueName),TraceSwitches.GeneralTrace);
+                                    String.Format("{0} Job in progress", queueRecords[0].QueueName),TraceSwitches.GeneralTrace);
                         return;
                     }
 
-                    string queueName = dqr[0].QueueName;
+                    string queueName = queueRecords[0].QueueName;
                     // The statistics task closes today's open discovery log entry before it runs.
                     // Every other task opens an entry if today has none.
                     if (queueName == "xcStats")
@@ -122,9 +122,9 @@ namespace DiscoveryService.Framework
                     // Marked InProgress with the current time before the task runs. If ProcessTask
                     // throws, the exception leaves ProcessJob with the record still in that state,
                     // and the worker exits.
-                    _DAO.UpdateQueue(dqr[0], (int)Enumerations.QueueStatus.InProgress, DateTime.Now);
+                    _DAO.UpdateQueue(queueRecords[0], (int)Enumerations.QueueStatus.InProgress, DateTime.Now);
 
-                    Log.Instance.WriteLine(String.Format("Starting {0} Task", dqr[0].QueueName), true);
+                    Log.Instance.WriteLine(String.Format("Starting {0} Task", queueRecords[0].QueueName), true);
                     switch (queueName)
                     {
                         case "xcTopHierarcy":
@@ -139,7 +139,7 @@ namespace DiscoveryService.Framework
                                 DatabaseConnectionString = this.DatabaseConnectionString,
                                 PermissionConfigSettings = this.PermissionConfigSettings,
                                 AnalyticsConfigSettings=this.AnalyticsConfigSettings,
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId
                             };
                             th.ProcessTask();
@@ -150,7 +150,7 @@ namespace DiscoveryService.Framework
                             SiteInfo si = new Logic.SiteInfo()
                             {
                                 DatabaseConnectionString = this.DatabaseConnectionString,
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId,
                                 AnalyticsConfigSettings=this.AnalyticsConfigSettings
                             };
@@ -161,7 +161,7 @@ namespace DiscoveryService.Framework
                             UserRights ur = new Logic.UserRights()
                             {
                                 DatabaseConnectionString = this.DatabaseConnectionString,
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId,
                                 PermissionConfigSettings = this.PermissionConfigSettings
                             };
@@ -172,7 +172,7 @@ namespace DiscoveryService.Framework
                             WapRights wr = new Logic.WapRights()
                             {
                                 DatabaseConnectionString = this.DatabaseConnectionString,                                
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId
                             };
                             wr.ProcessTask();
@@ -183,7 +183,7 @@ namespace DiscoveryService.Framework
                             Statistics _stats = new Logic.Statistics()
                             {
                                 DatabaseConnectionString = this.DatabaseConnectionString,
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId,
                                 AnalyticsConfigSettings=this.AnalyticsConfigSettings
                             };
@@ -196,7 +196,7 @@ namespace DiscoveryService.Framework
                             CPUsers cpus = new Logic.CPUsers()
                             {
                                 DatabaseConnectionString = this.DatabaseConnectionString,
-                                QueueId = dqr[0].QueueId,
+                                QueueId = queueRecords[0].QueueId,
                                 TaskId = TaskId
                             };
                             
@@ -213,7 +213,7 @@ namespace DiscoveryService.Framework
                                 DiscoveryService.Logic.BAUsers baUsers = new DiscoveryService.Logic.BAUsers()
                                 {
                                     DatabaseConnectionString = this.DatabaseConnectionString,
-                                    QueueId = dqr[0].QueueId,
+                                    QueueId = queueRecords[0].QueueId,
                                     TaskId = TaskId
 
                                 };
@@ -225,21 +225,21 @@ namespace DiscoveryService.Framework
                     }
 
                     // NDTFUTURE becomes the record's next due time.
-                    _DAO.UpdateQueue(dqr[0], (int)Enumerations.QueueStatus.Complete, NDTFUTURE);
+                    _DAO.UpdateQueue(queueRecords[0], (int)Enumerations.QueueStatus.Complete, NDTFUTURE);
                     
-                    int elapseTime = _DAO.GetQueueTaskElapseTime(dqr[0].QueueId);
+                    int elapseTime = _DAO.GetQueueTaskElapseTime(queueRecords[0].QueueId);
 
-                    _DAO.InsertDiscoveryTaskDetail(taskId, dqr[0].QueueName, String.Format("Task took {0} minutes", elapseTime));
+                    _DAO.InsertDiscoveryTaskDetail(taskId, queueRecords[0].QueueName, String.Format("Task took {0} minutes", elapseTime));
 
-                    Log.Instance.WriteLine(String.Format("Ending {0} Task", dqr[0].QueueName), true);
+                    Log.Instance.WriteLine(String.Format("Ending {0} Task", queueRecords[0].QueueName), true);
                     // Drop the head so the next iteration handles the following record.
-                    dqr.RemoveAt(0);
+                    queueRecords.RemoveAt(0);
 
 
 
 
                 }
-            } while (dqr.Count > 0);
+            } while (queueRecords.Count > 0);
 
             _DAO.Dispose();
 
@@ -351,8 +351,8 @@ namespace DiscoveryService.Framework
         /// </summary>
         private DateTime GetNextDiscoveryDateTime(DateTime lastTime, DiscoveryRunSettings drs)
         {
-            TimeSpan IC = new TimeSpan(0, 0, 0, 0);
-            ScheduleMode SM = ScheduleMode.Hourly;
+            TimeSpan triggerOffset = new TimeSpan(0, 0, 0, 0);
+            ScheduleMode scheduleMode = ScheduleMode.Hourly;
             DateTime NDTime = lastTime;
 
             try
@@ -362,28 +362,28 @@ namespace DiscoveryService.Framework
                     case "H":
                         // Minutes past the hour. For example, 15 gives a 00:15 offset.
                         int startbymins = System.Convert.ToInt32(drs.Hourly.startbymins);
-                        IC = new TimeSpan(0, 0, startbymins, 0, 0);
-                        SM = ScheduleMode.Hourly;
+                        triggerOffset = new TimeSpan(0, 0, startbymins, 0, 0);
+                        scheduleMode = ScheduleMode.Hourly;
                         break;
                     case "D":
-                        IC = ToTimeSpan(drs.Daily.startby.runbyHour, drs.Daily.startby.runbyMin);
+                        triggerOffset = ToTimeSpan(drs.Daily.startby.runbyHour, drs.Daily.startby.runbyMin);
 
                         // When today's run time is at or after the current time of day, the base
                         // moves back one day. For example, a 01:00 run checked at 00:30 uses
                         // yesterday as the base.
-                        if (IC >= lastTime.TimeOfDay)
+                        if (triggerOffset >= lastTime.TimeOfDay)
                         {
                             lastTime = lastTime.AddDays(-1);
                         }
 
-                        SM = ScheduleMode.Daily;
+                        scheduleMode = ScheduleMode.Daily;
                         break;
                     case "W":
                         int weekdayincrement = System.Convert.ToInt32(drs.Weekly.startDayOfWeek);
                         // Offset is whole days plus the time. For example, "7" with "01 AM" and
                         // "30" gives 7 days 01:30.
-                        IC = this.ToTimeSpan(drs.Weekly.startby.runbyHour, drs.Weekly.startby.runbyMin) + new TimeSpan((int)weekdayincrement, 0, 0, 0);
-                        SM = ScheduleMode.Weekly;
+                        triggerOffset = this.ToTimeSpan(drs.Weekly.startby.runbyHour, drs.Weekly.startby.runbyMin) + new TimeSpan((int)weekdayincrement, 0, 0, 0);
+                        scheduleMode = ScheduleMode.Weekly;
                         break;
                     case "M":
                         if (drs.Monthly.byDateOrDay == 0)
@@ -410,7 +410,7 @@ namespace DiscoveryService.Framework
 
                             // For example, day 15 with "02 PM" and "00" gives an offset of 15 days
                             // 14:00.
-                            IC = this.ToTimeSpan(drs.Monthly.ByDateTime.runbyHour, drs.Monthly.ByDateTime.runbyMin) + new TimeSpan((int)dayOfMonth, 0, 0, 0);
+                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDateTime.runbyHour, drs.Monthly.ByDateTime.runbyMin) + new TimeSpan((int)dayOfMonth, 0, 0, 0);
 
                         }
                         else
@@ -429,13 +429,13 @@ namespace DiscoveryService.Framework
 
                             // The base becomes the start of the chosen week.
                             lastTime = dt[weekNumber];
-                            IC = this.ToTimeSpan(drs.Monthly.ByDayTime.runbyHour, drs.Monthly.ByDayTime.runbyMin) + new TimeSpan((int)dayNumber, 0, 0, 0);
+                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDayTime.runbyHour, drs.Monthly.ByDayTime.runbyMin) + new TimeSpan((int)dayNumber, 0, 0, 0);
                         }
-                        SM = ScheduleMode.DayOfMonth;
+                        scheduleMode = ScheduleMode.DayOfMonth;
                         break;
 
                 }
-                NDTime = DateScheduler.CalculateNextTriggerTime(lastTime, IC, SM);
+                NDTime = DateScheduler.CalculateNextTriggerTime(lastTime, triggerOffset, scheduleMode);
             }
             catch (Exception ex)
             {
