@@ -1533,8 +1533,8 @@ namespace DiscoveryService.Logic
         {
             List<decimal> results = new List<decimal>() { 0, 0, 0, 0 };
             Dictionary<string, object> parms = new Dictionary<string, object>();
-            DateTime sDt = Conversions.GetAdjustedStartDate(SharePointHelper.SPVersion, DateTime.Parse(dtstart), isLoggingConnection);
-            DateTime eDt = Conversions.GetAdjustedEndDate(SharePointHelper.SPVersion, DateTime.Parse(dtend), isLoggingConnection);
+            DateTime startDate = Conversions.GetAdjustedStartDate(SharePointHelper.SPVersion, DateTime.Parse(dtstart), isLoggingConnection);
+            DateTime endDate = Conversions.GetAdjustedEndDate(SharePointHelper.SPVersion, DateTime.Parse(dtend), isLoggingConnection);
 
             parms.Add("@GUID", sGuid);
             // @GUIDG is added only for the version 15 analytics query. The other queries use @GUID
@@ -1546,14 +1546,14 @@ namespace DiscoveryService.Logic
 
             // The adjusted dates computed above are overwritten here. The window is always the
             // given days, from dtstart to one second before midnight after dtend.
-            sDt = DateTime.Parse(dtstart);
-            DateTime eD = DateTime.Parse(dtend);
+            startDate = DateTime.Parse(dtstart);
+            DateTime endDay = DateTime.Parse(dtend);
            
-            eD = eD.AddDays(1);
-            eDt = eD.Subtract(new TimeSpan(0, 0, 1));
+            endDay = endDay.AddDays(1);
+            endDate = endDay.Subtract(new TimeSpan(0, 0, 1));
 
-            parms.Add("@STARTDATE", sDt);
-            parms.Add("@ENDDATE", eDt);
+            parms.Add("@STARTDATE", startDate);
+            parms.Add("@ENDDATE", endDate);
 
             string ssconnection = "";
             if (isLoggingConnection && SharePointHelper.SPVersion >= 14)
@@ -1597,7 +1597,7 @@ namespace DiscoveryService.Logic
             dbConnection spdbman = new dbConnection(ssconnection);
             if (SharePointHelper.SPVersion >= 14 && isLoggingConnection)
             {
-                string pList = getPartionsList(sDt, eDt, spdbman);
+                string pList = getPartionsList(startDate, endDate, spdbman);
                 sqlGetSiteHPActivityBySite = sqlGetSiteHPActivityBySite.Replace("@PartitionIds", pList);
                 parms.Add("@FARMGUID", SharePointHelper.FarmId);
             }
@@ -1693,21 +1693,21 @@ namespace DiscoveryService.Logic
 
             StringBuilder sbPartitions = new StringBuilder(20);
             Dictionary<string, object> dictParms = new Dictionary<string, object>();
-            DateTime dt = dtstart;
-            DateTime dte = dtend;
+            DateTime startDate = dtstart;
+            DateTime endDate = dtend;
 
-            var period = DateTime.Now.Subtract(dt);
+            var period = DateTime.Now.Subtract(startDate);
 
             // A start date more than 365 days ago is replaced by a window covering the last year
             // up to now.
             if (period.Days > 365)
             {
-                dt = DateTime.Now.AddYears(-1);
-                dte = DateTime.Now;
+                startDate = DateTime.Now.AddYears(-1);
+                endDate = DateTime.Now;
             }
-            dictParms.Add("@STARTDATE", dt.ToUniversalTime());
+            dictParms.Add("@STARTDATE", startDate.ToUniversalTime());
             // The end date is pushed forward by a day so that the whole end day is included.
-            dictParms.Add("@ENDDATE", dte.AddDays(1).ToUniversalTime());
+            dictParms.Add("@ENDDATE", endDate.AddDays(1).ToUniversalTime());
             SqlDataReader dr = null;
 
             try
