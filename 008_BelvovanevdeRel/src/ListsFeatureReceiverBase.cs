@@ -311,19 +311,19 @@ namespace Belvovan.evdeRel
                 // Target is the name up to the first "_" or ".", whichever comes first.
                 // "Tools_Extra.xml" gives "Tools" and "WAPActions.xml" gives "WAPActions"; with
                 // neither character present the whole name is used.
-                int ncut = sMenuName.IndexOf("_");
-                if (ncut > 0)
+                int targetLength = sMenuName.IndexOf("_");
+                if (targetLength > 0)
                 {
-                    ncut = Math.Min(ncut, sMenuName.IndexOf(".")); //Target is "Tools" for example
+                    targetLength = Math.Min(targetLength, sMenuName.IndexOf(".")); //Target is "Tools" for example
                 }
                 else
                 {
-                    ncut = sMenuName.IndexOf(".");
+                    targetLength = sMenuName.IndexOf(".");
                 }
                 string sTarget = sMenuName;
-                Logging.LogMessage("BelvovanLog", "Warning", sMenuName+"ps=" + ncut.ToString() + " file uploaded.");
-                if (ncut > 0)
-                    sTarget = sMenuName.Substring(0, ncut);
+                Logging.LogMessage("BelvovanLog", "Warning", sMenuName+"ps=" + targetLength.ToString() + " file uploaded.");
+                if (targetLength > 0)
+                    sTarget = sMenuName.Substring(0, targetLength);
                 item["Target"] = sTarget;
                 //Group, Target, Background, Action, Parameters, Function, Status, DisplayText, Icon, Help, Version, SortOrder, SecurityGroup
                 item.Update(); //Required, otherwise the "Target" doesnt seem to get set properly.

@@ -48,9 +48,9 @@ namespace Belvovan.evdeRel
         {
             if (obj == null) return base.Equals(obj);
 
-            CategoryData o1 = obj as CategoryData;
-            if (o1 == null) return false;
-            else return Equals(o1);
+            CategoryData other = obj as CategoryData;
+            if (other == null) return false;
+            else return Equals(other);
         }
 
         public override int GetHashCode()

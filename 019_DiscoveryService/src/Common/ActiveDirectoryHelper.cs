@@ -294,9 +294,9 @@ namespace DiscoveryService.Common
         public static List<string> GetAllADUserForGroup(string AdGroupName)
         {
             List<string> userAccountNames = new List<string>();
-            List<string> arry = AdGroupName.Split('\\').ToList();
-            string domain = arry[0];
-            string group = arry.Count == 2 ? arry[1] : "";
+            List<string> nameParts = AdGroupName.Split('\\').ToList();
+            string domain = nameParts[0];
+            string group = nameParts.Count == 2 ? nameParts[1] : "";
 
 
             // don't process you are a built-in group.
