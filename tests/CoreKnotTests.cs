@@ -47,9 +47,9 @@ namespace Belvovan.Tests
         public void UserToGroupPermissionsFindNoGroupForTheUsersOwnFullControl()
         {
             SPSite team = Team();
-            DataTable t = Reports().GetUserToGroupPermissions(team.ID.ToString(), "SITE", "", "", "SAMPLE\\carol", true, false);
+            DataTable permissions = Reports().GetUserToGroupPermissions(team.ID.ToString(), "SITE", "", "", "SAMPLE\\carol", true, false);
             // Carol's one direct permission (Full Control on Projects) matches no group's.
-            DataRow row = Assert.Single(t.Rows.Cast<DataRow>());
+            DataRow row = Assert.Single(permissions.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "sample\\carol", "No Matching Groups Found", "1" }, new[] { row["USER"], row["GROUP"], row["USERPERMSNOMATCH"].ToString() });
         }
 
@@ -196,10 +196,10 @@ namespace Belvovan.Tests
         public void UserWorkflowReportGivesItsColumnsWithoutWorkflowsOrTasksOfTheUser()
         {
             SPSite team = Team();
-            DataTable t = Reports().GetUserWorkflowAndTasks("SAMPLE\\carol", "SITE", team.ID.ToString(), "", "", "", "", "").Tables[0];
+            DataTable workflowReport = Reports().GetUserWorkflowAndTasks("SAMPLE\\carol", "SITE", team.ID.ToString(), "", "", "", "", "").Tables[0];
             // No workflow runs on the team site and no task is assigned to carol.
-            Assert.Empty(t.Rows);
-            Assert.True(new[] { "CREATEDWORKFLOW", "TASKSTATUS", "LISTNAME", "LISTGUID" }.All(t.Columns.Contains));
+            Assert.Empty(workflowReport.Rows);
+            Assert.True(new[] { "CREATEDWORKFLOW", "TASKSTATUS", "LISTNAME", "LISTGUID" }.All(workflowReport.Columns.Contains));
         }
 
         [Fact]
