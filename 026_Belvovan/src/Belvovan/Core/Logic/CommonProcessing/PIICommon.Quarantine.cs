@@ -399,7 +399,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
 		#region PII Data Quarantine
 
-		// 2996(CPSTS-15) - CP 2013 - Explicit Support for PII Data Quarantine
+		// CP 2013 - Explicit Support for PII Data Quarantine
 		private static string AssociateApprovalWorkflowsToLists(string workflowAssociationData,
 			PIIProfileRules rules, XmlDocument doc, IxcCPSite site,
 			IxcCPWeb web, IxcCPList list, IxcCPListItem item)

@@ -863,7 +863,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     }
                     else if (i_submitted == i_intercepted)
                     {
-                        result = "* " + Belvovan.CommonCore.xcAdminResources.StatusAnalysisComplete; // FixedS-30965. Appended '*' to differentiate cases with no files slected for analysis.
+                        result = "* " + Belvovan.CommonCore.xcAdminResources.StatusAnalysisComplete; // Appended '*' to differentiate cases with no files slected for analysis.
                     }
                     else if (uploaded_files > 0)
                     {
@@ -881,7 +881,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             // and 8 uploaded qualifies; 9 uploaded does not.
                             if (i_intercepted > 0 && (i_submitted - i_intercepted) >= uploaded_files)
                             {
-                                result = "Ɨ " + Belvovan.CommonCore.xcAdminResources.StatusAnalysisComplete; // FixedS-30965. Appended 'Ɨ' to differentiate cases with that analysis completed with files intercepted. 
+                                result = "Ɨ " + Belvovan.CommonCore.xcAdminResources.StatusAnalysisComplete; // Appended 'Ɨ' to differentiate cases with that analysis completed with files intercepted. 
                             }
                         }
                     }

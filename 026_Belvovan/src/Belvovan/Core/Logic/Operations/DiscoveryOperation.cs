@@ -2176,7 +2176,7 @@ namespace Belvovan.Core.Logic.Operations
                             }
                             catch (System.Exception ex)
                             {
-                                //Bug 57404: Potentially important exceptions should not be ignored. SQL db in PROD mode may suffer exceptions due to lock escalation caused by analytics + other traffic to the database.
+                                //Potentially important exceptions should not be ignored. SQL db in PROD mode may suffer exceptions due to lock escalation caused by analytics + other traffic to the database.
                                 throw ex;
                             }
                             finally
@@ -2338,7 +2338,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         catch (System.Exception ex)
                         {
-                            //Bug 57404: Potentially important exceptions should not be ignored. SQL db in PROD mode may suffer exceptions due to lock escalation caused by sizes + other traffic to the database.
+                            //Potentially important exceptions should not be ignored. SQL db in PROD mode may suffer exceptions due to lock escalation caused by sizes + other traffic to the database.
                             throw ex;
                         }
                         finally

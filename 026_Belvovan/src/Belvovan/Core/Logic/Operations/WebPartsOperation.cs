@@ -329,7 +329,7 @@ namespace Belvovan.Core.Logic.Operations
                                 // state for each instance.
                                 if (spwebpart.IsClosed)
                                 {
-                                    //#66232:  setting this for Local Run here
+                                    //setting this for Local Run here
                                     sTitle += "(" + (trv.isDiscovery ? xcDiscoveryResources.CLOSED : xcAdminResources.CLOSED) + ")";
                                 }
                                 if (spwebpart.Hidden)
