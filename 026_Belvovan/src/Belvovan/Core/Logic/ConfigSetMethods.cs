@@ -54,25 +54,25 @@ namespace Belvovan.Core.Logic
         public static List<string> GetAllConfigSettingsInList()
         {
             List<string> list = new List<string>();
-            string item = string.Empty;
+            string paramName = string.Empty;
             SPList configList = ConfigSetMethods.GetConfigList(SPAccessC.GetCPConfigurationRootSite(), "ControlPoint Settings");
             if (configList == null)
             {
                 throw new Exception(ConfigSetMethods.GetListNotFoundExceptionText());
             }
             // 0x1f4 is 500, passed to the query helper along with the list.
-            foreach (SPListItem item2 in SPAccess.GetListItemsWithSPQuery(configList, 0x1f4))
+            foreach (SPListItem configItem in SPAccess.GetListItemsWithSPQuery(configList, 0x1f4))
             {
-                if (item2["Parameter Name"] != null)
+                if (configItem["Parameter Name"] != null)
                 {
                     // Names are upper-cased and trimmed so entries differing only in case or
                     // surrounding spaces appear once. A row with no name reuses the previous row's
                     // name and is therefore skipped as a duplicate.
-                    item = item2["Parameter Name"].ToString().ToUpper().Trim();
+                    paramName = configItem["Parameter Name"].ToString().ToUpper().Trim();
                 }
-                if (!list.Contains(item))
+                if (!list.Contains(paramName))
                 {
-                    list.Add(item);
+                    list.Add(paramName);
                 }
             }
             return list;
@@ -80,7 +80,7 @@ namespace Belvovan.Core.Logic
 
         public static List<ConfigCategoryData> readConfigCategoriesFile()
         {
-            string str2;
+            string errorMessage;
             string filePath = Common.GetAppDataPath() + @"\Settings_categories.xml";
             List<ConfigCategoryData> collection = new List<ConfigCategoryData>();
             // A missing file throws instead of yielding an empty list, so callers cannot tell "no
@@ -100,8 +100,8 @@ namespace Belvovan.Core.Logic
                     }
                     catch (Exception exception)
                     {
-                        str2 = exception.Message;
-                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", str2, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes ID, NAME\r\n" }));
+                        errorMessage = exception.Message;
+                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", errorMessage, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes ID, NAME\r\n" }));
                     }
                 }
             }
@@ -116,7 +116,7 @@ namespace Belvovan.Core.Logic
 
         public static List<ConfigSettingData> readConfigHiddenSettingsFile()
         {
-            string str;
+            string errorMessage;
             List<ConfigSettingData> list = new List<ConfigSettingData>();
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             string filePath = Common.GetAppDataPath() + @"\HiddenSettings.xml";
@@ -137,8 +137,8 @@ namespace Belvovan.Core.Logic
                     }
                     catch (Exception exception)
                     {
-                        str = exception.Message;
-                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", str, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, PARAMVALUE, CATEGORY\r\n" }));
+                        errorMessage = exception.Message;
+                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", errorMessage, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, PARAMVALUE, CATEGORY\r\n" }));
                     }
                     // A repeated PARAMNAME keeps its first occurrence in file order; later
                     // duplicates are skipped silently.
@@ -160,7 +160,7 @@ namespace Belvovan.Core.Logic
 
         public static List<ConfigSettingData> readConfigSettingsFile()
         {
-            string str;
+            string errorMessage;
             List<ConfigSettingData> list = new List<ConfigSettingData>();
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             string filePath = Common.GetAppDataPath() + @"\Settings.xml";
@@ -183,8 +183,8 @@ namespace Belvovan.Core.Logic
                     }
                     catch (Exception exception)
                     {
-                        str = exception.Message;
-                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", str, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, PARAMVALUE, CATEGORY, SHOWTYPE\r\n" }));
+                        errorMessage = exception.Message;
+                        throw new Exception(string.Concat(new object[] { "Problem in readSettingUpdateFile encounered: ", errorMessage, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, PARAMVALUE, CATEGORY, SHOWTYPE\r\n" }));
                     }
                     // As with hidden settings, the first PARAMNAME occurrence wins.
                     if (!dictionary.ContainsKey(key))
@@ -204,7 +204,7 @@ namespace Belvovan.Core.Logic
         public static List<ConfigSettingAttributesData> readConfigSettingAttributesFile()
         {
 
-            string str;
+            string errorMessage;
             List<ConfigSettingAttributesData> list = new List<ConfigSettingAttributesData>();
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             string filePath = Common.GetAppDataPath() + @"\Settings_attributes.xml";
@@ -225,8 +225,8 @@ namespace Belvovan.Core.Logic
                     }
                     catch (Exception exception)
                     {
-                        str = exception.Message;
-                        throw new Exception(string.Concat(new object[] { "Problem in readConfigSettingAttributesFile encounered: ", str, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, CONTROL, CONTROLVALUES\r\n" }));
+                        errorMessage = exception.Message;
+                        throw new Exception(string.Concat(new object[] { "Problem in readConfigSettingAttributesFile encounered: ", errorMessage, ".\r\nA record in the Settings file ", filePath, " lacks at least one of the attributes PARAMNAME, CONTROL, CONTROLVALUES\r\n" }));
                     }
                     if (!dictionary.ContainsKey(paramName))
                     {
@@ -290,17 +290,17 @@ namespace Belvovan.Core.Logic
             {
                 throw new Exception(ConfigSetMethods.GetListNotFoundExceptionText());
             }
-            foreach (SPListItem item2 in SPAccess.GetListItemsWithSPQuery(configList, 0x1f4))
+            foreach (SPListItem configItem in SPAccess.GetListItemsWithSPQuery(configList, 0x1f4))
             {
                 // Rows missing a name or value keep the key and value of the previous row, so
                 // ProcessAppSetting gets those again and adds nothing new.
-                if ((item2["Parameter Name"] != null) && (item2["Parameter Value"] != null))
+                if ((configItem["Parameter Name"] != null) && (configItem["Parameter Value"] != null))
                 {
                     // Keys are upper-cased so that lookups elsewhere, such as the upper-cased
                     // xcAdminConn key, match regardless of the case typed in the list. Values are
                     // trimmed but keep their case.
-                    key = item2["Parameter Name"].ToString().ToUpper();
-                    itemValue = item2["Parameter Value"].ToString().Trim();
+                    key = configItem["Parameter Name"].ToString().ToUpper();
+                    itemValue = configItem["Parameter Value"].ToString().Trim();
                 }
                 ProcessAppSetting(dictionary, key, itemValue);
             }
@@ -352,10 +352,10 @@ namespace Belvovan.Core.Logic
 
         public static void ProcessAppSetting(Dictionary<string, string> ret, string itemKey, string itemValue)
         {
-            string str = Common.xcAdminConn.ToUpper();
+            string connKey = Common.xcAdminConn.ToUpper();
             // The admin connection string is rewritten only when not online, and before it is
             // stored, so the cached value is the rewritten one.
-            if (!SPAccessC.isOnline && (itemKey == str))
+            if (!SPAccessC.isOnline && (itemKey == connKey))
             {
                 itemValue = Common.UpdateAdminConnectionString(itemValue);
             }
@@ -384,17 +384,17 @@ namespace Belvovan.Core.Logic
         {
             if (!string.IsNullOrEmpty(itemValue))
             {
-                string[] strArray = itemValue.Split(new char[] { ',' });
-                foreach (string str in strArray)
+                string[] mappings = itemValue.Split(new char[] { ',' });
+                foreach (string mapping in mappings)
                 {
-                    string[] strArray2 = str.Split(new char[] { ':' });
-                    if (strArray2.Length != 2)
+                    string[] mappingParts = mapping.Split(new char[] { ':' });
+                    if (mappingParts.Length != 2)
                     {
-                        LoggingUtil.WriteTrace(TraceLevel.Error, "Domain mapping " + str + " is malformed", galsaRio.Logic.Traverse.TraverseTimingSwitch, 270);
+                        LoggingUtil.WriteTrace(TraceLevel.Error, "Domain mapping " + mapping + " is malformed", galsaRio.Logic.Traverse.TraverseTimingSwitch, 270);
                     }
-                    else if (!dictMappings.ContainsKey(strArray2[0]))
+                    else if (!dictMappings.ContainsKey(mappingParts[0]))
                     {
-                        dictMappings.Add(strArray2[0], strArray2[1]);
+                        dictMappings.Add(mappingParts[0], mappingParts[1]);
                     }
                 }
             }
