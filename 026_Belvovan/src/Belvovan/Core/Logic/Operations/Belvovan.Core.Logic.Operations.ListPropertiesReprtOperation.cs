@@ -327,9 +327,9 @@ namespace Belvovan.Core.Logic.Operations
                 versioningType = global::galsaRio.Logic.VersionHistoryType.MajorAndMinorVersions;
             }
 
-            var list3 = list as CPList;
+            var cpList = list as CPList;
             string templateName = string.Empty;
-            var documentLibrary = list3 != null ? list3.GetList() as SPDocumentLibrary : null;
+            var documentLibrary = cpList != null ? cpList.GetList() as SPDocumentLibrary : null;
             if (documentLibrary != null &&
                 !string.IsNullOrEmpty(documentLibrary.DocumentTemplateUrl))
             {
@@ -374,7 +374,7 @@ namespace Belvovan.Core.Logic.Operations
             row[CONTENT_APPROVAL_IS_REQUIRED] = list.EnableModeration;
             row[VERSION_HISTORY_TYPE] = versioningType;
 
-            if (list3 != null)
+            if (cpList != null)
             {
                 row[MAJOR_VERSION_LIMIT] = list.MajorVersionLimit;
                 row[MINOR_VERSION_LIMIT] = list.MajorWithMinorVersionsLimit;
@@ -413,9 +413,9 @@ namespace Belvovan.Core.Logic.Operations
             // Audits
             bool[] listSccAuditFlags = new bool[10];
 
-            if (list3 != null)
+            if (cpList != null)
             {
-                SPList rawList = list3.GetList();
+                SPList rawList = cpList.GetList();
                 // The site-level flags are written into trv.SCAuditFlags, which is shared across
                 // the traversal. They are refreshed here for every list, before the list flags are
                 // compared with them.
@@ -476,9 +476,9 @@ namespace Belvovan.Core.Logic.Operations
                 row[RATINGS] = ((fieldBlogRatings != null) || (fieldRatings != null));
 
                 // Enterprise Metadata Settings
-                if (list3 != null)
+                if (cpList != null)
                 {
-                    SPList rawList = list3.GetList();
+                    SPList rawList = cpList.GetList();
 
                     try
                     {
