@@ -160,7 +160,7 @@ namespace Belvovan.Core.Logic.Operations
             // current list is known, and never for the comprehensive rights report.
             if ((trv.currLevel == SPLevel.ITEM) && (workRow["img"].ToString() != "") && (trv.currenObjectHolder != null) && !trv.isComprehensiveRightsReport)
             {
-                var list1 = trv.currenObjectHolder as IxcCPList;
+                var currentList = trv.currenObjectHolder as IxcCPList;
                 // The user object is stored in the same SortedList under GetUserMark(key) by
                 // ProcessUserPerm, next to the permission collection under the plain key.
                 var user = list[GetUserMark(key)] as IxcCPUser;
@@ -175,7 +175,7 @@ namespace Belvovan.Core.Logic.Operations
                         trv.UniqueItems = 0;
                         try
                         {
-                            listAccessible = list1.DoesUserHavePermissions(user, SPBasePermissions.ViewListItems);
+                            listAccessible = currentList.DoesUserHavePermissions(user, SPBasePermissions.ViewListItems);
                         }
                         catch (Exception exc)
                         {
@@ -186,7 +186,7 @@ namespace Belvovan.Core.Logic.Operations
                                 this.noHotFixForClaimsMessage = true;
                                 string tracingMessage = string.Format("Could not determine permissions for user '{0}'.  {1} : {2}",
                                     user.Login,
-                                    (VersionCompatible.IsClaimsEnabled((list1.GetParentWeb()).ParentSite) ? "This is likely due to the Web Application being Claims enabled.  There is a hotfix from Microsoft that can be installed.  Please refer to KBase article for KB2028568." : String.Empty),
+                                    (VersionCompatible.IsClaimsEnabled((currentList.GetParentWeb()).ParentSite) ? "This is likely due to the Web Application being Claims enabled.  There is a hotfix from Microsoft that can be installed.  Please refer to KBase article for KB2028568." : String.Empty),
                                     exc.ToString());
                                 LoggingUtil.WriteTrace(TraceLevel.Info, tracingMessage, Traverse.TraverseTimingSwitch);
                             }
@@ -198,11 +198,11 @@ namespace Belvovan.Core.Logic.Operations
                         if ((VersionCompatible.VersionNumber > 12) && trv.isUniqueOnly && !SPAccessC.isOnline) // This will not work in SharePoint Online
                         {
                             List<object> additions = new List<object> { user, listAccessible };
-                            this.GetItemsScalable(list1, user, additions);
+                            this.GetItemsScalable(currentList, user, additions);
                         }
                         else
                         {
-                            list1.GetFolderItems(list1.RootFolder, (t) => { this.ProcessListItems(t, user, listAccessible); });
+                            currentList.GetFolderItems(currentList.RootFolder, (t) => { this.ProcessListItems(t, user, listAccessible); });
                         }
                     }
                     workRow["AccessItems"] = trv.AccessibleItems.ToString();
@@ -212,7 +212,7 @@ namespace Belvovan.Core.Logic.Operations
                 // For a USERRIGHTS report limited to unique items, a list that inherits
                 // permissions and has no unique items is blanked and not reported. The exception
                 // is user level combined with the "@@@@" list marker.
-                if ((trv.sGOperationCode == "USERRIGHTS") && trv.isUniqueOnly && (!list1.HasUniqueRoleAssignments && trv.UniqueItems == 0) && !trv.isComprehensiveRightsReport)
+                if ((trv.sGOperationCode == "USERRIGHTS") && trv.isUniqueOnly && (!currentList.HasUniqueRoleAssignments && trv.UniqueItems == 0) && !trv.isComprehensiveRightsReport)
                 {
                     if (trv.currLevel != SPLevel.USER || trv.sListGuid != "@@@@")
                     {
