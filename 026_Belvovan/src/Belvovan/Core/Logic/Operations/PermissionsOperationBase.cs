@@ -128,7 +128,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     int idx = source.IndexOf('*');
                     string target = data.usersto[0].Login;
-                    string s = string.Empty;
+                    string traceMessage = string.Empty;
                     if (matchUsers.Count > 0)
                     {
                         // Iterates over a copy so that matches can be removed from matchUsers
@@ -168,8 +168,8 @@ namespace Belvovan.Core.Logic.Operations
                     }
                     else
                     {
-                        s = "ExpandUserSingleWildcard - No matching users found in xcAdmin for " + source;
-                        LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                        traceMessage = "ExpandUserSingleWildcard - No matching users found in xcAdmin for " + source;
+                        LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     }
                 }
             }
@@ -206,14 +206,14 @@ namespace Belvovan.Core.Logic.Operations
         public static List<string> GetMatchedUsersFromAD(string ipPattern)
         {
             int idx = ipPattern.IndexOf('\\');
-            string s = string.Empty;
+            string traceMessage = string.Empty;
             List<string> lstUsers = new List<string>();
             List<string> lstGroups = new List<string>();
 
             if (idx == -1)
             {
-                s = "GetMatchedUsersFromAD: Invalid pattern ', " + ipPattern + "'. Domain Name has not been specified.";
-                LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                traceMessage = "GetMatchedUsersFromAD: Invalid pattern ', " + ipPattern + "'. Domain Name has not been specified.";
+                LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                 return lstUsers;
             }
@@ -235,23 +235,23 @@ namespace Belvovan.Core.Logic.Operations
             {
                 lstUsers = galsaRio.Logic.ActDirGroupUser.GetWildCardSearchResults(domainDirectoryContext, user, true, 0, ref iPageResults, ref strErrMsg);
 
-                s = "GetMatchedUsersFromAD: pattern='" + user +
+                traceMessage = "GetMatchedUsersFromAD: pattern='" + user +
                     "'; count of matched users=" + iPageResults.ToString() +
                     "; maxUsersForActions=" + maxUsersForActions.ToString() +
                     "; Msg:" + strErrMsg;
 
                 lstGroups = galsaRio.Logic.ActDirGroupUser.GetWildCardSearchResults(domainDirectoryContext, user, false, 0, ref iPageResults, ref strErrMsg);
 
-                s = "GetMatchedUsersFromAD: pattern='" + user +
+                traceMessage = "GetMatchedUsersFromAD: pattern='" + user +
                     "'; count of matched groups=" + iPageResults.ToString() +
                     "; maxUsersForActions=" + maxUsersForActions.ToString() +
                     "; Msg:" + strErrMsg;
-                LoggingUtil.WriteTrace(TraceLevel.Verbose, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                LoggingUtil.WriteTrace(TraceLevel.Verbose, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
             }
             else
             {
-                s = "GetMatchedUsersFromAD: Domain Name, " + domain + ", was not found.";
-                LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                traceMessage = "GetMatchedUsersFromAD: Domain Name, " + domain + ", was not found.";
+                LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
             }
 
             lstUsers.AddRange(lstGroups);
@@ -260,8 +260,8 @@ namespace Belvovan.Core.Logic.Operations
             // returned.
             if (lstUsers.Count > maxUsersForActions)
             {
-                s = "GetMatchedUsersFromAD: Too many users, " + lstUsers.Count.ToString() + ", were expanded in the people picker. MaxUsersForAction is " + maxUsersForActions.ToString() + ".";
-                LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                traceMessage = "GetMatchedUsersFromAD: Too many users, " + lstUsers.Count.ToString() + ", were expanded in the people picker. MaxUsersForAction is " + maxUsersForActions.ToString() + ".";
+                LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
             }
 
 
@@ -297,7 +297,7 @@ namespace Belvovan.Core.Logic.Operations
             using (galsaRio.Logic.Traverse trv1 = new galsaRio.Logic.Traverse(false, true, ""))
             {
                 List<string> lstOrgSourceUsers = new List<string>();
-                string s = String.Empty;
+                string traceMessage = String.Empty;
                 if (data.usersfrom != null)
                 {
                     lstOrgSourceUsers.Clear();
@@ -321,8 +321,8 @@ namespace Belvovan.Core.Logic.Operations
                                 matchUsers = GetMatchedUsers(source, SearchString, HomeFarm, trv1, iStartIndex, selection);
                             }
 
-                            s = "ExpandUsers: For source pattern '" + source + "', number of users returned = " + matchUsers.Count + ".";
-                            LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                            traceMessage = "ExpandUsers: For source pattern '" + source + "', number of users returned = " + matchUsers.Count + ".";
+                            LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                             foreach (string matchUser in matchUsers)
                             {
@@ -353,8 +353,8 @@ namespace Belvovan.Core.Logic.Operations
                             data.usersfrom.Add(matchUser);
                             data.WildcardSource += matchUser + "; ";
                         }
-                        s = "ExpandUsers: source users - " + data.WildcardSource;
-                        LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                        traceMessage = "ExpandUsers: source users - " + data.WildcardSource;
+                        LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     }
 
                     if (lstOrgSourceUsers.Count > 0)
@@ -394,8 +394,8 @@ namespace Belvovan.Core.Logic.Operations
                                     matchUsers = GetMatchedUsers(item.Login, SearchString, HomeFarm, trv1, iStartIndex, selection);
                                 }
 
-                                s = "ExpandUsers: For target pattern '" + item.Login.ToString() + "', number of users returned = " + matchUsers.Count + ".";
-                                LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                                traceMessage = "ExpandUsers: For target pattern '" + item.Login.ToString() + "', number of users returned = " + matchUsers.Count + ".";
+                                LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                                 foreach (string matchUser in matchUsers)
                                 {
@@ -439,8 +439,8 @@ namespace Belvovan.Core.Logic.Operations
                             data.usersto.Add(new galsaRio.Logic.CPUserEntity { Login = matchUser.Login, DisplayName = matchUser.DisplayName, EntityType = matchUser.EntityType });
                             data.WildcardTarget += matchUser.Login + "; ";
                         }
-                        s = "ExpandUsers: target users - " + data.WildcardTarget;
-                        LoggingUtil.WriteTrace(TraceLevel.Info, s, galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                        traceMessage = "ExpandUsers: target users - " + data.WildcardTarget;
+                        LoggingUtil.WriteTrace(TraceLevel.Info, traceMessage, galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     }
                 }
             }
