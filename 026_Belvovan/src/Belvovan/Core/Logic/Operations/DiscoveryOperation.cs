@@ -231,7 +231,7 @@ namespace Belvovan.Core.Logic.Operations
                 WebPartsOperation.fillWebParts(ref workRow, iWeb, trv, null, null);
             }
 
-            if (!SPAccessC.isOnline)     // do not check the Custom properties in OnlineModus DEV Bug OD 51182
+            if (!SPAccessC.isOnline)     // do not check the Custom properties in OnlineModus
             {
                 RedoCustomProperties(iWeb);
             }

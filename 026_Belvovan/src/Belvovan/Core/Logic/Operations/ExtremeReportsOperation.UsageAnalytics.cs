@@ -503,7 +503,6 @@ namespace Belvovan.Core.Logic.Operations
                                     drow["Quota"] = Math.Round(((decimal)sSCObj.Quota.StorageMaximumLevel) / 1048576M, 2);
                                     drow["SERVER"] = "0"; // only for standalone version
 
-                                    // FB32003
                                     isUserSCAdmin = IsUserSCAdmin(sSCObj.RootWeb, currentRptUser);
 
                                     // Cached tables type IsAdmin as a number, while live tables
@@ -761,7 +760,7 @@ namespace Belvovan.Core.Logic.Operations
                                             drow["WEBURL"] = sWeb.Url;
                                             drow["WEBDESCR"] = sWeb.Description;
                                             drow["WEBDEF"] = Common.getWebTemplate(sWeb);
-                                            // FB35271 Cannot load "Web Usage" report: null reference exceptions causes report campaign to fail
+                                            // Cannot load "Web Usage" report: null reference exceptions causes report campaign to fail
                                             try
                                             {
                                                 drow["AUTHOR"] = sWeb.Author.LoginName;
@@ -785,7 +784,6 @@ namespace Belvovan.Core.Logic.Operations
                                             drow["Users"] = activityData[1];
                                             drow["SERVER"] = "0"; // only for standalone version
 
-                                            // FB32003
                                             isUserSCAdmin = IsUserSCAdmin(sWeb, currentRptUser);
 
                                             drow["IsAdmin"] = (isUserSCAdmin ? "1" : "0");
