@@ -745,7 +745,7 @@ namespace Belvovan.Core.Logic.Operations
             
             trv.skipDiscoveryOfPermisionsViaAD = true;
 
-            //Phase 1 functionality: Off by default
+            //Off by default
             trv.runAddUsersForDiscovery = true;
                 
             if (CoreCommon.getAppSettings("SkipDiscoveryOfPermissionsViaAD").ToLower() == "false")
