@@ -196,7 +196,7 @@ namespace Belvovan.Core.Logic.Operations
 
                 trv.TraverseFarmbyTypeGuid(
                     SPLevel.LIST, this, "LISTPROPERTIESREPORT", arRTFNO, string.Empty,
-                    commonSelection.guid.ToString(), (string)commonSelection.type, false);
+                    commonSelection.guid.ToString(), commonSelection.type, false);
 
                 // When Check42Many reports the table as too large, the first row's WEB_URL is set
                 // to the sentinel "-1". Callers must therefore treat that column as a marker and

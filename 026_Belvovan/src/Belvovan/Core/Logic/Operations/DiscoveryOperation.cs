@@ -1194,7 +1194,7 @@ namespace Belvovan.Core.Logic.Operations
             TotalUsersNumber = opi.GetTotalPermittedUsers("xcTopHierarchy.FARMGUID", SPAccessC.GetFarmId().ToString(), "", ref sInListdummy);			
 			LoggingUtil.WriteTrace(TraceLevel.Info, "Ending GetPeople", Traverse.TraverseTimingSwitch);
             opi.PermittedUsersCalculated = true;
-			return (int)TotalUsersNumber;
+			return TotalUsersNumber;
 		}
 
 		private static void WriteFinalStatus(string taskID, Traverse trv, bool writeProgress)
@@ -2720,7 +2720,7 @@ namespace Belvovan.Core.Logic.Operations
                     string sInListdummy = "";
                     TotalUsersNumber = opi.GetTotalPermittedUsers("xcTopHierarchy.FARMGUID", SPAccessC.GetFarmId().ToString(), "", ref sInListdummy);
                 }
-                iTotalUsers = (int)TotalUsersNumber;
+                iTotalUsers = TotalUsersNumber;
 
 
             }

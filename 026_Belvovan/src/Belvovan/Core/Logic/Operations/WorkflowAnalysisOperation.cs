@@ -1000,7 +1000,7 @@ namespace Belvovan.Core.Logic.Operations
 
                        if (wf.HistoryList != null)
                        {
-                           Guid historylistguid = (Guid)wf.HistoryListId;
+                           Guid historylistguid = wf.HistoryListId;
                            SPList historylist = ListItemsCommon.GetList(siteguid, webguid, historylistguid);
                            workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == 12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
 
@@ -1544,7 +1544,7 @@ namespace Belvovan.Core.Logic.Operations
 
                                if (wf.HistoryList != null)
                                {
-                                   Guid historylistguid = (Guid)wf.HistoryListId;
+                                   Guid historylistguid = wf.HistoryListId;
                                    SPList historylist = ListItemsCommon.GetList(siteguid, webguid, historylistguid);
                                    workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == 12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
 

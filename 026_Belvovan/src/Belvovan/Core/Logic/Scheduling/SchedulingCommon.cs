@@ -66,7 +66,7 @@ namespace Belvovan.Core.Logic.Scheduling
                 var externalDD = from val in xe.Elements("Parameters").Elements("item")
                                  select new xcDDValues
                                  {
-                                     sDDLabel = (string)val.Element("key").Value,
+                                     sDDLabel = val.Element("key").Value,
                                      sDDValue = val.Element("value").Value
                                  };
 
