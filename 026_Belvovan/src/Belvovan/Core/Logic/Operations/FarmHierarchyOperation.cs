@@ -76,7 +76,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 // The row is passed in and back through Additions[0], so the next item starts from
                 // the row this call leaves there.
-                DataRow row1 = Additions[0] as DataRow;
+                DataRow itemRow = Additions[0] as DataRow;
                 if (DisplayUnique.ToLower() == "true")
                 {
                     // With unique-only display, items that inherit permissions are skipped before
@@ -84,23 +84,23 @@ namespace Belvovan.Core.Logic.Operations
                     if (!spListItem.HasUniqueRoleAssignments) return;
                 }
 
-                row1 = trv.RenewRow(row1, SPLevel.ITEM);
+                itemRow = trv.RenewRow(itemRow, SPLevel.ITEM);
 
-                row1["LEVEL"] = SPLevel.ITEM.ToString();
-                row1["ITEMID"] = spListItem.Id.ToString();
+                itemRow["LEVEL"] = SPLevel.ITEM.ToString();
+                itemRow["ITEMID"] = spListItem.Id.ToString();
                 
                 // Example: "/Docs/A/file.txt" becomes "Docs/A/file.txt" and then "Docs/A". A URL
                 // with no '/' after trimming makes LastIndexOf return -1, Remove throws, and the
                 // catch below drops the item.
                 string folder = spListItem.Url.TrimStart('/').TrimEnd('/');
                 folder = folder.Remove(folder.LastIndexOf('/'));
-                row1["PARENTFOLDER"] = folder;
+                itemRow["PARENTFOLDER"] = folder;
 
                 if (spListItem.FileSystemObjectType == SPFileSystemObjectType.Folder)
                 {
-                    row1["LEVEL"] = "FOLDER";
-                    row1["FOLDERNAME"] = spListItem.Folder.Name;
-                    row1["ITEMNAME"] = spListItem.Title;
+                    itemRow["LEVEL"] = "FOLDER";
+                    itemRow["FOLDERNAME"] = spListItem.Folder.Name;
+                    itemRow["ITEMNAME"] = spListItem.Title;
                     
                     string itemUrl = spListItem.Url != null ? spListItem.Url.ToString() : spListItem.Folder.Name;
                     // Keeps the URL up to the last '/'. When '/' is absent or is the first
@@ -108,10 +108,10 @@ namespace Belvovan.Core.Logic.Operations
                     int index = itemUrl.LastIndexOf('/') > 0 ? itemUrl.LastIndexOf('/') : itemUrl.Length;
                     if(index < itemUrl.Length) itemUrl = itemUrl.Remove(index);
 
-                    row1["ITEMURL"] = itemUrl;
+                    itemRow["ITEMURL"] = itemUrl;
                     if (spListItem.Folder != null)
                     {
-                        row1["PARENTFOLDER"] = spListItem.Folder.GetParentFolder().URL;
+                        itemRow["PARENTFOLDER"] = spListItem.Folder.GetParentFolder().URL;
                     }
                 }
                 else
@@ -126,7 +126,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         catch(Exception ex) { LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "GetItems FarmHierarchyOperation exception: " + ex.ToString(), Traverse.TraverseTimingSwitch); }
 
-                        row1["ITEMNAME"] = key;
+                        itemRow["ITEMNAME"] = key;
                     }
                     else
                     {
@@ -141,23 +141,23 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             itemName = itemName.Remove(0, index + 1);
                         }
-                        row1["ITEMNAME"] = itemName;
+                        itemRow["ITEMNAME"] = itemName;
                     }
-                    row1["ITEMURL"] = spListItem.Url != null ? spListItem.Url.ToString() : "";
+                    itemRow["ITEMURL"] = spListItem.Url != null ? spListItem.Url.ToString() : "";
                 }
-                row1["NORMALIZEDTITLE"] = spListItem.ParentList.ParentWeb.Title.ToString();
+                itemRow["NORMALIZEDTITLE"] = spListItem.ParentList.ParentWeb.Title.ToString();
                 //Add additional column if not already existing
-                if (!row1.Table.Columns.Contains("ISSECURITYUNIQUE"))
+                if (!itemRow.Table.Columns.Contains("ISSECURITYUNIQUE"))
                 {
-                    row1.Table.Columns.Add(new DataColumn("ISSECURITYUNIQUE", typeof(string)));
+                    itemRow.Table.Columns.Add(new DataColumn("ISSECURITYUNIQUE", typeof(string)));
                 }
-                row1["ISSECURITYUNIQUE"] = spListItem.HasUniqueRoleAssignments ? "1" : "0";
+                itemRow["ISSECURITYUNIQUE"] = spListItem.HasUniqueRoleAssignments ? "1" : "0";
                 // SortItem is reset to 0 for each list, so items are numbered 1, 2, 3 within a
                 // list in visit order.
-                row1["SORTITEM"] = ++SortItem;
-                row1.Table.Rows.Add(row1);
+                itemRow["SORTITEM"] = ++SortItem;
+                itemRow.Table.Rows.Add(itemRow);
 
-                Additions[0] = row1;
+                Additions[0] = itemRow;
             }
             catch (Exception ex) { LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "GetItems FarmHierarchyOperation exception: " + ex.ToString(), Traverse.TraverseTimingSwitch); }
         }

@@ -292,10 +292,10 @@ namespace Belvovan.Core.Logic.Operations
                 UserName thisUser = (UserName)dictPermittedT[element];
                 string name = thisUser.Name;
                 string key = thisUser.Name.ToLower();
-                string key2 = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(key);
+                string declaimedKey = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(key);
                 // Users on the activity exclusion list are left out of all three totals, not just
                 // the inactive list. The check uses the de-claimed lowercase name.
-                if (!excludedUsers.Contains(key2))
+                if (!excludedUsers.Contains(declaimedKey))
                 {
                     string userAlt = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(name);
                     // Same rule as the filtered path: add to inactive only if not active anywhere

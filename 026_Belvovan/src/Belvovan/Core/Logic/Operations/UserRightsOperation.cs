@@ -58,8 +58,8 @@ namespace Belvovan.Core.Logic.Operations
              List<string> lstExcludedUsers = Common.GetExcludedUsers(UsersToExclude.Activity);
 
             string user = Common.xc2string(workRow["USER"]);
-            string user2 = CoreSPCompatible.DeClaimName(user).ToLower().Trim();
-            if (lstExcludedUsers.Contains(user2))
+            string declaimedUser = CoreSPCompatible.DeClaimName(user).ToLower().Trim();
+            if (lstExcludedUsers.Contains(declaimedUser))
             {
                 if (trv.lstAux == null || !(trv.lstAux.Contains(user)))
                 {

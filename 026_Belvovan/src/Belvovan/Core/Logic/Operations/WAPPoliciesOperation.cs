@@ -48,8 +48,8 @@ namespace Belvovan.Core.Logic.Operations
                 #region logic to eclude user
                 List<string> lstExcludedUsers = Common.GetExcludedUsers(UsersToExclude.Activity);
                 string user = Common.xc2string(workRow["USER"]);
-                string user2 = CoreSPCompatible.DeClaimName(user).ToLower().Trim();
-                if (lstExcludedUsers.Contains(user2))                
+                string declaimedUser = CoreSPCompatible.DeClaimName(user).ToLower().Trim();
+                if (lstExcludedUsers.Contains(declaimedUser))                
                 {                   
                     // Unlike the rights report, the raw user is lower-cased before the auxiliary
                     // list is checked. The list is stored lower-cased, so case does not matter

@@ -1136,8 +1136,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
                 // Figure out the task name, type and source to be used in task name
                 string op = data.bRemoveOperation ? xcAdminResources.RemoveWorkflowPageTitle : xcAdminResources.AssociateWorkflowPageTitle;
-                string type3 = data.srcType == "WEB" ? " Type: Site Workflow; " : " Type: List Workflow; ";
-                string message = op + " - " + type3 + "Workflow Source: " + data.srcName + "; Workflow Name: " + data.WorkflowAssociationName + ";";
+                string workflowTypeText = data.srcType == "WEB" ? " Type: Site Workflow; " : " Type: List Workflow; ";
+                string message = op + " - " + workflowTypeText + "Workflow Source: " + data.srcName + "; Workflow Name: " + data.WorkflowAssociationName + ";";
                 // Escapes &, < and > so that names containing them do not break the task-info XML.
                 // The & is replaced first so the entities added afterwards are not escaped twice.
                 message = message.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
