@@ -217,7 +217,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     bool isInUsers = true;
                     IxcCPUser iUser = null;
-                    List<string> sGivenUser2 = new List<string>();
+                    List<string> usersToProcess = new List<string>();
                     Dictionary<string, string> whoIsIt = new Dictionary<string, string>();
                     bool isExtUser = false;
                     if (hasExternalUsers)
@@ -248,13 +248,13 @@ namespace Belvovan.Core.Logic.Operations
                         // Domain groups are matched against the given users by their display name,
                         // everything else by login.
                         string testUserLogin = iUser != null && iUser.IsDomainGroup ? iUser.Name.ToLower() : userLogin_;
-                        FindUsersToProcessFromGivenUsers(givenUsers, iWeb, Users, testUserLogin, ref isInUsers, sGivenUser2, whoIsIt);
+                        FindUsersToProcessFromGivenUsers(givenUsers, iWeb, Users, testUserLogin, ref isInUsers, usersToProcess, whoIsIt);
                     }
                     #endregion
                     else
                     {
                         // One empty entry makes the loop below run once for the user's own row.
-                        sGivenUser2.Add("");
+                        usersToProcess.Add("");
                     }
 
                     if (isInUsers)
@@ -287,7 +287,7 @@ namespace Belvovan.Core.Logic.Operations
                             workRow["AllowOrphanDelete"] = AllowDeleteLinks;
                         }
 
-                        foreach (string user1 in sGivenUser2)
+                        foreach (string userToProcess in usersToProcess)
                         {
                             if (FirstPermGroupAssignmentRow)
                                 workRow = trv.RenewRowSimple(workRow, userLevel);
@@ -312,17 +312,17 @@ namespace Belvovan.Core.Logic.Operations
 
                             string sUserKey = null;
                             string sUserName = null;
-                            string sUserName2 = null;
-                            // Despite its name, this flag is true when no users were given (user1
+                            string displayNameKey = null;
+                            // Despite its name, this flag is true when no users were given (userToProcess
                             // is empty) or when the given entry resolved to something other than a
                             // group ("G"). In that case the row reports the scope's own login.
                             // Otherwise the row reports the given name itself.
-                            bool isAGroup = (user1 == "" || whoIsIt[user1] != "G");
+                            bool isAGroup = (userToProcess == "" || whoIsIt[userToProcess] != "G");
 
                             if (isAGroup)
                             {
                                 sUserName = userLogin_;
-                                sUserName2 = userLogin_;
+                                displayNameKey = userLogin_;
                                 if (iUser != null && iUser.IsDomainGroup && DisplayNames.ContainsKey(sUserName))
                                     sUserName = DisplayNames[sUserName];
                                 if (CalculateTotals)
@@ -330,12 +330,12 @@ namespace Belvovan.Core.Logic.Operations
 
                                 if (isGhostUsers)
                                 {
-                                    string name1 = userLogin_.ToLower();
+                                    string lowerLogin = userLogin_.ToLower();
                                     string extraInfo = "";
-                                    if (DisabledAccounts.Contains(name1))
+                                    if (DisabledAccounts.Contains(lowerLogin))
                                         extraInfo = xcAdminResources.DISABLED;
-                                    if (RenamedAccounts.ContainsKey(name1))
-                                        extraInfo = ((extraInfo != "" ? extraInfo + ", " : "") + xcAdminResources.RENAMED + ": " + RenamedAccounts[name1]);
+                                    if (RenamedAccounts.ContainsKey(lowerLogin))
+                                        extraInfo = ((extraInfo != "" ? extraInfo + ", " : "") + xcAdminResources.RENAMED + ": " + RenamedAccounts[lowerLogin]);
                                     if (extraInfo != "")
                                         sUserName = sUserName + " (" + extraInfo + ")";
                                 }
@@ -349,12 +349,12 @@ namespace Belvovan.Core.Logic.Operations
                             }
                             else
                             {
-                                sUserName = user1;
-                                sUserName2 = user1;
+                                sUserName = userToProcess;
+                                displayNameKey = userToProcess;
                             }
 
                             Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
-                            Traverse.SetData(workRow, "USERNAME", DisplayNames.ContainsKey(sUserName2) ? DisplayNames[sUserName2] : "");
+                            Traverse.SetData(workRow, "USERNAME", DisplayNames.ContainsKey(displayNameKey) ? DisplayNames[displayNameKey] : "");
 
                             // Forms authentication never marks a row as a group.
                             bool isGroup = !isNotSiteAdministrator && !(galsaRio.Logic.CoreCommon.getAppSettings("AUTHHOSTED").ToLower()== "forms") && iUser.IsDomainGroup;                                                        
@@ -481,9 +481,9 @@ namespace Belvovan.Core.Logic.Operations
                                     // The same rule as isAGroup decides which login is matched
                                     // against AD groups. testPerms is only true when the user
                                     // record exists.
-                                    string myUserLogin = ((user1 != "" && whoIsIt[user1] != "G") || (user1 == "")) ? userLogin_ : user1;
+                                    string myUserLogin = ((userToProcess != "" && whoIsIt[userToProcess] != "G") || (userToProcess == "")) ? userLogin_ : userToProcess;
 
-                                    bool testPerms = ((user1 != "" && whoIsIt[user1] != "G") || (user1 == "")) && !isNotSiteAdministrator;
+                                    bool testPerms = ((userToProcess != "" && whoIsIt[userToProcess] != "G") || (userToProcess == "")) && !isNotSiteAdministrator;
                                     foreach (string potentialDomainGroup in potentialADGroups)
                                     {
                                         if (!potentialDomainGroup.StartsWith("wwwww_"))
@@ -548,7 +548,7 @@ namespace Belvovan.Core.Logic.Operations
         }
 
         private void ProcessClaimPermissions(ref DataRow workRow, IxcCPWeb iWeb, Dictionary<string, SortedList> UserClaims,
-            SPLevel level1, string sUserName, ref bool isPermRenewRow)
+            SPLevel level, string sUserName, ref bool isPermRenewRow)
         {
             SortedList permsForUser = UserClaims[sUserName];
             foreach (string claim in permsForUser.Keys)
@@ -558,7 +558,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (string.IsNullOrEmpty(spGroupNameIncludes) || claim.ToLower().Contains(spGroupNameIncludes.ToLower()))
                     {
                         if (isPermRenewRow)
-                            workRow = trv.RenewRowSimple(workRow, level1);
+                            workRow = trv.RenewRowSimple(workRow, level);
                         else
                             isPermRenewRow = true;
                         Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
@@ -588,23 +588,23 @@ namespace Belvovan.Core.Logic.Operations
 
         private void ProcessPermissionsOfDomainGroups(ref DataRow workRow, IxcCPWeb iWeb, SortedList Users,
                                                       SortedList Groups, Dictionary<string, List<string>> domainGroupsProcessed,
-                                                      string userLogin, SPLevel level1, string sUserName, ref string userAlt, 
-                                                      string user1, ref bool renewrow3, string potentialDomainGroup, IxcCPUser iDGUser)
+                                                      string userLogin, SPLevel level, string sUserName, ref string userAlt, 
+                                                      string givenUser, ref bool renewRow, string potentialDomainGroup, IxcCPUser iDGUser)
         {
-            string sUserKey1 = user1.ToLower();
+            string userKey = givenUser.ToLower();
             List<string> domainGroupsProcessedForUser = null;
             
             // Each user key gets one list of domain groups it has already been matched against.
             // The list is created on first use and then reused, so a user's row for a given AD
             // group is written only once per AddUsers run, even when several given users resolve
             // to the same login.
-            if (domainGroupsProcessed.ContainsKey(sUserKey1))
-                domainGroupsProcessedForUser = domainGroupsProcessed[sUserKey1];
+            if (domainGroupsProcessed.ContainsKey(userKey))
+                domainGroupsProcessedForUser = domainGroupsProcessed[userKey];
             if (domainGroupsProcessedForUser == null)
             {
                 domainGroupsProcessedForUser = new List<string>();
-                if (!domainGroupsProcessed.ContainsKey(sUserKey1))
-                    domainGroupsProcessed.Add(sUserKey1, domainGroupsProcessedForUser);
+                if (!domainGroupsProcessed.ContainsKey(userKey))
+                    domainGroupsProcessed.Add(userKey, domainGroupsProcessedForUser);
             }
 
             // Skipping groups already seen keeps a nested or repeated group from producing
@@ -614,13 +614,13 @@ namespace Belvovan.Core.Logic.Operations
                 domainGroupsProcessedForUser.Add(potentialDomainGroup);
 
                 Dictionary<string, bool> AllUsersGroups = new Dictionary<string, bool>();
-                if (trv.hshUserGroups.ContainsKey(sUserKey1))
-                    AllUsersGroups = trv.hshUserGroups[sUserKey1];
+                if (trv.hshUserGroups.ContainsKey(userKey))
+                    AllUsersGroups = trv.hshUserGroups[userKey];
                 else
                 {
-                    LoggingUtil.WriteTrace(TraceLevel.Info, " in  ProcessPermissionsOfDomainGroups, before getUsersGroups " + galsaRio.Logic.CoreCommon.xc2string(sUserKey1) + ". If we see it multiple times for one user within one operation run, IIS cache items are getting evicted.", ActDirGroupUser.SPActDirGroupUserSwitch);
-                    AllUsersGroups = galsaRio.Logic.Common.getUsersGroups(sUserKey1);
-                    LoggingUtil.WriteTrace(TraceLevel.Verbose, " in  ProcessPermissionsOfDomainGroups, after getUsersGroups " + galsaRio.Logic.CoreCommon.xc2string(sUserKey1), ActDirGroupUser.SPActDirGroupUserSwitch);
+                    LoggingUtil.WriteTrace(TraceLevel.Info, " in  ProcessPermissionsOfDomainGroups, before getUsersGroups " + galsaRio.Logic.CoreCommon.xc2string(userKey) + ". If we see it multiple times for one user within one operation run, IIS cache items are getting evicted.", ActDirGroupUser.SPActDirGroupUserSwitch);
+                    AllUsersGroups = galsaRio.Logic.Common.getUsersGroups(userKey);
+                    LoggingUtil.WriteTrace(TraceLevel.Verbose, " in  ProcessPermissionsOfDomainGroups, after getUsersGroups " + galsaRio.Logic.CoreCommon.xc2string(userKey), ActDirGroupUser.SPActDirGroupUserSwitch);
                     // The shared per-user AD group cache is filled only if its lock is won within
                     // 300 ms. If it is not, the groups just fetched are still used for this call
                     // but are not cached, so a later call for the same user fetches them again.
@@ -631,9 +631,9 @@ namespace Belvovan.Core.Logic.Operations
                             // A second check under the lock keeps an entry that another thread
                             // stored between the first lookup and taking the lock, so the first
                             // stored value wins.
-                            if (!trv.hshUserGroups.ContainsKey(sUserKey1))
+                            if (!trv.hshUserGroups.ContainsKey(userKey))
                             {
-                                trv.hshUserGroups[sUserKey1] = AllUsersGroups;
+                                trv.hshUserGroups[userKey] = AllUsersGroups;
                             }
                         }
                         finally
@@ -650,11 +650,11 @@ namespace Belvovan.Core.Logic.Operations
                 // The match is tried first with the group name taken from its claim and then with
                 // the display name. When only the display name matches, the lower-cased display
                 // name becomes the reported group.
-                string whoIsIt = isItMe(userAlt, user1, AllUsersGroups);
+                string whoIsIt = isItMe(userAlt, givenUser, AllUsersGroups);
 
                 if (whoIsIt != "G")
                 {
-                    whoIsIt = isItMe(iDGUser.Name, user1, AllUsersGroups);
+                    whoIsIt = isItMe(iDGUser.Name, givenUser, AllUsersGroups);
                     if (whoIsIt == "G")
                     {
                         testPermissiveGroupName = iDGUser.Name.ToLower();
@@ -665,10 +665,10 @@ namespace Belvovan.Core.Logic.Operations
                     // The first matching group reuses the current row, and each later match starts
                     // a fresh row at the same level. The flag is passed by reference so the caller
                     // keeps counting.
-                    if (renewrow3)
-                        workRow = trv.RenewRowSimple(workRow, level1);
+                    if (renewRow)
+                        workRow = trv.RenewRowSimple(workRow, level);
                     else
-                        renewrow3 = true;
+                        renewRow = true;
 
                     ActDirUserInfo uinfo = null;
 
@@ -718,13 +718,13 @@ namespace Belvovan.Core.Logic.Operations
                     // Rights come from the domain group's own role assignments and from each
                     // SharePoint group it belongs to. The user name is rewritten only if at least
                     // one of these added a permission.
-                    bool renewRow4 = AddPermissions<SPRoleType>(workRow, potentialDomainGroup, Users);
+                    bool permissionAdded = AddPermissions<SPRoleType>(workRow, potentialDomainGroup, Users);
 
                     foreach (IxcCPGroup iGroup in iDGUser.Groups)
                     {
-                        renewRow4 |= AddPermissions<SPRoleType>(workRow, iGroup.Name, Groups);
+                        permissionAdded |= AddPermissions<SPRoleType>(workRow, iGroup.Name, Groups);
                     }
-                    if (renewRow4)
+                    if (permissionAdded)
                     {
                         Traverse.SetData(workRow, SPLevel.USER.ToString(), sUserName);
                     }
@@ -761,7 +761,7 @@ namespace Belvovan.Core.Logic.Operations
             }
         }
         private bool FindUsersToProcessFromGivenUsers(List<string> givenUsers, IxcCPWeb iWeb, SortedList Users, 
-            string userLogin, ref bool isInUsers, List<string> sGivenUser2, Dictionary<string, string> listWhoIsIt)
+            string userLogin, ref bool isInUsers, List<string> usersToProcess, Dictionary<string, string> listWhoIsIt)
         {
             isInUsers = false;
             foreach (string givenUser in givenUsers)
@@ -787,11 +787,11 @@ namespace Belvovan.Core.Logic.Operations
                     {
                         // For a wildcard pattern the real login is stored, otherwise the given
                         // name, and each name is kept only once.
-                        string userLogin2 = isWildcardMatch(givenUser, userLogin) ? userLogin : givenUser;
-                        if (!sGivenUser2.Contains(userLogin2))
-                            sGivenUser2.Add(userLogin2);
-                        if (!listWhoIsIt.ContainsKey(userLogin2))
-                            listWhoIsIt.Add(userLogin2, whoIsIt);
+                        string matchedLogin = isWildcardMatch(givenUser, userLogin) ? userLogin : givenUser;
+                        if (!usersToProcess.Contains(matchedLogin))
+                            usersToProcess.Add(matchedLogin);
+                        if (!listWhoIsIt.ContainsKey(matchedLogin))
+                            listWhoIsIt.Add(matchedLogin, whoIsIt);
                     }
                     isInUsers = isInUsers || isUserOrGroup;
                 }
