@@ -64,38 +64,38 @@ namespace Belvovan.Core.Logic.Operations
             // The suffix is appended to the shared job object, so each later call for the same
             // object appends again.
             job.sOutputFileName = job.sOutputFileName + outputGuid;
-            Dictionary<string, object> d1 = new Dictionary<string, object>();
-            d1.Add("@JobScope", strjobScope);
-            d1.Add("@Parms", parms);
-            d1.Add("@JobType", job.sJobType);
-            d1.Add("@JobCode", job.sJobCode);
-            d1.Add("@ReportFormat", job.sReportFormat);
-            d1.Add("@JobName", job.sJobName);
-            d1.Add("@Recurring", (int)0);
-            d1.Add("@Active", (int)1);
-            d1.Add("@TypeInterval", job.sIntervalType);
-            d1.Add("@OutputFileName", job.sOutputFileName);
-            d1.Add("@Interval", job.nInterval);
-            d1.Add("@StartScheduleDt", job.dtSchedStart);
-            d1.Add("@EndScheduleDt", job.dtSchedEnd);
-            d1.Add("@NextRunDt", job.dtNextRun);
-            d1.Add("@ScheduleJobText", job.sScheduleJobText);
-            d1.Add("@ScheduleStatus", "Pending");
+            Dictionary<string, object> insertParms = new Dictionary<string, object>();
+            insertParms.Add("@JobScope", strjobScope);
+            insertParms.Add("@Parms", parms);
+            insertParms.Add("@JobType", job.sJobType);
+            insertParms.Add("@JobCode", job.sJobCode);
+            insertParms.Add("@ReportFormat", job.sReportFormat);
+            insertParms.Add("@JobName", job.sJobName);
+            insertParms.Add("@Recurring", (int)0);
+            insertParms.Add("@Active", (int)1);
+            insertParms.Add("@TypeInterval", job.sIntervalType);
+            insertParms.Add("@OutputFileName", job.sOutputFileName);
+            insertParms.Add("@Interval", job.nInterval);
+            insertParms.Add("@StartScheduleDt", job.dtSchedStart);
+            insertParms.Add("@EndScheduleDt", job.dtSchedEnd);
+            insertParms.Add("@NextRunDt", job.dtNextRun);
+            insertParms.Add("@ScheduleJobText", job.sScheduleJobText);
+            insertParms.Add("@ScheduleStatus", "Pending");
             if (job.distToAdmins)
-                d1.Add("@DistToAdmins", (int)1);
+                insertParms.Add("@DistToAdmins", (int)1);
             else
-                d1.Add("@DistToAdmins", (int)0);
+                insertParms.Add("@DistToAdmins", (int)0);
             if (job.distToSiteAdmins)
-                d1.Add("@DistToSiteCollAdmins", (int)1);
+                insertParms.Add("@DistToSiteCollAdmins", (int)1);
             else
-                d1.Add("@DistToSiteCollAdmins", (int)0);
-            d1.Add("@RunByHierarchy", (int)0);
+                insertParms.Add("@DistToSiteCollAdmins", (int)0);
+            insertParms.Add("@RunByHierarchy", (int)0);
             // Links the child row back to the schedule it was exploded from.
-            d1.Add("@ParentJobId", job.nScheduledJobId);
-            d1.Add("@UserId", job.nUserId);
-            d1.Add("@IncludeDateTimeStamp",(int) 1);
-            d1.Add("@UseListVersioning", (int)0);
-            int jobID = quaveRex.Logic.CommonProcessing.CommonC.InsertScheduleRow(d1);
+            insertParms.Add("@ParentJobId", job.nScheduledJobId);
+            insertParms.Add("@UserId", job.nUserId);
+            insertParms.Add("@IncludeDateTimeStamp",(int) 1);
+            insertParms.Add("@UseListVersioning", (int)0);
+            int jobID = quaveRex.Logic.CommonProcessing.CommonC.InsertScheduleRow(insertParms);
             xcJobDistributionData dist = new xcJobDistributionData();
             // Only the first distribution row of the parent is copied; with no rows, ElementAt(0)
             // throws.
