@@ -71,8 +71,8 @@ namespace Belvovan.Core.Logic.Operations
             insertParms.Add("@JobCode", job.sJobCode);
             insertParms.Add("@ReportFormat", job.sReportFormat);
             insertParms.Add("@JobName", job.sJobName);
-            insertParms.Add("@Recurring", (int)0);
-            insertParms.Add("@Active", (int)1);
+            insertParms.Add("@Recurring", 0);
+            insertParms.Add("@Active", 1);
             insertParms.Add("@TypeInterval", job.sIntervalType);
             insertParms.Add("@OutputFileName", job.sOutputFileName);
             insertParms.Add("@Interval", job.nInterval);
@@ -82,19 +82,19 @@ namespace Belvovan.Core.Logic.Operations
             insertParms.Add("@ScheduleJobText", job.sScheduleJobText);
             insertParms.Add("@ScheduleStatus", "Pending");
             if (job.distToAdmins)
-                insertParms.Add("@DistToAdmins", (int)1);
+                insertParms.Add("@DistToAdmins", 1);
             else
-                insertParms.Add("@DistToAdmins", (int)0);
+                insertParms.Add("@DistToAdmins", 0);
             if (job.distToSiteAdmins)
-                insertParms.Add("@DistToSiteCollAdmins", (int)1);
+                insertParms.Add("@DistToSiteCollAdmins", 1);
             else
-                insertParms.Add("@DistToSiteCollAdmins", (int)0);
-            insertParms.Add("@RunByHierarchy", (int)0);
+                insertParms.Add("@DistToSiteCollAdmins", 0);
+            insertParms.Add("@RunByHierarchy", 0);
             // Links the child row back to the schedule it was exploded from.
             insertParms.Add("@ParentJobId", job.nScheduledJobId);
             insertParms.Add("@UserId", job.nUserId);
-            insertParms.Add("@IncludeDateTimeStamp",(int) 1);
-            insertParms.Add("@UseListVersioning", (int)0);
+            insertParms.Add("@IncludeDateTimeStamp",1);
+            insertParms.Add("@UseListVersioning", 0);
             int jobID = quaveRex.Logic.CommonProcessing.CommonC.InsertScheduleRow(insertParms);
             xcJobDistributionData dist = new xcJobDistributionData();
             // Only the first distribution row of the parent is copied; with no rows, ElementAt(0)
