@@ -396,8 +396,8 @@ namespace Belvovan.Core.Logic.Operations
                     ListItemsCommon.ProcessItemGeneric SetItem = new ListItemsCommon.ProcessItemGeneric(this.SetTaxonomyfromSourceCol);
                     // The current unsafe-update flags are saved first so they can be put back
                     // after the items are written.
-                    bool temp1 = list.ParentWeb.AllowUnsafeUpdates;
-                    bool temp2 = list.ParentWeb.Site.AllowUnsafeUpdates;
+                    bool webAllowUnsafeUpdates = list.ParentWeb.AllowUnsafeUpdates;
+                    bool siteAllowUnsafeUpdates = list.ParentWeb.Site.AllowUnsafeUpdates;
                     if (!SimulationMode)
                     {
                         RestoreSecurityValidation(list, true, true);
@@ -412,7 +412,7 @@ namespace Belvovan.Core.Logic.Operations
                     //Restore the values to earlier state.
                     if (!SimulationMode)
                     {
-                        RestoreSecurityValidation(list, temp1, temp2);
+                        RestoreSecurityValidation(list, webAllowUnsafeUpdates, siteAllowUnsafeUpdates);
                     }
                 }
             }
@@ -1207,8 +1207,8 @@ namespace Belvovan.Core.Logic.Operations
             IxcCPTaxonomyField taxField = null;
             string newTarget = data.MMDColumnName;
 
-            bool temp1 = list.ParentWeb.AllowUnsafeUpdates;
-            bool temp2 = list.ParentWeb.Site.AllowUnsafeUpdates;
+            bool webAllowUnsafeUpdates = list.ParentWeb.AllowUnsafeUpdates;
+            bool siteAllowUnsafeUpdates = list.ParentWeb.Site.AllowUnsafeUpdates;
             if (!SimulationMode)
             {
                 RestoreSecurityValidation(list, true, true);
@@ -1222,7 +1222,7 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     // The flags are restored before throwing, because the outer catch does not
                     // restore them.
-                    RestoreSecurityValidation(list, temp1, temp2);
+                    RestoreSecurityValidation(list, webAllowUnsafeUpdates, siteAllowUnsafeUpdates);
                     throw new Exception(string.Format("it was not possible to create a MetadataColumn  : {{ {0} }} in list : {{ {1} }}", newTarget, list.Title));
                 }
                 taxField.SspId = data.termset_TermstoreID;
@@ -1277,7 +1277,7 @@ namespace Belvovan.Core.Logic.Operations
                             catch (Exception ex)
                             {
                                 LoggingUtil.WriteTrace(TraceLevel.Error, string.Format("Error trying to add Metadata column to default view: '{0}', '{1}'", ex.Message, ex.StackTrace), CoreCommon.MetaDataSwitch, 312);
-                                RestoreSecurityValidation(list, temp1, temp2);
+                                RestoreSecurityValidation(list, webAllowUnsafeUpdates, siteAllowUnsafeUpdates);
                                 throw ex;
                             }
                         }
@@ -1286,7 +1286,7 @@ namespace Belvovan.Core.Logic.Operations
                 // Restore the values to earlier state.
                 if (!SimulationMode)
                 {
-                    RestoreSecurityValidation(list, temp1, temp2);
+                    RestoreSecurityValidation(list, webAllowUnsafeUpdates, siteAllowUnsafeUpdates);
                 }
             }
             catch (Exception exc)
@@ -1301,12 +1301,12 @@ namespace Belvovan.Core.Logic.Operations
             return taxField;
         }
 
-        private void RestoreSecurityValidation(IxcCPList list, bool temp1, bool temp2)
+        private void RestoreSecurityValidation(IxcCPList list, bool webAllowUnsafeUpdates, bool siteAllowUnsafeUpdates)
         {
-            list.ParentWeb.AllowUnsafeUpdates = temp1;
+            list.ParentWeb.AllowUnsafeUpdates = webAllowUnsafeUpdates;
             list.ParentWeb.Update();
 
-            list.ParentWeb.Site.AllowUnsafeUpdates = temp2;
+            list.ParentWeb.Site.AllowUnsafeUpdates = siteAllowUnsafeUpdates;
             list.ParentWeb.Site.Update();
         }
 
