@@ -698,13 +698,13 @@ namespace Belvovan.Core.Logic.Operations
             var adding = trv.sGOperationCode.StartsWith("ADDUSER");
             var doReplicate = (pmData != null && pmData.blnReplicate) && adding;
 
-            var retVal2 = new List<string>();
+            var usersForProfileDeletion = new List<string>();
             // Profile deletion is passed back to the caller only on the root web, and only for
             // site collection administrators; otherwise a task detail explains why it was refused.
             if (isWeb && trv.sGOperationCode == "DELETEUSER" && pmData != null && pmData.blnDeleteProfile && hostWeb.IsRootWeb)
             {
                 if (trv.isUserSCAdmin)
-                    retVal2 = pmData.usersfrom;
+                    usersForProfileDeletion = pmData.usersfrom;
                 else
                 {
                     var statmsg = hostWeb.Url + ": Can not delete user Entries from Site Collection.  Reason: Not a Site Collection Administrator";
@@ -752,10 +752,10 @@ namespace Belvovan.Core.Logic.Operations
                         }
                         else
                         {
-                            var statmsg1 = hostWeb.Title + ": Any alerts will be deleted for user " + displayLogin + " at the time that the User entry is removed from the Site Collection.";
-                            TaskWriter.WriteTaskDetail(trv.taskID, trv, hostWeb, statmsg1);
+                            var alertMessage = hostWeb.Title + ": Any alerts will be deleted for user " + displayLogin + " at the time that the User entry is removed from the Site Collection.";
+                            TaskWriter.WriteTaskDetail(trv.taskID, trv, hostWeb, alertMessage);
 
-                            LoggingUtil.WriteTrace(TraceLevel.Info, statmsg1, Traverse.TraverseTimingSwitch);
+                            LoggingUtil.WriteTrace(TraceLevel.Info, alertMessage, Traverse.TraverseTimingSwitch);
                         }
                     }
                     // direct perms on the security object itself
@@ -897,7 +897,7 @@ namespace Belvovan.Core.Logic.Operations
                 var msg = string.Format("In ManageUsers the Current Process is: {0}", process);
                 LoggingUtil.WriteTrace(TraceLevel.Verbose, msg, Traverse.TraverseTimingSwitch);
             }
-            return retVal2;
+            return usersForProfileDeletion;
         }
 
     }
