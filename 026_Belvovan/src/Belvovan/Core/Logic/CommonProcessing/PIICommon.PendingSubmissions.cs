@@ -189,7 +189,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             SCMJobResultInfo retResults = new SCMJobResultInfo();
 
             var json = JavaScriptSerializeObject(FileIds);
-            byte[] byte1 = System.Text.Encoding.ASCII.GetBytes(json);//change the FF id to bytes
+            byte[] requestBytes = System.Text.Encoding.ASCII.GetBytes(json);//change the FF id to bytes
 
             string baseresultURI = CoreCommon.getAppSettings("ComplianceResultsURL");
             string resultURI = baseresultURI + "/api/v1.0/FileResults";
@@ -202,10 +202,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 var httpRequest = GetPIIWebRequest(resultURI, token, CredentialCache.DefaultCredentials);
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = "application/json";
-                httpRequest.ContentLength = byte1.Length;
+                httpRequest.ContentLength = requestBytes.Length;
                 using (Stream requestStream = httpRequest.GetRequestStream())
                 {
-                    requestStream.Write(byte1, 0, byte1.Length);
+                    requestStream.Write(requestBytes, 0, requestBytes.Length);
                     requestStream.Close();
                 }
                 StreamReader sr = new StreamReader(httpRequest.GetResponse().GetResponseStream());
