@@ -154,8 +154,7 @@ namespace Belvovan.Core.Logic.CPLog
                 return null;
 
             // Throws if the stored SDDL cannot be parsed.
-            var csd = new CommonSecurityDescriptor(false, false, sddlForm);
-            return csd;
+            return new CommonSecurityDescriptor(false, false, sddlForm);
         }
 
         static void WriteEventLogCustomSD(string logName, CommonSecurityDescriptor sd)

@@ -177,8 +177,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
 
 
-            SPListItemCollection listItems = list.GetItems(thisQuery);
-            return listItems;
+            return list.GetItems(thisQuery);
         }
 
         /// <summary>
@@ -268,8 +267,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
 
 
-            IxcCPListItemCollection listItems = list.GetItems(thisQuery);
-            return listItems;
+            return list.GetItems(thisQuery);
         }
         /// <summary>
         /// Get the list items wrt the view and query spefied and return the table. 
@@ -933,8 +931,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             thisQuery.RowLimit = rowLimit;
             thisQuery.ViewAttributes = "Scope='RecursiveAll'";
 
-            SPListItemCollection listItems = list.GetItems(thisQuery);
-            return listItems;
+            return list.GetItems(thisQuery);
 
         }
 

@@ -88,8 +88,7 @@ namespace Belvovan.Core.Logic.SensitiveActivity
 
 		public ScanData GetLatestScan(List<PTTreeNode> selection)
 		{
-			ScanData scanData = PIICommon.GetLastScannedDateByNode(selection);
-			return scanData;
+			return PIICommon.GetLastScannedDateByNode(selection);
 		}
 
 		private bool IsValidRangeDate(DateTime StartDate, DateTime EndDate)

@@ -44,8 +44,7 @@ namespace Belvovan.Core.Logic.CPLog.ODS
         {
             get
             {
-                LogParameters lp = cache.Get(Key(ODSLOGPARAMS)) as LogParameters;
-                return lp;
+                return cache.Get(Key(ODSLOGPARAMS)) as LogParameters;
             }
             set
             {
