@@ -113,7 +113,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     // Five UNION joins is the most one call emits. The remaining nodes are left
                     // for the next call, which skips everything already in processedSiteCols.
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -152,7 +152,7 @@ namespace Belvovan.Core.Logic.Operations
                             ref numUnionClauses);
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -185,13 +185,13 @@ namespace Belvovan.Core.Logic.Operations
                             ref processedSiteCols,
                             ref numUnionClauses);
 
-                        if (numUnionClauses >= 5)
+                        if (numUnionClauses >= MAX_SQL_UNION_NUM)
                         {
                             break;
                         }
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -340,7 +340,7 @@ namespace Belvovan.Core.Logic.Operations
 
                 // This is checked after each site so a large web application cannot exceed the
                 // five-union limit.
-                if (numUnionClauses >= 5)
+                if (numUnionClauses >= MAX_SQL_UNION_NUM)
                 {
                     break;
                 }
@@ -428,7 +428,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -464,7 +464,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -498,7 +498,7 @@ namespace Belvovan.Core.Logic.Operations
                                     ref numUnionClauses);
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -530,13 +530,13 @@ namespace Belvovan.Core.Logic.Operations
                                 ref processedWebs,
                                 ref numUnionClauses);
 
-                        if (numUnionClauses >= 5)
+                        if (numUnionClauses >= MAX_SQL_UNION_NUM)
                         {
                             break;
                         }
                     }
 
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
@@ -678,7 +678,7 @@ namespace Belvovan.Core.Logic.Operations
                     }
                 }
 
-                if (numUnionClauses >= 5)
+                if (numUnionClauses >= MAX_SQL_UNION_NUM)
                 {
                     break;
                 }
@@ -757,7 +757,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     // This check sits inside the web loop so the five-union limit can stop the
                     // walk partway through a site collection.
-                    if (numUnionClauses >= 5)
+                    if (numUnionClauses >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }

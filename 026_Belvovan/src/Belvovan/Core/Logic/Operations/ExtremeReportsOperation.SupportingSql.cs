@@ -962,7 +962,7 @@ namespace Belvovan.Core.Logic.Operations
 
             // Traversal stops once five UNIONs exist, which limits the query to six batches. The
             // check after each subweb ends the loop early.
-            if (numUnionClauses < 5)
+            if (numUnionClauses < MAX_SQL_UNION_NUM)
             {
                 if (recursive)
                 {
@@ -982,7 +982,7 @@ namespace Belvovan.Core.Logic.Operations
                                                                     ref webList, ref sb,
                                                                     loggingConnection, true, ref processedWebs, ref numUnionClauses);
                         }
-                        if (numUnionClauses >= 5)
+                        if (numUnionClauses >= MAX_SQL_UNION_NUM)
                         { break; }
                     }
                 }
@@ -1074,7 +1074,7 @@ namespace Belvovan.Core.Logic.Operations
             }
 
             // Uses the same five-UNION cap and per-subweb disposal as the web usage traversal.
-            if (numUnionClauses < 5)
+            if (numUnionClauses < MAX_SQL_UNION_NUM)
             {
                 if (recursive)
                 {
@@ -1094,7 +1094,7 @@ namespace Belvovan.Core.Logic.Operations
                                                     ref processedWebs, ref numUnionClauses,
                                                     StartDate, EndDate);
                         }
-                        if (numUnionClauses >= 5)
+                        if (numUnionClauses >= MAX_SQL_UNION_NUM)
                         { break; }
                     }
                 }

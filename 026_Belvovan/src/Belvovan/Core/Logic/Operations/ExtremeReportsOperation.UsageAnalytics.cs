@@ -75,7 +75,7 @@ namespace Belvovan.Core.Logic.Operations
                     // raise it as it unions per-web SQL. Once it reaches 5, the whole selection
                     // stops, so later nodes are left for a later call with the same processedWebs
                     // list.
-                    if (baseListCount >= 5)
+                    if (baseListCount >= MAX_SQL_UNION_NUM)
                         break;
                     // The continue statements keep a node from being tested against the remaining
                     // type checks.
@@ -104,12 +104,12 @@ namespace Belvovan.Core.Logic.Operations
                                 {
                                     if (eWeb != null) eWeb.Dispose();
                                 }
-                                if (baseListCount >= 5)
+                                if (baseListCount >= MAX_SQL_UNION_NUM)
                                     break;
                             }
                         }
                     }
-                    if (baseListCount >= 5)
+                    if (baseListCount >= MAX_SQL_UNION_NUM)
                         break;
                     continue;
                 }
@@ -140,7 +140,7 @@ namespace Belvovan.Core.Logic.Operations
                                         {
                                             if (wapWeb != null) wapWeb.Dispose();
                                         }
-                                        if (baseListCount >= 5)
+                                        if (baseListCount >= MAX_SQL_UNION_NUM)
                                             break;
                                     }
                                 }
@@ -149,11 +149,11 @@ namespace Belvovan.Core.Logic.Operations
                             {
                                 if (wapSite != null) wapSite.Dispose();
                             }
-                            if (baseListCount >= 5)
+                            if (baseListCount >= MAX_SQL_UNION_NUM)
                                 break;
                         }
                     }
-                    if (baseListCount >= 5)
+                    if (baseListCount >= MAX_SQL_UNION_NUM)
                         break;
                     continue;
                 }
@@ -183,7 +183,7 @@ namespace Belvovan.Core.Logic.Operations
                                         {
                                             if (eWeb != null) eWeb.Dispose();
                                         }
-                                        if (baseListCount >= 5)
+                                        if (baseListCount >= MAX_SQL_UNION_NUM)
                                             break;
                                     }
                                 }
@@ -192,13 +192,13 @@ namespace Belvovan.Core.Logic.Operations
                             {
                                 if (sSite != null) sSite.Dispose();
                             }
-                            if (baseListCount >= 5)
+                            if (baseListCount >= MAX_SQL_UNION_NUM)
                                 break;
                         }
-                        if (baseListCount >= 5)
+                        if (baseListCount >= MAX_SQL_UNION_NUM)
                             break;
                     }
-                    if (baseListCount >= 5)
+                    if (baseListCount >= MAX_SQL_UNION_NUM)
                     {
                         break;
                     }
