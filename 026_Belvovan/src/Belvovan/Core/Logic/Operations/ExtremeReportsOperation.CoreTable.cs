@@ -36,7 +36,6 @@ namespace Belvovan.Core.Logic.Operations
             DataTable result = null;
             result = ExtremeReportsOperation.CreateListUsageTable(rptSelector);
 
-            int ROW_NUM_MULTIPLIER = ExtremeReportsOperation.ROW_NUM_MULTIPLIER;
             int rowNumMultiplier = 1;
             int itemsLimit;
             int maxIterations = ExtremeReportsOperation.GetMaxIterationNum();
