@@ -814,10 +814,10 @@ namespace Belvovan.Core.Logic.Details
             return isSiteAccessible(oRoot, user, false, context, isAction, isNavigation, true);
         }
 
-        public static bool isUserAGroupMember(string sCurrentUser, string sGroupName, SPWeb web1)
+        public static bool isUserAGroupMember(string sCurrentUser, string sGroupName, SPWeb web)
         {
             bool isUserAMember = false, isUserAGroupMember = false;
-            string sUrl = web1.Url;
+            string sUrl = web.Url;
             string groupAlt = "";
             // An empty group or user name returns false without touching SharePoint.
             if (!(string.IsNullOrEmpty(sGroupName) || string.IsNullOrEmpty(sCurrentUser)))
