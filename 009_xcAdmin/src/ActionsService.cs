@@ -53,7 +53,7 @@ namespace xcAdmin
                             GenericNodeFactory spNodeFactory = new GenericNodeFactory(spObject.SPHierarchyLevel,
                                                                  spObject.Url,
                                                                  Convert.ToBoolean(BackupPermissionsValidator.ProcessIncludeChildren(spObject.IncludeChildren, spObject.SPHierarchyLevel)));
-                            PTTreeNode selectedNode = (spNodeFactory as NodeFactory).FactoryMethod();
+                            PTTreeNode selectedNode = spNodeFactory.FactoryMethod();
                             selectionNodes.Add(selectedNode);
                         }
                     });
@@ -104,7 +104,7 @@ namespace xcAdmin
                                     spObject.SPHierarchyLevel,
                                     spObject.Url,
                                     Convert.ToBoolean(DeleteSiteValidator.ProcessIncludeChildren(spObject.IncludeChildren, spObject.SPHierarchyLevel)));
-                                PTTreeNode selectedNode = (spNodeFactory as NodeFactory).FactoryMethod();
+                                PTTreeNode selectedNode = spNodeFactory.FactoryMethod();
                                 selectionNodes.Add(selectedNode);
                             }
                             catch (FileNotFoundException ex)
@@ -221,7 +221,7 @@ namespace xcAdmin
                                 Convert.ToBoolean(UserPermissionsValidator.ProcessIncludeChildren(spObject.IncludeChildren,
                                     spObject.SPHierarchyLevel)));
 
-                            PTTreeNode selectedNode = (spNodeFactory as NodeFactory).FactoryMethod();
+                            PTTreeNode selectedNode = spNodeFactory.FactoryMethod();
                             selectionNodes.Add(selectedNode);
                         }
                     });
@@ -310,7 +310,7 @@ namespace xcAdmin
                                 spObject.Url,
                                 Convert.ToBoolean(DuplicateUserPermissionsValidator.ProcessIncludeChildren(spObject.IncludeChildren, spObject.SPHierarchyLevel)), true);
 
-                            PTTreeNode selectedNode = (spNodeFactory as NodeFactory).FactoryMethod();
+                            PTTreeNode selectedNode = spNodeFactory.FactoryMethod();
                             selectedNode.auxRsc.Remove("FARMNAME");
                             selectedNode.allEditable = true;
                             selectionNodes.Add(selectedNode);
@@ -392,7 +392,7 @@ namespace xcAdmin
                             GenericNodeFactory spNodeFactory = new GenericNodeFactory(spObject.SPHierarchyLevel,
                                                             spObject.Url,
                                                             Convert.ToBoolean(UserPermissionsValidator.ProcessIncludeChildren(spObject.IncludeChildren, spObject.SPHierarchyLevel)));
-                            PTTreeNode selectedNode = (spNodeFactory as NodeFactory).FactoryMethod();
+                            PTTreeNode selectedNode = spNodeFactory.FactoryMethod();
                             selectionNodes.Add(selectedNode);
                         }
                     });

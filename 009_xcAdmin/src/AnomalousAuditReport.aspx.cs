@@ -35,7 +35,7 @@ namespace xcAdmin
     {
         #region Member Variables
 
-        protected xcAdminAction myMaster { get { return (xcAdminAction)this.Master; } }    // This page's master page
+        protected xcAdminAction myMaster { get { return Master; } }    // This page's master page
 
         private cpPresenter.Presenter.xcAnomalousActivityCtrlr ctrlr;
 
@@ -137,9 +137,9 @@ namespace xcAdmin
         {
             // The fourth tile only shows the risk score and has no list behind it. Clicking it
             // leaves the grid and the score as they are.
-            if (((Telerik.Web.UI.RadBaseTile)(e.Tile)).Name != "ContentTemplateTile4")
+            if (e.Tile.Name != "ContentTemplateTile4")
             {
-                FilterAuditInfo(((Telerik.Web.UI.RadBaseTile)(e.Tile)));
+                FilterAuditInfo(e.Tile);
             }
         }
 
@@ -264,7 +264,7 @@ namespace xcAdmin
 
             foreach (RadBaseTile baseTile in RadTileList1.GetAllTiles())
             {
-                switch (((Telerik.Web.UI.RadBaseTile)(baseTile)).Name)
+                switch (baseTile.Name)
                 {
                     case "ContentTemplateTile1": // total events
                         {

@@ -69,7 +69,7 @@ namespace xcAdmin
 
         protected xcAdminActions myMaster
         {
-            get { return Master as xcAdminActions; }
+            get { return Master; }
         }
         protected xcButton btnCancel
         {
@@ -204,7 +204,7 @@ namespace xcAdmin
 
             // Cancel and Run are wired here only for synchronous runs. When the master can run
             // asynchronously, these buttons are driven by it instead.
-            if (!(Master as xcAdminActions).canRunAsync)
+            if (!Master.canRunAsync)
             {
                 
                 this.btnCancel.Click += new EventHandler(btnCancel_Click);
@@ -212,7 +212,7 @@ namespace xcAdmin
 
             this.btnReset.Click += new EventHandler(btnReset_Click);
 
-            if (!(Master as xcAdminActions).canRunAsync)
+            if (!Master.canRunAsync)
             {
                 this.btnRun.Click += new EventHandler(btnRun_Click);
             }
@@ -221,10 +221,10 @@ namespace xcAdmin
             Master.jobSchedule.AfterLoad += new ScheduleMaint.AfterLoadDelegate(jobSchedule_AfterLoad);
             Master.jobSchedule.getParmsXML += new ScheduleMaint.getParmsDelegate(jobSchedule_getParmsXML);
 
-            (Master as xcAdminActions).Selection.SelectionChanged += new Selection1.SelectionChangedDelegate(Selection_SelectionChanged);
+            Master.Selection.SelectionChanged += new Selection1.SelectionChangedDelegate(Selection_SelectionChanged);
 
 
-            (Master as xcAdminActions).HelpLink = TaskName == "AssociateWorkflow"? Resources.Help.xcAssociateWorkflow : Resources.Help.xcRemoveWorkflow;
+            Master.HelpLink = TaskName == "AssociateWorkflow"? Resources.Help.xcAssociateWorkflow : Resources.Help.xcRemoveWorkflow;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace xcAdmin
 
         protected xcAdminAction myMaster
         {
-            get { return (xcAdminAction)this.Master; }
+            get { return Master; }
         }
 
         private string ProvisionTemplateId

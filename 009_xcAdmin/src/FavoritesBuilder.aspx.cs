@@ -707,7 +707,7 @@ namespace xcAdmin
                 for (int i = 0; i < grdMenus.Items.Count; i++)
                 {
                     // This assumes every grid item is an editable item with an Id data key.
-                    int nCurrentId = Convert.ToInt32((grdMenus.Items[i] as GridEditableItem).GetDataKeyValue("Id").ToString());
+                    int nCurrentId = Convert.ToInt32(grdMenus.Items[i].GetDataKeyValue("Id").ToString());
                     if (selectedMenuId == nCurrentId)
                     {
                         // Firing Select runs grdMenus_SelectedIndexChanged, which disables the

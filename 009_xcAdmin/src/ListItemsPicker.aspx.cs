@@ -1221,7 +1221,7 @@ namespace xcAdmin
                 PageSizeComboBox.Items.Add(newItem);
             }
 
-            PageSizeComboBox.Items.Sort((IComparer)new PagerRadComboBoxItemComparer());
+            PageSizeComboBox.Items.Sort(new PagerRadComboBoxItemComparer());
 
             if (PageSizeComboBox.Items.FindItemByValue(e.Item.OwnerTableView.PageSize.ToString()) != null)
             PageSizeComboBox.Items.FindItemByValue(e.Item.OwnerTableView.PageSize.ToString()).Selected = true;

@@ -38,9 +38,9 @@ namespace xcAdmin
             // only wired for synchronous runs to keep the job from running twice.
             if (!Master.canRunAsync)
             {
-                ((Button)Master.btnRun).Click += new EventHandler(btnRun_Click);
+                Master.btnRun.Click += new EventHandler(btnRun_Click);
             }
-            ((Button)Master.btnReset).Click += new EventHandler(btnReset_Click);
+            Master.btnReset.Click += new EventHandler(btnReset_Click);
 
             // These handlers are attached on every request, postbacks included, so the schedule
             // control raises them whenever it loads or saves a job.

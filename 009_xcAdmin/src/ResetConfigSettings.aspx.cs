@@ -492,8 +492,8 @@ namespace xcAdmin
             var item = e.Item as GridEditableItem;
 
             // The grid's data keys must include SettingName and categoryid, or these lookups fail.
-            var settingName = ((System.Collections.Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["SettingName"].ToString();
-            var catId = ((System.Collections.Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["categoryid"].ToString();
+            var settingName = item.OwnerTableView.DataKeyValues[item.ItemIndex]["SettingName"].ToString();
+            var catId = item.OwnerTableView.DataKeyValues[item.ItemIndex]["categoryid"].ToString();
 
             var txtSettingVal = e.Item.FindControl("txtNewValue") as xcTextBox;
             var drpSettingVals = e.Item.FindControl("drpNewValue") as xcDropDownList;

@@ -1169,7 +1169,7 @@ namespace xcAdmin
             xcAdminActions xcMaster = (xcAdminActions) Page.Master;
             string sMessage = Server.HtmlEncode(GetLocalResourceObject("TimeStampInstructionResource.Text").ToString());
 
-            MenuCommon.DisplayMessages(new string[] {sMessage}, btnInfoInclude, (UpdatePanel) xcMaster.updButtons,
+            MenuCommon.DisplayMessages(new string[] {sMessage}, btnInfoInclude, xcMaster.updButtons,
                                        btnInfoInclude);
         }
 
@@ -1179,7 +1179,7 @@ namespace xcAdmin
 
             MenuCommon.DisplayMessages(
                 new string[] {GetLocalResourceObject("RecurringInstructionResource.Text").ToString()}, btnInfoRecurring,
-                (UpdatePanel)xcMaster.updButtons, btnInfoRecurring);
+                xcMaster.updButtons, btnInfoRecurring);
         }
 
         protected void btnDistAdmins_Click(object sender, EventArgs e)
@@ -1187,7 +1187,7 @@ namespace xcAdmin
             xcAdminActions xcMaster = (xcAdminActions) Page.Master;
             MenuCommon.DisplayMessages(
                 new string[] {GetLocalResourceObject("DistributeSiteAdminsInstructionResource.Text").ToString()},
-                btnDistAdmins, (UpdatePanel) xcMaster.updButtons, btnDistAdmins);
+                btnDistAdmins, xcMaster.updButtons, btnDistAdmins);
         }
 
         protected void btnByHierarchy_Click(object sender, EventArgs e)
@@ -1195,7 +1195,7 @@ namespace xcAdmin
             xcAdminActions xcMaster = (xcAdminActions) Page.Master;
             MenuCommon.DisplayMessages(
                 new string[] {GetLocalResourceObject("ByHierarchyInstructionResource.Text").ToString()}, btnByHierarchy,
-                (UpdatePanel) xcMaster.updButtons, btnByHierarchy);
+                 xcMaster.updButtons, btnByHierarchy);
         }
 
         private void cbInclude_Click(Object sender, EventArgs e)

@@ -136,11 +136,11 @@ namespace xcAdmin
             {
                 // The value is stored in the page properties, not in ViewState, so all selections
                 // on the page share it. It defaults to true.
-                if (((xcPage)ParentPage).Properties["EnableListCheckboxes"] == null)
-                    ((xcPage)ParentPage).Properties["EnableListCheckboxes"] = true;
-                return (bool)((xcPage)ParentPage).Properties["EnableListCheckboxes"]; 
+                if (ParentPage.Properties["EnableListCheckboxes"] == null)
+                    ParentPage.Properties["EnableListCheckboxes"] = true;
+                return (bool)ParentPage.Properties["EnableListCheckboxes"]; 
             }
-            set { ((xcPage)ParentPage).Properties["EnableListCheckboxes"] = value; }
+            set { ParentPage.Properties["EnableListCheckboxes"] = value; }
         }
 
         [Browsable(false)]
@@ -957,7 +957,7 @@ namespace xcAdmin
             // nodes that were cached under the session id.
             if (Request.Params.Get("__EVENTARGUMENT") == "AddToSelection")
             {
-                List<PTTreeNode> selection = (List<PTTreeNode>)xcCache.getStoredCacheObject("Add2Selection" + ((xcPage)ParentPage).SessionId, true);
+                List<PTTreeNode> selection = (List<PTTreeNode>)xcCache.getStoredCacheObject("Add2Selection" + ParentPage.SessionId, true);
                 
                 if (selection != null && selection.Count > 0)
                 {

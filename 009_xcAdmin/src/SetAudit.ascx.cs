@@ -295,7 +295,7 @@ namespace xcAdmin
 
                     // The cast to CheckBox reaches the Text property that carries the '*' marker
                     // removed in this mode.
-                    CheckBox ctrl = (CheckBox)xcb;
+                    CheckBox ctrl = xcb;
                     ctrl.Text = ctrl.Text.Replace("*", "");
                 }
             }

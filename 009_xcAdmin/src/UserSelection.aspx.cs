@@ -31,7 +31,7 @@ namespace xcAdmin
             {
                 if (Request.QueryString["xKey"] != null)
                 {
-                    selection = (List<PTTreeNode>)(xcCache.getStoredCacheObject((string)Request.QueryString["xKey"], true));
+                    selection = (List<PTTreeNode>)(xcCache.getStoredCacheObject(Request.QueryString["xKey"], true));
                 }
                 
                 if (selection != null)

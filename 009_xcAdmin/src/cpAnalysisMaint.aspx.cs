@@ -47,7 +47,7 @@ namespace xcAdmin
             get { return (xcAdminActions)base.Master; }
         }
 
-        protected xcAdminActions myMaster { get { return this.Master as xcAdminActions; } }
+        protected xcAdminActions myMaster { get { return Master; } }
 
         protected Dictionary<string, object> filters
         {

@@ -64,7 +64,7 @@ namespace xcAdmin
             xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
                     // Get the user id from the row
-                    Hashtable hash = ((GridDataItem)e.Item).OwnerTableView.DataKeyValues[e.Item.ItemIndex] as Hashtable;
+                    Hashtable hash = ((GridDataItem)e.Item).OwnerTableView.DataKeyValues[e.Item.ItemIndex];
                     // The id is kept in ViewState because deletion happens on a later AJAX
                     // request, after the client-side confirm answers; ConfirmDelete reads it back
                     // from there.

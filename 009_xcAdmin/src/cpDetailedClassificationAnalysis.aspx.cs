@@ -475,7 +475,7 @@ namespace xcAdmin
                         try
                         {
                             Dictionary<string, string> newValues = new Dictionary<string, string>();
-                            dataItem.OwnerTableView.ExtractValuesFromItem(newValues, (GridEditableItem)dataItem);
+                            dataItem.OwnerTableView.ExtractValuesFromItem(newValues, dataItem);
                             PIIReclassifyDetails i = new PIIReclassifyDetails();
                             i.cpDocPiiReturnId = ((GridEditableItem)dataItem)["cpDocPiiReturnId"].Text;
                             i.cpPiiSubmissionId = ((GridEditableItem)dataItem)["cpPiiSubmissionId"].Text;

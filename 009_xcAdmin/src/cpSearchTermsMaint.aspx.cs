@@ -334,7 +334,7 @@ namespace xcAdmin
                     {
                         if (grdSearchTerms.SelectedItems.Count == 0) break;
                         var gridEditForm = grdSearchTerms.SelectedItems[0] as GridDataItem;
-                        ctrlr.CurrentSearchTermId = ((Telerik.Web.UI.GridDataItem)(gridEditForm))["SubQuestionId"].Text;
+                        ctrlr.CurrentSearchTermId = gridEditForm["SubQuestionId"].Text;
                     }
                     setupEditScreen(ctrlr.CurrentSearchTermId);
                     mvComplianceTerms.SetActiveView(vwTermEdit);

@@ -30,7 +30,7 @@ namespace xcAdmin
             string groupname = null;
             // The common page load runs on every request, postbacks included, before the query
             // string is read.
-            xcAdmin.Logic.MenuCommon.PageLoad((xcPage)this, false);
+            xcAdmin.Logic.MenuCommon.PageLoad(this, false);
 
             var adhelper = new ActDirGroupUser();
 

@@ -928,7 +928,7 @@ namespace xcAdmin
                         }
                         else
                         {
-                            ((SiteActions.MovingSiteParameters)parm).InsertTaskInfo = false;
+                            parm.InsertTaskInfo = false;
                         }
 
                     }

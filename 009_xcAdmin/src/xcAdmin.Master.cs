@@ -46,7 +46,7 @@ namespace xcAdmin
             // The compatibility setting is applied only on the first load of the page.
             if (!IsPostBack)
             {
-                ((xcPageProto)(xcPage)Page).IE8Compatible(SPVersion.Version);
+                ((xcPage)Page).IE8Compatible(SPVersion.Version);
             }
         }
 

@@ -16,12 +16,12 @@ namespace xcAdmin
         protected void Page_Load(object sender, EventArgs e)
         {
             // The server timeout is set on every request, postbacks included.
-            Logic.MenuCommon.GetServerTimeOut((Page)this.Page);
+            Logic.MenuCommon.GetServerTimeOut(Page);
 
             if (!IsPostBack)
             {
                 //Dispable IE8 Compatible Mode
-                ((xcPageProto)((xcPage)this.Page)).IE8Compatible(SPVersion.Version);  
+                ((xcPage)this.Page).IE8Compatible(SPVersion.Version);  
             }  
 
         }

@@ -146,7 +146,7 @@ namespace xcAdmin
                     // Only the first slot is filled; the others stay null.
                     String[] errors = new String[10];
                     errors[0] = xcAdminResources.NOVALIDSELECTION;
-                    MenuCommon.DisplayMessages(errors, btnRun, myMaster.updButtons, (WebControl)null);
+                    MenuCommon.DisplayMessages(errors, btnRun, myMaster.updButtons, null);
                     return;
                 } 
             }

@@ -204,7 +204,7 @@ namespace xcAdmin
                 chldVal.ErrorMessage = msg;
                 this.ValidateURLHolder2.Controls.Add(chldVal);
             }
-            ((RadTreeView)QuickSearch1.tvQS).OnClientNodeClicked = "ClientNodeClicked";
+            QuickSearch1.tvQS.OnClientNodeClicked = "ClientNodeClicked";
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace xcAdmin
             {
                 prms = new List<string>();
                 SelectedNodeIds = new List<string>();
-                ((RadTreeView)QuickSearch1.tvQS).MultipleSelect = false;
+                QuickSearch1.tvQS.MultipleSelect = false;
 
                 string action = Request.QueryString["Action"];
                 if (action != null)
@@ -255,7 +255,7 @@ namespace xcAdmin
                             }
                             if (Action == "cpys" || Action == "cpyl")
                             {
-                                ((RadTreeView)QuickSearch1.tvQS).MultipleSelect = true;
+                                QuickSearch1.tvQS.MultipleSelect = true;
                             }
                             break;
                         case "cpyli":
@@ -282,7 +282,7 @@ namespace xcAdmin
                 MenuCommon.PageLoad(this, false);
                 treenav.sCurrentUser = SPAccess.GetUserName();
                 QuickSearch1.trv.AddContextMenus = false;
-                ((RadTreeView)QuickSearch1.tvQS).OnClientContextMenuShown = "";
+                QuickSearch1.tvQS.OnClientContextMenuShown = "";
                 QuickSearch1.trv.AddCount = true;
                 QuickSearch1.TopFarm = Actions.GetFarm(this);
                 QuickSearch1.ShowResults(false);
@@ -1153,12 +1153,12 @@ namespace xcAdmin
         /// </summary>
         private void AddFarmRefreshMenu()
         {
-            if (((RadTreeView)QuickSearch1.tvQS).Nodes != null && (((RadTreeView)QuickSearch1.tvQS).Nodes.Count > 0))
+            if (QuickSearch1.tvQS.Nodes != null && (QuickSearch1.tvQS.Nodes.Count > 0))
             {
                 RadTreeNode currNode = null;
-                currNode = ((RadTreeView)QuickSearch1.tvQS).Nodes[0];
+                currNode = QuickSearch1.tvQS.Nodes[0];
 
-                RadContextMenu selectedMenuObject = Logic.TreeNavigation.FindMenuByID((RadTreeView)QuickSearch1.tvQS, "FARMSMenu");
+                RadContextMenu selectedMenuObject = Logic.TreeNavigation.FindMenuByID(QuickSearch1.tvQS, "FARMSMenu");
                 if (selectedMenuObject != null)
                 {
                     selectedMenuObject.Items.Clear();
@@ -1348,7 +1348,7 @@ namespace xcAdmin
         /// <param name="e">The <see cref="Telerik.Web.UI.AjaxRequestEventArgs"/> instance containing the event data.</param>
         private void ScheduleNavTreeClick(object sender, AjaxRequestEventArgs e)
         {
-            PTTreeNode currentNode = treenav.getNodeInfo(((RadTreeView)QuickSearch1.tvQS).SelectedNode);
+            PTTreeNode currentNode = treenav.getNodeInfo(QuickSearch1.tvQS.SelectedNode);
             string SelectedObjectText = "";
             bool valid = false;
             lblSelection.Text = SelectedObjectText;
@@ -1413,7 +1413,7 @@ namespace xcAdmin
 
 
 
-                ((Label)xcLabel123).Text = xcAdminResources.YourSelectionIsNotValid;
+                xcLabel123.Text = xcAdminResources.YourSelectionIsNotValid;
                 ShowAdvanced();
                 DestinationSiteTemplate.Visible = false;
                 DestinationContentDB.Visible = false;
@@ -1455,7 +1455,7 @@ namespace xcAdmin
                 catch (Exception exe)
                 {
                     LoggingUtil.WriteTrace(TraceLevel.Error, exe.ToString(), Belvovan.AdminBridge.Logic.Operations.CPCopyMove.SiteActionsSwitch);
-                    ((Label)xcLabel123).Text = xcAdminResources.Sourcelistisdifferenttemplatethanthedestinationlist;
+                    xcLabel123.Text = xcAdminResources.Sourcelistisdifferenttemplatethanthedestinationlist;
                     xcMVFrSite.ActiveViewIndex = 1;
                     PHSubSiteSettings.Visible = false;
                     PHSiteCollSettings.Visible = false;

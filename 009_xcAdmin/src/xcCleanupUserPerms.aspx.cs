@@ -289,7 +289,7 @@ namespace xcAdmin
             if (Page.IsPostBack)
             {
                 updGrid.Update();
-                (Master as xcAdminActions).updButtons.Update();
+                Master.updButtons.Update();
             }
         }
 
@@ -576,11 +576,11 @@ namespace xcAdmin
         }
         public void SetStatus(string message)
         {
-            (Master as xcAdminActions).SetStatus(message);
+            Master.SetStatus(message);
         }
         public void SetStatus(string status, TimeSpan timeelapsed)
         {
-            (Master as xcAdminActions).SetStatus(status,timeelapsed);
+            Master.SetStatus(status,timeelapsed);
         }
         public string GetRootType()
         {

@@ -1205,7 +1205,7 @@ namespace xcAdmin
                 return false;
             }
 
-            if (phBackup.Visible && ((CheckBox)DelayedDeleteUC.BackupControl).Checked
+            if (phBackup.Visible && DelayedDeleteUC.BackupControl.Checked
                 && (string.IsNullOrEmpty(DelayedDeleteUC.BackupLocation)))
             {
                 AlertMsgs.Add(xcAdminResources.BackUpLocationIsCannotBeEmpty);

@@ -66,7 +66,7 @@ namespace xcAdmin {
         /// <param name="e">The <see cref="Telerik.Web.UI.GridCommandEventArgs"/> instance containing the event data.</param>
         protected void xcGridFarm_DeleteCommand(object source, Telerik.Web.UI.GridCommandEventArgs e) {
             Belvovan.SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(new Action(delegate {
-                ViewState["FarmGuid"] = ((System.Collections.Hashtable)(e.Item as Telerik.Web.UI.GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex])["FARMGUID"].ToString();
+                ViewState["FarmGuid"] = (e.Item as Telerik.Web.UI.GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex]["FARMGUID"].ToString();
                 if (!Page.ClientScript.IsStartupScriptRegistered("conScript")) {
                     System.Web.UI.ScriptManager.RegisterStartupScript(Page, Page.GetType(), "conScript", "radconfirm('" + Belvovan.CommonCore.xcAdminResources.DeleteFarmWithData + "', promptCallBackFn);", true);
                 }
@@ -89,8 +89,8 @@ namespace xcAdmin {
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="Telerik.Web.UI.GridCommandEventArgs"/> instance containing the event data.</param>
         protected void xcGridFarm_UpdateCommand(object source, Telerik.Web.UI.GridCommandEventArgs e) {
-            var item = (Telerik.Web.UI.GridEditableItem)(e.Item as Telerik.Web.UI.GridEditableItem);
-            string farmGuid = ((System.Collections.Hashtable)((Telerik.Web.UI.GridItem)item).OwnerTableView.DataKeyValues[e.Item.ItemIndex])["FARMGUID"].ToString();
+            var item = e.Item as Telerik.Web.UI.GridEditableItem;
+            string farmGuid = item.OwnerTableView.DataKeyValues[e.Item.ItemIndex]["FARMGUID"].ToString();
             var farmNameTb = (item.FindControl("FARMNAMETextBox") as Belvovan.Lib.xcTextBox);
             var farmUrl = (item.FindControl("URLTextBox") as Belvovan.Lib.xcTextBox);
             var farmname = farmNameTb.Text;

@@ -233,9 +233,9 @@ namespace xcAdmin
             {
                 // Reads data keys by item index; the grid must declare ID and DisplayName as key
                 // names or this fails.
-                string id = ((Hashtable)ite.OwnerTableView.DataKeyValues[ite.ItemIndex])["ID"].ToString();
+                string id = ite.OwnerTableView.DataKeyValues[ite.ItemIndex]["ID"].ToString();
                 data.Features.Add(id);
-                string name = ((Hashtable)ite.OwnerTableView.DataKeyValues[ite.ItemIndex])["DisplayName"].ToString();
+                string name = ite.OwnerTableView.DataKeyValues[ite.ItemIndex]["DisplayName"].ToString();
                 data.FeatureNames.Add(name);
             }
 
@@ -273,7 +273,7 @@ namespace xcAdmin
                     {
                         foreach (string sp in data.Features)
                         {
-                            string id = ((Hashtable)i.OwnerTableView.DataKeyValues[i.ItemIndex])["ID"].ToString();
+                            string id = i.OwnerTableView.DataKeyValues[i.ItemIndex]["ID"].ToString();
                             if (id == sp)
                             {
                                 i.Selected = true;

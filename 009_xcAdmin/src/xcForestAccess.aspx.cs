@@ -81,7 +81,7 @@ namespace xcAdmin
         private int GetRecordId(GridCommandEventArgs e)
         {
             // declare local variables
-            Hashtable keyValues = (Hashtable)(e.Item as GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex];
+            Hashtable keyValues = (e.Item as GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex];
 
             String id = keyValues["ID"].ToString();
             int recordId = Convert.ToInt32(id);

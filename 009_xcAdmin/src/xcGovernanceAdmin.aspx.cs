@@ -237,9 +237,9 @@ namespace xcAdmin
             if (e.Item is GridDataItem && e.CommandName == "PreviewControl")
             {
                 int itemIndex = Convert.ToInt32(e.Item.ItemIndex);
-                string questionText = ((System.Collections.Hashtable)e.Item.OwnerTableView.DataKeyValues[itemIndex])["QuestionText"].ToString();
-                string controlSrc = ((System.Collections.Hashtable)e.Item.OwnerTableView.DataKeyValues[itemIndex])["ControlSrc"].ToString();
-                string questionId = ((System.Collections.Hashtable)e.Item.OwnerTableView.DataKeyValues[itemIndex])["xcQuestionId"].ToString();
+                string questionText = e.Item.OwnerTableView.DataKeyValues[itemIndex]["QuestionText"].ToString();
+                string controlSrc = e.Item.OwnerTableView.DataKeyValues[itemIndex]["ControlSrc"].ToString();
+                string questionId = e.Item.OwnerTableView.DataKeyValues[itemIndex]["xcQuestionId"].ToString();
 
                 // ControlSrc is appended after an "xc" prefix unless the stored value already
                 // starts with the "xc" of the file name.
@@ -291,7 +291,7 @@ namespace xcAdmin
         protected void grdQuestions_DeleteCommand(object source, GridCommandEventArgs e)
         {
             GridDataItem itm = (GridDataItem)e.Item;
-            string questionId = ((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcQuestionId"].ToString();
+            string questionId = itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcQuestionId"].ToString();
 
             CommonProcessing.CommonC.OpenAdminConnection(xcAdminConn);
             try
@@ -319,7 +319,7 @@ namespace xcAdmin
 
             GridEditableItem item = e.Item as GridEditableItem;
             xcQuestion q = new xcQuestion();
-            q.xcQuestionID = ((System.Collections.Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["xcQuestionId"].ToString();
+            q.xcQuestionID = item.OwnerTableView.DataKeyValues[item.ItemIndex]["xcQuestionId"].ToString();
             q.QuestionText = ((Belvovan.Lib.xcTextBox)item.FindControl("txtQuestionText")).Text;
             q.DataType = ((Belvovan.Lib.xcDropDownList)item.FindControl("drpDataType")).SelectedValue;
             q.ControlSrc = ((Belvovan.Lib.xcDropDownList)item.FindControl("drpUserControls")).SelectedValue;
@@ -427,7 +427,7 @@ namespace xcAdmin
         {
             GridDataItem itm = (GridDataItem)e.Item;
             // new Guid throws FormatException when the key is not a valid GUID.
-            Guid GovernanceTypeId = new Guid(((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcGovernanceTypeID"].ToString());
+            Guid GovernanceTypeId = new Guid(itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcGovernanceTypeID"].ToString());
             var o_Data = CommonProcessing.CommonC.OpenAdminConnection(xcAdminConn);
             try
             {
@@ -452,7 +452,7 @@ namespace xcAdmin
         protected void grdGovTypes_UpdateCommand(object source, GridCommandEventArgs e)
         {
             GridEditableItem gdEditItem = e.Item as GridEditableItem;
-            Guid GovernanceTypeId = new Guid(((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcGovernanceTypeID"].ToString());
+            Guid GovernanceTypeId = new Guid(gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcGovernanceTypeID"].ToString());
             GridEditManager editMan = gdEditItem.EditManager;
             xcDropDownList drpDataContract = gdEditItem.FindControl("ddlDataContract") as xcDropDownList;
             xcDropDownList drpJobType = gdEditItem.FindControl("drpJobType") as xcDropDownList;
@@ -818,7 +818,7 @@ namespace xcAdmin
                               tq
                           })
                              .Where(a => a.tdq.Field<string>("xcGovernanceTypeID") == GovernanceTypeID &&
-                                    a.tdq.Field<string>("xcDynamicQuestionID") == (string)row.TopicQuestionId
+                                    a.tdq.Field<string>("xcDynamicQuestionID") == row.TopicQuestionId
                              )
                            .Select(a => new
                               {
@@ -852,7 +852,7 @@ namespace xcAdmin
                                   pq
                               })
                                 .Where(a => a.pdq.Field<string>("xcGovernanceTypeID") == GovernanceTypeID &&
-                                       a.pdq.Field<string>("xcDynamicQuestionID") == (string)row.ParentQuestionId
+                                       a.pdq.Field<string>("xcDynamicQuestionID") == row.ParentQuestionId
                                  )
                                    .Select(a => new
                                        {
@@ -947,13 +947,13 @@ namespace xcAdmin
                 bool isReqSelected = false;
                 // The cast assumes a type is picked; with no selection SelectedItem is null and
                 // this line throws.
-                string currSelected = ((Telerik.Web.UI.RadListBoxItem)drpGovTypeFiler.SelectedItem).Value.ToString();
+                string currSelected = drpGovTypeFiler.SelectedItem.Value.ToString();
                 if (!e.Item.OwnerTableView.IsItemInserted)
                 {
-                    dqSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcDynamicQuestionId"].ToString();
-                    qSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcQuestionId"].ToString();
-                    tqSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["TopicQuestionId"].ToString();
-                    pqSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["ParentQuestionId"].ToString();
+                    dqSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcDynamicQuestionId"].ToString();
+                    qSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcQuestionId"].ToString();
+                    tqSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["TopicQuestionId"].ToString();
+                    pqSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["ParentQuestionId"].ToString();
                     cnSelected = gdEditItem["DataContractColumn"].Text;
                     jsSelected = gdEditItem["JobSubCode"].Text;
                     if (!string.IsNullOrEmpty(gdEditItem["IsTopic"].Text))
@@ -1073,7 +1073,7 @@ namespace xcAdmin
         protected void grdTypeQuestion_DeleteCommand(object source, GridCommandEventArgs e)
         {
             GridDataItem itm = (GridDataItem)e.Item;
-            string qId = ((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcDynamicQuestionId"].ToString();
+            string qId = itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcDynamicQuestionId"].ToString();
             CommonProcessing.CommonC.OpenAdminConnection(xcAdminConn);
             try
             {
@@ -1104,19 +1104,19 @@ namespace xcAdmin
             // The type id is sent as "" on update, so how it is kept depends on
             // UpdatexcDynamicQuestion. Index 0 of each list is the blank item inserted at bind
             // time, which is why an index above 0 means a real choice.
-            q.xcDynamicQuestionID = ((System.Collections.Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["xcDynamicQuestionId"].ToString();
+            q.xcDynamicQuestionID = item.OwnerTableView.DataKeyValues[item.ItemIndex]["xcDynamicQuestionId"].ToString();
             q.xcGovernanceTypeID = "";
             // Throws if no question is picked. The blank first item gives a null value.
-            q.xcQuestionID = ((Telerik.Web.UI.RadListBoxItem)lstQuestions.SelectedItem).Value;
-            q.DataContractColumn = drpContractColumn.SelectedIndex > 0 ? ((Telerik.Web.UI.RadComboBoxItem)drpContractColumn.SelectedItem).Value.ToString() : "";
+            q.xcQuestionID = lstQuestions.SelectedItem.Value;
+            q.DataContractColumn = drpContractColumn.SelectedIndex > 0 ? drpContractColumn.SelectedItem.Value.ToString() : "";
             q.IsRequired = chkIsRequired.Checked ? "true" : "false";
             q.IsTopic = chkIsTopic.Checked ? "true" : "false";
-            q.JobSubCode = drpJobSubCode.SelectedIndex > 0 ? ((Telerik.Web.UI.RadComboBoxItem)drpJobSubCode.SelectedItem).Value.ToString() : "";
+            q.JobSubCode = drpJobSubCode.SelectedIndex > 0 ? drpJobSubCode.SelectedItem.Value.ToString() : "";
             // SortOrder is stored as typed. A value that is not numeric later makes the grid's
             // Convert.ToInt32 throw.
             q.SortOrder = ((Belvovan.Lib.xcTextBox)item.FindControl("txtSortOrder")).Text;
-            q.TopicQuestionId = lstTopicQuestion.SelectedIndex > 0 ? ((Telerik.Web.UI.RadListBoxItem)lstTopicQuestion.SelectedItem).Value.ToString() : "";
-            q.ParentQuestionId = lstParentQuestion.SelectedIndex > 0 ? ((Telerik.Web.UI.RadListBoxItem)lstParentQuestion.SelectedItem).Value.ToString() : "";
+            q.TopicQuestionId = lstTopicQuestion.SelectedIndex > 0 ? lstTopicQuestion.SelectedItem.Value.ToString() : "";
+            q.ParentQuestionId = lstParentQuestion.SelectedIndex > 0 ? lstParentQuestion.SelectedItem.Value.ToString() : "";
 
             try
             {
@@ -1148,15 +1148,15 @@ namespace xcAdmin
                 xcDynamicQuestion q = new xcDynamicQuestion();
                 q.xcDynamicQuestionID = "";
                 // A new question is tied to the type currently picked in the filter list.
-                q.xcGovernanceTypeID = ((Telerik.Web.UI.RadListBoxItem)drpGovTypeFiler.SelectedItem).Value.ToString();
-                q.xcQuestionID = ((Telerik.Web.UI.RadListBoxItem)lstQuestions.SelectedItem).Value;
-                q.DataContractColumn = drpContractColumn.SelectedIndex > 0 ? ((Telerik.Web.UI.RadComboBoxItem)drpContractColumn.SelectedItem).Value.ToString() : "";
+                q.xcGovernanceTypeID = drpGovTypeFiler.SelectedItem.Value.ToString();
+                q.xcQuestionID = lstQuestions.SelectedItem.Value;
+                q.DataContractColumn = drpContractColumn.SelectedIndex > 0 ? drpContractColumn.SelectedItem.Value.ToString() : "";
                 q.IsRequired = chkIsRequired.Checked ? "true" : "false";
                 q.IsTopic = chkIsTopic.Checked ? "true" : "false";
-                q.JobSubCode = drpJobSubCode.SelectedIndex > 0 ? ((Telerik.Web.UI.RadComboBoxItem)drpJobSubCode.SelectedItem).Value.ToString() : "";
+                q.JobSubCode = drpJobSubCode.SelectedIndex > 0 ? drpJobSubCode.SelectedItem.Value.ToString() : "";
                 q.SortOrder = Encoder.XmlEncode(((Belvovan.Lib.xcTextBox)item.FindControl("txtSortOrder")).Text);
-                q.TopicQuestionId = lstTopicQuestion.SelectedIndex > 0 ? ((Telerik.Web.UI.RadListBoxItem)lstTopicQuestion.SelectedItem).Value.ToString() : "";
-                q.ParentQuestionId = lstParentQuestion.SelectedIndex > 0 ? ((Telerik.Web.UI.RadListBoxItem)lstParentQuestion.SelectedItem).Value.ToString() : "";
+                q.TopicQuestionId = lstTopicQuestion.SelectedIndex > 0 ? lstTopicQuestion.SelectedItem.Value.ToString() : "";
+                q.ParentQuestionId = lstParentQuestion.SelectedIndex > 0 ? lstParentQuestion.SelectedItem.Value.ToString() : "";
 
 
                 try
@@ -1283,8 +1283,8 @@ namespace xcAdmin
 
                 if (!e.Item.OwnerTableView.IsItemInserted)
                 {
-                    string pSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcGovernancePolicyId"].ToString();
-                    string dcSelected = ((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["DataContract"].ToString();
+                    string pSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcGovernancePolicyId"].ToString();
+                    string dcSelected = gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["DataContract"].ToString();
 
                     if (drpPolicies.FindItemByValue(pSelected) != null)
                     {
@@ -1310,9 +1310,9 @@ namespace xcAdmin
                         GridDataItem itm = (GridDataItem)e.Item;
 
                         // Convert.ToInt32 throws when a key is empty or not numeric.
-                        int xcDynamicDataContractId = Convert.ToInt32(((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcDynamicDataContractId"].ToString());
-                        int xcGovernancePolicyId = Convert.ToInt32(((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcGovernancePolicyId"].ToString());
-                        string ContractName = ((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["DataContract"].ToString();
+                        int xcDynamicDataContractId = Convert.ToInt32(itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcDynamicDataContractId"].ToString());
+                        int xcGovernancePolicyId = Convert.ToInt32(itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcGovernancePolicyId"].ToString());
+                        string ContractName = itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["DataContract"].ToString();
                         GenerateContractXml(xcDynamicDataContractId, xcGovernancePolicyId, ContractName);
                         grdDataContract.Rebind();
 
@@ -1325,7 +1325,7 @@ namespace xcAdmin
         {
             GridDataItem itm = (GridDataItem)e.Item;
             // Despite its name, this variable holds the contract row id, not a policy id.
-            int itemGPolicyId = Convert.ToInt32(((System.Collections.Hashtable)itm.OwnerTableView.DataKeyValues[itm.ItemIndex])["xcDynamicDataContractId"].ToString());
+            int itemGPolicyId = Convert.ToInt32(itm.OwnerTableView.DataKeyValues[itm.ItemIndex]["xcDynamicDataContractId"].ToString());
             var o_Data = CommonProcessing.CommonC.OpenAdminConnection(xcAdminConn);
             try
             {
@@ -1506,7 +1506,7 @@ namespace xcAdmin
 
             if (gdEditItem.OwnerTableView.Name == "xcDynamicDataContract")
             {
-                xcDynamicDataContractId = Convert.ToInt32(((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcDynamicDataContractId"].ToString());
+                xcDynamicDataContractId = Convert.ToInt32(gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcDynamicDataContractId"].ToString());
                 parms.Add("@xcDynamicDataContractId", xcDynamicDataContractId);
             }
 
@@ -1515,7 +1515,7 @@ namespace xcAdmin
             // statement uses are passed.
             if (gdEditItem.OwnerTableView.Name == "xcDataContractXML")
             {
-                xcDynamicDataContractId = Convert.ToInt32(((System.Collections.Hashtable)gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex])["xcDynamicDataContractId"].ToString());
+                xcDynamicDataContractId = Convert.ToInt32(gdEditItem.OwnerTableView.DataKeyValues[gdEditItem.ItemIndex]["xcDynamicDataContractId"].ToString());
 
                 parms.Add("@xcDynamicDataContractId", xcDynamicDataContractId);
                 string elementName = "";

@@ -659,7 +659,7 @@ namespace xcAdmin
                         break;
                     case "xcGovPolicyInstance":
                         // Set proper Id for Nested Items
-                        CurrentPolicyInstanceId = CoreCommon.xc2Int(((Hashtable)dataItem.OwnerTableView.DataKeyValues[dataItem.ItemIndex])["xcGovPolicyInstanceId"].ToString());
+                        CurrentPolicyInstanceId = CoreCommon.xc2Int(dataItem.OwnerTableView.DataKeyValues[dataItem.ItemIndex]["xcGovPolicyInstanceId"].ToString());
                         var d=GetPolicyScopeData(CurrentPolicyInstanceId);
                         ((ImageButton)dataItem["GbcEditInstance"].Controls[0]).ImageUrl = SPAccessC.isClientOM ? "images/edit.gif" : sCPPATH + "/_layouts/images/edit.gif";
                         ((ImageButton)dataItem["GbcScheduleJob"].Controls[0]).ImageUrl = "images/action.png";
@@ -843,7 +843,7 @@ namespace xcAdmin
             {
                 if (selRow.ChildItem.NestedTableViews[0].DataKeyValues.Count > 0)
                 {
-                    string sid = ((Hashtable)selRow.ChildItem.NestedTableViews[0].DataKeyValues[0])["xcGovPolicyInstanceId"].ToString();
+                    string sid = selRow.ChildItem.NestedTableViews[0].DataKeyValues[0]["xcGovPolicyInstanceId"].ToString();
                     CurrentPolicyInstanceId = Convert.ToInt32(sid);
                 }
             }
@@ -996,7 +996,7 @@ namespace xcAdmin
             GridDataItem rowItem = (GridDataItem)grdGovPolicy.SelectedItems[i];
             CurrentPolicyId = Convert.ToInt32(rowItem["xcGovernancePolicyId"].Text);
             CurrentTypeId = rowItem["xcGovernanceTypeId"].Text;
-            rowItem.OwnerTableView.ExtractValuesFromItem(CurrentPolicyValues, (GridEditableItem)rowItem);
+            rowItem.OwnerTableView.ExtractValuesFromItem(CurrentPolicyValues, rowItem);
             return rowItem;
         }
 
@@ -1189,7 +1189,7 @@ namespace xcAdmin
                 else
                     headerCheckBox = false;
             }
-            GridHeaderItem headerItem = (GridHeaderItem)(grid.MasterTableView.GetItems(Telerik.Web.UI.GridItemType.Header).OfType<Telerik.Web.UI.GridHeaderItem>().ToArray())[0];
+            GridHeaderItem headerItem = (grid.MasterTableView.GetItems(Telerik.Web.UI.GridItemType.Header).OfType<Telerik.Web.UI.GridHeaderItem>().ToArray())[0];
             ((CheckBox)headerItem.FindControl("chkHeaderSelect")).Checked = headerCheckBox;
         }
 

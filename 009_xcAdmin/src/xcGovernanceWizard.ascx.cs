@@ -987,7 +987,7 @@ namespace xcAdmin
 
         protected int GetPolicyId(string PolicyName, int PolicyId)
         {
-            return BP2.GovernancePolicy.GetPolicyId(PolicyName, PolicyId, ConnectionString, (WB)null);
+            return BP2.GovernancePolicy.GetPolicyId(PolicyName, PolicyId, ConnectionString, null);
         }
 
         protected DataTable GetQuestionsForGovType(string GovTypeId)

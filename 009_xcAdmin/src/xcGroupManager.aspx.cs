@@ -771,7 +771,7 @@ namespace xcAdmin
                     msg = xcAdminResources.NOVALIDSELECTION;
                     blnHaltProcessing = true;
                 }
-                else if ((SelectionListUp[0] as PTTreeNode).type != "GROUP")
+                else if (SelectionListUp[0].type != "GROUP")
                 {
                     msg = xcAdminResources.GrpMgr_SelectGroupForNewAssoc;
                     blnHaltProcessing = true;
@@ -1367,7 +1367,7 @@ namespace xcAdmin
                         && commonParent.type != "SITE"
                         && commonParent.type != "LIST"
                         && commonParent.type != "LIB")
-                        commonParent = SPAccess.GetSelectionNode("SITE", commonParent.SITEGUID.ToString(), (string)null, null);
+                        commonParent = SPAccess.GetSelectionNode("SITE", commonParent.SITEGUID.ToString(), null, null);
                 }
                 else if (commonParent.type != "FARM")
                 {

@@ -748,10 +748,10 @@ namespace xcAdmin
                     DelayedDeleteUC.BackupLocation = param.BackupFileLocation;
                     DelayedDeleteUC.Backup = param.BackupBeforeDelete;
                 }
-                ((Label)lblURLDes).Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sDestinationSiteUrl);
+                lblURLDes.Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sDestinationSiteUrl);
 
-                ((CheckBox)chkCompress).Checked = param.Compress;
-                ((CheckBox)chkExcludeDepend).Checked = param.ExcludeDependencies;
+                chkCompress.Checked = param.Compress;
+                chkExcludeDepend.Checked = param.ExcludeDependencies;
                 if (param.MappedListItems != null && param.MappedListItems.Length != 0)
                 {
                     RestoreMappedFields(param.MappedListItems);
@@ -766,32 +766,32 @@ namespace xcAdmin
         {
             
             phBrowseSettings.Visible = true;
-            ((Label)lblDestinationUser).Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sDestinationUser);
+            lblDestinationUser.Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sDestinationUser);
             // An empty overwrite code hides the overwrite and backup summary. The code must not be
             // null, or ToLower throws.
             if (MappedFieldsObject.sDestinationOverwrite.ToLower() != "")
             {
                 phOverwrite.Visible = true;
                 if (MappedFieldsObject.sDestinationOverwrite == "0")
-                    ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Appendsaveasanewerversion;
+                    lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Appendsaveasanewerversion;
                 if (MappedFieldsObject.sDestinationOverwrite == "1")
-                    ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Overwrite;
+                    lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Overwrite;
                 if (MappedFieldsObject.sDestinationOverwrite == "2")
-                    ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Ignore;
+                    lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Ignore;
                 if (MappedFieldsObject.bBackupDestination == true)
-                    ((Label)lblDestinationBackup).Text = Belvovan.CommonCore.xcAdminResources.yes;
+                    lblDestinationBackup.Text = Belvovan.CommonCore.xcAdminResources.yes;
                 else
-                    ((Label)lblDestinationBackup).Text = Belvovan.CommonCore.xcAdminResources.no;
-                ((Label)lblDestinationBackupLoc).Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sBackupLocation);
+                    lblDestinationBackup.Text = Belvovan.CommonCore.xcAdminResources.no;
+                lblDestinationBackupLoc.Text = Microsoft.Security.Application.Encoder.HtmlEncode(MappedFieldsObject.sBackupLocation);
             }
             else
             {
                 phOverwrite.Visible = false;
             }
             if (MappedFieldsObject.bCopyListSecurity == true)
-                ((Label)lblSecuritySett).Text = Belvovan.CommonCore.xcAdminResources.yes;
+                lblSecuritySett.Text = Belvovan.CommonCore.xcAdminResources.yes;
             else
-                ((Label)lblSecuritySett).Text = Belvovan.CommonCore.xcAdminResources.no;
+                lblSecuritySett.Text = Belvovan.CommonCore.xcAdminResources.no;
         }
 
 
@@ -1578,7 +1578,7 @@ namespace xcAdmin
                 int curId;
                 // Cell 3 is taken to hold the item id (after the selection column and the ID
                 // column). A value that fails to parse becomes 0.
-                Int32.TryParse(((TableRow)dataItem).Cells[3].Text, out curId);
+                Int32.TryParse(dataItem.Cells[3].Text, out curId);
                 if ((sender as CheckBox).Checked)
                 {
                     ((dataItem.FindControl("CheckBox1") as CheckBox)).Checked = true;
@@ -1610,7 +1610,7 @@ namespace xcAdmin
                 if (dataItem["DocIcon"].Text == "&nbsp;")
                 {
                     int newCurId;
-                    Int32.TryParse(((TableRow)dataItem).Cells[3].Text, out newCurId);
+                    Int32.TryParse(dataItem.Cells[3].Text, out newCurId);
 
                     if (dataItem.Selected && newCurId == curId)
                     {
@@ -1823,9 +1823,9 @@ namespace xcAdmin
             {
                 int curId = 0;
                 // With two cells or fewer there is no id cell, and the id stays 0.
-                if (((TableRow)dataItem).Cells.Count > 2)
+                if (dataItem.Cells.Count > 2)
                 {
-                    Int32.TryParse(((TableRow)dataItem).Cells[3].Text, out curId);
+                    Int32.TryParse(dataItem.Cells[3].Text, out curId);
                 }
 
                 if (dataItem.Selected)
@@ -2407,13 +2407,13 @@ namespace xcAdmin
                     // as the source. Otherwise the destination is cleared and a message is shown.
                     if (MappedFieldsObject.iDestinationSPVersion != Belvovan.SPAccessAdmin.SPACompatible.VersionNumber())
                     {
-                        ((Label)this.lblURLDes).Text = String.Empty;
+                        lblURLDes.Text = String.Empty;
                         AlertMsgs.Add(Belvovan.CommonCore.xcAdminResources.You_Cannot_Copy_Dif_Vrs);
                         return;
                     }
                     if (Belvovan.SPAccessAdmin.SPACompatible.GetExperienceVersion(myMaster.getSelection()[0].SITEGUID).ToString() != MappedFieldsObject.sDestinationExpVersion)
                     {
-                        ((Label)this.lblURLDes).Text = String.Empty;
+                        lblURLDes.Text = String.Empty;
                         AlertMsgs.Add(Belvovan.CommonCore.xcAdminResources.You_Cannot_Copy_Dif_Exp_Vrs);
                         return;
                     }
@@ -2470,25 +2470,25 @@ namespace xcAdmin
                     phRetainObjIds.Visible = true;
                 }
                 MapFields(destmappedfields);
-                ((Label)lblURLDes).Text = Microsoft.Security.Application.Encoder.HtmlEncode(destmappedfields.sDestinationSiteUrl);
+                lblURLDes.Text = Microsoft.Security.Application.Encoder.HtmlEncode(destmappedfields.sDestinationSiteUrl);
                 phBrowseSettings.Visible = true;
-                ((Label)lblDestinationUser).Text = Microsoft.Security.Application.Encoder.HtmlEncode(destmappedfields.sDestinationUser);
+                lblDestinationUser.Text = Microsoft.Security.Application.Encoder.HtmlEncode(destmappedfields.sDestinationUser);
                 if (destmappedfields.sDestinationOverwrite.ToLower() != "")
                 {
                     phOverwrite.Visible = true;
                     if (destmappedfields.sDestinationOverwrite == "0")
-                        ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Appendsaveasanewerversion;
+                        lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Appendsaveasanewerversion;
                     if (destmappedfields.sDestinationOverwrite == "1")
-                        ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Overwrite;
+                        lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Overwrite;
                     if (destmappedfields.sDestinationOverwrite == "2")
-                        ((Label)lblDestinationOverwrite).Text = Belvovan.CommonCore.xcAdminResources.Ignore;
-                    ((Label)lblDestinationBackup).Text = (destmappedfields.bBackupDestination == true ? Belvovan.CommonCore.xcAdminResources.yes : Belvovan.CommonCore.xcAdminResources.no);
+                        lblDestinationOverwrite.Text = Belvovan.CommonCore.xcAdminResources.Ignore;
+                    lblDestinationBackup.Text = (destmappedfields.bBackupDestination == true ? Belvovan.CommonCore.xcAdminResources.yes : Belvovan.CommonCore.xcAdminResources.no);
                 }
                 else
                 {
                     phOverwrite.Visible = false;
                 }
-                ((Label)lblSecuritySett).Text = (destmappedfields.bCopyListSecurity == true ? Belvovan.CommonCore.xcAdminResources.yes : Belvovan.CommonCore.xcAdminResources.no);
+                lblSecuritySett.Text = (destmappedfields.bCopyListSecurity == true ? Belvovan.CommonCore.xcAdminResources.yes : Belvovan.CommonCore.xcAdminResources.no);
             });
         }
 

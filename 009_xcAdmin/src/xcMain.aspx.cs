@@ -201,7 +201,7 @@ namespace xcAdmin
             }
             set
             {
-                Properties["actionSelected"] = (PTAction)value;
+                Properties["actionSelected"] = value;
             }
         }
         public List<PTTreeNode> SiteAdminSelection
@@ -216,7 +216,7 @@ namespace xcAdmin
             }
             set
             {
-                this.Properties["SiteAdminSelection"] = ((List<PTTreeNode>)(value));
+                this.Properties["SiteAdminSelection"] = value;
             }
         }
         public string SiteAdminURL

@@ -962,7 +962,7 @@ namespace xcAdmin
         protected bool PassedUIMemberValidation(ref string msg)
         {
             # region General Logic
-            List<RadTreeNode> treeNode = ((RadTreeView)tbMemeberGroups.trResult).GetAllNodes().ToList();
+            List<RadTreeNode> treeNode = tbMemeberGroups.trResult.GetAllNodes().ToList();
             if (treeNode.Count == 0)
             {
                 return true;

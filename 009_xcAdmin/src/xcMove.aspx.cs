@@ -483,7 +483,7 @@ namespace xcAdmin
 
                 }
             }
-            Dictionary<string, string> dicAux = SelectionCommon.populateAuxRes((object)SPAccessC.GetCPFarm());
+            Dictionary<string, string> dicAux = SelectionCommon.populateAuxRes(SPAccessC.GetCPFarm());
             PTTreeNode PTNode = new PTTreeNode(webAppGuid, "WAP", webAppDisplayName, webAppUrl, dicAux);
             PTNode.AllChildren = true;
             List<PTTreeNode> ActionNodes = new List<PTTreeNode>();
@@ -1149,7 +1149,7 @@ namespace xcAdmin
 
                 string xmlFileName = Path.Combine(txtPath.Text, "MultipleCopy_" + prms[0].Action + "_" + string.Format("{0:M_d_yyyy_hh_mm_ss}", DateTime.Now) + ".xml");
                 WindowsImpersonationContext oRestoreImpersonation = WindowsIdentity.Impersonate(IntPtr.Zero); ;
-                ((ActionDataHolder)prms[0]).Serialize<List<SiteActions.MovingSiteParameters>>(prms, xmlFileName);
+                prms[0].Serialize<List<SiteActions.MovingSiteParameters>>(prms, xmlFileName);
 
                 var doc = XDocument.Load(xmlFileName); // needed beacuse data has to be in UI operation.
 
@@ -1279,7 +1279,7 @@ namespace xcAdmin
                         string serializedData = xcSchedule.SerializeSelection(myMaster.getSelection());
                         xcCache.StoreCacheObject(param, cacheKey, CoreCommon.GetUIChacheExpiration());
                         xcCache.StoreCacheObject(serializedData, cacheKeySelection, CoreCommon.GetUIChacheExpiration());
-                        ScriptManager.RegisterStartupScript(((MasterPage)Page.Master).FindControl("updButtonsMaster"), typeof(string), "alertScript", "Verify('xcSitePropertiesVerify.aspx?TaskID=" + cacheKey + "');", true);
+                        ScriptManager.RegisterStartupScript(Page.Master.FindControl("updButtonsMaster"), typeof(string), "alertScript", "Verify('xcSitePropertiesVerify.aspx?TaskID=" + cacheKey + "');", true);
                     }
                 }
                 catch (Exception ex)
@@ -1308,7 +1308,7 @@ namespace xcAdmin
                         if (param != null)
                         {
                             xcCache.StoreCacheObject(prms, "ActionDataCopyMoveSite_" + myMaster.TaskID, CoreCommon.GetUIChacheExpiration());
-                            ScriptManager.RegisterStartupScript(((MasterPage)Page.Master).FindControl("updButtonsMaster"), typeof(string), "alertScript", "Verify('xcSitePropertiesVerify.aspx?TaskID=" + "ActionDataCopyMoveSite_" + myMaster.TaskID + "');", true);
+                            ScriptManager.RegisterStartupScript(Page.Master.FindControl("updButtonsMaster"), typeof(string), "alertScript", "Verify('xcSitePropertiesVerify.aspx?TaskID=" + "ActionDataCopyMoveSite_" + myMaster.TaskID + "');", true);
                         }
                     }
                     catch (Exception ex)

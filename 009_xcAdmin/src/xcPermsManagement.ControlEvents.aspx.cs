@@ -48,7 +48,7 @@ namespace xcAdmin
 
 				// Sync checkboxes are editable only when the row's FARMGUID is the home farm; on
 				// other farms they just show the stored flags.
-				bool isHomeFarm = SPAccessA.IsHomeFarm(CoreCommon.xc2string(((Hashtable) item.OwnerTableView.DataKeyValues[item.ItemIndex])["FARMGUID"]));
+				bool isHomeFarm = SPAccessA.IsHomeFarm(CoreCommon.xc2string(item.OwnerTableView.DataKeyValues[item.ItemIndex]["FARMGUID"]));
 
 				xcCheckBox cbSynm = (xcCheckBox) e.Item.FindControl("cbSyncMemberships");
 				string syncmemberships = drv["SYNCMEMBERSHIPS"].ToString();
@@ -168,7 +168,7 @@ namespace xcAdmin
 
 					if(e.CommandName == "EditSelection")
 					{
-						this.ReusableSelectionKey = ((Hashtable) e.Item.OwnerTableView.DataKeyValues[e.Item.ItemIndex])["CPUniqueKey"].ToString();
+						this.ReusableSelectionKey = e.Item.OwnerTableView.DataKeyValues[e.Item.ItemIndex]["CPUniqueKey"].ToString();
 						Hashtable values = new Hashtable();
 						e.Item.OwnerTableView.ExtractValuesFromItem(values, (GridDataItem) e.Item);
 
@@ -243,7 +243,7 @@ namespace xcAdmin
 		protected void grdSavedSelections_DeleteCommand(object source, GridCommandEventArgs e)
 		{
 			GridDataItem gridItem = (GridDataItem) e.Item;
-			string CPUniqueKey = ((Hashtable) gridItem.OwnerTableView.DataKeyValues[gridItem.ItemIndex])["CPUniqueKey"].ToString();
+			string CPUniqueKey = gridItem.OwnerTableView.DataKeyValues[gridItem.ItemIndex]["CPUniqueKey"].ToString();
 			this.ctrlr.DeleteSavedSelection(CPUniqueKey);
 			// Rebind reloads the list through NeedDataSource, so the deleted row goes away without
 			// a full page reload.

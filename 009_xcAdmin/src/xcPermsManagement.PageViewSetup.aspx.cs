@@ -289,7 +289,7 @@ namespace xcAdmin
         protected void LoadLimitReportList()
         {
             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LoadLimitReportList", CoreCommon.NavigationSwitch);
-            PropertyDict objListItems = ctrlr.GetListData("drpLimitReport", (List<PTTreeNode>)null);
+            PropertyDict objListItems = ctrlr.GetListData("drpLimitReport", null);
             DataTable objTable = (DataTable)objListItems["DataSource"];
             drpLimitReport.DataTextField = objListItems["DataTextField"].ToString();
             drpLimitReport.DataValueField = objListItems["DataValueField"].ToString();
@@ -304,7 +304,7 @@ namespace xcAdmin
         protected void LoadSPGroupsToShowList()
         {
             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LoadSPGroupsToShowList", CoreCommon.NavigationSwitch);
-            PropertyDict objListItems = ctrlr.GetListData("lstSPGroupsToShow", (List<PTTreeNode>)null);
+            PropertyDict objListItems = ctrlr.GetListData("lstSPGroupsToShow", null);
             DataTable objTable = (DataTable)objListItems["DataSource"];
             lstSPGroupsToShow.DataSource = objTable;
             lstSPGroupsToShow.DataTextField = objListItems["DataTextField"].ToString();
@@ -315,7 +315,7 @@ namespace xcAdmin
 
         protected void LoadGrantPermsList()
         {
-            DataTable objTable = (DataTable)ctrlr.GetListData("Tasks", (List<PTTreeNode>)null)["DataSource"];
+            DataTable objTable = (DataTable)ctrlr.GetListData("Tasks", null)["DataSource"];
         }
 
         protected Table NewTable()

@@ -65,7 +65,7 @@ namespace xcAdmin
         {
             // The sender is cast to xcButton, so this handler must only be wired to xcButton
             // controls.
-            string btnID = ((System.Web.UI.Control)(Belvovan.Lib.xcButton)sender).ID;
+            string btnID = ((Belvovan.Lib.xcButton)sender).ID;
             switch(btnID) 
             {
                 //save selection link in Save Selection section
@@ -835,7 +835,7 @@ namespace xcAdmin
             if (reportName != "xcrCompRightsChangesBySite" && reportName != "xcrCompRightsChangesByUser")
             {
                 SetCommonScope();
-                commonScope = ((xcPageProto)ParentPage).Properties[Presenter.SelectionCtrlr.CommonScope]
+                commonScope = ParentPage.Properties[Presenter.SelectionCtrlr.CommonScope]
                     as PTTreeNode;
             }
             else
@@ -865,7 +865,7 @@ namespace xcAdmin
             // The common scope is stored on the parent page so SetupReportObject can read it back
             // under the same key.
             PTTreeNode commonScopeNode = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.getCommonScope(this.Selection.SelectionList);
-            ((xcPageProto)ParentPage).Properties[Presenter.SelectionCtrlr.CommonScope] = commonScopeNode;
+            ParentPage.Properties[Presenter.SelectionCtrlr.CommonScope] = commonScopeNode;
         }
         #endregion
     }

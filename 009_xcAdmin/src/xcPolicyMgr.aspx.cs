@@ -293,7 +293,7 @@ namespace xcAdmin
             DataView view = (DataView)Properties["DataSource"];
             // Looks up the stored row by the grid's PolicyId data key. The result is null if the
             // row is not in the stored view.
-            long key = galsaRio.Logic.CoreCommon.xc2long(((Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["PolicyId"]);
+            long key = galsaRio.Logic.CoreCommon.xc2long(item.OwnerTableView.DataKeyValues[item.ItemIndex]["PolicyId"]);
             return view.Table.Rows.Find(key);
         }
 
@@ -308,11 +308,11 @@ namespace xcAdmin
 
             // An empty result means the delete succeeded. Any other text is shown as an error
             // message.
-            delResult = galsaRio.Logic.PermissionsCommon.DeleteBackup(((Hashtable)((e.Item as GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex]))["PolicyId"].ToString());
+            delResult = galsaRio.Logic.PermissionsCommon.DeleteBackup((e.Item as GridDataItem).OwnerTableView.DataKeyValues[e.Item.ItemIndex]["PolicyId"].ToString());
             if (string.IsNullOrEmpty(delResult))
             {
                 ReloadGrid();
-                MenuCommon.ShowMessage((System.Web.UI.Control)btnRefresh, "", Belvovan.CommonCore.xcAdminResources.DeletedMessage, updMain);
+                MenuCommon.ShowMessage(btnRefresh, "", Belvovan.CommonCore.xcAdminResources.DeletedMessage, updMain);
             }
             else
             {
@@ -383,9 +383,9 @@ namespace xcAdmin
 
                 // Cells[3] is expected to hold a HyperLink whose URL the edit icon reuses. Its
                 // text is then blanked so that only the icon shows.
-                editLink.NavigateUrl = ((HyperLink)((TableRow)dataItem).Cells[3].Controls[0]).NavigateUrl;
+                editLink.NavigateUrl = ((HyperLink)dataItem.Cells[3].Controls[0]).NavigateUrl;
 
-                ((HyperLink)((TableRow)dataItem).Cells[3].Controls[0]).Text = "";
+                ((HyperLink)dataItem.Cells[3].Controls[0]).Text = "";
 
                 return;
             }
@@ -570,7 +570,7 @@ namespace xcAdmin
                 List<string> allIds = new List<string>();
                 foreach (GridDataItem item in grdPolicyList.Items)
                 {
-                    allIds.Add(((Hashtable)(item.OwnerTableView.DataKeyValues[item.ItemIndex]))["PolicyId"].ToString());
+                    allIds.Add(item.OwnerTableView.DataKeyValues[item.ItemIndex]["PolicyId"].ToString());
                 }
 
                 Belvovan.Core.Logic.Operations.PolicyActions.ReRegisterPolicies(allIds, myMaster.TaskID);

@@ -305,7 +305,7 @@ namespace xcAdmin
 
             else if (e.Item is GridCommandItem)
             {
-                Control control = e.Item as GridCommandItem as Control;
+                Control control = e.Item as GridCommandItem;
                 Telerik.Web.UI.RadButton btnTestProvision = (Telerik.Web.UI.RadButton)control.FindControl("btnTestProvision");
                 btnTestProvision.Visible = SNames.IsTrue("TESTPROVTEMP");
                 

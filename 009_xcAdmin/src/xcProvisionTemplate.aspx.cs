@@ -259,7 +259,7 @@ namespace xcAdmin
             var currentItem = e.Item as GridEditableItem;
             // The data key is taken from the edited row's own index, giving the template name that
             // owns the upload.
-            var hashItem = (Hashtable)currentItem.OwnerTableView.DataKeyValues[e.Item.ItemIndex];
+            var hashItem = currentItem.OwnerTableView.DataKeyValues[e.Item.ItemIndex];
             string WebTempName = hashItem["DataValueField"].ToString();
             var awesomeControl = e.Item.FindControl("_awesomeControl") as Uploader;
 

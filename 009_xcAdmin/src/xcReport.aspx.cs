@@ -29,7 +29,7 @@ namespace xcAdmin
         protected xcPanel pnlAllPrompts;
         protected xcPanel pnlAdvanced;
 
-        public xcAdminActions Master{get { return base.Master as xcAdminActions; } }
+        public xcAdminActions Master{get { return base.Master; } }
 
         #region Local Event Methods
         protected void Page_Load(object sender, EventArgs e)

@@ -838,7 +838,7 @@ namespace xcAdmin
             SPAlertsView = (DataView)this.Properties["DataSource"];
             // The grid's data key AlertID must match the view's primary key so Find returns the
             // right row.
-            string sItemID = CoreCommon.xc2string(((System.Collections.Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["AlertID"]);
+            string sItemID = CoreCommon.xc2string(item.OwnerTableView.DataKeyValues[item.ItemIndex]["AlertID"]);
             return SPAlertsView.Table.Rows.Find(sItemID);
         }
 

@@ -627,7 +627,7 @@ namespace xcAdmin
 
             // The key is read from the grid's data keys by row index, so CPUniqueKey must be
             // listed among the grid's data key names.
-            string key = ((Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["CPUniqueKey"].ToString();
+            string key = item.OwnerTableView.DataKeyValues[item.ItemIndex]["CPUniqueKey"].ToString();
             ctrlr.DeleteSavedSelection(key);
             grdReusableSelections.Rebind();
             updSelectScope.Update();
@@ -689,7 +689,7 @@ namespace xcAdmin
         /// </summary>
         protected void EnableDisableToolBar()
         {
-            Control commandItem = (Control)(grdReusableSelections.MasterTableView.GetItems(GridItemType.CommandItem)[0] as GridCommandItem);
+            Control commandItem = grdReusableSelections.MasterTableView.GetItems(GridItemType.CommandItem)[0] as GridCommandItem;
             (commandItem.FindControl("btnEdit") as RadButton).Enabled = grdReusableSelections.SelectedItems.Count == 1;
             (commandItem.FindControl("btnDelete") as RadButton).Enabled = (grdReusableSelections.SelectedItems.Count > 0);
         }

@@ -516,11 +516,11 @@ namespace xcAdmin
                     hl1.ImageUrl = SPAccessC.isClientOM ? "images/edit.gif" : CPCommonA.GetCPBaseURL() + "/_layouts/images/edit.gif";
                     // Cell 2 holds the grid's own hyperlink. Its URL is moved onto the edit icon
                     // and its text is blanked, so only the icon shows.
-                    string navigateURL = ((HyperLink)((TableRow)item).Cells[2].Controls[0]).NavigateUrl;
+                    string navigateURL = ((HyperLink)item.Cells[2].Controls[0]).NavigateUrl;
                     hl1.NavigateUrl = navigateURL;
 
                     hl1.ToolTip = xcAdminResources.EditSchedule;
-                    ((HyperLink)((TableRow)item).Cells[2].Controls[0]).Text = "";
+                    ((HyperLink)item.Cells[2].Controls[0]).Text = "";
                     
                     dataBoundItem["RunStartDtTime"].Controls.Add(hl2);
                     if (dr["RunStartDtTime"] != null)
@@ -530,7 +530,7 @@ namespace xcAdmin
                     // The history link reuses the current filter dates at midnight and the job
                     // name from cell 4, URL-encoded.
                     hl2.NavigateUrl = CPCommonA.GetBelvovanBaseUrl(SPAccessC.GetFarmId().ToString()) + "/xcReport.aspx?Report=xcrJobHistory&ScheduledJobId=" + dr["scheduledJobId"].ToString()
-                    + "&NOMS=True&DrillAsNew=True&StartDate=" + StartDate + " 12:00:00 AM&JobName=" + HttpUtility.UrlEncode(((TableRow)item).Cells[4].Text) 
+                    + "&NOMS=True&DrillAsNew=True&StartDate=" + StartDate + " 12:00:00 AM&JobName=" + HttpUtility.UrlEncode(item.Cells[4].Text) 
                     + "&EndDate=" + EndDate + " 12:00:00 AM&TopType=FARM&DASHBOARD=true&RUNNOW=true";
                     hl2.ForeColor = Color.DarkRed;
                     hl2.ToolTip = xcAdminResources.JobHistory;
@@ -628,7 +628,7 @@ namespace xcAdmin
             monitorTable = (DataTable)Properties["DataSource"];
             // The row's ScheduledJobId is read from the grid's data keys by item index and then
             // found through the table's primary key.
-            long lastID = galsaRio.Logic.CoreCommon.xc2long(((Hashtable)item.OwnerTableView.DataKeyValues[item.ItemIndex])["ScheduledJobId"]);
+            long lastID = galsaRio.Logic.CoreCommon.xc2long(item.OwnerTableView.DataKeyValues[item.ItemIndex]["ScheduledJobId"]);
             return monitorTable.Rows.Find(lastID);
         }
 

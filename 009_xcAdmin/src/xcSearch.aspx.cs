@@ -433,7 +433,7 @@ namespace xcAdmin
 
                     if (existping != null)
                     {
-                        UserControls.xcTaxonomyPicker xpicker = ((Control)item).FindControl("TaxonomyPicker") as UserControls.xcTaxonomyPicker;
+                        UserControls.xcTaxonomyPicker xpicker = item.FindControl("TaxonomyPicker") as UserControls.xcTaxonomyPicker;
                         // Only properties with at least one picked term are returned. Their
                         // SelectedValues are overwritten on the cached CustomProperties entry.
                         if ((xpicker != null) && (xpicker.SelectedGuids.Count > 0))

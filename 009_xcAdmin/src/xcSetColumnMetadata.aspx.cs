@@ -186,7 +186,7 @@ namespace xcAdmin
 
                 if (myMaster.jobSchedule.FormMaintMode == "Update")
                 {
-                    SetMetadataDataHolder data = (SetMetadataDataHolder)CoreCommon.DeserializeXMLToObject<SetMetadataDataHolder>(myMaster.jobSchedule.parmXML);
+                    SetMetadataDataHolder data = CoreCommon.DeserializeXMLToObject<SetMetadataDataHolder>(myMaster.jobSchedule.parmXML);
                     SetControls(data); 
                 }
             }

@@ -159,7 +159,7 @@ namespace xcAdmin
                 {
                     sMessage[0] = xcAdminResources.ParmCatchAllError;
                 }
-                MenuCommon.DisplayMessages(sMessage, (WebControl)myMaster.btnRun, myMaster.updButtons, (WebControl)myMaster.btnRun);
+                MenuCommon.DisplayMessages(sMessage, myMaster.btnRun, myMaster.updButtons, myMaster.btnRun);
             }
         }
 

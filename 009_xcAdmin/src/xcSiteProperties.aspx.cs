@@ -1496,7 +1496,7 @@ namespace xcAdmin
 
             if (!ValidateInput())
             {
-                MenuCommon.DisplayMessages(sMessage, (WebControl)this.btnRun, this.myMaster.updButtons, null);
+                MenuCommon.DisplayMessages(sMessage, btnRun, this.myMaster.updButtons, null);
                 return;
             }
 
@@ -3266,7 +3266,7 @@ namespace xcAdmin
                     // Enable/disable picker controls
                     foreach (GridDataItem item in taxonomyGrid.Grid.Items)
                     {
-                        GridEditableItem editableItem = item as GridEditableItem;
+                        GridEditableItem editableItem = item;
                         xcTaxonomyPicker txm = editableItem["TermSet"].FindControl("TaxonomyPicker") as xcTaxonomyPicker;
                         if (txm != null)
                         {

@@ -239,7 +239,7 @@ namespace xcAdmin
 
         protected void rdpPager_FieldCreated(object sender, Telerik.Web.UI.RadDataPagerFieldCreatedEventArgs e)
         {
-            var buttonField = e.Item.Field as Telerik.Web.UI.RadDataPagerButtonField;
+            var buttonField = e.Item.Field;
             if (buttonField != null && buttonField.FieldType == Telerik.Web.UI.PagerButtonFieldType.Numeric)
             {
                 foreach (IButtonControl buttonControl in e.Item.Controls)
@@ -297,7 +297,7 @@ namespace xcAdmin
             bool download = false;
             try
             {
-                byte[] x = { (byte)0xEF, (byte)0xBB, (byte)0xBF };
+                byte[] x = { 0xEF, 0xBB, 0xBF };
                 // An empty Properties collection means the stored report state is gone, so there
                 // is nothing to export.
                 if (Properties.Count > 0)

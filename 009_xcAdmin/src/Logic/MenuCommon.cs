@@ -182,7 +182,7 @@ namespace xcAdmin.Logic
 
         public static string GetRedirectReportURL(System.Collections.Specialized.NameValueCollection parameters)
         {
-            string farmguid = (string)parameters["FARMGUID"];
+            string farmguid = parameters["FARMGUID"];
             string goToFile = parameters["Source"];
             // Governance policy links bypass the farm URL building and go straight to the policy
             // edit page.

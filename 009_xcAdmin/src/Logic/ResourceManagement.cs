@@ -101,11 +101,11 @@ namespace xcAdmin.Logic
                                             Belvovan.AdminBridge.Logic.Data.PTAction contextmenus = null;
                                             if (AddContextMenus)
                                             {
-                                                contextmenus = new Belvovan.AdminBridge.Logic.Data.PTAction(Belvovan.CommonCore.xcAdminResources.CONTEXTMENUSOFF, "CONTEXTMENUSOFF", "", "", "", "ACTION", (string[])null);
+                                                contextmenus = new Belvovan.AdminBridge.Logic.Data.PTAction(Belvovan.CommonCore.xcAdminResources.CONTEXTMENUSOFF, "CONTEXTMENUSOFF", "", "", "", "ACTION", null);
                                             }
                                             else
                                             {
-                                                contextmenus = new Belvovan.AdminBridge.Logic.Data.PTAction(Belvovan.CommonCore.xcAdminResources.CONTEXTMENUSON, "CONTEXTMENUSON", "", "", "", "ACTION", (string[])null);
+                                                contextmenus = new Belvovan.AdminBridge.Logic.Data.PTAction(Belvovan.CommonCore.xcAdminResources.CONTEXTMENUSON, "CONTEXTMENUSON", "", "", "", "ACTION", null);
                                             }
                                             CreateButton(tv, xmlRibbonFile, xmlelementgroup, contextmenus, false);
                                         }
@@ -151,7 +151,7 @@ namespace xcAdmin.Logic
                     typeRibbons.Add(type, s);
                 }
                 string user = Belvovan.SPAccessCore.SPAccessC.GetUserName();
-                xcCache.StoreCacheObject((object)typeRibbons, "typeRibbonFiles" + iRibbonEntries.ToString() + user, -1);
+                xcCache.StoreCacheObject(typeRibbons, "typeRibbonFiles" + iRibbonEntries.ToString() + user, -1);
             }
         }
         private static bool CreateGroupWithContent(int iRibbonEntries, TreeNavigation tv, XmlDocument doc, XmlElement tabel, List<Belvovan.AdminBridge.Logic.Data.PTAction> actionslist, string GroupName, string MenuText, string ImageUrl)

@@ -45,7 +45,7 @@ namespace xcAdmin.Logic
         /// <value>The master.</value>
         protected xcAdminActions myMaster
         {
-            get { return (xcAdminActions)this.Master; }
+            get { return Master; }
         }
 
         /// <summary>
@@ -3621,7 +3621,7 @@ namespace xcAdmin.Logic
                     myMaster.scheduleControl.bBAPreventEmail = true;
                 }
 
-                ((Button)btnRun).OnClientClick = "SetStatusEx('" + xcAdminResources.LOADINGREPORTDATA + "');document.getElementById('ReportFrame').src='';";
+                btnRun.OnClientClick = "SetStatusEx('" + xcAdminResources.LOADINGREPORTDATA + "');document.getElementById('ReportFrame').src='';";
                 myMaster.canCancel = true;
 
                 string runNowString = galsaRio.Logic.CoreCommon.xc2string(Request.QueryString["RUNNOW"]);
@@ -3683,7 +3683,7 @@ namespace xcAdmin.Logic
             sPotentialTitle = GetResourceTitle(reportName);
             Page.Title = sPotentialTitle;
 
-            ((Button)btnRun).Click += new EventHandler(btnRun_Click);
+            btnRun.Click += new EventHandler(btnRun_Click);
             myMaster.TimerMaster.Tick += new EventHandler<EventArgs>(TimerMaster_Tick);
             myMaster.jobSchedule.getParmsXML += new ScheduleMaint.getParmsDelegate(Schedule_getParmsXML);
             myMaster.jobSchedule.AfterLoad += new ScheduleMaint.AfterLoadDelegate(Jobscheduler_AfterLoad);

@@ -1347,7 +1347,7 @@ namespace xcAdmin.Logic
 					{
 						// All due alerts go in one call, so ProcessAlerts can merge collections
 						// that several alert jobs share.
-						new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
+						new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
 							clt => clt.ProcessAlerts(alerts, token)
 						);
 					}
@@ -1362,7 +1362,7 @@ namespace xcAdmin.Logic
 							xcJobDataContract jobToExecute = jobstoProcess[i];
 							wkJob = jobstoProcess[i];
 							StoreOnlineLogin(ref jobToExecute);
-							var wcfClient = new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC };
+							var wcfClient = new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC };
 							wcfClient.UseServiceClient<IScheduling>(
 								clt => clt.ProcessJob(jobToExecute, token, true));
 						}
@@ -1388,14 +1388,14 @@ namespace xcAdmin.Logic
 					{
 						if (! isComplianceResultsRunning)
 						{
-							new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
+							new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
 								clt => clt.ProcessComplianceResults(token));
 						}
 
 						if (! isCompliancePendingRunning)
 						{
 	
-							new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
+							new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
 								clt => clt.ProcessCompliancePending(token));
 						}
 
@@ -1425,14 +1425,14 @@ namespace xcAdmin.Logic
 			// running.
 			if (! isSyncLicenseInfoWithLicensingServerRunning)
 			{ 
-				new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
+				new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
 					clt => clt.SyncLicenseInfo(token));
 		        	
 			}
 
 			if (!isSyncFarmUserCountInfoWithLicensingServerRunning)
 			{
-				new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), (xcFarm)null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
+				new WCFClient(reviewRemoteScheduleUrl, true, Guid.NewGuid().ToString(), CoreCommon.GetOperationTimeOut(), null) { enforceREST = CoreCommon.isMVC }.UseServiceClient<IScheduling>(
 					  clt => clt.SyncUserCountInfo(token));
 					
 			}

@@ -56,7 +56,7 @@ namespace xcAdmin.Services
         {
             galsaRio.Logic.PropertyDict Dic = Belvovan.Lib.xcPageProto.GetProperties(UniqueId);
             xcReportData ReportObject = null;
-            if (((Dictionary<string, object>)Dic).ContainsKey("rptObjInitial"))
+            if (Dic.ContainsKey("rptObjInitial"))
             {
                 ReportObject = Dic["rptObjInitial"] as xcReportData;
             }
