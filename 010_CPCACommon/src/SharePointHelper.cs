@@ -643,13 +643,13 @@ namespace CPCACommon
                 {
                     if (iPrincipal is SPUser)
                     {
-                        SPRoleAssignment newAssignment = new SPRoleAssignment((SPPrincipal)sUser);
+                        SPRoleAssignment newAssignment = new SPRoleAssignment(sUser);
                         newAssignment.RoleDefinitionBindings.Add(roleDef);
                         iAssignment = newAssignment;
                     }
                     else if (iPrincipal is SPGroup)
                     {
-                        SPRoleAssignment newAssignment = new SPRoleAssignment((SPPrincipal)sGroup);
+                        SPRoleAssignment newAssignment = new SPRoleAssignment(sGroup);
                         newAssignment.RoleDefinitionBindings.Add(roleDef);
 
                         iHost.RoleAssignments.Add(newAssignment);
