@@ -928,7 +928,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
         {
 
             IDataReader dr = theWebs.ConvertToDataReader<xcAdminAccessMirrorData>();
-            int iReturn = oConnection.executeInsertQueryBatchNoTrans("xcAdminAccess_Mirror", dr, (List<colMap>)null);
+            int iReturn = oConnection.executeInsertQueryBatchNoTrans("xcAdminAccess_Mirror", dr, null);
             theWebs = null;
             dr.Close();
             dr.Dispose();
@@ -1035,7 +1035,7 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
         public void InsertDiscoverySiteWorkBatch(List<xcSiteWork> list)
         {
             IDataReader dr = list.ConvertToDataReader<xcSiteWork>();
-            int iReturn = oConnection.executeInsertQueryBatchNoTrans("xcDiscoverySiteWork", dr, (List<colMap>)null);
+            int iReturn = oConnection.executeInsertQueryBatchNoTrans("xcDiscoverySiteWork", dr, null);
             list = null;
             dr.Close();
             dr.Dispose();

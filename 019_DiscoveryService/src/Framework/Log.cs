@@ -92,7 +92,7 @@ namespace DiscoveryService.Framework
             // area set to Off writes nothing.
             if (GetTraceLevelFromSetting(switcht) >= tr)
             {
-                string msg = String.Format("{0},{1},{2}", (TraceSwitches)switcht, tr.ToString(), LogMsg);
+                string msg = String.Format("{0},{1},{2}", switcht, tr.ToString(), LogMsg);
                 WriteLine(msg, timeStamp);
             }
         }

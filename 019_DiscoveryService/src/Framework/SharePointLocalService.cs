@@ -382,7 +382,7 @@ namespace DiscoveryService.Framework
                         int weekdayincrement = System.Convert.ToInt32(drs.Weekly.startDayOfWeek);
                         // Offset is whole days plus the time. For example, "7" with "01 AM" and
                         // "30" gives 7 days 01:30.
-                        triggerOffset = this.ToTimeSpan(drs.Weekly.startby.runbyHour, drs.Weekly.startby.runbyMin) + new TimeSpan((int)weekdayincrement, 0, 0, 0);
+                        triggerOffset = this.ToTimeSpan(drs.Weekly.startby.runbyHour, drs.Weekly.startby.runbyMin) + new TimeSpan(weekdayincrement, 0, 0, 0);
                         scheduleMode = ScheduleMode.Weekly;
                         break;
                     case "M":
@@ -410,7 +410,7 @@ namespace DiscoveryService.Framework
 
                             // For example, day 15 with "02 PM" and "00" gives an offset of 15 days
                             // 14:00.
-                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDateTime.runbyHour, drs.Monthly.ByDateTime.runbyMin) + new TimeSpan((int)dayOfMonth, 0, 0, 0);
+                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDateTime.runbyHour, drs.Monthly.ByDateTime.runbyMin) + new TimeSpan(dayOfMonth, 0, 0, 0);
 
                         }
                         else
@@ -429,7 +429,7 @@ namespace DiscoveryService.Framework
 
                             // The base becomes the start of the chosen week.
                             lastTime = dt[weekNumber];
-                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDayTime.runbyHour, drs.Monthly.ByDayTime.runbyMin) + new TimeSpan((int)dayNumber, 0, 0, 0);
+                            triggerOffset = this.ToTimeSpan(drs.Monthly.ByDayTime.runbyHour, drs.Monthly.ByDayTime.runbyMin) + new TimeSpan(dayNumber, 0, 0, 0);
                         }
                         scheduleMode = ScheduleMode.DayOfMonth;
                         break;

@@ -879,14 +879,14 @@ namespace DiscoveryService.Logic
                 foreach (DataRow drWAP in dtWAPSummary.Rows)
                 {
                     //Sum the All Row  
-                    wapCount += ((decimal)Conversions.xc2Int(drWAP["AppCount"]));
+                    wapCount += Conversions.xc2Int(drWAP["AppCount"]);
                     // SiteCollection is the sum of IsSite per web application, so this is the
                     // number of site collections. Hosted_Sites is the sum of SiteCount, so this is
                     // the number of sites.
-                    Sites += ((decimal)Conversions.xc2Int(drWAP["SiteCollection"]));
-                    Hosted_Sites += ((decimal)Conversions.xc2Int(drWAP["SiteCount"]));
-                    Lists += ((decimal)Conversions.xc2Int(drWAP["ListCount"]));
-                    Files += ((decimal)Conversions.xc2Int(drWAP["FileCount"]));
+                    Sites += Conversions.xc2Int(drWAP["SiteCollection"]);
+                    Hosted_Sites += Conversions.xc2Int(drWAP["SiteCount"]);
+                    Lists += Conversions.xc2Int(drWAP["ListCount"]);
+                    Files += Conversions.xc2Int(drWAP["FileCount"]);
                     Size += Conversions.xc2decimal(drWAP["Size"]);
                     isANL = Conversions.xc2Int(drWAP["isANL"]);
                     hitValue = Conversions.xc2Int(drWAP["HITS"]);
@@ -896,11 +896,11 @@ namespace DiscoveryService.Logic
                     {
                         // The summary query has already made analytics hits positive. Adding them
                         // as they are avoids counting them twice.
-                        adjustedHits = (decimal)hitValue; //the query has done the check earlier (SP query=> X - (-X) = 2X) so added x only
+                        adjustedHits = hitValue; //the query has done the check earlier (SP query=> X - (-X) = 2X) so added x only
                     }
                     else
                     {
-                        adjustedHits = (decimal)Math.Abs(hitValue);                 //abs of x should be x
+                        adjustedHits = Math.Abs(hitValue);                 //abs of x should be x
                     }
                     Hits += adjustedHits;
                 }
@@ -915,11 +915,11 @@ namespace DiscoveryService.Logic
                     adjustedHits = 0;
                     if ((isANL == 1) && (hitValue >= 0))
                     {
-                        adjustedHits = (decimal)hitValue; //the query has done the check earlier (SP query=> X - (-X) = 2X) so added x only
+                        adjustedHits = hitValue; //the query has done the check earlier (SP query=> X - (-X) = 2X) so added x only
                     }
                     else
                     {
-                        adjustedHits = (decimal)Math.Abs(hitValue);
+                        adjustedHits = Math.Abs(hitValue);
                     }
 
                     Hits_Last30 += adjustedHits;

@@ -165,7 +165,7 @@ namespace DiscoveryService.Logic
             int numsites = 0;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                foreach (SPSite site in ((SPSiteCollection)sites))
+                foreach (SPSite site in sites)
                 using (site)
                 {
                     // Fully locked site collections are skipped entirely: they are neither counted
@@ -210,7 +210,7 @@ namespace DiscoveryService.Logic
                             // Integer division happens before the cast, so the size is whole
                             // megabytes and the rounding to two places never has a fraction to
                             // keep; 3,670,016 bytes gives 3, not 3.5.
-                            decimal sizeMB = (decimal)(site.Usage.Storage / (1024L * 1024L));
+                            decimal sizeMB = site.Usage.Storage / (1024L * 1024L);
 
                             sitenode.SiteGuid = site.ID;
                             sitenode.SiteUrl = site.Url;
@@ -325,7 +325,7 @@ namespace DiscoveryService.Logic
                             sitenode.FarmGuid = SharePointHelper.FarmId;
                             sitenode.Service = servicenode;
                             sitenode.WAP = wapnode;
-                            decimal sizeMB = (decimal)(site.Usage.Storage / (1024L * 1024L));
+                            decimal sizeMB = site.Usage.Storage / (1024L * 1024L);
 
                             sitenode.SiteGuid = site.ID;
                             sitenode.SiteUrl = site.Url;
@@ -371,7 +371,7 @@ namespace DiscoveryService.Logic
             List<xcTopHierarchy_MIRROR> sitesecurity = new List<xcTopHierarchy_MIRROR>();
             int webscount = 0;
 
-            foreach (SPWeb site in (SPWebCollection)websites)
+            foreach (SPWeb site in websites)
             {
                 webscount++;
                 summary.TotalWebs++;
