@@ -1071,7 +1071,7 @@ namespace quaveRex.Logic.CommonProcessing
                 if (jd.sDistType == "List" || jd.sDistType == "Both")
                 {
                     if (dr["FARMURL"] != System.DBNull.Value)
-                        jd.sFarmUrl = (string)(dr["FARMURL"]).ToString();
+                        jd.sFarmUrl = (dr["FARMURL"]).ToString();
                     // ToString turns a DBNull GUID into an empty string rather than throwing.
                     jd.sListGuid = dr["LISTGUID"].ToString();
                     jd.sSiteGuid = dr["SITEGUID"].ToString();
