@@ -530,7 +530,7 @@ namespace Belvovan.Lib
 
             if (page != null)
             {
-                System.Web.UI.HtmlControls.HtmlHead head = page.Header as System.Web.UI.HtmlControls.HtmlHead;
+                System.Web.UI.HtmlControls.HtmlHead head = page.Header;
                 bool FileIsNotRegistered = false;
                 foreach (Control c in head.Controls)
                 {
