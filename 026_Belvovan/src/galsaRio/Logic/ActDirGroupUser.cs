@@ -1820,7 +1820,7 @@ namespace galsaRio.Logic
                                 {
                                     // The krbtgt account is left out of the count, compared
                                     // case-insensitively.
-                                    if (null != de.Properties["samAccountName"] && null != de.Properties["samAccountName"].Value &&  "krbtgt" !=  (string)de.Properties["samAccountName"].Value.ToString().ToLower())
+                                    if (null != de.Properties["samAccountName"] && null != de.Properties["samAccountName"].Value &&  "krbtgt" != de.Properties["samAccountName"].Value.ToString().ToLower())
                                     {
                                         count++;
                                         if (bBuildUserList) usrlst.Add(de.Properties["samAccountName"].Value.ToString());

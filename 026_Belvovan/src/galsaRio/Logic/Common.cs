@@ -494,7 +494,7 @@ namespace galsaRio.Logic
         /// <summary>The group that holds Full Control on the web; null when there is none.</summary>
         public static IxcCPGroup GetSiteCollectionOwnerGroupByWeb(IxcCPWeb web)
         {
-            IxcSecurableObject securable = web as IxcSecurableObject;
+            IxcSecurableObject securable = web;
             if (securable == null)
                 return null;
             foreach (IxcRoleAssignment assignment in securable.RoleAssignments)
@@ -531,7 +531,7 @@ namespace galsaRio.Logic
         public static List<IxcCPUser> GetMembersWithPermissionLevel(IxcCPWeb web, string permissionLevel, bool expandGroups)
         {
             List<IxcCPUser> users = new List<IxcCPUser>();
-            IxcSecurableObject securable = web as IxcSecurableObject;
+            IxcSecurableObject securable = web;
             if (securable == null)
                 return users;
             foreach (IxcRoleAssignment assignment in securable.RoleAssignments)

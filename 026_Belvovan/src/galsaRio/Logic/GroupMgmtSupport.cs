@@ -1171,7 +1171,7 @@ namespace galsaRio.Logic
                                                             // added to whatever it had before. Only assignments
                                                             // whose parent is this web and whose member is this
                                                             // dependent group are touched.
-                                                            List<SPRoleAssignment> removeRoles = ((SPSecurableObject)dependentWeb).RoleAssignments.Cast<SPRoleAssignment>().Where(ras => ras.Parent == dependentWeb && (ras.Member is SPGroup && ((SPGroup)ras.Member).ID == dependentGroup.ID)).ToList();
+                                                            List<SPRoleAssignment> removeRoles = dependentWeb.RoleAssignments.Cast<SPRoleAssignment>().Where(ras => ras.Parent == dependentWeb && (ras.Member is SPGroup && ((SPGroup)ras.Member).ID == dependentGroup.ID)).ToList();
                                                             if (removeRoles != null)
                                                             {
                                                                 foreach (SPRoleAssignment ra in removeRoles)

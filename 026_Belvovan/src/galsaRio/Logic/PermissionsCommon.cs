@@ -66,7 +66,7 @@ namespace galsaRio.Logic
                 QueryArgu.Add("@LATESTONLY", sLatestOnly);
                 QueryArgu.Add("@FARMGUID", SPAccess.getFarmGuid());
                
-               builder.Append((string)dbman.getSQL ("SQL", "GET_BACKUPS_1", QueryArgu));
+               builder.Append(dbman.getSQL("SQL", "GET_BACKUPS_1", QueryArgu));
 
                 galsaRio.Logic.Traverse.AddSelectionWhere(builder, existguid, currentSelType, selection);
               
@@ -602,7 +602,7 @@ namespace galsaRio.Logic
                     string eGrpName = iTrgWeb.Title + " " + ownersEquivalent;
                     try
                     {
-                        oPrincipal = (IxcPrincipal)iTrgWeb.SiteGroups[eGrpName];
+                        oPrincipal = iTrgWeb.SiteGroups[eGrpName];
                     }
                     catch
                     {
@@ -614,7 +614,7 @@ namespace galsaRio.Logic
                     string sNewOwnerName = ((SPGroup)((CPMember)tempGrp.Owner).spMember).Name;
                     try
                     {
-                        oPrincipal = (IxcPrincipal)iTrgWeb.SiteGroups[sNewOwnerName];
+                        oPrincipal = iTrgWeb.SiteGroups[sNewOwnerName];
                     }
                     catch
                     {
@@ -760,13 +760,13 @@ namespace galsaRio.Logic
             {
                 // List and item targets are resolved to their parent web, because role definitions
                 // live on the web.
-                tgtWeb = (SPWeb)iTgtList.ParentWeb;
+                tgtWeb = iTgtList.ParentWeb;
             }
             else
             {
                 if (iTgtItem != null)
                 {
-                    tgtWeb = (SPWeb)iTgtItem.ParentList.ParentWeb;
+                    tgtWeb = iTgtItem.ParentList.ParentWeb;
                 }
             }
             if (iWeb != null)
@@ -1690,7 +1690,7 @@ namespace galsaRio.Logic
                                 {
                                     // A custom level that is missing on the target is logged as an
                                     // error and skipped, so the remaining levels still apply.
-                                    if (CustomPermissionExists((IxcCPWeb)iWeb, tcusperms[j], trv, iWeb))
+                                    if (CustomPermissionExists(iWeb, tcusperms[j], trv, iWeb))
                                     {
                                         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "SetGroupOrDirect... Direct, Custom, ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                                         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, " Before AddPermissionsFor..." + oPrincipal.Name + " " + roleType.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);

@@ -331,7 +331,7 @@ namespace galsaRio.Logic
         private static IEnumerable<SPWebTemplate> AvailableWebTemplates()
         {
             SPWeb web = SPAccessC.GetCPConfigurationRootSite();
-            return web.GetAvailableWebTemplates((uint)web.Language).Cast<SPWebTemplate>().Where(t => !t.IsHidden);
+            return web.GetAvailableWebTemplates(web.Language).Cast<SPWebTemplate>().Where(t => !t.IsHidden);
         }
 
         /// <summary>

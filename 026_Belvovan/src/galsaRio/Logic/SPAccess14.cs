@@ -219,17 +219,17 @@ namespace galsaRio.Logic
 
         public static void Set2010ValidatnListProperties(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
         {
-            VersionCompatible.Set2010ValidationListProperties((IxcCPList)new CPList(list), ListPropertySettings, op);
+            VersionCompatible.Set2010ValidationListProperties(new CPList(list), ListPropertySettings, op);
         }
 
         public static void Set2010ColumnDefaultLstProperties(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
         {
-            VersionCompatible.Set2010ColumnDefaultListProperties((IxcCPList)new CPList(list), ListPropertySettings, op);
+            VersionCompatible.Set2010ColumnDefaultListProperties(new CPList(list), ListPropertySettings, op);
         }
 
         public static void Set2010EnterpriseKeywordSetting(SPList list, ListPropertySettings ListPropertySettings, SetListPropertiesOperation op)
         {
-            VersionCompatible.Set2010EnterpriseKeywordsSetting((IxcCPList)new CPList(list), ListPropertySettings, op);
+            VersionCompatible.Set2010EnterpriseKeywordsSetting(new CPList(list), ListPropertySettings, op);
         }
 
         // Gives each list item with permissions of its own back its parent's permissions; returns how many.
@@ -398,7 +398,7 @@ namespace galsaRio.Logic
 
         public static void SetListRetentionPolcy(SPList list, string serializedRetentionPolicy, string retentionPolicyDescription, SetListPropertiesOperation op)
         {
-            SetListRetentionPolicy((IxcCPList)new CPList(list), serializedRetentionPolicy, retentionPolicyDescription, null, op);
+            SetListRetentionPolicy(new CPList(list), serializedRetentionPolicy, retentionPolicyDescription, null, op);
         }
 
         // Keeps the policy of the list on its root folder.

@@ -409,7 +409,7 @@ namespace galsaRio.Logic
             if (dtNow.AddHours(nHour) > dtDoNotGoPast)
                 dtReturn = dtNow.AddHours(nHour);
             else
-                dtReturn = dtNow.AddDays(1).AddHours((double) nHour);
+                dtReturn = dtNow.AddDays(1).AddHours(nHour);
             return (dtReturn);
         }
         /// <summary>
@@ -436,7 +436,7 @@ namespace galsaRio.Logic
                     if (dtDate.AddHours(nHour) > dtDoNotGoPast)
                         dtReturn = dtDate.AddHours(nHour);
                     else
-                        dtReturn = dtDate.AddDays(7).AddHours((double)nHour);
+                        dtReturn = dtDate.AddDays(7).AddHours(nHour);
                     blnFlag = true;
                 }
                 else if (blnFlag == false)

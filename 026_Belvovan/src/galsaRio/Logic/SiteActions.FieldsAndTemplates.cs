@@ -519,7 +519,7 @@ namespace galsaRio.Logic
                         string elementName = direction == "L-L" ? "ListTemplate" : "SiteTemplate";
                         // Every matching element is visited in document order, so when a template
                         // name appears more than once the last match decides the result.
-                        foreach (string value in templates.Descendants(elementName).Where(site => ((XElement)site).Attribute("SourceTemplateName").Value == sourcetemp).Select(e => (string)e))
+                        foreach (string value in templates.Descendants(elementName).Where(site => site.Attribute("SourceTemplateName").Value == sourcetemp).Select(e => (string)e))
                         {
                             if (elementName != "ListTemplate")
                             {

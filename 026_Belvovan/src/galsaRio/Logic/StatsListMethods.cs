@@ -295,7 +295,7 @@ namespace galsaRio.Logic
 
             try
             {
-                xcDataManager xdmx = (xcDataManager)quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+                xcDataManager xdmx = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("@FARMGUID", SPAccessC.GetFarmId().ToString());
                 CPSqlDataReader CPRead = xdmx.GetDatareader("MAIN", "SQL", "GET_PROCESS_STATS_TIME", parameters);

@@ -2528,7 +2528,7 @@ namespace galsaRio.Logic
                                 {
                                     // Depth values outside the range -0x20000000 to 0x1FFFFFFF are
                                     // reset to 256 before use.
-                                    if (level < unchecked((Int32)0xE0000000) || level > unchecked((Int32)0x1FFFFFFF))
+                                    if (level < unchecked((Int32)0xE0000000) || level > unchecked(0x1FFFFFFF))
                                     {
                                         level = 256;
                                     }
@@ -5145,9 +5145,9 @@ namespace galsaRio.Logic
                 hshParm.Add("@ENDDATE", asOfDateEnd);
 
                 if (SPAccessCore.SPAccessC.isClientOM)
-                    hshParm.Add("@isANL", (object)0);
+                    hshParm.Add("@isANL", 0);
                 else
-                    hshParm.Add("@isANL", (object)1);
+                    hshParm.Add("@isANL", 1);
 
                 if (showOpCode == "SUMMARYWAP" && SPAccessCore.SPAccessC.isClientOM)
                 {

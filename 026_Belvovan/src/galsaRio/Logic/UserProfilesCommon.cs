@@ -209,7 +209,7 @@ namespace galsaRio.Logic
                                         // AccountName is compared lowercased, so an account
                                         // already in the list in any casing is skipped, while the
                                         // stored entry is also lowercased.
-                                        String selectedAccount = ((ProfileValueCollectionBase)Profile["AccountName"]).Value.ToString().ToLower();
+                                        String selectedAccount = Profile["AccountName"].Value.ToString().ToLower();
                                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Testing for Account: " + selectedAccount);
                                         if (ShouldWeConsiderThisProfile(userProfilePropertyName, userProfilePropertyValue, Profile))
                                         {
@@ -218,7 +218,7 @@ namespace galsaRio.Logic
                                             // callers in any casing.
                                             if (!users.Select(s => s.ToLower()).Contains(selectedAccount))
                                             {
-                                                users.Add(((ProfileValueCollectionBase)Profile["AccountName"]).ToString().ToLower());
+                                                users.Add(Profile["AccountName"].ToString().ToLower());
                                             }
                                         }
                                     }
@@ -235,7 +235,7 @@ namespace galsaRio.Logic
                                     // profile count.
                                     foreach (UserProfile Profile in pm)
                                     {
-                                        String selectedAccount = ((ProfileValueCollectionBase)Profile["AccountName"]).Value.ToString().ToLower();
+                                        String selectedAccount = Profile["AccountName"].Value.ToString().ToLower();
                                         if (!users.Select(s => s.ToLower()).Contains(selectedAccount))
                                         {
                                             ShouldWeConsiderThisProfile(users, userProfilePropertyName, userProfilePropertyValue, Profile);
@@ -319,7 +319,7 @@ namespace galsaRio.Logic
             {
                 if (Profile[userProfilePropertyName].Value.ToString().ToLower() == userProfilePropertyValue.ToLower())
                 {
-                    lstGivenUsers.Add(((ProfileValueCollectionBase)Profile["AccountName"]).ToString().ToLower());
+                    lstGivenUsers.Add(Profile["AccountName"].ToString().ToLower());
                 }
             }
             else
@@ -328,7 +328,7 @@ namespace galsaRio.Logic
                 {
                     if (v.ToString().ToLower() == userProfilePropertyValue.ToLower())
                     {
-                        lstGivenUsers.Add(((ProfileValueCollectionBase)Profile["AccountName"]).ToString().ToLower());
+                        lstGivenUsers.Add(Profile["AccountName"].ToString().ToLower());
                         break;
                     }
                 }

@@ -324,7 +324,7 @@ namespace galsaRio.Reports
 			if (String.IsNullOrEmpty(TaskId))
 				return null;
 
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)(quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN"));
+			Belvovan.Datalayer.xcDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			Dictionary<string, object> parms = new Dictionary<string, object>();
 			parms.Add("@TaskId", TaskId);
 			parms.Add("@xcTaskLog.Info,", "xcTaskLog.Info,");
@@ -360,7 +360,7 @@ namespace galsaRio.Reports
 		/// <param name="TaskId">id of the task</param>
 		public static Dictionary<string, object> GetTaskData(string TaskId)
 		{
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)(quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN"));
+			Belvovan.Datalayer.xcDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			Dictionary<string, object> parms = new Dictionary<string, object>();
 			Dictionary<string, object> retVal = null;
 			parms.Add("@TaskId", TaskId);
@@ -569,7 +569,7 @@ namespace galsaRio.Reports
 							row["URL"] = url;
 							row["PATH"] = node.Path;
 
-							row["UserName"] = Belvovan.SPAccessCore.SPAccessC.GetUserDisplayLogin((Belvovan.SPObjects.IxcCPWeb)null, CoreCommon.xc2string(row["UserName"]));
+							row["UserName"] = Belvovan.SPAccessCore.SPAccessC.GetUserDisplayLogin(null, CoreCommon.xc2string(row["UserName"]));
 
 							string[] args = TaskInfo2String(row["Info"].ToString());
 							row["Info"] = args[0];
@@ -1143,8 +1143,8 @@ namespace galsaRio.Reports
 			if (!String.IsNullOrEmpty(sCulture))
 				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(sCulture);
 
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)
-				quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+			Belvovan.Datalayer.xcDataManager dbman =
+                quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			
 			DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", "SQL_Reports", "GET_WEB_TEMPLATE", null);
 			dbman.CloseAll();
@@ -1385,7 +1385,7 @@ namespace galsaRio.Reports
 		}
 		public static string GetPermissionBackup(string backupId)
 		{
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+			Belvovan.Datalayer.xcDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			Dictionary<string, object> parms = new Dictionary<string, object>();
 			string sCsvPermissionList = string.Empty;
 			parms.Add("@BackupId", backupId);
@@ -2267,7 +2267,7 @@ namespace galsaRio.Reports
 		}
 		public static DateTime GetLastDiscoveryTime(string Mode)
 		{
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+			Belvovan.Datalayer.xcDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			Dictionary<string, object> parms = new Dictionary<string, object>();
 			parms.Add("@FARMGUID", Belvovan.SPAccessCore.SPAccessC.GetFarmId().ToString());
 			CPSqlDataReader dr = dbman.GetDatareader("MAIN", "SQL", "LAST_DISCOVERY", parms);
@@ -2452,7 +2452,7 @@ namespace galsaRio.Reports
 			if (!String.IsNullOrEmpty(culture))
 				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
 
-			Belvovan.Datalayer.xcDataManager dbman = (Belvovan.Datalayer.xcDataManager)quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+			Belvovan.Datalayer.xcDataManager dbman = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 			DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", "SQL_Reports", "FIRSTTASK", null);
 			DateTime dtFirst = DateTime.Today;
 			if (dt.Rows.Count > 0 && !(dt.Rows[0][0] is System.DBNull))

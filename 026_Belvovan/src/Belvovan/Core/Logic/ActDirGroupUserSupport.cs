@@ -626,7 +626,7 @@ namespace Belvovan.Core.Logic
                     {
                         foreach (string attr in result.Properties["memberOf"]) 
                         {
-                            memberOfAttr = ((string)attr).ToLower();
+                            memberOfAttr = attr.ToLower();
                             if (memberOfAttr.Contains(groupPath))
                             {
                                 adName = result.Properties["name"][0].ToString().ToLower();

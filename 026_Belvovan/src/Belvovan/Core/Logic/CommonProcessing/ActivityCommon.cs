@@ -406,7 +406,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 GetHitsAndUsers2013(dr, StartSlot, EndSlot, isMonths, results);
                 // Users are averaged over the slots rather than summed, so results[1] is the mean
                 // unique users per slot. Example: 3 days with 10, 20 and 30 users gives 20.
-                results[1] = results[1] / (decimal)(EndSlot - StartSlot + 1);
+                results[1] = results[1] / (EndSlot - StartSlot + 1);
             }
             else
             {
@@ -417,7 +417,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 GetHitsAndUsers2013(dr, StartSlot, lastSlot, isMonths, results);
                 GetHitsAndUsers2013(dr, 0, EndSlot, isMonths, results);
                 int slotCount = EndSlot + 1 + (lastSlot - StartSlot + 1);
-                results[1] = results[1] / (decimal)slotCount;
+                results[1] = results[1] / slotCount;
             }
             return results;
         }

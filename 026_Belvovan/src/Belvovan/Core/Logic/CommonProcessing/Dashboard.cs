@@ -76,7 +76,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     sUserName = SPAccessC.GetUserName();
                 }
                 else
-                    sUserName = ((SPProcessIdentity)Microsoft.SharePoint.SPContext.Current.Web.Site.WebApplication.ApplicationPool).Username;
+                    sUserName = Microsoft.SharePoint.SPContext.Current.Web.Site.WebApplication.ApplicationPool.Username;
                 RelaxedS.GetCPUserValues(sUserName, true);
                 container = DashboardContainer.GetContainer(sUserName);
 

@@ -37,7 +37,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
                 try
                 {
-                    rdr = (CPSqlDataReader)dbMan.GetDatareader(dbConn, "SQL", "GET_RETURN_ITEMS_FOR_LISTITEM_UPDATE", parms);
+                    rdr = dbMan.GetDatareader(dbConn, "SQL", "GET_RETURN_ITEMS_FOR_LISTITEM_UPDATE", parms);
                     while (rdr.Read())
                     {
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "PIIOperation: in updateListItems... reading ", SDASwitch);
@@ -485,7 +485,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             {
                 parms.Add("@cpDocPiiSubmissionId", FileId);
 
-                rdr = (CPSqlDataReader)dbMan.GetDatareader("PII", "SQL", "GET_FileName_By_Id", parms);
+                rdr = dbMan.GetDatareader("PII", "SQL", "GET_FileName_By_Id", parms);
 
 
                 while (rdr.Read())

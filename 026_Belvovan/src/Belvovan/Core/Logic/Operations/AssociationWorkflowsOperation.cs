@@ -236,7 +236,7 @@ namespace Belvovan.Core.Logic.Operations
                             {
                                 // The source list is looked up by its GUID. A missing list throws,
                                 // and the outer catch traces it.
-                                SPList spSrcList = (SPList)spWeb.Lists[data.srcListGuid];
+                                SPList spSrcList = spWeb.Lists[data.srcListGuid];
                                 if (!AssociationWorkflowsOperation.GetListWorkflowAssociation(spWeb, spSrcList, data.WorkflowAssociationId.ToString(), data))
                                 {
                                     msg = "Unable to retrieve source workflow from " + Common.GetDisplayName(spWeb) + "(" + spWeb.Url + ") on list " + data.srcName;

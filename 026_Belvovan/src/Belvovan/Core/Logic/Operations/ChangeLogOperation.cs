@@ -277,7 +277,7 @@ namespace Belvovan.Core.Logic.Operations
                                         "@ChangeIds", string.Join(",", changeIdToChangeDic.Keys.ToArray()) 
                                     }
                                 };
-                                CPSqlDataReader changeDetailsReader = ((xcDataManager)trv.DBManager).GetDatareader("CHANGELOG", ((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_CHANGE_DATA", daramsDic));
+                                CPSqlDataReader changeDetailsReader = trv.DBManager.GetDatareader("CHANGELOG", trv.DBManager.getSQL("SQL_Reports", "GET_CHANGE_DATA", daramsDic));
                                 bool restrictedUser = !(trv.isUserSCAdmin || trv.oUser.isReportSecurityOverride || trv.oUser.isRSOverrideWithPermChecked);
                                 while (changeDetailsReader.Read())
                                 {

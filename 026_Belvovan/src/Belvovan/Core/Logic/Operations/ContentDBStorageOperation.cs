@@ -70,7 +70,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             // The query text comes from the data manager's named statement store rather than being
             // built here.
-            string strSQL = ((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_SITES_STORAGE_4CDB", null);
+            string strSQL = trv.DBManager.getSQL("SQL_Reports", "GET_SITES_STORAGE_4CDB", null);
             sb.Append(strSQL);
         }
 
@@ -310,8 +310,8 @@ namespace Belvovan.Core.Logic.Operations
                 // rights.
                 xcSecurity.RunWithElevatedPrivileges(() =>
                 {
-                    ((xcDataManager)trv.DBManager).OpenConnection(cdbName, connectStr);
-                    dr = ((xcDataManager)trv.DBManager).GetDatareader(cdbName, "SQL_Reports", "GET_CDB_TOTAL_SPACE", null);
+                    trv.DBManager.OpenConnection(cdbName, connectStr);
+                    dr = trv.DBManager.GetDatareader(cdbName, "SQL_Reports", "GET_CDB_TOTAL_SPACE", null);
 
                     while (dr.Read())
                     {
@@ -383,7 +383,7 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     try
                     {
-                        ((xcDataManager)trv.DBManager).CloseConnectionIfExists(connectStr);
+                        trv.DBManager.CloseConnectionIfExists(connectStr);
                     }
                     catch (Exception ex)
                     {
@@ -448,7 +448,7 @@ namespace Belvovan.Core.Logic.Operations
 
             try
             {
-                dr = ((xcDataManager)dbman).GetDatareader(connName, "SQL_Reports", "GET_DB_TABLE_SIZE", hshParms);
+                dr = dbman.GetDatareader(connName, "SQL_Reports", "GET_DB_TABLE_SIZE", hshParms);
                 
                 if (dr.Read())
                 {

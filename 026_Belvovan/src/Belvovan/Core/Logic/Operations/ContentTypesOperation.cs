@@ -534,7 +534,7 @@ namespace Belvovan.Core.Logic.Operations
             try
             {
                 string cAttr = "";
-                string sDefinedIn = ((SPWeb)ct.ParentWeb).ToString();
+                string sDefinedIn = ct.ParentWeb.ToString();
                 string sKey = ctname;
                 bool bAddNew = false;
 

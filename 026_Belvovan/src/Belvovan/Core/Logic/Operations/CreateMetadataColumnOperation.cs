@@ -406,7 +406,7 @@ namespace Belvovan.Core.Logic.Operations
                     // subfolders. The content type name is placed into the CAML query as is.
                     string query = "<Where><Or><Eq><FieldRef Name='ContentType' /><Value Type='Text'>" + contentType.Name + "</Value></Eq><Eq><FieldRef Name='ContentType' /><Value Type='Text'>Folder</Value></Eq></Or></Where>";
                     SPAccess.GetFolderItems(list, list.RootFolder, query, new Action<IxcCPListItemCollection>(
-                        (coll) => { ListItemsCommon.ProcessListFolderItems(coll, (IxcCPUser)null, trv, (List<object>)null, true, true, query, SetItem); }
+                        (coll) => { ListItemsCommon.ProcessListFolderItems(coll, null, trv, null, true, true, query, SetItem); }
                         ));
                     
                     //Restore the values to earlier state.

@@ -81,20 +81,20 @@ namespace Belvovan.Core.Logic.Operations
                     dictParams.Add("@EndTime", trv.asOfDateEnd.ToUniversalTime());
                     dictParams.Add("@SITECOLLECTIONGUID", spSiteColl.ID.ToString());
 
-                    string sql = ((xcDataManager)trv.DBManager).getSQL("SQL_Actions", "DELETE_AUDIT_LOG_RECORDS");
+                    string sql = trv.DBManager.getSQL("SQL_Actions", "DELETE_AUDIT_LOG_RECORDS");
 
-                    ((xcDataManager)trv.DBManager).OpenConnection(connectionKey, AuditTransfer.ConnectionString);
-                    ((xcDataManager)trv.DBManager).BeginTransaction(connectionKey);
-                    ((xcDataManager)trv.DBManager).ExecuteSQLWParams(connectionKey, sql, dictParams);
-                    ((xcDataManager)trv.DBManager).CommitTransaction(connectionKey);
+                    trv.DBManager.OpenConnection(connectionKey, AuditTransfer.ConnectionString);
+                    trv.DBManager.BeginTransaction(connectionKey);
+                    trv.DBManager.ExecuteSQLWParams(connectionKey, sql, dictParams);
+                    trv.DBManager.CommitTransaction(connectionKey);
 
                 }
                 finally
                 {
                     // Closes only if the connection was actually opened, since opening may itself
                     // have thrown.
-                    if (((xcDataManager)trv.DBManager).GetConnection(connectionKey, false))
-                        ((xcDataManager)trv.DBManager).CloseConnection(connectionKey);
+                    if (trv.DBManager.GetConnection(connectionKey, false))
+                        trv.DBManager.CloseConnection(connectionKey);
                 }
             }
         }

@@ -23,7 +23,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 // Only the groups chosen for this web, its site collection and its root-web status
                 // are removed.
-                List<int> groupsToRemove = usrMgrData.GetGroups(spweb.ID, spweb.Site.ID, spweb.IsRootWeb) as List<int>;
+                List<int> groupsToRemove = usrMgrData.GetGroups(spweb.ID, spweb.Site.ID, spweb.IsRootWeb);
                 foreach (int id in groupsToRemove)
                 {
                     SPGroup spGroup = null;
@@ -70,7 +70,7 @@ namespace Belvovan.Core.Logic.Operations
             UsrMgrData usrMgrData = trv.ActionData as UsrMgrData;
             if (usrMgrData != null && usrMgrData.groups != null && usrMgrData.groups.Count > 0)
             {
-                List<int> groupsToRemove = usrMgrData.GetGroups(iWeb.ID, iWeb.Site.ID, iWeb.IsRootWeb) as List<int>;
+                List<int> groupsToRemove = usrMgrData.GetGroups(iWeb.ID, iWeb.Site.ID, iWeb.IsRootWeb);
                 foreach (int id in groupsToRemove)
                 {
                     IxcCPGroup spGroup = null;

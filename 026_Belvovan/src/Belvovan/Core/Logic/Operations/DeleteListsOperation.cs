@@ -511,7 +511,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             try
             {
-                return web.Lists[listId] as SPList;
+                return web.Lists[listId];
             }
             catch
             {

@@ -64,7 +64,7 @@ namespace Belvovan.Core.Logic.Operations
                 // Only the first selected node's type is read. For site, web, application or farm
                 // selections the traversal stops after this web, so child webs are not visited
                 // again after deletion.
-                var pTreeNodeList = ((ActionDataHolder)trv.ActionData).selection;
+                var pTreeNodeList = trv.ActionData.selection;
                 if (pTreeNodeList[0].type == "SITE" || pTreeNodeList[0].type == "WAP" || pTreeNodeList[0].type == "FARM" || pTreeNodeList[0].type == "WEB")
                 {
                     continueToNext = false;

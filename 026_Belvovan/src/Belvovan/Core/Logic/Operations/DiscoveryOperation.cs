@@ -783,7 +783,7 @@ namespace Belvovan.Core.Logic.Operations
                         discovery.processingStarted = false;
 
                         hshParms.Add("@TASKID", trv.taskID);
-                        CPSqlDataReader reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", ((xcDataManager)trv.DBManager).getSQL("SQL", "GET_LAST_PROCESSED"), hshParms);
+                        CPSqlDataReader reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", trv.DBManager.getSQL("SQL", "GET_LAST_PROCESSED"), hshParms);
                         if (reader.Read())
                         {
                             discovery.SITEGUID = (Guid)reader["SITEGUID"];
@@ -801,7 +801,7 @@ namespace Belvovan.Core.Logic.Operations
 
                         reader.Close();
 
-                        reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", ((xcDataManager)trv.DBManager).getSQL("SQL", "GET_LAST_PROCESSED_WAP"), hshParms);
+                        reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", trv.DBManager.getSQL("SQL", "GET_LAST_PROCESSED_WAP"), hshParms);
                         if (reader.Read())
                         {
                             discovery.WAPGUID_RIGHTS = (Guid)reader["WAPGUID"];
@@ -876,7 +876,7 @@ namespace Belvovan.Core.Logic.Operations
 		{
 			// MinValue means no row was found, and callers treat it as no discovery in progress.
 			DateTime dtStart = DateTime.MinValue;
-			CPSqlDataReader reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", ((xcDataManager)trv.DBManager).getSQL("SQL", sSQLName), hshParms);
+			CPSqlDataReader reader = trv.DBManager.GetDatareaderWParms("DISCOVERY", trv.DBManager.getSQL("SQL", sSQLName), hshParms);
 			if (reader.Read())
 			{
 				dtStart = (DateTime)(reader["START"]);
@@ -1299,7 +1299,7 @@ namespace Belvovan.Core.Logic.Operations
 				}
 				var sTable = "DELETE_WAPRIGHTS";
 				hshParms.Add("@TASKID", trv.taskID);
-				rows = ((xcDataManager)trv.DBManager).ExecuteSQL("DISCOVERY", "SQL", sTable, hshParms);
+				rows = trv.DBManager.ExecuteSQL("DISCOVERY", "SQL", sTable, hshParms);
 				LoggingUtil.WriteTrace(TraceLevel.Verbose, "Deleted " + rows + " records from WAPRIGHTS", Traverse.TraverseTimingSwitch);
 				
 				
@@ -1332,10 +1332,10 @@ namespace Belvovan.Core.Logic.Operations
 				foreach (string arrtable in new []{"xcSiteInfo"})
 				{
 					hshParms["@TABLE"] = arrtable;
-					rows = ((xcDataManager)trv.DBManager).ExecuteSQL("DISCOVERY", "SQL", "DELETE_TODAY", hshParms);
+					rows = trv.DBManager.ExecuteSQL("DISCOVERY", "SQL", "DELETE_TODAY", hshParms);
 					LoggingUtil.WriteTrace(TraceLevel.Info, "Deleted " + rows + " records from xcSiteInfo", Traverse.TraverseTimingSwitch);
 				}
-				rows = ((xcDataManager)trv.DBManager).ExecuteSQL("DISCOVERY", "SQL", "DSC_DELETE_xcTopHierarchy", hshParms);
+				rows = trv.DBManager.ExecuteSQL("DISCOVERY", "SQL", "DSC_DELETE_xcTopHierarchy", hshParms);
 				LoggingUtil.WriteTrace(TraceLevel.Verbose, "Deleted " + rows + " records from xcTopHierarchy", Traverse.TraverseTimingSwitch);
 
 				//move data along

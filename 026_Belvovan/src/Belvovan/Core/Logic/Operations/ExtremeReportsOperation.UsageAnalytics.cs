@@ -349,7 +349,7 @@ namespace Belvovan.Core.Logic.Operations
                         drow["SITEURL"] = sSCObj.Url;
                         drow["SiteCount"] = sSCObj.AllWebs.Count;
                         drow["Owner"] = sSCObj.Owner.LoginName;
-                        drow["Quota"] = Math.Round(((decimal)sSCObj.Quota.StorageMaximumLevel) / 1048576M, 2);
+                        drow["Quota"] = Math.Round(sSCObj.Quota.StorageMaximumLevel / 1048576M, 2);
                         drow["SERVER"] = "0"; // only for standalone version
                         isUserSCAdmin = IsUserSCAdmin(sSCObj.RootWeb, currentRptUser);
 
@@ -500,7 +500,7 @@ namespace Belvovan.Core.Logic.Operations
                                     drow["Owner"] = sSCObj.Owner.LoginName;
                                     // The quota maximum is in bytes; dividing by 1048576 gives MB,
                                     // rounded to 2 places, e.g. 524288000 bytes becomes 500.00.
-                                    drow["Quota"] = Math.Round(((decimal)sSCObj.Quota.StorageMaximumLevel) / 1048576M, 2);
+                                    drow["Quota"] = Math.Round(sSCObj.Quota.StorageMaximumLevel / 1048576M, 2);
                                     drow["SERVER"] = "0"; // only for standalone version
 
                                     isUserSCAdmin = IsUserSCAdmin(sSCObj.RootWeb, currentRptUser);
@@ -748,7 +748,7 @@ namespace Belvovan.Core.Logic.Operations
 
                                             // GetWebSize returns KB here; dividing by 1024 gives
                                             // MB, e.g. 3072 KB becomes 3.00.
-                                            drow["Size"] = Math.Round(((decimal)wsize / 1024M), 2);
+                                            drow["Size"] = Math.Round((wsize / 1024M), 2);
                                             drow["Hits"] = activityData[0];
                                             // SITEGUID is overwritten with the web's actual site
                                             // collection, which differs from the recorded one when

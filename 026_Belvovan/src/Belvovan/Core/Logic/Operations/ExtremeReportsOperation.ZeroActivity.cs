@@ -72,7 +72,7 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 if (node.type == "SITE")
                 {
-                    SPSite site = (SPSite)SPAccessC.getObjectByTypeGuid(node.type, node.guid.ToString(), "", "", "", (SPSite)null, false, SPAccessC.GetFarmId().ToString());
+                    SPSite site = (SPSite)SPAccessC.getObjectByTypeGuid(node.type, node.guid.ToString(), "", "", "", null, false, SPAccessC.GetFarmId().ToString());
                     if (site != null)
                     {
                         if (isSCUsageProcessable(site))
@@ -103,8 +103,8 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 if (node.type == "WAP")
                 {
-                    SPWebApplication webApp = (SPWebApplication)SPAccessC.getObjectByTypeGuid(node.type, node.guid.ToString(), "", 0, (SPSite)null, node.FARMGUID.ToString());
-                    if ((SPPersistedObject)webApp != (SPPersistedObject)null)
+                    SPWebApplication webApp = (SPWebApplication)SPAccessC.getObjectByTypeGuid(node.type, node.guid.ToString(), "", 0, null, node.FARMGUID.ToString());
+                    if (webApp != null)
                     {
                         foreach (SPSite site in webApp.Sites)
                         {

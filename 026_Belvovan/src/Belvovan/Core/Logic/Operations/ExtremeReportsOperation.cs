@@ -135,7 +135,7 @@ namespace Belvovan.Core.Logic.Operations
 
                 try
                 {
-                    dbman = (WebDataManager)CommonC.OpenAdminConnection("MAIN");
+                    dbman = CommonC.OpenAdminConnection("MAIN");
                     Params.Add("@FARMGUID", farmGuid);
                     Params.Add("@LOGIN_NAME", s_loginName);
 
@@ -1094,7 +1094,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 // Bytes are converted to MB and rounded to 2 places. For example, 5,242,880 bytes
                 // gives 5.00 MB, and a null site gives 0.
-                sizeMB = Math.Round(((decimal)siteColl.Usage.Storage / (1024.00M * 1024.00M)), 2);
+                sizeMB = Math.Round((siteColl.Usage.Storage / (1024.00M * 1024.00M)), 2);
             }
 
             return sizeMB;

@@ -64,7 +64,7 @@ namespace Belvovan.Core.Logic.Operations
 
         public override void GetSQL4Cached(StringBuilder sb, string guid, string type, Dictionary<string, object> hshParm)
         {
-            xcDataManager dManager = (xcDataManager)trv.DBManager;
+            xcDataManager dManager = trv.DBManager;
             sb.Append(dManager.getSQL("SQL_Reports", "GET_FARMHIERARCHY", null));
         }
 

@@ -193,7 +193,7 @@ namespace Belvovan.Core.Logic.Operations
                             string userAlt = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(userFound);
                             key = userAlt.ToLower();
                             // The entry is read back by the matched permitted-user key.
-                            UserName thisUser = (UserName)dictActiveT[userFound];
+                            UserName thisUser = dictActiveT[userFound];
 
                             // A user is marked inactive only if they are not already known as
                             // active from an earlier node. Together with the removal below, being
@@ -247,7 +247,7 @@ namespace Belvovan.Core.Logic.Operations
 
                 foreach (string element in dictInactive.Keys)
                 {
-                    UserName thisUser = (UserName)dictInactive[element];
+                    UserName thisUser = dictInactive[element];
                     //add users not having an activity to the report
                     if (!string.IsNullOrEmpty(thisUser.Name))
                     {
@@ -289,7 +289,7 @@ namespace Belvovan.Core.Logic.Operations
             List<string> excludedUsers = galsaRio.Logic.Common.GetExcludedUsers(UsersToExclude.Activity);
             foreach (string element in dictPermittedT.Keys)
             {
-                UserName thisUser = (UserName)dictPermittedT[element];
+                UserName thisUser = dictPermittedT[element];
                 string name = thisUser.Name;
                 string key = thisUser.Name.ToLower();
                 string declaimedKey = Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(key);

@@ -121,7 +121,7 @@ namespace Belvovan.Core.Logic.Operations
                         }
                     }
                 }
-            ((xcDataManager)trv.DBManager).CloseConnectionIfExists("MAIN");
+            trv.DBManager.CloseConnectionIfExists("MAIN");
             return true;
         }
 
@@ -260,7 +260,7 @@ namespace Belvovan.Core.Logic.Operations
         
         CPSqlDataReader GetUserRightsReader(string pattern, short isGroup)
         {
-            CommonC.OpenAdminConnection("MAIN", (xcDataManager)trv.DBManager);
+            CommonC.OpenAdminConnection("MAIN", trv.DBManager);
             htParams.Clear();
             // The stored procedure matches with SQL LIKE, so '*' becomes '%'. The pattern is
             // lowercased before matching. htParams is a shared field and is cleared for each call,
@@ -269,7 +269,7 @@ namespace Belvovan.Core.Logic.Operations
             htParams.Add("@ISGROUP", isGroup);
             htParams.Add("@EXCLUDEUSERS", data.excludeUsers);
             htParams.Add("@FARMGUID",homeFarm.Id);
-            return ((xcDataManager)trv.DBManager).GetDatareader("MAIN", "SQL", "GET_MATCHED_USERS", htParams);
+            return trv.DBManager.GetDatareader("MAIN", "SQL", "GET_MATCHED_USERS", htParams);
         }
 
         /// <summary>

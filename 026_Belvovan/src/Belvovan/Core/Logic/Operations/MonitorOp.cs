@@ -125,7 +125,7 @@ namespace Belvovan.Core.Logic.Operations
                                 "WEBERROREVENTSPERSEC"
                                 };
 
-            return ReportsCommon.GetTraverseDS(SPLevel.FARM, "SERVERS", sArray, DisplayWMI.ToString(), "a", "FARM", false, isFromScheduler, sUser, (UsrMgrData)null, selection, "");
+            return ReportsCommon.GetTraverseDS(SPLevel.FARM, "SERVERS", sArray, DisplayWMI.ToString(), "a", "FARM", false, isFromScheduler, sUser, null, selection, "");
         }
 
         public override List<string> ProcessAuxilliary(string[] sAuxilliary)
@@ -290,7 +290,7 @@ namespace Belvovan.Core.Logic.Operations
                             if (secondItem.PageMemory_TimeStamp != firstItem.PageMemory_TimeStamp)
                                 sPAGEPERMEMORY = Math.Round((secondItem.PageMemory - firstItem.PageMemory) / ((secondItem.PageMemory_TimeStamp - firstItem.PageMemory_TimeStamp) / 10000000), 2).ToString();
                             if (secondItem.ProcessTime_TimeStamp != firstItem.ProcessTime_TimeStamp)
-                                sPROCTIME = Math.Round(((decimal)1 - ((secondItem.ProcessTime - firstItem.ProcessTime) / (secondItem.ProcessTime_TimeStamp - firstItem.ProcessTime_TimeStamp))) * 100, 2).ToString();
+                                sPROCTIME = Math.Round((1 - ((secondItem.ProcessTime - firstItem.ProcessTime) / (secondItem.ProcessTime_TimeStamp - firstItem.ProcessTime_TimeStamp))) * 100, 2).ToString();
                             if (secondItem.WebRequests_TimeStamp != firstItem.WebRequests_TimeStamp && firstItem.PageMemory_Frequency_PerfTime != 0)
                                 sWEBREQUESTPERSEC_String = Math.Round((secondItem.WebRequests - firstItem.WebRequests) / ((secondItem.WebRequests_TimeStamp - firstItem.WebRequests_TimeStamp) / firstItem.PageMemory_Frequency_PerfTime), 2).ToString();
                             else
@@ -811,7 +811,7 @@ namespace Belvovan.Core.Logic.Operations
 
             string[] sArray = { "WAPINIT", "SITE", "WEB", "SITEURL", "WEBURL", "SITEGUID", "WEBGUID", targetTableName, "rowOrder", "LastAccessed", "isANL", "Experience" };
 
-            return ReportsCommon.GetTraverseDS(SPLevel.SITE, targetTableName, sArray, sParmsList, guid, RootType, isRead, isFromScheduler, sUser, (ActionDataHolder)null, selection, TaskID);
+            return ReportsCommon.GetTraverseDS(SPLevel.SITE, targetTableName, sArray, sParmsList, guid, RootType, isRead, isFromScheduler, sUser, null, selection, TaskID);
         }
         public override bool CheckForLogging(string sLoggingConnString)
         {

@@ -192,7 +192,7 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 if (trv.hshUserGroups.Count == 0)
                 {
-                    sb.Append(((Belvovan.Datalayer.xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_" + sRightsType + "RIGHTS", null));
+                    sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_" + sRightsType + "RIGHTS", null));
                 }
                 else
                 {
@@ -241,7 +241,7 @@ namespace Belvovan.Core.Logic.Operations
                             isFirstIteration = false;
                         }
 
-                        sb.Append(((Belvovan.Datalayer.xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_" + sRightsType + "RIGHTS_USER", null));
+                        sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_" + sRightsType + "RIGHTS_USER", null));
                         sb.Replace("@USER_LIST", userlist);
                         sb.Replace("@IN_OR_LIKE", snm.IndexOf('*') >= 0 ? "LIKE" : "IN");
                         if (sRightsType == "WAP") sb.Replace("@USER(", hshParm["@USER"] + "(");

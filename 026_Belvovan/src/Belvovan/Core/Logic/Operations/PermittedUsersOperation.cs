@@ -120,7 +120,7 @@ namespace Belvovan.Core.Logic.Operations
             // htGroups, sUsersPermitted and bException, which are not read afterwards.
             xcSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                Belvovan.Datalayer.xcDataManager pdm = (Belvovan.Datalayer.xcDataManager)quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
+                Belvovan.Datalayer.xcDataManager pdm = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("MAIN");
 
                 htParm.Add("@GUID", spWA.Id.ToString());
                 htParm.Add("@FARMGUID", SPAccessC.GetFarmId().ToString());

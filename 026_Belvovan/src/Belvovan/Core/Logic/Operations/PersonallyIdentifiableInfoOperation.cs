@@ -226,7 +226,7 @@ namespace Belvovan.Core.Logic.Operations
                 // 120 items need ceil(120/50) = 3 pages.
                 int scrollingBatchCount = 50;
                 int totalItemCount = list.ItemCount;
-                double totalPages = (totalItemCount > 0) ? Math.Ceiling((double)totalItemCount / (double)scrollingBatchCount) : 0;
+                double totalPages = (totalItemCount > 0) ? Math.Ceiling(totalItemCount / (double)scrollingBatchCount) : 0;
                 // The batch is cleared per list, so the final count and the resubmit count cover
                 // this list only.
                 analysisData.lstPIIBatch.Clear();

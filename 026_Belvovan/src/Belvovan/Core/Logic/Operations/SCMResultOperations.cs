@@ -59,7 +59,7 @@ namespace Belvovan.Core.Logic.Operations
             // then appended against the "d." alias.
             hshParm.Add("@STARTDATE", galsaRio.Logic.Common.xcDate2String(trv.asOfDate));
             hshParm.Add("@ENDDATE", galsaRio.Logic.Common.xcDate2String(trv.asOfDateEnd));
-            sb.Append(((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_SCM_SCAN_RESULTS_REPORT", hshParm));            
+            sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_SCM_SCAN_RESULTS_REPORT", hshParm));            
             Traverse.AddSelectionWhere(sb, guid, type, trv.selection, "d.", true, true);
         }
         public override void ProcessCachedReportData(ref DataTable dt)
@@ -136,7 +136,7 @@ namespace Belvovan.Core.Logic.Operations
             // Empty lists are skipped entirely and no database call is made for them.
             if (list.ItemCount > 0)
             {
-                xcDataManager dc = (xcDataManager)CommonC.OpenAdminConnection("MAIN");
+                xcDataManager dc = CommonC.OpenAdminConnection("MAIN");
                 var hshParm = new Dictionary<string, object> { { "@FARMGUID", FARMGUID.ToString() }, { "@WAPGUID", WAPGUID.ToString() }, { "@SITEGUID", SITEGUID.ToString() }, { "@WEBGUID", WEBGUID.ToString() }, { "@LISTGUID", LISTGUID.ToString() }, { "@STARTDATE", trv._asOfDate }, { "@ENDDATE", trv._asOfDateEnd } };
                 DataTable dt = dc.GetDataTable("ScannedItems", "MAIN", "SQL", "SELECT_SCAN_ITEMS_BY_LIST", hshParm);
                 // The connection is closed as soon as the scan rows are loaded, before the list is

@@ -51,8 +51,8 @@ namespace Belvovan.Core.Logic.Operations
         /// <returns></returns>
         public SPGroupMember this[int index]
         {
-            get { return (SPGroupMember)innerCol[index]; }
-            set { innerCol[index] = (SPGroupMember)value; }
+            get { return innerCol[index]; }
+            set { innerCol[index] = value; }
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Belvovan.Core.Logic.Operations
             // Removes only the first match; the loop stops once one item is removed.
             for (int i = 0; i < innerCol.Count; ++i)
             {
-                SPGroupMember curItem = (SPGroupMember)innerCol[i];
+                SPGroupMember curItem = innerCol[i];
                 SameMember compare = new SameMember();
                 if (compare.Equals(curItem, item))
                 {

@@ -45,7 +45,7 @@ namespace Belvovan.Core.Logic.Operations
             else
             {
                 //fetch the object
-                curSPGroupMember = (SPGroupMember)_collection[curIndex];
+                curSPGroupMember = _collection[curIndex];
             }
 
             return true;

@@ -186,8 +186,8 @@ namespace Belvovan.Core.Logic.Operations
                 // Quota levels are in bytes, for example 104857600 / 1048576 = 100 MB. A level of
                 // zero or less means no limit and is reported as 0.
                 long MB = 1024 * 1024;
-                long maxStorage = (long)siteQuota.StorageMaximumLevel;
-                long warningStorage = (long)siteQuota.StorageWarningLevel;
+                long maxStorage = siteQuota.StorageMaximumLevel;
+                long warningStorage = siteQuota.StorageWarningLevel;
                 maxMB = maxStorage > 0 ? maxStorage / MB : 0;
                 warningMB = warningStorage > 0 ? warningStorage / MB : 0;
                 // Index 1 of the sums is divided by 1024 and rounded to two places, giving MB when

@@ -679,7 +679,7 @@ namespace Belvovan.Core.Logic.Operations
                                     {
                                         IxcCPUser cpUser = new CPUser(currentUser);
 
-                                        canUserAccessItem = Details1.CheckListSecurity(ref cpUser, new CPWeb(web), new CPSecurableObject((object)listItem), Details1.isUserSCAdmin(web, cpUserValue.sUser), cpUserValue, cpUserValue.sUser);
+                                        canUserAccessItem = Details1.CheckListSecurity(ref cpUser, new CPWeb(web), new CPSecurableObject(listItem), Details1.isUserSCAdmin(web, cpUserValue.sUser), cpUserValue, cpUserValue.sUser);
                                     }
                                 }
                                 else 

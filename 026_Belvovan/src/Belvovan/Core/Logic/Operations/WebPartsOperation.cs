@@ -462,7 +462,7 @@ namespace Belvovan.Core.Logic.Operations
         /// </summary>
         public override void GetSQL4Cached(StringBuilder sb, string guid, string type, Dictionary<string, object> hshParm)
         {
-            sb.Append(((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_WEBPARTS", null));
+            sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_WEBPARTS", null));
             hshParm.Add("@Closed", xcAdminResources.CLOSED);
             hshParm.Add("@Hidden", xcAdminResources.Hidden);
             string AndOr = " AND (";

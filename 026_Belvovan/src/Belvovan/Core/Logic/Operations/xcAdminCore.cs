@@ -199,7 +199,7 @@ namespace Belvovan.Core.Logic.Operations
             ReportsCommon.OffsetByDiscovery(ref trv._asOfDate, ref trv._asOfDateEnd, true);
             trv.asOfDate = trv._asOfDate;
             trv.asOfDateEnd = trv._asOfDateEnd;
-            sb.Append(((xcDataManager)trv.DBManager).getSQL("SQL_Reports", "GET_TOP_SITES", null));
+            sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_TOP_SITES", null));
             hshParm.Add("@STARTDATE", trv.asOfDate);
             hshParm.Add("@ENDDATE", trv.asOfDateEnd);
             StringBuilder strCriteria = new StringBuilder();

@@ -347,10 +347,10 @@ namespace Belvovan.Core.Logic.Scheduling
             // A web that inherits permissions is replaced by the nearest ancestor with unique role
             // assignments, or by the root web. Members and owners are then read from where the
             // permissions are actually defined.
-            if (!(((IxcSecurableObject)iWeb).HasUniqueRoleAssignments) && !iWeb.IsRootWeb)
+            if (!(iWeb.HasUniqueRoleAssignments) && !iWeb.IsRootWeb)
             {
                 targetweb = iWeb;
-                while (!targetweb.IsRootWeb && !(((IxcSecurableObject)targetweb).HasUniqueRoleAssignments))
+                while (!targetweb.IsRootWeb && !(targetweb.HasUniqueRoleAssignments))
                 {
                     targetweb = targetweb.ParentWeb;
                 }

@@ -956,7 +956,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 // The value type is chosen with numeric first, then text, with managed metadata
                 // otherwise. The logged value follows the same order.
                 string value = data.IsNumeric ? "Numeric" : data.IsString ? "Text" : "Managed Metadata";
-                string data_snippet = data.IsNumeric ? ((SetMetadataDataHolder)data).NumericVal.ToString() : data.IsString ? ((SetMetadataDataHolder)data).StringVal : ((SetMetadataDataHolder)data).TermPickerText;
+                string data_snippet = data.IsNumeric ? data.NumericVal.ToString() : data.IsString ? data.StringVal : data.TermPickerText;
 
 
                 string xml;
@@ -964,17 +964,17 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 operLog = "Set Metadata Value";
 
                 // Dry runs are marked in the operation text so the log shows that nothing changed.
-                if (((SetMetadataDataHolder)data).DryRun)
+                if (data.DryRun)
                 {
                     xml = string.Format("<UserData><TopInfo><operation>{0} - SIMULATION ONLY, ACTION HAS NOT BEEN CARRIED OUT!</operation><Type>{1}</Type><ContentTypeName>{2}</ContentTypeName><FieldName>{3}</FieldName><Value>{4}</Value><Overwrite>{5}</Overwrite><Append>{6}</Append></TopInfo></UserData>", operLog,
-                                                                                                                                                                                                                                     value, data.ContentTypeName, ((SetMetadataDataHolder)data).FieldName, data_snippet,
-                                                                                                                                                                                                                                     ((SetMetadataDataHolder)data).Overwrite, ((SetMetadataDataHolder)data).Append);
+                                                                                                                                                                                                                                     value, data.ContentTypeName, data.FieldName, data_snippet,
+                                                                                                                                                                                                                                     data.Overwrite, data.Append);
                 }
                 else
                 {
                     xml = string.Format("<UserData><TopInfo><operation>{0}</operation><Type>{1}</Type><ContentTypeName>{2}</ContentTypeName><FieldName>{3}</FieldName><Value>{4}</Value><Overwrite>{5}</Overwrite><Append>{6}</Append></TopInfo></UserData>", operLog,
-                                                                                                                                                                                                                                     value, data.ContentTypeName, ((SetMetadataDataHolder)data).FieldName, data_snippet,
-                                                                                                                                                                                                                                     ((SetMetadataDataHolder)data).Overwrite, ((SetMetadataDataHolder)data).Append);
+                                                                                                                                                                                                                                     value, data.ContentTypeName, data.FieldName, data_snippet,
+                                                                                                                                                                                                                                     data.Overwrite, data.Append);
                 }
                 OperationBase.TaskWriter.WriteTaskInfo(taskID, xml, trv.sCurrentUser, trv.DBManager, operLog);
             }

@@ -25,7 +25,7 @@ namespace Belvovan.Core.Logic.Scheduling.MonitorScheduleTask
         /// Single COM service object for the whole instance; Dispose releases it, so no method may
         /// be called afterwards.
         /// </summary>
-        private TaskScheduler.ITaskService taskService = (TaskScheduler.ITaskService)new TaskScheduler.TaskScheduler();
+        private TaskScheduler.ITaskService taskService = new TaskScheduler.TaskScheduler();
 
         /// <summary>
         /// This method creates a task.
