@@ -48,8 +48,8 @@ namespace Belvovan.SPAccessCore
                 return false;
             }
 
-            CPBaseObject<T> one = (CPBaseObject<T>)x;
-            CPBaseObject<T> two = (CPBaseObject<T>)y;
+            CPBaseObject<T> one = x;
+            CPBaseObject<T> two = y;
             // Reference comparison of the native objects: two wrappers over separately opened
             // copies of the same item are not equal.
             return one.GetSharePointObject() == two.GetSharePointObject();

@@ -78,7 +78,7 @@ namespace Belvovan.SPAccessCore
         {
             // Hands out the same SPField instance this wrapper holds, so changes made through it
             // are shared with this wrapper.
-            return (SPField)this.field;
+            return field;
         }
         /// <summary>
         /// Get or set the schema xml for SPField

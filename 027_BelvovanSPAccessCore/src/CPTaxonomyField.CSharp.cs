@@ -83,7 +83,7 @@ namespace Belvovan.SPAccessCore
         {
             // The parameter is already a TaxonomyField, so a null argument leaves the wrapper
             // holding null and every member will then throw.
-            this.spTaxonomyField = tfield as TaxonomyField;
+            this.spTaxonomyField = tfield;
         }
 
         /// <summary>
@@ -609,7 +609,7 @@ namespace Belvovan.SPAccessCore
             if (tFieldValueCollection == null)
                 yield break;
             foreach (TaxonomyFieldValue fieldValue in tFieldValueCollection)
-                yield return new CPTaxonomyFieldValue(fieldValue) as IxcCPTaxonomyFieldValue;
+                yield return new CPTaxonomyFieldValue(fieldValue);
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

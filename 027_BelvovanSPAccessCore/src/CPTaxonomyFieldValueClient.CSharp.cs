@@ -110,7 +110,7 @@ namespace Belvovan.SPAccessCore
             if (tFieldValueCollection == null)
                 yield break;
             foreach (TaxonomyFieldValue fieldValue in tFieldValueCollection)
-                yield return new CPTaxonomyFieldValueClient(fieldValue) as IxcCPTaxonomyFieldValue;
+                yield return new CPTaxonomyFieldValueClient(fieldValue);
         }
 
         public int Count

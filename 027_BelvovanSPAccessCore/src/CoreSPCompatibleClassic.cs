@@ -68,7 +68,7 @@ namespace Belvovan.SPAccessCore
             // missing key would throw there.
             if (site.WebApplication.AllowDesigner)
             {
-                site.AllowDesigner = (bool)settings["EnableSPDesigner"];
+                site.AllowDesigner = settings["EnableSPDesigner"];
             }
             else
             {
@@ -76,7 +76,7 @@ namespace Belvovan.SPAccessCore
             }
             if (site.WebApplication.AllowMasterPageEditing)
             {
-                site.AllowMasterPageEditing = (bool)settings["EnableCustomizingMasterPages"];
+                site.AllowMasterPageEditing = settings["EnableCustomizingMasterPages"];
             }
             else
             {
@@ -84,7 +84,7 @@ namespace Belvovan.SPAccessCore
             }
             if (site.WebApplication.AllowRevertFromTemplate)
             {
-                site.AllowRevertFromTemplate = (bool)settings["EnableDetachingPages"];
+                site.AllowRevertFromTemplate = settings["EnableDetachingPages"];
             }
             else
             {
@@ -92,7 +92,7 @@ namespace Belvovan.SPAccessCore
             }
             if (site.WebApplication.ShowURLStructure)
             {
-                site.ShowURLStructure = (bool)settings["EnableManagingSiteURLStructure"];
+                site.ShowURLStructure = settings["EnableManagingSiteURLStructure"];
             }
             else
             {

@@ -111,7 +111,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             foreach(WebTemplate wt in webtempcollection)
             {
-                yield return new CPWebTemplateClient(wt) as Belvovan.SPObjects.IxcCPWebTemplate;
+                yield return new CPWebTemplateClient(wt);
             }   
         }
 

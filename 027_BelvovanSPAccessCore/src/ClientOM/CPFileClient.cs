@@ -118,7 +118,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     ClientContext innerContext = new ClientContext(fileItem.ParentList.ParentWeb.Url);
                     // The folder wrapper's constructor runs its own query on the new context.
                     CPFolderClient fldrCli = new CPFolderClient(innerContext,fileItem.Folder,fileItem.ParentList);
-                    return new CPListItemClient(innerContext, fileItem, true, (IxcCPFolder)fldrCli);
+                    return new CPListItemClient(innerContext, fileItem, true, fldrCli);
                 }
                 else
                     return null;

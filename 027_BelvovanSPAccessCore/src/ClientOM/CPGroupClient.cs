@@ -133,7 +133,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 			string name = this.Name;
 			// This finds the group's assignment on the parent web by name. Its bound role names
 			// are then appended, for example "Owners [Full Control,Design]".
-			var roleAssign = ((IxcSecurableObject)this.ParentWeb).RoleAssignments.Cast<IxcRoleAssignment>().ToList().Find(r => r.Member is IxcCPGroup && r.Member.Name == this.Name);
+			var roleAssign = ParentWeb.RoleAssignments.Cast<IxcRoleAssignment>().ToList().Find(r => r.Member is IxcCPGroup && r.Member.Name == this.Name);
 			if (roleAssign != null)
 			{
 				var roles = from x in roleAssign.RoleDefinitionBindings

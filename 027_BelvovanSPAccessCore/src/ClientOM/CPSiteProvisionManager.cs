@@ -589,7 +589,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             var ctx = new ClientContext(siteUrl);
             // The credentials are set and the claims helper hooks every request. In forms mode,
             // forms login info is supplied in addition.
-            ctx.Credentials = (System.Net.ICredentials)CoreCommon.GetCredentials(userName, password);
+            ctx.Credentials = CoreCommon.GetCredentials(userName, password);
             MsOnlineClaimsHelper CH = new MsOnlineClaimsHelper(siteUrl, userName, password, isForms);
 
             if (isForms) { ctx.FormsAuthenticationLoginInfo = new FormsAuthenticationLoginInfo(userName, password); }
@@ -686,7 +686,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                 requestItem.Update();
             }
 
-            ((Microsoft.SharePoint.Client.List)RequestList).Context.ExecuteQuery();
+            RequestList.Context.ExecuteQuery();
 
             return true;
         }

@@ -257,7 +257,7 @@ namespace Belvovan.SPAccessCore.ClientOM
                     service.AddUserToRole(roleDef.Name, this.Name, this.Login, this.Email, string.Empty);
                     Web_Services.CPWebWS webClient = (Web_Services.CPWebWS)webWS;
                     webClient.LoadWebData();
-                    return new Web_Services.CPRoleAssignmentWS(webClient, this as IxcPrincipal);
+                    return new Web_Services.CPRoleAssignmentWS(webClient, this);
                 }
             }
 

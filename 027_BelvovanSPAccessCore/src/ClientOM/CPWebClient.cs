@@ -649,7 +649,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 		{
 			context.Load(usr, u => u.Id, u => u.Title, u => u.LoginName, u => u.PrincipalType);
 			context.ExecuteQuery();
-			users.Add((IxcCPUser)new CPUserClient(usr, this));
+			users.Add(new CPUserClient(usr, this));
 		}
 
 
@@ -849,7 +849,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 		{
 			get
 			{
-				if (cachedRoleAssignments == (CPRoleAssignmentCollectionClient)null)
+				if (cachedRoleAssignments == null)
 					cachedRoleAssignments = new CPRoleAssignmentCollectionClient(web.RoleAssignments, this, this);
 				return cachedRoleAssignments;
 			}
@@ -1274,7 +1274,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 
 		private void fu(RoleDefinition r, int i)
 		{ 
-			roleDefs.Add((IxcRoleDefinition)new CPRoleDefinitionClient(r));
+			roleDefs.Add(new CPRoleDefinitionClient(r));
 		}
 		#endregion
 

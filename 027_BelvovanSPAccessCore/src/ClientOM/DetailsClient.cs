@@ -14,7 +14,7 @@ namespace Belvovan.SPAccessCore.ClientOM
             {
                 // Server path casts to CPWeb, so a client wrapper reaching here would throw
                 // InvalidCastException.
-                return ((SPSecurableObject)((CPWeb)web).GetWeb()).DoesUserHavePermissions(perm);
+                return ((CPWeb)web).GetWeb().DoesUserHavePermissions(perm);
             }
             CPWebClient webc = web as CPWebClient;
             PermissionKind perms = GetPermKind(perm);

@@ -74,7 +74,7 @@ namespace Belvovan.SPAccessCore.Web_Services
 
         IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         public void Remove(IxcPrincipal member)

@@ -475,7 +475,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                 // skipped, because the title indexer returns null for them.
                 foreach (_sList listDesc in lists)
                 {
-                    IxcSecurableObject securable = listColl[listDesc.Title] as IxcSecurableObject;
+                    IxcSecurableObject securable = listColl[listDesc.Title];
                     if (securable != null)
                         securable.HasUniqueRoleAssignments = !listDesc.InheritedSecurity;
                 }
@@ -550,7 +550,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                                     // Users that CommonWS classes as internal get no role
                                     // assignment. Any later role of the same user is skipped
                                     // again, because the lookup by name finds nothing.
-                                    if (CommonWS.IsItInternalUser((IxcCPUser)(principal as CPUserWS)))
+                                    if (CommonWS.IsItInternalUser(principal as CPUserWS))
                                         continue;
                                 }
                                 else
@@ -710,7 +710,7 @@ namespace Belvovan.SPAccessCore.Web_Services
                 IxcCPUser user = principal as IxcCPUser;
                 if (user != null)
                 {
-                    objUser.AddUserToRole(roleDef.Name, ((IxcPrincipal)user).Name, user.Login, user.Email, string.Empty);
+                    objUser.AddUserToRole(roleDef.Name, user.Name, user.Login, user.Email, string.Empty);
                 }
                 else
                 {
