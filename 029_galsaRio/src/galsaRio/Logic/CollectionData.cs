@@ -163,7 +163,7 @@ namespace galsaRio.Logic
                         this.TrimRetention = retention;
                     }
                     else
-                    { this.TrimRetention =(int?) null;
+                    { this.TrimRetention = null;
                     }
                 }
                 else if ("ReportStorageLocation" == key)

@@ -213,16 +213,16 @@ namespace Belvovan.Lib
         public static Int64 xc2long(this object os)
         {
             if (os == null || os is System.DBNull)
-                return (Int64)0;
+                return 0;
             else if (os.IsNumeric())
             {
                 decimal parsedValue;
                 if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
                     && parsedValue >= Int64.MinValue && parsedValue <= Int64.MaxValue)
                     return (Int64)parsedValue;
-                return (Int64)0;
+                return 0;
             }
-            else return (Int64)0;
+            else return 0;
         }
 
 		public static decimal xc2decimal(this object os)
