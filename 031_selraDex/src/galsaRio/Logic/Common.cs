@@ -89,7 +89,7 @@ namespace galsaRio.Logic
         public static long xc2long(object os)
         {
             if (os == null || os is System.DBNull)
-                return (long)0;
+                return 0;
             else if (IsNumeric(os))
             {
                 long result;
@@ -97,7 +97,7 @@ namespace galsaRio.Logic
                     return result;
             }
 
-            return (long)0;
+            return 0;
         }
 
         public static decimal xc2decimal(object os)
