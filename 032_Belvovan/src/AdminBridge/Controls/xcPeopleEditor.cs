@@ -55,7 +55,7 @@ namespace Belvovan.AdminBridge.Controls
 
         bool SPObjects.IxcPeopleEditor.HasMultipleMatches()
         {
-            xcPeopleEditor ppl = (this as xcPeopleEditor);
+            xcPeopleEditor ppl = this;
             if (ppl == null) return false;
             // With the validator off, ambiguous matches are never reported and users are read as
             // they stand.
@@ -73,7 +73,7 @@ namespace Belvovan.AdminBridge.Controls
 
         public string GetUsers(bool blnValidate, bool normalizeClaimUsers)
         {
-            xcPeopleEditor ppl = (this as xcPeopleEditor);
+            xcPeopleEditor ppl = this;
             string toReturn = "";
 
             //NOTE: In 2010 PeopleEditor control in the assumed event Entities.Count = 0 but best effort resolution makes work...
@@ -137,7 +137,7 @@ namespace Belvovan.AdminBridge.Controls
 
         string SPObjects.IxcPeopleEditor.GetUsersIncludingWildcards()
         {
-            xcPeopleEditor ppl = this as xcPeopleEditor;
+            xcPeopleEditor ppl = this;
 
             string toReturn = "";
 

@@ -93,11 +93,11 @@ namespace Belvovan.AdminBridge.Logic.Bridge
                         message = (message == string.Empty)
                                       ? string.Format(CommonCore.xcAdminResources.UserWarning,
                                         axval.People,
-                                        (int)(((decimal)(axval.Users - axval.People) / (decimal)(axval.People)) * 100))
+                                        (int)(((axval.Users - axval.People) / (decimal)(axval.People)) * 100))
                                       : message +
                                         string.Format(CommonCore.xcAdminResources.UserWarning,
                                         axval.People,
-                                        (int)(((decimal)(axval.Users - axval.People) / (decimal)(axval.People)) * 100));
+                                        (int)(((axval.Users - axval.People) / (decimal)(axval.People)) * 100));
                     }
 
                     if (createSession && axval.ReactivationWarning)

@@ -107,7 +107,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                         {
                             using (SPWeb web = spSite.OpenWeb(nd.guid))
                             {
-                                    GetWorkflowNames((SPWeb)web, dropdownDict);
+                                    GetWorkflowNames(web, dropdownDict);
                             }
                         }
                     }
@@ -119,7 +119,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                             using (SPWeb web = site.OpenWeb(nd.WEBGUID))
                             {
                                 SPList list = web.Lists[nd.guid];
-                                    GetWorkflowNames(list, dropdownDict, (SPWeb)web);
+                                    GetWorkflowNames(list, dropdownDict, web);
                             }
                         }
                     }

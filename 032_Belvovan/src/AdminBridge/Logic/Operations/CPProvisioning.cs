@@ -596,7 +596,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 SPField field = siteProvItem.Fields.GetField(workflowName);
                 string fieldValue = (field != null) ? field.GetFieldValueAsText(siteProvItem[workflowName]).ToUpper() : String.Empty;
 
-                SPWorkflowCollection wfs = (SPWorkflowCollection)siteProvItem.Workflows;
+                SPWorkflowCollection wfs = siteProvItem.Workflows;
                 
                 if (status == xcLogic.ProvisionStatus.PeerReviewed.ToString())
                 {

@@ -82,8 +82,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
                         _CollationLCID = (int)myWeb.RegionalSettings.CollationLCID;
                         _TimeZoneID = myWeb.RegionalSettings.TimeZone.ID;
                         _Time24 = myWeb.RegionalSettings.Time24;
-                        _CalendarType = (int)myWeb.RegionalSettings.CalendarType;
-                        _AlternateCalendarType = (int)myWeb.RegionalSettings.AlternateCalendarType;
+                        _CalendarType = myWeb.RegionalSettings.CalendarType;
+                        _AlternateCalendarType = myWeb.RegionalSettings.AlternateCalendarType;
                         _WorkDays = myWeb.RegionalSettings.WorkDays;
                         _FirstDayOfWeek = (int)myWeb.RegionalSettings.FirstDayOfWeek;
                         _FirstWeekOfYear = myWeb.RegionalSettings.FirstWeekOfYear;

@@ -332,7 +332,7 @@ namespace Belvovan.Core.Logic.Navigation
             catch (Exception ex)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "BuildXmlTreeInt : " + ex.ToString(), CoreCommon.NavigationSwitch);
-                throw new ControlPointException("Exception in BuildXmlTree", ex as Exception);
+                throw new ControlPointException("Exception in BuildXmlTree", ex);
             }
         }
 
@@ -2203,7 +2203,7 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 else
                 {
-                    displayLogin = CoreSPCompatible.DeClaimName((IxcCPWeb)null, user);
+                    displayLogin = CoreSPCompatible.DeClaimName(null, user);
                 }
 
                 if (user.IsDomainGroup)
@@ -2425,7 +2425,7 @@ namespace Belvovan.Core.Logic.Navigation
                     }
                     else if (Mode == "NAVIGATION")
                     {
-                        string realUser = SPAccessC.GetUserDisplayLogin((IxcCPWeb)null, sCurrentUser);
+                        string realUser = SPAccessC.GetUserDisplayLogin(null, sCurrentUser);
                         sURL = "xcSiteMgr.aspx?TopType=SITE&TopGuid=" + node.Attributes["guid"].Value
                                 + "&SessionId=" + SessionId + "&Users=" + realUser.Replace("\\", "\\\\") + "&FARMGUID=" + SPFarm.Local.Id.ToString();
                     }
@@ -4013,7 +4013,7 @@ namespace Belvovan.Core.Logic.Navigation
                     { "@USERNAME", sname}
                 };
                 WebDataManager sqlAdminDL = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("BALIST");
-                CPSqlDataReader reader = (CPSqlDataReader)sqlAdminDL.GetDatareader("BALIST", "SQL", "GET_BA_COLLECTIONS", param);
+                CPSqlDataReader reader = sqlAdminDL.GetDatareader("BALIST", "SQL", "GET_BA_COLLECTIONS", param);
                 try
                 {
                     while (reader.Read())

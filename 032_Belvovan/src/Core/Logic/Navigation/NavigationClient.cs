@@ -218,7 +218,7 @@ namespace Belvovan.Core.Logic.Navigation
                                     else if (this.nav.Mode == "NAVIGATION" && this.nav.WebAllowedBySearch(rootWeb))
                                     {
                                         isEnabled = !locked &&
-                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(rootWeb, sUser, (XmlNode)siteCollectionNode))) ||
+                                                            ((!this.nav.oUser.isUserBusinessAdministrator && (SPAccessC.isClientOM || ShowAsEnabled(rootWeb, sUser, siteCollectionNode))) ||
                                                              (this.nav.oUser.isUserBusinessAdministrator && this.nav.BAAccessibleSC.Contains(cpSite.ID)));
                                         if (!isEnabled)
                                             this.nav.SetNodeDisabled(siteCollectionNode);
@@ -1007,9 +1007,9 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                             if (postPoneTrim )
                             {
                                 if (node != null)
-                                    node.AppendChild((XmlNode)siteCollectionNode);
+                                    node.AppendChild(siteCollectionNode);
                                 else
-                                    xmldoc.AppendChild((XmlNode)siteCollectionNode);
+                                    xmldoc.AppendChild(siteCollectionNode);
 
                                 siteSec = true;
                                 count = count + 1;
@@ -1149,7 +1149,7 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
                 var farm = SPAccessC.GetCPFarm();
                 NavAccess.SetAux("FARM", farm, hshRsc, farm.Id);
                 // wap only known once sitecoll is known
-                var wap = SPAccessC.GetCPWap((IxcCPSite)null);
+                var wap = SPAccessC.GetCPWap(null);
                 NavAccess.SetAux("WAP", wap, hshRsc, wap.Id);
                 NavAccess.SetAux("SITE", site, hshRsc, site.guid);
             }

@@ -799,8 +799,8 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         {
             // A set counts as a result set unless it is the headings set or one of the named
             // parameter sets.
-            return ((xcPopulatedDataSet)ds).setName != "xcHeadings" &&
-                !parameterDatasets.Contains(((xcPopulatedDataSet)ds).setName);
+            return ds.setName != "xcHeadings" &&
+                !parameterDatasets.Contains(ds.setName);
         }
 
         /// <summary>

@@ -126,7 +126,7 @@ namespace Belvovan.Core.OuterModel.Operations
             XmlElement elem = doc.CreateElement("Location");
             elem.SetAttribute("Path", loc);
             doc.AppendChild(elem);
-            CommonC.SetPersonalInfo(doc, SPAccessC.GetUserName(), "", (WebDataManager)null, "DELETELISTLOCATION");
+            CommonC.SetPersonalInfo(doc, SPAccessC.GetUserName(), "", null, "DELETELISTLOCATION");
         }
 
         public string ValidateUserSecurity(List<PTTreeNode> selection)
