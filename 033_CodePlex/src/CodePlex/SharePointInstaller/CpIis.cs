@@ -26,7 +26,7 @@ namespace CodePlex.SharePointInstaller
         const int MD_DIRBROW_SHOW_SIZE = 0x00000008;
         const int MD_DIRBROW_SHOW_EXTENSION = 0x00000010;
         const int MD_DIRBROW_LONG_DATE = 0x00000020;
-        const int MD_DIRBROW_LOADDEFAULT = unchecked((int)0x40000000);
+        const int MD_DIRBROW_LOADDEFAULT = unchecked(0x40000000);
         /// <summary>
         /// Declared uint because 0x80000000 is larger than int.MaxValue.
         /// </summary>

@@ -286,7 +286,7 @@ namespace CodePlex.SharePointInstaller
                                 string strValue = String.Empty;
                                 if (args.Length > 2)
                                 {
-                                    strValue = (String)args[2];
+                                    strValue = args[2];
                                 }
 
                                 try
