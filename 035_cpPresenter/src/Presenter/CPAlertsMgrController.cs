@@ -25,7 +25,7 @@ namespace cpPresenter.Presenter
         public event EventHandler SetAuditSettings;
 
         public CPAlertsMgrController(ICPAlertsMgrView view, xcAdminActionsCtrlr MasterCtrlr)
-            : base((xcIView)view, MasterCtrlr)
+            : base(view, MasterCtrlr)
         {
             this.view = view;
             this.model = new CPAlertsMgrModel();
@@ -75,7 +75,7 @@ namespace cpPresenter.Presenter
 
         private void SubscribeViewToEvents()
         {
-            ((IView.IView)view).Load += new EventHandler(this.OnViewLoad);            
+            view.Load += new EventHandler(this.OnViewLoad);            
             view.Reset += new EventHandler(OnViewReset);
             view.SelectionAfterLoad += new EventHandler(OnSelectionAfterLoad);
             view.ScheduleGetParmsXML += new EventHandler<ScheduleGetParmsXMLEventArgs>(OnScheduleGetParmsXML);
@@ -84,7 +84,7 @@ namespace cpPresenter.Presenter
 
         private void OnViewLoad(object sender, EventArgs e)
         {
-            if (!((IView.IView)view).IsPostBack)
+            if (!view.IsPostBack)
             {
                 this.LoadViewFromModel();
             }
@@ -121,7 +121,7 @@ namespace cpPresenter.Presenter
             if (!this.IsValid() || (e.IsScheduled && !this.SetAuditSetting())) return;
             if (e.IsScheduled)
             {
-                view.ScheduleParmXml = CoreCommon.SerializeObjectToXML((object)this.model.Data, typeof(xcCPAlertsMgrData));
+                view.ScheduleParmXml = CoreCommon.SerializeObjectToXML(model.Data, typeof(xcCPAlertsMgrData));
                 view.SelectionXML = view.SerializeSelection(view.Selection);
             }
         }
@@ -130,7 +130,7 @@ namespace cpPresenter.Presenter
         {
             // Stored settings are reloaded only on the first load of an existing schedule, so a
             // postback keeps what the user has entered.
-            if (!((IView.IView)view).IsPostBack && view.ScheduleFormMaintMode == "Update")
+            if (!view.IsPostBack && view.ScheduleFormMaintMode == "Update")
             {
                 this.LoadViewFromModel();
                 view.SelectedItemTypes = this.model.Data.ItemTypes;
@@ -189,7 +189,7 @@ namespace cpPresenter.Presenter
             view.Url = model.Data.Url;
             view.SetEventTypes(model.GetEventTypes());
             view.SetItemTypes(model.GetItemTypes(Thread.CurrentThread.CurrentCulture.Name));
-            if (!((IView.IView)view).IsPostBack && view.ScheduleFormMaintMode == "Update")
+            if (!view.IsPostBack && view.ScheduleFormMaintMode == "Update")
             {
                 view.RefreshSelection(MasterCtrlr.Selection);
             }

@@ -213,7 +213,7 @@ namespace cpPresenter.Presenter
             {
                 // Rounds up, so one audited site of 3 gives 34, not 33. The zero check avoids
                 // dividing by zero when sitesdata is empty.
-                return (int)Math.Ceiling((double)(hasfullaudit * 100) / (double)NumberOfSiteCollections);
+                return (int)Math.Ceiling(hasfullaudit * 100 / (double)NumberOfSiteCollections);
             }
 
             return 0;

@@ -18,7 +18,7 @@ namespace cpPresenter.Presenter
         private string session;
 
         public xcManageUserProfiles(IProfilePropertiesView aview, string aUniqueID)
-            : base((xcIView)aview)
+            : base(aview)
         {
             this.view = aview;
             view.LoadProfileProperties += new EventHandler(Load);

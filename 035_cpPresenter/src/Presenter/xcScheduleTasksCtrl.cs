@@ -17,7 +17,7 @@ namespace cpPresenter.Presenter
         private string session;
 
         public xcScheduleTasksCtrl(IScheduleTasksView aview, string aUniqueID)
-            : base((xcIView) aview)
+            : base(aview)
         {
             this.view = aview;
             view.LoadScheduledTasks += Load;
