@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>An item stored under a given ID (the user information list's principals).</summary>
-        internal SPListItem(SPList list, int id) : this(list, (SPFile)null)
+        internal SPListItem(SPList list, int id) : this(list, null)
         {
             this.id = id;
         }
