@@ -126,7 +126,7 @@ namespace velsaRa
             }
         }
 
-        // impacts File-117:  the data needs to be selected from the reporting database but do not calcualte percentages or histogram for dates outside of discovery scope as data will be definitively wrong
+        // the data needs to be selected from the reporting database but do not calcualte percentages or histogram for dates outside of discovery scope as data will be definitively wrong
         public DateTime? MinDateDiscovery
         {
             get
