@@ -226,7 +226,7 @@ namespace xcAdmin
                 }
                 // New templates default to the SS15 type when the platform version is above 14,
                 // otherwise SS14; this value must exist in the type list bound above.
-                drpTemplateType.SelectedValue = Belvovan.SPAccessAdmin.SPACompatible.VersionNumber() > 14 ? "SS15" : "SS14";
+                drpTemplateType.SelectedValue = Belvovan.SPAccessAdmin.SPACompatible.VersionNumber() > SPVersion.SPV14 ? "SS15" : "SS14";
                 DataTable lstCategory = ctrlr.LoadCategoryNames(ctrlr.TheSPTemplates, drpTemplateType.SelectedValue);
                 radListNavigation.DataSource = lstCategory;
                 radListNavigation.DataBind();

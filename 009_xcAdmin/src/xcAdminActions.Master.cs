@@ -768,7 +768,7 @@ namespace xcAdmin
             {
                 Microsoft.SharePoint.WebControls.FormDigest fd = new Microsoft.SharePoint.WebControls.FormDigest();
                 FormDigestHolder.Controls.Add(fd);
-                if (SPACompatible.VersionNumber() == 15)
+                if (SPACompatible.VersionNumber() == SPVersion.SPV15)
                 {
                     FormDigestHolder.Controls.Add(new Microsoft.SharePoint.WebControls.ScriptLink { Name = "core.js", Language = "javascript", ManageAxdScripts = false, OnDemand = true, Localizable = false });
                 }

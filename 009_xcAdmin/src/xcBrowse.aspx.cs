@@ -290,7 +290,7 @@ namespace xcAdmin
                 rpbAll1.Visible = false;
             }
 
-            if (SPACompatible.VersionNumber() >= 14)
+            if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
             {
                 phInitialDestSiteTempSPVersion.Visible = false;
             }
@@ -408,7 +408,7 @@ namespace xcAdmin
                     {
                         connDB = ddlContentDB.SelectedItem.Text;
                     }
-                    if (SPACompatible.VersionNumber() >= 14)
+                    if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                     {
                         chkTemplate.Checked = true;
                     }

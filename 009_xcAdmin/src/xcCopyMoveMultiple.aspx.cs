@@ -706,7 +706,7 @@ namespace xcAdmin
                             {
                                 bool sourceClaimsEnabled = false;
                                 bool destinationClaimsEnabled = false;
-                                if (VersionCompatible.VersionNumber < 15) //if version is less than SP2013
+                                if (VersionCompatible.VersionNumber < SPVersion.SPV15) //if version is less than SP2013
                                 {
                                     sourceClaimsEnabled = VersionCompatible.IsClaimsEnabled(site.Url);
 
@@ -871,7 +871,7 @@ namespace xcAdmin
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 bool hasDocumentIdFeature = false;
-                if (SPACompatible.VersionNumber() >= 14)
+                if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                 {
                     using (SPSite site = new SPSite(lstNodes[0].SITEGUID, SPAccessC.GetWorkingZone(false)))
                     {

@@ -1344,7 +1344,7 @@ namespace xcAdmin
 
 
                 bool documentsearch = false;
-                if (SPACompatible.VersionNumber() >= 14)
+                if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                 {
                     using (SPSite oSite = new SPSite(ndList[0].SITEGUID, SPAccessC.GetWorkingZone(false)))
                     {

@@ -368,7 +368,7 @@ namespace xcAdmin
 
         private void ContentDBInitialUI()
         {
-            if (SPACompatible.VersionNumber() < 14)
+            if (SPACompatible.VersionNumber() < SPVersion.SPV14)
             {
                 phInitialTemplate.Visible = true;
             }
@@ -402,7 +402,7 @@ namespace xcAdmin
                 using (SPSite site = new SPSite(new Guid(topElement[1])))
                 {
                     string wt = site.RootWeb.WebTemplate + "-" + site.RootWeb.Configuration.ToString(CultureInfo.InvariantCulture);
-                    if (SPACompatible.VersionNumber() >= 14)
+                    if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                     {
                         chkTemplate1.Checked = true;
                     }
@@ -977,7 +977,7 @@ namespace xcAdmin
             if (prms != null)
             {
                 phBrowseSettings.Visible = true;
-                if (SPACompatible.VersionNumber() >= 14)
+                if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                 {
                     phInitialsiteTemp.Visible = false;
                 }
@@ -1743,7 +1743,7 @@ namespace xcAdmin
                     {
                         bool isSrcClaimsEnabled = false;
                         bool isDestClaimsEnabled = false;
-                        if (VersionCompatible.VersionNumber < 15)
+                        if (VersionCompatible.VersionNumber < SPVersion.SPV15)
                         {
                             isSrcClaimsEnabled = VersionCompatible.IsClaimsEnabled(param.SourceSiteURL);
                             if (param.IsDestinationFarmSame)
@@ -1780,7 +1780,7 @@ namespace xcAdmin
                             List<string> officalFileNames = new List<string>();
                             List<WebsiteWorkflowAssociationMigrationData> websiteWorkflowAssociationData = new List<WebsiteWorkflowAssociationMigrationData>();
                             // SharePoint 2007 only supports webwide workflows- lists and subsites workflows are not associated.
-                            if (VersionCompatible.VersionNumber > 12)
+                            if (VersionCompatible.VersionNumber > SPVersion.SPV12)
                             {
                                 param.IncludeWebWorkflowAssociations = (rbAll.Checked || rbContent.Checked || rbNone.Checked);
                             }

@@ -187,7 +187,7 @@ namespace xcAdmin
 
         protected void btnInfoRegister_Click(object sender, System.EventArgs e)
         {
-            if (Belvovan.SPAccessAdmin.SPACompatible.VersionNumber() > 12)
+            if (Belvovan.SPAccessAdmin.SPACompatible.VersionNumber() > Belvovan.SPAccessCore.SPVersion.SPV12)
                 MenuCommon.PopupAlert(Belvovan.CommonCore.xcAdminResources.Policy_ReRegisterNote, btnInfoRegister);
             else
                 MenuCommon.PopupAlert(Belvovan.CommonCore.xcAdminResources.Policy_ReRegisterNote2007, btnInfoRegister);

@@ -103,7 +103,7 @@ namespace xcAdmin
                 // Metadata criteria need version 14 or later, the "MetaData" license stamp and a
                 // non-Foundation farm. This is evaluated again on every access, including calls to
                 // the license check.
-                return Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14 && stamp.isML("MetaData") && !SPAccess.IsFoundationOnly();
+                return Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 && stamp.isML("MetaData") && !SPAccess.IsFoundationOnly();
             }
         }
 

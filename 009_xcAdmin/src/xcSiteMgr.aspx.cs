@@ -188,7 +188,7 @@ namespace xcAdmin
             string strTitle = Belvovan.CommonCore.xcAdminResources.SSCP;
             if (!IsPostBack)
             {
-                if (SPAdmin.SPACompatible.VersionNumber() >= 14)
+                if (SPAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
                 {
                     phSearch2010Visible.Visible = true;
                     titleBoxSharePointDesignerSettings.Visible = !galsaRio.Logic.SPAccess.IsFoundationOnly();
@@ -502,7 +502,7 @@ namespace xcAdmin
                 // Scope, results page, Designer and trimming exist only on version 14 or later. An
                 // unknown scope falls back to the first item, and an empty results page falls back
                 // to the default OSS results URL.
-                if (SPAdmin.SPACompatible.VersionNumber() >= 14) 
+                if (SPAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14) 
                 {
                     if(ddlSearchScopes.FindItemByValue(data.SearchScope)!=null){
                         ddlSearchScopes.FindItemByValue(data.SearchScope).Selected = true;
@@ -543,7 +543,7 @@ namespace xcAdmin
                     {
                         txtSearchCUrl.Enabled = true;
                     }
-                    if (SPAdmin.SPACompatible.VersionNumber() >= 14) 
+                    if (SPAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14) 
                     {
                         SetStateSearchScopeDropdown();
                     }
@@ -1067,7 +1067,7 @@ namespace xcAdmin
                 data.QuotaTemplate = drpQuotaTemplates.SelectedItem.Value;
                 usesCustomQuota = drpQuotaTemplates.SelectedIndex > 1;
             }
-            if (SPAccessAdmin.SPACompatible.VersionNumber() >= 14)
+            if (SPAccessAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 data.IsSP2010 = true;
             }
@@ -1348,7 +1348,7 @@ namespace xcAdmin
                         message[9] = Belvovan.CommonCore.xcAdminResources.SearcCenterUrl;
                         bValid = false;
                     }
-                    if (SPAdmin.SPACompatible.VersionNumber() >= 14) {
+                    if (SPAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14) {
                         if (string.IsNullOrEmpty(txtSearchResultPage.Text.Trim()))
                         {
                             message[10] = Belvovan.CommonCore.xcAdminResources.SearchCenterResultPage;
@@ -1457,7 +1457,7 @@ namespace xcAdmin
                             txtSearchCUrl.Text = "";
                         }
 
-                        if (SPAdmin.SPACompatible.VersionNumber() >= 14)
+                        if (SPAdmin.SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
                         {
                             if (ddlSearchScopes.FindItemByValue(RootWeb.AllProperties("SRCH_SITE_DROPDOWN_MODE")) != null)
                             {

@@ -399,7 +399,7 @@ namespace xcAdmin
                 // in the license stamp, and not on a Foundation-only farm. The stamp is fetched
                 // again on every read of this property.
                 xcStandardLib.BelvovanValue stamp = Belvovan.Core.Logic.Details.CPLicenseActivator.GetStamp(SessionId, galsaRio.Logic.Common.GetCPCurrentVersion(false), true);
-                return Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14
+                return Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14
                     && stamp.Features.IndexOf(xcStandardLib.BelvovanValue.getFeature("MetaData")) >= 0
                     && !galsaRio.Logic.SPAccess.IsFoundationOnly();
             }
@@ -855,7 +855,7 @@ namespace xcAdmin
         {
             data.blnMdfTheme = cbSiteTheme.Checked;
             // we don't need themes for 2010
-            if (IsDuplicate && Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14)
+            if (IsDuplicate && Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 data.Themestr = Web.Theme;
             }
@@ -909,7 +909,7 @@ namespace xcAdmin
             if (IsMoss)
             {
                 data.PubhAssmPath = galsaRio.Logic.CoreCommon.GetDLLFullPath("Microsoft.SharePoint.Publishing.dll");
-                if (SPACompatible.VersionNumber() < 14)
+                if (SPACompatible.VersionNumber() < Belvovan.SPAccessCore.SPVersion.SPV14)
                 {
                     data.blnMdfNaviSubSitePages = cbModifySub.Checked;         // Use grey values
                     data.blnShowSubSites = rbShowSubSites.Checked;
@@ -1119,7 +1119,7 @@ namespace xcAdmin
 
             // The offline client setting exists only on version 14 and later. If the box is
             // unchecked, the data flags keep their defaults.
-            if (SPACompatible.VersionNumber() >= 14)
+            if (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 if (cbModifyOfflineClient.Checked)
                 {
@@ -1237,7 +1237,7 @@ namespace xcAdmin
         protected bool PutBackSiteData(bool blnRun, string taskID)
         {
             cbSiteTheme.Checked = data.blnMdfTheme;
-            if (!IsDuplicate || Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber < 14)
+            if (!IsDuplicate || Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber < Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 imgTheme.ImageUrl = data.ThemeImageURL;
                 lbxThemes.SelectedIndex = data.ThemeIndex;
@@ -1252,7 +1252,7 @@ namespace xcAdmin
             radTxtIconURL.Text = data.IconURL;
             radTxtIconDesc.Text = data.IconDesc;
 
-            if (SPACompatible.VersionNumber() >= 14)
+            if (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 cbModifyVisualUpgrade.Checked = data.blnMdfVisualUpdate;
                 switch (data.intVisualUpdate)
@@ -1280,7 +1280,7 @@ namespace xcAdmin
 
             if (IsMoss)
             {
-                if (SPACompatible.VersionNumber() < 14)
+                if (SPACompatible.VersionNumber() < Belvovan.SPAccessCore.SPVersion.SPV14)
                 {
                     cbModifySub.Checked = data.blnMdfNaviSubSitePages;
                     rbShowSubSites.Checked = data.blnShowSubSites;
@@ -1552,7 +1552,7 @@ namespace xcAdmin
 
             // Check at least one is checked
             if (!cbSiteTheme.Checked && !cbModifyIcon.Checked
-                && (SPACompatible.VersionNumber() >= 14 ? !cbGlobalNav.Checked : !cbModifySub.Checked)
+                && (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14 ? !cbGlobalNav.Checked : !cbModifySub.Checked)
                 && !XcCheckBoxSiteTitle.Checked && !XcCheckBoxAlowAnnonymous.Checked && !XcCheckBoxAllowRequest.Checked
                 && !cbModifyQLunch.Checked
                 && !cbModifyVisualUpgrade.Checked
@@ -1566,7 +1566,7 @@ namespace xcAdmin
                // With no other section checked, the current navigation and ribbon options still
                // count as a change, but only on version 14 and later, where those controls apply.
                bool currNavSelected = false;
-               if (SPACompatible.VersionNumber() >= 14)
+               if (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
                {
                   currNavSelected = cbCurrentNav.Checked;
                   currNavSelected = currNavSelected || cbMdfRibbon.Checked;
@@ -1802,7 +1802,7 @@ namespace xcAdmin
         /// <returns></returns>
         protected List<ListItem> GetThemeList()
         {
-            if (SPACompatible.VersionNumber() >= 14 && !IsDuplicate)    // This version doesnt include powerthemes
+            if (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14 && !IsDuplicate)    // This version doesnt include powerthemes
             {
                 lblSP2010Theme.Visible = true;
             }
@@ -1826,7 +1826,7 @@ namespace xcAdmin
 
         protected void SetBelvovanDefaultValues_Theme()
         {
-            if (!(IsDuplicate && (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14)))
+            if (!(IsDuplicate && (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14)))
             {
                 int index = 0;
                 int selectindex = 0;
@@ -1887,7 +1887,7 @@ namespace xcAdmin
                 }
              }
 
-            if (SPACompatible.VersionNumber() == 14)
+            if (SPACompatible.VersionNumber() == Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 plVisualUpgrade.Visible = true;
                 switch (Web.GetWebVisualUpdateSettings())
@@ -1986,7 +1986,7 @@ namespace xcAdmin
             // sort-index keys leave the controls unchanged.
             Dictionary<string, object> navigState = CPSetSiteProperties.GetNavigState(Web);
 
-            if (SPACompatible.VersionNumber() < 14)
+            if (SPACompatible.VersionNumber() < Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 plHolderNavMOSS.Visible = GetValueFromNavigationSettings(navigState, "plHolderNavMOSS");
                 plNavOffice12.Visible = GetValueFromNavigationSettings(navigState, "plNavOffice12");
@@ -2440,7 +2440,7 @@ namespace xcAdmin
                 }
             }
 
-            if (SPACompatible.VersionNumber() >= 14)
+            if (SPACompatible.VersionNumber() >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 plOfflineUser.Visible = true;
                 rbOfflineYes.Checked = Web.GetOfflineClientAvailability();

@@ -622,7 +622,7 @@ namespace xcAdmin.Logic
                 {
                     blnOpenInANewWindow = true;
                 }
-                else if (!blnOpenInANewWindow && isSPACTION && node != null && Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 15)
+                else if (!blnOpenInANewWindow && isSPACTION && node != null && Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV15)
                 {
                     blnOpenInANewWindow = true;
                 }

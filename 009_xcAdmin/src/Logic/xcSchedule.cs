@@ -1384,7 +1384,7 @@ namespace xcAdmin.Logic
 					
 					// Compliance processing is started only above version 12 with the timer
 					// setting on. Each part is skipped while its own running flag is set.
-					if (VersionCompatible.VersionNumber > 12 && galsaRio.Logic.SNames.IsTrueOrDefault("ISSCMBYTIMERJOBENABLED"))
+					if (VersionCompatible.VersionNumber > SPVersion.SPV12 && galsaRio.Logic.SNames.IsTrueOrDefault("ISSCMBYTIMERJOBENABLED"))
 					{
 						if (! isComplianceResultsRunning)
 						{
@@ -1542,7 +1542,7 @@ namespace xcAdmin.Logic
 
 		public static void RefreshComplianceTokens()
 		{
-			if (VersionCompatible.VersionNumber == 12)
+			if (VersionCompatible.VersionNumber == SPVersion.SPV12)
 				return;
 
 			var tokenClientId = CoreCommon.getAppSettings("ComplianceClientId");

@@ -30,7 +30,7 @@ namespace xcAdmin.UserControls
             {
                 // Version 14 and later get an explicit background colour, which the markup reads
                 // through bckgcolor.
-                if (SPACompatible.VersionNumber() >= 14)
+                if (SPACompatible.VersionNumber() >= SPVersion.SPV14)
                     bckgcolor = "  background-color: #003399;";
                 ExplicitLogout.GetMenuItem("ID_LoginAsDifferentUser").Text = xcAdminResources.ANOTHERUSER;
                 ExplicitLogout.GetMenuItem("ID_LoginAsDifferentUser").Description = xcAdminResources.ANOTHERUSERTIP;

@@ -36,7 +36,7 @@ namespace xcAdmin.UserControls
             {
                 // The header colour is set only on the first load. After a postback bckgcolor
                 // returns to empty.
-                if (SPACompatible.VersionNumber() == 14)
+                if (SPACompatible.VersionNumber() == SPVersion.SPV14)
                 {
                     bckgcolor = "  background-color: #003399;";
                 }
@@ -58,7 +58,7 @@ namespace xcAdmin.UserControls
             }
 
             // On versions before 15, ScriptLink2 is passed to SetAxdManage with false.
-            if (VersionCompatible.VersionNumber < 15)
+            if (VersionCompatible.VersionNumber < SPVersion.SPV15)
             {
                 Control c = this.FindControl("ScriptLink2");
                 if (c != null)

@@ -510,7 +510,7 @@ namespace velsaRa
                     // When VersionCompatible.VersionNumber is 12, list reports have no date
                     // pickers. A "last 30 days" label replaces them, and ValidateForm then
                     // substitutes a fixed 30-day range.
-                    if (VersionCompatible.VersionNumber == 12)
+                    if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12)
                     {
                         if (pnlActivityDates.Visible)
                         {                            
@@ -576,7 +576,7 @@ namespace velsaRa
                     rbListReportType.Text = velsaRaResources.rbLabelStorageforLists;
                     chkBxUseCachedData.Visible = false;
 
-                    if (VersionCompatible.VersionNumber == 12)
+                    if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12)
                     {
                         lblStorageLast30.Visible = true;
                         lblStorageEndDate.Visible = false;
@@ -934,7 +934,7 @@ namespace velsaRa
             lblStorageListSize.Visible = true;
             txtStorageBxListSize.Visible = true;
             chkBxUseCachedData.Visible = false;
-            if (VersionCompatible.VersionNumber == 12)
+            if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12)
             {
                 if (pnlActivityDates.Visible)
                 {                    

@@ -14,7 +14,7 @@ namespace xcAdmin.Areas.UI.Controllers
         public ActionResult Index(string id)
         {
             var Links = new Links(id);
-            ViewData["IE8Enforced"] = ((galsaRio.Logic.CoreCommon.isPureSP && SPVersion.Version < 15) || (Request.Browser.Browser == "IE" && !(Request.Browser.MajorVersion > 8)));
+            ViewData["IE8Enforced"] = ((galsaRio.Logic.CoreCommon.isPureSP && SPVersion.Version < SPVersion.SPV15) || (Request.Browser.Browser == "IE" && !(Request.Browser.MajorVersion > 8)));
 
             return View(Links);
         }
