@@ -19,7 +19,7 @@ namespace galsaRio.Logic
         public string getAnalyticsConnection(out bool isLoggingConnection)
         {
             isLoggingConnection = false;
-            if (VersionCompatible.VersionNumber < 14 || sAnalyticsConnectionString == "")
+            if (VersionCompatible.VersionNumber < Belvovan.SPAccessCore.SPVersion.SPV14 || sAnalyticsConnectionString == "")
             {
                 isLoggingConnection = true;
                 return sLoggingConnectionString;

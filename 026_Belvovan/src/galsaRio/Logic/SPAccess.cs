@@ -97,7 +97,7 @@ namespace galsaRio.Logic
 
             // Only version 14 reads the retention setting; every other version returns -1, which
             // makes CheckForLogging false.
-            if (VersionCompatible.VersionNumber == 14) // This is disabled for sp 2007  - doesnt work awful hard
+            if (VersionCompatible.VersionNumber == SPVersion.SPV14) // This is disabled for sp 2007  - doesnt work awful hard
             {
                 SPDiagnosticsService svc = new SPDiagnosticsService("", SPAccessC.GetFarm());
                 loggingMaxDaysKept = svc.DaysToKeepLogs;
@@ -236,7 +236,7 @@ namespace galsaRio.Logic
         {
             // Before version 14 the lookup needs the server product; without it an empty map is
             // returned and nothing is cached.
-            if (VersionCompatible.VersionNumber < 14 && !isMossInstalled())
+            if (VersionCompatible.VersionNumber < SPVersion.SPV14 && !isMossInstalled())
             {
                 return new Dictionary<string, string>();
             }
@@ -250,7 +250,7 @@ namespace galsaRio.Logic
 
             if (hshSSPConnections != null) return hshSSPConnections;
             
-            if (VersionCompatible.VersionNumber >= 14)
+            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 hshSSPConnections = VersionCompatible.getAllSSPConnectionStrings();
             }
@@ -305,7 +305,7 @@ namespace galsaRio.Logic
         {
             // Versions before 14 have no per-web-application analytics lookup, so the
             // single-argument overload is used and loggingOnly is ignored.
-            if (VersionCompatible.VersionNumber < 14)
+            if (VersionCompatible.VersionNumber < SPVersion.SPV14)
             {
                 return GetAllSSPConnectionStrings();
             }
@@ -398,7 +398,7 @@ namespace galsaRio.Logic
             string connection = null;
             // The lookup is skipped entirely when the server product is missing on older versions
             // or when the RestrictActivity setting is on.
-            if ((VersionCompatible.VersionNumber < 14 && !isMossInstalled()) || SNames.IsTrue("RestrictActivity"))
+            if ((VersionCompatible.VersionNumber < SPVersion.SPV14 && !isMossInstalled()) || SNames.IsTrue("RestrictActivity"))
             {
                 return connection;
             }
@@ -427,7 +427,7 @@ namespace galsaRio.Logic
             }
             else
             {
-                if (VersionCompatible.VersionNumber >= 14)
+                if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                 {
                     analyticsConnection = VersionCompatible.GetSSPConnectionString(spsite);
                 }
@@ -2714,7 +2714,7 @@ namespace galsaRio.Logic
             query.RowLimit = (listItemsPerPage > 0) ? listItemsPerPage : 100;
 
             // On version 14 the query is made recursive so items in subfolders are returned too.
-            if (SPVersion.Version == 14)
+            if (SPVersion.Version == SPVersion.SPV14)
                 query.ViewAttributes = "Scope='RecursiveAll'";
             
             if (!String.IsNullOrEmpty(queryString))

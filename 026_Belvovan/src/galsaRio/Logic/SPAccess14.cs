@@ -345,7 +345,7 @@ namespace galsaRio.Logic
             UInt32 SourceSiteLCID, string siteTemp, string ADDestinationUserName, bool HostHeaderIsSiteName, Int32 compatibilityLevel)
         {
             List<object> args = new List<object> { db, null, DestionationSiteFullURL, SourceTitle, "", SourceSiteLCID };
-            if (CoreSPCompatible.VersionNumber == 15)
+            if (CoreSPCompatible.VersionNumber == SPVersion.SPV15)
                 args.Add(compatibilityLevel);
             args.AddRange(new object[] { siteTemp, ADDestinationUserName, ADDestinationUserName, "", null, null, null, null, null, HostHeaderIsSiteName });
             return mInfo.Invoke(DestionationWebApp.Sites, args.ToArray());

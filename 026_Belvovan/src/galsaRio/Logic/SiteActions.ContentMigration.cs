@@ -117,7 +117,7 @@ namespace galsaRio.Logic
                         // Versions above 14 have a four-argument Restore with two by-ref bools,
                         // while earlier versions take only the path and the AD account flag, so
                         // the types and modifier count must agree with the version branch below.
-                        if (VersionCompatible.VersionNumber > 14)
+                        if (VersionCompatible.VersionNumber > SPVersion.SPV14)
                         {
                             paramModifier1 = new ParameterModifier(4);
                             types1 = new Type[] { typeof(string), typeof(bool), typeof(bool).MakeByRefType(), typeof(bool).MakeByRefType() };
@@ -135,7 +135,7 @@ namespace galsaRio.Logic
                                 BindingFlags.NonPublic | BindingFlags.Instance,
                                 Type.DefaultBinder, types1, modifiers1);
                         // Restore the processed site collection backup file to the new destination site collection
-                        if (VersionCompatible.VersionNumber > 14)
+                        if (VersionCompatible.VersionNumber > SPVersion.SPV14)
                         {
                             bool masterPage = false;
                             bool customAction = false;
@@ -166,7 +166,7 @@ namespace galsaRio.Logic
                     {
                         // Versions above 12 expose a public RemoveSite; older ones fall back to
                         // DELETE_SITE found with both public and non-public flags.
-                        if (VersionCompatible.VersionNumber > 12)
+                        if (VersionCompatible.VersionNumber > SPVersion.SPV12)
                             spConfigDB.GetType().GetMethod("RemoveSite", BindingFlags.Instance | BindingFlags.Public, Type.DefaultBinder, types, modifiers).Invoke(spConfigDB, new object[] { newGuid });
                         else
                             spConfigDB.GetType().GetMethod(DELETE_SITE, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, Type.DefaultBinder, types, modifiers).Invoke(spConfigDB, new object[] { newGuid });

@@ -86,7 +86,7 @@ namespace galsaRio.Logic
             listItem.ModifiedBy = item["Editor"].ToString().Split(new string[] { ";#" }, StringSplitOptions.None)[1];
             // Document IDs are read only for files on version 14 or later. A failed read is
             // swallowed, leaving DocumentID unset.
-            if (listItem.ListItemType == SPDeploymentObjectType.File && VersionCompatible.VersionNumber >= 14 && collectDocId)
+            if (listItem.ListItemType == SPDeploymentObjectType.File && VersionCompatible.VersionNumber >= SPVersion.SPV14 && collectDocId)
             {
                 try
                 {

@@ -343,7 +343,7 @@ namespace galsaRio.Logic
 					// This row is only added when VersionCompatible.VersionNumber is below 14.
 					// UseBlankSiteTemplate is inverted, so false shows "yes" for using the source
 					// template.
-					if (VersionCompatible.VersionNumber < 14)
+					if (VersionCompatible.VersionNumber < Belvovan.SPAccessCore.SPVersion.SPV14)
 					{
 						SetValidationPageRow(xcAdminResources.InitialSiteTemplateSameastheSourceSite, UseBlankSiteTemplate ? xcAdminResources.no : xcAdminResources.yes, table);
 					}

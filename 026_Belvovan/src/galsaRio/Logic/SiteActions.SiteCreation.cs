@@ -261,7 +261,7 @@ namespace galsaRio.Logic
                             ParameterModifier[] paramModsArray = new ParameterModifier[] { paramMods };
 
                             Type[] addParms;
-                            if (VersionCompatible.VersionNumber >= 14)
+                            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                             {
                                 addParms = VersionCompatible.GetCreatingSiteColParamTypes();
                             }
@@ -308,7 +308,7 @@ namespace galsaRio.Logic
                             sourceConDBName = destinationContentDB.DisplayName;
 
                             object NewSite = null;
-                            if (VersionCompatible.VersionNumber >= 14)
+                            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                             {
                                 // For versions 14 and up, the source's experience version is
                                 // passed on so the new collection keeps the source's UI version.

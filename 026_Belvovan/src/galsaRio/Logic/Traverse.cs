@@ -1479,7 +1479,7 @@ namespace galsaRio.Logic
                                 // MAIN. When a separate logging connection string exists it
                                 // replaces LOGDB, and from version 15 the logging connection is
                                 // always used for activity.
-                                if (isLoggingConnection && VersionCompatible.VersionNumber >= 14)
+                                if (isLoggingConnection && VersionCompatible.VersionNumber >= SPVersion.SPV14)
                                 {
                                     dbman.OpenConnection("LOGDB", connectionString);
                                     dbman.OpenConnection("MAIN", connectionString);
@@ -1489,14 +1489,14 @@ namespace galsaRio.Logic
                                     dbman.OpenConnection("MAIN", connectionString);
                                 }
 
-                                if (VersionCompatible.VersionNumber >= 14 && !isLoggingConnection && !string.IsNullOrEmpty(loggingConnectionString))
+                                if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !isLoggingConnection && !string.IsNullOrEmpty(loggingConnectionString))
                                 {
                                     if (string.Compare(loggingConnectionString, connectionString, StringComparison.InvariantCultureIgnoreCase) != 0)
                                     {
                                         dbman.CloseConnectionIfExists("LOGDB");
                                     }
                                     dbman.OpenConnection("LOGDB", loggingConnectionString);
-                                    if (VersionCompatible.VersionNumber >= 15)
+                                    if (VersionCompatible.VersionNumber >= SPVersion.SPV15)
                                     {
                                         isLoggingConnection = true;
                                     }
@@ -1520,12 +1520,12 @@ namespace galsaRio.Logic
                             // analytics, and version 14 uses 2 when the server product is
                             // installed and 1 otherwise.
                             typeOfUsage = "0";
-                            if (VersionCompatible.VersionNumber == 12 & isANLAvailable)
+                            if (VersionCompatible.VersionNumber == SPVersion.SPV12 & isANLAvailable)
                             {
                                 typeOfUsage = "1";
                             }
 
-                            if (VersionCompatible.VersionNumber == 14)
+                            if (VersionCompatible.VersionNumber == SPVersion.SPV14)
                             {
                                 if (SPAccess.isMossInstalled())
                                 {
@@ -2315,7 +2315,7 @@ namespace galsaRio.Logic
 
             if (!hasToLoadSizesInfo | pIsRemoteDBEnabled)
             {
-                if (SPAccessCore.SPAccessC.isHosted || VersionCompatible.VersionNumber > 12 || !isContentDBReadOnly(spweb.Site))
+                if (SPAccessCore.SPAccessC.isHosted || VersionCompatible.VersionNumber > SPVersion.SPV12 || !isContentDBReadOnly(spweb.Site))
                 {
                     totalSize = CoreCommon.xc2decimal(Math.Round((((double)spweb.Site.Usage.Storage) / 1024), 2));
                 }
@@ -3229,7 +3229,7 @@ namespace galsaRio.Logic
                             foreach (var urlDate in dates)
                             {
                                 DateTime date = DateTime.Parse(urlDate);
-                                if (date.AddDays(SPAccessCore.SPVersion.Version >= 15 ? 15 : 31) >= DateTime.Today)
+                                if (date.AddDays(SPAccessCore.SPVersion.Version >= SPAccessCore.SPVersion.SPV15 ? 15 : 31) >= DateTime.Today)
                                 {
                                     try
                                     {
@@ -3263,7 +3263,7 @@ namespace galsaRio.Logic
 
             decimal[] tempActivities;
 
-            if (VersionCompatible.VersionNumber >= 12 || !isContentDBReadOnly(spSiteColl))
+            if (VersionCompatible.VersionNumber >= SPVersion.SPV12 || !isContentDBReadOnly(spSiteColl))
             {
                 try
                 {
@@ -3352,7 +3352,7 @@ namespace galsaRio.Logic
 
                     SPUser user = null;
 
-                    if (VersionCompatible.VersionNumber >= 14 && !SPAccessCore.SPAccessC.isClientOM)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessCore.SPAccessC.isClientOM)
                         user = VersionCompatible.FindSPUserInSPWeb(trvCurrentWeb, sCurrentUser);
 
                     var sIUnique = 0;

@@ -165,7 +165,7 @@ namespace galsaRio.Logic
             }
             // It also requires version 14 or later and at least one row, so an empty table is
             // never processed.
-            if (enabled == true && VersionCompatible.VersionNumber >= 14 && dt.Rows != null && dt.Rows.Count > 0)
+            if (enabled == true && VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 && dt.Rows != null && dt.Rows.Count > 0)
             {
                 enabled = true;
             }

@@ -57,9 +57,9 @@ namespace galsaRio.Reports
                         {
 							if (bShowHidden || (!bShowHidden && !featureDef.Hidden))
 							{
-								if (VersionCompatible.VersionNumber == 12 || !featureDef.AutoActivateInCentralAdmin)
+								if (VersionCompatible.VersionNumber == SPVersion.SPV12 || !featureDef.AutoActivateInCentralAdmin)
 								{
-									if (SPVersion.Version == 12 && string.Compare(displayName, "ControlPointSiteAdminPermsMgtMenu", StringComparison.CurrentCultureIgnoreCase) == 0)
+									if (SPVersion.Version == SPVersion.SPV12 && string.Compare(displayName, "ControlPointSiteAdminPermsMgtMenu", StringComparison.CurrentCultureIgnoreCase) == 0)
 									{
 										continue;
 									}
@@ -172,7 +172,7 @@ namespace galsaRio.Reports
 		public static decimal[] GetActivity(string type, string dtstart, string dtend, string sGuid, string siteGuid, Belvovan.Lib.WebDataManager dbman, ref DateTime MinDate, ref DateTime LastAccessed, bool isLoggingConnection)
 		{
 			decimal[] vals = null;
-			if (VersionCompatible.VersionNumber != 14 || isLoggingConnection)
+			if (VersionCompatible.VersionNumber != SPVersion.SPV14 || isLoggingConnection)
 			{
 				vals = GetActivityInt(type, dtstart, dtend, sGuid, siteGuid, dbman, ref MinDate, ref LastAccessed, isLoggingConnection);
 			}
@@ -191,7 +191,7 @@ namespace galsaRio.Reports
 
 			parms.Add("@GUID", sGuid);
 			// This is for 2013 if has become parameterized to improve performance
-			if (SPVersion.Version >= 15 && !isLoggingConnection) parms.Add("@GUIDG", new Guid(sGuid));
+			if (SPVersion.Version >= SPVersion.SPV15 && !isLoggingConnection) parms.Add("@GUIDG", new Guid(sGuid));
 
 			string sTableName = GetFileByVersion("SQL", isLoggingConnection);
 			// legacy code does not adjust start date either
@@ -220,12 +220,12 @@ namespace galsaRio.Reports
 			parms.Add("@ENDDATE", idEnd);
 
 			sConnName = null;
-			if (isLoggingConnection && VersionCompatible.VersionNumber >= 14)
+			if (isLoggingConnection && VersionCompatible.VersionNumber >= SPVersion.SPV14)
 				sConnName = "LOGDB";
 			else
 				sConnName = "MAIN";
 
-			if (VersionCompatible.VersionNumber >= 14 && isLoggingConnection)
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && isLoggingConnection)
 			{
 				string PartionIdWhere;
 				PartionIdWhere = getPartionsList(idStart, idEnd, dbman, sConnName);
@@ -256,7 +256,7 @@ namespace galsaRio.Reports
 			{
 				if (dr.Read())
 				{
-					if (SPVersion.Version >= 15 && !isLoggingConnection)
+					if (SPVersion.Version >= SPVersion.SPV15 && !isLoggingConnection)
 					{
 						DateTime[] dts2013 = new DateTime[2];
 						DateTime dts = (DateTime)parms["@STARTDATE"];
@@ -1633,12 +1633,12 @@ namespace galsaRio.Reports
 		}
 		public static string GetFileByVersion(string sFileName, bool DontAlterInVersion15)
 		{
-			if (VersionCompatible.VersionNumber >= 15
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV15
 				&& !DontAlterInVersion15)
 			{
 				sFileName = "SQL_15";
 			}
-			else if (VersionCompatible.VersionNumber >= 14)
+			else if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
 			{
 				sFileName = "SQL_14";
 			}
@@ -1887,7 +1887,7 @@ namespace galsaRio.Reports
 			String[] spStatusCode = new String[] { SPWorkflowState.All.ToString(), SPWorkflowState.Cancelled.ToString(), SPWorkflowState.Completed.ToString(), SPWorkflowState.Expired.ToString(), SPWorkflowState.Expiring.ToString(), SPWorkflowState.Faulting.ToString(), SPWorkflowState.HasNewEvents.ToString(), SPWorkflowState.Locked.ToString(), SPWorkflowState.None.ToString(), SPWorkflowState.NotStarted.ToString(), SPWorkflowState.Orphaned.ToString(), SPWorkflowState.Running.ToString(), SPWorkflowState.Suspended.ToString(), SPWorkflowState.Terminated.ToString() };
 			String[] spStatusDesc = new String[] { xcAdminResources.ALL, xcAdminResources.SPCancelled, xcAdminResources.SPCompleted, xcAdminResources.SPExpired, xcAdminResources.SPExpiring, xcAdminResources.SPFaulting, xcAdminResources.SPHasNewEvents, xcAdminResources.SPLocked, xcAdminResources.SPNone, xcAdminResources.SPNotStarted, xcAdminResources.SPOrphaned, xcAdminResources.SPRunning, xcAdminResources.SPSuspended, xcAdminResources.SPTerminated };
 			string sMostActive = xcAdminResources.UsageListItemMostActive;
-			if (VersionCompatible.VersionNumber == 12)
+			if (VersionCompatible.VersionNumber == SPVersion.SPV12)
 			{
 				sMostActive = xcAdminResources.UsageListItemMostActive_Last30;
 			}
@@ -2097,7 +2097,7 @@ namespace galsaRio.Reports
 			{
 				using (SPSite site = new SPSite(new Guid(sGuid)))
 				{
-					bool bSCHierarchy = VersionCompatible.VersionNumber >= 15;
+					bool bSCHierarchy = VersionCompatible.VersionNumber >= SPVersion.SPV15;
 					conStr = SPAccess.GetSSPConnectionString(site, bSCHierarchy, out isQueryLoggingConnection);
 				}
 			}
@@ -2108,7 +2108,7 @@ namespace galsaRio.Reports
 				dbman.OpenConnection("MAIN", conStr);
 
 				Dictionary<string, object> parms = new Dictionary<string, object>();
-				if (SPVersion.Version >= 15)
+				if (SPVersion.Version >= SPVersion.SPV15)
 				{
 					parms.Add("@STARTDATE", GetAdjustedStartDate(dtstart));
 					parms.Add("@ENDDATE", GetAdjustedEndDate(dtend, true));
@@ -2143,7 +2143,7 @@ namespace galsaRio.Reports
                 using (SPSite site = new SPSite(new Guid(sGuid)))
 				{
 					bool isQueryLoggingConnection = false;
-					bool bSCHierarchy = VersionCompatible.VersionNumber >= 14;
+					bool bSCHierarchy = VersionCompatible.VersionNumber >= SPVersion.SPV14;
 					conStr = SPAccess.GetSSPConnectionString(site, bSCHierarchy, out isQueryLoggingConnection);
 					len = site.Url.Length.ToString();
 				}
@@ -2176,7 +2176,7 @@ namespace galsaRio.Reports
 				Dictionary<string, object> parms = new Dictionary<string, object>();
 
 				parms.Add("@STARTDATE", GetAdjustedStartDate(dtstart));
-				parms.Add("@ENDDATE", GetAdjustedEndDate(dtend, (VersionCompatible.VersionNumber >= 14)));
+				parms.Add("@ENDDATE", GetAdjustedEndDate(dtend, (VersionCompatible.VersionNumber >= SPVersion.SPV14)));
 				parms.Add("@GUID", sGuid);
 				parms.Add("@LEN", len);
 				return parms;
@@ -2747,9 +2747,9 @@ namespace galsaRio.Reports
 		}
 		public static DateTime GetAdjustedEndDate(DateTime dtend, bool isLoggingConnection)
 		{
-			if (VersionCompatible.VersionNumber == 14 || isLoggingConnection)
+			if (VersionCompatible.VersionNumber == SPVersion.SPV14 || isLoggingConnection)
 				return dtend.AddDays(1).ToUniversalTime();
-			if (VersionCompatible.VersionNumber >= 15)
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV15)
 				return TrimDateFor2013(dtend);
 			return dtend;
 		}
@@ -2771,16 +2771,16 @@ namespace galsaRio.Reports
 		}
 		public static DateTime GetAdjustedStartDate(DateTime dtstart, bool isLoggingConnection)
 		{
-			if (VersionCompatible.VersionNumber == 14 || isLoggingConnection)
+			if (VersionCompatible.VersionNumber == SPVersion.SPV14 || isLoggingConnection)
 				return dtstart.ToUniversalTime();
-			if (VersionCompatible.VersionNumber >= 15)
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV15)
 				return TrimDateFor2013(dtstart);
 			return dtstart;
 		}
 		public static string GetAdjustedStartDate(string dtstart)
 		{
 			DateTime dtParsed;
-			if (VersionCompatible.VersionNumber >= 14 && DateTime.TryParse(dtstart, out dtParsed))
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && DateTime.TryParse(dtstart, out dtParsed))
 				return Common.xcDate2String(dtParsed.ToUniversalTime());
 			return Common.xcDate2String(dtstart);
 		}

@@ -24,7 +24,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             SPFarm farm = SPAccessC.GetFarm();
             // Version 14 looks for the Web Analytics proxy. Other versions look for the Search
             // proxy and its analytics reporting database.
-            string waType = (SPVersion.Version == 14) ? "Microsoft.Office.Server.WebAnalytics.Administration.WebAnalyticsServiceApplicationProxy" : "Microsoft.Office.Server.Search.Administration.SearchServiceApplicationProxy";
+            string waType = (SPVersion.Version == SPVersion.SPV14) ? "Microsoft.Office.Server.WebAnalytics.Administration.WebAnalyticsServiceApplicationProxy" : "Microsoft.Office.Server.Search.Administration.SearchServiceApplicationProxy";
             try
             {
                 foreach (SPServiceApplicationProxy serviceApplicationProxy in site.WebApplication.ServiceApplicationProxyGroup.Proxies)
@@ -34,7 +34,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         Uri endpoint = ((SPIisWebServiceApplicationProxy)serviceApplicationProxy).ServiceEndpointUri;
                         foreach (SPService svc in farm.Services)
                         {
-                            if (SPVersion.Version == 14)
+                            if (SPVersion.Version == SPVersion.SPV14)
                             {
                                 string cs = GetWAConnString14(endpoint, svc);
                                 if (cs != "")

@@ -214,7 +214,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         // On version 12 each id becomes a full <Eq> clause. On other versions only
                         // the <Value> element is appended, and the <In> wrapper is added after the
                         // loop.
-                        if (SPVersion.Version == 12)
+                        if (SPVersion.Version == SPVersion.SPV12)
                         {
                             string qTemplate12 = "<Eq><FieldRef Name=\"ID\" /><Value Type=\"Counter\">&&&&</Value></Eq>";
                             if (i == 0)
@@ -241,7 +241,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             }
             // The <In> wrapper is only added when there is at least one id. An empty itemIds
             // therefore gives <Where></Where>.
-            if (SPVersion.Version != 12 && itemIds.Count > 0)
+            if (SPVersion.Version != SPVersion.SPV12 && itemIds.Count > 0)
             {
                 query.Insert(0, "<In><FieldRef Name='ID' /><Values>");
                 query.Append("</Values></In>");

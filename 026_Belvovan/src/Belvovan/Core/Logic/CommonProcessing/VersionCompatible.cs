@@ -70,7 +70,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         /// </summary>
         public static Type[] GetCreatingSiteColParamTypes()
         {
-            if (CoreSPCompatible.VersionNumber == 15)
+            if (CoreSPCompatible.VersionNumber == SPVersion.SPV15)
             {
                 return new Type[] { typeof(SPContentDatabase), typeof(SPSiteSubscription), typeof(string),
                     typeof(string), typeof(string), typeof(UInt32), typeof(Int32), typeof(string), 

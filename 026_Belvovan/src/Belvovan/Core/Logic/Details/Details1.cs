@@ -1232,7 +1232,7 @@ namespace Belvovan.Core.Logic.Details
                 // Version 12, or an empty or null rights list, makes this add the user to the
                 // database owner role through a stored SQL entry instead of granting the
                 // individual rights listed.
-                if (SPAccessCore.CoreSPCompatible.VersionNumber == 12 || rights==null || rights=="")
+                if (SPAccessCore.CoreSPCompatible.VersionNumber == SPVersion.SPV12 || rights==null || rights=="")
                 {
                     Dictionary<string, object> pTemp = new Dictionary<string, object>();
                     pTemp.Add("@User", user);
@@ -1413,7 +1413,7 @@ namespace Belvovan.Core.Logic.Details
                 wap.FormDigestSettings.Enabled = false;
                 // The change is persisted with Update only on version 12 or when the
                 // UpdateWapDigest setting is on. Otherwise only the in-memory object is changed.
-                if (Belvovan.SPAccessCore.SPVersion.Version == 12 || SNames.IsTrue("UpdateWapDigest"))
+                if (Belvovan.SPAccessCore.SPVersion.Version == Belvovan.SPAccessCore.SPVersion.SPV12 || SNames.IsTrue("UpdateWapDigest"))
                 {
                     wap.Update(ensure);
                 }                
@@ -1434,7 +1434,7 @@ namespace Belvovan.Core.Logic.Details
                 wap.FormDigestSettings.Enabled = holder;
                 // The persist condition must stay the same as in DisableWebAppDigest, or a change
                 // saved there would never be reverted here.
-                if(Belvovan.SPAccessCore.SPVersion.Version==12 || SNames.IsTrue("UpdateWapDigest"))
+                if(Belvovan.SPAccessCore.SPVersion.Version==Belvovan.SPAccessCore.SPVersion.SPV12 || SNames.IsTrue("UpdateWapDigest"))
                 {
                     wap.Update(ensure);
                 }    

@@ -67,10 +67,10 @@ namespace Belvovan.Core.Logic.Operations
 
         public override bool CheckForLogging(string sLoggingConnString)
         {
-            if ((SPVersion.Version == 12) || string.IsNullOrEmpty(sLoggingConnString))
+            if ((SPVersion.Version == SPVersion.SPV12) || string.IsNullOrEmpty(sLoggingConnString))
             {
                 return false;
-            }else if (SPVersion.Version >= 15)
+            }else if (SPVersion.Version >= SPVersion.SPV15)
             {
                 return true;
             }
@@ -109,7 +109,7 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     if (sValues[0].ToLower() == "all") //read from XML file;
                     {
-                        if (CommonProcessing.VersionCompatible.VersionNumber > 12)
+                        if (CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12)
                         {
                             DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref excludeFileList);
                         }
@@ -146,7 +146,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             List<string> lstExcludedFiles = new List<string>();
 
-            if ((SPVersion.Version == 12) && (defaultLstExcludeFiles != null) && (defaultLstExcludeFiles.Count > 0))
+            if ((SPVersion.Version == SPVersion.SPV12) && (defaultLstExcludeFiles != null) && (defaultLstExcludeFiles.Count > 0))
             {
                 lstExcludedFiles = defaultLstExcludeFiles.ToList();
             }
@@ -235,7 +235,7 @@ namespace Belvovan.Core.Logic.Operations
 
             try
             {
-                bool isWebAnalytics = ((SPVersion.Version == 14) && (!isLoggingConnection));
+                bool isWebAnalytics = ((SPVersion.Version == SPVersion.SPV14) && (!isLoggingConnection));
 
                 Dictionary<string, object> webParams = new Dictionary<string, object>();
                 Dictionary<string, object> listParams = new Dictionary<string, object>();
@@ -257,7 +257,7 @@ namespace Belvovan.Core.Logic.Operations
                 string sStartDate = trv.asOfDate.ToString();
                 string sEndDate = trv.asOfDateEnd.ToString();
                 string sSiteGuid = site.ID.ToString();
-                string sCommaSeparatedAAM = (CommonProcessing.VersionCompatible.VersionNumber >= 14) ? GetCommaSeparatedAAM(site.WebApplication) : string.Empty;
+                string sCommaSeparatedAAM = (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14) ? GetCommaSeparatedAAM(site.WebApplication) : string.Empty;
                 WebDataManager dbman = trv.DBManager;
 
                 string file = (sActivityBy == "USER") ? "GET_ACTIVITYBYUSER" : "GET_ACTIVITYBYDOC";
@@ -287,11 +287,11 @@ namespace Belvovan.Core.Logic.Operations
                     bHasNoLibsNoFeaturesDefined = true;
                 }
 
-                if (CommonProcessing.VersionCompatible.VersionNumber == 12 | isLoggingConnection)
+                if (CommonProcessing.VersionCompatible.VersionNumber == SPVersion.SPV12 | isLoggingConnection)
                 {
                     webParams.Add("@STARTDATE", galsaRio.Reports.ReportsCommon.GetAdjustedStartDate(sStartDate));
-                    webParams.Add("@ENDDATE", galsaRio.Reports.ReportsCommon.GetAdjustedEndDate(sEndDate, CommonProcessing.VersionCompatible.VersionNumber >= 14));
-                    if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                    webParams.Add("@ENDDATE", galsaRio.Reports.ReportsCommon.GetAdjustedEndDate(sEndDate, CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14));
+                    if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         webParams.Add("@PartitionIds", galsaRio.Reports.ReportsCommon.getPartionsList(DateTime.Parse(sStartDate), DateTime.Parse(sEndDate), dbman));
                         webParams.Add("@FARMGUID", Belvovan.SPAccessCore.SPAccessC.GetFarmId());
@@ -309,7 +309,7 @@ namespace Belvovan.Core.Logic.Operations
                     {
 
                         listParams.Add("@STARTDATE", galsaRio.Reports.ReportsCommon.GetAdjustedStartDate(sStartDate));
-                        listParams.Add("@ENDDATE", galsaRio.Reports.ReportsCommon.GetAdjustedEndDate(sEndDate, CommonProcessing.VersionCompatible.VersionNumber >= 14));
+                        listParams.Add("@ENDDATE", galsaRio.Reports.ReportsCommon.GetAdjustedEndDate(sEndDate, CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14));
                         listParams.Add("@PartitionIds", galsaRio.Reports.ReportsCommon.getPartionsList(DateTime.Parse(sStartDate), DateTime.Parse(sEndDate), dbman, "LOGDB"));
                         listParams.Add("@FARMGUID", Belvovan.SPAccessCore.SPAccessC.GetFarmId());
                         CommonProcessing.VersionCompatible.AddSQLHitParameters(listParams, trv.asOfDate, trv.asOfDateEnd);
@@ -373,11 +373,11 @@ namespace Belvovan.Core.Logic.Operations
                         webParams.Add("@SITEURL", sURL);
                         webParams.Add("@ENCODEDURL", HttpUtility.UrlPathEncode(sURL).Replace("%", "[%]"));
                         
-                        string webOrSiteColumnName = CommonProcessing.VersionCompatible.VersionNumber >= 14 ? "SiteId" : "SiteGuid";
+                        string webOrSiteColumnName = CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 ? "SiteId" : "SiteGuid";
 
                         sCommandText = dbman.getSQL(galsaRio.Reports.ReportsCommon.GetFileByVersion(), file, webParams);
                         sCommandText = sCommandText.Replace("@@WebOrSiteParam@@", webOrSiteColumnName + "='" + sSiteGuid + "'");
-                        if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                        if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                         {
                             sCommandText = SetExcludeManagedPath(site, sURL, sCommandText);
                             sCommandText = sCommandText.Replace("@@AAMLIST@@", sCommaSeparatedAAM);
@@ -426,7 +426,7 @@ namespace Belvovan.Core.Logic.Operations
         }
         private string GetInclusionSQLParameterString(bool isWebAnalytics)
         {
-            string DOCPATH = CommonProcessing.VersionCompatible.VersionNumber > 12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
+            string DOCPATH = CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
 
             List<string> lFileExtension = this.lstFileExtensions;
             string sTemp = string.Empty;
@@ -454,7 +454,7 @@ namespace Belvovan.Core.Logic.Operations
         private string GetExclusionSQLParameterString(bool isFiles, bool isWebAnalytics)
         {
             string SQLString = string.Empty;
-            string sDOCPATH = CommonProcessing.VersionCompatible.VersionNumber > 12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
+            string sDOCPATH = CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
 
             string sTemp = isFiles ? " and LOWER(" + sDOCPATH + " ) not like ('%/" : " and LOWER(" + sDOCPATH + ") not like ('%";
             List<string> InputList = isFiles ? this.lstExcludeFiles : this.lstFileExtensions;
@@ -483,7 +483,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             string FILENAMEPATTERN_INCLUSION_PARMSTRING = string.Empty;
 
-            string DOCPATH = CommonProcessing.VersionCompatible.VersionNumber > 12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
+            string DOCPATH = CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
 
             if(string.IsNullOrEmpty(this.fileNamePattern))
             {
@@ -498,8 +498,8 @@ namespace Belvovan.Core.Logic.Operations
 
         private void ProcessListLevel(SPSite site, ref DataTable dt, List<galsaRio.Logic.PTTreeNode> listSelectionList, Dictionary<string, object> parameters, WebDataManager dbman, string sName, bool isLoggingConnection, string sAAM)
         {
-            bool isWA = SPVersion.Version >= 14;
-            bool isWebAnalyticsProcessingForLibs = !isLoggingConnection && SPVersion.Version == 14;
+            bool isWA = SPVersion.Version >= SPVersion.SPV14;
+            bool isWebAnalyticsProcessingForLibs = !isLoggingConnection && SPVersion.Version == SPVersion.SPV14;
             string webTableGuidColumn = isWA ? "WebId" : "Webguid";
             foreach (PTTreeNode listTreeNode in listSelectionList)
             {
@@ -631,7 +631,7 @@ namespace Belvovan.Core.Logic.Operations
         private void ProcessWebLevel(SPSite site, ref DataTable dt, List<galsaRio.Logic.PTTreeNode> webSelectionList, Dictionary<string, object> hshParms, WebDataManager dbman, string sName, string user, bool isLoggingConnection, string sAAM)
         {
 
-            bool isWA = (CommonProcessing.VersionCompatible.VersionNumber >= 14) && !isLoggingConnection;
+            bool isWA = (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14) && !isLoggingConnection;
             foreach (PTTreeNode webNode in webSelectionList)
             {
                 List<string> webGuidList = new List<string>();
@@ -666,13 +666,13 @@ namespace Belvovan.Core.Logic.Operations
                 }
                 else
                 {
-                    string webTableGuidColumn = CommonProcessing.VersionCompatible.VersionNumber >= 14 ? "WebId" : "Webguid";
+                    string webTableGuidColumn = CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 ? "WebId" : "Webguid";
 
                     string webGuidListString = webTableGuidColumn + " IN (" + FileTypeStorageOperation.GetCommaSeperatedString(webGuidList) + ")";
 
 
                     hshParms.Add("@@@ListParam", "");
-                    if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                    if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         hshParms.Add("@SITEURL", HttpUtility.UrlDecode(sUrl));
                         hshParms.Add("@ENCODEDURL", HttpUtility.UrlPathEncode(sUrl).Replace("%", "[%]"));
@@ -680,7 +680,7 @@ namespace Belvovan.Core.Logic.Operations
                     sCommandText = dbman.getSQL(galsaRio.Reports.ReportsCommon.GetFileByVersion(), sName, hshParms);
                     sCommandText = sCommandText.Replace("@@WebOrSiteParam@@", webGuidListString);
 
-                    if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                    if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         sCommandText = SetExcludeManagedPath(site, sUrl, sCommandText);
                         sCommandText = sCommandText.Replace("@@AAMLIST@@", sAAM);
@@ -693,7 +693,7 @@ namespace Belvovan.Core.Logic.Operations
                 if (!isWA)
                 {
                     hshParms.Remove("@@@ListParam");
-                    if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                    if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         hshParms.Remove("@SITEURL");
                         hshParms.Remove("@ENCODEDURL");
@@ -768,8 +768,8 @@ namespace Belvovan.Core.Logic.Operations
         private static void GetUserList(List<galsaRio.Logic.PTTreeNode> selection, List<string> lstUsers, ref string sUsersList, bool isLoggingConnection)
         {
             string sUserInConditionPartOne = string.Empty;
-            string userInSql = CommonProcessing.VersionCompatible.VersionNumber >= 14 ? isLoggingConnection ? " and (UserLogin in (" : " and (UserId in (" : " and (AnlUser.Username in (";
-            string userLikeSql = CommonProcessing.VersionCompatible.VersionNumber >= 14 ? isLoggingConnection ? "  UserLogin LIKE '" : "  UserId LIKE '" : "  AnlUser.Username LIKE '";
+            string userInSql = CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 ? isLoggingConnection ? " and (UserLogin in (" : " and (UserId in (" : " and (AnlUser.Username in (";
+            string userLikeSql = CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 ? isLoggingConnection ? "  UserLogin LIKE '" : "  UserId LIKE '" : "  AnlUser.Username LIKE '";
             string innerUserList = string.Empty;
             string sJoin = string.Empty;
             if (lstUsers != null)
@@ -945,7 +945,7 @@ namespace Belvovan.Core.Logic.Operations
                 if (!string.IsNullOrEmpty(DocUrlPattern))
                 {
                     string sEscapedDocUrlPattern = DocUrlPattern.Replace("'", "''");
-                    if (CommonProcessing.VersionCompatible.VersionNumber == 12)
+                    if (CommonProcessing.VersionCompatible.VersionNumber == SPVersion.SPV12)
                     {
                         sMostLeastActive_DocUrlPattern1 = " AND (ANLResource.FULLURL like '%" + sEscapedDocUrlPattern + "%') ";
 
@@ -959,7 +959,7 @@ namespace Belvovan.Core.Logic.Operations
             }
             hshParms.Add("@MOSTLEASTACTIVE_PARAM1", sMostLeastActive_Param1);
             hshParms.Add("@MOSTLEASTACTIVE_PARAM2", sMostLeastActive_Param2);
-            if (CommonProcessing.VersionCompatible.VersionNumber == 12)
+            if (CommonProcessing.VersionCompatible.VersionNumber == SPVersion.SPV12)
             {
                 hshParms.Add("@@MOSTLEASTACTIVE_DOCURLPATTERN", sMostLeastActive_DocUrlPattern1);
             }
@@ -973,11 +973,11 @@ namespace Belvovan.Core.Logic.Operations
         private void Merge5Columns(DataTable dt, ref DataRow workRow, ref bool renewRow, Dictionary<string, string> sites, SPSite site, galsaRio.Logic.Traverse trv, bool isLoggingConnection)
         {
             Boolean bIsWebAnalytics;
-            if ((CommonProcessing.VersionCompatible.VersionNumber == 12) | isLoggingConnection)
+            if ((CommonProcessing.VersionCompatible.VersionNumber == SPVersion.SPV12) | isLoggingConnection)
                 bIsWebAnalytics = false;
             else
                 bIsWebAnalytics = true;
-            bool isWA = (CommonProcessing.VersionCompatible.VersionNumber >= 14) && !isLoggingConnection;
+            bool isWA = (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14) && !isLoggingConnection;
             var accessibleWebs = bIsWebAnalytics ? null : AccessibleWebs;
 
             Dictionary<string, string> listGuidCache = new Dictionary<string, string>();
@@ -993,7 +993,7 @@ namespace Belvovan.Core.Logic.Operations
                 string username = OrigUser;
                 if (!string.IsNullOrEmpty(username))
                 {
-                    if (SPVersion.Version == 15)
+                    if (SPVersion.Version == SPVersion.SPV15)
                     {
                         Guid userGuid = Guid.Empty;
                         if (Guid.TryParse(username, out userGuid))
@@ -1037,7 +1037,7 @@ namespace Belvovan.Core.Logic.Operations
                                 {
                                     try
                                     {
-                                        if (CommonProcessing.VersionCompatible.VersionNumber > 12)
+                                        if (CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12)
                                         {
                                             docName = HttpUtility.UrlDecode(docName);
                                         }

@@ -182,7 +182,7 @@ namespace Belvovan.Core.Logic.Operations
                         if (ex.ErrorCode == -2130575172) // change token start is too old
                         {
                             IxcCPChangeToken webChangeStartToken = web.GetChangeQuery(excludeMembershipGroups, excludeRoleAssignments).GetChangeToken(scope, guid, web.Created);
-                            query.ChangeTokenStart = VersionCompatible.VersionNumber < 14 ? null : webChangeStartToken;
+                            query.ChangeTokenStart = VersionCompatible.VersionNumber < Belvovan.SPAccessCore.SPVersion.SPV14 ? null : webChangeStartToken;
                             query.ChangeTokenEnd = null;
                             if (isAction)
                             {

@@ -2113,13 +2113,13 @@ namespace Belvovan.Core.Logic.Operations
 								// SSP keys starting with "0" on version 14 and above are
 								// web-analytics sources and use the date-id or adjusted-date
 								// query.
-								bool bIs15 = VersionCompatible.VersionNumber >= 14 && sspId.StartsWith("0");
+								bool bIs15 = VersionCompatible.VersionNumber >= SPVersion.SPV14 && sspId.StartsWith("0");
 								Dictionary<string, object> hshParms = new Dictionary<string, object>();
 
 								if (bIs15)
 								{
 									sqlString = dbMan.getSQL(sFile15, "GET_ALL_SITE_ACTIVITY_WA");
-                                    if (SPVersion.Version == 14)
+                                    if (SPVersion.Version == SPVersion.SPV14)
                                     {
                                         int iDateId = WADetails.GetDateId(DateTime.Parse(sDate));
                                         hshParms.Add("@STARTDATE", iDateId);                                        
@@ -2135,7 +2135,7 @@ namespace Belvovan.Core.Logic.Operations
 								{
 									hshParms.Add("@STARTDATE", DateTime.Parse(sDate));
                                     DateTime endDate = DateTime.Parse(sDate);
-									if (VersionCompatible.VersionNumber >= 14)
+									if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
 									{
 										// Version 14 and above store activity in UTC, so the day
 										// window becomes [start, start + 1 day) in UTC.
@@ -2155,7 +2155,7 @@ namespace Belvovan.Core.Logic.Operations
                                 {
                                     decimal hits, users;
                                     string siteId;
-                                    if (SPVersion.Version == 15 & bIs15)
+                                    if (SPVersion.Version == SPVersion.SPV15 & bIs15)
                                     {
                                         DateTime[] dates = new DateTime[2];
                                         decimal[] vals = VersionCompatible.GetActivity2013(reader, (DateTime)hshParms["@STARTDATE"], (DateTime)hshParms["@ENDDATE"], dates);
@@ -2245,11 +2245,11 @@ namespace Belvovan.Core.Logic.Operations
             // The size SQL ends with a per-site, or per-site-and-web, filter. That filter is
             // replaced by an ordering so one query returns every web in the content database,
             // grouped by site as UpdateAllSizes requires.
-            if (SPVersion.Version == 14 && sGetSizeSQL.EndsWith(sWinningEnd)) //SP2010
+            if (SPVersion.Version == SPVersion.SPV14 && sGetSizeSQL.EndsWith(sWinningEnd)) //SP2010
             {
                 return sGetSizeSQL.Replace(sWinningEnd, " order by SiteId");
             }
-            if (SPVersion.Version > 14 && sGetSizeSQL.EndsWith(sLosersEnd)) //Recent SP
+            if (SPVersion.Version > SPVersion.SPV14 && sGetSizeSQL.EndsWith(sLosersEnd)) //Recent SP
             {
                 return sGetSizeSQL.Replace(sLosersEnd, " order by SiteId");
             }

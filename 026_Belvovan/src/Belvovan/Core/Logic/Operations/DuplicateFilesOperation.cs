@@ -343,7 +343,7 @@ namespace Belvovan.Core.Logic.Operations
 		private static void PrepareBuiltInFileNameLists(ref List<string> filenames_Wildcard, ref List<string> filenames)
 		{
 			// Version 12 loads the 2007 common name list; any other version loads the 2010 list.
-			bool isVersion2007 = VersionCompatible.VersionNumber == 12;
+			bool isVersion2007 = VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12;
 			FillFileNameListFromXML("DuplicateFiles_CommonFileNames_Wildcards.xml", false, ref filenames_Wildcard);
 			filenames_Wildcard.Sort();
 			if (isVersion2007)

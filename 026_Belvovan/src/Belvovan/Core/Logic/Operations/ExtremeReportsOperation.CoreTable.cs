@@ -161,7 +161,7 @@ namespace Belvovan.Core.Logic.Operations
                         // than a real web id. It is mapped back through WebsByAggregation. When
                         // there is no mapping, the site GUID becomes empty, and the row is then
                         // skipped because guidSite is empty.
-                        if (rptSelector == ListReportSelector.Item && VersionCompatible.VersionNumber == 14)
+                        if (rptSelector == ListReportSelector.Item && VersionCompatible.VersionNumber == SPVersion.SPV14)
                         {
                             if (WebsByAggregation.ContainsKey(guidWeb))
                             {
@@ -448,7 +448,7 @@ namespace Belvovan.Core.Logic.Operations
                                     // Version 12 supplies LastAccessed directly. Other versions
                                     // derive it from LastAccessID, or from a LASTACCESSED column
                                     // when the query provides one.
-                                    if (VersionCompatible.VersionNumber == 12 && dtTemp.Columns.Contains("LastAccessed") &&
+                                    if (VersionCompatible.VersionNumber == SPVersion.SPV12 && dtTemp.Columns.Contains("LastAccessed") &&
                                         drRow.Table.Columns.Contains("LastAccessed") && !(row["LastAccessed"] is System.DBNull))
                                     {
                                         drRow["LastAccessed"] = row["LastAccessed"];
@@ -646,7 +646,7 @@ namespace Belvovan.Core.Logic.Operations
             // the main one. The key chooses which named connection to open and close.
             bool SSPonLocalDB;
             bool result = false;
-            bool IsSCVersionV15 = VersionCompatible.VersionNumber >= 15;
+            bool IsSCVersionV15 = VersionCompatible.VersionNumber >= SPVersion.SPV15;
             DateTime firstAccess = DateTime.MinValue;
             LastAccessed = DateTime.MinValue;
             try
@@ -731,7 +731,7 @@ namespace Belvovan.Core.Logic.Operations
             DateTime firstAccess = DateTime.MinValue;
             try
             {
-                bool IsSCVersionV15 = VersionCompatible.VersionNumber >= 15;
+                bool IsSCVersionV15 = VersionCompatible.VersionNumber >= SPVersion.SPV15;
                 string sConnString = SPAccess.GetSSPConnectionString(site, IsSCVersionV15, out SSPonLocalDB);
                 string dbKey = SSPonLocalDB ? "LOGDB" : "MAIN";
                 if (!string.IsNullOrEmpty(sConnString))

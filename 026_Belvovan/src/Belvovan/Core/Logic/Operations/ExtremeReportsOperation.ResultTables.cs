@@ -273,7 +273,7 @@ namespace Belvovan.Core.Logic.Operations
             {
                 // Item Activity, loop through all SSP DBs
                 Dictionary<string,string> itemactivityconnections
-                    = SPAccess.GetAllSSPConnectionStrings(!(rptSelector == ListReportSelector.ListItem && SPVersion.Version < 15));
+                    = SPAccess.GetAllSSPConnectionStrings(!(rptSelector == ListReportSelector.ListItem && SPVersion.Version < SPVersion.SPV15));
                
                 foreach (string key in itemactivityconnections.Keys)
                 {
@@ -286,7 +286,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     //Open a separate connection for each SSP.
                     //Skipping online ssp for Standard in case of 2010 as we don't have data in online ssp
-                    if (rptSelector != ListReportSelector.ListItem || SPVersion.Version == 12 || SPVersion.Version == 15 || !key.StartsWith("1"))
+                    if (rptSelector != ListReportSelector.ListItem || SPVersion.Version == SPVersion.SPV12 || SPVersion.Version == SPVersion.SPV15 || !key.StartsWith("1"))
                     {
                         try
                         {
@@ -634,7 +634,7 @@ namespace Belvovan.Core.Logic.Operations
                 if (!isWeb)
                 {
                     if (hasWA
-                        && Belvovan.SPAccessCore.SPVersion.Version == 14)
+                        && Belvovan.SPAccessCore.SPVersion.Version == Belvovan.SPAccessCore.SPVersion.SPV14)
                     {
                         Guid siteGuid = new Guid(strSiteGuid);
                         if (SitesByAggregation.ContainsKey(siteGuid))
@@ -652,7 +652,7 @@ namespace Belvovan.Core.Logic.Operations
                     strWebGuid = Common.xc2string(tmpRow["WebGuid"]);
 
                     if (hasWA
-                        && Belvovan.SPAccessCore.SPVersion.Version == 14)
+                        && Belvovan.SPAccessCore.SPVersion.Version == Belvovan.SPAccessCore.SPVersion.SPV14)
                     {
                         Guid strKey = new Guid(strSiteGuid);
                         if (WebsByAggregation.ContainsKey(strKey))
@@ -743,7 +743,7 @@ namespace Belvovan.Core.Logic.Operations
                 if (!isWeb)
                 {
                     if (hasWA
-                        && Belvovan.SPAccessCore.SPVersion.Version == 14)
+                        && Belvovan.SPAccessCore.SPVersion.Version == Belvovan.SPAccessCore.SPVersion.SPV14)
                     {
                         Guid siteGuid = new Guid(strSiteGuid);
                         if (SitesByAggregation.ContainsKey(siteGuid))
@@ -761,7 +761,7 @@ namespace Belvovan.Core.Logic.Operations
                     strWebGuid = Common.xc2string(tmpRow["WebGuid"]);
 
                     if (hasWA
-                        && Belvovan.SPAccessCore.SPVersion.Version == 14)
+                        && Belvovan.SPAccessCore.SPVersion.Version == Belvovan.SPAccessCore.SPVersion.SPV14)
                     {
                         Guid strKey = new Guid(strSiteGuid);
                         if (WebsByAggregation.ContainsKey(strKey))

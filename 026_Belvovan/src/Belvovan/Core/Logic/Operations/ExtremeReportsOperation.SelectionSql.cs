@@ -780,7 +780,7 @@ namespace Belvovan.Core.Logic.Operations
             // A logging connection is asked for only above version 14. At or below that version,
             // only sites on a non-logging connection can match a request with loggingConnection
             // set to true.
-            bool IsLogConnection = VersionCompatible.VersionNumber > 14 && loggingConnection;
+            bool IsLogConnection = VersionCompatible.VersionNumber > SPVersion.SPV14 && loggingConnection;
             galsaRio.Logic.SPAccess.GetSSPConnectionString(site, IsLogConnection, out usesLogConnection);
             // This compares what the site actually uses with what was requested, not with what was
             // asked for in the call above.
@@ -819,7 +819,7 @@ namespace Belvovan.Core.Logic.Operations
             retVal = retVal.Replace("@tempTableName", guidTableName);
             // The selection, list template and hidden-list placeholders are only replaced below
             // version 15. From version 15 on there is no hidden-list filter here.
-            if (VersionCompatible.VersionNumber < 15)
+            if (VersionCompatible.VersionNumber < SPVersion.SPV15)
             {
                 retVal = retVal.Replace("@SELECTION_DOCS", "");
                 retVal = retVal.Replace("@SELECTION_LISTS", "");
@@ -936,7 +936,7 @@ namespace Belvovan.Core.Logic.Operations
             string sqlJoinFilteredTables = null;
             string sqlCondWhere = null;
 
-            bool isSP2007Mode = VersionCompatible.VersionNumber == 12;
+            bool isSP2007Mode = VersionCompatible.VersionNumber == SPVersion.SPV12;
             bool isMinThreshold = (Threshold.CompareTo(decimal.Zero) >= 0);
             // StartDate and EndDate must be parseable dates, or DateTime.Parse throws. In 2007
             // activity mode, a non-empty asOfDate replaces them.
@@ -951,7 +951,7 @@ namespace Belvovan.Core.Logic.Operations
             // never when SPVersion is 15.
             bool isWA = (!isStorage) && (!isSP2007Mode) && rptSelector == ListReportSelector.MostVisitsToPages;
 
-            if (SPVersion.Version == 15)
+            if (SPVersion.Version == SPVersion.SPV15)
             {
                 isWA = false;
             }
@@ -1234,7 +1234,7 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             // Up to version 13, this yields an empty string, so no URLs are
                             // collected.
-                            string sitecolList = (VersionCompatible.VersionNumber >= 14) ? GetCommaSeparatedAAM(elevatedSite.WebApplication) : string.Empty;
+                            string sitecolList = (VersionCompatible.VersionNumber >= SPVersion.SPV14) ? GetCommaSeparatedAAM(elevatedSite.WebApplication) : string.Empty;
 
                             if (!string.IsNullOrEmpty(sitecolList) && !sitesUrl.Contains(sitecolList))
                             {

@@ -626,7 +626,7 @@ namespace Belvovan.Core.Logic.Operations
             DateTime asOfDateStart = DateTime.Parse(StartDate);
             DateTime asOfDateEnd = DateTime.Parse(EndDate);
 
-            Dictionary<string, string> SSPConnectionStrings = galsaRio.Logic.SPAccess.GetAllSSPConnectionStrings((CommonProcessing.VersionCompatible.VersionNumber > 14));
+            Dictionary<string, string> SSPConnectionStrings = galsaRio.Logic.SPAccess.GetAllSSPConnectionStrings((CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV14));
 
             List<Guid> currentLookupTable = new List<Guid>();
 
@@ -647,7 +647,7 @@ namespace Belvovan.Core.Logic.Operations
                 // A connection name starting with "1" is taken as the older analytics schema, as
                 // is any connection on a version below 14; only then is the ANL query and
                 // partition substitution path used.
-                bool has = (CommonProcessing.VersionCompatible.VersionNumber >= 14 && sspName.StartsWith("1") != true);
+                bool has = (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 && sspName.StartsWith("1") != true);
                 try
                 {
                     dbMan.OpenConnection(SSPConnectionName, sspConnectionString);
@@ -670,7 +670,7 @@ namespace Belvovan.Core.Logic.Operations
                             currentSql = GetSiteCollectionSqlBySelection(true, isTopActivity, asOfDateStart, asOfDateEnd, iTop, activityThreshold, UrlFilter,
                                     selection, context, dbMan, SSPConnectionName, maxListCount, currentRptUser, false, ref currentLookupTable, ref noResults);
 
-                            if (SPVersion.Version >= 15)
+                            if (SPVersion.Version >= SPVersion.SPV15)
                             {
                                 hitsSQL = currentSql; // version 15 does not need additional top row select
                             }
@@ -685,7 +685,7 @@ namespace Belvovan.Core.Logic.Operations
                             // is replaced either by the partition-expanded ANL query or by
                             // hitsSQL, so below 14 only the ANL query is ever run.
                             string currentCommand = ANLcurrentSql;
-                            if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                            if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                             {
                                 if (has == false)
                                 {
@@ -754,7 +754,7 @@ namespace Belvovan.Core.Logic.Operations
             WebDataManager dbMan = new WebDataManager();
 
             DateTime asOfDateStart = DateTime.Now; DateTime asOfDateEnd = DateTime.Now;
-            Dictionary<string, string> SSPConnectionStrings = galsaRio.Logic.SPAccess.GetAllSSPConnectionStrings((CommonProcessing.VersionCompatible.VersionNumber > 14));
+            Dictionary<string, string> SSPConnectionStrings = galsaRio.Logic.SPAccess.GetAllSSPConnectionStrings((CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV14));
             ParseInputDates(StartDate, EndDate, ref asOfDateStart, ref asOfDateEnd);
 
             List<Guid> currentLookupTable = new List<Guid>();
@@ -770,7 +770,7 @@ namespace Belvovan.Core.Logic.Operations
                 currentLookupTable.Clear();
                 string sspConnectionString = SSPConnectionStrings[sspName];
 
-                bool has = (CommonProcessing.VersionCompatible.VersionNumber >= 14 && sspName.StartsWith("1") != true);
+                bool has = (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14 && sspName.StartsWith("1") != true);
                 try
                 {
                     dbMan.OpenConnection(SSPConnectionName, sspConnectionString);
@@ -787,7 +787,7 @@ namespace Belvovan.Core.Logic.Operations
                             currentSql = GetSiteSqlBySelection(true, isTopActivity, asOfDateStart, asOfDateEnd, iTop, activityThreshold, RequestedSiteDefinition, UrlFilter,
                                     selection, context, dbMan, maxListCount, currentRptUser, SSPConnectionName, false, ref currentLookupTable, ref noResults);
 
-                            if (SPVersion.Version >= 15)
+                            if (SPVersion.Version >= SPVersion.SPV15)
                             {
                                 hitsSQL = currentSql; // version 15 does not need additional top row select
                             }
@@ -800,7 +800,7 @@ namespace Belvovan.Core.Logic.Operations
                         if (noResults == false)
                         {
                             string currentCommand = ANLcurrentSql;
-                            if (CommonProcessing.VersionCompatible.VersionNumber >= 14)
+                            if (CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14)
                             {
                                 if (has == false)
                                 {

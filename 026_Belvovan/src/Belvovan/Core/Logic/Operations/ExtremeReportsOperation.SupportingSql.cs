@@ -176,7 +176,7 @@ namespace Belvovan.Core.Logic.Operations
             string havingClause                 = null;
             var parameters                      = new Dictionary<string, object>();
 
-            var hasWA                           = SPVersion.Version >= 14;
+            var hasWA                           = SPVersion.Version >= SPVersion.SPV14;
             // A temp table of GUIDs is used only when web analytics exists (version 14 or later)
             // and the data does not come from the logging connection. Every other case filters
             // through the logging usage tables.
@@ -270,7 +270,7 @@ namespace Belvovan.Core.Logic.Operations
                 parameters.Add("@ENDDATE", EndDate.AddDays(1).AddSeconds(-1));
 
             }
-            else if (SPVersion.Version == 14)
+            else if (SPVersion.Version == SPVersion.SPV14)
             {
                 // get the usage data from Web Analytics 2010
                 string tempAggTableName = "#tempAggTable";
@@ -307,7 +307,7 @@ namespace Belvovan.Core.Logic.Operations
 
             // The having filter applies only up to version 14. A negative threshold turns it off;
             // zero still applies it.
-            bool addHavingClause = SPVersion.Version <= 14
+            bool addHavingClause = SPVersion.Version <= SPVersion.SPV14
                 && (Decimal.Compare(activityThreshold, 0) >= 0);
 
             // Picks the column summed in the having clause: Hits from the temp tables,
@@ -486,7 +486,7 @@ namespace Belvovan.Core.Logic.Operations
             string totalSizeField                           = "TotalSize";
             // From version 15 on, the search for TotalSize starts at character 100 of the script.
             // This skips any earlier occurrence so the cut lands after the intended select column.
-            int ic                                          = (SPVersion.Version >= 15) ? 100 : 0;
+            int ic                                          = (SPVersion.Version >= SPVersion.SPV15) ? 100 : 0;
             int lenDseKeyword                               = sSQLStorageSizes.IndexOf(totalSizeField, ic) + totalSizeField.Length;
 
             // Keeps the script text up to and including the TotalSize column. It then appends file

@@ -80,7 +80,7 @@ namespace Belvovan.Core.Logic.Operations
 			string subsOfDate = asOfDate;
             // Outside version 12, a true skipVersion14 returns asOfDate unchanged; otherwise every
             // relative range (30, 60, 90 days, 6 or 12 months) becomes "LAST30".
-            if (!(skipVersion14) || VersionCompatible.VersionNumber == 12)
+            if (!(skipVersion14) || VersionCompatible.VersionNumber == SPVersion.SPV12)
 			{
 				if (asOfDate == "LAST30" || asOfDate == "LAST60" || asOfDate == "LAST90" || asOfDate == "LAST6M" || asOfDate == "LAST12M")
 				{
@@ -421,7 +421,7 @@ namespace Belvovan.Core.Logic.Operations
             WebDataManager dbman = null;
             DateTime dtAsOfDate = DateTime.Now;
             DateTime dtAsOfDateEnd = DateTime.Now;
-            bool is2007 = (VersionCompatible.VersionNumber == 12);
+            bool is2007 = (VersionCompatible.VersionNumber == SPVersion.SPV12);
 
             if (SPAccess.isMossInstalled() || !(is2007))
             {
@@ -449,7 +449,7 @@ namespace Belvovan.Core.Logic.Operations
                         if (Params != null)
                         {
                             string commandText = string.Empty;
-                            if (SPVersion.Version >= 15)
+                            if (SPVersion.Version >= SPVersion.SPV15)
                             {
                                 Uri fullUrl = new Uri(sFullURL);
                                 sFullURL = HttpUtility.UrlPathEncode(sFullURL.Substring((fullUrl.Scheme + "://" + fullUrl.Authority).Length));

@@ -761,7 +761,7 @@ namespace Belvovan.Core.Logic.Operations
         public override bool CheckForLogging(string sLoggingConnString)
         {
             // Version 12 always reports no logging.
-            if (VersionCompatible.VersionNumber == 12) return false; 
+            if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12) return false; 
             return quaveRex.Logic.CommonProcessing.CommonC.CheckForLogging(sLoggingConnString, trv.asOfDate);
         }
         
@@ -803,14 +803,14 @@ namespace Belvovan.Core.Logic.Operations
                         return;
                     bool migrated = false;
 
-                    bool useAdminCheck = Belvovan.SPAccessCore.SPVersion.Version >= 15;
+                    bool useAdminCheck = Belvovan.SPAccessCore.SPVersion.Version >= Belvovan.SPAccessCore.SPVersion.SPV15;
 
                     using (SPSite mysite = new SPSite(new System.Guid(siteguid)))
                     {
                         // With no operation name, or on version 15 and above, the admin check is
                         // decided by version alone. Otherwise it depends on whether logging is
                         // found on the connection.
-                        if (OpName == null || Belvovan.SPAccessCore.SPVersion.Version >= 15)
+                        if (OpName == null || Belvovan.SPAccessCore.SPVersion.Version >= Belvovan.SPAccessCore.SPVersion.SPV15)
                         {
                             sConnString = SPAccess.GetSSPConnectionString(mysite, useAdminCheck, out migrated);
                         }
@@ -841,14 +841,14 @@ namespace Belvovan.Core.Logic.Operations
 
                     // '|' evaluates both sides. Each is a plain boolean, so the result equals
                     // '||'.
-                    if (VersionCompatible.VersionNumber == 12 | migrated)
+                    if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12 | migrated)
                     {
                         hshParm.Add("@COL", sGuidCol);
                         hshParm.Add("@FARMGUID", FarmId);
                         hshParm.Add("@GUID", sQuoteGuid);
                         // Date limits are added only for version 14 and above. Version 12 queries
                         // run over all recorded activity.
-                        if (VersionCompatible.VersionNumber >= 14)
+                        if (VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14)
                         {
                             hshParm.Add("@STARTDATE", galsaRio.Logic.Common.xcDate2String(startDate));
                             hshParm.Add("@ENDDATE", galsaRio.Logic.Common.xcDate2String(endDate));
@@ -936,17 +936,17 @@ namespace Belvovan.Core.Logic.Operations
 
                     if (bGetUsersList)
                     {
-                        if (VersionCompatible.VersionNumber == 12 | migrated)
+                        if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12 | migrated)
                         {
 
                             hshParm.Clear();
                             // Version 14 and above appends the condition with AND, and version 12
                             // starts it with WHERE.
-                            hshParm.Add("@WHERE", VersionCompatible.VersionNumber >= 14 ? "AND" : "WHERE");
+                            hshParm.Add("@WHERE", VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 ? "AND" : "WHERE");
                             hshParm.Add("@COL", sGuidCol + "=");
                             hshParm.Add("@FARMGUID", FarmId);
 
-                            if (VersionCompatible.VersionNumber >= 14)
+                            if (VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14)
                             {
                                 hshParm.Add("@STARTDATE", galsaRio.Logic.Common.xcDate2String(startDate));
                                 hshParm.Add("@ENDDATE", galsaRio.Logic.Common.xcDate2String(endDate));
@@ -958,7 +958,7 @@ namespace Belvovan.Core.Logic.Operations
                             ActiveUsers = ActiveUsers + "_WA";
                         }
                         getTotalUsers = dbman.getSQL(ReportsCommon.GetFileByVersion("SQL_Reports"), ActiveUsers, hshParm);
-                        if (VersionCompatible.VersionNumber == 12 | migrated)
+                        if (VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV12 | migrated)
                         {
                             // The GUID is inserted as a quoted literal with single quotes doubled.
                             // This happens after the SQL is generated, so the placeholder survives
@@ -1026,7 +1026,7 @@ namespace Belvovan.Core.Logic.Operations
                     wapguid = guid;
                     // The usage-log column name depends on the storage version: version 14 and
                     // above uses the ...Id columns.
-                    sLookupCol = VersionCompatible.VersionNumber >= 14 ? "WebApplicationId" : "ANLResource.WebAppGuid";
+                    sLookupCol = VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 ? "WebApplicationId" : "ANLResource.WebAppGuid";
                 }
                 else if (type == "SITE")
                 {
@@ -1035,7 +1035,7 @@ namespace Belvovan.Core.Logic.Operations
                         wapguid = SiteCollection.WebApplication.Id.ToString();
                     }
                     sGuidCol = "xcTopHierarchy.SITEGUID";
-                    sLookupCol = VersionCompatible.VersionNumber >= 14 ? "SiteId" : "ANLResource.SiteGuid";
+                    sLookupCol = VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 ? "SiteId" : "ANLResource.SiteGuid";
                 }
                 else if (type == "WEB")
                 {
@@ -1044,7 +1044,7 @@ namespace Belvovan.Core.Logic.Operations
                         wapguid = SiteCollection.WebApplication.Id.ToString();
                     }
                     sGuidCol = "xcTopHierarchy.WEBGUID";
-                    sLookupCol = VersionCompatible.VersionNumber >= 14 ? "WebId" : "ANLResource.WebGuid";
+                    sLookupCol = VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 ? "WebId" : "ANLResource.WebGuid";
                 }
                 try
                 {
@@ -1099,7 +1099,7 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             type = "WAP";
                             sGuidCol = "xcTopHierarchy.WAPGUID";
-                            sLookupCol = VersionCompatible.VersionNumber >= 14 ? "WebApplicationId" : "ANLResource.WebAppGuid";
+                            sLookupCol = VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 ? "WebApplicationId" : "ANLResource.WebAppGuid";
                             Dictionary<string, bool> users = new Dictionary<string, bool>();
                             foreach (SPWebApplication wa in webApps)
                             {

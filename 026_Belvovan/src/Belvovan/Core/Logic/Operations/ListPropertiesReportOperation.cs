@@ -32,7 +32,7 @@ namespace Belvovan.Core.Logic.Operations
         /// Fixed once per instance; every row gets the same IS2010 value, and ratings and metadata
         /// columns are filled only when it is true.
         /// </summary>
-        private bool _is2010 = (VersionCompatible.VersionNumber >= 12);
+        private bool _is2010 = (VersionCompatible.VersionNumber >= SPVersion.SPV12);
         private string _listName;
         private bool _enableMajorVersions;
         private bool _enableMinorVersions;

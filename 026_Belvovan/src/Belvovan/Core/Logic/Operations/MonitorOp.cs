@@ -196,7 +196,7 @@ namespace Belvovan.Core.Logic.Operations
                     dt.Rows.Add(workRow);
                 }
 
-                if (VersionCompatible.VersionNumber >= 14)
+                if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                 {
                     VersionCompatible.Add2010Services(myFarm, myServer, dt);
                 }
@@ -832,7 +832,7 @@ namespace Belvovan.Core.Logic.Operations
 
         public override void PostProcessReportData(ref DataTable dt)
         {
-            if (CoreSPCompatible.VersionNumber < 14) return;
+            if (CoreSPCompatible.VersionNumber < SPVersion.SPV14) return;
             if (!SPAccess.isMossInstalled()) return;
             // Rows are copied out, cleared and re-imported, with isANL set to 2 on each. Returning
             // early on versions below 14 or without the server product leaves isANL untouched.

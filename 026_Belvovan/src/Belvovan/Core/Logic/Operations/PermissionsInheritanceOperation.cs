@@ -41,7 +41,7 @@ namespace Belvovan.Core.Logic.Operations
             // Item permissions are processed by this operation, and on version 15 or later unsafe
             // updates are required for the permission writes.
             this.ProcessItemsPermissions = true;
-            if (SPVersion.Version >= 15)
+            if (SPVersion.Version >= SPVersion.SPV15)
                 this.ReqAllowUnsafeUpdates = true;
         }
 
@@ -87,7 +87,7 @@ namespace Belvovan.Core.Logic.Operations
                         ManagePermissionsIneritance(list, trv);
                         list.Update();
                     }
-                    if (VersionCompatible.VersionNumber >= 14 && !SPAccessC.isHosted)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessC.isHosted)
                         VersionCompatible.RestoreInheritanceOfUniqueListItems(this, list);
                     else
                         SPAccess.GetFolderItems(list, list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
@@ -160,7 +160,7 @@ namespace Belvovan.Core.Logic.Operations
                     // On version 14 or later outside hosted environments, items with unique
                     // permissions are restored in one call that returns the count; otherwise every
                     // folder item is traversed.
-                    if (data.blnRestore && VersionCompatible.VersionNumber >= 14 && !SPAccessC.isHosted)
+                    if (data.blnRestore && VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessC.isHosted)
                         itemCounter = VersionCompatible.RestoreInheritanceOfUniqueListItems(this, list);
                     else
                         SPAccess.GetFolderItems(list, list.RootFolder, (coll) => ListItemsCommon.ProcessListFolderItems(new CPListItemCollection(coll), null, trv, null, true, false, ProcessListItemAction));
@@ -368,7 +368,7 @@ namespace Belvovan.Core.Logic.Operations
                     // permissions, since inheriting items need no change.
                     list.ProcessOnlyItemsWithUniquePermissions = data.blnRestore;
 
-                    if (data.blnRestore && VersionCompatible.VersionNumber >= 14 && !SPAccessC.isOnline && spList != null)
+                    if (data.blnRestore && VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessC.isOnline && spList != null)
                         itemCounter = VersionCompatible.RestoreInheritanceOfUniqueListItems(this, spList);
                     else
                         SPAccess.GetFolderItems(list, list.RootFolder,
@@ -531,7 +531,7 @@ namespace Belvovan.Core.Logic.Operations
                     CPList cpObject = list as CPList;
                     // The bulk item restore needs a concrete SPList, so lists that are not CPList
                     // always fall back to traversing folder items.
-                    if (VersionCompatible.VersionNumber >= 14 && !SPAccessC.isHosted && cpObject != null)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessC.isHosted && cpObject != null)
                     {
                         var spObject = cpObject.GetList();
                         VersionCompatible.RestoreInheritanceOfUniqueListItems(this, spObject);

@@ -46,7 +46,7 @@ namespace Belvovan.Core.Logic.Operations
                             // to its claims form so that it matches the logins stored on the host.
                             // A user who cannot be resolved is skipped, and only a verbose trace
                             // is written.
-                            if (VersionCompatible.VersionNumber >= 14 && !SPAccessC.isOnline)
+                            if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !SPAccessC.isOnline)
                             {
                                 try
                                 {

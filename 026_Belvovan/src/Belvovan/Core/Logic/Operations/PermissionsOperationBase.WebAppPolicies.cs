@@ -195,7 +195,7 @@ namespace Belvovan.Core.Logic.Operations
                         // The unique-items query path applies to version numbers above 12, only
                         // when unique items alone are wanted, and not for SharePoint Online.
                         // Otherwise the whole folder tree is walked.
-                        if ((VersionCompatible.VersionNumber > 12) && trv.isUniqueOnly && !SPAccessC.isOnline) // This will not work in SharePoint Online
+                        if ((VersionCompatible.VersionNumber > SPVersion.SPV12) && trv.isUniqueOnly && !SPAccessC.isOnline) // This will not work in SharePoint Online
                         {
                             List<object> additions = new List<object> { user, listAccessible };
                             this.GetItemsScalable(currentList, user, additions);

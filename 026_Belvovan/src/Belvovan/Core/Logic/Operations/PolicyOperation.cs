@@ -88,7 +88,7 @@ namespace Belvovan.Core.Logic.Operations
 
             // On version 14 and later, the owner name is first decoded from its claim form. It is
             // used as-is when claims are off or when it is already a claim.
-            if (Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14) // sp2010
+            if (Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14) // sp2010
             {
                 string deCodeName = SPAccessCore.CoreSPCompatible.DeClaimName(web, Policy.Owner);
                 nameToUse = deCodeName;

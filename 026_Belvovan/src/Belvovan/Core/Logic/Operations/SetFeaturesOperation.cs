@@ -15,7 +15,7 @@ namespace Belvovan.Core.Logic.Operations
         public SetFeaturesOperation()
         {
             // Unsafe updates are requested only for version 15.
-            if (SPAccessCore.SPVersion.Version == 15)
+            if (SPAccessCore.SPVersion.Version == SPAccessCore.SPVersion.SPV15)
             {
                 ReqAllowUnsafeUpdates = true;
             }

@@ -208,7 +208,7 @@ namespace Belvovan.Core.Logic.Operations
 			this.UpdateAudienceTargeting(list);
 			// These settings exist only on SharePoint version 14 and later, so they are skipped on
 			// version 12.
-			if (VersionCompatible.VersionNumber >= 14)
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
 			{
 				this.UpdateValidationSettings(list);
 				this.UpdateDefaultColumnValueSettings(list);
@@ -566,7 +566,7 @@ namespace Belvovan.Core.Logic.Operations
 			{
 				// Version 12 without the server product has no audience targeting, so only a note
 				// is logged.
-				if (VersionCompatible.VersionNumber == 12 && !SPAccess.isMossInstalled())
+				if (VersionCompatible.VersionNumber == SPVersion.SPV12 && !SPAccess.isMossInstalled())
 				{
 					this.WriteLogAndTaskAuditRecord(list, "WSS has no audience targeting available");
 				}
@@ -1189,7 +1189,7 @@ namespace Belvovan.Core.Logic.Operations
 			}
 			propertySettings.DisplayOnQuickLaunch = list.OnQuickLaunch;
 			propertySettings.CheckOutIsRequired = list.ForceCheckout;
-			if (VersionCompatible.VersionNumber >= 14)
+			if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
 			{
 				VersionCompatible.Set2010ListPropertySettings(list, propertySettings);
 				// Errors while reading the non-Foundation settings are only traced, so the rest of

@@ -70,7 +70,7 @@ namespace Belvovan.Core.Logic.Operations
                         if (siteData.blnMdfTheme)
                         {
                             //Moss or WSS theme
-                            if (!siteData.IsDuplicate || (VersionCompatible.VersionNumber < 14))
+                            if (!siteData.IsDuplicate || (VersionCompatible.VersionNumber < SPVersion.SPV14))
                             {
                                 siteData.Theme = cpWeb.Theme;
                                 siteData.Themestr = cpWeb.Theme;
@@ -89,7 +89,7 @@ namespace Belvovan.Core.Logic.Operations
                             siteData.IconDesc = cpWeb.SiteLogoDescription;
                             siteData.IconURL = cpWeb.SiteLogoUrl;
                         }
-                        if (VersionCompatible.VersionNumber >= 14)
+                        if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                         {
                             if (siteData.blnMdfVisualUpdate)
                             {
@@ -441,7 +441,7 @@ namespace Belvovan.Core.Logic.Operations
                         {
                             siteData.VisSiteAspxPageContent = (SiteData.ASPXPageContent)sourceWeb.ASPXPageIndexMode;
                         }
-                        if (VersionCompatible.VersionNumber >= 14)
+                        if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                         {
                             if (siteData.blnMdfOfflineClientAval)
                             {
@@ -516,7 +516,7 @@ namespace Belvovan.Core.Logic.Operations
                     // The same condition guards the theme read in RefreshSiteProperties, so the
                     // two places must stay in step. A duplicate on version 14 or later skips
                     // ApplyTheme here and takes the theme from the source after Update instead.
-                    if (!siteData.IsDuplicate || (VersionCompatible.VersionNumber < 14))
+                    if (!siteData.IsDuplicate || (VersionCompatible.VersionNumber < SPVersion.SPV14))
                     {
                         spWeb.ApplyTheme(siteData.Theme);
                         taskDetailString.Append(" // " + xcAdminResources.ModifySiteTheme + ":" + siteData.Themestr);
@@ -552,7 +552,7 @@ namespace Belvovan.Core.Logic.Operations
                     else
                         taskDetailString.Append(" // " + xcAdminResources.ModifyIconURL + ":(" + xcAdminResources.Cleared + ")");
                 }
-                if (VersionCompatible.VersionNumber >= 14)
+                if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                 {
                     if (siteData.blnMdfVisualUpdate)
                     {
@@ -652,7 +652,7 @@ namespace Belvovan.Core.Logic.Operations
                                 // Below version 14 only the subsite and page inclusion flags exist
                                 // on PublishingWeb. From version 14 on, navigation settings go
                                 // through the PortalNavigation object.
-                                if (VersionCompatible.VersionNumber < 14)
+                                if (VersionCompatible.VersionNumber < SPVersion.SPV14)
                                 {
                                     if (siteData.blnMdfNaviSubSitePages)
                                     {
@@ -1001,7 +1001,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (spWeb.ASPXPageIndexMode == WebASPXPageIndexMode.Never)
                         taskDetailString.Append(" // " + xcAdminResources.VisASPX + ":" + xcAdminResources.Never);
                 }
-                if (VersionCompatible.VersionNumber >= 14)
+                if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                 {
                     if (siteData.blnMdfOfflineClientAval)
                     {
@@ -1089,7 +1089,7 @@ namespace Belvovan.Core.Logic.Operations
                 // properties.
                 if (siteData.blnMdfTheme && siteData.IsDuplicate)
                 {
-                    if (VersionCompatible.VersionNumber >= 14)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         siteData.Themestr = VersionCompatible.SetSiteTheme(spWeb, siteData.SourceSiteGuid, siteData.SourceWebGuid);
                         taskDetailString.Append(" // " + xcAdminResources.ModifySiteTheme + ":" + siteData.Themestr);
@@ -1150,7 +1150,7 @@ namespace Belvovan.Core.Logic.Operations
                                    {
                                        object pubWeb = getPubWeb.Invoke(null, new object[] { sourceWeb });
                                        //Navigation,Ribbon,Sorting Values for SHAREPOINT_2007/SHAREPOINT_2010.
-                                       if (VersionCompatible.VersionNumber < 14)
+                                       if (VersionCompatible.VersionNumber < SPVersion.SPV14)
                                        {
                                            //Navigation Values.
                                            InsertPropValue("plHolderNavMOSS", true, navSettings);

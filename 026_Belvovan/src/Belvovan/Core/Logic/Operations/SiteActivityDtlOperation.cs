@@ -78,7 +78,7 @@ namespace Belvovan.Core.Logic.Operations
 
             // On version 15 and later, activity comes from the LOGDB connection. Earlier versions
             // use MAIN, and the analytics flag then follows the traversal's logging connection.
-            bool isAnl = (VersionCompatible.VersionNumber >= 15);
+            bool isAnl = (VersionCompatible.VersionNumber >= SPVersion.SPV15);
 
             if (isAnl)
             {
@@ -154,7 +154,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     // Version 14 and later also need the partition ids for the date range and the
                     // farm id. Both dates must be parseable by DateTime.Parse.
-                    if (VersionCompatible.VersionNumber >= 14)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         parms.Add("@PartitionIds", ReportsCommon.getPartionsList(DateTime.Parse(dtstart), DateTime.Parse(dtend), dbman));
                         parms.Add("@FARMGUID", SPAccess.getFarmGuid().ToString());
@@ -194,7 +194,7 @@ namespace Belvovan.Core.Logic.Operations
 
                     string sqlOp = ReportsCommon.GetFileByVersion();
 
-                    if (VersionCompatible.VersionNumber >= 14)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     {
                         parms.Add("@PartitionIds", ReportsCommon.getPartionsList(DateTime.Parse(dtstart), DateTime.Parse(dtend), dbman));
                         parms.Add("@FARMGUID", SPAccess.getFarmGuid().ToString());

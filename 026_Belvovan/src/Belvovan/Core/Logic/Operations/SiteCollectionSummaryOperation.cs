@@ -229,7 +229,7 @@ namespace Belvovan.Core.Logic.Operations
             workRow["DisplayName"] = "";
             // Designer and audit-trimming settings are only read for version 14 and later. Their
             // dictionary keys are used directly as column names.
-            if (VersionCompatible.VersionNumber >= 14)
+            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 Dictionary<string, bool> designerSettings = VersionCompatible.GetSPDesignerSettingsForSite(site);
                 if (designerSettings != null)
@@ -240,7 +240,7 @@ namespace Belvovan.Core.Logic.Operations
                     }
                 }
             }
-            if (VersionCompatible.VersionNumber >= 14)
+            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 Dictionary<string, object> trimmingSettings = VersionCompatible.GetSPAuditLogTrimmingSettingsForSite(site);
                 if (trimmingSettings != null)
@@ -477,7 +477,7 @@ namespace Belvovan.Core.Logic.Operations
             string sSetting = CoreCommon.getAppSettings("UseCleanedLoginNameInReports");
             bool cleanLoginNames = false;
             bool.TryParse(sSetting,out cleanLoginNames);
-            if (cleanLoginNames && VersionCompatible.VersionNumber >= 14)
+            if (cleanLoginNames && VersionCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 cleanLoginNames = true;
             }

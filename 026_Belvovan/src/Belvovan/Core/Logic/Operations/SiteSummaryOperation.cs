@@ -333,7 +333,7 @@ namespace Belvovan.Core.Logic.Operations
 
                 // Version 15 and later use SQL-only discovery. Publishing collections read from
                 // the log database mode.
-                bool isSqlOnlyDiscovery = VersionCompatible.VersionNumber >= 15;
+                bool isSqlOnlyDiscovery = VersionCompatible.VersionNumber >= SPVersion.SPV15;
                 string connection = galsaRio.Logic.SPAccess.GetSSPConnectionString(spweb.Site, isSqlOnlyDiscovery, out isPublishingSC);
                 string mode = isPublishingSC ? "LOGDB" : "MAIN";
                 if (!string.IsNullOrEmpty(connection))

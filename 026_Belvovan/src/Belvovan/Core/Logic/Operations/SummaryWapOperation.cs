@@ -90,7 +90,7 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     // Get the url of the web application
                     url = SPAccessC.GetWAPUrl(WebApplication);
-                    isClaimEnabled = VersionCompatible.VersionNumber >= 14 ? VersionCompatible.IsClaimsEnabled(WebApplication) : false;
+                    isClaimEnabled = VersionCompatible.VersionNumber >= SPVersion.SPV14 ? VersionCompatible.IsClaimsEnabled(WebApplication) : false;
                 }
                 if (url != "") // this is a valid web app
                 {

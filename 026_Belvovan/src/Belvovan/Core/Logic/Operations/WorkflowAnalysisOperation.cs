@@ -716,7 +716,7 @@ namespace Belvovan.Core.Logic.Operations
              // Version 12 links to the root folder. Later versions prefer the default view and
              // fall back to the root folder when it is missing.
              if (tasklist != null)
-                 workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == 12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl != null ? tasklist.DefaultViewUrl : tasklist.RootFolder.Url;
+                 workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl != null ? tasklist.DefaultViewUrl : tasklist.RootFolder.Url;
          }
          workRow[TASKLIST] = assoc.TaskListTitle != null ? assoc.TaskListTitle : string.Empty;
 
@@ -733,7 +733,7 @@ namespace Belvovan.Core.Logic.Operations
             if (assoc.HistoryListId != Guid.Empty)
             {
                 SPList historyList = ListItemsCommon.GetList(siteguid, webguid, assoc.HistoryListId);
-                workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == 12 ? historyList.RootFolder.Url : historyList.DefaultViewUrl != null ? historyList.DefaultViewUrl : historyList.RootFolder.Url;
+                workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? historyList.RootFolder.Url : historyList.DefaultViewUrl != null ? historyList.DefaultViewUrl : historyList.RootFolder.Url;
 
                 workRow[HISTORYLIST] = assoc.HistoryListTitle != null ? assoc.HistoryListTitle : string.Empty;
 
@@ -787,7 +787,7 @@ namespace Belvovan.Core.Logic.Operations
 
                SPList tasklist = ListItemsCommon.GetList(siteguid, webguid, tasklistguid);
                if (tasklist != null)
-                   workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == 12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
+                   workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
 
                workRow[TASKLIST] = assoc.TaskListTitle != null ? assoc.TaskListTitle : "";
 
@@ -813,9 +813,9 @@ namespace Belvovan.Core.Logic.Operations
                    if (historyList != null)
                    {
                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR historyList !=null", galsaRio.Logic.Traverse.TraverseTimingSwitch);
-                       if (VersionCompatible.VersionNumber == 12 && historyList.RootFolder != null && !string.IsNullOrEmpty(historyList.RootFolder.Url))
+                       if (VersionCompatible.VersionNumber == SPVersion.SPV12 && historyList.RootFolder != null && !string.IsNullOrEmpty(historyList.RootFolder.Url))
                            workRow[HISTORYLIST_URL] = historyList.RootFolder.Url;
-                       else if (VersionCompatible.VersionNumber != 12 && !string.IsNullOrEmpty(historyList.DefaultViewUrl))
+                       else if (VersionCompatible.VersionNumber != SPVersion.SPV12 && !string.IsNullOrEmpty(historyList.DefaultViewUrl))
                            workRow[HISTORYLIST_URL] = historyList.DefaultViewUrl;
 
                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "PWFR before assoc.HistoryListTitle", galsaRio.Logic.Traverse.TraverseTimingSwitch);
@@ -854,7 +854,7 @@ namespace Belvovan.Core.Logic.Operations
        {
            // Site-level workflows are read only on version 14 or later. Earlier versions report
            // list workflows only.
-           if (VersionCompatible.VersionNumber >= 14)
+           if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
            {
                if (_ShowInstances == false)
                {
@@ -993,7 +993,7 @@ namespace Belvovan.Core.Logic.Operations
                            tasklistguid = wf.TaskListId;
                            tasklist = ListItemsCommon.GetList(siteguid, webguid, tasklistguid);
                            if (tasklist != null)
-                               workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == 12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
+                               workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
                        }
                        else
                            tasklist = null;
@@ -1002,7 +1002,7 @@ namespace Belvovan.Core.Logic.Operations
                        {
                            Guid historylistguid = wf.HistoryListId;
                            SPList historylist = ListItemsCommon.GetList(siteguid, webguid, historylistguid);
-                           workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == 12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
+                           workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
 
                            workRow[HISTORYLIST] = wf.HistoryList.Title;
 
@@ -1537,7 +1537,7 @@ namespace Belvovan.Core.Logic.Operations
                                    tasklistguid = wf.TaskListId;
                                    tasklist = ListItemsCommon.GetList(siteguid, webguid, tasklistguid);
                                    if (tasklist != null)
-                                       workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == 12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
+                                       workRow[TASKLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? tasklist.RootFolder.Url : tasklist.DefaultViewUrl;
                                }
                                else
                                    tasklist = null;
@@ -1546,7 +1546,7 @@ namespace Belvovan.Core.Logic.Operations
                                {
                                    Guid historylistguid = wf.HistoryListId;
                                    SPList historylist = ListItemsCommon.GetList(siteguid, webguid, historylistguid);
-                                   workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == 12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
+                                   workRow[HISTORYLIST_URL] = VersionCompatible.VersionNumber == SPVersion.SPV12 ? historylist.RootFolder.Url : historylist.DefaultViewUrl;
 
                                    workRow[HISTORYLIST] = wf.HistoryList.Title;
 

@@ -69,9 +69,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
         {
             //ControlPoint logging support is implemented in SharePoint 15
             //so no need to check for logging, run report for both web analytics and non-web analytics
-            if (SPVersion.Version == 12 || string.IsNullOrEmpty(sLoggingConnString))
+            if (SPVersion.Version == SPVersion.SPV12 || string.IsNullOrEmpty(sLoggingConnString))
                 return false;
-            else if (SPVersion.Version >= 15)
+            else if (SPVersion.Version >= SPVersion.SPV15)
                 return true;
             else
                 return quaveRex.Logic.CommonProcessing.CommonC.CheckForLogging(sLoggingConnString, DateTime.Parse(startDate));
@@ -150,7 +150,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             
             var connString = "";
 
-            if (SPVersion.Version >= 15)
+            if (SPVersion.Version >= SPVersion.SPV15)
             {
                 //for UG 15, Control Point logging is always used
                 connString = SPAccess.GetSSPConnectionString(web.Site, true, out outLogging);
@@ -177,7 +177,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     // using WebAnalytics option 
                     parameters.Add("@STARTDATE", GetAdjustedStartDate(this.startDate));
                     parameters.Add("@ENDDATE", GetAdjustedEndDate(this.endDate,
-                        CommonProcessing.VersionCompatible.VersionNumber >= 14));
+                        CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14));
                     parameters.Add("@WEBID", web.ID.ToString());
                 }
                 else

@@ -48,9 +48,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
         {
             //ControlPoint logging support is implemented in SharePoint 15
             //so no need to check for logging, run report for both web analytics and non-web analytics
-            if (SPVersion.Version == 12 || string.IsNullOrEmpty(sLoggingConnString))
+            if (SPVersion.Version == SPVersion.SPV12 || string.IsNullOrEmpty(sLoggingConnString))
                 return false;            
-            else if (SPVersion.Version >= 15)
+            else if (SPVersion.Version >= SPVersion.SPV15)
                 return true;
             else
                 return quaveRex.Logic.CommonProcessing.CommonC.CheckForLogging(sLoggingConnString, trv.asOfDate);
@@ -204,7 +204,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             var dbKeyVersion = "GET_SITE_LOGG_ACTIVITY";
             var connString = "";
 
-            if (SPVersion.Version >= 15)
+            if (SPVersion.Version >= SPVersion.SPV15)
             {
                 //for UG 15, Control Point logging is always used
                 connString = SPAccess.GetSSPConnectionString(cpSite.GetSPSite(), true, out outLogging);
@@ -229,7 +229,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     // using WebAnalytics option 
                     parameters.Add("@STARTDATE", GetAdjustedStartDate(this.startDate));
                     parameters.Add("@ENDDATE", GetAdjustedEndDate(this.endDate,
-                        CommonProcessing.VersionCompatible.VersionNumber >= 14));
+                        CommonProcessing.VersionCompatible.VersionNumber >= SPVersion.SPV14));
                     parameters.Add("@SITEID", siteGuid);
                     parameters.Add("@FARMID", SPAccessC.GetFarmId());
                 }

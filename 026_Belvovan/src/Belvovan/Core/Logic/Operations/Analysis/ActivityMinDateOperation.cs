@@ -93,7 +93,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     {
                         var min_Date = new WSS_Logging_Min_Date(GetMinDate);
                         Mindate = min_Date.GetMinDate(Selection);
-                        if (SPVersion.Version == 14)
+                        if (SPVersion.Version == SPVersion.SPV14)
                         {
                             var min_Date1 = new Web_Analitics_Min_Date(GetMinDate);
                             Mindate = GetMinDate(min_Date1.GetMinDate(Selection), Mindate);

@@ -114,7 +114,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     // previous exclusion list unchanged.
                     if (excludeFileNames[0].ToLower() == "all".ToLower())
                     {
-                        if (VersionCompatible.VersionNumber > 12)
+                        if (VersionCompatible.VersionNumber > SPVersion.SPV12)
                         {
                             DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref fileNamesFromXML);
                         }

@@ -31,7 +31,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             DataSet dsResult = new DataSet();
 
             DataTable dtHeaderTable = new DataTable();
-            if (VersionCompatible.VersionNumber >= 14)
+            if (VersionCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 foreach (string column in colnames)
                 {

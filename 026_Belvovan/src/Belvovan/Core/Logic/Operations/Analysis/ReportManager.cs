@@ -3081,7 +3081,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				GetCaller(SessionId);
 				List<string> fileNames = new List<string>();
 				// Versions above 12 use the newer exclude list.
-				if (VersionCompatible.VersionNumber > 12)
+				if (VersionCompatible.VersionNumber > SPVersion.SPV12)
 				{
 					DuplicateFilesOperation.FillFileNameListFromXML("ActivityByUserOrDoc_ExcludeFileNames2010.xml", false, ref fileNames);
 				}
