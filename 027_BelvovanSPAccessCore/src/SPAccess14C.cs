@@ -74,7 +74,7 @@ namespace Belvovan.SPAccessCore
                         // Before version 15, authentication is always enforced. From 15 on, it is
                         // enforced for POSTs not aimed at xcmain.aspx, and for GETs with no
                         // pending error. Other requests pass through.
-                        if ((SPVersion.Version < 15) ||
+                        if ((SPVersion.Version < SPVersion.SPV15) ||
                             ((ctx.Request.HttpMethod == "POST") && (ctx.Request.Url.ToString().ToLower().IndexOf("xcmain.aspx") == -1)) ||
                             ((ctx.Request.HttpMethod == "GET") && (ctx.Error == null)))
                         {
@@ -333,7 +333,7 @@ namespace Belvovan.SPAccessCore
 
             // Claims need version 14 or later, plus claims authentication switched on for the web
             // application.
-            return (CoreSPCompatible.VersionNumber >= 14 && wap.UseClaimsAuthentication);
+            return (CoreSPCompatible.VersionNumber >= SPVersion.SPV14 && wap.UseClaimsAuthentication);
         }
 
         public static bool IsClaimsEnabled(IxcCPWap wap)
@@ -341,7 +341,7 @@ namespace Belvovan.SPAccessCore
             if (wap == null)
                 throw new ArgumentNullException("Must pass a valid Web Application to method.");
 
-            return CoreSPCompatible.VersionNumber >= 14 && wap.UseClaimsAuthentication;
+            return CoreSPCompatible.VersionNumber >= SPVersion.SPV14 && wap.UseClaimsAuthentication;
         }
 
         /// <summary>
@@ -1041,7 +1041,7 @@ namespace Belvovan.SPAccessCore
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "LocalSearch:", SPAccessC.SPAccessSwitch);
                 return true;
             }
-            else if ((CoreSPCompatible.VersionNumber > 12 && SNames.IsTrue("SITEADMINAD")))
+            else if ((CoreSPCompatible.VersionNumber > SPVersion.SPV12 && SNames.IsTrue("SITEADMINAD")))
             {
                 List<string> usersGroups = new List<string>();
                 CPUserValues oUser = null;
@@ -1193,7 +1193,7 @@ namespace Belvovan.SPAccessCore
         {
             // Outside claims (old version, non-claims web application, or null login), processing
             // continues only when the product's own web application is claims enabled.
-            if ((CoreSPCompatible.VersionNumber < 14) || (spweb != null && !IsClaimsEnabled(spweb.Site.WebApplication))
+            if ((CoreSPCompatible.VersionNumber < SPVersion.SPV14) || (spweb != null && !IsClaimsEnabled(spweb.Site.WebApplication))
                 || ((loginName == null)))
             {
                 if (!CoreCommon.IsBelvovanWAPClaimsEnabled())
