@@ -775,7 +775,7 @@ namespace Belvovan.Services
         {
             try
             {
-                if (VersionCompatible.VersionNumber < 14)
+                if (VersionCompatible.VersionNumber < SPVersion.SPV14)
                     return null;
 
                 using (SPSite spSite = new SPSite(userNode.SITEGUID))

@@ -77,7 +77,7 @@ namespace Belvovan.AdminBridge.Controls
             string toReturn = "";
 
             //NOTE: In 2010 PeopleEditor control in the assumed event Entities.Count = 0 but best effort resolution makes work...
-            if (SPAccessCore.CoreSPCompatible.VersionNumber >= 14)
+            if (SPAccessCore.CoreSPCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 // Ambiguous entries stop the read: empty result and isValidated false, so callers
                 // can tell it from an empty editor.
@@ -188,7 +188,7 @@ namespace Belvovan.AdminBridge.Controls
         {
             ((SPObjects.IxcPeopleEditor)this).isValidated = true;
 
-            if (SPAccessCore.CoreSPCompatible.VersionNumber >= 14)
+            if (SPAccessCore.CoreSPCompatible.VersionNumber >= SPVersion.SPV14)
             {
                 if (((SPObjects.IxcPeopleEditor)this).HasMultipleMatches())
                 {

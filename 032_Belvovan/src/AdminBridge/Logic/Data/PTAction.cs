@@ -109,30 +109,30 @@ namespace Belvovan.AdminBridge.Logic.Data
                 if (nd != null && containsExclusion("NOCA") && SPAccessA.isURLCentralAdmin(nd, CPZone))
                     bReturnStatus = false;
                 //Exclusion Check: Action involves Foundation Only
-                else if (containsExclusion("NOWSS") && VersionCompatible.VersionNumber < 14
+                else if (containsExclusion("NOWSS") && VersionCompatible.VersionNumber < SPVersion.SPV14
                     && SPAccessC.IsFoundationOnly())
                     bReturnStatus = false;                
                 // If the user is Business Administrator
                 else if (containsExclusion("NOBA") && oUser.isUserBusinessAdministrator)
                     bReturnStatus = false;
                 // Exclude Foundation Only
-                else if (containsExclusion("NOFOUND") && VersionCompatible.VersionNumber >= 14
+                else if (containsExclusion("NOFOUND") && VersionCompatible.VersionNumber >= SPVersion.SPV14
                     && SPAccessC.IsFoundationOnly())
                     bReturnStatus = false;
                 //Exclude SP7
-                else if (containsExclusion("NOSP7") && VersionCompatible.VersionNumber < 14)
+                else if (containsExclusion("NOSP7") && VersionCompatible.VersionNumber < SPVersion.SPV14)
                     bReturnStatus = false;
                 //Exclude SP15
-                else if (containsExclusion("NOSP15") && VersionCompatible.VersionNumber == 15)
+                else if (containsExclusion("NOSP15") && VersionCompatible.VersionNumber == SPVersion.SPV15)
                     bReturnStatus = false;
                 //Exclude SP16
                 else if (containsExclusion("NOSP16") && VersionCompatible.VersionNumber == 16)
                     bReturnStatus = false;
                 //include SP7 onlu
-                else if (containsExclusion("SP7ONLY") && VersionCompatible.VersionNumber >= 14)
+                else if (containsExclusion("SP7ONLY") && VersionCompatible.VersionNumber >= SPVersion.SPV14)
                     bReturnStatus = false;
                 //ONLYSP15
-                else if (containsExclusion("ONLYSP15") && (VersionCompatible.VersionNumber != 15 || SPAccessC.isClientOM))
+                else if (containsExclusion("ONLYSP15") && (VersionCompatible.VersionNumber != SPVersion.SPV15 || SPAccessC.isClientOM))
                     bReturnStatus = false;
                 // If the content is read only
                 else if (containsExclusion("NOCDQ") && SNames.IsThisSetting("RestrictContent", "true"))

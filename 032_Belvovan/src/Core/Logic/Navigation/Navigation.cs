@@ -213,7 +213,7 @@ namespace Belvovan.Core.Logic.Navigation
                 xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
                     List<string> ssps = null;
-                    if (!isUserTree && VersionCompatible.VersionNumber == 12)
+                    if (!isUserTree && VersionCompatible.VersionNumber == SPVersion.SPV12)
                     {
                         ssps = SPAccess.getSSPIDs(spg);
                     }
@@ -299,7 +299,7 @@ namespace Belvovan.Core.Logic.Navigation
                                 TopNode.AppendChild(sspsXmlNode);
                         }
                     }
-                    if (VersionCompatible.VersionNumber >= 14 && !oUser.isUserBusinessAdministrator)
+                    if (VersionCompatible.VersionNumber >= SPVersion.SPV14 && !oUser.isUserBusinessAdministrator)
                     {
                         Dictionary<string, string> serviceApps = VersionCompatible.GetServiceApplicationNodes(mySPFarm);
                         if (serviceApps.Count > 0)
@@ -1833,7 +1833,7 @@ namespace Belvovan.Core.Logic.Navigation
                     bool hasListAlreadyInCache = false;
                     List<IxcCPList> lstLists = new List<IxcCPList>();
                     
-                    if (cachedList == null || ((Belvovan.SPAccessCore.SPVersion.Version >= 15) && (mode == "LIBONLY") && CoreCommon.isPureSP))
+                    if (cachedList == null || ((Belvovan.SPAccessCore.SPVersion.Version >= Belvovan.SPAccessCore.SPVersion.SPV15) && (mode == "LIBONLY") && CoreCommon.isPureSP))
                     {
                         foreach (IxcCPList list in spweb.Lists)
                         {
@@ -4119,7 +4119,7 @@ namespace Belvovan.Core.Logic.Navigation
                                         farmPropContract = proxy.GetFarmProperties(farmPropContract);
                                     });
                                     if (!client.serviceCallSuccessful
-                                        && (SPVersion.Version >= 15)
+                                        && (SPVersion.Version >= SPVersion.SPV15)
                                         && !client.enforceREST)
                                     {
                                         client.enforceREST = true;

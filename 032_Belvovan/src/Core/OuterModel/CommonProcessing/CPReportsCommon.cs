@@ -689,7 +689,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                                                             // The CACHEDDATE variant checks the selection passed
                                                             // in, while CLAIMSWARNING checks xT.selection. Both
                                                             // show their text only on version 14 and above.
-                                                            if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14 && CPCommonA.IsMemberOfSelectionClaimsEnabled(selection))
+                                                            if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 && CPCommonA.IsMemberOfSelectionClaimsEnabled(selection))
                                                             {
                                                                 text = xcTraverse.ResourceManager.GetString(sReportName.ToLower() + "_" + columnName, xT.resourceCulture);
                                                             }
@@ -701,7 +701,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                                                             {
                                                                 string text = "";
 
-                                                                if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= 14 && CPCommonA.IsMemberOfSelectionClaimsEnabled(xT.selection))
+                                                                if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber >= Belvovan.SPAccessCore.SPVersion.SPV14 && CPCommonA.IsMemberOfSelectionClaimsEnabled(xT.selection))
                                                                 {
                                                                     text = xcTraverse.ResourceManager.GetString("xcReports_" + columnName, xT.resourceCulture);
                                                                 }
@@ -771,7 +771,7 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                             if (columnName == "HITS")
                             {
                                 // On version 14, HITS uses the HITS2 resource text.
-                                if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber == 14)
+                                if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.VersionNumber == Belvovan.SPAccessCore.SPVersion.SPV14)
                                     id = "HITS2";
                             }
 

@@ -168,7 +168,7 @@ namespace Belvovan.Core.OuterModel.Operations
                 copyOfEvents.Remove(xcAlertType.ChildDelete);
                 // ChildDelete maps to the "ChildDelete" flag below version 14 and to "Delete" from
                 // 14 on.
-                if (VersionCompatible.VersionNumber < 14)
+                if (VersionCompatible.VersionNumber < SPVersion.SPV14)
                 {
                     CPAudit.SetAuditFlags(data, "ChildDelete", false);
                 }
