@@ -245,7 +245,7 @@ namespace cpPresenter.Presenter
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Path to web templates not found in 14 hive: " + TemplatePath, new TraceSwitch("Policy", "Policy Timing switch"));
                     // Version 15 keeps the 14 templates and adds its own. The rows are told apart
                     // by DataExperienceField.
-                    if (SPACompatible.VersionNumber() == 15)
+                    if (SPACompatible.VersionNumber() == SPVersion.SPV15)
                     {
                         TemplatePath = GetFilePath("15");
                         _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();
@@ -269,7 +269,7 @@ namespace cpPresenter.Presenter
         {
             DataTable templates = ProvisionActions.GetAvailableWebTemplatesFromCPSite();
             //Check if 14 Version also exist, only get 14 when in OM mode
-            if (!SPAccessC.isClientOM && SPACompatible.VersionNumber() > 14)
+            if (!SPAccessC.isClientOM && SPACompatible.VersionNumber() > SPVersion.SPV14)
             {
                 string TemplatePath = GetFilePath("14");
                 List<string> _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();

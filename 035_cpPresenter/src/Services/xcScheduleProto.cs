@@ -268,7 +268,7 @@ namespace cpPresenter.Services
 
             // The call is asynchronous only when the version is 15 or later and the portal is not
             // MVC.
-            var isAsyncCall = (SPVersion.Version >= 15 && !CoreCommon.isMVC);
+            var isAsyncCall = (SPVersion.Version >= SPVersion.SPV15 && !CoreCommon.isMVC);
 
             InitializeJobProcessing(job, out token, out serviceUrl);
 
@@ -383,7 +383,7 @@ namespace cpPresenter.Services
         {
             try
             {
-                if (SPVersion.Version <= 12)
+                if (SPVersion.Version <= SPVersion.SPV12)
                     return;
 
 
@@ -411,7 +411,7 @@ namespace cpPresenter.Services
         {
             try
             {
-                if (SPVersion.Version <= 12)
+                if (SPVersion.Version <= SPVersion.SPV12)
                     return;
 
 
