@@ -152,7 +152,7 @@ namespace xcAdmin
                     // For OSS-SPDM 105 and 106 Browse feature is enabled
                     bool visibility = true;
                     System.Version Spversion = SPAccessC.GetSharePointBuildVersion();
-                    if (Spversion.Major == 15 && Spversion.Minor == 0 && Spversion.Build < 4481)
+                    if (Spversion.Major == SPVersion.SPV15 && Spversion.Minor == 0 && Spversion.Build < 4481)
                         visibility = false;
                     btnBrowse.Visible = visibility;
                     pplEditor_checkNames.ToolTip =  this.GetLocalResourceObject("pplEditor_checkNamesResource1.ToolTip").ToString();

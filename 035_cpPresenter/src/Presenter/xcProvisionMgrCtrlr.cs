@@ -225,7 +225,7 @@ namespace cpPresenter.Presenter
             // with no columns.
             switch (SPACompatible.VersionNumber())
             {
-                case 12:
+                case SPVersion.SPV12:
                     TemplatePath = GetFilePath("12");
                     // Directory.GetFiles throws if the folder does not exist. Only an existing but
                     // empty folder reaches the trace branch.
@@ -235,8 +235,8 @@ namespace cpPresenter.Presenter
                     else
                         LoggingUtil.WriteTrace(TraceLevel.Verbose, "Path to web templates not found in 12 hive: " + TemplatePath, new TraceSwitch("Policy", "Policy Timing switch"));
                     break;
-                case 14:
-                case 15:
+                case SPVersion.SPV14:
+                case SPVersion.SPV15:
                     TemplatePath = GetFilePath("14");
                     _files = Directory.GetFiles(TemplatePath, "webtemp*.xml").ToList();
                     if (_files.Count > 0)

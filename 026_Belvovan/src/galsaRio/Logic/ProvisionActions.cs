@@ -183,14 +183,14 @@ namespace galsaRio.Logic
                 dt.Rows.Add("Select", "");
 
             List<int> versions = new List<int>();
-            int version = SPAccessC.isClientOM ? 15 : SPFarm.Local.BuildVersion.Major;
-            if (version > 14)
-                versions.Add(14);
-            versions.Add(version > 14 ? 15 : version);
+            int version = SPAccessC.isClientOM ? SPVersion.SPV15 : SPFarm.Local.BuildVersion.Major;
+            if (version > SPVersion.SPV14)
+                versions.Add(SPVersion.SPV14);
+            versions.Add(version > SPVersion.SPV14 ? SPVersion.SPV15 : version);
 
             foreach (int v in versions)
             {
-                string suffix = (versions.Count > 1 && v == 14) ? " (2010 experience)" : "";
+                string suffix = (versions.Count > 1 && v == SPVersion.SPV14) ? " (2010 experience)" : "";
                 dt.Rows.Add("Site Collection" + suffix, "SC" + v);
                 dt.Rows.Add("Site" + suffix, "SS" + v);
             }

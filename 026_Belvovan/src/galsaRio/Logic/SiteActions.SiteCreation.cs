@@ -247,10 +247,10 @@ namespace galsaRio.Logic
                             // and 15 otherwise, which matches the 15-entry type list below.
                             switch (VersionCompatible.VersionNumber)
                             {
-                                case 14:
+                                case SPVersion.SPV14:
                                     paramMods = new ParameterModifier(16);
                                     break;
-                                case 15:
+                                case SPVersion.SPV15:
                                     paramMods = new ParameterModifier(17);
                                     break;
                                 default:

@@ -40,7 +40,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
 
             // Version 14 and above add the check-in, check-out and external sharing rules. For
             // example, 14 gives 7 rules in all.
-            if (spVersion >= 14)
+            if (spVersion >= Belvovan.SPAccessCore.SPVersion.SPV14)
             {
                 PoliciesScopeRestricted.Add(PolicyRules.CheckInRequired);
                 PoliciesScopeRestricted.Add(PolicyRules.CheckOutRequired);
@@ -49,7 +49,7 @@ namespace Belvovan.AdminBridge.Logic.Operations
 
             // Version 15 and above also add the eight expiration rules, 15 rules in all. Any
             // version below 14 gets only the first four.
-            if (spVersion >= 15)
+            if (spVersion >= Belvovan.SPAccessCore.SPVersion.SPV15)
             {
                 PoliciesScopeRestricted.Add(PolicyRules.Expire_On_Last_Access);
                 PoliciesScopeRestricted.Add(PolicyRules.Expire_On_Last_Modify);
