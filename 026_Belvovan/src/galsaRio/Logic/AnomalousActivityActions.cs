@@ -487,7 +487,7 @@ namespace galsaRio.Logic
                                     stddev = Convert.ToDouble(row.Field<Decimal>("StdDev")),
                                     startDate = row.Field<DateTime>("StartDate"),
                                     endDate = row.Field<DateTime>("EndDate"),
-                                    status = 0
+                                    status = (int)crudStatus.none
                                 }).ToList();
             }
             return AADCacheData;
@@ -557,7 +557,7 @@ namespace galsaRio.Logic
                         dayofweek = item.dayofweek,
                         observationspending = 1,
                         actionstakenpending = item.actionstaken,
-                        status = 1
+                        status = (int)crudStatus.create
                     };
                     AADCacheList.Add(newAADDataRec);
 
@@ -620,9 +620,9 @@ namespace galsaRio.Logic
                         AADCacheList[iFoundFlag].actionstakenpending = AADCacheList[iFoundFlag].actionstakenpending + NewRows.actionstaken;
                         // A row already marked for insert keeps status 1. Only unchanged rows are
                         // promoted to update.
-                        if (AADCacheList[iFoundFlag].status == 0)
+                        if (AADCacheList[iFoundFlag].status == (int)crudStatus.none)
                         {
-                            AADCacheList[iFoundFlag].status = 2;
+                            AADCacheList[iFoundFlag].status = (int)crudStatus.update;
                         }
                     }
 
@@ -771,15 +771,15 @@ namespace galsaRio.Logic
             {
                 switch (item.status)
                 {
-                    case 1:
+                    case (int)crudStatus.create:
                         CommitCnt++;
                         InsertAnomalousActivity(item);
                         break;
-                    case 2:
+                    case (int)crudStatus.update:
                         CommitCnt++;
                         UpdateAnomalousActivity(item);
                         break;
-                    case 0:
+                    case (int)crudStatus.none:
                         break;
                 }
             } //for each item
@@ -886,7 +886,7 @@ namespace galsaRio.Logic
                                 active = row.Field<byte>("Active"),
                                 starttime = row.Field<byte>("Active") == 0 ? TimeSpan.Zero : TimeSpan.FromTicks(row.Field<long>("StartTime")),
                                 endtime = row.Field<byte>("Active") == 0 ? TimeSpan.Zero : TimeSpan.FromTicks(row.Field<long>("EndTime")),
-                                status = 0
+                                status = (int)crudStatus.none
                             })
                            .OrderBy(x => x.dayofweek)
                            .ToList();
@@ -900,7 +900,7 @@ namespace galsaRio.Logic
                     tmp.starttime = TimeSpan.Zero;
                     tmp.endtime = TimeSpan.Zero;
                     tmp.active = 0;
-                    tmp.status = 1;
+                    tmp.status = (int)crudStatus.create;
                     AADHours.Add(tmp);
                 }
             }
@@ -919,13 +919,13 @@ namespace galsaRio.Logic
             {
                 switch (item.status)
                 {
-                    case 1:
+                    case (int)crudStatus.create:
                         retVal = InsertAnomalousActivityHours(item);
                         break;
-                    case 2:
+                    case (int)crudStatus.update:
                         retVal = UpdateAnomalousActivityHours(item);
                         break;
-                    case 0:
+                    case (int)crudStatus.none:
                         break;
                 }
                 if (!retVal) break;
@@ -1019,7 +1019,7 @@ namespace galsaRio.Logic
                                 ActionRequired = row.Field<int>("ActionRequired"),
                                 AlertEmail = row.Field<string>("AlertEmail"),
                                 Segma = row.Field<int>("Segma"),
-                                status = 0
+                                status = (int)crudStatus.none
                             })
                            .OrderBy(x => x.SetupType).ThenBy(x => x.SetupSubType)
                            .ToList();
@@ -1034,7 +1034,7 @@ namespace galsaRio.Logic
                     tmp.SetupType = 1;
                     tmp.SetupSubType = x + 1;
                     tmp.Segma = sgtr[x];
-                    tmp.status = 1;
+                    tmp.status = (int)crudStatus.create;
                     AADSetup.Add(tmp);
                 }
                 for (int x = 0; x < 12; x++)
@@ -1046,7 +1046,7 @@ namespace galsaRio.Logic
                     // they audit without mailing.
                     tmp.ActionRequired = 1;
                     tmp.AlertEmail = "";
-                    tmp.status = 1;
+                    tmp.status = (int)crudStatus.create;
                     AADSetup.Add(tmp);
                 }
             }
@@ -1064,13 +1064,13 @@ namespace galsaRio.Logic
             {
                 switch (item.status)
                 {
-                    case 1:
+                    case (int)crudStatus.create:
                         retVal = InsertAnomalousActivitySetup(item);
                         break;
-                    case 2:
+                    case (int)crudStatus.update:
                         retVal = UpdateAnomalousActivitySetup(item);
                         break;
-                    case 0:
+                    case (int)crudStatus.none:
                         break;
                 }
                 if (!retVal) break;
@@ -1323,10 +1323,10 @@ namespace galsaRio.Logic
                         {
                             AADCacheData[xrow].stddev = System.Math.Sqrt(newsum / (AADCacheData[xrow].observations - 1));
                         }
-                        AADCacheData[xrow].status = 2;
+                        AADCacheData[xrow].status = (int)crudStatus.update;
                     }
                 }
-                var rows = (from row in AADCacheData.AsEnumerable().Where(row => row.status == 2)
+                var rows = (from row in AADCacheData.AsEnumerable().Where(row => row.status == (int)crudStatus.update)
                             select row).ToList();
                 if (rows.Count > 0)
                 {
