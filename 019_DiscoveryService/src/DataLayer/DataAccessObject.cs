@@ -1393,12 +1393,12 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
 
             switch (status)
             {
-                case 0: //Task Started
+                case (int)Enumerations.QueueStatus.InProgress: //Task Started
                     statement.Add("LastRunStartDate = GetDate()");
                     statement.Add("LastRunEndDate = null");
                     statement.Add("ElapseTime = 0");
                     break;
-                case 1: //Task Finished
+                case (int)Enumerations.QueueStatus.Complete: //Task Finished
                     statement.Add("QueueDateTime = @NEXTRUNDATE");
                     statement.Add("LastRunEndDate = GetDate()");
                     statement.Add("ElapseTime = DATEDIFF(MINUTE, LastRunStartDate , GetDate())");
@@ -1413,8 +1413,8 @@ xcTopHierarchy T where T.SITEGUID=xcSiteInfo.SITEGUID and T.FARMGUID=xcSiteInfo.
             sqlp.Add(new SqlParameter("@QueueMessage", SqlDbType.Text));
             sqlp[0].Value = record.QueueId;
             sqlp[1].Value = status;
-            sqlp[2].Value = status == 0 ? "Task Started" : "Task Finsihed";
-            if (status == 1)
+            sqlp[2].Value = status == (int)Enumerations.QueueStatus.InProgress ? "Task Started" : "Task Finsihed";
+            if (status == (int)Enumerations.QueueStatus.Complete)
             {
                 sqlp.Add(new SqlParameter("@NEXTRUNDATE", SqlDbType.DateTime));
                 sqlp[3].Value = nextRunDate;

@@ -91,7 +91,7 @@ namespace DiscoveryService.Framework
                 {
                     // A head record with status 0 ends the whole call without touching the rest.
                     // RestartOnExit stays true.
-                    if (queueRecords[0].QueueStatus == 0)
+                    if (queueRecords[0].QueueStatus == (int)Enumerations.QueueStatus.InProgress)
                     {
                         Log.Instance.WriteTrace(TraceLevel.Verbose,
                                     String.Format("{0} Job in progress", queueRecords[0].QueueName),TraceSwitches.GeneralTrace);
