@@ -675,7 +675,7 @@ namespace DiscoverySetup
             chkBa.Visible = !IsO365;
             if (chkBa.Visible)
             {
-                chkBa.Checked = sc.PermsSettings.DiscoverBA == 1 ? true : false;
+                chkBa.Checked = sc.PermsSettings.DiscoverBA == (int)DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.Yes ? true : false;
                 chkBa.Enabled = chkPermissions.Checked;
             }
             
@@ -1374,7 +1374,7 @@ namespace DiscoverySetup
                 else
                 {
                     enable.Add("xcWapRights");
-                    if (sc.PermsSettings.DiscoverBA == 1)
+                    if (sc.PermsSettings.DiscoverBA == (int)DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.Yes)
                     {
                         enable.Add("xcBAUsers");
                     }

@@ -80,7 +80,7 @@ namespace DiscoveryService.Framework
         public PermissionsSettings()
         {
             DiscoverPerms = 1;
-            DiscoverBA = 1;
+            DiscoverBA = (int)Enumerations.DiscoverBusinessAdmin.Yes;
         }
     }
 
