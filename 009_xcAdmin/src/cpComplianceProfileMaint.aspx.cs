@@ -149,9 +149,9 @@ namespace xcAdmin
             this.txtDescription.Text = "";
             // These are the defaults for a new profile: mild 11, moderate 51, severe 100. The same
             // numbers stand in below when a stored threshold is empty.
-            this.txtMildWeight.Text=Convert.ToString(11);
-            this.txtModerateWeight.Text = Convert.ToString(51);
-            this.txtSevereWeight.Text = Convert.ToString(100);
+            this.txtMildWeight.Text=Convert.ToString(PIICommon.DefaultMildWeight);
+            this.txtModerateWeight.Text = Convert.ToString(PIICommon.DefaultModerateWeight);
+            this.txtSevereWeight.Text = Convert.ToString(PIICommon.DefaultSevereWeight);
             string currentProfileVisibility = "";
             int intProfileId = galsaRio.Logic.CoreCommon.xc2Int(ProfileId);
             DataTable dt = new DataTable();
@@ -190,9 +190,9 @@ namespace xcAdmin
 
                 // An empty or DBNull threshold column falls back to the same default that is used
                 // for new profiles.
-                this.txtMildWeight.Text = (string.IsNullOrEmpty(dr["MildThreshold"].ToString()) ? Convert.ToString(11) : dr["MildThreshold"].ToString());
-                this.txtModerateWeight.Text = (string.IsNullOrEmpty(dr["ModerateThreshold"].ToString()) ? Convert.ToString(51) : dr["ModerateThreshold"].ToString());
-                this.txtSevereWeight.Text = (string.IsNullOrEmpty(dr["SevereThreshold"].ToString()) ? Convert.ToString(100) : dr["SevereThreshold"].ToString());
+                this.txtMildWeight.Text = (string.IsNullOrEmpty(dr["MildThreshold"].ToString()) ? Convert.ToString(PIICommon.DefaultMildWeight) : dr["MildThreshold"].ToString());
+                this.txtModerateWeight.Text = (string.IsNullOrEmpty(dr["ModerateThreshold"].ToString()) ? Convert.ToString(PIICommon.DefaultModerateWeight) : dr["ModerateThreshold"].ToString());
+                this.txtSevereWeight.Text = (string.IsNullOrEmpty(dr["SevereThreshold"].ToString()) ? Convert.ToString(PIICommon.DefaultSevereWeight) : dr["SevereThreshold"].ToString());
 
                 this.ctrlr.CurrentProfileVisibility = currentProfileVisibility;
                 if (currentProfileVisibility == Convert.ToString((int)PIIItemVisibility.Public))
