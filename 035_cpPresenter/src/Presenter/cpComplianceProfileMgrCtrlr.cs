@@ -533,7 +533,7 @@ namespace cpPresenter.Presenter
 
             ErrorsFound = new List<string>();
 
-            if (profileVisibility == 0)
+            if (profileVisibility == (int)PIIItemVisibility.Standard)
             {
                 ErrorsFound.Add(xcAdminResources.lblCannotModifyProfile + "\n");
 
@@ -678,9 +678,9 @@ namespace cpPresenter.Presenter
                 ComplianceProfile compliancePro = ProfilesList.SingleOrDefault(profile => profile.ProfileId == profileid.ToString());
                 // A stored visibility of "0" forces profileVisibility to 0, so ValidateProfileData
                 // rejects the edit whatever the checkbox says.
-                if (compliancePro.Visibility == Convert.ToString(0))
+                if (compliancePro.Visibility == Convert.ToString((int)PIIItemVisibility.Standard))
                 {
-                    profileVisibility = 0;
+                    profileVisibility = (int)PIIItemVisibility.Standard;
                 }
             }
            
