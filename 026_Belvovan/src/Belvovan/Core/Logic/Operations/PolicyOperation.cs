@@ -39,7 +39,7 @@ namespace Belvovan.Core.Logic.Operations
 
 
             // if policy rule id is content 
-            if (policyRuleId == 5 || policyRuleId == 6 || policyRuleId == 7 || policyRuleId == 9 || policyRuleId == 10 || policyRuleId == 23 || policyRuleId == 24 || policyRuleId == 25)
+            if (policyRuleId == (int)PolicyRules.InhibitSiteQuota || policyRuleId == (int)PolicyRules.InhibitDeletingItem || policyRuleId == (int)PolicyRules.InhibitCustomContentInsertion || policyRuleId == (int)PolicyRules.InhibitListDeletion || policyRuleId == (int)PolicyRules.InhibitItemUploadLimit || policyRuleId == (int)PolicyRules.ScanItemSensitiveContentAdded || policyRuleId == (int)PolicyRules.ScanItemSensitiveContentUpdated || policyRuleId == (int)PolicyRules.InhibitItemUploadByFileType)
             {
                 ProcessLists = true;
             }
@@ -172,8 +172,8 @@ namespace Belvovan.Core.Logic.Operations
         public override void ProcessListAction(SPList list)
         {
             // This is to push the policies down onto new lists created after the original pass through
-            if (Policy.RuleId == 5 || Policy.RuleId == 6 || Policy.RuleId == 7 || Policy.RuleId == 9 || Policy.RuleId == 10 || Policy.RuleId == 25
-                || Policy.RuleId == 11 || Policy.RuleId == 12 || Policy.RuleId == 21 || Policy.RuleId == 22 || Policy.RuleId == 23 || Policy.RuleId == 24)
+            if (Policy.RuleId == (int)PolicyRules.InhibitSiteQuota || Policy.RuleId == (int)PolicyRules.InhibitDeletingItem || Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion || Policy.RuleId == (int)PolicyRules.InhibitListDeletion || Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit || Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType
+                || Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding || Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting || Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking || Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentAdded || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentUpdated)
             {
                 SPWeb web = list.ParentWeb;
 
@@ -323,29 +323,29 @@ namespace Belvovan.Core.Logic.Operations
 
                     // insert new node into xc_nodes table here
 
-                    if (Policy.RuleId == 11 || 
-                        Policy.RuleId == 12 || 
-                        Policy.RuleId == 13 || 
-                        Policy.RuleId == 14 || 
-                        Policy.RuleId == 15 || 
-                        Policy.RuleId == 16 || 
-                        Policy.RuleId == 17 || 
-                        Policy.RuleId == 18 || 
-                        Policy.RuleId == 19 || 
-                        Policy.RuleId == 20 || 
-                        Policy.RuleId == 21 || 
-                        Policy.RuleId == 22 ||
-                        Policy.RuleId == 1 ||
-                        Policy.RuleId == 3 ||
-                        Policy.RuleId == 2 ||
-                        Policy.RuleId == 4 ||
-                        Policy.RuleId == 5 ||
-                        Policy.RuleId == 6 ||
-                        Policy.RuleId == 7 ||
-                        Policy.RuleId == 8 ||
-                        Policy.RuleId == 9 ||
-                        Policy.RuleId == 10 ||
-                        Policy.RuleId == 25
+                    if (Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding || 
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting || 
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionAdding || 
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionDeleting || 
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionUpdating || 
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupAdding || 
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupDeleting || 
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUpdating || 
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUserAdding || 
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUserDeleting || 
+                        Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking || 
+                        Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsite ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsiteForDepth ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsiteForTemplate ||
+                        Policy.RuleId == (int)PolicyRules.InhibitDeletingSubsites ||
+                        Policy.RuleId == (int)PolicyRules.InhibitSiteQuota ||
+                        Policy.RuleId == (int)PolicyRules.InhibitDeletingItem ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion ||
+                        Policy.RuleId == (int)PolicyRules.InhibitListCreation ||
+                        Policy.RuleId == (int)PolicyRules.InhibitListDeletion ||
+                        Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit ||
+                        Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType
                         )
                     {                        
                         if (this.trv.currentSelection.type != "LIB" && this.trv.currentSelection.type != "LIST" && this.trv.currentSelection.type != "LISTITEM")
@@ -355,29 +355,29 @@ namespace Belvovan.Core.Logic.Operations
                     }
                     
                     // register policy events
-                    if (Policy.RuleId == 11 ||
-                        Policy.RuleId == 12 ||
-                        Policy.RuleId == 13 ||
-                        Policy.RuleId == 14 ||
-                        Policy.RuleId == 15 ||
-                        Policy.RuleId == 16 ||
-                        Policy.RuleId == 17 ||
-                        Policy.RuleId == 18 ||
-                        Policy.RuleId == 19 ||
-                        Policy.RuleId == 20 ||
-                        Policy.RuleId == 21 ||
-                        Policy.RuleId == 22 ||
-                        Policy.RuleId == 1 ||
-                        Policy.RuleId == 3 ||
-                        Policy.RuleId == 2 ||
-                        Policy.RuleId == 4 ||
-                        Policy.RuleId == 5 ||
-                        Policy.RuleId == 6 ||
-                        Policy.RuleId == 7 ||
-                        Policy.RuleId == 8 ||
-                        Policy.RuleId == 9 ||
-                        Policy.RuleId == 10 ||
-                        Policy.RuleId == 25
+                    if (Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding ||
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionAdding ||
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionDeleting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionUpdating ||
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupAdding ||
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupDeleting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUpdating ||
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUserAdding ||
+                        Policy.RuleId == (int)PolicyRules.InhibitGroupUserDeleting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking ||
+                        Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsite ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsiteForDepth ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCreatingSubsiteForTemplate ||
+                        Policy.RuleId == (int)PolicyRules.InhibitDeletingSubsites ||
+                        Policy.RuleId == (int)PolicyRules.InhibitSiteQuota ||
+                        Policy.RuleId == (int)PolicyRules.InhibitDeletingItem ||
+                        Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion ||
+                        Policy.RuleId == (int)PolicyRules.InhibitListCreation ||
+                        Policy.RuleId == (int)PolicyRules.InhibitListDeletion ||
+                        Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit ||
+                        Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType
                        )
                     {
                         RegisterEvents(web, isParent);
@@ -386,7 +386,7 @@ namespace Belvovan.Core.Logic.Operations
                 else
                 {
                     // "delete gone custom event" has to be done by the caller, by using Policy.SelectionNodes.Contains()
-                    if ((Policy.RuleId >= 1 && Policy.RuleId <= 22) || Policy.RuleId == 25)
+                    if ((Policy.RuleId >= (int)PolicyRules.InhibitCreatingSubsite && Policy.RuleId <= (int)PolicyRules.InhibitInheritanceResetting) || Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType)
                     {
                         DeleteRegisteredEvents(web.EventReceivers, web.ID, Guid.Empty);
                     }
@@ -511,8 +511,8 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     // For these rules, a list that was itself selected is also stored as a scope
                     // row. For the other rules, only receivers are added.
-                    if (Policy.RuleId == 6 || Policy.RuleId == 9 || Policy.RuleId == 10 || Policy.RuleId == 25 ||
-                        Policy.RuleId == 11 || Policy.RuleId == 12 || Policy.RuleId == 21 || Policy.RuleId == 22 || Policy.RuleId == 23 || Policy.RuleId == 24)
+                    if (Policy.RuleId == (int)PolicyRules.InhibitDeletingItem || Policy.RuleId == (int)PolicyRules.InhibitListDeletion || Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit || Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType ||
+                        Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding || Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting || Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking || Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentAdded || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentUpdated)
                     {
                         RegisterEvents(list);
 
@@ -532,8 +532,8 @@ namespace Belvovan.Core.Logic.Operations
                 {
                     // Deactivation at list level covers rules 6, 7, 10, 25, 11, 12, 21 and 22.
                     // Both web and list policies are merged into the keep list.
-                    if (Policy.RuleId == 6 || Policy.RuleId == 7 || Policy.RuleId == 10 || Policy.RuleId == 25
-                        || Policy.RuleId == 11 || Policy.RuleId == 12 || Policy.RuleId == 21 || Policy.RuleId == 22)
+                    if (Policy.RuleId == (int)PolicyRules.InhibitDeletingItem || Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion || Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit || Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType
+                        || Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding || Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting || Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking || Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting)
                     {
                         // remove list events for inserting items
                         DeleteRegisteredEvents(list.EventReceivers, list.ParentWeb.ID, list.ID);
@@ -559,13 +559,13 @@ namespace Belvovan.Core.Logic.Operations
                 // Rules 10 and 25 attach their limit receiver for every event type in
                 // PolicyEvents, not only item events. The other rules pick a receiver class by
                 // event type.
-                if (Policy.RuleId == 10)
+                if (Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit)
                 {
                     list.ParentWeb.AllowUnsafeUpdates = true;
                     // use a "catch all" receiver to deny file upload for all list item events
                     list.EventReceivers.Add(eventType, ASSEMBLY_NAME, CLASS_NAME_ITEM_RECEIVER_UPLOAD_LIMIT);
                 }
-                else if (Policy.RuleId == 25)
+                else if (Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType)
                 {
                     list.ParentWeb.AllowUnsafeUpdates = true;
                     list.EventReceivers.Add(eventType, ASSEMBLY_NAME, CLASS_NAME_ITEM_RECEIVER_EXTENSION_LIMIT);
@@ -610,35 +610,35 @@ namespace Belvovan.Core.Logic.Operations
         {
             // Each rule id selects one receiver set. Ids not named in the branches fall to the
             // last branch, which adds only events that count as web-level.
-            if (Policy.RuleId == 5 ||
-                Policy.RuleId == 6 ||
-                Policy.RuleId == 7 ||
-                Policy.RuleId == 10 ||
-                Policy.RuleId == 25)
+            if (Policy.RuleId == (int)PolicyRules.InhibitSiteQuota ||
+                Policy.RuleId == (int)PolicyRules.InhibitDeletingItem ||
+                Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion ||
+                Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit ||
+                Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType)
             {
                 // register a list added event
                 Logic.CommonProcessing.VersionCompatible.RegisterPolicyEventListAdded(web, ASSEMBLY_NAME, CLASS_NAME_LIST_RECEIVER);
             }
-            else if (Policy.RuleId == 8)
+            else if (Policy.RuleId == (int)PolicyRules.InhibitListCreation)
             {
                 Logic.CommonProcessing.VersionCompatible.RegisterPolicyEventListAdded(web, ASSEMBLY_NAME, CLASS_NAME_LIST_RECEIVER_LIST_CREATION);
             }
-            else if (Policy.RuleId == 9)
+            else if (Policy.RuleId == (int)PolicyRules.InhibitListDeletion)
             {
                 Logic.CommonProcessing.VersionCompatible.RegisterPolicyEventListAdded(web, ASSEMBLY_NAME, CLASS_NAME_LIST_RECEIVER_LIST_DELETION);
             }
-            else if (Policy.RuleId == 11 ||
-                Policy.RuleId == 12 ||
-                Policy.RuleId == 13 ||
-                Policy.RuleId == 14 ||
-                Policy.RuleId == 15 ||
-                Policy.RuleId == 16 ||
-                Policy.RuleId == 17 ||
-                Policy.RuleId == 18 ||
-                Policy.RuleId == 19 ||
-                Policy.RuleId == 20 ||
-                Policy.RuleId == 21 ||
-                Policy.RuleId == 22)
+            else if (Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentAdding ||
+                Policy.RuleId == (int)PolicyRules.InhibitRoleAssignmentDeleting ||
+                Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionAdding ||
+                Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionDeleting ||
+                Policy.RuleId == (int)PolicyRules.InhibitRoleDefinitionUpdating ||
+                Policy.RuleId == (int)PolicyRules.InhibitGroupAdding ||
+                Policy.RuleId == (int)PolicyRules.InhibitGroupDeleting ||
+                Policy.RuleId == (int)PolicyRules.InhibitGroupUpdating ||
+                Policy.RuleId == (int)PolicyRules.InhibitGroupUserAdding ||
+                Policy.RuleId == (int)PolicyRules.InhibitGroupUserDeleting ||
+                Policy.RuleId == (int)PolicyRules.InhibitInheritanceBreaking ||
+                Policy.RuleId == (int)PolicyRules.InhibitInheritanceResetting)
             {
                 foreach (SPEventReceiverType eventType in PolicyEvents)
                 {
@@ -761,14 +761,14 @@ namespace Belvovan.Core.Logic.Operations
 
                 // Content rules, and selections whose first node is a list, are traversed down to
                 // list level with LIST as a selectable type. Everything else stops at web level.
-                if (Policy.RuleId == 5
-                    || Policy.RuleId == 6
-                    || Policy.RuleId == 7
-                    || Policy.RuleId == 9
-                    || Policy.RuleId == 10
-                    || Policy.RuleId == 25
-                    || Policy.RuleId == 23
-                    || Policy.RuleId == 24
+                if (Policy.RuleId == (int)PolicyRules.InhibitSiteQuota
+                    || Policy.RuleId == (int)PolicyRules.InhibitDeletingItem
+                    || Policy.RuleId == (int)PolicyRules.InhibitCustomContentInsertion
+                    || Policy.RuleId == (int)PolicyRules.InhibitListDeletion
+                    || Policy.RuleId == (int)PolicyRules.InhibitItemUploadLimit
+                    || Policy.RuleId == (int)PolicyRules.InhibitItemUploadByFileType
+                    || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentAdded
+                    || Policy.RuleId == (int)PolicyRules.ScanItemSensitiveContentUpdated
                     || ((selectionNodes.Count > 0) && selectionNodes.First().isList()))
                 {
                     siteLvlSelections = new string[] { "FARM", "WAP", "SITE", "WEB", "LIST" };
