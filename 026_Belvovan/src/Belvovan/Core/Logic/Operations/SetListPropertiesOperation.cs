@@ -289,7 +289,7 @@ namespace Belvovan.Core.Logic.Operations
 				// Email on assignment is applied to Tasks lists, to generic lists with template
 				// 150, and to Issue lists. It is applied only through the server object model,
 				// where CPList is not null.
-				if ((list.BaseType == SPBaseType.GenericList && (list.BaseTemplate == SPListTemplateType.Tasks || (int)list.BaseTemplate == 150)) || list.BaseType == SPBaseType.Issue)
+				if ((list.BaseType == SPBaseType.GenericList && (list.BaseTemplate == SPListTemplateType.Tasks || list.BaseTemplate == SPListTemplateType.GanttTasks)) || list.BaseType == SPBaseType.Issue)
 				{
 					if (CPList != null)
 					{
