@@ -266,10 +266,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                      "&selectproperties='Path,Created'&trimduplicates=false";
 
                     long[] growthCounts = new long[15];
-                    bool bResult = GetGrowthOfType(restUrl, today, growthCounts);
-                    bool bResult2 = GetGrowthOfType(restUrl.Replace("sts_site", "sts_web"), today, growthCounts);
+                    bool bSitesFound = GetGrowthOfType(restUrl, today, growthCounts);
+                    bool bWebsFound = GetGrowthOfType(restUrl.Replace("sts_site", "sts_web"), today, growthCounts);
                     List<SiteCount> listSiteCount = new List<SiteCount>();
-                    if (bResult || bResult2)
+                    if (bSitesFound || bWebsFound)
                     {
                         for (int i = 0; i < growthCounts.Length; i++)
                         {
@@ -305,12 +305,12 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         {
                             // increment proper count based on the createDate
                             XElement xeValue = (XElement)xeKey.NextNode; // assumption: each key has a value directly tied to it
-                            DateTime dt1 = DateTime.MinValue;
-                            DateTime.TryParse(xeValue.Value, out dt1);
+                            DateTime createdDate = DateTime.MinValue;
+                            DateTime.TryParse(xeValue.Value, out createdDate);
 
 
                             int newArrayLocation = 14;
-                            int daysDiff = (int)(today.Subtract(dt1).TotalDays) / 2;
+                            int daysDiff = (int)(today.Subtract(createdDate).TotalDays) / 2;
                             newArrayLocation = newArrayLocation - daysDiff;
                             if (newArrayLocation < 0)
                                 newArrayLocation = 0;
