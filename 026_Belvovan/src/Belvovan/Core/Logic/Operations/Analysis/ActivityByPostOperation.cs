@@ -234,10 +234,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
             var comments_list = web.Lists["comments"];
 
-            var query2 = new SPQuery { ViewFields = "<FieldRef Name='PostID' />" };
+            var commentsQuery = new SPQuery { ViewFields = "<FieldRef Name='PostID' />" };
 
             
-            foreach (SPListItem comment in comments_list.GetItems(query2))
+            foreach (SPListItem comment in comments_list.GetItems(commentsQuery))
             {
                 var plookup = new SPFieldLookupValue((string)comment["PostID"]);
                 // Comments are matched by lookup value against the post ID string; comments on
