@@ -99,7 +99,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         var uri = new Uri(webUri, Url);
                         
                         var request  = (HttpWebRequest)null;
-                        var request1 = (FileWebRequest)null;
+                        var fileRequest = (FileWebRequest)null;
                         var TestMe = "file://";
                         try
                         {
@@ -111,9 +111,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             }
                             else
                             {
-                                request1 = (FileWebRequest)WebRequest.Create(uri);
-                                request1.Timeout = 15000;
-                                request1.Method = "HEAD";
+                                fileRequest = (FileWebRequest)WebRequest.Create(uri);
+                                fileRequest.Timeout = 15000;
+                                fileRequest.Method = "HEAD";
                             }
                         }
                         catch
@@ -157,18 +157,18 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             });
                         }
 
-                        if (request1 != null)
+                        if (fileRequest != null)
                         {
                             try
                             {
-                                request1.GetResponse();
+                                fileRequest.GetResponse();
                                 IsThisABrokenLink = false;
                             }
                             catch(Exception ex)
                             {                                                  
-                                string needle = "denied";
-                                string needle2 = "Logon";
-                                if (ex.ToString().Contains(needle) == false && ex.ToString().Contains(needle2) == false)
+                                string deniedNeedle = "denied";
+                                string logonNeedle = "Logon";
+                                if (ex.ToString().Contains(deniedNeedle) == false && ex.ToString().Contains(logonNeedle) == false)
                                 {
                                     errText = ex.Message;
                                     writeLinkInfo = true;
