@@ -1820,7 +1820,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			DataTable dataTable = dataSet.Tables[0].Clone();
 			// The rows are sorted newest first. The row count decides the bar interval.
 			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
-			int rows2 = dataSet.Tables[0].Rows.Count;
+			int rowCount = dataSet.Tables[0].Rows.Count;
 			DataColumn column = new DataColumn("TimeInterval", typeof(string));
 			dataTable.Columns.Add(column);
 			DataColumn column2 = new DataColumn("MAXSIZE", typeof(string));
@@ -1829,7 +1829,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			dataTable.Columns.Add(column3);
 			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
 			dataTable.Columns.Add(column4);
-			char sTimeInterval = GenerateBarInterval(rows2);
+			char sTimeInterval = GenerateBarInterval(rowCount);
 			DataRow[] rows3 = rows;
 			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
 			dataSet.Tables.Clear();
@@ -1864,7 +1864,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			DataSet dataSet = Traverse(SPLevel.SITE, operation_cd, sAttributes, sAxulliary, guid, RootType, isCached);
 			DataTable dataTable = dataSet.Tables[0].Clone();
 			DataRow[] rows = dataSet.Tables[0].Select("", "day DESC");
-			int rows2 = dataSet.Tables[0].Rows.Count;
+			int rowCount = dataSet.Tables[0].Rows.Count;
 			DataColumn column = new DataColumn("TimeInterval", typeof(string));
 			dataTable.Columns.Add(column);
 			DataColumn column2 = new DataColumn("MAXSIZE", typeof(string));
@@ -1873,7 +1873,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			dataTable.Columns.Add(column3);
 			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
 			dataTable.Columns.Add(column4);
-			char sTimeInterval = GenerateBarInterval(rows2);
+			char sTimeInterval = GenerateBarInterval(rowCount);
 			DataRow[] rows3 = rows;
 			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
 			dataSet.Tables.Clear();
@@ -1908,7 +1908,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// chart. For D that is the largest single day; for W and M it is the largest sum for one
 		/// week or month.
 		/// </summary>
-		private static void UpdatePendingColumns(char sTimeInterval, DataRow[] rows, ref DataTable dt1)
+		private static void UpdatePendingColumns(char sTimeInterval, DataRow[] rows, ref DataTable chartTable)
 		{
 			int maxSiteCount = 0;
 			int hits = 0;
@@ -1933,12 +1933,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					{
 						maxSiteCount = Convert.ToInt32(dayRow["SiteCount"]);
 					}
-					DataRow newRow = dt1.NewRow();
+					DataRow newRow = chartTable.NewRow();
 					// The ItemArray copy on the next line overwrites this column too, so
 					// TimeInterval ends up null unless the source rows carry that column.
 					newRow.SetField("TimeInterval", sTimeInterval);
 					newRow.ItemArray = dayRow.ItemArray;
-					dt1.Rows.Add(newRow);
+					chartTable.Rows.Add(newRow);
 				}
 				break;
 			case 'W':
@@ -1970,10 +1970,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 							Convert.ToInt32(dayRow["SiteCount"])
 						});
 					}
-					DataRow newRow = dt1.NewRow();
+					DataRow newRow = chartTable.NewRow();
 					newRow.SetField("TimeInterval", sTimeInterval);
 					newRow.ItemArray = dayRow.ItemArray;
-					dt1.Rows.Add(newRow);
+					chartTable.Rows.Add(newRow);
 				}
 				// The zero added before Max means an empty input gives 0 and not an exception.
 				maxSize = sizesByPeriod.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
@@ -2009,10 +2009,10 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 							Convert.ToInt32(dayRow["SiteCount"])
 						});
 					}
-					DataRow newRow = dt1.NewRow();
+					DataRow newRow = chartTable.NewRow();
 					newRow.SetField("TimeInterval", sTimeInterval);
 					newRow.ItemArray = dayRow.ItemArray;
-					dt1.Rows.Add(newRow);
+					chartTable.Rows.Add(newRow);
 				}
 				maxSize = sizesByPeriod.Select((KeyValuePair<string, List<decimal>> pair) => pair.Value.Sum((decimal x) => x)).ToArray().Concat(new decimal[1])
 					.Max();
@@ -2022,7 +2022,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 					.Max();
 				break;
 			}
-			foreach (DataRow row in dt1.Rows)
+			foreach (DataRow row in chartTable.Rows)
 			{
 				row.SetField("MAXSIZE", maxSize);
 				row.SetField("MAXACTIVITY", hits);
