@@ -1830,8 +1830,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
 			dataTable.Columns.Add(column4);
 			char sTimeInterval = GenerateBarInterval(rowCount);
-			DataRow[] rows3 = rows;
-			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
+			UpdatePendingColumns(sTimeInterval, rows, ref dataTable);
 			dataSet.Tables.Clear();
 			dataSet.Tables.Add(dataTable);
 			return dataSet;
@@ -1874,8 +1873,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 			DataColumn column4 = new DataColumn("MAXCOUNT", typeof(string));
 			dataTable.Columns.Add(column4);
 			char sTimeInterval = GenerateBarInterval(rowCount);
-			DataRow[] rows3 = rows;
-			UpdatePendingColumns(sTimeInterval, rows3, ref dataTable);
+			UpdatePendingColumns(sTimeInterval, rows, ref dataTable);
 			dataSet.Tables.Clear();
 			dataSet.Tables.Add(dataTable);
 			return dataSet;
