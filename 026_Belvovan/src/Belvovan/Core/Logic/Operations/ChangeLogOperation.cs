@@ -87,7 +87,7 @@ namespace Belvovan.Core.Logic.Operations
 
         public static void GetChangeLog(IxcCPWeb web, bool getSCdata, ref DataRow workRow, Traverse trv)
         {
-            DataRow workRow1 = workRow;
+            DataRow currentRow = workRow;
             xcCPAlertsMgrData actionData = trv.ActionData as xcCPAlertsMgrData;
             bool isAction = (actionData != null);
             xcSecurity.RunWithElevatedPrivileges(() =>
@@ -252,10 +252,10 @@ namespace Belvovan.Core.Logic.Operations
                         }
 
                         bool filterByURL = (!isAction && trv.lstAux != null && trv.lstAux.Count > 1 && !String.IsNullOrEmpty(trv.lstAux[1]));
-                        string s1 = "";
+                        string filterUrl = "";
                         if (filterByURL)
                         {
-                            s1 = trv.lstAux[1].Trim().ToLower();
+                            filterUrl = trv.lstAux[1].Trim().ToLower();
                         }
                         List<string> webIds = ReportsCommon.GetGUIDListOfAccessbleSites(web.Site, trv.sCurrentUser, HttpContext.Current, false);
                         Dictionary<string, IxcCPChange> changeIdToChangeDic;
@@ -340,35 +340,35 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                                 else
                                 {
-                                    workRow1 = trv.RenewRow(workRow1, theLevel);
+                                    currentRow = trv.RenewRow(currentRow, theLevel);
                                 }
 
-                                workRow1["URL"] = String.IsNullOrEmpty(change.RecoveredUrl)
+                                currentRow["URL"] = String.IsNullOrEmpty(change.RecoveredUrl)
                                     ? xcAdminResources.None
                                     : change.RecoveredUrl;
 
-                                workRow1["ModifiedBy"] = String.IsNullOrEmpty(change.RecoveredModifiedBy)
+                                currentRow["ModifiedBy"] = String.IsNullOrEmpty(change.RecoveredModifiedBy)
                                     ? xcAdminResources.None
                                     : change.RecoveredModifiedBy;
 
-                                workRow1["EventTime"] = change.Time.ToLocalTime();
+                                currentRow["EventTime"] = change.Time.ToLocalTime();
 
                                 String eType = change.ChangeType.ToString();
                                 if (ETypeDict.ContainsKey(eType))
                                 {
-                                    workRow1["Event"] = ETypeDict[eType];
+                                    currentRow["Event"] = ETypeDict[eType];
                                 }
                                 else
                                 {
-                                    workRow1["Event"] = eType;
+                                    currentRow["Event"] = eType;
                                 }
 
                                 // The localized event text is stored as EventRaw before any filter
                                 // below can blank Event.
-                                Traverse.SetData(workRow1, "EventRaw", workRow1["Event"].ToString());
+                                Traverse.SetData(currentRow, "EventRaw", currentRow["Event"].ToString());
 
-                                workRow1["Description"] = change.ToString();
-                                workRow1["Object"] = change.ToString();
+                                currentRow["Description"] = change.ToString();
+                                currentRow["Object"] = change.ToString();
 
                                 if (!string.IsNullOrEmpty(change.RecoveredWebId))
                                 {
@@ -391,15 +391,15 @@ namespace Belvovan.Core.Logic.Operations
                                             try
                                             {
                                                 changeWeb = spsite.GetWeb(new Guid(sWebGuid));
-                                                Traverse.SetData(workRow1, "WEBURL", changeWeb.Url);
-                                                Traverse.SetData(workRow1, "WEBGUID", sWebGuid);
-                                                workRow1["WEB"] = Common.GetDisplayName(changeWeb, false);
+                                                Traverse.SetData(currentRow, "WEBURL", changeWeb.Url);
+                                                Traverse.SetData(currentRow, "WEBGUID", sWebGuid);
+                                                currentRow["WEB"] = Common.GetDisplayName(changeWeb, false);
                                             }
                                             catch
                                             {
                                                 // If the web cannot be opened from the id, it is
                                                 // assumed to have been deleted.
-                                                workRow1["WEB"] = "Web site deleted";
+                                                currentRow["WEB"] = "Web site deleted";
                                             }
                                         }
                                     }
@@ -412,30 +412,30 @@ namespace Belvovan.Core.Logic.Operations
                                     changeWeb = web;
                                 }
 
-                                change.PopulateChanges(workRow1, spsite, changeWeb);
-                                workRow1["Description"] = workRow1["Description"].ToString();
+                                change.PopulateChanges(currentRow, spsite, changeWeb);
+                                currentRow["Description"] = currentRow["Description"].ToString();
 
                                 if (isAction)
                                 {
                                     if (!(change is IxcCPChangeWeb))
                                     {
-                                        workRow1["Event"] = "";
+                                        currentRow["Event"] = "";
                                     }
                                 }
                                 else
                                 {
                                     // filter on URL
-                                    if (filterByURL && !ReportsCommon.CompareURLs(Common.xc2string(workRow1["URL"]).Trim().ToLower(), s1))
+                                    if (filterByURL && !ReportsCommon.CompareURLs(Common.xc2string(currentRow["URL"]).Trim().ToLower(), filterUrl))
                                     {
                                         // Filtered rows are not removed; their Event is blanked,
                                         // and isRowValuable then drops rows with an empty Event.
-                                        workRow1["Event"] = "";
+                                        currentRow["Event"] = "";
                                     }
 
                                     // filter out some events if applicable
                                     if (eventTypes.Count > 0 && !eventTypes.Contains(change.ChangeType))
                                     {
-                                        workRow1["Event"] = "";
+                                        currentRow["Event"] = "";
                                     }
                                 }
                             }
@@ -449,7 +449,7 @@ namespace Belvovan.Core.Logic.Operations
                 });
             // The lambda works on a local copy, because a ref parameter cannot be captured. The
             // last renewed row is handed back here.
-            workRow = workRow1;
+            workRow = currentRow;
         }
 
         public override void PostProcessReportData(ref DataTable dt)
