@@ -112,8 +112,6 @@ namespace Belvovan.Core.Logic.Operations
 
 
 
-            DateTime dt1 = DateTime.Now; 
-
             try
 
             {
