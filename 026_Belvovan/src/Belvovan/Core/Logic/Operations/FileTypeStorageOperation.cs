@@ -301,17 +301,17 @@ namespace Belvovan.Core.Logic.Operations
         {
             try
             {
-                DataTable dt = new DataTable();
-                dt.Columns.Add("Extension", typeof(string));
-                dt.Columns.Add("TotalFiles", typeof(Int64));
-                dt.Columns.Add("TotalSize", typeof(decimal));
-                dt.Columns.Add("SERVER", typeof(string));
+                DataTable mergedTable = new DataTable();
+                mergedTable.Columns.Add("Extension", typeof(string));
+                mergedTable.Columns.Add("TotalFiles", typeof(Int64));
+                mergedTable.Columns.Add("TotalSize", typeof(decimal));
+                mergedTable.Columns.Add("SERVER", typeof(string));
 
-                DataTable dt1 = new DataTable();
-                dt1.Columns.Add("Extension", typeof(string));
-                dt1.Columns.Add("TotalFiles", typeof(Int64));
-                dt1.Columns.Add("TotalSize", typeof(decimal));
-                dt1.Columns.Add("SERVER", typeof(string));
+                DataTable consolidatedTable = new DataTable();
+                consolidatedTable.Columns.Add("Extension", typeof(string));
+                consolidatedTable.Columns.Add("TotalFiles", typeof(Int64));
+                consolidatedTable.Columns.Add("TotalSize", typeof(decimal));
+                consolidatedTable.Columns.Add("SERVER", typeof(string));
 
                 foreach (DataTable table in ds.Tables)
                 {
@@ -319,14 +319,14 @@ namespace Belvovan.Core.Logic.Operations
                     {
                         // Merge combines rows by schema. Grouping below then sums the same
                         // extension across databases.
-                        dt.Merge(table);
+                        mergedTable.Merge(table);
                     }
                     table.Dispose();
                 }
                 int limit = RepCommon.ReportsCommon.ReportLimit(false);
                 // Groups are ordered by total size, largest first. One extra group is taken beyond
                 // the limit to detect overflow.
-                var results = dt.AsEnumerable()
+                var results = mergedTable.AsEnumerable()
                     .GroupBy(row => row.Field<string>("Extension"))
                     .OrderByDescending(grp => grp.Sum(r => r.Field<decimal>("TotalSize")))
                     .Select(grp => new { ext = grp.Key, fileSum = grp.Sum(r => r.Field<Int64>("TotalFiles")), SizeSum = grp.Sum(r => r.Field<decimal>("TotalSize")), limitReached = "0" })
@@ -338,12 +338,12 @@ namespace Belvovan.Core.Logic.Operations
 
                 foreach (var row in results)
                 {
-                    dt1.Rows.Add(new object[] { row.ext, row.fileSum, DuplicateFilesOperation.GetFileSizeMB(row.SizeSum), limitReached });
+                    consolidatedTable.Rows.Add(new object[] { row.ext, row.fileSum, DuplicateFilesOperation.GetFileSizeMB(row.SizeSum), limitReached });
                 }
 
                 // Reset removes the per-database tables, leaving only the consolidated one.
                 ds.Reset();
-                ds.Tables.Add(dt1);
+                ds.Tables.Add(consolidatedTable);
             }
             catch (Exception ex)
             {
