@@ -613,7 +613,7 @@ namespace Belvovan.Core.Logic.Operations
         public override void GetSQL4Cached(StringBuilder sb, string guid, string type, Dictionary<string, object> hshParm)
         {
             string sIn = "";
-            string sPolicyLike1 = "";
+            string sPolicyNameClause = "";
             sPolicyLike = sPolicyLike.Replace("'", "''");
 
             sb.Append(trv.DBManager.getSQL("SQL_Reports", "GET_POLICIES"));
@@ -626,9 +626,9 @@ namespace Belvovan.Core.Logic.Operations
             }
             if (!string.IsNullOrEmpty(sPolicyLike))
             {
-                sPolicyLike1 = " and p.POLICYNAME like '%" + sPolicyLike + "%'";
+                sPolicyNameClause = " and p.POLICYNAME like '%" + sPolicyLike + "%'";
 
-                sIn += sPolicyLike1;
+                sIn += sPolicyNameClause;
             }
             if (!string.IsNullOrEmpty(sActive) && sActive.ToLower() == "true")
             {
