@@ -538,13 +538,13 @@ namespace Belvovan.Core.Logic.Operations
 
             foreach (string g in htGroups.Keys)
             {
-                bool bException2 = false;
+                bool bGroupException = false;
                 Dictionary<string, string> htGroupUsersDN = new Dictionary<string,string>();
-                groupUsers = ActDirGroupUser.GetADGroupUsers(g.ToString(), true, ref bException2, htGroupUsersDN);
+                groupUsers = ActDirGroupUser.GetADGroupUsers(g.ToString(), true, ref bGroupException, htGroupUsersDN);
                 
                 // A group that fails to expand marks the whole result incomplete and contributes
                 // no members. The other groups are still expanded.
-                if (bException2)
+                if (bGroupException)
                 {
                     bException = true;
                     string sTrace = "FindUser: " + Belvovan.CommonCore.xcAdminResources.Incomplete + " - " + g.ToString();
