@@ -770,12 +770,12 @@ namespace Belvovan.Core.Logic.Operations
 
                     if (roles != null && roles.Count > 0)
                     {
-                        var roles1 = roles.Distinct();
-                        if (roles1 != null && roles1.Count() > 0)
+                        var distinctRoles = roles.Distinct();
+                        if (distinctRoles != null && distinctRoles.Count() > 0)
                         {
                             // The result holds at most one entry, keyed by the user's assignment,
                             // with duplicate roles from several groups merged.
-                            return new Dictionary<IxcRoleAssignment, List<IxcRoleDefinition>> { { rauser, roles1.ToList() } };
+                            return new Dictionary<IxcRoleAssignment, List<IxcRoleDefinition>> { { rauser, distinctRoles.ToList() } };
                         }
                     }
                 }
