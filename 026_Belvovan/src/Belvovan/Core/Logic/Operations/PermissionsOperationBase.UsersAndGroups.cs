@@ -264,8 +264,8 @@ namespace Belvovan.Core.Logic.Operations
             }
             #endregion
 
-            DateTime tm1 = DateTime.MinValue;
-            DateTime tm2 = DateTime.MinValue;
+            DateTime adStartTime = DateTime.MinValue;
+            DateTime adEndTime = DateTime.MinValue;
             InitializeCPAdminRightsCalculation();
             SortedList Admistrators = new SortedList();
             // Site administrators are keyed by de-claimed login. Each one that is also found as a
@@ -523,10 +523,10 @@ namespace Belvovan.Core.Logic.Operations
             // counter and traced as PERF_DATA for each web.
             if (!trv.skipDiscoveryOfPermisionsViaAD)
             {
-                tm1 = DateTime.Now;
+                adStartTime = DateTime.Now;
                 AttachADGroupsToUsers(Users, Groups);
-                tm2 = DateTime.Now;
-                double mySeconds = tm2.Subtract(tm1).TotalSeconds;
+                adEndTime = DateTime.Now;
+                double mySeconds = adEndTime.Subtract(adStartTime).TotalSeconds;
                 trv.totalSecondsForADGroupMembers = trv.totalSecondsForADGroupMembers + (decimal)mySeconds;
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "PERF_DATA," + iWeb.Title + ", took this many seconds to process ad group members (new) " + mySeconds.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
             }
