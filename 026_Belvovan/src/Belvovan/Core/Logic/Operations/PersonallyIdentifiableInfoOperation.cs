@@ -374,9 +374,9 @@ namespace Belvovan.Core.Logic.Operations
             var listguid = list.ID.ToString();
             var farmguid = list.ParentWeb.Site.WebApplication.Farm.Id.ToString();
             var wapguid = list.ParentWeb.Site.WebApplication.Id.ToString();
-            string src2 = "";
+            string nodeType = "";
             bool listItem = li.ParentList.isLibrary();
-            src2 = listItem ? "LIB" : "LIST";
+            nodeType = listItem ? "LIB" : "LIST";
             string uid = CommonC.GetUserId(SPRuntime.DeClaimName(PIICommon.GetControlPointServiceAccount())).ToString();
             // With no action data (an event-driven single item), a one-off scan definition is
             // built. The profile falls back to the ComplianceProfileId setting when none is given,
@@ -406,7 +406,7 @@ namespace Belvovan.Core.Logic.Operations
             // selection names what was scanned.
             if (src == "EV")
             {
-                node = SPAccess.GetSelectionNode(src2, webguid, siteguid, new Guid(listguid));
+                node = SPAccess.GetSelectionNode(nodeType, webguid, siteguid, new Guid(listguid));
                 trv.selection.Add(node);
             }
 
