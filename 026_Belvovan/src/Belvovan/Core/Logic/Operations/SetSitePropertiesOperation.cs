@@ -851,7 +851,7 @@ namespace Belvovan.Core.Logic.Operations
                     if (!string.IsNullOrEmpty(siteData.AddTopLinkBarTitle) && !string.IsNullOrEmpty(siteData.AddTopLinkBarURL))
                     {
                         SPNavigationNode topNode;
-                        int id1 = 0;
+                        int parentNodeId = 0;
                         bool nodeAdded = false;
                         var nodeToAdd = new SPNavigationNode(siteData.AddTopLinkBarTitle, siteData.AddTopLinkBarURL, true);
                         // Failures while adding the link are logged here and do not stop the other
@@ -866,24 +866,24 @@ namespace Belvovan.Core.Logic.Operations
                                 // container that new top bar links are added to.
                                 foreach (SPNavigationNode node in spWeb.Navigation.TopNavigationBar)
                                 {
-                                    id1 = node.ParentId;
+                                    parentNodeId = node.ParentId;
                                     break;
                                 }
 
-                                // When the top bar has no nodes, id1 stays 0 and a parent id is
+                                // When the top bar has no nodes, parentNodeId stays 0 and a parent id is
                                 // taken from the global nodes instead.
-                                if ((id1 == 0) && spWeb.Navigation.GlobalNodes.Count > 0)
+                                if ((parentNodeId == 0) && spWeb.Navigation.GlobalNodes.Count > 0)
                                 {
                                     foreach (SPNavigationNode node in spWeb.Navigation.GlobalNodes)
                                     {
-                                        id1 = spWeb.Navigation.GlobalNodes[1].Id;
+                                        parentNodeId = spWeb.Navigation.GlobalNodes[1].Id;
                                         break;
                                     }
                                 }
 
-                                // If no node matches id1, nothing is added, and the failure goes
+                                // If no node matches parentNodeId, nothing is added, and the failure goes
                                 // to the task detail rather than throwing.
-                                topNode = spWeb.Navigation.GetNodeById(id1);
+                                topNode = spWeb.Navigation.GetNodeById(parentNodeId);
                                 if (topNode != null)
                                 {
                                     topNode.Children.AddAsLast(nodeToAdd);
@@ -1228,7 +1228,7 @@ namespace Belvovan.Core.Logic.Operations
                                                // in the dictionary, and from version 14 on only the
                                                // current and global flags exist, so the ContainsKey
                                                // guards let the same test serve both layouts.
-                                               var navOrderMethodProp1 = (navSettings.ContainsKey("rbShowPages") && (bool)navSettings["rbShowPages"]) ||
+                                               var showsPagesInNavigation = (navSettings.ContainsKey("rbShowPages") && (bool)navSettings["rbShowPages"]) ||
                                                    (navSettings.ContainsKey("rdShowPagesCurrent") && (bool)navSettings["rdShowPagesCurrent"]) ||
                                                    (navSettings.ContainsKey("rdShowPagesGlobal") && (bool)navSettings["rdShowPagesGlobal"]);
                                                int iOrderingMethod = (int)navOrderMethodProp.GetValue(pubWeb, null);
@@ -1246,7 +1246,7 @@ namespace Belvovan.Core.Logic.Operations
                                                {
                                                    InsertPropValue("rbSortM", true, navSettings);
                                                    InsertPropValue("phSorting", false, navSettings);
-                                                   if (navOrderMethodProp1)
+                                                   if (showsPagesInNavigation)
                                                    {
                                                        InsertPropValue("cbSortStartPages", true, navSettings);
                                                    }
@@ -1264,7 +1264,7 @@ namespace Belvovan.Core.Logic.Operations
                                                    // manual branch.
                                                    InsertPropValue("rbSortM", true, navSettings);
                                                    InsertPropValue("cbSortStartPages", true, navSettings);
-                                                   if (navOrderMethodProp1)
+                                                   if (showsPagesInNavigation)
                                                    {
                                                        InsertPropValue("phSorting", true, navSettings);
                                                        InsertPropValue("cbSortStartPagesChecked", true, navSettings);
