@@ -483,7 +483,7 @@ namespace galsaRio.Logic
         public static List<PTTreeNode> GetAdjustedDependentSelectionList(List<PTTreeNode> selection, List<string> DependentWebGuidList, List<string> messages)
         {
             List<PTTreeNode> wrkList = null;
-            string guid1 = ZERO_GUID;
+            string nodeWebGuid = ZERO_GUID;
 
             // Without existing dependent webs, the selection itself is returned, not a copy.
             // Otherwise clones are returned. Nodes that are neither WEB nor GROUP are dropped
@@ -499,21 +499,21 @@ namespace galsaRio.Logic
                 {
                     if (nd.type == "WEB")
                     {
-                        guid1 = nd.guid.ToString();
+                        nodeWebGuid = nd.guid.ToString();
                     }
                     else if (nd.type == "GROUP")
                     {
-                        guid1 = nd.WEBGUID.ToString();
+                        nodeWebGuid = nd.WEBGUID.ToString();
                     }
                     else
                     {
-                        guid1 = ZERO_GUID;
+                        nodeWebGuid = ZERO_GUID;
                     }
-                    if (guid1 != ZERO_GUID)
+                    if (nodeWebGuid != ZERO_GUID)
                     {
                         // Webs already in this association and groups already in another one are
                         // left out with a message. messages must not be null.
-                        if (DependentWebGuidList.IndexOf(guid1) < 0)
+                        if (DependentWebGuidList.IndexOf(nodeWebGuid) < 0)
                         {
                             bool AddNode = true;
                             // An empty string means the group has no association record.
