@@ -297,10 +297,10 @@ namespace galsaRio.Logic
                 string sEMailTo = ActionEmail.Replace(";",",");
 
                 //send email
-                string error1 = CoreCommon.sendMail(distjobdata.sEmailFrom, sEMailTo, distjobdata.sEmailSubjectLine, distjobdata.sEmailMessageText, distjobdata.smtpName, null, null);
-                if (!string.IsNullOrEmpty(error1))
+                string sendError = CoreCommon.sendMail(distjobdata.sEmailFrom, sEMailTo, distjobdata.sEmailSubjectLine, distjobdata.sEmailMessageText, distjobdata.smtpName, null, null);
+                if (!string.IsNullOrEmpty(sendError))
                 {
-                    error = string.Format("Email sent to {0} was not successful. Message: {1}", sEMailTo, error1);
+                    error = string.Format("Email sent to {0} was not successful. Message: {1}", sEMailTo, sendError);
                 }
             }
             else
