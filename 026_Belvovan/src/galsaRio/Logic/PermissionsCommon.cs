@@ -270,7 +270,7 @@ namespace galsaRio.Logic
             // The column set must match what the XML was written with, so ReadXml fills these
             // columns.
             string[] str = {"FARMGUID","SERVER","WAP","SITE", "WEB","SITEURL","GROUPID","WEBURL", "USER","SITEGUID", "WEBGUID", "IsSecurityUnique", "RIGHTS", "LIST"};
-            DataTable dt2 = ReportsCommon.createEmptyTable(str, "TraverseSet");
+            DataTable permissionsTable = ReportsCommon.createEmptyTable(str, "TraverseSet");
             StringReader stringReader = new StringReader(sPermissionsXml);
             XmlReaderSettings settings = new XmlReaderSettings();
             // DTDs and external resolution are turned off while parsing XML that comes from
@@ -279,9 +279,9 @@ namespace galsaRio.Logic
             settings.XmlResolver = null;
             using (XmlReader xmlReader = XmlReader.Create(stringReader, settings))
             {
-                dt2.ReadXml(xmlReader);
+                permissionsTable.ReadXml(xmlReader);
             }
-            return dt2;
+            return permissionsTable;
         }
 
         /// <summary>
@@ -2829,7 +2829,7 @@ namespace galsaRio.Logic
         {
             List<SiteWebGuids> wp = new List<SiteWebGuids>();
             string msg = "Excluding a bad web site, site guid: ";
-            string msg2 = ", web guid, web guid: ";
+            string webGuidMsg = ", web guid, web guid: ";
             SiteWebGuids swg = new SiteWebGuids();
             // Ok, for each node in the selection, determine if it's a WEB node.  
             foreach (PTTreeNode pnode in selection)
@@ -2865,7 +2865,7 @@ namespace galsaRio.Logic
                     }
                     catch
                     {
-                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, msg + swg.guidSite.ToString() + msg2 + swg.guidWeb.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                        LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, msg + swg.guidSite.ToString() + webGuidMsg + swg.guidWeb.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
                     }
                 }
                 if (pnode.type == "LIST" || pnode.type == "LISTITEM" || pnode.type == "LIB" || pnode.type == "GROUP")
@@ -2915,7 +2915,7 @@ namespace galsaRio.Logic
                             }
                             catch
                             {
-                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, msg + swg.guidSite.ToString() + msg2 + swg.guidWeb.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, msg + swg.guidSite.ToString() + webGuidMsg + swg.guidWeb.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
                             }
                             // Each web from GetAllWebs is disposed after use.
                             cweb.Dispose();
@@ -3213,10 +3213,10 @@ namespace galsaRio.Logic
                         // truncated.
                         if (rowcnt < reportLimit)
                         {
-                            DataRow dr1 = dtADTable.NewRow();
-                            dr1["GROUP"] = adGrp;
-                            dr1["USER"] = usr;
-                            dtADTable.Rows.Add(dr1);
+                            DataRow adUserRow = dtADTable.NewRow();
+                            adUserRow["GROUP"] = adGrp;
+                            adUserRow["USER"] = usr;
+                            dtADTable.Rows.Add(adUserRow);
                             rowcnt += 1;
                         }
                     }
@@ -3225,10 +3225,10 @@ namespace galsaRio.Logic
                 {
                     if (rowcnt < reportLimit)
                     {
-                        DataRow dr1 = dtADTable.NewRow();
-                        dr1["GROUP"] = adGrp;
-                        dr1["USER"] = "";
-                        dtADTable.Rows.Add(dr1);
+                        DataRow adUserRow = dtADTable.NewRow();
+                        adUserRow["GROUP"] = adGrp;
+                        adUserRow["USER"] = "";
+                        dtADTable.Rows.Add(adUserRow);
                         rowcnt += 1;
                     }
                 }
@@ -3300,7 +3300,7 @@ namespace galsaRio.Logic
                             {
                                 DataTable dtgroup = groupperms.CopyToDataTable();
                                 IEqualityComparer<DataRow> myGroupComparer = new MyPermissionDataRowComparer();
-                                var groupperms2 = (from gr in dtgroup.Rows.Cast<DataRow>()
+                                var distinctGroupPerms = (from gr in dtgroup.Rows.Cast<DataRow>()
                                                    orderby
                                                    gr.Field<string>("GROUP"),
                                                    gr.Field<string>("FARMGUID"),
@@ -3311,9 +3311,9 @@ namespace galsaRio.Logic
                                                    gr.Field<string>("TITLE")
                                                    select gr
                                      ).Distinct(myGroupComparer);
-                                if (groupperms2 != null && groupperms2.Count() > 0)
+                                if (distinctGroupPerms != null && distinctGroupPerms.Count() > 0)
                                 {
-                                    dtgroup = groupperms2.CopyToDataTable();
+                                    dtgroup = distinctGroupPerms.CopyToDataTable();
                                 }
                                 GroupPermissions groupMatch = CompareGroupUserPerms(dtuser, dtgroup);
                                 if (groupMatch.matchingperms > 0)
