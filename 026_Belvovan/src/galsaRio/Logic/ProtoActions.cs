@@ -639,10 +639,10 @@ namespace galsaRio.Logic
 
 				SPWeb cw = SPAccessC.GetCPConfigurationRootSite();
 				string lstName = CoreCommon.getAppSettings("BADMIN");
-				List<string> ret2 = Common.GetIncrementalSPGroupsByName(cw.Url, lstName);
-				if (ret2 != null)
+				List<string> baGroupNames = Common.GetIncrementalSPGroupsByName(cw.Url, lstName);
+				if (baGroupNames != null)
 				{
-					foreach (string caGroupName in ret2)
+					foreach (string caGroupName in baGroupNames)
 					{
 						ret = Details1.isUserAGroupMember(sCurrentUser, caGroupName, cw);
 						LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose,"After isUserAGroupMember - in isUserBA: " + ret.ToString(), ActDirGroupUser.SPActDirGroupUserSwitch);
