@@ -1065,20 +1065,20 @@ namespace galsaRio.Logic
             List<PTTreeNode> list = new List<PTTreeNode>();
             // The farm is the top of the tree, so the recursion ends here with an empty list.
             if (nd.type == "FARM") return list;
-            string guid0 = nd.guid.ToString();
-            string guid1 = nd.GroupId.ToString();
+            string lookupGuid = nd.guid.ToString();
+            string additionalId = nd.GroupId.ToString();
             // Groups, lists and libraries are looked up through their web; for lists and libraries
             // the node's own id becomes the secondary id.
             if (nd.type == "GROUP" || nd.type == "LIST" || nd.type == "LIB")
             {
-                guid0 = nd.WEBGUID.ToString();
+                lookupGuid = nd.WEBGUID.ToString();
                 if (nd.type != "GROUP")
                 {
-                    guid1 = nd.guid.ToString();
+                    additionalId = nd.guid.ToString();
                 }
             }
 
-            Object o = SPAccessC.getObjectByTypeGuid(nd.type, guid0, nd.SITEGUID.ToString(), guid1, parentSite, nd.FARMGUID.ToString());
+            Object o = SPAccessC.getObjectByTypeGuid(nd.type, lookupGuid, nd.SITEGUID.ToString(), additionalId, parentSite, nd.FARMGUID.ToString());
             if (o != null)
             {
                 PTTreeNode parent=null;
@@ -1161,18 +1161,18 @@ namespace galsaRio.Logic
             SPSite parentSite = null;
             List<PTTreeNode> list = new List<PTTreeNode>();
             if (nd.type == "FARM") return list;
-            string guid0 = nd.guid.ToString();
-            string guid1 = nd.GroupId.ToString();
+            string lookupGuid = nd.guid.ToString();
+            string additionalId = nd.GroupId.ToString();
             if (nd.type == "GROUP" || nd.type == "LIST" || nd.type == "LIB")
             {
-                guid0 = nd.WEBGUID.ToString();
+                lookupGuid = nd.WEBGUID.ToString();
                 if (nd.type != "GROUP")
                 {
-                    guid1 = nd.guid.ToString();
+                    additionalId = nd.guid.ToString();
                 }
             }
 
-            Object o = SPAccessC.getObjectByTypeGuid(nd.type, guid0, nd.SITEGUID.ToString(), guid1, null, nd.FARMGUID.ToString());
+            Object o = SPAccessC.getObjectByTypeGuid(nd.type, lookupGuid, nd.SITEGUID.ToString(), additionalId, null, nd.FARMGUID.ToString());
             if (o != null)
             {
                 PTTreeNode parent=null;
