@@ -49,8 +49,8 @@ namespace galsaRio.Logic
 
             Belvovan.SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
             {
-                bool isWebApp1 = false;
-                bool isWebApp2 = false;
+                bool belvovanWapDigestOriginal = false;
+                bool wapDigestOriginal = false;
 
                 // The web application is checked first so that a bad destination URL fails before
                 // the digest is disabled and before any site is created.
@@ -64,8 +64,8 @@ namespace galsaRio.Logic
                 {
                     try
                     {
-                        isWebApp1 = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication, false);
-                        isWebApp2 = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication, false);
+                        belvovanWapDigestOriginal = Details1.DisableWebAppDigest(param.DestionationFarmBelvovanWebApplication, false);
+                        wapDigestOriginal = Details1.DisableWebAppDigest(param.DestionationFarmWebApplication, false);
                     }
                     catch(Exception ex)
                     {
@@ -188,8 +188,8 @@ namespace galsaRio.Logic
                     {
                         try
                         {
-                            Details1.RestoreWAPDigest(param.DestionationFarmBelvovanWebApplication, isWebApp1, true);
-                            Details1.RestoreWAPDigest(param.DestionationFarmWebApplication, isWebApp2, true);
+                            Details1.RestoreWAPDigest(param.DestionationFarmBelvovanWebApplication, belvovanWapDigestOriginal, true);
+                            Details1.RestoreWAPDigest(param.DestionationFarmWebApplication, wapDigestOriginal, true);
                         }
                         catch(Exception ex)
                         {
