@@ -1168,8 +1168,8 @@ namespace galsaRio.Reports
 
 				// Queries
 				string cimRoot = dbman.getSQL("WMI", "CIMROOT");
-				string sq1 = dbman.getSQL("WMI", "GET_WIN32_OPERATINGSYSTEM");
-				string sq2 = dbman.getSQL("WMI", "GET_WIN32_LOGICALDISK");
+				string osQuery = dbman.getSQL("WMI", "GET_WIN32_OPERATINGSYSTEM");
+				string diskQuery = dbman.getSQL("WMI", "GET_WIN32_LOGICALDISK");
 
 				// Add server names to the list 
 				SPFarm farm = SPFarm.Local;
@@ -1229,7 +1229,7 @@ namespace galsaRio.Reports
 					dt.Columns.Add("FreeDiskSpacePercent", typeof(double));
 					dt.Columns.Add("UsedDiskSpacePercent", typeof(double));
 
-					wql = new ObjectQuery(sq1);
+					wql = new ObjectQuery(osQuery);
 					srch = new ManagementObjectSearcher(scope, wql);
 					foreach (ManagementObject o1 in srch.Get())
 					{
@@ -1245,7 +1245,7 @@ namespace galsaRio.Reports
 					decimal nFreePercent = 0;
 					decimal nUsedPercent = 0;
 
-					wql = new ObjectQuery(sq2);
+					wql = new ObjectQuery(diskQuery);
 					srch = new ManagementObjectSearcher(scope, wql);
 					foreach (ManagementObject o2 in srch.Get())
 					{
@@ -1808,10 +1808,10 @@ namespace galsaRio.Reports
 			}
 			else
 			{
-				DataRow row0 = dt.NewRow();
-				row0["DateFull"] = "NOW";
-				row0["DisplayDate"] = xcAdminResources.Now;
-				dt.Rows.Add(row0);
+				DataRow nowRow = dt.NewRow();
+				nowRow["DateFull"] = "NOW";
+				nowRow["DisplayDate"] = xcAdminResources.Now;
+				dt.Rows.Add(nowRow);
 			}
 			// Static Values:
 			if (AddStaticValues && SPAccess.isMossInstalled())
@@ -2032,10 +2032,10 @@ namespace galsaRio.Reports
 					Belvovan.SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(() =>
 					{
 						dbman.OpenConnection("MAIN", sConnString);
-						string sq1 = "GET_DATE_AVAIL";
+						string dateSqlName = "GET_DATE_AVAIL";
 						if (SPAccess.isConnectionWA(sConnString))
-							sq1 = "GET_DATE_AVAIL_WA";
-						CPSqlDataReader dr = dbman.GetDatareader("MAIN", GetFileByVersion(), sq1);
+							dateSqlName = "GET_DATE_AVAIL_WA";
+						CPSqlDataReader dr = dbman.GetDatareader("MAIN", GetFileByVersion(), dateSqlName);
 						while (dr.Read())
 						{
 							DateTime dtr = (DateTime)dr["FullDate"];
@@ -2818,9 +2818,9 @@ namespace galsaRio.Reports
 
 			// active
 			Dictionary<string, UserName> lstNonActiveUsers = new Dictionary<string, UserName>();
-			List<string> temp2 = new List<string>();
-			Dictionary<string, UserName> temp1 = new Dictionary<string, UserName>();
-			op.CreateActiveLists(lstNonActiveUsers, temp2, temp1, lstActiveUsers, lstAllUsers);
+			List<string> ignoredActive = new List<string>();
+			Dictionary<string, UserName> ignoredInactive = new Dictionary<string, UserName>();
+			op.CreateActiveLists(lstNonActiveUsers, ignoredActive, ignoredInactive, lstActiveUsers, lstAllUsers);
 
 			HashSet<string> unique = new HashSet<string>(lstActiveUsers);
 			totalUsers = lstNonActiveUsers.Count;
