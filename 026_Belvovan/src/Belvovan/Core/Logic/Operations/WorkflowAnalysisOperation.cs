@@ -755,9 +755,9 @@ namespace Belvovan.Core.Logic.Operations
 
             _reportTable.Rows.Add(workRow);
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, galsaRio.Logic.Traverse.TraverseTimingSwitch, 611);
+         LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 611);
         }
 
        }
@@ -838,9 +838,9 @@ namespace Belvovan.Core.Logic.Operations
 
                _reportTable.Rows.Add(workRow);
            }
-           catch (Exception ex1)
+           catch (Exception ex)
            {
-               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex1, galsaRio.Logic.Traverse.TraverseTimingSwitch, 612);
+               LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, "PopulateSummaryWorkflowRows exception: " + ex, galsaRio.Logic.Traverse.TraverseTimingSwitch, 612);
            }
        }
 
