@@ -452,9 +452,9 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                             }
                         }
-                        catch (Exception ex1)
+                        catch (Exception ex)
                         {
-                            LogException(ex1, "GetSiteCollectionAdmins - enumerate user for " + site.Url.ToString());
+                            LogException(ex, "GetSiteCollectionAdmins - enumerate user for " + site.Url.ToString());
                         }
                     }
                 }
