@@ -183,10 +183,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                     // insert fails it keeps the value from the previous item.
                                     piiSubAct = piiSubStatus;
                                 }
-                                catch (Exception ex3)
+                                catch (Exception ex)
                                 {
-                                    errorID = ex3.Message;
-                                    LoggingUtil.WriteTrace(TraceLevel.Error, DateTime.Now.ToString() + ": Insert to cpPiiActionsTaken failed -" + ex3.ToString(), SDASwitch);
+                                    errorID = ex.Message;
+                                    LoggingUtil.WriteTrace(TraceLevel.Error, DateTime.Now.ToString() + ": Insert to cpPiiActionsTaken failed -" + ex.ToString(), SDASwitch);
                                     updates = false;
                                 }
                                 #endregion
@@ -213,10 +213,10 @@ namespace Belvovan.Core.Logic.CommonProcessing
                                     // hshParm is cleared for the next item.
                                     hshParm.Add("@newStatus", "Results returned");
                                 }
-                                catch (Exception ex4)
+                                catch (Exception ex)
                                 {
-                                    errorID = ex4.Message;
-                                    LoggingUtil.WriteTrace(TraceLevel.Error, DateTime.Now.ToString() + ": update to cpDocPiiSubmission failed -" + ex4.ToString(), SDASwitch);
+                                    errorID = ex.Message;
+                                    LoggingUtil.WriteTrace(TraceLevel.Error, DateTime.Now.ToString() + ": update to cpDocPiiSubmission failed -" + ex.ToString(), SDASwitch);
                                 }
                             }
                         }
