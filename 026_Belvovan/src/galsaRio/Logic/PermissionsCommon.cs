@@ -2089,9 +2089,9 @@ namespace galsaRio.Logic
                                 iTrgWeb.AddAssociatedGroup(iGroupToAdd);
                                 iTrgWeb.Update();
                             }
-                            catch (Exception ex1)
+                            catch (Exception ex)
                             {
-                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "ProcessNewGroupLogic - could not add to AssociatedGroups: " + ex1.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
+                                LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, "ProcessNewGroupLogic - could not add to AssociatedGroups: " + ex.ToString(), galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
                             }
                             bGroupExists = GroupExists(iTrgWeb.SiteGroups, groupName);
