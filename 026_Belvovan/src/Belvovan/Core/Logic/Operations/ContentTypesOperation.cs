@@ -593,21 +593,21 @@ namespace Belvovan.Core.Logic.Operations
 
                 // The cAttr value is carried over between iterations. When column names are off it
                 // keeps whatever an earlier type set, and otherwise it starts empty.
-                for (int ind2 = 0; ind2 < listCTs.Count; ind2++)
+                for (int ctIndex = 0; ctIndex < listCTs.Count; ctIndex++)
                 {
-                    var ctid = listCTs[ind2].Id.ToString();
-                    string ctype = listCTs[ind2].Name.ToString();
-                    string source = listCTs[ind2].ParentWeb.ToString();
-                    string parent = listCTs[ind2].Parent.Name.ToString();
+                    var ctid = listCTs[ctIndex].Id.ToString();
+                    string ctype = listCTs[ctIndex].Name.ToString();
+                    string source = listCTs[ctIndex].ParentWeb.ToString();
+                    string parent = listCTs[ctIndex].Parent.Name.ToString();
                     ctname = ctype;
 
                     if (bExcludeCommon && lstCommonTypes.Contains(ctname))
                         continue;
 
-                    if (listCTs[ind2].Group.ToLower() == "_hidden" || listCTs[ind2].Hidden) continue;
+                    if (listCTs[ctIndex].Group.ToLower() == "_hidden" || listCTs[ctIndex].Hidden) continue;
                     if (bShowColumnNames)
                     {
-                        SPFieldCollection fields = listCTs[ind2].Fields;
+                        SPFieldCollection fields = listCTs[ctIndex].Fields;
                         GetColumnNames(fields, ref cAttr);
                     }
 
@@ -657,13 +657,13 @@ namespace Belvovan.Core.Logic.Operations
                         if (cusages != null) count = cusages.Count;
 
                         ListType newlistname = new ListType(sDefinedIn, guid, parent, source, list.ItemCount);
-                        ContentType newctype = new ContentType(listCTs[ind2].Id.ToString(),
+                        ContentType newctype = new ContentType(listCTs[ctIndex].Id.ToString(),
                                                                  cAttr,
                                                                  ctype,
-                                                                 listCTs[ind2].Group.ToString(),
+                                                                 listCTs[ctIndex].Group.ToString(),
                                                                  sDefinedIn,
-                                                                 listCTs[ind2].ParentWeb.Url.ToString(),
-                                                                 listCTs[ind2].Parent.Name.ToString(),
+                                                                 listCTs[ctIndex].ParentWeb.Url.ToString(),
+                                                                 listCTs[ctIndex].Parent.Name.ToString(),
                                                                  count.ToString(),
                                                                  false);
 
