@@ -867,17 +867,17 @@ namespace Belvovan.Core.Logic.Details
                                             if (windowsIdentity == null && sDeclaimedUser.IndexOf('\\') > 0)
                                             {
                                                 LoggingUtil.WriteTrace(TraceLevel.Verbose, "Processing groups users - ", ActDirGroupUser.SPActDirGroupUserSwitch);
-                                                foreach (SPUser spUser1 in foundGroup.Users)
+                                                foreach (SPUser groupMember in foundGroup.Users)
                                                 {
-                                                    LoggingUtil.WriteTrace(TraceLevel.Verbose, "Processing groups users - " + spUser1.LoginName + " Is spug a domainGroup?" + spUser1.IsDomainGroup.ToString(), ActDirGroupUser.SPActDirGroupUserSwitch);
-                                                    if (spUser1.IsDomainGroup)
+                                                    LoggingUtil.WriteTrace(TraceLevel.Verbose, "Processing groups users - " + groupMember.LoginName + " Is spug a domainGroup?" + groupMember.IsDomainGroup.ToString(), ActDirGroupUser.SPActDirGroupUserSwitch);
+                                                    if (groupMember.IsDomainGroup)
                                                     {
-                                                        groupAlt = SPAccessCore.CoreSPCompatible.DeClaimName(mySPWeb, spUser1.LoginName);
+                                                        groupAlt = SPAccessCore.CoreSPCompatible.DeClaimName(mySPWeb, groupMember.LoginName);
 
                                                         isUserAGroupMember = ActDirGroupUser.IsUserInADGroup(groupAlt, sDeclaimedUser);
-                                                        LoggingUtil.WriteTrace(TraceLevel.Verbose, "Asking AD API if user is in group with name: " + spUser1.LoginName + " and  " + sDeclaimedUser + " Returned:" + isUserAGroupMember.ToString(), ActDirGroupUser.SPActDirGroupUserSwitch);
+                                                        LoggingUtil.WriteTrace(TraceLevel.Verbose, "Asking AD API if user is in group with name: " + groupMember.LoginName + " and  " + sDeclaimedUser + " Returned:" + isUserAGroupMember.ToString(), ActDirGroupUser.SPActDirGroupUserSwitch);
 
-                                                        if (spUser1.IsDomainGroup && isUserAGroupMember)
+                                                        if (groupMember.IsDomainGroup && isUserAGroupMember)
                                                         {
                                                             isUserAMember = true;
                                                             break;
@@ -893,11 +893,11 @@ namespace Belvovan.Core.Logic.Details
                                                     fixedCase.Add(s.ToLower());
                                                 }
 
-                                                foreach (SPUser spUser1 in foundGroup.Users)
+                                                foreach (SPUser groupMember in foundGroup.Users)
                                                 {
-                                                    if (!isUserAMember && spUser1.IsDomainGroup)
+                                                    if (!isUserAMember && groupMember.IsDomainGroup)
                                                     {
-                                                        groupAlt = SPAccessCore.CoreSPCompatible.DeClaimName(mySPWeb, spUser1.LoginName);
+                                                        groupAlt = SPAccessCore.CoreSPCompatible.DeClaimName(mySPWeb, groupMember.LoginName);
                                                         if (fixedCase.Contains(groupAlt.ToLower()))
                                                         {
                                                             isUserAMember = true;
