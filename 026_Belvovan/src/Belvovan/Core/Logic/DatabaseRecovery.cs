@@ -167,7 +167,7 @@ namespace Belvovan.Core.Logic
 
             foreach (Change wap in waps)
             {
-                string sURL = string.Empty, sWeb = string.Empty, sWeb2 = string.Empty;
+                string sURL = string.Empty, sWeb = string.Empty, sGroupMgmtWeb = string.Empty;
 
                 // URL rewriting happens only when both authorities are known and differ; otherwise
                 // the statements below change GUIDs only.
@@ -177,7 +177,7 @@ namespace Belvovan.Core.Logic
                     // also change "srv" inside any longer host or path.
                     sURL = string.Format(", URL = REPLACE(URL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
                     sWeb = string.Format(", SITEURL = REPLACE(SITEURL, '{0}', '{1}'),  WEBURL = REPLACE(WEBURL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
-                    sWeb2 = string.Format(", WEBURL = REPLACE(g.WEBURL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
+                    sGroupMgmtWeb = string.Format(", WEBURL = REPLACE(g.WEBURL, '{0}', '{1}') ", wap.OldUrlHeading, wap.NewUrlHeading);
                     // Folder URLs keep their path and only have the host swapped.
                     Queries["xcJobDistribution"].Add(string.Format(@"UPDATE xcJobDistribution 
                                         SET FOLDERURL = REPLACE(jd.FOLDERURL, '{0}', '{1}')
@@ -215,7 +215,7 @@ namespace Belvovan.Core.Logic
                                     AND g.WEBGUID = h. WEBGUID
                                     AND g.FARMGUID = h.FARMGUID
                                     WHERE h.FARMGUID = '{2}' AND h.WAPGUID = '{3}'"
-                                    , farm.NewGuid, sWeb2, farm.OldGuid, wap.OldGuid));
+                                    , farm.NewGuid, sGroupMgmtWeb, farm.OldGuid, wap.OldGuid));
                     
             }
 
