@@ -207,11 +207,11 @@ namespace Belvovan.Core.Logic.Operations.Actions
                     {
                         SPLevel level = SPLevel.SERVER;
 
-                        string[] parms1 = { users, "a" };
+                        string[] wapParms = { users, "a" };
                         // This flag must be set on the request context before the
                         // web-application-level traversal runs.
                         context.Items["Microsoft.SharePoint.AdminPort"] = true;
-                        WAPTable = trv.TraverseFarmbyTypeGuid(level, "DELETEWAPUSERS", sNodes, parms1, guid, type, false);
+                        WAPTable = trv.TraverseFarmbyTypeGuid(level, "DELETEWAPUSERS", sNodes, wapParms, guid, type, false);
                         WAPTable.TableName = "userWAP";
 
                     }
@@ -281,7 +281,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
 
                 // Column set of the table returned by the web-level traversal. It becomes a table
                 // in the task-info XML.
-                string[] sNodes2 = new String[13] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", "GROUPID", "USER", "SITEGUID", "WEBGUID", "WEBURL", "IsSecurityUnique", "RIGHTS" };
+                string[] sWebNodes = new String[13] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", "GROUPID", "USER", "SITEGUID", "WEBGUID", "WEBURL", "IsSecurityUnique", "RIGHTS" };
 
                 // trv.ActionData was set to data by InitializeAction, so gdata normally refers to
                 // the same object.
@@ -300,7 +300,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 }
 
                 // RAMP processing
-                DataTable final = trv.TraverseFarmbyTypeGuid(SPLevel.WEB, oper, sNodes2, parameters.ToArray(), guid, type, false);
+                DataTable final = trv.TraverseFarmbyTypeGuid(SPLevel.WEB, oper, sWebNodes, parameters.ToArray(), guid, type, false);
 
                 // Migrate and clean-add tasks write no task-info entry of their own here.
                 if (AddUsersFrom != "MigrateUser" && AddUsersFrom != "AddUser2GroupClean")
