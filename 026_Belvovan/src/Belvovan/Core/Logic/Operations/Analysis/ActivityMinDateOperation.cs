@@ -95,8 +95,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                         Mindate = min_Date.GetMinDate(Selection);
                         if (SPVersion.Version == SPVersion.SPV14)
                         {
-                            var min_Date1 = new Web_Analitics_Min_Date(GetMinDate);
-                            Mindate = GetMinDate(min_Date1.GetMinDate(Selection), Mindate);
+                            var analyticsMinDate = new Web_Analitics_Min_Date(GetMinDate);
+                            Mindate = GetMinDate(analyticsMinDate.GetMinDate(Selection), Mindate);
                         }
                     }
                     LoggingUtil.WriteTrace(TraceLevel.Verbose,
