@@ -621,7 +621,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				"OTHERSUMMARY",
 				"GroupHasNoPermissions"
 			};
-			string[] sAttributes2 = new string[17]
+			string[] sWebAttributes = new string[17]
 			{
 				"WAPINIT",
 				"SITE",
@@ -669,7 +669,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				}
 				else
 				{
-					sAttributes = sAttributes2;
+					sAttributes = sWebAttributes;
 					if (string.IsNullOrEmpty(listguid))
 					{
 						level = SPLevel.WEB;
@@ -689,7 +689,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 				if (!string.IsNullOrEmpty(SPGrpsToConsider))
 				{
 					webguid = string.Empty;
-					sAttributes = sAttributes2;
+					sAttributes = sWebAttributes;
 				}
 				else
 				{
@@ -1293,12 +1293,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 		/// </summary>
 		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string sAxulliary, string guid, string type, bool isCached)
 		{
-			string[] sAxulliary2 = new string[1]
+			string[] sAxulliaryArray = new string[1]
 			{
 				sAxulliary
 			};
 			bool TraversedWithErrors = false;
-			return Traverse(level, sOperationCode, sAttributes, sAxulliary2, guid, type, isCached, ref TraversedWithErrors);
+			return Traverse(level, sOperationCode, sAttributes, sAxulliaryArray, guid, type, isCached, ref TraversedWithErrors);
 		}
 
 		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string[] sAxulliary, string guid, string type, bool isCached)
@@ -1309,11 +1309,11 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
 		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string sAxulliary, string guid, string type, bool isCached, ref bool TraversedWithErrors)
 		{
-			string[] sAxulliary2 = new string[1]
+			string[] sAxulliaryArray = new string[1]
 			{
 				sAxulliary
 			};
-			return Traverse(level, sOperationCode, sAttributes, sAxulliary2, guid, type, isCached, ref TraversedWithErrors);
+			return Traverse(level, sOperationCode, sAttributes, sAxulliaryArray, guid, type, isCached, ref TraversedWithErrors);
 		}
 
 		private DataSet Traverse(SPLevel level, string sOperationCode, string[] sAttributes, string[] sAxulliary, string guid, string type, bool isCached, ref bool TraversedWithErrors)
