@@ -732,7 +732,7 @@ namespace Belvovan.Core.Logic.Operations
             const string SITEQTY = "@SITEQTY";
 
             string sql = null;
-            StringBuilder sbSql1 = new StringBuilder("SELECT top " + SITEQTY + " baseDS.* from (");
+            StringBuilder sbTopSql = new StringBuilder("SELECT top " + SITEQTY + " baseDS.* from (");
             var parameters = new Dictionary<string, object>();
             // The grouping column is inferred from the text. Any batch containing "WebGuid" is
             // treated as a web report, otherwise as a site collection report.
@@ -753,12 +753,12 @@ namespace Belvovan.Core.Logic.Operations
             //never use more than the user requested
             parameters.Add(SITEQTY, iTop);
 
-            sbSql1.Append(baseHitsSql);
-            sbSql1.Append(" ) baseDS ");
+            sbTopSql.Append(baseHitsSql);
+            sbTopSql.Append(" ) baseDS ");
 
-            sbSql1.Append(orderbyClause);
+            sbTopSql.Append(orderbyClause);
 
-            sql = sbSql1.ToString();
+            sql = sbTopSql.ToString();
             return dbman.getParamSQL(sql, parameters);
         }
 
