@@ -468,16 +468,16 @@ namespace Belvovan.Core.Logic.Operations
             string AndOr = " AND (";
             if (lstWebParts.Count > 0)
             {
-                StringBuilder sb1 = new StringBuilder(500);
+                StringBuilder sbInParams = new StringBuilder(500);
                 int iPart = 0;
                 foreach (string str in lstWebParts)
                 {
                     string sParm = "@WebPart" + iPart++;
                     hshParm[sParm] = str;
-                    sb1.Append(", " + sParm);
+                    sbInParams.Append(", " + sParm);
                 }
                 // Substring(1) drops the leading comma left by the first ", " separator.
-                sb.Append(" AND  ( NAME IN (" + sb1.ToString().Substring(1) + ")");
+                sb.Append(" AND  ( NAME IN (" + sbInParams.ToString().Substring(1) + ")");
                 // Like clauses then join the IN group with OR instead of opening a new group.
                 AndOr = " OR";
             }
