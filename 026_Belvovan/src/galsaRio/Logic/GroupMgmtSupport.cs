@@ -650,11 +650,11 @@ namespace galsaRio.Logic
                                         {
                                         }
 
-                                        string[] strArray1 = new string[9] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME };
+                                        string[] sNodes = new string[9] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME };
 
                                         // SynchronizeObject runs for each web in the selection's
                                         // common scope and fills trv.DependentGroupList.
-                                        trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "SYNCHRONIZEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                                        trv.TraverseFarmbyTypeGuid(SPLevel.WEB, "SYNCHRONIZEGROUPS", sNodes, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
 
                                     }
                                 }
@@ -2510,8 +2510,8 @@ namespace galsaRio.Logic
 
                 using (Traverse trv = InitializeTraverse(TaskID, data, selection, false))
                 {
-                    string[] strArray1 = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
-                    trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                    string[] sNodes = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
+                    trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", sNodes, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
                     InsertTaskInfo("", false, TaskID, Belvovan.SPAccessCore.SPAccessC.GetUserName(), trv);
                 }
 
@@ -2580,8 +2580,8 @@ namespace galsaRio.Logic
 
                 Traverse trv = InitializeTraverse(TaskID, data, selection, false);
 
-                string[] strArray1 = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
-                trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", strArray1, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
+                string[] sNodes = new string[10] { "FARM", "SERVER", "WAP", "SITE", "WEB", "SITEURL", GroupMgmtSupport.COL_SITEGUID_NAME, GroupMgmtSupport.COL_WEBGUID_NAME, GroupMgmtSupport.COL_WEBURL_NAME, GroupMgmtSupport.COL_GROUPID_NAME };
+                trv.TraverseFarmbyTypeGuid(SPLevel.GROUP, "DELETEGROUPS", sNodes, "", SelectionCommon.getCommonScope(selection).guid.ToString(), SelectionCommon.getCommonScope(selection).type, false);
                 InsertTaskInfo("", false, TaskID, Belvovan.SPAccessCore.SPAccessC.GetUserName(), trv);
 
                 if (data.sWarnings != "")
@@ -2843,10 +2843,10 @@ namespace galsaRio.Logic
             int dtf = retVal.Rows.Count;
             DataRow[] dr = retVal.Select("", "");
             int UserId = Convert.ToInt32(sUserId);
-            foreach (DataRow dr1 in dr)
+            foreach (DataRow sourceRow in dr)
             {
                 DataRow new_row = ret.NewRow();
-                new_row.ItemArray = dr1.ItemArray;
+                new_row.ItemArray = sourceRow.ItemArray;
 
                 bool add = true;
                 // Same filter as for master groups. sUserId must parse as an Int32, or Convert
