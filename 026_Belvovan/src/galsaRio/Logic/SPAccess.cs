@@ -1966,7 +1966,7 @@ namespace galsaRio.Logic
             if (rights != SPRoleType.None)
             {
 
-                SPGroup grp2 = web.SiteGroups[GroupName];
+                SPGroup spGroup = web.SiteGroups[GroupName];
                 bool bSave = false;
                 bool bFound = false;
                 SPRoleAssignment roleAssignment = null;
@@ -1974,7 +1974,7 @@ namespace galsaRio.Logic
                 {
                     // GetAssignmentByPrincipal throws ArgumentException when the group has no
                     // assignment on the web, which starts a new assignment.
-                    roleAssignment = web.RoleAssignments.GetAssignmentByPrincipal(grp2);
+                    roleAssignment = web.RoleAssignments.GetAssignmentByPrincipal(spGroup);
                     foreach (SPRoleDefinition role in roleAssignment.RoleDefinitionBindings)
                     {
                         if (role.Type == rights)
@@ -1986,12 +1986,12 @@ namespace galsaRio.Logic
                 catch (ArgumentException)
                 {
                     LoggingUtil.WriteTrace(TraceLevel.Verbose, "Creating new rights for group" + GroupName, SPAccessSwitch);
-                    roleAssignment = new SPRoleAssignment(grp2);
+                    roleAssignment = new SPRoleAssignment(spGroup);
                     bSave = true;
                 }
                 if (!bFound)
                 {
-                    SPGroup grp1;
+                    SPGroup associatedGroup;
                     foreach (SPRoleDefinition roleDefinition in web.RoleDefinitions)
                     {
                         if (roleDefinition.Type == rights)
@@ -2010,10 +2010,10 @@ namespace galsaRio.Logic
                         }
                     }
                     {
-                        grp1 = web.SiteGroups[GroupName];
+                        associatedGroup = web.SiteGroups[GroupName];
                         // The group is also listed among the web's associated groups whenever a
                         // new right was bound.
-                        web.AssociatedGroups.Add(grp1);
+                        web.AssociatedGroups.Add(associatedGroup);
                     }
                 }
             }
