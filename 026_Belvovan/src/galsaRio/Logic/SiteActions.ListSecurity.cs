@@ -580,15 +580,15 @@ namespace galsaRio.Logic
             }
 
             // Folder and item permissions are copied for every action type.
-            string[] errorList1 = InsertListFolderPermissions(MSP.ListFolderPerm.ListFolderPerms, MSP.DestionationSiteFullURL, MSP.SourceTitle, MSP.ADDestinationUserName);
-            string[] errorList2 = InsertListItemPermissions(MSP.ListItemPerm.ListItemPerms, MSP.DestionationSiteFullURL, MSP.SourceTitle, MSP.ADDestinationUserName);
+            string[] folderErrors = InsertListFolderPermissions(MSP.ListFolderPerm.ListFolderPerms, MSP.DestionationSiteFullURL, MSP.SourceTitle, MSP.ADDestinationUserName);
+            string[] itemErrors = InsertListItemPermissions(MSP.ListItemPerm.ListItemPerms, MSP.DestionationSiteFullURL, MSP.SourceTitle, MSP.ADDestinationUserName);
 
             if (MSP.Action != MovingSiteParameters.ActionTypes.CopyListItem && MSP.Action != MovingSiteParameters.ActionTypes.MoveListItem)
             {
                 tdColl = CollectListSecurityMsgs(tdColl, errorList, MSP.DestionationObjectType);
             }
-            tdColl = CollectListSecurityMsgs(tdColl, errorList1, MSP.DestionationObjectType);
-            tdColl = CollectListSecurityMsgs(tdColl, errorList2, MSP.DestionationObjectType);
+            tdColl = CollectListSecurityMsgs(tdColl, folderErrors, MSP.DestionationObjectType);
+            tdColl = CollectListSecurityMsgs(tdColl, itemErrors, MSP.DestionationObjectType);
 
             MSP.TaskDetails = tdColl.ToArray();
 
