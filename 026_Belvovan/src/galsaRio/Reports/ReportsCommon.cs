@@ -1443,9 +1443,9 @@ namespace galsaRio.Reports
 						{
 							string nodeName = node.Attributes["NAME"].Value;
 							List<ReportColumn> lstNodes = new List<ReportColumn>();
-							foreach (System.Xml.XmlNode n1 in node.ChildNodes)
+							foreach (System.Xml.XmlNode columnNode in node.ChildNodes)
 							{
-								lstNodes.Add(new ReportColumn(n1));
+								lstNodes.Add(new ReportColumn(columnNode));
 							}
 							cols.Add(nodeName, lstNodes);
 						}
