@@ -444,10 +444,10 @@ namespace galsaRio.Logic
                     {
                         trAction.sCurrentUser = dpp.sUser;
                     }
-                    DupSitePermissionData data2 = new DupSitePermissionData();
-                    data2.sourcePermissionsDT = sourcePermissionsDT;
-                    data2.dpp = dpp;
-                    data2.pdlg = GetListAndGroupNamesFromDT(sourcePermissionsDT, dpp.sSrcWebGuid);
+                    DupSitePermissionData dupSiteData = new DupSitePermissionData();
+                    dupSiteData.sourcePermissionsDT = sourcePermissionsDT;
+                    dupSiteData.dpp = dpp;
+                    dupSiteData.pdlg = GetListAndGroupNamesFromDT(sourcePermissionsDT, dpp.sSrcWebGuid);
 
                     if (!string.IsNullOrEmpty(dpp.sUser))
                     {
@@ -455,7 +455,7 @@ namespace galsaRio.Logic
                     }
                     trAction.selection = targetSelection;
                     trAction.taskID = dpp.taskId;
-                    trAction.ActionData = data2;
+                    trAction.ActionData = dupSiteData;
 
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "Before loop to write permissions into webs ", galsaRio.Logic.Traverse.TraverseTimingSwitch);
 
@@ -1151,7 +1151,7 @@ namespace galsaRio.Logic
             }
 
             // The source web is opened only to read group definitions, members and claims
-            // settings. All writes go to iWeb1, the target.
+            // settings. All writes go to iTrgWeb, the target.
             using (IxcCPSite iSite = SPAccessC.GetSite(sourceSiteGuid, SPAccessC.GetWorkingCPZone(false)))
             {
 
@@ -1177,16 +1177,16 @@ namespace galsaRio.Logic
 
                         int maxRows = dt.Rows.Count;
                         {
-                            using (IxcCPSite iSite1 = SPAccessC.GetSite(trgSiteGuid, SPAccessC.GetWorkingCPZone(false)))
+                            using (IxcCPSite iTrgSite = SPAccessC.GetSite(trgSiteGuid, SPAccessC.GetWorkingCPZone(false)))
                             {
-                                using (IxcCPWeb iWeb1 = iSite1.GetWeb(trgWebGuid))
+                                using (IxcCPWeb iTrgWeb = iTrgSite.GetWeb(trgWebGuid))
                                 {
                                     // When the source uses claims and the target does not, logins
                                     // are converted from claims form before they are looked up on
                                     // the target.
                                     bool claimsSrc = CoreSPCompatible.IsClaimsEnabled(iWeb.Site);
 
-                                    bool claimsTgt = CoreSPCompatible.IsClaimsEnabled(iWeb1.Site);
+                                    bool claimsTgt = CoreSPCompatible.IsClaimsEnabled(iTrgWeb.Site);
 
                                     for (int i = 0; i < maxRows; i++)
                                     {
@@ -1213,8 +1213,8 @@ namespace galsaRio.Logic
                                             // The digest is disabled and restored per row, so a
                                             // failed row still restores the setting before the
                                             // exception leaves the loop.
-                                            bWarnWebAppDigestSetting = Details1.DisableWebAppDigest(iSite1);
-                                            iWeb1.AllowUnsafeUpdates = true;
+                                            bWarnWebAppDigestSetting = Details1.DisableWebAppDigest(iTrgSite);
+                                            iTrgWeb.AllowUnsafeUpdates = true;
 
                                             //Validate that the item record is of an item from the same web it was 
                                             // backed up from
@@ -1250,8 +1250,8 @@ namespace galsaRio.Logic
                                                 {
                                                     case "WEB":
 
-                                                        iHost = iWeb1;
-                                                        passName = iWeb1.Title;
+                                                        iHost = iTrgWeb;
+                                                        passName = iTrgWeb.Title;
 
                                                         break;
                                                     case "LIST":
@@ -1263,11 +1263,11 @@ namespace galsaRio.Logic
                                                         // LIST and ITEM rows are skipped.
                                                         if (bDupList | isRestore)
                                                         {
-                                                            bListExists = listExists(iWeb1.Lists, row["LISTNAME"].ToString());
+                                                            bListExists = listExists(iTrgWeb.Lists, row["LISTNAME"].ToString());
                                                         }
                                                         if ((perm == "LIST") & bListExists)
                                                         {
-                                                            iList = iWeb1.Lists[row["LISTNAME"].ToString()];
+                                                            iList = iTrgWeb.Lists[row["LISTNAME"].ToString()];
                                                             iHost = iList;
                                                             passName = iList.Title;
                                                         }
@@ -1275,7 +1275,7 @@ namespace galsaRio.Logic
                                                         // if there is a list provided  - do lists on this web site permission
                                                         if ((perm == "ITEM") & bListExists)
                                                         {
-                                                            iList = iWeb1.Lists[row["LISTNAME"].ToString()];
+                                                            iList = iTrgWeb.Lists[row["LISTNAME"].ToString()];
                                                             
 
                                                             if (string.IsNullOrEmpty(currentList))
@@ -1298,9 +1298,9 @@ namespace galsaRio.Logic
                                                                 // write the last group of items we saved up...
                                                                 if (ItemIds.Count > 0)
                                                                 {
-                                                                    IxcCPList tmpList = iWeb1.Lists[currentList];
+                                                                    IxcCPList tmpList = iTrgWeb.Lists[currentList];
                                                                     AddPermissionsToListItemDT(ref dt, ItemIds, roleTypesFound, sUser, bSourceUserFound, ref sProcPhase, iWeb
-                                                                        , iWeb1, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup, ref bProcessGroup, ref bGroupExists
+                                                                        , iTrgWeb, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup, ref bProcessGroup, ref bGroupExists
                                                                         , ref bDirect, isRestore, bSameSiteCollection, htGroupsRestored, ref srcWebGroupDescription, ref iGroupToAdd, ref iGroupName
                                                                         , tmpList, ref sHashName, ref iHost, parms, dbTask, trv, ref myReturn, ref sUserPermission, htPermLookup
                                                                         , bListExists, bListItemExists, bCustomPermsFound, sCustomPermissionsFound, ref bReportTaskError, htGroupsAdded);
@@ -1368,12 +1368,12 @@ namespace galsaRio.Logic
                                                         {
                                                             SPLevel level = (iHost is IxcCPWeb) ? SPLevel.WEB : SPLevel.LIST;
                                                             LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "CreatePermissionFromDT: user is: " + sUser, galsaRio.Logic.Traverse.TraverseTimingSwitch);
-                                                            oPrincipal = VersionCompatible.EnsureUserEx(iWeb1, sUser, level);
+                                                            oPrincipal = VersionCompatible.EnsureUserEx(iTrgWeb, sUser, level);
 
                                                             if (oPrincipal == null)
                                                             {
                                                                 bSourceUserFound = false;
-                                                                sProcPhase = "User " + sUser + " not found in " + iWeb1.Title;
+                                                                sProcPhase = "User " + sUser + " not found in " + iTrgWeb.Title;
                                                             }
                                                         }
                                                         catch (Exception ex)
@@ -1386,7 +1386,7 @@ namespace galsaRio.Logic
                                                     else
                                                     {
                                                         ProcessNewGroupLogicForDtRow(isRestore, bSameSiteCollection, htGroupsRestored, ref srcWebGroupDescription
-                                                            , ref iGroupToAdd, ref iGroupName, ref sProcPhase, iWeb, iWeb1, row, passName, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup
+                                                            , ref iGroupToAdd, ref iGroupName, ref sProcPhase, iWeb, iTrgWeb, row, passName, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup
                                                             , ref bProcessGroup, ref bGroupExists, ref bDirect, ref oPrincipal, parms, dbTask, htGroupsAdded);
                                                         // Group rows always take the group branch, even if
                                                         // group processing set bDirect differently.
@@ -1395,7 +1395,7 @@ namespace galsaRio.Logic
                                                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "CreatePermissionFromDT: not ITEM", galsaRio.Logic.Traverse.TraverseTimingSwitch);
                                                     SetGroupOrDirectPermsForDTRow(parms, isRestore, dbTask, trv, ref myReturn, ref sUserPermission, htPermLookup, bListExists
                                                         , bListItemExists, bCustomPermsFound, sCustomPermissionsFound, bSourceUserFound, htGroupsRestored, srcWebGroupDescription
-                                                        , roleTypesFound, ref iGroupToAdd, iGroupName, ref bReportTaskError, ref sProcPhase, iWeb1, sUser, perm, row, ref sHashName, ref iHost
+                                                        , roleTypesFound, ref iGroupToAdd, iGroupName, ref bReportTaskError, ref sProcPhase, iTrgWeb, sUser, perm, row, ref sHashName, ref iHost
                                                         , passName, bProcessGroup, ref bGroupExists, bDirect, ref oPrincipal, iWeb.Site.RootWeb.Title);
                                                 }
                                             }
@@ -1407,8 +1407,8 @@ namespace galsaRio.Logic
                                         }
                                         finally
                                         {
-                                            Details1.RestoreWAPDigest(iSite1, bWarnWebAppDigestSetting);
-                                            iWeb1.AllowUnsafeUpdates = false;
+                                            Details1.RestoreWAPDigest(iTrgSite, bWarnWebAppDigestSetting);
+                                            iTrgWeb.AllowUnsafeUpdates = false;
                                         }
                                     }
                                     // Here we need to check for list Items that were written into dt but list item perms weren't processed 
@@ -1422,14 +1422,14 @@ namespace galsaRio.Logic
                                         try
                                         {
                                             // Re-read the list so the object is current
-                                            iList = iWeb1.Lists[iList.Title];
+                                            iList = iTrgWeb.Lists[iList.Title];
 
                                             iHost = iList;
-                                            bWarnWebAppDigestSetting = Details1.DisableWebAppDigest(iSite1);
-                                            iWeb1.AllowUnsafeUpdates = true;
+                                            bWarnWebAppDigestSetting = Details1.DisableWebAppDigest(iTrgSite);
+                                            iTrgWeb.AllowUnsafeUpdates = true;
 
                                             AddPermissionsToListItemDT(ref dt, ItemIds, roleTypesFound, sUser, bSourceUserFound, ref sProcPhase, iWeb
-                                                , iWeb1, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup, ref bProcessGroup, ref bGroupExists
+                                                , iTrgWeb, ref sGroupId, ref bSameGroup, ref bSameByCopy, ref bUserinGroup, ref bProcessGroup, ref bGroupExists
                                                 , ref bDirect, isRestore, bSameSiteCollection, htGroupsRestored, ref srcWebGroupDescription, ref iGroupToAdd, ref iGroupName
                                                 , iList, ref sHashName, ref iHost, parms, dbTask, trv, ref myReturn, ref sUserPermission, htPermLookup
                                                 , bListExists, bListItemExists, bCustomPermsFound, sCustomPermissionsFound, ref bReportTaskError, htGroupsAdded);
@@ -1441,8 +1441,8 @@ namespace galsaRio.Logic
                                         }
                                         finally
                                         {
-                                            Details1.RestoreWAPDigest(iSite1, bWarnWebAppDigestSetting);
-                                            iWeb1.AllowUnsafeUpdates = false;
+                                            Details1.RestoreWAPDigest(iTrgSite, bWarnWebAppDigestSetting);
+                                            iTrgWeb.AllowUnsafeUpdates = false;
                                         }
                                     }
                                 }
