@@ -884,8 +884,8 @@ namespace galsaRio.Logic
                                 if (CPUser.isUserBusinessAdministrator)
                                 {
                                     bool isSCAdmin = PermissionsCommon.isUserSCAdmin(nd.SITEGUID.ToString(), trv.sCurrentUser);
-                                    GroupData d1 = GetGroupDataValues(nd);
-                                    allow = isSCAdmin || DoesUserHaveMemberEditPerms(d1, trv.sCurrentUser);
+                                    GroupData nodeGroupData = GetGroupDataValues(nd);
+                                    allow = isSCAdmin || DoesUserHaveMemberEditPerms(nodeGroupData, trv.sCurrentUser);
                                 }
 
                                 if (allow)
