@@ -260,22 +260,22 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             // keep the same rank test.
             var spWeb = (selection.Rank() <= 3 ? site.RootWeb : site.OpenWeb(selection.guid));
             
-            SPSiteDataQuery spSiteDataQuery = new SPSiteDataQuery(); SPSiteDataQuery spSiteDataQuery2 = new SPSiteDataQuery();
+            SPSiteDataQuery spSiteDataQuery = new SPSiteDataQuery(); SPSiteDataQuery spDeclaredRecordQuery = new SPSiteDataQuery();
             spSiteDataQuery.Lists = "<Lists BaseType='1'/>";
-            spSiteDataQuery2.Lists = "<Lists BaseType='1'/>";
+            spDeclaredRecordQuery.Lists = "<Lists BaseType='1'/>";
             spSiteDataQuery.ViewFields = "<FieldRef Name='Title' />" + "<FieldRef Name='ID' />";
-            spSiteDataQuery2.ViewFields = "<FieldRef Name='Title' />" + "<FieldRef Name='ID' />";
+            spDeclaredRecordQuery.ViewFields = "<FieldRef Name='Title' />" + "<FieldRef Name='ID' />";
             // The same field GUID is added to both queries, so both result tables have the same
             // columns and rows from one can be added to the clone of the other.
             spSiteDataQuery.ViewFields += "<FieldRef ID='" + new Guid("94f89715-e097-4e8b-ba79-ea02aa8b7adb") + "' />";
             spSiteDataQuery.RowLimit = (uint)trv.ReportLimit;
-            spSiteDataQuery2.ViewFields += "<FieldRef ID='" + new Guid("94f89715-e097-4e8b-ba79-ea02aa8b7adb") + "' />";
-            spSiteDataQuery2.RowLimit = (uint)trv.ReportLimit;
+            spDeclaredRecordQuery.ViewFields += "<FieldRef ID='" + new Guid("94f89715-e097-4e8b-ba79-ea02aa8b7adb") + "' />";
+            spDeclaredRecordQuery.RowLimit = (uint)trv.ReportLimit;
 
             spSiteDataQuery.Query = "<Where><IsNotNull><FieldRef Name=\"CheckoutUser\" LookupId=\"TRUE\"/></IsNotNull></Where>";
             // This query matches items that are checked out and carry the declared-record field,
             // so they can be taken out of the first result afterwards.
-            spSiteDataQuery2.Query = "<Where><And><IsNotNull><FieldRef Name=\"CheckoutUser\" LookupId=\"TRUE\"/></IsNotNull><IsNotNull><FieldRef Name=\"_vti_ItemDeclaredRecord\" /></IsNotNull></And></Where>";
+            spDeclaredRecordQuery.Query = "<Where><And><IsNotNull><FieldRef Name=\"CheckoutUser\" LookupId=\"TRUE\"/></IsNotNull><IsNotNull><FieldRef Name=\"_vti_ItemDeclaredRecord\" /></IsNotNull></And></Where>";
 
             // A site collection or higher scope queries every web in the collection. A web scope
             // (rank 4) searches sub-webs only when AllChildren is true, and otherwise searches
@@ -283,19 +283,19 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             if (selection.Rank() <= 3)
             {
                 spSiteDataQuery.Webs = "<Webs Scope='SiteCollection' />";
-                spSiteDataQuery2.Webs = "<Webs Scope='SiteCollection' />";
+                spDeclaredRecordQuery.Webs = "<Webs Scope='SiteCollection' />";
             }
             else if (selection.Rank() == 4)
             {
                 if (selection.AllChildren.ToString().ToLower() == "true")
                 {
                     spSiteDataQuery.Webs = "<Webs Scope='Recursive' />";
-                    spSiteDataQuery2.Webs = "<Webs Scope='Recursive' />";
+                    spDeclaredRecordQuery.Webs = "<Webs Scope='Recursive' />";
                 }
             }
 
             var spCFiles = spWeb.GetSiteData(spSiteDataQuery);
-            var spDfiles = spWeb.GetSiteData(spSiteDataQuery2);
+            var spDfiles = spWeb.GetSiteData(spDeclaredRecordQuery);
 
             // The second query finds checked-out items that are declared records. Only checkouts
             // absent from that set are copied into a table cloned from the first result, which has
