@@ -1231,12 +1231,12 @@ namespace galsaRio.Reports
 
 					wql = new ObjectQuery(osQuery);
 					srch = new ManagementObjectSearcher(scope, wql);
-					foreach (ManagementObject o1 in srch.Get())
+					foreach (ManagementObject osObject in srch.Get())
 					{
-						sWindowsDir = o1["WindowsDirectory"].ToString();
-						sOsCaption = o1["Caption"].ToString();
-						sOsVersion = o1["Version"].ToString();
-						sOsManufacturer = o1["Manufacturer"].ToString();
+						sWindowsDir = osObject["WindowsDirectory"].ToString();
+						sOsCaption = osObject["Caption"].ToString();
+						sOsVersion = osObject["Version"].ToString();
+						sOsManufacturer = osObject["Manufacturer"].ToString();
 					}
 
 					decimal nDiskSize = 0;
@@ -1247,10 +1247,10 @@ namespace galsaRio.Reports
 
 					wql = new ObjectQuery(diskQuery);
 					srch = new ManagementObjectSearcher(scope, wql);
-					foreach (ManagementObject o2 in srch.Get())
+					foreach (ManagementObject diskObject in srch.Get())
 					{
 						// Check if Local Disk
-						if (!o2["DriveType"].ToString().Equals("3")) continue;
+						if (!diskObject["DriveType"].ToString().Equals("3")) continue;
 
 						DataRow row = dt.NewRow();
 						row["WindowsDirectory"] = sWindowsDir;
@@ -1258,13 +1258,13 @@ namespace galsaRio.Reports
 						row["Version"] = sOsVersion;
 						row["Manufacturer"] = sOsManufacturer;
 						row["Server"] = pcName;
-						row["DriveType"] = o2["DriveType"].ToString();
-						row["Name"] = o2["Name"].ToString();
-						row["Description"] = o2["Description"].ToString();
-						row["MediaType"] = o2["MediaType"].ToString();
+						row["DriveType"] = diskObject["DriveType"].ToString();
+						row["Name"] = diskObject["Name"].ToString();
+						row["Description"] = diskObject["Description"].ToString();
+						row["MediaType"] = diskObject["MediaType"].ToString();
 
-						nDiskSize = Common.xc2decimal(o2["Size"]);
-						nFreeDisk = Common.xc2decimal(o2["FreeSpace"]);
+						nDiskSize = Common.xc2decimal(diskObject["Size"]);
+						nFreeDisk = Common.xc2decimal(diskObject["FreeSpace"]);
 						nUsedDisk = nDiskSize - nFreeDisk;
 
 						if (nDiskSize != 0)
