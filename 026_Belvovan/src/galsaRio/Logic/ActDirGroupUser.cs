@@ -1220,11 +1220,11 @@ namespace galsaRio.Logic
 					searchDomainName = userDomainName;
 				}
 
-                Principal user1 = GetUser(searchDomainName, user, false, ref adPrincipalContext, ref SearchErrMsgBuilder);
+                Principal principal = GetUser(searchDomainName, user, false, ref adPrincipalContext, ref SearchErrMsgBuilder);
                 //This value was found in earlier call to FillGroupDataDict
-                if (user1 != null)
+                if (principal != null)
                 {
-                    dict.TryGetValue(user1.Sid, out userInfo);
+                    dict.TryGetValue(principal.Sid, out userInfo);
                 }
                 else
                 {
