@@ -281,7 +281,7 @@ namespace galsaRio.Logic
 			return permsStr;
         }
 
-		public string[] InsertPermissions(ListPermissions[] perms, string destinationURL, ISecurableObject secObj, string user1)
+		public string[] InsertPermissions(ListPermissions[] perms, string destinationURL, ISecurableObject secObj, string ownerLogin)
 		{
 			List<string> report = new List<string>();
 			using (SPSite siteCollection = new SPSite(destinationURL))
@@ -346,13 +346,13 @@ namespace galsaRio.Logic
 										catch (Exception)
 										{
 											// Group owner is the site user whose login equals
-											// user1, compared case-insensitively. If no such user
+											// ownerLogin, compared case-insensitively. If no such user
 											// exists, the first site administrator is used.
 											SPUser owner = null;
 											for (int i = 0; i < web.SiteUsers.Count; i++)
 											{
 												SPUser sUser = web.SiteUsers[i];
-												if (user1.ToLower() == sUser.LoginName.ToLower())
+												if (ownerLogin.ToLower() == sUser.LoginName.ToLower())
 												{
 													owner = sUser;
 													break;
@@ -639,8 +639,8 @@ namespace galsaRio.Logic
 							return;
 						}
 						
-						SPListItemCollection items1 = SPAccess.GetListItemsWithSPQuery(list);
-						foreach (SPListItem item in items1)
+						SPListItemCollection listItems = SPAccess.GetListItemsWithSPQuery(list);
+						foreach (SPListItem item in listItems)
 						{
 							GetMetadata(listMetadata, spweb, item, collectDocumentId, recursive);
 						}
