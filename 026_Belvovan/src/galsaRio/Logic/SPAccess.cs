@@ -274,7 +274,7 @@ namespace galsaRio.Logic
                     hshSSPConnections = new Dictionary<string, string>();
                     for (int i = 0; i < sspIds.Count; i++)
                     {
-                        string connectionString = getSSPConntection1(sspIds[i], dbman);
+                        string connectionString = getSSPConnectionString(sspIds[i], dbman);
                         // A shared service with no resolvable database is kept with an empty
                         // string, so every id returned by the query appears as a key.
                         if (connectionString == null)
@@ -484,13 +484,13 @@ namespace galsaRio.Logic
                             dr.Close();
                             if (bFound)
                             {
-                                connection = getSSPConntection1(sspId, dbman);
+                                connection = getSSPConnectionString(sspId, dbman);
                             }
                             else
                             {
                                 // A web application not bound to any shared service falls back to
                                 // the farm's default shared service.
-                                connection = getSSPConntection1(getDefaultSSPGuid(dbman), dbman);
+                                connection = getSSPConnectionString(getDefaultSSPGuid(dbman), dbman);
                             }
                             dbman.CloseAll();
                         }
@@ -595,12 +595,12 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// getSSPConntection1
+        /// getSSPConnectionString
         /// </summary>
         /// <param name="guid">guid for ssp</param>
         /// <param name="dbman">WebDataManager</param>
         /// <returns>Returns null if not found</returns>
-        private static string getSSPConntection1(string guid, WebDataManager dbman)
+        private static string getSSPConnectionString(string guid, WebDataManager dbman)
         {
             string connectionString = null;
 
@@ -2208,11 +2208,11 @@ namespace galsaRio.Logic
             }
         }
 
-        private static bool IsIdenticalUser(SPUser usr1, string loginName)
+        private static bool IsIdenticalUser(SPUser spUser, string loginName)
         {
             // Login names are compared case-insensitively; a null user or empty login never
             // matches.
-            return (usr1 != null && !String.IsNullOrEmpty(loginName) && usr1.LoginName.ToLower() == loginName.ToLower());
+            return (spUser != null && !String.IsNullOrEmpty(loginName) && spUser.LoginName.ToLower() == loginName.ToLower());
         }
 
         private static bool IsIdenticalGroup(SPGroup grp1, SPGroup grp2)
