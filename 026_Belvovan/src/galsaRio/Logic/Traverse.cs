@@ -3467,14 +3467,14 @@ namespace galsaRio.Logic
                      xmlPart;
 
             SPAudit audit = null;
-            SPAudit audit3 = null;
-            audit = SPAccessCore.SPAccessC.GetSPAudit(host, true, out audit3);
+            SPAudit siteAudit = null;
+            audit = SPAccessCore.SPAccessC.GetSPAudit(host, true, out siteAudit);
 
-            if (audit != null && audit3 != null)
+            if (audit != null && siteAudit != null)
             {
                 try
                 {
-                    if (Operation.WriteCustomAuditRecord(audit3))
+                    if (Operation.WriteCustomAuditRecord(siteAudit))
                     {
                         audit.WriteAuditEvent(SPAuditEventType.Custom, "ControlPoint", sDocument);
                     }
