@@ -107,16 +107,16 @@ namespace Belvovan.Core.Logic.Operations
             WebDataManager db = new WebDataManager();
             // The same connection name is reused for each database, so it is closed in finally
             // before the next database opens it.
-            foreach (SPContentDatabase db1 in ExtremeReportsOperation.GetContentDBListBySelection(selection, "WEB"))
+            foreach (SPContentDatabase contentDb in ExtremeReportsOperation.GetContentDBListBySelection(selection, "WEB"))
             {
                 try
                 {
-                    List<PTTreeNode> selectionTrimmed = ExtremeReportsOperation.GetTrimmedSelection(db1, selection);
+                    List<PTTreeNode> selectionTrimmed = ExtremeReportsOperation.GetTrimmedSelection(contentDb, selection);
                     // Yields up to two queries, by site GUIDs and by web GUIDs. Empty ones are
                     // skipped below.
                     List<string> sqlQueries = this.GetSQLForThisContentDb(selectionTrimmed, db, extSubSQL, include);
-                    db.OpenConnection(strConnectionName, db1.DatabaseConnectionString);
-                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "GetFileTypeStorage: Connection '" + strConnectionName + "' has been opened. Database: " + db1.Name, Traverse.TraverseTimingSwitch);
+                    db.OpenConnection(strConnectionName, contentDb.DatabaseConnectionString);
+                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Info, "GetFileTypeStorage: Connection '" + strConnectionName + "' has been opened. Database: " + contentDb.Name, Traverse.TraverseTimingSwitch);
                     foreach (string sqlQuery in sqlQueries)
                     {
                         if (!string.IsNullOrEmpty(sqlQuery))
