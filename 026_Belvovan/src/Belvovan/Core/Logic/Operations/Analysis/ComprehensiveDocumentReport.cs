@@ -162,13 +162,13 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             // if nothing is found, search on display name
             if (items.Count == 0)
             {
-                SPQuery query1 = new SPQuery();
-                query1.RowLimit = CoreSPCompatible.GetQueryLimit();
-                query1.ViewAttributes = "Scope=\"Recursive\"";
+                SPQuery displayNameQuery = new SPQuery();
+                displayNameQuery.RowLimit = CoreSPCompatible.GetQueryLimit();
+                displayNameQuery.ViewAttributes = "Scope=\"Recursive\"";
 
                 // for displayname
-                query1.Query = "<Where><Eq><FieldRef Name='" + fieldRefName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(fieldUserValue.LookupValue) + "</Value></Eq></Where>";
-                items = list.GetItems(query1);
+                displayNameQuery.Query = "<Where><Eq><FieldRef Name='" + fieldRefName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(fieldUserValue.LookupValue) + "</Value></Eq></Where>";
+                items = list.GetItems(displayNameQuery);
             }
 
             return items;
