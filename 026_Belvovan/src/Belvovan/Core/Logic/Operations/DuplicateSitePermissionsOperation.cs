@@ -42,7 +42,7 @@ namespace Belvovan.Core.Logic.Operations
 
             DupSitePermissionData dspd = trv.ActionData as DupSitePermissionData;
             Boolean bSameSC = false;
-            String retMsg2 = "";
+            String errorMsg = "";
 
 
             sourceSiteGuid = new Guid(dspd.dpp.sSrcSiteGuid);
@@ -74,8 +74,8 @@ namespace Belvovan.Core.Logic.Operations
             catch (Exception ex)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, " Exception creating duplicate permissions: \n" + ex.ToString(), Traverse.TraverseTimingSwitch, 350);
-                retMsg2 = " Exception creating duplicate permissions: \n" + ex.ToString();
-                TaskWriter.WriteTaskDetail(dspd.dpp.taskId, trv.DBManager, tgtWeb, retMsg2);
+                errorMsg = " Exception creating duplicate permissions: \n" + ex.ToString();
+                TaskWriter.WriteTaskDetail(dspd.dpp.taskId, trv.DBManager, tgtWeb, errorMsg);
             }
 
         }
