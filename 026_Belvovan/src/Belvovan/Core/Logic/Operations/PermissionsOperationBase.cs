@@ -116,7 +116,7 @@ namespace Belvovan.Core.Logic.Operations
             int iStartIndex;
             string SearchString = String.Empty;
 
-            using (galsaRio.Logic.Traverse trv0 = new galsaRio.Logic.Traverse(false, true, ""))
+            using (galsaRio.Logic.Traverse matchTraverse = new galsaRio.Logic.Traverse(false, true, ""))
             {
                 if (data.usersfrom != null && data.usersto != null && data.usersfrom.Count == 1 && data.usersto.Count == 1)
                 {
@@ -124,7 +124,7 @@ namespace Belvovan.Core.Logic.Operations
                     iStartIndex = source.IndexOf("*");
                     // SearchString is always empty here, so nothing is excluded from the rights
                     // query.
-                    List<string> matchUsers = GetMatchedUsers(source, SearchString, HomeFarm, trv0, iStartIndex, selection);
+                    List<string> matchUsers = GetMatchedUsers(source, SearchString, HomeFarm, matchTraverse, iStartIndex, selection);
 
                     int idx = source.IndexOf('*');
                     string target = data.usersto[0].Login;
@@ -294,7 +294,7 @@ namespace Belvovan.Core.Logic.Operations
 
             string SearchString = String.Empty;
 
-            using (galsaRio.Logic.Traverse trv1 = new galsaRio.Logic.Traverse(false, true, ""))
+            using (galsaRio.Logic.Traverse matchTraverse = new galsaRio.Logic.Traverse(false, true, ""))
             {
                 List<string> lstOrgSourceUsers = new List<string>();
                 string traceMessage = String.Empty;
@@ -318,7 +318,7 @@ namespace Belvovan.Core.Logic.Operations
                             }
                             else
                             {
-                                matchUsers = GetMatchedUsers(source, SearchString, HomeFarm, trv1, iStartIndex, selection);
+                                matchUsers = GetMatchedUsers(source, SearchString, HomeFarm, matchTraverse, iStartIndex, selection);
                             }
 
                             traceMessage = "ExpandUsers: For source pattern '" + source + "', number of users returned = " + matchUsers.Count + ".";
@@ -391,7 +391,7 @@ namespace Belvovan.Core.Logic.Operations
                                 }
                                 else
                                 {
-                                    matchUsers = GetMatchedUsers(item.Login, SearchString, HomeFarm, trv1, iStartIndex, selection);
+                                    matchUsers = GetMatchedUsers(item.Login, SearchString, HomeFarm, matchTraverse, iStartIndex, selection);
                                 }
 
                                 traceMessage = "ExpandUsers: For target pattern '" + item.Login.ToString() + "', number of users returned = " + matchUsers.Count + ".";
