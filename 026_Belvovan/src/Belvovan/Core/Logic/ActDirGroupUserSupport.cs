@@ -286,9 +286,9 @@ namespace Belvovan.Core.Logic
                 {
                     userPrincipal = UserPrincipal.FindByIdentity(userDomain, IdentityType.SamAccountName, username);
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("GetUserADGroups FindByIdentity failed for {0} ", username) + e1.ToString(), Traverse.TraverseTimingSwitch);
+                    LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Warning, string.Format("GetUserADGroups FindByIdentity failed for {0} ", username) + ex.ToString(), Traverse.TraverseTimingSwitch);
                 }
                 string processGroup = "";
                 if (userPrincipal != null)
