@@ -390,7 +390,7 @@ namespace Belvovan.Core.Logic.Operations
                     {
                         bAllow = item.DoesUserHavePermissions(u, SPBasePermissions.ViewListItems);
                     }
-                    catch (Exception e1)
+                    catch (Exception ex)
                     {
                         if (!noHotFixForClaimsMessage)
                         {
@@ -400,7 +400,7 @@ namespace Belvovan.Core.Logic.Operations
                                 , (VersionCompatible.IsClaimsEnabled(item.ParentList.GetParentWeb().ParentSite))
                                       ? "This is likely due to the Web Application being Claims enabled.  There is a hotfix from Microsoft that can be installed.  Please refer to KBase article for KB2028568."
                                       : string.Empty
-                                , e1.ToString()
+                                , ex.ToString()
                                 );
 
                             LoggingUtil.WriteTrace(TraceLevel.Info, log, galsaRio.Logic.Traverse.TraverseTimingSwitch);
