@@ -112,28 +112,28 @@ namespace galsaRio.Logic
                 {
                     using (SPSite site = new SPSite(newGuid))
                     {
-                        ParameterModifier paramModifier1;
-                        Type[] types1;
+                        ParameterModifier restoreParamModifier;
+                        Type[] restoreTypes;
                         // Versions above 14 have a four-argument Restore with two by-ref bools,
                         // while earlier versions take only the path and the AD account flag, so
                         // the types and modifier count must agree with the version branch below.
                         if (VersionCompatible.VersionNumber > SPVersion.SPV14)
                         {
-                            paramModifier1 = new ParameterModifier(4);
-                            types1 = new Type[] { typeof(string), typeof(bool), typeof(bool).MakeByRefType(), typeof(bool).MakeByRefType() };
+                            restoreParamModifier = new ParameterModifier(4);
+                            restoreTypes = new Type[] { typeof(string), typeof(bool), typeof(bool).MakeByRefType(), typeof(bool).MakeByRefType() };
                         }
                         else
                         {
-                            paramModifier1 = new ParameterModifier(2);
-                            types1 = new Type[] { typeof(string), typeof(bool) };
+                            restoreParamModifier = new ParameterModifier(2);
+                            restoreTypes = new Type[] { typeof(string), typeof(bool) };
                         }
 
 
-                        ParameterModifier[] modifiers1 = new ParameterModifier[] { paramModifier1 };
+                        ParameterModifier[] restoreModifiers = new ParameterModifier[] { restoreParamModifier };
 
                         MethodInfo method = site.GetType().GetMethod("Restore",
                                 BindingFlags.NonPublic | BindingFlags.Instance,
-                                Type.DefaultBinder, types1, modifiers1);
+                                Type.DefaultBinder, restoreTypes, restoreModifiers);
                         // Restore the processed site collection backup file to the new destination site collection
                         if (VersionCompatible.VersionNumber > SPVersion.SPV14)
                         {
