@@ -1097,11 +1097,11 @@ namespace Belvovan.Core.Logic.Operations
             {
                 if (this.taxonomyFieldTarget.AllowMultipleValues)
                 {
-                    IxcCPTaxonomyFieldValueCollection targetField2 = (IxcCPTaxonomyFieldValueCollection)listItem.GetTaxonomyFieldValue(targetField.InternalName);
-                    if (targetField2 != null)
+                    IxcCPTaxonomyFieldValueCollection targetFieldValues = (IxcCPTaxonomyFieldValueCollection)listItem.GetTaxonomyFieldValue(targetField.InternalName);
+                    if (targetFieldValues != null)
                     {
                         var newTermList = new List<string>();
-                        foreach (IxcCPTaxonomyFieldValue t in targetField2)
+                        foreach (IxcCPTaxonomyFieldValue t in targetFieldValues)
                         {
                             string FullExistingTerm = CreateTermFullFormat(this.taxonomyFieldTarget.AllowMultipleValues, t.WssId, t.Label, new Guid(t.TermGuid));
                             newTermList.Add(FullExistingTerm);
