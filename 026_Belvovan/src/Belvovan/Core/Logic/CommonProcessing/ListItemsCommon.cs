@@ -1213,7 +1213,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         }
 
         /// <summary>
-        /// Utility function used for3 copying list items from one copy to another
+        /// Utility function used for copying list items from one copy to another
         /// </summary>
         /// <returns></returns>
         public static bool FieldShouldBeCopied(SPField field)
@@ -1226,7 +1226,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
         }
 
         /// <summary>
-        /// Utility function used for3 copying list items from one copy to another
+        /// Utility function used for copying list items from one copy to another
         /// </summary>
         /// <returns></returns>
         public static bool FieldShouldBeCopied(IxcCPField field)
