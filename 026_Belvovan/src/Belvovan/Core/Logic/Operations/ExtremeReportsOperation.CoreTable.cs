@@ -548,7 +548,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             string strSortFunc = string.Empty;
             string strOrder = (isDescOrder ? " DESC " : " ASC ");
-            DataTable temp = resultTbl.Copy();
+            DataTable mergedTbl = resultTbl.Copy();
 
             int iRunner;
             // When sorting by hits, rows whose site already appears are dropped, so each site
@@ -560,20 +560,20 @@ namespace Belvovan.Core.Logic.Operations
 
                 foreach (DataRow row in adjustmentTbl.Rows)
                 {
-                    if (!HasSiteGuid(row["SITEGUID"].ToString(), temp))
-                        temp.ImportRow(row);
+                    if (!HasSiteGuid(row["SITEGUID"].ToString(), mergedTbl))
+                        mergedTbl.ImportRow(row);
                 }
             }
             else
             {
-                // preserveChanges is true, so rows in temp keep their current values when keys
+                // preserveChanges is true, so rows in mergedTbl keep their current values when keys
                 // collide.
-                temp.Merge(adjustmentTbl, true);
+                mergedTbl.Merge(adjustmentTbl, true);
             }
-            // The rows are cleared only after the copy has been merged, because temp still holds
+            // The rows are cleared only after the copy has been merged, because mergedTbl still holds
             // the previous contents.
             resultTbl.Rows.Clear();
-            DataView dv = new DataView(temp);
+            DataView dv = new DataView(mergedTbl);
             strSortFunc = decisionColName + strOrder;
             dv.Sort = strSortFunc;
             for (iRunner = 0; iRunner < dv.Count; iRunner++)
@@ -593,10 +593,10 @@ namespace Belvovan.Core.Logic.Operations
             }
         }
 
-        private static bool HasSiteGuid(string valueToCompare, DataTable temp)
+        private static bool HasSiteGuid(string valueToCompare, DataTable table)
         {
             bool isFound = false;
-            foreach (DataRow row in temp.Rows)
+            foreach (DataRow row in table.Rows)
             {
                 // GUID strings are compared case-insensitively because sources may format them
                 // with different letter case.
