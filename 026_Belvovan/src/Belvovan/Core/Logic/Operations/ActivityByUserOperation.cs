@@ -456,7 +456,7 @@ namespace Belvovan.Core.Logic.Operations
             string SQLString = string.Empty;
             string sDOCPATH = CommonProcessing.VersionCompatible.VersionNumber > SPVersion.SPV12 ? isWebAnalytics ? "A.AssetId" : "DocumentPath" : "ANLResource.FULLURL";
 
-            string sTemp = isFiles ? " and LOWER(" + sDOCPATH + " ) not like ('%/" : " and LOWER(" + sDOCPATH + ") not like ('%";
+            string sNotLikePrefix = isFiles ? " and LOWER(" + sDOCPATH + " ) not like ('%/" : " and LOWER(" + sDOCPATH + ") not like ('%";
             List<string> InputList = isFiles ? this.lstExcludeFiles : this.lstFileExtensions;
             string sExcludeString = string.Empty;
 
@@ -471,8 +471,8 @@ namespace Belvovan.Core.Logic.Operations
                         sExcludeString = sExcludeString.Replace('*', '%');
 
                     }
-                    string temp = sTemp + sExcludeString + "') ";
-                    SQLString = SQLString + temp;
+                    string sExcludeClause = sNotLikePrefix + sExcludeString + "') ";
+                    SQLString = SQLString + sExcludeClause;
                 }
             }
 
