@@ -385,9 +385,9 @@ namespace Belvovan.Core.Logic
                 {
                     if (results.Count != 0)
                     {
-                        foreach (var obj in results)
+                        foreach (var searchResult in results)
                         {
-                            groupResult = ((SearchResult)obj).GetDirectoryEntry();
+                            groupResult = ((SearchResult)searchResult).GetDirectoryEntry();
                             properGroupListForUser.Add(groupResult.Name.ToLower());
                         }
                     }
@@ -818,9 +818,9 @@ namespace Belvovan.Core.Logic
                 {
                     if (results.Count != 0)
                     {
-                        foreach (var obj in results)
+                        foreach (var searchResult in results)
                         {
-                            groupResult = ((SearchResult)obj).GetDirectoryEntry();
+                            groupResult = ((SearchResult)searchResult).GetDirectoryEntry();
                             ADGroups.Add(groupResult.Name.ToLower());
                         }
                     }
