@@ -690,17 +690,17 @@ namespace Belvovan.Core.Logic.Operations
             {
                 if (dictCT.ContainsKey(key))
                 {
-                    foreach (var obj in dictCT[key].listNames)
+                    foreach (var listEntry in dictCT[key].listNames)
                     {
-                        if (obj.Name.ToLower() == listname.ToLower() && obj.Guid == guid)
+                        if (listEntry.Name.ToLower() == listname.ToLower() && listEntry.Guid == guid)
                         {
-                            obj.itemCount++;
+                            listEntry.itemCount++;
 
                             // Item names are stored only when item display is on. Items with an
                             // empty name are counted but not listed.
                             if (bShowItems && !string.IsNullOrEmpty(itemName))
                             {
-                                obj.itemNames.Add(new ItemInfo(itemName, itemurl));
+                                listEntry.itemNames.Add(new ItemInfo(itemName, itemurl));
                             }
                             return;
                         }
@@ -743,11 +743,11 @@ namespace Belvovan.Core.Logic.Operations
             {
                 if (dict.Keys.Count == 0 || !dict.ContainsKey(key)) return;
 
-                foreach (var obj in dict[key].listNames)
+                foreach (var listEntry in dict[key].listNames)
                 {
-                    if (obj.Name.ToLower() == listname.ToLower() && obj.Guid == guid)
+                    if (listEntry.Name.ToLower() == listname.ToLower() && listEntry.Guid == guid)
                     {
-                        obj.itemCount = count;
+                        listEntry.itemCount = count;
                         return;
                     }
                 }
