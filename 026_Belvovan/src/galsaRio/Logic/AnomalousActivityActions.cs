@@ -895,13 +895,13 @@ namespace galsaRio.Logic
             {
                 for (int x = 0; x < 7; x++)
                 {
-                    var tmp = new AADHoursClass();
-                    tmp.dayofweek = x + 1;
-                    tmp.starttime = TimeSpan.Zero;
-                    tmp.endtime = TimeSpan.Zero;
-                    tmp.active = 0;
-                    tmp.status = (int)crudStatus.create;
-                    AADHours.Add(tmp);
+                    var dayHours = new AADHoursClass();
+                    dayHours.dayofweek = x + 1;
+                    dayHours.starttime = TimeSpan.Zero;
+                    dayHours.endtime = TimeSpan.Zero;
+                    dayHours.active = 0;
+                    dayHours.status = (int)crudStatus.create;
+                    AADHours.Add(dayHours);
                 }
             }
 
