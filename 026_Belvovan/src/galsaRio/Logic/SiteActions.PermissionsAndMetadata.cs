@@ -249,9 +249,9 @@ namespace galsaRio.Logic
 							// Passing false drops the inherited assignments, so only the copied
 							// assignments apply to the item.
 							itemObj.BreakRoleInheritance(false);
-							foreach (string temp in InsertPermissions(perm.ItemPermissions, destinationURL, itemObj, user))
+							foreach (string itemReport in InsertPermissions(perm.ItemPermissions, destinationURL, itemObj, user))
 							{
-								report.Add(temp);
+								report.Add(itemReport);
 							}
 						}
 
