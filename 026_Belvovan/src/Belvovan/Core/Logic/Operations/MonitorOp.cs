@@ -228,16 +228,16 @@ namespace Belvovan.Core.Logic.Operations
 
                     foreach (WMIData secondItem in secondRead)
                     {
-                        foreach (WMIData.LogicalDisk dsk2 in secondItem.Disks)
+                        foreach (WMIData.LogicalDisk secondDisk in secondItem.Disks)
                         {
                             // Samples are paired by server name and disk name. A server missing
                             // from the second read leaves its disk queue column empty.
-                            if (firstItem.ServerName == secondItem.ServerName && dsk.DiskName == dsk2.DiskName)
+                            if (firstItem.ServerName == secondItem.ServerName && dsk.DiskName == secondDisk.DiskName)
                             {
                                 try
                                 {
-                                    if (dsk2.DiskQueueLength_TimeStamp != dsk.DiskQueueLength_TimeStamp)
-                                        workRow["AVGDISKQUELENG"] = Math.Round((dsk2.DiskQueueLength - dsk.DiskQueueLength) / ((dsk2.DiskQueueLength_TimeStamp - dsk.DiskQueueLength_TimeStamp)), 2).ToString();
+                                    if (secondDisk.DiskQueueLength_TimeStamp != dsk.DiskQueueLength_TimeStamp)
+                                        workRow["AVGDISKQUELENG"] = Math.Round((secondDisk.DiskQueueLength - dsk.DiskQueueLength) / ((secondDisk.DiskQueueLength_TimeStamp - dsk.DiskQueueLength_TimeStamp)), 2).ToString();
                                 }
                                 catch (Exception ex)
                                 {
