@@ -913,12 +913,12 @@ namespace xcAdmin
                         IxcCPQuery spQuery = SPAccessC.GetQuery();
                         MakeSureSelectedFolderIsNotNull();
                         spQuery.Folder = SelectedFolder;
-                        string id2 = "";
+                        string selectedFolderId = "";
                         if (spQuery.Folder != null)
                         {
-                            id2 = spQuery.Folder.UniqueId.ToString();
+                            selectedFolderId = spQuery.Folder.UniqueId.ToString();
                         }
-                        DataView dt = GetItems(id2);
+                        DataView dt = GetItems(selectedFolderId);
 
                         if (Mode == COPY_MOVE_MODE && dt != null)
                         {
