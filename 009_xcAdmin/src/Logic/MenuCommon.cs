@@ -1384,8 +1384,8 @@ namespace xcAdmin.Logic
 
         public static void DisplayMessages(string[] sMessage, string title, WebControl DisplayControl, UpdatePanel updpanel, WebControl ctrlSetFocus)
         {
-            string sMessage1 = ConsolidateMessages( sMessage);
-            PopupAlert(title + sMessage1, DisplayControl);
+            string consolidatedMessage = ConsolidateMessages( sMessage);
+            PopupAlert(title + consolidatedMessage, DisplayControl);
             if (ctrlSetFocus != null)
             {
                 SetFocusLater(ctrlSetFocus);
