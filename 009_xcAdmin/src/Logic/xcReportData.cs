@@ -506,10 +506,10 @@ namespace xcAdmin.Logic
                     }
                     if (xpi.sControlType == "TextBox" || xpi.sControlType == "DatePicker")
                     {
-                        var xrepParms1 = reportDoc.Descendants((xname) + "DataSetReference").Where(q => q.Ancestors((xname) + "ReportParameter").ElementAt(0).Attribute("Name").Value == xpi.sName);
+                        var xrepDataSetRefs = reportDoc.Descendants((xname) + "DataSetReference").Where(q => q.Ancestors((xname) + "ReportParameter").ElementAt(0).Attribute("Name").Value == xpi.sName);
 
                         foreach (var textbox in
-                            from q in xrepParms1
+                            from q in xrepDataSetRefs
                             select
                                 new xcDDDataSet
                                 {
@@ -523,11 +523,11 @@ namespace xcAdmin.Logic
                         }
                     }
 
-                    var xrepParms2 = reportDoc.Descendants((xname) + "ReportParameter").Where(q => q.Attribute("Name").Value == xpi.sName);
-                    if (xrepParms2 != null)
+                    var xrepNamedParms = reportDoc.Descendants((xname) + "ReportParameter").Where(q => q.Attribute("Name").Value == xpi.sName);
+                    if (xrepNamedParms != null)
                     {
 
-                        foreach (var q in xrepParms2)
+                        foreach (var q in xrepNamedParms)
                         {
 
                             foreach (var dflt in
@@ -547,8 +547,8 @@ namespace xcAdmin.Logic
 
                     if (xpi.hasDependents)
                     {
-                        var xrepParms3 = reportExt.Descendants("ReportParameter").Where(re => re.Ancestors("ReportExtra").ElementAt(0).Attribute("ReportName").Value == reportNameExt);
-                        var xdeps = from a in xrepParms3.SelectMany(re => re.Descendants("Parameter"),
+                        var xrepExtraParms = reportExt.Descendants("ReportParameter").Where(re => re.Ancestors("ReportExtra").ElementAt(0).Attribute("ReportName").Value == reportNameExt);
+                        var xdeps = from a in xrepExtraParms.SelectMany(re => re.Descendants("Parameter"),
                                         (re, x) => new { re, x })
                                     where a.re.Attribute("Name").Value == xpi.sName
                                     select new xcDependentCtrls
