@@ -1392,9 +1392,9 @@ namespace xcAdmin.Logic
             int controlWidth = 150;
             int controlHeight = 0;
             double maxWidth = 0;
-            double maxWidth2 = 0;
+            double maxWidthRest = 0;
             double minWidth = 0;
-            double minWidth2 = 0;
+            double minWidthRest = 0;
 
             System.DateTime today = DateTime.Today;
             today.ToShortDateString();
@@ -2708,13 +2708,13 @@ namespace xcAdmin.Logic
                     }
                     else
                     {
-                        if (maxWidth2 < calccontrolWidth)
+                        if (maxWidthRest < calccontrolWidth)
                         {
-                            maxWidth2 = calccontrolWidth;
+                            maxWidthRest = calccontrolWidth;
                         }
-                        if (minWidth2 > calccontrolWidth)
+                        if (minWidthRest > calccontrolWidth)
                         {
-                            minWidth2 = calccontrolWidth;
+                            minWidthRest = calccontrolWidth;
                         }
                     }
 
@@ -3044,17 +3044,17 @@ namespace xcAdmin.Logic
                 string[] testUsers = sUsers.Split(new char[] { ';' });
                 for (int i = 0; i < testUsers.Length; i++)
                 {
-                    int ind1 = 0, index = 0;
+                    int starPos = 0, starCount = 0;
                     // The count stops at two, because two or more '*' in a single
                     // semicolon-separated entry is enough to reject it. For example, "a*b" passes
                     // and "*a*" fails.
-                    while ((ind1 = testUsers[i].IndexOf('*', ind1)) != -1 && index < 2)
+                    while ((starPos = testUsers[i].IndexOf('*', starPos)) != -1 && starCount < 2)
                     {
-                        index++;
-                        ind1++;
+                        starCount++;
+                        starPos++;
                     }
 
-                    if (index > 1)
+                    if (starCount > 1)
                     {
                         bReturn = false;
                         sMessage[nMsg] = xcAdminResources.InvalidWildcardString;
@@ -3197,19 +3197,19 @@ namespace xcAdmin.Logic
                         // text. A parse failure is reported as "not a date".
                         if (paramInfo.sValidationType == "DATEVALORBLANK" && !dp.DateInput.IsEmpty || paramInfo.sValidationType == "DATEVAL") // not required but if there, must be a date
                         {
-                            DateTime dt1 = DateTime.Parse(dp.DateInput.Text);
+                            DateTime enteredDate = DateTime.Parse(dp.DateInput.Text);
                             // Add throws if the key is already present; that exception is caught
                             // below and reported as "not a date".
-                            rptObj.htParmValues.Add(dp.ID, dt1);
+                            rptObj.htParmValues.Add(dp.ID, enteredDate);
                             if (dp.ID == "StartDate")
                             {
                                 bGotStartDt = true;
-                                compareStart = dt1;
+                                compareStart = enteredDate;
                             }
                             if (dp.ID == "EndDate")
                             {
                                 bGotEndDt = true;
-                                compareEnd = dt1;
+                                compareEnd = enteredDate;
                             }
                         }
                         else if (paramInfo.sValidationType == "DATEVALORBLANK" && dp.DateInput.IsEmpty && rptObj.htParmValues.ContainsKey(dp.ID))
