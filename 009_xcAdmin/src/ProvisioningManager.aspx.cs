@@ -422,9 +422,9 @@ namespace xcAdmin
         /// </summary>
         protected void setSettingsLinksForTemplate()
         {
-            bool c1 = false;
-            bool c2 = false;
-            bool c3 = false;
+            bool hasSetCollection = false;
+            bool hasSetSite = false;
+            bool hasSetListProperties = false;
             if (ctrlr.TemplateContracts.Count > 0)
             {
                 foreach (KeyValuePair<string, string> kvp in ctrlr.TemplateContracts)
@@ -432,20 +432,20 @@ namespace xcAdmin
                     switch (kvp.Key)
                     {
                         case "SetCollection":
-                            c1 = true;
+                            hasSetCollection = true;
                             break;
                         case "SetSite":
-                            c2 = true;
+                            hasSetSite = true;
                             break;
                         case "SetListProperties":
-                            c3 = true;
+                            hasSetListProperties = true;
                             break;
                     }
                 }
             }
-            chkSetSCProp.Checked = c1;
-            chkSetSiteProp.Checked = c2;
-            chkSetListProp.Checked = c3;
+            chkSetSCProp.Checked = hasSetCollection;
+            chkSetSiteProp.Checked = hasSetSite;
+            chkSetListProp.Checked = hasSetListProperties;
         }
 
         protected void setVisibleSettingsLinksByType(string type)
