@@ -438,9 +438,9 @@ namespace xcAdmin
                         if (!(trv.Mode == "SITE") && !(trv.Mode == "USERMGMNT"))
                         {
                             curNode = trv.getNodeInfo(h);
-                            XmlNode n1 = trv.getNodeInfo(h).xmlNode;
-                            trv.getLists(n1, curNode, "");
-                            foreach (XmlNode childList in n1.ChildNodes)
+                            XmlNode nodeXml = trv.getNodeInfo(h).xmlNode;
+                            trv.getLists(nodeXml, curNode, "");
+                            foreach (XmlNode childList in nodeXml.ChildNodes)
                             {
                                 bool blnHasAccess = true;
                                 // When AvailableOnlySites is non-empty, SITE children are limited
