@@ -188,13 +188,13 @@ namespace xcAdmin.UserControls
 
             if (IsPostBack)
             {
-                string name = Request.Params.Get("__EVENTARGUMENT");
-                string name2 = Request.Params.Get("__EVENTTARGET");
+                string eventArgument = Request.Params.Get("__EVENTARGUMENT");
+                string eventTarget = Request.Params.Get("__EVENTTARGET");
 
                 // Fallback when the popup closes through a postback with target "ChromeReload" and
                 // argument equal to this control's ID. It rebinds the grid from the cache in the
                 // same way as the AJAX path.
-                if (name == this.ID && name2 == "ChromeReload")
+                if (eventArgument == this.ID && eventTarget == "ChromeReload")
                 {
                     List<PIIApprovalData> ApprovalUsers = (List<PIIApprovalData>)xcCache.getStoredCacheObject(this.ID + ApprovalPeoplePickerTaskId.ToString(), false);
                     if (ApprovalUsers != null && ApprovalUsers.Count > 0)

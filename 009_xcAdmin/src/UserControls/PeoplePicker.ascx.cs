@@ -95,12 +95,12 @@ namespace xcAdmin.UserControls
 
             if (IsPostBack)
             {
-                string name = Request.Params.Get("__EVENTARGUMENT");
-                string name2 = Request.Params.Get("__EVENTTARGET");
+                string eventArgument = Request.Params.Get("__EVENTARGUMENT");
+                string eventTarget = Request.Params.Get("__EVENTTARGET");
 
                 // Postback fallback for the popup closing. It adds the user stored in the cache
                 // under the ID plus "_User" plus the task ID.
-                if (name == this.ID && name2 == "ChromeReload")
+                if (eventArgument == this.ID && eventTarget == "ChromeReload")
                 {
                     var value = xcCache.getStoredCacheObject(this.ID + "_User" + PeoplePickerTaskId, true);
                     if (value != null)
@@ -112,7 +112,7 @@ namespace xcAdmin.UserControls
                             cpUsers = user;
                         }
 
-                        Session.Remove(name + "_User");
+                        Session.Remove(eventArgument + "_User");
 
                         OnPeoplePickerOnChange(this.ID, true);
                         UpdateView1.Update();
