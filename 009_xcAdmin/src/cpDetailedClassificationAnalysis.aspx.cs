@@ -495,15 +495,15 @@ namespace xcAdmin
                     }
 
                     bool UpdateSynonym = false;
-                    List<PIIReclassifyDetails> items1 = new List<PIIReclassifyDetails>();
+                    List<PIIReclassifyDetails> itemsToReclassify = new List<PIIReclassifyDetails>();
                     // The controller can drop or change items before they are saved. When it
                     // reports a synonym update, the page shows a client-side alert once it loads.
-                    items1 = controller.CheckReclassificationState(items, out UpdateSynonym);
+                    itemsToReclassify = controller.CheckReclassificationState(items, out UpdateSynonym);
                     if (UpdateSynonym)
                     {
                         ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "reclassify", "ReclassificationAlert()", true);
                     }
-                    controller.ReclassifyItems(drpReclassify.SelectedItem.Text, items1);
+                    controller.ReclassifyItems(drpReclassify.SelectedItem.Text, itemsToReclassify);
                     // The counts are rebuilt and the grid's source is cleared, so Rebind calls
                     // NeedDataSource and shows the reclassified rows under their new severities.
                     PopulateTabStrip();
