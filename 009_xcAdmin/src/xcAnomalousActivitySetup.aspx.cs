@@ -178,7 +178,7 @@ namespace xcAdmin
             StringBuilder builder = new StringBuilder();
             // An empty title gives the plain "ControlPoint" heading. Any other title is added
             // after a colon.
-            string title1 = title != "" ? "ControlPoint: " + title : "ControlPoint";
+            string alertTitle = title != "" ? "ControlPoint: " + title : "ControlPoint";
 
             if (Page.IsPostBack == true)
             {
@@ -194,7 +194,7 @@ namespace xcAdmin
             builder.Append("var oWnd = radalert('");
             builder.Append(message);
             builder.Append("'," + oWidth + "," + oHeight + ",'");
-            builder.Append(title1);
+            builder.Append(alertTitle);
             builder.Append("');");
 
             builder.Append("var popupElement = oWnd.get_popupElement();");
