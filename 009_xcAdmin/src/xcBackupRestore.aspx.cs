@@ -561,8 +561,8 @@ namespace xcAdmin
       private bool ValidateGrid()
       {
           bool valuesInvalid = false;
-          long bid;
-          long bid2;
+          long firstBackupId;
+          long secondBackupId;
           string theURLOfFirst;
           string theURLOfSecond;
           if (grdBackupList.SelectedItems.Count == 0)
@@ -582,12 +582,12 @@ namespace xcAdmin
                   // This also stops the loop when nothing is selected, because the first check has
                   // already failed.
                   if (valuesInvalid) break;
-                  bid = galsaRio.Logic.CoreCommon.xc2long(first.OwnerTableView.DataKeyValues[first.ItemIndex]["BackupId"]);
+                  firstBackupId = galsaRio.Logic.CoreCommon.xc2long(first.OwnerTableView.DataKeyValues[first.ItemIndex]["BackupId"]);
                   theURLOfFirst = GetDataRowFromGrid(first)["WebUrl"].ToString();
                   foreach (GridDataItem second in grdBackupList.SelectedItems)
                 {
-                  bid2 = galsaRio.Logic.CoreCommon.xc2long(second.OwnerTableView.DataKeyValues[second.ItemIndex]["BackupId"]);
-                  if (bid != bid2)
+                  secondBackupId = galsaRio.Logic.CoreCommon.xc2long(second.OwnerTableView.DataKeyValues[second.ItemIndex]["BackupId"]);
+                  if (firstBackupId != secondBackupId)
                   {
                     theURLOfSecond = GetDataRowFromGrid(second)["WebUrl"].ToString();
                     if (theURLOfFirst == theURLOfSecond)
