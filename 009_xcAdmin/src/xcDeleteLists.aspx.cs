@@ -60,8 +60,8 @@ namespace xcAdmin
         // state, so adding it again on a postback would duplicate the handler.
         btnRun.Attributes.Add("onclick", "return confirmDelete('" + xcAdminResources.AreYouSureToDeleteSelectedLists + "');");
       }
-      string sCheckBoxName2 = "chkExportLists";
-      Control chkExportLists = FindControlRecursive(titleBoxExport, sCheckBoxName2);
+      string sExportCheckBoxName = "chkExportLists";
+      Control chkExportLists = FindControlRecursive(titleBoxExport, sExportCheckBoxName);
 
       if (chkExportLists != null)
       {
