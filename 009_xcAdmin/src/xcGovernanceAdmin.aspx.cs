@@ -1185,10 +1185,10 @@ namespace xcAdmin
         protected DataSet LoadDynamicDataContractGrid()
         {
             DataSet ds = new DataSet();
-            DataTable tbl1 = LoadDynamicDataContracts();
-            DataTable tbl2 = LoadDynamicDataContractElements();
-            ds.Tables.Add(tbl1);
-            ds.Tables.Add(tbl2);
+            DataTable contractsTable = LoadDynamicDataContracts();
+            DataTable elementsTable = LoadDynamicDataContractElements();
+            ds.Tables.Add(contractsTable);
+            ds.Tables.Add(elementsTable);
 
             return ds;
         }
@@ -1463,16 +1463,16 @@ namespace xcAdmin
                 IGridEditableColumn ed = column as IGridEditableColumn;
                 if ((ed != null) && (ed.IsEditable == true))
                 {
-                    object o = editMan.GetColumnEditor(ed);
+                    object columnEditor = editMan.GetColumnEditor(ed);
                     
                     string paramName = "@" + column.UniqueName;
-                    string txt =  o.ToString();
+                    string txt =  columnEditor.ToString();
                     object val = null;
 
-                    var editor = o as GridTextColumnEditor;
-                    var gbe = o as GridBoolColumnEditor;
-                    var gde = o as GridDropDownColumnEditor;
-                    var gde1 = o as GridDateTimeColumnEditor;
+                    var editor = columnEditor as GridTextColumnEditor;
+                    var gbe = columnEditor as GridBoolColumnEditor;
+                    var gde = columnEditor as GridDropDownColumnEditor;
+                    var dateTimeEditor = columnEditor as GridDateTimeColumnEditor;
 
                     if (editor != null)
                     {
@@ -1490,10 +1490,10 @@ namespace xcAdmin
                         string dropDownSelectedText = gde.SelectedText + "; " + gde.SelectedValue;
                         val = gde.SelectedValue;
                     }
-                    if (gde1 != null)
+                    if (dateTimeEditor != null)
                     {
-                        string text = gde1.Text;
-                        val = gde1.Text;
+                        string text = dateTimeEditor.Text;
+                        val = dateTimeEditor.Text;
                     }
 
                     // A null val is added when the editor type is none of the four handled here;
