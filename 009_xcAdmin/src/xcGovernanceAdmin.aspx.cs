@@ -1391,9 +1391,9 @@ namespace xcAdmin
 
             var questions = xmlDoc.Descendants("xcDynamicQuestion").Select(q => q);
 
-            foreach (XElement e1 in questions)
+            foreach (XElement question in questions)
             {
-                e1.Add(new XElement(txtField.Text.Trim(), txtFillField.Text.Trim()));
+                question.Add(new XElement(txtField.Text.Trim(), txtFillField.Text.Trim()));
             }
 
             xmlDoc.Save(XmlPathDynamicQuestions);
@@ -1418,13 +1418,13 @@ namespace xcAdmin
 
                 var elements = xmlDoc.Elements();
 
-                foreach (XElement e1 in elements)
+                foreach (XElement contractElement in elements)
                 {
                     // XName compares to the string through the implicit conversion, which yields a
                     // name with no namespace, so only unqualified element names can match.
-                    if (e1.Name == colName)
+                    if (contractElement.Name == colName)
                     {
-                        e1.Value = colValue;
+                        contractElement.Value = colValue;
                         xml = xmlDoc.ToString();
                         break;
                     }
