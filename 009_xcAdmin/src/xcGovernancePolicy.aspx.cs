@@ -699,7 +699,7 @@ namespace xcAdmin
             string sConfMessage = "";
             string sMessage = "";
             string sProvDataContractDelSP = "";
-            string sRes2 = "";
+            string sAnswersDelSP = "";
             string sProvDelSP = "";
             string sCPInstanceDeleteSP = "";
             string sCPJobSP = "";
@@ -759,7 +759,7 @@ namespace xcAdmin
                         // Delete Governance Policy - all instances and other instance stuff
                         sCPJobSP = "UPDATE_SCHEDULEDJOB_FOR_POLICY";
                         sProvDataContractDelSP = "DELETE_DATACONTRACT_FOR_POLICY";
-                        sRes2 = "DELETE_ANSWERS_FOR_POLICY";
+                        sAnswersDelSP = "DELETE_ANSWERS_FOR_POLICY";
                         sCPInstanceDeleteSP = "DELETE_INSTANCE_FOR_POLICY";
                         sProvDelSP = "DELETE_POLICY";
                         parms.Add("@xcGovernancePolicyId", CurrentPolicyId);
@@ -780,9 +780,9 @@ namespace xcAdmin
                             sCPInstanceDeleteSP = "DELETE_INSTANCE_FOR_INSTANCE";
                             parms.Add("@xcGovPolicyInstanceId", CurrentPolicyInstanceId);
                             successMsg = string.Format(WizardQuestions.PolicyInstanceHasBeenDeleted, sPolicyName);
-                            string sFmtStr2 = string.Format(WizardQuestions.PolicyInstanceHasBeenDeleted, sPolicyName);
-                            string sFmtStr3 = string.Format(WizardQuestions.GovPolicyName, sPolicyName);
-                            sConfMessage = sFmtStr2 + " for " + sFmtStr3;
+                            string sInstanceDeleted = string.Format(WizardQuestions.PolicyInstanceHasBeenDeleted, sPolicyName);
+                            string sPolicyNameText = string.Format(WizardQuestions.GovPolicyName, sPolicyName);
+                            sConfMessage = sInstanceDeleted + " for " + sPolicyNameText;
                             sMessage = "DeleteGovernancePolicyInstance";
                         }
                         else
@@ -799,7 +799,7 @@ namespace xcAdmin
                     // reported while the rest still run.
                     try
                     {
-                        GovernancePolicy.DeletePolicyOrInstance(CurrentPolicyId, sProvDataContractDelSP, sRes2, sProvDelSP, sCPInstanceDeleteSP, sCPJobSP, parms);
+                        GovernancePolicy.DeletePolicyOrInstance(CurrentPolicyId, sProvDataContractDelSP, sAnswersDelSP, sProvDelSP, sCPInstanceDeleteSP, sCPJobSP, parms);
                         GovernancePolicy.SetTaskInfo(sConfMessage, sMessage);
                         msg = AddMessage(msg, successMsg);
                     }
