@@ -384,11 +384,11 @@ namespace xcAdmin
             int Index = gdi.ItemIndex;
             if (Index > -1)
             {
-                PTTreeNode nd1 = SelectionList[Index];
-                nd1.AllChildren = xcchk.Checked;
+                PTTreeNode selectedNode = SelectionList[Index];
+                selectedNode.AllChildren = xcchk.Checked;
                 // Checking "include children" removes any nodes already selected under this node,
                 // and refreshes only if something was removed.
-                if (xcchk.Checked && DeleteCheckedChildren(nd1, ref SelectionList))
+                if (xcchk.Checked && DeleteCheckedChildren(selectedNode, ref SelectionList))
                     Refresh(xcGrid1, updSelection, ref SelectionList);
             }
         }
