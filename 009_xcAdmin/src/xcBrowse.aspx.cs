@@ -862,10 +862,10 @@ namespace xcAdmin
         /// <summary>
         /// Initializes the properties.
         /// </summary>
-        /// <param name="nd1"></param>
-        private void InitializeProperties(PTTreeNode nd1)
+        /// <param name="destinationNode"></param>
+        private void InitializeProperties(PTTreeNode destinationNode)
         {
-            PTTreeNode nd = nd1;
+            PTTreeNode nd = destinationNode;
             xcSecurity.RunWithElevatedPrivileges(delegate
             {
                 desFarmID = SPAccessC.GetFarmId().ToString();
