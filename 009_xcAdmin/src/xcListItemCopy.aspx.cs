@@ -2071,15 +2071,15 @@ namespace xcAdmin
                         // selected. The click's own row is left as the grid shows it.
                         foreach (DataRow row in dtView.Table.Rows)
                         {
-                            int curId1;
-                            Int32.TryParse(row["ID"].ToString(), out curId1);
+                            int siblingId;
+                            Int32.TryParse(row["ID"].ToString(), out siblingId);
                             if (xcTree.SelectedNode != null)
                                 if (xcTree.SelectedNode.ToolTip != "-1")
-                                    if (!intItemIds.ContainsKey(curId1))
-                                        if (curId1 != curId)
+                                    if (!intItemIds.ContainsKey(siblingId))
+                                        if (siblingId != curId)
                                             if (intItemIds.ContainsKey(Convert.ToInt32(xcTree.SelectedNode.ToolTip)))
                                             {
-                                                intItemIds.Add(curId1, ItemIds);
+                                                intItemIds.Add(siblingId, ItemIds);
                                             }
 
                             try
@@ -2087,11 +2087,11 @@ namespace xcAdmin
 
                                 if (intItemIds == null)
                                     intItemIds = new Dictionary<int, Object>();
-                                int curId2;
-                                Int32.TryParse(row["ID"].ToString(), out curId2);
+                                int rowItemId;
+                                Int32.TryParse(row["ID"].ToString(), out rowItemId);
                                 if (!(e.Item as GridDataItem).Selected)
                                 {
-                                    if (curId2 == curId)
+                                    if (rowItemId == curId)
                                     {
 
                                         List<int> listInIntItems = new List<int>();
@@ -2323,14 +2323,14 @@ namespace xcAdmin
                 if (!valid) // if Destination URL is correct format (Starts with HTTP)
                 {
                     GridAllSelectAndUnselect();                                        
-                    string url1 = SPAccessC.GetCPConfigurationRootSite().Url;
+                    string rootSiteUrl = SPAccessC.GetCPConfigurationRootSite().Url;
                     if (!string.IsNullOrEmpty(LibCommon.getAppSettings("INBOUNDCONTROLPOINTURL")))
                     {
-                        url1 = CoreCommon.GetHomeFarmUrl();
+                        rootSiteUrl = CoreCommon.GetHomeFarmUrl();
                     }
                     // The browse page gets this page's cache key as CID; the destination choice comes
                     // back through that cache entry.
-                    string browseUrl = url + "?ListName=" + ListName + "&Action=CPYLI&SSURL=" + url1 + "&CID=" + Convert.ToString(ViewState["xcListItemCopyCacheID"]) + "&FarmID="
+                    string browseUrl = url + "?ListName=" + ListName + "&Action=CPYLI&SSURL=" + rootSiteUrl + "&CID=" + Convert.ToString(ViewState["xcListItemCopyCacheID"]) + "&FarmID="
                                        + SPContext.Current.Site.WebApplication.Farm.Id.ToString() + "&SListTemp=" + listtemp + "&SListID=" + ndList[0].guid + "&IsClaim=" + claimsEnabled.ToString();
                     ScriptManager.RegisterStartupScript(xcBrowseDes, typeof(String), "alertScript1",
                                                         "Confirm(" + Microsoft.Security.Application.Encoder.JavaScriptEncode(browseUrl, true) + ");", true);
@@ -2500,8 +2500,8 @@ namespace xcAdmin
         private List<Logic.xcSPFields> filterfields(List<Logic.xcSPFields> sourcefields, List<Logic.xcSPFields> destfields, bool sourcefirst)
         {
             string loglinetwo = (sourcefirst == true) ? "***** Begin source fields in destination fields *****" : "***** Begin destination fields in source fields *****";
-            string logmsg1 = (sourcefirst == true) ? "src ListId: {0}, src Id: {1},  src InteralName: {2},  src Title: {3}" : "dest ListId: {0}, dest Id: {1},  dest InteralName: {2},  dest Title: {3}";
-            string logmsg2 = (sourcefirst == true) ? "dest ListId: {0}, dest Id: {1},  dest InteralName: {2},  dest Title: {3}" : "src ListId: {0}, src Id: {1},  src InteralName: {2},  src Title: {3}";
+            string itemLogFormat = (sourcefirst == true) ? "src ListId: {0}, src Id: {1},  src InteralName: {2},  src Title: {3}" : "dest ListId: {0}, dest Id: {1},  dest InteralName: {2},  dest Title: {3}";
+            string itemxLogFormat = (sourcefirst == true) ? "dest ListId: {0}, dest Id: {1},  dest InteralName: {2},  dest Title: {3}" : "src ListId: {0}, src Id: {1},  src InteralName: {2},  src Title: {3}";
             string loglinethree = (sourcefirst == true) ? "***** End source fields in destination fields *****" : "***** End destination fields in source fields *****";
             List<Logic.xcSPFields> finalfields = new List<Logic.xcSPFields>();
             foreach (Logic.xcSPFields item in sourcefields)
@@ -2509,14 +2509,14 @@ namespace xcAdmin
                 bool contains = false;
                 bool colnexistindest = false;
                 Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, loglinetwo, CoreCommon.NavigationSwitch);
-                Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format(logmsg1, item.ListId, item.Id.ToString(), item.InternalName, item.Title), CoreCommon.NavigationSwitch);
+                Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format(itemLogFormat, item.ListId, item.Id.ToString(), item.InternalName, item.Title), CoreCommon.NavigationSwitch);
                 foreach (Logic.xcSPFields itemx in destfields)
                 {
                     if (!string.IsNullOrEmpty(item.ListId) && item.ListId.Equals(itemx.ListId))
                     {
                         colnexistindest = true;
                     }
-                    Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format(logmsg2, itemx.ListId, itemx.Id.ToString(), itemx.InternalName, itemx.Title), CoreCommon.NavigationSwitch);
+                    Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, string.Format(itemxLogFormat, itemx.ListId, itemx.Id.ToString(), itemx.InternalName, itemx.Title), CoreCommon.NavigationSwitch);
                     // A field counts as shared only when its Id, internal name and title all
                     // match. User fields are always kept.
                     if (item.Id.Equals(itemx.Id) && item.InternalName.Equals(itemx.InternalName) && item.Title.Equals(itemx.Title))
