@@ -1247,8 +1247,8 @@ namespace xcAdmin
                 {
                     string pageUrl = "cpRegistrationPII.aspx?SessionId=" + myMaster.SessionId;
                     pageUrl = MenuCommon.PassObjectInURL("'" + sEncodedUrl + "'|'" + sname + "'", pageUrl);
-                    string encodedUrl1 = Server.HtmlEncode(pageUrl).Replace("&amp;", "&").Replace("'", "%27").Replace(" ", "%20").Replace("\\", "%5C");
-                    urlScript = "this.loadURL('" + encodedUrl1 + "');";
+                    string encodedRegistrationUrl = Server.HtmlEncode(pageUrl).Replace("&amp;", "&").Replace("'", "%27").Replace(" ", "%20").Replace("\\", "%5C");
+                    urlScript = "this.loadURL('" + encodedRegistrationUrl + "');";
                 }
 
                 if (Page.IsPostBack)
