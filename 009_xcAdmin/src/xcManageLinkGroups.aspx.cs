@@ -711,14 +711,14 @@ namespace xcAdmin
 
             # region Master
 
-            GroupData gData1 = new GroupData();
+            GroupData linkedGroup = new GroupData();
             string assocUrl = string.Empty;
-            GroupMgmtSupport.GetGroupProperties(LinkedGroupId, gData1, ref assocUrl);
+            GroupMgmtSupport.GetGroupProperties(LinkedGroupId, linkedGroup, ref assocUrl);
 
-            string msg1 = "";
-            if (GroupMgmtSupport.IsModelSiteCollUsed(memberSelection, gData1, ref msg1))
+            string modelSiteMsg = "";
+            if (GroupMgmtSupport.IsModelSiteCollUsed(memberSelection, linkedGroup, ref modelSiteMsg))
             {
-                msg = msg1;
+                msg = modelSiteMsg;
                 return false;
             }
 
@@ -747,8 +747,8 @@ namespace xcAdmin
                         masterSelections.Add(gData);
                         break;
                     case "WEB":
-                        List<GroupData> gData1 = GroupMgmtSupport.GetSiteGroupDataValues(node);
-                        masterSelections.AddRange(gData1);
+                        List<GroupData> siteGroups = GroupMgmtSupport.GetSiteGroupDataValues(node);
+                        masterSelections.AddRange(siteGroups);
                         break;
                 }
             }
@@ -795,17 +795,17 @@ namespace xcAdmin
                             }
                             break;
                         case "WEB":
-                            List<GroupData> gData1 = GroupMgmtSupport.GetSiteGroupDataValues(node);
+                            List<GroupData> siteGroups = GroupMgmtSupport.GetSiteGroupDataValues(node);
                             // Site collection admin rights are tested once per site node using the
                             // node's site guid, and then reused for each group of that site.
                             Guid g = node.SITEGUID;
                             bFound = PermissionsCommon.isUserSCAdmin(g.ToString(), currentUser);
-                            foreach (GroupData gd in gData1)
+                            foreach (GroupData gd in siteGroups)
                             {
                                 HasAccessToOneGroupForMaster = bFound || GroupMgmtSupport.DoesUserHaveMemberEditPerms(gd, currentUser);
                                 if (HasAccessToOneGroupForMaster)
                                 {
-                                    membersWithPerms.AddRange(gData1);
+                                    membersWithPerms.AddRange(siteGroups);
                                 }
                             }
                             // A site master passes as long as at least one group in the collected
@@ -830,12 +830,12 @@ namespace xcAdmin
                         switch (node.type)
                         {
                             case "GROUP":
-                                GroupData gData1 = GroupMgmtSupport.GetGroupDataValues(node);
-                                bFound = PermissionsCommon.isUserSCAdmin(gData1.SiteGuid, currentUser);
-                                HasAccessToOneGroupForMaster = bFound || GroupMgmtSupport.DoesUserHaveMemberEditPerms(gData1, currentUser);
+                                GroupData memberGroup = GroupMgmtSupport.GetGroupDataValues(node);
+                                bFound = PermissionsCommon.isUserSCAdmin(memberGroup.SiteGuid, currentUser);
+                                HasAccessToOneGroupForMaster = bFound || GroupMgmtSupport.DoesUserHaveMemberEditPerms(memberGroup, currentUser);
                                 if (!HasAccessToOneGroupForMaster)
                                 {
-                                    msg = "User does not have permissions to Link member group " + HttpUtility.HtmlEncode(gData1.GroupName);
+                                    msg = "User does not have permissions to Link member group " + HttpUtility.HtmlEncode(memberGroup.GroupName);
                                     DisplayTabName = "rpvMemeberGroups";
                                 }
                                 break;
@@ -860,28 +860,28 @@ namespace xcAdmin
             // others after the page opened are found only through the GetGroupMgmtId lookup that
             // follows.
             DataTable dt = Properties["MasterAssociations"] as DataTable;
-            foreach (GroupData gData1 in masterSelections)
+            foreach (GroupData masterGroup in masterSelections)
             {
-                bool bFound = !GroupMgmtSupport.IsExistingAssociation(gData1.FarmGuid, gData1.SiteGuid, gData1.WebGuid, gData1.GroupId, dt);
+                bool bFound = !GroupMgmtSupport.IsExistingAssociation(masterGroup.FarmGuid, masterGroup.SiteGuid, masterGroup.WebGuid, masterGroup.GroupId, dt);
                 if (bFound)
                 {
                     // "-1" means no management id exists yet, which is the only state in which the
                     // group may become a master.
-                    bFound = GroupMgmtSupport.GetGroupMgmtId(gData1.FarmGuid, gData1.SiteGuid, gData1.WebGuid, gData1.GroupId) == "-1";
+                    bFound = GroupMgmtSupport.GetGroupMgmtId(masterGroup.FarmGuid, masterGroup.SiteGuid, masterGroup.WebGuid, masterGroup.GroupId) == "-1";
                 }
                 if (!bFound)
                 {
-                    msg = string.Format(Belvovan.CommonCore.xcAdminResources.GrpMgr_MasterGroupAlreadyInUse, HttpUtility.HtmlEncode(gData1.GroupName));
+                    msg = string.Format(Belvovan.CommonCore.xcAdminResources.GrpMgr_MasterGroupAlreadyInUse, HttpUtility.HtmlEncode(masterGroup.GroupName));
                     DisplayTabName = "rpvMasterGroup";
                 }
                 else
                 {
                     if (memberSelection.Count > 0)
                     {
-                        string msg1 = "";
-                        if (GroupMgmtSupport.IsModelSiteCollUsed(memberSelection, gData1, ref msg1))
+                        string modelSiteMsg = "";
+                        if (GroupMgmtSupport.IsModelSiteCollUsed(memberSelection, masterGroup, ref modelSiteMsg))
                         {
-                            msg = msg1;
+                            msg = modelSiteMsg;
                             DisplayTabName = "rpvMemeberGroups";
                         }
                         else
