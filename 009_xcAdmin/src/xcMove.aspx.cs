@@ -1182,7 +1182,7 @@ namespace xcAdmin
         private void AddComment(XDocument doc)
         {
             string notEditable = xcAdminResources.NotEditable;
-            string override1 = xcAdminResources.trueorfalse;
+            string trueOrFalse = xcAdminResources.trueorfalse;
 
             var param = new SiteActions.MovingSiteParameters();
 
@@ -1194,9 +1194,9 @@ namespace xcAdmin
             SiteActions.AddComment(doc.Descendants("Compress").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("ExportVersion").Select(c => c), "None or All");
             SiteActions.AddComment(doc.Descendants("IncludeDescendants").Select(c => c), "All,Content and None");
-            SiteActions.AddComment(doc.Descendants("ExcludeDependencies").Select(c => c), override1);
-            SiteActions.AddComment(doc.Descendants("UseBlankSiteTemplate").Select(c => c), override1);
-            SiteActions.AddComment(doc.Descendants("DestinationBackup").Select(c => c), override1);
+            SiteActions.AddComment(doc.Descendants("ExcludeDependencies").Select(c => c), trueOrFalse);
+            SiteActions.AddComment(doc.Descendants("UseBlankSiteTemplate").Select(c => c), trueOrFalse);
+            SiteActions.AddComment(doc.Descendants("DestinationBackup").Select(c => c), trueOrFalse);
             SiteActions.AddComment(doc.Descendants("DestinationContentDBName").Select(c => c), "Content Database name");
             SiteActions.AddComment(doc.Descendants("SourceObjectType").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("SourceSiteLCID").Select(c => c), notEditable);
@@ -1207,14 +1207,14 @@ namespace xcAdmin
             SiteActions.AddComment(doc.Descendants("IsDestinationFarmSame").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("TaskID").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("SourceWebTemplate").Select(c => c), notEditable);
-            SiteActions.AddComment(doc.Descendants("UseSourceSiteTemplate").Select(c => c), override1);
+            SiteActions.AddComment(doc.Descendants("UseSourceSiteTemplate").Select(c => c), trueOrFalse);
             SiteActions.AddComment(doc.Descendants("DestionationObjectType").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("DestionationObjectGuid").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("DestionationSiteURL").Select(c => c), notEditable);
             SiteActions.AddComment(doc.Descendants("DestinationSiteTitle").Select(c => c), notEditable);
-            SiteActions.AddComment(doc.Descendants("UseTopLinkBarFromParent").Select(c => c), override1);
-            SiteActions.AddComment(doc.Descendants("DisplayThisSiteInParentTopLinkBar").Select(c => c), override1);
-            SiteActions.AddComment(doc.Descendants("DisplayThisSiteInQuickLunchAtParent").Select(c => c), override1);
+            SiteActions.AddComment(doc.Descendants("UseTopLinkBarFromParent").Select(c => c), trueOrFalse);
+            SiteActions.AddComment(doc.Descendants("DisplayThisSiteInParentTopLinkBar").Select(c => c), trueOrFalse);
+            SiteActions.AddComment(doc.Descendants("DisplayThisSiteInQuickLunchAtParent").Select(c => c), trueOrFalse);
             SiteActions.AddComment(doc.Descendants("SPDestinationUserName").Select(c => c), "SP User Account for destination");
             SiteActions.AddComment(doc.Descendants("ADDestinationUserName").Select(c => c), "AD User Account for destination");
             SiteActions.AddComment(doc.Descendants("SPUserName").Select(c => c), "SP User Account Name");
