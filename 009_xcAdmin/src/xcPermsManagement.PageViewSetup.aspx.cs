@@ -264,21 +264,21 @@ namespace xcAdmin
 
             // The false/true flag yields two separate backup lists, one for each of the "from" and
             // "to" drop-downs.
-            PropertyDict objListItems = ctrlr.GetBackups(siteGUID, webGUID, false);
-            PropertyDict objListItems2 = ctrlr.GetBackups(siteGUID, webGUID, true);
-            DataTable objTable = (DataTable)objListItems["DataSource"];
-            DataTable objTable2 = (DataTable)objListItems2["DataSource"];
+            PropertyDict fromBackups = ctrlr.GetBackups(siteGUID, webGUID, false);
+            PropertyDict toBackups = ctrlr.GetBackups(siteGUID, webGUID, true);
+            DataTable fromBackupTable = (DataTable)fromBackups["DataSource"];
+            DataTable toBackupTable = (DataTable)toBackups["DataSource"];
 
-            drpCompPermsFrom.DataTextField = objListItems["DataTextField"].ToString();
-            drpCompPermsFrom.DataValueField = objListItems["DataValueField"].ToString();
+            drpCompPermsFrom.DataTextField = fromBackups["DataTextField"].ToString();
+            drpCompPermsFrom.DataValueField = fromBackups["DataValueField"].ToString();
             drpCompPermsFrom.DataSource = null;
-            drpCompPermsFrom.DataSource = objTable;
+            drpCompPermsFrom.DataSource = fromBackupTable;
             drpCompPermsFrom.DataBind();
 
-            drpCompPermsto.DataTextField = objListItems2["DataTextField"].ToString();
-            drpCompPermsto.DataValueField = objListItems2["DataValueField"].ToString();
+            drpCompPermsto.DataTextField = toBackups["DataTextField"].ToString();
+            drpCompPermsto.DataValueField = toBackups["DataValueField"].ToString();
             drpCompPermsto.DataSource = null;
-            drpCompPermsto.DataSource = objTable2;
+            drpCompPermsto.DataSource = toBackupTable;
             drpCompPermsto.DataBind();
             // "-1" is preselected only when the list has items, because an empty list has no entry
             // to select.
