@@ -524,8 +524,8 @@ namespace xcAdmin
                     UpdateSPDesignerControls(null);
                     OnModifySPDesignerSettingsCheckedChanged(null, null);
 
-                    List<string> keys2 = new List<string>(SPAuditLogTrimmingMapping.Keys);
-                    keys2.ForEach(key => SPAuditLogTrimmingMapping[key] = data.GetValueForSPAuditLogTrimmingSetting(key));
+                    List<string> auditTrimmingKeys = new List<string>(SPAuditLogTrimmingMapping.Keys);
+                    auditTrimmingKeys.ForEach(key => SPAuditLogTrimmingMapping[key] = data.GetValueForSPAuditLogTrimmingSetting(key));
                     UpdateSPAuditLogControls(null);
                     OnModifySPAuditTrimmingCheckedChanged(null, null);
                 }
@@ -1272,8 +1272,8 @@ namespace xcAdmin
             }
             else
             {
-                int lim1 = 0;
-                int lim2 = 0;
+                int quotaLimit = 0;
+                int quotaWarning = 0;
                 // Quota is checked, but no template is chosen.
                 if (chckQuota.Checked && (drpQuotaTemplates.SelectedIndex <= 0))
                 {
@@ -1287,14 +1287,14 @@ namespace xcAdmin
                     if (drpQuotaTemplates.SelectedIndex == 1)
                     {
                         StringBuilder sb = new StringBuilder();
-                        if (!Int32.TryParse(numLimit.Text, out lim1))
+                        if (!Int32.TryParse(numLimit.Text, out quotaLimit))
                         {
                             FormatMessage(sb, "\"" + chckLimit.Text + "\" -  " + Belvovan.CommonCore.xcAdminResources.NOTANUMBER);
                             if (ctrlWebControl == null)
                                 ctrlWebControl = numLimit;
                             bValid = false;
                         }
-                        if (!Int32.TryParse(numWarning.Text, out lim2))
+                        if (!Int32.TryParse(numWarning.Text, out quotaWarning))
                         {
                             message[3] = "\"" + chckWarning.Text + "\" -  " + Belvovan.CommonCore.xcAdminResources.NOTANUMBER;
                             if (ctrlWebControl == null)
@@ -1304,7 +1304,7 @@ namespace xcAdmin
                         // With both limits checked, the warning must not exceed a positive
                         // maximum. For example, limit 500 with warning 600 is rejected; with limit
                         // 0, any warning passes.
-                        if (chckLimit.Checked && chckWarning.Checked && (lim1 > 0) && (lim2 > lim1))
+                        if (chckLimit.Checked && chckWarning.Checked && (quotaLimit > 0) && (quotaWarning > quotaLimit))
                         {
                             message[4] = lblValidationQuota.Text;
                             if (ctrlWebControl == null)
@@ -1312,14 +1312,14 @@ namespace xcAdmin
                             bValid = false;
                         }
                         // The upper bound is 999999 MB, and it applies to each box independently.
-                        if (chckLimit.Checked && lim1 > 999999)
+                        if (chckLimit.Checked && quotaLimit > 999999)
                         {
                             message[5] = this.GetLocalResourceObject("ValueOutOfRangeResource").ToString(); ;
                             if (ctrlWebControl == null)
                                 ctrlWebControl = numLimit;
                             bValid = false;
                         }
-                        if (chckWarning.Checked && lim2 > 999999)
+                        if (chckWarning.Checked && quotaWarning > 999999)
                         {
                             message[5] = this.GetLocalResourceObject("ValueOutOfRangeResource").ToString(); ;
                             if (ctrlWebControl == null)
@@ -1486,8 +1486,8 @@ namespace xcAdmin
 
                                 UpdateSPDesignerControls(null);
 
-                                List<string> keys2 = new List<string>(SPAuditLogTrimmingMapping.Keys);
-                                keys2.ForEach(key =>
+                                List<string> auditTrimmingKeys = new List<string>(SPAuditLogTrimmingMapping.Keys);
+                                auditTrimmingKeys.ForEach(key =>
                                         SPAuditLogTrimmingMapping[key] = Belvovan.Core.OuterModel.CommonProcessing.CPCommonA.GetSPAuditLogTrimmingSettingForControl(key, cpSite)
                                     );
 
