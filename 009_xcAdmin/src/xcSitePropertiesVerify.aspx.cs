@@ -253,10 +253,10 @@ namespace xcAdmin
         {
             DataTable table = new DataTable("xyz123");
             Data.BuildDisplayTable(table, Belvovan.SPAccessAdmin.SPACompatible.VersionNumber());
-            DataTable table1 = table.Copy();
+            DataTable displayTable = table.Copy();
 
             // breakup custom properties token into separate row
-            var customPropRow = table1
+            var customPropRow = displayTable
                   .AsEnumerable()
                   .Where(r => r.Field<object>("Section").ToString() == xcAdminResources.ModifyCustomProperties)
                   .FirstOrDefault();
@@ -274,14 +274,14 @@ namespace xcAdmin
                         string[] newcodedvalue = code.Split(new char[] { '=' });
                         if (newcodedvalue.Count() == 2)
                         {
-                            DataRow tempItem = table1.NewRow();
-                            tempItem["Section"] = newcodedvalue[0];
-                            tempItem["Value"] = newcodedvalue[1];
-                            table1.Rows.Add(tempItem);
+                            DataRow propertyRow = displayTable.NewRow();
+                            propertyRow["Section"] = newcodedvalue[0];
+                            propertyRow["Value"] = newcodedvalue[1];
+                            displayTable.Rows.Add(propertyRow);
                         }
                     }
                     // remove custom prop token row
-                    table1.Rows.Remove(customPropRow);
+                    displayTable.Rows.Remove(customPropRow);
                 }
 
             }
@@ -292,7 +292,7 @@ namespace xcAdmin
             // they get section styling.
             if (Data is SiteData)
             {
-                foreach (DataRow data in table1.Rows)
+                foreach (DataRow data in displayTable.Rows)
                 {
                     if (!string.IsNullOrEmpty(data["Value"].ToString()))
                     {
@@ -304,7 +304,7 @@ namespace xcAdmin
             // The grid binds to the processed copy. The untouched original goes into originalUserData, which
             // nothing here reads.
             originalUserData.Tables.Add(table);
-            ds.Tables.Add(table1);
+            ds.Tables.Add(displayTable);
             grdSiteProperties.Columns[0].HeaderText = xcAdminResources.Section;
             grdSiteProperties.Columns[1].HeaderText = xcAdminResources.Value;
             grdSiteProperties.DataSource = ds.Tables[0];
