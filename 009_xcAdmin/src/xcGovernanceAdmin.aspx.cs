@@ -467,13 +467,13 @@ namespace xcAdmin
                 IGridEditableColumn ed = column as IGridEditableColumn;
                 if ((ed != null) && (ed.IsEditable == true))
                 {
-                    object o = editMan.GetColumnEditor(ed);
+                    object columnEditor = editMan.GetColumnEditor(ed);
                     
                     string paramName = "@" + column.UniqueName;
-                    string txt = o.ToString();
+                    string txt = columnEditor.ToString();
                     object val = null;
 
-                    var editor = o as GridTextColumnEditor;
+                    var editor = columnEditor as GridTextColumnEditor;
 
                     if (editor != null)
                     {
@@ -525,10 +525,10 @@ namespace xcAdmin
                 IGridEditableColumn ed = column as IGridEditableColumn;
                 if ((ed != null) && (ed.IsEditable == true))
                 {
-                    object o = editMan.GetColumnEditor(ed);
+                    object columnEditor = editMan.GetColumnEditor(ed);
                     string paramName = "@" + column.UniqueName;
                     object val = null;
-                    var editor = o as GridTextColumnEditor;
+                    var editor = columnEditor as GridTextColumnEditor;
 
                     if (editor != null)
                     {
@@ -1573,12 +1573,12 @@ namespace xcAdmin
                 IGridEditableColumn ed = column as IGridEditableColumn;
                 if ((ed != null) && (ed.IsEditable == true))
                 {
-                    object o = editMan.GetColumnEditor(ed);
+                    object columnEditor = editMan.GetColumnEditor(ed);
                     string paramName = "@" + column.UniqueName;
                     object val = null;
-                    var editor = o as GridTextColumnEditor;
-                    var gbe = o as GridBoolColumnEditor;
-                    var gde = o as GridDropDownColumnEditor;
+                    var editor = columnEditor as GridTextColumnEditor;
+                    var gbe = columnEditor as GridBoolColumnEditor;
+                    var gde = columnEditor as GridDropDownColumnEditor;
 
                     if (editor != null)
                     {
