@@ -1889,9 +1889,9 @@ namespace xcAdmin
 
             foreach (Control child in ctrl.Controls) 
             {
-                Control tmp = FindControlRecursive(child, ControlId); 
-                if (tmp != null) 
-                    return tmp;
+                Control foundControl = FindControlRecursive(child, ControlId); 
+                if (foundControl != null) 
+                    return foundControl;
             }
             return null; 
         }
