@@ -1109,15 +1109,15 @@ namespace xcAdmin
             }
             // save the Temporary Location
             XmlDocument tempLocation = new XmlDocument();
-            XmlElement temp;
-            temp = tempLocation.CreateElement("Location");
+            XmlElement locationElement;
+            locationElement = tempLocation.CreateElement("Location");
             XmlAttribute att;
 
             att = tempLocation.CreateAttribute("Path");
             att.Value = txtPath.Text.Trim();
-            temp.SetAttributeNode(att);
+            locationElement.SetAttributeNode(att);
 
-            tempLocation.AppendChild(temp);
+            tempLocation.AppendChild(locationElement);
             CommonProcessing.CommonC.SetPersonalInfo(tempLocation, SPAccessC.GetUserName(), "", null, "TEMPORARYLOCATION");
 
         }
