@@ -1599,8 +1599,8 @@ namespace xcAdmin
                 }
                 if (Mode == GENERAL_MODE)
                 {
-                    CPUserValues tmp = RelaxedS.GetCPUserValues(CurrentUser);
-                    checkSecurity = tmp.isUserBusinessAdministrator;
+                    CPUserValues currentUserValues = RelaxedS.GetCPUserValues(CurrentUser);
+                    checkSecurity = currentUserValues.isUserBusinessAdministrator;
                     chckList.Checked = true;
                     chckList.Enabled = false;
                     if ((Request.QueryString["type"] != null) && (Request.QueryString["type"] == "ITEM"))
