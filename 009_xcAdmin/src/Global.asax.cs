@@ -68,7 +68,7 @@ namespace xcAdmin
         {
             // Reading SessionID here makes ASP.NET keep a stable session ID from the first
             // request.
-            string x = Session.SessionID;
+            string sessionId = Session.SessionID;
         }
 
         /// <summary>
