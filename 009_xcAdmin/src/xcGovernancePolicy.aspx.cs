@@ -669,12 +669,12 @@ namespace xcAdmin
                         {
                             // PolicyScope is parsed as XML with Item elements that carry URL and
                             // name attributes; a missing attribute throws here during binding.
-                            var x = from listitem in XElement.Parse(PolicyScope).Elements("Item")
+                            var scopeItems = from listitem in XElement.Parse(PolicyScope).Elements("Item")
                                     select Microsoft.Security.Application.Encoder.HtmlEncode(listitem.Attribute("URL").Value) + " (" + Microsoft.Security.Application.Encoder.HtmlEncode(listitem.Attribute("name").Value) + ")";
-                            if (x.Count() > 0)
+                            if (scopeItems.Count() > 0)
                             {
                                 StringBuilder sBuilder = new StringBuilder("");
-                                foreach (string listItem in x)
+                                foreach (string listItem in scopeItems)
                                 {
                                     sBuilder.Append(string.Format("{0}<br/>", listItem));
                                 }
