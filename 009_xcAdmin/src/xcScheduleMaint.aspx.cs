@@ -126,15 +126,15 @@ namespace xcAdmin
                 
                 //Get the cached job data
                 string key = Request.QueryString["XKey"];
-                object o = null;
+                object cachedJob = null;
 
                 // The cached job is read only on the first load; if the cache has no valid
                 // xcJobDataContract under this key, scheduleData is null and the job settings
                 // below are skipped.
                 if (key != null)
                 {
-                    o = xcCache.getStoredCacheObject(key, false);
-                    scheduleData = o as xcJobDataContract;
+                    cachedJob = xcCache.getStoredCacheObject(key, false);
+                    scheduleData = cachedJob as xcJobDataContract;
                 }
 
                 if (scheduleData != null)
