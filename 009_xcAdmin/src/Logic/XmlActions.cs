@@ -77,16 +77,16 @@ namespace xcAdmin.Logic
                     // DTDs named in the file.
                     readerx.XmlResolver = null;
                     xcAdminService.xcActionSvc  svc = Actions.InitializeAdminService("", 36000000);
-                    List<MovingSiteParameters> obj =
+                    List<MovingSiteParameters> moveParameters =
                         (List<MovingSiteParameters>) deserializer.Deserialize(readerx);
-                    foreach (MovingSiteParameters mp in obj)
+                    foreach (MovingSiteParameters mp in moveParameters)
                     {
                         // Every item gets the caller's task id so that the service's progress and
                         // cancellation refer to this task; taskID must be a valid GUID string or
                         // this throws.
                         mp.TaskID = new Guid (taskID);
                     }
-                    string resultStr = svc.CopyMove(galsaRio.Logic.CoreCommon.SerializeObjectToXML(obj, typeof (List<MovingSiteParameters>) ) );
+                    string resultStr = svc.CopyMove(galsaRio.Logic.CoreCommon.SerializeObjectToXML(moveParameters, typeof (List<MovingSiteParameters>) ) );
                     bool suc = true;
                     StringBuilder errors = new StringBuilder();
                     bool exitLoop = false;
@@ -132,12 +132,12 @@ namespace xcAdmin.Logic
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
            
-            Object obj = null;
+            Object deserialized = null;
             using (StreamReader reader = new StreamReader(pathFile))
             {
-                obj = serializer.Deserialize(reader);
+                deserialized = serializer.Deserialize(reader);
             }
-            return (T)obj;
+            return (T)deserialized;
         }
     }
 }
