@@ -438,17 +438,17 @@ namespace xcAdmin
             else if (e.Value == "ANOTHERUSER" && !SPAccessC.isClientOM)
             {
                 string url = Microsoft.SharePoint.SPContext.Current.Web.Url.ToString();
-                string Url2 = url;
+                string siteUrl = url;
 
                 if (!SPAccessC.isClientOM)
                 {
                     int i = url.ToLower().IndexOf("/_layouts");
                     if (i > 0)
                     {
-                        Url2 = url.Substring(0, i - 1);
+                        siteUrl = url.Substring(0, i - 1);
                     }
 
-                    Page.Response.Redirect(Url2 + @"/_layouts/closeConnection.aspx?loginasanotheruser=true&source=" + Url2 + "/_layouts/belvovan/xcMain.aspx");
+                    Page.Response.Redirect(siteUrl + @"/_layouts/closeConnection.aspx?loginasanotheruser=true&source=" + siteUrl + "/_layouts/belvovan/xcMain.aspx");
 
                 }
                 else
@@ -663,8 +663,8 @@ namespace xcAdmin
                         else
                         {
 
-                            XmlDocument XMLDoctemp = treenav.populateTreeFromXML(trMenu, "FullFarm", false, false, false);
-                            Properties["FarmTree"] = XMLDoctemp;
+                            XmlDocument farmTreeDoc = treenav.populateTreeFromXML(trMenu, "FullFarm", false, false, false);
+                            Properties["FarmTree"] = farmTreeDoc;
 
                         }
                         treenav.WriteTrace(System.Diagnostics.TraceLevel.Info, "Add context menu items to the navigational trees, leaving ...");
@@ -1064,26 +1064,26 @@ namespace xcAdmin
             }
             child.Add(dummyGdpr);
 
-            XDocument XMLDoctemp = new XDocument(
+            XDocument dashboardsXDoc = new XDocument(
 
                         new XDeclaration("1.0", "utf-8", "yes"),
                             new object[] { child });
-            XmlDocument XMLDoctemp2 = new XmlDocument();
-            using (XmlReader xmlReader = XMLDoctemp.CreateReader())
+            XmlDocument dashboardsDoc = new XmlDocument();
+            using (XmlReader xmlReader = dashboardsXDoc.CreateReader())
             {
-                XMLDoctemp2.Load(xmlReader);
+                dashboardsDoc.Load(xmlReader);
             }
-            XDeclaration decl = XMLDoctemp.Declaration;
+            XDeclaration decl = dashboardsXDoc.Declaration;
             if (decl != null)
             {
-                XmlDeclaration nodeDecl = XMLDoctemp2.CreateXmlDeclaration(
+                XmlDeclaration nodeDecl = dashboardsDoc.CreateXmlDeclaration(
                     decl.Version, decl.Encoding, decl.Standalone);
 
-                XMLDoctemp2.InsertBefore(nodeDecl, XMLDoctemp2.FirstChild);
+                dashboardsDoc.InsertBefore(nodeDecl, dashboardsDoc.FirstChild);
             }
 
 
-            Properties["DASHBOARDS"] = XMLDoctemp2;
+            Properties["DASHBOARDS"] = dashboardsDoc;
             treenav.populateTreeFromXML(tvDashboard, "DASHBOARDS", true, true, false);
             if (IsPostBack)
             {
