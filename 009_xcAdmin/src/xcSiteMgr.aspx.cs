@@ -808,18 +808,18 @@ namespace xcAdmin
 
                 foreach (string key in keys)
                 {
-                    Control tempControl2 = FindControlIterative(titleBoxSPAuditLogTrimming, "ctrl" + key);
+                    Control keyControl = FindControlIterative(titleBoxSPAuditLogTrimming, "ctrl" + key);
                     if (key != "ModifySPAuditLogTrimmingSettings" && key != "TrimAuditLog")
                     {
                         if (key == "TrimRetention")
                         {
-                            ((Lib.xcNumericTextBox)tempControl2).Enabled = blnChecked;
+                            ((Lib.xcNumericTextBox)keyControl).Enabled = blnChecked;
                         }
                         else
                         {
                             if (key == "ReportStorageLocation")
                             {
-                                ((Lib.xcTextBox)tempControl2).Enabled = blnChecked;
+                                ((Lib.xcTextBox)keyControl).Enabled = blnChecked;
                             }
                         }
                     }
