@@ -194,10 +194,10 @@ namespace xcAdmin
 
                 string msg = (string)GetLocalResourceObject("ValidateURLResource1.ErrorMessage");
 
-                UrlNameValidator custom1 = new UrlNameValidator();
-                custom1.ControlToValidate = "xcSubSiteRelative";
-                custom1.ErrorMessage = msg;
-                this.ValidateURLHolder.Controls.Add(custom1);
+                UrlNameValidator subSiteUrlValidator = new UrlNameValidator();
+                subSiteUrlValidator.ControlToValidate = "xcSubSiteRelative";
+                subSiteUrlValidator.ErrorMessage = msg;
+                this.ValidateURLHolder.Controls.Add(subSiteUrlValidator);
 
                 BaseValidator chldVal = new UrlNameValidator();
                 chldVal.ControlToValidate = "xcRelative";
@@ -579,7 +579,7 @@ namespace xcAdmin
                             try
                             {
 
-                                ICredentials cm6 = CredentialCache.DefaultCredentials;
+                                ICredentials defaultCredentials = CredentialCache.DefaultCredentials;
 
                                 xcAdmin.xcAdminService.xcActionSvc svc = new xcAdmin.xcAdminService.xcActionSvc();
                                 svc.xcSoapHeaderValue = new xcAdmin.xcAdminService.xcSoapHeader { xcHdrKy = xcActionStd.rAction() };
@@ -590,7 +590,7 @@ namespace xcAdmin
                                 }
                                 else
                                 {
-                                    svc.Credentials = cm6;
+                                    svc.Credentials = defaultCredentials;
                                 }
                                 svc.Timeout = 360000;
                                 svc.InsertIntoCache(xmlObjectString, Request.QueryString["CID"].ToString());
@@ -786,7 +786,7 @@ namespace xcAdmin
                         try
                         {
 
-                            ICredentials cm7 = CredentialCache.DefaultCredentials;
+                            ICredentials defaultCredentials = CredentialCache.DefaultCredentials;
                             xcAdmin.xcAdminService.xcActionSvc svc = new xcAdmin.xcAdminService.xcActionSvc();
                             svc.xcSoapHeaderValue = new xcAdmin.xcAdminService.xcSoapHeader { xcHdrKy = xcActionStd.rAction() };
                             svc.Url = Request.QueryString["SSURL"].ToString() + CoreCommon.FSLayoutsBelvovan() + "xcActionSvc.asmx";
@@ -796,7 +796,7 @@ namespace xcAdmin
                             }
                             else
                             {
-                                svc.Credentials = cm7;
+                                svc.Credentials = defaultCredentials;
                             }
                             svc.Timeout = 360000;
                             svc.InsertIntoCache(xmlObjectString, Request.QueryString["CID"].ToString());
@@ -1206,7 +1206,7 @@ namespace xcAdmin
 
             try
             {
-                ICredentials cm1 = CredentialCache.DefaultCredentials;
+                ICredentials defaultCredentials = CredentialCache.DefaultCredentials;
 
                 xcAdmin.xcAdminService.xcActionSvc svc = new xcAdmin.xcAdminService.xcActionSvc();
                 svc.xcSoapHeaderValue = new xcAdmin.xcAdminService.xcSoapHeader { xcHdrKy = xcActionStd.rAction() };
@@ -1217,7 +1217,7 @@ namespace xcAdmin
                 }
                 else
                 {
-                    svc.Credentials = cm1;
+                    svc.Credentials = defaultCredentials;
                 }
                 svc.Timeout = 360000;
                 svc.InsertIntoCache(prms.ToArray(), Request.QueryString["CID"].ToString());
