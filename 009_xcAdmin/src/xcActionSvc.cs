@@ -1714,26 +1714,26 @@ namespace xcAdmin
                         }
                     }
 
-                    String movingSiteParamXML1 = CoreCommon.SerializeObjectToXML(movesiteparam, typeof(SiteActions.MovingSiteParameters));
+                    String listSecurityParamXML = CoreCommon.SerializeObjectToXML(movesiteparam, typeof(SiteActions.MovingSiteParameters));
 
-                    String createSiteParamXMLNew1 = null;
+                    String listSecurityResultXML = null;
                     if (!param.IsDestinationFarmSame)
                     {
-                        createSiteParamXMLNew1 = svc.CopyListSecurity(movingSiteParamXML1);
+                        listSecurityResultXML = svc.CopyListSecurity(listSecurityParamXML);
                     }
                     else
                     {
-                        createSiteParamXMLNew1 = importObject.CopyListSecurity(movingSiteParamXML1);
+                        listSecurityResultXML = importObject.CopyListSecurity(listSecurityParamXML);
                     }
 
-                    if (createSiteParamXMLNew1 != null)
+                    if (listSecurityResultXML != null)
                     {
                         if (!param.IsDestinationFarmSame)
                         {
-                            svc.SetSiteActionTaskDetail(createSiteParamXMLNew1, true);
+                            svc.SetSiteActionTaskDetail(listSecurityResultXML, true);
                         }
 
-                        SiteActions.SetTaskDetail(createSiteParamXMLNew1);
+                        SiteActions.SetTaskDetail(listSecurityResultXML);
                     }
                 }
 
@@ -1757,14 +1757,14 @@ namespace xcAdmin
                         }
                     }
 
-                    String movingSiteParamXML2 = CoreCommon.SerializeObjectToXML(param, typeof(SiteActions.MovingSiteParameters));
+                    String metadataParamXML = CoreCommon.SerializeObjectToXML(param, typeof(SiteActions.MovingSiteParameters));
                     if (!param.IsDestinationFarmSame)
                     {
-                        svc.UpdateListItemMetaData(movingSiteParamXML2);
+                        svc.UpdateListItemMetaData(metadataParamXML);
                     }
                     else
                     {
-                        importObject.UpdateListItemMetaData(movingSiteParamXML2);
+                        importObject.UpdateListItemMetaData(metadataParamXML);
                     }
                 }
                 catch (Exception ex)
@@ -1775,7 +1775,7 @@ namespace xcAdmin
 
                 importObject.sourceTargetListItemPairs.Clear();
 
-                String createSiteParamXMLNew2 = null;
+                String sourceBackupResultXML = null;
                 if (param.Action == SiteActions.MovingSiteParameters.ActionTypes.MoveListItem && param.BackupBeforeDelete && param.BackupDays == 0)
                 {
                     if (!(processBackupError || processBackupDestError || processImportError))
@@ -1798,20 +1798,20 @@ namespace xcAdmin
 
                         if (!param.IsDestinationFarmSame)
                         {
-                            createSiteParamXMLNew2 = svc.ExportObject(sourceMovingSiteParameterXML, "Site_" + SiteActions.FilterIllegalCharFromFileName(sourceMovingSiteParameter.SourceSiteURL.Replace("/", "_")) + "_" + DateTime.Now.Year.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Day + "(" + DateTime.Now.Hour.ToString() + "." + DateTime.Now.Minute.ToString() + "." + DateTime.Now.Second.ToString() + ").CAB", sourceMovingSiteParameter.BackupFileLocation, true);
+                            sourceBackupResultXML = svc.ExportObject(sourceMovingSiteParameterXML, "Site_" + SiteActions.FilterIllegalCharFromFileName(sourceMovingSiteParameter.SourceSiteURL.Replace("/", "_")) + "_" + DateTime.Now.Year.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Day + "(" + DateTime.Now.Hour.ToString() + "." + DateTime.Now.Minute.ToString() + "." + DateTime.Now.Second.ToString() + ").CAB", sourceMovingSiteParameter.BackupFileLocation, true);
                         }
                         else
                         {
-                            createSiteParamXMLNew2 = new SiteActions().ExportObject(sourceMovingSiteParameterXML, "Site_" + SiteActions.FilterIllegalCharFromFileName(sourceMovingSiteParameter.SourceSiteURL.Replace("/", "_")) + "_" + DateTime.Now.Year.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Day + "(" + DateTime.Now.Hour.ToString() + "." + DateTime.Now.Minute.ToString() + "." + DateTime.Now.Second.ToString() + ").CAB", sourceMovingSiteParameter.BackupFileLocation, true);
+                            sourceBackupResultXML = new SiteActions().ExportObject(sourceMovingSiteParameterXML, "Site_" + SiteActions.FilterIllegalCharFromFileName(sourceMovingSiteParameter.SourceSiteURL.Replace("/", "_")) + "_" + DateTime.Now.Year.ToString() + "." + DateTime.Now.Month.ToString() + "." + DateTime.Now.Day + "(" + DateTime.Now.Hour.ToString() + "." + DateTime.Now.Minute.ToString() + "." + DateTime.Now.Second.ToString() + ").CAB", sourceMovingSiteParameter.BackupFileLocation, true);
                         }
 
-                        if (createSiteParamXMLNew2 != null)
+                        if (sourceBackupResultXML != null)
                         {
                             if (!param.IsDestinationFarmSame)
                             {
-                                processImportListSecurityError = svc.SetSiteActionTaskDetail(createSiteParamXMLNew2, true);
+                                processImportListSecurityError = svc.SetSiteActionTaskDetail(sourceBackupResultXML, true);
                             }
-                            processImportListSecurityError = SiteActions.SetTaskDetail(createSiteParamXMLNew2);
+                            processImportListSecurityError = SiteActions.SetTaskDetail(sourceBackupResultXML);
                         }
                     }
                 }
