@@ -182,7 +182,7 @@ namespace xcAdmin
             if (actionslist.Count > 0)
             {
                 XmlElement menuel = null;
-                XmlElement group1 = CreateGroup(doc, GroupName, tabel);
+                XmlElement groupel = CreateGroup(doc, GroupName, tabel);
 
                 if (iRibbonEntries < 0 || iRibbonEntries == int.MinValue)
                     return false;
@@ -197,7 +197,7 @@ namespace xcAdmin
                         // Separators count toward the button slots even though no button is made
                         // for them.
                         if (actionslist[i].type != "SEPARATOR")
-                            CreateButton(tv, doc, group1, actionslist[i], false);
+                            CreateButton(tv, doc, groupel, actionslist[i], false);
                     }
                     else
                     {
@@ -211,7 +211,7 @@ namespace xcAdmin
                             // Otherwise the menu icon comes from the type of the first action in
                             // the list.
                             menuel.SetAttribute("ImageUrl", iRibbonEntries == 0 ? ImageUrl : tv.getImagebyType(actionslist[0].actiontype));
-                            group1.AppendChild(menuel);
+                            groupel.AppendChild(menuel);
                         }
 
                         CreateMenuItem(tv, doc, menuel, actionslist[i]);
