@@ -1744,29 +1744,29 @@ namespace xcAdmin.Logic
                 /* if this telerik subreport is part of a real-time report: 
                    * the parameters are already filled 
                    */
-                PropertyDict params1 = new PropertyDict();
+                PropertyDict innerParams = new PropertyDict();
                 foreach (var param in subReport.InnerReport.Parameters)
                 {
                     if (param.Key != null)
                     {
-                        params1.Add(param.Key, param.Value.Value.ToString());
+                        innerParams.Add(param.Key, param.Value.Value.ToString());
                     }
                 }
-                xcParameterInfo foo = new xcParameterInfo();
+                xcParameterInfo parmInfo = new xcParameterInfo();
                 // Subreports run as scheduled, and parameter values come only from the inner
                 // report's parameters that this report declares.
                 rptSrvc.isFromScheduler = true;
                 htParmValues.Clear();
                 for (int i = 0; xcParms.Count > i; i++)
                 {
-                    foo = new xcParameterInfo();
-                    foo = xcParms[i];
+                    parmInfo = new xcParameterInfo();
+                    parmInfo = xcParms[i];
 
-                    if (params1.ContainsKey(foo.sName))
+                    if (innerParams.ContainsKey(parmInfo.sName))
                     {
-                        if (params1[foo.sName] != null)
+                        if (innerParams[parmInfo.sName] != null)
                         {
-                            htParmValues[foo.sName] = params1[foo.sName].ToString();
+                            htParmValues[parmInfo.sName] = innerParams[parmInfo.sName].ToString();
                         }
                     }
                 }
