@@ -330,53 +330,53 @@ namespace xcAdmin
 
         protected TableRow AddDividerRow(string strText)
         {
-            TableRow objRow1 = AddRow();
-            objRow1.CssClass = "formtabledivider";
-            TableCell objCell1 = new TableCell();
-            objCell1.CssClass = "dividercelltext";
-            objCell1.Width = Unit.Percentage(100);
+            TableRow objRow = AddRow();
+            objRow.CssClass = "formtabledivider";
+            TableCell objCell = new TableCell();
+            objCell.CssClass = "dividercelltext";
+            objCell.Width = Unit.Percentage(100);
             // The divider text is HTML-encoded, so resource text shows as literal characters in
             // the summary.
-            objCell1.Text = Encoder.HtmlEncode(strText);
-            objRow1.Cells.Add(objCell1);
+            objCell.Text = Encoder.HtmlEncode(strText);
+            objRow.Cells.Add(objCell);
             // A span of two lets the divider cover both the label and the value column used by the
             // two-cell rows.
-            objCell1.ColumnSpan = 2;
+            objCell.ColumnSpan = 2;
 
-            return objRow1;
+            return objRow;
         }
 
         protected TableRow AddRow(string strText)
         {
-            TableRow objRow1 = AddRow();
-            TableCell objCell1 = new TableCell();
-            objCell1.Width = Unit.Percentage(30);
+            TableRow objRow = AddRow();
+            TableCell objCell = new TableCell();
+            objCell.Width = Unit.Percentage(30);
             // This overload writes its text as is, without the encoding the other overloads apply,
             // so markup in the text will render.
-            objCell1.Text = strText;
-            objCell1.ColumnSpan = 2;
-            objRow1.Cells.Add(objCell1);
-            return objRow1;
+            objCell.Text = strText;
+            objCell.ColumnSpan = 2;
+            objRow.Cells.Add(objCell);
+            return objRow;
         }
 
         protected TableRow AddRow(string strText, string strValue)
         {
-            TableRow objRow1 = AddRow();
-            objRow1.CssClass = "tablerow";
-            TableCell objCell1 = new TableCell();
-            objCell1.CssClass = "tablecelltext";
-            objCell1.Width = Unit.Percentage(30);
+            TableRow objRow = AddRow();
+            objRow.CssClass = "tablerow";
+            TableCell objTextCell = new TableCell();
+            objTextCell.CssClass = "tablecelltext";
+            objTextCell.Width = Unit.Percentage(30);
             // Both cells are encoded because the values come from user input and selection names,
             // such as the wildcard text and user names.
-            objCell1.Text = Encoder.HtmlEncode(strText);
-            TableCell objCell2 = new TableCell();
-            objCell2.CssClass = "tablecellvalue";
-            objCell2.Width = Unit.Percentage(70);
-            objCell2.Text = Encoder.HtmlEncode(strValue);
-            objRow1.Cells.Add(objCell1);
-            objRow1.Cells.Add(objCell2);
+            objTextCell.Text = Encoder.HtmlEncode(strText);
+            TableCell objValueCell = new TableCell();
+            objValueCell.CssClass = "tablecellvalue";
+            objValueCell.Width = Unit.Percentage(70);
+            objValueCell.Text = Encoder.HtmlEncode(strValue);
+            objRow.Cells.Add(objTextCell);
+            objRow.Cells.Add(objValueCell);
 
-            return objRow1;
+            return objRow;
         }
 
         protected TableRow AddRow()
