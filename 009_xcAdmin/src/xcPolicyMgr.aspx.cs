@@ -328,8 +328,8 @@ namespace xcAdmin
         {
             if (Properties["DataSource"] != null)
             {
-                DataView view1 = (DataView)Properties["DataSource"];
-                grdPolicyList.DataSource = view1;
+                DataView policyView = (DataView)Properties["DataSource"];
+                grdPolicyList.DataSource = policyView;
                 grdPolicyList.DataBind();
             }
             else
@@ -346,8 +346,8 @@ namespace xcAdmin
         /// </summary>
         private void grdPolicyList_PageSizeChanged(object source, GridPageSizeChangedEventArgs e)
         {
-            DataView view1 = (DataView)Properties["DataSource"];
-            grdPolicyList.DataSource = view1;
+            DataView policyView = (DataView)Properties["DataSource"];
+            grdPolicyList.DataSource = policyView;
         }
 
         private void grdPolicyList_SortCommand(object source, GridSortCommandEventArgs e)
