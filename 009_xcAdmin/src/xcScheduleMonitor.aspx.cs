@@ -492,48 +492,48 @@ namespace xcAdmin
 
                 GridDataItem dataBoundItem = e.Item as GridDataItem;
 
-                HyperLink hl1 = new HyperLink();
+                HyperLink editLink = new HyperLink();
                 // IDs come from the item index. The "_1" suffix keeps the two links in the same
                 // row distinct.
-                hl1.ID = e.Item.ItemIndex.ToString();
-                hl1.EnableViewState = true;
-                hl1.Target = "_blank";
+                editLink.ID = e.Item.ItemIndex.ToString();
+                editLink.EnableViewState = true;
+                editLink.Target = "_blank";
                 if (!string.IsNullOrEmpty(dr["InstanceName"].ToString()))
                 {
                     // Jobs tied to a governance policy instance ask for confirmation before their
                     // edit page opens.
-                    hl1.Attributes.Add("onclick", "if(confirm('" + xcAdminResources.BreakGovernancePolicyInstance + "')){return true;}else{return false;}");
+                    editLink.Attributes.Add("onclick", "if(confirm('" + xcAdminResources.BreakGovernancePolicyInstance + "')){return true;}else{return false;}");
                 }
 
-                HyperLink hl2 = new HyperLink();
-                hl2.ID = e.Item.ItemIndex.ToString() + "_1";
-                hl2.EnableViewState = true;
-                hl2.Target = "_blank";
+                HyperLink historyLink = new HyperLink();
+                historyLink.ID = e.Item.ItemIndex.ToString() + "_1";
+                historyLink.EnableViewState = true;
+                historyLink.Target = "_blank";
                 try
                 {
                     // set hyperlink to control
-                    dataBoundItem["linkstring"].Controls.Add(hl1);
-                    hl1.ImageUrl = SPAccessC.isClientOM ? "images/edit.gif" : CPCommonA.GetCPBaseURL() + "/_layouts/images/edit.gif";
+                    dataBoundItem["linkstring"].Controls.Add(editLink);
+                    editLink.ImageUrl = SPAccessC.isClientOM ? "images/edit.gif" : CPCommonA.GetCPBaseURL() + "/_layouts/images/edit.gif";
                     // Cell 2 holds the grid's own hyperlink. Its URL is moved onto the edit icon
                     // and its text is blanked, so only the icon shows.
                     string navigateURL = ((HyperLink)item.Cells[2].Controls[0]).NavigateUrl;
-                    hl1.NavigateUrl = navigateURL;
+                    editLink.NavigateUrl = navigateURL;
 
-                    hl1.ToolTip = xcAdminResources.EditSchedule;
+                    editLink.ToolTip = xcAdminResources.EditSchedule;
                     ((HyperLink)item.Cells[2].Controls[0]).Text = "";
                     
-                    dataBoundItem["RunStartDtTime"].Controls.Add(hl2);
+                    dataBoundItem["RunStartDtTime"].Controls.Add(historyLink);
                     if (dr["RunStartDtTime"] != null)
-                        hl2.Text = dr["RunStartDtTime"].ToString();
+                        historyLink.Text = dr["RunStartDtTime"].ToString();
                     else
-                        hl2.Text = string.Empty;
+                        historyLink.Text = string.Empty;
                     // The history link reuses the current filter dates at midnight and the job
                     // name from cell 4, URL-encoded.
-                    hl2.NavigateUrl = CPCommonA.GetBelvovanBaseUrl(SPAccessC.GetFarmId().ToString()) + "/xcReport.aspx?Report=xcrJobHistory&ScheduledJobId=" + dr["scheduledJobId"].ToString()
+                    historyLink.NavigateUrl = CPCommonA.GetBelvovanBaseUrl(SPAccessC.GetFarmId().ToString()) + "/xcReport.aspx?Report=xcrJobHistory&ScheduledJobId=" + dr["scheduledJobId"].ToString()
                     + "&NOMS=True&DrillAsNew=True&StartDate=" + StartDate + " 12:00:00 AM&JobName=" + HttpUtility.UrlEncode(item.Cells[4].Text) 
                     + "&EndDate=" + EndDate + " 12:00:00 AM&TopType=FARM&DASHBOARD=true&RUNNOW=true";
-                    hl2.ForeColor = Color.DarkRed;
-                    hl2.ToolTip = xcAdminResources.JobHistory;
+                    historyLink.ForeColor = Color.DarkRed;
+                    historyLink.ToolTip = xcAdminResources.JobHistory;
                 }
                 catch (Exception ex)
                 {
@@ -547,9 +547,9 @@ namespace xcAdmin
                 // leaves the box unchecked.
                 cbRecurring.Checked = (recurSt == "1") ? true : false;
 
-                CheckBox chkbox1 = item.FindControl("cbActive") as CheckBox;
+                CheckBox activeCheckBox = item.FindControl("cbActive") as CheckBox;
                 string activeSt = dr["Active"].ToString();
-                chkbox1.Checked = (activeSt == "1") ? true : false;
+                activeCheckBox.Checked = (activeSt == "1") ? true : false;
 
                 CheckBox cbRunByHierarchy = item.FindControl("cbRunByHierarchy") as CheckBox;
                 string strRunByHierarchy = dr["RunByHierarchy"].ToString();
