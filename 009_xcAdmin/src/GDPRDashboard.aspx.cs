@@ -205,24 +205,24 @@ namespace xcAdmin
 
             SensitiveObjectScan.PlotArea.Series.Clear();
 
-            ColumnSeries lineSeries1 = new ColumnSeries();
-            lineSeries1.Name = "Total Sensitive";
-            lineSeries1.DataFieldY = "TotSensitive";
-            lineSeries1.Appearance.FillStyle.BackgroundColor = ColorTranslator.FromHtml("#666666");
-            lineSeries1.TooltipsAppearance.BackgroundColor = ColorTranslator.FromHtml("#666666");
-            lineSeries1.TooltipsAppearance.Color = Color.White;
-            lineSeries1.TooltipsAppearance.DataFormatString = "{0} files";
+            ColumnSeries sensitiveSeries = new ColumnSeries();
+            sensitiveSeries.Name = "Total Sensitive";
+            sensitiveSeries.DataFieldY = "TotSensitive";
+            sensitiveSeries.Appearance.FillStyle.BackgroundColor = ColorTranslator.FromHtml("#666666");
+            sensitiveSeries.TooltipsAppearance.BackgroundColor = ColorTranslator.FromHtml("#666666");
+            sensitiveSeries.TooltipsAppearance.Color = Color.White;
+            sensitiveSeries.TooltipsAppearance.DataFormatString = "{0} files";
 
-            ColumnSeries lineSeries2 = new ColumnSeries();
-            lineSeries2.Name = "Total Scanned";
-            lineSeries2.DataFieldY = "TotScanned";
-            lineSeries2.Appearance.FillStyle.BackgroundColor = ColorTranslator.FromHtml("#00366C");
-            lineSeries2.TooltipsAppearance.BackgroundColor = ColorTranslator.FromHtml("#00366C");
-            lineSeries2.TooltipsAppearance.Color = Color.White;
-            lineSeries2.TooltipsAppearance.DataFormatString = "{0} files";
+            ColumnSeries scannedSeries = new ColumnSeries();
+            scannedSeries.Name = "Total Scanned";
+            scannedSeries.DataFieldY = "TotScanned";
+            scannedSeries.Appearance.FillStyle.BackgroundColor = ColorTranslator.FromHtml("#00366C");
+            scannedSeries.TooltipsAppearance.BackgroundColor = ColorTranslator.FromHtml("#00366C");
+            scannedSeries.TooltipsAppearance.Color = Color.White;
+            scannedSeries.TooltipsAppearance.DataFormatString = "{0} files";
 
-            SensitiveObjectScan.PlotArea.Series.Add(lineSeries1);
-            SensitiveObjectScan.PlotArea.Series.Add(lineSeries2);
+            SensitiveObjectScan.PlotArea.Series.Add(sensitiveSeries);
+            SensitiveObjectScan.PlotArea.Series.Add(scannedSeries);
 
             SensitiveObjectScan.PlotArea.XAxis.Items.Clear();
             SensitiveObjectScan.PlotArea.XAxis.DataLabelsField = "YearMonth";
