@@ -485,10 +485,10 @@ namespace xcAdmin
                             }
                         }
                         jobData.sOutputFileName = executeXmlProperties.FileOutputPath.Trim();
-                        int dotpos_2 = jobData.sOutputFileName.LastIndexOf(".");
-                        if (dotpos_2 > 0)
+                        int outputDotPos = jobData.sOutputFileName.LastIndexOf(".");
+                        if (outputDotPos > 0)
                         {
-                            jobData.sReportFormat = jobData.sOutputFileName.Substring(dotpos_2 + 1).ToUpper();
+                            jobData.sReportFormat = jobData.sOutputFileName.Substring(outputDotPos + 1).ToUpper();
                             if ((jobData.sReportFormat != "PDF") && (!jobData.sReportFormat.StartsWith("XL")) && (jobData.sReportFormat != "CSV"))
                             {
                                 jobData.sReportFormat = "CSV";
@@ -497,7 +497,7 @@ namespace xcAdmin
                             {
                                 jobData.sReportFormat = "EXCEL";
                             }
-                            jobData.sOutputFileName = jobData.sOutputFileName.Substring(0, dotpos_2);
+                            jobData.sOutputFileName = jobData.sOutputFileName.Substring(0, outputDotPos);
                         }
                         if (string.IsNullOrEmpty(jobData.sReportFormat))
                         {
