@@ -420,23 +420,23 @@ namespace xcAdmin
             }
             
             // Make sure ID field is in list.
-            IxcCPField field1 = GetFieldForList(list, "ID");
-            if (field1 != null)
+            IxcCPField idField = GetFieldForList(list, "ID");
+            if (idField != null)
             {
                 if (!arr.Exists(s => s.ColumnName.ToLower() == "id"))
                 {
                     GridColumns information = new GridColumns();
-                    information.ColumnName = field1.InternalName;
-                    information.ColumnType = field1.FieldType;
+                    information.ColumnName = idField.InternalName;
+                    information.ColumnType = idField.FieldType;
                     arr.Insert(0, information);
                 }
             }
             //Add Hidden IsFolder field
-            GridColumns information1 = new GridColumns();
-            information1.ColumnName = "IsFolder";
-            information1.ColumnType = SPFieldType.Text;
+            GridColumns isFolderColumn = new GridColumns();
+            isFolderColumn.ColumnName = "IsFolder";
+            isFolderColumn.ColumnType = SPFieldType.Text;
             int position = ((arr.Count - 2) == 0) ? arr.Count : arr.Count - 2;
-            arr.Insert(position, information1);
+            arr.Insert(position, isFolderColumn);
             ColumnNames = arr;
         }
 
