@@ -380,8 +380,8 @@ namespace xcAdmin
 		{
 			// Rebuilds the span from whole units to drop fractional seconds, for example
 			// 1:02:03.456 becomes 01:02:03.
-			TimeSpan tsTimeElapsed2 = new TimeSpan(tsTimeElapsed.Days, tsTimeElapsed.Hours, tsTimeElapsed.Minutes, tsTimeElapsed.Seconds);
-			SetStatus(tsTimeElapsed2 + " - " + status);
+			TimeSpan tsWholeSeconds = new TimeSpan(tsTimeElapsed.Days, tsTimeElapsed.Hours, tsTimeElapsed.Minutes, tsTimeElapsed.Seconds);
+			SetStatus(tsWholeSeconds + " - " + status);
 		}
 		/// <summary>
 		/// Sets the status of the task with a DateTime expression.
