@@ -700,14 +700,14 @@ namespace xcAdmin.Logic
             {
                 xSibling = inputNode.NextSibling;
             }
-            XmlNode tmpp = oParent;
+            XmlNode originalParent = oParent;
             if (oParent != null)
             {
                 XmlDocument xmloParent = oParent as XmlDocument;
-                XmlDocument asd = null;
+                XmlDocument siblingDoc = null;
                 if (xSibling != null)
                 {
-                    asd = xSibling as XmlDocument;
+                    siblingDoc = xSibling as XmlDocument;
                 }
                 // A sibling that has children becomes the new parent. Moving up lands after its
                 // last child and moving down lands before its first child, which is why blnUp is
@@ -753,9 +753,9 @@ namespace xcAdmin.Logic
                 }
                 // The node is only moved when a target sibling was found and neither that sibling
                 // nor the original parent is the document.
-                if (xSibling != null && asd == null && xmloParent == null)
+                if (xSibling != null && siblingDoc == null && xmloParent == null)
                 {
-                    tmpp.RemoveChild(inputNode);
+                    originalParent.RemoveChild(inputNode);
                     if (oParent != null)
                     {
                         if (oParent.ChildNodes != null && oParent.ChildNodes.Count > 0)
