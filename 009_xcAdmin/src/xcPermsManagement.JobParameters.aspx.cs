@@ -638,11 +638,11 @@ namespace xcAdmin
                 SetPageView(this.rmTabs.Items[idx].Value);
                 this.setupControlsforPageView(this.rmTabs.Items[idx].Value);
 
-                string tmpmsg = ConsolidateMessages(this.AlertMsgs);
+                string consolidatedMessage = ConsolidateMessages(this.AlertMsgs);
                 // The queued messages are cleared once shown, so they are not repeated on the next
                 // validation.
                 this.AlertMsgs = new List<string>();
-                ShowMessage("", tmpmsg, AlertType.Alert, 0, 0);
+                ShowMessage("", consolidatedMessage, AlertType.Alert, 0, 0);
                 updTabStrip.Update();
 
                 return false;
