@@ -859,13 +859,13 @@ namespace xcAdmin
                 }
                 else
                 {
-                    List<string> tmpLst = (List<string>)Cache[pageCacheID];
+                    List<string> returnedParams = (List<string>)Cache[pageCacheID];
                     Cache.Remove(pageCacheID);
-                    if (tmpLst != null)
+                    if (returnedParams != null)
                     {
                         lstReturnedParams = new List<ReturnedParameters>();
                         lbDestinationUrls.Items.Clear();
-                        if (tmpLst.Count > 1) // if multiple items where return
+                        if (returnedParams.Count > 1) // if multiple items where return
                         {
                             phDestinationUrls.Visible = true;
                             lblDestinationURL.Visible = false;
@@ -875,13 +875,13 @@ namespace xcAdmin
                             phDestinationUrls.Visible = false;
                             lblDestinationURL.Visible = true;
                         }
-                        string[] tokens = tmpLst[0].Split(new string[] { "@@,@@" }, StringSplitOptions.None);
+                        string[] tokens = returnedParams[0].Split(new string[] { "@@,@@" }, StringSplitOptions.None);
                         ReturnedParameters rtnedPrms = null;
-                        foreach (string childPrm in tmpLst)
+                        foreach (string childPrm in returnedParams)
                         {
                             RadListBoxItem item = new RadListBoxItem(Microsoft.Security.Application.Encoder.HtmlEncode(childPrm.Split(new string[] { "@@,@@" }, StringSplitOptions.None)[0]));
                             lbDestinationUrls.Items.Add(item);
-                            if (tmpLst.Count == 1)
+                            if (returnedParams.Count == 1)
                             {
                                 lblDestinationURL.Text = Microsoft.Security.Application.Encoder.HtmlEncode(tokens[0]);
                             }
