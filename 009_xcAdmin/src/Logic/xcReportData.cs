@@ -1016,14 +1016,14 @@ namespace xcAdmin.Logic
         public xcPopulatedDataSet getPopulatedDataSet(string setName)
         {
             xcPopulatedDataSet ans = new xcPopulatedDataSet();
-            xcPopulatedDataSet foo;
+            xcPopulatedDataSet populatedSet;
             for (int i = 0; i < xcSets.Count; i++)
             {
-                foo = new xcPopulatedDataSet();
-                foo = xcSets[i];
-                if (setName == foo.setName)
+                populatedSet = new xcPopulatedDataSet();
+                populatedSet = xcSets[i];
+                if (setName == populatedSet.setName)
                 {
-                    ans = foo;
+                    ans = populatedSet;
                 }
             }
             return ans;
@@ -1053,26 +1053,26 @@ namespace xcAdmin.Logic
         {
             xcPopulatedDataSet answer = new xcPopulatedDataSet();
 
-            xcRequiredSet foo = new xcRequiredSet();
-            xcRequiredSet hoo = new xcRequiredSet();
-            string bar = "";
+            xcRequiredSet neededSet = new xcRequiredSet();
+            xcRequiredSet matchedSet = new xcRequiredSet();
+            string matchedSetName = "";
             for (int i = 0; i < xcNeededSets.Count; i++)
             {
-                foo = xcNeededSets[i];
-                if (dsname == foo.setName)
+                neededSet = xcNeededSets[i];
+                if (dsname == neededSet.setName)
                 {
-                    hoo = foo;
-                    bar = foo.setName;
+                    matchedSet = neededSet;
+                    matchedSetName = neededSet.setName;
                 }
             }
-            if (!isDSAlreadyThere(bar) && !String.IsNullOrEmpty(bar))
+            if (!isDSAlreadyThere(matchedSetName) && !String.IsNullOrEmpty(matchedSetName))
             {
-                answer = fillDataSet2(hoo);
+                answer = fillDataSet2(matchedSet);
                 xcSets.Add(answer);
             }
             else
             {
-                answer = getPopulatedDataSet(bar);
+                answer = getPopulatedDataSet(matchedSetName);
             }
             return answer;
         }
@@ -1143,47 +1143,47 @@ namespace xcAdmin.Logic
 
         public void ReconcileParmsAndHash(bool bDirect, PTTreeNode nd)
         {
-            xcParameterInfo foo = new xcParameterInfo();
+            xcParameterInfo parmInfo = new xcParameterInfo();
             xcPopulatedDataSet ds = new xcPopulatedDataSet();
             DataRow row = null;
             bool tookWebDefault = false;
             for (int i = 0; i < xcParms.Count; i++)
             {
                 tookWebDefault = false;
-                foo = xcParms[i];
-                if (htParmValues.ContainsKey(foo.sName))
+                parmInfo = xcParms[i];
+                if (htParmValues.ContainsKey(parmInfo.sName))
                 {
                     // A value already in the hash wins over any computed default, and none of the
                     // default rules below run for it.
-                    foo.sDefaultValue = htParmValues[foo.sName].ToString();
+                    parmInfo.sDefaultValue = htParmValues[parmInfo.sName].ToString();
                 }
                 else
                 {
-                    if (foo.sName == "IsOnline")
+                    if (parmInfo.sName == "IsOnline")
                     {
-                        foo.sDefaultValue = SPAccessC.isClientOM.ToString();
+                        parmInfo.sDefaultValue = SPAccessC.isClientOM.ToString();
                     }
-                    else if (foo.sName == "isExpanded")
+                    else if (parmInfo.sName == "isExpanded")
                     {
-                        foo.sDefaultValue = "true";
+                        parmInfo.sDefaultValue = "true";
                     }
-                    else if ((foo.sName == "RootGuid") && (!htParmValues.ContainsKey(foo.sName))
-                        && (String.IsNullOrEmpty(foo.sDefaultValue)))
+                    else if ((parmInfo.sName == "RootGuid") && (!htParmValues.ContainsKey(parmInfo.sName))
+                        && (String.IsNullOrEmpty(parmInfo.sDefaultValue)))
                     {
-                        foo.sDefaultValue = this.sRootGuid;
+                        parmInfo.sDefaultValue = this.sRootGuid;
                         // For a list or library scope the root becomes its web, matching the WEB
                         // root that PopulateTypeAndGuid sets for LIST and LIB nodes.
                         if (nd.type == "LIST" || nd.type == "LIB")
                         {
-                            foo.sDefaultValue = nd.WEBGUID.ToString();
+                            parmInfo.sDefaultValue = nd.WEBGUID.ToString();
                         }
                     }
 
-                    if (foo.sName == "webguid")
+                    if (parmInfo.sName == "webguid")
                     {
                         // A webguid starting with "@@" counts as unset and is replaced from the
                         // node. An empty node WEBGUID gives "".
-                        if (!htParmValues.ContainsKey(foo.sName) || (htParmValues["webguid"]).ToString().StartsWith("@@"))
+                        if (!htParmValues.ContainsKey(parmInfo.sName) || (htParmValues["webguid"]).ToString().StartsWith("@@"))
                         {
                             string _newValue = "";
 
@@ -1200,45 +1200,45 @@ namespace xcAdmin.Logic
                         }
                     }
 
-                    if (foo.sName == "listguid")
+                    if (parmInfo.sName == "listguid")
                     {
-                        if (!htParmValues.ContainsKey(foo.sName) && (String.IsNullOrEmpty(foo.sDefaultValue)))
+                        if (!htParmValues.ContainsKey(parmInfo.sName) && (String.IsNullOrEmpty(parmInfo.sDefaultValue)))
                         {
                             if (nd.type == "LIST" || nd.type == "LIB")
                             {
-                                foo.sDefaultValue = nd.guid.ToString();
+                                parmInfo.sDefaultValue = nd.guid.ToString();
                             }
                         }
                     }
 
-                    if (foo.sName == "RootType" && (!htParmValues.ContainsKey(foo.sName))
-                        && (String.IsNullOrEmpty(foo.sDefaultValue)))
+                    if (parmInfo.sName == "RootType" && (!htParmValues.ContainsKey(parmInfo.sName))
+                        && (String.IsNullOrEmpty(parmInfo.sDefaultValue)))
                     {
-                        foo.sDefaultValue = this.sRootType;
+                        parmInfo.sDefaultValue = this.sRootType;
                     }
 
-                    if (foo.sValidationType == "GETHIDDEN")
+                    if (parmInfo.sValidationType == "GETHIDDEN")
                     {
-                        foo.sDefaultValue = GetResource(foo.sResourceName);
+                        parmInfo.sDefaultValue = GetResource(parmInfo.sResourceName);
                     }
 
                     // "=Today" is resolved only for direct runs. Otherwise the literal is kept for
                     // the caller to resolve.
-                    if (foo.sDefaultValue != null && foo.sDefaultValue.StartsWith("=Today") && bDirect)
+                    if (parmInfo.sDefaultValue != null && parmInfo.sDefaultValue.StartsWith("=Today") && bDirect)
                     {
-                        foo.sDefaultValue = DateTime.Today.ToShortDateString();
+                        parmInfo.sDefaultValue = DateTime.Today.ToShortDateString();
                     }
 
                     // A parameter tied to a data set takes its default from the sSetValue column
                     // of the first row, and this overrides the defaults set above. An empty set
                     // leaves the earlier default in place.
-                    if (!String.IsNullOrEmpty(foo.sSetName))
+                    if (!String.IsNullOrEmpty(parmInfo.sSetName))
                     {
-                        ds = fillDataSet(foo.sSetName);
+                        ds = fillDataSet(parmInfo.sSetName);
                         if (ds.ds != null && ds.ds.Tables.Count > 0 && ds.ds.Tables[0].Rows.Count > 0)
                         {
                             row = ds.ds.Tables[0].Rows[0];
-                            foo.sDefaultValue = row[foo.sSetValue].ToString();
+                            parmInfo.sDefaultValue = row[parmInfo.sSetValue].ToString();
                         }
                     }
 
@@ -1246,13 +1246,13 @@ namespace xcAdmin.Logic
                     {
                         // Every parameter ends up with a key in the hash, using "" when no default
                         // was found, so later lookups by name do not fail.
-                        if (!String.IsNullOrEmpty(foo.sDefaultValue))
+                        if (!String.IsNullOrEmpty(parmInfo.sDefaultValue))
                         {
-                            htParmValues[foo.sName] = foo.sDefaultValue;
+                            htParmValues[parmInfo.sName] = parmInfo.sDefaultValue;
                         }
                         else
                         {
-                            htParmValues[foo.sName] = "";
+                            htParmValues[parmInfo.sName] = "";
                         }
 
                     }
