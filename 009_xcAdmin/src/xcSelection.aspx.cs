@@ -126,16 +126,16 @@ namespace xcAdmin
 
             var item = e.Item;
             string path = item.Value;
-            String s = null;
+            String clientScript = null;
 
             // An item marked JUSTONE may act on one selected object only. A larger selection gets
-            // an alert instead of navigation, and s being set then skips the open step below.
+            // an alert instead of navigation, and clientScript being set then skips the open step below.
             if (path.IndexOf("JUSTONE=true") > -1)
             {
                 // process justone=true
                 if (this.Selection1.SelectionList.Count > 1)
                 {
-                    s = "parent.radalert('" + xcAdminResources.SBMONO + "',0,0,'ControlPoint');";
+                    clientScript = "parent.radalert('" + xcAdminResources.SBMONO + "',0,0,'ControlPoint');";
                 }
                 else
                 {
@@ -146,23 +146,23 @@ namespace xcAdmin
                 path = path.Replace("&JUSTONE=true", "");
             }
 
-            if (s == null)
+            if (clientScript == null)
             {
                 bool isNewWindow = MenuCommon.OpenInANewWindow(false, null, path);
 
                 // The path and item text go into a single-quoted JavaScript string, so both are
                 // JavaScript-string encoded before they are placed in the emitted script.
                 if (MenuCommon.AlwaysOpenPopUp(base.Request))
-                    s = "parent.OpenGivenURL('" + HttpUtility.JavaScriptStringEncode(path) + "',true);";
+                    clientScript = "parent.OpenGivenURL('" + HttpUtility.JavaScriptStringEncode(path) + "',true);";
                 else if (isNewWindow)
-                    s = "parent.OpenPageEx('" + HttpUtility.JavaScriptStringEncode(path.Replace(" ", "_")) + "','" + HttpUtility.JavaScriptStringEncode(item.Text.Replace(" ", "_")) + "', 750, 550, null, null, 'C');";
+                    clientScript = "parent.OpenPageEx('" + HttpUtility.JavaScriptStringEncode(path.Replace(" ", "_")) + "','" + HttpUtility.JavaScriptStringEncode(item.Text.Replace(" ", "_")) + "', 750, 550, null, null, 'C');";
                 else
-                    s = "parent.loadURL('" + HttpUtility.JavaScriptStringEncode(path) + "','" + HttpUtility.JavaScriptStringEncode(item.Text) + "'); ";
+                    clientScript = "parent.loadURL('" + HttpUtility.JavaScriptStringEncode(path) + "','" + HttpUtility.JavaScriptStringEncode(item.Text) + "'); ";
 
-                s = s + "parent.MinimizeSelection();";
+                clientScript = clientScript + "parent.MinimizeSelection();";
             }
 
-            ScriptManager.RegisterClientScriptBlock(SelectionMenu, SelectionMenu.GetType(), "run", s, true); 
+            ScriptManager.RegisterClientScriptBlock(SelectionMenu, SelectionMenu.GetType(), "run", clientScript, true); 
             updMenu.Update(); 
         }
 
