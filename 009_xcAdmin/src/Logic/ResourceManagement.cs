@@ -145,10 +145,10 @@ namespace xcAdmin.Logic
                             }
                         }
                     }
-                    string s = xmlRibbonFile.InnerXml;
+                    string ribbonXml = xmlRibbonFile.InnerXml;
                     // Add throws on a duplicate key. The keys come from the typeActions
                     // dictionary, so each type is added once.
-                    typeRibbons.Add(type, s);
+                    typeRibbons.Add(type, ribbonXml);
                 }
                 string user = Belvovan.SPAccessCore.SPAccessC.GetUserName();
                 xcCache.StoreCacheObject(typeRibbons, "typeRibbonFiles" + iRibbonEntries.ToString() + user, -1);
