@@ -1804,9 +1804,9 @@ namespace xcAdmin
             }
         }
 
-        private void SwitchMenus(string p)
+        private void SwitchMenus(string menuSwitch)
         {
-            if (MainCtrlr.SwitchMenus(p))
+            if (MainCtrlr.SwitchMenus(menuSwitch))
             {
                 string script = "alert('" + Belvovan.CommonCore.xcAdminResources.CompatibilityViewRibbon + "'); window.location.href='xcMain.aspx';";
                 RunScript("ChangeLocation", script);
