@@ -812,10 +812,10 @@ namespace xcAdmin
             }
         }
 
-        private int GetItemId(GridDataItem dataBoundItem1)
+        private int GetItemId(GridDataItem dataItem)
         {
             int id;
-            int.TryParse(dataBoundItem1.Cells[IDFIELDINDEX].Text, out id);
+            int.TryParse(dataItem.Cells[IDFIELDINDEX].Text, out id);
             return id;
 
         }
@@ -1111,10 +1111,10 @@ namespace xcAdmin
 
 
 
-                System.Web.UI.WebControls.Image img1 = new System.Web.UI.WebControls.Image();
-                img1.ID = e.Item.ItemIndex.ToString();
-                img1.EnableViewState = true;
-                DisplayImages(dataBoundItem, img1);
+                System.Web.UI.WebControls.Image iconImage = new System.Web.UI.WebControls.Image();
+                iconImage.ID = e.Item.ItemIndex.ToString();
+                iconImage.EnableViewState = true;
+                DisplayImages(dataBoundItem, iconImage);
 
                 
             }
