@@ -463,13 +463,13 @@ namespace xcAdmin
             }
 
             // Store the name and pick it up later to load it to the treeview           
-            string[] data1 = (TaskName == "DuplicateUser" ? strUserFromNamesFrom : strUserFromNames).Split(';');
-            data.usersfrom.AddRange(data1);
+            string[] sourceUserNames = (TaskName == "DuplicateUser" ? strUserFromNamesFrom : strUserFromNames).Split(';');
+            data.usersfrom.AddRange(sourceUserNames);
 
             #region Make Destination User List
 
-            string[] usercheck1 = strUserFromNames.Split(';');
-            string[] usercheck2 = strUserFromNamesFrom.Split(';');
+            string[] userFromNamesEntries = strUserFromNames.Split(';');
+            string[] userFromNamesFromEntries = strUserFromNamesFrom.Split(';');
 
             data.usersto = new List<CPUserEntity>();
             // DeleteUser has no destination users, so usersto stays empty for it.
@@ -500,8 +500,8 @@ namespace xcAdmin
                 // source names and the wildcard option checked. Example: source "dom\a*" with an
                 // empty main editor and wildcard text "x" gives one entry on each side, so it is
                 // true.
-                singleWildcard = usercheck2.Length == 1 &&
-                                 usercheck1.Length == 1 &&
+                singleWildcard = userFromNamesFromEntries.Length == 1 &&
+                                 userFromNamesEntries.Length == 1 &&
                                  wildCardUsed &&
                                  someUsersSelected ? true : false;
             }
