@@ -1663,26 +1663,26 @@ namespace xcAdmin
 
                 foreach (Logic.GridColumns columnname in ColumnNames)
                 {
-                    System.Data.DataColumn column1 = dt.Table.Columns[columnname.ColumnName];
-                    if (column1 != null)
+                    System.Data.DataColumn dataColumn = dt.Table.Columns[columnname.ColumnName];
+                    if (dataColumn != null)
                     {
-                        Logic.MyCustomFilteringColumnCS cs1 = new Logic.MyCustomFilteringColumnCS();
-                        RadGrid1.MasterTableView.Columns.Add(cs1);
-                        cs1.DataType = column1.DataType;
-                        cs1.DataField = column1.ColumnName;
-                        cs1.HeaderText = column1.Caption;
-                        cs1.AllowSorting = true;
-                        cs1.AllowFiltering = true;
+                        Logic.MyCustomFilteringColumnCS filterColumn = new Logic.MyCustomFilteringColumnCS();
+                        RadGrid1.MasterTableView.Columns.Add(filterColumn);
+                        filterColumn.DataType = dataColumn.DataType;
+                        filterColumn.DataField = dataColumn.ColumnName;
+                        filterColumn.HeaderText = dataColumn.Caption;
+                        filterColumn.AllowSorting = true;
+                        filterColumn.AllowFiltering = true;
 
-                        if (column1.ColumnName == "DocIcon" || column1.ColumnName == "TypeImage" || column1.ColumnName.ToLower() == "id")
+                        if (dataColumn.ColumnName == "DocIcon" || dataColumn.ColumnName == "TypeImage" || dataColumn.ColumnName.ToLower() == "id")
                         {
-                            cs1.AllowSorting = false;
-                            cs1.AllowFiltering = false;
+                            filterColumn.AllowSorting = false;
+                            filterColumn.AllowFiltering = false;
                         }
 
-                        if (cs1.DataType == System.Type.GetType("System.DateTime"))
+                        if (filterColumn.DataType == System.Type.GetType("System.DateTime"))
                         {
-                            cs1.AllowFiltering = false;
+                            filterColumn.AllowFiltering = false;
                         }
 
                     }
