@@ -1503,14 +1503,14 @@ namespace xcAdmin
                 DestinationContentDB.Visible = false;
 
                 PTTreeNode currentNode = null;
-                RadTreeNode tempNode = null;
+                RadTreeNode matchedRadNode = null;
 
                 foreach (Telerik.Web.UI.RadTreeNode iNode in ((RadTreeView)QuickSearch1.FindControl("tvQSearch")).SelectedNodes)
                 {
                     if (iNode.Value == e.Argument)
                     {
                         currentNode = treenav.getNodeInfo(iNode);
-                        tempNode = iNode;
+                        matchedRadNode = iNode;
                     }
                 }
 
@@ -1532,7 +1532,7 @@ namespace xcAdmin
                 {
                     if (selectedNodeList.Count > 1)
                     {
-                        tempNode.Selected = false;
+                        matchedRadNode.Selected = false;
                         QuickSearch1.UpdateVisuals();
                         return;
                     }
@@ -1552,7 +1552,7 @@ namespace xcAdmin
                      (currentNode.type == "FOLDER")
                      )
                 {
-                    tempNode.Selected = false;
+                    matchedRadNode.Selected = false;
                     QuickSearch1.UpdateVisuals();
 
                     if (((RadTreeView)QuickSearch1.FindControl("tvQSearch")).SelectedNodes.Count == 0)
@@ -1688,13 +1688,13 @@ namespace xcAdmin
                 List<PTTreeNode> selectedNodeList = treenav.getNodesInfo(((RadTreeView)QuickSearch1.FindControl("tvQSearch")).SelectedNodes);
 
                 PTTreeNode currentNode = null;
-                RadTreeNode tempNode = null;
+                RadTreeNode matchedRadNode = null;
                 foreach (Telerik.Web.UI.RadTreeNode iNode in ((RadTreeView)QuickSearch1.FindControl("tvQSearch")).SelectedNodes)
                 {
                     if (iNode.Value == SelectedNodeId)
                     {
                         currentNode = treenav.getNodeInfo(iNode);
-                        tempNode = iNode;
+                        matchedRadNode = iNode;
                     }
                 }
 
@@ -1733,7 +1733,7 @@ namespace xcAdmin
                 {
                     if (selectedNodeList.Count > 1)
                     {
-                        tempNode.Selected = false;
+                        matchedRadNode.Selected = false;
                         QuickSearch1.UpdateVisuals();
                         return;
 
@@ -1754,7 +1754,7 @@ namespace xcAdmin
                             if (wapCount >= 2)
                             {
                                 ShowMessageToUser("You can only select one web application", btnSelect, null, btnSelect);
-                                tempNode.Selected = false;
+                                matchedRadNode.Selected = false;
                                 QuickSearch1.UpdateVisuals();
                                 return;
 
