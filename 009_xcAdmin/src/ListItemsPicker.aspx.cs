@@ -475,11 +475,11 @@ namespace xcAdmin
 
                     if (!Page.IsPostBack)
                     {
-                        List<PTTreeNode> tmpSelection = ListItemsCommonA.GetSelectionOnly(this.SessionId);
-                        if (tmpSelection != null && tmpSelection.Count > 0)
+                        List<PTTreeNode> storedSelection = ListItemsCommonA.GetSelectionOnly(this.SessionId);
+                        if (storedSelection != null && storedSelection.Count > 0)
                         {
                             List<int> toAddFolders = null;
-                            intItemIds = ListItemsCommonA.ConvertFromSelection(tmpSelection, out toAddFolders, this.xcTree);
+                            intItemIds = ListItemsCommonA.ConvertFromSelection(storedSelection, out toAddFolders, this.xcTree);
                             FoldersWithAllChildren = toAddFolders;
                             chckShowAllSelected.Checked = true;
                             ShowAllSelected(true);
