@@ -168,14 +168,14 @@ namespace xcAdmin.Logic
                 {
                     return false;
                 }
-                // Actions at index below tempCounter become direct buttons and the rest go into a
-                // single drop-down menu. Example: iRibbonEntries 3 gives tempCounter 2, so items 0
+                // Actions at index below presentedEntries become direct buttons and the rest go into a
+                // single drop-down menu. Example: iRibbonEntries 3 gives presentedEntries 2, so items 0
                 // and 1 are buttons and item 2 onward are menu items. With iRibbonEntries 0,
-                // tempCounter is -1 and every action lands in the menu.
-                int tempCounter = iRibbonEntries - 1;
+                // presentedEntries is -1 and every action lands in the menu.
+                int presentedEntries = iRibbonEntries - 1;
                 if (GroupName == "SharePoint")
                 {
-                    tempCounter = 2; //SP actions always show 2 actions directly
+                    presentedEntries = 2; //SP actions always show 2 actions directly
                 }
                 for (int j = 0; j < actionslist.Count; j++)
                 {
@@ -184,10 +184,10 @@ namespace xcAdmin.Logic
                         // The index j counts all actions, including those rejected by
                         // ProcessExclusions, so an excluded action still uses up one of the
                         // direct-button slots.
-                        if (j < tempCounter)
+                        if (j < presentedEntries)
                         {
                             // A SEPARATOR in the button range is skipped without a button, but it
-                            // still counts toward tempCounter.
+                            // still counts toward presentedEntries.
                             if (actionslist[j].type != "SEPARATOR")
                             {
                                 XmlElement xmlelementaction = CreateButton(tv, doc, xmlelementgroup, actionslist[j], false);
@@ -509,7 +509,7 @@ namespace xcAdmin.Logic
             // service call throws.
             System.Security.Principal.WindowsImpersonationContext severImpContext = System.Security.Principal.WindowsIdentity.Impersonate(System.IntPtr.Zero);
             xcAdmin.xcAdminService.xcActionSvc service;
-            List<string> tempCanNtAcess = new List<string>();
+            List<string> inaccessibleTempLocations = new List<string>();
             try
             {
                 if (!string.IsNullOrEmpty(dmn) && !string.IsNullOrEmpty(usr) && !string.IsNullOrEmpty(psswrd))
@@ -526,7 +526,7 @@ namespace xcAdmin.Logic
                     // A non-empty reply from ValidateTempLocation is collected as a location that
                     // cannot be accessed. An empty list means no problem was reported.
                     if (!string.IsNullOrEmpty(comp))
-                        tempCanNtAcess.Add(comp);
+                        inaccessibleTempLocations.Add(comp);
 
             }
             finally
@@ -535,7 +535,7 @@ namespace xcAdmin.Logic
                     severImpContext.Dispose();
             }
         
-            return tempCanNtAcess;
+            return inaccessibleTempLocations;
         }
     }
 
