@@ -182,8 +182,8 @@ namespace xcAdmin
         {
             bool AlreadyEntered = false;
 
-            string dname, uname2;
-            dname = uname2 = string.Empty;
+            string dname, rowUname;
+            dname = rowUname = string.Empty;
             // Compared trimmed and lower-cased, so case and spacing differences still count as
             // duplicates.
             string nDomain = string.IsNullOrEmpty(domain) ? string.Empty : domain.Trim().ToLower();
@@ -193,12 +193,12 @@ namespace xcAdmin
             {
                 if (excludeId.HasValue && (int)row["Id"] == excludeId.Value) continue;
                 dname = row["Domain"].ToString().Trim().ToLower();
-                uname2 = row["UserName"].ToString().Trim().ToLower();
+                rowUname = row["UserName"].ToString().Trim().ToLower();
                 if (dname == nDomain)
                 {
-                    if (uname2 == nUname ||
-                        uname2 == (nDomain + @"\" + nUname) ||
-                        nUname == ((dname + @"\" + uname2)))
+                    if (rowUname == nUname ||
+                        rowUname == (nDomain + @"\" + nUname) ||
+                        nUname == ((dname + @"\" + rowUname)))
                     {
                         AlreadyEntered = true;
                         break;
