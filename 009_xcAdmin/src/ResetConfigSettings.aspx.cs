@@ -309,7 +309,7 @@ namespace xcAdmin
                              on ccd.categoryid equals csd.categoryid
                              select new { ccd.categoryid, ccd.category, csd.paramName, csd.paramValue, csd.settingType })
                             // the second part of the join
-                            .GroupJoin(attrs, intermediate => intermediate.paramName, m3 => m3.paramName,
+                            .GroupJoin(attrs, intermediate => intermediate.paramName, attr => attr.paramName,
                                     // the projection of the two
                                 (intermediate, gj) => new { intermediate, gj })
                         // flatten the group join into a left outer join with 0 or 1 attribute items
