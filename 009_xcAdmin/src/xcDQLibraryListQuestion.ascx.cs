@@ -137,14 +137,14 @@ namespace xcAdmin
         #region dynamic question events
         public class DynamicLibraryListEventArgs : EventArgs
         {
-            public string param1;
-            public string param2;
-            public string param3;
-            public DynamicLibraryListEventArgs(string p1, string p2, string p3)
+            public string command;
+            public string cacheId;
+            public string controlId;
+            public DynamicLibraryListEventArgs(string command, string cacheId, string controlId)
             {
-                param1 = p1;
-                param2 = p2;
-                param3 = p3;
+                this.command = command;
+                this.cacheId = cacheId;
+                this.controlId = controlId;
             }
         }
 

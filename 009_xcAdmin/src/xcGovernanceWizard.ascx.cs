@@ -1541,8 +1541,8 @@ namespace xcAdmin
             xcGovernancePolicy govPage = (xcGovernancePolicy)Page;
             // The library browser's result arrives later through a cache entry. Its id and the
             // target control are remembered, and the page timer polls CheckCacheUpdated.
-            cacheID = e.param2;
-            childControlId = e.param3;
+            cacheID = e.cacheId;
+            childControlId = e.controlId;
             govPage.SetTimerValues(true, true);
         }
 
