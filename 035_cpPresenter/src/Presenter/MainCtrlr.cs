@@ -99,17 +99,17 @@ namespace cpPresenter.Presenter
             CommonC.SetPersonalValue("NAVIGATIONMODE", val);
         }
 
-        public static bool SwitchMenus(String p)
+        public static bool SwitchMenus(String menuSwitch)
         {
             // Any argument that does not start with "RIBBON" is treated as the context-menu
             // switch.
-            bool isRibbon = p.StartsWith("RIBBON");
+            bool isRibbon = menuSwitch.StartsWith("RIBBON");
 
             bool switchOff = false;
             if (isRibbon)
-                switchOff = p == "RIBBONOFF";
+                switchOff = menuSwitch == "RIBBONOFF";
             else
-                switchOff = p == "CONTEXTMENUSOFF";
+                switchOff = menuSwitch == "CONTEXTMENUSOFF";
 
             String oldValue = CommonC.GetPersonalValue("NAVIGATIONMODE");
           
