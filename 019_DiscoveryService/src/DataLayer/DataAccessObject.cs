@@ -60,19 +60,19 @@ namespace DiscoveryService.DataLayer
         public int ClearMirrorTable(string table, DeltaTableParameters InsertParms)
         {
             string sWhereClause = string.Format("FARMGUID = '{0}'", InsertParms.FarmId);
-            string sWhereClause2 = "";
-            string sWhereClause3 = "";
+            string sTaskClause = "";
+            string sSiteClause = "";
             if (InsertParms.TaskId != Guid.Empty)
             {
-                sWhereClause2 = string.Format("AND TASKID = '{0}'", InsertParms.TaskId);
+                sTaskClause = string.Format("AND TASKID = '{0}'", InsertParms.TaskId);
             }
             //supplied for our site chunking, else it is also done at the beginning of each run.
             if (InsertParms.SiteId != Guid.Empty)
             {
-                sWhereClause3 = string.Format("AND SITEGUID = '{0}'", InsertParms.SiteId);
+                sSiteClause = string.Format("AND SITEGUID = '{0}'", InsertParms.SiteId);
             }
 
-            string sqlClearMirror = string.Format("DELETE FROM {0}_MIRROR WHERE {1} {2} {3}", table, sWhereClause, sWhereClause2, sWhereClause3);
+            string sqlClearMirror = string.Format("DELETE FROM {0}_MIRROR WHERE {1} {2} {3}", table, sWhereClause, sTaskClause, sSiteClause);
 
             return oConnection.executeNonQuery(sqlClearMirror);
         }
