@@ -260,11 +260,6 @@ namespace galsaRio.Logic
 
             DataRow tr;
 
-            DataRow tr1;
-            DataRow tr2;
-            DataRow tr3;
-            DataRow tr4;
-
             tr = table.NewRow();
             tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteTheme;
             tr["Value"] = "";
@@ -303,17 +298,17 @@ namespace galsaRio.Logic
 
             if (this.blnSetSiteDesc == true)
             {
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.ModifySiteDescription;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.ModifySiteDescription;
                 if (!string.IsNullOrEmpty(this.SiteDesc.Trim()))
                 {
-                    tr1["Value"] = this.SiteDesc + " ";
+                    tr["Value"] = this.SiteDesc + " ";
                 }
                 else if (string.IsNullOrEmpty(this.SiteDesc.Trim()))
                 {
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr1);
+                table.Rows.Add(tr);
             }
 
             if (this.blnMdfIcon == true)
@@ -330,17 +325,17 @@ namespace galsaRio.Logic
                 }
                 table.Rows.Add(tr);
 
-                tr2 = table.NewRow();
-                tr2["Section"] = Belvovan.CommonCore.xcAdminResources.ModifyIconDescription;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.ModifyIconDescription;
                 if (!string.IsNullOrEmpty(this.IconDesc.Trim()))
                 {
-                    tr2["Value"] = this.IconDesc + " ";
+                    tr["Value"] = this.IconDesc + " ";
                 }
                 else if (string.IsNullOrEmpty(this.IconDesc.Trim()))
                 {
-                    tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr2);
+                table.Rows.Add(tr);
             }
 
             if (this.blnMdfVisualUpdate == true)
@@ -417,29 +412,29 @@ namespace galsaRio.Logic
                     tr["Value"] = "";
                     table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.ShowSubsites;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.ShowSubsites;
                     if (this.blnShowSubSites == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.ShowPages;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.ShowPages;
                     if (this.blnShowPages == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
                 }
             }
             else
@@ -451,43 +446,43 @@ namespace galsaRio.Logic
                     tr["Value"] = "";
                     table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
+                    tr = table.NewRow();
                     // Global navigation has two choices: inherit or show below the current site.
                     // The choice goes into the Section column, with Value fixed to Selected.
                     if (this.blnInheritTopNavGlobal == true)
                     {
-                        tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplaySameNavigation;
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplaySameNavigation;
                     }
                     else
                     {
-                        tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplayNavBelowCurrentSite;
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplayNavBelowCurrentSite;
                     }
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Selected;
-                    table.Rows.Add(tr1);
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Selected;
+                    table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.ShowSubsites;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.ShowSubsites;
                     if (this.blnShowSubsitesGlobal == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.ShowPages;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.ShowPages;
                     if (this.blnShowPagesGlobal == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
                     if (this.intChildLimitGlobal != null)
                     {
@@ -505,47 +500,47 @@ namespace galsaRio.Logic
                     tr["Value"] = "";
                     table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
+                    tr = table.NewRow();
                     // Current navigation has three choices: inherit, then sibling, then unique,
                     // which is the fallback when both flags are false.
                     if (this.blnInheritLeftNavCurrent == true)
                     {
-                        tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplaySameNavigation;
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_DisplaySameNavigation;
                     }
                     else if (this.blnSiblingLeftNavCurrent == true)
                     {
-                        tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_CurrentNavSibling;
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_CurrentNavSibling;
                     }
                     else
                     {
-                        tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_CurrentNavUnique;
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_CurrentNavUnique;
                     }
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Selected;
-                    table.Rows.Add(tr1);
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Selected;
+                    table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.ShowSubsites;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.ShowSubsites;
                     if (this.blnShowSubsitesCurrent == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.ShowPages;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.ShowPages;
                     if (this.blnShowPagesCurrent == true)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Show;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Hide;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
                     if (this.intChildLimitCurrent != null)
                     {
@@ -564,40 +559,40 @@ namespace galsaRio.Logic
                 tr["Value"] = "";
                 table.Rows.Add(tr);
 
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.SortAutomaticallyManually;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.SortAutomaticallyManually;
                 // If both sort flags are true, manual wins because it is assigned second. If
                 // neither is true, the row keeps no value.
                 if (this.blnSortAuto == true)
                 {
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.SortAuto;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.SortAuto;
                 }
                 if (this.blnSortMnl == true)
                 {
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.SortManually;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.SortManually;
                 }
-                table.Rows.Add(tr1);
+                table.Rows.Add(tr);
 
-                tr2 = table.NewRow();
-                tr2["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.SortStartPagesAutomatically;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteNavSettings + " " + Belvovan.CommonCore.xcAdminResources.SortStartPagesAutomatically;
                 // The start-pages option only applies to manual sorting. Otherwise the row shows
                 // an empty value.
                 if (this.blnSortMnl == true)
                 {
                     if (this.blnSortStrPages == true)
                     {
-                        tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                     }
                     else
                     {
-                        tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                     }
                 }
                 else
                 {
-                    tr2["Value"] = "";
+                    tr["Value"] = "";
                 }
-                table.Rows.Add(tr2);
+                table.Rows.Add(tr);
 
                 if (this.UpdateNavSort == true)
                 {
@@ -608,22 +603,22 @@ namespace galsaRio.Logic
 
                     if (!string.IsNullOrEmpty(this.SortBystr))
                     {
-                        tr2 = table.NewRow();
-                        tr2["Section"] = Belvovan.CommonCore.xcAdminResources.Sortby;
-                        tr2["Value"] = this.SortBystr;
-                        table.Rows.Add(tr2);
+                        tr = table.NewRow();
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.Sortby;
+                        tr["Value"] = this.SortBystr;
+                        table.Rows.Add(tr);
 
-                        tr3 = table.NewRow();
-                        tr3["Section"] = Belvovan.CommonCore.xcAdminResources.SortOrder;
+                        tr = table.NewRow();
+                        tr["Section"] = Belvovan.CommonCore.xcAdminResources.SortOrder;
                         if (this.blnSortOrderAsc == true)
                         {
-                            tr3["Value"] = Belvovan.CommonCore.xcAdminResources.AscendingOrder;
+                            tr["Value"] = Belvovan.CommonCore.xcAdminResources.AscendingOrder;
                         }
                         else
                         {
-                            tr3["Value"] = Belvovan.CommonCore.xcAdminResources.DescendingOrder;
+                            tr["Value"] = Belvovan.CommonCore.xcAdminResources.DescendingOrder;
                         }
-                        table.Rows.Add(tr3);
+                        table.Rows.Add(tr);
                     }
                 }
             }
@@ -636,10 +631,10 @@ namespace galsaRio.Logic
                 tr["Value"] = "";
                 table.Rows.Add(tr);
 
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_Ribbon;
-                tr1["Value"] = (this.blnShowRibbon) ? Belvovan.CommonCore.xcAdminResources.Show : Belvovan.CommonCore.xcAdminResources.Hide;
-                table.Rows.Add(tr1);
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SetSiteProp_Ribbon;
+                tr["Value"] = (this.blnShowRibbon) ? Belvovan.CommonCore.xcAdminResources.Show : Belvovan.CommonCore.xcAdminResources.Hide;
+                table.Rows.Add(tr);
             }
 
             if (this.blnMdfNaviDelTopLinkBar == true)
@@ -649,29 +644,29 @@ namespace galsaRio.Logic
                 tr["Value"] = "";
                 table.Rows.Add(tr);
 
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.DeleteLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.IfLinkContainsTitle;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.DeleteLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.IfLinkContainsTitle;
                 if (!string.IsNullOrEmpty(this.DeleteTopLinkBarTitle.Trim()))
                 {
-                    tr1["Value"] = this.DeleteTopLinkBarTitle + " ";
+                    tr["Value"] = this.DeleteTopLinkBarTitle + " ";
                 }
                 else if (string.IsNullOrEmpty(this.DeleteTopLinkBarTitle.Trim()))
                 {
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr1);
+                table.Rows.Add(tr);
 
-                tr2 = table.NewRow();
-                tr2["Section"] = Belvovan.CommonCore.xcAdminResources.DeleteLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.ANDIfLinkContainsURL;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.DeleteLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.ANDIfLinkContainsURL;
                 if (!string.IsNullOrEmpty(this.DeleteTopLinkBarURL.Trim()))
                 {
-                    tr2["Value"] = this.DeleteTopLinkBarURL + " ";
+                    tr["Value"] = this.DeleteTopLinkBarURL + " ";
                 }
                 else if (string.IsNullOrEmpty(this.DeleteTopLinkBarURL.Trim()))
                 {
-                    tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr2);
+                table.Rows.Add(tr);
             }
 
             if (this.blnMdfNaviAddTopLinkBar == true)
@@ -681,64 +676,64 @@ namespace galsaRio.Logic
                 tr["Value"] = "";
                 table.Rows.Add(tr);
 
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.AddLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.Title;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.AddLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.Title;
                 if (!string.IsNullOrEmpty(this.AddTopLinkBarTitle.Trim()))
                 {
-                    tr1["Value"] = this.AddTopLinkBarTitle + " ";
+                    tr["Value"] = this.AddTopLinkBarTitle + " ";
                 }
                 else if (string.IsNullOrEmpty(this.AddTopLinkBarTitle.Trim()))
                 {
-                    tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr1);
+                table.Rows.Add(tr);
 
-                tr2 = table.NewRow();
-                tr2["Section"] = Belvovan.CommonCore.xcAdminResources.AddLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.URL;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.AddLinkintheTopLinkBar + " " + Belvovan.CommonCore.xcAdminResources.URL;
                 if (!string.IsNullOrEmpty(this.AddTopLinkBarURL.Trim()))
                 {
-                    tr2["Value"] = this.AddTopLinkBarURL + " ";
+                    tr["Value"] = this.AddTopLinkBarURL + " ";
                 }
                 else if (string.IsNullOrEmpty(this.AddTopLinkBarURL.Trim()))
                 {
-                    tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                 }
-                table.Rows.Add(tr2);
+                table.Rows.Add(tr);
             }
 
-            tr3 = table.NewRow();
-            tr3["Section"] = Belvovan.CommonCore.xcAdminResources.SiteTreeView;
-            tr3["Value"] = "";
-            table.Rows.Add(tr3);
+            tr = table.NewRow();
+            tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteTreeView;
+            tr["Value"] = "";
+            table.Rows.Add(tr);
 
             if (this.blnMdfTreeQuickLunch == true)
             {
-                tr3 = table.NewRow();
-                tr3["Section"] = Belvovan.CommonCore.xcAdminResources.EnableQuickLunch;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.EnableQuickLunch;
                 if (this.blnEnableQuickLunch == true)
                 {
-                    tr3["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                 }
                 else
                 {
-                    tr3["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                 }
-                table.Rows.Add(tr3);
+                table.Rows.Add(tr);
             }
 
             if (this.blnMdfTreeView == true)
             {
-                tr3 = table.NewRow();
-                tr3["Section"] = Belvovan.CommonCore.xcAdminResources.EnableTreeView;
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.EnableTreeView;
                 if (this.blnEnableTreeView == true)
                 {
-                    tr3["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                 }
                 else
                 {
-                    tr3["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                    tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                 }
-                table.Rows.Add(tr3);
+                table.Rows.Add(tr);
             }
 
             tr = table.NewRow();
@@ -789,10 +784,10 @@ namespace galsaRio.Logic
                 // uses the numeric field, but the row shows the str field.
                 if (this.regionalHijriDays != 0)
                 {
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.HijriDaysAdjustment;
-                    tr1["Value"] = this.regionalHijriDaysstr;
-                    table.Rows.Add(tr1);
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.HijriDaysAdjustment;
+                    tr["Value"] = this.regionalHijriDaysstr;
+                    table.Rows.Add(tr);
                 }
             }
 
@@ -806,30 +801,30 @@ namespace galsaRio.Logic
 
             if (this.blnMdfWorkWeeks == true)
             {
-                tr1 = table.NewRow();
-                tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.WorkWeekDays;
-                tr1["Value"] = this.regionalWorkDaysstr.TrimStart(',');
-                table.Rows.Add(tr1);
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.WorkWeekDays;
+                tr["Value"] = this.regionalWorkDaysstr.TrimStart(',');
+                table.Rows.Add(tr);
 
                 tr = table.NewRow();
                 tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.FirstDayofWeek;
                 tr["Value"] = this.regionalFirstDayOfWeekstr;
                 table.Rows.Add(tr);
 
-                tr2 = table.NewRow();
-                tr2["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.FirstWeekofYear;
-                tr2["Value"] = this.regionalFirstWeekOfYearstr;
-                table.Rows.Add(tr2);
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.FirstWeekofYear;
+                tr["Value"] = this.regionalFirstWeekOfYearstr;
+                table.Rows.Add(tr);
 
-                tr3 = table.NewRow();
-                tr3["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.StartTime;
-                tr3["Value"] = this.regionalStartTimestr;
-                table.Rows.Add(tr3);
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.StartTime;
+                tr["Value"] = this.regionalStartTimestr;
+                table.Rows.Add(tr);
 
-                tr4 = table.NewRow();
-                tr4["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.EndTime;
-                tr4["Value"] = this.regionalEndTimestr;
-                table.Rows.Add(tr4);
+                tr = table.NewRow();
+                tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRegionalSettings + " " + Belvovan.CommonCore.xcAdminResources.EndTime;
+                tr["Value"] = this.regionalEndTimestr;
+                table.Rows.Add(tr);
             }
 
             tr = table.NewRow();
@@ -906,17 +901,17 @@ namespace galsaRio.Logic
                     tr["Value"] = "";
                     table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.AllowRSSFeeds;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.AllowRSSFeeds;
                     if (this.blnAllowRSS)
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Enabled;
                     }
                     else
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Cleared;
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
                 }
 
                 if (this.blnMdfRSSAdv == true)
@@ -926,56 +921,56 @@ namespace galsaRio.Logic
                     tr["Value"] = "";
                     table.Rows.Add(tr);
 
-                    tr1 = table.NewRow();
-                    tr1["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.Copyright;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.Copyright;
                     if (!string.IsNullOrEmpty(this.RSSCopyright.Trim()))
                     {
-                        tr1["Value"] = this.RSSCopyright + " ";
+                        tr["Value"] = this.RSSCopyright + " ";
                     }
                     else if (string.IsNullOrEmpty(this.RSSCopyright.Trim()))
                     {
-                        tr1["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                     }
-                    table.Rows.Add(tr1);
+                    table.Rows.Add(tr);
 
-                    tr2 = table.NewRow();
-                    tr2["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.ManagingEditor;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.ManagingEditor;
                     if (!string.IsNullOrEmpty(this.RSSMngEditor.Trim()))
                     {
-                        tr2["Value"] = this.RSSMngEditor + " ";
+                        tr["Value"] = this.RSSMngEditor + " ";
                     }
                     else if (string.IsNullOrEmpty(this.RSSMngEditor.Trim()))
                     {
-                        tr2["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                     }
-                    table.Rows.Add(tr2);
+                    table.Rows.Add(tr);
 
-                    tr3 = table.NewRow();
-                    tr3["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.Webmaster;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.Webmaster;
                     if (!string.IsNullOrEmpty(this.RSSWebmaster.Trim()))
                     {
-                        tr3["Value"] = this.RSSWebmaster + " ";
+                        tr["Value"] = this.RSSWebmaster + " ";
                     }
                     else if (string.IsNullOrEmpty(this.RSSWebmaster.Trim()))
                     {
-                        tr3["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                     }
-                    table.Rows.Add(tr3);
+                    table.Rows.Add(tr);
 
-                    tr4 = table.NewRow();
-                    tr4["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.TimeToLive;
+                    tr = table.NewRow();
+                    tr["Section"] = Belvovan.CommonCore.xcAdminResources.SiteRSSFeeds + " " + Belvovan.CommonCore.xcAdminResources.TimeToLive;
                     // A null RSSTimeToLive becomes an empty string here, so the test separates
                     // null from a set value. Any number, 0 included, is shown.
                     if (!string.IsNullOrEmpty(this.RSSTimeToLive.ToString().Trim()))
                     {
-                        tr4["Value"] = this.RSSTimeToLive + " ";
+                        tr["Value"] = this.RSSTimeToLive + " ";
                     }
                     else if (string.IsNullOrEmpty(this.RSSTimeToLive.ToString().Trim()))
                     {
-                        tr4["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
+                        tr["Value"] = Belvovan.CommonCore.xcAdminResources.Blank + " ";
                     }
 
-                    table.Rows.Add(tr4);
+                    table.Rows.Add(tr);
                 }
 
             }
