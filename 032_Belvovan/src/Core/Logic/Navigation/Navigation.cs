@@ -233,11 +233,11 @@ namespace Belvovan.Core.Logic.Navigation
 
                             if (isEnabled)
                             {
-                                int iNav1 = -1;
+                                int iServicesNodeId = -1;
                                 XmlNode svcsXmlNode = null;
                                 if (!isUserTree && oUser.isUserFarmAdministrator)
                                 {
-                                    svcsXmlNode = createXMLNode(xmldoc, false, xcAdminResources.Services, "@services", "FOLDER", Guid.Empty, iNav, "", null, ref iNav1);
+                                    svcsXmlNode = createXMLNode(xmldoc, false, xcAdminResources.Services, "@services", "FOLDER", Guid.Empty, iNav, "", null, ref iServicesNodeId);
                                     spNode.AppendChild(svcsXmlNode);
                                 }
 
@@ -257,7 +257,7 @@ namespace Belvovan.Core.Logic.Navigation
                                             }
                                             if (!isUserTree && oUser.isUserFarmAdministrator)
                                             {
-                                                svcXmlNode = createXMLNode(xmldoc, false, spService.TypeName, sUrl, "SERVICE", spService.Id, iNav1, "", null, ref iNav);
+                                                svcXmlNode = createXMLNode(xmldoc, false, spService.TypeName, sUrl, "SERVICE", spService.Id, iServicesNodeId, "", null, ref iNav);
                                                 svcsXmlNode.AppendChild(svcXmlNode);
                                             }
                                         }
@@ -285,13 +285,13 @@ namespace Belvovan.Core.Logic.Navigation
                         bool found = false;
                         foreach (string sProxyId in ssps)
                         {
-                            int iNav1 = -1;
+                            int iSspNodeId = -1;
                             Guid proxyId = new Guid(sProxyId);
                             SPPersistedObject spProxy = mySPFarm.GetObject(proxyId);
                             string sUrl = SPAccess.getSSPAdminAppURL(sProxyId, spg, sCurrentUser);
                             if (sUrl != "")
                             {
-                                XmlNode sspXmlNode = createXMLNode(xmldoc, false, spProxy.Name, sUrl + "ssp/admin/", "SSP", proxyId, iNav, "", null, ref iNav1);
+                                XmlNode sspXmlNode = createXMLNode(xmldoc, false, spProxy.Name, sUrl + "ssp/admin/", "SSP", proxyId, iNav, "", null, ref iSspNodeId);
                                 sspsXmlNode.AppendChild(sspXmlNode);
                                 found = true;
                             }
@@ -314,9 +314,9 @@ namespace Belvovan.Core.Logic.Navigation
                             XmlNode serviceAppsXmlNode = createXMLNode(xmldoc, false, xcAdminResources.ServiceApplications, serviceAppsUrl, "FOLDER", Guid.Empty, iTopNodeId, "", null, ref iNav);
                             foreach (string key in serviceApps.Keys)
                             {
-                                int iNav1 = -1;
+                                int iServiceAppNodeId = -1;
                                 string displayUrl = oUser.isUserFarmAdministrator ? (serviceApps[key] == "@" ? "@" : caURL + serviceApps[key]) : "@";
-                                XmlNode serviceAppXmlNode = createXMLNode(xmldoc, false, key, displayUrl, "SSP", Guid.Empty, iNav, "", null, ref iNav1);
+                                XmlNode serviceAppXmlNode = createXMLNode(xmldoc, false, key, displayUrl, "SSP", Guid.Empty, iNav, "", null, ref iServiceAppNodeId);
                                 serviceAppsXmlNode.AppendChild(serviceAppXmlNode);
                             }
                             TopNode.AppendChild(serviceAppsXmlNode);
@@ -414,24 +414,24 @@ namespace Belvovan.Core.Logic.Navigation
                             node = TopNode;
                             iTopId = iTopNodeId;
                         }
-                        SPFarm farm1 = SPAccessC.GetFarm();
+                        SPFarm farm = SPAccessC.GetFarm();
                         SortedList<string, SPWebApplication> slWebApps = new SortedList<string, SPWebApplication>();
                         //Handle the case when we do not have a specific WAP
                         if (topType == "FARM" && !SPAccessC.isClientOM)
                         {
-                            WriteTrace(TraceLevel.Verbose, "BuildXmlTree: looking for WAPs, farm.services.Count = " + farm1.Services.Count);
-                            foreach (SPService spService in farm1.Services) //Find WebServices
+                            WriteTrace(TraceLevel.Verbose, "BuildXmlTree: looking for WAPs, farm.services.Count = " + farm.Services.Count);
+                            foreach (SPService spService in farm.Services) //Find WebServices
                             {
                                 SPWebService spWebserv = spService as SPWebService;
                                 if (spWebserv != null)
                                 {
-                                    WriteTrace(TraceLevel.Verbose, "BuildXmlTree: found an spWebSrvc = " + spWebserv.Name + ", isActionMode = " + isActionMode() + ", isMainNav = " + isMainNav + ", farm.CurrentUserIsAdministrator = " + farm1.CurrentUserIsAdministrator());
+                                    WriteTrace(TraceLevel.Verbose, "BuildXmlTree: found an spWebSrvc = " + spWebserv.Name + ", isActionMode = " + isActionMode() + ", isMainNav = " + isMainNav + ", farm.CurrentUserIsAdministrator = " + farm.CurrentUserIsAdministrator());
 
                                     WriteTrace(TraceLevel.Verbose, "BuildXmlTree: BA status, oUser.isUserBusinessAdministrator = " + oUser.isUserBusinessAdministrator);
                                     foreach (SPWebApplication spWA in spWebserv.WebApplications)
                                     {
                                         WriteTrace(TraceLevel.Verbose, "BuildXmlTree: found an spWA, spWA.IsAdministrationWebApplication (CA) = " + spWA.IsAdministrationWebApplication + ", spWA.Name = " + spWA.Name + ", guid = " + spWA.Id.ToString());
-                                        if ((!isActionMode() && isMainNav && farm1.CurrentUserIsAdministrator()) || !spWA.IsAdministrationWebApplication)
+                                        if ((!isActionMode() && isMainNav && farm.CurrentUserIsAdministrator()) || !spWA.IsAdministrationWebApplication)
                                         {
                                             // Check the WAP against the BAAccessibleWAP if the user is a BA
                                             if (!oUser.isUserBusinessAdministrator || BAAccessibleWAP.Contains(spWA.Id))
@@ -447,11 +447,11 @@ namespace Belvovan.Core.Logic.Navigation
                             slWebApps.Add(mainWAP.Name, mainWAP);
                         if (slWebApps.Count > 0)
                         {
-                            foreach (SPWebApplication temp in slWebApps.Values)
+                            foreach (SPWebApplication webApp in slWebApps.Values)
                             {
                                 BuildWapNode(isMainNav, topType, blnTopNodeOnly, sUser,
                                              isUserTree, xmldoc, mainSite,
-                                             iTopId, node, temp, blnIsShowGroupsWithOutPerms);
+                                             iTopId, node, webApp, blnIsShowGroupsWithOutPerms);
                             }
                         }
                         else
@@ -1144,9 +1144,9 @@ namespace Belvovan.Core.Logic.Navigation
             SPSite sColl = new SPSite(spSiteColl1.ID);
             slCon.SiteName = Common.GetSiteCollectionNameAndLock(sColl, out cpLock, out sTitle, false);
             slCon.Site = sColl;
-            string sTitle1 = slCon.SiteName;
+            string sSiteName = slCon.SiteName;
             bool isEnabled = false;
-            bool isSCable = EnvSpecificNav.IsSiteCollectionProcessable(slCon, sUser, out sTitle1, out isEnabled);
+            bool isSCable = EnvSpecificNav.IsSiteCollectionProcessable(slCon, sUser, out sSiteName, out isEnabled);
             int iCountSC = 0;
             bool skipAccessCheck = !String.IsNullOrEmpty(sUser);
             string sActualUrl = "";
@@ -1165,7 +1165,7 @@ namespace Belvovan.Core.Logic.Navigation
                         if (!isSearch || iCountSC < navLimit)
                         {
                             WriteTrace(TraceLevel.Verbose, "AddSiteCollections - processing " + spSiteColl.Url);
-                            sTitle1 = SPAccessA.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, true);
+                            sSiteName = SPAccessA.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, true);
                             XmlDocument xmldoc = node.OwnerDocument;
                             CPSite cpSite = spSiteColl as CPSite;
                             if (cpSite != null)
@@ -1173,7 +1173,7 @@ namespace Belvovan.Core.Logic.Navigation
                             Dictionary<string, string> auxRsc = ProtoActions.populateAuxRes(spSiteColl);
                             int iNav = -1;
                             string url = spSiteColl.Url;
-                            XmlElement sc = createXMLNode(xmldoc, false, sTitle1, url, "SITE", spSiteColl.ID, iWapNodeId,
+                            XmlElement sc = createXMLNode(xmldoc, false, sSiteName, url, "SITE", spSiteColl.ID, iWapNodeId,
                            "", auxRsc, ref iNav);
                             bool locked = (cpLock == CPLock.Locked || cpLock == CPLock.ContentLocked);
                             if (locked)
@@ -2289,21 +2289,21 @@ namespace Belvovan.Core.Logic.Navigation
                             WriteTrace(TraceLevel.Verbose, "AddSiteCollections - processing " + spSiteColl.Url);
                             CPLock cpLock;
                             string sTitle;
-                            string sTitle1 = SPAccessA.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, true);
+                            string sSiteName = SPAccessA.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, true);
                             CPSite cpSite = spSiteColl as CPSite;
                             if (cpSite != null)
                                 cpSite.GetSPSite().CatchAccessDeniedException = false;
                             Dictionary<string, string> auxRsc = ProtoActions.populateAuxRes(spSiteColl);
                             int iNav = -1;
                             string url = spSiteColl.Url;
-                            XmlElement sc = createXMLNode(xmldoc, false, sTitle1, url, "SITE", spSiteColl.ID, iWapNodeId,
+                            XmlElement sc = createXMLNode(xmldoc, false, sSiteName, url, "SITE", spSiteColl.ID, iWapNodeId,
                                "", auxRsc, ref iNav);
                             bool locked = ((cpLock == CPLock.Locked) || (cpLock == CPLock.ContentLocked));
                             if (locked)
                             {
                                 sc.SetAttribute("Locked", sTitle);
                             }
-                            bool retVal1 = !sCheck && !locked;
+                            bool addSiteNode = !sCheck && !locked;
                             if (!doSecurityTrim)
                             {
                                 // When its searching to populate the entire tree for HGA lets just walk thru everything
@@ -2313,7 +2313,7 @@ namespace Belvovan.Core.Logic.Navigation
                                     {
                                         if ((!isSearchTree && (isFullDiscovery || sCheck)) || ((isSearchTree && isFullDiscovery) && (isSearch || Mode == "CHILD")))
                                         {
-                                            retVal1 = EnvSpecificNav.PopulateSiteNode(sUser, sc, null, blnIsShowGroupsWithOutPerms);
+                                            addSiteNode = EnvSpecificNav.PopulateSiteNode(sUser, sc, null, blnIsShowGroupsWithOutPerms);
 
                                             bool setSiteDisabled = (locked
                                                 || ((Mode == "CHILD" || Mode == "SITE") && !Bridge.DetailsA.isSiteAccessible(rootWeb, sCurrentUser, false, false, false, false)));
@@ -2327,15 +2327,15 @@ namespace Belvovan.Core.Logic.Navigation
                                         }
                                         else if (Mode == "NAVIGATION" && WebAllowedBySearch(rootWeb))
                                         {
-                                            retVal1 = !locked &&
+                                            addSiteNode = !locked &&
                                                 ((!oUser.isUserBusinessAdministrator
                                                 && (SPAccessC.isClientOM || ShowAsEnabled(rootWeb, sUser, sc)))
                                             || (oUser.isUserBusinessAdministrator && this.BAAccessibleSC.Contains(spSiteColl.ID)));
-                                            if (!retVal1)
+                                            if (!addSiteNode)
                                             {
                                                 SetNodeDisabled(sc);
                                             }
-                                            retVal1 = (retVal1 ||
+                                            addSiteNode = (addSiteNode ||
                                                 (oUser.isUserFarmAdministrator && LibCommon.getAppSettings("SUPERADMIN").Trim().ToUpper() == "TRUE" &&
                                                 ((Mode == "NAVIGATION" || (Mode == "SITE" && IsReport)))
                                                 || (locked && oUser.isUserFarmAdministrator && Mode == "SITE")));
@@ -2343,7 +2343,7 @@ namespace Belvovan.Core.Logic.Navigation
                                     }
                                 }
                             }
-                            if (retVal1)
+                            if (addSiteNode)
                             {
                                 if (node != null)
                                     node.AppendChild(sc);
@@ -2381,9 +2381,9 @@ namespace Belvovan.Core.Logic.Navigation
 
         public void AddFakeNavNode(XmlNode node, int iParentNode, string EntityName)
         {
-            int iNav1 = -1;
+            int iMoreNodeId = -1;
             XmlNode MoreNode
-                = createXMLNode(node.OwnerDocument, true, string.Format(xcAdminResources.NAVCAP, new string[] { EntityName, NavigationLimit().ToString() }), "@", "ACTION", Guid.Empty, iParentNode, "", null, ref iNav1);
+                = createXMLNode(node.OwnerDocument, true, string.Format(xcAdminResources.NAVCAP, new string[] { EntityName, NavigationLimit().ToString() }), "@", "ACTION", Guid.Empty, iParentNode, "", null, ref iMoreNodeId);
             node.AppendChild(MoreNode);
         }
 
@@ -2879,9 +2879,9 @@ namespace Belvovan.Core.Logic.Navigation
                 lstSiteCollections = cacheData as List<SPSiteContainer>;
             }
 
-            foreach (SPSiteContainer temp in lstSiteCollections)
+            foreach (SPSiteContainer siteContainer in lstSiteCollections)
             {
-                using (IxcCPSite spsc = SPAccessA.GetSite(temp))
+                using (IxcCPSite spsc = SPAccessA.GetSite(siteContainer))
                 {
                     if (isSearch)      //Populating Search Tree
                     {
@@ -2914,14 +2914,14 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 using (IxcCPWeb web = spSite.GetWeb(guid))
                 {
-                    foreach (IxcCPWeb temp in web.GetWebs())
+                    foreach (IxcCPWeb subWeb in web.GetWebs())
                     {
-                        if (!temp.IsRootWeb)
+                        if (!subWeb.IsRootWeb)
                         {
-                            webList.Add(temp);
+                            webList.Add(subWeb);
                         }
                         else
-                            temp.Dispose();
+                            subWeb.Dispose();
                     }
                 }
                 webList.Sort(this.CompareName);
@@ -2977,13 +2977,13 @@ namespace Belvovan.Core.Logic.Navigation
         public static List<T> FilterList<T>(List<T> glist, string groupName)
         {
             string[] split = groupName.Split(new string[] { "&|*~;" }, StringSplitOptions.None);
-            string[] slgu1 = split[0].Split(new string[] { "&^*~;" }, StringSplitOptions.None);
-            string[] slgu2 = split[1].Split(new string[] { "&^*~;" }, StringSplitOptions.None);
+            string[] startParts = split[0].Split(new string[] { "&^*~;" }, StringSplitOptions.None);
+            string[] endParts = split[1].Split(new string[] { "&^*~;" }, StringSplitOptions.None);
             int startIndex = 0;
             int endIndex = 0;
-            if (!int.TryParse(slgu1[1], out startIndex))
+            if (!int.TryParse(startParts[1], out startIndex))
                 LoggingUtil.WriteTrace(TraceLevel.Warning, "try parse first index", CoreCommon.NavigationSwitch);
-            if (!int.TryParse(slgu2[1], out endIndex))
+            if (!int.TryParse(endParts[1], out endIndex))
                 LoggingUtil.WriteTrace(TraceLevel.Error, "Try parse second index ", CoreCommon.NavigationSwitch);
             List<T> returnList = new List<T>();
             for (int i = startIndex; i <= endIndex; i++)
