@@ -33,17 +33,17 @@ namespace Belvovan.AdminBridge.Logic.Operations
         {
             // Two cache entries are read: the key "S"+taskID holds the selection text, and the
             // plain taskID holds the action data.
-            object obj = Belvovan.CommonCore.xcCache.getStoredCacheObject("S" + taskID, false);
-            Selection = (string)obj;
+            object cachedValue = Belvovan.CommonCore.xcCache.getStoredCacheObject("S" + taskID, false);
+            Selection = (string)cachedValue;
 
-            obj = Belvovan.CommonCore.xcCache.getStoredCacheObject(taskID, false);
+            cachedValue = Belvovan.CommonCore.xcCache.getStoredCacheObject(taskID, false);
 
             // The cached value may be a single parameter object, a list of them or a list of
             // holders; each is turned into a list of holders. Any other value returns null and
             // leaves the ref arguments unchanged.
-            SiteActions.MovingSiteParameters cachedParameters = obj as SiteActions.MovingSiteParameters;
-            List<SiteActions.MovingSiteParameters> cachedParameterList = obj as List<SiteActions.MovingSiteParameters>;
-            List<ActionDataHolder> CopyMoveSiteDatasHolder = obj as List<ActionDataHolder>;
+            SiteActions.MovingSiteParameters cachedParameters = cachedValue as SiteActions.MovingSiteParameters;
+            List<SiteActions.MovingSiteParameters> cachedParameterList = cachedValue as List<SiteActions.MovingSiteParameters>;
+            List<ActionDataHolder> CopyMoveSiteDatasHolder = cachedValue as List<ActionDataHolder>;
 
             if (cachedParameters != null)
             {
@@ -74,10 +74,10 @@ namespace Belvovan.AdminBridge.Logic.Operations
         {
             List<SiteActions.MovingSiteParameters> CopyMoveSiteDatas = null ;
             SiteActions.MovingSiteParameters CopyMoveSiteData = null;
-            object obj = Belvovan.CommonCore.xcCache.getStoredCacheObject(taskID, false);
+            object cachedValue = Belvovan.CommonCore.xcCache.getStoredCacheObject(taskID, false);
 
-            SiteActions.MovingSiteParameters cachedParameters = obj as SiteActions.MovingSiteParameters;
-            List<SiteActions.MovingSiteParameters> cachedParameterList = obj as List<SiteActions.MovingSiteParameters>;
+            SiteActions.MovingSiteParameters cachedParameters = cachedValue as SiteActions.MovingSiteParameters;
+            List<SiteActions.MovingSiteParameters> cachedParameterList = cachedValue as List<SiteActions.MovingSiteParameters>;
 
             if (cachedParameters != null)
             {
@@ -1264,10 +1264,10 @@ namespace Belvovan.AdminBridge.Logic.Operations
                 // is stripped, so DoesUserHavePermissions gets the form this web expects.
                 if (Belvovan.Core.Logic.CommonProcessing.VersionCompatible.IsClaimsEnabled(web.Url))
                 {
-                    var user1 = Belvovan.Core.Logic.CommonProcessing.VersionCompatible.FindSPUserInSPWeb(web, user);
-                    user1 = Belvovan.Core.Logic.CommonProcessing.VersionCompatible.GetClaimsBasedSPUserFromSPWeb(web, user1);
-                    if (user1 != null && !string.IsNullOrEmpty(user1.LoginName))
-                        user = user1.LoginName;
+                    var spUser = Belvovan.Core.Logic.CommonProcessing.VersionCompatible.FindSPUserInSPWeb(web, user);
+                    spUser = Belvovan.Core.Logic.CommonProcessing.VersionCompatible.GetClaimsBasedSPUserFromSPWeb(web, spUser);
+                    if (spUser != null && !string.IsNullOrEmpty(spUser.LoginName))
+                        user = spUser.LoginName;
                 }
                 else
                 {
