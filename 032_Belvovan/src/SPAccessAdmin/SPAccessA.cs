@@ -358,19 +358,19 @@ namespace Belvovan.SPAccessAdmin
             // Only the home farm is resolved here; any other farm id yields null without touching
             // its objects.
             if (!IsHomeFarm(farmId)) return null;
-           object o = null;
+           object cpObject = null;
            xcSecurity.RunWithElevatedPrivileges(() =>
            {
                try
                {
                    if (type == "FARM")
                    {
-                       o = SPAccessC.GetCPFarm();
+                       cpObject = SPAccessC.GetCPFarm();
                    }
                    else if (type == "WAP")
                    {
                         SPFarm f = SPFarm.Local;
-                        o = (SPWebApplication)f.GetObject(new Guid(guid));
+                        cpObject = (SPWebApplication)f.GetObject(new Guid(guid));
                    }
                    else if (type == "SITE")
                    {
@@ -378,7 +378,7 @@ namespace Belvovan.SPAccessAdmin
                        IxcCPSite site = parentSite;
                        if (site == null)
                            site = GetSite(new Guid(guid));
-                       o = site;
+                       cpObject = site;
                    }
                    else if (type == "WEB" || type == "GROUP" || type == "LIST" || type == "LIB" || type == "LISTITEM")
                    {
@@ -388,8 +388,8 @@ namespace Belvovan.SPAccessAdmin
                        // With no guid the result stays null even when the site resolves.
                        if (site != null && !String.IsNullOrEmpty(guid))
                        {
-                           o = site.GetWeb(new Guid(guid));
-                           IxcCPWeb web = o as IxcCPWeb;
+                           cpObject = site.GetWeb(new Guid(guid));
+                           IxcCPWeb web = cpObject as IxcCPWeb;
 
                            if (type == "GROUP")
                            {
@@ -403,12 +403,12 @@ namespace Belvovan.SPAccessAdmin
                                    // the web's own group collection.
                                    if (showNoPermsSetting == 1 || showNoPermsSetting == 2)
                                    {
-                                       List<SPGroup> groups1 = galsaRio.Logic.Common.GetGroupsIncludingNoPerms(((CPWeb)web).GetWeb());
-                                       if (groups1 != null)
+                                       List<SPGroup> serverGroups = galsaRio.Logic.Common.GetGroupsIncludingNoPerms(((CPWeb)web).GetWeb());
+                                       if (serverGroups != null)
                                        {
-                                           SPGroup g = groups1.FirstOrDefault(g1 => g1.ID == GroupId);
+                                           SPGroup g = serverGroups.FirstOrDefault(g1 => g1.ID == GroupId);
                                            if (g != null)
-                                               o = new CPGroup(g);
+                                               cpObject = new CPGroup(g);
                                        }
                                    }
                                    else
@@ -424,35 +424,35 @@ namespace Belvovan.SPAccessAdmin
                                // no group with this id.
                                if (groups != null)
                                {
-                                   o = groups.GetByID(GroupId);
-                                   if (o == null)
-                                       o = web.SiteGroups.GetByID(GroupId);
+                                   cpObject = groups.GetByID(GroupId);
+                                   if (cpObject == null)
+                                       cpObject = web.SiteGroups.GetByID(GroupId);
                                }
                            }
                            bool hasListGuid = type == "LIST" || type == "LIB" || type == "LISTITEM";
                            if (hasListGuid)
                            {
-                               // A missing list guid leaves o as the web; a failed list lookup is
-                               // swallowed and also leaves the web.
+                               // A missing list guid leaves cpObject as the web; a failed list lookup
+                               // is swallowed and also leaves the web.
                                if (AdditionalId != null)
                                {
                                    Guid listId = new Guid(AdditionalId);
                                    try
                                    {
-                                       o = web.GetListByID(listId);
+                                       cpObject = web.GetListByID(listId);
                                    }
                                    catch { }
                                }
 
-                               // The list is only used to reach the item; o is cleared first so a
-                               // failed item lookup returns null rather than the list.
-                               if (type == "LISTITEM" && o != null && AdditionalId2 != null)
+                               // The list is only used to reach the item; cpObject is cleared first so
+                               // a failed item lookup returns null rather than the list.
+                               if (type == "LISTITEM" && cpObject != null && AdditionalId2 != null)
                                {
-                                   SPList list = o as SPList;
-                                   o = null;
+                                   SPList list = cpObject as SPList;
+                                   cpObject = null;
                                    try
                                    {
-                                       o = list.GetItemById(Int32.Parse(AdditionalId2));
+                                       cpObject = list.GetItemById(Int32.Parse(AdditionalId2));
                                    }
                                    catch { }
 
@@ -477,10 +477,10 @@ namespace Belvovan.SPAccessAdmin
                        throw new Exception("If you have recently created or updated a site, you may need to refresh the farm hierarchy." + e.Message, e);
                    else
                        Belvovan.CPCommon.LoggingUtil.WriteTrace(TraceLevel.Warning, e.ToString(), Belvovan.SPAccessCore.SPAccessC.SPAccessSwitch);
-                   o = null;
+                   cpObject = null;
                }
            }, Belvovan.SPAccessCore.SPAccessC.isClientOM);
-            return o;
+            return cpObject;
         }
 
         public static object getObjectByTypeGuid(string type, string guid, string siteguid, int GroupId, SPSite parentSite, string farmId)
@@ -552,9 +552,9 @@ namespace Belvovan.SPAccessAdmin
                     groupId = nd.guid.ToString();
                 }
             }
-            object o = getCPObjectByTypeGuid(nd.type, guid, nd.SITEGUID.ToString(),
+            object cpObject = getCPObjectByTypeGuid(nd.type, guid, nd.SITEGUID.ToString(),
                 groupId, null, null, true, nd.FARMGUID.ToString());
-            if (o != null)
+            if (cpObject != null)
             {
                 PTTreeNode parent = null;
                 xcSecurity.RunWithElevatedPrivileges(() =>
@@ -566,7 +566,7 @@ namespace Belvovan.SPAccessAdmin
                     {
                         // The resolved site or web is disposed after its parent node is built; the
                         // recursive call resolves the parent again on its own.
-                        using (IxcCPSite site = o as IxcCPSite)
+                        using (IxcCPSite site = cpObject as IxcCPSite)
                         {
                             if (SPAccessC.isClientOM)
                             {
@@ -583,7 +583,7 @@ namespace Belvovan.SPAccessAdmin
                     }
                     else if (nd.type == "WEB")
                     {
-                        using (IxcCPWeb web = o as IxcCPWeb)
+                        using (IxcCPWeb web = cpObject as IxcCPWeb)
                         {
                             parentSite = web.ParentSite;
                             if (web.IsRootWeb)
@@ -604,9 +604,9 @@ namespace Belvovan.SPAccessAdmin
                     {
                         IxcCPWeb web = null;
                         if (nd.type == "GROUP")
-                            web = (o as IxcCPGroup).ParentWeb;
+                            web = (cpObject as IxcCPGroup).ParentWeb;
                         else
-                            web = (o as IxcCPList).GetParentWeb();
+                            web = (cpObject as IxcCPList).GetParentWeb();
                         parent = Belvovan.AdminBridge.Logic.CommonProcessing.SelectionCommonA.GetCPNodeFromObject("WEB", web.ID.ToString(), web.GetSiteId().ToString(), web);
                         web.Dispose();
                     }
