@@ -570,12 +570,12 @@ namespace cpPresenter.Presenter
                     {
                         this.AlertMsgs.AddRange(alerts);
                     }
-                    List<UserProfileProperty> upps1 = new List<UserProfileProperty>();
+                    List<UserProfileProperty> sortedProfileProps = new List<UserProfileProperty>();
                     if (userProfileProps.Count > 0)
                     {
-                        upps1 = userProfileProps.OrderBy(kv => kv.Value.DisplayName).Select(kv => kv.Value).ToList();
+                        sortedProfileProps = userProfileProps.OrderBy(kv => kv.Value.DisplayName).Select(kv => kv.Value).ToList();
                     }
-                    pdReturn.Add("DataSource", upps1);
+                    pdReturn.Add("DataSource", sortedProfileProps);
                     // DataSource holds the sorted list for binding, and DataSource2 holds the
                     // dictionary for lookups by key.
                     pdReturn.Add("DataSource2", userProfileProps);

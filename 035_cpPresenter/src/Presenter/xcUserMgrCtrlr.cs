@@ -499,15 +499,15 @@ namespace cpPresenter.Presenter
             {
                 // AddUser2Group sends only the common scope node, flagged AllChildren, instead of
                 // the full selection.
-                List<PTTreeNode> selection1 = new List<PTTreeNode>();
+                List<PTTreeNode> scopeSelection = new List<PTTreeNode>();
                 PTTreeNode webNode = SelectionCommonA.getCommonScope(selection);
                 webNode.AllChildren = true;
                 if (webNode.image == null)
                 {
                     webNode.image = CoreCommon.getImagebyType(webNode.type);
                 }
-                selection1.Add(webNode);
-                URL = MenuCommonA.PassObjectInURL(selection1, URL);
+                scopeSelection.Add(webNode);
+                URL = MenuCommonA.PassObjectInURL(scopeSelection, URL);
             }
             else
                 URL = MenuCommonA.PassObjectInURL(selection, URL); 
