@@ -379,21 +379,21 @@ namespace DiscoveryService.Logic
                             TraceSwitches.TraverseHierarchy);
                 _DAO.UpdateQueueMessage(QueueId, string.Format("Processing {0} of {1} - {2}", webscount, websites.Count, site.Url));
 
-                xcTopHierarchy_MIRROR x = new xcTopHierarchy_MIRROR();
+                xcTopHierarchy_MIRROR hierarchyRow = new xcTopHierarchy_MIRROR();
 
-                x.FARMGUID = sitenode.FarmGuid;
-                x.SERVERGUID = sitenode.Service.ServiceGuid;
-                x.SERVER = sitenode.Service.ServiceName;
-                x.WAPGUID = sitenode.WAP.WebAppGuid;
-                x.WAP = sitenode.WAP.WebAppName;
-                x.SITEGUID = sitenode.SiteGuid;
-                x.SITE = sitenode.SiteName;
-                x.SITEURL = sitenode.SiteUrl;
-                x.Pages = 0;
-                x.Size = sitenode.Size;
-                x.CONTENTDB = sitenode.ContentDb;
-                x.WAID = sitenode.WAId;
-                x.TASKID = TaskId;
+                hierarchyRow.FARMGUID = sitenode.FarmGuid;
+                hierarchyRow.SERVERGUID = sitenode.Service.ServiceGuid;
+                hierarchyRow.SERVER = sitenode.Service.ServiceName;
+                hierarchyRow.WAPGUID = sitenode.WAP.WebAppGuid;
+                hierarchyRow.WAP = sitenode.WAP.WebAppName;
+                hierarchyRow.SITEGUID = sitenode.SiteGuid;
+                hierarchyRow.SITE = sitenode.SiteName;
+                hierarchyRow.SITEURL = sitenode.SiteUrl;
+                hierarchyRow.Pages = 0;
+                hierarchyRow.Size = sitenode.Size;
+                hierarchyRow.CONTENTDB = sitenode.ContentDb;
+                hierarchyRow.WAID = sitenode.WAId;
+                hierarchyRow.TASKID = TaskId;
                 int slevel = 1;
                 // The root web is recognised by its URL equalling the site URL; it keeps level 1
                 // and its plain title.
@@ -409,24 +409,24 @@ namespace DiscoveryService.Logic
                     webtitle = new string('.', Math.Max((slevel - 1), 0) * 4) + site.Title;
 
                 }
-                x.WEB = webtitle;
-                x.WEBGUID = site.ID;
-                x.WEBURL = site.Url;
-                x.Template = site.WebTemplate + "#" + site.Configuration;
+                hierarchyRow.WEB = webtitle;
+                hierarchyRow.WEBGUID = site.ID;
+                hierarchyRow.WEBURL = site.Url;
+                hierarchyRow.Template = site.WebTemplate + "#" + site.Configuration;
                 // Only the file name after the last slash of the custom master page URL is kept.
-                x.MasterPage = site.CustomMasterUrl.Substring(site.CustomMasterUrl.LastIndexOf(@"/") + 1);
-                x.IsHistorical = 0;
+                hierarchyRow.MasterPage = site.CustomMasterUrl.Substring(site.CustomMasterUrl.LastIndexOf(@"/") + 1);
+                hierarchyRow.IsHistorical = 0;
 
-                x.ISSECURITYUNIQUE = (byte)(site.HasUniqueRoleAssignments ? 1 : 0);
-                x.Theme = (site.Theme == null) ? "Default" : site.Theme.ToString();
+                hierarchyRow.ISSECURITYUNIQUE = (byte)(site.HasUniqueRoleAssignments ? 1 : 0);
+                hierarchyRow.Theme = (site.Theme == null) ? "Default" : site.Theme.ToString();
 
-                x.Created = Convert.ToDateTime(site.Created);
-                x.LastModified = site.LastItemModifiedDate;
-                x.IsSite = (byte)((issite) ? 1 : 0);
-                x.SLEVEL = (byte)slevel;
+                hierarchyRow.Created = Convert.ToDateTime(site.Created);
+                hierarchyRow.LastModified = site.LastItemModifiedDate;
+                hierarchyRow.IsSite = (byte)((issite) ? 1 : 0);
+                hierarchyRow.SLEVEL = (byte)slevel;
                 // INSERTED holds the last discovery time stored for this web, not the current
                 // time; the caller compares it against the site's modification dates.
-                x.INSERTED = _DAO.GetLastDiscoveryTime4Web(SharePointHelper.FarmId, site.ID,sitenode.SiteGuid);
+                hierarchyRow.INSERTED = _DAO.GetLastDiscoveryTime4Web(SharePointHelper.FarmId, site.ID,sitenode.SiteGuid);
 
                 // The flag is only ever set here, never cleared, so one web without rights marks
                 // the whole site.
@@ -435,7 +435,7 @@ namespace DiscoveryService.Logic
                     newPermissionsNeeded = true;
                 }
 
-                sitesecurity.Add(x);
+                sitesecurity.Add(hierarchyRow);
                 site.Dispose();
             }
             return sitesecurity;
