@@ -91,28 +91,28 @@ namespace DiscoveryService.Common
             }
             groups.Add(groupName);
 
-            DirectorySearcher s;
-            SearchResult r;
-            foreach(object o in sr.Properties["memberof"])
+            DirectorySearcher groupSearcher;
+            SearchResult innerGroupResult;
+            foreach(object memberOfEntry in sr.Properties["memberof"])
             {
                 //the returned object is also in the DN format CN=GroupName,OU=something,DC=MyDomain,DC=Com
-                int start = ((string)o).IndexOf("=", 1);
+                int start = ((string)memberOfEntry).IndexOf("=", 1);
                 if(start > 0)
                 {
-                    int end = ((string)o).IndexOf(",", start + 1);
-                    string innerGroup = ((string)o).Substring(start + 1, end - start - 1);
+                    int end = ((string)memberOfEntry).IndexOf(",", start + 1);
+                    string innerGroup = ((string)memberOfEntry).Substring(start + 1, end - start - 1);
                     string escapedGroup = EscapeLdapFilterValue(innerGroup);
-                    s = new DirectorySearcher(de);
+                    groupSearcher = new DirectorySearcher(de);
                     // The short name is matched as either cn or samaccountname, and only the first
                     // hit is followed.
-                    s.Filter = "(&(objectClass=group)(|(cn=" + escapedGroup + ")(samaccountname=" + escapedGroup + ")))";
-                    s.PropertiesToLoad.Add("cn");
-                    s.PropertiesToLoad.Add("samaccountname");
-                    s.PropertiesToLoad.Add("memberOf");
-                    r = s.FindOne();
+                    groupSearcher.Filter = "(&(objectClass=group)(|(cn=" + escapedGroup + ")(samaccountname=" + escapedGroup + ")))";
+                    groupSearcher.PropertiesToLoad.Add("cn");
+                    groupSearcher.PropertiesToLoad.Add("samaccountname");
+                    groupSearcher.PropertiesToLoad.Add("memberOf");
+                    innerGroupResult = groupSearcher.FindOne();
                     // The recursion stops at a group already in the list, so each group is
                     // followed only once.
-                    GetUserGroupsRecursive(groups, r, de);
+                    GetUserGroupsRecursive(groups, innerGroupResult, de);
                 }
             }
         }
