@@ -304,7 +304,7 @@ namespace DiscoveryService.DataLayer
         public DateTime executeSingleColumnQuery(string query)
         {
             SqlDataReader rdr = null;
-            DateTime s = DateTime.MinValue;
+            DateTime dateValue = DateTime.MinValue;
             try
             {
                 rdr = executeDataReader(query);
@@ -313,9 +313,9 @@ namespace DiscoveryService.DataLayer
                 if (rdr.Read())
                 {
                     if (rdr[0] is DBNull)
-                        s = DateTime.MinValue;
+                        dateValue = DateTime.MinValue;
                     else
-                        s = rdr.GetDateTime(0);
+                        dateValue = rdr.GetDateTime(0);
                 }
             }
             catch (Exception ex)
@@ -334,22 +334,22 @@ namespace DiscoveryService.DataLayer
                 // Closing and disposing here frees the shared connection for the next command.
                 rdr = null;
             }
-            return s;
+            return dateValue;
         }
 
         public DateTime executeSingleColumnQuery(string query, List<SqlParameter> Parameters)
         {
             SqlDataReader rdr = null;
-            DateTime s = DateTime.MinValue;
+            DateTime dateValue = DateTime.MinValue;
             try
             {
                 rdr = GetDatareaderWParms(query,Parameters);
                 if (rdr.Read())
                 {
                     if (rdr[0] is DBNull)
-                        s = DateTime.MinValue;
+                        dateValue = DateTime.MinValue;
                     else
-                        s = rdr.GetDateTime(0);
+                        dateValue = rdr.GetDateTime(0);
                 }
             }
             catch (Exception ex)
@@ -365,7 +365,7 @@ namespace DiscoveryService.DataLayer
                         rdr.Close();
                     }                
             }
-            return s;
+            return dateValue;
         }
 
         /// <summary>
