@@ -596,39 +596,39 @@ namespace DiscoveryService.Logic
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
 
-                foreach (SPSite s in sites)
+                foreach (SPSite site in sites)
                 {
-                    AnalyticsConnectionInfo = SharePointHelper.GetActivityConnections(s);
+                    AnalyticsConnectionInfo = SharePointHelper.GetActivityConnections(site);
 
                     // Fully locked sites and sites not modified since their last discovery are
                     // skipped. Each SPSite from the enumeration is disposed on every path.
-                    if (SharePointHelper.GetLock(s, SharePointHelper.SPVersion) == CPLock.FullyLocked)
+                    if (SharePointHelper.GetLock(site, SharePointHelper.SPVersion) == CPLock.FullyLocked)
                     {
-                        s.Dispose();
+                        site.Dispose();
                         continue;
                     }
 
-                    DateTime DiscoveryTime = _DAO.GetLastDiscoveryTime4SC(SharePointHelper.FarmId, s.ID);
+                    DateTime DiscoveryTime = _DAO.GetLastDiscoveryTime4SC(SharePointHelper.FarmId, site.ID);
 
-                    if (s.LastContentModifiedDate < DiscoveryTime)
+                    if (site.LastContentModifiedDate < DiscoveryTime)
                     {
-                        s.Dispose();
+                        site.Dispose();
                         continue;
                     }
 
                     Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
-                        string.Format("Traversing Site: {0}", s.RootWeb.Title), TraceSwitches.TraverseSiteInfo,true);
+                        string.Format("Traversing Site: {0}", site.RootWeb.Title), TraceSwitches.TraverseSiteInfo,true);
                     xcSiteInfo si = new xcSiteInfo
                     {
-                        SiteGuid = s.ID,
+                        SiteGuid = site.ID,
                         FarmGuid = SharePointHelper.FarmId,
                         TaskId = TaskId,
 
-                        Owner = s.Owner.Name,
+                        Owner = site.Owner.Name,
                     };
-                    double QuotaValue = Math.Round(s.Quota.StorageMaximumLevel / (1024D * 1024D), 2);
+                    double QuotaValue = Math.Round(site.Quota.StorageMaximumLevel / (1024D * 1024D), 2);
 
-                    List<decimal> sums = getSiteSums(s.RootWeb);
+                    List<decimal> sums = getSiteSums(site.RootWeb);
                     si.Size = Conversions.xc2decimal(Math.Round((double)sums[1] / 1024D, 2));
                     si.SizeRaw = sums[1];
                     si.Quota = Conversions.xc2decimal(QuotaValue);
@@ -636,7 +636,7 @@ namespace DiscoveryService.Logic
                     si.Users = 0;
                     si.DayId = this.MaxDayId;
                     si.isANL = 0;
-                    foreach (SPWeb w in s.AllWebs)
+                    foreach (SPWeb w in site.AllWebs)
                     {
                         si.ListCount += w.Lists.Count;
                         si.SiteCount += 1;
@@ -647,7 +647,7 @@ namespace DiscoveryService.Logic
                         w.Dispose();
                     }
                     siteinfoList.Add(si);
-                    s.Dispose();
+                    site.Dispose();
                 }
             });
             _DAO.InsertxcSiteInfoMirror(siteinfoList);
@@ -667,10 +667,10 @@ namespace DiscoveryService.Logic
             
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                foreach (SiteCollectionDetails s in sites)
+                foreach (SiteCollectionDetails siteDetails in sites)
                 {
                     
-                    using (SPSite site = new SPSite(s.SiteGuid))
+                    using (SPSite site = new SPSite(siteDetails.SiteGuid))
                     {
                         Log.Instance.WriteTrace(System.Diagnostics.TraceLevel.Verbose,
                        string.Format("Traversing Site Info for Site: {0}", site.RootWeb.Title), TraceSwitches.TraverseSiteInfo, true);
@@ -1856,7 +1856,7 @@ namespace DiscoveryService.Logic
             ServerRelativeUrl = ServerRelativeUrl.ToLower();
             string result = "";
 
-            string[] arr = DestionationSiteFullURL.TrimEnd('/').Split('/');
+            string[] urlParts = DestionationSiteFullURL.TrimEnd('/').Split('/');
             if (DestionationSiteFullURL.TrimEnd('/') == ServerRelativeUrl.TrimEnd('/'))
                 return "";
 
@@ -1864,9 +1864,9 @@ namespace DiscoveryService.Logic
             {
                 // Index 3 skips "http:", the empty part and the host that splitting on "/"
                 // produces.
-                for (int i = 3; i < arr.Length; i++)
+                for (int i = 3; i < urlParts.Length; i++)
                 {
-                    result = result + "/" + arr[i];
+                    result = result + "/" + urlParts[i];
                 }
                 return result.TrimStart('/');
             }
