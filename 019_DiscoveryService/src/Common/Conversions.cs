@@ -193,8 +193,8 @@ namespace DiscoveryService.Common
 
         public static string xcDate2String(string date)
         {
-            DateTime d = DateTime.Parse(date);
-            return string.Format("{0:u}", d).Substring(0, 19);
+            DateTime parsedDate = DateTime.Parse(date);
+            return string.Format("{0:u}", parsedDate).Substring(0, 19);
         }
 
         /// <summary>
