@@ -1111,21 +1111,21 @@ namespace galsaRio.Logic
 
         public static T DeserializeXMLManually<T>(XmlDocument doc) where T : class, new()
         {
-            T obj = new T();
-            DeserializeObjectProps(doc, obj, typeof(T));
-            return obj;
+            T result = new T();
+            DeserializeObjectProps(doc, result, typeof(T));
+            return result;
         }
 
-        private static void DeserializeObjectProps(XmlNode doc, object j, Type tt)
+        private static void DeserializeObjectProps(XmlNode doc, object target, Type targetType)
         {
-            XMLDeserializable obj = (j as XMLDeserializable);
-            if (obj != null)
+            XMLDeserializable deserializable = (target as XMLDeserializable);
+            if (deserializable != null)
             {
-                obj.DeserializeFromXML(doc);
+                deserializable.DeserializeFromXML(doc);
             }
             else
             {
-                LoggingUtil.WriteTrace(TraceLevel.Error, "Object of type " + tt.Name + " is not XML-deserializable",
+                LoggingUtil.WriteTrace(TraceLevel.Error, "Object of type " + targetType.Name + " is not XML-deserializable",
                     LoggingUtil.GeneralTraceSwitch, 810);
             }
         }
@@ -1242,8 +1242,8 @@ namespace galsaRio.Logic
                 foreach (XmlNode node in (list[0] as XmlElement).ChildNodes)
                 {
                     var li = (resList as System.Collections.IList);
-                    var obj = GetDMValue((XmlElement)node, "", type);
-                    li.Add(obj);
+                    var itemValue = GetDMValue((XmlElement)node, "", type);
+                    li.Add(itemValue);
                 }
                 return resList;
             }
