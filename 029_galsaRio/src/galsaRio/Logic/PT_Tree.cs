@@ -365,10 +365,10 @@ namespace galsaRio.Logic
         {
             if (auxRsc.ContainsKey(key) && auxRsc[key] != null)
             {
-                T obj = auxRsc[key] as T;
-                string str = obj as string;
-                if (str != null) obj = str.Replace("&comma;", ",").Replace("&atsign;", "@") as T;
-                return obj;
+                T value = auxRsc[key] as T;
+                string text = value as string;
+                if (text != null) value = text.Replace("&comma;", ",").Replace("&atsign;", "@") as T;
+                return value;
             }
             return default(T);
         }
@@ -583,7 +583,7 @@ namespace galsaRio.Logic
                 {
                     try
                     {
-                        Guid t = new Guid(acid);
+                        Guid parsedGuid = new Guid(acid);
                     }
                     catch
                     {
