@@ -322,12 +322,12 @@ namespace galsaRio.Logic
             // An empty list writes values="", which XMLDeserialize reads back as no alerts.
             if (alerts.Count > 0)
             {
-                string[] arr = new string[alerts.Count];
+                string[] alertValues = new string[alerts.Count];
                 for (int i = 0; i < alerts.Count; i++)
                 {
-                    arr[i] = alerts[i].ToString();
+                    alertValues[i] = alerts[i].ToString();
                 }
-                sVal = string.Join(",", arr);
+                sVal = string.Join(",", alertValues);
             }
 
             return "<Alerts values=\"" + sVal + "\" />";
