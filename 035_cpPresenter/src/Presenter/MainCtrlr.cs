@@ -73,30 +73,30 @@ namespace cpPresenter.Presenter
         /// </summary>
         public static void SaveNavMode2Person(bool switchRibbon, bool switchOff)
         {
-            String val = GetNavModeForPerson();
+            String navMode = GetNavModeForPerson();
             if (switchRibbon)
             {
-                if (!switchOff && val == "C")
+                if (!switchOff && navMode == "C")
                 {
-                    val = "B";
+                    navMode = "B";
                 }
-                else if (switchOff && val != "C")
+                else if (switchOff && navMode != "C")
                 {
-                    val = "C";
+                    navMode = "C";
                 }
             }
             else
             {
-                if (!switchOff && val == "R")
+                if (!switchOff && navMode == "R")
                 {
-                    val = "B";
+                    navMode = "B";
                 }
-                else if (switchOff && val != "R")
+                else if (switchOff && navMode != "R")
                 {
-                    val = "R";
+                    navMode = "R";
                 }
             }
-            CommonC.SetPersonalValue("NAVIGATIONMODE", val);
+            CommonC.SetPersonalValue("NAVIGATIONMODE", navMode);
         }
 
         public static bool SwitchMenus(String menuSwitch)
