@@ -72,7 +72,7 @@ namespace Belvovan.Core.Logic
                     {
                         lock (SPContext.Current)
                         {
-                            Task t = Task.Factory.StartNew(() =>
+                            Task postTask = Task.Factory.StartNew(() =>
                             {
                                 PostAsyncMessage<P>(requestUri, parameter);
                             });
@@ -80,7 +80,7 @@ namespace Belvovan.Core.Logic
                     }
                     else
                     {
-                        Task t = Task.Factory.StartNew(() =>
+                        Task postTask = Task.Factory.StartNew(() =>
                        {
                            PostAsyncMessage<P>(requestUri, parameter);
                        });
