@@ -477,7 +477,7 @@ namespace Belvovan.Lib
            return sDefaultPage;
         }
 
-        public virtual string ErrorMessage(Exception e2)
+        public virtual string ErrorMessage(Exception ex)
         {
              bool bIsDevenv;
             bool.TryParse(LibCommon.getAppSettings("DEVENV").ToLower(), out bIsDevenv);
@@ -486,7 +486,7 @@ namespace Belvovan.Lib
             bool.TryParse(LibCommon.getAppSettings("HideAllExceptions").ToLower(), out bHideExceptions);
 
             if (bIsDevenv)
-                return e2.ToString();
+                return ex.ToString();
             else
             {
                 if (bHideExceptions)
@@ -494,7 +494,7 @@ namespace Belvovan.Lib
                     return "An unanticipated error has occurred. The xcAdmin.log file may contain additional information.";
                 }
                 else
-                    return e2.Message;
+                    return ex.Message;
             }
         }
 

@@ -30,9 +30,9 @@ namespace Belvovan.Lib
             CommonC.LogError(e, SessionId, source);
         }
 
-        public override string ErrorMessage(System.Exception e2)
+        public override string ErrorMessage(System.Exception ex)
         {
-            return CoreCommon.GetExceptionString(e2);
+            return CoreCommon.GetExceptionString(ex);
         }
 
         //override this function to get the user name to be displayed on the page
