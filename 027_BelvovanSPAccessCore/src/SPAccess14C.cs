@@ -1020,11 +1020,11 @@ namespace Belvovan.SPAccessCore
             Func<SPUserCollection, string, bool> checkGroup = (col, u_search) =>
             {
                 bool isFound = false;
-                foreach (var a in col.Cast<SPUser>())
+                foreach (var groupUser in col.Cast<SPUser>())
                 {
-                    Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "In Local Search User:" + a.LoginName + " " + a.Name, SPAccessC.SPAccessSwitch);
-                    string compareVal = isClaims ? GetNormalizedNameFromClaim(null, a) : a.LoginName;
-                    compareVal = string.IsNullOrEmpty(compareVal) ? a.LoginName : compareVal;
+                    Belvovan.CPCommon.LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Verbose, "In Local Search User:" + groupUser.LoginName + " " + groupUser.Name, SPAccessC.SPAccessSwitch);
+                    string compareVal = isClaims ? GetNormalizedNameFromClaim(null, groupUser) : groupUser.LoginName;
+                    compareVal = string.IsNullOrEmpty(compareVal) ? groupUser.LoginName : compareVal;
                     if (u_search.ToLower() == compareVal.ToLower())
                     {
                         isFound = true;
