@@ -34,17 +34,17 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 		public static bool GetSPDesignerSettingForControl(string id, SPObjects.IxcCPSite site)
 		{
             Dictionary<string, bool> ListWSettings = site.GetSPDesignerSettings();
-			bool val = false;
+			bool settingValue = false;
 			foreach(string key in ListWSettings.Keys)
 			{
 				// Case-insensitive match; returns false when no key matches.
 				if (key.ToLower() == id.ToLower() )
 				{
-					val = ListWSettings[key];
+					settingValue = ListWSettings[key];
 					break;
 				}
 			}
-			return val;
+			return settingValue;
 		}
 
 		/// <summary>This function returns the audit log trimming setting for the control</summary>
@@ -52,16 +52,16 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
 		{
 			Dictionary<string, object> ListWSettings = site.GetSPAuditLogTrimmingSettings();
 			// Returns boolean false when no key matches, not null.
-			object val = false;
+			object settingValue = false;
 			foreach (string key in ListWSettings.Keys)
 			{
 				if (key.ToLower() == id.ToLower())
 				{
-					val = ListWSettings[key];
+					settingValue = ListWSettings[key];
 					break;
 				}
 			}
-			return val;
+			return settingValue;
 		}
 		
 		/// <summary>Determines whether the user has the permission on the CP site</summary>
