@@ -170,17 +170,17 @@ namespace cpPresenter.Presenter
             string parmxml = view.ScheduleParmXml;
             if (!String.IsNullOrEmpty(parmxml))
             {
-                xcCPAlertsMgrData d = null;
+                xcCPAlertsMgrData alertsData = null;
                 // Parameters without the serialized class name are in an older format and are
                 // restored with RestoreData. All others are deserialized as XML.
                 if (!parmxml.Contains("xcCPAlertsMgrData"))
                 {
-                    d = new xcCPAlertsMgrData();
-                    d.RestoreData(parmxml);                    
+                    alertsData = new xcCPAlertsMgrData();
+                    alertsData.RestoreData(parmxml);                    
                 }
                 else
-                    d = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(parmxml);
-                model.Data = d;
+                    alertsData = CoreCommon.DeserializeXMLToObject<xcCPAlertsMgrData>(parmxml);
+                model.Data = alertsData;
             }
             // With no stored parameters, this relies on model.Data already holding defaults.
             view.SiteAdded = model.Data.EventTypes.Contains(xcAlertType.SiteAdd);
