@@ -69,16 +69,11 @@ namespace galsaRio.Logic
         #region Interface Implementation
         public int Compare(xcAlertItem x, xcAlertItem y)
         {
-            DateTime a = x.EventTime;
-            DateTime b = y.EventTime;
             return Comparer<DateTime>.Default.Compare(x.EventTime, y.EventTime);
         }
 
         public int CompareTo(xcAlertItem other)
         {
-            DateTime a = other.EventTime;
-            DateTime b = EventTime;
-
             return Comparer<DateTime>.Default.Compare(EventTime, other.EventTime);
         }
         #endregion Interface Implementation
