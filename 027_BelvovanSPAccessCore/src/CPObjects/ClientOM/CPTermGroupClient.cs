@@ -118,7 +118,7 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
         public IxcCPTermSet this[Guid guid]
         {
             get {
-                CPTermSetClient t =null;
+                CPTermSetClient termSet =null;
                 LoadTermSets();
                 foreach (TermSet  item in spGroupTerm.TermSets)
                 {
@@ -126,12 +126,12 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
                     // available.
                     if (item.Id.Equals(guid))
                     {
-                        t = new CPTermSetClient(item,contextClient);
+                        termSet = new CPTermSetClient(item,contextClient);
                         break;
                     }
                 }
 
-                return t;
+                return termSet;
             }
         }
 
