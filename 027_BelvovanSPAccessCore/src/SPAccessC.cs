@@ -610,31 +610,31 @@ namespace Belvovan.SPAccessCore
         public static object getObjectByTypeGuid(string type, string guid, string siteguid, string additionalId, string additionalId2, SPSite parentSite, bool throwException, string farmId)
         {
             if (!IsHomeFarm(farmId)) return null;
-            object o = null;
+            object spObject = null;
             try
             {
                 SPFarm farm = SPFarm.Local;
                 if (type == "FARM")
-                    o = farm;
+                    spObject = farm;
                 else if (type == "WAP")
-                    o = farm.GetObject(new Guid(guid)) as SPWebApplication;
+                    spObject = farm.GetObject(new Guid(guid)) as SPWebApplication;
                 else if (type == "SERVER")
-                    o = farm.GetObject(new Guid(guid));
+                    spObject = farm.GetObject(new Guid(guid));
                 else if (type == "SITE")
-                    o = parentSite ?? new SPSite(new Guid(guid), GetWorkingZone(false));
+                    spObject = parentSite ?? new SPSite(new Guid(guid), GetWorkingZone(false));
                 else
                 {
                     SPSite site = parentSite ?? new SPSite(new Guid(siteguid), GetWorkingZone(false));
                     SPWeb web = string.IsNullOrEmpty(guid) ? site.RootWeb : site.OpenWeb(new Guid(guid));
-                    o = web;
+                    spObject = web;
                     if (type == "GROUP")
-                        o = web.SiteGroups.GetByID(int.Parse(additionalId));
+                        spObject = web.SiteGroups.GetByID(int.Parse(additionalId));
                     else if ((type == "LIST" || type == "LIB" || type == "LISTITEM") && !string.IsNullOrEmpty(additionalId))
                     {
                         SPList list = web.Lists[new Guid(additionalId)];
-                        o = list;
+                        spObject = list;
                         if (type == "LISTITEM" && !string.IsNullOrEmpty(additionalId2))
-                            o = list.GetItemById(int.Parse(additionalId2));
+                            spObject = list.GetItemById(int.Parse(additionalId2));
                     }
                 }
             }
@@ -643,9 +643,9 @@ namespace Belvovan.SPAccessCore
                 if (throwException)
                     throw new Exception("If you have recently created or updated a site, you may need to refresh the farm hierarchy." + e.Message, e);
                 LoggingUtil.WriteTrace(TraceLevel.Warning, e.ToString(), SPAccessSwitch);
-                o = null;
+                spObject = null;
             }
-            return o;
+            return spObject;
         }
 
         public static object getObjectByTypeGuid(string type, string guid, string siteguid, string additionalId, SPSite parentSite, string farmId)
@@ -847,11 +847,11 @@ namespace Belvovan.SPAccessCore
         public static List<long> getQuotaTemplateStorageLevels(string name)
         {
             List<long> levels = new List<long>();
-            SPQuotaTemplate t = getQuotaTemplate(name);
-            if (t != null)
+            SPQuotaTemplate template = getQuotaTemplate(name);
+            if (template != null)
             {
-                levels.Add(t.StorageMaximumLevel);
-                levels.Add(t.StorageWarningLevel);
+                levels.Add(template.StorageMaximumLevel);
+                levels.Add(template.StorageWarningLevel);
             }
             return levels;
         }
