@@ -865,17 +865,17 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         {
             hshParms.Add("@FieldName", FieldName);
 
-            xcDropDownList xxxDD = control as xcDropDownList;
-            xcListBox xxxDD3 = control as xcListBox;
+            xcDropDownList dropDown = control as xcDropDownList;
+            xcListBox listBox = control as xcListBox;
 
-            if (xxxDD3 != null)
+            if (listBox != null)
             {//this is for multiselect listbox
-                xxxDD3.Items.Clear(); //added to erase any data from a prior selection
+                listBox.Items.Clear(); //added to erase any data from a prior selection
             }
-            else if (xxxDD != null)
+            else if (dropDown != null)
             {
                 // clear drop down of previous sites
-                xxxDD.Items.Clear();
+                dropDown.Items.Clear();
             }
             else
             {
@@ -889,17 +889,17 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                     if (dr[0] is DBNull)
                         continue;
 
-                    string s = null;
+                    string displayText = null;
                     string valueStr = null;
                     if (FieldName != "Template")
                     {
-                        s = dr[0].ToString();
-                        valueStr = s;
+                        displayText = dr[0].ToString();
+                        valueStr = displayText;
                     }
                     else
                     {
                         valueStr = dr[0].ToString();
-                        s = dr[0].ToString();
+                        displayText = dr[0].ToString();
 
                         // For templates, the display text drops everything from the first "("
                         // onward, and the full value is kept as the item value. For example, "Team
@@ -908,17 +908,17 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
                         int idx = valueStr.IndexOf("(");
                         if (idx > 0)
                         {
-                            s = s.Substring(0, idx).Trim();
+                            displayText = displayText.Substring(0, idx).Trim();
                         }
                     }
-                    InsertListItem(control, valueStr, s, -1);
+                    InsertListItem(control, valueStr, displayText, -1);
                 }
             }
             finally { dr.Close(); }
             // Items.Count cannot include the Select entry at this point, because that entry is
             // only inserted afterwards.
-            if ((xxxDD3 != null && xxxDD3.Items.Count == 0) ||
-                (xxxDD != null && xxxDD.Items.Count == 0))
+            if ((listBox != null && listBox.Items.Count == 0) ||
+                (dropDown != null && dropDown.Items.Count == 0))
             {
                 InsertListItem(control, xcAdminResources.NoValues, "NOVALUES", -1);
             }
@@ -934,24 +934,24 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         /// </summary>
         public static void InsertListItem(Control control, string text, string value, int insertBefore)
         {
-            xcListBox xxxDD3 = control as xcListBox;
-            xcDropDownList xxxDD = control as xcDropDownList;
-            if (xxxDD3 == null && xxxDD == null)
+            xcListBox listBox = control as xcListBox;
+            xcDropDownList dropDown = control as xcDropDownList;
+            if (listBox == null && dropDown == null)
             {
                 throw new Exception("PopulateDDFromDB: wrong control passed in");
             }
-            if (xxxDD3 != null)
+            if (listBox != null)
             {
                 if (insertBefore < 0)
-                    xxxDD3.Items.Add(new Telerik.Web.UI.RadListBoxItem(text, value));
+                    listBox.Items.Add(new Telerik.Web.UI.RadListBoxItem(text, value));
                 else
-                    xxxDD3.Items.Insert(insertBefore, new Telerik.Web.UI.RadListBoxItem(text, value));
+                    listBox.Items.Insert(insertBefore, new Telerik.Web.UI.RadListBoxItem(text, value));
             }
             else
                 if (insertBefore < 0)
-                    xxxDD.Items.Add(new Telerik.Web.UI.RadComboBoxItem(text, value));
+                    dropDown.Items.Add(new Telerik.Web.UI.RadComboBoxItem(text, value));
                 else
-                    xxxDD.Items.Insert(insertBefore, new Telerik.Web.UI.RadComboBoxItem(text, value));
+                    dropDown.Items.Insert(insertBefore, new Telerik.Web.UI.RadComboBoxItem(text, value));
         }
 
         /// <summary>
