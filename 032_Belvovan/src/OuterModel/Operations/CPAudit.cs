@@ -41,23 +41,23 @@ namespace Belvovan.OuterModel.Operations
         }
 
         public static bool[] GetDefaultValues(galsaRio.Logic.PTTreeNode treeNode){
-            object o = null;
+            object auditedObject = null;
 
             if (treeNode.type == "SITE" || treeNode.type == "WEB" )
             {
-                o = SPAccessA.getObjectByTypeGuid(treeNode.type, treeNode.guid.ToString(), treeNode.SITEGUID.ToString(), -1, null, treeNode.FARMGUID.ToString());
+                auditedObject = SPAccessA.getObjectByTypeGuid(treeNode.type, treeNode.guid.ToString(), treeNode.SITEGUID.ToString(), -1, null, treeNode.FARMGUID.ToString());
             }
             else if (treeNode.isList()){
-                o = SPAccessC.getObjectByTypeGuid(treeNode.type, treeNode.WEBGUID.ToString(), treeNode.SITEGUID.ToString(), treeNode.guid.ToString(), null, treeNode.FARMGUID.ToString());
+                auditedObject = SPAccessC.getObjectByTypeGuid(treeNode.type, treeNode.WEBGUID.ToString(), treeNode.SITEGUID.ToString(), treeNode.guid.ToString(), null, treeNode.FARMGUID.ToString());
             }
 
             // Returns null when the node type is not handled or the object is not found, so
             // callers must tell this apart from an all-false array.
-            if (o == null)
+            if (auditedObject == null)
             {
                 return null;
             }
-            return GetDefaultValues(o);
+            return GetDefaultValues(auditedObject);
         }
         public static bool[] GetDefaultValues(CPSite site)
         {
