@@ -346,10 +346,10 @@ namespace cpReportLibrary
 
             if (ds != null)
             {
-                // ds must wrap a DataSet that holds an xcHeadings table. Any other object makes t
-                // or dt null here and throws.
-                var t = (ds as ObjectDataSource).DataSource as System.Data.DataSet;
-                DataTable dt = t.Tables["xcHeadings"];
+                // ds must wrap a DataSet that holds an xcHeadings table. Any other object makes
+                // headingsSet or dt null here and throws.
+                var headingsSet = (ds as ObjectDataSource).DataSource as System.Data.DataSet;
+                DataTable dt = headingsSet.Tables["xcHeadings"];
                 if (dt.Columns.Contains(headername))
                 {
                     // The exception is swallowed, so a column that is not of type string leaves
