@@ -315,10 +315,10 @@ namespace Belvovan.Lib
         }
 
         // This will insert an object in cache with no absolute cache timeout and no sliding expiration
-        public void InsertCacheNoExp(string sId, object stuff)
+        public void InsertCacheNoExp(string sId, object cacheObject)
         {
             Cache.Remove(sId);
-            Cache.Insert(sId, stuff, null, 
+            Cache.Insert(sId, cacheObject, null, 
                 System.Web.Caching.Cache.NoAbsoluteExpiration, 
                 System.Web.Caching.Cache.NoSlidingExpiration,
                 System.Web.Caching.CacheItemPriority.NotRemovable,
