@@ -958,16 +958,16 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         /// This returns true only when the node shows a checkbox and its web has at least one
         /// subweb.
         /// </summary>
-        public static bool CheckForNoChildren(galsaRio.Logic.PTTreeNode nd1)
+        public static bool CheckForNoChildren(galsaRio.Logic.PTTreeNode node)
         {
             bool valid = true;
-            if (nd1.ShowCheckBox)
+            if (node.ShowCheckBox)
             {
-                using (SPSite tmpSite = new SPSite(nd1.SITEGUID))
+                using (SPSite site = new SPSite(node.SITEGUID))
                 {
-                    using (SPWeb tmpWeb = tmpSite.OpenWeb(nd1.guid))
+                    using (SPWeb web = site.OpenWeb(node.guid))
                     {
-                        if (tmpWeb.Webs.Count == 0)
+                        if (web.Webs.Count == 0)
                         {
                             valid = false;
                         }
@@ -987,9 +987,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         /// </summary>
         public static bool CanRunAsCached(List<galsaRio.Logic.PTTreeNode> list)
         {
-            foreach (galsaRio.Logic.PTTreeNode nd1 in list)
+            foreach (galsaRio.Logic.PTTreeNode node in list)
             {
-                if (nd1.type == "WEB" && nd1.AllChildren == true)
+                if (node.type == "WEB" && node.AllChildren == true)
                 {
                     return false;
                 }
