@@ -1068,15 +1068,15 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    using (IxcCPSite site1 = SPAccessA.GetSite(nd.guid, SPAccessC.GetWorkingZone(false)))
+                    using (IxcCPSite site = SPAccessA.GetSite(nd.guid, SPAccessC.GetWorkingZone(false)))
                     {
                         List<IxcCPSite> sites = new List<IxcCPSite>();
-                        sites.Add(site1);
+                        sites.Add(site);
                         var proceed = true;
                         bool preload = PreloadSiteCache() ? oUser.isUserBusinessAdministrator : true;
                         if (PostponeSecuritytrim && (!oUser.isUserBusinessAdministrator) && !isSearch)
                         {
-                            proceed = ApplyPostponedSecurity(site1, sUser, node, nd, ShowGroupsNoPerms);
+                            proceed = ApplyPostponedSecurity(site, sUser, node, nd, ShowGroupsNoPerms);
                         }
                         if (!proceed)
                         {
@@ -1084,21 +1084,21 @@ namespace Belvovan.Core.Logic.Navigation
                         }
                         else
                         {
-                            SiteGuid = site1.ID.ToString();
-                            using (IxcCPWeb rootWeb = site1.RootWeb)
+                            SiteGuid = site.ID.ToString();
+                            using (IxcCPWeb rootWeb = site.RootWeb)
                             {
                                 isUserSCAdmin = Details.Details1.isUserSCAdmin(rootWeb, sCurrentUser);
                             }
                             bool getLowerItems = false;
                             int iNav = -1;
-                            XmlNode SiteNode = createWebNode(node.OwnerDocument, site1.RootWeb, nd.iNodeId, out iNav);
+                            XmlNode SiteNode = createWebNode(node.OwnerDocument, site.RootWeb, nd.iNodeId, out iNav);
                             if ((PostponeSecuritytrim && (!oUser.isUserBusinessAdministrator)) && !isSearch)
                             {
                                 hasRights = true;
                             }
                             else
                             {
-                                hasRights = EvaluateRights(site1.RootWeb, SiteNode, iNav, sUser, ref getLowerItems,
+                                hasRights = EvaluateRights(site.RootWeb, SiteNode, iNav, sUser, ref getLowerItems,
                                     (Mode != "SITE"), ShowGroupsNoPerms);
                             }
                             //it should be subsite selection.
@@ -1114,11 +1114,11 @@ namespace Belvovan.Core.Logic.Navigation
                                     && SiteNode.Attributes["accessible"].Value == false.ToString()))
                                 {
                                     SetNodeDisabled(node);
-                                    WriteTrace(TraceLevel.Verbose, "Site " + site1.Url + " is not accessible by user " + sUser);
+                                    WriteTrace(TraceLevel.Verbose, "Site " + site.Url + " is not accessible by user " + sUser);
                                 }
                             }
                         }
-                        site1.RootWeb.Dispose();
+                        site.RootWeb.Dispose();
                     }
                 }, SPAccessC.isClientOM);
             }
@@ -1135,13 +1135,13 @@ namespace Belvovan.Core.Logic.Navigation
             return Mode == "NAVIGATION" || Mode == "USERMGMNT" || Mode == "USERMGMNTGROUP" || Mode == "LIST" || Mode == "LIBONLY";
         }
 
-        public bool ApplyPostponedSecurity(IxcCPSite spSiteColl1, string sUser, XmlNode node, PTTreeNode nd,
+        public bool ApplyPostponedSecurity(IxcCPSite requestedSite, string sUser, XmlNode node, PTTreeNode nd,
             bool ShowGroupsNoPerms)
         {
             CPLock cpLock;
             string sTitle;
             SPSiteContainer slCon = new SPSiteContainer();
-            SPSite sColl = new SPSite(spSiteColl1.ID);
+            SPSite sColl = new SPSite(requestedSite.ID);
             slCon.SiteName = Common.GetSiteCollectionNameAndLock(sColl, out cpLock, out sTitle, false);
             slCon.Site = sColl;
             string sSiteName = slCon.SiteName;
@@ -1155,11 +1155,11 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 try
                 {
-                    sActualUrl = spSiteColl1.Url;
+                    sActualUrl = requestedSite.Url;
                     bool isFullDiscovery = false; bool isSearchTree = false;
                     int iWapNodeId = -1;
                     CPURLZone zone = SPAccessC.GetCPURLZone(SPAccessC.GetWorkingZone(isFullDiscovery));
-                    using (IxcCPSite spSiteColl = SPAccessA.GetSite(spSiteColl1, zone))
+                    using (IxcCPSite spSiteColl = SPAccessA.GetSite(requestedSite, zone))
                     {
                         #region Add Site Collection
                         if (!isSearch || iCountSC < navLimit)
@@ -2274,14 +2274,14 @@ namespace Belvovan.Core.Logic.Navigation
             bool retVal = !sCheck;
             string sActualUrl = "";
             int navLimit = NavigationLimit();
-            foreach (IxcCPSite spSiteColl1 in sites)
+            foreach (IxcCPSite listedSite in sites)
             {
                 try
                 {
                     retVal = false;
-                    sActualUrl = spSiteColl1.Url;
+                    sActualUrl = listedSite.Url;
                     CPURLZone zone = SPAccessC.GetCPURLZone(SPAccessC.GetWorkingZone(isFullDiscovery));
-                    using (IxcCPSite spSiteColl = SPAccessA.GetSite(spSiteColl1, zone))
+                    using (IxcCPSite spSiteColl = SPAccessA.GetSite(listedSite, zone))
                     {
                         #region Add Site Collection
                         if (!isSearch || iCountSC < navLimit)
@@ -2356,7 +2356,7 @@ namespace Belvovan.Core.Logic.Navigation
                         else
                         {
                             AddFakeNavNode(node, iWapNodeId, xcAdminResources.SiteCollections);
-                            spSiteColl1.Dispose();
+                            listedSite.Dispose();
                             break;
                         }
                         #endregion
@@ -2369,7 +2369,7 @@ namespace Belvovan.Core.Logic.Navigation
                 }
                 finally
                 {
-                    spSiteColl1.Dispose();
+                    listedSite.Dispose();
                 }
                 continue;
             }

@@ -83,9 +83,9 @@ namespace Belvovan.Core.Logic.Navigation
                     {
                         if (nav.isUserSCAdmin)
                         {
-                            using (var spSiteColl1 = SPAccessA.GetSite(nd.guid, SPAccessC.GetCPURLZone(this.nav.CPZone)))
+                            using (var site = SPAccessA.GetSite(nd.guid, SPAccessC.GetCPURLZone(this.nav.CPZone)))
                             {
-                                success = this.ApplyPostponedSecurity(spSiteColl1, sUser, node, nd, ShowGroupsNoPerms);
+                                success = this.ApplyPostponedSecurity(site, sUser, node, nd, ShowGroupsNoPerms);
                             }
                         }
 
@@ -145,13 +145,13 @@ namespace Belvovan.Core.Logic.Navigation
         /// <summary>
         /// Apply security configuration for a site
         /// </summary>
-        public bool ApplyPostponedSecurity(IxcCPSite spSiteColl1, string sUser, System.Xml.XmlNode node, galsaRio.Logic.PTTreeNode nd, bool ShowGroupsNoPerms)
+        public bool ApplyPostponedSecurity(IxcCPSite requestedSite, string sUser, System.Xml.XmlNode node, galsaRio.Logic.PTTreeNode nd, bool ShowGroupsNoPerms)
         {
             galsaRio.Logic.CPLock siteLock;
             string sLockReason;
 
             galsaRio.Logic.SPSiteContainer spSiteColl = new galsaRio.Logic.SPSiteContainer();
-            var site = new Microsoft.SharePoint.SPSite(spSiteColl1.ID);
+            var site = new Microsoft.SharePoint.SPSite(requestedSite.ID);
             spSiteColl.SiteName = galsaRio.Logic.Common.GetSiteCollectionNameAndLock(site, out siteLock, out sLockReason, false);
             spSiteColl.Site = site;
 
@@ -168,13 +168,13 @@ namespace Belvovan.Core.Logic.Navigation
             {
                 try
                 {
-                    siteUrl = spSiteColl1.Url;
+                    siteUrl = requestedSite.Url;
                     var blnApp = false;
                     var isFullDiscovery = false;
                     var parentNodeId = -1;
                     var zone = SPAccessC.GetCPURLZone(SPAccessC.GetWorkingZone(isFullDiscovery));
 
-                    using (var cpSite = SPAccessA.GetSite(spSiteColl1, zone))
+                    using (var cpSite = SPAccessA.GetSite(requestedSite, zone))
                     {
                         if (count < iSiteNavLimit)
                         {
@@ -239,8 +239,8 @@ namespace Belvovan.Core.Logic.Navigation
                 finally
                 {
                     // Both the passed site and the SPSite opened from its ID are disposed here on
-                    // every path. Callers must not use spSiteColl1 after this call.
-                    spSiteColl1.Dispose();
+                    // every path. Callers must not use requestedSite after this call.
+                    requestedSite.Dispose();
                     spSiteColl.Site.Dispose();
                 }
             }
