@@ -325,17 +325,17 @@ namespace galsaRio.Logic
             if (HttpContext.Current != null)
             {
                 string sURL = HttpContext.Current.Request.Url.AbsolutePath.ToLower();
-                int i = sURL.IndexOf("_layouts");
-                if (i == -1)
+                int segmentStart = sURL.IndexOf("_layouts");
+                if (segmentStart == -1)
                     return "Belvovan";
-                // Nine is the length of "_layouts/", so i now points at the first character of the
-                // next segment.
-                i += 9;
-                int j = sURL.IndexOf("/", i);
-                if (j == -1)
+                // Nine is the length of "_layouts/", so segmentStart now points at the first
+                // character of the next segment.
+                segmentStart += 9;
+                int segmentEnd = sURL.IndexOf("/", segmentStart);
+                if (segmentEnd == -1)
                     return "Belvovan";
 
-                string res = sURL.Substring(i, j - i);
+                string res = sURL.Substring(segmentStart, segmentEnd - segmentStart);
                 if (res == "15")
                 {
                     res = "15/belvovan";
@@ -855,11 +855,11 @@ namespace galsaRio.Logic
         /// </summary>
         public static bool IsBuiltin(string loginName)
         {
-            string l = loginName.ToUpper();
-            if (l.StartsWith("NT AUTHORITY")
-                || l.StartsWith("ALL AUTHENTICATED")
-                || l.StartsWith("BUILTIN")
-                || !isHosted && l.StartsWith(GetEnvironmentMachineName().ToUpper() + "\\"
+            string upperLogin = loginName.ToUpper();
+            if (upperLogin.StartsWith("NT AUTHORITY")
+                || upperLogin.StartsWith("ALL AUTHENTICATED")
+                || upperLogin.StartsWith("BUILTIN")
+                || !isHosted && upperLogin.StartsWith(GetEnvironmentMachineName().ToUpper() + "\\"
                 ))
                 return true;
 
@@ -894,15 +894,15 @@ namespace galsaRio.Logic
 
         public static string GetFileNameFromPath(string fileName)
         {
-            int p = fileName.LastIndexOf(".");
-            if (p > -1)
+            int pos = fileName.LastIndexOf(".");
+            if (pos > -1)
             {
-                fileName = fileName.Substring(0, p);
+                fileName = fileName.Substring(0, pos);
             }
-            p = fileName.LastIndexOfAny(new[] { '\\', '/' });
-            if (p > -1)
+            pos = fileName.LastIndexOfAny(new[] { '\\', '/' });
+            if (pos > -1)
             {
-                fileName = fileName.Substring(p + 1);
+                fileName = fileName.Substring(pos + 1);
             }
             return fileName;
         }
@@ -974,11 +974,11 @@ namespace galsaRio.Logic
         {
             NetworkCredential curCredential = null;
 
-            int p = login.IndexOf("\\");
-            if (p >= 0)
+            int slashIndex = login.IndexOf("\\");
+            if (slashIndex >= 0)
             {
-                string domain = login.Substring(0, p);
-                login = login.Substring(p + 1);
+                string domain = login.Substring(0, slashIndex);
+                login = login.Substring(slashIndex + 1);
                 curCredential = new NetworkCredential(login, password, domain);
             }
             else
@@ -1396,9 +1396,9 @@ namespace galsaRio.Logic
                 XmlElement el = node as XmlElement;
                 if (el == null) continue;
 
-                object K = GetDMValue(el.ChildNodes[0], "", keyType);
-                object V = GetDMValue(el.ChildNodes[1], "", valueType);
-                dicList.Add(K, V);
+                object entryKey = GetDMValue(el.ChildNodes[0], "", keyType);
+                object entryValue = GetDMValue(el.ChildNodes[1], "", valueType);
+                dicList.Add(entryKey, entryValue);
             }
 
             return resList;
@@ -1504,10 +1504,10 @@ namespace galsaRio.Logic
             if (isHosted)
                 return null;
 
-            string l = sUser.Trim().ToUpper();
-            if (l.StartsWith("NT AUTHORITY") || l.StartsWith("ALL AUTHENTICATED")
-                || l.StartsWith("BUILTIN") || l.StartsWith("SHAREPOINT\\SYSTEM") ||
-                l.StartsWith(System.Environment.MachineName.ToUpper() + "\\"))
+            string upperUser = sUser.Trim().ToUpper();
+            if (upperUser.StartsWith("NT AUTHORITY") || upperUser.StartsWith("ALL AUTHENTICATED")
+                || upperUser.StartsWith("BUILTIN") || upperUser.StartsWith("SHAREPOINT\\SYSTEM") ||
+                upperUser.StartsWith(System.Environment.MachineName.ToUpper() + "\\"))
                 return null;
 
             string[] sUserParts = sUser.Split(new char[] { '\\' });
@@ -1848,22 +1848,22 @@ namespace galsaRio.Logic
             string sAbsolutePath = context.Request.Url.AbsolutePath;
             //if asked for page in Belvovan
             string sToken = "_layouts/15/belvovan/";
-            int p = sAbsolutePath.ToLower().IndexOf(sToken);
-            if (p >= 0)
+            int pos = sAbsolutePath.ToLower().IndexOf(sToken);
+            if (pos >= 0)
             {
                 // The original filePath is appended here, not the copy with its leading slash
                 // removed.
-                sValue = sAbsolutePath.Substring(0, p + sToken.Length) + filePath;
+                sValue = sAbsolutePath.Substring(0, pos + sToken.Length) + filePath;
             }
             else
             {   //asked for page in layouts 
-                p = sAbsolutePath.ToLower().IndexOf("_layouts/");
+                pos = sAbsolutePath.ToLower().IndexOf("_layouts/");
                 // Adding 9 skips "_layouts/" to find the slash that ends the next folder name, so
                 // the result keeps one folder below _layouts.
-                p = sAbsolutePath.IndexOf("/", p + 9);
-                if (p >= 0)
+                pos = sAbsolutePath.IndexOf("/", pos + 9);
+                if (pos >= 0)
                 {
-                    sValue = sAbsolutePath.Substring(0, p + 1) + sValue;
+                    sValue = sAbsolutePath.Substring(0, pos + 1) + sValue;
                 }
             }
 
@@ -1949,10 +1949,10 @@ namespace galsaRio.Logic
             // redirected to the sibling ISAPI folder, e.g. "...\TEMPLATE\LAYOUTS\X" becomes
             // "...\ISAPI\name.dll"; otherwise the upper-cased mapped path is returned unchanged.
             string sPath = HttpContext.Current.Server.MapPath("").ToUpper();
-            int p = sPath.IndexOf("\\TEMPLATE\\LAYOUTS\\");
-            if (p >= 0)
+            int layoutsIndex = sPath.IndexOf("\\TEMPLATE\\LAYOUTS\\");
+            if (layoutsIndex >= 0)
             {
-                sPath = sPath.Substring(0, p) + "\\ISAPI\\" + fullDLLName;
+                sPath = sPath.Substring(0, layoutsIndex) + "\\ISAPI\\" + fullDLLName;
             }
 
             return sPath;
@@ -1989,9 +1989,9 @@ namespace galsaRio.Logic
         /// <summary>The base permission that lets a user see a site under a security override (CPUserValues.permission, else ManageWeb).</summary>
         public static Microsoft.SharePoint.SPBasePermissions GetCPUserPermission()
         {
-            Microsoft.SharePoint.SPBasePermissions p;
-            if (Enum.TryParse(CPUserValues.permission, out p))
-                return p;
+            Microsoft.SharePoint.SPBasePermissions userPermission;
+            if (Enum.TryParse(CPUserValues.permission, out userPermission))
+                return userPermission;
             return Microsoft.SharePoint.SPBasePermissions.ManageWeb;
         }
 
