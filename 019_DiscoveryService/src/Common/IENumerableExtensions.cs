@@ -12,7 +12,7 @@ namespace DiscoveryService.Common
     {
         public static IEnumerable<T> ConvertFromDataReader<T>(this IEnumerable<T> list, SqlDataReader dr)
         {
-            Reflection r = new Reflection();
+            Reflection reflection = new Reflection();
             object data;
 
             List<object> lstData = new List<object>();
@@ -27,7 +27,7 @@ namespace DiscoveryService.Common
                 // property of the same name on the element type.
                 foreach (DataRow dtRow in dr.GetSchemaTable().Rows)
                 {
-                    r.FillObjectWithProperty(ref data, dtRow.ItemArray[0].ToString(), dr[dtRow.ItemArray[0].ToString()]);
+                    reflection.FillObjectWithProperty(ref data, dtRow.ItemArray[0].ToString(), dr[dtRow.ItemArray[0].ToString()]);
                 }
 
                 lstData.Add(data);
@@ -35,11 +35,11 @@ namespace DiscoveryService.Common
 
             List<T> lstResult = new List<T>();
 
-            foreach (object obj in lstData)
+            foreach (object item in lstData)
             {
                 // Convert.ChangeType requires the object to implement IConvertible unless it
                 // already is of type T.
-                lstResult.Add((T)Convert.ChangeType(obj, typeof(T)));
+                lstResult.Add((T)Convert.ChangeType(item, typeof(T)));
             }
 
             return lstResult;
