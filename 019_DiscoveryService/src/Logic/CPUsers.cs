@@ -324,7 +324,7 @@ namespace DiscoveryService.Logic
 		{
 			try
 			{
-				DeltaTableParameters p = new DeltaTableParameters
+				DeltaTableParameters deltaParams = new DeltaTableParameters
 				{
 					FarmId = SharePointHelper.FarmId,
 					SiteId = Guid.Empty,
@@ -334,7 +334,7 @@ namespace DiscoveryService.Logic
 				// after. An exception partway through leaves the remaining steps undone.
 				int Totalrecords = _DAO.DeletexcAdminAccessHistory(TaskId, SharePointHelper.FarmId, new List<string>());
 				Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcAdminAccess", Totalrecords), TraceSwitches.CPUsers);
-				Totalrecords = _DAO.SegmentedInsert(p, "xcAdminAccess");
+				Totalrecords = _DAO.SegmentedInsert(deltaParams, "xcAdminAccess");
 				Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Inserted {0} records into xcAdminAccess", Totalrecords), TraceSwitches.CPUsers);
 				Totalrecords = _DAO.ClearMirrorTable("xcAdminAccess", SharePointHelper.FarmId);
 				Log.Instance.WriteTrace(TraceLevel.Verbose, string.Format("Deleted {0} records from xcAdminAccess_Mirror", Totalrecords), TraceSwitches.CPUsers);
