@@ -202,18 +202,18 @@ namespace Belvovan.Core.Logic
 
         public static List<XElement> GetKeysOfType(IEnumerable<XElement> keys, string type)
         {
-            IEnumerable<XElement> S = null;
+            IEnumerable<XElement> matchingKeys = null;
             if (keys != null)
             {
-                S = from XElement ke in keys
+                matchingKeys = from XElement ke in keys
                     where ke.Value == type
                     select ke;
             }
-            if (S == null)
+            if (matchingKeys == null)
             {
                 return null;
             }
-            return S.ToList();
+            return matchingKeys.ToList();
         }
 
         public static IEnumerable<XElement> GetSearchResultKeys(string sRESTUrl)
