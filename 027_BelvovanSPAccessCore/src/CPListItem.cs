@@ -163,10 +163,10 @@ namespace Belvovan.SPAccessCore
             {
                 try
                 {
-                    SPFieldUser f = item.ParentList.Fields.GetField("Author") as SPFieldUser;
-                    if (f != null)
+                    SPFieldUser authorField = item.ParentList.Fields.GetField("Author") as SPFieldUser;
+                    if (authorField != null)
                     {
-                        SPFieldUserValue uservalue = f.GetFieldValue(item["Author"].ToString()) as SPFieldUserValue;
+                        SPFieldUserValue uservalue = authorField.GetFieldValue(item["Author"].ToString()) as SPFieldUserValue;
                         if (uservalue != null)
                         {
                             SPUser user = uservalue.User;
@@ -193,10 +193,10 @@ namespace Belvovan.SPAccessCore
             {
                 try
                 {
-                    SPFieldUser f = item.ParentList.Fields.GetField("Editor") as SPFieldUser;
-                    if (f != null)
+                    SPFieldUser editorField = item.ParentList.Fields.GetField("Editor") as SPFieldUser;
+                    if (editorField != null)
                     {
-                        SPFieldUserValue uservalue = f.GetFieldValue(item["Editor"].ToString()) as SPFieldUserValue;
+                        SPFieldUserValue uservalue = editorField.GetFieldValue(item["Editor"].ToString()) as SPFieldUserValue;
                         if (uservalue != null)
                         {
                             SPUser user = uservalue.User;
