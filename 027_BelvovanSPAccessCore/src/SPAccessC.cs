@@ -170,9 +170,9 @@ namespace Belvovan.SPAccessCore
         public static bool IsHomeFarm(string farmGuid)
         {
             if (string.IsNullOrEmpty(farmGuid)) return true;
-            Guid g;
-            if (!Guid.TryParse(farmGuid, out g)) return false;
-            return IsHomeFarm(g);
+            Guid farmId;
+            if (!Guid.TryParse(farmGuid, out farmId)) return false;
+            return IsHomeFarm(farmId);
         }
 
         /// <summary>True when the service address is one of this farm's web application URLs.</summary>
@@ -980,8 +980,8 @@ namespace Belvovan.SPAccessCore
 
             if (blnDispose)
             {
-                IDisposable d = o as IDisposable;
-                if (d != null) d.Dispose();
+                IDisposable disposable = o as IDisposable;
+                if (disposable != null) disposable.Dispose();
             }
             return name ?? string.Empty;
         }
@@ -1107,9 +1107,9 @@ namespace Belvovan.SPAccessCore
         /// <summary>The base permission that lets a user see a site under a security override (RPTSECOVRW-LEVEL, else ManageWeb).</summary>
         public static SPBasePermissions GetCPUserPermission()
         {
-            SPBasePermissions p;
-            if (Enum.TryParse(CPUserValues.permission, out p))
-                return p;
+            SPBasePermissions userPermission;
+            if (Enum.TryParse(CPUserValues.permission, out userPermission))
+                return userPermission;
             return SPBasePermissions.ManageWeb;
         }
 
