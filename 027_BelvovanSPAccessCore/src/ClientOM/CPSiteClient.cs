@@ -302,8 +302,8 @@ namespace Belvovan.SPAccessCore.ClientOM
 
         public string MakeFullUrl(string ServerRelativeUrl)
         {
-            Uri u = new Uri(Url);
-            return u.GetLeftPart(UriPartial.Authority) + ServerRelativeUrl;
+            Uri siteUri = new Uri(Url);
+            return siteUri.GetLeftPart(UriPartial.Authority) + ServerRelativeUrl;
         }
 
 
