@@ -289,21 +289,21 @@ namespace Belvovan.Core.Logic
             clientException = null;
 
             var client = RESTFactory.CreateInstance<T>(ServiceUri.ToString());
-            RESTClientBase r = client as RESTClientBase;
+            RESTClientBase restClient = client as RESTClientBase;
             if (ServiceUri.Scheme == Uri.UriSchemeHttps)
             {
                 SetIgnoreCertificates(SNames.IsTrue("IGNORESSLCERTIFICATE"));
             }
-            if (r != null)
+            if (restClient != null)
             {
-                r.CallAsync = CallAsync;
+                restClient.CallAsync = CallAsync;
             }
             try
             {
                 action(client);
-                if (r != null && r.ExceptionThrown != null)
+                if (restClient != null && restClient.ExceptionThrown != null)
                 {
-                    clientException = r.ExceptionThrown;
+                    clientException = restClient.ExceptionThrown;
                     serviceCallSuccessful = false;
                 }
             }
