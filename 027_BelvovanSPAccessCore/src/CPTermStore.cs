@@ -32,8 +32,8 @@ namespace Belvovan.SPAccessCore
         {
             get
             {
-                Group g = store.GetGroup(guid);
-                return g == null ? null : new CPTermGroup(g);
+                Group group = store.GetGroup(guid);
+                return group == null ? null : new CPTermGroup(group);
             }
         }
 
