@@ -202,12 +202,12 @@ namespace Belvovan.SPAccessCore.ClientOM
             
             // The as cast gives null for any other IxcCPField implementation, and the GetField
             // call then throws.
-            Field f = (field as CPFieldClient).GetField();
-            if (f != null)
+            Field clientField = (field as CPFieldClient).GetField();
+            if (clientField != null)
             {
                 // Only queued on the client context; the caller must run ExecuteQuery for it to
                 // reach the server.
-                fields.Add(f);
+                fields.Add(clientField);
             }
         }
 

@@ -45,10 +45,10 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get
             {
-                List l = listCollection.SingleOrDefault(l2 => l2.Id == uniqueID);
-                if (l != null)
+                List list = listCollection.SingleOrDefault(l2 => l2.Id == uniqueID);
+                if (list != null)
                 {
-                    return new CPListClient(l, false);
+                    return new CPListClient(list, false);
                 }
 
                 return null;
@@ -67,10 +67,10 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             get
             {
-                List l = listCollection.SingleOrDefault(l2 => l2.Title == strListName);
-                if (l != null)
+                List list = listCollection.SingleOrDefault(l2 => l2.Title == strListName);
+                if (list != null)
                 {
-                    return new CPListClient(l, false);
+                    return new CPListClient(list, false);
                 }
 
                 return null;
