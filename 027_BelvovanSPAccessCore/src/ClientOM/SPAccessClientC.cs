@@ -567,11 +567,11 @@ namespace Belvovan.SPAccessCore.ClientOM
 
         public static Principal GetPrincipal(IxcPrincipal principalToFind)
         {
-            Type t = principalToFind.GetType();
+            Type principalType = principalToFind.GetType();
             Principal RetVal = null;
             // The dispatch matches the exact runtime type name, so subclasses of these types are
             // rejected.
-            switch (t.Name)
+            switch (principalType.Name)
             {
                 case "CPGroupClient":
                     RetVal = (principalToFind as CPGroupClient).GetSharePointObject();
