@@ -28,8 +28,8 @@ namespace Belvovan.AdminBridge.Logic.Bridge
             sMessage = "";
             if (txtNumber.Text != "")
             {
-                decimal d = 0.0M;
-                returnVal = decimal.TryParse(txtNumber.Text, out d);
+                decimal parsedNumber = 0.0M;
+                returnVal = decimal.TryParse(txtNumber.Text, out parsedNumber);
                 if (!returnVal )
                 sMessage = "\"" + Label + "\" " + Belvovan.CommonCore.xcAdminResources.NOTANUMBER;    
             }
