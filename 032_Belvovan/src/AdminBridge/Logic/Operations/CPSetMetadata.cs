@@ -227,8 +227,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
             {
                 try
                 {
-                    var f = ct.Fields[field.Id];
-                    if (f != null && f.SourceId == sourceId)
+                    var ctField = ct.Fields[field.Id];
+                    if (ctField != null && ctField.SourceId == sourceId)
                         return ct;
                 }
                 catch (Exception)
