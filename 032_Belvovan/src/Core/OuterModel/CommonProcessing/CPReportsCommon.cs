@@ -1386,9 +1386,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
             // regex matches for characters not allowed in file names
             string lookFor = @"\~#%&*{}/:<>?|""";
             // Regex.Escape keeps characters such as * { } | ? literal inside the character class.
-            Match m = Regex.Match(input, string.Format("[{0}]", Regex.Escape(lookFor)));
+            Match invalidCharMatch = Regex.Match(input, string.Format("[{0}]", Regex.Escape(lookFor)));
 
-            if (m.Success)
+            if (invalidCharMatch.Success)
             {
                 return true;
             }
@@ -1403,9 +1403,9 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         {
             // regex matches for valid scheduled task name should not contain some charaters
             string lookFor = @"\~#%&*{}/:?|"";-";
-            Match m = Regex.Match(input, string.Format("[{0}]", Regex.Escape(lookFor)));
+            Match invalidCharMatch = Regex.Match(input, string.Format("[{0}]", Regex.Escape(lookFor)));
 
-            if (m.Success)
+            if (invalidCharMatch.Success)
             {
                 return true;
             }
@@ -1421,8 +1421,8 @@ namespace Belvovan.Core.OuterModel.CommonProcessing
         {
             // regex matches for valid emails 
 
-            Regex r = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*", RegexOptions.IgnoreCase);
-            return r.IsMatch(input);
+            Regex emailRegex = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*", RegexOptions.IgnoreCase);
+            return emailRegex.IsMatch(input);
         }
 
         /// <summary>
