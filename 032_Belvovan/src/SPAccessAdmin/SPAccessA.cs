@@ -369,8 +369,8 @@ namespace Belvovan.SPAccessAdmin
                    }
                    else if (type == "WAP")
                    {
-                        SPFarm f = SPFarm.Local;
-                        cpObject = (SPWebApplication)f.GetObject(new Guid(guid));
+                        SPFarm farm = SPFarm.Local;
+                        cpObject = (SPWebApplication)farm.GetObject(new Guid(guid));
                    }
                    else if (type == "SITE")
                    {
