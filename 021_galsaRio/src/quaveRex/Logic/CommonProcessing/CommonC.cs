@@ -279,13 +279,13 @@ namespace quaveRex.Logic.CommonProcessing
             // The suffix goes before the last dot. For example, "images/Lists.png" with "_x"
             // becomes "images/Lists_x.png". It is not added twice when the stem already ends with
             // it, compared case-insensitively.
-            int i = image.LastIndexOf(".");
+            int dotIndex = image.LastIndexOf(".");
             // A name with no dot, or with a dot only at position 0, gets no suffix.
-            if (i > 0)
+            if (dotIndex > 0)
             {
-                string newImage = image.Substring(0, i);
+                string newImage = image.Substring(0, dotIndex);
                 if (!newImage.ToLower().EndsWith(sAdd.ToLower()))
-                    image = newImage + sAdd + image.Substring(i);
+                    image = newImage + sAdd + image.Substring(dotIndex);
             }
             // This runs after the suffix is added, so it matches only names that already carry the
             // _Disabled suffix.
