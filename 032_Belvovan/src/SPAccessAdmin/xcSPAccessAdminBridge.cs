@@ -93,7 +93,7 @@ namespace Belvovan.SPAccessAdmin
             return menuList;
         }
 
-        private static bool LoadFile(List<ListItem> results, ClientContext context, int i, XmlDocument xdoc1, string FilePath, TraceSwitch trsv)
+        private static bool LoadFile(List<ListItem> results, ClientContext context, int index, XmlDocument xmlDoc, string FilePath, TraceSwitch trsv)
         {
             System.Net.HttpWebResponse response;
             Stream stream = SPAccessClientC.GetFileInfo(context, FilePath, out response);
@@ -102,11 +102,11 @@ namespace Belvovan.SPAccessAdmin
             {
                 try
                 {
-                    xdoc1.Load(stream);
+                    xmlDoc.Load(stream);
                 }
                 catch (System.Exception ex)
                 {
-                    LoggingUtil.WriteTrace(TraceLevel.Warning, "File " + results[i].DisplayName + " is not a valid xml file :" + ex.ToString(), trsv);
+                    LoggingUtil.WriteTrace(TraceLevel.Warning, "File " + results[index].DisplayName + " is not a valid xml file :" + ex.ToString(), trsv);
                     return false;
                 }
                 finally
