@@ -104,14 +104,14 @@ namespace cpReportLibrary
             string strUrl = field;            
             Telerik.Reporting.Processing.Report report = (reportItem as Telerik.Reporting.Processing.ReportItemBase).Report;
 
-            Telerik.Reporting.Report r = report.ItemDefinition as Telerik.Reporting.Report;
+            Telerik.Reporting.Report reportDefinition = report.ItemDefinition as Telerik.Reporting.Report;
 
             // The report definition's DataSource takes priority. The processing report's
             // DataSource is used only when the definition has none.
             object ds = null;
-            if (r.DataSource != null)
+            if (reportDefinition.DataSource != null)
             {
-                ds = r.DataSource;
+                ds = reportDefinition.DataSource;
             }
             if ((ds == null) && (report.DataSource != null))
             {
@@ -119,13 +119,13 @@ namespace cpReportLibrary
             }
             // Convert.ToInt32 throws on a non-numeric value, but an empty or null heading becomes
             // 0 and takes the "version below 15" branches.
-            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(ds,r.Name, "SPVERSION"));
-            string strRootURL = GetHeaderNameDs(ds,r.Name, "ROOTURL");
+            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(ds,reportDefinition.Name, "SPVERSION"));
+            string strRootURL = GetHeaderNameDs(ds,reportDefinition.Name, "ROOTURL");
 
-            string sNative = GetHeaderNameDs(ds, r.Name, "NATIVE");
-            string sO365 = GetHeaderNameDs(ds, r.Name, "O365");
+            string sNative = GetHeaderNameDs(ds, reportDefinition.Name, "NATIVE");
+            string sO365 = GetHeaderNameDs(ds, reportDefinition.Name, "O365");
 
-            string sScheduler = GetHeaderNameDs(ds,r.Name, "ISFROMSCHEDULER");
+            string sScheduler = GetHeaderNameDs(ds,reportDefinition.Name, "ISFROMSCHEDULER");
 
             // Any NATIVE value other than "N" or "Y" leaves the field unchanged.
             switch (sNative)
@@ -211,15 +211,15 @@ namespace cpReportLibrary
             string strUrl = field;
 
             Telerik.Reporting.Processing.Report report = (reportItem as Telerik.Reporting.Processing.ReportItemBase).Report;
-            Telerik.Reporting.Report r = report.ItemDefinition as Telerik.Reporting.Report;
+            Telerik.Reporting.Report reportDefinition = report.ItemDefinition as Telerik.Reporting.Report;
             
-            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(r.DataSource,r.Name, "SPVERSION"));
-            string strRootURL = GetHeaderNameDs(r.DataSource,r.Name, "ROOTURL");
+            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(reportDefinition.DataSource,reportDefinition.Name, "SPVERSION"));
+            string strRootURL = GetHeaderNameDs(reportDefinition.DataSource,reportDefinition.Name, "ROOTURL");
 
-            string sNative = GetHeaderNameDs(r.DataSource, r.Name, "NATIVE");
-            string sO365 = GetHeaderNameDs(r.DataSource, r.Name, "O365");
+            string sNative = GetHeaderNameDs(reportDefinition.DataSource, reportDefinition.Name, "NATIVE");
+            string sO365 = GetHeaderNameDs(reportDefinition.DataSource, reportDefinition.Name, "O365");
 
-            string sScheduler = GetHeaderNameDs(r.DataSource,r.Name, "ISFROMSCHEDULER");
+            string sScheduler = GetHeaderNameDs(reportDefinition.DataSource,reportDefinition.Name, "ISFROMSCHEDULER");
 
             switch (sNative)
             {
@@ -929,9 +929,9 @@ namespace cpReportLibrary
         public static string GetLabelDate(string sDate,string Year,object reportItem)
         {
             Telerik.Reporting.Processing.Report report = (reportItem as Telerik.Reporting.Processing.ReportItemBase).Report;
-            Telerik.Reporting.Report r = report.ItemDefinition as Telerik.Reporting.Report;
+            Telerik.Reporting.Report reportDefinition = report.ItemDefinition as Telerik.Reporting.Report;
             
-            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(r.DataSource, r.Name, "SPVERSION"));
+            int nSPVersion = Convert.ToInt32(GetHeaderNameDs(reportDefinition.DataSource, reportDefinition.Name, "SPVERSION"));
 
             string labelText = sDate;
 
