@@ -258,12 +258,12 @@ namespace Belvovan.CommonCore
             string[] valuesPart;
 
             //Processing of one integer
-            int i;
+            int singleValue;
             // A single value with no comma returns at once; a lone non-integer falls through to
             // the split and yields an empty list rather than null.
-            if (!strValues.Contains(",") && int.TryParse(strValues, out i))
+            if (!strValues.Contains(",") && int.TryParse(strValues, out singleValue))
             {
-                return new List<int>() { i };
+                return new List<int>() { singleValue };
             }
 
 
