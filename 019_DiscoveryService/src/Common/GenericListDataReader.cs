@@ -45,8 +45,8 @@ namespace DiscoveryService.Common
 
         public Type GetFieldType(int i)
         {
-            Type t = _props[i].PropertyType;
-            return Nullable.GetUnderlyingType(t) ?? t;
+            Type propertyType = _props[i].PropertyType;
+            return Nullable.GetUnderlyingType(propertyType) ?? propertyType;
         }
 
         public string GetDataTypeName(int i) { return GetFieldType(i).Name; }
@@ -55,10 +55,10 @@ namespace DiscoveryService.Common
 
         public int GetValues(object[] values)
         {
-            int n = Math.Min(values.Length, FieldCount);
-            for (int i = 0; i < n; i++)
+            int count = Math.Min(values.Length, FieldCount);
+            for (int i = 0; i < count; i++)
                 values[i] = GetValue(i);
-            return n;
+            return count;
         }
 
         public object this[int i] { get { return GetValue(i); } }
@@ -81,18 +81,18 @@ namespace DiscoveryService.Common
         {
             byte[] data = (byte[])GetValue(i);
             if (buffer == null) return data.Length;
-            int n = (int)Math.Min(length, data.Length - fieldOffset);
-            Array.Copy(data, fieldOffset, buffer, bufferoffset, n);
-            return n;
+            int count = (int)Math.Min(length, data.Length - fieldOffset);
+            Array.Copy(data, fieldOffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
         {
             char[] data = GetString(i).ToCharArray();
             if (buffer == null) return data.Length;
-            int n = (int)Math.Min(length, data.Length - fieldoffset);
-            Array.Copy(data, fieldoffset, buffer, bufferoffset, n);
-            return n;
+            int count = (int)Math.Min(length, data.Length - fieldoffset);
+            Array.Copy(data, fieldoffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public IDataReader GetData(int i) { throw new NotSupportedException(); }
