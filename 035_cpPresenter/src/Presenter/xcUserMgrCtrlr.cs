@@ -267,7 +267,7 @@ namespace cpPresenter.Presenter
                 }
             }
             #endregion
-            #region Fix the web selection for AddUser2Groups (WOV 112757) when no Web/Site/List is selected.
+            #region Fix the web selection for AddUser2Groups when no Web/Site/List is selected.
             // AddUser2Group needs at least one web. ShowSelectionOnError tells the view to keep
             // the selection visible when this check fails.
             if (TaskName == "AddUser2Group")
@@ -437,7 +437,7 @@ namespace cpPresenter.Presenter
             }
             else
             {
-                //WOV 71208: get the webs and changed the root node list to use the web.
+                //get the webs and changed the root node list to use the web.
                 List<PTTreeNode> ListNodes = selection.FindAll(x => (x.type == "LIST" || x.type == "LIB" || x.type == "LISTITEM") && selection.Find(y => y.guid == x.WEBGUID) == null);
                 if (ListNodes != null)
                 {
@@ -494,7 +494,7 @@ namespace cpPresenter.Presenter
             }
 
             URL = CoreCommon.ReplaceURLConfig(URL);
-            #region WOV 112757 - use web node and all children selections for AddUser2Group report
+            #region use web node and all children selections for AddUser2Group report
             if (TaskName == "AddUser2Group")
             {
                 // AddUser2Group sends only the common scope node, flagged AllChildren, instead of
@@ -533,7 +533,6 @@ namespace cpPresenter.Presenter
             data.blnDeleteAlerts = chckAlertsChecked;
             data.blnPropagate2Items = chckItemsChecked || chkRemoveDirectPermsChecked;
             data.blnPropagate2Lists = chckListsChecked || chkRemoveDirectPermsChecked;
-            // WOV 72256 
             string[] usersfromList = sUsersAccounts.Split(';');
             // A single DeleteUser account without a domain gets the domain of the signed-in user,
             // but only when the login matches that prefix. For example, login "sampledomain\\me"
