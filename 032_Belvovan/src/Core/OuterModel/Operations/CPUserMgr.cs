@@ -88,9 +88,9 @@ namespace Belvovan.Core.OuterModel.Operations
             return actMplb.TraverseObj.ActionData; 
         }
 
-        public static DataSet PopulatePermissions(string culture, string guid, string type, string SessionId, bool useSelect, bool includeSiteAdmin, bool limitScopetoSC, List<galsaRio.Logic.PTTreeNode> selection1, bool includeAnonymous)
+        public static DataSet PopulatePermissions(string culture, string guid, string type, string SessionId, bool useSelect, bool includeSiteAdmin, bool limitScopetoSC, List<galsaRio.Logic.PTTreeNode> selection, bool includeAnonymous)
         {
-            return galsaRio.Reports.ReportsCommon.PopulatePermissions(culture, guid, type, SessionId, useSelect, includeSiteAdmin, limitScopetoSC, selection1, includeAnonymous);
+            return galsaRio.Reports.ReportsCommon.PopulatePermissions(culture, guid, type, SessionId, useSelect, includeSiteAdmin, limitScopetoSC, selection, includeAnonymous);
         }
 
         #region UPA Methods
