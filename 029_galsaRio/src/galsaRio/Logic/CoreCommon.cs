@@ -479,24 +479,24 @@ namespace galsaRio.Logic
         }
 
         /// <summary>
-        /// Builds dt1 as a copy of dt with the same schema, rewriting each row's linkstring into a
-        /// full job page link with "&amp;cm=true" added. The table must have JobType, JobCode and
-        /// linkstring columns. Governance policy rows also need xcGovernancePolicyId whenever a
-        /// GovPolicy column is present.
+        /// Builds linkTable as a copy of dt with the same schema, rewriting each row's linkstring
+        /// into a full job page link with "&amp;cm=true" added. The table must have JobType,
+        /// JobCode and linkstring columns. Governance policy rows also need xcGovernancePolicyId
+        /// whenever a GovPolicy column is present.
         /// </summary>
-        public static void AddLinkStringColumn(string sURLBase, string SessionId, ref DataTable dt, ref DataTable dt1)
+        public static void AddLinkStringColumn(string sURLBase, string SessionId, ref DataTable dt, ref DataTable linkTable)
         {
             string ls = "";
             bool blnGovernancePolicyExists = dt.Columns.Contains("GovPolicy");
-            dt1 = dt.Clone();
+            linkTable = dt.Clone();
             DataRow[] dc = dt.Select();
 
             int nDtCount = 0;
             foreach (DataRow dr in dc)
             {
-                DataRow dcNew = dt1.NewRow();
+                DataRow dcNew = linkTable.NewRow();
                 dcNew.ItemArray = dr.ItemArray;
-                if (dt1.Columns["Selected"] != null)
+                if (linkTable.Columns["Selected"] != null)
                 {
                     dcNew["Selected"] = false;
                 }
@@ -520,7 +520,7 @@ namespace galsaRio.Logic
 
                 dcNew.SetField<string>("linkstring", ls);
 
-                dt1.Rows.Add(dcNew);
+                linkTable.Rows.Add(dcNew);
                 nDtCount++;
             }
         }
