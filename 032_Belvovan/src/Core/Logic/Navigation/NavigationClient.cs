@@ -425,11 +425,11 @@ namespace Belvovan.Core.Logic.Navigation
             if (iSiteNavLimit < nameList.Count() && !nav.isSearch)
             {
                 // cache - set up
-                var f = new Folder {nameList = nameList, iNav = iSiteNavLimit, CacheID = web.Url, xmldoc = node.OwnerDocument, iWapNodeId = iParentId, iCollNodeId = iCollNodeId, node = node, folderType = "WEBGROUPFOLDER", SiteId = web.GetSiteId(), 
+                var folder = new Folder {nameList = nameList, iNav = iSiteNavLimit, CacheID = web.Url, xmldoc = node.OwnerDocument, iWapNodeId = iParentId, iCollNodeId = iCollNodeId, node = node, folderType = "WEBGROUPFOLDER", SiteId = web.GetSiteId(), 
                 WebId= web.ID,
                 topType =  null, Mode = null, sUser = null
                 };
-                nav.CreateFolders(f);
+                nav.CreateFolders(folder);
 
             }
             else
@@ -618,12 +618,12 @@ namespace Belvovan.Core.Logic.Navigation
                             nameList.Add(displayName);
                         }
                     }
-                    var f = new Folder { nameList = nameList, iNav = iNavigationLimit, CacheID = cWebUrlCached, xmldoc = folderXmlNode.OwnerDocument, iWapNodeId = folderPTNode.iNodeId, iCollNodeId = iCollNodeId, node = folderXmlNode, folderType = "LISTGROUPFOLDER",
+                    var folder = new Folder { nameList = nameList, iNav = iNavigationLimit, CacheID = cWebUrlCached, xmldoc = folderXmlNode.OwnerDocument, iWapNodeId = folderPTNode.iNodeId, iCollNodeId = iCollNodeId, node = folderXmlNode, folderType = "LISTGROUPFOLDER",
                     SiteId = SiteGuid,
                     WebId = WebId,
                     Mode = null, sUser = null, topType = null
                     };
-                    nav.CreateFolders(f);
+                    nav.CreateFolders(folder);
                 }
         }
 
