@@ -92,8 +92,8 @@ namespace galsaRio.Logic
         {
             if (CoreCommon.getAppSettings("FARMNAVIGATION") != "1")
             {
-                var q = from farm in (galsaRio.Logic.Linq.SelectAll<xcFarm>(ctx)) where (farm.IsHistorical == false) select farm;
-                return (q != null ? q.AsEnumerable() : null);
+                var activeFarms = from farm in (galsaRio.Logic.Linq.SelectAll<xcFarm>(ctx)) where (farm.IsHistorical == false) select farm;
+                return (activeFarms != null ? activeFarms.AsEnumerable() : null);
             }
 
             var currentFarm = GetFarm(SPAccessC.GetFarmId().ToString(), ctx);
@@ -119,13 +119,13 @@ namespace galsaRio.Logic
                 ctx = galsaRio.Logic.Linq.createXcAdminDB();
                 selfCreateCtx = true;
             }
-            var q = (from o in ctx.GetTable<T>() select o);
+            var query = (from o in ctx.GetTable<T>() select o);
             if (selfCreateCtx)
             {
-                q = q.ToList().AsQueryable();
+                query = query.ToList().AsQueryable();
                 ctx.Dispose();
             }
-            return q;
+            return query;
         }
 
         /// <summary>
