@@ -137,9 +137,9 @@ namespace TalvoNex.SharePoint.Diagnostics
                 string logFileName = "";
                 if (sortedLogFiles.Count > 0)
                 {
-                    var tmpLatestFile = sortedLogFiles[sortedLogFiles.Count - 1] as string;
-                    if (String.Compare(tmpLatestFile, strNewFileName) > 0)
-                        logFileName = tmpLatestFile;
+                    var latestFile = sortedLogFiles[sortedLogFiles.Count - 1] as string;
+                    if (String.Compare(latestFile, strNewFileName) > 0)
+                        logFileName = latestFile;
                 }
 
                 if (logFileName == "")
