@@ -70,10 +70,10 @@ namespace Belvovan.SPAccessCore
             get
             {
                 string sSid = string.Empty;
-                string tmpSid = user.Sid;
-                if (!string.IsNullOrEmpty(tmpSid))
+                string userSid = user.Sid;
+                if (!string.IsNullOrEmpty(userSid))
                 {
-                    sSid = tmpSid;
+                    sSid = userSid;
                 }
                 return sSid;
             }
