@@ -83,13 +83,13 @@ namespace Belvovan.SPAccessCore.ClientOM
                 // the parent site collection and reconnects.
                 try
                 {
-                    ClientContext tempClientContext = null;
-                    tempClientContext = CPConfigSiteManager.GetContext(siteUrl.Replace("/cpconfig", ""), userName, password, isForms);
+                    ClientContext parentSiteContext = null;
+                    parentSiteContext = CPConfigSiteManager.GetContext(siteUrl.Replace("/cpconfig", ""), userName, password, isForms);
                     // Loading RootWeb from the parent site collection is needed before Webs.Add
                     // can be queued on it; the parent URL is derived by dropping "/cpconfig" from
                     // siteUrl.
-                    tempClientContext.Load(tempClientContext.Site, s => s.RootWeb);
-                    tempClientContext.ExecuteQuery();
+                    parentSiteContext.Load(parentSiteContext.Site, s => s.RootWeb);
+                    parentSiteContext.ExecuteQuery();
 
                     WebCreationInformation webCreationInformation = new WebCreationInformation();
                     // The relative URL must stay "cpconfig" to match the "/cpconfig" segment
@@ -99,8 +99,8 @@ namespace Belvovan.SPAccessCore.ClientOM
                     webCreationInformation.Title = "ControlPoint Configuration Site";
                     webCreationInformation.WebTemplate = "STS#1";
 
-                    tempClientContext.Site.RootWeb.Webs.Add(webCreationInformation);
-                    tempClientContext.ExecuteQuery();
+                    parentSiteContext.Site.RootWeb.Webs.Add(webCreationInformation);
+                    parentSiteContext.ExecuteQuery();
 
                     // A fresh context at siteUrl is required because the earlier one was bound to
                     // a web that did not exist when it was made.
