@@ -721,13 +721,13 @@ namespace galsaRio.Logic
 
         public XmlNode XMLSerialize(XmlDocument doc)
         {
-            XmlDocument tempDoc = new XmlDocument();
+            XmlDocument parsedDoc = new XmlDocument();
             string xml = CoreCommon.SerializeObjectToXML(this, typeof(xcListFolder));
-            tempDoc.LoadXml(xml);
+            parsedDoc.LoadXml(xml);
             // Copies only the root name and inner XML into the target document; root attributes
             // are dropped.
-            XmlElement elment = doc.CreateElement(tempDoc.DocumentElement.Name);
-            elment.InnerXml = tempDoc.DocumentElement.InnerXml;
+            XmlElement elment = doc.CreateElement(parsedDoc.DocumentElement.Name);
+            elment.InnerXml = parsedDoc.DocumentElement.InnerXml;
             return elment;
         }
 
