@@ -915,17 +915,17 @@ namespace Belvovan.AdminBridge.Logic.Bridge
             if (job.sJobType == "Action" ||
                             job.sJobType == "Compliance")
             {
-                XmlDocument tmpDoc = new XmlDocument();
-                tmpDoc.XmlResolver = null;
+                XmlDocument parmDoc = new XmlDocument();
+                parmDoc.XmlResolver = null;
 
                 try
                 {
-                    tmpDoc.LoadXml(job.sParmXml);
+                    parmDoc.LoadXml(job.sParmXml);
 
                     // Remove the Special Operation Element.
-                    if (tmpDoc.ChildNodes.Count > 1)
+                    if (parmDoc.ChildNodes.Count > 1)
                     {
-                        parms = tmpDoc.ChildNodes[1].OuterXml;
+                        parms = parmDoc.ChildNodes[1].OuterXml;
                     }
                 }
                 catch
