@@ -3275,13 +3275,13 @@ namespace Belvovan.Core.Logic.Navigation
                 {
                     try
                     {
-                        SPSiteContainer tempSpSite = new SPSiteContainer();
+                        SPSiteContainer siteContainer = new SPSiteContainer();
                         CPLock cpLock;
                         string sTitle;
-                        tempSpSite.SiteName = Common.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, false);
-                        tempSpSite.Site = spSiteColl;
-                        lstSiteCollections.Add(tempSpSite);
-                        tempSpSite.Site.Dispose();
+                        siteContainer.SiteName = Common.GetSiteCollectionNameAndLock(spSiteColl, out cpLock, out sTitle, false);
+                        siteContainer.Site = spSiteColl;
+                        lstSiteCollections.Add(siteContainer);
+                        siteContainer.Site.Dispose();
                         continue;
                     }
                     catch (Exception ex)
