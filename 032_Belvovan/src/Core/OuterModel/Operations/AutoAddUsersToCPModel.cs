@@ -64,20 +64,20 @@ namespace Belvovan.Core.OuterModel.Operations
 
             secGroups = CPCommonA.GetSPGroups(SPAccessA.GetCurrentSite().Url, true);
 
-            List<string> tmpSecurityGroups = new List<string>();
+            List<string> securityGroups = new List<string>();
             foreach (string item in secGroups)
             {
                 // These two administrator groups are never offered.
                 if (item != "ControlPoint Compliance Administrators" && item != "ControlPoint Quarantine Administrators")
                 {
-                    tmpSecurityGroups.Add(item);
+                    securityGroups.Add(item);
                 }
             }
 
             // The localized "Select" placeholder is put at index 0, so group names start at index
             // 1.
-            tmpSecurityGroups.Insert(0, xcAdminResources.Select);
-            return tmpSecurityGroups;
+            securityGroups.Insert(0, xcAdminResources.Select);
+            return securityGroups;
         }
 
         public Dictionary<string, string> LoadPermissions(string sessionId, List<PTTreeNode> selection)
