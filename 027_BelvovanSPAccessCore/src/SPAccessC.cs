@@ -856,7 +856,7 @@ namespace Belvovan.SPAccessCore
             return levels;
         }
 
-        /// <summary>The audit of a site, web, list or item (wrapped or not), and in audit3 that of its site collection.</summary>
+        /// <summary>The audit of a site, web, list or item (wrapped or not), and in siteAudit that of its site collection.</summary>
         public static SPAudit GetSPAudit(object o, bool withSite, out SPAudit siteAudit)
         {
             siteAudit = null;
