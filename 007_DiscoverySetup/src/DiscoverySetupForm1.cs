@@ -675,7 +675,7 @@ namespace DiscoverySetup
             chkBa.Visible = !IsO365;
             if (chkBa.Visible)
             {
-                chkBa.Checked = sc.PermsSettings.DiscoverBA == (int)DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.Yes ? true : false;
+                chkBa.Checked = sc.PermsSettings.DiscoverBA == (int)DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.Yes;
                 chkBa.Enabled = chkPermissions.Checked;
             }
             
@@ -1494,7 +1494,7 @@ namespace DiscoverySetup
             // PermissionsSettings holds.
             if (chkPermissions.Checked)
             {
-                ps.DiscoverBA = chkBa.Checked ? 1 : 0;
+                ps.DiscoverBA = (int)(chkBa.Checked ? DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.Yes : DiscoveryService.Framework.Enumerations.DiscoverBusinessAdmin.No);
             }
 
             return ps;

@@ -434,8 +434,6 @@ namespace Belvovan.Lib
             // The attribute is added once to a row that has cells.
             foreach (var cell in e.Row.Cells)
             {
-                GridExcelBuilder.CellElement cElement = cell;
-
                 if (!e.Row.Attributes.Contains("ss:AutoFitHeight"))
                     e.Row.Attributes.Add("ss:AutoFitHeight", "1");
             }

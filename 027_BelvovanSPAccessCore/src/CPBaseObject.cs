@@ -48,11 +48,9 @@ namespace Belvovan.SPAccessCore
                 return false;
             }
 
-            CPBaseObject<T> one = x;
-            CPBaseObject<T> two = y;
             // Reference comparison of the native objects: two wrappers over separately opened
             // copies of the same item are not equal.
-            return one.GetSharePointObject() == two.GetSharePointObject();
+            return x.GetSharePointObject() == y.GetSharePointObject();
         }
 
         public static bool operator !=(CPBaseObject<T> x, CPBaseObject<T> y)

@@ -797,10 +797,10 @@ namespace CASetup
             errorMessage.Add(24, "The service is currently paused in the system.");
 
 
-            var servicePath = string.Format("Win32_Service.Name='{0}'", serviceName);
+            var objPath = string.Format("Win32_Service.Name='{0}'", serviceName);
             try
             {
-                using (ManagementObject Service = new ManagementObject(new ManagementPath(servicePath)))
+                using (ManagementObject Service = new ManagementObject(new ManagementPath(objPath)))
                 {
                     // Win32_Service.Change takes its eleven arguments by position, and null leaves
                     // that property unchanged. Only StartName and StartPassword are altered.

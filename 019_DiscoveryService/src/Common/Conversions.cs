@@ -138,21 +138,7 @@ namespace DiscoveryService.Common
         /// </summary>
         public static long xc2long(object os)
         {
-            if (os == null || os is DBNull)
-            {
-                return 0;
-            }
-
-            if (IsNumeric(os))
-            {
-                decimal parsedValue;
-                if (decimal.TryParse(os.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out parsedValue)
-                    && parsedValue >= long.MinValue && parsedValue <= long.MaxValue)
-                    return (long)parsedValue;
-                return 0;
-            }
-            else
-                return 0;
+            return Belvovan.Lib.CPExtensions.xc2long(os);
         }
 
         public static decimal xc2decimal(object os)

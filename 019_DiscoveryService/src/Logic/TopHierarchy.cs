@@ -80,7 +80,7 @@ namespace DiscoveryService.Logic
             rowCount = _DAO.CheckForRecords("Select count(1) from xcSiteInfo");
             NeedInitialAnalytics = (rowCount == 0);
 
-            rowCount = _DAO.DeleteDiscoverySiteWork(SharePointHelper.FarmId, true);
+            _DAO.DeleteDiscoverySiteWork(SharePointHelper.FarmId, true);
         }
 
         public void ProcessTask()

@@ -176,8 +176,7 @@ namespace Belvovan.Core.OuterModel.Operations
                                 remove = true;
                                 break;
                             }
-                            Dictionary<string, ManagedMetadataColumnValues> columns1 = type.Value[group.Key];
-                            groups2 = dict2[type.Key];
+                            Dictionary<string, ManagedMetadataColumnValues> columns1 = group.Value;
                             Dictionary<string, ManagedMetadataColumnValues> columns2 = groups2[group.Key];
                             foreach (string column in columns1.Keys)
                             {
