@@ -239,7 +239,7 @@ namespace xcAdmin
 
         protected void rdpPager_FieldCreated(object sender, Telerik.Web.UI.RadDataPagerFieldCreatedEventArgs e)
         {
-            var buttonField = e.Item.Field;
+            var buttonField = e.Item.Field as Telerik.Web.UI.RadDataPagerButtonField;
             if (buttonField != null && buttonField.FieldType == Telerik.Web.UI.PagerButtonFieldType.Numeric)
             {
                 foreach (IButtonControl buttonControl in e.Item.Controls)

@@ -296,11 +296,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         {
                             if (ListPropertySettings.DeleteDefaultColumnValues || string.IsNullOrEmpty(ListPropertySettings.NewColumnDefaultValues.Values.First()))
                             {
-                                mdd.RemoveFieldDefault(subFolder, columnName);
+                                mdd.RemoveFieldDefault(subFolder as SPFolder, columnName);
                             }
                             else
                             {
-                                mdd.SetFieldDefault(subFolder, columnName, ListPropertySettings.NewColumnDefaultValues.Values.First());
+                                mdd.SetFieldDefault(subFolder as SPFolder, columnName, ListPropertySettings.NewColumnDefaultValues.Values.First());
                             }
                         }
                     }
@@ -326,11 +326,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                             {
                                 if (ListPropertySettings.DeleteDefaultColumnValues || string.IsNullOrEmpty(ListPropertySettings.NewColumnDefaultValues.Values.First()))
                                 {
-                                    mdd.RemoveFieldDefault(subFolder, columnName);
+                                    mdd.RemoveFieldDefault(subFolder as SPFolder, columnName);
                                 }
                                 else
                                 {
-                                    mdd.SetFieldDefault(subFolder, columnName, ListPropertySettings.NewColumnDefaultValues.Values.First());
+                                    mdd.SetFieldDefault(subFolder as SPFolder, columnName, ListPropertySettings.NewColumnDefaultValues.Values.First());
                                 }
                             }
                         }
