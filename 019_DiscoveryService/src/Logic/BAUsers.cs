@@ -206,8 +206,6 @@ namespace DiscoveryService.Logic
         /// <returns></returns>
         private bool AddUserId(string loginName)
         {
-            var userAdded = false;
-
             //add the item if it doesnot already exist            
             var sLower = loginName.ToLower();
 
@@ -229,7 +227,7 @@ namespace DiscoveryService.Logic
                 {
                 }
             }
-            return userAdded;
+            return false;
         }
 
         /// <summary>
