@@ -59,6 +59,7 @@ namespace xcAdmin.Reports
         [WebMethod]        
         public DataSet Search(string criteria, string guid, string RootType, string SessionId)
         {
+            CPCommonA.GetCallerBySession(SessionId);
             var root = xcAdmin.Logic.Actions.EnsureGuid(RootType, guid);
             var srchResults = SearchCommon.Search(criteria, root, RootType, selection);
             // An empty DataSet named "UserData" is returned when the search gives no table, so
