@@ -319,6 +319,7 @@ namespace xcAdmin
         public bool JobSchedulerForms(String User, String Password)
         {
             CPCommonA.InitializeCPOnline();
+            CheckSecurity(xcSoapHead);
             String userName = "";
             String password = "";
             DataTable dataDummy = ProvisionActions.GetProvisioningSetup(1);
@@ -401,6 +402,7 @@ namespace xcAdmin
         {
             bool bReturnCode = true;
             CPCommonA.InitializeCPOnline();
+            CheckSecurity(xcSoapHead);
             String userName = "";
             String password = "";
             DataTable dataDummy = ProvisionActions.GetProvisioningSetup(1);
