@@ -454,7 +454,15 @@ namespace xcAdmin
                 {
                     try
                     {
-                        StreamReader sr = new StreamReader(XmlFileUrl);
+                        // The file is read only from the application's App_Data folder.
+                        string xmlFolder = Path.GetFullPath(galsaRio.Logic.Common.GetAppDataPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                        string xmlPath = Path.GetFullPath(Path.Combine(xmlFolder, XmlFileUrl));
+                        if (!xmlPath.StartsWith(xmlFolder, StringComparison.OrdinalIgnoreCase))
+                        {
+                            myMaster.SetStatus(XmlFileUrl + " " + xcAdminResources.NotaValidPath);
+                            return false;
+                        }
+                        StreamReader sr = new StreamReader(xmlPath);
                         OperationXml = sr.ReadToEnd();
                         if (string.IsNullOrEmpty(OperationXml))
                         {
