@@ -317,9 +317,8 @@ namespace xcAdmin
                 thexcDynamicQuestion.xcQuestionID = node.SelectSingleNode("xcQuestionID").InnerText;
                 thexcDynamicQuestion.SortOrder = node.SelectSingleNode("SortOrder").InnerText;
                 thexcDynamicQuestion.IsTopic = node.SelectSingleNode("IsTopic").InnerText;
-                // ParentQuestionId is written by Add and Update but not read here, so it stays
-                // null on the returned objects.
                 thexcDynamicQuestion.TopicQuestionId = node.SelectSingleNode("TopicQuestionId").InnerText;
+                thexcDynamicQuestion.ParentQuestionId = node.SelectSingleNode("ParentQuestionId").InnerText;
                 thexcDynamicQuestion.DataContractColumn = node.SelectSingleNode("DataContractColumn").InnerText;
                 thexcDynamicQuestion.JobSubCode = node.SelectSingleNode("JobSubCode").InnerText;
                 thexcDynamicQuestion.IsRequired = node.SelectSingleNode("IsRequired").InnerText;
