@@ -51,14 +51,12 @@ namespace xcAdmin
         {
             set
             {
-                txtBackupLoc.Text = Encoder.HtmlEncode(value);
+                txtBackupLoc.Text = value;
             }
 
             get
             {
-                // The location is returned HTML-encoded, so characters such as & come back as
-                // &amp;.
-                return Encoder.HtmlEncode(txtBackupLoc.Text);
+                return txtBackupLoc.Text;
             }
         }
 
@@ -93,7 +91,7 @@ namespace xcAdmin
                 {
                     // A stored document without a Path attribute throws NullReferenceException
                     // here.
-                    txtBackupLoc.Text = Encoder.HtmlEncode(doc.DocumentElement.Attributes["Path"].Value);
+                    txtBackupLoc.Text = doc.DocumentElement.Attributes["Path"].Value;
                 }
             }
             // Without an archive connection string, the archive label and help link are hidden on

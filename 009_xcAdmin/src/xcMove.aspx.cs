@@ -285,7 +285,7 @@ namespace xcAdmin
                 copyLocation = CommonProcessing.CommonC.GetPersonalInfo(SPAccessC.GetUserName(), "DELETESITELOCATION");
                 if (copyLocation != null)
                 {
-                    ((xcTextBox)DelayedDeleteUC.FindControl("txtBackupLoc")).Text = Microsoft.Security.Application.Encoder.HtmlEncode(copyLocation.DocumentElement.Attributes["Path"].Value);
+                    ((xcTextBox)DelayedDeleteUC.FindControl("txtBackupLoc")).Text = copyLocation.DocumentElement.Attributes["Path"].Value;
                 }
 
                 if (txtPath.Text.Trim() == "")
