@@ -317,8 +317,8 @@ namespace xcAdmin.Services
                 xcCache.StoreCacheObject(job, "JobInProcess" + job.TaskID + selection[0].guid.ToString(), 10);
                 galsaRio.Reports.ReportsCommon.GetTraverseDS(level, sOperationCode,
                     sAttributes, sAxulliary, guid, type, false, job.IsFromScheduler, job.sUser, data, selection, job.TaskID, ref Erorrs, true);
+                xcCache.StoreCacheObject(Erorrs, "TraverseWithErrors" + job.TaskID + selection[0].guid.ToString(), 10);
             }
-            xcCache.StoreCacheObject(Erorrs, "TraverseWithErrors" + job.TaskID + selection[0].guid.ToString(), 10);
             return !Erorrs;
         }
 
