@@ -224,5 +224,22 @@ namespace Belvovan.Tests
                 farmServer.Stop();
             }
         }
+
+        [Fact]
+        public void DynamicQuestionReadFromTheFileCanBeUpdated()
+        {
+            string file = Path.Combine(sql.Folder, "xcDynamicQuestions.xml");
+            File.Copy(SampleFarm.SourceFile("009_xcAdmin/src/App_Data/xcDynamicQuestions.xml"), file);
+            xcAdmin.DataAccessWizardXml.AddxcDynamicQuestion(file, new xcAdmin.xcDynamicQuestion { xcGovernanceTypeID = "", xcQuestionID = "Q1", SortOrder = "1",
+                IsTopic = "false", TopicQuestionId = "", ParentQuestionId = "P1", DataContractColumn = "", JobSubCode = "", IsRequired = "false" });
+
+            xcAdmin.xcDynamicQuestion question = xcAdmin.DataAccessWizardXml.GetxcDynamicQuestions(file).Single();
+            Assert.Equal("P1", question.ParentQuestionId);
+            question.SortOrder = "2";
+            xcAdmin.DataAccessWizardXml.UpdatexcDynamicQuestion(file, question);
+
+            xcAdmin.xcDynamicQuestion updated = xcAdmin.DataAccessWizardXml.GetxcDynamicQuestions(file).Single();
+            Assert.Equal(new[] { "2", "P1" }, new[] { updated.SortOrder, updated.ParentQuestionId });
+        }
     }
 }

@@ -144,6 +144,42 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void JobSchedulerFormsRefusesCallsWithoutTheHeaderKey()
+        {
+            Team();
+            HttpRuntime.Cache.Insert("ControlPointSettings", new Dictionary<string, string> { { "AUTHHOSTED", "" }, { "HOSTEDCONFIGURL", "" },
+                { "xcAdminConnectionString", "Data Source=127.0.0.1;Initial Catalog=xcAdmin;User ID=cp;Password=cp;Connect Timeout=1" } });
+            try
+            {
+                xcActionSvc svc = new xcActionSvc { xcSoapHead = new xcSoapHeader { xcHdrKy = "not-the-key" } };
+                using (SampleFarm.Request(SampleFarm.Url + "_layouts/Belvovan/xcActionSvc.asmx"))
+                {
+                    Assert.Equal(WCFServiceBase.AUTHERROR, Assert.ThrowsAny<Exception>(() => svc.JobSchedulerForms("SAMPLE\\spadmin", "pw")).Message);
+                }
+            }
+            finally
+            {
+                HttpRuntime.Cache.Remove("ControlPointSettings");
+            }
+        }
+
+        [Fact]
+        public void ReportServiceSearchRefusesACallWithoutASession()
+        {
+            Assert.Equal("Session info is not provided",
+                Assert.ThrowsAny<Exception>(() => new xcAdmin.Reports.xcReportSrvc().Search("team", Guid.Empty.ToString(), "FARM", "")).Message);
+        }
+
+        [Fact]
+        public void DelayedDeleteControlGivesTheBackupPathAsTyped()
+        {
+            xcDelayedDelete control = new xcDelayedDelete();
+            typeof(xcDelayedDelete).GetField("txtBackupLoc", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(control, new xcTextBox { Text = "\\\\backup\\R&D <old>" });
+            Assert.Equal("\\\\backup\\R&D <old>", control.BackupLocation);
+        }
+
+        [Fact]
         public void ActionServiceAnswersTheProductsVersion()
         {
             Assert.Equal("1.0", new xcActionSvc().GetCPVersion());
