@@ -666,9 +666,9 @@ namespace xcAdmin
         }
 
         /// <summary>
-        /// Used by the add-members flow. A business administrator passes the permission step as
-        /// soon as one selected member is a site or a group they may edit; the scan breaks on that
-        /// first hit. It then checks model site collection use and conflicts with other
+        /// Used by the add-members flow. A business administrator passes the permission step only
+        /// when every selected member group is one they may edit; the scan breaks on the first
+        /// group they may not. It then checks model site collection use and conflicts with other
         /// associations against the existing master from LinkedGroupId.
         /// </summary>
         protected bool PassedMemberValidation(ref string msg)
@@ -696,7 +696,7 @@ namespace xcAdmin
                                 bFound = true;
                                 break;
                         }
-                        if (bFound)
+                        if (!bFound)
                         {
                             break;
                         }
@@ -820,6 +820,10 @@ namespace xcAdmin
                             }
                             break;
                     }
+                    if (!HasAccessToOneGroupForMaster)
+                    {
+                        break;
+                    }
                 }
                 // Additional check members
                 if (HasAccessToOneGroupForMaster && memberSelection.Count > 0)
@@ -842,6 +846,10 @@ namespace xcAdmin
                             case "WEB":
                                 HasAccessToOneGroupForMaster = true;
                                 break;
+                        }
+                        if (!HasAccessToOneGroupForMaster)
+                        {
+                            break;
                         }
                     }
                 }
