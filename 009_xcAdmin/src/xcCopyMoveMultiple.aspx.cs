@@ -34,7 +34,7 @@ namespace xcAdmin
     /// </summary>
     public partial class xcMoveList : xcPage
     {
-        public static string cacheID = "";
+        public string cacheID = "";
         public string ShowSecurityOptions { get; set; }
         protected xcAdminActions myMaster { get { return (xcAdminActions)Page.Master; } }
         protected xcButton btnCancel { get { return myMaster.btnCancel; } }
