@@ -46,7 +46,7 @@ namespace xcAdmin
 {
     public partial class xcMove : xcPage
     {
-        public static String cacheID = "";
+        public String cacheID = "";
 
         [Serializable]
         public class ReturnedParameters
