@@ -31,10 +31,9 @@ namespace xcAdmin
     {
         private const string xcAdminConn = "xcAdmin";
         /// <summary>
-        /// Static, so one value is shared by every request and user of this page in the app domain;
-        /// each first load of the page overwrites it.
+        /// This page's own key, set on its first load; postbacks read it back from ViewState.
         /// </summary>
-        public static string cacheID;
+        public string cacheID;
 
         protected RadAjaxManager RadAjaxManager1;
         protected UpdatePanel updTemplateMgr;
