@@ -494,9 +494,8 @@ namespace xcAdmin
         }
 
         /// <summary>
-        /// Stores the checkbox state in the cached master table so it survives rebinds.
-        /// AcceptChanges keeps the row unmodified, so the edit is not seen as pending. The members
-        /// grid is then reloaded.
+        /// Selects or clears the member row with its checkbox, so SelectedItems (which the unlink
+        /// and sync actions read) matches the tick, and sets the unlink button as a row click does.
         /// </summary>
         protected void chkSelectMember_CheckedChanged(object sender, EventArgs e)
         {
@@ -505,15 +504,10 @@ namespace xcAdmin
             var index = item.ItemIndex;
             if (index > -1)
             {
-                DataRow dr = GetDataRowFromGrid(item);
-                if (dr != null)
-                {
-                    dr["Selected"] = chk.Checked;
-                    dr.AcceptChanges();
-                }
+                item.Selected = chk.Checked;
             }
 
-            xcGridMembers.Rebind();
+            SetLinkmemberButtons(GetSelectedDependentRowCount() > 0);
             updmembers.Update();
         }
 
