@@ -39,14 +39,24 @@ namespace Belvovan.Core.Logic
         public int SPVersion;
         public bool enforceREST = false;
         public static Belvovan.SPAccessCore.IRESTClientFactory RESTFactory;
+        private static readonly HashSet<string> mIgnoreCertificateHosts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private static readonly System.Net.Security.RemoteCertificateValidationCallback mIgnoreCertificates =
-            new System.Net.Security.RemoteCertificateValidationCallback((se, cert, chain, sslerror) => true);
+            new System.Net.Security.RemoteCertificateValidationCallback((se, cert, chain, sslerror) =>
+            {
+                if (sslerror == System.Net.Security.SslPolicyErrors.None) { return true; }
+                HttpWebRequest request = se as HttpWebRequest;
+                lock (mIgnoreCertificateHosts)
+                {
+                    return request != null && mIgnoreCertificateHosts.Contains(request.RequestUri.Host);
+                }
+            });
 
-        private static void SetIgnoreCertificates(bool ignore)
+        private static void SetIgnoreCertificates(bool ignore, string host)
         {
             System.Net.ServicePointManager.ServerCertificateValidationCallback -= mIgnoreCertificates;
             if (ignore)
             {
+                lock (mIgnoreCertificateHosts) { mIgnoreCertificateHosts.Add(host); }
                 System.Net.ServicePointManager.ServerCertificateValidationCallback += mIgnoreCertificates;
             }
         }
@@ -136,7 +146,7 @@ namespace Belvovan.Core.Logic
             EndpointAddress endpoint = new EndpointAddress(ServiceUri);
             if (ServiceUri.Scheme == Uri.UriSchemeHttps)
             {
-                SetIgnoreCertificates(SNames.IsTrue("IGNORESSLCERTIFICATE"));
+                SetIgnoreCertificates(SNames.IsTrue("IGNORESSLCERTIFICATE"), ServiceUri.Host);
             }
             // Create a channel.
             T channel = default(T);
@@ -292,7 +302,7 @@ namespace Belvovan.Core.Logic
             RESTClientBase restClient = client as RESTClientBase;
             if (ServiceUri.Scheme == Uri.UriSchemeHttps)
             {
-                SetIgnoreCertificates(SNames.IsTrue("IGNORESSLCERTIFICATE"));
+                SetIgnoreCertificates(SNames.IsTrue("IGNORESSLCERTIFICATE"), ServiceUri.Host);
             }
             if (restClient != null)
             {
