@@ -637,11 +637,20 @@ namespace Belvovan.SPAccessCore.ClientOM
         }
         public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
         {
-            return true;
+            if (!list.IsPropertyAvailable("EffectiveBasePermissions"))
+            {
+                context.Load(list, l => l.EffectiveBasePermissions);
+                context.ExecuteQuery();
+            }
+            ulong mask = (ulong)permissionMask;
+            return list.EffectiveBasePermissions.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
         }
         public bool DoesUserHavePermissions(IxcCPUser user, SPBasePermissions permissionMask)
         {
-            return true;
+            ClientResult<BasePermissions> userPermissions = list.GetUserEffectivePermissions(user.Login);
+            context.ExecuteQuery();
+            ulong mask = (ulong)permissionMask;
+            return userPermissions.Value.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
         }
         public bool? DisableGridEditing
         {
