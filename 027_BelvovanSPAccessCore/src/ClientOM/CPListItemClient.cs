@@ -300,7 +300,13 @@ namespace Belvovan.SPAccessCore.ClientOM
             return true;
         }
 
-        public bool DoesUserHavePermissions(IxcCPUser user, SPBasePermissions permissionMask) => true;
+        public bool DoesUserHavePermissions(IxcCPUser user, SPBasePermissions permissionMask)
+        {
+            ClientResult<BasePermissions> userPermissions = item.GetUserEffectivePermissions(user.Login);
+            item.Context.ExecuteQuery();
+            ulong mask = (ulong)permissionMask;
+            return userPermissions.Value.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
+        }
 
         /// <summary>
         /// <inheritdoc cref="Belvovan.SPObjects.IxcSecurableObject.RoleAssignments" />
