@@ -651,7 +651,7 @@ namespace Belvovan.SPAccessCore.Web_Services
 
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
         {
-            return true;
+            return base.DoesUserHavePermissions(login, permissionMask);
         }
 
         private List<CPRoleDefinitionWS> GetRoleDefnitions(string xmlRoleDefs)
