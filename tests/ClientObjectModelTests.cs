@@ -205,5 +205,19 @@ namespace Belvovan.Tests
             Assert.True(table.Columns.Contains("DocIcon"));
             Assert.Equal(items.Count, table.Rows.Count);
         }
+
+        [Fact]
+        public void AClientListAndItemGrantAMemberOnlyTheRightsOfItsPermissionLevel()
+        {
+            ClientContext context = new ClientContext(SampleFarm.Url + "sites/team");
+            Belvovan.SPObjects.IxcCPUser bob = new Belvovan.SPAccessCore.ClientOM.CPWebClient(context, context.Web).FindUser("SAMPLE\\bob");
+            var list = new Belvovan.SPAccessCore.ClientOM.CPListClient(context, context.Web.Lists.GetByTitle("Tasks"));
+            var item = new Belvovan.SPAccessCore.ClientOM.CPListItemClient(context, list.GetList().GetItemById(1), false, list);
+
+            Assert.True(list.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.ViewListItems));
+            Assert.False(list.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.ManageWeb));
+            Assert.True(item.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.EditListItems));
+            Assert.False(item.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.ManagePermissions));
+        }
     }
 }
