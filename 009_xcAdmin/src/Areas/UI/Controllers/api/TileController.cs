@@ -97,19 +97,18 @@ namespace xcAdmin.Areas.UI.Controllers.api
 
         [HttpPostAttribute]
         [ApiAuthorize]
-        public void CalculateDashboardValues()
+        public void CalculateDashboardValues(List<string> parameters)
         {
             if (SPAccessC.isClientOM)
-                AuthenticateIfOnline();
+                AuthenticateIfOnline(parameters);
 
             Dashboard.GetDashboardDataMethod();
         }
 
-        private static void AuthenticateIfOnline()
+        private static void AuthenticateIfOnline(List<string> parameters)
         {
-            var HttpCtx = System.Web.HttpContext.Current;
-            var user = HttpCtx.Request.QueryString["User"];
-            var chrucken = HttpCtx.Request.QueryString["Chrucken"];
+            var user = parameters[0];
+            var chrucken = parameters[1];
 
             SPACompatible.Authenticate(user, chrucken);
         }

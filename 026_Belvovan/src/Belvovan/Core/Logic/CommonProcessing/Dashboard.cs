@@ -39,6 +39,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
                 string path = "UI/api/tile/CalculateDashboardValues";
                 RESTClientBase rest;                
+                List<string> credentials = null;
 
                 if (!Belvovan.SPAccessCore.SPAccessC.isClientOM)
                 {
@@ -50,11 +51,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     rest = new RESTClientBase(url.Substring(0, url.LastIndexOf('/') + 1));
                     string user = SPAccessC.GetUserName();
                     string pass = SPAccessC.GetLoggedUserCredetntials().Password;
-                    path += string.Format("?User={0}&Chrucken={1}", HttpUtility.UrlEncode(user), HttpUtility.UrlEncode(pass));
+                    credentials = new List<string>() { user, pass };
                 }
 
                 rest.CallAsync = true;
-                rest.PostMessage<String, String>(path, null);
+                rest.PostMessage<String, List<string>>(path, credentials);
 
             }
             catch (Exception e)
