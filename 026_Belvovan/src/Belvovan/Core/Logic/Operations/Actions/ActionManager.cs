@@ -634,8 +634,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
             bool blnDigestState = false;
 
             // The web application form digest is turned off only for interactive runs, and it is
-            // restored to its earlier state after the traversal. If the traversal throws, the
-            // digest is not restored.
+            // restored to its earlier state on the same site's web application once the task
+            // ends, also when the traversal throws.
             if (!isFromScheduler)
             {
                 blnDigestState = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(SPContext.Current.Site);
@@ -653,10 +653,6 @@ namespace Belvovan.Core.Logic.Operations.Actions
                     trv.TraverseFarmbyTypeGuid(level, sOperation, sNodes, "", guid, type, false);
                 });
 
-                if (needRestore)
-                {
-                    Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(SPAccessCore.SPAccessC.GetCPConfigurationRootSite().Site, blnDigestState);
-                }
                 DataTable taskInfo = new DataTable("TopInfo");
 
                 ReportsCommon.createColumns(new String[] { "Operation", "Features" }, taskInfo);
@@ -672,6 +668,10 @@ namespace Belvovan.Core.Logic.Operations.Actions
             }
             finally
             {
+                if (needRestore)
+                {
+                    Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(SPContext.Current.Site, blnDigestState);
+                }
                 if (trv != null)
                     trv.Dispose();
             }
