@@ -749,10 +749,14 @@ namespace Belvovan.Core.Logic.Operations.Actions
                 {
                     bool blnDigestState;
                     // The digest is turned off and restored around the traversal within the same
-                    // elevated delegate. If the traversal throws, the restore does not run.
+                    // elevated delegate. The restore also runs when the traversal throws.
                     SPWeb cpConfigSite = SPAccessCore.SPAccessC.GetCPConfigurationRootSite();
                     { blnDigestState = Belvovan.Core.Logic.Details.Details1.DisableWebAppDigest(cpConfigSite.Site); }
-                    trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "SETCOLLECTION", sNodes, "", guid, type, false);
+                    try
+                    {
+                        trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "SETCOLLECTION", sNodes, "", guid, type, false);
+                    }
+                    finally
                     { Belvovan.Core.Logic.Details.Details1.RestoreWAPDigest(cpConfigSite.Site, blnDigestState); }
                 });
 
