@@ -412,14 +412,14 @@ namespace Belvovan.evdeRel
                                     SPListCopyItem[field.Id] = item[field.Id];
                                 }
                             }
-                            // An item is saved only when Origin is "belvovan". Other copies are
-                            // never saved, and a null Origin throws here and ends the whole copy.
-                            if (SPListCopyItem["Origin"].ToString().ToLower() == "belvovan")
+                            // Origin is changed only when it is "belvovan"; every copy is saved,
+                            // whatever its Origin, including none.
+                            if (Convert.ToString(SPListCopyItem["Origin"]).ToLower() == "belvovan")
                             {
                                 Logging.LogMessage("BelvovanLog", "Warning", "copyBelvovanMenus: changing 'Origin' from 'Belvovan'");
                                 SPListCopyItem["Origin"] = "ControlPoint";
-                                SPListCopyItem.Update();
                             }
+                            SPListCopyItem.Update();
                             Logging.LogMessage("BelvovanLog", "Warning", "copyBelvovanMenus: item: name: " + SPListCopyItem.Name + " title: " + SPListCopyItem.Title);
                         }
                     }
