@@ -182,7 +182,7 @@ namespace xcAdmin
 
             if (doc != null)
             {
-                txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(doc.DocumentElement.Attributes["Path"].Value);
+                txtPath.Text = doc.DocumentElement.Attributes["Path"].Value;
             }
             if (txtPath.Text.Trim() == "")
             {
@@ -539,7 +539,7 @@ namespace xcAdmin
                 {
                     rtnP.hdDestFarmID = Guid.NewGuid().ToString();
                 }
-                txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(param.FileLocation);
+                txtPath.Text = param.FileLocation;
                 rtnP.hdDestinationUser = param.ADDestinationUserName;
                 chkCompress.Checked = param.Compress;
                 chkExcludeDepend.Checked = param.ExcludeDependencies;

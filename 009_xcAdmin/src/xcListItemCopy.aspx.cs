@@ -341,12 +341,12 @@ namespace xcAdmin
                 XmlDocument personalInfo = quaveRex.Logic.CommonProcessing.CommonC.GetPersonalInfo(SPAccessC.GetUserName(), "TEMPORARYLOCATION");
                 if (personalInfo != null)
                 {
-                    this.txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(personalInfo.DocumentElement.Attributes["Path"].Value);
+                    this.txtPath.Text = personalInfo.DocumentElement.Attributes["Path"].Value;
                 }
                 // An empty saved temporary location falls back to the TEMPLOCATION app setting.
                 if (this.txtPath.Text.Trim() == "")
                 {
-                    this.txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(LibCommon.getAppSettings("TEMPLOCATION"));
+                    this.txtPath.Text = LibCommon.getAppSettings("TEMPLOCATION");
                 }
             }
             else
@@ -369,7 +369,7 @@ namespace xcAdmin
                     XmlDocument personalInfo = quaveRex.Logic.CommonProcessing.CommonC.GetPersonalInfo(SPAccessC.GetUserName(), "TEMPORARYLOCATION");
                     if (personalInfo != null)
                     {
-                        this.txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(personalInfo.DocumentElement.Attributes["Path"].Value);
+                        this.txtPath.Text = personalInfo.DocumentElement.Attributes["Path"].Value;
                     }
                     if (this.txtPath.Text.Trim() == "")
                     {
@@ -688,7 +688,7 @@ namespace xcAdmin
 
                 }
 
-                txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(param.FileLocation);
+                txtPath.Text = param.FileLocation;
 
                 
                 MappedFieldsObject.sDestinationUser = param.ADDestinationUserName;

@@ -278,7 +278,7 @@ namespace xcAdmin
                 tempoaryLocation = CommonProcessing.CommonC.GetPersonalInfo(SPAccessC.GetUserName(), "TEMPORARYLOCATION");
                 if (tempoaryLocation != null)
                 {
-                    txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(tempoaryLocation.DocumentElement.Attributes["Path"].Value);
+                    txtPath.Text = tempoaryLocation.DocumentElement.Attributes["Path"].Value;
                 }
 
                 XmlDocument copyLocation;
@@ -949,7 +949,7 @@ namespace xcAdmin
             rtnPrms.hdOverwrite = "true";
             rtnPrms.hdSecurity = "true";
             rtnPrms.hdBackup = "false";
-            rtnPrms.hdBackupLocation = Microsoft.Security.Application.Encoder.HtmlEncode(DelayedDeleteUC.BackupLocation);
+            rtnPrms.hdBackupLocation = DelayedDeleteUC.BackupLocation;
             rtnPrms.hdSPDestinationUser = SPAccessC.GetCPConfigurationRootSite().CurrentUser.LoginName;
             rtnPrms.hddesFarmID = SPContext.Current.Site.WebApplication.Farm.Id.ToString();
             rtnPrms.hdDesTitle = nav[0].name;
@@ -1409,10 +1409,10 @@ namespace xcAdmin
                 {
                     rtnP.hdOverwrite = "false";
                 }
-                txtPath.Text = Microsoft.Security.Application.Encoder.HtmlEncode(param.FileLocation);
+                txtPath.Text = param.FileLocation;
                 if (ActionType != xcAdminResources.MoveSitetoNewContentDatabase)
                 {
-                    ((xcTextBox)DelayedDeleteUC.FindControl("txtBackupLoc")).Text = Microsoft.Security.Application.Encoder.HtmlEncode(param.FileLocation);
+                    ((xcTextBox)DelayedDeleteUC.FindControl("txtBackupLoc")).Text = param.FileLocation;
                 }
                 if (param.IncludeSecurity == SPIncludeSecurity.All)
                 {
