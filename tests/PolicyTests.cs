@@ -275,6 +275,32 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void OldMenusOfEveryOriginAreCopiedBeforeTheirListIsDeleted()
+        {
+            using (var farm = new PolicyFarm())
+            using (SPSite site = new SPSite(SampleFarm.Url))
+            {
+                SPWeb web = site.RootWeb;
+                farm.Activate("BelvovanLists", web);
+                SPList menus = web.Lists["ControlPoint Menus"];
+                SPList old = web.Lists[web.Lists.Add("Belvovan Menus", "", SPListTemplateType.DocumentLibrary)];
+                // The old list has the columns of the new one, as both come from one template.
+                foreach (SPField field in old.Fields.Cast<SPField>().Where(f => !menus.Fields.Cast<SPField>().Any(m => m.Id == f.Id)).ToList())
+                    old.Fields.Delete(field.InternalName);
+                old.Fields.Add(menus.Fields["Origin"]);
+                SPListItem custom = old.Items.Add();
+                custom["Title"] = "Tools";
+                custom["Origin"] = "Custom";
+                custom.Update();
+
+                typeof(Belvovan.evdeRel.ListsFeatureReceiverBase).GetMethod("CopyBelvovanMenus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { web });
+
+                Assert.Null(web.Lists.TryGetList("Belvovan Menus"));
+                Assert.Contains(menus.Items.Cast<SPListItem>(), i => (string)i["Origin"] == "Custom");
+            }
+        }
+
+        [Fact]
         public void DiscoveryFeatureBacksUpWebConfigAndConfigurationChangesAreRecorded()
         {
             using (var farm = new PolicyFarm())
