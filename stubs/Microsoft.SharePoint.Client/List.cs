@@ -49,12 +49,6 @@ namespace Microsoft.SharePoint.Client
         }
         public void Update() { QueueUpdate(); }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
-        public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
-        {
-            ClientResult<BasePermissions> result = new ClientResult<BasePermissions>();
-            Queue(() => result.Value = FarmPermissions.OfUser(Server, userName));
-            return result;
-        }
         public ListItem GetItemById(int id) { return Create<ListItem>(Context, () => ServerValues.Invoke(Server, "GetItemById", id)); }
         public ListItem GetItemById(string id) { return GetItemById(int.Parse(id)); }
         public ListItemCollection GetItems(CamlQuery query) { return ListItemCollection.Query(this, query); }

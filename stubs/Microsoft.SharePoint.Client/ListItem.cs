@@ -65,12 +65,6 @@ namespace Microsoft.SharePoint.Client
             });
         }
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
-        public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
-        {
-            ClientResult<BasePermissions> result = new ClientResult<BasePermissions>();
-            Queue(() => result.Value = FarmPermissions.OfUser(Server, userName));
-            return result;
-        }
         internal static ListItem Add(List list, ListItemCreationInformation parameters)
         {
             ListItem item = Create<ListItem>(list.Context, null);

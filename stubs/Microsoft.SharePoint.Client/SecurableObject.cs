@@ -14,6 +14,12 @@ namespace Microsoft.SharePoint.Client
         {
             Queue(() => ((Microsoft.SharePoint.SPSecurableObject)Server).BreakRoleInheritance(copyRoleAssignments));
         }
+        public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
+        {
+            ClientResult<BasePermissions> result = new ClientResult<BasePermissions>();
+            Queue(() => result.Value = FarmPermissions.OfUser(Server, userName));
+            return result;
+        }
         public virtual void ResetRoleInheritance()
         {
             Queue(() => ((Microsoft.SharePoint.SPSecurableObject)Server).ResetRoleInheritance());

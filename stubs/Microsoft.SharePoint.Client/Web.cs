@@ -52,12 +52,6 @@ namespace Microsoft.SharePoint.Client
         public void DeleteObject() { Queue(() => ServerValues.Invoke(Server, "Delete")); }
         public User EnsureUser(string logonName) { return Create<User>(Context, () => ServerValues.Invoke(Server, "EnsureUser", logonName)); }
         public User GetUserById(int userId) { return Create<User>(Context, () => ServerValues.Invoke(ServerValues.Read(Server, "SiteUsers"), "GetByID", userId)); }
-        public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
-        {
-            ClientResult<BasePermissions> result = new ClientResult<BasePermissions>();
-            Queue(() => result.Value = FarmPermissions.OfUser(Server, userName));
-            return result;
-        }
         public ClientResult<bool> DoesUserHavePermissions(BasePermissions permissionMask)
         {
             ClientResult<bool> result = new ClientResult<bool>();

@@ -637,20 +637,14 @@ namespace Belvovan.SPAccessCore.ClientOM
         }
         public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
         {
-            if (!list.IsPropertyAvailable("EffectiveBasePermissions"))
-            {
-                context.Load(list, l => l.EffectiveBasePermissions);
-                context.ExecuteQuery();
-            }
-            ulong mask = (ulong)permissionMask;
-            return list.EffectiveBasePermissions.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
+            EnsureProperty("EffectiveBasePermissions", l => l.EffectiveBasePermissions);
+            return CPWebClient.HasMask(list.EffectiveBasePermissions, permissionMask);
         }
         public bool DoesUserHavePermissions(IxcCPUser user, SPBasePermissions permissionMask)
         {
             ClientResult<BasePermissions> userPermissions = list.GetUserEffectivePermissions(user.Login);
             context.ExecuteQuery();
-            ulong mask = (ulong)permissionMask;
-            return userPermissions.Value.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
+            return CPWebClient.HasMask(userPermissions.Value, permissionMask);
         }
         public bool? DisableGridEditing
         {

@@ -304,8 +304,7 @@ namespace Belvovan.SPAccessCore.ClientOM
         {
             ClientResult<BasePermissions> userPermissions = item.GetUserEffectivePermissions(user.Login);
             item.Context.ExecuteQuery();
-            ulong mask = (ulong)permissionMask;
-            return userPermissions.Value.HasPermissions((uint)(mask >> 32), (uint)(mask & 0xFFFFFFFF));
+            return CPWebClient.HasMask(userPermissions.Value, permissionMask);
         }
 
         /// <summary>

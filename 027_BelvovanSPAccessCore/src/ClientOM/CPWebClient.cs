@@ -932,7 +932,7 @@ namespace Belvovan.SPAccessCore.ClientOM
 			return HasMask(userPermissions.Value, permissionMask);
 		}
 
-		private static bool HasMask(BasePermissions permissions, SPBasePermissions permissionMask)
+		internal static bool HasMask(BasePermissions permissions, SPBasePermissions permissionMask)
 		{
 			// An unloaded or missing permission set counts as "no permission" rather than
 			// throwing.
