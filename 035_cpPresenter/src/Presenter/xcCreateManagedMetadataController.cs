@@ -23,21 +23,34 @@ namespace cpPresenter.Presenter
         /// </summary>
         private CreateManagedMetadataModel model;
         /// <summary>
-        /// dictionary of dictionaries of dictionaries of objects that contains the data chosen for the field type UI
+        /// dictionary of dictionaries of dictionaries of objects that contains the data chosen for the field type UI;
+        /// kept in the page's Properties so it lasts across postbacks of this page only
         /// </summary>
-        private static Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> contentTypeDict = null;
+        private Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>> contentTypeDict
+        {
+            get { return (Dictionary<string, Dictionary<string, Dictionary<string, ManagedMetadataColumnValues>>>)Properties["CreateManagedMetadata.contentTypeDict"]; }
+            set { if (value == null) Properties.Remove("CreateManagedMetadata.contentTypeDict"); else Properties["CreateManagedMetadata.contentTypeDict"] = value; }
+        }
         /// <summary>
         /// dictionary of objects that contains the data chosen for the field type METADATA or TEXT
         /// </summary>
-        private static Dictionary<string, ManagedMetadataColumnValues> singleListDict = null;
+        private Dictionary<string, ManagedMetadataColumnValues> singleListDict
+        {
+            get { return (Dictionary<string, ManagedMetadataColumnValues>)Properties["CreateManagedMetadata.singleListDict"]; }
+            set { if (value == null) Properties.Remove("CreateManagedMetadata.singleListDict"); else Properties["CreateManagedMetadata.singleListDict"] = value; }
+        }
         /// <summary>
         /// dictionary of objects that contains the data chosen for the field type METADATA
         /// </summary>
-        private static Dictionary<string, ManagedMetadataColumnValues> MMDsingleListDict = null;
+        private Dictionary<string, ManagedMetadataColumnValues> MMDsingleListDict
+        {
+            get { return (Dictionary<string, ManagedMetadataColumnValues>)Properties["CreateManagedMetadata.MMDsingleListDict"]; }
+            set { if (value == null) Properties.Remove("CreateManagedMetadata.MMDsingleListDict"); else Properties["CreateManagedMetadata.MMDsingleListDict"] = value; }
+        }
         /// <summary>
         /// A boolean value to check if only one list has been selected or not
         /// </summary>
-        private static bool singleList = false;
+        private bool singleList = false;
         #endregion
         #region Properties
         /// <summary>
@@ -67,9 +80,9 @@ namespace cpPresenter.Presenter
         }
 
         /// <summary>
-        /// The column dictionaries are static, so they are shared across requests and instances;
+        /// The column dictionaries are kept in the page's Properties, so they last across postbacks;
         /// clearing them on first load stops columns picked for an earlier selection from showing
-        /// up in a new session.
+        /// up on a fresh load.
         /// </summary>
         public void InitView(bool isPostback) 
         {
@@ -270,7 +283,7 @@ namespace cpPresenter.Presenter
                 view.SetColumns(singleListDict.Keys.ToList(), MMDsingleListDict.Keys.ToList());
                 return true;
             }
-            // When the selection is not a single list, the static single-list dictionaries keep
+            // When the selection is not a single list, the stored single-list dictionaries keep
             // their earlier contents; only this flag is reset.
             singleList = false;
             return false;
