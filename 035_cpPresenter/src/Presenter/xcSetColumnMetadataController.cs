@@ -211,12 +211,24 @@ namespace cpPresenter.Presenter
         }
         
         /// <summary>
-        /// Static, so these caches are shared by every instance and every request in the process,
-        /// not kept per page or per user.
+        /// Kept in the page's Properties, so these caches last across postbacks of one page and
+        /// are not shared with other pages or users.
         /// </summary>
-        private static Dictionary<String, Dictionary<String, Dictionary<String, ManagedMetadataColumnValues>>> contentTypeDict;
-        private static Dictionary<String, ManagedMetadataColumnValues> singleListDict;
-        private static Boolean singleList = false;
+        private Dictionary<String, Dictionary<String, Dictionary<String, ManagedMetadataColumnValues>>> contentTypeDict
+        {
+            get { return (Dictionary<String, Dictionary<String, Dictionary<String, ManagedMetadataColumnValues>>>)Properties["SetColumnMetadata.contentTypeDict"]; }
+            set { if (value == null) Properties.Remove("SetColumnMetadata.contentTypeDict"); else Properties["SetColumnMetadata.contentTypeDict"] = value; }
+        }
+        private Dictionary<String, ManagedMetadataColumnValues> singleListDict
+        {
+            get { return (Dictionary<String, ManagedMetadataColumnValues>)Properties["SetColumnMetadata.singleListDict"]; }
+            set { if (value == null) Properties.Remove("SetColumnMetadata.singleListDict"); else Properties["SetColumnMetadata.singleListDict"] = value; }
+        }
+        private Boolean singleList
+        {
+            get { return Properties["SetColumnMetadata.singleList"] != null && (Boolean)Properties["SetColumnMetadata.singleList"]; }
+            set { Properties["SetColumnMetadata.singleList"] = value; }
+        }
         private ISetColumnMetadataView iView;
 
         /// <summary>
