@@ -312,11 +312,11 @@ namespace Belvovan.SPAccessCore
         #region readding methods in CPListItem
 
         /// <summary>
-        /// Returns null unless the stored field value itself implements IxcCPField.
+        /// Returns the wrapper of the item's field with the given name.
         /// </summary>
         public IxcCPField GetField(string fieldName)
         {
-            return item[fieldName] as IxcCPField;
+            return Fields.GetField(fieldName);
         }
 
         /// <summary>
