@@ -17,9 +17,8 @@ namespace Belvovan.SPAccessCore
 
         public CPRoleAssignment(IxcPrincipal principal)
         {
-            // The principal is cast with "as", so a wrapper that is not itself an SPPrincipal
-            // passes null to SPRoleAssignment.
-            roleAssignment = new SPRoleAssignment(principal as SPPrincipal);
+            // The user or group wrapper is unwrapped to its SPPrincipal.
+            roleAssignment = new SPRoleAssignment(CPWeb.GetPrincipal(principal));
         }
 
         public IxcPrincipal Member
