@@ -41,13 +41,13 @@ namespace Belvovan.SPAccessCore.Web_Services
 
                 if (!string.IsNullOrEmpty(retVal))
                 {
-                    // Lookup and user values arrive as "id;#text", so everything after the first
-                    // '#' is returned. For example "12;#Jane" gives "Jane". Any plain value that
-                    // holds a '#' is cut the same way, and "a#b#c" gives "b#c".
-                    int index = retVal.IndexOf('#');
+                    // Lookup, user and computed values arrive as "id;#text" or "type;#text", so
+                    // everything after the first ";#" is returned. For example "12;#Jane" gives
+                    // "Jane". A plain value that holds a '#' alone is returned whole.
+                    int index = retVal.IndexOf(";#");
                     if (index > -1)
                     {
-                        return retVal.Substring(index + 1);
+                        return retVal.Substring(index + 2);
                     }
                 }
 
