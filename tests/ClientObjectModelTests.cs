@@ -219,5 +219,37 @@ namespace Belvovan.Tests
             Assert.True(item.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.EditListItems));
             Assert.False(item.DoesUserHavePermissions(bob, Microsoft.SharePoint.SPBasePermissions.ManagePermissions));
         }
+
+        [Fact]
+        public void AServerItemIsFoundByItsListIdAndGivesItsFieldByName()
+        {
+            Microsoft.SharePoint.SPList tasks = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team").RootWeb.Lists["Tasks"];
+            int firstId = tasks.Items.Cast<Microsoft.SharePoint.SPListItem>().First().ID;
+
+            var item = (Belvovan.SPAccessCore.CPListItem)new Belvovan.SPAccessCore.CPListItemCollection(tasks.Items).TryGetById(firstId);
+
+            Assert.Equal("Plan offsite", item.Title);
+            Assert.Equal("Title", item.GetField("Title").InternalName);
+        }
+
+        [Fact]
+        public void ARoleAssignmentMadeForAServerUserHasThatUserAsMember()
+        {
+            Microsoft.SharePoint.SPWeb web = new Microsoft.SharePoint.SPSite(SampleFarm.Url + "sites/team").RootWeb;
+            var bob = new Belvovan.SPAccessCore.CPUser(web.SiteUsers["SAMPLE\\bob"]);
+
+            Assert.Equal("Bob Baker", new Belvovan.SPAccessCore.CPRoleAssignment(bob).Member.Name);
+        }
+
+        [Fact]
+        public void AServiceRowKeepsAPlainValueHoldingAHashWhole()
+        {
+            var row = new System.Xml.XmlDocument();
+            row.LoadXml("<row ows_Title=\"Issue #5\" ows_Author=\"12;#Jane\" />");
+            var item = new Belvovan.SPAccessCore.Web_Services.CPListItemWS(row.DocumentElement);
+
+            Assert.Equal("Issue #5", item["Title"]);
+            Assert.Equal("Jane", item["Author"]);
+        }
     }
 }
