@@ -167,6 +167,15 @@ namespace Belvovan.Tests
             }
         }
 
+        /// <summary>With no node selected, the scans are not filtered by scope: a job on the team site is kept.</summary>
+        [Fact]
+        public void AnEmptySelectionKeepsEveryScanScope()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            string scope = Belvovan.Core.Logic.Selection.SelectionCommon.SerializeSelection(new List<PTTreeNode> { new PTTreeNode(1, team.ID, "SITE", "Team Site", team.Url, 0) { SITEGUID = team.ID, WAPGUID = team.WebApplication.Id, FARMGUID = team.WebApplication.Farm.Id } });
+            Assert.True(PIICommon.IsJobScopeInFormScopeNoms(scope, new List<PTTreeNode>()));
+        }
+
         /// <summary>The scan results report on the team site's library, read live: the page hands a library scope as
         /// its web (RootType WEB, the site's guid) with the library in the selection.</summary>
         [Fact]

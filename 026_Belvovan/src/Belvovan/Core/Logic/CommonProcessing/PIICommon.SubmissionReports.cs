@@ -535,11 +535,11 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 // Job scopes from a different farm are rejected at once, and a FARM selection
                 // accepts every job from its own farm, so the type-by-type rules below only run
                 // for same-farm, non-FARM selections.
-                if (jobSelections[0].FARMGUID != nds[0].FARMGUID) {
+                if (!flag && jobSelections[0].FARMGUID != nds[0].FARMGUID) {
                     flag = true;
                     state = false;
                 }
-                else {
+                else if (!flag) {
                     if (nds[0].type == "FARM") {
                         state = true;
                         flag  = true;

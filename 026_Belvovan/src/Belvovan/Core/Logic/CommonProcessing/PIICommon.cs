@@ -551,7 +551,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                         {
                             // Only the first node's type is checked. When it is a list item, jobs
                             // that did not scan those items are skipped.
-                            if (nds[0].type == "LISTITEM")
+                            if (nds.Count > 0 && nds[0].type == "LISTITEM")
                             {
 
                                 string sCpPiiSubmissionId = row["cpPiiSubmissionId"].ToString();
