@@ -933,7 +933,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
             return rc;
         }
 
-        public static void GetHttpResults(string httpResult, string status, string reason)
+        public static void GetHttpResults(string httpResult, ref string status, ref string reason)
         {
             //HTTP/1.1 200 OK
             if (!httpResult.Contains(Belvovan.CommonCore.xcAdminResources.PII_200OK) && httpResult.ToLower().Contains(Belvovan.CommonCore.xcAdminResources.OK.ToLower()))
