@@ -99,6 +99,13 @@ namespace Belvovan.Tests
             Assert.Equal(new object[] { "Budget", team.RootWeb.CurrentUser.LoginName.ToLower() }, new[] { row["DOCNAME"], row["USERNAME"].ToString().ToLower() });
         }
 
+        /// <summary>The checked-out documents job given only its users reads them and no later entry.</summary>
+        [Fact]
+        public void CheckedOutDocumentsJobTakesAnAuxiliaryOfOnlyItsUsers()
+        {
+            Assert.Equal(new List<string> { "dom\\ann" }, new CheckedOutDocOperation().ProcessAuxilliary(new[] { "DOM\\Ann" }));
+        }
+
         [Fact]
         public void ModelGroupOfTheGroupManagerGivesTheOwnersGroupsDescriptionPermissionsAndUsers()
         {

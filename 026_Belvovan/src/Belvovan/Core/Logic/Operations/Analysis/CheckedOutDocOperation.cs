@@ -51,39 +51,37 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             {
                 return null;
             }
-            // Each test checks a length one lower than the index it reads. An array that ends just
-            // before that index throws IndexOutOfRangeException.
-            if (sAuxilliary.Length > 0)
+            if (sAuxilliary.Length > 1)
             {
                 userProfilePropertyName = CoreCommon.xc2string(sAuxilliary[1]);
             }
-            if (sAuxilliary.Length > 1)
+            if (sAuxilliary.Length > 2)
             {
                 userProfilePropertyValue = CoreCommon.xc2string(sAuxilliary[2]);
             }
-            if (sAuxilliary.Length > 2)
+            if (sAuxilliary.Length > 3)
             {
                 // Boolean.Parse accepts only "true" or "false" in any case, and throws on any
                 // other value.
                 this.includeDrafts = Boolean.Parse(CoreCommon.xc2string(sAuxilliary[3]));
             }
-            if (sAuxilliary.Length > 4)
+            if (sAuxilliary.Length > 5)
             {
                 this.startDate = CoreCommon.xc2string(sAuxilliary[5]);
             }
-            if (sAuxilliary.Length > 5)
+            if (sAuxilliary.Length > 6)
             {
                 this.endDate = CoreCommon.xc2string(sAuxilliary[6]);
             }
-            if (sAuxilliary.Length > 6)
+            if (sAuxilliary.Length > 7)
             {
                 inputFileExtTypes = CoreCommon.xc2string(sAuxilliary[7]);
             }
-            if (sAuxilliary.Length > 7)
+            if (sAuxilliary.Length > 8)
             {
                 inputExcludeFiles = CoreCommon.xc2string(sAuxilliary[8]);
             }
-            if (sAuxilliary.Length > 8)
+            if (sAuxilliary.Length > 9)
             {
                 this.fileNamePattern = CoreCommon.xc2string(sAuxilliary[9]).ToLower();
             }
