@@ -49,5 +49,16 @@ namespace Belvovan.Tests
 
             Assert.Null(data.TrimRetention);
         }
+
+        [Fact]
+        public void WizardSyncKeepsTheChosenAuditChange()
+        {
+            var data = new CollectionData { rbEnableAuditChecked = true, AuditMaskValues = new List<int> { 1 } };
+
+            data.DynamicDataContractSync(new List<string> { "SetCollection", "SetAudit" });
+
+            Assert.True(data.setAudit);
+            Assert.Equal(1, data.AuditFlags);
+        }
     }
 }

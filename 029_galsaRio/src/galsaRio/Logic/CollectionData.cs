@@ -276,8 +276,8 @@ namespace galsaRio.Logic
                                 Limit2Enabled = chckWarningEnabled;
                             }
 
-                            // Runs whenever this section is synced, whatever audit choice came in.
-                            rbNoAuditSetChecked = true;
+                            // With no audit choice in the answers, the audit is left unchanged.
+                            if (!rbEnableAuditChecked && !rbDisableAuditChecked) rbNoAuditSetChecked = true;
                             break;
                         }
 
