@@ -60,5 +60,12 @@ namespace Belvovan.Tests
             Assert.True(data.setAudit);
             Assert.Equal(1, data.AuditFlags);
         }
+
+        [Fact]
+        public void StorageMaintenanceRejectsOnlyOversizedMonthsAsTooBig()
+        {
+            Assert.Contains(Belvovan.CommonCore.xcAdminResources.NumOfMonthsTooBig, new StorageMaintenanceData(Guid.NewGuid(), int.MaxValue).Validate());
+            Assert.DoesNotContain(Belvovan.CommonCore.xcAdminResources.NumOfMonthsTooBig, new StorageMaintenanceData(Guid.NewGuid(), -1).Validate());
+        }
     }
 }

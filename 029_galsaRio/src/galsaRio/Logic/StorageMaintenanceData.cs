@@ -31,7 +31,8 @@ namespace galsaRio.Logic
             if (FarmGuid == Guid.Empty) errors.Add(xcAdminResources.FarmGUIDIsEmpty);
             // A value of zero passes this check; only negative months are rejected.
             if (Months < 0) errors.Add(xcAdminResources.NumOfMonthsIsPositive);
-            if (Months < 0) errors.Add(xcAdminResources.NumOfMonthsTooBig);
+            // The purge cuts off at DATEADD(month, -Months, GETDATE()), and an SQL datetime cannot go before 1753.
+            if (Months > (DateTime.Now.Year - 1753) * 12) errors.Add(xcAdminResources.NumOfMonthsTooBig);
             return errors;
         }
     }
