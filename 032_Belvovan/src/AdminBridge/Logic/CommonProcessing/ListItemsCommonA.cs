@@ -48,7 +48,7 @@ namespace Belvovan.AdminBridge.Logic.CommonProcessing{
             PTTreeNode node4List = itemNode.clone();
             node4List.ListFolders = new List<galsaRio.xcListFolder>();
             // A document library is marked "LIB"; any other list is marked "LIST".
-            node4List.type = list is SPDocumentLibrary ? "LIB" : "LIST";
+            node4List.type = list.isLibrary() ? "LIB" : "LIST";
             node4List.name = galsaRio.Common.GetDisplayName(list);
             node4List.image = siteURL + list.ImageUrl;
             List<PTTreeNode> nodes = xcCommonA.SPAccessA.getParentsList(node4List);
