@@ -122,16 +122,16 @@ namespace Belvovan.CPCommon
 
                 //Get list of sites on the Web Application                
                 var joinedManagedPathAndSites = managedPathPrefixes.Join(
-                    oWap.Sites.Cast<SPSite>(), //Outer
+                    oWap.Sites.Cast<SPSite>().Select(site => { using (site) { return site.ServerRelativeUrl; } }), //Inner, each site disposed once its URL is read
                     prefix => prefix, //OuterKeySelector
-                    site => site.ServerRelativeUrl, //InnerKeySelector
-                    (prefix, site) => site //ResultSelector
+                    siteUrl => siteUrl, //InnerKeySelector
+                    (prefix, siteUrl) => siteUrl //ResultSelector
                 );
 
                 //We know the site name is correct.  Now, we need to look at whether the ManagedPath exists on the Web App.                                                
                 if (joinedManagedPathAndSites != null && joinedManagedPathAndSites.Count() > 0)
                 {
-                    cpManagedPath = joinedManagedPathAndSites.FirstOrDefault().ServerRelativeUrl;
+                    cpManagedPath = joinedManagedPathAndSites.FirstOrDefault();
                 }
 
                 return cpManagedPath;
