@@ -959,7 +959,8 @@ namespace CPCACommon
             {
                 try
                 {
-                    piiRA = emailBody = string.Empty;
+                    emailBody = string.Empty;
+                    piiRA = doc.severityLevel;
                     nbrActions++;
                     string piiActionTaken = "";
                     if (ActionedDocuments.Any(s => s.cpDocPiiSubmissionId == doc.cpDocPiiSubmissionId.ToString()) == false)
