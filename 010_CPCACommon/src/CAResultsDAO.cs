@@ -699,11 +699,11 @@ namespace CPCACommon
             SqlDataReader dr = null;
             try
             {
-                dr = GetDatareaderWParms(@"select dps.cpPiiSubmissionId, dpr.cpDocPiiSubmissionId, dpr.cpDocPiiID, dpr.WeightNumber, dpr.SeverityLevel, 
+                dr = GetDatareaderWParms(@"select dps.cpPiiSubmissionId, dpr.cpDocPiiSubmissionId, dpr.cpDocPiiID, dpr.cpDocPiiReturnId, dpr.WeightNumber, dpr.SeverityLevel, 
                                                                 doc.FARMGUID, doc.SITEGUID, doc.WEBGUID, doc.LISTGUID, doc.ListItemNo, doc.FileName, Url, Attachment
                                                             from cpDocPiiSubmission dps, cpDocPiiReturn dpr, cpDocPii doc 
                                                         where dpr.cpDocPiiSubmissionId = dps.cpDocPiiSubmissionId and dps.cpDocPiiId = doc.cpDocPiiId 
-                                                            and dps.cpPiiSubmissionId = '@cpPiiSubmissionId'
+                                                            and dps.cpPiiSubmissionId = @cpPiiSubmissionId
                                                         order by doc.SITEGUID, doc.WEBGUID, doc.LISTGUID, doc.ListItemNo", dicParm);
 
                 while(dr.Read())
@@ -712,6 +712,7 @@ namespace CPCACommon
                     PIIDocumentsAnalyzed doc = new PIIDocumentsAnalyzed();
                     doc.cpDocPiiID = (Guid)dr["cpDocPiiId"];
                     doc.cpDocPiiSubmissionId = (Guid)dr["cpDocPiiSubmissionId"];
+                    doc.cpDocPiiReturnId = (Guid)dr["cpDocPiiReturnId"];
                     doc.cpPiiSubmissionId = (Guid)dr["cpPiiSubmissionId"];
                     doc.listGuid = (Guid)dr["LISTGUID"];
                     doc.farmGuid = (Guid)dr["FARMGUID"];
@@ -961,6 +962,9 @@ namespace CPCACommon
                 {
                     emailBody = string.Empty;
                     piiRA = doc.severityLevel;
+                    docId = doc.cpDocPiiID.ToString();
+                    docSubId = doc.cpDocPiiSubmissionId.ToString();
+                    docPiiId = doc.cpDocPiiReturnId.ToString();
                     nbrActions++;
                     string piiActionTaken = "";
                     if (ActionedDocuments.Any(s => s.cpDocPiiSubmissionId == doc.cpDocPiiSubmissionId.ToString()) == false)
@@ -1352,7 +1356,7 @@ namespace CPCACommon
 
             dr = GetDatareaderWParms(@"Select cpPiiRuleId, RuleName, SeverityLevel, UserCreatedBy, UpdateDtTime, MildLevelActionDetails, ModerateLevelActionDetails, SevereLevelActionDetails, Status 
                                                             From cpPiiRules 
-                                                            Where cpPiiRuleId = '@RuleId' AND (FarmId is null or FarmId = '@FarmId')", param);
+                                                            Where cpPiiRuleId = @RuleGuid AND (FarmId is null or FarmId = @FarmId)", param);
 
             if (dr.Read())
             {
@@ -1367,6 +1371,7 @@ namespace CPCACommon
                     profileRules.Status = dr["Status"].ToString();
                 }
             }
+            dr.Close();
 
             return profileRules;
         }
@@ -1381,7 +1386,7 @@ namespace CPCACommon
             SqlDataReader dr = null;
 
             dr = GetDatareaderWParms(@"Select cpPiiSubmissionId, cpDocPiiSubmissionId, cpDocPiiId 
-                                                        From cpPiiActionsTaken where cpDocPiiSubmissionId='@cpDocPiiSubmissionId'", dicParm);
+                                                        From cpPiiActionsTaken where cpPiiSubmissionId = @SubGuid", dicParm);
             while (dr.Read())
             {
                 WriteTrace(TraceLevel.Verbose, "PIIOperation: in updateListItems... reading ", TraceSwitches.DataLayer);
@@ -1392,6 +1397,7 @@ namespace CPCACommon
 
                 ActionedDocuments.Add(doc);
             }
+            dr.Close();
 
             return ActionedDocuments;
         }

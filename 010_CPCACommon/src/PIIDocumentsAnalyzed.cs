@@ -10,6 +10,7 @@ namespace CPCACommon
     {
       public  Guid cpDocPiiID { get; set; }
       public  Guid cpDocPiiSubmissionId { get; set; }
+      public  Guid cpDocPiiReturnId { get; set; }
       public  Guid cpPiiSubmissionId { get; set; }
       public  Guid farmGuid { get; set; }
       public  Guid siteGuid { get; set; }
