@@ -1023,29 +1023,6 @@ namespace CPCACommon
                             }
                         }
 
-                        try
-                        {
-                            string emailSubject = "ComplianceAlertEmailSubject";
-                            if (mildText != null && mildText.Length > 0)
-                            {
-                                this.SendEmailBySeverityLevel(selRule.MildLevelActionDetails, mildText.ToString(), $"{emailSubject} - Mild", taskId.ToString());
-                            }
-                            if (moderateText != null && moderateText.Length > 0)
-                            {
-                                this.SendEmailBySeverityLevel(selRule.ModerateLevelActionDetails, moderateText.ToString(), $"{emailSubject} - Moderate", taskId.ToString());
-                            }
-                            if (severeText != null && severeText.Length > 0)
-                            {
-                                this.SendEmailBySeverityLevel(selRule.SevereLevelActionDetails, severeText.ToString(), $"{emailSubject} - Severe", taskId.ToString());
-                            }
-                            returnPiiLog = "Rules Applied";
-                            this.UpdatePiiSubRuleAndStatus(returnPiiLog, piiGuid, ruleGuid);
-                        }
-                        catch (Exception sendMailEx)
-                        {
-                            WriteTrace(TraceLevel.Error, $"{System.DateTime.Now.ToString()}: loop ended early - " + sendMailEx.ToString(), TraceSwitches.DataLayer);
-                        }
-
                     }
                     else
                     {
@@ -1059,6 +1036,30 @@ namespace CPCACommon
                     WriteTrace(TraceLevel.Error, System.DateTime.Now.ToString() + ": Error occurred when applying action to the item  - cpPiiReturnId " + docPiiId + " docId " + docId + " docSubId " + docSubId + " Error : " + actionError.ToString(), TraceSwitches.DataLayer);
                 }
             }
+
+            try
+            {
+                string emailSubject = "ComplianceAlertEmailSubject";
+                if (mildText != null && mildText.Length > 0)
+                {
+                    this.SendEmailBySeverityLevel(selRule.MildLevelActionDetails, mildText.ToString(), $"{emailSubject} - Mild", taskId.ToString());
+                }
+                if (moderateText != null && moderateText.Length > 0)
+                {
+                    this.SendEmailBySeverityLevel(selRule.ModerateLevelActionDetails, moderateText.ToString(), $"{emailSubject} - Moderate", taskId.ToString());
+                }
+                if (severeText != null && severeText.Length > 0)
+                {
+                    this.SendEmailBySeverityLevel(selRule.SevereLevelActionDetails, severeText.ToString(), $"{emailSubject} - Severe", taskId.ToString());
+                }
+                returnPiiLog = "Rules Applied";
+                this.UpdatePiiSubRuleAndStatus(returnPiiLog, piiGuid, ruleGuid);
+            }
+            catch (Exception sendMailEx)
+            {
+                WriteTrace(TraceLevel.Error, $"{System.DateTime.Now.ToString()}: loop ended early - " + sendMailEx.ToString(), TraceSwitches.DataLayer);
+            }
+
             return (nbrActions);
         }
 
