@@ -1985,8 +1985,8 @@ namespace CPCACommon
             dicItems.Add("@LastModifiedBy", lastModifiedBy);
             dicItems.Add("@PermissionList", permissionList);
 
-            string insertSqlExecuteScalar = GetParamFilledSQL("INSERT_QUARANTINE_DOCUMENT", dicItems);
-            this.oConnection.executeNonQuery(insertSqlExecuteScalar);
+            this.oConnection.executeInsertQueryNoTrans(@"INSERT INTO cpPiiQuarantineDocument (cpPiiQuarantineDocumentId, cpDocPiiSubmissionId, cpPiiSubmissionId, cpDocPiiID, FileName, VersionCount, DocumentLocation, DocumentUrl, CreatedBy, LastModifiedBy, PermissionList, INSERTED)
+                                                        VALUES (@cpPiiQuarantineDocumentId, @cpDocPiiSubmissionId, @cpPiiSubmissionId, @cpDocPiiID, @FileName, @VersionCount, @DocumentLocation, @DocumentUrl, @CreatedBy, @LastModifiedBy, @PermissionList, GETDATE())", this.oConnection.SetSQLParameters(dicItems));
         }
 
         public bool InsertActionsTaken(Guid cpDocPiiSubmissionId, Guid cpPiiSubmissionId, Guid cpDocPiiID, string threatLevel, string ruleGuid, string actionTaken, string actionStatus)
@@ -2007,9 +2007,8 @@ namespace CPCACommon
                 dicItems.Add("@cpDocPiiId", cpDocPiiID);
                 dicItems.Add("@ActionStatus", actionStatus);
 
-                string insertSqlExecuteScalar = GetParamFilledSQL("INSERT_PII_ACTIONS_TAKEN", dicItems);
-                this.oConnection.executeNonQuery(insertSqlExecuteScalar);
-                results = true;
+                results = this.oConnection.executeInsertQueryNoTrans(@"INSERT INTO cpPiiActionsTaken (cpPiiActionsTakenId, cpPiiSubmissionId, cpDocPiiSubmissionId, cpDocPiiId, SeverityLevel, ActionTaken, cpPiiRuleId, ActionStatus, INSERTED)
+                                                            VALUES (@cpPiiActionsTakenId, @cpPiiSubmissionId, @cpDocPiiSubmissionId, @cpDocPiiId, @SeverityLevel, @ActionTaken, @cpPiiRuleId, @ActionStatus, GETDATE())", this.oConnection.SetSQLParameters(dicItems)) > 0;
 
             }
             catch (Exception ex)
