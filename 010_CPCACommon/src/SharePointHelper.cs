@@ -484,6 +484,15 @@ namespace CPCACommon
                     documentUrl = itemDetails.url;
                     relativeUrl = documentUrl.Replace(itemDetails.name, string.Empty);
 
+                    // The quarantine administrators are read before any permission is stripped, so a
+                    // missing group fails here and leaves the item's access as it was.
+                    List<string> quarantineLogins = new List<string>();
+                    SPGroup quarantineGroup = GetQuarantineGroup();
+                    foreach (SPUser user in quarantineGroup.Users)
+                    {
+                        quarantineLogins.Add(user.LoginName);
+                    }
+
                     //Break Inheritance
                     if (!item.HasUniqueRoleAssignments)
                         item.BreakRoleInheritance(false);
@@ -502,12 +511,11 @@ namespace CPCACommon
                     item.Update();
 
                     //Set permissions            
-                    SPGroup quarantineGroup = GetQuarantineGroup();
-                    foreach (SPUser user in quarantineGroup.Users)
+                    foreach (string loginName in quarantineLogins)
                     {
                         // Resolves each group member within the item's web, because the group was
                         // read from the ControlPoint site.
-                        SPPrincipal sp = web.EnsureUser(user.LoginName);
+                        SPPrincipal sp = web.EnsureUser(loginName);
                         AddPermissionsForPrincipalByRoleType(item, sp, SPRoleType.Administrator, string.Empty, false);
                     }
 

@@ -376,6 +376,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 {
                     dbMan.OpenConnection(dbConn, CommonC.GetConnectionString("xcAdminConnectionString"));
                     IxcCPListItem item = list.GetItemById(itemNo);
+                    // The quarantine group's users are read before anything is recorded or
+                    // removed, so a missing group fails here and leaves the item's access as it was.
+                    List<string> quarantineLogins = GetQuarantineGroup().Users.Select(user => user.Login).ToList();
                     // Current permissions are read before they are removed below, so the
                     // quarantine record keeps the original access.
                     string itemPermissions = GetItemPermissions(item);
@@ -432,10 +435,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     // granted Administrator.
                     item.Update();
 
-                    IxcCPGroup quarantineGroupDetails = GetQuarantineGroup();
-                    foreach (var user in quarantineGroupDetails.Users)
+                    foreach (string login in quarantineLogins)
                     {
-                        IxcPrincipal principal = web.EnsureUser(user.Login, SPLevel.AdminCenter);
+                        IxcPrincipal principal = web.EnsureUser(login, SPLevel.AdminCenter);
                         PermissionsCommon.AddPermissionsForPrincipalByRoleType(item, principal, SPRoleType.Administrator, string.Empty, false);
                     }
                     item.Update();
