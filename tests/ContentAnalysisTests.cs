@@ -205,5 +205,23 @@ namespace Belvovan.Tests
                 File.Delete(farm);
             }
         }
+
+        [Fact]
+        public void WebsiteWorkflowAssociationsSerializeWithTheirEntries()
+        {
+            var data = new WebsiteWorkflowAssociationMigrationData
+            {
+                OOTB_WorkflowAssociationMigrationData = new List<WorkflowAssociationMigrationData> { new WorkflowAssociationMigrationData { AssociationName = "Approval" } },
+                Designer_WorkflowAssociationMigrationData = new List<WorkflowAssociationMigrationData>()
+            };
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, data);
+                stream.Position = 0;
+                var copy = (WebsiteWorkflowAssociationMigrationData)formatter.Deserialize(stream);
+                Assert.Equal("Approval", copy.OOTB_WorkflowAssociationMigrationData.Single().AssociationName);
+            }
+        }
     }
 }

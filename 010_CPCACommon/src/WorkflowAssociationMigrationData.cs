@@ -8,6 +8,7 @@ namespace CPCACommon
    /// Workflow association settings captured from a source site so the association can be recreated
    /// on migration.
    /// </summary>
+   [Serializable]
    public class WorkflowAssociationMigrationData
     {
         public bool AllowAsyncManualStart { get; set; }
