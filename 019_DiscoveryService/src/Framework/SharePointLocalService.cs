@@ -304,6 +304,13 @@ namespace DiscoveryService.Framework
 
                         needFullDiscovery = false;
                         spwa.Add("@TASKID", TaskId);
+                        // An unparsable DISCOVERYRESUMELEVEL falls back to cut level 1.
+                        int CutLevel;
+                        if (!Int32.TryParse(SharePointHelper.getAppSettings("DISCOVERYRESUMELEVEL"), out CutLevel))
+                        {
+                            CutLevel = 1;
+                        }
+                        spwa.Add("@CUTLEVEL", CutLevel);
 
                         System.Data.DataTable dt = _DAO.GetDataTable("SELECT TOP 1 SITEGUID,WAPGUID,WEBGUID from xcTopHierarchy_MIRROR WHERE FARMGUID = @FARMGUID and SLEVEL <= @CUTLEVEL and TASKID= @TASKID ORDER BY INSERTED DESC", spwa);
 
