@@ -154,7 +154,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             query.ViewAttributes = "Scope=\"Recursive\"";
 
             // for login name
-            query.Query = "<Where><Eq><FieldRef Name='" + fieldRefName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(Convert.ToString(fieldUserValue.User)) + "</Value></Eq></Where>";
+            query.Query = "<Where><Eq><FieldRef Name='" + list.Fields[fieldRefName].InternalName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(Convert.ToString(fieldUserValue.User)) + "</Value></Eq></Where>";
             // First match on the login name text; both values are XML-escaped so they cannot break
             // the CAML markup.
             SPListItemCollection items = list.GetItems(query);
@@ -167,7 +167,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 displayNameQuery.ViewAttributes = "Scope=\"Recursive\"";
 
                 // for displayname
-                displayNameQuery.Query = "<Where><Eq><FieldRef Name='" + fieldRefName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(fieldUserValue.LookupValue) + "</Value></Eq></Where>";
+                displayNameQuery.Query = "<Where><Eq><FieldRef Name='" + list.Fields[fieldRefName].InternalName + "'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(fieldUserValue.LookupValue) + "</Value></Eq></Where>";
                 items = list.GetItems(displayNameQuery);
             }
 
