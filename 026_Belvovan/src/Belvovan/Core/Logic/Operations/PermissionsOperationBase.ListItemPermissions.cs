@@ -360,6 +360,7 @@ namespace Belvovan.Core.Logic.Operations
                     workRow = trv.RenewRow(workRow, SPLevel.ITEM);
                 }
             }
+            Additions[1] = workRow;
         }
 
         public void ProcessListItems(IxcCPListItemCollection iListItems, IxcCPUser iUser, Boolean listAccessible)
