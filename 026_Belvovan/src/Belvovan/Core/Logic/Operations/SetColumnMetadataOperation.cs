@@ -201,15 +201,18 @@ namespace Belvovan.Core.Logic.Operations
 
                     GetGuidsFromPickerText(pickerText, ref pickedTermGuids);
 
-                    // An unknown term stops the whole list unless append is set and the term set
-                    // is open for term creation.
+                    // An unknown term stops the whole list unless append is set, the term set is
+                    // open for term creation and the term is found in another term set of the
+                    // session, from which it is reused.
                     foreach (Guid guid in pickedTermGuids)
                     {
                         IxcCPTerm term = termset.GetTerm(guid);
 
                         if (term == null)
                         {
-                            if (append && termset.IsOpenForTermCreation)
+                            if (append && termset.IsOpenForTermCreation
+                                && (term = SPAccessC.GetTaxonomySession(list.ParentWeb.Site).TermStores.SelectMany(s => s.Groups)
+                                    .SelectMany(g => g.TermSets).Select(s => s.GetTerm(guid)).FirstOrDefault(t => t != null)) != null)
                             {
                                 termset.ReuseTerm(term, false);
                             }
