@@ -44,7 +44,7 @@ namespace Belvovan.Core.Logic.Operations
             bool[] flags = GetAuditFlagValues(auditFlags);
             if (SPAccessC.isClientOM)
             {
-                workRow = trv.RenewRowSimple(workRow, galsaRio.Logic.SPLevel.LIST);
+                workRow = trv.RenewRowSimple(workRow, level);
             }
             // Fills AUDITFLAG1 to AUDITFLAG10 from the ten mask groups; for example a mask of
             // Update only gives "-" for AUDITFLAG1 to 3 and "+" for AUDITFLAG4.
