@@ -131,9 +131,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                             }
                             catch (Exception ex)
                             {
-                                // The error is written to a renewed row that is never added to the
-                                // table here.
-                                this.trv.RenewRow(workRowOrig, SPLevel.LIST)["ERROR"] = ex.ToString();
+                                DataRow errorRow = this.trv.RenewRow(workRowOrig, SPLevel.LIST);
+                                errorRow["ERROR"] = ex.ToString();
+                                errorRow.Table.Rows.Add(errorRow);
                             }
                         }
                     }
