@@ -976,7 +976,7 @@ namespace CPCACommon
                             {
                                 SPList list = web.Lists.GetList(doc.listGuid, true);
                                 piiStatus = ApplyPiiRule(doc.cpDocPiiSubmissionId, selRule, piiRA, taskId.ToString(), site, web, list, doc.listItemNo, doc.attachment, doc.FileName,
-                                    doc.cpDocPiiSubmissionId, doc.cpDocPiiID, ref approvalTemplates, out piiActionTaken, out emailBody);
+                                    doc.cpPiiSubmissionId, doc.cpDocPiiID, ref approvalTemplates, out piiActionTaken, out emailBody);
                                 web.Dispose();
                             }
                             site.Dispose();
