@@ -133,8 +133,18 @@ namespace Belvovan.Tests
             Assert.Equal(new[] { "Payroll.txt:Severe", "Welcome.txt:Passed" }, details.TheScanProgress.Rows.Cast<DataRow>().Select(r => r["FileName"] + ":" + r["SeverityLevel"]));
             Assert.Equal("Welcome.txt", details.TheScanTabView.Rows.Cast<DataRow>().Single()["FileName"]);
 
-            // ScanDetails' rule actions quarantine the severe document; ManagePIIQuarantineDocuments restores it
-            PIICommon.TakeActionsProcess(task.ToString(), "Quarantine severe", rule);
+            // ScanDetails' rule actions quarantine the severe document to the quarantine group an admin made on the
+            // configuration site; ManagePIIQuarantineDocuments restores it
+            SPWeb config = new SPSite(SampleFarm.Url).RootWeb;
+            config.SiteGroups.Add("ControlPoint Quarantine Administrators", config.SiteUsers["SAMPLE\\spadmin"], config.SiteUsers["SAMPLE\\spadmin"], "");
+            try
+            {
+                PIICommon.TakeActionsProcess(task.ToString(), "Quarantine severe", rule);
+            }
+            finally
+            {
+                config.SiteGroups.Remove("ControlPoint Quarantine Administrators");
+            }
             List<PIIQuarantineDocument> quarantined = PIICommon.GetAllQuarantineDocuments(task.ToString());
             Assert.Equal("Payroll.txt", quarantined.Single().FileName);
             DataRow actions = PIICommon.GetPiiActionsTakenBySubmissionId(task.ToString()).Rows.Cast<DataRow>().Single();
@@ -209,6 +219,35 @@ namespace Belvovan.Tests
 
             new CPCACommon.CAResultsHelper(cloud.BaseUrl.ToString(), "api/v1.0/JobResults/{0}").ProcessFileSubmissionList(new List<string> { "1" }, CommonC.GetUserId(me));
             Assert.Equal(stored, sql.Rows("SELECT ComplianceRefreshToken FROM cpPiiUser").Rows[0][0]);
+        }
+
+        /// <summary>The results service's rule actions on a reviewed scan: the severe document is quarantined to the
+        /// quarantine group, and the action and the quarantine record are read back as the pages read them.</summary>
+        [Fact]
+        public void TheResultsServiceQuarantinesTheSevereDocumentOfAReviewedScan()
+        {
+            ListTheServiceSettings();
+            string me = Belvovan.SPAccessCore.SPAccessC.GetUserName();
+            Assert.True(PIICommon.RegisterUserForSCM(CloudStandIn.User, CloudStandIn.Password, me));
+            string rule = PIICommon.AddNewComplianceProfileRule("Quarantine severe", "", "", "<Action><Type>Quarantine</Type></Action>", Guid.NewGuid().ToString());
+            new SPSite(SampleFarm.Url + "sites/team").RootWeb.Lists["Documents"].RootFolder.Files.Add("Payroll.txt", System.Text.Encoding.UTF8.GetBytes("Bob: SSN 078-05-1120"));
+            Guid task = ScanTeamLibrary("Team scan", CommonC.GetUserId(me).ToString(), false);
+            xcAdmin.Logic.xcSchedule.ProcessCompliancePending();
+            xcAdmin.Logic.xcSchedule.ProcessComplianceResults();
+
+            SPWeb config = new SPSite(SampleFarm.Url).RootWeb;
+            config.SiteGroups.Add("ControlPoint Quarantine Administrators", config.SiteUsers["SAMPLE\\spadmin"], config.SiteUsers["SAMPLE\\spadmin"], "");
+            try
+            {
+                using (var service = new CPCACommon.CAResultsDAO(Guid.NewGuid()))
+                    service.TakeActionsProcess(task.ToString(), "", rule);
+            }
+            finally
+            {
+                config.SiteGroups.Remove("ControlPoint Quarantine Administrators");
+            }
+            Assert.Equal("Payroll.txt", PIICommon.GetAllQuarantineDocuments(task.ToString()).Single().FileName);
+            Assert.Equal(1, PIICommon.GetPiiActionsTakenBySubmissionId(task.ToString()).Rows[0]["Quarantine"]);
         }
 
         /// <summary>The upload service's pass over the pending documents: a zero-length one, skipped before the upload,
