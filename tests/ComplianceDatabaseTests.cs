@@ -235,6 +235,12 @@ namespace Belvovan.Tests
             xcAdmin.Logic.xcSchedule.ProcessCompliancePending();
             xcAdmin.Logic.xcSchedule.ProcessComplianceResults();
 
+            // with no quarantine group the quarantine fails before it takes the document's access away
+            SPWeb team = new SPSite(SampleFarm.Url + "sites/team").RootWeb;
+            SPListItem payroll = team.Lists["Documents"].Items.Cast<SPListItem>().Single(i => i.Name == "Payroll.txt");
+            Assert.True(CPCACommon.SharePointHelper.QuarantineDocument(Guid.Empty, task, Guid.Empty, team.Site, team, payroll.ParentList, payroll.ID, (int)CPCACommon.PIIAttachmentType.DocLib, "Payroll.txt", out _, out _, out _, out _, out _, out _, out _, out _));
+            Assert.False(team.Lists["Documents"].GetItemById(payroll.ID).HasUniqueRoleAssignments);
+
             SPWeb config = new SPSite(SampleFarm.Url).RootWeb;
             config.SiteGroups.Add("ControlPoint Quarantine Administrators", config.SiteUsers["SAMPLE\\spadmin"], config.SiteUsers["SAMPLE\\spadmin"], "");
             try
