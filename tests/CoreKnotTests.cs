@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Text;
 using System.Web;
+using System.Xml.Linq;
 using Belvovan.Core.Logic.Details;
 using Belvovan.Core.Logic.Operations.Actions;
 using Belvovan.Core.Logic.Operations.Analysis;
@@ -312,6 +313,14 @@ namespace Belvovan.Tests
             DataSet ds = Reports().GetContentTypes(team.ID.ToString(), "SITE", "", "", false, false, true, true, false, "");
             var tasks = ds.Tables[0].Rows.Cast<DataRow>().Where(r => r["LISTNAME"].ToString() == "Tasks" && r["ITEMTITLE"].ToString() != "").ToList();
             Assert.Equal(new[] { "Plan offsite|2", "Order laptops|2" }, tasks.Select(r => r["ITEMTITLE"] + "|" + r["ITEMCOUNT"]));
+        }
+
+        [Fact]
+        public void AlertFilterForAnItemLastEditedByAUserComparesOnlyThatUser()
+        {
+            // Alerts_2: the item was edited by the user and is now edited by someone else.
+            XElement query = XElement.Parse(SPAlertsCommon.CreateCamlFilterString("SAMPLE\\carol", "Alerts_2"));
+            Assert.Equal("SAMPLE\\carol", query.Element("And").Element("Eq").Value);
         }
     }
 }

@@ -468,7 +468,7 @@ namespace galsaRio.Logic
             PC3_3_3 = "</Value><FieldRef Name=\"Author/Old\"/></Eq></Or><Neq><Value type=\"string\">",
             PC4_4_4 = "</Value><FieldRef Name=\"Editor/New\"/></Neq></And></Query>",
 
-            PC1_2 = "<Query><And><Eq>sec<Value type=\"string\">",
+            PC1_2 = "<Query><And><Eq><Value type=\"string\">",
             PC2_2_1 = "</Value><FieldRef Name=\"Editor/Old\"/></Eq><Neq><Value type=\"string\">",
             PC3_2_2 = "</Value><FieldRef Name=\"Editor/New\"/></Neq></And></Query>",
 
