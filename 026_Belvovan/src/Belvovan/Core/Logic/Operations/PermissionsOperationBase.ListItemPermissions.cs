@@ -635,7 +635,7 @@ namespace Belvovan.Core.Logic.Operations
         {
             int iCnt = 0;
             string sUsr = !String.IsNullOrEmpty(userAlt) ? userAlt.ToLower() : Belvovan.SPAccessCore.CoreSPCompatible.DeClaimName(u.Login).ToLower();
-            if (String.IsNullOrEmpty(sUsr) || IsUserCounted(sUsr) || IsUserCounted(userAlt))
+            if (String.IsNullOrEmpty(sUsr) || IsUserCounted(sUsr) || (userAlt != null && IsUserCounted(userAlt)))
                 return iCnt;
 
             if (u != null && (u.IsDomainGroup))
