@@ -144,8 +144,9 @@ namespace Belvovan.Core.Logic.Operations
 
                         {
 
-                            // Failures inside the opened web are logged to the task detail as well
-                            // as returned; failures opening the site or web are only returned.
+                            // Failures inside the opened web are logged to the task detail against
+                            // the web as well as returned; failures opening the site or web are
+                            // logged without it below.
                             resultStr = ex.Message + "Error deleting Alert with ID: " + alrt.sAlertId;
 
                             TaskWriter.WriteTaskDetail(sTaskId, dbTask, webSite, resultStr, false);
@@ -167,6 +168,8 @@ namespace Belvovan.Core.Logic.Operations
             {
 
                 resultStr = resultStr + "   " + ex.Message;
+
+                TaskWriter.WriteTaskDetail(sTaskId, dbTask, resultStr, true);
 
             }
 
