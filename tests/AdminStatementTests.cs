@@ -514,6 +514,23 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void DeletedAlertIsLoggedAsDoneAndAnAlertOfAMissingSiteAsAnError()
+        {
+            using (FarmRequest.To("xcSPAlertMgr.aspx"))
+            {
+                xcSharePointAlert alert = CarolsTasksAlertChanged(new SPSite(SampleFarm.Url + "sites/team").RootWeb);
+                Guid task = Guid.NewGuid();
+                Belvovan.Lib.WebDataManager db = quaveRex.Logic.CommonProcessing.CommonC.OpenAdminConnection("TASKLOG");
+
+                Assert.Equal("", DeleteSPAlertOperation.delSPAlertOp(alert, task.ToString(), db));
+                alerts.Remove(new Guid(alert.sAlertId));
+                alert.sSiteGuid = Guid.NewGuid().ToString();
+                Assert.NotEqual("", DeleteSPAlertOperation.delSPAlertOp(alert, task.ToString(), db));
+                Assert.Equal(new[] { 0, 1 }, sql.Rows("SELECT IsError FROM xcTaskDetail WHERE TaskId = @TaskId ORDER BY IsError", Task(task)).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
+            }
+        }
+
+        [Fact]
         public void AddUserJobWithAClassicLoginGivesTheUserReadOnTheWeb()
         {
             using (FarmRequest.To("xcUserMgr.aspx"))

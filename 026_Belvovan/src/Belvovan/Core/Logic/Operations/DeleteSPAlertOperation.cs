@@ -136,7 +136,7 @@ namespace Belvovan.Core.Logic.Operations
 
                                 trDetails = " Alert Deleted " + alrt.sAlertTitle;
 
-                            TaskWriter.WriteTaskDetail(sTaskId, dbTask, webSite, trDetails, true);
+                            TaskWriter.WriteTaskDetail(sTaskId, dbTask, webSite, trDetails, false);
 
                         }
 
@@ -149,7 +149,7 @@ namespace Belvovan.Core.Logic.Operations
                             // logged without it below.
                             resultStr = ex.Message + "Error deleting Alert with ID: " + alrt.sAlertId;
 
-                            TaskWriter.WriteTaskDetail(sTaskId, dbTask, webSite, resultStr, false);
+                            TaskWriter.WriteTaskDetail(sTaskId, dbTask, webSite, resultStr, true);
 
 
 
