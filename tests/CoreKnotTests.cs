@@ -322,5 +322,17 @@ namespace Belvovan.Tests
             XElement query = XElement.Parse(SPAlertsCommon.CreateCamlFilterString("SAMPLE\\carol", "Alerts_2"));
             Assert.Equal("SAMPLE\\carol", query.Element("And").Element("Eq").Value);
         }
+
+        [Fact]
+        public void WebApplicationDigestIsTurnedOffThroughItsWrapper()
+        {
+            SPSite team = Team();
+            try
+            {
+                Assert.True(Details1.DisableWebAppDigest(Belvovan.SPAccessCore.CPWapClassic.GetInstance(team), false));
+                Assert.False(team.WebApplication.FormDigestSettings.Enabled);
+            }
+            finally { team.WebApplication.FormDigestSettings.Enabled = true; }
+        }
     }
 }

@@ -1396,7 +1396,7 @@ namespace Belvovan.Core.Logic.Details
                 SPAccessC.isClientOM)
                 return true;
 
-            return DisableWebAppDigest(iWebApp as SPWebApplication, ensure);
+            return DisableWebAppDigest(((CPWapClassic)iWebApp).GetSharePointObject(), ensure);
         }
 
         public static bool DisableWebAppDigest(SPWebApplication wap, bool ensure)
