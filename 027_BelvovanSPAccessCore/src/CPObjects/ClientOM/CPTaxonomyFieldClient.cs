@@ -134,8 +134,12 @@ namespace Belvovan.SPAccessCore.CPObjects.ClientOM
             CPTaxonomySessionClient cptaxonmySession = new CPTaxonomySessionClient(this.GetContext());
 
             // Matching is an exact, case-sensitive comparison against the term's Name; with
-            // duplicate names the first term returned wins, and with no match term is null.
+            // duplicate names the first term returned wins, and a name with no match is refused.
             var term = cptaxonmySession.GetTermSet(this.TermSetId).GetAllTerms().FirstOrDefault(t => t.Name == termName);
+            if (term == null)
+            {
+                throw new ArgumentException("No term named '" + termName + "' is in the term set of the field.", "termName");
+            }
 
             this.SetFieldValueByTerm(item, term);
         }
