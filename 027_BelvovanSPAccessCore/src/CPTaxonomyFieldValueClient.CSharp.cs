@@ -27,9 +27,9 @@ namespace Belvovan.SPAccessCore
         {
             spTaxonomyFieldValue = new Microsoft.SharePoint.Client.Taxonomy.TaxonomyFieldValue();
 
-            // The new value's term GUID is set from the field's own Id, and the argument must be a
-            // client field wrapper for the cast to work.
-            spTaxonomyFieldValue.TermGuid = (field as Belvovan.SPAccessCore.CPObjects.ClientOM.CPTaxonomyFieldClient).Id.ToString(); ;
+            // The new value holds no term yet: its term GUID is the empty GUID, and the argument
+            // must be a client field wrapper for the context below to be found.
+            spTaxonomyFieldValue.TermGuid = Guid.Empty.ToString();
             taxonomyField = field.GetTaxonomyField() as Microsoft.SharePoint.Client.Taxonomy.TaxonomyField;
             // The context is kept for PopulateFromLabelGuidPair, which needs it to build a client
             // value collection.
