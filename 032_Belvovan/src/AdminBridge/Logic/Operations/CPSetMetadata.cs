@@ -59,10 +59,9 @@ namespace Belvovan.AdminBridge.Logic.Operations
                                     TypeField = TypeField.METADATA
                                 };
                             }
-                            // This check runs after the taxonomy check and is not an else branch.
-                            // When TypeField.ALL is requested, a taxonomy field is rebuilt here
-                            // without its term set, so its taxonomy details are lost.
-                            if ((typeFields.Contains(TypeField.NUMERIC) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Number) ||
+                            // Only a field not already taken as a taxonomy field is checked
+                            // here, so with TypeField.ALL a taxonomy field keeps its details.
+                            else if ((typeFields.Contains(TypeField.NUMERIC) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Number) ||
                                 (typeFields.Contains(TypeField.SINGLE_LINE_TEXT) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
                                 (typeFields.Contains(TypeField.TEXT) && curField.FieldType == Microsoft.SharePoint.SPFieldType.Text) ||
                                 typeFields.Contains(TypeField.ALL))
@@ -125,8 +124,8 @@ namespace Belvovan.AdminBridge.Logic.Operations
 
         /// <summary>
         /// Older string-based variant. columnType is matched case-insensitively against "METADATA",
-        /// "NUMERIC", "SINGLE LINE TEXT", "TEXT" and "ALL". Unlike GetListColumns, the else-if
-        /// means "ALL" keeps the taxonomy details of taxonomy fields.
+        /// "NUMERIC", "SINGLE LINE TEXT", "TEXT" and "ALL". As in GetListColumns, the else-if
+        /// takes a field either as a taxonomy entry or as a plain one, never both.
         /// </summary>
         public static Dictionary<string, ManagedMetadataColumnValues> getListColumns(PTTreeNode list, string columnType, bool bAllowDuplicateKeys)
         {
