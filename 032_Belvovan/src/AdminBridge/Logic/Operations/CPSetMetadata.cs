@@ -286,9 +286,9 @@ namespace Belvovan.AdminBridge.Logic.Operations
             }
             else
             {
-                // Only the type name is lowercased, so the match is case-insensitive only if the
-                // filter is already lowercase.
-                filteredTypes = types.Where(t => t.Name.ToLower().Contains(filter));
+                // The type name and the filter are both lowercased, so the match is
+                // case-insensitive.
+                filteredTypes = types.Where(t => t.Name.ToLower().Contains(filter.ToLower()));
             }
 
             foreach (var type in filteredTypes)
