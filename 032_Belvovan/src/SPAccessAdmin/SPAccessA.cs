@@ -448,7 +448,7 @@ namespace Belvovan.SPAccessAdmin
                                // a failed item lookup returns null rather than the list.
                                if (type == "LISTITEM" && cpObject != null && AdditionalId2 != null)
                                {
-                                   SPList list = cpObject as SPList;
+                                   IxcCPList list = cpObject as IxcCPList;
                                    cpObject = null;
                                    try
                                    {
