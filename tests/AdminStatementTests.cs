@@ -802,5 +802,25 @@ namespace Belvovan.Tests
                 Assert.Contains("Full Control", web.RoleAssignments.GetAssignmentByPrincipal(web.SiteUsers["SAMPLE\\carol"]).RoleDefinitionBindings.Cast<SPRoleDefinition>().Select(d => d.Name));
             }
         }
+
+        [Fact]
+        public void AListsTaxonomyColumnKeepsItsTermSetAmongAllColumnsAndItsTypesAreFoundByAFilterWithCapitals()
+        {
+            using (FarmRequest.To("xcManagedMetadata.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                SPList tasks = team.RootWeb.Lists["Tasks"];
+                var colour = new Microsoft.SharePoint.Taxonomy.TaxonomyField(tasks.Fields, "Colour") { TermSetId = Guid.NewGuid() };
+                tasks.Fields.Add(colour);
+                PTTreeNode list = SelectionCommonA.GetSelectionNodeMF(team.WebApplication.Farm.Id.ToString(), "LIST", tasks.ID.ToString(), team.ID.ToString(), team.RootWeb.ID.ToString());
+
+                // As the managed metadata page asks for a single list's columns: the metadata ones and those of the chosen type.
+                var columns = Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.GetListColumns(list, new List<TypeField> { TypeField.METADATA, TypeField.ALL }, false);
+
+                Assert.Equal(TypeField.METADATA, columns["Colour"].TypeField);
+                Assert.Equal(colour.TermSetId, columns["Colour"].TermSetId);
+                Assert.Equal(new[] { "Item" }, Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListTypes(list, "Item").Keys);
+            }
+        }
     }
 }
