@@ -822,5 +822,16 @@ namespace Belvovan.Tests
                 Assert.Equal(new[] { "Item" }, Belvovan.AdminBridge.Logic.Operations.CPSetMetadata.getListTypes(list, "Item").Keys);
             }
         }
+
+        [Fact]
+        public void AListItemNodeResolvesToItsItem()
+        {
+            SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+            SPList tasks = team.RootWeb.Lists["Tasks"];
+
+            var item = Belvovan.SPAccessAdmin.SPAccessA.getCPObjectByTypeGuid("LISTITEM", team.RootWeb.ID.ToString(), team.ID.ToString(), tasks.ID.ToString(), "1", null, true, team.WebApplication.Farm.Id.ToString()) as Belvovan.SPObjects.IxcCPListItem;
+
+            Assert.Equal("Plan offsite", item.Title);
+        }
     }
 }
