@@ -100,7 +100,7 @@ namespace cpPresenter.Presenter
                         // This renames the cached object itself, so later lookups by name must use
                         // "Current Log" for the newest file.
                         fList[0].LogName = "Current Log";
-                        HttpContext.Current.Cache.Insert(key, fList);
+                        HttpContext.Current.Cache.Insert(key, fList, null, DateTime.Now.AddMinutes(1), System.Web.Caching.Cache.NoSlidingExpiration);
                     }
                 }
             }
