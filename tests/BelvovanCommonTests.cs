@@ -55,6 +55,7 @@ namespace Belvovan.Tests
             Assert.Equal("http://127.0.0.1:2020/_layouts/15/Belvovan/", Setting(ConfigSetMethods.INBOUND_URL)[ConfigSetMethods.LIST_VALUE_COLUMN_NAME]);
             Assert.Equal("4", Setting("DISCOVERYTHREADS")[ConfigSetMethods.LIST_VALUE_COLUMN_NAME]);
             Assert.Equal("on", Setting("NEWKEY")[ConfigSetMethods.LIST_VALUE_COLUMN_NAME]);
+            Assert.Equal("added", Setting("NEWKEY")[ConfigSetMethods.LIST_DESC_COLUMN_NAME]);
         }
 
         [Fact]

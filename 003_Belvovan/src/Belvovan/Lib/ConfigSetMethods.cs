@@ -500,12 +500,10 @@ namespace Belvovan.Lib
         /// <returns></returns>
         private static bool IsKeyInConfigSettingList(SPList configList, string key, ref bool IsValueBlank, ref string connStrDescr, ref string connStrNote, ref string category)
         {
-            // The ref outputs are reset first, so when the key is absent the description and note
-            // come back empty, whatever the caller passed in.
+            // The description and note keep what the caller passed in unless the stored item has
+            // them.
             var IsKeyPresent = false;
             IsValueBlank = false;
-            connStrDescr = string.Empty;
-            connStrNote = string.Empty;
             string sCategory = "";
             SPListItem existingItem = null;
             if (configList != null)
@@ -555,8 +553,6 @@ namespace Belvovan.Lib
         {
             var IsConnStrPresent = false;
             IsValueBlank = false;
-            connStrDescr = string.Empty;
-            connStrNote = string.Empty;
             SPListItem existingItem = null;
             if (configList != null)
             {
@@ -737,7 +733,7 @@ namespace Belvovan.Lib
 
                                 // Through ref, the stored description, note and category take over
                                 // from the arguments when the key exists. When it does not,
-                                // description and note become empty.
+                                // the arguments are kept.
                                 if (IsKeyInConfigSettingList(configList, key, ref bIsBlank, ref sDescription, ref sNote, ref sCategory))
                                 {
                                     if (!bIsBlank)
