@@ -232,7 +232,7 @@ namespace Belvovan.CPCommon
                                                 "BelvovanLog",
                                                 System.Diagnostics.TraceEventType.Error.ToString(),
                                                 "This is an Belvovan WAP : " + web.Url);
-                                        controlPointWAP = true;
+                                        controlPointWAP = web.Exists;
                                     }
                                 }
                                 if (controlPointWAP)
