@@ -96,10 +96,10 @@ namespace Belvovan.evdeRel
                     }
                     finally
                     {
-                        // Runs on success and failure alike, so the web is reset and disposed even
-                        // when activation throws.
+                        // Runs on success and failure alike, so the web is reset even when
+                        // activation throws. The web is the feature's parent, which the platform
+                        // owns, so it is not disposed here.
                         spweb.AllowUnsafeUpdates = false;
-                        spweb.Dispose();
                     }
                 }
             }
