@@ -177,6 +177,20 @@ namespace Belvovan.Tests
             }
         }
 
+        /// <summary>A scanned document's return updated with its file name, weight and severity (CommonC.UpdateDocPiiReturn).</summary>
+        [Fact]
+        public void UpdatingADocumentReturnWritesItsWeightAndSeverity()
+        {
+            Guid task = ScanTeamLibrary("Team scan", "1", false);
+            DataRow welcome = sql.Rows("SELECT ds.cpDocPiiSubmissionId, ds.cpDocPiiID FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id AND d.FileName = 'Welcome.txt'", new Dictionary<string, object> { { "@Id", task } }).Rows[0];
+            Belvovan.Lib.WebDataManager db = CommonC.OpenAdminConnection("TASKLOG");
+            Assert.True(CommonC.InsertCpDocPiiReturn(welcome[1].ToString(), welcome[0].ToString(), "Welcome.txt", "", 0, "Passed", "", db, "TASKLOG"));
+
+            CommonC.UpdateDocPiiReturn((Guid)welcome[0], "Welcome.txt", 90, "Severe", db, "TASKLOG");
+            DataRow stored = sql.Rows("SELECT WeightNumber, SeverityLevel FROM cpDocPiiReturn WHERE cpDocPiiSubmissionId = @Id", new Dictionary<string, object> { { "@Id", welcome[0] } }).Rows[0];
+            Assert.Equal(new object[] { 90, "Severe" }, stored.ItemArray);
+        }
+
         /// <summary>With no node selected, the scans are not filtered by scope: a job on the team site is kept.</summary>
         [Fact]
         public void AnEmptySelectionKeepsEveryScanScope()

@@ -1419,11 +1419,11 @@ namespace quaveRex.Logic.CommonProcessing
             hshParm.Add("@FileId", cpDocPiiSubmissionId);
             CPSqlDataReader dr = dbMan.GetDatareader(dbConn, "SQL", "GET_CPPIIDOCUMENT_DETAILS_BY_SUBMISSIONID", hshParm);
             // If no row matches, the empty GUID is used as the document id in the update below.
-            // The reader is not closed before it is reused.
             if (dr.Read())
             {
                 cpDocPiiSubId = (Guid)dr["cpDocPiiID"];
             }
+            dr.Close();
             hshParm.Clear();
             hshParm.Add("@cpDocPiiID", cpDocPiiSubId);
             hshParm.Add("@cpDocPiiSubmissionId", cpDocPiiSubmissionId);
@@ -1432,7 +1432,7 @@ namespace quaveRex.Logic.CommonProcessing
             hshParm.Add("@SeverityLevel", severityLevel);
             // The rule id is written as the empty GUID.
             hshParm.Add("@cpPiiRuleId", new Guid());
-            dbMan.ExecuteSQL(dbConn, "SQL", "Update_PIISubDoc", hshParm);
+            dbMan.ExecuteSQLWParams(dbConn, "SQL", "Update_PIIReturn_FILE", hshParm);
         }
 
         public static Guid InsertPiiFileReturn(string cpPiiSubmissionId, string fileResults, int filesProcessed, int scanDuration, WebDataManager dbMan, string dbConn)
