@@ -80,13 +80,16 @@ namespace Belvovan.Core.Logic.CommonProcessing
                 catch (Exception ex)
                 {
                     LoggingUtil.WriteTrace(TraceLevel.Error, "Problem reading processed results " + ex.ToString(), SDASwitch);
+                    // No site, web or list is cached yet, so only the two connections need
+                    // releasing before the error goes to the caller.
+                    dbMan.CloseAll();
+                    dbManSP.CloseAll();
+                    throw;
                 }
                 // rul may come back null when the rule lookup fails; ApplyPiiRule and the emails
                 // below then receive null rule details.
                 PIIProfileRules rul = GetSelectedProfileRuleByGuid(ruleGuid) ;
 
-                // rdr stays null if GET_RETURN_ITEMS_FOR_ACTION_REVIEW threw above, so this Read
-                // throws out of the delegate and the finally below is never reached.
                 while (rdr.Read())
                 {
                     try
@@ -294,8 +297,6 @@ namespace Belvovan.Core.Logic.CommonProcessing
                     Belvovan.Core.Logic.Operations.OperationBase.TaskWriter.WriteTaskInfo(_parentGuid.ToString(), taskXmlData, SPAccessC.GetUserName(), dbMan, "PIITakeAction");
 
                     dbMan.CloseAll();
-                    // If rdr is null this throws, and the SharePoint connection and the cached
-                    // sites and webs are not released.
                     rdr.Close();
                     dbManSP.CloseAll();
 
