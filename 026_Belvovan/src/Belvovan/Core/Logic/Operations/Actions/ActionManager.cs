@@ -999,9 +999,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
             DataTable dtData = null;
             try
             {
-                // This declaration is scoped to the try block. The finally therefore closes and
-                // disposes the trv field, not this local Traverse.
-                Traverse trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
+                // Replaces the trv field, so the finally closes and disposes this Traverse.
+                trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
                     dtData = trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "SUBMITPII", sNodes, "", guid, type, false);
