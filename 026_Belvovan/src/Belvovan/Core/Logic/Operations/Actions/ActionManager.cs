@@ -1052,7 +1052,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             DataTable dtMetaData = null;
             try
             {
-                Traverse trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
+                trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
 
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                     { dtMetaData = trv.TraverseFarmbyTypeGuid(SPLevel.SITE, "CREATEMETADATACOLUMN", sNodes, "", guid, type, false); });
