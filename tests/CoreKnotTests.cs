@@ -100,6 +100,17 @@ namespace Belvovan.Tests
             Assert.Equal(new object[] { "Budget", team.RootWeb.CurrentUser.LoginName.ToLower() }, new[] { row["DOCNAME"], row["USERNAME"].ToString().ToLower() });
         }
 
+        /// <summary>A checked-out file whose name has no extension is listed under its whole name.</summary>
+        [Fact]
+        public void CheckedOutDocumentsReportGivesAFileWithoutAnExtensionUnderItsWholeName()
+        {
+            SPSite team = Team();
+            team.RootWeb.Lists["Documents"].RootFolder.Files.Add("README", Encoding.UTF8.GetBytes("Read me.")).CheckOut();
+            var site = new PTTreeNode(1, team.ID, "SITE", team.RootWeb.Title, team.Url, 0) { AllChildren = true, FARMGUID = team.WebApplication.Farm.Id, SITEGUID = team.ID, WAPGUID = team.WebApplication.Id };
+            DataSet ds = new ReportManager(new List<PTTreeNode> { site }, false, "", "SAMPLE\\spadmin").GetCheckedOutDocs(team.ID.ToString(), "SITE", "", "", "All", "None", "", "", "", "", "", "", false, "");
+            Assert.Equal(new object[] { "README" }, ds.Tables[1].Rows.Cast<DataRow>().Where(r => r["DOCNAME"] != DBNull.Value).Select(r => r["DOCNAME"]));
+        }
+
         /// <summary>The checked-out documents job given only its users reads them and no later entry.</summary>
         [Fact]
         public void CheckedOutDocumentsJobTakesAnAuxiliaryOfOnlyItsUsers()

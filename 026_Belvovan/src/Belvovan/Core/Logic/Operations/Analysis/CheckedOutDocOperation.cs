@@ -529,9 +529,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     workRow = trv.RenewRow(workRow, SPLevel.SPFile);
                     workRow["LASTMODIFIED"] = TimeZone.CurrentTimeZone.ToLocalTime(draft.TimeLastModified);
                     workRow["FULLURL"] = string.Format("{0}/{1}", web.Url.Replace(siteURL.LocalPath, ""), draft.Url);
-                    // The "###" prefix marks a draft name. A leaf name without a dot makes
-                    // Substring throw.
-                    workRow["DOCNAME"] = "###" + draft.LeafName.Substring(0, draft.LeafName.LastIndexOf('.'));
+                    // The "###" prefix marks a draft name. A leaf name without a dot is kept whole.
+                    workRow["DOCNAME"] = "###" + Path.GetFileNameWithoutExtension(draft.LeafName);
                     workRow["WEB"] = Common.GetDisplayName(web, false);
                     workRow["WEBGUID"] = web.ID;
                     workRow["WEBURL"] = web.Url;
@@ -610,7 +609,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                 workRow["FULLURL"] = web.Url.EndsWith("/") ? web.Url + file.Url : web.Url + "/" + file.Url;
             }
             workRow["DRILLURL"] = relativeURL.StartsWith("/") ? relativeURL.Substring(1) : relativeURL;
-            workRow["DOCNAME"] = file.Name.Substring(0, file.Name.LastIndexOf('.'));
+            workRow["DOCNAME"] = Path.GetFileNameWithoutExtension(file.Name);
             workRow["WEB"] = Common.GetDisplayName(web, false);
             workRow["WEBGUID"] = web.ID;
             workRow["WEBURL"] = web.Url;
@@ -677,8 +676,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
             var ind = fileName.LastIndexOf('.');
             var fileExt = fileName.Substring(ind + 1).ToLower();
             // A name with no dot gives an index of -1, so the extension becomes the whole name and
-            // Substring(0, -1) throws.
-            var fileNameOnly = fileName.Substring(0, ind).ToLower();
+            // the name is kept whole.
+            var fileNameOnly = fileName.Substring(0, ind < 0 ? fileName.Length : ind).ToLower();
             // The exclusion check compares the full name with its original case. Unlike the
             // extension and pattern checks, it is not lowercased.
             if (excludeFiles.Contains(fileName))
