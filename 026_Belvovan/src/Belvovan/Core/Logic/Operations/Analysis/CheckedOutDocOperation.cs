@@ -172,8 +172,8 @@ namespace Belvovan.Core.Logic.Operations.Analysis
 
         /// <summary>
         /// Splits the selections between the two query paths and adds matching checkouts to the
-        /// report. Any exception stops the rest of this site collection without being reported, and
-        /// the method still returns true.
+        /// report. Any exception stops the rest of this site collection and is reported as an error
+        /// of the traversal; the method still returns true.
         /// </summary>
         public override bool ProcessSiteCollectionReport(SPSite spSiteColl, ref DataRow workRow, SPLevel level)
         {
@@ -198,9 +198,9 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                trv.ProcessException(ex, "Error reporting checked out documents of site collection " + spSiteColl.Url);
             }
 
             return true;
