@@ -203,6 +203,23 @@ namespace Belvovan.Tests
                 docsOfCarol.Tables[0].Rows.Cast<DataRow>().Select(r => r["CREATEDDOCNAME"] + "|" + r["MODIFIEDDOCNAME"] + "|" + r["LISTNAME"]));
         }
 
+        /// <summary>A document checked out in the root web of the root site collection, whose path is "/", keeps the slashes of its URLs.</summary>
+        [Fact]
+        public void UserDocumentsReportGivesTheUrlOfADocumentCheckedOutInTheRootWeb()
+        {
+            Team();
+            SPSite root = new SPSite(SampleFarm.Url);
+            using (SampleFarm.Request(root.Url))
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("SAMPLE\\carol"), new string[0]);
+                SPList docs = root.RootWeb.Lists[root.RootWeb.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary)];
+                docs.RootFolder.Files.Add("Minutes.txt", Encoding.UTF8.GetBytes("Minutes."), true).CheckOut();
+            }
+            DataSet docsOfCarol = Reports().GetUserDocuments("SAMPLE\\carol", "SITE", root.ID.ToString(), "", "", "", "", "");
+            DataRow row = Assert.Single(docsOfCarol.Tables[0].Rows.Cast<DataRow>().Where(r => r["CHECKEDOUTTODOCNAME"].ToString().StartsWith("### ")));
+            Assert.Equal(new object[] { root.RootWeb.Url + "/Documents/Minutes.txt", "Documents/Minutes.txt" }, new[] { row["DOCURL"], row["URL"] });
+        }
+
         [Fact]
         public void UserGroupsReportGivesTheUsersSharePointGroups()
         {

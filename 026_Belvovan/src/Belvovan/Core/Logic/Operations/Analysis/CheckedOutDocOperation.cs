@@ -528,7 +528,7 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                     Uri siteURL = new Uri(web.Url);
                     workRow = trv.RenewRow(workRow, SPLevel.SPFile);
                     workRow["LASTMODIFIED"] = TimeZone.CurrentTimeZone.ToLocalTime(draft.TimeLastModified);
-                    workRow["FULLURL"] = string.Format("{0}/{1}", web.Url.Replace(siteURL.LocalPath, ""), draft.Url);
+                    workRow["FULLURL"] = string.Format("{0}/{1}", siteURL.GetLeftPart(UriPartial.Authority), draft.Url);
                     // The "###" prefix marks a draft name. A leaf name without a dot is kept whole.
                     workRow["DOCNAME"] = "###" + Path.GetFileNameWithoutExtension(draft.LeafName);
                     workRow["WEB"] = Common.GetDisplayName(web, false);

@@ -115,12 +115,12 @@ namespace Belvovan.Core.Logic.Operations.Analysis
                                         workRow["CREATEDDOCNAME"] = string.Empty;
 
                                         Uri uri = new Uri(spWeb.Url);
-                                        // Strips the web's path from its URL to get the scheme and
-                                        // host, then appends the file URL.
-                                        string webCollURL = string.Format("{0}/{1}", spWeb.Url.Replace(uri.LocalPath, ""), file.Url);
+                                        // Takes the scheme and host of the web's URL, then appends
+                                        // the file URL.
+                                        string webCollURL = string.Format("{0}/{1}", uri.GetLeftPart(UriPartial.Authority), file.Url);
                                         workRow["DOCURL"] = webCollURL;
 
-                                        workRow["URL"] = file.Url.Replace(uri.LocalPath, "");
+                                        workRow["URL"] = file.Url.Replace(uri.LocalPath.TrimEnd('/') + "/", "/");
                                         workRow["USER"] = strUser;
                                         workRow["LISTNAME"] = list.ToString();
 
