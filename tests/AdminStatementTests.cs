@@ -514,6 +514,21 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void AlertChangedWithoutASelectionIsChangedOnTheNodeBuiltForIt()
+        {
+            using (FarmRequest.To("xcSPAlertMgr.aspx"))
+            {
+                SPSite team = new SPSite(SampleFarm.Url + "sites/team");
+                xcSharePointAlert change = CarolsTasksAlertChanged(team.RootWeb);
+                change.selection = null;
+
+                CPSPAlerts.UpdateMultipleAlerts(new List<xcSharePointAlert> { change }, Guid.NewGuid().ToString(), "SAMPLE\\spadmin", false, null);
+
+                Assert.Equal("Tasks daily", new SPSite(team.Url).RootWeb.Alerts[new Guid(change.sAlertId)].Title);
+            }
+        }
+
+        [Fact]
         public void DeletedAlertIsLoggedAsDoneAndAnAlertOfAMissingSiteAsAnError()
         {
             using (FarmRequest.To("xcSPAlertMgr.aspx"))

@@ -81,8 +81,8 @@ namespace galsaRio.Logic
                 foreach (xcSharePointAlert thisAlert in alrtList)
                 {
                     trv.ActionData = thisAlert;
-                    // A null selection falls through to the else branch, where Add on that same
-                    // null list throws.
+                    // A null or empty selection falls through to the else branch, which gives the
+                    // alert a selection holding the node built for it.
                     if ((thisAlert.selection!=null)&&(thisAlert.selection.Count > 0))
                     {
                         trv.selection = thisAlert.selection;
@@ -90,6 +90,8 @@ namespace galsaRio.Logic
                     else
                     {
                         thisNode = SPAlertsCommon.MakeNodeForAlert(thisAlert, null);
+                        if (thisAlert.selection == null)
+                            thisAlert.selection = new List<PTTreeNode>();
                         thisAlert.selection.Add(thisNode);
                         trv.selection = thisAlert.selection;
                     }
