@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
@@ -18,6 +19,7 @@ using galsaRio.Logic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Deployment;
+using Microsoft.SharePoint.Workflow;
 using Xunit;
 using MovingSiteParameters = galsaRio.Logic.SiteActions.MovingSiteParameters;
 
@@ -525,6 +527,27 @@ namespace Belvovan.Tests
                 CPSPAlerts.UpdateMultipleAlerts(new List<xcSharePointAlert> { change }, Guid.NewGuid().ToString(), "SAMPLE\\spadmin", false, null);
 
                 Assert.Equal("Tasks daily", new SPSite(team.Url).RootWeb.Alerts[new Guid(change.sAlertId)].Title);
+            }
+        }
+
+        /// <summary>A list name filter with a bracket is matched as the text it is.</summary>
+        [Fact]
+        public void WorkflowAnalysisReportFindsTheListByANameWithABracket()
+        {
+            using (FarmRequest.To("xcReport.aspx"))
+            {
+                SPSite site = new SPSite(SampleFarm.Url);
+                site.Features.Add(SPFarm.Local.FeatureDefinitions.Add(SampleFarm.SourceFile("036_CPAutoApproveRequests/src/CPAutoApproveRequests/Feature.xml"), Guid.Empty, false).Id);
+                SPWeb web = site.RootWeb;
+                SPList requests = web.Lists["Site Creation Requests"];
+                requests.Title = "Requests (sites)";
+                requests.WorkflowAssociations.Add(SPWorkflowAssociation.CreateListAssociation(
+                    web.WorkflowTemplates.GetTemplateByName("CPAutoApproveRequests", CultureInfo.InvariantCulture), "Auto approve", web.Lists["Tasks"], web.Lists["Workflow History"]));
+                var node = new PTTreeNode(1, site.ID, "SITE", web.Title, site.Url, 1) { FARMGUID = site.WebApplication.Farm.Id, WAPGUID = site.WebApplication.Id, SITEGUID = site.ID };
+
+                DataSet ds = new ReportManager(new List<PTTreeNode> { node }, false, Guid.NewGuid().ToString(), "SAMPLE\\spadmin").GetWorkflowAnalysis(0, 0, "", "All", "(sites", "", false, "", "", false, "", "", false, "");
+
+                Assert.Equal(new object[] { "Auto approve" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["LISTWFNAME"]));
             }
         }
 

@@ -1746,9 +1746,9 @@ namespace Belvovan.Core.Logic.Operations
            //check for list name match
            if (valid && !string.IsNullOrEmpty(_listName))
            {
-               // The list name is used as a case-insensitive regular expression and may match
-               // anywhere in the title. Regex special characters in the input change its meaning.
-               Regex containsStringExp = new Regex(_listName, RegexOptions.IgnoreCase);
+               // The list name is matched as plain text, case-insensitively, anywhere in the
+               // title.
+               Regex containsStringExp = new Regex(Regex.Escape(_listName), RegexOptions.IgnoreCase);
                if (!containsStringExp.IsMatch(list.Title))
                {
                    valid = false;
