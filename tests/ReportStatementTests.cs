@@ -408,7 +408,7 @@ namespace Belvovan.Tests
         }
 
         [Fact]
-        public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRuns()
+        public void ScheduleMonitorListsTheJobsWithTheirLastRunAndTheJobHistoryItsRunsInTheDateRange()
         {
             UseAdminDatabase(Conn);
             int user = CommonC.GetUserId(Me);
@@ -429,6 +429,8 @@ namespace Belvovan.Tests
                 new[] { row["ScheduledJobId"], row["JobName"], row["JobAuditId"], row["JobStatus"], row["Recurring"], row["UserName"], row["linkstring"] });
             DataRow run = Assert.Single(reports.GetScheduledJobAudit("", from, to, job, "S1").Tables[0].Rows.Cast<DataRow>());
             Assert.Equal(new object[] { task, "Complete", "Report" }, new[] { run["TaskId"], run["JobStatus"], run["TaskType"] });
+            // The history of a week before today's run has no run.
+            Assert.Empty(reports.GetScheduledJobAudit("", DateTime.Today.AddDays(-7).ToShortDateString(), DateTime.Today.AddDays(-1).ToShortDateString(), job, "S1").Tables[0].Rows);
         }
 
         /// <summary>The web app's full discovery as the action service runs it (no task): it walks every web of the farm

@@ -1128,7 +1128,9 @@ namespace galsaRio.Reports
 			DateTime dtstart = DateTime.Parse(StartDate);
 			DateTime dtend = DateTime.Parse(EndDate);
 			parms.Add("@ScheduledJobId", ScheduledJobId);
-			DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", "SQL_Reports", queryName, parms );
+			parms.Add("@StartDate", dtstart);
+			parms.Add("@EndDate", dtend);
+			DataTable dt = dbman.GetDataTable("TraverseSet", "MAIN", dbman.getSQL("SQL_Reports", queryName), parms, true);
 			Check42Many(dt, isFromScheduler);
 			dbman.CloseAll();
 
