@@ -901,6 +901,11 @@ bool isAction, bool isNavigation, bool reloadUser, bool dummy)
             {
                 LoggingUtil.WriteTrace(TraceLevel.Error, "GetSiteCollectionsFromDb " + ex.ToString(), galsaRio.Logic.CoreCommon.NavigationSwitch);
             }
+            finally
+            {
+                // Closing the connection closes its data reader too.
+                dataMgt.CloseConnection(strDBKeyName);
+            }
 
 
         }
