@@ -54,6 +54,31 @@ namespace Belvovan.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void WritesWhileOpenLogFileHoldsTheFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "logger" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Log.AppPath = Path.Combine(dir, "Svc.exe");
+                Log.OpenLogFile();
+                try
+                {
+                    Log.WriteLine("while open");
+                }
+                finally
+                {
+                    Log.Close();
+                }
+                Assert.Contains("while open", File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "Logs")).Single()));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 
     /// <summary>030_CASetup: the form shows a service's XML settings and its OK writes the edited ones back

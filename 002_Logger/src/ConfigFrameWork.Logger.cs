@@ -147,9 +147,9 @@ namespace Logger
                 // Appends when the file exists and creates it otherwise, including right after an
                 // archive rename.
                 FileMode mode = File.Exists(fileName) ? FileMode.Append : FileMode.CreateNew;
-                // FileShare.Read lets other processes read the log while this write holds the file
-                // open.
-                using (FileStream fileStream = new FileStream(fileName, mode, FileAccess.Write, FileShare.Read, 4096, FileOptions.None))
+                // FileShare.ReadWrite lets others read the log while this write holds the file open,
+                // and lets this write open it while OpenLogFile holds it.
+                using (FileStream fileStream = new FileStream(fileName, mode, FileAccess.Write, FileShare.ReadWrite, 4096, FileOptions.None))
                 {
                     using (StreamWriter streamWriter = new StreamWriter(fileStream))
                     {
@@ -298,8 +298,9 @@ namespace Logger
             }
 
             FileMode mode = File.Exists(fileName) ? FileMode.Append : FileMode.CreateNew;
-            // Unlike Write, this stream stays open until Close is called.
-            _fileStream = new FileStream(fileName, mode, FileAccess.Write, FileShare.Read);
+            // Unlike Write, this stream stays open until Close is called; it shares writing so
+            // that Write can still append to the file meanwhile.
+            _fileStream = new FileStream(fileName, mode, FileAccess.Write, FileShare.ReadWrite);
             _streamWriter = new StreamWriter(_fileStream);
         }
 
