@@ -92,8 +92,9 @@ namespace Belvovan.Tests
                     Assert.Equal("content of " + stored.Parameters["FileName"], Encoding.UTF8.GetString(stored.Content));
                     Assert.True(stored.Parameters.ContainsKey("BatchFileName"));
                 }
-                // A batch is sent once: its files already carry a BatchFileName.
-                Assert.Throws<ArgumentException>(() => batch.SendFileBatch(cloud.BaseUrl.ToString(), token));
+                // Sent again, as after a failed upload, each file goes once more under a new BatchFileName.
+                Assert.Contains("All files are submitted to Workflow Queue", batch.SendFileBatch(cloud.BaseUrl.ToString(), token));
+                Assert.Equal(4, cloud.Service.Files.Select(f => f.Parameters["BatchFileName"]).Distinct().Count());
             }
         }
 

@@ -68,12 +68,13 @@ namespace Brabefen.CloudHelper
 
                 // Each file gets a fresh GUID as its zip entry name, and that name is also
                 // recorded as its BatchFileName parameter, which links the manifest line to its
-                // entry. Sending the same batch again adds BatchFileName a second time, and the
-                // SendFile parameters setter rejects the repeated name with an ArgumentException.
+                // entry. Sending the same batch again replaces the BatchFileName of the earlier
+                // send, since the SendFile parameters setter rejects a repeated name.
                 foreach (var singlefile in UploadBatch)
                 {
                     MemoryStream InboundMemoryStream = new MemoryStream(singlefile.UploadFile);
                     var filename = Guid.NewGuid();
+                    singlefile.parameters = string.Join(",", Array.FindAll(singlefile.parameters.Split(','), p => !p.StartsWith("BatchFileName:")));
                     singlefile.AddParametertoSingleFile("BatchFileName", filename.ToString());
                     // One manifest line per file, in the same order as the zip entries; a file
                     // with no parameters still gets BatchFileName, so no line is blank.
@@ -157,6 +158,7 @@ namespace Brabefen.CloudHelper
                 {
                     MemoryStream InboundMemoryStream = new MemoryStream(singlefile.UploadFile);
                     var filename = Guid.NewGuid();
+                    singlefile.parameters = string.Join(",", Array.FindAll(singlefile.parameters.Split(','), p => !p.StartsWith("BatchFileName:")));
                     singlefile.AddParametertoSingleFile("BatchFileName", filename.ToString());
                     ManifestString.AppendLine(singlefile.parameters);
                     zipfile.AddEntry(filename.ToString(), InboundMemoryStream);
