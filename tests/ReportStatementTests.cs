@@ -651,6 +651,11 @@ namespace Belvovan.Tests
             Assert.Null(UserFunctions.MovingQueue(6, 3, 0));
             Assert.Equal(6d, UserFunctions.MovingQueue(9, 3, 0));
             Assert.Equal(3d, UserFunctions.MovingQueue(12, 3, 0));
+            // A trend report rendered meanwhile on another thread keeps its own averages.
+            var other = new Thread(() => { UserFunctions.GetHeaderNameDs(null, "xcrTrendReport", "nositecount"); UserFunctions.MovingQueue(100, 3, 0); });
+            other.Start();
+            other.Join();
+            Assert.Equal(3d, UserFunctions.MovingQueue(15, 3, 0));
         }
 
         /// <summary>The farm hierarchy with lists, folders and items, on the traverse's job level (the one that walks each

@@ -330,14 +330,14 @@ namespace cpReportLibrary
 
             string strRet = "";
 
-            // Resets the moving-average state shared by all reports. It runs only when the trend
+            // Resets the moving-average state of this thread. It runs only when the trend
             // report asks for its "nositecount" heading, so MovingQueue sees three empty slots on
-            // every rerun. The state is static, so concurrent trend reports share it.
+            // every rerun. The state is per thread, so concurrent trend reports keep their own.
             if (reportname.ToLower() == "xcrtrendreport" && headername.ToLower() == "nositecount")
             {
                 queueSum = new List<double> { 0, 0, 0 }; 
                 queueFull = new List<bool> { false, false, false };
-                queue.Clear();
+                queue = new List<Queue<double>>();
                 for (int i = 0; i < 3; i++)
                 {
                     queue.Add(new Queue<double>());
@@ -1022,9 +1022,12 @@ namespace cpReportLibrary
             return dtir.Calendar.GetWeekOfYear(dtPassed, dtir.CalendarWeekRule, dtir.FirstDayOfWeek);
         }
 
-        private static List<double> queueSum = new List<double>();
-        private static List<bool> queueFull = new List<bool>();
-        private static List<Queue<double>> queue = new List<Queue<double>>();
+        [ThreadStatic]
+        private static List<double> queueSum;
+        [ThreadStatic]
+        private static List<bool> queueFull;
+        [ThreadStatic]
+        private static List<Queue<double>> queue;
         
 
         /// <summary>
