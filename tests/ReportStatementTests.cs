@@ -658,6 +658,20 @@ namespace Belvovan.Tests
             Assert.Equal(3d, UserFunctions.MovingQueue(15, 3, 0));
         }
 
+        [Fact]
+        public void ReportImageUrlOnSharePoint2010KeepsAnAbsoluteUrlWithoutLayouts()
+        {
+            var headings = new DataSet();
+            DataTable dt = headings.Tables.Add("xcHeadings");
+            foreach (var column in new[] { "SPVERSION", "NATIVE", "ROOTURL", "ISFROMSCHEDULER" })
+                dt.Columns.Add(column);
+            dt.Rows.Add("14", "Y", "http://sp/", "N");
+            var definition = new Telerik.Reporting.Report { Name = "xcrImages", DataSource = new Telerik.Reporting.ObjectDataSource(headings, "xcHeadings") };
+            var report = new Telerik.Reporting.Processing.Report(definition);
+            Assert.Equal("_layouts/images/a.png", UserFunctions.GetReportImageUrl(report, "http://sp/_layouts/images/a.png"));
+            Assert.Equal("http://sp/SiteAssets/a.png", UserFunctions.GetReportImageUrl(report, "http://sp/SiteAssets/a.png"));
+        }
+
         /// <summary>The farm hierarchy with lists, folders and items, on the traverse's job level (the one that walks each
         /// list's items; the report manager's own call stops at the lists).</summary>
         [Fact]

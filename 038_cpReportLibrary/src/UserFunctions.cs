@@ -256,9 +256,10 @@ namespace cpReportLibrary
                         if (field.ToLower().StartsWith("http"))
                         {
 
+                            // As in GetReportImage, a URL without "_layouts" is kept as is.
                             int sTrim = field.ToLower().IndexOf(@"_layouts");
 
-                            strUrl = field.Substring(sTrim);
+                            strUrl = (sTrim >= 0) ? field.Substring(sTrim) : field;
 
 
                         }
