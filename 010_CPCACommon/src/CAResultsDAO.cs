@@ -851,8 +851,8 @@ namespace CPCACommon
                                         }//foreach (PIIDocumentsAnalyzed doc in lstDocsWithPii)
                                     }
                                 }
-                                newSite.Dispose();
                             }
+                            newSite.Dispose();
                         }
                     }
                 }
