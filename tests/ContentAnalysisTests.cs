@@ -231,6 +231,27 @@ namespace Belvovan.Tests
             }
         }
 
+        /// <summary>The permissions a quarantine records of an item shared with a group whose name holds an ampersand
+        /// read back as XML, with the group's name.</summary>
+        [Fact]
+        public void ItemPermissionsOfAGroupWithAnAmpersandReadBackAsXml()
+        {
+            SampleFarm.Load();
+            using (var site = new SPSite(SampleFarm.Url + "sites/team"))
+            {
+                SPWeb web = site.RootWeb;
+                web.SiteGroups.Add("Sales & Marketing", web.SiteUsers["SAMPLE\\alice"], web.SiteUsers["SAMPLE\\alice"], "");
+                SPListItem item = web.Lists["Documents"].Items[0];
+                item.BreakRoleInheritance(false);
+                var assignment = new SPRoleAssignment(web.SiteGroups["Sales & Marketing"]);
+                assignment.RoleDefinitionBindings.Add(web.RoleDefinitions.GetByType(SPRoleType.Contributor));
+                item.RoleAssignments.Add(assignment);
+
+                var permissions = System.Xml.Linq.XDocument.Parse(SharePointHelper.GetItemPermissions(item));
+                Assert.Equal("Sales & Marketing", permissions.Root.Element("Assignment").Element("MemberName").Value);
+            }
+        }
+
         [Fact]
         public void WebsiteWorkflowAssociationsSerializeWithTheirEntries()
         {

@@ -419,7 +419,7 @@ namespace CPCACommon
                             itemPermissionsXML += "<Member>User</Member>";
                         }
 
-                        itemPermissionsXML += "<MemberName>" + roleAssignment.Member.Name + "</MemberName>";
+                        itemPermissionsXML += "<MemberName>" + System.Security.SecurityElement.Escape(roleAssignment.Member.Name) + "</MemberName>";
 
                         foreach (SPRoleDefinition roleDefinition in roleAssignment.RoleDefinitionBindings)
                         {
