@@ -270,6 +270,31 @@ namespace Belvovan.Tests
             Assert.Equal(1, PIICommon.GetPiiActionsTakenBySubmissionId(task.ToString()).Rows[0]["Quarantine"]);
         }
 
+        /// <summary>The results service's pass over a job's results in the team site's two webs, the first item found mild
+        /// and then severe: each item gets its scan result, the item found twice the worse one.</summary>
+        [Fact]
+        public void TheResultsServiceWritesTheWorstScanResultOfEachItemInEachWeb()
+        {
+            ListTheServiceSettings();
+            SPWeb team = new SPSite(SampleFarm.Url + "sites/team").RootWeb;
+            SPListItem welcome = team.Lists["Documents"].Items[0], issue = team.Webs["projects"].Lists["Project Issues"].Items[0];
+            Guid job = Guid.NewGuid();
+            foreach (var found in new[] { new { Item = welcome, Levels = new[] { "Mild", "Severe" } }, new { Item = issue, Levels = new[] { "Moderate" } } })
+            {
+                Guid doc = Guid.NewGuid(), sub = Guid.NewGuid();
+                sql.Rows("INSERT INTO cpDocPii (cpDocPiiID, FARMGUID, SITEGUID, WEBGUID, LISTGUID, ListItemNo, FileName, Url, Attachment) VALUES (@Doc, @Farm, @Site, @Web, @List, @No, @Name, '', 0)",
+                    new Dictionary<string, object> { { "@Doc", doc }, { "@Farm", team.Site.WebApplication.Farm.Id }, { "@Site", team.Site.ID }, { "@Web", found.Item.Web.ID }, { "@List", found.Item.ParentList.ID }, { "@No", found.Item.ID }, { "@Name", found.Item.Name } });
+                sql.Rows("INSERT INTO cpDocPiiSubmission (cpDocPiiSubmissionId, cpPiiSubmissionId, cpDocPiiID) VALUES (@Sub, @Job, @Doc)", new Dictionary<string, object> { { "@Sub", sub }, { "@Job", job }, { "@Doc", doc } });
+                foreach (string level in found.Levels)
+                    sql.Rows("INSERT INTO cpDocPiiReturn (cpDocPiiReturnId, cpDocPiiID, cpDocPiiSubmissionID, SeverityLevel) VALUES (@Id, @Doc, @Sub, @Level)", new Dictionary<string, object> { { "@Id", Guid.NewGuid() }, { "@Doc", doc }, { "@Sub", sub }, { "@Level", level } });
+            }
+
+            using (var service = new CPCACommon.CAResultsDAO(Guid.NewGuid()))
+                service.UpdateListItemsWithReturnResults(job.ToString());
+            Assert.Equal("Severe", team.Lists["Documents"].GetItemById(welcome.ID)["ScanResult"]);
+            Assert.Equal("Moderate", team.Webs["projects"].Lists["Project Issues"].GetItemById(issue.ID)["ScanResult"]);
+        }
+
         /// <summary>The upload service's pass over the pending documents: a zero-length one, skipped before the upload,
         /// is marked rejected beside the uploaded ones.</summary>
         [Fact]
