@@ -268,6 +268,9 @@ namespace Belvovan.Tests
             }
             Assert.Equal("Payroll.txt", PIICommon.GetAllQuarantineDocuments(task.ToString()).Single().FileName);
             Assert.Equal(1, PIICommon.GetPiiActionsTakenBySubmissionId(task.ToString()).Rows[0]["Quarantine"]);
+            // the document's submission and record take the action as their status
+            var status = sql.Rows("SELECT ds.Status, d.Status FROM cpDocPiiSubmission ds INNER JOIN cpDocPii d ON d.cpDocPiiID = ds.cpDocPiiID WHERE ds.cpPiiSubmissionId = @Id AND d.FileName = 'Payroll.txt'", new Dictionary<string, object> { { "@Id", task } }).Rows[0];
+            Assert.Equal(new object[] { "Quarantine", "Quarantine" }, status.ItemArray);
         }
 
         /// <summary>The results service's pass over a job's results in the team site's two webs, the first item found mild
