@@ -163,6 +163,16 @@ namespace Belvovan.Tests
             Assert.Single(welcome.Select(r => r[2]).Distinct());
         }
 
+        /// <summary>The file ids of a scan, asked for twice on an admin database that allows one connection at a time.</summary>
+        [Fact]
+        public void FileIdsOfAScanAreGivenAgainWhenTheAdminDatabaseAllowsOneConnection()
+        {
+            Guid task = ScanTeamLibrary("Team scan", "1", false);
+            ((Dictionary<string, string>)HttpRuntime.Cache["ControlPointSettings"])["xcAdminConnectionString"] = sql.Admin + ";Max Pool Size=1;Connect Timeout=3";
+            Assert.Single(PIICommon.GetSubmissionFileIds(task.ToString()));
+            Assert.Single(PIICommon.GetSubmissionFileIds(task.ToString()));
+        }
+
         /// <summary>The scans of a scope: those of a date range and type, or one by its id, with their reviewed documents.</summary>
         [Fact]
         public void SubmissionsOfTheSiteAreListedByDateAndTypeOrById()

@@ -178,6 +178,7 @@ namespace Belvovan.Core.Logic.CommonProcessing
                      {
                         dr.Close();
                      }
+                     dbman.CloseConnection(CONNAME);
                   }
                
             });
