@@ -362,5 +362,13 @@ namespace Belvovan.Tests
             }
             finally { team.WebApplication.FormDigestSettings.Enabled = true; }
         }
+
+        /// <summary>Disabling an account in a directory that cannot be reached leaves it active, so the caller is told.</summary>
+        [Fact]
+        public void DisablingAnAccountInAnUnreachableDirectoryFails()
+        {
+            Team();
+            Assert.ThrowsAny<Exception>(() => Belvovan.Core.Logic.ActDirGroupUserSupport.DisableADUser("localhost\\carol"));
+        }
     }
 }

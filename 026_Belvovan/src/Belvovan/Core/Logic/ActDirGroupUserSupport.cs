@@ -886,12 +886,14 @@ namespace Belvovan.Core.Logic
                 {
                     LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, e.ToString(), Traverse.TraverseTimingSwitch,
                         LocationIntegerIndicators.Line491);
+                    throw;
                 }
             }
             catch (Exception e)
             {
                 LoggingUtil.WriteTrace(System.Diagnostics.TraceLevel.Error, e.ToString(), Traverse.TraverseTimingSwitch,
                     LocationIntegerIndicators.Line492);
+                throw;
             }
         }
 
