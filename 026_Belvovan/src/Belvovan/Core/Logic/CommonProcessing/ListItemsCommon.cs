@@ -57,20 +57,16 @@ namespace Belvovan.Core.Logic.CommonProcessing
 
         /// <summary>
         /// Returns null on any failure, including an unknown site, web or list guid. The SPSite and
-        /// SPWeb are disposed before the list is returned.
+        /// SPWeb are left open, since the returned list works through its web.
         /// </summary>
         public static SPList GetList(Guid SiteGuid, Guid WebGuid, Guid ListGuid)
         {
             SPList list = null;
             try
             {
-                using (SPSite site = new SPSite(SiteGuid))
-                {
-                    using (SPWeb web = site.OpenWeb(WebGuid))
-                    {
-                        list = web.Lists[ListGuid];
-                    }
-                }
+                SPSite site = new SPSite(SiteGuid);
+                SPWeb web = site.OpenWeb(WebGuid);
+                list = web.Lists[ListGuid];
             }
             catch { }
             return list;
@@ -85,13 +81,9 @@ namespace Belvovan.Core.Logic.CommonProcessing
             IxcCPList list = null;
             try
             {
-                using (IxcCPSite site = SPAccessC.GetSite(SiteGuid))
-                {
-                    using (IxcCPWeb web = site.GetWeb(WebGuid))
-                    {
-                        list = web.GetListByID(ListGuid);
-                    }
-                }
+                IxcCPSite site = SPAccessC.GetSite(SiteGuid);
+                IxcCPWeb web = site.GetWeb(WebGuid);
+                list = web.GetListByID(ListGuid);
             }
             catch { }
             return list;
