@@ -947,9 +947,10 @@ namespace Belvovan.Core.Logic.Operations.Actions
         {
             string[] sNodes = new String[3] { "FARM", "WAP", "SITE" };
             InitializeAction(taskID, data, isFromScheduler);
-            // This local Traverse hides the trv field that InitializeAction created, and only the
-            // local one is disposed.
-            Traverse trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
+            // The Traverse that InitializeAction created is disposed and replaced in the trv field
+            // by the one that runs, which the finally disposes.
+            trv.Dispose();
+            trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
 
             try
             {
@@ -999,7 +1000,9 @@ namespace Belvovan.Core.Logic.Operations.Actions
             DataTable dtData = null;
             try
             {
-                // Replaces the trv field, so the finally closes and disposes this Traverse.
+                // Disposes the Traverse that InitializeAction created and replaces it in the trv
+                // field, so the finally closes and disposes this Traverse.
+                trv.Dispose();
                 trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
@@ -1052,6 +1055,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             DataTable dtMetaData = null;
             try
             {
+                trv.Dispose();
                 trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler);
 
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
@@ -1095,8 +1099,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
         }
 
         /// <summary>
-        /// The using block disposes the local Traverse. The trv field created by InitializeAction
-        /// is not disposed here.
+        /// The Traverse that InitializeAction created is disposed and replaced in the trv field by
+        /// the one that runs, which the using block disposes.
         /// </summary>
         public void DuplicatePermLevelsAction(string taskID, DuplicatePermLevelsData data, string guid, string type, bool isFromScheduler)
         {
@@ -1104,7 +1108,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
             InitializeAction(taskID, data, isFromScheduler);
             DataTable dtDupPermLevels = null;
 
-            using (Traverse trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler))
+            trv.Dispose();
+            using (trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler))
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
@@ -1127,7 +1132,8 @@ namespace Belvovan.Core.Logic.Operations.Actions
             InitializeAction(taskID, data, isFromScheduler);
             DataTable dtAssociations = null;
             
-            using (Traverse trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler))
+            trv.Dispose();
+            using (trv = galsaRio.Logic.ProtoActions.InitializeTraverse(data, taskID, isFromScheduler))
             {
                 SPAccessAdmin.xcSecurity.RunWithElevatedPrivileges(delegate()
                 {
@@ -1199,6 +1205,7 @@ namespace Belvovan.Core.Logic.Operations.Actions
             OperationBase.TaskWriter.WriteTaskInfo(taskID, xml, trv.sCurrentUser, taskLogManager, retentionOperation);
             OperationBase.TaskWriter.WriteTaskDetail(taskID, taskLogManager, SPAccessC.GetCPConfigurationRootSite(), retentionOperation, failed);
             taskLogManager.CloseAll();
+            trv.Dispose();
         }
         /// <summary>
         /// Initializes traverse object and assigns to this classes traverse object
