@@ -315,10 +315,12 @@ namespace xcAdmin
                 // cacheID is static, so every request to this page shares one value. Each new
                 // non-postback load replaces it with a new guid without dashes; the key the browse
                 // page and InitializeChildParameters use is this page's copy in ViewState, and the
-                // static ChildPageParameters reads the copy in the cookie.
-                cacheID = System.Guid.NewGuid().ToString().Replace("-", "");
-                ViewState["xcListItemCopyCacheID"] = cacheID;
-                Response.Cookies.Add(new HttpCookie("xcListItemCopyCacheID", cacheID) { HttpOnly = true });
+                // static ChildPageParameters reads the copy in the cookie. Both copies take this
+                // load's own guid, not the shared field that another request may have replaced.
+                string newCacheID = System.Guid.NewGuid().ToString().Replace("-", "");
+                cacheID = newCacheID;
+                ViewState["xcListItemCopyCacheID"] = newCacheID;
+                Response.Cookies.Add(new HttpCookie("xcListItemCopyCacheID", newCacheID) { HttpOnly = true });
 
             }
           
