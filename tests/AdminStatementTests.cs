@@ -777,6 +777,30 @@ namespace Belvovan.Tests
         }
 
         [Fact]
+        public void LinkingMembersToAMasterGroupThatIsNotFoundFails()
+        {
+            using (FarmRequest.To("xcManageLinkGroups.aspx"))
+            {
+                // The page's button and update panel, and a master whose management id was never found (-1).
+                var page = new xcAdmin.xcManageLinkGroups();
+                System.Reflection.BindingFlags own = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                typeof(xcAdmin.xcManageLinkGroups).GetField("btnSelect", own).SetValue(page, new Belvovan.Lib.xcButton { Page = page });
+                System.Reflection.FieldInfo updUp = typeof(xcAdmin.xcManageLinkGroups).GetField("updUp", own);
+                object panel = Activator.CreateInstance(updUp.FieldType);
+                System.Reflection.PropertyInfo mode = updUp.FieldType.GetProperty("UpdateMode");
+                mode.SetValue(panel, Enum.Parse(mode.PropertyType, "Conditional"));
+                ((System.Web.UI.Control)panel).Page = page;
+                updUp.SetValue(page, panel);
+                typeof(xcAdmin.xcManageLinkGroups).GetProperty("MasterMemberGroups", own).SetValue(page, new List<xcAdmin.LinkedMasterMemberGroups>
+                    { new xcAdmin.LinkedMasterMemberGroups("1", "-1", new GroupData { AssocName = "Team" }, new List<PTTreeNode> { new PTTreeNode() }) });
+
+                object[] args = { "" };
+                Assert.False((bool)typeof(xcAdmin.xcManageLinkGroups).GetMethod("CreateLinkedMembers", own).Invoke(page, args));
+                Assert.StartsWith(Belvovan.CommonCore.xcAdminResources.GrpMgr_FailedAdoptDependant, (string)args[0]);
+            }
+        }
+
+        [Fact]
         public void APermissionsBackupDeletedFromTheBackupsPageIsNoLongerListed()
         {
             using (FarmRequest.To("xcBackupRestore.aspx"))

@@ -1128,7 +1128,9 @@ namespace xcAdmin
             {
                 string strMsg = string.Format(Belvovan.CommonCore.xcAdminResources.GrpMgr_ModelGroupNotFound, assocName, gData.AssocName);
                 xcAdmin.Logic.MenuCommon.ShowMessage(btnSelect, "", strMsg, updUp, MsgImageType.Error);
-                return "";
+                // Thrown, not returned empty, so the caller reports a failure rather than
+                // counting the members as linked.
+                throw new InvalidOperationException(strMsg);
             }
             gData.isInserting = isInserting;
 
