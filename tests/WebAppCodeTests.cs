@@ -204,6 +204,58 @@ namespace Belvovan.Tests
             Assert.DoesNotContain("site5", html.ToString());
         }
 
+        private static xcPolicyMgr PolicyPage(xcGrid grid)
+        {
+            xcPolicyMgr page = new xcPolicyMgr();
+            typeof(xcPolicyMgr).GetField("grdPolicyList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, grid);
+            // The update panel, as the markup declares it: updated only when the code asks.
+            FieldInfo updMain = typeof(xcPolicyMgr).GetField("updMain", BindingFlags.NonPublic | BindingFlags.Instance);
+            object panel = Activator.CreateInstance(updMain.FieldType);
+            PropertyInfo mode = updMain.FieldType.GetProperty("UpdateMode");
+            mode.SetValue(panel, Enum.Parse(mode.PropertyType, "Conditional"));
+            updMain.SetValue(page, panel);
+            return page;
+        }
+
+        private static DataTable Policies(params int[] ids)
+        {
+            DataTable rows = new DataTable();
+            rows.Columns.Add("PolicyId", typeof(int));
+            rows.Columns.Add("Selected", typeof(bool));
+            rows.PrimaryKey = new[] { rows.Columns["PolicyId"] };
+            foreach (int id in ids)
+                rows.Rows.Add(id, true);
+            return rows;
+        }
+
+        [Fact]
+        public void PolicyManagerSelectAllBeforeAnyPoliciesAreStored()
+        {
+            xcGrid grid = new xcGrid();
+            xcPolicyMgr page = PolicyPage(grid);
+            typeof(xcPolicyMgr).GetMethod("btnSelectAll_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+            Assert.Empty(grid.Items);
+        }
+
+        [Fact]
+        public void PolicyManagerDeletesTheFlaggedPoliciesAsTheyAreTicked()
+        {
+            // Policy 1 was ticked on another grid page; policy 2 was ticked before and is now shown unticked.
+            xcGrid grid = new xcGrid();
+            grid.MasterTableView.DataKeyNames = new[] { "PolicyId" };
+            grid.DataSource = Policies(2);
+            grid.DataBind();
+            xcPolicyMgr page = PolicyPage(grid);
+            page.Properties["DataSource"] = Policies(1, 2).DefaultView;
+
+            // The delete itself needs the master page, which is not here.
+            Record.Exception(() => typeof(xcPolicyMgr).GetMethod("deleteSelected_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(page, new object[] { null, EventArgs.Empty }));
+
+            Assert.Empty(page.AlertMsgs);
+            Assert.Equal(new[] { "1" }, (List<string>)typeof(xcPolicyMgr).GetField("SelectedIDs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page));
+        }
+
         [Fact]
         public void ScheduledTaskPresentersWithoutTheWindowsScheduler()
         {

@@ -148,12 +148,15 @@ namespace xcAdmin
         {
             myMaster.GetNewTaskID();
             // Reset clears every stored "Selected" flag and the filter inputs, then rebinds from
-            // the stored view without querying again. The cast fails if no view has been stored
-            // yet.
+            // the stored view without querying again. With no view stored yet (no common scope)
+            // there are no flags to clear.
             DataView view = (DataView)Properties["DataSource"];
-            foreach (DataRow myRow in view.Table.Rows)
+            if (view != null)
             {
-                myRow["Selected"] = false;
+                foreach (DataRow myRow in view.Table.Rows)
+                {
+                    myRow["Selected"] = false;
+                }
             }
 
             grdPolicyList.DataSource = view;
@@ -175,9 +178,12 @@ namespace xcAdmin
         private void btnSelectAll_Click(object sender, EventArgs e)
         {
             DataView view = (DataView)Properties["DataSource"];
-            foreach (DataRow myRow in view.Table.Rows)
+            if (view != null)
             {
-                myRow["Selected"] = true;
+                foreach (DataRow myRow in view.Table.Rows)
+                {
+                    myRow["Selected"] = true;
+                }
             }
 
             grdPolicyList.DataSource = view;
@@ -270,7 +276,7 @@ namespace xcAdmin
         /// <summary>
         /// Also called from paging with a null argument. It only sets flags to true for the grid's
         /// selected items and never clears them, so unticking on the client is not reflected in the
-        /// stored view.
+        /// stored view here; GetSelectedPoliciesIds applies the current page's ticks.
         /// </summary>
         protected void cbSelect_CheckedChanged(object sender, EventArgs e)
         {
@@ -539,8 +545,9 @@ namespace xcAdmin
             {
                 myMaster.GetNewTaskID();
 
-                // Reads the selection from the stored view's "Selected" flags, not from the grid
-                // items. Selected rows on other pages are therefore included.
+                // Reads the selection from the stored view's "Selected" flags, after the current
+                // page's ticks are applied to them. Selected rows on other pages are therefore
+                // included.
                 GetSelectedPoliciesIds();
 
                 Belvovan.Core.Logic.Operations.PolicyActions.ReRegisterPolicies(SelectedIDs, myMaster.TaskID);
@@ -590,9 +597,9 @@ namespace xcAdmin
         {
             GetSelectedPoliciesIds();
 
-            // The empty check uses the grid's selected items, but the delete uses SelectedIDs
-            // built from the stored flags. The two can differ.
-            int iSelectcount = grdPolicyList.SelectedItems.Count;
+            // The empty check and the delete both use SelectedIDs, built from the stored flags, so
+            // rows flagged on other pages count as selected.
+            int iSelectcount = SelectedIDs.Count;
             try
             {
                 if (iSelectcount == 0)
@@ -619,13 +626,24 @@ namespace xcAdmin
 
 
         /// <summary>
-        /// Rebuilds SelectedIDs as strings from the stored view. A previous call's ids never carry
-        /// over.
+        /// Rebuilds SelectedIDs as strings from the stored view, after the ticks of the rows on the
+        /// current grid page have replaced their stored flags, so a row unticked there is not
+        /// taken. A previous call's ids never carry over.
         /// </summary>
         private void GetSelectedPoliciesIds()
         {
             SelectedIDs.Clear();
             DataView dv = (DataView)Properties["DataSource"];
+            if (dv == null)
+                return;
+            foreach (GridDataItem item in grdPolicyList.Items)
+            {
+                DataRow dataRow = GetDataRowFromGrid(item);
+                if (dataRow != null)
+                {
+                    dataRow["Selected"] = item.Selected;
+                }
+            }
             SelectedIDs.AddRange(dv.Table.Rows.Cast<DataRow>().Where(row => row["Selected"].ToString().ToLower() == "true").Select(row => row["PolicyId"].ToString()).ToList());
         }
 
